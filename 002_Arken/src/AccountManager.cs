@@ -1,0 +1,116 @@
+using UnityEngine;
+using System.Xml.Serialization;
+using System.Security.Cryptography;
+/// <summary>
+/// Static holder for the signed-in user, the linked content folder and the sound-service token.
+/// </summary>
+public class AccountManager : MonoBehaviour
+{
+
+    public static string currentUser = "";
+
+    public static event StringEvent OnSyrinscapeTokenChanged;
+    public static event BoolEvent OnSyrinscapeTokenValid;
+
+    public static void SetUser(string user)
+    {
+        currentUser = user;
+    }
+
+    public static bool AdminUser
+    {
+        get
+        {
+            // Comparison lowercases the user name, so "StaffOne" also matches; simulatePlayer
+            // turns admin off for this check only.
+            return ((currentUser.ToLower() == "staffone" ||
+                currentUser.ToLower() == "stafftwo" ||
+                currentUser.ToLower() == "staffthree" ||
+                currentUser.ToLower() == "stafffour" ||
+                currentUser.ToLower() == "stafffive" ||
+                currentUser.ToLower() == "staffsix") && !AdminSettings.simulatePlayer);
+        }
+    }
+
+    /// <summary>
+    /// Same account list as AdminUser but ignores simulatePlayer, so it reports the real account.
+    /// </summary>
+    public static bool AdminUserAccount
+    {
+        get
+        {
+            Debug.Log("Current user: " + currentUser);
+            return (currentUser.ToLower() == "staffone" ||
+                currentUser.ToLower() == "stafftwo" ||
+                currentUser.ToLower() == "staffthree" ||
+                currentUser.ToLower() == "stafffour" ||
+                currentUser.ToLower() == "stafffive" ||
+                currentUser.ToLower() == "staffsix");
+        }
+    }
+
+    static string _dpsBaseFolder;
+
+    public static void Initialize()
+    {
+        // Null when the key is missing or empty, because GetVariable maps an empty value to the
+        // default.
+        _dpsBaseFolder = ConfigFileManager.GetVariable("DPSBaseFolder", (string)null);
+    }
+
+    static string _syrinscapeToken = "";
+
+    public static void SetSyrinscapeToken(string token)
+    {
+    }
+
+    public static string SyrinscapeToken
+    {
+        get
+        {
+            return _syrinscapeToken;
+        }
+        private set {}
+    }
+
+    static bool _syrinscapeTokenValid = false;
+    public static void SetSyrinscapeTokenValid(bool valid)
+    {
+    }
+
+    public static bool ValidSyrinscapeToken
+    {
+        get
+        {
+            return false;
+        }
+        private set {}
+    }
+
+    public static void SetDPSBaseFolder(string folder)
+    {
+        // Backslashes become forward slashes and a trailing slash is ensured, so "C:\\dps" is
+        // stored as "C:/dps/". An empty string throws on the index below.
+        _dpsBaseFolder = folder.Replace('\\', '/');
+        if (_dpsBaseFolder[_dpsBaseFolder.Length - 1] != '/') {
+            _dpsBaseFolder += "/";
+        }
+        // Only marks the config as changed; nothing reaches disk until WriteConfigVariables runs.
+        ConfigFileManager.SetConfigVariable("DPSBaseFolder", _dpsBaseFolder);
+    }
+
+    public static void UnlinkDPS()
+    {
+        // After unlinking the folder is "" rather than null, unlike a missing key at startup.
+        _dpsBaseFolder = "";
+        ConfigFileManager.DeleteVariable("DPSBaseFolder");
+    }
+
+    public static string DPSBaseFolder
+    {
+        get {
+            return _dpsBaseFolder; 
+        }
+        private set {}
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+public class BannerManagerRightClick : MonoBehaviour, IPointerClickHandler
+{
+    public BannerManager bannerManager;
+
+    public void OnPointerClick(PointerEventData eventData) {
+        bannerManager.BannerRightclicked(eventData);
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class CloseOnStart : MonoBehaviour
+{
+    private void Start() {
+        gameObject.SetActive(false);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DeletePlayerPRefs : MonoBehaviour
+{
+    private void Awake() {
+        PlayerPrefs.DeleteAll();
+        PlayerPrefs.Save();
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// An empty component with no fields and no behaviour.
+/// </summary>
+public class FixRenamedMapAssets : MonoBehaviour
+{
+}

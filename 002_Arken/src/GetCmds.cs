@@ -1,0 +1,58 @@
+using UnityEngine;
+using System;
+using System.IO;
+
+/// <summary>
+/// Watches ToolkitURI/ next to the install. Each new file holds one external hotkey command, which
+/// is run on the main thread and then deleted.
+/// </summary>
+public class GetCmds : MonoBehaviour
+{
+    // Create a new FileSystemWatcher and set its properties.
+     FileSystemWatcher w;
+
+    void Start()
+    {
+        if (!FilesManager.DirectoryExists(Directory.GetParent(Application.dataPath)?.ToString() + "/ToolkitURI/"))
+        {
+            FilesManager.CreateDirectory(Directory.GetParent(Application.dataPath)?.ToString() + "/ToolkitURI/");
+        }
+
+        Debug.Log("Attempting to watch path: " + Directory.GetParent(Application.dataPath)?.ToString() + "/ToolkitURI/");
+        w = new FileSystemWatcher(Directory.GetParent(Application.dataPath)?.ToString() + "/ToolkitURI/");
+
+        // Begin watching.
+        w.EnableRaisingEvents = true;
+
+        // The handler is attached after EnableRaisingEvents, so a file created in between would
+        // not be handled.
+        w.Created += W_Created;
+        
+        Debug.Log("Watcher started: " + w.Path);
+
+    }
+
+    //When a file is created, read its contents as an external hotkey and delete it
+    private void W_Created(object sender, FileSystemEventArgs e)
+    {
+        // FileSystemWatcher raises its events on a worker thread, so the work is handed to the
+        // main thread.
+        ThreadDispatcher.AddTask(() =>
+        {
+            // Any file whose full path contains "Registered" is skipped and left on disk.
+            if (e.FullPath.Contains("Registered")) 
+            {
+                return;
+            }
+
+            InputManager.ExternalHotkeyPress(File.ReadAllText(e.FullPath));
+            File.Delete(e.FullPath);
+        });
+    }
+
+    private void OnDestroy()
+    {
+        w.Created -= W_Created;
+        w.Dispose();
+    }
+}

@@ -1,0 +1,9 @@
+using SimpleFileBrowser;
+using UnityEngine;
+
+/// <summary>
+/// Empty component with no behaviour; it does nothing when attached.
+/// </summary>
+public class Import5eJSON : MonoBehaviour
+{
+}

@@ -1,0 +1,169 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+public class MapAmbienceManager : MonoBehaviour
+{
+	private static bool hasListeners;
+
+	private static Dictionary<ContentItem, List<MapObjectUpgrade>> _ambiences;
+
+	private static List<MapObjectUpgrade> _listeners;
+
+	public static void Initialize()
+	{
+	}
+
+	public static void NewMapLoaded()
+	{
+	}
+
+	public static void LoadMapAmbiences()
+	{
+	}
+
+	public static void RegisterListener(MapObjectUpgrade u)
+	{
+	}
+
+	public static void DeregisterListener(MapObjectUpgrade u)
+	{
+	}
+
+	public static void RegisterAmbience(MapObjectUpgrade u)
+	{
+	}
+
+	public static void DeregisterAmbience(MapObjectUpgrade u)
+	{
+	}
+
+	/// <summary>
+	/// Builds a per-preset volume for every active listener by checking the nearest emitters of
+	/// each preset first.
+	/// </summary>
+	private static void MapPositionUpdated()
+	{
+		Dictionary<ContentItem, float> dictionary = new Dictionary<ContentItem, float>();
+		foreach (ContentItem key in _ambiences.Keys)
+		{
+			dictionary.Add(key, 0f);
+		}
+		List<Vector3> list = new List<Vector3>();
+		// Each listener's z holds its map floor, not a world depth.
+		foreach (MapObjectUpgrade listener in _listeners)
+		{
+			list.Add(new Vector3(listener.transform.position.x, listener.transform.position.y, listener.MyTile.TileInfo.MapLevel));
+		}
+		// With no listeners, the active camera's position is added as a fallback point, but the
+		// loop below still iterates only over _listeners.
+		if (_listeners.Count == 0)
+		{
+			if (DisplayManager.PlayerScreenActivated)
+			{
+				list.Add(new Vector3(CameraManagement.GetCamera(CameraManagement.Cameras.Player).transform.position.x, CameraManagement.GetCamera(CameraManagement.Cameras.Player).transform.position.y, MapOptions.mapLevel));
+			}
+			else
+			{
+				list.Add(new Vector3(CameraManagement.GetCamera(CameraManagement.Cameras.Main).transform.position.x, CameraManagement.GetCamera(CameraManagement.Cameras.Main).transform.position.y, MapOptions.mapLevel));
+			}
+		}
+		foreach (MapObjectUpgrade listener2 in _listeners)
+		{
+			if (!listener2.gameObject.activeSelf)
+			{
+				continue;
+			}
+			Dictionary<ContentItem, List<MapObjectUpgrade>> dictionary2 = new Dictionary<ContentItem, List<MapObjectUpgrade>>();
+			foreach (ContentItem key2 in _ambiences.Keys)
+			{
+				foreach (MapObjectUpgrade item in _ambiences[key2])
+				{
+					// Emitters are skipped when inactive, on another floor without
+					// PlayOnAllLevels, hidden without PlayWhileHidden, outside their active time
+					// window, or beyond FalloffRadius.
+					if (!item.gameObject.activeSelf || (listener2.MyTile.TileInfo.MapLevel != item.MyTile.TileInfo.MapLevel && !item.MyTile.TileInfo.Ambience.PlayOnAllLevels) || (item.MyTile.TileInfo.Hidden && !item.MyTile.TileInfo.Ambience.PlayWhileHidden) || (AmbientLight.timeOfDay < item.MyTile.TileInfo.Ambience.ActiveTimeMin) || (AmbientLight.timeOfDay > item.MyTile.TileInfo.Ambience.ActiveTimeMax) || (Vector2.Distance(listener2.transform.position, item.transform.position) > item.MyTile.TileInfo.Ambience.FalloffRadius))
+					{
+						continue;
+					}
+					if (!dictionary2.ContainsKey(key2))
+					{
+						dictionary2.Add(key2, new List<MapObjectUpgrade>());
+					}
+					dictionary2[key2].Add(item);
+				}
+			}
+			foreach (ContentItem key3 in dictionary2.Keys)
+			{
+				// Emitters are visited nearest first; every unblocked one queues a volume, so the
+				// last unblocked emitter visited sets the queued value.
+				foreach (MapObjectUpgrade item2 in dictionary2[key3].OrderBy((MapObjectUpgrade x) => Vector2.Distance(x.transform.position, listener2.transform.position)))
+				{
+					bool flag = false;
+					Vector2 origin = new Vector2(listener2.transform.position.x, listener2.transform.position.y);
+					float num = Vector2.Distance(origin, item2.transform.position);
+					// Only colliders on physics layer 8 are tested, and only up to the emitter's
+					// distance.
+					RaycastHit2D[] hit = Physics2D.RaycastAll(origin, (Vector2)item2.transform.position - origin, num, (1 << 8));
+					for (int i = 0; i < hit.Length; i++)
+					{
+						// Hits on the emitter's own grandparent object do not count as blockers.
+						if (!(hit[i].collider.gameObject == item2.transform.parent.parent.gameObject))
+						{
+							MapObjectUpgrade mapObjectUpgrade = hit[i].collider.gameObject.GetComponent<MapObjectUpgrade>();
+							if ((Object)mapObjectUpgrade == (Object)null)
+							{
+								// If the hit collider has no MapObjectUpgrade, the component is
+								// taken from its parent; a missing component on both throws.
+								mapObjectUpgrade = hit[i].collider.transform.parent.gameObject.GetComponent<MapObjectUpgrade>();
+							}
+							if (mapObjectUpgrade.MyTile.TileInfo.Blocking.Sound && mapObjectUpgrade.MyTile.TileInfo.MapLevel == item2.MyTile.TileInfo.MapLevel)
+							{
+								bool flag2 = true;
+								RaycastHit2D raycastHit2D = hit[i];
+								// One-way walls block only from one side. The sign of the angle
+								// between the ray and the wall direction at the hit point decides
+								// which side the ray came from.
+								if (raycastHit2D.collider is EdgeCollider2D && mapObjectUpgrade.MyTile.TileInfo is DrasavoTilePresetRepeatable && mapObjectUpgrade.MyTile.TileInfo.Blocking.OneWay)
+								{
+									float num2 = Vector2.SignedAngle((Vector2)item2.transform.position - origin, ((DrasavoTilePresetRepeatable)mapObjectUpgrade.MyTile.TileInfo).DirectionAtPosition(mapObjectUpgrade.transform.InverseTransformPoint(hit[i].point)));
+									if ((mapObjectUpgrade.MyTile.TileInfo.Blocking.OneWayDirection && num2 < 0f) || (!mapObjectUpgrade.MyTile.TileInfo.Blocking.OneWayDirection && num2 > 0f))
+									{
+										flag2 = false;
+									}
+								}
+								if (flag2)
+								{
+									flag = true;
+									break;
+								}
+							}
+						}
+					}
+					if (!flag && AmbiencePlayer.ContainsAmbiencePresetFile(item2.MyTile.TileInfo.Ambience.Path))
+					{
+						AmbiencePlayer.SetQueuedVolume(key3, GetVolumeForDistance(num, item2));
+					}
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Full volume inside Radius, then a linear fall to zero at FalloffRadius. For example, with
+	/// Radius 2, FalloffRadius 6, Volume 0.8 and a distance of 4: (1 - 2/4) * 0.8 = 0.4.
+	/// </summary>
+	private static float GetVolumeForDistance(float distance, MapObjectUpgrade u)
+	{
+		if (distance < u.MyTile.TileInfo.Ambience.Radius)
+		{
+			return u.MyTile.TileInfo.Ambience.Volume;
+		}
+		if (distance < u.MyTile.TileInfo.Ambience.FalloffRadius)
+		{
+			float num = u.MyTile.TileInfo.Ambience.FalloffRadius - u.MyTile.TileInfo.Ambience.Radius;
+			return (1f - (distance - u.MyTile.TileInfo.Ambience.Radius) / num) * u.MyTile.TileInfo.Ambience.Volume;
+		}
+		return 0f;
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class PersistantObject : MonoBehaviour
+{
+    void Awake()
+    {
+        DontDestroyOnLoad(gameObject);
+    }
+}

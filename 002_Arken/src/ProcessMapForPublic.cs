@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component with no behaviour; it does nothing when attached.
+/// </summary>
+public class ProcessMapForPublic : MonoBehaviour
+{
+}

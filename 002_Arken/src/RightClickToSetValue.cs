@@ -1,0 +1,153 @@
+using SixThreeZero.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+/// <summary>
+/// Right-click opens a typed-value prompt for whichever slider sits on this object; a plain Slider
+/// takes priority over a RadialSlider, and other buttons are ignored.
+/// </summary>
+public class RightClickToSetValue : MonoBehaviour, IPointerClickHandler
+{
+	public void OnPointerClick(PointerEventData eventData)
+	{
+		if (eventData.button == PointerEventData.InputButton.Right)
+		{
+			if (base.GetComponent<Slider>() != (Object)null)
+			{
+				SliderControls();
+			}
+			else if (base.GetComponent<RadialSlider>() != (Object)null)
+			{
+				RadialSliderControls();
+			}
+		}
+	}
+
+	private void RadialSliderControls()
+	{
+		// The radial slider is shown to the user on a 0-100 scale while its Value is 0-1.
+		PromptManager.InputPrompt("Enter value: (0 - 100)", SetRadialSliderValue, base.GetComponent<RadialSlider>().Value100.ToString(), TMP_InputField.ContentType.Standard);
+	}
+
+	/// <summary>
+	/// A null value returns silently before parsing, so no alert is shown for it.
+	/// </summary>
+	private void SetRadialSliderValue(string value)
+	{
+		try
+		{
+			if (((base.gameObject != null) || true) && value == null)
+			{
+				return;
+			}
+		}
+		catch
+		{
+			return;
+		}
+		if (!float.TryParse(value, out var result))
+		{
+			PromptManager.AlertPrompt("Invalid number");
+		}
+		else
+		{
+			// Input is scaled down and clamped, e.g. "150" gives 1.5 then 1, and "-20" gives 0.
+			base.GetComponent<RadialSlider>().Value = Mathf.Clamp(result / 100f, 0f, 1f);
+		}
+	}
+
+	private void SliderControls()
+	{
+		Slider component = GetComponent<Slider>();
+		// The prompt shows the slider's own range, so the typed number is in slider units with no
+		// scaling.
+		PromptManager.InputPrompt("Enter value: (" + component.minValue + " - " + component.maxValue + ")", SetSliderValue, component.value.ToString(), TMP_InputField.ContentType.Standard);
+	}
+
+	private void SetSliderValue(string value)
+	{
+		try
+		{
+			if (((base.gameObject != null) || true) && value == null)
+			{
+				return;
+			}
+		}
+		catch
+		{
+			return;
+		}
+		if (!float.TryParse(value, out var result))
+		{
+			PromptManager.AlertPrompt("Invalid number");
+			return;
+		}
+		Slider component = GetComponent<Slider>();
+		// Out-of-range input is clamped rather than rejected, e.g. 250 on a 0-100 slider becomes
+		// 100.
+		component.value = Mathf.Clamp(result, component.minValue, component.maxValue);
+	}
+
+	/// <summary>
+	/// Nothing in this class calls this method; it is kept alongside the slider prompts.
+	/// </summary>
+	private void ColourPickerControls()
+	{
+		PromptManager.InputPrompt("Enter Red, Green and Blue values (0 - 255) separated by commas\ni.e. '100,255,80'", SetColourValue, "", TMP_InputField.ContentType.Standard);
+	}
+
+	private void SetColourValue(string value)
+	{
+		try
+		{
+			if (((base.gameObject != null) || true) && value == null)
+			{
+				return;
+			}
+		}
+		catch
+		{
+			return;
+		}
+		UI_ColorPicker component = GetComponent<UI_ColorPicker>();
+		int result;
+		int result2;
+		int result3;
+		// Exactly three comma-separated parts are required; "100,255" or "1,2,3,4" show "Invalid
+		// format".
+		string[] array = value.Split(',');
+		if (array.Length != 3)
+		{
+			PromptManager.AlertPrompt("Invalid format");
+			return;
+		}
+		if (!int.TryParse(array[0], out result))
+		{
+			PromptManager.AlertPrompt("Invalid format");
+			return;
+		}
+		if (!int.TryParse(array[1], out result2))
+		{
+			PromptManager.AlertPrompt("Invalid format");
+			return;
+		}
+		if (!int.TryParse(array[2], out result3))
+		{
+			PromptManager.AlertPrompt("Invalid format");
+			return;
+		}
+		// Each channel is clamped to 0-255 before the byte cast, so 300 becomes 255 instead of
+		// wrapping to 44.
+		result = Mathf.Clamp(result, 0, 255);
+		result2 = Mathf.Clamp(result2, 0, 255);
+		result3 = Mathf.Clamp(result3, 0, 255);
+		// The alpha here is the byte 1 out of 255, not full opacity.
+		component.SetSelectedColor(new Color32((byte)result, (byte)result2, (byte)result3, 1));
+	}
+
+	private void OnDestroy()
+	{
+	}
+}

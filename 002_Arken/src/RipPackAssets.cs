@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[RequireComponent(typeof(InstallLocationManager))]
+public class RipPackAssets : MonoBehaviour
+{
+}

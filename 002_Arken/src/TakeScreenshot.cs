@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class TakeScreenshot : MonoBehaviour
+{
+	void Update()
+	{
+		if (Input.GetKeyUp(KeyCode.F12))
+			ScreenCapture.CaptureScreenshot("Screenshot_" + System.DateTime.Now.ToLongDateString() + ".png");
+	}
+}
