@@ -30,18 +30,14 @@ namespace UnityEngine
 
     /// <summary>SKELETON: the graphics helper completes these.</summary>
     public class Texture : Object { public virtual int width { get; set; } public virtual int height { get; set; } }
-    public class Texture2D : Texture { public Texture2D(int width, int height) { this.width = width; this.height = height; } }
+    public class Texture2D : Texture
+    {
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public bool LoadImage(byte[] data) { throw new NotImplementedException(); }
+    }
     public sealed class Sprite : Object { public Texture2D texture { get; internal set; } }
     public class Material : Object { }
     public class Shader : Object { }
     public sealed class Font : Object { }
     public sealed class Camera : Behaviour { public static Camera main { get; internal set; } }
-
-    /// <summary>SKELETON: the modules helper completes these.</summary>
-    public sealed class AudioClip : Object { }
-    public sealed class AudioSource : Behaviour { }
-
-    /// <summary>SKELETON: the UI helper completes these.</summary>
-    public sealed class Canvas : Behaviour { }
-    public sealed class CanvasGroup : Behaviour { }
 }

@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine.EventSystems.UIBehaviour: the base of the UI components, with overridable messages. SKELETON, completed by the UI helper.
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake() { }
+        protected virtual void OnEnable() { }
+        protected virtual void Start() { }
+        protected virtual void OnDisable() { }
+        protected virtual void OnDestroy() { }
+        public virtual bool IsActive() { return isActiveAndEnabled; }
+    }
+}
