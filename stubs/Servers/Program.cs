@@ -1,0 +1,183 @@
+// Stand-in for the web servers the Launcher and the Toolkit call (accounts, store and licences, content, news, logs, analytics):
+// one small HTTP server on this machine that answers a request for http://127.0.0.1:PORT/HOST/PATH as HOST would answer PATH.
+// Sign-in keeps the accounts registered through it; every licence, key, trial or product check refuses; files come from its folder.
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Web;
+
+namespace Servers
+{
+    public class Program
+    {
+        /// <summary>Usage: Servers.exe PORT [DATA_FOLDER]. The folder holds accounts.txt, store-packs.txt, files/HOST/PATH and what is posted (posted/).</summary>
+        public static void Main(string[] args)
+        {
+            int port = args.Length > 0 ? int.Parse(args[0]) : 8765;
+            string data = args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServerData");
+            var server = new Program(data);
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            Console.WriteLine("Serving " + data + " on http://127.0.0.1:" + port + "/ (set ARKEN_WEB_BASE to this address)");
+            while (listener.IsListening)
+            {
+                HttpListenerContext context = listener.GetContext();
+                try { server.Handle(context); }
+                catch (Exception e) { Console.WriteLine("Error: " + e.Message); context.Response.StatusCode = 500; context.Response.Close(); }
+            }
+        }
+
+        readonly string data;
+        readonly object fileLock = new object();
+
+        public Program(string data)
+        {
+            this.data = data;
+            Directory.CreateDirectory(data);
+        }
+
+        void Handle(HttpListenerContext context)
+        {
+            HttpListenerRequest request = context.Request;
+            string[] parts = request.Url.AbsolutePath.TrimStart('/').Split(new[] { '/' }, 2);
+            string host = parts[0].ToLowerInvariant();
+            string path = parts.Length > 1 ? Uri.UnescapeDataString(parts[1]) : "";
+            byte[] body;
+            using (var ms = new MemoryStream()) { request.InputStream.CopyTo(ms); body = ms.ToArray(); }
+            NameValueCollection form = ReadForm(request.ContentType, body);
+            Console.WriteLine(request.HttpMethod + " " + host + "/" + path);
+
+            int status = 200;
+            byte[] reply = Answer(host, path, request.HttpMethod, form, body, ref status, request.Headers["Range"]);
+            context.Response.StatusCode = status;
+            if (reply != null)
+            {
+                context.Response.ContentLength64 = request.HttpMethod == "HEAD" ? 0 : reply.Length;
+                if (request.HttpMethod != "HEAD") context.Response.OutputStream.Write(reply, 0, reply.Length);
+            }
+            context.Response.Close();
+        }
+
+        /// <summary>What HOST answers for PATH; status is set for files that are missing.</summary>
+        public byte[] Answer(string host, string path, string method, NameValueCollection form, byte[] body, ref int status, string range = null)
+        {
+            string file = path.Split('/').Last();
+            switch (file)
+            {
+                case "software-auth.php": return Text(SignIn(form["username"], form["userpass"]));
+                case "RegisterUser.php": return Text(Register(form["username"], form["userpass"], form["useremail"]));
+                case "ProductCheckSecure.php":
+                    // Nothing is owned and no trial starts: a known user gets an empty product list, anyone else NO USER.
+                    if (form["mode"] == "starttrial" || !Known(form["username"], form["userpass"])) return Text("NO USER");
+                    return Text("");
+                case "GetStoreContentPacks.php": return Text(ReadData("store-packs.txt"));
+                case "RegisterKey.php":
+                    Keep("keys.log", form);
+                    return Text(Known(form["username"], null) ? "E2" : "E1");
+                case "key-manager.php":
+                    Keep("keys.log", form);
+                    return Text("NO KEY");
+                case "ProductCheck.php": Keep("licensing.log", form); return Text("");
+                case "feedback.php": Keep("feedback.log", form); return Text("");
+                case "analytics.php": Keep("analytics.log", form); return Text("1");
+                case "UploadErrroLog.php":
+                    Keep("logs.log", form);
+                    return Text("1");
+            }
+            if (method == "POST") { Keep(host + ".log", form); return Text(""); }
+            string local = Path.Combine(data, "files", host, path.Replace('/', Path.DirectorySeparatorChar));
+            if (host == "google.com" || host == "www.google.com") return Text("online");
+            if (!File.Exists(local)) { status = 404; return Text("Not found"); }
+            byte[] content = File.ReadAllBytes(local);
+            if (range != null && range.StartsWith("bytes="))
+            {
+                long from = long.Parse(range.Substring(6).Split('-')[0]);
+                status = 206;
+                return content.Skip((int)Math.Min(from, content.Length)).ToArray();
+            }
+            return content;
+        }
+
+        static byte[] Text(string s) { return Encoding.UTF8.GetBytes(s ?? ""); }
+
+        string ReadData(string name)
+        {
+            string p = Path.Combine(data, name);
+            return File.Exists(p) ? File.ReadAllText(p).Replace("\r\n", "\n").TrimEnd('\n') : "";
+        }
+
+        /// <summary>Accounts are kept one a line: user|password|email.</summary>
+        List<string[]> Accounts()
+        {
+            return ReadData("accounts.txt").Split('\n').Where(l => l.Length > 0).Select(l => l.Split('|')).ToList();
+        }
+
+        bool Known(string user, string password)
+        {
+            return Accounts().Any(a => string.Equals(a[0], user, StringComparison.OrdinalIgnoreCase) && (password == null || a[1] == password));
+        }
+
+        static string Secret() { return Guid.NewGuid().ToString("N"); }
+
+        string SignIn(string user, string password)
+        {
+            if (string.IsNullOrEmpty(user) || string.IsNullOrEmpty(password)) return "-1";
+            string[] account = Accounts().FirstOrDefault(a => string.Equals(a[0], user, StringComparison.OrdinalIgnoreCase));
+            if (account == null || account[1] != password) return "-2";
+            return account[0] + "|" + Secret();
+        }
+
+        string Register(string user, string password, string email)
+        {
+            if (string.IsNullOrEmpty(user) || string.IsNullOrEmpty(password) || string.IsNullOrEmpty(email) || user.Contains("|") || password.Contains("|")) return "0";
+            lock (fileLock)
+            {
+                List<string[]> accounts = Accounts();
+                if (accounts.Any(a => string.Equals(a[0], user, StringComparison.OrdinalIgnoreCase))) return "Sorry, that username already exists!";
+                if (accounts.Any(a => a.Length > 2 && string.Equals(a[2], email, StringComparison.OrdinalIgnoreCase))) return "Sorry, that email address is already used!";
+                File.AppendAllText(Path.Combine(data, "accounts.txt"), user + "|" + password + "|" + email + "\n");
+            }
+            return user + "|" + Secret();
+        }
+
+        /// <summary>Keeps what was posted, one form a line, in posted/NAME.</summary>
+        void Keep(string name, NameValueCollection form)
+        {
+            string folder = Path.Combine(data, "posted");
+            Directory.CreateDirectory(folder);
+            string line = string.Join("&", form.AllKeys.Select(k => k + "=" + Uri.EscapeDataString(form[k] ?? "")));
+            lock (fileLock) File.AppendAllText(Path.Combine(folder, name), DateTime.UtcNow.ToString("o") + " " + line + "\n");
+        }
+
+        /// <summary>Reads an urlencoded or multipart form; a multipart file part is kept as its text.</summary>
+        public static NameValueCollection ReadForm(string contentType, byte[] body)
+        {
+            var form = new NameValueCollection();
+            if (contentType == null || body.Length == 0) return form;
+            if (contentType.StartsWith("application/x-www-form-urlencoded"))
+                return HttpUtility.ParseQueryString(Encoding.UTF8.GetString(body));
+            int b = contentType.IndexOf("boundary=");
+            if (!contentType.StartsWith("multipart/form-data") || b < 0) return form;
+            string boundary = "--" + contentType.Substring(b + 9).Trim('"');
+            string text = Encoding.UTF8.GetString(body);
+            foreach (string section in text.Split(new[] { boundary }, StringSplitOptions.None))
+            {
+                int split = section.IndexOf("\r\n\r\n");
+                if (split < 0) continue;
+                string head = section.Substring(0, split);
+                int n = head.IndexOf("name=\"");
+                if (n < 0) continue;
+                string name = head.Substring(n + 6, head.IndexOf('"', n + 6) - n - 6);
+                string value = section.Substring(split + 4);
+                if (value.EndsWith("\r\n")) value = value.Substring(0, value.Length - 2);
+                form[name] = value;
+            }
+            return form;
+        }
+    }
+}
