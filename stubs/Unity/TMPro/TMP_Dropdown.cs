@@ -8,8 +8,8 @@ using UnityEngine.UI;
 namespace TMPro
 {
     /// <summary>
-    /// value is kept within the options and shown in captionText; changing it raises
-    /// onValueChanged. Show makes a plain list object (a GameObject with a Canvas under the
+    /// value is kept within the options (left alone while there are none) and shown in
+    /// captionText; changing it raises onValueChanged. Show makes a plain list object (a GameObject with a Canvas under the
     /// dropdown) and a blocker through the overridable Create* methods; nothing is drawn.
     /// </summary>
     public partial class TMP_Dropdown : Selectable
@@ -67,7 +67,8 @@ namespace TMPro
 
         void Set(int input, bool sendCallback)
         {
-            int clamped = options.Count == 0 ? 0 : Math.Max(0, Math.Min(input, options.Count - 1));
+            if (options.Count == 0) return;
+            int clamped = Math.Max(0, Math.Min(input, options.Count - 1));
             if (clamped == m_Value) return;
             m_Value = clamped;
             RefreshShownValue();

@@ -69,7 +69,9 @@ namespace TMPro
             return new Vector2(widest * defaultFontSize * 0.5f + marginSize.x, lines * defaultFontSize + marginSize.y);
         }
 
-        // Layout cache: rebuilt when any input differs from the last build.
+        // Layout cache: rebuilt when any input differs from the last build, or when this is a copy
+        // that took the cache of the object it was copied from.
+        TMP_Text m_builtFor;
         TMP_TextInfo m_textInfo = new TMP_TextInfo();
         bool m_truncated;
         Vector2 m_renderedAll, m_renderedVisible;
@@ -84,12 +86,12 @@ namespace TMPro
             bool bounded = rt != null;
             Rect r = bounded ? rt.rect : new Rect(0, 0, 0, 0);
             Color c = color;
-            if (m_builtText == m_text && m_builtRich == richText && m_builtSize == m_fontSize && m_builtWidth == r.width && m_builtHeight == r.height
+            if (ReferenceEquals(m_builtFor, this) && m_builtText == m_text && m_builtRich == richText && m_builtSize == m_fontSize && m_builtWidth == r.width && m_builtHeight == r.height
                 && m_builtColor.r == c.r && m_builtColor.g == c.g && m_builtColor.b == c.b && m_builtColor.a == c.a)
             {
                 return;
             }
-            m_builtText = m_text; m_builtRich = richText; m_builtSize = m_fontSize; m_builtWidth = r.width; m_builtHeight = r.height; m_builtColor = c;
+            m_builtFor = this; m_builtText = m_text; m_builtRich = richText; m_builtSize = m_fontSize; m_builtWidth = r.width; m_builtHeight = r.height; m_builtColor = c;
             Layout(bounded, r, c);
         }
 
