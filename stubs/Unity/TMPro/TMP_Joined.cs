@@ -24,11 +24,6 @@ namespace TMPro
                 return new Bounds(new Vector3(r.x + size.x * 0.5f, r.y + r.height - size.y * 0.5f, 0), new Vector3(size.x, size.y, 0));
             }
         }
-
-        /// <summary>Plain: the layout is rebuilt when read.</summary>
-        public virtual void Rebuild(CanvasUpdate update)
-        {
-        }
     }
 
     public partial class TMP_InputField : IPointerClickHandler, IDragHandler, IScrollHandler
