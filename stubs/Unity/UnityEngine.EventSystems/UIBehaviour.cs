@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.EventSystems.UIBehaviour: the base of the UI components, with overridable messages. SKELETON, completed by the UI helper.
+// Stand-in for UnityEngine.EventSystems.UIBehaviour: the base of the UI components, with overridable messages.
 namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
@@ -8,6 +8,22 @@ namespace UnityEngine.EventSystems
         protected virtual void Start() { }
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
+        protected virtual void OnValidate() { }
+        protected virtual void OnRectTransformDimensionsChange() { }
+        protected virtual void OnBeforeTransformParentChanged() { }
+        protected virtual void OnTransformParentChanged() { }
+        protected virtual void OnCanvasGroupChanged() { }
+
         public virtual bool IsActive() { return isActiveAndEnabled; }
+        /// <summary>True once the component has been destroyed (it then compares equal to null).</summary>
+        public bool IsDestroyed() { return this == null; }
+
+        /// <summary>UI components live on a RectTransform: the GameObject's Transform is swapped for one when it has none.</summary>
+        internal RectTransform EnsureRectTransform()
+        {
+            if (gameObject == null) return null;
+            RectTransform rt = transform as RectTransform;
+            return rt != null ? rt : gameObject.AddComponent<RectTransform>();
+        }
     }
 }

@@ -1,0 +1,43 @@
+// Stand-in for UnityEngine.UI.InputField and CanvasUpdate: the field's text with its length limit and change events (no keyboard is read).
+using System;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    public enum CanvasUpdate { Prelayout = 0, Layout = 1, PostLayout = 2, PreRender = 3, LatePreRender = 4, MaxUpdateValue = 5 }
+
+    public class InputField : Selectable
+    {
+        [Serializable]
+        public class OnChangeEvent : UnityEvent<string> { }
+        [Serializable]
+        public class SubmitEvent : UnityEvent<string> { }
+
+        string m_Text = "";
+        int m_CharacterLimit;
+
+        public Text textComponent { get; set; }
+        public Graphic placeholder { get; set; }
+        public bool readOnly { get; set; }
+        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+
+        /// <summary>0 is no limit; a lower limit cuts the current text.</summary>
+        public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); } }
+
+        /// <summary>Setting the text cuts it to the limit, shows it in the text component and raises onValueChanged when it changed.</summary>
+        public string text { get { return m_Text; } set { SetText(value, true); } }
+
+        public void SetTextWithoutNotify(string input) { SetText(input, false); }
+
+        void SetText(string value, bool sendCallback)
+        {
+            value = value ?? "";
+            if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit) value = value.Substring(0, m_CharacterLimit);
+            if (value == m_Text) return;
+            m_Text = value;
+            if (textComponent != null) textComponent.text = value;
+            if (sendCallback) onValueChanged.Invoke(value);
+        }
+    }
+}
