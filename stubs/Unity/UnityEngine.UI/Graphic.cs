@@ -98,6 +98,8 @@ namespace UnityEngine.UI
         /// <summary>Kept between 0 and 1.</summary>
         public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = value < 0 ? 0 : value > 1 ? 1 : value; } }
         public override Texture mainTexture { get { return sprite != null ? sprite.texture : null; } }
+        /// <summary>Held only: hits are not tested against the sprite's pixels.</summary>
+        public float alphaHitTestMinimumThreshold { get; set; }
     }
 
     public class RawImage : MaskableGraphic
