@@ -32,7 +32,6 @@ namespace UnityEngine.EventSystems
         public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
         public bool alreadySelecting { get { return m_SelectionGuard; } }
         public BaseInputModule currentInputModule { get { return GetComponent<BaseInputModule>(); } }
-        public bool isFocused { get { return true; } }
 
         protected override void OnEnable()
         {

@@ -10,7 +10,6 @@ namespace UnityEngine.EventSystems
         protected EventSystem eventSystem { get { return GetComponent<EventSystem>(); } }
 
         public virtual void Process() { }
-        public virtual bool IsPointerOverGameObject(int pointerId) { return eventSystem != null && eventSystem.IsPointerOverGameObject(pointerId); }
 
         protected static RaycastResult FindFirstRaycast(List<RaycastResult> candidates)
         {
@@ -22,10 +21,6 @@ namespace UnityEngine.EventSystems
 
     public abstract class PointerInputModule : BaseInputModule
     {
-        public const int kMouseLeftId = -1;
-        public const int kMouseRightId = -2;
-        public const int kMouseMiddleId = -3;
-
         protected Dictionary<int, PointerEventData> m_PointerData = new Dictionary<int, PointerEventData>();
 
         /// <summary>
@@ -57,21 +52,9 @@ namespace UnityEngine.EventSystems
                 data.hovered.Add(t.gameObject);
             return data;
         }
-
-        protected void ClearSelection()
-        {
-            EventSystem system = eventSystem;
-            if (system != null) system.SetSelectedGameObject(null);
-        }
     }
 
     public class StandaloneInputModule : PointerInputModule
     {
-        public string horizontalAxis = "Horizontal";
-        public string verticalAxis = "Vertical";
-        public string submitButton = "Submit";
-        public string cancelButton = "Cancel";
-        public float inputActionsPerSecond = 10;
-        public float repeatDelay = 0.5f;
     }
 }

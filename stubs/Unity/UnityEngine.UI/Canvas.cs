@@ -25,8 +25,6 @@ namespace UnityEngine
 
         public bool overrideSorting { get; set; }
         public int targetDisplay { get; set; }
-        public float planeDistance { get; set; } = 100;
-        public bool pixelPerfect { get; set; }
 
         internal Canvas parentCanvas
         {
@@ -72,17 +70,8 @@ namespace UnityEngine
         public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) { return blocksRaycasts; }
     }
 
-    /// <summary>Plain: holds the values a renderer would use.</summary>
+    /// <summary>Plain: nothing is drawn.</summary>
     public sealed class CanvasRenderer : Component
     {
-        Color m_Color = Color.white;
-        float m_Alpha = 1;
-
-        public bool cull { get; set; }
-        public void SetColor(Color color) { m_Color = color; }
-        public Color GetColor() { return m_Color; }
-        public void SetAlpha(float alpha) { m_Alpha = alpha; }
-        public float GetAlpha() { return m_Alpha; }
-        public void Clear() { }
     }
 }

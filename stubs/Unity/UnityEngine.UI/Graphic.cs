@@ -113,7 +113,5 @@ namespace UnityEngine.UI
         string m_Text = "";
 
         public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
-        public Font font { get; set; }
-        public int fontSize { get; set; } = 14;
     }
 }

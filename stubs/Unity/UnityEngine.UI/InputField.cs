@@ -10,17 +10,12 @@ namespace UnityEngine.UI
     {
         [Serializable]
         public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable]
-        public class SubmitEvent : UnityEvent<string> { }
 
         string m_Text = "";
         int m_CharacterLimit;
 
         public Text textComponent { get; set; }
-        public Graphic placeholder { get; set; }
-        public bool readOnly { get; set; }
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 
         /// <summary>0 is no limit; a lower limit cuts the current text.</summary>
         public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); } }

@@ -119,7 +119,6 @@ namespace UnityEngine.UI
         public bool childControlHeight { get; set; } = true;
         public bool childScaleWidth { get; set; }
         public bool childScaleHeight { get; set; }
-        public bool reverseArrangement { get; set; }
 
         public override void CalculateLayoutInputVertical() { }
         public override void SetLayoutHorizontal() { }
@@ -169,7 +168,6 @@ namespace UnityEngine.UI
         public virtual float preferredHeight { get; set; } = -1;
         public virtual float flexibleWidth { get; set; } = -1;
         public virtual float flexibleHeight { get; set; } = -1;
-        public virtual int layoutPriority { get; set; } = 1;
 
         protected LayoutElement() { }
     }
