@@ -1,11 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
-public delegate void VoidEvent();
-public delegate void StringEvent(string text);
-public delegate void FloatEvent(float val);
-public delegate void IntEvent(int val);
-public delegate void BoolEvent(bool val);
 public delegate void ItemEvent(DragableItem item);
+public delegate void ItemTypeChanged(Item.ItemTypes type);
 public delegate void TileTypeEvent(ArkenTile.TileType ttype);
 public delegate void TileCategoryEvent(ArkenTileUpgrade.TileCategory tcategory);
 public delegate void DirectionEvent(Vector2 val);

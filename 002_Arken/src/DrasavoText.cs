@@ -7,6 +7,9 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
+namespace Topology { }
+namespace Tooltips { }
+
 [ExecuteAlways]
 public class DrasavoText : TextMeshProUGUI
 {

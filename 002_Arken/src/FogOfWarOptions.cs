@@ -2,6 +2,9 @@ using FoW;
 using UnityEngine;
 using UnityEngine.UI;
 
+public delegate void FogTypeEvent(FogOfWarOptions.FogType type);
+public delegate void FogBrushShapeEvent(FogOfWarShapeType shape);
+
 /// <summary>
 /// Static fog state and change events; the instance only loads config, handles hotkeys and runs the
 /// deferred refresh.

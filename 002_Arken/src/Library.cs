@@ -24,6 +24,38 @@ public delegate void Vector3Event(Vector3 v);
 public delegate void ColorEvent(Color c);
 public delegate void DrasavoTilePresetBaseEvent(DrasavoTilePresetBase atpb);
 public delegate void ContentItemEvent(ContentItem content);
+public delegate void LongEvent(long l);
+public delegate void FloatIntEvent(float f, int i);
+public delegate void StringFloatEvent(string s, float f);
+public delegate void StringLongEvent(string s, long l);
+public delegate void StringBoolStringEvent(string s, bool b, string t);
+public delegate void StringStringStringEvent(string s, string t, string u);
+public delegate void StringColorEvent(string s, Color c);
+public delegate void Vector2Event(Vector2 v);
+public delegate void Vector2FloatIntEvent(Vector2 v, float f, int i);
+public delegate void RectEvent(Rect r);
+public delegate void GameObjectEvent(GameObject go);
+public delegate void GameObjectStringEvent(GameObject go, string s);
+public delegate void ContentItemIntEvent(ContentItem content, int i);
+public delegate void ContentItemListEvent(List<ContentItem> contents);
+public delegate void StringContentItemEvent(string s, ContentItem content);
+public delegate void RightClickPropertyEvent(RightClickProperty property);
+public delegate void DrasavoWindowEvent(DrasavoWindow window);
+public delegate void DrasavoImageEvent(DrasavoImage image);
+public delegate void DrasavoPackMetaEvent(DrasavoPackMeta meta);
+public delegate void PackInfoArrayEvent(PackInfo[] packs);
+public delegate void ArkenAudioTrackEvent(AudioTrack track);
+public delegate void AmbiencePresetTrackEvent(AmbiencePreset preset, ContentItem track);
+public delegate void SyrinscapeSoundsetEvent(SyrinscapeSoundset soundset);
+public delegate void SyrinscapeMoodEvent(SyrinscapeMood mood);
+public delegate void SyrinscapeElementEvent(SyrinscapeElement element);
+public delegate void DrasavoMapUpgradeEvent(DrasavoMapUpgrade map);
+public delegate void MapBookmarkEvent(MapBookmark bookmark);
+public delegate void MapTilePreseListEvent(List<DrasavoTilePresetBase> presets);
+public delegate void ObjectEffectEvent(ObjectEffectBase effect);
+public delegate void ArkenNoteFieldEvent(ArkenNoteField field);
+public delegate void DrasavoNoteEvent(DrasavoNote note);
+public delegate void CampaignEvent(Campaign campaign);
 
 /// <summary>
 /// Singleton Class

@@ -2,11 +2,6 @@ using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.Networking;
 
-/// <summary>
-/// muted is true when the channel was just muted, false when unmuted.
-/// </summary>
-public delegate void BoolEvent(bool muted);
-
 public class MixerReference : MonoBehaviour
 {
     public static MixerReference instance;

@@ -8,6 +8,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
+namespace Library.Drasavo { }
+
 /// <summary>
 /// Panel listing SFX palette folders and files; selecting a palette opens it in the palette panel,
 /// middle click opens it in its own window.

@@ -1,6 +1,8 @@
 using UnityEngine;
 using Quavobex.UI;
 
+namespace Quavobex.UI { }
+
 public class ShowIfSoftwareInstalled : MonoBehaviour
 {
     public string software;

@@ -2,6 +2,8 @@ using Quavobex.Launcher;
 using TMPro;
 using UnityEngine;
 
+namespace Quavobex.Launcher { }
+
 /// <summary>
 /// Status label rebuilt every frame. The busy branch shows queue state in priority order: running,
 /// queued, install queued, version.

@@ -1,6 +1,8 @@
 using UnityEngine;
 using Arken.UI;
 
+namespace Arken.UI { }
+
 namespace Arken.ContentContainers
 {
     /// <summary>

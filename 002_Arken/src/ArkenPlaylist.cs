@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// Ordered list of songs. Equality and hash use name, pack and creator only, never the songs.
 /// </summary>
 [Serializable]
-public class DrasavoPlaylist : LinkableContent
+public class ArkenPlaylist : LinkableContent
 {
     private string _name;
     private string _pack;
@@ -15,7 +15,7 @@ public class DrasavoPlaylist : LinkableContent
 
     [field: NonSerialized] public event VoidEvent OnSongsChanged;
 
-    public DrasavoPlaylist(string name, string pack = "", string creator = "")
+    public ArkenPlaylist(string name, string pack = "", string creator = "")
     {
         // Newlines become spaces so a name stays on one line; Rename does not do this.
         if (name.IndexOf('\n') != -1) name = name.Replace('\n', ' ');
@@ -29,7 +29,7 @@ public class DrasavoPlaylist : LinkableContent
     /// Copies the name and song order but not pack or creator, so the copy can compare unequal to
     /// the source.
     /// </summary>
-    public DrasavoPlaylist(DrasavoPlaylist other)
+    public ArkenPlaylist(DrasavoPlaylist other)
     {
         _name = other._name;
         _songs = new KVPOrderedList<ContentItem>();

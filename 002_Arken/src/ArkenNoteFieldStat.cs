@@ -2,7 +2,7 @@
 /// A stat field that keeps current, min and max values as text, plus colours and an indicator flag.
 /// </summary>
 [System.Serializable]
-public class DrasavoNoteFieldStat : DrasavoNoteField
+public class ArkenNoteFieldStat : DrasavoNoteField
 {
 	public enum StatFieldType
 	{
@@ -41,7 +41,7 @@ public class DrasavoNoteFieldStat : DrasavoNoteField
 
 	#endregion
 
-	public DrasavoNoteFieldStat(string name, StatFieldType stat) : base(name)
+	public ArkenNoteFieldStat(string name, StatFieldType stat) : base(name)
     {
 		_currentValueStr = "0";
 		_minValueStr = "0";
@@ -57,7 +57,7 @@ public class DrasavoNoteFieldStat : DrasavoNoteField
 		_maxValueColour = SVector3.FromColor(NoteDefaultValues._statFieldMaxValueValueDefaultColor);
 	}
 
-	public DrasavoNoteFieldStat(DrasavoNoteFieldStat other) : base(other.Name)
+	public ArkenNoteFieldStat(DrasavoNoteFieldStat other) : base(other.Name)
 	{
 		_currentValue = other._currentValue;
 		_minValue = other._minValue;

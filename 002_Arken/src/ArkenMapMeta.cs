@@ -7,7 +7,7 @@ using UnityEngine;
 /// Saved map metadata kept beside the base meta fields so older serialised files still load.
 /// </summary>
 [Serializable]
-public class DrasavoMapMeta : DrasavoBaseMeta
+public class ArkenMapMeta : DrasavoBaseMeta
 {
     //Leave these strings even though they're in base now.
     //Legacy reasons, the file was serialised with these variables
@@ -27,7 +27,7 @@ public class DrasavoMapMeta : DrasavoBaseMeta
     private DrasavoImage _thumbnail; //new 11.1
     private List<string> _bookmarks;
     
-    public DrasavoMapMeta(DrasavoMap map, bool isAutosave=false) : 
+    public ArkenMapMeta(DrasavoMap map, bool isAutosave=false) : 
         base("", map.Name, "")
     {
         _mapName = map.Name;
@@ -51,7 +51,7 @@ public class DrasavoMapMeta : DrasavoBaseMeta
         _creationDate = (DateTime.Now).ToFileTime().ToString();
     }
 
-    public DrasavoMapMeta(DrasavoMapUpgrade map, bool isAutosave = false) :
+    public ArkenMapMeta(DrasavoMapUpgrade map, bool isAutosave = false) :
         base("", map.Name, "")
     {
         _mapName = map.Name;

@@ -5,7 +5,7 @@ using System;
 /// and one-shot destruction settings, always in the Video category.
 /// </summary>
 [System.Serializable]
-public class DrasavoTilePresetVideo : DrasavoTilePresetBase
+public class ArkenTilePresetVideo : DrasavoTilePresetBase
 {
     /// <summary>
     /// Both events are excluded from serialization, so view listeners must subscribe again after a
@@ -34,7 +34,7 @@ public class DrasavoTilePresetVideo : DrasavoTilePresetBase
     /// <summary>
     /// Defaults are sound off, volume 1, normal speed, playing, looping and no delay.
     /// </summary>
-    public DrasavoTilePresetVideo(DrasavoMapTileBase tile) : base(tile) {
+    public ArkenTilePresetVideo(DrasavoMapTileBase tile) : base(tile) {
         _category = DrasavoTileUpgrade.TileCategory.Video;
         _soundEnabled = false;
         _volume = 1;
@@ -48,7 +48,7 @@ public class DrasavoTilePresetVideo : DrasavoTilePresetBase
         _loop = true;
     }
 
-    public DrasavoTilePresetVideo(DrasavoTilePresetBase tile, bool copySortOrder = false) : base(tile, copySortOrder)
+    public ArkenTilePresetVideo(DrasavoTilePresetBase tile, bool copySortOrder = false) : base(tile, copySortOrder)
     {
         _category = DrasavoTileUpgrade.TileCategory.Video;
         // _loop is set to true first so that a non-video source still ends up looping. A video
@@ -82,7 +82,7 @@ public class DrasavoTilePresetVideo : DrasavoTilePresetBase
     /// This constructor never sets _videoPlaying, so it keeps the field initializer's value of
     /// true.
     /// </summary>
-    public DrasavoTilePresetVideo(DrasavoTileUpgrade tile) : base(tile) {
+    public ArkenTilePresetVideo(DrasavoTileUpgrade tile) : base(tile) {
         _category = DrasavoTileUpgrade.TileCategory.Video;
         _soundEnabled = false;
         _volume = 1;
@@ -94,7 +94,7 @@ public class DrasavoTilePresetVideo : DrasavoTilePresetBase
         _deactivateOnDelay = false;
         _destroyAfterOnePlay = false;
     }
-    public DrasavoTilePresetVideo(DrasavoTileMeta meta) : base(meta) {
+    public ArkenTilePresetVideo(DrasavoTileMeta meta) : base(meta) {
         _category = DrasavoTileUpgrade.TileCategory.Video;
         _soundEnabled = false;
         _volume = 1;
@@ -130,7 +130,7 @@ public class DrasavoTilePresetVideo : DrasavoTilePresetBase
     /// SetDefaultParameters is inherited and its effect is not visible here. This constructor sets
     /// none of the video fields directly.
     /// </summary>
-    public DrasavoTilePresetVideo(PresetTile legacy) : base(legacy)
+    public ArkenTilePresetVideo(PresetTile legacy) : base(legacy)
     {
         SetDefaultParameters();
     }
@@ -138,7 +138,7 @@ public class DrasavoTilePresetVideo : DrasavoTilePresetBase
     /// The cast selects the base-tile constructor. Speed stays 0 until deserialization replaces it
     /// with 1.
     /// </summary>
-    public DrasavoTilePresetVideo(DrasavoMapVideoTile legacy) : base((DrasavoMapTileBase)legacy)
+    public ArkenTilePresetVideo(DrasavoMapVideoTile legacy) : base((DrasavoMapTileBase)legacy)
     {
         _soundEnabled = false;
         _volume = 1;

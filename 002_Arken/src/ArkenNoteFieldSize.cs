@@ -5,7 +5,7 @@ using UnityEngine.UI;
 /// Holds the map square size, with heading colour.
 /// </summary>
 [System.Serializable]
-public class DrasavoNoteFieldSize : DrasavoNoteField
+public class ArkenNoteFieldSize : DrasavoNoteField
 {
 	/// <summary>
 	/// Old integer size, kept only so older saves can be read; -1 means it has already been moved
@@ -18,14 +18,14 @@ public class DrasavoNoteFieldSize : DrasavoNoteField
 	[field: System.NonSerialized]
 	public event VoidEvent OnSizeChanged;
 
-	public DrasavoNoteFieldSize() : base("")
+	public ArkenNoteFieldSize() : base("")
 	{
 		_squareSizeNew = 1;
 		_squareSize = -1;
 		_headingColour = SVector3.FromColor(NoteDefaultValues._sizeFieldHeadingDefaultColor);
 	}
 
-	public DrasavoNoteFieldSize(DrasavoNoteFieldSize other) : base(other.Name)
+	public ArkenNoteFieldSize(DrasavoNoteFieldSize other) : base(other.Name)
 	{
 		_squareSize = other._squareSize;
 		_squareSizeNew = other._squareSizeNew;

@@ -8,7 +8,7 @@ using UnityEngine;
 /// links in those parts and tells listeners to redraw.
 /// </summary>
 [Serializable]
-public class DrasavoNoteField5e2024SpellBlock : DrasavoNoteField
+public class ArkenNoteField5e2024SpellBlock : DrasavoNoteField
 {
 	// Text fields
 	DrasavoTextString _nameText;
@@ -33,7 +33,7 @@ public class DrasavoNoteField5e2024SpellBlock : DrasavoNoteField
 	#region INITIALISERS
 
 	// Constructors
-	public DrasavoNoteField5e2024SpellBlock() : base("5e2024SpellBlock")
+	public ArkenNoteField5e2024SpellBlock() : base("5e2024SpellBlock")
 	{
 		// Defaults give a new block visible placeholder text in every part; each part is styled
 		// from the shared "5e2024" text presets.
@@ -95,7 +95,7 @@ public class DrasavoNoteField5e2024SpellBlock : DrasavoNoteField
 	}
 
 	// Clone
-	public DrasavoNoteField5e2024SpellBlock(DrasavoNoteField5e2024SpellBlock other) : base(other.Name)
+	public ArkenNoteField5e2024SpellBlock(DrasavoNoteField5e2024SpellBlock other) : base(other.Name)
 	{
 		// Each clone gets its own DrasavoTextString instances filled from the source, so the two
 		// blocks never share a text object between them.

@@ -6,7 +6,7 @@ using UnityEngine;
 /// rotation and scale, brush width, noise and outline points to the base preset.
 /// </summary>
 [System.Serializable]
-public class DrasavoTilePresetTileable : DrasavoTilePresetBase
+public class ArkenTilePresetTileable : DrasavoTilePresetBase
 {
     /// <summary>
     /// The event is excluded from serialization, so subscribers are never saved with a map and must
@@ -38,7 +38,7 @@ public class DrasavoTilePresetTileable : DrasavoTilePresetBase
     private bool _scaleAdjusted;
     #endregion
 
-    public DrasavoTilePresetTileable(DrasavoMapTileTilable tile) : base(tile)
+    public ArkenTilePresetTileable(DrasavoMapTileTilable tile) : base(tile)
     {
         _tileScale = tile.Scale;
         _tileRotation = tile.Rotation;
@@ -58,7 +58,7 @@ public class DrasavoTilePresetTileable : DrasavoTilePresetBase
         _points = new List<SVector2>();
     }
 
-    public DrasavoTilePresetTileable(DrasavoMapTilePolygon tile) : base(tile)
+    public ArkenTilePresetTileable(DrasavoMapTilePolygon tile) : base(tile)
     {
         _tileScale = tile.Scale;
         _scaleAdjusted = false;
@@ -80,7 +80,7 @@ public class DrasavoTilePresetTileable : DrasavoTilePresetBase
         _pivot = UIUtilities.TrueMiddlePoint(_points);
     }
 
-    public DrasavoTilePresetTileable(DrasavoMapTileTilableHex tile) : base(tile)
+    public ArkenTilePresetTileable(DrasavoMapTileTilableHex tile) : base(tile)
     {
         _tileScale = tile.Scale;
         _scaleAdjusted = false;
@@ -98,7 +98,7 @@ public class DrasavoTilePresetTileable : DrasavoTilePresetBase
         _pivot = UIUtilities.TrueMiddlePoint(_points);
     }
 
-    public DrasavoTilePresetTileable(DrasavoMapTileTilableIso tile) : base(tile)
+    public ArkenTilePresetTileable(DrasavoMapTileTilableIso tile) : base(tile)
     {
         _tileScale = tile.Scale;
         _scaleAdjusted = false;
@@ -116,7 +116,7 @@ public class DrasavoTilePresetTileable : DrasavoTilePresetBase
         _pivot = UIUtilities.TrueMiddlePoint(_points);
     }
 
-    public DrasavoTilePresetTileable(DrasavoMapBrushHolder tile) : base(tile)
+    public ArkenTilePresetTileable(DrasavoMapBrushHolder tile) : base(tile)
     {
         _tileScale = tile.Scale;
         _scaleAdjusted = false;
@@ -145,15 +145,15 @@ public class DrasavoTilePresetTileable : DrasavoTilePresetBase
         _softBrush = tile.SoftBrush;
     }
 
-    public DrasavoTilePresetTileable(DrasavoTileUpgrade tile) : base(tile) { SetExtraDefaultValues(); }
-    public DrasavoTilePresetTileable(PresetTile tile) : base(tile) { SetExtraDefaultValues(); }
-    public DrasavoTilePresetTileable(DrasavoTileMeta meta) : base(meta) { SetExtraDefaultValues(); }    
+    public ArkenTilePresetTileable(DrasavoTileUpgrade tile) : base(tile) { SetExtraDefaultValues(); }
+    public ArkenTilePresetTileable(PresetTile tile) : base(tile) { SetExtraDefaultValues(); }
+    public ArkenTilePresetTileable(DrasavoTileMeta meta) : base(meta) { SetExtraDefaultValues(); }    
     /// <summary>
     /// This is the copy constructor. The tileable fields are copied only when the source is
     /// tileable. Any other preset gets defaults, so a preset built from a base-only preset has an
     /// empty outline.
     /// </summary>
-    public DrasavoTilePresetTileable(DrasavoTilePresetBase tile, bool copySortOrder = false) : base(tile, copySortOrder)
+    public ArkenTilePresetTileable(DrasavoTilePresetBase tile, bool copySortOrder = false) : base(tile, copySortOrder)
     {
         if(tile is DrasavoTilePresetTileable)
         {

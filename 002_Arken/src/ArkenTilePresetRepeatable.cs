@@ -9,7 +9,7 @@ using System.Runtime.Serialization;
 /// scale, so SetScale keeps the existing scale and ignores the size passed in.
 /// </summary>
 [System.Serializable]
-public class DrasavoTilePresetRepeatable : DrasavoTilePresetBase
+public class ArkenTilePresetRepeatable : DrasavoTilePresetBase
 {
     private List<SVector2> _points;
 
@@ -25,7 +25,7 @@ public class DrasavoTilePresetRepeatable : DrasavoTilePresetBase
 
     private bool _loop;
 
-    public DrasavoTilePresetRepeatable(DrasavoTileUpgrade tile) : base(tile)
+    public ArkenTilePresetRepeatable(DrasavoTileUpgrade tile) : base(tile)
     {
         SetExtraDefaultParameters();
     }
@@ -33,7 +33,7 @@ public class DrasavoTilePresetRepeatable : DrasavoTilePresetBase
     /// Copies every point into a fresh SVector2 so editing this copy's points never moves the
     /// source's points. A copy from a non-line preset gets the line defaults instead.
     /// </summary>
-    public DrasavoTilePresetRepeatable(DrasavoTilePresetBase copy, bool copySortOrder = false) : base(copy, copySortOrder)
+    public ArkenTilePresetRepeatable(DrasavoTilePresetBase copy, bool copySortOrder = false) : base(copy, copySortOrder)
     {
         if (copy is DrasavoTilePresetRepeatable)
         {
@@ -64,7 +64,7 @@ public class DrasavoTilePresetRepeatable : DrasavoTilePresetBase
     /// Builds a line with an empty point list. SetExtraDefaultParameters resets the width, so the
     /// width argument has to be assigned after that call.
     /// </summary>
-    public DrasavoTilePresetRepeatable(bool barrier, float width) : base("", "", "", DrasavoTile.TileType.Barrier, DrasavoTileUpgrade.TileCategory.Image)
+    public ArkenTilePresetRepeatable(bool barrier, float width) : base("", "", "", DrasavoTile.TileType.Barrier, DrasavoTileUpgrade.TileCategory.Image)
     {
         if (barrier)
         {
@@ -77,7 +77,7 @@ public class DrasavoTilePresetRepeatable : DrasavoTilePresetBase
         SetExtraDefaultParameters();
         this._width = width;
     }
-    public DrasavoTilePresetRepeatable(DrasavoTileMeta meta) : base(meta)
+    public ArkenTilePresetRepeatable(DrasavoTileMeta meta) : base(meta)
     {
         SetExtraDefaultParameters();
     }
@@ -205,11 +205,11 @@ public class DrasavoTilePresetRepeatable : DrasavoTilePresetBase
         }
     }
 
-    public DrasavoTilePresetRepeatable(PresetTile legacy) : base(legacy)
+    public ArkenTilePresetRepeatable(PresetTile legacy) : base(legacy)
     {
         SetExtraDefaultParameters();
     }
-    public DrasavoTilePresetRepeatable(DrasavoMapTileWall legacy) : base(legacy)
+    public ArkenTilePresetRepeatable(DrasavoMapTileWall legacy) : base(legacy)
     {
         SetExtraDefaultParameters();
 
@@ -269,7 +269,7 @@ public class DrasavoTilePresetRepeatable : DrasavoTilePresetBase
 
         }
     }
-    public DrasavoTilePresetRepeatable(DrasavoMapRepeatableCircle legacy) : base(legacy)
+    public ArkenTilePresetRepeatable(DrasavoMapRepeatableCircle legacy) : base(legacy)
     {
         SetExtraDefaultParameters();
         this._width = legacy.Width;
@@ -290,7 +290,7 @@ public class DrasavoTilePresetRepeatable : DrasavoTilePresetBase
         }
         this._pivot = UIUtilities.TrueMiddlePoint(_points);
     }
-    public DrasavoTilePresetRepeatable(DrasavoMapRepeatableFreeform legacy) : base(legacy)
+    public ArkenTilePresetRepeatable(DrasavoMapRepeatableFreeform legacy) : base(legacy)
     {
         SetExtraDefaultParameters();
         this._width = legacy.Width;
@@ -306,7 +306,7 @@ public class DrasavoTilePresetRepeatable : DrasavoTilePresetBase
         this._pivot = UIUtilities.TrueMiddlePoint(_points);
 
     }
-    public DrasavoTilePresetRepeatable(DrasavoMapRepeatablePolygon legacy) : base(legacy)
+    public ArkenTilePresetRepeatable(DrasavoMapRepeatablePolygon legacy) : base(legacy)
     {
         SetExtraDefaultParameters();
         this._width = legacy.Width;
@@ -325,7 +325,7 @@ public class DrasavoTilePresetRepeatable : DrasavoTilePresetBase
     /// Does not call SetExtraDefaultParameters, so the other fields keep their initializers or type
     /// defaults. The width is fixed at 0.05.
     /// </summary>
-    public DrasavoTilePresetRepeatable(DrasavoMapInvisibleWall legacy) : base("", "", "", DrasavoTile.TileType.Barrier, DrasavoTileUpgrade.TileCategory.Image)
+    public ArkenTilePresetRepeatable(DrasavoMapInvisibleWall legacy) : base("", "", "", DrasavoTile.TileType.Barrier, DrasavoTileUpgrade.TileCategory.Image)
     {
         this._points = new List<SVector2>();
         for (int i = 0; i < legacy.Points.Length; i++)

@@ -5,7 +5,7 @@ using UnityEngine;
 /// colours, border flag and scale; the media itself is looked up on each access, never stored.
 /// </summary>
 [System.Serializable]
-public class DrasavoNoteFieldMedia : DrasavoNoteField
+public class ArkenNoteFieldMedia : DrasavoNoteField
 {
 	private string _contentPathRelative;
 	private SVector3 _frameColor;
@@ -17,7 +17,7 @@ public class DrasavoNoteFieldMedia : DrasavoNoteField
 	private float _customScale = 1.0f;
 
 	// Constructor for making an empty field
-	public DrasavoNoteFieldMedia(string name) : base(name)
+	public ArkenNoteFieldMedia(string name) : base(name)
     {
 		_contentPathRelative = null;
 		_frameColor = SVector3.FromColor(NoteDefaultValues._mediaFrameDefaultColor);
@@ -27,7 +27,7 @@ public class DrasavoNoteFieldMedia : DrasavoNoteField
 	}
 
 	// Constructor for making a copy
-	public DrasavoNoteFieldMedia(DrasavoNoteFieldMedia other) : base (other.Name)
+	public ArkenNoteFieldMedia(DrasavoNoteFieldMedia other) : base (other.Name)
 	{
 		_contentPathRelative = other._contentPathRelative;
 		_frameColor = other._frameColor;

@@ -6,14 +6,14 @@ using System.Linq;
 /// the group can be placed as one unit.
 /// </summary>
 [System.Serializable]
-public class DrasavoTilePresetGroup : DrasavoTilePresetBase
+public class ArkenTilePresetGroup : DrasavoTilePresetBase
 {
     private List<DrasavoMapTileUpgradeBase> _groupedPresets;
     private DrasavoImage _thumbnail;
     private float _thumbnailScale;
     private SVector2 _positionOffset;
 
-    public DrasavoTilePresetGroup() : base
+    public ArkenTilePresetGroup() : base
     (
         "group",
         "",
@@ -31,7 +31,7 @@ public class DrasavoTilePresetGroup : DrasavoTilePresetBase
     /// Grouped tiles are copied one by one so edits to this group do not change the source group's
     /// tiles.
     /// </summary>
-    public DrasavoTilePresetGroup(DrasavoTilePresetBase tile, bool copySortOrder = false) : base(tile, copySortOrder)
+    public ArkenTilePresetGroup(DrasavoTilePresetBase tile, bool copySortOrder = false) : base(tile, copySortOrder)
     {
         // Either update using preset data, or tile object data
         if (tile is DrasavoTilePresetGroup)
@@ -53,7 +53,7 @@ public class DrasavoTilePresetGroup : DrasavoTilePresetBase
         }
     }
 
-    public DrasavoTilePresetGroup(string name, List<MapObjectUpgrade> objects, UnityEngine.Vector2 positionOffset) : base
+    public ArkenTilePresetGroup(string name, List<MapObjectUpgrade> objects, UnityEngine.Vector2 positionOffset) : base
     (
         name,
         "",
@@ -94,7 +94,7 @@ public class DrasavoTilePresetGroup : DrasavoTilePresetBase
 		_editable = true;
     }
 
-    public DrasavoTilePresetGroup(string name, List<DrasavoMapTileUpgradeBase> tiles, UnityEngine.Vector2 positionOffset) : base
+    public ArkenTilePresetGroup(string name, List<DrasavoMapTileUpgradeBase> tiles, UnityEngine.Vector2 positionOffset) : base
     (
         name,
         "",

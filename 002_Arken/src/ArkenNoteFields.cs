@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// must be reattached after loading.
 /// </summary>
 [System.Serializable]
-public class DrasavoNoteField
+public class ArkenNoteField
 {
     protected string _name;
     protected List<string> _visibleToPlayers;
@@ -22,7 +22,7 @@ public class DrasavoNoteField
     [field: System.NonSerialized]
     public event VoidEvent OnNoteFieldRemoved;
 
-    public DrasavoNoteField(string name)
+    public ArkenNoteField(string name)
     {
         _name = name;
         _visibleToPlayers = new List<string>();
@@ -97,7 +97,7 @@ public class DrasavoNoteField
 /// lines that each have a show flag.
 /// </summary>
 [System.Serializable]
-public class DrasavoNoteField5e2024ItemBlock : DrasavoNoteField
+public class ArkenNoteField5e2024ItemBlock : DrasavoNoteField
 {
     [field: System.NonSerialized]
     public event VoidEvent OnUpdateRequired;
@@ -112,7 +112,7 @@ public class DrasavoNoteField5e2024ItemBlock : DrasavoNoteField
     private DrasavoTextString _typeText;
     private DrasavoTextString _descriptionText;
 
-    public DrasavoNoteField5e2024ItemBlock() : base("5e2024ItemBlock")
+    public ArkenNoteField5e2024ItemBlock() : base("5e2024ItemBlock")
     {
         _nameText = new DrasavoTextString("Item Name");
         // Requires _textDefaults to contain "5e2024Heading", "5e2024Black" and "5e2024White". A
@@ -157,7 +157,7 @@ public class DrasavoNoteField5e2024ItemBlock : DrasavoNoteField
     /// Copies each text string into a new instance so that edits do not reach the source. The
     /// visibility list and UID are not copied.
     /// </summary>
-    public DrasavoNoteField5e2024ItemBlock(DrasavoNoteField5e2024ItemBlock other) : base(other.Name)
+    public ArkenNoteField5e2024ItemBlock(DrasavoNoteField5e2024ItemBlock other) : base(other.Name)
     {
         _nameText = new DrasavoTextString();
         _nameText.CopyFromTextString(other._nameText);

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// one row.
 /// </summary>
 [System.Serializable]
-public class DrasavoNoteFieldRollableTable : DrasavoNoteField
+public class ArkenNoteFieldRollableTable : DrasavoNoteField
 {
 	private List<DrasavoNoteFieldRollableTableRow> _rows;
 
@@ -17,13 +17,13 @@ public class DrasavoNoteFieldRollableTable : DrasavoNoteField
 	[field: System.NonSerialized]
 	public event VoidEvent OnUpdateRequired;
 
-	public DrasavoNoteFieldRollableTable(string name) : base(name)
+	public ArkenNoteFieldRollableTable(string name) : base(name)
 	{
 		_rows = new List<DrasavoNoteFieldRollableTableRow>();
 		_rows.Add(new DrasavoNoteFieldRollableTableRow());
 	}
 
-	public DrasavoNoteFieldRollableTable(DrasavoNoteFieldRollableTable other) : base(other.Name)
+	public ArkenNoteFieldRollableTable(DrasavoNoteFieldRollableTable other) : base(other.Name)
 	{
 		_rows = new List<DrasavoNoteFieldRollableTableRow>();
 

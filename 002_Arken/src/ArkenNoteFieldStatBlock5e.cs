@@ -10,7 +10,7 @@ using Newtonsoft.Json;
 /// number of abilities, actions, reactions and legendary actions.
 /// </summary>
 [System.Serializable]
-public class DrasavoNoteFieldStatBlock5e : DrasavoNoteField
+public class ArkenNoteFieldStatBlock5e : DrasavoNoteField
 {
     /// <summary>
     /// The event's backing field is excluded from serialization so subscribers are never written
@@ -66,7 +66,7 @@ public class DrasavoNoteFieldStatBlock5e : DrasavoNoteField
     /// Builds a sample block with placeholder text. Every style key used here must exist in
     /// NoteDefaultValues._textDefaults, or the lookup throws before the field is built.
     /// </summary>
-    public DrasavoNoteFieldStatBlock5e() : base("5eStatBlock")
+    public ArkenNoteFieldStatBlock5e() : base("5eStatBlock")
     {
         _nameText = new DrasavoTextString("Creature Name");
         _nameText.SetFont(NoteDefaultValues._textDefaults["5eHeading"].Font);
@@ -210,7 +210,7 @@ public class DrasavoNoteFieldStatBlock5e : DrasavoNoteField
     /// copied one by one, so later edits to this note's text do not reach the other note through
     /// those fields.
     /// </summary>
-    public DrasavoNoteFieldStatBlock5e(DrasavoNoteFieldStatBlock5e other) : base(other.Name)
+    public ArkenNoteFieldStatBlock5e(DrasavoNoteFieldStatBlock5e other) : base(other.Name)
     {
         _nameText = new DrasavoTextString();
         _nameText.CopyFromTextString(other._nameText);

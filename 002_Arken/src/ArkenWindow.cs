@@ -7,7 +7,7 @@ using UnityEngine;
 /// Serializable window data; the event fields are also serialized unless marked otherwise.
 /// </summary>
 [System.Serializable]
-public class DrasavoWindow
+public class ArkenWindow
 {
     string _name;
     bool _fullScreen;
@@ -30,7 +30,7 @@ public class DrasavoWindow
     /// Defaults to screen 1, origin and 1920 by 1080; _minSize stays null, so MinimumSize throws
     /// for these windows.
     /// </summary>
-    public DrasavoWindow(string name, string wType)
+    public ArkenWindow(string name, string wType)
     {
         _name = name;
         _minimised = false;
@@ -43,7 +43,7 @@ public class DrasavoWindow
     /// <summary>
     /// minSze is indexed by UISettings.UISize, so it needs an entry for each UI size in use.
     /// </summary>
-    public DrasavoWindow(string name, string wType, bool fullscreen, Vector3 position, Vector2 size, List<Vector2> minSze)
+    public ArkenWindow(string name, string wType, bool fullscreen, Vector3 position, Vector2 size, List<Vector2> minSze)
     {
         _name = name;
         _windowType = wType;

@@ -6,7 +6,7 @@ using UnityEngine;
 /// lists of traits and actions, and link upkeep across the text fields.
 /// </summary>
 [System.Serializable]
-public class DrasavoNoteField5e2024StatBlock : DrasavoNoteField
+public class ArkenNoteField5e2024StatBlock : DrasavoNoteField
 {
     private DrasavoTextString _nameText;
     private DrasavoTextString _typeText;
@@ -105,7 +105,7 @@ public class DrasavoNoteField5e2024StatBlock : DrasavoNoteField
     /// sized to the placeholder text, so changing a default string means changing its ranges too;
     /// for example "Armor Class 10" bolds 0 to 11, which covers "Armor Class".
     /// </summary>
-    public DrasavoNoteField5e2024StatBlock() : base("5e2024StatBlock")
+    public ArkenNoteField5e2024StatBlock() : base("5e2024StatBlock")
     {
         // name
         this._nameText = new DrasavoTextString("Creature Name");
@@ -345,7 +345,7 @@ public class DrasavoNoteField5e2024StatBlock : DrasavoNoteField
     /// CopyFromTextString, and the five lists are rebuilt item by item, so editing the copy leaves
     /// those fields of the source alone.
     /// </summary>
-    public DrasavoNoteField5e2024StatBlock(DrasavoNoteField5e2024StatBlock other) : base(other.Name)
+    public ArkenNoteField5e2024StatBlock(DrasavoNoteField5e2024StatBlock other) : base(other.Name)
     {
         // name
         this._nameText = new DrasavoTextString();

@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// One index entry; identity is file name, directory, pack and creator, not name or type.
 /// </summary>
-public class DrasavoIndexItem
+public class ArkenIndexItem
 {
 
     //Content data to be turned into search wrapper
@@ -34,7 +34,8 @@ public class DrasavoIndexItem
         MapTile,
         Note,
         Token,
-        EncyclopediaMedia
+        EncyclopediaMedia,
+        NONE
     }
 
     public enum ContentSubType
@@ -46,7 +47,7 @@ public class DrasavoIndexItem
         Group
     }
 
-    public DrasavoIndexItem(string fullPath, string pack, string creator)
+    public ArkenIndexItem(string fullPath, string pack, string creator)
     {
         // Directory is stored relative to dataPath with forward slashes and a trailing slash, e.g.
         // dataPath + "Packs/A/x.rwmeta" becomes "Packs/A/".
@@ -57,7 +58,7 @@ public class DrasavoIndexItem
         _tags = new List<string>();
     }
 
-    public DrasavoIndexItem(DrasavoBaseMeta meta, string fullPath)
+    public ArkenIndexItem(DrasavoBaseMeta meta, string fullPath)
     {
         _directory = Path.GetDirectoryName(fullPath).Replace('\\', '/').Substring(FilePathLocation.dataPath.Length) + "/";
         _fileName = Path.GetFileName(fullPath);
@@ -202,7 +203,7 @@ public class DrasavoIndexItem
             _directory, _fileName, TagsString, _hidden);
     }
 
-    public DrasavoIndexItem(string deserialised)
+    public ArkenIndexItem(string deserialised)
     {
         string[] parts = deserialised.Split('|');
         // Any other field count leaves every field unset.

@@ -1,0 +1,2 @@
+// ContentItem.cs imports this namespace; nothing is declared in it.
+namespace ark { }
