@@ -20,6 +20,8 @@ public class ArkenAmbientMeta : ArkenBaseMeta
         _uID = a.UID;
     }
 
+    public ArkenAmbientMeta(AmbientEffect a, string creator) : this(a) { SetCreator(creator); }
+
     /// <summary>
     /// A meta built from an SFX gets a fixed category and a duration of 0.
     /// </summary>

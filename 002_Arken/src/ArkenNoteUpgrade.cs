@@ -734,7 +734,7 @@ public class ArkenNoteUpgrade
     /// With overrideImage set, the colour replaces any background image. Otherwise the image stays
     /// and the colour sits alongside it.
     /// </summary>
-    public void SetBGColor(Color c, bool overrideImage)
+    public void SetBGColor(Color c, bool overrideImage = false)
     {
         _bgColour = SVector3.FromColor(c);
         if (overrideImage)

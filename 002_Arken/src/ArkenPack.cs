@@ -174,6 +174,13 @@ public class ArkenPack
         }
     }
 
+    public List<ArkenTile> AllDrasavoTiles => AllArkenTiles;
+
+    /// <summary>
+    /// Everything an unpack writes: songs, SFX, ambience, tiles and both preset lists.
+    /// </summary>
+    public int AllContentCount => SongCount + SFXCount + AmbientCount + AllArkenTiles.Count + AllSoundscapePresets.Count + AllCartographerPresets.Count;
+
     public List<CartographerPreset> AllCartographerPresets
     {
         get

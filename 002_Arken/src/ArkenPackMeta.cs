@@ -20,6 +20,8 @@ public class ArkenPackMeta
         _creator = creator;
     }
 
+    public ArkenPackMeta(ArkenPack pack) : this(pack.Name, pack.User) { _image = pack.Image; }
+
     public string Name => _name;
     public string Creator => _creator;
     public ArkenImage Image => _image;
@@ -43,6 +45,12 @@ public class ArkenPackMeta
     {
         _image = image;
     }
+
+    public void SetName(string name) { _name = name; }
+    public void SetCreator(string creator) { _creator = creator; }
+    public void SetOfficial(bool official) { _official = official; }
+    /// <summary>Stores the hash of the value, so Authorized(value) holds afterwards.</summary>
+    public void SetOfficialHash(string value) { _officialHash = HashValue(value); }
 
     /// <summary>
     /// This is true only when the stored hash matches the hash recomputed for the given value with

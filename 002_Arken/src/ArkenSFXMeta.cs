@@ -33,6 +33,8 @@ public class ArkenSFXMeta : ArkenBaseMeta
         _uID = s.UID;
     }
 
+    public ArkenSFXMeta(SoundEffect s, string creator) : this(s) { SetCreator(creator); }
+
     /// <summary>
     /// A meta converted from ambience keeps UID 0 and duration 0.
     /// </summary>

@@ -22,6 +22,8 @@ public class ArkenSongMeta : ArkenBaseMeta
         _uID = s.UID;
     }
 
+    public ArkenSongMeta(Song s, string creator) : this(s) { SetCreator(creator); }
+
     public float Duration => _duration;
 
     /// <summary>
