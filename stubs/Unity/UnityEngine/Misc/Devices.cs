@@ -125,6 +125,12 @@ namespace UnityEngine
         public static string systemCopyBuffer { get; set; } = "";
     }
 
+    /// <summary>An input event of the immediate-mode GUI; there is no GUI pass here, so there is never a current one.</summary>
+    public sealed class Event
+    {
+        public static Event current { get { return null; } }
+    }
+
     public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
 
     public struct Touch

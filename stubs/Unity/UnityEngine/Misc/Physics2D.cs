@@ -6,6 +6,7 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
+    public enum ColliderErrorState2D { None = 0, NoShapes = 1, RemovedShapes = 2 }
 
     /// <summary>A body's settings; moving its position moves its object (nothing is simulated).</summary>
     public sealed class Rigidbody2D : Component
@@ -119,6 +120,15 @@ namespace UnityEngine
         /// <summary>The first path; setting it makes it the only path.</summary>
         public Vector2[] points { get { return Paths.Count > 0 ? GetPath(0) : new Vector2[0]; } set { paths = new List<Vector2[]> { (Vector2[])(value ?? new Vector2[0]).Clone() }; } }
         public int GetTotalPointCount() { return Paths.Sum(p => p.Length); }
+        /// <summary>Paths of fewer than three points make no shape: NoShapes when no path makes one, RemovedShapes when only some do.</summary>
+        public ColliderErrorState2D errorState
+        {
+            get
+            {
+                int good = Paths.Count(p => p.Length >= 3);
+                return good == 0 ? ColliderErrorState2D.NoShapes : good == Paths.Count ? ColliderErrorState2D.None : ColliderErrorState2D.RemovedShapes;
+            }
+        }
 
         internal override Shape2D WorldShape()
         {

@@ -11,6 +11,26 @@ namespace UnityEngine
     public enum LineTextureMode { Stretch = 0, Tile = 1, DistributePerSegment = 2, RepeatPerSegment = 3 }
     public enum LineAlignment { View = 0, TransformZ = 1 }
     public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
+    public enum SpriteTileMode { Continuous = 0, Adaptive = 1 }
+
+    /// <summary>The sorting layers, back to front. The project's layer settings are not among its files, so these are the names its code sets,
+    /// in the order the stand-in gives them: the map's grid below barriers, the UI over the map, the player camera's UI on top. A layer's id is its place.</summary>
+    public struct SortingLayer
+    {
+        static readonly string[] order = { "Default", "MapGrid", "Barrier", "InGameUI", "PlayerCamUI" };
+
+        public int id { get; private set; }
+        public string name { get { return order[id]; } }
+        public int value { get { return id; } }
+        public static SortingLayer[] layers { get { return order.Select((n, i) => new SortingLayer { id = i }).ToArray(); } }
+
+        /// <summary>The layer's id; an unknown name gives Default's (0).</summary>
+        public static int NameToID(string name) { return Math.Max(0, Array.IndexOf(order, name)); }
+        public static string IDToName(int id) { return id >= 0 && id < order.Length ? order[id] : "<unknown layer>"; }
+        /// <summary>The layer's place back to front; an unknown id is Default's.</summary>
+        public static int GetLayerValueFromID(int id) { return id >= 0 && id < order.Length ? id : 0; }
+        public static int GetLayerValueFromName(string name) { return NameToID(name); }
+    }
 
     public sealed class Sprite : Object
     {
@@ -135,8 +155,9 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isVisible { get { return enabled && gameObject != null && gameObject.activeInHierarchy; } }
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         public int sortingLayerID { get; set; }
+        /// <summary>The name of sortingLayerID's layer; an unknown name sets Default.</summary>
+        public string sortingLayerName { get { return SortingLayer.IDToName(sortingLayerID); } set { sortingLayerID = SortingLayer.NameToID(value); } }
         public bool receiveShadows { get; set; } = true;
 
         public Material sharedMaterial { get { return shared.Length > 0 ? shared[0] : null; } set { sharedMaterials = new[] { value }; } }
@@ -187,6 +208,7 @@ namespace UnityEngine
         public bool flipX { get; set; }
         public bool flipY { get; set; }
         public SpriteDrawMode drawMode { get; set; }
+        public SpriteTileMode tileMode { get; set; }
         public SpriteMaskInteraction maskInteraction { get; set; }
         /// <summary>The drawn size in Sliced and Tiled modes; until set, the sprite's own size.</summary>
         public Vector2 size
