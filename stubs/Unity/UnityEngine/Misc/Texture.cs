@@ -276,9 +276,6 @@ namespace UnityEngine
     public static class ImageConversion
     {
         public static byte[] EncodeToPNG(this Texture2D tex) { return tex.EncodeToPNG(); }
-        public static byte[] EncodeToJPG(this Texture2D tex) { return tex.EncodeToJPG(); }
-        public static byte[] EncodeToJPG(this Texture2D tex, int quality) { return tex.EncodeToJPG(quality); }
-        public static bool LoadImage(this Texture2D tex, byte[] data) { return tex.LoadImage(data); }
     }
 
     /// <summary>A texture the GPU draws into. Nothing renders here, so it holds only what Blit, CopyTexture, GL.Clear and DrawTexture put in it.</summary>
