@@ -7,5 +7,12 @@ namespace DigitalRuby.AdvancedPolygonCollider
     {
         /// <summary>Alpha at or above which a pixel counts as solid.</summary>
         public int AlphaTolerance;
+
+        /// <summary>
+        /// Would trace the sprite's outline into the collider; no outline is traced here.
+        /// </summary>
+        public void Initialize(Component polygonCollider, Component spriteRenderer)
+        {
+        }
     }
 }

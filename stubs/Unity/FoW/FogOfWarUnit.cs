@@ -19,6 +19,8 @@ namespace FoW
         public float innerRadius;
         public float angle = 180f;
         public float direction;
+        /// <summary>Layers that block sight (a layer mask value); not traced here.</summary>
+        public int lineOfSightMask;
         public float lineOfSightPenetration;
         public FogOfWarShapeType shapeType = FogOfWarShapeType.Circle;
         /// <summary>Project addition: the map object this unit belongs to.</summary>

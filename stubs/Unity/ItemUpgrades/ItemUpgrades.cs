@@ -1,0 +1,2 @@
+// Stand-in for the ItemUpgrades namespace (item upgrades asset): DrasavoTilePresetText and DrasavoTilePresetRepeatable each imports it and calls nothing in it.
+namespace ItemUpgrades { }
