@@ -204,4 +204,28 @@ public class ConfigFileManager
             }
         }
     }
+
+    /// <summary>
+    /// Generic form (GetVariable&lt;float&gt;(key, 0.5f)): hands on to the typed overload for bool,
+    /// int, float, Color, Color32 and string; any other type gives the default.
+    /// </summary>
+    public static T GetVariable<T>(string variable, T defaultValue)
+    {
+        object value = defaultValue;
+
+        if (value is bool)
+            value = GetVariable(variable, (bool)value);
+        else if (value is int)
+            value = GetVariable(variable, (int)value);
+        else if (value is float)
+            value = GetVariable(variable, (float)value);
+        else if (value is Color)
+            value = GetVariable(variable, (Color)value);
+        else if (value is Color32)
+            value = (Color32)GetVariable(variable, (Color)(Color32)value);
+        else if (typeof(T) == typeof(string))
+            value = GetVariable(variable, (string)value);
+
+        return (T)value;
+    }
 }

@@ -15,7 +15,7 @@ public class ContentItem
 	/// Paths are stored with forward slashes and made relative when they start with dataPath. A
 	/// null or empty path becomes empty.
 	/// </summary>
-	public ContentItem(string path, object content, bool official = false)
+	public ContentItem(string path, object content = null, bool hidden = false)
 	{
 		if(string.IsNullOrEmpty(path))
 		{

@@ -127,7 +127,7 @@ public class FilePathLocation
     /// gives Packs/AnnForest/. The creator "Quavobex" is dropped, so "Quavobex" + "Core" gives
     /// Packs/Core/.
     /// </summary>
-    public static string ReturnPackPath(string packCreator, string packName)
+    public static string ReturnPackPath(string packCreator = "", string packName = "")
     {
         if (string.IsNullOrEmpty(packCreator) && string.IsNullOrEmpty(packName))
         {
@@ -171,7 +171,7 @@ public class FilePathLocation
         return FilePathLocation.ReturnPackPath(packCreator, packName) + "SFX/";
     }
 
-    public static string ReturnNewSongPath(string packCreator, string packName)
+    public static string ReturnNewSongPath(string packCreator = "", string packName = "")
     {
         if (!Directory.Exists(FilePathLocation.ReturnPackPath(packCreator, packName) + "Audio/Songs/"))
         {
@@ -181,7 +181,7 @@ public class FilePathLocation
         return FilePathLocation.ReturnPackPath(packCreator, packName) + "Audio/Songs/";
     }
 
-    public static string ReturnNewSFXPath(string packCreator, string packName)
+    public static string ReturnNewSFXPath(string packCreator = "", string packName = "")
     {
         if (!Directory.Exists(FilePathLocation.ReturnPackPath(packCreator, packName) + "Audio/SFX/"))
         {
@@ -201,7 +201,7 @@ public class FilePathLocation
         return FilePathLocation.ReturnPackPath(packCreator, packName) + "Audio/Mixer/";
     }
 
-    public static string ReturnTilePath(string packCreator, string packName)
+    public static string ReturnTilePath(string packCreator = "", string packName = "")
     {
         if (!Directory.Exists(FilePathLocation.ReturnPackPath(packCreator, packName) + "Tiles/"))
         {
@@ -216,7 +216,7 @@ public class FilePathLocation
     /// before the empty-argument test, so with both arguments empty it still creates
     /// TilePresets/Packs/ and then returns TilePresets/ itself.
     /// </summary>
-    public static string ReturnLocalTilePresetPath(string packCreator, string packName)
+    public static string ReturnLocalTilePresetPath(string packCreator = "", string packName = "")
     {
         if (!Directory.Exists(ReturnTilePresetPath("", "") + "Packs/" + packCreator + packName))
         {
@@ -230,7 +230,7 @@ public class FilePathLocation
         return ReturnTilePresetPath("", "") + "Packs/" + packCreator + packName + "/";
     }
 
-    public static string ReturnTilePresetPath(string packCreator, string packName)
+    public static string ReturnTilePresetPath(string packCreator = "", string packName = "")
     {
         if (!Directory.Exists(FilePathLocation.ReturnPackPath(packCreator, packName) + "TilePresets/"))
         {
@@ -280,7 +280,7 @@ public class FilePathLocation
         return FilePathLocation.ReturnPackPath(packCreator, packName) + "Worlds/";
     }
 
-    public static string ReturnNotesPath(string packCreator, string packName)
+    public static string ReturnNotesPath(string packCreator = "", string packName = "")
     {
         if (!Directory.Exists(FilePathLocation.ReturnPackPath(packCreator, packName) + "Encyclopedia/Notes/"))
         {
@@ -290,7 +290,7 @@ public class FilePathLocation
         return FilePathLocation.ReturnPackPath(packCreator, packName) + "Encyclopedia/Notes/";
     }
 
-    public static string ReturnNotePresetsPath(string packCreator, string packName)
+    public static string ReturnNotePresetsPath(string packCreator = "", string packName = "")
     {
         if (!Directory.Exists(FilePathLocation.ReturnPackPath(packCreator, packName) + "Encyclopedia/NotePresets/"))
         {
@@ -300,7 +300,7 @@ public class FilePathLocation
         return FilePathLocation.ReturnPackPath(packCreator, packName) + "Encyclopedia/NotePresets/";
     }
 
-    public static string ReturnEncyclopediaMediaPath(string packCreator, string packName)
+    public static string ReturnEncyclopediaMediaPath(string packCreator = "", string packName = "")
     {
         if (!Directory.Exists(FilePathLocation.ReturnPackPath(packCreator, packName) + "Media/Encyclopedia/"))
         {
@@ -314,7 +314,7 @@ public class FilePathLocation
     /// Tokens/ sits under Media/Encyclopedia/, and each call into ReturnEncyclopediaMediaPath also
     /// ensures that parent exists.
     /// </summary>
-    public static string ReturnEncyclopediaTokenPath(string packCreator, string packName)
+    public static string ReturnEncyclopediaTokenPath(string packCreator = "", string packName = "")
     {
         if (!Directory.Exists(FilePathLocation.ReturnEncyclopediaMediaPath(packCreator, packName) + "Tokens/"))
         {
@@ -324,7 +324,7 @@ public class FilePathLocation
         return FilePathLocation.ReturnEncyclopediaMediaPath(packCreator, packName) + "Tokens/";
     }
 
-    public static string ReturnCartographerMediaPath(string packCreator, string packName)
+    public static string ReturnCartographerMediaPath(string packCreator = "", string packName = "")
     {
         if (!Directory.Exists(FilePathLocation.ReturnPackPath(packCreator, packName) + "Media/Cartographer/"))
         {
@@ -346,7 +346,7 @@ public class FilePathLocation
 
 
     //Not Yet Relocated
-    public static string ReturnMapBasePath(string pack, string creator)
+    public static string ReturnMapBasePath(string pack = "", string creator = "")
     {
         if (!Directory.Exists(FilePathLocation.ReturnPackPath(creator, pack) + "Maps/"))
         {
@@ -357,7 +357,7 @@ public class FilePathLocation
 
     }
 
-    public static string ReturnPlaylistBasePath(string pack, string creator)
+    public static string ReturnPlaylistBasePath(string pack = "", string creator = "")
     {
         // With both arguments empty, ReturnPackPath already returns dataPath + "MyAssets/", so
         // this branch gives the same path as the general case.
@@ -380,7 +380,7 @@ public class FilePathLocation
 
     }
 
-    public static string ReturnAmbiencePresetBasePath(string pack, string creator)
+    public static string ReturnAmbiencePresetBasePath(string pack = "", string creator = "")
     {
         if (pack == "" && creator == "")
         {
@@ -400,7 +400,7 @@ public class FilePathLocation
         return FilePathLocation.ReturnPackPath(creator, pack) + "AmbiencePresets/";
     }
 
-    public static string ReturnSFXPaletteBasePath(string pack, string creator)
+    public static string ReturnSFXPaletteBasePath(string pack = "", string creator = "")
     {
         if (pack == "" && creator == "")
         {
@@ -740,7 +740,7 @@ public class FilePathLocation
     /// failures and files locked by another process are shown as prompts, and other IO errors are
     /// rethrown.
     /// </summary>
-    public static void RecursiveMove(string path, string newBasePath, string basePath, string subPath)
+    public static void RecursiveMove(string path, string newBasePath, string basePath, string subPath = "")
     {
         if (!Directory.Exists(path))
         {
@@ -815,7 +815,7 @@ public class FilePathLocation
     /// file. Unlike RecursiveMove it adds no "/" between subPath and the subdirectory, and it
     /// throws if path does not exist.
     /// </summary>
-    public static void RecursiveCopy(string path, string newBasePath, string basePath, string subPath)
+    public static void RecursiveCopy(string path, string newBasePath, string basePath, string subPath = "")
     {
         string subDirectory = path.Substring(basePath.Length);
         string newDir = newBasePath + subPath + subDirectory + "/";

@@ -19,7 +19,7 @@ public class GenericRightClick : MonoBehaviour, IPointerClickHandler
         FilesManager.OnFileRenamed -= ContentRenamed;
     }
 
-    public void AddRightClickProperty(string buttonName, RightClickProperty property)
+    public void AddRightClickProperty(string buttonName, RightClickProperty property = null)
     {
         if (properties == null)
         {

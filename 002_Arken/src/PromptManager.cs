@@ -61,7 +61,7 @@ public class PromptManager : MonoBehaviour
             }
         }
     }
-    public static void InputPrompt(string text, System.Action<string> method, string defaultValue, TMP_InputField.ContentType contentType = TMP_InputField.ContentType.Standard) {
+    public static void InputPrompt(string text, System.Action<string> method, string defaultValue = "", TMP_InputField.ContentType contentType = TMP_InputField.ContentType.Standard) {
         if (RegisterPrompt(text)) {
             var g = Instantiate(instance.inputPromptObj, CanvasManager.PopupCanvas);
             g.GetComponent<TextEntryPrompt>().Initialize(text, method, defaultValue, contentType);
@@ -144,12 +144,12 @@ public class PromptManager : MonoBehaviour
         g.GetComponent<HotkeyPrompt>().Initialize(function);
     }
     
-    public static void SliderPrompt(string name,System.Action<float> method,float minVal,float maxVal,float currentVal,float sliderValueScale,bool showDecimal) {
+    public static void SliderPrompt(string name,System.Action<float> method,float minVal,float maxVal,float currentVal,float sliderValueScale = 1f,bool showDecimal = false) {
         var g = Instantiate(instance.sliderPromptObj, CanvasManager.PopupCanvas);
         g.GetComponent<SliderPrompt>().Initialize(name, method, minVal, maxVal, currentVal,sliderValueScale,showDecimal);
     }
 
-    public static void SliderPromptBorderless(string name, System.Action<float> method, float minVal, float maxVal, float currentVal, float sliderValueScale, bool showDecimal) {
+    public static void SliderPromptBorderless(string name, System.Action<float> method, float minVal, float maxVal, float currentVal, float sliderValueScale = 1f, bool showDecimal = false) {
         var g = Instantiate(instance.sliderBorderlessPromptObj, CanvasManager.PopupCanvas);
         g.GetComponent<SliderPrompt>().Initialize(name, method, minVal, maxVal, currentVal, sliderValueScale, showDecimal);
     }
@@ -170,7 +170,7 @@ public class PromptManager : MonoBehaviour
             return null;
         }
     }
-    public static void AdvanceLoadbar(int value)
+    public static void AdvanceLoadbar(int value = 1)
     {
         if (loadBar != null)
         {

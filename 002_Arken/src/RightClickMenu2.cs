@@ -18,6 +18,8 @@ public class RightClickMenu2 : MonoBehaviour, IPointerEnterHandler, IPointerExit
     private static event VoidEvent OnCloseMenu;
     private static event IntEvent OnOpenMenu;
     public event VoidEvent OnMenuClosed;
+    /// <summary>The launcher's name for RightClickMenuOpen.RCMenuOpen.</summary>
+    public static bool rightClickMenuOpen => RightClickMenuOpen.RCMenuOpen;
 
     public Transform buttonList;
     public DrasavoText myHeadingText;
@@ -107,10 +109,11 @@ public class RightClickMenu2 : MonoBehaviour, IPointerEnterHandler, IPointerExit
         }
     }
     
-    public void AddDivider()
+    public RightClickMenu2 AddDivider()
     {
         var item = Instantiate(GameObjectReference.instance.rightClickDivider, buttonList);
         item.transform.SetAsLastSibling();
+        return this;
     }
 
     public void AddHeading(string headingText)
@@ -144,31 +147,32 @@ public class RightClickMenu2 : MonoBehaviour, IPointerEnterHandler, IPointerExit
         button.GetComponent<RightClickButton2>().Initialize(buttonText, content, this);
     }
 
-    public void SetCustomButton(string buttonName, RightClickProperty content)
+    public RightClickMenu2 SetCustomButton(string buttonName, RightClickProperty content = null)
     {
         // Names at a different '|' depth are only recorded, for submenus to find, and get no row
         // in this menu.
         if (Utilities.NoOfCharactersInText(buttonName, '|') != level && buttonNames.ContainsKey(buttonName) == false)
         {
             buttonNames.Add(buttonName, content);
-            return;
+            return this;
         }
 
         // Contains, not an exact match, so any name that includes DIVIDER becomes a divider.
         if (buttonName.Contains("DIVIDER"))
         {
             AddDivider();
-            return;
+            return this;
         }
 
         if (buttonName.StartsWith("--HEADING--"))
         {
             AddHeading(buttonName.Substring("--HEADING--".Length));
-            return;
+            return this;
         }
 
         var item = Instantiate(GameObjectReference.instance.rightClickButton, buttonList);
         SetCustomButtonProperties(item, buttonName, content);
+        return this;
     }
 
     public void SetNonInteractiveButton(string buttonName, RightClickProperty content)

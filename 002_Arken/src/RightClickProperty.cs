@@ -65,6 +65,14 @@ public class RightClickProperty
         _data = data;
         _multiSelectable = multiSelectable;
     }
+    /// <summary>
+    /// The form called with useContentAsIcon: (38 "add effect" entries). Nothing reads the flag,
+    /// so it is not kept; the entry is the (command, data) one. The tooltip parameter only keeps
+    /// this form apart from (command, data, multiSelectable).
+    /// </summary>
+    public RightClickProperty(string command, ContentItem data, bool useContentAsIcon, string tooltip = null) : this(command, data, tooltip)
+    {
+    }
     public RightClickProperty(string command, string tooltip)
     {
         _command = command;

@@ -92,7 +92,7 @@ public class UISoundManager : MonoBehaviour
     }
 
     
-    public static void PlaySound(SoundType sound, float position, float pitch, float volume = 1f, bool ignoreUIVolume = false)
+    public static void PlaySound(SoundType sound, float position, float pitch = 1f, float volume = 1f, bool ignoreUIVolume = false)
     {
         if (ConfigFileManager.GetVariable("SpacializeUIAudio", true))
         {

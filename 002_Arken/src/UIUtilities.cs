@@ -1202,7 +1202,7 @@ public class UIUtilities : MonoBehaviour
         return maxDistance;
     }
 
-    public static float SpriteTrueRadius(Sprite s, float scale)
+    public static float SpriteTrueRadius(Sprite s, float scale = 1f)
     {
         if(s == null)
         {
@@ -1607,7 +1607,7 @@ public class UIUtilities : MonoBehaviour
     /// When the rotation is zero, the caller's list is read directly and not copied. An empty list
     /// yields a Rect with infinite and NaN values.
     /// </summary>
-    public static Rect Extents(List<SVector2> positions, float rotation)
+    public static Rect Extents(List<SVector2> positions, float rotation = 0f)
     {
         float minX = Mathf.Infinity;
         float maxX = -Mathf.Infinity;

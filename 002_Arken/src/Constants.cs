@@ -1,0 +1,6 @@
+/// <summary>
+/// Shared constants; imported with `using static` (AudioTrack). Nothing is read from it yet.
+/// </summary>
+public static class Constants
+{
+}
