@@ -205,24 +205,34 @@ public class DrasavoTextCharacter
     }
 
     /// <summary>
-    /// A null or empty link removes it. The colour is left alone: callers colour links themselves.
+    /// A link shows in the character's own colour, so the Color flag is set with it (callers give
+    /// the link colour before or after). A null or empty link removes an existing link.
     /// </summary>
     public void SetLink(string link)
     {
         if (string.IsNullOrEmpty(link))
         {
-            RemoveLink();
+            if (HasLink)
+            {
+                RemoveLink();
+            }
             return;
         }
 
         _link = link;
         AddTag(FontSettings.Link);
+        AddTag(FontSettings.Color);
     }
 
+    /// <summary>
+    /// Clearing a link also drops its colour: the character returns to the default text colour.
+    /// </summary>
     public void RemoveLink()
     {
         _link = null;
         RemoveTag(FontSettings.Link);
+        RemoveTag(FontSettings.Color);
+        _hexColour = ColorUtility.ToHtmlStringRGB(NoteDefaultValues._textDefaultColor);
     }
 
     public void SetFont(string font)
