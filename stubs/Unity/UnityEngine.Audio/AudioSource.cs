@@ -18,7 +18,7 @@ namespace UnityEngine
         float delay;
         bool playing;
         bool paused;
-        readonly List<float> oneShots = new List<float>();
+        float oneShotLeft;
         float sourceVolume = 1f;
         float sourcePitch = 1f;
         float pan;
@@ -51,7 +51,7 @@ namespace UnityEngine
         public float spatialBlend { get { return blend; } set { blend = Clamp(value, 0f, 1f); } }
         public int priority { get { return sourcePriority; } set { sourcePriority = Math.Max(0, Math.Min(256, value)); } }
 
-        public bool isPlaying { get { return (playing && !paused && delay <= 0f) || oneShots.Count > 0; } }
+        public bool isPlaying { get { return (playing && !paused && delay <= 0f) || oneShotLeft > 0f; } }
 
         /// <summary>Playback position in seconds within the playing clip (the assigned clip when stopped).</summary>
         public float time
@@ -100,7 +100,7 @@ namespace UnityEngine
             paused = false;
             delay = 0f;
             position = 0f;
-            oneShots.Clear();
+            oneShotLeft = 0f;
             active.Remove(this);
         }
 
@@ -108,7 +108,7 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (clip == null) return;
-            oneShots.Add(clip.length);
+            oneShotLeft = Math.Max(oneShotLeft, clip.length);
             Track();
         }
 
@@ -128,11 +128,7 @@ namespace UnityEngine
         internal void Advance(float dt)
         {
             if (dt <= 0f || (AudioListener.pause && !ignoreListenerPause)) return;
-            for (int i = oneShots.Count - 1; i >= 0; i--)
-            {
-                oneShots[i] -= dt;
-                if (oneShots[i] <= 0f) oneShots.RemoveAt(i);
-            }
+            oneShotLeft = Math.Max(0f, oneShotLeft - dt);
             if (playing && !paused)
             {
                 float step = dt;
@@ -153,7 +149,7 @@ namespace UnityEngine
                     }
                 }
             }
-            if (!playing && oneShots.Count == 0) active.Remove(this);
+            if (!playing && oneShotLeft <= 0f) active.Remove(this);
         }
 
         void Track()

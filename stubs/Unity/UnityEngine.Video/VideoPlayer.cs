@@ -24,8 +24,9 @@ namespace UnityEngine.Video
         bool playRequested;
         bool playing;
         bool paused;
-        readonly Dictionary<ushort, float> trackVolumes = new Dictionary<ushort, float>();
-        readonly Dictionary<ushort, bool> trackMutes = new Dictionary<ushort, bool>();
+        // Replaced, never changed in place, so a copied component doesn't share them.
+        Dictionary<ushort, float> trackVolumes = new Dictionary<ushort, float>();
+        Dictionary<ushort, bool> trackMutes = new Dictionary<ushort, bool>();
 
         public event EventHandler prepareCompleted;
         public event EventHandler started;
@@ -62,9 +63,9 @@ namespace UnityEngine.Video
         public uint width { get { return 0; } }
         public uint height { get { return 0; } }
 
-        public void SetDirectAudioVolume(ushort trackIndex, float volume) { trackVolumes[trackIndex] = volume < 0f ? 0f : volume > 1f ? 1f : volume; }
+        public void SetDirectAudioVolume(ushort trackIndex, float volume) { trackVolumes = new Dictionary<ushort, float>(trackVolumes) { [trackIndex] = volume < 0f ? 0f : volume > 1f ? 1f : volume }; }
         public float GetDirectAudioVolume(ushort trackIndex) { float v; return trackVolumes.TryGetValue(trackIndex, out v) ? v : 1f; }
-        public void SetDirectAudioMute(ushort trackIndex, bool mute) { trackMutes[trackIndex] = mute; }
+        public void SetDirectAudioMute(ushort trackIndex, bool mute) { trackMutes = new Dictionary<ushort, bool>(trackMutes) { [trackIndex] = mute }; }
         public bool GetDirectAudioMute(ushort trackIndex) { bool m; return trackMutes.TryGetValue(trackIndex, out m) && m; }
 
         public void Prepare()
