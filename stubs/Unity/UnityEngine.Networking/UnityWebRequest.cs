@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
-using System.Net.Security;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -25,10 +23,8 @@ namespace UnityEngine.Networking
         volatile bool aborted;
         string requestError;
         Result requestResult = Result.InProgress;
-        long requestResponseCode;
         long received;
         long expected = -1;
-        long sentBytes;
 
         public string url { get; set; }
         public string method { get; set; } = "GET";
@@ -224,7 +220,6 @@ namespace UnityEngine.Networking
                         message.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
                     }
                 }
-                if (upload != null) Interlocked.Exchange(ref sentBytes, upload.Length);
 
                 HttpResponseMessage response;
                 try
@@ -245,7 +240,6 @@ namespace UnityEngine.Networking
                         foreach (KeyValuePair<string, IEnumerable<string>> header in response.Content.Headers) headers[header.Key] = string.Join(", ", header.Value);
                     }
                     responseHeaders = headers;
-                    Interlocked.Exchange(ref requestResponseCode, (long)response.StatusCode);
                     long? length = response.Content != null ? response.Content.Headers.ContentLength : null;
                     Interlocked.Exchange(ref expected, length ?? -1);
 
