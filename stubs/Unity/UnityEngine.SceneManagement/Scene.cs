@@ -3,14 +3,16 @@ namespace UnityEngine.SceneManagement
 {
     public struct Scene
     {
-        internal int handle;
-        internal string sceneName;
+        internal readonly Lifecycle.SceneData data;
 
-        public string name { get { return sceneName; } }
-        public bool IsValid() { return handle != 0; }
-        public static bool operator ==(Scene a, Scene b) { return a.handle == b.handle; }
-        public static bool operator !=(Scene a, Scene b) { return a.handle != b.handle; }
-        public override bool Equals(object o) { return o is Scene s && s.handle == handle; }
-        public override int GetHashCode() { return handle; }
+        internal Scene(Lifecycle.SceneData data) { this.data = data; }
+
+        public string name { get { return data != null ? data.name : null; } }
+        public bool isLoaded { get { return data != null && data.loaded; } }
+        public bool IsValid() { return data != null; }
+        public static bool operator ==(Scene a, Scene b) { return a.data == b.data; }
+        public static bool operator !=(Scene a, Scene b) { return a.data != b.data; }
+        public override bool Equals(object o) { return o is Scene s && s.data == data; }
+        public override int GetHashCode() { return data != null ? data.GetHashCode() : 0; }
     }
 }

@@ -7,6 +7,8 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject owner;
+        /// <summary>Frame-loop state: Awake called, OnEnable called (and no OnDisable since), Start called.</summary>
+        internal bool awoken, enableState, started;
 
         public GameObject gameObject { get { return owner; } }
         public Transform transform { get { return owner != null ? owner.transform : null; } }

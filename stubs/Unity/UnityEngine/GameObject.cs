@@ -10,6 +10,9 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfFlag = true;
+        /// <summary>The scene a root object belongs to (null for a child: its root's scene counts); dying while it is being destroyed.</summary>
+        internal Lifecycle.SceneData sceneData;
+        internal bool dying;
         Transform ownTransform;
 
         public GameObject() : this("New Game Object") { }
@@ -59,16 +62,27 @@ namespace UnityEngine
             ownTransform = t;
             t.owner = this;
             t.TakeLinksFrom(old);
+            old.destroyed = true;
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+        /// <summary>Adds the component (and first the components its RequireComponent attributes name, when missing); its Awake/OnEnable run now if the object is active.</summary>
         public Component AddComponent(Type type)
+        {
+            foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (Type required in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                    if (required != null && required != type && GetComponent(required) == null) AddComponent(required);
+            return AddComponentRaw(type);
+        }
+
+        internal Component AddComponentRaw(Type type)
         {
             if (typeof(RectTransform) == type)
             {
                 if (!(ownTransform is RectTransform)) ReplaceTransform(RectTransform.From(ownTransform));
                 return ownTransform;
             }
+            if (typeof(Transform) == type) return ownTransform;
             Component c = (Component)Activator.CreateInstance(type, true);
             c.owner = this;
             components.Add(c);

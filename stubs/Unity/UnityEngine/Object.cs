@@ -1,15 +1,18 @@
-// Stand-in for UnityEngine.Object: the base of every engine object (name, identity, destroyed state).
+// Stand-in for UnityEngine.Object: the base of every engine object (name, identity, destroyed state), with Instantiate, Destroy and the object searches.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
     public class Object
     {
         static int nextInstanceID = 1;
-        internal readonly int instanceID = nextInstanceID++;
+        internal int instanceID = NextInstanceID();
         internal bool destroyed;
         string objectName = "";
+
+        internal static int NextInstanceID() { return nextInstanceID++; }
 
         public virtual string name { get { return objectName; } set { objectName = value ?? ""; } }
         public HideFlags hideFlags { get; set; }
@@ -28,6 +31,28 @@ namespace UnityEngine
         }
         public static bool operator !=(Object a, Object b) { return !(a == b); }
         public static implicit operator bool(Object o) { return !IsNull(o); }
+
+        /// <summary>A copy of a GameObject's hierarchy (or of the one holding a component), or of a plain asset; the copy's scripts get Awake/OnEnable now if it is active.</summary>
+        public static Object Instantiate(Object original) { return Cloner.Instantiate(original, null, false, null, null); }
+        public static Object Instantiate(Object original, Transform parent) { return Cloner.Instantiate(original, parent, false, null, null); }
+        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Cloner.Instantiate(original, parent, instantiateInWorldSpace, null, null); }
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Cloner.Instantiate(original, null, true, position, rotation); }
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Cloner.Instantiate(original, parent, true, position, rotation); }
+        public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
+        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Instantiate((Object)original, parent, worldPositionStays); }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Instantiate((Object)original, position, rotation, parent); }
+
+        /// <summary>Destroys the object at the end of the current frame (OnDisable/OnDestroy then); afterwards it compares equal to null.</summary>
+        public static void Destroy(Object obj) { Lifecycle.DestroyLater(obj); }
+        public static void DestroyImmediate(Object obj) { Lifecycle.DestroyNow(obj); }
+        public static void DontDestroyOnLoad(Object target) { Lifecycle.KeepOnLoad(target); }
+
+        public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
+        public static Object FindObjectOfType(Type type) { return Lifecycle.FindObjects(type).FirstOrDefault(); }
+        public static T[] FindObjectsOfType<T>() where T : Object { return Lifecycle.FindObjects(typeof(T)).Cast<T>().ToArray(); }
+        public static Object[] FindObjectsOfType(Type type) { return Lifecycle.FindObjects(type).ToArray(); }
     }
 
     [Flags]

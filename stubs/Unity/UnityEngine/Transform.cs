@@ -24,13 +24,16 @@ namespace UnityEngine
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             if (newParent == this) return;
+            for (Transform t = newParent; t != null; t = t.parentTransform) if (t == this) return;
             Vector3 world = position;
+            Quaternion worldRotation = rotation;
             bool before = gameObject.activeInHierarchy;
+            Lifecycle.SceneData scene = Lifecycle.SceneDataOf(gameObject);
             if (parentTransform != null) parentTransform.children.Remove(this);
             parentTransform = newParent;
             if (newParent != null) newParent.children.Add(this);
-            if (worldPositionStays) position = world;
-            Lifecycle.ParentChanged(gameObject, before);
+            if (worldPositionStays) { position = world; rotation = worldRotation; }
+            Lifecycle.ParentChanged(gameObject, before, scene);
         }
 
         internal void TakeLinksFrom(Transform old)
@@ -101,7 +104,24 @@ namespace UnityEngine
         public void Translate(Vector3 d) { localPosition += d; }
         public void Rotate(Vector3 euler) { localRotation = localRotation * Quaternion.Euler(euler); }
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-        public void LookAt(Transform target) { }
+        /// <summary>Turns the transform by angle degrees about the axis through the world point.</summary>
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            float length = (float)Math.Sqrt(axis.x * axis.x + axis.y * axis.y + axis.z * axis.z);
+            if (length == 0) return;
+            float half = angle * (float)Math.PI / 360f, sin = (float)Math.Sin(half) / length;
+            var turn = new Quaternion(axis.x * sin, axis.y * sin, axis.z * sin, (float)Math.Cos(half));
+            position = point + turn * (position - point);
+            rotation = turn * rotation;
+        }
+
+        /// <summary>Copies the values an Instantiate copy takes over (not the hierarchy links).</summary>
+        internal virtual void CopyValuesFrom(Transform source)
+        {
+            localPosition = source.localPosition;
+            localRotation = source.localRotation;
+            localScale = source.localScale;
+        }
     }
 
     public sealed class RectTransform : Transform
@@ -128,6 +148,23 @@ namespace UnityEngine
         }
         /// <summary>The rectangle in local space; with no layout pass the size is sizeDelta.</summary>
         public Rect rect { get { Vector2 s = sizeDelta; return new Rect(-s.x * pivot.x, -s.y * pivot.y, s.x, s.y); } }
+
+        /// <summary>The rectangle's corners in world space: bottom left, top left, top right, bottom right.</summary>
+        public void GetWorldCorners(Vector3[] fourCornersArray)
+        {
+            if (fourCornersArray == null || fourCornersArray.Length < 4) { Debug.LogError("Calling GetWorldCorners with an array that is null or has less than 4 elements."); return; }
+            Rect r = rect;
+            fourCornersArray[0] = TransformPoint(new Vector3(r.x, r.y, 0));
+            fourCornersArray[1] = TransformPoint(new Vector3(r.x, r.y + r.height, 0));
+            fourCornersArray[2] = TransformPoint(new Vector3(r.x + r.width, r.y + r.height, 0));
+            fourCornersArray[3] = TransformPoint(new Vector3(r.x + r.width, r.y, 0));
+        }
+
+        internal override void CopyValuesFrom(Transform source)
+        {
+            base.CopyValuesFrom(source);
+            if (source is RectTransform r) { anchorMin = r.anchorMin; anchorMax = r.anchorMax; pivot = r.pivot; sizeDelta = r.sizeDelta; }
+        }
 
         internal static RectTransform From(Transform t)
         {

@@ -1,0 +1,59 @@
+// Stand-in for the Unity player's host loop (stand-in only, used by the starts, views and tests): runs frames of the engine stand-in.
+using System;
+using System.Threading;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// RunFrame: the scene loads asked for, Start for scripts enabled since, FixedUpdate per elapsed fixed step, Update,
+    /// the coroutines whose wait is over, the work awaited code posted back, LateUpdate, WaitForEndOfFrame coroutines,
+    /// then the objects Destroy was called on. Each frame advances Time by FrameDeltaTime of game time.
+    /// </summary>
+    public static class EngineHost
+    {
+        /// <summary>The game time one frame advances the clock by.</summary>
+        public static float FrameDeltaTime { get; set; } = 1f / 60f;
+        public static bool QuitRequested { get; internal set; }
+
+        public static void RunFrame()
+        {
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(MainThreadContext.instance);
+            try
+            {
+                Time.BeginFrame(FrameDeltaTime);
+                SceneManager.ProcessPending();
+                Lifecycle.Frame();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
+        public static void RunFrames(int n)
+        {
+            for (int i = 0; i < n; i++) RunFrame();
+        }
+
+        /// <summary>Runs frames until Application.Quit goes through, then takes the objects down as a quitting player does (OnDisable, OnDestroy).</summary>
+        public static void RunUntilQuit()
+        {
+            while (!QuitRequested) RunFrame();
+            Lifecycle.Clear();
+        }
+
+        /// <summary>Destroys every object and forgets the registered scenes and resources, the quit flag, the log handlers and the clock.</summary>
+        public static void Reset()
+        {
+            Lifecycle.Clear();
+            SceneManager.Clear();
+            Resources.Clear();
+            MainThreadContext.Clear();
+            Application.Clear();
+            Time.Reset();
+            QuitRequested = false;
+        }
+    }
+}
