@@ -252,7 +252,7 @@ namespace UnityEngine
         internal static void DestroyNow(Object obj)
         {
             if (ReferenceEquals(obj, null) || obj.destroyed) return;
-            if (obj is GameObject g) DestroyGameObject(g);
+            if (obj is GameObject g) { if (!g.dying) DestroyGameObject(g); }
             else if (obj is Transform t) Debug.LogError("Destroying the transform component of '" + t.name + "' is not permitted. Destroy the GameObject instead.");
             else if (obj is Component c) DestroyComponent(c);
             else obj.destroyed = true;
@@ -280,7 +280,7 @@ namespace UnityEngine
                     Refresh(c);
             foreach (GameObject x in all)
                 foreach (Component c in x.components.ToArray())
-                    if (c.awoken && !c.destroyed) { c.destroyed = true; Send(c, "OnDestroy"); }
+                    if (c.awoken && !c.destroyed) Send(c, "OnDestroy");
             foreach (GameObject x in all)
             {
                 foreach (Component c in x.components) c.destroyed = true;

@@ -7,6 +7,7 @@ namespace UnityEngine
 {
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
+    /// <summary>logMessageReceived is raised on the frame loop's thread only, as in Unity (messages from other threads reach the console).</summary>
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -80,7 +81,7 @@ namespace UnityEngine
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
             LogCallback handlers = logMessageReceived;
-            if (handlers == null) return;
+            if (handlers == null || !MainThreadContext.OnLoopThread) return;
             foreach (LogCallback h in handlers.GetInvocationList())
             {
                 try { h(condition, stackTrace, type); }

@@ -13,10 +13,12 @@ namespace UnityEngine
     /// Copies a hierarchy: each GameObject (name, tag, layer, active flag), its Transform values and its components. A
     /// component's instance fields (up its type chain) are copied as Unity's serialisation would: values and strings as they
     /// are; references to engine objects inside the copied hierarchy point at the copies, other engine objects are shared;
-    /// arrays, lists, dictionaries and [Serializable] classes of the project are copied with their contents; a UnityEvent
-    /// becomes a fresh event of the same type with no listeners (runtime listeners are not copied). Fields Unity does not
-    /// copy keep what the new component's constructor gave them: [NonSerialized] and readonly fields, delegates, and other
-    /// library objects. An asset (a Material, a texture) is copied field by field the same way.
+    /// arrays, lists, dictionaries and [Serializable] classes are copied with their contents; a UnityEvent becomes a fresh
+    /// event of the same type with no listeners (runtime listeners are not copied). Fields Unity does not copy keep what the
+    /// new component's constructor gave them: in project classes the private fields without [SerializeField]; everywhere
+    /// [NonSerialized] and readonly fields, delegates, plain classes not marked [Serializable] and other library objects.
+    /// The engine stand-ins' own classes (namespaces UnityEngine*, TMPro) have all their fields copied, as their state is
+    /// what Unity serialises for them. An asset (a Material, a texture) is a memberwise copy whose collections are copied too.
     /// </summary>
     internal static class Cloner
     {
@@ -102,9 +104,11 @@ namespace UnityEngine
         {
             for (Type t = source.GetType(); t != null && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
             {
+                bool standIn = t.Namespace != null && (t.Namespace.StartsWith("UnityEngine") || t.Namespace.StartsWith("TMPro"));
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsNotSerialized || (f.IsInitOnly && !asset)) continue;
+                    if (!asset && !standIn && !f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
                     object value = CopyValue(f.GetValue(source), map, depth);
                     if (value != Keep) f.SetValue(target, value);
                 }
@@ -159,7 +163,7 @@ namespace UnityEngine
             }
             if (type.Assembly == typeof(Object).Assembly)
             {
-                if (!type.IsSerializable) return value;
+                if (!type.IsSerializable) return Keep;
                 object copy = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                     ? Activator.CreateInstance(type, true)
                     : FormatterServices.GetUninitializedObject(type);

@@ -18,6 +18,7 @@ namespace UnityEngine
 
         public static void RunFrame()
         {
+            MainThreadContext.SetLoopThread();
             SynchronizationContext previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(MainThreadContext.instance);
             try
@@ -42,6 +43,12 @@ namespace UnityEngine
         {
             while (!QuitRequested) RunFrame();
             Lifecycle.Clear();
+        }
+
+        /// <summary>Stand-in only: the window gaining or losing focus; sends OnApplicationFocus to the scripts.</summary>
+        public static void SendFocus(bool focused)
+        {
+            Lifecycle.Broadcast("OnApplicationFocus", focused);
         }
 
         /// <summary>Destroys every object and forgets the registered scenes and resources, the quit flag, the log handlers and the clock.</summary>

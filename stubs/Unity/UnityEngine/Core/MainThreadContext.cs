@@ -11,6 +11,10 @@ namespace UnityEngine
         static readonly Queue<KeyValuePair<SendOrPostCallback, object>> queue = new Queue<KeyValuePair<SendOrPostCallback, object>>();
         static Thread loopThread;
 
+        /// <summary>True on the thread that runs the frames (and on any thread before the first frame).</summary>
+        internal static bool OnLoopThread { get { return loopThread == null || loopThread == Thread.CurrentThread; } }
+        internal static void SetLoopThread() { loopThread = Thread.CurrentThread; }
+
         public override void Post(SendOrPostCallback d, object state)
         {
             lock (queue) queue.Enqueue(new KeyValuePair<SendOrPostCallback, object>(d, state));
@@ -31,7 +35,6 @@ namespace UnityEngine
         /// <summary>Runs the callbacks posted so far; called once a frame on the loop's thread.</summary>
         internal static void RunPending()
         {
-            loopThread = Thread.CurrentThread;
             while (true)
             {
                 KeyValuePair<SendOrPostCallback, object> item;
@@ -45,6 +48,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void Clear() { lock (queue) queue.Clear(); }
+        internal static void Clear() { lock (queue) queue.Clear(); loopThread = null; }
     }
 }
