@@ -31,7 +31,7 @@ namespace UnityEngine
                 if (type == LogType.Log) Console.WriteLine(text);
                 else Console.Error.WriteLine(text);
             }
-            if (Application.HasLogHandlers) Application.RaiseLog(text, new StackTrace(2, true).ToString(), type);
+            if (Application.HasLogHandlers) Application.RaiseLog(text, new StackTrace(2, type != LogType.Log).ToString(), type);
         }
     }
 }
