@@ -51,7 +51,7 @@ namespace UnityEngine
             Lifecycle.Broadcast("OnApplicationFocus", focused);
         }
 
-        /// <summary>Destroys every object and forgets the registered scenes and resources, the quit flag, the log handlers and the clock.</summary>
+        /// <summary>Destroys every object and forgets the registered scenes and resources, the quit flag, the log and scene handlers and the clock.</summary>
         public static void Reset()
         {
             Lifecycle.Clear();
@@ -60,6 +60,7 @@ namespace UnityEngine
             MainThreadContext.Clear();
             Application.Clear();
             Time.Reset();
+            FrameDeltaTime = 1f / 60f;
             QuitRequested = false;
         }
     }
