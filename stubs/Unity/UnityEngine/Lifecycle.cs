@@ -36,6 +36,7 @@ namespace UnityEngine
         static readonly List<GameObject> deferred = new List<GameObject>();
         static readonly List<Component> registry = new List<Component>();
         static readonly List<Object> destroyQueue = new List<Object>();
+        static readonly HashSet<Object> queued = new HashSet<Object>(new Cloner.IdentityComparer());
         static readonly Dictionary<(Type, string, int), MethodInfo> messages = new Dictionary<(Type, string, int), MethodInfo>();
 
         // ---- scenes and membership ----
@@ -236,17 +237,14 @@ namespace UnityEngine
         internal static void DestroyLater(Object obj)
         {
             if (ReferenceEquals(obj, null) || obj.destroyed) return;
-            if (!destroyQueue.Contains(obj)) destroyQueue.Add(obj);
+            if (queued.Add(obj)) destroyQueue.Add(obj);
         }
 
         static void ProcessDestroyQueue()
         {
-            while (destroyQueue.Count > 0)
-            {
-                Object obj = destroyQueue[0];
-                destroyQueue.RemoveAt(0);
-                DestroyNow(obj);
-            }
+            for (int i = 0; i < destroyQueue.Count; i++) DestroyNow(destroyQueue[i]);
+            destroyQueue.Clear();
+            queued.Clear();
         }
 
         internal static void DestroyNow(Object obj)
@@ -289,7 +287,6 @@ namespace UnityEngine
             Transform parent = g.transform.parent;
             if (parent != null) parent.children.Remove(g.transform);
             else if (g.sceneData != null) g.sceneData.roots.Remove(g);
-            destroyQueue.RemoveAll(o => o.destroyed);
         }
 
         internal static void KeepOnLoad(Object target)
@@ -334,6 +331,7 @@ namespace UnityEngine
             deferred.Clear();
             registry.Clear();
             destroyQueue.Clear();
+            queued.Clear();
             Coroutines.Clear();
         }
 

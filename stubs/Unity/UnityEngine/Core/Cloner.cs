@@ -24,7 +24,7 @@ namespace UnityEngine
     {
         static readonly object Keep = new object();
 
-        sealed class IdentityComparer : IEqualityComparer<object>
+        internal sealed class IdentityComparer : IEqualityComparer<object>
         {
             public new bool Equals(object a, object b) { return ReferenceEquals(a, b); }
             public int GetHashCode(object o) { return RuntimeHelpers.GetHashCode(o); }
