@@ -1,6 +1,4 @@
 // Stand-in for the TextMesh Pro members that name other stand-ins' or the project's types (pointer events, canvas updates, Bounds, DrasavoTextString/Character, Destroy).
-// Compiled once those are merged: define TMPRO_JOINED (or delete the #if and #endif lines).
-#if TMPRO_JOINED
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -100,4 +98,3 @@ namespace TMPro
         }
     }
 }
-#endif

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.UI.LayoutGroup's padding (RectOffset is the maths helper's type: this part is compiled once it is there).
-#if UI_RECTOFFSET
+// Stand-in for UnityEngine.UI.LayoutGroup's padding (RectOffset is the maths helper's type).
 namespace UnityEngine.UI
 {
     public abstract partial class LayoutGroup
@@ -19,4 +18,3 @@ namespace UnityEngine.UI
         }
     }
 }
-#endif
