@@ -13,7 +13,7 @@ namespace UnityEngine
     /// Copies a hierarchy: each GameObject (name, tag, layer, active flag), its Transform values and its components. A
     /// component's instance fields (up its type chain) are copied as Unity's serialisation would: values and strings as they
     /// are; references to engine objects inside the copied hierarchy point at the copies, other engine objects are shared;
-    /// arrays, lists, dictionaries and [Serializable] classes are copied with their contents; a UnityEvent becomes a fresh
+    /// arrays, lists, dictionaries, hash sets and [Serializable] classes are copied with their contents; a UnityEvent becomes a fresh
     /// event of the same type with no listeners (runtime listeners are not copied). Fields Unity does not copy keep what the
     /// new component's constructor gave them: in project classes the private fields without [SerializeField]; everywhere
     /// [NonSerialized] and readonly fields, delegates, plain classes not marked [Serializable] and other library objects.
@@ -159,6 +159,12 @@ namespace UnityEngine
                     object v = CopyValue(e.Value, map, depth + 1);
                     copy[CopyValue(e.Key, map, depth + 1)] = v == Keep ? null : v;
                 }
+                return copy;
+            }
+            if (type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(HashSet<>)))
+            {
+                object copy = Activator.CreateInstance(type, value, type.GetProperty("Comparer").GetValue(value));
+                map[value] = copy;
                 return copy;
             }
             if (type.Assembly == typeof(Object).Assembly)

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Resources and TextAsset: the assets the code loads by path, built by what the views registered.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Text;
 
 namespace UnityEngine
@@ -80,14 +81,32 @@ namespace UnityEngine
                 return null;
             string key = type.FullName + ":" + path;
             if (placeholders.TryGetValue(key, out Object obj)) return obj;
-            if (type == typeof(Texture2D) || type == typeof(Texture)) obj = new Texture2D(1, 1);
-            else if (type.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
-                obj = (Object)Activator.CreateInstance(type, true);
-            else
-                return null;
+            obj = Blank(type, 0);
+            if (obj == null) return null;
             obj.name = path.Substring(path.LastIndexOf('/') + 1);
             placeholders[key] = obj;
             return obj;
+        }
+
+        /// <summary>A blank object of the type: a 1x1 texture; a sprite made by the type's Create(texture, rect, pivot) over one;
+        /// else what its constructor makes, taking no arguments or one blank engine object of another type (a shader for a material).</summary>
+        static Object Blank(Type type, int depth)
+        {
+            const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            if (depth > 2 || type.IsAbstract) return null;
+            if (type == typeof(Texture2D) || type == typeof(Texture)) return new Texture2D(1, 1);
+            MethodInfo create = type.GetMethod("Create", BindingFlags.Static | BindingFlags.Public, null, new[] { typeof(Texture2D), typeof(Rect), typeof(Vector2) }, null);
+            if (create != null && type.IsAssignableFrom(create.ReturnType))
+                return (Object)create.Invoke(null, new object[] { new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f) });
+            if (type.GetConstructor(any, null, Type.EmptyTypes, null) != null) return (Object)Activator.CreateInstance(type, true);
+            foreach (ConstructorInfo ctor in type.GetConstructors())
+            {
+                ParameterInfo[] ps = ctor.GetParameters();
+                if (ps.Length != 1 || ps[0].ParameterType == type || !typeof(Object).IsAssignableFrom(ps[0].ParameterType)) continue;
+                Object argument = Blank(ps[0].ParameterType, depth + 1);
+                if (argument != null) return (Object)ctor.Invoke(new object[] { argument });
+            }
+            return null;
         }
 
         internal static void Clear()
