@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using static MapManager.MapListingManagement;
 
 public class BookmarksWidget : MonoBehaviour {
 	public DrasavoButton bookmarksVisibleBtn;

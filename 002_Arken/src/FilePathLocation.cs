@@ -1,4 +1,4 @@
-using DrasavoLibrary;
+using static DrasavoLibrary;
 using Crosstales.FB;
 using System;
 using System.Collections.Generic;

@@ -4,6 +4,8 @@ using UnityEngine.UI;
 using TMPro;
 using Drasavo.EventHandling;
 
+namespace Drasavo.EventHandling { }
+
 /// <summary>
 /// Keeps the quick-access menu's button order, visibility and colour in sync with a settings file,
 /// driving two sets of nine buttons: the menu itself and its "QA" copies in this panel.

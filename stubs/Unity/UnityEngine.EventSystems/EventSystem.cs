@@ -9,7 +9,7 @@ namespace UnityEngine.EventSystems
         static EventSystem overrideCurrent;
 
         /// <summary>The screen point IsPointerOverGameObject tests: the lead wires it to Input.mousePosition.</summary>
-        internal static Vector2 pointerPosition;
+        internal static Vector2 pointerPosition { get { return Input.mousePosition; } }
 
         GameObject m_CurrentSelected;
         bool m_SelectionGuard;

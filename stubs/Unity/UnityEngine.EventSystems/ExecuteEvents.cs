@@ -58,8 +58,8 @@ namespace UnityEngine.EventSystems
                 }
                 catch (Exception e)
                 {
-                    // As in the player, one failing handler is logged and the others still run (Debug is another helper's: the console here).
-                    Console.Error.WriteLine(e);
+                    // As in the player, one failing handler is logged and the others still run.
+                    Debug.LogException(e);
                 }
             }
             return handlers.Count > 0;

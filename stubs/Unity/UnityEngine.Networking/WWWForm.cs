@@ -19,7 +19,7 @@ namespace UnityEngine
         public WWWForm()
         {
             const string chars = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
-            Random random = new Random();
+            System.Random random = new System.Random();
             char[] b = new char[40];
             for (int i = 0; i < b.Length; i++) b[i] = chars[random.Next(chars.Length)];
             boundary = new string(b);

@@ -9,7 +9,7 @@ namespace UnityEngine.UI
         public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
 
         /// <summary>The screen size ScaleWithScreenSize scales against: the lead wires it to Screen.width/height. Zero means unknown (scale kept).</summary>
-        internal static Vector2 screenSize;
+        internal static Vector2 screenSize { get { return new Vector2(Screen.width, Screen.height); } }
 
         protected ScaleMode m_UiScaleMode = ScaleMode.ConstantPixelSize;
         protected float m_ReferencePixelsPerUnit = 100;

@@ -225,11 +225,14 @@ namespace UnityEngine
                 if (!c.destroyed && c.enableState && c.started) Send(c, "Update");
             Coroutines.Tick(false);
             MainThreadContext.RunPending();
+            AudioSource.AdvanceAll(Time.deltaTime);
+            UnityEngine.Video.VideoPlayer.AdvanceAll();
             foreach (Component c in registry.ToArray())
                 if (!c.destroyed && c.enableState && c.started) Send(c, "LateUpdate");
             Coroutines.Tick(true);
             ProcessDestroyQueue();
             registry.RemoveAll(c => c.destroyed);
+            Input.ResetFrame();
         }
 
         // ---- destruction ----

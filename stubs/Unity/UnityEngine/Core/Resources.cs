@@ -18,6 +18,23 @@ namespace UnityEngine
         static readonly Dictionary<string, Func<Object>> builders = new Dictionary<string, Func<Object>>();
         static readonly Dictionary<string, Object> built = new Dictionary<string, Object>();
         static readonly Dictionary<string, Object> placeholders = new Dictionary<string, Object>();
+        static bool viewsRegistered;
+
+        /// <summary>
+        /// As a player finds the prefabs stored under Resources, the first lookup registers the project's views: each static
+        /// class named *Views (002_Arken/Views) that has a public static Register() is called once.
+        /// </summary>
+        static void RegisterViews()
+        {
+            if (viewsRegistered) return;
+            viewsRegistered = true;
+            foreach (Type t in typeof(Resources).Assembly.GetTypes())
+            {
+                if (!t.IsAbstract || !t.IsSealed || !t.Name.EndsWith("Views")) continue;
+                MethodInfo register = t.GetMethod("Register", BindingFlags.Public | BindingFlags.Static, null, Type.EmptyTypes, null);
+                if (register != null) register.Invoke(null, null);
+            }
+        }
 
         /// <summary>Stand-in only: what the path holds.</summary>
         public static void Register(string path, Func<Object> build)
@@ -28,6 +45,7 @@ namespace UnityEngine
 
         public static Object Load(string path)
         {
+            RegisterViews();
             if (builders.ContainsKey(path)) return Built(path);
             int slash = path.IndexOf('/');
             switch (slash > 0 ? path.Substring(0, slash) : "")
@@ -42,6 +60,7 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object
         {
+            RegisterViews();
             if (builders.ContainsKey(path))
             {
                 Object obj = Built(path);
@@ -112,6 +131,7 @@ namespace UnityEngine
         internal static void Clear()
         {
             builders.Clear();
+            viewsRegistered = false;
             built.Clear();
             placeholders.Clear();
         }

@@ -92,6 +92,7 @@ namespace UnityEngine
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
         readonly HashSet<string> keywords = new HashSet<string>();
 
+        public Material() : this((Shader)null) { }
         public Material(Shader shader) { this.shader = shader; name = ""; }
         public Material(Material source)
         {
