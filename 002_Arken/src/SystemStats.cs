@@ -1,0 +1,5 @@
+/// <summary>SKELETON: declared so the build gets past declarations; the notes helper writes it.</summary>
+[System.Serializable]
+public class SystemStats
+{
+}
