@@ -10,6 +10,13 @@ public class ArkenColourSelector : MonoBehaviour {
     Action<Color> colourMethod;
     GameObject myPrompt;
 
+    /// <summary>
+    /// Without a separate default, the colour the picker opens with is also the one it resets to.
+    /// </summary>
+    public void SelectColour(Action<Color> method, Color selectedColor) {
+        SelectColour(method, selectedColor, selectedColor);
+    }
+
     public void SelectColour(Action<Color> method, Color selectedColor, Color defaultColor) {
         colourMethod = method;
         // While a prompt is still open, a repeated call only swaps the callback, so the open

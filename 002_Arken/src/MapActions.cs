@@ -78,7 +78,7 @@ public class MapAction
 /// </summary>
 public class MapActionCreate : MapAction
 {
-    public MapActionCreate(MapObjectUpgrade[] g): base(g)
+    public MapActionCreate(params MapObjectUpgrade[] g): base(g)
     {
         
     }
@@ -223,7 +223,7 @@ public class MapActionFogOfWar : MapAction
     int mapLevel;
     List<FoW.FogOfWarChunk> fogDataPrev, fogDataNext;
 
-    public MapActionFogOfWar(MapObjectUpgrade[] g) : base(g)
+    public MapActionFogOfWar(params MapObjectUpgrade[] g) : base(g)
     {
         fogDataPrev = new List<FoW.FogOfWarChunk>();
         mapLevel = MapOptions.mapLevel;

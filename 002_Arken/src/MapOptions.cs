@@ -52,6 +52,17 @@ public class MapOptions : MonoBehaviour
         HexPointyTop
     }
 
+    /// <summary>
+    /// The values imageQuality holds, 0 to 3.
+    /// </summary>
+    public enum ImageQuality
+    {
+        SuperLow,
+        Low,
+        Medium,
+        High
+    }
+
     public enum MapModule
     {
         Encounter,
@@ -421,7 +432,7 @@ public class MapOptions : MonoBehaviour
     /// The general change event fires only when asked for, and fireEvent defaults to false. The UI
     /// event fires on every call.
     /// </summary>
-    public static void SetPlacementType(PlacementType type, bool fireEvent = false)
+    public static void SetPlacementType(PlacementType type, bool fireEvent = false, bool overridePosition = true)
     {
         placementType = type;
         if (fireEvent)
@@ -435,7 +446,7 @@ public class MapOptions : MonoBehaviour
     /// OnPlacementTypeChangedUI as well, so UI listeners can see a placement-type update before the
     /// object-placement update.
     /// </summary>
-    public static void SetObjectPlacementType(ObjectPlacementType type, bool fireEvent = true)
+    public static void SetObjectPlacementType(ObjectPlacementType type = ObjectPlacementType.None, bool fireEvent = true, bool overridePosition = true)
     {
         Debug.Log("Setting placement mode: " + type.ToString());
         objectPlacementType = type;

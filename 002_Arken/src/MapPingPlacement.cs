@@ -37,13 +37,13 @@ public class MapPingPlacement : IPlacementTool
                 // player-screen ping.
                 if (CameraManagement.MouseOnCamera.name != "PlayerMapCamera")
                 {
-                    Object.Instantiate(Resources.Load("Prefabs/Scenario/MapPing/QuestionPing"), mousePos, Quaternion.identity, CanvasManager.PopunderCanvas as Transform).GetComponent<MapPingObject>().Initialize(mousePos);
+                    Object.Instantiate(Resources.Load<GameObject>("Prefabs/Scenario/MapPing/QuestionPing"), mousePos, Quaternion.identity, CanvasManager.PopunderCanvas as Transform).GetComponent<MapPingObject>().Initialize(mousePos);
                 }
                 // -2 is treated as the player screen being absent, in which case no mirrored copy
                 // is made.
                 if (DisplayManager.PlayerScreenNumber != -2) //If the player's screen actually exists, make a copy.
                 {
-                    Object.Instantiate(Resources.Load("Prefabs/Scenario/MapPing/QuestionPing"), mousePos, Quaternion.identity, CanvasManager.ExtendedCanvasForDisplay(DisplayManager.PlayerScreenNumber).popunderCanvas.transform).GetComponent<MapPingObject>().Initialize(mousePos, true);
+                    Object.Instantiate(Resources.Load<GameObject>("Prefabs/Scenario/MapPing/QuestionPing"), mousePos, Quaternion.identity, CanvasManager.ExtendedCanvasForDisplay(DisplayManager.PlayerScreenNumber).popunderCanvas.transform).GetComponent<MapPingObject>().Initialize(mousePos, true);
                 }
                 break;
             // Any placement type not listed falls through to the standard ping.
@@ -51,21 +51,21 @@ public class MapPingPlacement : IPlacementTool
             case MapOptions.PlacementType.Single: //Standard ping
                 if (CameraManagement.MouseOnCamera.name != "PlayerMapCamera")
                 {
-                    Object.Instantiate(Resources.Load("Prefabs/Scenario/MapPing/StandardPing"), mousePos, Quaternion.identity, CanvasManager.PopunderCanvas as Transform).GetComponent<MapPingObject>().Initialize(mousePos);
+                    Object.Instantiate(Resources.Load<GameObject>("Prefabs/Scenario/MapPing/StandardPing"), mousePos, Quaternion.identity, CanvasManager.PopunderCanvas as Transform).GetComponent<MapPingObject>().Initialize(mousePos);
                 }
                 if (DisplayManager.PlayerScreenNumber != -2)
                 {
-                    Object.Instantiate(Resources.Load("Prefabs/Scenario/MapPing/StandardPing"), mousePos, Quaternion.identity, CanvasManager.ExtendedCanvasForDisplay(DisplayManager.PlayerScreenNumber).popunderCanvas.transform).GetComponent<MapPingObject>().Initialize(mousePos, true);
+                    Object.Instantiate(Resources.Load<GameObject>("Prefabs/Scenario/MapPing/StandardPing"), mousePos, Quaternion.identity, CanvasManager.ExtendedCanvasForDisplay(DisplayManager.PlayerScreenNumber).popunderCanvas.transform).GetComponent<MapPingObject>().Initialize(mousePos, true);
                 }
                 break;
             case MapOptions.PlacementType.Circle: //Alert ping, red "exclaimation mark" thing.
                 if (CameraManagement.MouseOnCamera.name != "PlayerMapCamera")
                 {
-                    Object.Instantiate(Resources.Load("Prefabs/Scenario/MapPing/AlertPing"), mousePos, Quaternion.identity, CanvasManager.PopunderCanvas as Transform).GetComponent<MapPingObject>().Initialize(mousePos);
+                    Object.Instantiate(Resources.Load<GameObject>("Prefabs/Scenario/MapPing/AlertPing"), mousePos, Quaternion.identity, CanvasManager.PopunderCanvas as Transform).GetComponent<MapPingObject>().Initialize(mousePos);
                 }
                 if (DisplayManager.PlayerScreenNumber != -2)
                 {
-                    Object.Instantiate(Resources.Load("Prefabs/Scenario/MapPing/AlertPing"), mousePos, Quaternion.identity, CanvasManager.ExtendedCanvasForDisplay(DisplayManager.PlayerScreenNumber).popunderCanvas.transform).GetComponent<MapPingObject>().Initialize(mousePos, true);
+                    Object.Instantiate(Resources.Load<GameObject>("Prefabs/Scenario/MapPing/AlertPing"), mousePos, Quaternion.identity, CanvasManager.ExtendedCanvasForDisplay(DisplayManager.PlayerScreenNumber).popunderCanvas.transform).GetComponent<MapPingObject>().Initialize(mousePos, true);
                 }
                 break;
         }

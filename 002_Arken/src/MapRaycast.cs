@@ -162,7 +162,7 @@ public class MapRaycast: MonoBehaviour
     /// True if the mouse is currently on the given display
     /// </summary>
     /// <param name="display"></param>
-    public static bool MouseOnScreen(int display)
+    public static bool MouseOnScreen(int display = 0)
     {
         // Throws if display is not a valid index into Display.displays.
         return new Rect(0, 0, Display.displays[display].renderingWidth, Display.displays[display].renderingHeight).Contains(InputManager.mousePosition);

@@ -1,4 +1,5 @@
 using System;
+using Object = UnityEngine.Object;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1209,7 +1209,7 @@ public class PlaceMapTile : MonoBehaviour
         TileManager.DeselectAll();
     }
 
-    public void BookmarkPlacement(string bIdentifier, string bName)
+    public void BookmarkPlacement(string bIdentifier = null, string bName = null)
     {
         FogOfWarOptions.SetBrushType(FogOfWarOptions.FogType.None);
         ResetPlacements();

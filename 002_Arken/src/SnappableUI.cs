@@ -16,6 +16,11 @@ public class SnappableUI : PersistentMovableUI, ISnappable
 
     float xMin, xMax, yMin, yMax;
 
+    /// <summary>
+    /// Snapping reads the panel's size, so the dragged transform is taken as the RectTransform it is.
+    /// </summary>
+    new RectTransform baseTransform => base.baseTransform as RectTransform;
+
     protected override void Start() {
         base.Start();
 

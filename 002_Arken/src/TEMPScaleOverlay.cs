@@ -144,7 +144,7 @@ public class TEMPScaleOverlay : MonoBehaviour
     {
         get
         {
-            switch (MapOptions.imageQuality)
+            switch ((MapOptions.ImageQuality)MapOptions.imageQuality)
             {
                 case MapOptions.ImageQuality.SuperLow:
                     return 8;

@@ -16,4 +16,14 @@ public static class UIUtilitiesExtension
     {
         return UIUtilities.ObjectTrueRadius(g);
     }
+
+    public static Vector2 MousePointToGridFullCorner(this Vector2 mousePoint)
+    {
+        return UIUtilities.MousePointToGridFullCorner(mousePoint);
+    }
+
+    public static Vector2 MousePointToGridHalfCorner(this Vector2 mousePoint)
+    {
+        return UIUtilities.MousePointToGridHalfCorner(mousePoint);
+    }
 }
