@@ -1,0 +1,176 @@
+using System;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The map tools' prefabs: measurements, bookmarks, pings, status overlay icons, fog and grid
+/// markers, the effect rows of the effects panel, light sources, the vision attachments and the
+/// token indicators.
+/// </summary>
+public static class MapsToolsViews
+{
+    const string Effects = "Prefabs/UI/Cartographer/Effects/EffectUI-";
+
+    public static void Register()
+    {
+        Resources.Register("Prefabs/UI/Measurement/MeasurementToolStraight", () => Measurement<MeasurementToolStraight>("MeasurementToolStraight"));
+        Resources.Register("Prefabs/UI/Measurement/MeasurementToolArc", () =>
+        {
+            GameObject g = Measurement<MeasurementArcTool>("MeasurementToolArc");
+            Fill(g, g.GetComponent<MeasurementArcTool>(), "line1", "line2");
+            g.GetComponent<MeasurementArcTool>().line1.gameObject.AddComponent<DrasavoUIImage>();
+            g.GetComponent<MeasurementArcTool>().line2.gameObject.AddComponent<DrasavoUIImage>();
+            return g;
+        });
+
+        Resources.Register("Prefabs/Map/MapBookmarkButton", () =>
+        {
+            GameObject g = Node("MapBookmarkButton", null, typeof(MapBookmarkButton));
+            Fill(g, g.GetComponent<MapBookmarkButton>(), "myText", "deleteButton");
+            return g;
+        });
+        Resources.Register("Prefabs/Map/MapBookmarkIconIndicator", () =>
+        {
+            GameObject g = Node("MapBookmarkIconIndicator", null, typeof(MapBookmarkIndicatorIcon));
+            MapBookmarkIndicatorIcon i = g.GetComponent<MapBookmarkIndicatorIcon>();
+            Fill(g, i, "bookmarkNameBackground", "bookmarkIcon", "rimImage", "descriptionRimImage", "bookmarkNameText", "bookmarkDescriptionText", "bookmarkDescriptionBackground");
+            i.bookmarkNameBackground.gameObject.AddComponent<Image>();
+            i.bookmarkDescriptionBackground.gameObject.AddComponent<Image>();
+            return g;
+        });
+
+        foreach (string ping in new[] { "StandardPing", "QuestionPing", "AlertPing" })
+        {
+            Resources.Register("Prefabs/Scenario/MapPing/" + ping, () =>
+            {
+                GameObject g = Node(ping, null, typeof(Image), typeof(MapPingObject));
+                MapPingObject p = g.GetComponent<MapPingObject>();
+                p.myRenderer = g.GetComponent<Image>();
+                p.myAnimSprites = new System.Collections.Generic.List<Sprite> { Resources.Load<Sprite>("Sprites/Pings/" + ping) };
+                return g;
+            });
+        }
+
+        Resources.Register("Prefabs/Map/MapOverlayIconHolder", () => Node("MapOverlayIconHolder", null, typeof(HorizontalLayoutGroup)));
+        Resources.Register("Prefabs/Map/MapOverlayIcon", () => Node("MapOverlayIcon", null, typeof(Image), typeof(DrasavoImageButton), typeof(TooltipTextObject), typeof(MapOverlayIcon)));
+
+        Resources.Register("Prefabs/Map/SelectionArea", () => Node("SelectionArea", null, typeof(SpriteRenderer)));
+        Resources.Register("Prefabs/Map/XbyXIndicator", () =>
+        {
+            GameObject g = Node("XbyXIndicator", null, typeof(XbyXIndicator));
+            Fill(g, g.GetComponent<XbyXIndicator>(), "myText");
+            return g;
+        });
+        Resources.Register("Prefabs/Map/PolyTerrainMarker", () =>
+        {
+            GameObject g = Node("PolyTerrainMarker", null, typeof(SpriteRenderer), typeof(PolyTerrainMarker));
+            g.GetComponent<PolyTerrainMarker>().r = g.GetComponent<SpriteRenderer>();
+            return g;
+        });
+        Resources.Register("Prefabs/UI/Point", () => Node("Point", null, typeof(Image)));
+        Resources.Register("Prefabs/UI/UIPointer", () => Node("UIPointer", null, typeof(Image)));
+
+        foreach (string grid in new[] { "BattleMapGrid", "BattleMapHexGrid", "BattleMapHexGridPointyTop", "BattleMapIsoGrid", "BattleMapGridMed", "BattleMapGridBig" })
+        {
+            Resources.Register("Prefabs/Map/" + grid, () =>
+            {
+                GameObject g = Node(grid, null, typeof(SpriteRenderer), typeof(GridObject));
+                GridObject o = g.GetComponent<GridObject>();
+                o.baseSpriteName = grid;
+                o.fullSprite = Resources.Load<Sprite>("Sprites/Grid/" + grid);
+                o.halfSprite = Resources.Load<Sprite>("Sprites/Grid/" + grid + "Half");
+                o.dotSprite = Resources.Load<Sprite>("Sprites/Grid/" + grid + "Dot");
+                return g;
+            });
+        }
+
+        Effect<BlinkEffectUI>("Blink", "blinkSpeedSlider");
+        Effect<DoubleClickEffectUI>("DoubleClick", "selectedFile");
+        Effect<FloatEffectUI>("Float", "floatDirectionSlider", "floatDistanceSlider", "floatSpeedSlider");
+        Effect<LightBlinkEffectUI>("LightBlink", "waitTimeSlider", "waitTimeVarianceSlider", "maxBlinkCountSlider");
+        Effect<LightFlickerEffectUI>("LightFlicker", "intensitySlider");
+        Effect<LineScrollEffectUI>("LineScroll", "scrollSpeedSlider", "reverseCheckbox");
+        Effect<PivotRotateEffectUI>("PivotRotation", "speedSlider", "clockwiseCheckbox");
+        Effect<PulseEffectUI>("Pulse", "scaleAmountSlider", "onTimeSlider", "offTimeSlider");
+        Effect<RotateEffectUI>("Rotation", "speedSlider", "clockwiseCheckbox");
+        Effect<ShakeEffectUI>("Shake", "intensitySlider");
+        Effect<SoundTriggerEffectUI>("SoundTrigger", "selectedFile", "triggerType", "playWhileHiddenTrigger", "variableSoundTrigger", "volumeSlider");
+        Effect<TileScrollEffectUI>("TileScroll", "scrollDirectionSlider", "scrollSpeedSlider");
+
+        Resources.Register("Prefabs/Map/LightSource", () => Plain("LightSource", typeof(ZippyLights2D)));
+        Resources.Register("Prefabs/Map/RegularVisionAttachment", () => Plain("RegularVisionAttachment", typeof(SpriteRenderer)));
+        Resources.Register("Prefabs/Map/NightvisionAttachment", () => Plain("NightvisionAttachment", typeof(MeshFilter), typeof(MeshRenderer), typeof(MapObjectVisionMeshGen)));
+        Resources.Register("Prefabs/Map/DarkvisionAttachment", () => Plain("DarkvisionAttachment", typeof(MeshFilter), typeof(MeshRenderer), typeof(MapObjectVisionMeshGen)));
+        Resources.Register("Prefabs/Map/TokenIdentifierText", () => Plain("TokenIdentifierText", typeof(TextMeshPro), typeof(MapObjectTokenIdentiferAttachment)));
+        Resources.Register("Prefabs/Map/StatRadialIndicator", () =>
+        {
+            GameObject g = Node("StatRadialIndicator", null, typeof(DrasavoUIImage), typeof(MapObjectIndicatorAttachment));
+            MapObjectIndicatorAttachment a = g.GetComponent<MapObjectIndicatorAttachment>();
+            a.myImg = g.GetComponent<DrasavoUIImage>();
+            Fill(g, a, "indicatorState");
+            a.colorGradient = new Gradient();
+            return g;
+        });
+    }
+
+    static GameObject Measurement<T>(string name) where T : MeasurementTool
+    {
+        GameObject g = Node(name, null, typeof(DrasavoUIImage), typeof(T));
+        T m = g.GetComponent<T>();
+        Fill(g, m, "textPoint", "clearMeasurementBtn", "moveMeasurementBtn");
+        m.clearMeasurementBtn.AddComponent<Button>();
+        m.moveMeasurementBtn.AddComponent<Button>();
+        m.clearMeasurementBtn.SetActive(false);
+        m.moveMeasurementBtn.SetActive(false);
+        return g;
+    }
+
+    static void Effect<T>(string name, params string[] fields) where T : EffectUIBase
+    {
+        Resources.Register(Effects + name, () =>
+        {
+            GameObject g = Node("EffectUI-" + name, null, typeof(T));
+            Fill(g, g.GetComponent<T>(), fields);
+            Fill(g, g.GetComponent<T>(), "effectEnabledToggle");
+            return g;
+        });
+    }
+
+    /// <summary>
+    /// Sets each named field of c to a new child named after it: a GameObject, a transform, or the
+    /// component the field's type names.
+    /// </summary>
+    static void Fill(GameObject g, Component c, params string[] fields)
+    {
+        foreach (string f in fields)
+        {
+            FieldInfo field = c.GetType().GetField(f, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            Type t = field.FieldType;
+            GameObject child = Node(f, g.transform);
+            object value = t == typeof(GameObject) ? child
+                : t == typeof(Transform) || t == typeof(RectTransform) ? (object)child.transform
+                : child.AddComponent(t);
+            field.SetValue(c, value);
+        }
+    }
+
+    static GameObject Plain(string name, params Type[] components)
+    {
+        GameObject g = new GameObject(name);
+        foreach (Type t in components)
+            g.AddComponent(t);
+        return g;
+    }
+
+    static GameObject Node(string name, Transform parent, params Type[] components)
+    {
+        GameObject g = new GameObject(name, typeof(RectTransform));
+        if (parent != null)
+            g.transform.SetParent(parent, false);
+        foreach (Type t in components)
+            g.AddComponent(t);
+        return g;
+    }
+}
