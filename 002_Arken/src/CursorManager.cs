@@ -47,7 +47,10 @@ public class CursorManager : MonoBehaviour
         Rotate,
         MeasurementStraight,
         MeasurementArc,
-        Crosshair
+        Crosshair,
+        // Names some callers use: the plain cursor, and the left-edge resize (horizontal arrows).
+        Normal = None,
+        ResizeableLeft = ResizeableHorizontal
     }
 
     static Texture2D cursorNone;

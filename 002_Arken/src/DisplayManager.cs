@@ -516,6 +516,24 @@ public class DisplayManager
             ActivateScreenProfile(proposedProfile);
     }
 
+    /// <summary>
+    /// Sizes the main window to a share of its display (0.5 = half the width or height), keeping
+    /// the current screen mode.
+    /// </summary>
+    public static void SetScreenSizeByPercentage(float xPercent, float yPercent)
+    {
+        Screen.SetResolution(Mathf.RoundToInt(Display.main.systemWidth * xPercent), Mathf.RoundToInt(Display.main.systemHeight * yPercent), Screen.fullScreenMode);
+    }
+
+    /// <summary>
+    /// Stores the main window's size as a share of its display for SetScreenSizeByPercentage.
+    /// </summary>
+    public static void StoreCurrentScreenSizeByPercentage()
+    {
+        ConfigFileManager.SetConfigVariable("ScreenSizeXPercent", (float)Screen.width / Display.main.systemWidth);
+        ConfigFileManager.SetConfigVariable("ScreenSizeYPercent", (float)Screen.height / Display.main.systemHeight);
+    }
+
     public static Vector2 ScreenResolution
     {
         get { return new Vector2(Display.displays[0].renderingWidth, Display.displays[0].renderingHeight); }

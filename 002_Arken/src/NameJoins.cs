@@ -49,6 +49,7 @@ global using ArkenUIImage = DrasavoUIImage;
 global using ArkenUIRawImage = DrasavoUIRawImage;
 global using ArkenVerticalLayoutGroup = DrasavoVerticalLayoutGroup;
 global using ArkenVideo = DrasavoVideo;
+global using DragableItem = Item;
 global using DrasavoAmbiencePresetMeta = ArkenAmbiencePresetMeta;
 global using DrasavoAmbientMeta = ArkenAmbientMeta;
 global using DrasavoAudioMeta = ArkenAudioMeta;

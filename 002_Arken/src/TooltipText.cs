@@ -52,7 +52,7 @@ public class TooltipText : MonoBehaviour
 			thumbnailImg.gameObject.SetActive(value: true);
 		}
 		StartCoroutine(SetImageSize());
-		base.transform.position = InputManager.MousePosition + new Vector2(flipped ? (-30f - offset.x) : (30f + offset.x), offset.y);
+		base.transform.position = (Vector2)InputManager.MousePosition + new Vector2(flipped ? (-30f - offset.x) : (30f + offset.x), offset.y);
 		// On any mouse screen other than 0, the position is shifted by half the popup canvas size.
 		if (InputManager.MouseScreen != 0)
 		{
@@ -103,7 +103,7 @@ public class TooltipText : MonoBehaviour
 		{
 			Flip();
 		}
-		base.transform.position = InputManager.MousePositionRelative + new Vector2(flipped ? (-20f - offset.x) : (20f + offset.x), -20f + offset.y);
+		base.transform.position = (Vector2)InputManager.MousePositionRelative + new Vector2(flipped ? (-20f - offset.x) : (20f + offset.x), -20f + offset.y);
 		float bottomEdge = base.transform.position.y - myRect.rect.height;
 		// Pushes the box up so its bottom never goes below zero.
 		if (bottomEdge < 0f)

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using SixThreeZero.UI;
 
 
 /// <summary>
@@ -16,7 +17,7 @@ public class ValueTooltip : TooltipTextObject
 			myTextBox = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/TooltipTextBox"), CanvasManager.PopupCanvas) as GameObject;
 		}
 		// The text is not set here; SetValue fills it in.
-		myTextBox.transform.position = InputManager.mousePosition + new Vector2(100f, -30f) + offset;
+		myTextBox.transform.position = (Vector2)InputManager.mousePosition + new Vector2(100f, -30f) + offset;
 		tooltip = myTextBox.GetComponent<TooltipText>();
 		if (GetComponent<Slider>() != null)
 		{

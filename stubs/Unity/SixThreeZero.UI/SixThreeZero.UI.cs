@@ -2,6 +2,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.UI;
 
 namespace SixThreeZero.UI
 {
@@ -26,15 +27,20 @@ namespace SixThreeZero.UI
         }
     }
 
-    /// <summary>Value runs from 0 to 1 (clamped); Value100 is the same in percent.</summary>
+    /// <summary>Value runs from 0 to 1 (clamped); Value100 is the same in percent; RadialImage's fill shows Value.</summary>
     public class RadialSlider : MonoBehaviour
     {
+        public Image RadialImage;
         float value;
 
         public float Value
         {
             get { return value; }
-            set { this.value = Math.Max(0f, Math.Min(1f, value)); }
+            set
+            {
+                this.value = Math.Max(0f, Math.Min(1f, value));
+                if (RadialImage != null) RadialImage.fillAmount = this.value;
+            }
         }
 
         public float Value100 { get { return value * 100f; } }

@@ -7,6 +7,12 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    public struct Navigation
+    {
+        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        public Mode mode { get; set; }
+    }
+
     public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
         protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
@@ -17,6 +23,8 @@ namespace UnityEngine.UI
         bool hasSelection;
 
         public Graphic targetGraphic { get; set; }
+        /// <summary>Keyboard/controller navigation between selectables; kept, not acted on.</summary>
+        public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
 
         public bool interactable
         {
