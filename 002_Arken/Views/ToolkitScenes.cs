@@ -1,0 +1,130 @@
+using System;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityEngine.Video;
+using extOSC;
+
+/// <summary>
+/// The Toolkit's scenes as the player would load them: each builder creates the objects a scene
+/// holds, with the fields the scene sets. Register() names them in build order; the first is the
+/// start scene. Called by MastersToolkit's Main and by tests.
+/// </summary>
+public static class ToolkitScenes
+{
+    public const string FirstScene = "SplashScreen";
+
+    public static void Register()
+    {
+        SceneManager.Register(FirstScene, BuildSplashScreen);
+        SceneManager.Register("PreScene", BuildPreScene);
+        SceneManager.Register("MainMenu2", BuildMainMenu);
+    }
+
+    /// <summary>The intro: SplashScreenScript with its black cover and video player.</summary>
+    static void BuildSplashScreen()
+    {
+        var canvas = UI("Canvas", null, typeof(Canvas));
+        var splash = canvas.AddComponent<SplashScreenScript>();
+        splash.blackBGImage = UI("BlackBG", canvas.transform, typeof(Image)).GetComponent<Image>();
+        splash.blackBGImage.color = Color.black;
+        splash.vid = new GameObject("Video").AddComponent<VideoPlayer>();
+    }
+
+    /// <summary>
+    /// Start-up: LaunchTest (the gate, woken first: it sets the paths and listens for the
+    /// initialisers), then EverythingManager with the logger, the OSC receiver and the object
+    /// references, on one object kept across scene loads. The OSC port comes from
+    /// ARKEN_OSC_PORT; unset, nothing listens.
+    /// </summary>
+    static void BuildPreScene()
+    {
+        var canvas = UI("Canvas", null, typeof(Canvas), typeof(GraphicRaycaster));
+        var launch = canvas.AddComponent<LaunchTest>();
+        launch.Level = "MainMenu2";
+        launch.statusText = UI("StatusText", canvas.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        launch.errorText = UI("ErrorText", canvas.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        launch.closeButton = UI("CloseButton", canvas.transform, typeof(Image), typeof(Button));
+        launch.closeButton.GetComponent<Button>().onClick.AddListener(Application.Quit);
+        launch.closeButton.SetActive(false);
+
+        var managers = new GameObject("EverythingManager");
+        managers.AddComponent<PersistantObject>();
+        var references = managers.AddComponent<GameObjectReference>();
+        references.popupCanvas = Resources.Load<GameObject>("Prefabs/UI/PopupCanvas");
+        references.popunderCanvas = Resources.Load<GameObject>("Prefabs/UI/PopunderCanvas");
+        references.drasavoText = Resources.Load<GameObject>("Prefabs/UI/ArkenText");
+        references.drasavoTextButton = Resources.Load<GameObject>("Prefabs/UI/DrasavoTextButton");
+        references.drasavoBarButton = Resources.Load<GameObject>("Prefabs/UI/DrasavoBarButton");
+        references.rightClickMenu = Resources.Load<GameObject>("Prefabs/UI/RightClickMenu");
+        references.rightClickButton = Resources.Load<GameObject>("Prefabs/UI/RightClickButton");
+        references.rightClickDivider = Resources.Load<GameObject>("Prefabs/UI/RightClickDivider");
+        var receiver = managers.AddComponent<OSCReceiver>();
+        int port;
+        int.TryParse(Environment.GetEnvironmentVariable("ARKEN_OSC_PORT"), out port);
+        receiver.LocalPort = port;
+        var everything = managers.AddComponent<EverythingManager>();
+        everything.logger = managers.AddComponent<DrasavoLogger>();
+        everything.receiver = receiver;
+    }
+
+    /// <summary>
+    /// The main scene: the event system, the main canvas (tag "MainMenuCanvas") and each manager
+    /// that sets a static instance the Toolkit's code reaches. Other parts add theirs to the list.
+    /// </summary>
+    static void BuildMainMenu()
+    {
+        var events = new GameObject("EventSystem");
+        events.AddComponent<EventSystem>();
+        events.AddComponent<CustomStandaloneInputModule>();
+
+        var canvas = UI("MainMenuCanvas", null, typeof(Canvas), typeof(GraphicRaycaster));
+        canvas.tag = "MainMenuCanvas";
+
+        var prompts = Manager<PromptManager>();
+        prompts.alertPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/AlertPrompt");
+        prompts.dontShowAgainPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/DontShowAgainAlertPrompt");
+        prompts.inputPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/InputPrompt");
+        prompts.errorPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/ErrorPrompt");
+        prompts.yesNoPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/YesNoPrompt");
+        prompts.colourPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/ColourPrompt");
+        prompts.tempPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/TempPrompt");
+        prompts.sliderPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/SliderPrompt");
+        prompts.sliderBorderlessPromptObj = prompts.sliderPromptObj;
+        prompts.loadbarPromptObj = Resources.Load<GameObject>("Prefabs/UI/LoadbarPrompt");
+
+        var windows = Manager<WindowManager>();
+        windows.taskbarAnchor = UI("TaskbarAnchor", canvas.transform).GetComponent<RectTransform>();
+        windows.arkenbarAnchor = UI("ArkenbarAnchor", canvas.transform).GetComponent<RectTransform>();
+
+        Manager<InputManager>();
+        Manager<CursorManager>();
+        Manager<UISoundManager>();
+        Manager<FontReference>();
+        Manager<SpriteReference>();
+        Manager<TextureReference>();
+        Manager<UIUtilities>();
+        Manager<Quit>();
+        Manager<ThreadDispatcher>();
+        Manager<RunCoroutine>();
+        Manager<ProgressBarManager>();
+        Manager<DrasavoBar>().holder = UI("DrasavoBar", canvas.transform).transform;
+    }
+
+    static T Manager<T>() where T : Component
+    {
+        return new GameObject(typeof(T).Name).AddComponent<T>();
+    }
+
+    static GameObject UI(string name, Transform parent, params Type[] components)
+    {
+        var g = new GameObject(name, typeof(RectTransform));
+        if (parent != null)
+            g.transform.SetParent(parent, false);
+        foreach (Type t in components)
+            g.AddComponent(t);
+        return g;
+    }
+}
