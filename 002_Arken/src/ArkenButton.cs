@@ -83,6 +83,14 @@ public class ArkenButton : Button
     }
 
     /// <summary>
+    /// Names of CurrentState's numbers; a pressed or toggled-on button is Active.
+    /// </summary>
+    public static class State
+    {
+        public const int Normal = 0, Highlighted = 1, Active = 2, Disabled = 3;
+    }
+
+    /// <summary>
     /// Reports the state last stored by RefreshButton, using the same 0-3 numbering.
     /// </summary>
     public int CurrentState

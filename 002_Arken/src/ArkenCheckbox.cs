@@ -62,6 +62,14 @@ public class ArkenCheckbox : Toggle
     #endregion
 
     /// <summary>
+    /// The toggle's SetIsOnWithoutNotify, in the form the pack rows call it (val:).
+    /// </summary>
+    public new void SetIsOnWithoutNotify(bool val)
+    {
+        base.SetIsOnWithoutNotify(val);
+    }
+
+    /// <summary>
     /// Also refreshes a child replacement graphic when there is one.
     /// </summary>
     public void RefreshButton()

@@ -33,7 +33,7 @@ public class ArkenFolderIconButton : MonoBehaviour, IPointerClickHandler, IDragH
 
     #region Initializing
 
-    public void Initialize(string folderPath, string creator, string packName, string folderName, float sizeIncrease)
+    public void Initialize(string folderPath, string creator, string packName, string folderName, float sizeIncrease = 1)
     {
         fullPath = folderPath;
         myCreator = creator;

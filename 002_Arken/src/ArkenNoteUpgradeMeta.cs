@@ -54,6 +54,24 @@ public class ArkenNoteUpgradeMeta : ArkenBaseMeta
 
     public ArkenNoteIcon NoteIcon => _noteIcon;
 
+    /// <summary>
+    /// For a note moved into a pack: an icon under MyAssets/ now lies in Packs/&lt;packFolder&gt;/
+    /// (packFolder is creator and pack name joined, as pack folders are named). Hue, saturation
+    /// and brightness are kept.
+    /// </summary>
+    public void UpdateRelativePaths(string packFolder)
+    {
+        if (_noteIcon == null || _noteIcon.IconPath == null || !_noteIcon.IconPath.StartsWith("MyAssets/"))
+        {
+            return;
+        }
+        float hue = _noteIcon.Hue, sat = _noteIcon.Saturation, bri = _noteIcon.Brightness;
+        _noteIcon.SetPath("Packs/" + packFolder + "/" + _noteIcon.IconPath.Substring("MyAssets/".Length));
+        _noteIcon.SetHue(hue);
+        _noteIcon.SetSaturation(sat);
+        _noteIcon.SetBrightness(bri);
+    }
+
     #region Data Conversion
 
     [OnDeserialized]

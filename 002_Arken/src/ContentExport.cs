@@ -75,7 +75,7 @@ public class ContentExport
     {
         foreach (string folder in folders)
         {
-            string[] array = FilesManager.FilesInAllSubDirectories(folder, "*");
+            string[] array = FilesManager.FilesInAllSubDirectories(folder, "*").ToArray();
             for (int i = 0; i < array.Length; i++)
             {
                 AddFilesToMove(array[i]);

@@ -315,7 +315,7 @@ public class ContentLibraryFileBrowser : MonoBehaviour, IPointerClickHandler
     /// Ends the pick session and resets all session statics, whether or not a browser instance
     /// exists.
     /// </summary>
-    public static void FileSelectionSelected(bool closePanelAfter)
+    public static void FileSelectionSelected(bool closePanelAfter = true)
     {
         fileSelectedAction = null;
         fileSelectionActionText = null;

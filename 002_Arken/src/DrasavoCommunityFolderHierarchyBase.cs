@@ -42,7 +42,7 @@ public class DrasavoCommunityFolderHierarchyBase : DrasavoTextImageButton
 		baseFolder = folder.Replace('\\', '/');
 		Text = "Community Content";
 		StartCoroutine(SetFolderButtonWidth());
-		FilesManager.SetFolderState(baseFolder, on: true);
+		FilesManager.SetFolderState(baseFolder, open: true);
 		// A -90 degree Z rotation points the indicator down for open and 0 points it sideways for
 		// closed.
 		folderOpenIndicator.transform.eulerAngles = (FilesManager.FolderOpen(baseFolder) ? new Vector3(0f, 0f, -90f) : new Vector3(0f, 0f, 0f));

@@ -255,7 +255,7 @@ public class DrasavoCreatorFolderHierarchyButton : DrasavoTextImageButton, IBegi
 					GameObject obj = UnityEngine.Object.Instantiate(GameObjectReference.instance.fileButton, folderNest.transform);
 					// The button stays in the nest even when Initialize returns false, but it gets
 					// no actions or menu.
-					if (obj.GetComponent<DrasavoFileButton>().Initialize(file, allowableTypes, canBeMadeAvailable: false))
+					if (obj.GetComponent<DrasavoFileButton>().Initialize(file, allowableTypes, canMove: false))
 					{
 						obj.GetComponent<DrasavoFileButton>().SetSingleClickFunction(fileSingleClickAction);
 						obj.GetComponent<DrasavoFileButton>().SetDoubleClickFunction(fileDoubleClickAction);

@@ -446,7 +446,7 @@ public class ExportUI : MonoBehaviour
 
     IEnumerator ExportPNGAfterFrameUpdate(bool showOnComplete)
     {
-        bool gridState = MapOptions.gridDisplay;
+        MapOptions.GridDisplay gridState = MapOptions.gridDisplay;
         string path = exportAreaProperties.SavePNG(Utilities.AllowableFilenameString(MapManagerUpgrade.CurrentMap.Name), (showOnComplete && (!(exportUseCase == "FoundryVTT" && foundryModuleExportToggle.isOn))));
         if (path != null)
         {
@@ -476,7 +476,7 @@ public class ExportUI : MonoBehaviour
 
     IEnumerator ExportWebPAfterFrameUpdate(bool showOnComplete)
     {
-        bool gridState = MapOptions.gridDisplay;
+        MapOptions.GridDisplay gridState = MapOptions.gridDisplay;
         bool dynamicLightState = MapOptions.dynamicLightEnabled;
         float prevTime = AmbientLight.timeOfDay;
         string path = null;

@@ -21,6 +21,7 @@ public class FilesManager : MonoBehaviour
     public static event StringEvent OnFileDeleted;
     public static event StringStringEvent OnFileMoved;
     public static event StringEvent OnFileUpdated;
+    public static event StringEvent OnContentDeleted;
     void Awake()
     {
         openFolders = new List<string>();
@@ -1576,7 +1577,7 @@ public class FilesManager : MonoBehaviour
     /// </summary>
     /// <param name="searchParams">Filetype to search for</param>
     /// <returns></returns>
-    public static List<string> FilesinDirectory(string dir, string searchParams)
+    public static List<string> FilesinDirectory(string dir, string searchParams = "*")
     {
         if(!DirectoryExists(dir))
         {
@@ -1698,6 +1699,91 @@ public class FilesManager : MonoBehaviour
         }
         
     }
+    /// <summary>
+    /// Deletes the installed folder of a product or pack (InstallLocationManager.GetPath) on a worker
+    /// thread, tells the user when it is gone and raises OnContentDeleted with the identifier.
+    /// </summary>
+    public static void DeleteContentThreaded(string content)
+    {
+        DeleteContentThreaded(content, true);
+    }
+
+    /// <summary>
+    /// As DeleteContentThreaded, without the prompt (used before a reinstall).
+    /// </summary>
+    public static void DeleteContentThreadedNoPrompt(string content)
+    {
+        DeleteContentThreaded(content, false);
+    }
+
+    static void DeleteContentThreaded(string content, bool prompt)
+    {
+        string path = InstallLocationManager.GetPath(content);
+        UnityThreadHelper.CreateThread(() =>
+        {
+            string error = null;
+            try
+            {
+                if (!string.IsNullOrEmpty(path) && Directory.Exists(path))
+                    Directory.Delete(path, true);
+            }
+            catch (Exception e)
+            {
+                error = e.Message;
+            }
+            UnityThreadHelper.Dispatcher.Dispatch(() =>
+            {
+                if (error != null)
+                {
+                    PromptManager.AlertPrompt("Could not delete " + content + ":\n" + error);
+                    return;
+                }
+                if (prompt)
+                    PromptManager.TempPrompt(content + " deleted");
+                OnContentDeleted?.Invoke(content);
+            });
+        });
+    }
+
+    /// <summary>
+    /// Clears the WelladexData folder (InstallLocationManager.QuavobexDataPath): every file and folder
+    /// in it goes, the folder itself stays.
+    /// </summary>
+    public static void DeleteWelladexDataContents()
+    {
+        string path = InstallLocationManager.QuavobexDataPath;
+        UnityThreadHelper.CreateThread(() =>
+        {
+            string error = null;
+            try
+            {
+                foreach (string dir in Directory.GetDirectories(path))
+                    Directory.Delete(dir, true);
+                foreach (string file in Directory.GetFiles(path))
+                    File.Delete(file);
+            }
+            catch (Exception e)
+            {
+                error = e.Message;
+            }
+            UnityThreadHelper.Dispatcher.Dispatch(() =>
+            {
+                if (error != null)
+                    PromptManager.AlertPrompt("Could not clear the WelladexData folder:\n" + error);
+                else
+                    PromptManager.TempPrompt("WelladexData folder cleared");
+            });
+        });
+    }
+
+    /// <summary>
+    /// All files matching the pattern in a folder and its subfolders.
+    /// </summary>
+    public static string[] GetFiles(string dir, string searchPattern = "*")
+    {
+        return Directory.GetFiles(dir, searchPattern, SearchOption.AllDirectories);
+    }
+
     /// <summary>
     /// Returns the number of files in a directory, including subdirectories
     /// </summary>

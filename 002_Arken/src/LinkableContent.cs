@@ -35,6 +35,23 @@ public class LinkableContent
         AddLink(newLink);
     }
 
+    /// <summary>
+    /// For content moved into a pack: links to files under MyAssets/ now point at the same files
+    /// under newBase (e.g. "Packs/AnnForest"), as the pack keeps the MyAssets layout.
+    /// </summary>
+    public void UpdateRelativeLinkPath(string newBase)
+    {
+        if(_links == null) _links = new List<string>();
+        for (int i = 0; i < _links.Count; i++)
+        {
+            if (_links[i] != null && _links[i].StartsWith("MyAssets/"))
+            {
+                _links[i] = newBase.TrimEnd('/') + "/" + _links[i].Substring("MyAssets/".Length);
+            }
+        }
+        _links = _links.Distinct().ToList();
+    }
+
     public List<string> LinkedFrom
     {
         get

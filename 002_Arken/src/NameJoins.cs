@@ -124,5 +124,6 @@ global using DrasavoTilePresetVideo = ArkenTilePresetVideo;
 global using DrasavoUserFolderHierarchyButton = ArkenUserFolderHierarchyButton;
 global using DrasavoWindow = ArkenWindow;
 global using DrasavoWindowUI = ArkenWindowUI;
+global using RightClickMenu = RightClickMenu2;
 global using TrackVar = AudioTrack;
 global using WindowData = ArkenWindow;
