@@ -333,7 +333,7 @@ public class ArkenMapTilePolygon : ArkenMapTileBase
     /// </summary>
     public override bool CreateMapTile(bool embedded = false)
     {
-        ArkenTile tile = LoadedTiles.GetTileForPreset(_tile);        
+        ArkenTileUpgrade tile = LoadedTiles.GetTileForPreset(_tile);        
 
         if (tile == null)
             return false;
@@ -431,7 +431,7 @@ public class ArkenMapTileTilable: ArkenMapTileBase
 
     public override bool CreateMapTile(bool embedded = false)
     {
-        ArkenTile tile = LoadedTiles.GetTileForPreset(_tile);
+        ArkenTileUpgrade tile = LoadedTiles.GetTileForPreset(_tile);
 
         if (tile == null)
             return false;
@@ -524,7 +524,7 @@ public class ArkenMapTileTilableHex : ArkenMapTileBase
 
     public override bool CreateMapTile(bool embedded = false)
         {
-        ArkenTile tile = LoadedTiles.GetTileForPreset(_tile);
+        ArkenTileUpgrade tile = LoadedTiles.GetTileForPreset(_tile);
 
         if (tile == null)
             return false;
@@ -631,7 +631,7 @@ public class ArkenMapTileTilableIso: ArkenMapTileBase
 
     public override bool CreateMapTile(bool embedded = false)
     {
-        ArkenTile tile = LoadedTiles.GetTileForPreset(_tile);
+        ArkenTileUpgrade tile = LoadedTiles.GetTileForPreset(_tile);
 
         if (tile == null)
             return false;
@@ -815,7 +815,7 @@ public class ArkenMapTileWall : ArkenMapTileBase
 
     public override bool CreateMapTile(bool embedded = false)
     {
-        ArkenTile tile = LoadedTiles.GetTileForPreset(_tile);
+        ArkenTileUpgrade tile = LoadedTiles.GetTileForPreset(_tile);
 
         if (tile == null)
             return false;

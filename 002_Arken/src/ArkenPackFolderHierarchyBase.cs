@@ -25,7 +25,11 @@ public class ArkenPackFolderHierarchyBase : ArkenTextImageButton
     private Action<string> fileDoubleClickAction;
     private Action<string> fileMiddleClickAction;
 
-    public void Initialize(string folder, List<string> extensions, List<Type> allowedTypes, string msGroup, Action<string> selectedAction, Action<string> fileMiddleClickAction = null, bool editable = false)
+    /// <summary>
+    /// instaDrag is the map browser's ask that entries drag at once; this tree has no drag delay
+    /// to skip, so it changes nothing here.
+    /// </summary>
+    public void Initialize(string folder, List<string> extensions, List<Type> allowedTypes, string msGroup = null, Action<string> selectedAction = null, Action<string> fileMiddleClickAction = null, bool editable = false, bool instaDrag = false)
     {
         // Backslashes are normalised so folder-state keys and path comparisons use '/' only.
         baseFolder = folder.Replace('\\', '/');

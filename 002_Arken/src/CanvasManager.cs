@@ -169,7 +169,7 @@ public class CanvasManager
         return null;
     }
 
-    public static Transform PopunderCanvasForDisplay(int display)
+    public static Transform PopunderCanvasForDisplay(int display = 0)
     {
         if(_popUnderCanvases.ContainsKey(display))
             return _popUnderCanvases[display];

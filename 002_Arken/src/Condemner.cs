@@ -33,7 +33,7 @@ public class Condemner : MonoBehaviour
     /// The undo record is taken before the tile is condemned. The object is moved with
     /// worldPositionStays false.
     /// </summary>
-    public static void Condemn(MapObjectUpgrade tile, bool mapCleared, bool undoable = true)
+    public static void Condemn(MapObjectUpgrade tile, bool mapCleared = false, bool undoable = true)
     {
         if (undoable)
             MapActionManager.RemoveObject(tile.gameObject);

@@ -376,7 +376,7 @@ public class DrasavoMapTileUpgradeBase{
         _placementType = o;
     }
 
-    public void OverrideTileInfo(DrasavoTilePresetBase newPreset, bool layerReplace){
+    public void OverrideTileInfo(DrasavoTilePresetBase newPreset, bool layerReplace = true){
 		_tileInfo = newPreset;
         if (layerReplace)
         {

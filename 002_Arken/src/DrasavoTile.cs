@@ -227,6 +227,9 @@ public struct DrasavoTilePresetPointer
 	public DrasavoTileUpgrade.TileCategory category;
 	public string tileName;
 
+	// The tile type under the name the upgrade code reads; kept as a property so the stored field stays c.
+	public DrasavoTile.TileType _type { get { return c; } set { c = value; } }
+
 	public DrasavoTilePresetPointer(string name, string creator, string pack, DrasavoTile.TileType cat, DrasavoTileUpgrade.TileCategory cat2)
 	{
 		_name = name;

@@ -486,6 +486,10 @@ public class DrasavoTilePresetBase
     // Function to see if this is the same base tile as another
     public bool     SameBaseTile(DrasavoTilePresetBase other) { return _tileName == other._tileName && _tilePack == other._tilePack && _tileCreator == other._tileCreator; }
 
+    // Keeps this preset's own base tile (e.g. a link made from a placed object) and takes the sort
+    // order, so the copy can stand in the other's layer slot.
+    public void CopyValuesFromOtherPreset(DrasavoTilePresetBase other) { CopyValuesFromOtherPreset(other, false, true); }
+
     // Alternative copy constructor that doesn't copy positioning and group
     public virtual void CopyValuesFromOtherPreset(DrasavoTilePresetBase other, bool copyBaseTile, bool copySortOrder)
     {
@@ -1369,7 +1373,7 @@ public class DrasavoTilePresetBase
     }
 
     // Function to inform the world that this preset is selected
-    public void Select(bool asGroup)
+    public void Select(bool asGroup = false)
     {
         selected = true;
         if(OnSelected != null)

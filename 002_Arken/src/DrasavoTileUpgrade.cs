@@ -23,7 +23,10 @@ public class DrasavoTileUpgrade
         Animated,
         Video,
         Group,
-        Text
+        Text,
+        // Older names of a single-image tile.
+        SingleFrame = Image,
+        Object = Image
     }
 
     //Colliders for the rope

@@ -741,7 +741,7 @@ public class FilesManager : MonoBehaviour
     /// </summary>
     /// <param name="filePath">The original path, complete with extension</param>
     /// <param name="newPath">The new path, complete with extension</param>
-    public static string MoveFile(string filePath, string newDirectory, bool overwriteChanges, bool callFilesChanged)
+    public static string MoveFile(string filePath, string newDirectory, bool overwriteChanges = false, bool callFilesChanged = true)
     {
         Debug.Log($"Attempting to move file: {filePath} to {newDirectory} --- {callFilesChanged}");
         

@@ -60,7 +60,7 @@ public class LoadBar : MonoBehaviour
     /// <summary>
     /// A total of zero gives NaN or infinity here, which then goes into the bar width.
     /// </summary>
-    public void AddProcessedObject(int count)
+    public void AddProcessedObject(int count = 1)
     {
         processedObjects += count;
         SetPercentage((float)processedObjects / (float)noOfObjectsTotal);

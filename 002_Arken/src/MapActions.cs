@@ -78,7 +78,7 @@ public class MapAction
 /// </summary>
 public class MapActionCreate : MapAction
 {
-    public MapActionCreate(MapObjectUpgrade[] g): base(g)
+    public MapActionCreate(params MapObjectUpgrade[] g): base(g)
     {
         
     }

@@ -39,7 +39,7 @@ public class MapBoxSelect : MonoBehaviour
 
     void DragBox()
     {
-        if (MapOptions.objectPlacementType == MapOptions.ObjectPlacementType.Select || MapOptions.placementType == MapOptions.ObjectPlacementType.Select)
+        if (MapOptions.objectPlacementType == MapOptions.ObjectPlacementType.Select || MapOptions.placementType == (MapOptions.PlacementType)MapOptions.ObjectPlacementType.Select)
         {
             if (dragStarted && !PlaceMapTile.isPlacingTile)
             {
@@ -60,7 +60,7 @@ public class MapBoxSelect : MonoBehaviour
 
     void SetBoxStartPosition()
     {
-        if (MapOptions.objectPlacementType == MapOptions.ObjectPlacementType.Select || MapOptions.placementType == MapOptions.ObjectPlacementType.Select)
+        if (MapOptions.objectPlacementType == MapOptions.ObjectPlacementType.Select || MapOptions.placementType == (MapOptions.PlacementType)MapOptions.ObjectPlacementType.Select)
         {
             // No box starts over UI, over an already selected object (that press drags the object
             // instead) or while a tile is being placed.
@@ -77,7 +77,7 @@ public class MapBoxSelect : MonoBehaviour
 
     void EndBoxDrag()
     {
-        if (MapOptions.objectPlacementType == MapOptions.ObjectPlacementType.Select || MapOptions.placementType == MapOptions.ObjectPlacementType.Select)
+        if (MapOptions.objectPlacementType == MapOptions.ObjectPlacementType.Select || MapOptions.placementType == (MapOptions.PlacementType)MapOptions.ObjectPlacementType.Select)
         {
             // A click with no movement leaves start equal to end and selects nothing here.
             if (dragStarted && startPos != endPos && !PlaceMapTile.isPlacingTile)

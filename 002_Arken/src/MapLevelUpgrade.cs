@@ -107,7 +107,7 @@ public class MapLevelUpgrade
 		}
 	}
 
-	public void AddNewContentAtPosition(DrasavoTilePresetBase obj, bool terrain, int position, bool triggerRefresh)
+	public void AddNewContentAtPosition(DrasavoTilePresetBase obj, bool terrain, int position, bool triggerRefresh = true)
 	{
 		if (terrain)
 		{

@@ -19,7 +19,7 @@ public class MapObjectIndicatorAttachment : MonoBehaviour
     /// </summary>
     bool subscribed;
 
-    public void Initialize(DrasavoNoteUpgrade note, DrasavoNoteFieldStat stat, MapObjectUpgrade obj, bool onPlayerScreen)
+    public void Initialize(DrasavoNoteUpgrade note, DrasavoNoteFieldStat stat, MapObjectUpgrade obj, bool onPlayerScreen = false)
     {
         myNote = note;
         myStat = stat;

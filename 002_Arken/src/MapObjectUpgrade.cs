@@ -11,6 +11,7 @@ using UnityEngine.UI;
 using Color = UnityEngine.Color;
 using Object = UnityEngine.Object;
 using Random = System.Random;
+using FogMode = FogOfWarOptions.FogMode;
 
 public class MapObjectUpgrade : MonoBehaviour
 {
@@ -2078,7 +2079,7 @@ public class MapObjectUpgrade : MonoBehaviour
         }
     }
 
-    public void Condemn(bool mapCleared)
+    public void Condemn(bool mapCleared = false)
     {
         // When the whole map is cleared, removal from the map and from its level is skipped and
         // only the renderer is cleared.

@@ -127,7 +127,7 @@ public class MapOptimisePanel : MonoBehaviour
         {
             //Get the minimum extent of all tiles
 
-            Vector2 pos = tiles[i].TileInfo.Position;
+            Vector2 pos = tiles[i].TileInfo.Position.ToVector2();
             Rect r = UIUtilities.ObjectTrueExtents(tiles[i].MyObject.GetComponent<MapObjectUpgrade>());
 
             if (r.xMin < minX)

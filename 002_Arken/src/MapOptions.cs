@@ -87,7 +87,13 @@ public class MapOptions : MonoBehaviour
         LayerSelection,
         Measurement,
         Text,
-        ObjectSelection
+        ObjectSelection,
+        // Undefined and Normal are older preset defaults, converted when a preset loads; Multi is
+        // a toolbar button that opens several modes; Select is the idle mode, where clicks select.
+        Undefined,
+        Normal,
+        Multi,
+        Select = None
     }
 
     public static ObjectPlacementType objectPlacementType;
@@ -104,6 +110,15 @@ public class MapOptions : MonoBehaviour
     }
 
     public static PlacementType placementType;
+
+    /// <summary>
+    /// Collider modes stored in TileBlockingProperties as ints: 0 traced polygon, 1 fine polygon,
+    /// 2 box. A tangible object is clicked and blocked as its whole box.
+    /// </summary>
+    public static class ColliderMode
+    {
+        public const int Tangible = 2;
+    }
 
     [System.Flags]
     public enum EraserOptions

@@ -22,7 +22,7 @@ public class MapPingObject : MonoBehaviour
     /// <summary>
     /// pingType must be set before this call; values other than 0, 1 or 2 play no sound.
     /// </summary>
-    public void Initialize(Vector2 pos, bool pScreen)
+    public void Initialize(Vector2 pos, bool pScreen = false)
     {
         position = pos;
         playerScreen = pScreen;

@@ -257,7 +257,7 @@ public class NewMapPanel : MonoBehaviour
 		drasavoMapUpgrade.DropShadowProperties.SetDropShadowEnabled(useDropShadowsCheckbox.isOn);
 		SetPreDefinedBarrier(drasavoMapUpgrade);
 		Debug.Log("No of tiles in map: " + drasavoMapUpgrade.AllTilesPlaced.Count);
-		DrasavoMapMeta data = new DrasavoMapMeta(drasavoMapUpgrade, defaultMeta: false);
+		DrasavoMapMeta data = new DrasavoMapMeta(drasavoMapUpgrade, isAutosave: false);
 		FilesManager.SaveFile(drasavoMapUpgrade, mapPath + Utilities.AllowableFilenameString(mapNameField.text) + ".rwmap");
 		FilesManager.SaveFile(data, mapPath + Utilities.AllowableFilenameString(mapNameField.text) + ".rwmeta");
 		// The map is loaded from the .rwmeta path, so both files must be saved before this line.

@@ -193,7 +193,7 @@ public class TileHolder : MonoBehaviour
         }
     }
 
-    public void AddTile(MapObjectUpgrade t, bool multiDrag, bool asGroup)
+    public void AddTile(MapObjectUpgrade t, bool multiDrag, bool asGroup = false)
     {
         // A Ctrl-click on an already selected tile toggles it off, but only for a plain click, not
         // a multi-drag or a group add.

@@ -8,7 +8,7 @@ namespace Sanford.Collections.Generic
     /// ToArray copies from front to back. Popping an empty deque throws
     /// InvalidOperationException.
     /// </summary>
-    public class Deque<T>
+    public class Deque<T> : IEnumerable<T>
     {
         readonly LinkedList<T> items = new LinkedList<T>();
 
@@ -40,6 +40,16 @@ namespace Sanford.Collections.Generic
             T[] array = new T[items.Count];
             items.CopyTo(array, 0);
             return array;
+        }
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            return items.GetEnumerator();
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
     }
 }
