@@ -1,0 +1,69 @@
+using System;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The map editor's prefabs: ghost previews, placed tile pieces, handles and indicators, and the
+/// object every placed piece of content is built on.
+/// </summary>
+public static class MapsModelViews
+{
+    public static void Register()
+    {
+        Resources.Register("Prefabs/Map/MapGhostTile", () => Node("MapGhostTile", typeof(SpriteRenderer)));
+        Resources.Register("Prefabs/Map/MapSingleTile", () => Node("MapSingleTile", typeof(SpriteRenderer)));
+        Resources.Register("Prefabs/Map/GroupGhostObject", () => Node("GroupGhostObject", typeof(SpriteRenderer)));
+        Resources.Register("Prefabs/Map/SelectionArea", () => Node("SelectionArea", typeof(SpriteRenderer)));
+        Resources.Register("Prefabs/Map/EraserGhost", () => Node("EraserGhost", typeof(SpriteRenderer)));
+        Resources.Register("Prefabs/Map/PolyTerrainMarker", () => Node("PolyTerrainMarker", typeof(SpriteRenderer)));
+        Resources.Register("Prefabs/Map/HexTile", () => Node("HexTile", typeof(MeshFilter), typeof(MeshRenderer)));
+        Resources.Register("Prefabs/Map/IsoTile", () => Node("IsoTile", typeof(MeshFilter), typeof(MeshRenderer)));
+        Resources.Register("Prefabs/Map/MapBrushCap", () => Node("MapBrushCap", typeof(MeshFilter), typeof(MeshRenderer)));
+        Resources.Register("Prefabs/Map/MapGhostBrush", () => Node("MapGhostBrush", typeof(MeshFilter), typeof(MeshRenderer)));
+        Resources.Register("Prefabs/Map/MapGenericGhostBrush", () => Node("MapGenericGhostBrush", typeof(LineRenderer)));
+        Resources.Register("Prefabs/Map/MapGhostWall", () => Node("MapGhostWall", typeof(LineRenderer)));
+        Resources.Register("Prefabs/Map/MapGhostBarrier", () => Node("MapGhostBarrier", typeof(LineRenderer)));
+        Resources.Register("Prefabs/Map/MapGhostTileText", () => Node("MapGhostTileText", typeof(MeshRenderer), typeof(TextMeshPro)));
+        Resources.Register("Prefabs/Map/XbyXIndicator", () =>
+        {
+            var g = UINode("XbyXIndicator", null, typeof(XbyXIndicator));
+            g.GetComponent<XbyXIndicator>().myText = UINode("Text", g.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            return g;
+        });
+        Resources.Register("Prefabs/Map/ContentMoveHandle", () =>
+        {
+            var g = UINode("ContentMoveHandle", null, typeof(Image), typeof(ContentMoveHandle));
+            g.GetComponent<ContentMoveHandle>().myImg = g.GetComponent<Image>();
+            return g;
+        });
+    }
+
+    /// <summary>
+    /// The object every placed piece of content is built on (GameObjectReference.mapBaseObject): its
+    /// renderer and collider are added by the tile renderer and shape the preset asks for.
+    /// </summary>
+    public static GameObject MapBaseObject()
+    {
+        var g = Node("MapBaseObject", typeof(MapObjectUpgrade), typeof(MapClickableObject));
+        return g;
+    }
+
+    static GameObject Node(string name, params Type[] components)
+    {
+        var g = new GameObject(name);
+        foreach (Type t in components)
+            g.AddComponent(t);
+        return g;
+    }
+
+    static GameObject UINode(string name, Transform parent, params Type[] components)
+    {
+        var g = new GameObject(name, typeof(RectTransform));
+        if (parent != null)
+            g.transform.SetParent(parent, false);
+        foreach (Type t in components)
+            g.AddComponent(t);
+        return g;
+    }
+}
