@@ -37,6 +37,43 @@ public static class MapsModelViews
             g.GetComponent<ContentMoveHandle>().myImg = g.GetComponent<Image>();
             return g;
         });
+        Resources.Register("Prefabs/UI/Cartographer/CartographerContentButton", () =>
+        {
+            var g = UINode("CartographerContentButton", null, typeof(Image), typeof(DrasavoButton), typeof(MultiSelectable), typeof(CartographerContentSelectionButton));
+            var b = g.GetComponent<CartographerContentSelectionButton>();
+            b.myImg = UINode("Image", g.transform, typeof(RawImage)).GetComponent<RawImage>();
+            b.myText = UINode("Name", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+            b.contentTypeIcon = UINode("ContentType", g.transform, typeof(Image), typeof(TooltipTextObject));
+            b.contentTypeImg = b.contentTypeIcon.GetComponent<Image>();
+            b.placementTypeIcon = UINode("PlacementType", g.transform, typeof(Image));
+            b.hoverImageObj = UINode("Hover", g.transform);
+            b.largeImage = UINode("LargeImage", b.hoverImageObj.transform, typeof(DrasavoUIRawImage)).GetComponent<DrasavoUIRawImage>();
+            b.delayedHover = g.AddComponent<DelayedHoverEffect>();
+            b.hoverImageObj.SetActive(false);
+            return g;
+        });
+        Resources.Register("Prefabs/Map/UI/MissingContentButton", () =>
+        {
+            var g = UINode("MissingContentButton", null, typeof(CartographerMissingContentButton));
+            var b = g.GetComponent<CartographerMissingContentButton>();
+            b.myImage = UINode("Image", g.transform, typeof(Image)).GetComponent<Image>();
+            b.replacementImgBorder = UINode("ReplacementBorder", g.transform, typeof(DrasavoUIImage)).GetComponent<DrasavoUIImage>();
+            b.notSelectedObj = UINode("NotSelected", g.transform);
+            b.tooltipSection = UINode("Tooltip", g.transform, typeof(TooltipTextObject)).GetComponent<TooltipTextObject>();
+            b.presetNameText = UINode("Name", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+            return g;
+        });
+        Resources.Register("Prefabs/UI/Cartographer/Layering/LayerStackItem", () =>
+        {
+            var g = UINode("LayerStackItem", null, typeof(MultiSelectable), typeof(LayerStackItemUI));
+            var l = g.GetComponent<LayerStackItemUI>();
+            l.layerPositionText = UINode("Layer", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+            l.contentImg = UINode("Image", g.transform, typeof(DrasavoUIRawImage), typeof(TooltipTextObject)).GetComponent<DrasavoUIRawImage>();
+            l.imageHover = l.contentImg.GetComponent<TooltipTextObject>();
+            l.myBtn = UINode("Button", g.transform, typeof(DrasavoTextImageButton)).GetComponent<DrasavoTextImageButton>();
+            l.myBtn.targetGraphic = l.myBtn.textComponent = UINode("Text", l.myBtn.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+            return g;
+        });
     }
 
     /// <summary>
