@@ -79,6 +79,12 @@ public class AmbiencePlayer
     /// Meta files are swapped for the ".rwamb" content at the same path. A preset that is already
     /// playing is ignored, and adding one resets its volume to the configured default.
     /// </summary>
+    /// <summary>
+    /// Form the ambience menu calls; adding always makes the preset active, so forceActive needs no
+    /// handling of its own.
+    /// </summary>
+    public static void AddActiveAmbience(ContentItem content, bool forceActive, bool fadein = true) => AddActiveAmbience(content, fadein);
+
     public static void AddActiveAmbience(ContentItem content, bool fadein = true)
     {
         //Check for the old preset and get the new one if true

@@ -128,6 +128,18 @@ public class AmbiencePreset : LinkableContent
         _creator = creator;
     }
     /// <summary>
+    /// After the preset is moved into its pack, tracks that pointed into the author's MyAssets
+    /// point at the same files inside the pack folder; tracks of other packs keep their paths.
+    /// </summary>
+    public void UpdatePaths()
+    {
+        string packFolder = FilePathLocation.ReturnPackPath(_creator, _pack).Substring(FilePathLocation.dataPath.Length);
+        foreach (ContentItem track in _tracks)
+        {
+            if (track.FilePath.StartsWith("MyAssets/")) track.SetFilePath(packFolder + track.FilePath.Substring("MyAssets/".Length));
+        }
+    }
+    /// <summary>
     /// Set this preset to have a new image
     /// </summary>
     /// <param name="image"></param>

@@ -93,6 +93,19 @@ public class AmbientEffect
         }
     }
 
+    /// <summary>
+    /// Moves this item into a pack (the launcher sets these on installing one)
+    /// </summary>
+    public void SetPack(string pack)
+    {
+        _pack = pack;
+    }
+
+    public void SetCreator(string creator)
+    {
+        _creator = creator;
+    }
+
     public float Duration
     {
         get { return _duration; }

@@ -62,6 +62,19 @@ public class ArkenPlaylist : LinkableContent
         _creator = creator;
     }
 
+    /// <summary>
+    /// After the playlist is moved into its pack, songs that pointed into the author's MyAssets
+    /// point at the same files inside the pack folder; songs of other packs keep their paths.
+    /// </summary>
+    public void UpdatePaths()
+    {
+        string packFolder = FilePathLocation.ReturnPackPath(_creator, _pack).Substring(FilePathLocation.dataPath.Length);
+        foreach (ContentItem song in _songs.AllValues)
+        {
+            if (song.FilePath.StartsWith("MyAssets/")) song.SetFilePath(packFolder + song.FilePath.Substring("MyAssets/".Length));
+        }
+    }
+
     public KVPOrderedList<ContentItem> OrderedSongs
     {
         get => _songs;

@@ -82,7 +82,7 @@ public class CameraManagement : MonoBehaviour {
 		}
 	}
 
-	public static Camera GetCamera(Cameras cam){
+	public static Camera GetCamera(Cameras cam = Cameras.Main){
 		switch(cam)
 		{
 			case Cameras.Main: return mainCam;

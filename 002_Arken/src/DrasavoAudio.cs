@@ -89,6 +89,8 @@ public class DrasavoAudio{
 	public string Name{ get { return _name; } }
 	public string Pack{ get { return _pack; } }
 	public string Creator{ get { return _creator; } }
+	public void SetPack(string pack) { _pack = pack; }
+	public void SetCreator(string creator) { _creator = creator; }
 
 	public void SetIsSong(bool value)
 	{

@@ -37,7 +37,7 @@ public class DrasavoFileButton : MonoBehaviour, IPointerUpHandler, IDragHandler,
 
     //Initialze function for this element
     //Contains filepath, list of allowed content types and bool on if this element can be moved or renamed
-    public bool Initialize(string path, List<Type> types, bool canMove)
+    public bool Initialize(string path, List<Type> types, bool canMove = true)
     {
         // Backslashes become forward slashes so the comparisons in TestDelete and TestRename match
         // paths given in either form.

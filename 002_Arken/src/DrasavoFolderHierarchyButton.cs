@@ -31,6 +31,11 @@ public class DrasavoFolderHierarchyButton : DrasavoTextImageButton, IDragHandler
     public static event StringEvent OnFolderSelectedInternal;
     public static event VoidEvent OnFoldersChanged;
 
+    /// <summary>
+    /// Form the ambience menu calls: a folder with an add button is an editable one.
+    /// </summary>
+    public void Initialize(string folder, List<string> extensions, List<Type> allowedTypes, string root, string folderNameOverride, string msGroup, bool showFolderNames, bool addButton, bool childrenEditable = true) => Initialize(folder, extensions, allowedTypes, root, folderNameOverride, msGroup, addButton, childrenEditable);
+
     public void Initialize(string folder, List<string> extensions, List<Type> allowedTypes, string root, string folderNameOverride, string msGroup, bool editable, bool childrenEditable)
     {
         // Separators are normalised to forward slashes and a trailing slash is forced, so every

@@ -40,6 +40,11 @@ public class MapObjectUpgrade : MonoBehaviour
     private GameObject lightingObj = null;
     private GameObject dropShadowObj = null;
     
+    /// <summary>
+    /// Form the ambience menu calls for an object placed by hand (not from a map load).
+    /// </summary>
+    public void Initialize(ArkenMapTileUpgradeBase tile, bool undoRedoEntry, bool initializeFromMapLoad = false) => Initialize(tile, initializeFromMapLoad);
+
     public void Initialize(ArkenMapTileUpgradeBase tile, bool initializeFromMapLoad = false)
     {
         myTile = tile;

@@ -124,7 +124,7 @@ public class MusicPlayer {
         }
     }
 
-	public static void SetPlaylist(ContentItem pl, bool autoplay) {
+	public static void SetPlaylist(ContentItem pl, bool autoplay = true) {
 		// Replaces the whole queue; history and current song number are left as they were.
 		DrasavoPlaylist newPlaylist = pl.As<DrasavoPlaylist>();
 		_queue = new KVPOrderedList<ContentItem>();

@@ -58,6 +58,19 @@ public class SFXPalette : LinkableContent
         _creator = creator;
     }
 
+    /// <summary>
+    /// After the palette is moved into its pack, effects that pointed into the author's MyAssets
+    /// point at the same files inside the pack folder; effects of other packs keep their paths.
+    /// </summary>
+    public void UpdateAmbiencePaths()
+    {
+        string packFolder = FilePathLocation.ReturnPackPath(_creator, _pack).Substring(FilePathLocation.dataPath.Length);
+        foreach (ContentItem track in _unassignedsfxContent.AllValues)
+        {
+            if (track.FilePath.StartsWith("MyAssets/")) track.SetFilePath(packFolder + track.FilePath.Substring("MyAssets/".Length));
+        }
+    }
+
     public void SetAmbienceImage(DrasavoImage image)
     {
         _image = image;

@@ -128,6 +128,19 @@ public class Song
         }
     }
 
+    /// <summary>
+    /// Moves this item into a pack (the launcher sets these on installing one)
+    /// </summary>
+    public void SetPack(string pack)
+    {
+        _pack = pack;
+    }
+
+    public void SetCreator(string creator)
+    {
+        _creator = creator;
+    }
+
     public List<string> Tags
     {
         get

@@ -81,6 +81,19 @@ public class SoundEffect
         }
     }
 
+    /// <summary>
+    /// Moves this item into a pack (the launcher sets these on installing one)
+    /// </summary>
+    public void SetPack(string pack)
+    {
+        _pack = pack;
+    }
+
+    public void SetCreator(string creator)
+    {
+        _creator = creator;
+    }
+
     public string Category
     {
         get { return _category; }

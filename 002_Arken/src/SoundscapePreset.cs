@@ -44,6 +44,16 @@ public class SoundscapePreset
       }
    }
 
+   public void SetPack(string pack)
+   {
+      _pack = pack;
+   }
+
+   public void SetCreator(string creator)
+   {
+      _creator = creator;
+   }
+
    public List<PresetSong> Songs
    {
       get { return _songs; }
