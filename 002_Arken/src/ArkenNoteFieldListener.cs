@@ -1,6 +1,32 @@
-/// <summary>SKELETON: declared so the build gets past declarations; the notes helper writes it.</summary>
+/// <summary>
+/// Marks the note's map tokens as listeners (the map hears from their position) while active.
+/// </summary>
 [System.Serializable]
 public class ArkenNoteFieldListener : DrasavoNoteField
 {
-    public ArkenNoteFieldListener(string name) : base(name) { }
+	private bool _listenerActive;
+
+	[field: System.NonSerialized]
+	public event VoidEvent OnListenerActiveChanged;
+
+	public ArkenNoteFieldListener() : base("")
+	{
+		_listenerActive = true;
+	}
+
+	public ArkenNoteFieldListener(DrasavoNoteFieldListener other) : base(other.Name)
+	{
+		_listenerActive = other._listenerActive;
+	}
+
+	public bool ListenerActive
+	{
+		get { return _listenerActive; }
+	}
+
+	public void SetListenerActive(bool val)
+	{
+		_listenerActive = val;
+		OnListenerActiveChanged?.Invoke();
+	}
 }
