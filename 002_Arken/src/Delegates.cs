@@ -1,17 +1,14 @@
 using System.Collections.Generic;
 using UnityEngine;
-public delegate void ItemEvent(DragableItem item);
+public delegate void ItemEvent(Item item);
 public delegate void ItemTypeChanged(Item.ItemTypes type);
 public delegate void TileTypeEvent(ArkenTile.TileType ttype);
 public delegate void TileCategoryEvent(ArkenTileUpgrade.TileCategory tcategory);
 public delegate void DirectionEvent(Vector2 val);
-public delegate void TeleporterEvent(TeleportTile val);
 /// <summary>
 /// Unlike most events here, this one returns a bool to its caller.
 /// </summary>
 public delegate bool GoToGroupEvent(string name);
-public delegate void WallTileEvent(ArkenWallTile tile);
-public delegate void TileWallTileEvent(ArkenTile tile, ArkenWallTile wall);
 /// <summary>
 /// This returns a meta to the caller instead of being notified with one.
 /// </summary>
@@ -20,9 +17,7 @@ public delegate ArkenBaseMeta MetaEvent();
 /// The handler returns an int, so the caller can use the index the handler settles on.
 /// </summary>
 public delegate int IndexSwitchedEvent(int index);
-public delegate void DragPositionEvent(DragableItem item, Vector3 value);
 public delegate void ItemSubItemEvent(MapPackTile item, MapPackTile subItem);
-public delegate void AbilityEvent(Ability ability);
 public delegate void NoteCategoryEvent(NoteCategory cat);
 public delegate void NoteEvent(ArkenNote arkenNote);
 public delegate void NoteHierarchyEvent(NoteHierarchyCategory cat);
@@ -36,7 +31,6 @@ public delegate Vector3 RegistryVectorFetch();
 public delegate void RegisterEvent();
 public delegate void RegisterAreaEvent(List<ArkenTile> area);
 public delegate bool RegistryBoolGet(ArkenTile tile);
-public delegate bool RegistryWallBoolGet(ArkenTile tile, ArkenWallTile wall);
 /// <summary>
 /// The single-argument form gives its parameter a default, so handlers can be invoked with no
 /// argument and receive default(T).
@@ -49,9 +43,5 @@ public delegate void ArkenWatermarkEvent(int id, Texture2D watermark);
 public delegate void VoteEvent(bool free);
 public delegate void VoteValueEvent(int val);
 public delegate void ColorSelectionEvent(int pickerID, UnityEngine.Color color);
-public delegate void ChatEvent(OSC.NET.OSCMessage message);
 public delegate void InputTextSentEvent(int ID, string text);
-public delegate void TokenEvent(Token token);
-public delegate void BeatmapEvent(float position, Beatmap.BeatInfo info);
 public delegate void BeatmapTapEvent(float position, string message);
-public delegate void BeatmapHookCreated(Beatmap map);
