@@ -29,8 +29,8 @@ public class DrasavoBaseMetaViewer : MonoBehaviour, IPointerClickHandler, IPoint
 
     public void Initialize(
         ContentItem c, // automatically determines if it's a video or image
-        float sizeIncrease,
-        bool reindexingOption,
+        float sizeIncrease = 1f,
+        bool reindexingOption = false,
         System.Action<List<ContentItem>> fileAction = null)
     {
         try

@@ -1903,7 +1903,7 @@ public class FileImporter : MonoBehaviour
             _deleteOriginalFile = false;
         }
 
-        public FileImport(string filePath, string baseDir, ContentItem destination, string importPath, bool underscoreSameFile)
+        public FileImport(string filePath, string baseDir, ContentItem destination, string importPath, bool underscoreSameFile = false)
         {
             _path = filePath;
             _baseDir = baseDir;

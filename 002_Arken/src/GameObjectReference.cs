@@ -24,6 +24,7 @@ public class GameObjectReference: MonoBehaviour
 
     public GameObject drasavoBaseMetaViewerGrid;
     public GameObject drasavoBaseMetaViewerList;
+    public GameObject arkenBaseMetaViewerList { get { return drasavoBaseMetaViewerList; } }
     public GameObject packFolderHierarchyBase;
     public GameObject creatorFolderButton;
     public GameObject userFolderButton;

@@ -204,7 +204,7 @@ public class LoadIndex : MonoBehaviour
             indexItems.Remove(toRemove[i]);
         }
 
-        string[] paths = FilesManager.FilesInAllSubDirectories(folderPath,"*.rwmeta");
+        string[] paths = FilesManager.FilesInAllSubDirectories(folderPath,"*.rwmeta").ToArray();
         foreach (string path in paths)
         {
             if (!path.StartsWith(folderPath + "Saved/") && path.EndsWith(".rwmeta"))

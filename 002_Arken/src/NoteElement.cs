@@ -85,6 +85,7 @@ public class NoteElement
         Image,
         Sound,
         Map,
-        Objective
+        Objective,
+        Category
     }
 }

@@ -29,7 +29,7 @@ public class NoteIconFieldUI : DrasavoNoteFieldUIBase, IDragHandler
 
         // Only image tiles are accepted as icons; animated or video content is rejected with a
         // prompt.
-        if (tileMetaContentItem.As<DrasavoTileMeta>().TileCategory != DrasavoTileMeta.TileCategories.image)
+        if (tileMetaContentItem.As<DrasavoTileMeta>().TileCategory != ArkenTileUpgrade.TileCategory.Image)
         {
             PromptManager.TempPrompt("Animation or video content can not yet be added to a media field");
             return;

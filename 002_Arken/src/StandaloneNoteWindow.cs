@@ -102,7 +102,7 @@ public class StandaloneNoteWindow : UIBehaviour, IPointerDownHandler
     {
         noteLockBtn.toggledOn = noteLocked;
         noteLockBtn.RefreshButton();
-        noteLockBtn.targetGraphic.sprite = noteLocked ? lockedSprite : unlockedSprite;
+        ((Image)noteLockBtn.targetGraphic).sprite = noteLocked ? lockedSprite : unlockedSprite;
     }
 
     #region Content drop indicator functions

@@ -29,6 +29,9 @@ namespace UnityEngine.UI
 
         public RectTransform rectTransform { get { return EnsureRectTransform(); } }
 
+        /// <summary>Plain: nothing is drawn, so there is no geometry to rebuild.</summary>
+        public virtual void Rebuild(CanvasUpdate update) { }
+
         /// <summary>The nearest enabled Canvas on this object or above it.</summary>
         public Canvas canvas
         {

@@ -18,6 +18,9 @@ namespace UnityEngine.UI
 
         public Graphic targetGraphic { get; set; }
 
+        /// <summary>The target graphic when it is an Image.</summary>
+        public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
+
         public bool interactable
         {
             get { return m_Interactable; }
