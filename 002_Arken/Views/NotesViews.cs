@@ -1,0 +1,150 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The notes part's prefabs: the note window, the dice history rows, the search filter and token
+/// buttons, the item button, and the encyclopedia prefabs the scene's GameObjectReference holds
+/// (under "Prefabs/UI/Encyclopedia/&lt;its field name&gt;").
+/// </summary>
+public static class NotesViews
+{
+    const string Encyclopedia = "Prefabs/UI/Encyclopedia/";
+
+    public static void Register()
+    {
+        Resources.Register("Prefabs/UI/Windows/NoteWindow", NoteWindow);
+        Resources.Register("Prefabs/UI/Dice/DiceResultCollectionObject", () => View<DiceResultCollectionObject>("DiceResultCollectionObject"));
+        Resources.Register("Prefabs/UI/Dice/DiceResultList", () => View<DiceResultListObject>("DiceResultList"));
+        Resources.Register("Prefabs/UI/ContentLibrary/SearchFilterBtn", () => View<SearchFilterBtn>("SearchFilterBtn", typeof(Image), typeof(DrasavoButton)));
+        Resources.Register("Prefabs/UI/ContentLibrary/DrasavoTokenViewer", () => View<DrasavoTokenViewer>("DrasavoTokenViewer", typeof(Image)));
+        Resources.Register("Prefabs/Creation/ItemButton", () =>
+        {
+            GameObject go = View<Image>("ItemButton", typeof(Button));
+            Child(go, "Text").AddComponent<TextMeshProUGUI>();
+            return go;
+        });
+
+        Resources.Register(Encyclopedia + "addNoteFieldButton", () => View<DrasavoButton>("AddNoteFieldButton", typeof(Image)));
+        Resources.Register(Encyclopedia + "noteFieldNest", () => View<VerticalLayoutGroup>("NoteFieldNest"));
+        Resources.Register(Encyclopedia + "noteFormatBar", () => View<HorizontalLayoutGroup>("NoteFormatBar"));
+        Resources.Register(Encyclopedia + "newNotePanel", () => View<CreateNewNotePanel>("NewNotePanel"));
+        Resources.Register(Encyclopedia + "noteAliasButton", () => View<NoteAliasButton>("NoteAliasButton"));
+        Resources.Register(Encyclopedia + "noteAliasPanel", () => View<NoteAliasPanel>("NoteAliasPanel"));
+        Resources.Register(Encyclopedia + "noteAliasSelectionButton", () => View<NoteAliasSelectionButton>("NoteAliasSelectionButton"));
+        Resources.Register(Encyclopedia + "noteAliasSelectionPanel", () => View<NoteAliasSelectionPanel>("NoteAliasSelectionPanel"));
+        Resources.Register(Encyclopedia + "notePresetButton", () => View<NotePresetButton>("NotePresetButton"));
+        Resources.Register(Encyclopedia + "popupGlobalSearchPanel", () => View<PopupGlobalSearchPanel>("PopupGlobalSearchPanel"));
+        Resources.Register(Encyclopedia + "popupGlobalSearchResultButton", () => View<PopupGlobalSearchResult>("PopupGlobalSearchResult", typeof(Image)));
+        Resources.Register(Encyclopedia + "noteFieldCategory", () =>
+        {
+            GameObject go = View<ArkenNoteFieldUICategory>("NoteFieldCategory", typeof(Image), typeof(ArkenTextImageButton));
+            // The root row removes two pairs of drag points.
+            foreach (string n in new[] { "TopDragPoint", "BottomDragPoint", "TopDragPoint", "BottomDragPoint" }) Child(go, n);
+            return go;
+        });
+        Resources.Register(Encyclopedia + "noteFieldText", () => View<ArkenNoteFieldUIText>("NoteFieldText"));
+        Resources.Register(Encyclopedia + "noteFieldMedia", () => View<ArkenNoteFieldUIMedia>("NoteFieldMedia"));
+        Resources.Register(Encyclopedia + "noteFieldIcon", () => View<ArkenNoteFieldUIIcon>("NoteFieldIcon"));
+        Resources.Register(Encyclopedia + "noteFieldHLine", () => View<ArkenNoteFieldUIHLine>("NoteFieldHLine"));
+        Resources.Register(Encyclopedia + "noteFieldVision", () => View<ArkenNoteFieldUIVision>("NoteFieldVision"));
+        Resources.Register(Encyclopedia + "noteFieldControllable", () => View<ArkenNoteFieldUIControllable>("NoteFieldControllable"));
+        Resources.Register(Encyclopedia + "noteFieldListener", () => View<ArkenNoteFieldUIListener>("NoteFieldListener"));
+        Resources.Register(Encyclopedia + "noteFieldStatBlockGeneric", () => View<ArkenNoteFieldUIStatBlock>("NoteFieldStatBlock"));
+        Resources.Register(Encyclopedia + "noteFieldStatBlockGenericAddStatButton", () => View<DrasavoButton>("AddStatButton", typeof(Image)));
+        Resources.Register(Encyclopedia + "noteFieldStatBlockGenericSingleStatObject", () => View<DrasavoNoteFieldUIStat>("SingleStat"));
+        Resources.Register(Encyclopedia + "noteFieldStatBlockGenericSplitStatObject", () => View<DrasavoNoteFieldUIStat>("SplitStat"));
+        Resources.Register(Encyclopedia + "noteFieldStatBlockGenericMinMaxStatObject", () => View<DrasavoNoteFieldUIStat>("MinMaxStat"));
+        Resources.Register(Encyclopedia + "noteFieldSize", () => View<ArkenNoteFieldUISize>("NoteFieldSize"));
+        Resources.Register(Encyclopedia + "noteField5e2014StatBlock", () => View<ArkenNoteFieldUIStatBlock5e>("NoteField5eStatBlock"));
+        Resources.Register(Encyclopedia + "noteField5e2014ItemBlock", () => View<ArkenNoteFieldUI5eItemBlock>("NoteField5eItemBlock"));
+        Resources.Register(Encyclopedia + "noteField5e2014SpellBlock", () => View<ArkenNoteFieldUI5eSpellBlock>("NoteField5eSpellBlock"));
+        Resources.Register(Encyclopedia + "noteFieldDarkVigilStatBlock", () => View<ArkenNoteFieldUIStatBlockDarkVigil>("NoteFieldDarkVigilStatBlock"));
+        Resources.Register(Encyclopedia + "noteFieldRollableTable", () => View<ArkenNoteFieldUIRollableTable>("NoteFieldRollableTable"));
+        Resources.Register(Encyclopedia + "noteFieldRollableTableRow", () => View<Arken.ContentContainers.ArkenNoteFieldUIRollableTableRow>("NoteFieldRollableTableRow"));
+        Resources.Register(Encyclopedia + "noteField5e2024StatBlock", () => View<ArkenNoteFieldUI5e2024StatBlock>("NoteField5e2024StatBlock"));
+        Resources.Register(Encyclopedia + "noteField5e2024ItemBlock", () => View<ArkenNoteFieldUI5e2024ItemBlock>("NoteField5e2024ItemBlock"));
+        Resources.Register(Encyclopedia + "noteField5e2024SpellBlock", () => View<ArkenNoteFieldUI5e2024SpellBlock>("NoteField5e2024SpellBlock"));
+        Resources.Register(Encyclopedia + "noteFieldRemovableTextSection", () => View<RemovableStatBlockTextSection>("RemovableTextSection"));
+    }
+
+    /// <summary>The scene's part: points each of GameObjectReference's encyclopedia fields at its prefab.</summary>
+    public static void SetSceneReferences(GameObjectReference reference)
+    {
+        foreach (FieldInfo f in typeof(GameObjectReference).GetFields())
+        {
+            if (f.FieldType != typeof(GameObject) || f.GetValue(reference) as GameObject != null) continue;
+            GameObject prefab = Resources.Load(Encyclopedia + f.Name) as GameObject;
+            if (prefab != null) f.SetValue(reference, prefab);
+        }
+    }
+
+    static UnityEngine.Object NoteWindow()
+    {
+        GameObject go = View<StandaloneNoteWindow>("NoteWindow");
+        ArkenWindowUI ui = go.AddComponent<ArkenWindowUI>();
+        ui.windowName = "NoteWindow";
+        ui.windowType = "note";
+        ui.defaultSize = new List<Vector2> { new Vector2(500, 700), new Vector2(600, 800), new Vector2(700, 900), new Vector2(800, 1000) };
+        ui.minSize = new List<Vector2> { new Vector2(300, 300), new Vector2(300, 300), new Vector2(300, 300), new Vector2(300, 300) };
+        Fill(ui, 0);
+        StandaloneNoteWindow w = go.GetComponent<StandaloneNoteWindow>();
+        w.noteScroll.gameObject.AddComponent<ScrollRectOverride>();
+        w.contentHolder.gameObject.AddComponent<LayoutElement>();
+        return go;
+    }
+
+    /// <summary>A rect object holding the script (after the given components), its reference fields filled.</summary>
+    static GameObject View<T>(string name, params Type[] before) where T : Component
+    {
+        GameObject go = new GameObject(name, typeof(RectTransform));
+        foreach (Type t in before) go.AddComponent(t);
+        Fill(go.AddComponent<T>(), 0);
+        return go;
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        GameObject go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    /// <summary>
+    /// Gives each unset reference field the project's scripts declare a child of its own named after
+    /// the field: a GameObject, a Transform, or the field's component (an Image for a Graphic);
+    /// lists start empty, art is a blank texture or sprite. A project widget made so is filled in
+    /// turn, two levels deep. The note window a field UI points back to is set by its Initialize,
+    /// not here.
+    /// </summary>
+    static void Fill(Component c, int depth)
+    {
+        for (Type type = c.GetType(); type != null && type.Namespace == null; type = type.BaseType)
+        {
+            foreach (FieldInfo f in type.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+            {
+                Type t = f.FieldType;
+                object current = f.GetValue(c);
+                if (current is UnityEngine.Object o ? o != null : current != null) continue;
+                object value = null;
+                if (t == typeof(GameObject)) value = Child(c.gameObject, f.Name);
+                else if (t == typeof(Transform) || t == typeof(RectTransform)) value = Child(c.gameObject, f.Name).transform;
+                else if (t == typeof(Texture2D)) value = new Texture2D(1, 1);
+                else if (t == typeof(Sprite)) value = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+                else if (t == typeof(Graphic)) value = Child(c.gameObject, f.Name).AddComponent<Image>();
+                else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(StandaloneNoteWindow))
+                {
+                    Component made = Child(c.gameObject, f.Name).AddComponent(t);
+                    if (t.Namespace == null && depth < 2) Fill(made, depth + 1);
+                    value = made;
+                }
+                else if (typeof(IList).IsAssignableFrom(t) && t.IsGenericType && !t.IsAbstract) value = Activator.CreateInstance(t);
+                if (value != null) f.SetValue(c, value);
+            }
+        }
+    }
+}
