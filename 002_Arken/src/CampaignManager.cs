@@ -21,10 +21,49 @@ public class CampaignManager
     public static void Initialize()
     {
         campaigns = new List<Campaign>();
+        selectedCampaign = null;
+
+        // Each world keeps its own campaigns, loaded when the world is selected.
+        WorldManager.OnWorldSelected -= WorldSelected;
+        WorldManager.OnWorldSelected += WorldSelected;
+        if (WorldManager.CurrentWorld != null)
+        {
+            WorldSelected(WorldManager.CurrentWorld);
+        }
+    }
+
+    static void WorldSelected(ContentItem world)
+    {
+        LoadAllCampaignsForWorld(world.As<World>());
+    }
+
+    /// <summary>
+    /// Campaigns are kept as .rwcampaign files in the Campaigns folder beside the current world's
+    /// file. Null while no world is selected.
+    /// </summary>
+    static string CampaignFolder()
+    {
+        if (WorldManager.CurrentWorld == null)
+            return null;
+        string folder = Path.GetDirectoryName(WorldManager.CurrentWorld.FullFilePath).Replace('\\', '/') + "/Campaigns/";
+        Directory.CreateDirectory(folder);
+        return folder;
     }
 
     static void LoadAllCampaignsForWorld(World w)
     {
+        campaigns = new List<Campaign>();
+        string folder = CampaignFolder();
+        if (w == null || folder == null)
+            return;
+
+        foreach (string file in Directory.GetFiles(folder, "*.rwcampaign"))
+        {
+            LoadCampaign(file.Replace('\\', '/'), w.Name, Path.GetFileNameWithoutExtension(file));
+        }
+
+        OnNewCampaignsPopulated?.Invoke();
+        LoadLastSelectedCampaign();
     }
 
     static void LoadCampaign(string filePath, string worldName, string campaignName)
@@ -89,11 +128,21 @@ public class CampaignManager
         if(WorldManager.CurrentWorld == null)
         {
             PromptManager.AlertPrompt("You need to have a World selected first.\nHonestly, I don't even know how you were able to click this button without doing that first");
+            return;
         }
+
+        Campaign c = new Campaign(name, WorldManager.CurrentWorld.As<World>().Name);
+        campaigns.Add(c);
+        SaveCampaign(c);
+        if (OnCampaignAdded != null)
+            OnCampaignAdded(c);
     }
 
     static void LoadLastSelectedCampaign()
     {
+        string last = ConfigFileManager.GetVariable("LastCampaignSelected", "");
+        if (!string.IsNullOrEmpty(last))
+            SelectCampaignByName(last);
     }
 
     /// <summary>
@@ -111,10 +160,21 @@ public class CampaignManager
 
     public static void SaveCampaign(Campaign c)
     {
+        string folder = CampaignFolder();
+        if (c == null || folder == null)
+            return;
+        FilesManager.SaveFile(c, folder + Utilities.AllowableFilenameString(c.Name) + ".rwcampaign");
     }
 
+    /// <summary>
+    /// Saves the selected campaign and remembers it for the next start.
+    /// </summary>
     public static void SaveCurrentCampaign()
     {
+        if (selectedCampaign == null)
+            return;
+        SaveCampaign(selectedCampaign);
+        ConfigFileManager.SetConfigVariable("LastCampaignSelected", selectedCampaign.Name);
     }
 
     /// <summary>

@@ -69,6 +69,7 @@ public class NoteManager
 
     private static void LoadAllContent()
     {
+        LoadAllNotes();
     }
 
 
@@ -359,6 +360,12 @@ public class NoteManager
 
     public static void AddNoteHierarchy(NoteHierarchyCategory cat)
     {
+        if (!_noteHierarchyCatgories.Contains(cat))
+        {
+            _noteHierarchyCatgories.Add(cat);
+        }
+
+        SaveNoteHierarchies();
     }
 
     /// <summary>
@@ -398,7 +405,15 @@ public class NoteManager
 
         try
         {
-            return null;
+            DrasavoNote note = (DrasavoNote)FilesManager.LoadFile(NoteFilePath(meta.Category, meta.Name, ".rwnote"));
+            if (note == null)
+            {
+                return null;
+            }
+
+            _loadedNotes[meta] = note;
+            _metasForNote[note] = meta;
+            return note;
         }
         catch (Exception e)
         {
@@ -416,10 +431,36 @@ public class NoteManager
 
     public static void SaveNote(DrasavoNote note)
     {
+        string path = NoteFilePath(note.NoteTypeCategory, note.Name, ".rwnote");
+        if (path != null)
+        {
+            FilesManager.SaveFile(note, path);
+        }
     }
 
     public static void SaveNoteMeta(DrasavoNoteMeta meta)
     {
+        string path = NoteFilePath(meta.Category, meta.Name, ".rwmeta");
+        if (path != null)
+        {
+            FilesManager.SaveFile(meta, path);
+        }
+    }
+
+    /// <summary>
+    /// Legacy notes live beside the current world's file, in Notes/&lt;category&gt;/ (the layout
+    /// Library.UpgradeLegacyNotes reads). Null while no world is selected.
+    /// </summary>
+    private static string NoteFilePath(NoteType.Categories category, string name, string extension)
+    {
+        if (WorldManager.CurrentWorld == null)
+        {
+            return null;
+        }
+
+        string folder = Path.GetDirectoryName(WorldManager.CurrentWorld.FullFilePath).Replace('\\', '/') + "/Notes/" + category + "/";
+        Directory.CreateDirectory(folder);
+        return folder + Utilities.AllowableFilenameString(name) + extension;
     }
 
     public static DrasavoNote SetNewNoteType(DrasavoNoteMeta meta, DrasavoNote note, NoteType newType)
@@ -526,6 +567,14 @@ public class NoteManager
         {
             return;
         }
+
+        foreach (NoteType.Categories c in Enum.GetValues(typeof(NoteType.Categories)))
+        {
+            string folder = Path.GetDirectoryName(NoteFilePath(c, "", ""));
+            LoadAllMetaFilesinDirectory(folder);
+        }
+
+        OnNotesLoaded?.Invoke();
     }
 
     private static void LoadAllMetaFilesinDirectory(string directory)

@@ -52,6 +52,7 @@ public class EverythingManager : MonoBehaviour
             PageSize.Initialize();
             ContentLinkManager.Initialize();
             WindowManager.Initialize();
+            CampaignManager.Initialize();
             WorldManager.Initialize();
             ShownContentManager.Initialize();
             CopyPasteManager.Initialize();
