@@ -18,58 +18,58 @@ public static class NotesViews
     public static void Register()
     {
         Resources.Register("Prefabs/UI/Windows/NoteWindow", NoteWindow);
-        Resources.Register("Prefabs/UI/Dice/DiceResultCollectionObject", () => View<DiceResultCollectionObject>("DiceResultCollectionObject"));
-        Resources.Register("Prefabs/UI/Dice/DiceResultList", () => View<DiceResultListObject>("DiceResultList"));
-        Resources.Register("Prefabs/UI/ContentLibrary/SearchFilterBtn", () => View<SearchFilterBtn>("SearchFilterBtn", typeof(Image), typeof(DrasavoButton)));
-        Resources.Register("Prefabs/UI/ContentLibrary/DrasavoTokenViewer", () => View<DrasavoTokenViewer>("DrasavoTokenViewer", typeof(Image)));
+        Resources.Register("Prefabs/UI/Dice/DiceResultCollectionObject", () => Build<DiceResultCollectionObject>("DiceResultCollectionObject"));
+        Resources.Register("Prefabs/UI/Dice/DiceResultList", () => Build<DiceResultListObject>("DiceResultList"));
+        Resources.Register("Prefabs/UI/ContentLibrary/SearchFilterBtn", () => Build<SearchFilterBtn>("SearchFilterBtn", null, typeof(Image), typeof(DrasavoButton)));
+        Resources.Register("Prefabs/UI/ContentLibrary/DrasavoTokenViewer", () => Build<DrasavoTokenViewer>("DrasavoTokenViewer", null, typeof(Image)));
         Resources.Register("Prefabs/Creation/ItemButton", () =>
         {
-            GameObject go = View<Image>("ItemButton", typeof(Button));
+            GameObject go = Build<Image>("ItemButton", null, typeof(Button));
             Child(go, "Text").AddComponent<TextMeshProUGUI>();
             return go;
         });
 
-        Resources.Register(Encyclopedia + "addNoteFieldButton", () => View<DrasavoButton>("AddNoteFieldButton", typeof(Image)));
-        Resources.Register(Encyclopedia + "noteFieldNest", () => View<VerticalLayoutGroup>("NoteFieldNest"));
-        Resources.Register(Encyclopedia + "noteFormatBar", () => View<HorizontalLayoutGroup>("NoteFormatBar"));
-        Resources.Register(Encyclopedia + "newNotePanel", () => View<CreateNewNotePanel>("NewNotePanel"));
-        Resources.Register(Encyclopedia + "noteAliasButton", () => View<NoteAliasButton>("NoteAliasButton"));
-        Resources.Register(Encyclopedia + "noteAliasPanel", () => View<NoteAliasPanel>("NoteAliasPanel"));
-        Resources.Register(Encyclopedia + "noteAliasSelectionButton", () => View<NoteAliasSelectionButton>("NoteAliasSelectionButton"));
-        Resources.Register(Encyclopedia + "noteAliasSelectionPanel", () => View<NoteAliasSelectionPanel>("NoteAliasSelectionPanel"));
-        Resources.Register(Encyclopedia + "notePresetButton", () => View<NotePresetButton>("NotePresetButton"));
-        Resources.Register(Encyclopedia + "popupGlobalSearchPanel", () => View<PopupGlobalSearchPanel>("PopupGlobalSearchPanel"));
-        Resources.Register(Encyclopedia + "popupGlobalSearchResultButton", () => View<PopupGlobalSearchResult>("PopupGlobalSearchResult", typeof(Image)));
+        Resources.Register(Encyclopedia + "addNoteFieldButton", () => Build<DrasavoButton>("AddNoteFieldButton", null, typeof(Image)));
+        Resources.Register(Encyclopedia + "noteFieldNest", () => Build<VerticalLayoutGroup>("NoteFieldNest"));
+        Resources.Register(Encyclopedia + "noteFormatBar", () => Build<HorizontalLayoutGroup>("NoteFormatBar"));
+        Resources.Register(Encyclopedia + "newNotePanel", () => Build<CreateNewNotePanel>("NewNotePanel"));
+        Resources.Register(Encyclopedia + "noteAliasButton", () => Build<NoteAliasButton>("NoteAliasButton"));
+        Resources.Register(Encyclopedia + "noteAliasPanel", () => Build<NoteAliasPanel>("NoteAliasPanel"));
+        Resources.Register(Encyclopedia + "noteAliasSelectionButton", () => Build<NoteAliasSelectionButton>("NoteAliasSelectionButton"));
+        Resources.Register(Encyclopedia + "noteAliasSelectionPanel", () => Build<NoteAliasSelectionPanel>("NoteAliasSelectionPanel"));
+        Resources.Register(Encyclopedia + "notePresetButton", () => Build<NotePresetButton>("NotePresetButton"));
+        Resources.Register(Encyclopedia + "popupGlobalSearchPanel", () => Build<PopupGlobalSearchPanel>("PopupGlobalSearchPanel"));
+        Resources.Register(Encyclopedia + "popupGlobalSearchResultButton", () => Build<PopupGlobalSearchResult>("PopupGlobalSearchResult", null, typeof(Image)));
         Resources.Register(Encyclopedia + "noteFieldCategory", () =>
         {
-            GameObject go = View<ArkenNoteFieldUICategory>("NoteFieldCategory", typeof(Image), typeof(ArkenTextImageButton));
+            GameObject go = Build<ArkenNoteFieldUICategory>("NoteFieldCategory", null, typeof(Image), typeof(ArkenTextImageButton));
             // The root row removes two pairs of drag points.
             foreach (string n in new[] { "TopDragPoint", "BottomDragPoint", "TopDragPoint", "BottomDragPoint" }) Child(go, n);
             return go;
         });
-        Resources.Register(Encyclopedia + "noteFieldText", () => View<ArkenNoteFieldUIText>("NoteFieldText"));
-        Resources.Register(Encyclopedia + "noteFieldMedia", () => View<ArkenNoteFieldUIMedia>("NoteFieldMedia"));
-        Resources.Register(Encyclopedia + "noteFieldIcon", () => View<ArkenNoteFieldUIIcon>("NoteFieldIcon"));
-        Resources.Register(Encyclopedia + "noteFieldHLine", () => View<ArkenNoteFieldUIHLine>("NoteFieldHLine"));
-        Resources.Register(Encyclopedia + "noteFieldVision", () => View<ArkenNoteFieldUIVision>("NoteFieldVision"));
-        Resources.Register(Encyclopedia + "noteFieldControllable", () => View<ArkenNoteFieldUIControllable>("NoteFieldControllable"));
-        Resources.Register(Encyclopedia + "noteFieldListener", () => View<ArkenNoteFieldUIListener>("NoteFieldListener"));
-        Resources.Register(Encyclopedia + "noteFieldStatBlockGeneric", () => View<ArkenNoteFieldUIStatBlock>("NoteFieldStatBlock"));
-        Resources.Register(Encyclopedia + "noteFieldStatBlockGenericAddStatButton", () => View<DrasavoButton>("AddStatButton", typeof(Image)));
-        Resources.Register(Encyclopedia + "noteFieldStatBlockGenericSingleStatObject", () => View<DrasavoNoteFieldUIStat>("SingleStat"));
-        Resources.Register(Encyclopedia + "noteFieldStatBlockGenericSplitStatObject", () => View<DrasavoNoteFieldUIStat>("SplitStat"));
-        Resources.Register(Encyclopedia + "noteFieldStatBlockGenericMinMaxStatObject", () => View<DrasavoNoteFieldUIStat>("MinMaxStat"));
-        Resources.Register(Encyclopedia + "noteFieldSize", () => View<ArkenNoteFieldUISize>("NoteFieldSize"));
-        Resources.Register(Encyclopedia + "noteField5e2014StatBlock", () => View<ArkenNoteFieldUIStatBlock5e>("NoteField5eStatBlock"));
-        Resources.Register(Encyclopedia + "noteField5e2014ItemBlock", () => View<ArkenNoteFieldUI5eItemBlock>("NoteField5eItemBlock"));
-        Resources.Register(Encyclopedia + "noteField5e2014SpellBlock", () => View<ArkenNoteFieldUI5eSpellBlock>("NoteField5eSpellBlock"));
-        Resources.Register(Encyclopedia + "noteFieldDarkVigilStatBlock", () => View<ArkenNoteFieldUIStatBlockDarkVigil>("NoteFieldDarkVigilStatBlock"));
-        Resources.Register(Encyclopedia + "noteFieldRollableTable", () => View<ArkenNoteFieldUIRollableTable>("NoteFieldRollableTable"));
-        Resources.Register(Encyclopedia + "noteFieldRollableTableRow", () => View<Arken.ContentContainers.ArkenNoteFieldUIRollableTableRow>("NoteFieldRollableTableRow"));
-        Resources.Register(Encyclopedia + "noteField5e2024StatBlock", () => View<ArkenNoteFieldUI5e2024StatBlock>("NoteField5e2024StatBlock"));
-        Resources.Register(Encyclopedia + "noteField5e2024ItemBlock", () => View<ArkenNoteFieldUI5e2024ItemBlock>("NoteField5e2024ItemBlock"));
-        Resources.Register(Encyclopedia + "noteField5e2024SpellBlock", () => View<ArkenNoteFieldUI5e2024SpellBlock>("NoteField5e2024SpellBlock"));
-        Resources.Register(Encyclopedia + "noteFieldRemovableTextSection", () => View<RemovableStatBlockTextSection>("RemovableTextSection"));
+        Resources.Register(Encyclopedia + "noteFieldText", () => Build<ArkenNoteFieldUIText>("NoteFieldText"));
+        Resources.Register(Encyclopedia + "noteFieldMedia", () => Build<ArkenNoteFieldUIMedia>("NoteFieldMedia"));
+        Resources.Register(Encyclopedia + "noteFieldIcon", () => Build<ArkenNoteFieldUIIcon>("NoteFieldIcon"));
+        Resources.Register(Encyclopedia + "noteFieldHLine", () => Build<ArkenNoteFieldUIHLine>("NoteFieldHLine"));
+        Resources.Register(Encyclopedia + "noteFieldVision", () => Build<ArkenNoteFieldUIVision>("NoteFieldVision"));
+        Resources.Register(Encyclopedia + "noteFieldControllable", () => Build<ArkenNoteFieldUIControllable>("NoteFieldControllable"));
+        Resources.Register(Encyclopedia + "noteFieldListener", () => Build<ArkenNoteFieldUIListener>("NoteFieldListener"));
+        Resources.Register(Encyclopedia + "noteFieldStatBlockGeneric", () => Build<ArkenNoteFieldUIStatBlock>("NoteFieldStatBlock"));
+        Resources.Register(Encyclopedia + "noteFieldStatBlockGenericAddStatButton", () => Build<DrasavoButton>("AddStatButton", null, typeof(Image)));
+        Resources.Register(Encyclopedia + "noteFieldStatBlockGenericSingleStatObject", () => Build<DrasavoNoteFieldUIStat>("SingleStat"));
+        Resources.Register(Encyclopedia + "noteFieldStatBlockGenericSplitStatObject", () => Build<DrasavoNoteFieldUIStat>("SplitStat"));
+        Resources.Register(Encyclopedia + "noteFieldStatBlockGenericMinMaxStatObject", () => Build<DrasavoNoteFieldUIStat>("MinMaxStat"));
+        Resources.Register(Encyclopedia + "noteFieldSize", () => Build<ArkenNoteFieldUISize>("NoteFieldSize"));
+        Resources.Register(Encyclopedia + "noteField5e2014StatBlock", () => Build<ArkenNoteFieldUIStatBlock5e>("NoteField5eStatBlock"));
+        Resources.Register(Encyclopedia + "noteField5e2014ItemBlock", () => Build<ArkenNoteFieldUI5eItemBlock>("NoteField5eItemBlock"));
+        Resources.Register(Encyclopedia + "noteField5e2014SpellBlock", () => Build<ArkenNoteFieldUI5eSpellBlock>("NoteField5eSpellBlock"));
+        Resources.Register(Encyclopedia + "noteFieldDarkVigilStatBlock", () => Build<ArkenNoteFieldUIStatBlockDarkVigil>("NoteFieldDarkVigilStatBlock"));
+        Resources.Register(Encyclopedia + "noteFieldRollableTable", () => Build<ArkenNoteFieldUIRollableTable>("NoteFieldRollableTable"));
+        Resources.Register(Encyclopedia + "noteFieldRollableTableRow", () => Build<Arken.ContentContainers.ArkenNoteFieldUIRollableTableRow>("NoteFieldRollableTableRow"));
+        Resources.Register(Encyclopedia + "noteField5e2024StatBlock", () => Build<ArkenNoteFieldUI5e2024StatBlock>("NoteField5e2024StatBlock"));
+        Resources.Register(Encyclopedia + "noteField5e2024ItemBlock", () => Build<ArkenNoteFieldUI5e2024ItemBlock>("NoteField5e2024ItemBlock"));
+        Resources.Register(Encyclopedia + "noteField5e2024SpellBlock", () => Build<ArkenNoteFieldUI5e2024SpellBlock>("NoteField5e2024SpellBlock"));
+        Resources.Register(Encyclopedia + "noteFieldRemovableTextSection", () => Build<RemovableStatBlockTextSection>("RemovableTextSection"));
     }
 
     /// <summary>The scene's part: points each of GameObjectReference's encyclopedia fields at its prefab.</summary>
@@ -85,7 +85,7 @@ public static class NotesViews
 
     static UnityEngine.Object NoteWindow()
     {
-        GameObject go = View<StandaloneNoteWindow>("NoteWindow");
+        GameObject go = Build<StandaloneNoteWindow>("NoteWindow");
         ArkenWindowUI ui = go.AddComponent<ArkenWindowUI>();
         ui.windowName = "NoteWindow";
         ui.windowType = "note";
@@ -98,12 +98,19 @@ public static class NotesViews
         return go;
     }
 
-    /// <summary>A rect object holding the script (after the given components), its reference fields filled.</summary>
-    static GameObject View<T>(string name, params Type[] before) where T : Component
+    /// <summary>
+    /// A rect object holding the script (after the given components), its fields given by set, the
+    /// other reference fields filled;
+    /// also the host's part for the panels a scene holds (dice panel, encyclopedia menu).
+    /// </summary>
+    static GameObject Build<T>(string name, params Type[] before) where T : Component
     {
         GameObject go = new GameObject(name, typeof(RectTransform));
+        // Built inactive, so that a live object's scripts wake with their fields set.
+        go.SetActive(false);
         foreach (Type t in before) go.AddComponent(t);
         Fill(go.AddComponent<T>(), 0);
+        go.SetActive(true);
         return go;
     }
 
