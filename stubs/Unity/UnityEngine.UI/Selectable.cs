@@ -26,6 +26,9 @@ namespace UnityEngine.UI
         /// <summary>Keyboard/controller navigation between selectables; kept, not acted on.</summary>
         public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
 
+        /// <summary>The target graphic when it is an Image.</summary>
+        public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
+
         public bool interactable
         {
             get { return m_Interactable; }
