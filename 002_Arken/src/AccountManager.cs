@@ -8,6 +8,13 @@ public class AccountManager : MonoBehaviour
 {
 
     public static string currentUser = "";
+    /// <summary>The secret the sign-in server answered with; sent as "userpass" on product checks.</summary>
+    public static string currentPassword = "";
+    /// <summary>True once the sign-in server accepted the user, until Logout.</summary>
+    public static bool validUser = false;
+
+    public static event StringEvent OnValidUserLogin;
+    public static event VoidEvent OnLogOut;
 
     public static event StringEvent OnSyrinscapeTokenChanged;
     public static event BoolEvent OnSyrinscapeTokenValid;
@@ -15,6 +22,27 @@ public class AccountManager : MonoBehaviour
     public static void SetUser(string user)
     {
         currentUser = user;
+    }
+
+    /// <summary>
+    /// A sign-in the server accepted: keeps the user and its secret and tells the listeners.
+    /// </summary>
+    public static void SetUser(string user, string secret)
+    {
+        currentUser = user;
+        currentPassword = secret;
+        validUser = true;
+        if (OnValidUserLogin != null)
+            OnValidUserLogin(user);
+    }
+
+    public static void Logout()
+    {
+        currentUser = "";
+        currentPassword = "";
+        validUser = false;
+        if (OnLogOut != null)
+            OnLogOut();
     }
 
     public static bool AdminUser

@@ -73,6 +73,51 @@ public class ConfigFileManager
         dataChanged = true;
     }
 
+    static Dictionary<string, Dictionary<string, string>> softwareConfigData = new Dictionary<string, Dictionary<string, string>>();
+
+    /// <summary>
+    /// Sets a variable in another program's config.cfg, in that program's install folder. The
+    /// value is kept, so RewriteConfigFiles writes it again after the program is (re)installed.
+    /// </summary>
+    public static void SetConfigVariable(string software, string variable, string value)
+    {
+        if (!softwareConfigData.ContainsKey(software))
+            softwareConfigData.Add(software, new Dictionary<string, string>());
+        softwareConfigData[software][variable] = value;
+        WriteSoftwareConfig(software);
+    }
+
+    public static void RewriteConfigFiles()
+    {
+        foreach (string software in softwareConfigData.Keys)
+            WriteSoftwareConfig(software);
+    }
+
+    /// <summary>
+    /// Nothing is written while the program's folder does not exist; other lines of its file are kept.
+    /// </summary>
+    static void WriteSoftwareConfig(string software)
+    {
+        string folder = InstallLocationManager.GetPath(software);
+        if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder)) return;
+        string path = folder + "config.cfg";
+        try
+        {
+            List<string> lines = File.Exists(path) ? new List<string>(File.ReadAllLines(path)) : new List<string>();
+            foreach (KeyValuePair<string, string> pair in softwareConfigData[software]) {
+                int i = lines.FindIndex(l => l.Split('=')[0].Trim() == pair.Key);
+                string line = pair.Key + "=" + pair.Value;
+                if (i < 0) lines.Add(line);
+                else lines[i] = line;
+            }
+            File.WriteAllLines(path, lines.ToArray());
+        }
+        catch (IOException e)
+        {
+            Debug.Log("Could not write " + path + ": " + e.Message);
+        }
+    }
+
     public static bool VariableExists(string variable)
     {
         // Returns false before Initialize instead of loading, unlike GetVariable.

@@ -295,7 +295,7 @@ public class DisplayManager
     /// Sizes the player camera so that one grid square spans squareSize inches on the physical
     /// screen.
     /// </summary>
-    public static void SetPlayerCamProperties(int screen, float xSize, float ySize, UnitConversion.DistanceUnit sizeUnit, float squareSize, bool triggerUpdate)
+    public static void SetPlayerCamProperties(int screen, float xSize, float ySize, UnitConversion.DistanceUnit sizeUnit, float squareSize, bool triggerUpdate = false)
     {
         // Activating a second display can change the main window, so the GM resolution and mode
         // are captured first and reapplied afterwards.

@@ -14,6 +14,7 @@ using MHLab.PATCH.Install;
 using UnityEngine.UI;
 using Michsky.UI.ModernUIPack;
 using Debug = UnityEngine.Debug;
+using Debugger = MHLab.PATCH.Debugging.Debugger;
 using TMPro;
 using System.Runtime.Serialization.Formatters.Binary;
 using MHLab.PATCH.Compression.ZIP;

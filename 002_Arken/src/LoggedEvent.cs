@@ -30,6 +30,11 @@ public class LoggedEvent
 		username = BitConverter.ToInt32(encoded, 0).ToString();
 	}
 
+	public LoggedEvent(string eType, string eValue, string eSoftware) : this(eType, eValue)
+	{
+		software = eSoftware;
+	}
+
 	public string ToJSON()
 	{
 		string jsonString = "{";

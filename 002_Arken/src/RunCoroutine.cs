@@ -32,6 +32,11 @@ public class RunCoroutine : MonoBehaviour
         return StartCoroutine(coroutine);
     }
 
+    public Coroutine RunNewCoroutine(IEnumerator coroutine)
+    {
+        return Begin(coroutine);
+    }
+
     void StopAllCoroutinesAtQuit()
     {
         StopAllCoroutines();

@@ -461,7 +461,7 @@ public class UpdateManager : MonoBehaviour
         }
     }
 
-	public static void InstallComplete(string product, bool success) {
+	public static void InstallComplete(string product, bool success = true) {
 		MHLab.PATCH.Settings.SettingsManager.SELECTED_SOFTWARE = "";
 		Debug.Log("Install complete: " + product + " - " + success);
 		launcher.LauncherBusy = false;

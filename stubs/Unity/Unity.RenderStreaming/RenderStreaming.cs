@@ -27,6 +27,13 @@ namespace Unity.RenderStreaming
         {
         }
 
+        public Vector2Int textureSize { get; private set; }
+
+        public void SetTextureSize(Vector2Int size)
+        {
+            textureSize = size;
+        }
+
         public void SetFrameRate(float value)
         {
             frameRate = value;

@@ -104,6 +104,31 @@ namespace UnityEngine.UI
 
         public virtual void OnMove(AxisEventData eventData) { }
 
+        /// <summary>Automatic navigation: the nearest active, interactable Selectable below (or, with layout positions all equal, the next one in scene order).</summary>
+        public Selectable FindSelectableOnDown() { return FindSelectable(Vector3.down); }
+
+        /// <summary>As FindSelectableOnDown, upwards (or the previous one in scene order).</summary>
+        public Selectable FindSelectableOnUp() { return FindSelectable(Vector3.up); }
+
+        Selectable FindSelectable(Vector3 dir)
+        {
+            List<Selectable> all = FindObjectsOfType<Selectable>().Where(s => s == this || (s.IsActive() && s.IsInteractable())).ToList();
+            Selectable best = null;
+            float bestScore = 0f;
+            foreach (Selectable s in all)
+            {
+                if (s == this) continue;
+                Vector3 d = s.transform.position - transform.position;
+                float dot = Vector3.Dot(dir, d);
+                if (dot <= 0f) continue;
+                float score = dot / d.sqrMagnitude;
+                if (score > bestScore) { bestScore = score; best = s; }
+            }
+            if (best != null || all.Any(s => s.transform.position != transform.position)) return best;
+            int i = all.IndexOf(this) + (dir.y < 0 ? 1 : -1);
+            return i >= 0 && i < all.Count ? all[i] : null;
+        }
+
         public virtual void OnPointerDown(PointerEventData eventData)
         {
             if (eventData.button != PointerEventData.InputButton.Left) return;
