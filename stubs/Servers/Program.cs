@@ -34,6 +34,8 @@ namespace Servers
 
         readonly string data;
         readonly object fileLock = new object();
+        /// <summary>The secrets handed out at sign-in, by user (lower-cased); product checks send the secret as userpass.</summary>
+        readonly Dictionary<string, string> secrets = new Dictionary<string, string>();
 
         public Program(string data)
         {
@@ -119,17 +121,24 @@ namespace Servers
 
         bool Known(string user, string password)
         {
-            return Accounts().Any(a => string.Equals(a[0], user, StringComparison.OrdinalIgnoreCase) && (password == null || a[1] == password));
+            string secret;
+            lock (fileLock) secrets.TryGetValue((user ?? "").ToLowerInvariant(), out secret);
+            return Accounts().Any(a => string.Equals(a[0], user, StringComparison.OrdinalIgnoreCase) && (password == null || a[1] == password || (secret != null && secret == password)));
         }
 
-        static string Secret() { return Guid.NewGuid().ToString("N"); }
+        string Secret(string user)
+        {
+            string secret = Guid.NewGuid().ToString("N");
+            lock (fileLock) secrets[user.ToLowerInvariant()] = secret;
+            return secret;
+        }
 
         string SignIn(string user, string password)
         {
             if (string.IsNullOrEmpty(user) || string.IsNullOrEmpty(password)) return "-1";
             string[] account = Accounts().FirstOrDefault(a => string.Equals(a[0], user, StringComparison.OrdinalIgnoreCase));
             if (account == null || account[1] != password) return "-2";
-            return account[0] + "|" + Secret();
+            return account[0] + "|" + Secret(account[0]);
         }
 
         string Register(string user, string password, string email)
@@ -142,7 +151,7 @@ namespace Servers
                 if (accounts.Any(a => a.Length > 2 && string.Equals(a[2], email, StringComparison.OrdinalIgnoreCase))) return "Sorry, that email address is already used!";
                 File.AppendAllText(Path.Combine(data, "accounts.txt"), user + "|" + password + "|" + email + "\n");
             }
-            return user + "|" + Secret();
+            return user + "|" + Secret(user);
         }
 
         /// <summary>Keeps what was posted, one form a line, in posted/NAME.</summary>

@@ -1,0 +1,169 @@
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+/// <summary>
+/// The Launcher's one scene, "Launcher" (its patcher id; the code loads no scene by name), as the
+/// player would load it: the managers and the driving scripts of the sign-in, licence and launch
+/// screens, with the fields the scene sets. The start (QuavobexLauncher) and the tests register it.
+/// </summary>
+public static class LauncherScenes
+{
+    public const string Scene = "Launcher";
+
+    public static void Register()
+    {
+        SceneManager.Register(Scene, Build);
+        Resources.Register("Launcher/AlertPrompt", () =>
+        {
+            GameObject g = new GameObject("AlertPrompt");
+            g.AddComponent<AlertPrompt>().promptText = Child<DrasavoText>(g, "Text");
+            return g;
+        });
+        Resources.Register("Launcher/TempPrompt", () =>
+        {
+            GameObject g = new GameObject("TempPrompt");
+            g.AddComponent<TempPromptObject>();
+            return g;
+        });
+    }
+
+    static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject g = new GameObject(name);
+        g.transform.SetParent(parent.transform, false);
+        return g.AddComponent<T>();
+    }
+
+    static GameObject Panel(GameObject parent, string name, bool active = true)
+    {
+        GameObject g = new GameObject(name);
+        g.transform.SetParent(parent.transform, false);
+        g.SetActive(active);
+        return g;
+    }
+
+    static void Build()
+    {
+        // Everything is built inactive and switched on at the end, so each Awake sees its fields.
+        GameObject root = new GameObject("Launcher");
+        root.SetActive(false);
+
+        GameObject managers = Panel(root, "Managers");
+        managers.AddComponent<EventSystem>();
+        managers.AddComponent<ThreadDispatcher>();
+        managers.AddComponent<RunCoroutine>();
+        managers.AddComponent<InstallLocationManager>();
+        PromptManager prompts = managers.AddComponent<PromptManager>();
+        prompts.alertPromptObj = Resources.Load<GameObject>("Launcher/AlertPrompt");
+        prompts.tempPromptObj = Resources.Load<GameObject>("Launcher/TempPrompt");
+        Panel(root, "MessagePromptHolder").tag = "MessagePromptHolder";
+        Panel(root, "PopupCanvas").tag = "PopupCanvas";
+
+        Launcher launcher = managers.AddComponent<Launcher>();
+        launcher.anvilAnim = Panel(root, "AnvilAnimation", false);
+        launcher.updateQueue = Panel(root, "UpdateQueue", false);
+        launcher.restartCanvas = Panel(root, "RestartCanvas", false);
+        managers.AddComponent<UpdateManager>();
+        managers.AddComponent<PackInfoManager>();
+        PackAuthManager pam = managers.AddComponent<PackAuthManager>();
+        pam.launcher = launcher;
+        managers.AddComponent<InstallerNew>();
+        managers.AddComponent<DownloaderNew>();
+        managers.AddComponent<PatcherNew>();
+        ProgressBarManager bars = managers.AddComponent<ProgressBarManager>();
+        bars.topBar = Child<Slider>(managers, "TopBar");
+        bars.bottomBar = Child<Slider>(managers, "BottomBar");
+        bars.mainTextLeft = Child<DrasavoText>(managers, "MainText");
+        bars.detailTextRight = Child<DrasavoText>(managers, "DetailText");
+        managers.AddComponent<QuitApplication>();
+
+        // Main window: the start screen LoadingScreen picks, the trial section and the play button.
+        GameObject main = Panel(root, "MainCanvas");
+        GameObject loadingPanel = Panel(main, "LoadingScreen", false);
+        LoadingScreen loading = loadingPanel.AddComponent<LoadingScreen>();
+        loading.toolkitScreen = Panel(main, "ToolkitScreen", false);
+        loading.softwareTab = Panel(main, "SoftwareTab", false);
+        loading.trialActivateScreen = Panel(main, "TrialActivateScreen", false);
+        loading.trialCompleteScreen = Panel(main, "TrialCompleteScreen", false);
+        loading.serverErrorScreen = Panel(main, "ServerErrorScreen", false);
+        loading.toolkitScreen.AddComponent<MainWindowSwitch>();
+
+        NetworkTest network = managers.AddComponent<NetworkTest>();
+        network.loadingScreen = loadingPanel;
+
+        TrialSectionUI trial = Panel(loading.trialActivateScreen, "TrialSection").AddComponent<TrialSectionUI>();
+        trial.software = "MastersToolkit";
+        trial.trialSection = trial.gameObject;
+        trial.trialStatusText = Child<DrasavoText>(trial.gameObject, "TrialStatus");
+        trial.timeRemainingText = Child<DrasavoText>(trial.gameObject, "TimeRemaining");
+        trial.activateTrialButton = Panel(trial.gameObject, "ActivateTrial");
+        trial.purchaseToolkitButton = Panel(trial.gameObject, "PurchaseToolkit");
+
+        GameObject playObject = Panel(loading.toolkitScreen, "PlayMastersToolkit");
+        DrasavoTextImageButton playButtonWidget = playObject.AddComponent<DrasavoTextImageButton>();
+        PlayButton play = playObject.AddComponent<PlayButton>();
+        play.launcher = launcher;
+        play.installPath = managers.AddComponent<SetInstallLocation>();
+        play.mySoftware = "MastersToolkit";
+        play.softwareNiceName = "Masters Toolkit";
+        play.buttonText = Child<DrasavoText>(playObject, "Label");
+        playButtonWidget.textComponent = play.buttonText;
+        play.logo = Child<Image>(playObject, "Logo");
+        playButtonWidget.onClick.AddListener(play.OnPress);
+
+        SoftwareStatusText status = Panel(loading.toolkitScreen, "SoftwareStatus").AddComponent<SoftwareStatusText>();
+        status.software = "MastersToolkit";
+        status.launcher = launcher;
+        status.myText = Child<TextMeshProUGUI>(status.gameObject, "Status");
+        status.trialSoftwareText = Child<TextMeshProUGUI>(status.gameObject, "TrialStatus");
+        status.feedbackForm = Panel(status.gameObject, "FeedbackForm", false);
+
+        RedeemCodePanel redeem = Panel(main, "RedeemCodePanel").AddComponent<RedeemCodePanel>();
+        redeem.codeRedeemField = Child<DrasavoInputField>(redeem.gameObject, "Code");
+        redeem.redeemCodeBtn = Child<DrasavoButton>(redeem.gameObject, "Redeem");
+        redeem.codeRedeemStatusText = Child<DrasavoText>(redeem.gameObject, "Status");
+
+        GameObject keyPanel = Panel(main, "SoftwareKeyPanel", false);
+        SoftwareKeyPanel key = keyPanel.AddComponent<SoftwareKeyPanel>();
+        key.keyInput = Child<InputField>(keyPanel, "Key");
+        key.statusText = Child<Text>(keyPanel, "Status");
+        Panel(main, "ShowSoftwareKeyPanel").AddComponent<ShowSoftwareKeyPanel>().softwareKeyPanel = keyPanel;
+
+        OnlineIndicator online = Panel(main, "OnlineIndicator").AddComponent<OnlineIndicator>();
+        online.gameObject.AddComponent<TooltipTextObject>();
+        online.image = online.gameObject.AddComponent<DrasavoUIImage>();
+        online.offlineSection = Panel(online.gameObject, "Offline", false);
+        online.offlineText = Child<DrasavoText>(online.offlineSection, "OfflineText");
+
+        Panel(main, "UserName").AddComponent<DrasavoText>().gameObject.AddComponent<WelcomeText>();
+
+        // Sign-in canvas: the login and registration panels; LoginCanvas shows it until a user is valid.
+        GameObject loginCanvas = Panel(root, "LoginCanvas");
+        GameObject loginPanel = Panel(loginCanvas, "LoginPanel");
+        loginCanvas.AddComponent<LoginCanvas>().loginPanel = loginPanel;
+        Login login = Panel(loginPanel, "Login").AddComponent<Login>();
+        login.userName = Child<DrasavoInputField>(login.gameObject, "UserName");
+        login.userPass = Child<DrasavoInputField>(login.gameObject, "Password");
+        login.statusText = Child<DrasavoText>(login.gameObject, "Status");
+        login.loadingPanel = loadingPanel;
+
+        UserRegistration register = Panel(loginPanel, "Registration", false).AddComponent<UserRegistration>();
+        register.loginPanel = login.gameObject;
+        register.mainMenuPanel = main;
+        register.toolkitPanel = loading.toolkitScreen;
+        register.username = Child<DrasavoInputField>(register.gameObject, "UserName");
+        register.password = Child<DrasavoInputField>(register.gameObject, "Password");
+        register.email = Child<DrasavoInputField>(register.gameObject, "Email");
+        register.statusText = Child<DrasavoText>(register.gameObject, "Status");
+
+        LogoutButton logout = Panel(main, "Logout").AddComponent<LogoutButton>();
+        logout.loginCanvas = loginCanvas;
+        logout.canvasesToClose = new List<GameObject> { loading.toolkitScreen, loading.softwareTab };
+
+        root.SetActive(true);
+    }
+}
