@@ -13,7 +13,9 @@ public class CameraManagement : MonoBehaviour {
 		Player,
 		Export,
 		PlayerUI,
-		Dice
+		Dice,
+		// The GM's map view: GetCamera answers the main camera for it.
+		Map
 	}
 
 	void Awake () {
