@@ -123,13 +123,116 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(0f, Fog(CameraManagement.Cameras.Player).partialFogAmount);
         }
 
-        /// <summary>maps-tools-31: the lighting quality chosen in the settings panel is kept in config.</summary>
+        /// <summary>maps-tools-9: the fog preferences come back from config when the scene starts.</summary>
+        [Fact]
+        public void FogPreferencesAreLoadedFromConfig()
+        {
+            ConfigFileManager.SetConfigVariable("DMFogVisibility", 0.3f);
+            ConfigFileManager.SetConfigVariable("FogOfWarQuality", 0);
+            ConfigFileManager.SetConfigVariable("FogOfWarWarningTextEnabled", false);
+            ConfigFileManager.SetConfigVariable("FogBrushSize", 4f);
+            Cameras();
+            new GameObject("FogOfWarOptions").AddComponent<FogOfWarOptions>();
+            EngineHost.RunFrame();
+
+            Assert.Equal(0.3f, FogOfWarOptions.dmFogVisibility);
+            Assert.Equal(0.1f, FogOfWarOptions.fogOfWarQuality);
+            Assert.False(FogOfWarOptions.fogWarningTextEnabled);
+            Assert.Equal(4f, FogOfWarOptions.brushSize);
+        }
+
+        /// <summary>maps-tools-14: measurement preferences are saved and read back; text that is no number, or a unit off the list, changes nothing.</summary>
+        [Fact]
+        public void MeasurementPreferencesAreKeptInConfig()
+        {
+            var go = new GameObject("Measurement");
+            go.SetActive(false);
+            var panel = go.AddComponent<MeasurementPanel>();
+            panel.SetSquareSize("2.5");
+            panel.SetSquareUnits(1);
+            panel.SetVisibleToPlayers(false);
+            panel.SetPersistent(true);
+            panel.SetDistanceUnitTextActive(false);
+
+            panel.SetSquareSize("five");
+            panel.SetSquareUnits(7);
+            MeasurementPanel.squareSize = 0f;
+            MeasurementPanel.unit = UnitConversion.DistanceUnit.inch;
+            panel.Initialize();
+
+            Assert.Equal(2.5f, MeasurementPanel.squareSize);
+            Assert.Equal(UnitConversion.DistanceUnit.meter, MeasurementPanel.unit);
+            Assert.False(MeasurementPanel.visibleToPlayers);
+            Assert.True(MeasurementPanel.persistent);
+            Assert.False(MeasurementPanel.distanceUnitTextActive);
+        }
+
+        /// <summary>maps-tools-37: the grid panel's shape, markings, on/off and snap points reach the map options.</summary>
+        [Fact]
+        public void GridPanelSetsTheMapGrid()
+        {
+            var go = new GameObject("Grid");
+            go.SetActive(false);
+            var panel = go.AddComponent<MapGridSettingsPanel>();
+            panel.SetGridDisabled();
+            panel.SetGridShape(1);
+            Assert.True(MapOptions.gridEnabled);
+            Assert.Equal(MapOptions.GridType.Hex, MapOptions.gridType);
+            panel.SetGridShape(9);
+            Assert.Equal(MapOptions.GridType.Square, MapOptions.gridType);
+
+            panel.SetGridMarkings(2);
+            Assert.Equal(MapOptions.GridDisplay.Dot, MapOptions.gridDisplay);
+            panel.SetGridTransparency(0.4f);
+            Assert.Equal(0.4f, MapOptions.gridTransparency);
+            panel.SetGridSnapPoints(2.9f);
+            Assert.Equal(2, ConfigFileManager.GetVariable("GridSnappingPoints", 0));
+            panel.SetGridDisabled();
+            Assert.False(MapOptions.gridEnabled);
+        }
+
+        /// <summary>maps-tools-40: numeric map options typed in the settings are stored; bad or non-positive autosave minutes put "5" back in the field only.</summary>
+        [Fact]
+        public void NumericMapOptionsAreStored()
+        {
+            var go = new GameObject("Option", typeof(RectTransform));
+            go.SetActive(false);
+            var field = go.AddComponent<TMPro.TMP_InputField>();
+            var option = go.AddComponent<SetMapOptionFloat>();
+
+            option.SetAutosaveTimer("12");
+            Assert.Equal(12, ConfigFileManager.GetVariable("AutosaveTimerOption", 0));
+            option.SetAutosaveTimer("-3");
+            Assert.Equal("5", field.text);
+            option.SetAutosaveTimer("soon");
+            Assert.Equal(12, ConfigFileManager.GetVariable("AutosaveTimerOption", 0));
+
+            option.SetDefaultLinePlacementWidth("1");
+            Assert.Equal(2.56f, ConfigFileManager.GetVariable("DefaultLinePlacementWidth", 0f), 4);
+            option.SetPingSize("3");
+            Assert.Equal(3f, MapOptions.pingSize);
+            Assert.Equal(3f, ConfigFileManager.GetVariable("PingSize", 0f));
+        }
+
+        /// <summary>maps-tools-31: the lighting quality chosen in the settings panel is kept in config, and a change redraws the whole map once.</summary>
         [Fact]
         public void LightingQualityIsKeptInConfig()
         {
-            new GameObject("Lighting").AddComponent<LightingSettingsPanel>().SetLightingQuality(2);
-            Assert.Equal(2, MapOptions.lightingQuality);
+            new GameObject("MapManager").AddComponent<MapManagerUpgrade>();
+            int refreshes = 0;
+            MapManagerUpgrade.OnMapChanged += (position, radius, level) => refreshes++;
+            var go = new GameObject("Lighting");
+            go.SetActive(false);
+            var panel = go.AddComponent<LightingSettingsPanel>();
+            panel.SetLightingQuality(3);
+            EngineHost.RunFrame();
+            refreshes = 0;
+            panel.SetLightingQuality(2);
+            panel.SetLightingQuality(2);
+            EngineHost.RunFrame();
+
             Assert.Equal(2, ConfigFileManager.GetVariable("LightingQuality", 0));
+            Assert.Equal(1, refreshes);
         }
 
         /// <summary>maps-tools-42: the zoom readout is 2000 over the main camera's size, with two decimals under 10%.</summary>
