@@ -39,7 +39,11 @@ namespace Tests.Arken.MapsTools
                 var cam = new GameObject(tag == "ExportCam" ? "ExportMapCam" : tag, typeof(Camera));
                 cam.tag = tag;
                 if (tag == "MainCamera" || tag == "PlayerMapCam")
+                {
                     cam.AddComponent<FogOfWar>();
+                    cam.AddComponent<FogOfWarChunkManager>();
+                    cam.AddComponent<FogOfWarCamera>();
+                }
             }
             CameraManagement.Initialize();
         }
@@ -101,6 +105,36 @@ namespace Tests.Arken.MapsTools
             buttons.ResetFog();
             Assert.True(Fog(CameraManagement.Cameras.Main).IsInPartialFog(somewhere));
             Assert.True(Fog(CameraManagement.Cameras.Player).IsInPartialFog(somewhere));
+        }
+
+        /// <summary>maps-tools-6: a dragged box reveals the fog inside it on both views; undo brings the fog back.</summary>
+        [Fact]
+        public void BoxDragRevealsFogAndUndoRestoresIt()
+        {
+            Cameras();
+            new GameObject("FogOfWarOptions").AddComponent<FogOfWarOptions>();
+            new GameObject("MapActions").AddComponent<MapActionManager>();
+            new GameObject("MapCanvas", typeof(RectTransform)).tag = "MapCanvas";
+            var holder = new GameObject("MapTileHolder").transform;
+            EngineHost.RunFrame();
+            FogOfWarOptions.SetFullFog();
+            Vector3 inside = new Vector3(5f, 5f, 0f), outside = new Vector3(15f, 5f, 0f);
+
+            var box = new BoxDragFogPlacement();
+            box.StartPlacement(null, new Vector2(0f, 0f), holder);
+            box.Placing(null, new Vector2(10f, 10f), holder);
+            box.Update(new Vector2(10f, 10f));
+            box.EndPlacement(null, new Vector2(10f, 10f), holder);
+
+            foreach (var cam in new[] { CameraManagement.Cameras.Main, CameraManagement.Cameras.Player })
+            {
+                Assert.False(Fog(cam).IsInPartialFog(inside));
+                Assert.True(Fog(cam).IsInPartialFog(outside));
+            }
+
+            MapActionManager.Undo();
+            Assert.True(Fog(CameraManagement.Cameras.Main).IsInPartialFog(inside));
+            Assert.True(Fog(CameraManagement.Cameras.Player).IsInPartialFog(inside));
         }
 
         /// <summary>maps-tools-4: only Vision mode dims explored fog, fully when already-seen areas are hidden.</summary>
