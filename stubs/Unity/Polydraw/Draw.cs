@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Polydraw
 {
     /// <summary>
-    /// The shared drawer, created on first use. NewShape starts a point list and a preview object;
+    /// The shared drawer, created on first use. NewShape starts a point list and a preview object (a mesh renderer the caller gives its material);
     /// FinishDrawing ends the shape (no mesh is built on the target); CleanUp drops both.
     /// </summary>
     public class Draw : MonoBehaviour
@@ -43,7 +43,7 @@ namespace Polydraw
             points = new List<Vector2>();
             if (preview == null)
             {
-                preview = new GameObject("Polydraw Preview");
+                preview = new GameObject("Polydraw Preview", typeof(MeshFilter), typeof(MeshRenderer));
             }
             preview.SetActive(true);
         }

@@ -137,6 +137,35 @@ namespace Tests.Arken.MapsTools
             Assert.True(Fog(CameraManagement.Cameras.Player).IsInPartialFog(inside));
         }
 
+        /// <summary>maps-tools-7: each click adds a corner; the polygon is revealed on both views only when the tool is let go.</summary>
+        [Fact]
+        public void PolygonRevealsFogWhenFinished()
+        {
+            Cameras();
+            new GameObject("FogOfWarOptions").AddComponent<FogOfWarOptions>();
+            new GameObject("MapActions").AddComponent<MapActionManager>();
+            new GameObject("MapCanvas", typeof(RectTransform)).tag = "MapCanvas";
+            var holder = new GameObject("MapTileHolder").transform;
+            EngineHost.RunFrame();
+            FogOfWarOptions.SetFullFog();
+            Vector3 inside = new Vector3(2f, 2f, 0f), beyondTheSlope = new Vector3(8f, 8f, 0f);
+
+            var polygon = new PolygonFogPlacement();
+            foreach (var corner in new[] { new Vector2(0f, 0f), new Vector2(10f, 0f), new Vector2(0f, 10f) })
+                polygon.StartPlacement(null, corner, holder);
+            Assert.False(polygon.CanForget());
+            Assert.True(Fog(CameraManagement.Cameras.Main).IsInPartialFog(inside));
+
+            polygon.Forget();
+            Assert.True(polygon.CanForget());
+            foreach (var cam in new[] { CameraManagement.Cameras.Main, CameraManagement.Cameras.Player })
+            {
+                Assert.False(Fog(cam).IsInPartialFog(inside));
+                Assert.True(Fog(cam).IsInPartialFog(beyondTheSlope));
+            }
+            Assert.Equal(1, MapActionManager.UndoQueueSize);
+        }
+
         /// <summary>maps-tools-4: only Vision mode dims explored fog, fully when already-seen areas are hidden.</summary>
         [Fact]
         public void FogModeSetsTheExploredFogAmount()
