@@ -166,6 +166,30 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(1, MapActionManager.UndoQueueSize);
         }
 
+        /// <summary>maps-tools-3: the fog toggle turns fog on for both cameras, and follows when fog is turned off elsewhere.</summary>
+        [Fact]
+        public void FogToggleShowsFogOnBothCameras()
+        {
+            Cameras();
+            new GameObject("FogOfWarOptions").AddComponent<FogOfWarOptions>();
+            var toggleObject = new GameObject("EnableFog", typeof(RectTransform));
+            var toggle = toggleObject.AddComponent<UnityEngine.UI.Toggle>();
+            var button = toggleObject.AddComponent<EnableFogOfWarButton>();
+            toggle.onValueChanged.AddListener(button.EnableFogOfWar);
+            FogOfWarOptions.DisableFog();
+            EngineHost.RunFrame();
+
+            toggle.isOn = true;
+            Assert.True(FogOfWarOptions.fogEnabled);
+            Assert.True(Fog(CameraManagement.Cameras.Main).enabled);
+            Assert.True(Fog(CameraManagement.Cameras.Player).enabled);
+
+            FogOfWarOptions.ToggleFog();
+            Assert.False(toggle.isOn);
+            Assert.False(Fog(CameraManagement.Cameras.Main).enabled);
+            Assert.False(Fog(CameraManagement.Cameras.Player).enabled);
+        }
+
         /// <summary>maps-tools-4: only Vision mode dims explored fog, fully when already-seen areas are hidden.</summary>
         [Fact]
         public void FogModeSetsTheExploredFogAmount()
