@@ -105,6 +105,35 @@ namespace Tests.Arken.MapsTools
             buttons.ResetFog();
             Assert.True(Fog(CameraManagement.Cameras.Main).IsInPartialFog(somewhere));
             Assert.True(Fog(CameraManagement.Cameras.Player).IsInPartialFog(somewhere));
+
+            InputManager.ExternalHotkeyPress("Clear all fog");
+            Assert.False(Fog(CameraManagement.Cameras.Player).IsInPartialFog(somewhere));
+            InputManager.ExternalHotkeyPress("Reset fog");
+            Assert.True(Fog(CameraManagement.Cameras.Main).IsInPartialFog(somewhere));
+        }
+
+        /// <summary>maps-tools-5: the brush size is kept in config; the function list and the hotkeys pick the brush and put fog placement on.</summary>
+        [Fact]
+        public void FogBrushIsChosenAndSized()
+        {
+            Cameras();
+            new GameObject("FogOfWarOptions").AddComponent<FogOfWarOptions>();
+            EngineHost.RunFrame();
+            new GameObject("TileManager").AddComponent<TileManager>();
+            SelectedContentManager.Initialize();
+            var go = new GameObject("Brush");
+            go.SetActive(false);
+            go.AddComponent<FogOfWarBrushSize>().SetBrushSize(3f);
+            Assert.Equal(3f, ConfigFileManager.GetVariable("FogBrushSize", 0f));
+
+            go.AddComponent<FogOfWarFunctionDropdown>().SetOption(1);
+            Assert.Equal(FogOfWarOptions.FogType.Erase, FogOfWarOptions.brushType);
+            Assert.Equal(MapOptions.ObjectPlacementType.FoW, MapOptions.objectPlacementType);
+            InputManager.ExternalHotkeyPress("Fog brush type: Hide");
+            Assert.Equal(FogOfWarOptions.FogType.Brush, FogOfWarOptions.brushType);
+            go.GetComponent<FogOfWarFunctionDropdown>().SetOption(5);
+            Assert.Equal(FogOfWarOptions.FogType.None, FogOfWarOptions.brushType);
+            Assert.Equal(MapOptions.ObjectPlacementType.None, MapOptions.objectPlacementType);
         }
 
         /// <summary>maps-tools-6: a dragged box reveals the fog inside it on both views; undo brings the fog back.</summary>
