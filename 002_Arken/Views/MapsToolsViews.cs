@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// <summary>
 /// The map tools' prefabs: measurements, bookmarks, pings, status overlay icons, fog and grid
 /// markers, the effect rows of the effects panel, light sources, the vision attachments and the
-/// token indicators.
+/// token indicators. (SelectionArea, XbyXIndicator and PolyTerrainMarker are the maps-model views'.)
 /// </summary>
 public static class MapsToolsViews
 {
@@ -56,19 +56,6 @@ public static class MapsToolsViews
         Resources.Register("Prefabs/Map/MapOverlayIconHolder", () => Node("MapOverlayIconHolder", null, typeof(HorizontalLayoutGroup)));
         Resources.Register("Prefabs/Map/MapOverlayIcon", () => Node("MapOverlayIcon", null, typeof(Image), typeof(DrasavoImageButton), typeof(TooltipTextObject), typeof(MapOverlayIcon)));
 
-        Resources.Register("Prefabs/Map/SelectionArea", () => Node("SelectionArea", null, typeof(SpriteRenderer)));
-        Resources.Register("Prefabs/Map/XbyXIndicator", () =>
-        {
-            GameObject g = Node("XbyXIndicator", null, typeof(XbyXIndicator));
-            Fill(g, g.GetComponent<XbyXIndicator>(), "myText");
-            return g;
-        });
-        Resources.Register("Prefabs/Map/PolyTerrainMarker", () =>
-        {
-            GameObject g = Node("PolyTerrainMarker", null, typeof(SpriteRenderer), typeof(PolyTerrainMarker));
-            g.GetComponent<PolyTerrainMarker>().r = g.GetComponent<SpriteRenderer>();
-            return g;
-        });
         Resources.Register("Prefabs/UI/Point", () => Node("Point", null, typeof(Image)));
         Resources.Register("Prefabs/UI/UIPointer", () => Node("UIPointer", null, typeof(Image)));
 
