@@ -351,6 +351,50 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(1, refreshes);
         }
 
+        /// <summary>maps-tools-32: the time buttons set the ambient light at once with Shift, else fade forward through midnight; the nearest button lights.</summary>
+        [Fact]
+        public void TimeOfDayButtonsSetTheAmbientLight()
+        {
+            var sun = new GameObject("AmbientLight");
+            sun.SetActive(false);
+            sun.AddComponent<Light>();
+            var ambient = sun.AddComponent<AmbientLight>();
+            ambient.colorsForTime = new Gradient();
+            ambient.colorsForTime.SetKeys(
+                new[] { new GradientColorKey(Color.black, 0f), new GradientColorKey(Color.white, 0.5f), new GradientColorKey(Color.black, 1f) },
+                new[] { new GradientAlphaKey(1f, 0f) });
+            sun.SetActive(true);
+            var panel = new GameObject("TimeOfDay");
+            panel.SetActive(false);
+            var widget = panel.AddComponent<TimeOfDayWidget>();
+            widget.nightBtn = new GameObject("Night", typeof(RectTransform)).AddComponent<ArkenButton>();
+            widget.morningBtn = new GameObject("Morning", typeof(RectTransform)).AddComponent<ArkenButton>();
+            widget.noonBtn = new GameObject("Noon", typeof(RectTransform)).AddComponent<ArkenButton>();
+            widget.eveningBtn = new GameObject("Evening", typeof(RectTransform)).AddComponent<ArkenButton>();
+            panel.SetActive(true);
+            EngineHost.RunFrame();
+            Assert.Equal(0.5f, AmbientLight.timeOfDay);
+
+            InputManager.ShiftHeld = true;
+            try { widget.Night(); } finally { InputManager.ShiftHeld = false; }
+            Assert.Equal(1f, AmbientLight.timeOfDay);
+            Assert.Equal(Color.black, sun.GetComponent<Light>().color);
+            Assert.True(widget.nightBtn.toggledOn);
+            Assert.False(widget.noonBtn.toggledOn);
+
+            EngineHost.FrameDeltaTime = 1f;
+            try
+            {
+                widget.Noon();
+                EngineHost.RunFrames(6);
+            }
+            finally { EngineHost.FrameDeltaTime = 1f / 60f; }
+            Assert.Equal(0.5f, AmbientLight.timeOfDay, 3);
+            Assert.Equal(Color.white, sun.GetComponent<Light>().color);
+            Assert.True(widget.noonBtn.toggledOn);
+            Assert.False(widget.nightBtn.toggledOn);
+        }
+
         /// <summary>maps-tools-42: the zoom readout is 2000 over the main camera's size, with two decimals under 10%.</summary>
         [Fact]
         public void ZoomReadoutFollowsTheMainCamera()
