@@ -330,6 +330,42 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(3f, ConfigFileManager.GetVariable("PingSize", 0f));
         }
 
+        /// <summary>maps-tools-22: an overlay row stores its display mode, which the next start loads; polygon markers show always (2), only with Alt (1) or never (0).</summary>
+        [Fact]
+        public void OverlayModesAreStoredAndMarkersFollowThem()
+        {
+            new GameObject("MapOptions").AddComponent<MapOptions>();
+            var row = new GameObject("LockedRow");
+            row.SetActive(false);
+            var option = row.AddComponent<MapOverlayOption>();
+            option.myOverlay = "Locked";
+            option.OptionSelected(2);
+            Assert.Equal(2, ConfigFileManager.GetVariable("LockedOverlayState", 0));
+            new GameObject("MapOptions2").AddComponent<MapOptions>();
+            Assert.Equal(2, MapOptions.overlayState["Locked"]);
+
+            var marker = new GameObject("Marker", typeof(SpriteRenderer));
+            marker.SetActive(false);
+            marker.AddComponent<PolyTerrainMarker>().r = marker.GetComponent<SpriteRenderer>();
+            marker.SetActive(true);
+            MapOptions.SetOverlaySetting("PolygonTilePoints", 1);
+            EngineHost.RunFrame();
+            Assert.False(marker.GetComponent<SpriteRenderer>().enabled);
+            InputManager.AltHeld = true;
+            try
+            {
+                EngineHost.RunFrame();
+                Assert.True(marker.GetComponent<SpriteRenderer>().enabled);
+                MapOptions.SetOverlaySetting("PolygonTilePoints", 0);
+                EngineHost.RunFrame();
+                Assert.False(marker.GetComponent<SpriteRenderer>().enabled);
+            }
+            finally { InputManager.AltHeld = false; }
+            MapOptions.SetOverlaySetting("PolygonTilePoints", 2);
+            EngineHost.RunFrame();
+            Assert.True(marker.GetComponent<SpriteRenderer>().enabled);
+        }
+
         /// <summary>maps-tools-31: the lighting quality chosen in the settings panel is kept in config, and a change redraws the whole map once.</summary>
         [Fact]
         public void LightingQualityIsKeptInConfig()
