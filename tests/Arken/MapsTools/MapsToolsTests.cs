@@ -330,6 +330,47 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(3f, ConfigFileManager.GetVariable("PingSize", 0f));
         }
 
+        /// <summary>maps-tools-21: a ping click puts the chosen ping on the GM's canvas, sized by the ping size, with its sound pitched by it at the ping volume; it goes when its animation ends.</summary>
+        [Fact]
+        public void PingAppearsWithItsSoundAndGoes()
+        {
+            Cameras();
+            var refs = new GameObject("References").AddComponent<GameObjectReference>();
+            refs.popupCanvas = Resources.Load<GameObject>("Prefabs/UI/PopupCanvas");
+            refs.popunderCanvas = Resources.Load<GameObject>("Prefabs/UI/PopunderCanvas");
+            var sounds = new GameObject("UISounds");
+            sounds.SetActive(false);
+            var soundManager = sounds.AddComponent<UISoundManager>();
+            soundManager.clips = new System.Collections.Generic.List<AudioClip>();
+            for (int i = 0; i < 16; i++)
+                soundManager.clips.Add(AudioClip.Create("clip" + i, 100, 1, 44100, false));
+            sounds.SetActive(true);
+            EngineHost.RunFrame();
+            CanvasManager.Initialize();
+            new GameObject("Streaming").AddComponent<PlayerScreenStreaming>();
+            DisplayManager.Initialize();
+            MapOptions.SetPingSize(2f);
+            ConfigFileManager.SetConfigVariable("PingVolume", 0.5f);
+            ConfigFileManager.SetConfigVariable("UIVolume", 1f);
+
+            MapOptions.SetPlacementType(MapOptions.PlacementType.Circle);
+            new MapPingPlacement().StartPlacement(null, new Vector2(3f, 4f), null);
+
+            var ping = UnityEngine.Object.FindObjectOfType<MapPingObject>();
+            Assert.NotNull(ping);
+            Assert.Same(CanvasManager.PopunderCanvas, ping.transform.parent);
+            Assert.Equal("AlertPing", ping.name.Replace("(Clone)", "").Trim());
+            Assert.Equal(Vector3.one * 2f, ping.transform.localScale);
+            var source = sounds.GetComponent<AudioSource>();
+            Assert.Equal(0.5f, source.pitch);
+            Assert.Equal(0.5f, source.volume);
+
+            ping.myAnimSprites.Add(ping.myAnimSprites[0]);
+            EngineHost.FrameDeltaTime = 0.1f;
+            try { EngineHost.RunFrames(3); } finally { EngineHost.FrameDeltaTime = 1f / 60f; }
+            Assert.True(ping == null);
+        }
+
         /// <summary>maps-tools-22: an overlay row stores its display mode, which the next start loads; polygon markers show always (2), only with Alt (1) or never (0).</summary>
         [Fact]
         public void OverlayModesAreStoredAndMarkersFollowThem()
