@@ -82,6 +82,7 @@ public static class ToolkitScenes
 
         var canvas = UI("MainMenuCanvas", null, typeof(Canvas), typeof(GraphicRaycaster));
         canvas.tag = "MainMenuCanvas";
+        UI("MessagePromptHolder", canvas.transform, typeof(VerticalLayoutGroup)).tag = "MessagePromptHolder";
 
         var prompts = Manager<PromptManager>();
         prompts.alertPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/AlertPrompt");
