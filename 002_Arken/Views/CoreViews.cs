@@ -17,6 +17,26 @@ public static class CoreViews
         Resources.Register("Prefabs/UI/ArkenText", () => Node("ArkenText", null, typeof(DrasavoText)));
         Resources.Register("Prefabs/UI/DrasavoTextButton", () => TextButton("DrasavoTextButton", null).gameObject);
 
+        Resources.Register("Prefabs/UI/RightClickMenu", () =>
+        {
+            var g = Node("RightClickMenu", null, typeof(Image), typeof(RightClickMenu2));
+            var m = g.GetComponent<RightClickMenu2>();
+            m.myHeadingText = Text(g);
+            m.buttonList = Node("Buttons", g.transform, typeof(VerticalLayoutGroup)).transform;
+            return g;
+        });
+        Resources.Register("Prefabs/UI/RightClickButton", () =>
+        {
+            var b = TextButton("RightClickButton", null);
+            var r = b.gameObject.AddComponent<RightClickButton2>();
+            r.checkmark = Node("Checkmark", b.transform, typeof(Image));
+            r.subOptionsButton = Node("SubOptions", b.transform, typeof(Image));
+            return b.gameObject;
+        });
+        Resources.Register("Prefabs/UI/RightClickDivider", () => Node("RightClickDivider", null, typeof(Image)));
+        Resources.Register("Prefabs/UI/DrasavoBarButton", () =>
+            Node("DrasavoBarButton", null, typeof(ArkenUIRawImage), typeof(ArkenImageButton), typeof(TooltipTextObject), typeof(ArkenBarButton)));
+
         Resources.Register("Prefabs/UI/Prompts/AlertPrompt", () =>
         {
             var g = Node("AlertPrompt", null, typeof(AlertPrompt));
@@ -123,6 +143,29 @@ public static class CoreViews
             b.closeBtn = Node("Close", g.transform, typeof(Button));
             return g;
         });
+    }
+
+    /// <summary>
+    /// A window's frame as the window prefabs share it: ArkenWindowUI with its header text and icon,
+    /// resizer, fullscreen icon and one default and minimum size per UI size (0-3). Window views
+    /// ("Prefabs/UI/Windows/&lt;name&gt;") add their content to it.
+    /// </summary>
+    public static GameObject Window(string name, string type)
+    {
+        var g = Node(name, null, typeof(Image), typeof(ArkenWindowUI));
+        var w = g.GetComponent<ArkenWindowUI>();
+        w.windowName = name;
+        w.windowType = type;
+        w.minSize = new System.Collections.Generic.List<Vector2> { new Vector2(200, 200), new Vector2(300, 300), new Vector2(400, 400), new Vector2(500, 500) };
+        w.defaultSize = new System.Collections.Generic.List<Vector2> { new Vector2(400, 300), new Vector2(600, 450), new Vector2(800, 600), new Vector2(1000, 750) };
+        var header = Node("Header", g.transform, typeof(DoubleClickWindowHeader));
+        header.GetComponent<DoubleClickWindowHeader>().window = w;
+        w.headerText = Text(header);
+        w.headerIcon = Node("Icon", header.transform, typeof(ArkenUIRawImage)).GetComponent<ArkenUIRawImage>();
+        w.fullscreenImage = Node("Fullscreen", header.transform, typeof(ArkenUIImage), typeof(TooltipTextObject)).GetComponent<ArkenUIImage>();
+        w.resizer = Node("Resizer", g.transform).GetComponent<RectTransform>();
+        w.resizerIcon = Node("ResizerIcon", w.resizer, typeof(ArkenUIImage)).GetComponent<ArkenUIImage>();
+        return g;
     }
 
     static GameObject Canvas(string name)

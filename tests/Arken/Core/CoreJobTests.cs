@@ -29,9 +29,8 @@ namespace Tests.Arken.Core
             Directory.Delete(folder, true);
         }
 
-        /// <summary>core-12: a swatch asks for a colour; the picked colour reaches swatch and caller, presets are kept in config.</summary>
-        [Fact]
-        public void ColourPromptColoursTheSwatchAndKeepsPresets()
+        /// <summary>The part of the main scene the UI jobs use: canvases as EverythingManager sets them up, and the prompts.</summary>
+        static void Canvases()
         {
             var refs = new GameObject("References").AddComponent<GameObjectReference>();
             refs.popupCanvas = Resources.Load<GameObject>("Prefabs/UI/PopupCanvas");
@@ -39,6 +38,13 @@ namespace Tests.Arken.Core
             new GameObject("PromptManager").AddComponent<PromptManager>().colourPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/ColourPrompt");
             EngineHost.RunFrame();
             CanvasManager.Initialize();
+        }
+
+        /// <summary>core-12: a swatch asks for a colour; the picked colour reaches swatch and caller, presets are kept in config.</summary>
+        [Fact]
+        public void ColourPromptColoursTheSwatchAndKeepsPresets()
+        {
+            Canvases();
 
             var swatch = new GameObject("Swatch", typeof(RectTransform)).AddComponent<Image>();
             Color picked = Color.clear;
@@ -56,6 +62,46 @@ namespace Tests.Arken.Core
             AColorPicker.ClosePicker();
             EngineHost.RunFrame();
             Assert.Null(PromptManager.GetColourPrompt);
+        }
+
+        /// <summary>core-6/7: a window opens from its view, keeps its moved position in config, closes, and reopens where it was.</summary>
+        [Fact]
+        public void WindowOpensMovesClosesAndReopensWhereItWas()
+        {
+            Canvases();
+            var canvas = new GameObject("MainMenuCanvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
+            canvas.tag = "MainMenuCanvas";
+            for (int i = 0; i < 3; i++) new GameObject("Bar" + i, typeof(RectTransform)).transform.SetParent(canvas.transform, false);
+            new GameObject("WindowManager").AddComponent<WindowManager>();
+            new GameObject("UIUtilities").AddComponent<UIUtilities>();
+            Resources.Register("Prefabs/UI/Windows/Test Window", () => CoreViews.Window("Test Window", ""));
+            string opened = null, closed = null;
+            StringStringEvent onOpened = (n, t) => opened = n, onClosed = (n, t) => closed = n;
+            WindowManager.OnWindowOpened += onOpened;
+            WindowManager.OnWindowClosed += onClosed;
+            try
+            {
+                Assert.NotNull(WindowManager.OpenWindow("Test Window", ""));
+                Assert.Equal("Test Window", opened);
+                var ui = WindowManager.WindowObjectForName("Test Window", "").GetComponent<ArkenWindowUI>();
+                Assert.Same(canvas.transform, ui.transform.parent);
+                ui.SetWindowPosition(new Vector2(120, 240));
+                Assert.Equal(120, ConfigFileManager.GetVariable("Test WindowWindowPosX", 0));
+                Assert.Equal(240, ConfigFileManager.GetVariable("Test WindowWindowPosY", 0));
+
+                ui.CloseWindow();
+                EngineHost.RunFrame();
+                Assert.Equal("Test Window", closed);
+                Assert.False(WindowManager.WindowOpened("Test Window", ""));
+
+                var state = WindowManager.OpenWindow("Test Window", "");
+                Assert.Equal(new Vector3(120, 240, 0), state.Position.ToVector3());
+            }
+            finally
+            {
+                WindowManager.OnWindowOpened -= onOpened;
+                WindowManager.OnWindowClosed -= onClosed;
+            }
         }
 
         /// <summary>core-23: the window takes the stored share of the screen, and stores its own on quit.</summary>
