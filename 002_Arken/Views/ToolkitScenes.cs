@@ -103,14 +103,21 @@ public static class ToolkitScenes
         Manager<InputManager>();
         Manager<CursorManager>();
         Manager<UISoundManager>();
-        Manager<FontReference>();
+        var fonts = Manager<FontReference>();
+        fonts.standardFont = Resources.Load<TMP_FontAsset>("Fonts/Standard");
+        fonts.dyslexicFont = Resources.Load<TMP_FontAsset>("Fonts/Dyslexic");
+        fonts.dnd5eText = Resources.Load<TMP_FontAsset>("Fonts/DnD5e");
         Manager<SpriteReference>();
         Manager<TextureReference>();
         Manager<UIUtilities>();
         Manager<Quit>();
         Manager<ThreadDispatcher>();
         Manager<RunCoroutine>();
-        Manager<ProgressBarManager>();
+        var progress = Manager<ProgressBarManager>();
+        progress.topBar = UI("TopBar", canvas.transform, typeof(Slider)).GetComponent<Slider>();
+        progress.bottomBar = UI("BottomBar", canvas.transform, typeof(Slider)).GetComponent<Slider>();
+        progress.mainTextLeft = UI("MainText", canvas.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+        progress.detailTextRight = UI("DetailText", canvas.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
         Manager<DrasavoBar>().holder = UI("DrasavoBar", canvas.transform).transform;
     }
 
