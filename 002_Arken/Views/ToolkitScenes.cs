@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -102,7 +103,12 @@ public static class ToolkitScenes
 
         Manager<InputManager>();
         Manager<CursorManager>();
-        Manager<UISoundManager>();
+        // Blank clips stand in for the UI sounds, one per SoundType in its order.
+        var sounds = Manager<UISoundManager>();
+        sounds.clips = new List<AudioClip>();
+        foreach (string sound in Enum.GetNames(typeof(UISoundManager.SoundType)))
+            sounds.clips.Add(AudioClip.Create(sound, 441, 1, 44100, false));
+        sounds.stretchSounds = new List<AudioClip> { sounds.clips[(int)UISoundManager.SoundType.Stretch] };
         var fonts = Manager<FontReference>();
         fonts.standardFont = Resources.Load<TMP_FontAsset>("Fonts/Standard");
         fonts.dyslexicFont = Resources.Load<TMP_FontAsset>("Fonts/Dyslexic");
