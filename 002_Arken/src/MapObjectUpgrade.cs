@@ -11,6 +11,7 @@ using UnityEngine.UI;
 using Color = UnityEngine.Color;
 using Object = UnityEngine.Object;
 using Random = System.Random;
+using FogMode = FogOfWarOptions.FogMode;
 
 public class MapObjectUpgrade : MonoBehaviour
 {
@@ -40,6 +41,11 @@ public class MapObjectUpgrade : MonoBehaviour
     private GameObject lightingObj = null;
     private GameObject dropShadowObj = null;
     
+    /// <summary>
+    /// Form the ambience menu calls for an object placed by hand (not from a map load).
+    /// </summary>
+    public void Initialize(ArkenMapTileUpgradeBase tile, bool undoRedoEntry, bool initializeFromMapLoad = false) => Initialize(tile, initializeFromMapLoad);
+
     public void Initialize(ArkenMapTileUpgradeBase tile, bool initializeFromMapLoad = false)
     {
         myTile = tile;
@@ -2078,7 +2084,7 @@ public class MapObjectUpgrade : MonoBehaviour
         }
     }
 
-    public void Condemn(bool mapCleared)
+    public void Condemn(bool mapCleared = false)
     {
         // When the whole map is cleared, removal from the map and from its level is skipped and
         // only the renderer is cleared.
