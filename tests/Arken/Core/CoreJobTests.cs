@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
@@ -8,26 +5,9 @@ using Xunit;
 
 namespace Tests.Arken.Core
 {
-    /// <summary>Core jobs run as the program joins them, in a fresh folder (the exe's folder is &lt;folder&gt;/app).</summary>
-    public class CoreJobTests : IDisposable
+    /// <summary>Core jobs with the part of the main scene they use built by the test.</summary>
+    public class CoreJobTests : ToolkitFolder
     {
-        readonly string folder = Path.Combine(Path.GetTempPath(), "core-" + Guid.NewGuid().ToString("N"));
-
-        public CoreJobTests()
-        {
-            EngineHost.Reset();
-            Directory.CreateDirectory(Path.Combine(folder, "app"));
-            Application.SetDataPath(Path.Combine(folder, "app", "MastersToolkit_Data"));
-            typeof(FilePathLocation).GetField("localPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            ConfigFileManager.Initialize();
-        }
-
-        public void Dispose()
-        {
-            EngineHost.Reset();
-            Application.SetDataPath(null);
-            Directory.Delete(folder, true);
-        }
 
         /// <summary>The part of the main scene the UI jobs use: canvases as EverythingManager sets them up, and the prompts.</summary>
         static void Canvases()

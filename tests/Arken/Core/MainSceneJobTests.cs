@@ -1,0 +1,51 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Arken.Core
+{
+    /// <summary>Core jobs in the running main scene, started behind the gate.</summary>
+    public class MainSceneJobTests : ToolkitFolder
+    {
+        public MainSceneJobTests() { StartMainScene(); }
+
+        /// <summary>core-12: a yes/no prompt opens once per text, Y answers it, and it closes.</summary>
+        [Fact]
+        public void YesNoPromptOpensOnceAndTheYKeyAnswersYes()
+        {
+            bool? answer = null;
+            PromptManager.YesNoPrompt("Delete it?", a => answer = a);
+            PromptManager.YesNoPrompt("Delete it?", a => answer = !a);
+            Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
+
+            Input.SetKey(KeyCode.Y, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Y, false);
+            EngineHost.RunFrames(2);
+            Assert.True(answer);
+            Assert.Empty(Object.FindObjectsOfType<YesNoPrompt>());
+        }
+
+        /// <summary>core-9: a web link pinned to the Arkenbar gets a button and is saved.</summary>
+        [Fact]
+        public void ArkenbarKeepsAPinnedLink()
+        {
+            DrasavoBar.instance.AddButton("https://example.org/", 0);
+            Assert.True(File.Exists(FilePathLocation.miscPath + "DrasavoBar.rwbar"));
+            Assert.Single(DrasavoBar.instance.holder.GetComponentsInChildren<ArkenBarButton>());
+        }
+
+        /// <summary>core-16: the UI size step sets the scale, its TextMesh Pro copy and the config.</summary>
+        [Fact]
+        public void UISizeStepScalesTheUI()
+        {
+            float heard = 0;
+            UISettings.OnUISizeChanged += p => heard = p;
+            UISettings.SetUISize(0);
+            Assert.Equal(0.5f, UISettings.UIPercentage);
+            Assert.Equal(0.5f, TMPro.TMP_UISettingsMirror.UIPercentage);
+            Assert.Equal(0.5f, heard);
+            Assert.Equal(0, ConfigFileManager.GetVariable("UISize", -1));
+        }
+    }
+}

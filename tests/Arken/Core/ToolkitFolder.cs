@@ -1,0 +1,83 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Tests.Arken.Core
+{
+    /// <summary>
+    /// A fresh folder for one run of the Toolkit's start (ToolkitScenes): the exe's folder is
+    /// &lt;folder&gt;/app (config.cfg, user), the log goes to &lt;folder&gt;, the data to &lt;folder&gt;/data.
+    /// </summary>
+    public abstract class ToolkitFolder : IDisposable
+    {
+        protected readonly string folder = Path.Combine(Path.GetTempPath(), "toolkit-" + Guid.NewGuid().ToString("N"));
+        protected string App => Path.Combine(folder, "app");
+        Process launcher;
+
+        protected ToolkitFolder()
+        {
+            EngineHost.Reset();
+            Directory.CreateDirectory(App);
+            Application.SetDataPath(Path.Combine(App, "MastersToolkit_Data"));
+            // The start's statics outlive a scene, as in a player run; each test starts from none.
+            typeof(FilePathLocation).GetField("localPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            ClearEvents(typeof(EverythingManager), "OnLoadError", "OnInitializeSuccessful");
+            ClearEvents(typeof(DrasavoLibraryUpgrade), "OnAllPacksLoaded", "OnContentLoadError", "OnContentLoadMessage");
+            LaunchTest.flagBadStart = false;
+            ConfigFileManager.Initialize();
+        }
+
+        public void Dispose()
+        {
+            if (launcher != null) { launcher.Kill(); launcher.WaitForExit(); }
+            EngineHost.Reset();
+            Application.SetDataPath(null);
+            Directory.Delete(folder, true);
+        }
+
+        static void ClearEvents(Type type, params string[] names)
+        {
+            foreach (string n in names)
+                type.GetField(n, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
+        /// <summary>What the Launcher's launch leaves: config.cfg naming the data folder, and the user file.</summary>
+        protected void LauncherFiles()
+        {
+            File.WriteAllText(Path.Combine(App, "config.cfg"), "datapath=" + Path.Combine(folder, "data") + "/\n");
+            File.WriteAllText(Path.Combine(App, "user"), "tester\n\n");
+            ConfigFileManager.Initialize();
+        }
+
+        /// <summary>
+        /// The gate looks for a process named QuavobexLauncher. Mono names a `mono X.exe` process after
+        /// the runtime, not X, so a copy of a native program (sleep) under that name stands in for it.
+        /// </summary>
+        protected void StartLauncherProcess()
+        {
+            string exe = Path.Combine(folder, "QuavobexLauncher");
+            File.Copy("/bin/sleep", exe);
+            launcher = Process.Start(new ProcessStartInfo(exe, "600") { UseShellExecute = false });
+        }
+
+        protected static void RunUntilScene(string name, int maxFrames)
+        {
+            for (int i = 0; i < maxFrames && SceneManager.GetActiveScene().name != name; i++)
+                EngineHost.RunFrame();
+        }
+
+        /// <summary>Starts behind the gate and runs until the main scene is up.</summary>
+        protected void StartMainScene()
+        {
+            LauncherFiles();
+            StartLauncherProcess();
+            ToolkitScenes.Register();
+            SceneManager.LoadScene("PreScene");
+            RunUntilScene("MainMenu2", 3000);
+            EngineHost.RunFrame();
+        }
+    }
+}
