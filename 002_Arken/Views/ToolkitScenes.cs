@@ -119,6 +119,7 @@ public static class ToolkitScenes
         Manager<UIUtilities>();
         Manager<Quit>();
         Manager<ThreadDispatcher>();
+        Manager<GetCmds>();
         Manager<RunCoroutine>();
         var progress = Manager<ProgressBarManager>();
         progress.topBar = UI("TopBar", canvas.transform, typeof(Slider)).GetComponent<Slider>();

@@ -26,6 +26,31 @@ namespace Tests.Arken.Core
             Assert.Empty(Object.FindObjectsOfType<YesNoPrompt>());
         }
 
+        /// <summary>core-11: a command file dropped in &lt;install&gt;/ToolkitURI/ is pressed as a hotkey, then deleted.</summary>
+        [Fact]
+        public void CommandFileIsPressedAsAHotkeyAndDeleted()
+        {
+            string pressed = null;
+            StringEvent onPressed = h => pressed = h;
+            InputManager.OnHotkeyPressed += onPressed;
+            try
+            {
+                string file = Path.Combine(App, "ToolkitURI", "URI.txt");
+                File.WriteAllText(file, "Toggle T1 Menu");
+                for (int i = 0; i < 200 && pressed == null; i++)
+                {
+                    System.Threading.Thread.Sleep(50);
+                    EngineHost.RunFrame();
+                }
+                Assert.Equal("Toggle T1 Menu", pressed);
+                Assert.False(File.Exists(file));
+            }
+            finally
+            {
+                InputManager.OnHotkeyPressed -= onPressed;
+            }
+        }
+
         /// <summary>core-9: a web link pinned to the Arkenbar gets a button and is saved.</summary>
         [Fact]
         public void ArkenbarKeepsAPinnedLink()
