@@ -173,12 +173,12 @@ public static class CoreViews
         return Node(name, null, typeof(Canvas), typeof(FixedCanvasScaler), typeof(GraphicRaycaster), typeof(PersistantObject));
     }
 
+    /// <summary>A text button: the label is its own graphic, on the same object.</summary>
     static TextButton TextButton(string name, Transform parent)
     {
-        var g = Node(name, parent, typeof(Image), typeof(TextButton));
+        var g = Node(name, parent, typeof(DrasavoText), typeof(TextButton));
         var b = g.GetComponent<TextButton>();
-        b.targetGraphic = g.GetComponent<Image>();
-        b.textComponent = Text(g);
+        b.targetGraphic = b.textComponent = g.GetComponent<DrasavoText>();
         return b;
     }
 

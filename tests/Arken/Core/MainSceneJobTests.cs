@@ -1,5 +1,6 @@
 using System.IO;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests.Arken.Core
@@ -48,6 +49,38 @@ namespace Tests.Arken.Core
             finally
             {
                 InputManager.OnHotkeyPressed -= onPressed;
+            }
+        }
+
+        /// <summary>core-13: a context menu lists rows, dividers and submenu rows; a clicked row is broadcast and closes it.</summary>
+        [Fact]
+        public void ContextMenuBroadcastsTheClickedRowAndCloses()
+        {
+            var menu = UIUtilities.RightClickMenu("Options");
+            menu.SetCustomButton("Copy", new RightClickProperty("copy"));
+            menu.SetCustomButton("DIVIDER");
+            menu.SetCustomButton("More");
+            menu.SetCustomButton("More|Paste", new RightClickProperty("paste"));
+            EngineHost.RunFrame();
+            var rows = menu.buttonList.GetComponentsInChildren<RightClickButton2>();
+            Assert.Equal(2, rows.Length);
+            Assert.Equal(3, menu.buttonList.childCount);
+            Assert.False(rows[0].subOptionsButton.activeSelf);
+            Assert.True(rows[1].subOptionsButton.activeSelf);
+
+            RightClickProperty chosen = null;
+            RightClickPropertyEvent onPressed = p => chosen = p;
+            RightClickButton2.OnButtonPressed += onPressed;
+            try
+            {
+                ExecuteEvents.Execute(rows[0].gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+                EngineHost.RunFrames(2);
+                Assert.Equal("copy", chosen.Command);
+                Assert.True(menu == null);
+            }
+            finally
+            {
+                RightClickButton2.OnButtonPressed -= onPressed;
             }
         }
 
