@@ -1439,7 +1439,7 @@ public class FilesManager : MonoBehaviour
         Debug.Log("Export folder: " + exportFolderName);
         fileName = Path.GetFileName(file);
         string z = file;
-        if(file.Contains(":"))
+        if(file.Contains(":") || file.StartsWith(FilePathLocation.dataPath))
         {
             z = file.Substring(FilePathLocation.dataPath.Length);
             file = z;

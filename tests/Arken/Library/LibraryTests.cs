@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
+using ICSharpCode.SharpZipLib.Zip;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Arken.Library
+{
+    /// <summary>
+    /// The content library: packs loaded from a data folder, content queried and loaded, files
+    /// saved, content exported. Each test starts the engine afresh on a new data folder.
+    /// </summary>
+    public class LibraryTests : IDisposable
+    {
+        readonly string root;
+        readonly string data;
+
+        public LibraryTests()
+        {
+            EngineHost.Reset();
+            root = Path.Combine(Path.GetTempPath(), "arken-library-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(root);
+            Application.SetDataPath(Path.Combine(root, "Toolkit_Data"));
+            FilePathLocation.SetPaths(Path.Combine(root, "Data"));
+            data = FilePathLocation.dataPath;
+            ConfigFileManager.Initialize();
+            DrasavoIndex.Initialize();
+            AccountManager.currentUser = "player";
+        }
+
+        public void Dispose()
+        {
+            EngineHost.Reset();
+            try { Directory.Delete(root, true); } catch (IOException) { }
+        }
+
+        static void Write(object o, string path)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using (FileStream f = new FileStream(path, FileMode.Create))
+                new BinaryFormatter().Serialize(f, o);
+        }
+
+        /// <summary>A pack as the Launcher installs it: Packs/&lt;creator+name&gt;/&lt;name&gt;.rwmeta.</summary>
+        string InstallPack(string name, string creator, bool official)
+        {
+            ArkenPackMeta meta = new ArkenPackMeta(name, creator);
+            meta.SetOfficial(official);
+            string dir = FilePathLocation.packsBasePath + creator + name + "/";
+            Write(meta, dir + name + ".rwmeta");
+            return dir;
+        }
+
+        /// <summary>A user note: its meta under MyAssets/Encyclopedia/Notes and the note file beside it.</summary>
+        string UserNote(string name, bool withNoteFile = true)
+        {
+            string meta = FilePathLocation.ReturnNotesPath("", "") + name + ".rwmeta";
+            Write(new ArkenNoteUpgradeMeta(name), meta);
+            if (withNoteFile)
+                File.WriteAllText(Utilities.ReplaceExtension(meta, ".rwnote"), "note");
+            return meta;
+        }
+
+        static void RunFramesUntil(Func<bool> done)
+        {
+            for (int i = 0; i < 600 && !done(); i++)
+            {
+                EngineHost.RunFrame();
+                System.Threading.Thread.Sleep(5);
+            }
+        }
+
+        // library-1
+        [Fact]
+        public void StartingTheLibraryMakesTheDataFoldersAndLoadsThePacks()
+        {
+            InstallPack("Forest", "Ann", false);
+            bool loaded = false;
+            VoidEvent onLoaded = () => loaded = true;
+            DrasavoLibraryUpgrade.OnAllPacksLoaded += onLoaded;
+            try
+            {
+                DrasavoLibraryUpgrade.Initialize();
+            }
+            finally
+            {
+                DrasavoLibraryUpgrade.OnAllPacksLoaded -= onLoaded;
+            }
+
+            Assert.True(loaded);
+            foreach (string dir in new[] { "Packs", "Export", "PackCreatorPacks", "Temp/Delete", "MyAssets/Encyclopedia/Notes", "MyAssets/Misc" })
+                Assert.True(Directory.Exists(data + dir), dir);
+            Assert.Equal(new[] { "Ann/Forest" }, DrasavoLibraryUpgrade.AllPacks().Select(p => p.Creator + "/" + p.Name));
+        }
+
+        [Fact]
+        public void PacksThatAreUnauthorisedDisabledCorruptOrAmbiguousStayOutOfTheEnabledList()
+        {
+            InstallPack("Forest", "Ann", false);
+            InstallPack("Castle", "Quavobex", true);
+            string twoMetas = InstallPack("Swamp", "Bob", false);
+            Write(new ArkenPackMeta("Other", "Bob"), twoMetas + "Other.rwmeta");
+            Directory.CreateDirectory(FilePathLocation.packsBasePath + "Empty");
+            Directory.CreateDirectory(FilePathLocation.packsBasePath + "AnnBroken");
+            File.WriteAllText(FilePathLocation.packsBasePath + "AnnBroken/Broken.rwmeta", "not a pack");
+            ConfigFileManager.SetConfigVariable("PackEnabled-Ann-Forest", false);
+
+            DrasavoLibraryUpgrade.Initialize();
+
+            // The official pack has no stamp for this user, so it is dropped altogether.
+            Assert.Equal(new[] { "Forest" }, DrasavoLibraryUpgrade.AllPacksIncludingDisabled().Select(p => p.Name));
+            Assert.Empty(DrasavoLibraryUpgrade.AllPacks());
+            Assert.False(DrasavoLibraryUpgrade.PackEnabled(new ArkenPackMeta("Forest", "Ann")));
+        }
+
+        // library-3
+        [Fact]
+        public void ContentOfATypeIsScannedOnAThreadAndFiledOnTheNextFrame()
+        {
+            DrasavoLibraryUpgrade.Initialize();
+            new GameObject("Library").AddComponent<DrasavoLibraryUpgrade>();
+            string meta = UserNote("Goblin");
+            string orphan = UserNote("Orphan", withNoteFile: false);
+            List<string> loaded = new List<string>();
+            ContentItemEvent onLoaded = c => loaded.Add(c.FilePath);
+            DrasavoLibraryUpgrade.OnContentLoaded += onLoaded;
+            try
+            {
+                DrasavoLibraryUpgrade.GetContentForType("note");
+                RunFramesUntil(() => loaded.Count > 0 && !File.Exists(orphan));
+            }
+            finally
+            {
+                DrasavoLibraryUpgrade.OnContentLoaded -= onLoaded;
+            }
+
+            Assert.Equal(new[] { meta.Substring(data.Length) }, loaded);
+            // A meta under MyAssets with no file beside it is moved to Temp/Delete while scanning.
+            Assert.False(File.Exists(orphan));
+            Assert.True(File.Exists(FilePathLocation.deletePath + "Orphan.rwmeta"));
+            ContentItem found = Assert.Single(DrasavoLibraryUpgrade.GetContentForType("note"), c => c.FilePath.StartsWith("MyAssets/"));
+            Assert.Equal("Goblin", ((ArkenNoteUpgradeMeta)found.Content).Name);
+        }
+
+        // library-4
+        [Fact]
+        public void SavingWritesTheFileRaisesTheUpdateAndLoadsBack()
+        {
+            DrasavoLibraryUpgrade.Initialize();
+            string path = FilePathLocation.ReturnNotesPath("", "") + "Dragon.rwmeta";
+            string updated = null;
+            StringEvent onUpdated = p => updated = p;
+            FilesManager.OnFileUpdated += onUpdated;
+            try
+            {
+                Assert.True(FilesManager.SaveFile(new ArkenNoteUpgradeMeta("Dragon"), path));
+            }
+            finally
+            {
+                FilesManager.OnFileUpdated -= onUpdated;
+            }
+
+            Assert.Equal(path, updated);
+            Assert.Equal("Dragon", ((ArkenNoteUpgradeMeta)FilesManager.LoadFile(path)).Name);
+            Assert.Equal("Dragon", ((ArkenNoteUpgradeMeta)FilesManager.LoadFileDirect(path)).Name);
+        }
+
+        [Fact]
+        public void EditsToPackContentAreSavedUnderThePacksSavedFolder()
+        {
+            string pack = InstallPack("Forest", "Ann", false);
+            DrasavoLibraryUpgrade.Initialize();
+            ArkenNoteUpgradeMeta meta = new ArkenNoteUpgradeMeta("Wolf");
+            meta.SetPack("Forest");
+            meta.SetCreator("Ann");
+
+            FilesManager.SaveFile(meta, pack + "Encyclopedia/Notes/Wolf.rwmeta");
+
+            Assert.True(File.Exists(pack + "Saved/Encyclopedia/Notes/Wolf.rwmeta"));
+            Assert.False(File.Exists(pack + "Encyclopedia/Notes/Wolf.rwmeta"));
+        }
+
+        // library-5 (export)
+        [Fact]
+        public void ExportingUserContentWritesAnArkenpackWithTheFilesInTheirFolders()
+        {
+            DrasavoLibraryUpgrade.Initialize();
+            new GameObject("Dispatcher").AddComponent<ThreadDispatcher>();
+            string meta = UserNote("Goblin");
+            ContentExport.Initialize();
+
+            ContentExport.AddFilesToMove(meta.Substring(data.Length));
+            EngineHost.RunFrame();
+            ContentExport.Export("MyExport", true);
+
+            string pack = data + "Export/MyExport.arkenpack";
+            Assert.True(File.Exists(pack));
+            Assert.False(Directory.Exists(data + "Export/MyExport"));
+            using (ZipFile zip = new ZipFile(pack))
+            {
+                Assert.Equal(new[] { "Encyclopedia/Notes/Goblin.rwmeta", "Encyclopedia/Notes/Goblin.rwnote" },
+                    zip.Cast<ZipEntry>().Select(e => e.Name).OrderBy(n => n));
+            }
+        }
+    }
+}
