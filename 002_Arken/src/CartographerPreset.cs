@@ -74,6 +74,16 @@ public class CartographerPreset
         get { return _creator; }
     }
 
+    public void SetName(string name)
+    {
+        _name = name;
+    }
+
+    public void SetCreator(string creator)
+    {
+        _creator = creator;
+    }
+
     //Merged packs
     public List<string> AllPacks
     {

@@ -116,6 +116,14 @@ public class DrasavoTile {
 	{
 		_name = name;
 	}
+	public void SetCreator (string creator)
+	{
+		_creator = creator;
+	}
+	public void SetPack (string pack)
+	{
+		_pack = pack;
+	}
 	public void SetDefaultSize(float size)
 	{
 		_defaultSize = size;

@@ -26,6 +26,7 @@ public class DrasavoTileUpgrade
         Text,
         // Older names of a single-image tile.
         SingleFrame = Image,
+        Single = Image,
         Object = Image
     }
 

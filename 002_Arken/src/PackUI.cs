@@ -5,6 +5,7 @@ using UnityEngine.Video;            //For formatting video player
 using UnityEngine.Networking;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System;
 using ICSharpCode.SharpZipLib.Zip;
