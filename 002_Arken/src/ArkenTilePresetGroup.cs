@@ -149,6 +149,19 @@ public class ArkenTilePresetGroup : DrasavoTilePresetBase
 
     public List<DrasavoMapTileUpgradeBase> GroupObjects => this._groupedPresets;
 
+    /// <summary>
+    /// Stamps every grouped tile with the pack the group is published in, so the group's content
+    /// is looked up in that pack once installed.
+    /// </summary>
+    public void SetGroupedContentPack(string pack, string creator)
+    {
+        foreach (DrasavoMapTileUpgradeBase grouped in _groupedPresets)
+        {
+            grouped.TileInfo.SetPack(pack);
+            grouped.TileInfo.SetCreator(creator);
+        }
+    }
+
     public DrasavoImage Thumbnail => this._thumbnail;
     public float ThumbnailScale => this._thumbnailScale;
     public void SetThumbnail(DrasavoImage thumbnail, float scale)

@@ -295,7 +295,7 @@ public class ArkenTilePresetRepeatable : DrasavoTilePresetBase
         SetExtraDefaultParameters();
         this._width = legacy.Width;
 
-        Vector3[] tempPoints = legacy.GetHandlePositions();
+        List<Vector2> tempPoints = legacy.GetHandlePositions();
 
         this._points = new List<SVector2>();
         foreach (Vector3 pos in tempPoints)
@@ -311,7 +311,7 @@ public class ArkenTilePresetRepeatable : DrasavoTilePresetBase
         SetExtraDefaultParameters();
         this._width = legacy.Width;
 
-        Vector3[] tempPoints = legacy.GetHandlePositions();
+        List<Vector2> tempPoints = legacy.GetHandlePositions();
 
         this._points = new List<SVector2>();
         foreach (Vector3 pos in tempPoints)

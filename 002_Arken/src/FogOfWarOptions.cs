@@ -12,7 +12,7 @@ public delegate void FogBrushShapeEvent(FogOfWarShapeType shape);
 public class FogOfWarOptions : MonoBehaviour
 {
     public enum FogType { None, Brush, Erase };
-    public enum FogMode { Brush, BrushVision, Vision, NoFog, TerrainVision = Vision };
+    public enum FogMode { Brush, BrushVision, Vision, TerrainVision, None, NoFog = None };
 
     public static FogType brushType = FogType.None;
     public static FogOfWarShapeType brushShape = FogOfWarShapeType.Circle;

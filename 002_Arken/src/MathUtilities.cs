@@ -470,7 +470,7 @@ public class MathUtilities {
 	/// <param name="v2">Number 2</param>
 	/// <param name="decimalPlaces">How many decimal places to compare to</param>
 	/// <returns></returns>
-	public static bool CompareCloseFloats(float v1, float v2, int decimalPlaces) {
+	public static bool CompareCloseFloats(float v1, float v2, int decimalPlaces = 3) {
 		// Move the decimal point x places to the right
 		float fv1 = v1 * Mathf.Pow(10f, decimalPlaces);
 		// Both values are floored, so near values across a boundary differ: 1.2349 and 1.2351 at 3
