@@ -295,7 +295,7 @@ public class DisplayManager
     /// Sizes the player camera so that one grid square spans squareSize inches on the physical
     /// screen.
     /// </summary>
-    public static void SetPlayerCamProperties(int screen, float xSize, float ySize, UnitConversion.DistanceUnit sizeUnit, float squareSize, bool triggerUpdate)
+    public static void SetPlayerCamProperties(int screen, float xSize, float ySize, UnitConversion.DistanceUnit sizeUnit, float squareSize, bool triggerUpdate = false)
     {
         // Activating a second display can change the main window, so the GM resolution and mode
         // are captured first and reapplied afterwards.
@@ -514,6 +514,24 @@ public class DisplayManager
     {
         if (confirm)
             ActivateScreenProfile(proposedProfile);
+    }
+
+    /// <summary>
+    /// Sizes the main window to a share of its display (0.5 = half the width or height), keeping
+    /// the current screen mode.
+    /// </summary>
+    public static void SetScreenSizeByPercentage(float xPercent, float yPercent)
+    {
+        Screen.SetResolution(Mathf.RoundToInt(Display.main.systemWidth * xPercent), Mathf.RoundToInt(Display.main.systemHeight * yPercent), Screen.fullScreenMode);
+    }
+
+    /// <summary>
+    /// Stores the main window's size as a share of its display for SetScreenSizeByPercentage.
+    /// </summary>
+    public static void StoreCurrentScreenSizeByPercentage()
+    {
+        ConfigFileManager.SetConfigVariable("ScreenSizeXPercent", (float)Screen.width / Display.main.systemWidth);
+        ConfigFileManager.SetConfigVariable("ScreenSizeYPercent", (float)Screen.height / Display.main.systemHeight);
     }
 
     public static Vector2 ScreenResolution

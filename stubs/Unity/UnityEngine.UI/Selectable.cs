@@ -7,6 +7,12 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    public struct Navigation
+    {
+        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        public Mode mode { get; set; }
+    }
+
     public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
         protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
@@ -17,6 +23,11 @@ namespace UnityEngine.UI
         bool hasSelection;
 
         public Graphic targetGraphic { get; set; }
+        /// <summary>Keyboard/controller navigation between selectables; kept, not acted on.</summary>
+        public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
+
+        /// <summary>The target graphic when it is an Image.</summary>
+        public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
 
         public bool interactable
         {
@@ -103,6 +114,31 @@ namespace UnityEngine.UI
         }
 
         public virtual void OnMove(AxisEventData eventData) { }
+
+        /// <summary>Automatic navigation: the nearest active, interactable Selectable below (or, with layout positions all equal, the next one in scene order).</summary>
+        public Selectable FindSelectableOnDown() { return FindSelectable(Vector3.down); }
+
+        /// <summary>As FindSelectableOnDown, upwards (or the previous one in scene order).</summary>
+        public Selectable FindSelectableOnUp() { return FindSelectable(Vector3.up); }
+
+        Selectable FindSelectable(Vector3 dir)
+        {
+            List<Selectable> all = FindObjectsOfType<Selectable>().Where(s => s == this || (s.IsActive() && s.IsInteractable())).ToList();
+            Selectable best = null;
+            float bestScore = 0f;
+            foreach (Selectable s in all)
+            {
+                if (s == this) continue;
+                Vector3 d = s.transform.position - transform.position;
+                float dot = Vector3.Dot(dir, d);
+                if (dot <= 0f) continue;
+                float score = dot / d.sqrMagnitude;
+                if (score > bestScore) { bestScore = score; best = s; }
+            }
+            if (best != null || all.Any(s => s.transform.position != transform.position)) return best;
+            int i = all.IndexOf(this) + (dir.y < 0 ? 1 : -1);
+            return i >= 0 && i < all.Count ? all[i] : null;
+        }
 
         public virtual void OnPointerDown(PointerEventData eventData)
         {
