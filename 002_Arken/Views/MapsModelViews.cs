@@ -11,6 +11,7 @@ public static class MapsModelViews
 {
     public static void Register()
     {
+        Resources.Register("Prefabs/Map/MapBaseObject", MapBaseObject);
         Resources.Register("Prefabs/Map/MapGhostTile", () => Node("MapGhostTile", typeof(SpriteRenderer)));
         Resources.Register("Prefabs/Map/MapSingleTile", () => Node("MapSingleTile", typeof(SpriteRenderer)));
         Resources.Register("Prefabs/Map/GroupGhostObject", () => Node("GroupGhostObject", typeof(SpriteRenderer)));
@@ -77,13 +78,13 @@ public static class MapsModelViews
     }
 
     /// <summary>
-    /// The object every placed piece of content is built on (GameObjectReference.mapBaseObject): its
-    /// renderer and collider are added by the tile renderer and shape the preset asks for.
+    /// The object every placed piece of content is built on (the scene sets it as
+    /// GameObjectReference.mapBaseObject): its renderer and collider are added by the tile
+    /// renderer and shape the preset asks for.
     /// </summary>
-    public static GameObject MapBaseObject()
+    static GameObject MapBaseObject()
     {
-        var g = Node("MapBaseObject", typeof(MapObjectUpgrade), typeof(MapClickableObject));
-        return g;
+        return Node("MapBaseObject", typeof(MapObjectUpgrade), typeof(MapClickableObject));
     }
 
     static GameObject Node(string name, params Type[] components)

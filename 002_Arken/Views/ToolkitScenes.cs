@@ -61,6 +61,7 @@ public static class ToolkitScenes
         references.rightClickMenu = Resources.Load<GameObject>("Prefabs/UI/RightClickMenu");
         references.rightClickButton = Resources.Load<GameObject>("Prefabs/UI/RightClickButton");
         references.rightClickDivider = Resources.Load<GameObject>("Prefabs/UI/RightClickDivider");
+        references.mapBaseObject = Resources.Load<GameObject>("Prefabs/Map/MapBaseObject");
         var receiver = managers.AddComponent<OSCReceiver>();
         int port;
         int.TryParse(Environment.GetEnvironmentVariable("ARKEN_OSC_PORT"), out port);
@@ -111,6 +112,20 @@ public static class ToolkitScenes
         Manager<RunCoroutine>();
         Manager<ProgressBarManager>();
         Manager<DrasavoBar>().holder = UI("DrasavoBar", canvas.transform).transform;
+
+        // The map editor: the map camera, the holder placed content goes under, the map canvas
+        // and the map singletons.
+        var mapCamera = new GameObject("Main Camera");
+        mapCamera.tag = "MainCamera";
+        mapCamera.AddComponent<Camera>();
+        new GameObject("MapTileHolder").tag = "MapTileHolder";
+        UI("MapCanvas", null, typeof(Canvas)).tag = "MapCanvas";
+        Manager<MapManagerUpgrade>();
+        Manager<PlaceMapTile>();
+        Manager<TileManager>();
+        Manager<Condemner>();
+        Manager<MapActionManager>();
+        Manager<CartographerUpgrade>();
     }
 
     static T Manager<T>() where T : Component
