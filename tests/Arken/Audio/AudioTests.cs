@@ -31,6 +31,18 @@ namespace Tests.Arken.Audio
             notice.SetActive(false);
             new GameObject("PromptManager").AddComponent<PromptManager>().tempPromptObj = notice;
             MusicPlayer.Initialize();
+            // The scene's references to the ambience players, held as prefabs are.
+            Resources.Register("Tests/AmbientSound", () => new GameObject("AmbientSound").AddComponent<AmbientSound>().gameObject);
+            Resources.Register("Tests/OneOffAmbience", () =>
+            {
+                GameObject go = new GameObject("OneOffAmbience");
+                go.AddComponent<OnceOffSFXPlay>().src = go.AddComponent<AudioSource>();
+                return go;
+            });
+            GameObjectReference refs = new GameObject("References").AddComponent<GameObjectReference>();
+            refs.ambientSoundObject = Resources.Load<GameObject>("Tests/AmbientSound");
+            refs.oneOffAmbienceObject = Resources.Load<GameObject>("Tests/OneOffAmbience");
+            AmbiencePlayer.Initialize();
         }
 
         public void Dispose()
@@ -64,9 +76,27 @@ namespace Tests.Arken.Audio
             return new ContentItem(meta, audioMeta);
         }
 
+        /// <summary>A sound effect with one variant per name, as the library keeps it.</summary>
+        static ContentItem SaveSFX(string name, float seconds, params string[] variants)
+        {
+            DrasavoAudio audio = new DrasavoAudio(name, "", "", false);
+            foreach (string v in variants) audio.AddTrack(v, v + ".wav", Wav(seconds));
+            string meta = FilePathLocation.ReturnNewSFXPath() + name + ".rwmeta";
+            FilesManager.SaveFile(audio, Path.ChangeExtension(meta, ".rwfile"));
+            ArkenAudioMeta audioMeta = new ArkenAudioMeta(audio);
+            FilesManager.SaveFile(audioMeta, meta);
+            return new ContentItem(meta, audioMeta);
+        }
+
+        static AudioSource[] PlayingSources()
+        {
+            return Array.FindAll(UnityEngine.Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying);
+        }
+
         static void RunUntil(Func<bool> done, int maxFrames = 600)
         {
-            for (int i = 0; i < maxFrames && !done(); i++) EngineHost.RunFrame();
+            // Loads read files through requests that finish off the frame loop, so frames are spaced out a little.
+            for (int i = 0; i < maxFrames && !done(); i++) { EngineHost.RunFrame(); System.Threading.Thread.Sleep(2); }
         }
 
         [Fact]
@@ -105,6 +135,50 @@ namespace Tests.Arken.Audio
             EngineHost.RunFrames(30);
             Assert.InRange(stems[0].src.time - start, 0.4f, 0.6f);
             Assert.Equal(stems[0].src.time, stems[1].src.time, 3);
+        }
+    
+
+        [Fact]
+        public void AmbiencePresetSwitchedOnPlaysItsVariantsAndSwitchedOffStops()
+        {
+            AmbiencePreset preset = new AmbiencePreset("Storm");
+            preset.AddTrack(SaveSFX("Rain", 1f, "Rain 1", "Rain 2"));
+            preset.AddTrack(SaveSFX("Thunder", 0.5f, "Clap"));
+            string path = FilePathLocation.ReturnAmbiencePresetBasePath() + "Storm.rwamb";
+            FilesManager.SaveFile(preset, path);
+            ContentItem item = DrasavoLibraryUpgrade.GetContentForFilepath(path);
+
+            AmbiencePlayer.AddActiveAmbience(item);
+            RunUntil(() => PlayingSources().Length >= 2);
+
+            Assert.Equal(new[] { item }, AmbiencePlayer.ActiveAmbiences.ToArray());
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<AmbientSound>().Length);
+            Assert.Equal(0.5f, item.As<AmbiencePreset>().Volume);
+            Assert.All(PlayingSources(), s => Assert.Contains(s.clip.length, new[] { 1f, 0.5f }));
+
+            AmbiencePlayer.RemoveActiveAmbience(item, true);
+            RunUntil(() => PlayingSources().Length == 0, 60);
+
+            Assert.Empty(AmbiencePlayer.ActiveAmbiences);
+            Assert.Empty(PlayingSources());
+        }
+    
+
+        [Fact]
+        public void AmbienceTrackOfAPackNotInstalledStaysSilent()
+        {
+            ContentItem rain = SaveSFX("Rain", 1f, "Rain 1");
+            rain.As<ArkenAudioMeta>().SetPack("Forest");
+            rain.As<ArkenAudioMeta>().SetCreator("Ann");
+            AmbiencePreset preset = new AmbiencePreset("Woods");
+            preset.AddTrack(rain);
+
+            AmbiencePlayer.AddActiveAmbience(new ContentItem(FilePathLocation.ReturnAmbiencePresetBasePath() + "Woods.rwamb", preset));
+            RunUntil(() => PlayingSources().Length > 0, 60);
+
+            Assert.Single(AmbiencePlayer.ActiveAmbiences);
+            Assert.Empty(UnityEngine.Object.FindObjectsOfType<AmbientSound>());
+            Assert.Empty(PlayingSources());
         }
     }
 }
