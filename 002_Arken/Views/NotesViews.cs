@@ -123,7 +123,8 @@ public static class NotesViews
 
     /// <summary>
     /// Gives each unset reference field the project's scripts declare a child of its own named after
-    /// the field: a GameObject, a Transform, or the field's component (an Image for a Graphic);
+    /// the field: a GameObject, a Transform, or the field's component (an Image for a Graphic, and
+    /// under a Selectable);
     /// lists start empty, art is a blank texture or sprite. A project widget made so is filled in
     /// turn, two levels deep. The note window a field UI points back to is set by its Initialize,
     /// not here.
@@ -145,7 +146,10 @@ public static class NotesViews
                 else if (t == typeof(Graphic)) value = Child(c.gameObject, f.Name).AddComponent<Image>();
                 else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(StandaloneNoteWindow))
                 {
-                    Component made = Child(c.gameObject, f.Name).AddComponent(t);
+                    GameObject child = Child(c.gameObject, f.Name);
+                    // A widget's target graphic.
+                    if (typeof(Selectable).IsAssignableFrom(t)) child.AddComponent<Image>();
+                    Component made = child.AddComponent(t);
                     if (t.Namespace == null && depth < 2) Fill(made, depth + 1);
                     value = made;
                 }
