@@ -20,6 +20,7 @@ public static class NotesViews
         Resources.Register("Prefabs/UI/Windows/NoteWindow", NoteWindow);
         Resources.Register("Prefabs/UI/Dice/DiceResultCollectionObject", () => Build<DiceResultCollectionObject>("DiceResultCollectionObject"));
         Resources.Register("Prefabs/UI/Dice/DiceResultList", () => Build<DiceResultListObject>("DiceResultList"));
+        Resources.Register("Prefabs/UI/Prompts/DicePrompt", () => Build<DicePrompt>("DicePrompt"));
         Resources.Register("Prefabs/UI/ContentLibrary/SearchFilterBtn", () => Build<SearchFilterBtn>("SearchFilterBtn", null, typeof(Image), typeof(DrasavoButton)));
         Resources.Register("Prefabs/UI/ContentLibrary/DrasavoTokenViewer", () => Build<DrasavoTokenViewer>("DrasavoTokenViewer", null, typeof(Image)));
         Resources.Register("Prefabs/Creation/ItemButton", () =>

@@ -61,6 +61,7 @@ public static class ToolkitScenes
         references.rightClickMenu = Resources.Load<GameObject>("Prefabs/UI/RightClickMenu");
         references.rightClickButton = Resources.Load<GameObject>("Prefabs/UI/RightClickButton");
         references.rightClickDivider = Resources.Load<GameObject>("Prefabs/UI/RightClickDivider");
+        NotesViews.SetSceneReferences(references);
         var receiver = managers.AddComponent<OSCReceiver>();
         int port;
         int.TryParse(Environment.GetEnvironmentVariable("ARKEN_OSC_PORT"), out port);
@@ -94,6 +95,8 @@ public static class ToolkitScenes
         prompts.sliderPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/SliderPrompt");
         prompts.sliderBorderlessPromptObj = prompts.sliderPromptObj;
         prompts.loadbarPromptObj = Resources.Load<GameObject>("Prefabs/UI/LoadbarPrompt");
+        prompts.dicePromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/DicePrompt");
+        UI("MessagePromptHolder", canvas.transform).tag = "MessagePromptHolder";
 
         var windows = Manager<WindowManager>();
         windows.taskbarAnchor = UI("TaskbarAnchor", canvas.transform).GetComponent<RectTransform>();
@@ -111,6 +114,8 @@ public static class ToolkitScenes
         Manager<RunCoroutine>();
         Manager<ProgressBarManager>();
         Manager<DrasavoBar>().holder = UI("DrasavoBar", canvas.transform).transform;
+        NotesViews.Build<DiceRoller>("DiceRoller");
+        Manager<IndexFunctionsManager>();
     }
 
     static T Manager<T>() where T : Component

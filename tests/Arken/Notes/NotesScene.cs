@@ -23,7 +23,7 @@ namespace Tests.Arken.Notes
         public static GameObject Prompts()
         {
             GameObject holder = new GameObject("MessagePromptHolder", typeof(RectTransform)) { tag = "MessagePromptHolder" };
-            NotesViews.Build<PromptManager>("PromptManager", p => p.dicePromptObj = NotesViews.Build<DicePrompt>("DicePrompt"));
+            NotesViews.Build<PromptManager>("PromptManager", p => p.dicePromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/DicePrompt"));
             NotesViews.Build<GameObjectReference>("GameObjectReference", r => NotesViews.SetSceneReferences(r));
             return holder;
         }
