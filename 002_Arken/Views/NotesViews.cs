@@ -101,16 +101,17 @@ public static class NotesViews
 
     /// <summary>
     /// A rect object holding the script (after the given components), its fields given by set, the
-    /// other reference fields filled;
-    /// also the host's part for the panels a scene holds (dice panel, encyclopedia menu).
+    /// other reference fields filled; also the host's part for the panels a scene holds.
     /// </summary>
-    static GameObject Build<T>(string name, params Type[] before) where T : Component
+    public static GameObject Build<T>(string name, Action<T> set = null, params Type[] before) where T : Component
     {
         GameObject go = new GameObject(name, typeof(RectTransform));
         // Built inactive, so that a live object's scripts wake with their fields set.
         go.SetActive(false);
         foreach (Type t in before) go.AddComponent(t);
-        Fill(go.AddComponent<T>(), 0);
+        T script = go.AddComponent<T>();
+        set?.Invoke(script);
+        Fill(script, 0);
         go.SetActive(true);
         return go;
     }
