@@ -467,6 +467,34 @@ public class ArkenNoteUpgrade
     {
         get { return _creator; }
     }
+    public void SetPack(string pack)
+    {
+        _pack = pack;
+    }
+    public void SetCreator(string creator)
+    {
+        _creator = creator;
+    }
+    /// <summary>
+    /// For a note moved into a pack: a background image or icon under MyAssets/ now lies in
+    /// Packs/&lt;packFolder&gt;/ (packFolder is creator and pack name joined, as pack folders are
+    /// named). The icon keeps its hue, saturation and brightness.
+    /// </summary>
+    public void UpdateRelativePaths(string packFolder)
+    {
+        if (_bgImage != null && _bgImage.StartsWith("MyAssets/"))
+        {
+            _bgImage = "Packs/" + packFolder + "/" + _bgImage.Substring("MyAssets/".Length);
+        }
+        if (_noteIcon != null && _noteIcon.IconPath != null && _noteIcon.IconPath.StartsWith("MyAssets/"))
+        {
+            float hue = _noteIcon.Hue, sat = _noteIcon.Saturation, bri = _noteIcon.Brightness;
+            _noteIcon.SetPath("Packs/" + packFolder + "/" + _noteIcon.IconPath.Substring("MyAssets/".Length));
+            _noteIcon.SetHue(hue);
+            _noteIcon.SetSaturation(sat);
+            _noteIcon.SetBrightness(bri);
+        }
+    }
     public List<string> Aliases
     {
         get { return _aliases; }
