@@ -44,6 +44,7 @@ public static class NotesViews
         Resources.Register(Encyclopedia + "noteFieldCategory", () =>
         {
             GameObject go = Build<ArkenNoteFieldUICategory>("NoteFieldCategory", null, typeof(Image), typeof(ArkenTextImageButton));
+            go.GetComponent<ArkenTextImageButton>().targetGraphic = Child(go, "Label").AddComponent<DrasavoText>();
             // The root row removes two pairs of drag points.
             foreach (string n in new[] { "TopDragPoint", "BottomDragPoint", "TopDragPoint", "BottomDragPoint" }) Child(go, n);
             return go;
@@ -125,8 +126,8 @@ public static class NotesViews
 
     /// <summary>
     /// Gives each unset reference field the project's scripts declare a child of its own named after
-    /// the field: a GameObject, a Transform, or the field's component (an Image for a Graphic, and
-    /// under a Selectable);
+    /// the field: a GameObject, a Transform, or the field's component (an Image for a Graphic; under
+    /// a Selectable its target graphic, a text for a text button);
     /// lists start empty, art is a blank texture or sprite. A project widget made so is filled in
     /// turn, two levels deep. The note window a field UI points back to is set by its Initialize,
     /// not here.
@@ -150,7 +151,8 @@ public static class NotesViews
                 {
                     GameObject child = Child(c.gameObject, f.Name);
                     // A widget's target graphic.
-                    if (typeof(Selectable).IsAssignableFrom(t)) child.AddComponent<Image>();
+                    if (typeof(TextButton).IsAssignableFrom(t)) child.AddComponent<DrasavoText>();
+                    else if (typeof(Selectable).IsAssignableFrom(t)) child.AddComponent<Image>();
                     Component made = child.AddComponent(t);
                     if (t.Namespace == null && depth < 2) Fill(made, depth + 1);
                     value = made;

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Tests.Arken.Notes
 {
+    [Collection("Engine")]
     public class DiceTests
     {
         static DicePanel Panel()
@@ -21,7 +22,7 @@ namespace Tests.Arken.Notes
             DiceRoller roller = NotesScene.Dice();
             roller.SetDiceRoll3D(false);
             DicePanel panel = Panel();
-            GameObject d6 = NotesViews.Build<DicePanelDiceUI>("d6", u => { u.dicePanel = panel; u.diceType = "d6"; }, typeof(UnityEngine.UI.Image), typeof(DrasavoButton));
+            GameObject d6 = NotesViews.Build<DicePanelDiceUI>("d6", u => { u.dicePanel = panel; u.diceType = "d6"; }, typeof(UnityEngine.UI.Image), typeof(ArkenButton));
             for (int i = 0; i < 3; i++)
                 ExecuteEvents.Execute(d6, new PointerEventData(null) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
             panel.modifier.text = "2";

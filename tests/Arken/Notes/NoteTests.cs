@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -5,6 +6,7 @@ using Xunit;
 
 namespace Tests.Arken.Notes
 {
+    [Collection("Engine")]
     public class NoteTests
     {
         static string CreateFromTemplate(string template, string name)
@@ -56,7 +58,7 @@ namespace Tests.Arken.Notes
 
             Assert.Equal("Harbour", w.noteNameText.Text);
             Assert.NotNull(w.contentHolder.GetComponentInChildren<ArkenNoteFieldUICategory>());
-            Assert.Equal("Note text", w.GetComponentInChildren<ArkenNoteFieldUIText>().fieldName.Text);
+            Assert.Equal("Note text", w.GetComponentInChildren<DrasavoNoteFieldUIText>().fieldName.Text);
         }
 
         // notes-11, notes-10: locking is saved in the note; undo brings back the note before a change.
@@ -99,6 +101,23 @@ namespace Tests.Arken.Notes
             Campaign c = Assert.Single(CampaignManager.GetAllCampaigns);
             Assert.Equal("Eldoria", c.World);
             Assert.Equal("Curse of the Tide", CampaignManager.CurrentCampaign.Name);
+        }
+
+        // notes-32: a new note's meta is indexed; a name search finds it, a type filter keeps it, another name does not.
+        [Fact]
+        public void NewNote_FoundBySearch()
+        {
+            NotesScene.Fresh();
+            NotesScene.Prompts();
+            CreateFromTemplate("Empty note", "Goblin Boss");
+            List<string> found = new List<string>();
+
+            SearchIndex.StartSearch(new List<SearchIndex.FilterPair> { SearchIndex.GetFilterPairForSearchTerm("goblin") }, found.Add);
+            SearchIndex.StartSearch(new List<SearchIndex.FilterPair> { SearchIndex.GetFilterPairForSearchTerm("boss"), SearchIndex.GetFilterPairForSearchTerm("type:note") }, found.Add);
+            SearchIndex.StartSearch(new List<SearchIndex.FilterPair> { SearchIndex.GetFilterPairForSearchTerm("dragon") }, found.Add);
+
+            Assert.Equal(2, found.Count);
+            Assert.All(found, p => Assert.EndsWith("Goblin Boss.rwmeta", p));
         }
 
         // Rule: search terms with a filter prefix become that filter, other text a name filter.

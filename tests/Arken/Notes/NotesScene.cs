@@ -16,6 +16,7 @@ namespace Tests.Arken.Notes
             FilePathLocation.SetPaths(dir);
             ConfigFileManager.Initialize();
             DrasavoLibraryUpgrade.Initialize();
+            DrasavoIndex.Initialize();
             return dir;
         }
 
