@@ -63,6 +63,7 @@ public static class ToolkitScenes
         references.rightClickButton = Resources.Load<GameObject>("Prefabs/UI/RightClickButton");
         references.rightClickDivider = Resources.Load<GameObject>("Prefabs/UI/RightClickDivider");
         references.mapBaseObject = Resources.Load<GameObject>("Prefabs/Map/MapBaseObject");
+        NotesViews.SetSceneReferences(references);
         var receiver = managers.AddComponent<OSCReceiver>();
         int port;
         int.TryParse(Environment.GetEnvironmentVariable("ARKEN_OSC_PORT"), out port);
@@ -97,6 +98,8 @@ public static class ToolkitScenes
         prompts.sliderPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/SliderPrompt");
         prompts.sliderBorderlessPromptObj = prompts.sliderPromptObj;
         prompts.loadbarPromptObj = Resources.Load<GameObject>("Prefabs/UI/LoadbarPrompt");
+        prompts.dicePromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/DicePrompt");
+        UI("MessagePromptHolder", canvas.transform).tag = "MessagePromptHolder";
 
         var windows = Manager<WindowManager>();
         windows.taskbarAnchor = UI("TaskbarAnchor", canvas.transform).GetComponent<RectTransform>();
@@ -142,6 +145,8 @@ public static class ToolkitScenes
         Manager<Condemner>();
         Manager<MapActionManager>();
         Manager<CartographerUpgrade>();
+        NotesViews.Build<DiceRoller>("DiceRoller");
+        Manager<IndexFunctionsManager>();
     }
 
     static T Manager<T>() where T : Component
