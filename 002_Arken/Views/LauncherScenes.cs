@@ -23,6 +23,12 @@ public static class LauncherScenes
             g.AddComponent<AlertPrompt>().promptText = Child<DrasavoText>(g, "Text");
             return g;
         });
+        Resources.Register("Launcher/PopupCanvas", () =>
+        {
+            GameObject g = new GameObject("PopupCanvas");
+            g.AddComponent<Canvas>();
+            return g;
+        });
         Resources.Register("Launcher/TempPrompt", () =>
         {
             GameObject g = new GameObject("TempPrompt");
@@ -57,6 +63,9 @@ public static class LauncherScenes
         managers.AddComponent<ThreadDispatcher>();
         managers.AddComponent<RunCoroutine>();
         managers.AddComponent<InstallLocationManager>();
+        GameObjectReference references = managers.AddComponent<GameObjectReference>();
+        references.popupCanvas = Resources.Load<GameObject>("Launcher/PopupCanvas");
+        references.popunderCanvas = references.popupCanvas;
         PromptManager prompts = managers.AddComponent<PromptManager>();
         prompts.alertPromptObj = Resources.Load<GameObject>("Launcher/AlertPrompt");
         prompts.tempPromptObj = Resources.Load<GameObject>("Launcher/TempPrompt");
@@ -98,6 +107,8 @@ public static class LauncherScenes
         TrialSectionUI trial = Panel(loading.trialActivateScreen, "TrialSection").AddComponent<TrialSectionUI>();
         trial.software = "MastersToolkit";
         trial.trialSection = trial.gameObject;
+        trial.gameObject.AddComponent<RectTransform>();
+        trial.gameObject.AddComponent<DrasavoUIRawImage>();
         trial.trialStatusText = Child<DrasavoText>(trial.gameObject, "TrialStatus");
         trial.timeRemainingText = Child<DrasavoText>(trial.gameObject, "TimeRemaining");
         trial.activateTrialButton = Panel(trial.gameObject, "ActivateTrial");
@@ -165,5 +176,7 @@ public static class LauncherScenes
         logout.canvasesToClose = new List<GameObject> { loading.toolkitScreen, loading.softwareTab };
 
         root.SetActive(true);
+        // Prompts open on the popup canvas of the screen the pointer is on.
+        CanvasManager.Initialize();
     }
 }

@@ -19,17 +19,32 @@ namespace Servers
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 8765;
             string data = args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServerData");
+            HttpListener listener = Serve(port, data);
+            Console.WriteLine("Serving " + data + " on http://127.0.0.1:" + port + "/ (set ARKEN_WEB_BASE to this address)");
+            while (listener.IsListening) System.Threading.Thread.Sleep(500);
+        }
+
+        /// <summary>Answers on http://127.0.0.1:PORT/ from a background thread until the listener is stopped (tests start it so).</summary>
+        public static HttpListener Serve(int port, string data)
+        {
             var server = new Program(data);
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
-            Console.WriteLine("Serving " + data + " on http://127.0.0.1:" + port + "/ (set ARKEN_WEB_BASE to this address)");
-            while (listener.IsListening)
+            var thread = new System.Threading.Thread(() =>
             {
-                HttpListenerContext context = listener.GetContext();
-                try { server.Handle(context); }
-                catch (Exception e) { Console.WriteLine("Error: " + e.Message); context.Response.StatusCode = 500; context.Response.Close(); }
-            }
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); }
+                    catch (Exception) { return; }
+                    try { server.Handle(context); }
+                    catch (Exception e) { Console.WriteLine("Error: " + e.Message); context.Response.StatusCode = 500; context.Response.Close(); }
+                }
+            });
+            thread.IsBackground = true;
+            thread.Start();
+            return listener;
         }
 
         readonly string data;

@@ -1,0 +1,257 @@
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Arken.Launcher
+{
+    /// <summary>
+    /// The Launcher's jobs through its own scene objects, against the servers' stand-in: accounts
+    /// work, every licence, trial and key check answers "not owned".
+    /// </summary>
+    [Collection("Engine")]
+    public class LauncherJobTests
+    {
+        [Fact] // launcher-1
+        public void SignInHidesTheLoginPanelAndShowsTheName()
+        {
+            using (var run = new LauncherRun())
+            {
+                Assert.True(run.RunUntil(() => NetworkTest.connected));
+                run.SignIn();
+                Assert.True(run.RunUntil(() => AccountManager.validUser));
+                run.RunUntil(() => !run.Get<LoginCanvas>().loginPanel.activeSelf);
+                Assert.Equal("ann", AccountManager.currentUser);
+                Assert.False(run.Get<LoginCanvas>().loginPanel.activeSelf);
+                Assert.Equal("ann", run.Get<WelcomeText>().GetComponent<DrasavoText>().Text);
+            }
+        }
+
+        [Fact] // launcher-1, refused: the Launcher's own message, nobody signed in
+        public void WrongPasswordIsRefused()
+        {
+            using (var run = new LauncherRun())
+            {
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn("ann", "wrong");
+                Login login = run.Get<Login>();
+                Assert.True(run.RunUntil(() => login.statusText.Text == "Incorrect username or password"));
+                Assert.False(AccountManager.validUser);
+                Assert.True(run.Get<LoginCanvas>().loginPanel.activeSelf);
+            }
+        }
+
+        [Fact] // launcher-2: the account is kept by the server and signs in; a second one with that name is refused
+        public void CreateAccountSignsIn()
+        {
+            using (var run = new LauncherRun(account: null))
+            {
+                UserRegistration register = run.Get<UserRegistration>();
+                register.gameObject.SetActive(true);
+                register.username.text = "bea";
+                register.password.text = "secret2";
+                register.email.text = "bea@example.org";
+                register.ProcessRegistration();
+                Assert.True(run.RunUntil(() => AccountManager.validUser));
+                Assert.Equal("bea", AccountManager.currentUser);
+                Assert.Contains("bea|secret2|bea@example.org", File.ReadAllText(Path.Combine(run.ServerData, "accounts.txt")));
+
+                AccountManager.Logout();
+                register.gameObject.SetActive(true);
+                register.ProcessRegistration();
+                Assert.True(run.RunUntil(() => register.statusText.text == "Error: Username already exists!"));
+                Assert.False(AccountManager.validUser);
+            }
+        }
+
+        [Fact] // launcher-3
+        public void SignOutShowsTheLoginCanvas()
+        {
+            using (var run = new LauncherRun())
+            {
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn();
+                Assert.True(run.RunUntil(() => AccountManager.validUser));
+                LogoutButton logout = run.Get<LogoutButton>();
+                logout.Logout();
+                run.RunUntil(() => run.Get<LoginCanvas>().loginPanel.activeSelf);
+                Assert.False(AccountManager.validUser);
+                Assert.Equal("", AccountManager.currentPassword);
+                Assert.True(logout.loginCanvas.activeSelf);
+                Assert.True(run.Get<LoginCanvas>().loginPanel.activeSelf);
+                Assert.Equal("", run.Get<WelcomeText>().GetComponent<DrasavoText>().Text);
+            }
+        }
+
+        [Fact] // launcher-4: the store's packs from the server; offline, the built-in map only
+        public void StoreCatalogueComesFromTheServer()
+        {
+            using (var run = new LauncherRun())
+            {
+                Assert.True(run.RunUntil(() => PackInfoManager.instance.GetPackForIdentifier("The Wild") != null));
+                Assert.Equal("Quavobex", PackInfoManager.instance.GetPackForIdentifier("The Wild").Creator);
+            }
+            using (var run = new LauncherRun(online: false))
+            {
+                Assert.True(run.RunUntil(() => NetworkTest._testedConnection));
+                run.RunUntil(() => PackAuthManager.instance.StoreMapsCount > 0);
+                Assert.True(PackAuthManager.instance.StoreMapsCount > 0);
+                Assert.Null(PackInfoManager.instance.GetPackForIdentifier("The Wild"));
+            }
+        }
+
+        [Fact] // launcher-5: nothing owned, no trial; the play button does nothing
+        public void ProductCheckOwnsNothing()
+        {
+            using (var run = new LauncherRun())
+            {
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn();
+                Assert.True(run.RunUntil(() => PackAuthManager.productsKnownOnline));
+                Assert.False(PackAuthManager.productError);
+                Assert.Empty(PackAuthManager.GetAllowedProducts());
+                Assert.False(PackAuthManager.ItemIsValid("MastersToolkit"));
+                Assert.False(PackAuthManager.TrialHasBeenActivated("MastersToolkit"));
+
+                run.Get<PlayButton>().OnPress();
+                EngineHost.RunFrames(30);
+                Assert.Empty(UpdateManager.installQueue);
+            }
+        }
+
+        [Fact] // launcher-6
+        public void StartTrialIsRefused()
+        {
+            using (var run = new LauncherRun())
+            {
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn();
+                Assert.True(run.RunUntil(() => PackAuthManager.productsKnownOnline));
+                bool? activated = null;
+                PackAuthManager.OnTrialActivated += ok => activated = ok;
+                run.Get<TrialSectionUI>().StartTrial();
+                Assert.True(run.RunUntil(() => activated != null));
+                Assert.False(activated.Value);
+                Assert.StartsWith("Could not activate your trial!", Object.FindObjectOfType<AlertPrompt>().promptText.Text);
+                Assert.False(PackAuthManager.TrialHasBeenActivated("MastersToolkit"));
+                Assert.Equal(0, PackAuthManager.GetTrialSecondsRemaining("MastersToolkit"));
+            }
+        }
+
+        [Fact] // launcher-7
+        public void RedeemCodeIsRefused()
+        {
+            using (var run = new LauncherRun())
+            {
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn();
+                Assert.True(run.RunUntil(() => PackAuthManager.productsKnownOnline));
+                RedeemCodePanel redeem = run.Get<RedeemCodePanel>();
+                redeem.codeRedeemField.text = "ABCD-1234";
+                redeem.RedeemCode();
+                Assert.True(run.RunUntil(() => redeem.codeRedeemStatusText.Text == "This is not a valid code!"));
+                Assert.Empty(PackAuthManager.GetAllowedProducts());
+                Assert.Contains("softwarekey=ABCD-1234", File.ReadAllText(Path.Combine(run.ServerData, "posted", "keys.log")));
+            }
+        }
+
+        [Fact] // launcher-8
+        public void SoftwareKeyIsRefused()
+        {
+            using (var run = new LauncherRun())
+            {
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn();
+                Assert.True(run.RunUntil(() => PackAuthManager.productsKnownOnline));
+                run.Get<ShowSoftwareKeyPanel>().ShowKeyPanel();
+                SoftwareKeyPanel key = run.Get<SoftwareKeyPanel>();
+                Assert.True(key.gameObject.activeSelf);
+                key.keyInput.text = "KEY-0000";
+                key.ValidateKey();
+                Assert.True(run.RunUntil(() => key.statusText.text == "That is not a valid key"));
+                Assert.False(PackAuthManager.ItemIsValid("MastersToolkit"));
+                Assert.True(key.gameObject.activeSelf);
+            }
+        }
+
+        [Fact] // launcher-9: nothing owned and no trial → the trial screen; the toolkit screen hides itself
+        public void StartScreenOffersTheTrial()
+        {
+            using (var run = new LauncherRun())
+            {
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn();
+                LoadingScreen loading = run.Get<LoadingScreen>();
+                Assert.True(run.RunUntil(() => loading.trialActivateScreen.activeSelf));
+                run.RunUntil(() => !loading.gameObject.activeSelf);
+                Assert.False(loading.gameObject.activeSelf);
+                Assert.False(loading.toolkitScreen.activeSelf);
+                Assert.False(loading.trialCompleteScreen.activeSelf);
+                Assert.False(loading.serverErrorScreen.activeSelf);
+            }
+        }
+
+        [Fact] // launcher-14 behind the checks, and launcher-16: what the Launcher leaves for the Toolkit's start gate
+        public void LaunchWritesUserFileAndConfigAndStartsTheToolkit()
+        {
+            using (var run = new LauncherRun())
+            {
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn();
+                Assert.True(run.RunUntil(() => PackAuthManager.productsKnownOnline));
+                // A stand-in Toolkit at the install path: a script that notes its arguments.
+                string install = InstallLocationManager.SoftwarePath("MastersToolkit");
+                Directory.CreateDirectory(install);
+                string exe = install + "MastersToolkit.exe";
+                File.WriteAllText(exe, "#!/bin/sh\necho \"$@\" > \"$(dirname \"$0\")/started\"\n");
+                Process.Start("chmod", "+x \"" + exe + "\"").WaitForExit();
+
+                typeof(PlayButton).GetMethod("LaunchToolkit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(run.Get<PlayButton>(), null);
+
+                string[] user = File.ReadAllLines(install + "user");
+                Assert.Equal(new[] { "ann", InstallLocationManager.PacksBasePath, InstallLocationManager.QuavobexDataPath }, user);
+                Assert.Contains("datapath=" + InstallLocationManager.QuavobexDataPath, File.ReadAllLines(install + "config.cfg"));
+                Assert.True(run.RunUntil(() => File.Exists(install + "started")));
+                Assert.Equal("--LaunchArgs=default", File.ReadAllText(install + "started").Trim());
+            }
+        }
+
+        [Fact] // launcher-28
+        public void OnlineIndicatorFollowsTheNetworkAndOfflineMode()
+        {
+            using (var run = new LauncherRun())
+            {
+                OnlineIndicator indicator = run.Get<OnlineIndicator>();
+                Assert.True(run.RunUntil(() => NetworkTest.connected));
+                EngineHost.RunFrame();
+                Assert.False(indicator.offlineSection.activeSelf);
+
+                run.Get<NetworkTest>().SetOfflineMode();
+                Assert.False(NetworkTest.connected);
+                Assert.True(indicator.offlineSection.activeSelf);
+                Assert.Equal("OFFLINE", indicator.offlineText.Text);
+            }
+            using (var run = new LauncherRun(online: false))
+            {
+                OnlineIndicator indicator = run.Get<OnlineIndicator>();
+                Assert.True(run.RunUntil(() => indicator.offlineSection.activeSelf));
+                Assert.False(NetworkTest.connected);
+            }
+        }
+
+        [Fact] // launcher-45
+        public void CloseWritesTheConfigAndQuits()
+        {
+            using (var run = new LauncherRun())
+            {
+                ConfigFileManager.SetConfigVariable("AutoInstallToolkit", false);
+                run.Get<QuitApplication>().Quit();
+                EngineHost.RunFrame();
+                Assert.True(EngineHost.QuitRequested);
+                Assert.Contains("AutoInstallToolkit=0", File.ReadAllLines(Path.Combine(run.LauncherFolder, "config.cfg")));
+            }
+        }
+    }
+}

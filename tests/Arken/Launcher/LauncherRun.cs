@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Tests.Arken.Launcher
+{
+    /// <summary>
+    /// A fresh Launcher run as its start makes it: a folder of its own (the Launcher's exe folder is
+    /// Folder/Launcher), the servers' stand-in on a free loopback port (none when offline, so every
+    /// request fails) with ARKEN_WEB_BASE pointing at it, and the Launcher's scene loaded.
+    /// </summary>
+    public sealed class LauncherRun : IDisposable
+    {
+        public readonly string Folder, ServerData;
+        readonly HttpListener server;
+
+        public LauncherRun(bool online = true, string account = "ann|secret1|ann@example.org")
+        {
+            EngineHost.Reset();
+            Folder = Path.Combine(Path.GetTempPath(), "launcher-" + Guid.NewGuid().ToString("N"));
+            ServerData = Path.Combine(Folder, "ServerData");
+            Directory.CreateDirectory(ServerData);
+            File.WriteAllText(Path.Combine(ServerData, "store-packs.txt"), "masters toolkit|MastersToolkit|Masters Toolkit|Quavobex\nthe wild|The Wild|The Wild|Quavobex\n");
+            if (account != null) File.WriteAllText(Path.Combine(ServerData, "accounts.txt"), account + "\n");
+            int port = FreePort();
+            if (online) server = Servers.Program.Serve(port, ServerData);
+            Environment.SetEnvironmentVariable("ARKEN_WEB_BASE", "http://127.0.0.1:" + port);
+            Application.SetDataPath(Path.Combine(Folder, "Launcher", "QuavobexLauncher_Data"));
+            Directory.CreateDirectory(Application.dataPath);
+
+            // What a new process starts with: no cached exe folder, no listeners from an earlier scene.
+            typeof(FilePathLocation).GetField("localPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(NetworkTest).GetField("initialConnectionEstablished", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            foreach (Type t in new[] { typeof(AccountManager), typeof(NetworkTest), typeof(PackAuthManager), typeof(UpdateManager), typeof(InstallLocationManager), typeof(SetInstallLocation), typeof(PackInfoManager) })
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+                    f.SetValue(null, null);
+            AccountManager.Logout();
+            ConfigFileManager.Initialize();
+
+            LauncherScenes.Register();
+            SceneManager.LoadScene(LauncherScenes.Scene);
+            EngineHost.RunFrame();
+        }
+
+        public string LauncherFolder { get { return Path.Combine(Folder, "Launcher"); } }
+
+        /// <summary>The scene's component of that type, active or not.</summary>
+        public T Get<T>() { return GameObject.Find("Launcher").GetComponentsInChildren<T>(true).First(); }
+
+        /// <summary>Runs frames (web replies arrive on other threads) until the condition holds; false after 15 s.</summary>
+        public bool RunUntil(Func<bool> condition)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(15);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end) return false;
+                EngineHost.RunFrame();
+                Thread.Sleep(2);
+            }
+            return true;
+        }
+
+        /// <summary>Signs in through the login panel as a user would.</summary>
+        public void SignIn(string user = "ann", string password = "secret1")
+        {
+            Login login = Get<Login>();
+            login.userName.text = user;
+            login.userPass.text = password;
+            login.AttemptLogin();
+        }
+
+        static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        public void Dispose()
+        {
+            EngineHost.Reset();
+            if (server != null) server.Stop();
+            Environment.SetEnvironmentVariable("ARKEN_WEB_BASE", null);
+            Application.SetDataPath(null);
+            try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+    }
+}
