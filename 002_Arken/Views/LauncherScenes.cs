@@ -19,34 +19,42 @@ public static class LauncherScenes
         SceneManager.Register(Scene, Build);
         Resources.Register("Launcher/AlertPrompt", () =>
         {
-            GameObject g = new GameObject("AlertPrompt");
+            GameObject g = UIObject("AlertPrompt");
             g.AddComponent<AlertPrompt>().promptText = Child<DrasavoText>(g, "Text");
             return g;
         });
         Resources.Register("Launcher/PopupCanvas", () =>
         {
-            GameObject g = new GameObject("PopupCanvas");
+            GameObject g = UIObject("PopupCanvas");
             g.AddComponent<Canvas>();
             return g;
         });
         Resources.Register("Launcher/TempPrompt", () =>
         {
-            GameObject g = new GameObject("TempPrompt");
+            GameObject g = UIObject("TempPrompt");
             g.AddComponent<TempPromptObject>();
             return g;
         });
     }
 
-    static T Child<T>(GameObject parent, string name) where T : Component
+    /// <summary>A UI object: as in Unity, it has a RectTransform before its widgets wake.</summary>
+    static GameObject UIObject(string name)
     {
         GameObject g = new GameObject(name);
+        g.AddComponent<RectTransform>();
+        return g;
+    }
+
+    static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject g = UIObject(name);
         g.transform.SetParent(parent.transform, false);
         return g.AddComponent<T>();
     }
 
     static GameObject Panel(GameObject parent, string name, bool active = true)
     {
-        GameObject g = new GameObject(name);
+        GameObject g = UIObject(name);
         g.transform.SetParent(parent.transform, false);
         g.SetActive(active);
         return g;
@@ -55,7 +63,7 @@ public static class LauncherScenes
     static void Build()
     {
         // Everything is built inactive and switched on at the end, so each Awake sees its fields.
-        GameObject root = new GameObject("Launcher");
+        GameObject root = UIObject("Launcher");
         root.SetActive(false);
 
         GameObject managers = Panel(root, "Managers");
@@ -107,7 +115,6 @@ public static class LauncherScenes
         TrialSectionUI trial = Panel(loading.trialActivateScreen, "TrialSection").AddComponent<TrialSectionUI>();
         trial.software = "MastersToolkit";
         trial.trialSection = trial.gameObject;
-        trial.gameObject.AddComponent<RectTransform>();
         trial.gameObject.AddComponent<DrasavoUIRawImage>();
         trial.trialStatusText = Child<DrasavoText>(trial.gameObject, "TrialStatus");
         trial.timeRemainingText = Child<DrasavoText>(trial.gameObject, "TimeRemaining");
@@ -122,7 +129,7 @@ public static class LauncherScenes
         play.mySoftware = "MastersToolkit";
         play.softwareNiceName = "Masters Toolkit";
         play.buttonText = Child<DrasavoText>(playObject, "Label");
-        playButtonWidget.textComponent = play.buttonText;
+        playButtonWidget.targetGraphic = play.buttonText;
         play.logo = Child<Image>(playObject, "Logo");
         playButtonWidget.onClick.AddListener(play.OnPress);
 

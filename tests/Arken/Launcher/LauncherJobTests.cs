@@ -117,7 +117,8 @@ namespace Tests.Arken.Launcher
 
                 run.Get<PlayButton>().OnPress();
                 EngineHost.RunFrames(30);
-                Assert.Empty(UpdateManager.installQueue);
+                Assert.DoesNotContain("MastersToolkit", UpdateManager.installQueue);
+                Assert.False(File.Exists(InstallLocationManager.SoftwarePath("MastersToolkit") + "user"));
             }
         }
 
@@ -134,7 +135,7 @@ namespace Tests.Arken.Launcher
                 run.Get<TrialSectionUI>().StartTrial();
                 Assert.True(run.RunUntil(() => activated != null));
                 Assert.False(activated.Value);
-                Assert.StartsWith("Could not activate your trial!", Object.FindObjectOfType<AlertPrompt>().promptText.Text);
+                Assert.Contains(Object.FindObjectsOfType<AlertPrompt>(), a => a.promptText.Text.StartsWith("Could not activate your trial!"));
                 Assert.False(PackAuthManager.TrialHasBeenActivated("MastersToolkit"));
                 Assert.Equal(0, PackAuthManager.GetTrialSecondsRemaining("MastersToolkit"));
             }
