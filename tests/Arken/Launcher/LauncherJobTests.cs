@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using Xunit;
 
@@ -194,11 +195,22 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-14 behind the checks, and launcher-16: what the Launcher leaves for the Toolkit's start gate
+        [Fact] // launcher-14 behind the checks; launcher-15: a pack stamp is cleared at start and not set for a pack not owned; launcher-16: what the Launcher leaves for the Toolkit's start gate
         public void LaunchWritesUserFileAndConfigAndStartsTheToolkit()
         {
-            using (var run = new LauncherRun())
+            string meta = null;
+            using (var run = new LauncherRun(prepare: folder =>
             {
+                // An official pack stamped for ann by an earlier launch.
+                Directory.CreateDirectory(Path.Combine(folder, "QuavobexData", "Packs", "QuavobexThe Wild"));
+                meta = Path.Combine(folder, "QuavobexData", "Packs", "QuavobexThe Wild", "The Wild.rwmeta");
+                var pack = new ArkenPackMeta("The Wild", "Quavobex");
+                pack.SetOfficial(true);
+                pack.SetOfficialHash("ann");
+                using (var f = File.Create(meta)) new BinaryFormatter().Serialize(f, pack);
+            }))
+            {
+                Assert.False(ReadMeta(meta).Authorized("ann"));
                 run.RunUntil(() => NetworkTest.connected);
                 run.SignIn();
                 Assert.True(run.RunUntil(() => PackAuthManager.productsKnownOnline));
@@ -216,7 +228,13 @@ namespace Tests.Arken.Launcher
                 Assert.Contains("datapath=" + InstallLocationManager.QuavobexDataPath, File.ReadAllLines(install + "config.cfg"));
                 Assert.True(run.RunUntil(() => File.Exists(install + "started")));
                 Assert.Equal("--LaunchArgs=default", File.ReadAllText(install + "started").Trim());
+                Assert.False(ReadMeta(meta).Authorized("ann"));
             }
+        }
+
+        static ArkenPackMeta ReadMeta(string path)
+        {
+            using (var f = File.OpenRead(path)) return (ArkenPackMeta)new BinaryFormatter().Deserialize(f);
         }
 
         [Fact] // launcher-28

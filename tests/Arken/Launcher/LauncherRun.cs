@@ -20,7 +20,8 @@ namespace Tests.Arken.Launcher
         public readonly string Folder, ServerData;
         readonly HttpListener server;
 
-        public LauncherRun(bool online = true, string account = "ann|secret1|ann@example.org")
+        /// <param name="prepare">Called with Folder before the scene loads (files a former run left).</param>
+        public LauncherRun(bool online = true, string account = "ann|secret1|ann@example.org", Action<string> prepare = null)
         {
             EngineHost.Reset();
             Folder = Path.Combine(Path.GetTempPath(), "launcher-" + Guid.NewGuid().ToString("N"));
@@ -43,6 +44,7 @@ namespace Tests.Arken.Launcher
             AccountManager.Logout();
             ConfigFileManager.Initialize();
 
+            if (prepare != null) prepare(Folder);
             LauncherScenes.Register();
             SceneManager.LoadScene(LauncherScenes.Scene);
             EngineHost.RunFrame();
