@@ -52,6 +52,17 @@ public class MapOptions : MonoBehaviour
         HexPointyTop
     }
 
+    /// <summary>
+    /// The values imageQuality holds, 0 to 3.
+    /// </summary>
+    public enum ImageQuality
+    {
+        SuperLow,
+        Low,
+        Medium,
+        High
+    }
+
     public enum MapModule
     {
         Encounter,
@@ -87,7 +98,13 @@ public class MapOptions : MonoBehaviour
         LayerSelection,
         Measurement,
         Text,
-        ObjectSelection
+        ObjectSelection,
+        // Undefined and Normal are older preset defaults, converted when a preset loads; Multi is
+        // a toolbar button that opens several modes; Select is the idle mode, where clicks select.
+        Undefined,
+        Normal,
+        Multi,
+        Select = None
     }
 
     public static ObjectPlacementType objectPlacementType;
@@ -104,6 +121,15 @@ public class MapOptions : MonoBehaviour
     }
 
     public static PlacementType placementType;
+
+    /// <summary>
+    /// Collider modes stored in TileBlockingProperties as ints: 0 traced polygon, 1 fine polygon,
+    /// 2 box. A tangible object is clicked and blocked as its whole box.
+    /// </summary>
+    public static class ColliderMode
+    {
+        public const int Tangible = 2;
+    }
 
     [System.Flags]
     public enum EraserOptions
@@ -421,7 +447,7 @@ public class MapOptions : MonoBehaviour
     /// The general change event fires only when asked for, and fireEvent defaults to false. The UI
     /// event fires on every call.
     /// </summary>
-    public static void SetPlacementType(PlacementType type, bool fireEvent = false)
+    public static void SetPlacementType(PlacementType type, bool fireEvent = false, bool overridePosition = true)
     {
         placementType = type;
         if (fireEvent)
@@ -435,7 +461,7 @@ public class MapOptions : MonoBehaviour
     /// OnPlacementTypeChangedUI as well, so UI listeners can see a placement-type update before the
     /// object-placement update.
     /// </summary>
-    public static void SetObjectPlacementType(ObjectPlacementType type, bool fireEvent = true)
+    public static void SetObjectPlacementType(ObjectPlacementType type = ObjectPlacementType.None, bool fireEvent = true, bool overridePosition = true)
     {
         Debug.Log("Setting placement mode: " + type.ToString());
         objectPlacementType = type;
