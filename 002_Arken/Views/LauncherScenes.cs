@@ -52,6 +52,23 @@ public static class LauncherScenes
         return g.AddComponent<T>();
     }
 
+    /// <summary>An input field with its background image and its text.</summary>
+    static DrasavoInputField Field(GameObject parent, string name)
+    {
+        DrasavoInputField field = Child<Image>(parent, name).gameObject.AddComponent<DrasavoInputField>();
+        field.textComponent = Child<DrasavoText>(field.gameObject, "Text");
+        return field;
+    }
+
+    /// <summary>Opens the popup canvas prompts go to once the scene's objects have woken.</summary>
+    sealed class Canvases : MonoBehaviour
+    {
+        void Awake()
+        {
+            CanvasManager.Initialize();
+        }
+    }
+
     static GameObject Panel(GameObject parent, string name, bool active = true)
     {
         GameObject g = UIObject(name);
@@ -74,6 +91,7 @@ public static class LauncherScenes
         GameObjectReference references = managers.AddComponent<GameObjectReference>();
         references.popupCanvas = Resources.Load<GameObject>("Launcher/PopupCanvas");
         references.popunderCanvas = references.popupCanvas;
+        managers.AddComponent<Canvases>();
         PromptManager prompts = managers.AddComponent<PromptManager>();
         prompts.alertPromptObj = Resources.Load<GameObject>("Launcher/AlertPrompt");
         prompts.tempPromptObj = Resources.Load<GameObject>("Launcher/TempPrompt");
@@ -85,7 +103,8 @@ public static class LauncherScenes
         launcher.updateQueue = Panel(root, "UpdateQueue", false);
         launcher.restartCanvas = Panel(root, "RestartCanvas", false);
         managers.AddComponent<UpdateManager>();
-        managers.AddComponent<PackInfoManager>();
+        // A serialized list: never null in a scene.
+        managers.AddComponent<PackInfoManager>().allPacks = new List<PackInfo>();
         PackAuthManager pam = managers.AddComponent<PackAuthManager>();
         pam.launcher = launcher;
         managers.AddComponent<InstallerNew>();
@@ -141,7 +160,7 @@ public static class LauncherScenes
         status.feedbackForm = Panel(status.gameObject, "FeedbackForm", false);
 
         RedeemCodePanel redeem = Panel(main, "RedeemCodePanel").AddComponent<RedeemCodePanel>();
-        redeem.codeRedeemField = Child<DrasavoInputField>(redeem.gameObject, "Code");
+        redeem.codeRedeemField = Field(redeem.gameObject, "Code");
         redeem.redeemCodeBtn = Child<DrasavoButton>(redeem.gameObject, "Redeem");
         redeem.codeRedeemStatusText = Child<DrasavoText>(redeem.gameObject, "Status");
 
@@ -164,8 +183,8 @@ public static class LauncherScenes
         GameObject loginPanel = Panel(loginCanvas, "LoginPanel");
         loginCanvas.AddComponent<LoginCanvas>().loginPanel = loginPanel;
         Login login = Panel(loginPanel, "Login").AddComponent<Login>();
-        login.userName = Child<DrasavoInputField>(login.gameObject, "UserName");
-        login.userPass = Child<DrasavoInputField>(login.gameObject, "Password");
+        login.userName = Field(login.gameObject, "UserName");
+        login.userPass = Field(login.gameObject, "Password");
         login.statusText = Child<DrasavoText>(login.gameObject, "Status");
         login.loadingPanel = loadingPanel;
 
@@ -173,9 +192,9 @@ public static class LauncherScenes
         register.loginPanel = login.gameObject;
         register.mainMenuPanel = main;
         register.toolkitPanel = loading.toolkitScreen;
-        register.username = Child<DrasavoInputField>(register.gameObject, "UserName");
-        register.password = Child<DrasavoInputField>(register.gameObject, "Password");
-        register.email = Child<DrasavoInputField>(register.gameObject, "Email");
+        register.username = Field(register.gameObject, "UserName");
+        register.password = Field(register.gameObject, "Password");
+        register.email = Field(register.gameObject, "Email");
         register.statusText = Child<DrasavoText>(register.gameObject, "Status");
 
         LogoutButton logout = Panel(main, "Logout").AddComponent<LogoutButton>();
@@ -183,7 +202,5 @@ public static class LauncherScenes
         logout.canvasesToClose = new List<GameObject> { loading.toolkitScreen, loading.softwareTab };
 
         root.SetActive(true);
-        // Prompts open on the popup canvas of the screen the pointer is on.
-        CanvasManager.Initialize();
     }
 }

@@ -28,10 +28,10 @@ public class InstallLocationManager : MonoBehaviour
 			_softwarePaths = new Dictionary<string, string>();
 			// Trimming the trailing separator first makes GetParent return the folder holding the
 			// launcher folder, so the tools default to siblings of the launcher.
-			_softwarePaths.Add("MastersToolkit", Directory.GetParent(LauncherPath.Trim('/').Trim('\\')).FullName + "/MastersToolkit/");
-			_softwarePaths.Add("MastersToolkitTest", Directory.GetParent(LauncherPath.Trim('/').Trim('\\')).FullName + "/MastersToolkitTest/");
-			_softwarePaths.Add("MTTouchClient", Directory.GetParent(LauncherPath.Trim('/').Trim('\\')).FullName + "/MTTouchClient/");
-			_softwarePaths.Add("Temp", LauncherPath.Trim('/').Trim('\\') + "/Temp/");
+			_softwarePaths.Add("MastersToolkit", Directory.GetParent(LauncherPath.TrimEnd('/').TrimEnd('\\')).FullName + "/MastersToolkit/");
+			_softwarePaths.Add("MastersToolkitTest", Directory.GetParent(LauncherPath.TrimEnd('/').TrimEnd('\\')).FullName + "/MastersToolkitTest/");
+			_softwarePaths.Add("MTTouchClient", Directory.GetParent(LauncherPath.TrimEnd('/').TrimEnd('\\')).FullName + "/MTTouchClient/");
+			_softwarePaths.Add("Temp", LauncherPath.TrimEnd('/').TrimEnd('\\') + "/Temp/");
 			
 			// Keys are copied first because the loop assigns _softwarePaths[key], and changing a
 			// dictionary while enumerating its Keys throws.
@@ -60,7 +60,7 @@ public class InstallLocationManager : MonoBehaviour
 				}
 			}
 			
-			_quavobexDataPath = Directory.GetParent(LauncherPath.Trim('/').Trim('\\')).FullName + "/QuavobexData/";
+			_quavobexDataPath = Directory.GetParent(LauncherPath.TrimEnd('/').TrimEnd('\\')).FullName + "/QuavobexData/";
 			if (PlayerPrefs.HasKey("QuavobexDataPath"))
 				_quavobexDataPath = PlayerPrefs.GetString("QuavobexDataPath");
 			
@@ -74,7 +74,7 @@ public class InstallLocationManager : MonoBehaviour
 			
 			// _tempPath is never assigned anywhere else, so this branch decides the temp folder.
 			if (string.IsNullOrEmpty(_tempPath))
-				_tempPath = LauncherPath.Trim('/').Trim('\\') + "/Temp/";
+				_tempPath = LauncherPath.TrimEnd('/').TrimEnd('\\') + "/Temp/";
 			
 			PlayerPrefs.SetString("QuavobexDataPath", _quavobexDataPath);
 			PlayerPrefs.Save();
@@ -197,7 +197,7 @@ public class InstallLocationManager : MonoBehaviour
 			}
             catch
             {
-				_quavobexDataPath = Directory.GetParent(LauncherPath.Trim('/').Trim('\\')).FullName + "/QuavobexData/";
+				_quavobexDataPath = Directory.GetParent(LauncherPath.TrimEnd('/').TrimEnd('\\')).FullName + "/QuavobexData/";
 				// Backslashes become forward slashes, then doubled slashes collapse, e.g.
 				// "C:\Games\\QuavobexData/" becomes "C:/Games/QuavobexData/".
 				_quavobexDataPath = _quavobexDataPath.Replace('\\', '/');

@@ -35,9 +35,11 @@ namespace Tests.Arken.Launcher
             Application.SetDataPath(Path.Combine(Folder, "Launcher", "QuavobexLauncher_Data"));
             Directory.CreateDirectory(Application.dataPath);
 
-            // What a new process starts with: no cached exe folder, no listeners from an earlier scene.
+            // What a new process starts with: no cached folders, no listeners from an earlier scene.
             typeof(FilePathLocation).GetField("localPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(NetworkTest).GetField("initialConnectionEstablished", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            foreach (string path in new[] { "_packsBasePath", "_tempPath" })
+                typeof(InstallLocationManager).GetField(path, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             foreach (Type t in new[] { typeof(AccountManager), typeof(NetworkTest), typeof(PackAuthManager), typeof(UpdateManager), typeof(InstallLocationManager), typeof(SetInstallLocation), typeof(PackInfoManager) })
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
                     f.SetValue(null, null);
