@@ -157,7 +157,18 @@ public static class LauncherScenes
         status.launcher = launcher;
         status.myText = Child<TextMeshProUGUI>(status.gameObject, "Status");
         status.trialSoftwareText = Child<TextMeshProUGUI>(status.gameObject, "TrialStatus");
-        status.feedbackForm = Panel(status.gameObject, "FeedbackForm", false);
+        status.feedbackForm = Panel(main, "FeedbackForm", false);
+        status.feedbackForm.AddComponent<Canvas>();
+        SubmitFeedback feedback = status.feedbackForm.AddComponent<SubmitFeedback>();
+        feedback.enjoyedToggle = Child<Toggle>(status.feedbackForm, "Enjoyed");
+        feedback.didntEnjoyToggle = Child<Toggle>(status.feedbackForm, "DidntEnjoy");
+        feedback.purchaseToggle = Child<Toggle>(status.feedbackForm, "WouldPurchase");
+        feedback.wontPurchaseToggle = Child<Toggle>(status.feedbackForm, "WontPurchase");
+        feedback.alreadyPurchasedToggle = Child<Toggle>(status.feedbackForm, "AlreadyPurchased");
+        feedback.feedbackField = Field(status.feedbackForm, "Feedback");
+
+        managers.AddComponent<PatchNotesManager>();
+        Panel(main, "News").AddComponent<NewsPanel>().newsText = Child<TextMeshProUGUI>(main, "NewsText");
 
         RedeemCodePanel redeem = Panel(main, "RedeemCodePanel").AddComponent<RedeemCodePanel>();
         redeem.codeRedeemField = Field(redeem.gameObject, "Code");

@@ -260,6 +260,38 @@ namespace Tests.Arken.Launcher
             }
         }
 
+        [Fact] // launcher-21 and launcher-22: patch notes by software and version, and the news ticker, from the server's files
+        public void PatchNotesAndNewsComeFromTheServer()
+        {
+            using (var run = new LauncherRun())
+            {
+                PatchNotesManager notes = run.Get<PatchNotesManager>();
+                Assert.True(run.RunUntil(() => notes.VersionsForSoftware("MastersToolkit").Count == 2));
+                Assert.Equal(new[] { "1.1.0", "1.0.0" }, notes.VersionsForSoftware("MastersToolkit").Select(n => n.Version));
+                Assert.Equal("First release.", notes.GetPatchForVersion("MastersToolkit", "1.0.0").Text);
+                NewsPanel news = run.Get<NewsPanel>();
+                Assert.True(run.RunUntil(() => news.newsText.text == "Winter sale on packs"));
+            }
+        }
+
+        [Fact] // launcher-25
+        public void FeedbackIsPosted()
+        {
+            using (var run = new LauncherRun())
+            {
+                SubmitFeedback feedback = run.Get<SubmitFeedback>();
+                feedback.gameObject.SetActive(true);
+                feedback.enjoyedToggle.isOn = true;
+                feedback.alreadyPurchasedToggle.isOn = true;
+                feedback.feedbackField.text = "More maps";
+                feedback.SubmitPressed();
+                string log = Path.Combine(run.ServerData, "posted", "feedback.log");
+                Assert.True(run.RunUntil(() => feedback == null));
+                Assert.Contains("enjoyed=1&wouldpurchase=2&feedback=More%20maps", File.ReadAllText(log));
+                Assert.Contains(Object.FindObjectsOfType<AlertPrompt>(), a => a.promptText.Text == "Thankyou for submitting your feedback!");
+            }
+        }
+
         [Fact] // launcher-45
         public void CloseWritesTheConfigAndQuits()
         {

@@ -29,6 +29,9 @@ namespace Tests.Arken.Launcher
             Directory.CreateDirectory(ServerData);
             File.WriteAllText(Path.Combine(ServerData, "store-packs.txt"), "masters toolkit|MastersToolkit|Masters Toolkit|Quavobex\nthe wild|The Wild|The Wild|Quavobex\n");
             if (account != null) File.WriteAllText(Path.Combine(ServerData, "accounts.txt"), account + "\n");
+            Serve("downloads.example/NewsTicker.txt", "Winter sale on packs");
+            Serve("quavobex.example/wp-content/plugins/Quavobex/GetPatchNoteLocations.php", "MastersToolkit|https://downloads.example/PatchNotes/MastersToolkit.txt\n");
+            Serve("downloads.example/PatchNotes/MastersToolkit.txt", "1.1.0\nFaster map loading.\n--------\n1.0.0\nFirst release.\n");
             int port = FreePort();
             if (online) server = Servers.Program.Serve(port, ServerData);
             Environment.SetEnvironmentVariable("ARKEN_WEB_BASE", "http://127.0.0.1:" + port);
@@ -50,6 +53,14 @@ namespace Tests.Arken.Launcher
             LauncherScenes.Register();
             SceneManager.LoadScene(LauncherScenes.Scene);
             EngineHost.RunFrame();
+        }
+
+        /// <summary>A file the servers' stand-in serves at HOST/PATH.</summary>
+        void Serve(string hostPath, string text)
+        {
+            string file = Path.Combine(ServerData, "files", hostPath);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, text);
         }
 
         public string LauncherFolder { get { return Path.Combine(Folder, "Launcher"); } }

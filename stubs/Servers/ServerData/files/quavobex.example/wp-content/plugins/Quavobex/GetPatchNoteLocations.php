@@ -1,0 +1,1 @@
+MastersToolkit|https://downloads.example/PatchNotes/MastersToolkit.txt
