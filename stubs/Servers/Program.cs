@@ -74,7 +74,8 @@ namespace Servers
             context.Response.StatusCode = status;
             if (reply != null)
             {
-                context.Response.ContentLength64 = request.HttpMethod == "HEAD" ? 0 : reply.Length;
+                // A HEAD answer tells the length of what GET would send (the downloader sizes files so).
+                context.Response.ContentLength64 = reply.Length;
                 if (request.HttpMethod != "HEAD") context.Response.OutputStream.Write(reply, 0, reply.Length);
             }
             context.Response.Close();

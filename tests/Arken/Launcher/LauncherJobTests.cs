@@ -292,6 +292,32 @@ namespace Tests.Arken.Launcher
             }
         }
 
+        [Fact] // launcher-10, auto after sign-in: the launcher's patcher is downloaded, unzipped beside the Launcher, its zip deleted
+        public void SignInInstallsThePatcher()
+        {
+            string zip = null;
+            using (var run = new LauncherRun(prepare: folder =>
+            {
+                zip = Path.Combine(folder, "ServerData", "files", "content.example", "LauncherPatcher", "builds", "LauncherPatcher.zip");
+                Directory.CreateDirectory(Path.GetDirectoryName(zip));
+                using (var z = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(zip)))
+                    foreach (string name in new[] { "LauncherPatcher.exe", "version" })
+                    {
+                        z.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry(name));
+                        byte[] data = System.Text.Encoding.UTF8.GetBytes(name);
+                        z.Write(data, 0, data.Length);
+                    }
+            }))
+            {
+                string patcher = InstallLocationManager.LauncherPatcherPath;
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn();
+                Assert.True(run.RunUntil(() => InstallLocationManager.IsInstalled("LauncherPatcher") && !File.Exists(patcher + "LauncherPatcher.zip")));
+                Assert.Equal("LauncherPatcher.exe", File.ReadAllText(patcher + "LauncherPatcher.exe"));
+                Assert.True(run.RunUntil(() => !UpdateManager.installQueue.Contains("LauncherPatcher")));
+            }
+        }
+
         [Fact] // launcher-45
         public void CloseWritesTheConfigAndQuits()
         {
