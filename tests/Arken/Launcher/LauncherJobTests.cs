@@ -318,6 +318,32 @@ namespace Tests.Arken.Launcher
             }
         }
 
+        [Fact] // launcher-11, auto after sign-in: the patcher is current, the Launcher has an update
+        public void SignInChecksForUpdates()
+        {
+            using (var run = new LauncherRun(prepare: folder =>
+            {
+                string launcher = Path.Combine(folder, "Launcher");
+                File.WriteAllText(Path.Combine(launcher, "config.cfg"), "AutoInstallToolkit=0\nAutoInstallBelveto=0\n");
+                LauncherRun.WriteVersion(launcher, "1.0.0");
+                LauncherRun.WriteVersion(Path.Combine(launcher, "LauncherPatcher"), "1.0.0");
+                File.WriteAllText(Path.Combine(launcher, "LauncherPatcher", "LauncherPatcher.exe"), "");
+                string versions = Path.Combine(folder, "ServerData", "files", "storage.example", "contentserver");
+                Directory.CreateDirectory(Path.Combine(versions, "LauncherPatcher", "patches"));
+                Directory.CreateDirectory(Path.Combine(versions, "Launcher", "patches"));
+                File.WriteAllText(Path.Combine(versions, "LauncherPatcher", "patches", "versions.txt"), "1.0.0\n");
+                File.WriteAllText(Path.Combine(versions, "Launcher", "patches", "versions.txt"), "1.0.0\n1.1.0\n");
+            }))
+            {
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn();
+                Assert.True(run.RunUntil(() => UpdateManager.UpdateAvailable("QuavobexLauncher")));
+                Assert.Equal("1.1.0", UpdateManager.availableUpdates["QuavobexLauncher"]);
+                Assert.False(UpdateManager.UpdateAvailable("LauncherPatcher"));
+                Assert.Equal("1.0.0", run.Get<global::Launcher>().GetCurrentVersion("QuavobexLauncher"));
+            }
+        }
+
         [Fact] // launcher-45
         public void CloseWritesTheConfigAndQuits()
         {

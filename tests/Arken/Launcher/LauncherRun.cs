@@ -37,6 +37,7 @@ namespace Tests.Arken.Launcher
             Environment.SetEnvironmentVariable("ARKEN_WEB_BASE", "http://127.0.0.1:" + port);
             Application.SetDataPath(Path.Combine(Folder, "Launcher", "QuavobexLauncher_Data"));
             Directory.CreateDirectory(Application.dataPath);
+            if (prepare != null) prepare(Folder);
 
             // What a new process starts with: no cached folders, no listeners from an earlier scene.
             typeof(FilePathLocation).GetField("localPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -49,7 +50,6 @@ namespace Tests.Arken.Launcher
             AccountManager.Logout();
             ConfigFileManager.Initialize();
 
-            if (prepare != null) prepare(Folder);
             LauncherScenes.Register();
             SceneManager.LoadScene(LauncherScenes.Scene);
             EngineHost.RunFrame();
@@ -88,6 +88,22 @@ namespace Tests.Arken.Launcher
             login.userName.text = user;
             login.userPass.text = password;
             login.AttemptLogin();
+        }
+
+        /// <summary>An installed "version" file as the patcher writes it (AES, key and IV from the key text the code names).</summary>
+        public static void WriteVersion(string folder, string version)
+        {
+            Directory.CreateDirectory(folder);
+            using (var aes = System.Security.Cryptography.Aes.Create())
+            using (var sha = System.Security.Cryptography.SHA256.Create())
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+            {
+                byte[] key = System.Text.Encoding.UTF8.GetBytes("ENCRYPTION_KEY_PLACEHOLDER");
+                aes.Key = sha.ComputeHash(key);
+                aes.IV = md5.ComputeHash(key);
+                byte[] plain = System.Text.Encoding.UTF8.GetBytes(version);
+                File.WriteAllText(Path.Combine(folder, "version"), Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length)));
+            }
         }
 
         static int FreePort()
