@@ -20,6 +20,7 @@ public static class NotesViews
         Resources.Register("Prefabs/UI/Windows/NoteWindow", NoteWindow);
         Resources.Register("Prefabs/UI/Dice/DiceResultCollectionObject", () => Build<DiceResultCollectionObject>("DiceResultCollectionObject"));
         Resources.Register("Prefabs/UI/Dice/DiceResultList", () => Build<DiceResultListObject>("DiceResultList"));
+        Resources.Register("Prefabs/UI/Prompts/DicePrompt", () => Build<DicePrompt>("DicePrompt"));
         Resources.Register("Prefabs/UI/ContentLibrary/SearchFilterBtn", () => Build<SearchFilterBtn>("SearchFilterBtn", null, typeof(Image), typeof(DrasavoButton)));
         Resources.Register("Prefabs/UI/ContentLibrary/DrasavoTokenViewer", () => Build<DrasavoTokenViewer>("DrasavoTokenViewer", null, typeof(Image)));
         Resources.Register("Prefabs/Creation/ItemButton", () =>
@@ -43,6 +44,7 @@ public static class NotesViews
         Resources.Register(Encyclopedia + "noteFieldCategory", () =>
         {
             GameObject go = Build<ArkenNoteFieldUICategory>("NoteFieldCategory", null, typeof(Image), typeof(ArkenTextImageButton));
+            go.GetComponent<ArkenTextImageButton>().targetGraphic = Child(go, "Label").AddComponent<DrasavoText>();
             // The root row removes two pairs of drag points.
             foreach (string n in new[] { "TopDragPoint", "BottomDragPoint", "TopDragPoint", "BottomDragPoint" }) Child(go, n);
             return go;
@@ -100,16 +102,17 @@ public static class NotesViews
 
     /// <summary>
     /// A rect object holding the script (after the given components), its fields given by set, the
-    /// other reference fields filled;
-    /// also the host's part for the panels a scene holds (dice panel, encyclopedia menu).
+    /// other reference fields filled; also the host's part for the panels a scene holds.
     /// </summary>
-    static GameObject Build<T>(string name, params Type[] before) where T : Component
+    public static GameObject Build<T>(string name, Action<T> set = null, params Type[] before) where T : Component
     {
         GameObject go = new GameObject(name, typeof(RectTransform));
         // Built inactive, so that a live object's scripts wake with their fields set.
         go.SetActive(false);
         foreach (Type t in before) go.AddComponent(t);
-        Fill(go.AddComponent<T>(), 0);
+        T script = go.AddComponent<T>();
+        set?.Invoke(script);
+        Fill(script, 0);
         go.SetActive(true);
         return go;
     }
@@ -123,7 +126,8 @@ public static class NotesViews
 
     /// <summary>
     /// Gives each unset reference field the project's scripts declare a child of its own named after
-    /// the field: a GameObject, a Transform, or the field's component (an Image for a Graphic);
+    /// the field: a GameObject, a Transform, or the field's component (an Image for a Graphic; under
+    /// a Selectable its target graphic, a text for a text button);
     /// lists start empty, art is a blank texture or sprite. A project widget made so is filled in
     /// turn, two levels deep. The note window a field UI points back to is set by its Initialize,
     /// not here.
@@ -145,7 +149,11 @@ public static class NotesViews
                 else if (t == typeof(Graphic)) value = Child(c.gameObject, f.Name).AddComponent<Image>();
                 else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(StandaloneNoteWindow))
                 {
-                    Component made = Child(c.gameObject, f.Name).AddComponent(t);
+                    GameObject child = Child(c.gameObject, f.Name);
+                    // A widget's target graphic.
+                    if (typeof(TextButton).IsAssignableFrom(t)) child.AddComponent<DrasavoText>();
+                    else if (typeof(Selectable).IsAssignableFrom(t)) child.AddComponent<Image>();
+                    Component made = child.AddComponent(t);
                     if (t.Namespace == null && depth < 2) Fill(made, depth + 1);
                     value = made;
                 }
