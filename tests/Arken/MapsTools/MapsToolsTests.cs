@@ -287,6 +287,9 @@ namespace Tests.Arken.MapsTools
         [Fact]
         public void GridPanelSetsTheMapGrid()
         {
+            // The main scene's file selection, which a grid change clears through the placement tools.
+            new GameObject("FileSelection").AddComponent<FileSelection>();
+            EngineHost.RunFrame();
             var go = new GameObject("Grid");
             go.SetActive(false);
             var panel = go.AddComponent<MapGridSettingsPanel>();
