@@ -18,6 +18,7 @@ namespace Tests.Arken.MapsTools
         public MapsToolsTests()
         {
             EngineHost.Reset();
+            DropHandlersOfDestroyedObjects();
             Directory.CreateDirectory(Path.Combine(folder, "app"));
             Application.SetDataPath(Path.Combine(folder, "app", "MastersToolkit_Data"));
             typeof(FilePathLocation).GetField("localPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -27,8 +28,31 @@ namespace Tests.Arken.MapsTools
         public void Dispose()
         {
             EngineHost.Reset();
+            DropHandlersOfDestroyedObjects();
             Application.SetDataPath(null);
             Directory.Delete(folder, true);
+        }
+
+        /// <summary>
+        /// The scene's managers subscribe to static events for the life of the program; once a
+        /// test's objects are destroyed their handlers are taken off, so no later test calls them.
+        /// </summary>
+        static void DropHandlersOfDestroyedObjects()
+        {
+            foreach (Type t in new[] { typeof(MapOptions), typeof(FogOfWarOptions), typeof(InputManager), typeof(MapManagerUpgrade), typeof(AmbientLight), typeof(DisplayManager), typeof(UISettings) })
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    if (!typeof(Delegate).IsAssignableFrom(f.FieldType) || !(f.GetValue(null) is Delegate d))
+                        continue;
+                    foreach (Delegate h in d.GetInvocationList())
+                    {
+                        if (h.Target is UnityEngine.Object o && o == null)
+                            d = Delegate.Remove(d, h);
+                    }
+                    f.SetValue(null, d);
+                }
+            }
         }
 
         /// <summary>The scene's cameras, found by tag and name as CameraManagement looks them up; the two map cameras carry fog.</summary>
@@ -257,6 +281,38 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(4f, FogOfWarOptions.brushSize);
         }
 
+        /// <summary>maps-tools-11: a straight measurement shows squares, grid offset and distance in the chosen unit while dragged, and goes on release unless kept.</summary>
+        [Fact]
+        public void StraightMeasurementShowsTheDistance()
+        {
+            Cameras();
+            var refs = new GameObject("References").AddComponent<GameObjectReference>();
+            refs.popupCanvas = Resources.Load<GameObject>("Prefabs/UI/PopupCanvas");
+            refs.popunderCanvas = Resources.Load<GameObject>("Prefabs/UI/PopunderCanvas");
+            refs.drasavoText = Resources.Load<GameObject>("Prefabs/UI/ArkenText");
+            EngineHost.RunFrame();
+            CanvasManager.Initialize();
+            new GameObject("Streaming").AddComponent<PlayerScreenStreaming>();
+            DisplayManager.Initialize();
+            var go = new GameObject("Measurement");
+            go.SetActive(false);
+            var panel = go.AddComponent<MeasurementPanel>();
+            panel.SetSquareSize("5");
+            panel.SetSquareUnits(0);
+            panel.SetPersistent(false);
+            panel.Initialize();
+
+            var tool = new StraightMeasurementPlacement();
+            tool.StartPlacement(null, new Vector2(0f, 0f), null);
+            tool.Placing(null, new Vector2(7.68f, 10.24f), null);
+            var label = CanvasManager.PopunderCanvas.GetComponentInChildren<DrasavoText>();
+            Assert.Equal("(3.00,4.00)\n5.00sq.\n25.00ft", label.Text);
+
+            tool.EndPlacement(null, new Vector2(7.68f, 10.24f), null);
+            EngineHost.RunFrame();
+            Assert.Null(CanvasManager.PopunderCanvas.GetComponentInChildren<MeasurementToolStraight>());
+        }
+
         /// <summary>maps-tools-14: measurement preferences are saved and read back; text that is no number, or a unit off the list, changes nothing.</summary>
         [Fact]
         public void MeasurementPreferencesAreKeptInConfig()
@@ -287,9 +343,6 @@ namespace Tests.Arken.MapsTools
         [Fact]
         public void GridPanelSetsTheMapGrid()
         {
-            // The main scene's file selection, which a grid change clears through the placement tools.
-            new GameObject("FileSelection").AddComponent<FileSelection>();
-            EngineHost.RunFrame();
             var go = new GameObject("Grid");
             go.SetActive(false);
             var panel = go.AddComponent<MapGridSettingsPanel>();
