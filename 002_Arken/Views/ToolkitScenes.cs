@@ -68,6 +68,8 @@ public static class ToolkitScenes
         var everything = managers.AddComponent<EverythingManager>();
         everything.logger = managers.AddComponent<DrasavoLogger>();
         everything.receiver = receiver;
+        // The library files what its loader threads find each frame, from the start on.
+        managers.AddComponent<DrasavoLibraryUpgrade>();
     }
 
     /// <summary>
@@ -111,6 +113,8 @@ public static class ToolkitScenes
         Manager<RunCoroutine>();
         Manager<ProgressBarManager>();
         Manager<DrasavoBar>().holder = UI("DrasavoBar", canvas.transform).transform;
+        Manager<FilesManager>();
+        Manager<FileImporter>();
     }
 
     static T Manager<T>() where T : Component

@@ -183,7 +183,109 @@ namespace Tests.Arken.Library
             Assert.False(File.Exists(pack + "Encyclopedia/Notes/Wolf.rwmeta"));
         }
 
-        // library-5 (export)
+        // library-5
+        [Fact]
+        public void DeletedContentMovesToTempDeleteWithItsPairAndIsRestoredToWhereItWas()
+        {
+            DrasavoLibraryUpgrade.Initialize();
+            string meta = UserNote("Goblin");
+            string notes = Path.GetDirectoryName(meta) + "/";
+
+            FilesManager.DeleteFile(meta);
+
+            Assert.False(File.Exists(meta));
+            Assert.False(File.Exists(notes + "Goblin.rwnote"));
+            string deleted = FilePathLocation.deletePath + "Goblin.rwmeta";
+            Assert.True(File.Exists(FilePathLocation.deletePath + "Goblin.rwnote"));
+            Assert.Equal(notes, ((ArkenBaseMeta)FilesManager.LoadFile(deleted)).PrevPathIfDeleted);
+
+            FilesManager.RestoreFile(deleted);
+
+            Assert.True(File.Exists(meta));
+            Assert.True(File.Exists(notes + "Goblin.rwnote"));
+            Assert.False(File.Exists(deleted));
+        }
+
+        [Fact]
+        public void PackContentIsNotDeletedForAUserWhoIsNoAdmin()
+        {
+            string pack = InstallPack("Forest", "Ann", false);
+            string meta = pack + "Encyclopedia/Notes/Wolf.rwmeta";
+            Write(new ArkenNoteUpgradeMeta("Wolf"), meta);
+
+            FilesManager.DeleteFile(meta);
+
+            Assert.True(File.Exists(meta));
+        }
+
+        // library-22
+        [Fact]
+        public void ADisabledPackIsSavedInTheConfigAndItsContentReadsAsAbsent()
+        {
+            string pack = InstallPack("Forest", "Ann", false);
+            ArkenNoteUpgradeMeta wolf = new ArkenNoteUpgradeMeta("Wolf");
+            wolf.SetPack("Forest");
+            wolf.SetCreator("Ann");
+            string meta = pack + "Encyclopedia/Notes/Wolf.rwmeta";
+            Write(wolf, meta);
+            File.WriteAllText(pack + "Encyclopedia/Notes/Wolf.rwnote", "note");
+            DrasavoLibraryUpgrade.Initialize();
+            ArkenPackMeta forest = DrasavoLibraryUpgrade.AllPacks().Single();
+            List<string> changed = new List<string>();
+            StringStringEvent onChanged = (n, c) => changed.Add(c + "/" + n);
+            DrasavoLibraryUpgrade.OnEnabledPackChanged += onChanged;
+            try
+            {
+                DrasavoLibraryUpgrade.SetPackDisabled(forest);
+                Assert.Null(DrasavoLibraryUpgrade.GetContentForFilepath(meta));
+                DrasavoLibraryUpgrade.SetPackEnabled(forest);
+            }
+            finally
+            {
+                DrasavoLibraryUpgrade.OnEnabledPackChanged -= onChanged;
+            }
+
+            Assert.Equal(new[] { "Ann/Forest", "Ann/Forest" }, changed);
+            Assert.True(ConfigFileManager.GetVariable("PackEnabled-Ann-Forest", false));
+            Assert.Equal("Wolf", DrasavoLibraryUpgrade.GetContentForFilepath(meta).As<ArkenNoteUpgradeMeta>().Name);
+        }
+
+        // library-13
+        [Fact]
+        public void AnImportedImageBecomesATileFileWithItsMeta()
+        {
+            DrasavoLibraryUpgrade.Initialize();
+            ToolkitScenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu2");
+            EngineHost.RunFrame();
+            // The main canvas's message area, where the importer's prompts go.
+            new GameObject("Messages", typeof(RectTransform)).tag = "MessagePromptHolder";
+            string source = Path.Combine(root, "in", "Stone.png").Replace('\\', '/');
+            Directory.CreateDirectory(Path.GetDirectoryName(source));
+            Texture2D image = new Texture2D(4, 2);
+            File.WriteAllBytes(source, image.EncodeToPNG());
+            string target = FilePathLocation.ReturnCartographerMediaPath("", "");
+            bool done = false;
+            VoidEvent onDone = () => done = true;
+            FileImporter.OnContentImportComplete += onDone;
+            try
+            {
+                FileImporter.instance.ImportContent(new List<string> { source }, false, Path.GetDirectoryName(source) + "/", target, "cartographer");
+                RunFramesUntil(() => done);
+            }
+            finally
+            {
+                FileImporter.OnContentImportComplete -= onDone;
+            }
+
+            Assert.True(done);
+            Assert.True(File.Exists(target + "Stone.rwfile"));
+            ArkenTileMeta meta = (ArkenTileMeta)FilesManager.LoadFile(target + "Stone.rwmeta");
+            Assert.Equal("Stone", meta.Name);
+            Assert.NotNull(meta.Thumbnail);
+        }
+
+        // library-19
         [Fact]
         public void ExportingUserContentWritesAnArkenpackWithTheFilesInTheirFolders()
         {
