@@ -145,6 +145,45 @@ namespace Tests.Arken.Library
             Assert.Equal("Goblin", ((ArkenNoteUpgradeMeta)found.Content).Name);
         }
 
+        // library-26
+        [Fact]
+        public void TagsOfLoadedContentAreCollectedByTypeAndDropWithTheirLastItem()
+        {
+            DrasavoLibraryUpgrade.Initialize();
+            TagManager.Initialize();
+            new GameObject("Library").AddComponent<DrasavoLibraryUpgrade>();
+            ArkenNoteUpgradeMeta goblin = new ArkenNoteUpgradeMeta("Goblin");
+            goblin.SetTags(new List<string> { "Undead", "Cave" });
+            string meta = FilePathLocation.ReturnNotesPath("", "") + "Goblin.rwmeta";
+            Write(goblin, meta);
+            File.WriteAllText(Utilities.ReplaceExtension(meta, ".rwnote"), "note");
+            string type = DrasavoLibraryUpgrade.ContentNiceType(goblin, meta);
+
+            DrasavoLibraryUpgrade.GetContentForType("note");
+            RunFramesUntil(() => TagManager.TagsForContentType(type).Count == 2);
+
+            Assert.Equal(new[] { "Cave", "Undead" }, TagManager.TagsForContentType(type).Select(t => t.TagName).OrderBy(t => t));
+            Assert.Equal(new[] { meta.Substring(data.Length) }, TagManager.GetTagForContentTypeAndName(type, "undead").Paths);
+            TagManager.RemoveTag("Undead", meta.Substring(data.Length), type);
+            Assert.Equal(new[] { "Cave" }, TagManager.TagsForContentType(type).Select(t => t.TagName));
+        }
+
+        // library-2
+        [Fact]
+        public void TheLegacyMapsFolderMovesIntoMyAssetsAndFinishedStepsAreSkipped()
+        {
+            DrasavoLibraryUpgrade.Initialize();
+            foreach (string step in new[] { "WorldsUpgradedAgain", "LegacySoundscapeUpgraded", "LegacyNoteUpgrade", "LegacyCartographerUpgraded" })
+                ConfigFileManager.SetConfigVariable(step, true);
+            Directory.CreateDirectory(data + "Maps/Dungeons");
+            File.WriteAllText(data + "Maps/Dungeons/Crypt.rwmap", "map");
+
+            DrasavoLibraryUpgrade.UpgradeAllContent(true);
+
+            Assert.True(File.Exists(FilePathLocation.ReturnMapBasePath("", "") + "Dungeons/Crypt.rwmap"));
+            Assert.False(File.Exists(data + "Maps/Dungeons/Crypt.rwmap"));
+        }
+
         // library-4
         [Fact]
         public void SavingWritesTheFileRaisesTheUpdateAndLoadsBack()
