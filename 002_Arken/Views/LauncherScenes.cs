@@ -19,28 +19,59 @@ public static class LauncherScenes
         SceneManager.Register(Scene, Build);
         Resources.Register("Launcher/AlertPrompt", () =>
         {
-            GameObject g = new GameObject("AlertPrompt");
+            GameObject g = UIObject("AlertPrompt");
             g.AddComponent<AlertPrompt>().promptText = Child<DrasavoText>(g, "Text");
+            return g;
+        });
+        Resources.Register("Launcher/PopupCanvas", () =>
+        {
+            GameObject g = UIObject("PopupCanvas");
+            g.AddComponent<Canvas>();
             return g;
         });
         Resources.Register("Launcher/TempPrompt", () =>
         {
-            GameObject g = new GameObject("TempPrompt");
+            GameObject g = UIObject("TempPrompt");
             g.AddComponent<TempPromptObject>();
             return g;
         });
     }
 
-    static T Child<T>(GameObject parent, string name) where T : Component
+    /// <summary>A UI object: as in Unity, it has a RectTransform before its widgets wake.</summary>
+    static GameObject UIObject(string name)
     {
         GameObject g = new GameObject(name);
+        g.AddComponent<RectTransform>();
+        return g;
+    }
+
+    static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject g = UIObject(name);
         g.transform.SetParent(parent.transform, false);
         return g.AddComponent<T>();
     }
 
+    /// <summary>An input field with its background image and its text.</summary>
+    static DrasavoInputField Field(GameObject parent, string name)
+    {
+        DrasavoInputField field = Child<Image>(parent, name).gameObject.AddComponent<DrasavoInputField>();
+        field.textComponent = Child<DrasavoText>(field.gameObject, "Text");
+        return field;
+    }
+
+    /// <summary>Opens the popup canvas prompts go to once the scene's objects have woken.</summary>
+    sealed class Canvases : MonoBehaviour
+    {
+        void Awake()
+        {
+            CanvasManager.Initialize();
+        }
+    }
+
     static GameObject Panel(GameObject parent, string name, bool active = true)
     {
-        GameObject g = new GameObject(name);
+        GameObject g = UIObject(name);
         g.transform.SetParent(parent.transform, false);
         g.SetActive(active);
         return g;
@@ -49,7 +80,7 @@ public static class LauncherScenes
     static void Build()
     {
         // Everything is built inactive and switched on at the end, so each Awake sees its fields.
-        GameObject root = new GameObject("Launcher");
+        GameObject root = UIObject("Launcher");
         root.SetActive(false);
 
         GameObject managers = Panel(root, "Managers");
@@ -57,6 +88,10 @@ public static class LauncherScenes
         managers.AddComponent<ThreadDispatcher>();
         managers.AddComponent<RunCoroutine>();
         managers.AddComponent<InstallLocationManager>();
+        GameObjectReference references = managers.AddComponent<GameObjectReference>();
+        references.popupCanvas = Resources.Load<GameObject>("Launcher/PopupCanvas");
+        references.popunderCanvas = references.popupCanvas;
+        managers.AddComponent<Canvases>();
         PromptManager prompts = managers.AddComponent<PromptManager>();
         prompts.alertPromptObj = Resources.Load<GameObject>("Launcher/AlertPrompt");
         prompts.tempPromptObj = Resources.Load<GameObject>("Launcher/TempPrompt");
@@ -68,7 +103,8 @@ public static class LauncherScenes
         launcher.updateQueue = Panel(root, "UpdateQueue", false);
         launcher.restartCanvas = Panel(root, "RestartCanvas", false);
         managers.AddComponent<UpdateManager>();
-        managers.AddComponent<PackInfoManager>();
+        // A serialized list: never null in a scene.
+        managers.AddComponent<PackInfoManager>().allPacks = new List<PackInfo>();
         PackAuthManager pam = managers.AddComponent<PackAuthManager>();
         pam.launcher = launcher;
         managers.AddComponent<InstallerNew>();
@@ -98,6 +134,7 @@ public static class LauncherScenes
         TrialSectionUI trial = Panel(loading.trialActivateScreen, "TrialSection").AddComponent<TrialSectionUI>();
         trial.software = "MastersToolkit";
         trial.trialSection = trial.gameObject;
+        trial.gameObject.AddComponent<DrasavoUIRawImage>();
         trial.trialStatusText = Child<DrasavoText>(trial.gameObject, "TrialStatus");
         trial.timeRemainingText = Child<DrasavoText>(trial.gameObject, "TimeRemaining");
         trial.activateTrialButton = Panel(trial.gameObject, "ActivateTrial");
@@ -111,7 +148,7 @@ public static class LauncherScenes
         play.mySoftware = "MastersToolkit";
         play.softwareNiceName = "Masters Toolkit";
         play.buttonText = Child<DrasavoText>(playObject, "Label");
-        playButtonWidget.textComponent = play.buttonText;
+        playButtonWidget.targetGraphic = play.buttonText;
         play.logo = Child<Image>(playObject, "Logo");
         playButtonWidget.onClick.AddListener(play.OnPress);
 
@@ -120,10 +157,21 @@ public static class LauncherScenes
         status.launcher = launcher;
         status.myText = Child<TextMeshProUGUI>(status.gameObject, "Status");
         status.trialSoftwareText = Child<TextMeshProUGUI>(status.gameObject, "TrialStatus");
-        status.feedbackForm = Panel(status.gameObject, "FeedbackForm", false);
+        status.feedbackForm = Panel(main, "FeedbackForm", false);
+        status.feedbackForm.AddComponent<Canvas>();
+        SubmitFeedback feedback = status.feedbackForm.AddComponent<SubmitFeedback>();
+        feedback.enjoyedToggle = Child<Toggle>(status.feedbackForm, "Enjoyed");
+        feedback.didntEnjoyToggle = Child<Toggle>(status.feedbackForm, "DidntEnjoy");
+        feedback.purchaseToggle = Child<Toggle>(status.feedbackForm, "WouldPurchase");
+        feedback.wontPurchaseToggle = Child<Toggle>(status.feedbackForm, "WontPurchase");
+        feedback.alreadyPurchasedToggle = Child<Toggle>(status.feedbackForm, "AlreadyPurchased");
+        feedback.feedbackField = Field(status.feedbackForm, "Feedback");
+
+        managers.AddComponent<PatchNotesManager>();
+        Panel(main, "News").AddComponent<NewsPanel>().newsText = Child<TextMeshProUGUI>(main, "NewsText");
 
         RedeemCodePanel redeem = Panel(main, "RedeemCodePanel").AddComponent<RedeemCodePanel>();
-        redeem.codeRedeemField = Child<DrasavoInputField>(redeem.gameObject, "Code");
+        redeem.codeRedeemField = Field(redeem.gameObject, "Code");
         redeem.redeemCodeBtn = Child<DrasavoButton>(redeem.gameObject, "Redeem");
         redeem.codeRedeemStatusText = Child<DrasavoText>(redeem.gameObject, "Status");
 
@@ -146,8 +194,8 @@ public static class LauncherScenes
         GameObject loginPanel = Panel(loginCanvas, "LoginPanel");
         loginCanvas.AddComponent<LoginCanvas>().loginPanel = loginPanel;
         Login login = Panel(loginPanel, "Login").AddComponent<Login>();
-        login.userName = Child<DrasavoInputField>(login.gameObject, "UserName");
-        login.userPass = Child<DrasavoInputField>(login.gameObject, "Password");
+        login.userName = Field(login.gameObject, "UserName");
+        login.userPass = Field(login.gameObject, "Password");
         login.statusText = Child<DrasavoText>(login.gameObject, "Status");
         login.loadingPanel = loadingPanel;
 
@@ -155,9 +203,9 @@ public static class LauncherScenes
         register.loginPanel = login.gameObject;
         register.mainMenuPanel = main;
         register.toolkitPanel = loading.toolkitScreen;
-        register.username = Child<DrasavoInputField>(register.gameObject, "UserName");
-        register.password = Child<DrasavoInputField>(register.gameObject, "Password");
-        register.email = Child<DrasavoInputField>(register.gameObject, "Email");
+        register.username = Field(register.gameObject, "UserName");
+        register.password = Field(register.gameObject, "Password");
+        register.email = Field(register.gameObject, "Email");
         register.statusText = Child<DrasavoText>(register.gameObject, "Status");
 
         LogoutButton logout = Panel(main, "Logout").AddComponent<LogoutButton>();
