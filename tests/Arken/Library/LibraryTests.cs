@@ -297,8 +297,6 @@ namespace Tests.Arken.Library
             ToolkitScenes.Register();
             UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu2");
             EngineHost.RunFrame();
-            // The main canvas's message area, where the importer's prompts go.
-            new GameObject("Messages", typeof(RectTransform)).tag = "MessagePromptHolder";
             string source = Path.Combine(root, "in", "Stone.png").Replace('\\', '/');
             Directory.CreateDirectory(Path.GetDirectoryName(source));
             Texture2D image = new Texture2D(4, 2);
