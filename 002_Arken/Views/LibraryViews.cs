@@ -74,7 +74,7 @@ public static class LibraryViews
             var g = Node("TagsPanel", null, typeof(ContentTagsPanel));
             var p = g.GetComponent<ContentTagsPanel>();
             p.presetHolder = Node("Tags", g.transform).transform;
-            p.tagField = Node("TagField", g.transform, typeof(DrasavoInputField)).GetComponent<DrasavoInputField>();
+            p.tagField = Node("TagField", g.transform, typeof(Image), typeof(DrasavoInputField)).GetComponent<DrasavoInputField>();
             p.tagField.textComponent = Text(p.tagField.gameObject);
             TextButton("AddTag", g.transform).onClick.AddListener(p.AddTag);
             return g;
@@ -93,6 +93,55 @@ public static class LibraryViews
             var b = g.GetComponent<TagSelectionButton>();
             b.myText = Text(g);
             TextButton("Remove", g.transform).onClick.AddListener(b.RemoveTag);
+            return g;
+        });
+
+        Resources.Register("Prefabs/UI/Windows/Content Library", () =>
+        {
+            var g = CoreViews.Window("Content Library", "content library");
+            g.SetActive(false);
+            var b = g.AddComponent<ContentLibraryFileBrowser>();
+            b.contentHolder = Node("Content", g.transform).transform;
+            b.filePathHolder = Node("FilePath", g.transform).transform;
+            b.fileNavigationSectionWidth = (RectTransform)Node("FilePathSection", g.transform).transform;
+            b.fileNavigationSectionWidth.sizeDelta = new Vector2(800, 40);
+            b.filePathNavigationObj = b.filePathHolder.gameObject;
+            b.contentScrollbar = Node("Scrollbar", g.transform, typeof(Scrollbar)).GetComponent<Scrollbar>();
+            b.searchField = Node("Search", g.transform, typeof(Image), typeof(DrasavoInputField)).GetComponent<DrasavoInputField>();
+            b.searchField.textComponent = Text(b.searchField.gameObject);
+            b.searchFilterObj = Node("SearchFilters", g.transform);
+            b.searchFilterHolder = b.searchFilterObj.transform;
+            b.suggestedSearchObj = Node("SuggestedFilters", g.transform);
+            b.suggestedSearchFilterHolder = b.suggestedSearchObj.transform;
+            var search = Node("SearchSection", g.transform, typeof(Button), typeof(T3CollapsibleBtn)).GetComponent<T3CollapsibleBtn>();
+            search.collapsibleSection = b.searchFilterObj;
+            search.dropdownSectionName = "ContentLibrarySearch";
+            search.dropdownArrow = Node("Arrow", search.transform).transform;
+            b.searchSectionButton = search;
+            b.prevButton = TextButton("Back", g.transform);
+            b.prevButton.onClick.AddListener(b.GoToPreviousFolder);
+            b.nextButton = TextButton("Next", g.transform);
+            b.nextButton.onClick.AddListener(b.GoToNextFolder);
+            b.newFolderButton = TextButton("NewFolder", g.transform);
+            b.newFolderButton.gameObject.AddComponent<TooltipTextObject>();
+            b.copyBtn = TextButton("Copy", g.transform);
+            b.cutBtn = TextButton("Cut", g.transform);
+            b.pasteBtn = TextButton("Paste", g.transform);
+            b.deleteBtn = TextButton("Delete", g.transform);
+            b.clickthrough = b.contentHolder.gameObject.AddComponent<PassClickToOther>();
+            b.fileSelectionActionTextHolder = Node("FileSelection", g.transform);
+            b.fileSelectionActionTextText = Text(b.fileSelectionActionTextHolder);
+            b.fileSelectionButton = TextButton("SelectFiles", g.transform).gameObject;
+            b.fileSelectionButton.GetComponent<TextButton>().onClick.AddListener(b.SelectContent);
+            b.importingHeader = Node("ImportingHeader", g.transform);
+            b.importingDivider = Node("ImportingDivider", g.transform);
+            var shortcuts = Node("Shortcuts", g.transform, typeof(ContentLibraryShortcutPanel)).GetComponent<ContentLibraryShortcutPanel>();
+            shortcuts.holder = Node("Holder", shortcuts.transform).transform;
+            shortcuts.browser = b;
+            shortcuts.dropBox = Node("DropBox", shortcuts.transform, typeof(ArkenDropContentBox)).GetComponent<ArkenDropContentBox>();
+            shortcuts.dropBox.dropBoxImg = Node("Image", shortcuts.dropBox.transform, typeof(DrasavoUIImage)).GetComponent<DrasavoUIImage>();
+            shortcuts.dropBox.myText = Text(shortcuts.dropBox.gameObject);
+            b.shortcutPanel = shortcuts;
             return g;
         });
 
@@ -145,12 +194,12 @@ public static class LibraryViews
         return g;
     }
 
+    /// <summary>A text button: the label is its own graphic, on the same object.</summary>
     static TextButton TextButton(string name, Transform parent)
     {
-        var g = Node(name, parent, typeof(Image), typeof(TextButton));
+        var g = Node(name, parent, typeof(DrasavoText), typeof(TextButton));
         var b = g.GetComponent<TextButton>();
-        b.targetGraphic = g.GetComponent<Image>();
-        b.textComponent = Text(g);
+        b.targetGraphic = b.textComponent = g.GetComponent<DrasavoText>();
         return b;
     }
 

@@ -151,6 +151,7 @@ public static class ToolkitScenes
         Manager<IndexFunctionsManager>();
         Manager<FilesManager>();
         Manager<FileImporter>();
+        Manager<FileSelection>();
     }
 
     static T Manager<T>() where T : Component

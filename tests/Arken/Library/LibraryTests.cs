@@ -145,6 +145,27 @@ namespace Tests.Arken.Library
             Assert.Equal("Goblin", ((ArkenNoteUpgradeMeta)found.Content).Name);
         }
 
+        // library-9
+        [Fact]
+        public void TheContentLibraryWindowOpensOnTheHomeFolders()
+        {
+            DrasavoLibraryUpgrade.Initialize();
+            ToolkitScenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu2");
+            EngineHost.RunFrame();
+            // The object references the start scene keeps: the window's path buttons are text buttons.
+            new GameObject("References").AddComponent<GameObjectReference>().drasavoTextButton = Resources.Load<GameObject>("Prefabs/UI/DrasavoTextButton");
+
+            GameObject window = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/Windows/Content Library"), GameObject.FindGameObjectWithTag("MainMenuCanvas").transform) as GameObject;
+            window.SetActive(true);
+            EngineHost.RunFrames(3);
+            ContentLibraryFileBrowser browser = window.GetComponent<ContentLibraryFileBrowser>();
+            Func<string[]> folders = () => browser.contentHolder.GetComponentsInChildren<ArkenFolderIconButton>()
+                .Select(f => f.GetComponent<DrasavoTextImageButton>().Text).ToArray();
+
+            Assert.Equal(new[] { "Content Packs", "User Content", "Deleted Content" }, folders());
+        }
+
         // library-26
         [Fact]
         public void TagsOfLoadedContentAreCollectedByTypeAndDropWithTheirLastItem()
