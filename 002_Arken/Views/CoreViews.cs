@@ -12,6 +12,9 @@ public static class CoreViews
 {
     public static void Register()
     {
+        // The language table (first line: the languages; then one key per line with its translations,
+        // tab-separated). The keys are the English texts, so English alone needs no rows.
+        Resources.Register("Languages/Localisation", () => new TextAsset("English\n"));
         Resources.Register("Prefabs/UI/PopupCanvas", () => Canvas("PopupCanvas"));
         Resources.Register("Prefabs/UI/PopunderCanvas", () => Canvas("PopunderCanvas"));
         Resources.Register("Prefabs/UI/ArkenText", () => Node("ArkenText", null, typeof(DrasavoText)));

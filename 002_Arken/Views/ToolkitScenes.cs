@@ -102,6 +102,7 @@ public static class ToolkitScenes
         windows.arkenbarAnchor = UI("ArkenbarAnchor", canvas.transform).GetComponent<RectTransform>();
 
         Manager<InputManager>();
+        Manager<LocalisationManager>();
         Manager<MapOptions>();
         Manager<CursorManager>();
         // Blank clips stand in for the UI sounds, one per SoundType in its order.

@@ -84,6 +84,27 @@ namespace Tests.Arken.Core
             }
         }
 
+        /// <summary>core-19: texts follow the language in config; choosing another is saved and announced.</summary>
+        [Fact]
+        public void LanguageTableTranslatesAndTheChoiceIsSaved()
+        {
+            Resources.Load("Languages/Localisation");
+            Resources.Register("Languages/Localisation", () => new TextAsset("English\tDeutsch\nSettings\tEinstellungen\n"));
+            ConfigFileManager.SetConfigVariable("Language", "Deutsch");
+            new GameObject("Localisation").AddComponent<LocalisationManager>();
+            Assert.Equal("Einstellungen", LocalisationManager.Translation("Settings"));
+            Assert.Equal("Unknown", LocalisationManager.Translation("Unknown"));
+
+            string heard = null;
+            StringEvent onChanged = l => heard = l;
+            LocalisationManager.OnLanguageChanged += onChanged;
+            LocalisationManager.SelectLanguage("English");
+            LocalisationManager.OnLanguageChanged -= onChanged;
+            Assert.Equal("English", heard);
+            Assert.Equal("English", ConfigFileManager.GetVariable("Language"));
+            Assert.Equal("Settings", LocalisationManager.Translation("Settings"));
+        }
+
         /// <summary>core-23: the window takes the stored share of the screen, and stores its own on quit.</summary>
         [Fact]
         public void WindowSizeIsRestoredAndStoredAsAShareOfTheScreen()
