@@ -27,6 +27,39 @@ namespace Tests.Arken.Core
             Assert.Empty(Object.FindObjectsOfType<YesNoPrompt>());
         }
 
+        /// <summary>core-10: presses become click events; a second press within the double-click time is a double click.</summary>
+        [Fact]
+        public void SecondPressWithinTheThresholdIsADoubleClick()
+        {
+            int downs = 0, doubles = 0;
+            VoidEvent onDown = () => downs++, onDouble = () => doubles++;
+            InputManager.OnLeftClickDown += onDown;
+            InputManager.OnLeftDoubleClick += onDouble;
+            try
+            {
+                Click();
+                Click();
+                Assert.Equal(1, doubles);
+                EngineHost.RunFrames(30);
+                Click();
+                Assert.Equal(3, downs);
+                Assert.Equal(1, doubles);
+            }
+            finally
+            {
+                InputManager.OnLeftClickDown -= onDown;
+                InputManager.OnLeftDoubleClick -= onDouble;
+            }
+        }
+
+        static void Click()
+        {
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrame();
+        }
+
         /// <summary>core-11: a command file dropped in &lt;install&gt;/ToolkitURI/ is pressed as a hotkey, then deleted.</summary>
         [Fact]
         public void CommandFileIsPressedAsAHotkeyAndDeleted()
