@@ -105,6 +105,39 @@ namespace Tests.Arken.Core
             Assert.Equal("Settings", LocalisationManager.Translation("Settings"));
         }
 
+        /// <summary>core-18: the settings panel shows the stored limits; a frame limit under 10 is raised to 10, applied and saved.</summary>
+        [Fact]
+        public void FramerateLimitIsAtLeastTenAppliedAndSaved()
+        {
+            ConfigFileManager.SetConfigVariable("MaxFramerate", 30);
+            var g = new GameObject("QualitySettings", typeof(RectTransform));
+            g.SetActive(false);
+            var panel = g.AddComponent<QualitySettingsPanel>();
+            panel.frameRateText = Widget<DrasavoText>(g);
+            panel.imageQualityDropdown = Widget<ArkenDropdown>(g);
+            panel.fogQualityDropdown = Widget<ArkenDropdown>(g);
+            panel.lightingQualityDropdown = Widget<ArkenDropdown>(g);
+            panel.renderModeDropdown = Widget<ArkenDropdown>(g);
+            panel.framerateInput = Widget<DrasavoInputField>(g);
+            panel.undoRedoSizeInput = Widget<DrasavoInputField>(g);
+            panel.thumbnailPlacementThreshold = Widget<DrasavoSlider>(g);
+            g.SetActive(true);
+            EngineHost.RunFrame();
+            Assert.Equal("30", panel.framerateInput.text);
+
+            panel.framerateInput.onEndEdit.Invoke("5");
+            Assert.Equal("10", panel.framerateInput.text);
+            Assert.Equal(10, Application.targetFrameRate);
+            Assert.Equal(10, ConfigFileManager.GetVariable("MaxFramerate", 0));
+        }
+
+        static T Widget<T>(GameObject parent) where T : Component
+        {
+            var g = new GameObject(typeof(T).Name, typeof(RectTransform));
+            g.transform.SetParent(parent.transform, false);
+            return g.AddComponent<T>();
+        }
+
         /// <summary>core-23: the window takes the stored share of the screen, and stores its own on quit.</summary>
         [Fact]
         public void WindowSizeIsRestoredAndStoredAsAShareOfTheScreen()
