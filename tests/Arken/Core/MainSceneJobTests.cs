@@ -117,6 +117,23 @@ namespace Tests.Arken.Core
             }
         }
 
+        /// <summary>core-14: hovering shows the tooltip box on the popup canvas, several lines on the taller box; leaving removes it.</summary>
+        [Fact]
+        public void TooltipBoxShowsOnHoverAndGoesOnExit()
+        {
+            var label = new GameObject("Label", typeof(RectTransform)).AddComponent<TooltipTextObject>();
+            label.highlightText = "Line one\\nLine two";
+            label.MouseStartHover();
+            var box = Object.FindObjectOfType<TooltipText>();
+            Assert.Same(CanvasManager.PopupCanvas, box.transform.parent);
+            Assert.Equal("Line one\nLine two", box.myText.text);
+            Assert.Equal(new Vector2(0f, 0.75f), box.GetComponent<RectTransform>().pivot);
+
+            ExecuteEvents.Execute(label.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerExitHandler);
+            EngineHost.RunFrame();
+            Assert.Null(Object.FindObjectOfType<TooltipText>());
+        }
+
         /// <summary>core-9: a web link pinned to the Arkenbar gets a button and is saved.</summary>
         [Fact]
         public void ArkenbarKeepsAPinnedLink()
