@@ -1,5 +1,6 @@
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -136,6 +137,33 @@ namespace Tests.Arken.Core
             var g = new GameObject(typeof(T).Name, typeof(RectTransform));
             g.transform.SetParent(parent.transform, false);
             return g.AddComponent<T>();
+        }
+
+        /// <summary>core-22: a collapsible section keeps its open/closed state in config and opens that way next time.</summary>
+        [Fact]
+        public void CollapsibleSectionRemembersItsState()
+        {
+            var first = Collapsible();
+            EngineHost.RunFrame();
+            Assert.True(ConfigFileManager.GetVariable("T3CollapsibleState-Test", false));
+
+            ExecuteEvents.Execute(first.gameObject, new PointerEventData(null) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            Assert.False(first.collapsibleSection.activeSelf);
+            Assert.False(ConfigFileManager.GetVariable("T3CollapsibleState-Test", true));
+
+            Assert.False(Collapsible().collapsibleSection.activeSelf);
+        }
+
+        static T3CollapsibleBtn Collapsible()
+        {
+            var g = new GameObject("Heading", typeof(RectTransform), typeof(Button));
+            g.SetActive(false);
+            var b = g.AddComponent<T3CollapsibleBtn>();
+            b.dropdownSectionName = "Test";
+            b.collapsibleSection = new GameObject("Section", typeof(RectTransform));
+            b.dropdownArrow = new GameObject("Arrow", typeof(RectTransform)).transform;
+            g.SetActive(true);
+            return b;
         }
 
         /// <summary>core-23: the window takes the stored share of the screen, and stores its own on quit.</summary>
