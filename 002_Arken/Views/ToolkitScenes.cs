@@ -62,6 +62,8 @@ public static class ToolkitScenes
         references.rightClickMenu = Resources.Load<GameObject>("Prefabs/UI/RightClickMenu");
         references.rightClickButton = Resources.Load<GameObject>("Prefabs/UI/RightClickButton");
         references.rightClickDivider = Resources.Load<GameObject>("Prefabs/UI/RightClickDivider");
+        references.mapBaseObject = Resources.Load<GameObject>("Prefabs/Map/MapBaseObject");
+        NotesViews.SetSceneReferences(references);
         var receiver = managers.AddComponent<OSCReceiver>();
         int port;
         int.TryParse(Environment.GetEnvironmentVariable("ARKEN_OSC_PORT"), out port);
@@ -96,6 +98,8 @@ public static class ToolkitScenes
         prompts.sliderPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/SliderPrompt");
         prompts.sliderBorderlessPromptObj = prompts.sliderPromptObj;
         prompts.loadbarPromptObj = Resources.Load<GameObject>("Prefabs/UI/LoadbarPrompt");
+        prompts.dicePromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/DicePrompt");
+        UI("MessagePromptHolder", canvas.transform).tag = "MessagePromptHolder";
 
         var windows = Manager<WindowManager>();
         windows.taskbarAnchor = UI("TaskbarAnchor", canvas.transform).GetComponent<RectTransform>();
@@ -128,6 +132,22 @@ public static class ToolkitScenes
         progress.mainTextLeft = UI("MainText", canvas.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
         progress.detailTextRight = UI("DetailText", canvas.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
         Manager<DrasavoBar>().holder = UI("DrasavoBar", canvas.transform).transform;
+
+        // The map editor: the map camera, the holder placed content goes under, the map canvas
+        // and the map singletons.
+        var mapCamera = new GameObject("Main Camera");
+        mapCamera.tag = "MainCamera";
+        mapCamera.AddComponent<Camera>();
+        new GameObject("MapTileHolder").tag = "MapTileHolder";
+        UI("MapCanvas", null, typeof(Canvas)).tag = "MapCanvas";
+        Manager<MapManagerUpgrade>();
+        Manager<PlaceMapTile>();
+        Manager<TileManager>();
+        Manager<Condemner>();
+        Manager<MapActionManager>();
+        Manager<CartographerUpgrade>();
+        NotesViews.Build<DiceRoller>("DiceRoller");
+        Manager<IndexFunctionsManager>();
     }
 
     static T Manager<T>() where T : Component
