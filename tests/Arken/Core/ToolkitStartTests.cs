@@ -1,5 +1,6 @@
 using System.IO;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -11,7 +12,7 @@ namespace Tests.Arken.Core
         static LaunchTest Gate() { return Object.FindObjectOfType<LaunchTest>(); }
 
         [Fact]
-        public void StartedAloneShowsE01AndStaysInPreScene()
+        public void StartedAloneShowsE01UntilItsCloseButtonQuits()
         {
             LauncherFiles();
             ToolkitScenes.Register();
@@ -22,6 +23,10 @@ namespace Tests.Arken.Core
             Assert.Equal("PreScene", SceneManager.GetActiveScene().name);
             Assert.Contains("E01", Gate().errorText.text);
             Assert.True(Gate().closeButton.activeSelf);
+            Assert.False(EngineHost.QuitRequested);
+
+            ExecuteEvents.Execute(Gate().closeButton, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            Assert.True(EngineHost.QuitRequested);
         }
 
         [Fact]
