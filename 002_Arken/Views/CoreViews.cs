@@ -140,7 +140,12 @@ public static class CoreViews
         });
         Resources.Register("Prefabs/UI/Windows/TaskbarWindowButton", () =>
         {
-            var g = Node("TaskbarWindowButton", null, typeof(Image), typeof(TaskbarWindowButton));
+            var g = Node("TaskbarWindowButton", null, typeof(DrasavoText), typeof(ArkenTextImageButton), typeof(TaskbarWindowButton));
+            var button = g.GetComponent<ArkenTextImageButton>();
+            button.targetGraphic = button.textComponent = g.GetComponent<DrasavoText>();
+            button.extraImages = new System.Collections.Generic.List<Graphic>();
+            button.backgroundImages = new System.Collections.Generic.List<Graphic>();
+            button.otherImages = new System.Collections.Generic.List<Graphic>();
             var b = g.GetComponent<TaskbarWindowButton>();
             b.windowIcon = Node("Icon", g.transform, typeof(RawImage)).GetComponent<RawImage>();
             b.closeBtn = Node("Close", g.transform, typeof(Button));

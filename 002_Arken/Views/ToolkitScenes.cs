@@ -132,6 +132,7 @@ public static class ToolkitScenes
         progress.mainTextLeft = UI("MainText", canvas.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
         progress.detailTextRight = UI("DetailText", canvas.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
         Manager<DrasavoBar>().holder = UI("DrasavoBar", canvas.transform).transform;
+        Manager<Taskbar>().holder = UI("Taskbar", canvas.transform).transform;
 
         // The map editor: the map camera, the holder placed content goes under, the map canvas
         // and the map singletons.

@@ -134,6 +134,23 @@ namespace Tests.Arken.Core
             Assert.Null(Object.FindObjectOfType<TooltipText>());
         }
 
+        /// <summary>core-8: an opened window gets a taskbar button; selecting the front window minimises it, again restores it.</summary>
+        [Fact]
+        public void TaskbarButtonMinimisesAndRestoresItsWindow()
+        {
+            Resources.Register("Prefabs/UI/Windows/Test Window", () => CoreViews.Window("Test Window", ""));
+            WindowManager.OpenWindow("Test Window", "");
+            var button = Object.FindObjectOfType<TaskbarWindowButton>();
+            var window = WindowManager.WindowObjectForName("Test Window", "");
+            Assert.Equal("Test Window", button.GetComponent<DrasavoTextImageButton>().Text);
+
+            button.WindowSelected();
+            Assert.False(window.activeSelf);
+            Assert.True(WindowManager.WindowForName("Test Window", "").IsMinimised);
+            button.WindowSelected();
+            Assert.True(window.activeSelf);
+        }
+
         /// <summary>core-9: a web link pinned to the Arkenbar gets a button and is saved.</summary>
         [Fact]
         public void ArkenbarKeepsAPinnedLink()
