@@ -71,6 +71,8 @@ public static class ToolkitScenes
         var everything = managers.AddComponent<EverythingManager>();
         everything.logger = managers.AddComponent<DrasavoLogger>();
         everything.receiver = receiver;
+        // The library files what its loader threads find each frame, from the start on.
+        managers.AddComponent<DrasavoLibraryUpgrade>();
     }
 
     /// <summary>
@@ -149,6 +151,8 @@ public static class ToolkitScenes
         Manager<CartographerUpgrade>();
         NotesViews.Build<DiceRoller>("DiceRoller");
         Manager<IndexFunctionsManager>();
+        Manager<FilesManager>();
+        Manager<FileImporter>();
     }
 
     static T Manager<T>() where T : Component
