@@ -12,6 +12,14 @@ public static class MapsModelViews
     public static void Register()
     {
         Resources.Register("Prefabs/Map/MapBaseObject", MapBaseObject);
+        Resources.Register("Prefabs/UI/LoadBar", () =>
+        {
+            var g = UINode("LoadBar", null, typeof(LoadBar));
+            var l = g.GetComponent<LoadBar>();
+            l.bar = UINode("Bar", g.transform, typeof(Image)).GetComponent<RectTransform>();
+            l.statusText = UINode("Status", g.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            return g;
+        });
         Resources.Register("Prefabs/Map/MapGhostTile", () => Node("MapGhostTile", typeof(SpriteRenderer)));
         Resources.Register("Prefabs/Map/MapSingleTile", () => Node("MapSingleTile", typeof(SpriteRenderer)));
         Resources.Register("Prefabs/Map/GroupGhostObject", () => Node("GroupGhostObject", typeof(SpriteRenderer)));

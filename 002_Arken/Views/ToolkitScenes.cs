@@ -113,13 +113,24 @@ public static class ToolkitScenes
         Manager<ProgressBarManager>();
         Manager<DrasavoBar>().holder = UI("DrasavoBar", canvas.transform).transform;
 
-        // The map editor: the map camera, the holder placed content goes under, the map canvas
-        // and the map singletons.
-        var mapCamera = new GameObject("Main Camera");
-        mapCamera.tag = "MainCamera";
-        mapCamera.AddComponent<Camera>();
+        // The map editor: its cameras (map, player screen, player screen UI, export, dice), the
+        // holder placed content goes under, the map canvas with the selection's transform
+        // overlay, and the map singletons.
+        foreach (string cameraTag in new[] { "MainCamera", "PlayerMapCam", "PlayerMapUICam", "ExportMapCam", "DiceCam" })
+        {
+            var camera = new GameObject(cameraTag);
+            camera.tag = cameraTag;
+            camera.AddComponent<Camera>();
+        }
         new GameObject("MapTileHolder").tag = "MapTileHolder";
-        UI("MapCanvas", null, typeof(Canvas)).tag = "MapCanvas";
+        var mapCanvas = UI("MapCanvas", null, typeof(Canvas));
+        mapCanvas.tag = "MapCanvas";
+        var transforms = UI("MapObjectTransforms", mapCanvas.transform, typeof(MapObjectTransforms)).GetComponent<MapObjectTransforms>();
+        transforms.rotationObj = UI("Rotation", transforms.transform).GetComponent<RectTransform>();
+        transforms.rotationGraphicObj = UI("RotationGraphic", transforms.transform).GetComponent<RectTransform>();
+        transforms.pivotObj = UI("Pivot", transforms.transform).GetComponent<RectTransform>();
+        transforms.rotationPivotLine = UI("RotationPivotLine", transforms.transform).GetComponent<RectTransform>();
+        Manager<CameraManagement>();
         Manager<MapManagerUpgrade>();
         Manager<PlaceMapTile>();
         Manager<TileManager>();
