@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests.Arken.Audio
@@ -42,6 +44,7 @@ namespace Tests.Arken.Audio
             GameObjectReference refs = new GameObject("References").AddComponent<GameObjectReference>();
             refs.ambientSoundObject = Resources.Load<GameObject>("Tests/AmbientSound");
             refs.oneOffAmbienceObject = Resources.Load<GameObject>("Tests/OneOffAmbience");
+            refs.oneOffSFXObject = refs.oneOffAmbienceObject;
             AmbiencePlayer.Initialize();
         }
 
@@ -179,6 +182,47 @@ namespace Tests.Arken.Audio
             Assert.Single(AmbiencePlayer.ActiveAmbiences);
             Assert.Empty(UnityEngine.Object.FindObjectsOfType<AmbientSound>());
             Assert.Empty(PlayingSources());
+        }
+    
+
+        [Fact]
+        public void SoundEffectPlaysOneVariantOnceThenRemovesItself()
+        {
+            ContentItem door = SaveSFX("Door", 0.25f, "Creak", "Slam");
+
+            SFXPlayer.PlaySFX(door);
+            RunUntil(() => PlayingSources().Length > 0, 60);
+
+            AudioSource src = Assert.Single(PlayingSources());
+            Assert.Equal(0.25f, src.clip.length);
+            Assert.True(OnceOffSFXPlay.TrackIsPlaying(door));
+            RunUntil(() => src == null, 120);
+            Assert.True(src == null);
+            Assert.Empty(PlayingSources());
+        }
+
+        [Fact]
+        public void ChannelSliderSetsTheMixerInDecibelsSavesTheLevelAndMutes()
+        {
+            AudioMixer mixer = new AudioMixer();
+            GameObject go = new GameObject("Music volume", typeof(RectTransform));
+            Slider slider = go.AddComponent<Slider>();
+            MusicMasterSlider channel = go.AddComponent<MusicMasterSlider>();
+            channel.m = mixer;
+            channel.mixer = "SongVolume";
+            slider.onValueChanged.AddListener(channel.SetMixerValue);
+            EngineHost.RunFrame();
+
+            slider.value = 0.5f;
+            mixer.GetFloat("SongVolume", out float db);
+            Assert.Equal(-6.02f, db, 2);
+            Assert.Equal(0.5f, ConfigFileManager.GetVariable("SoundscapeSongVolume", 1f));
+
+            channel.ToggleMute();
+            mixer.GetFloat("SongVolume", out db);
+            Assert.True(db <= -80f);
+            channel.ToggleMute();
+            Assert.Equal(0.5f, slider.value);
         }
     }
 }
