@@ -224,5 +224,27 @@ namespace Tests.Arken.Audio
             channel.ToggleMute();
             Assert.Equal(0.5f, slider.value);
         }
+    
+
+        [Fact]
+        public void TransportMovesToTheNextSongAndStopEndsPlayback()
+        {
+            ArkenPlaylist playlist = new ArkenPlaylist("Tavern");
+            playlist.AddSong(SaveSong("Alpha", 2f, "Main"));
+            playlist.AddSong(SaveSong("Beta", 2f, "Main"));
+            MusicCommand transport = new GameObject("Transport").AddComponent<MusicCommand>();
+            MusicPlayer.SetPlaylist(new ContentItem("", playlist));
+            RunUntil(() => MusicPlayer.SongIsPlaying);
+
+            transport.NextSong();
+            Func<bool> onlyBeta = () => Array.TrueForAll(UnityEngine.Object.FindObjectsOfType<MusicTrackSound>(), t => t.name.Contains("Beta"));
+            RunUntil(() => onlyBeta() && MusicPlayer.SongIsPlaying);
+
+            Assert.True(onlyBeta());
+            Assert.True(MusicPlayer.SongIsPlaying);
+            transport.Stop();
+            RunUntil(() => !MusicPlayer.SongIsPlaying, 300);
+            Assert.False(MusicPlayer.SongIsPlaying);
+        }
     }
 }
