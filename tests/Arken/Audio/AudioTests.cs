@@ -246,5 +246,27 @@ namespace Tests.Arken.Audio
             RunUntil(() => !MusicPlayer.SongIsPlaying, 300);
             Assert.False(MusicPlayer.SongIsPlaying);
         }
+    
+
+        [Fact]
+        public void PackInstallRepointsOwnAudioIntoThePackAndLeavesOtherPacksAudio()
+        {
+            ArkenPlaylist playlist = new ArkenPlaylist("Tavern");
+            playlist.AddSong(SaveSong("Alpha", 0.1f, "Main"));
+            playlist.AddSong(SaveSong("Beta", 0.1f, "Main")).SetFilePath("Packs/Belveto/Audio/Songs/Beta.rwmeta");
+            AmbiencePreset preset = new AmbiencePreset("Storm");
+            preset.AddTrack(SaveSFX("Rain", 0.1f, "Rain 1"));
+
+            playlist.SetCreator("Ann");
+            playlist.SetPack("Forest");
+            playlist.UpdatePaths();
+            preset.SetCreator("Quavobex");
+            preset.SetPack("Core");
+            preset.UpdatePaths();
+
+            Assert.Equal("Packs/AnnForest/Audio/Songs/Alpha.rwmeta", playlist.Songs[0].FilePath);
+            Assert.Equal("Packs/Belveto/Audio/Songs/Beta.rwmeta", playlist.Songs[1].FilePath);
+            Assert.Equal("Packs/Core/Audio/SFX/Rain.rwmeta", preset.AllTracks[0].FilePath);
+        }
     }
 }
