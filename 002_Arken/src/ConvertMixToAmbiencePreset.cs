@@ -31,8 +31,9 @@ public class ConvertMixToAmbiencePreset : MonoBehaviour
                 ambi.AddTrack(ci);
             }
         }
-        // Saved before the mix is deleted, so a failed save leaves the mix in place.
+        // Saved before the mix is deleted, so a failed save leaves the mix in place. Only the mix
+        // goes: deleting it with its pair files would take the new preset beside it too.
         FilesManager.SaveFile(ambi, Utilities.ReplaceExtension(m.FullFilePath, ".rwamb"));
-        FilesManager.DeleteFile(m.FullFilePath, false);
+        FilesManager.DeleteFileNotPair(m.FullFilePath, false);
     }
 }

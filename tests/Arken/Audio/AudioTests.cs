@@ -268,5 +268,55 @@ namespace Tests.Arken.Audio
             Assert.Equal("Packs/Belveto/Audio/Songs/Beta.rwmeta", playlist.Songs[1].FilePath);
             Assert.Equal("Packs/Core/Audio/SFX/Rain.rwmeta", preset.AllTracks[0].FilePath);
         }
+    
+
+        [Fact]
+        public void OldAmbienceMixBecomesOnePresetOfAllItsTracks()
+        {
+            AmbiencePreset rain = new AmbiencePreset("Rain");
+            rain.AddTrack(SaveSFX("Rain", 0.1f, "Rain 1"));
+            AmbiencePreset wind = new AmbiencePreset("Wind");
+            wind.AddTrack(SaveSFX("Wind", 0.1f, "Gust"));
+            wind.AddTrack(SaveSFX("Howl", 0.1f, "Howl"));
+            AmbienceMix mix = new AmbienceMix("Storm");
+            foreach (AmbiencePreset p in new[] { rain, wind })
+            {
+                string path = FilePathLocation.ReturnAmbiencePresetBasePath() + p.Name + ".rwamb";
+                FilesManager.SaveFile(p, path);
+                mix.AddAmbiencePreset(new ContentItem(path, p));
+            }
+            string mixPath = FilePathLocation.dataPath + "MyAssets/Mixes/Storm.rwmix";
+            FilesManager.SaveFile(mix, mixPath);
+
+            new GameObject("Converter").AddComponent<ConvertMixToAmbiencePreset>();
+            EngineHost.RunFrame();
+
+            Assert.False(File.Exists(mixPath));
+            AmbiencePreset converted = FilesManager.LoadFile(Path.ChangeExtension(mixPath, ".rwamb")) as AmbiencePreset;
+            Assert.Equal("Storm", converted.Name);
+            Assert.Equal(new[] { "Rain", "Wind", "Howl" }, converted.AllTracks.ConvertAll(t => t.As<AmbienceTrack>().Name));
+        }
+
+        [Fact]
+        public void AmbienceFadeSettingIsSavedCappedAtFiveSecondsAndIgnoresText()
+        {
+            GameObject go = new GameObject("Soundscape settings");
+            go.SetActive(false);
+            SoundscapesSettingsPanel panel = go.AddComponent<SoundscapesSettingsPanel>();
+            panel.musicFadeTime = go.AddComponent<DrasavoInputField>();
+            panel.ambienceFadeTime = new GameObject("Ambience fade").AddComponent<DrasavoInputField>();
+            panel.musicStopButtonFadesOut = new GameObject("Music stop").AddComponent<ArkenCheckbox>();
+            panel.ambienceStopButtonFadesOut = new GameObject("Ambience stop").AddComponent<ArkenCheckbox>();
+            go.SetActive(true);
+
+            panel.SetAmbienceFade("3");
+            Assert.Equal(3f, AmbiencePlayer.CrossfadeTime);
+            Assert.Equal(3f, ConfigFileManager.GetVariable("AmbienceCrossfadeTime", 0f));
+
+            panel.SetAmbienceFade("9");
+            panel.SetAmbienceFade("soon");
+            Assert.Equal("5", panel.ambienceFadeTime.text);
+            Assert.Equal(3f, AmbiencePlayer.CrossfadeTime);
+        }
     }
 }
