@@ -318,5 +318,30 @@ namespace Tests.Arken.Audio
             Assert.Equal("5", panel.ambienceFadeTime.text);
             Assert.Equal(3f, AmbiencePlayer.CrossfadeTime);
         }
+    
+
+        [Fact]
+        public void UISoundPansByScreenPositionAtTheUIVolumeAndRespectsSwitchedOffSounds()
+        {
+            UISoundManager ui = new GameObject("UI sounds").AddComponent<UISoundManager>();
+            ui.clips = new System.Collections.Generic.List<AudioClip>();
+            for (int i = 0; i < 12; i++) ui.clips.Add(AudioClip.Create("ui" + i, 800, 1, 8000, false));
+            UISoundManager.SetVolume(0.4f);
+
+            UISoundManager.PlaySound(UISoundManager.SoundType.Error, Screen.width);
+            UISoundManager.PlaySound(UISoundManager.SoundType.Click, 0);
+
+            AudioSource error = Assert.Single(ui.GetComponents<AudioSource>());
+            Assert.Equal(0.75f, error.panStereo);
+            Assert.Equal(0.4f, error.volume);
+
+            UISoundManager.SetSoundActive("Click", true);
+            ConfigFileManager.SetConfigVariable("SpacializeUIAudio", false);
+            UISoundManager.PlaySound(UISoundManager.SoundType.Click, 0);
+
+            Assert.Equal(2, ui.GetComponents<AudioSource>().Length);
+            Assert.Equal(0f, ui.GetComponents<AudioSource>()[1].panStereo);
+            Assert.True(ConfigFileManager.GetVariable("UISound-Click", false));
+        }
     }
 }
