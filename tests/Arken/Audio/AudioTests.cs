@@ -343,5 +343,29 @@ namespace Tests.Arken.Audio
             Assert.Equal(0f, ui.GetComponents<AudioSource>()[1].panStereo);
             Assert.True(ConfigFileManager.GetVariable("UISound-Click", false));
         }
+    
+
+        [Fact]
+        public void ClearAllStopsAmbienceMusicAndSoundEffects()
+        {
+            AmbiencePreset preset = new AmbiencePreset("Storm");
+            preset.AddTrack(SaveSFX("Rain", 2f, "Rain 1"));
+            AmbiencePlayer.AddActiveAmbience(new ContentItem(FilePathLocation.ReturnAmbiencePresetBasePath() + "Storm.rwamb", preset));
+            ArkenPlaylist playlist = new ArkenPlaylist("Tavern");
+            playlist.AddSong(SaveSong("Alpha", 2f, "Main"));
+            MusicPlayer.SetPlaylist(new ContentItem("", playlist));
+            ContentItem door = SaveSFX("Door", 2f, "Creak");
+            SFXPlayer.PlaySFX(door);
+            RunUntil(() => PlayingSources().Length == 3);
+            Assert.Equal(3, PlayingSources().Length);
+
+            new GameObject("Clear all").AddComponent<ClearContent>().ClearAll();
+            RunUntil(() => PlayingSources().Length == 0, 300);
+
+            Assert.Empty(PlayingSources());
+            Assert.Empty(AmbiencePlayer.ActiveAmbiences);
+            Assert.Equal(0, MusicPlayer.Queue.Count);
+            Assert.False(OnceOffSFXPlay.TrackIsPlaying(door));
+        }
     }
 }
