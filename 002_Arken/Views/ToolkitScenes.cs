@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -61,6 +62,8 @@ public static class ToolkitScenes
         references.rightClickMenu = Resources.Load<GameObject>("Prefabs/UI/RightClickMenu");
         references.rightClickButton = Resources.Load<GameObject>("Prefabs/UI/RightClickButton");
         references.rightClickDivider = Resources.Load<GameObject>("Prefabs/UI/RightClickDivider");
+        references.mapBaseObject = Resources.Load<GameObject>("Prefabs/Map/MapBaseObject");
+        NotesViews.SetSceneReferences(references);
         var receiver = managers.AddComponent<OSCReceiver>();
         int port;
         int.TryParse(Environment.GetEnvironmentVariable("ARKEN_OSC_PORT"), out port);
@@ -82,6 +85,7 @@ public static class ToolkitScenes
 
         var canvas = UI("MainMenuCanvas", null, typeof(Canvas), typeof(GraphicRaycaster));
         canvas.tag = "MainMenuCanvas";
+        UI("MessagePromptHolder", canvas.transform, typeof(VerticalLayoutGroup)).tag = "MessagePromptHolder";
 
         var prompts = Manager<PromptManager>();
         prompts.alertPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/AlertPrompt");
@@ -94,23 +98,55 @@ public static class ToolkitScenes
         prompts.sliderPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/SliderPrompt");
         prompts.sliderBorderlessPromptObj = prompts.sliderPromptObj;
         prompts.loadbarPromptObj = Resources.Load<GameObject>("Prefabs/UI/LoadbarPrompt");
+        prompts.dicePromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/DicePrompt");
+        UI("MessagePromptHolder", canvas.transform).tag = "MessagePromptHolder";
 
         var windows = Manager<WindowManager>();
         windows.taskbarAnchor = UI("TaskbarAnchor", canvas.transform).GetComponent<RectTransform>();
         windows.arkenbarAnchor = UI("ArkenbarAnchor", canvas.transform).GetComponent<RectTransform>();
 
         Manager<InputManager>();
+        Manager<MapOptions>();
         Manager<CursorManager>();
-        Manager<UISoundManager>();
-        Manager<FontReference>();
+        // Blank clips stand in for the UI sounds, one per SoundType in its order.
+        var sounds = Manager<UISoundManager>();
+        sounds.clips = new List<AudioClip>();
+        foreach (string sound in Enum.GetNames(typeof(UISoundManager.SoundType)))
+            sounds.clips.Add(AudioClip.Create(sound, 441, 1, 44100, false));
+        sounds.stretchSounds = new List<AudioClip> { sounds.clips[(int)UISoundManager.SoundType.Stretch] };
+        var fonts = Manager<FontReference>();
+        fonts.standardFont = Resources.Load<TMP_FontAsset>("Fonts/Standard");
+        fonts.dyslexicFont = Resources.Load<TMP_FontAsset>("Fonts/Dyslexic");
+        fonts.dnd5eText = Resources.Load<TMP_FontAsset>("Fonts/DnD5e");
         Manager<SpriteReference>();
         Manager<TextureReference>();
         Manager<UIUtilities>();
         Manager<Quit>();
         Manager<ThreadDispatcher>();
+        Manager<GetCmds>();
         Manager<RunCoroutine>();
-        Manager<ProgressBarManager>();
+        var progress = Manager<ProgressBarManager>();
+        progress.topBar = UI("TopBar", canvas.transform, typeof(Slider)).GetComponent<Slider>();
+        progress.bottomBar = UI("BottomBar", canvas.transform, typeof(Slider)).GetComponent<Slider>();
+        progress.mainTextLeft = UI("MainText", canvas.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+        progress.detailTextRight = UI("DetailText", canvas.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
         Manager<DrasavoBar>().holder = UI("DrasavoBar", canvas.transform).transform;
+
+        // The map editor: the map camera, the holder placed content goes under, the map canvas
+        // and the map singletons.
+        var mapCamera = new GameObject("Main Camera");
+        mapCamera.tag = "MainCamera";
+        mapCamera.AddComponent<Camera>();
+        new GameObject("MapTileHolder").tag = "MapTileHolder";
+        UI("MapCanvas", null, typeof(Canvas)).tag = "MapCanvas";
+        Manager<MapManagerUpgrade>();
+        Manager<PlaceMapTile>();
+        Manager<TileManager>();
+        Manager<Condemner>();
+        Manager<MapActionManager>();
+        Manager<CartographerUpgrade>();
+        NotesViews.Build<DiceRoller>("DiceRoller");
+        Manager<IndexFunctionsManager>();
     }
 
     static T Manager<T>() where T : Component

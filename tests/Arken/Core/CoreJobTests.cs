@@ -1,0 +1,118 @@
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests.Arken.Core
+{
+    /// <summary>Core jobs with the part of the main scene they use built by the test.</summary>
+    public class CoreJobTests : ToolkitFolder
+    {
+
+        /// <summary>The part of the main scene the UI jobs use: canvases as EverythingManager sets them up, and the prompts.</summary>
+        static void Canvases()
+        {
+            var refs = new GameObject("References").AddComponent<GameObjectReference>();
+            refs.popupCanvas = Resources.Load<GameObject>("Prefabs/UI/PopupCanvas");
+            refs.popunderCanvas = Resources.Load<GameObject>("Prefabs/UI/PopunderCanvas");
+            new GameObject("PromptManager").AddComponent<PromptManager>().colourPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/ColourPrompt");
+            EngineHost.RunFrame();
+            CanvasManager.Initialize();
+        }
+
+        /// <summary>core-12: a swatch asks for a colour; the picked colour reaches swatch and caller, presets are kept in config.</summary>
+        [Fact]
+        public void ColourPromptColoursTheSwatchAndKeepsPresets()
+        {
+            Canvases();
+
+            var swatch = new GameObject("Swatch", typeof(RectTransform)).AddComponent<Image>();
+            Color picked = Color.clear;
+            swatch.gameObject.AddComponent<ArkenColourSelector>().SelectColour(c => picked = c, Color.red, Color.white);
+            var picker = PromptManager.GetColourPrompt.GetComponent<AColorPicker>();
+            picker.SetColor(Color.blue);
+            Assert.Equal(Color.blue, picked);
+            Assert.Equal(Color.blue, swatch.color);
+
+            picker.AddColourPreset();
+            Assert.Equal("#0000FFFF", ConfigFileManager.GetVariable("ColourPresets"));
+            picker.presetHolder.GetChild(0).GetComponent<ColourPromptPreset>().Delete();
+            Assert.Equal("", ConfigFileManager.GetVariable("ColourPresets"));
+
+            AColorPicker.ClosePicker();
+            EngineHost.RunFrame();
+            Assert.Null(PromptManager.GetColourPrompt);
+        }
+
+        /// <summary>core-6/7: a window opens from its view, keeps its moved position in config, closes, and reopens where it was.</summary>
+        [Fact]
+        public void WindowOpensMovesClosesAndReopensWhereItWas()
+        {
+            Canvases();
+            var canvas = new GameObject("MainMenuCanvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
+            canvas.tag = "MainMenuCanvas";
+            for (int i = 0; i < 3; i++) new GameObject("Bar" + i, typeof(RectTransform)).transform.SetParent(canvas.transform, false);
+            new GameObject("WindowManager").AddComponent<WindowManager>();
+            new GameObject("UIUtilities").AddComponent<UIUtilities>();
+            Resources.Register("Prefabs/UI/Windows/Test Window", () => CoreViews.Window("Test Window", ""));
+            string opened = null, closed = null;
+            StringStringEvent onOpened = (n, t) => opened = n, onClosed = (n, t) => closed = n;
+            WindowManager.OnWindowOpened += onOpened;
+            WindowManager.OnWindowClosed += onClosed;
+            try
+            {
+                Assert.NotNull(WindowManager.OpenWindow("Test Window", ""));
+                Assert.Equal("Test Window", opened);
+                var ui = WindowManager.WindowObjectForName("Test Window", "").GetComponent<ArkenWindowUI>();
+                Assert.Same(canvas.transform, ui.transform.parent);
+                ui.SetWindowPosition(new Vector2(120, 240));
+                Assert.Equal(120, ConfigFileManager.GetVariable("Test WindowWindowPosX", 0));
+                Assert.Equal(240, ConfigFileManager.GetVariable("Test WindowWindowPosY", 0));
+
+                ui.CloseWindow();
+                EngineHost.RunFrame();
+                Assert.Equal("Test Window", closed);
+                Assert.False(WindowManager.WindowOpened("Test Window", ""));
+
+                var state = WindowManager.OpenWindow("Test Window", "");
+                Assert.Equal(new Vector3(120, 240, 0), state.Position.ToVector3());
+            }
+            finally
+            {
+                WindowManager.OnWindowOpened -= onOpened;
+                WindowManager.OnWindowClosed -= onClosed;
+            }
+        }
+
+        /// <summary>core-23: the window takes the stored share of the screen, and stores its own on quit.</summary>
+        [Fact]
+        public void WindowSizeIsRestoredAndStoredAsAShareOfTheScreen()
+        {
+            ConfigFileManager.SetConfigVariable("ScreenSizeXPercent", 0.5f);
+            ConfigFileManager.SetConfigVariable("ScreenSizeYPercent", 0.25f);
+            new GameObject("Resolution").AddComponent<SetCorrectResolution>();
+            EngineHost.RunFrame();
+            Assert.Equal(Display.main.systemWidth / 2, Screen.width);
+            Assert.Equal(Display.main.systemHeight / 4, Screen.height);
+
+            Screen.SetResolution(Display.main.systemWidth / 4, Display.main.systemHeight / 2, false);
+            Application.Quit();
+            Assert.Equal(0.25f, ConfigFileManager.GetVariable("ScreenSizeXPercent", 0f));
+            Assert.Equal(0.5f, ConfigFileManager.GetVariable("ScreenSizeYPercent", 0f));
+        }
+
+        /// <summary>core-27: work queued from another thread runs on the frame loop.</summary>
+        [Fact]
+        public void ThreadDispatcherRunsQueuedWorkOnTheNextFrame()
+        {
+            new GameObject("Dispatcher").AddComponent<ThreadDispatcher>();
+            int ranOn = -1;
+            var worker = new Thread(() => ThreadDispatcher.AddTask(() => ranOn = Thread.CurrentThread.ManagedThreadId));
+            worker.Start();
+            worker.Join();
+            Assert.Equal(-1, ranOn);
+            EngineHost.RunFrame();
+            Assert.Equal(Thread.CurrentThread.ManagedThreadId, ranOn);
+        }
+    }
+}
