@@ -117,6 +117,12 @@ public static class NotesViews
         return go;
     }
 
+    /// <summary>The project's classes: the global namespace and Arken's own.</summary>
+    static bool Project(Type t)
+    {
+        return t != null && (t.Namespace == null || t.Namespace.StartsWith("Arken"));
+    }
+
     static GameObject Child(GameObject parent, string name)
     {
         GameObject go = new GameObject(name, typeof(RectTransform));
@@ -127,14 +133,14 @@ public static class NotesViews
     /// <summary>
     /// Gives each unset reference field the project's scripts declare a child of its own named after
     /// the field: a GameObject, a Transform, or the field's component (an Image for a Graphic; under
-    /// a Selectable its target graphic, a text for a text button);
+    /// a Selectable its target graphic, a text for a text button; an input field gets its text);
     /// lists start empty, art is a blank texture or sprite. A project widget made so is filled in
     /// turn, two levels deep. The note window a field UI points back to is set by its Initialize,
     /// not here.
     /// </summary>
     static void Fill(Component c, int depth)
     {
-        for (Type type = c.GetType(); type != null && type.Namespace == null; type = type.BaseType)
+        for (Type type = c.GetType(); Project(type); type = type.BaseType)
         {
             foreach (FieldInfo f in type.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
             {
@@ -154,7 +160,9 @@ public static class NotesViews
                     if (typeof(TextButton).IsAssignableFrom(t)) child.AddComponent<DrasavoText>();
                     else if (typeof(Selectable).IsAssignableFrom(t)) child.AddComponent<Image>();
                     Component made = child.AddComponent(t);
-                    if (t.Namespace == null && depth < 2) Fill(made, depth + 1);
+                    // An input field's text.
+                    if (made is TMP_InputField input) input.textComponent = Child(child, "Text").AddComponent<TextMeshProUGUI>();
+                    if (Project(t) && depth < 2) Fill(made, depth + 1);
                     value = made;
                 }
                 else if (typeof(IList).IsAssignableFrom(t) && t.IsGenericType && !t.IsAbstract) value = Activator.CreateInstance(t);

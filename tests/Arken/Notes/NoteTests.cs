@@ -82,6 +82,43 @@ namespace Tests.Arken.Notes
             Assert.True(((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Locked);
         }
 
+        // notes-26: rows added in the table's UI are saved; a roll shows its value and the row holding it.
+        [Fact]
+        public void RollableTable_AddRowsAndRoll()
+        {
+            NotesScene.Fresh();
+            NotesScene.Prompts();
+            string path = CreateFromTemplate("Empty note", "Loot");
+            ArkenNoteUpgrade note = (ArkenNoteUpgrade)FilesManager.LoadFile(path);
+            note.Fields.AddRollableTableField("Loot table");
+            FilesManager.SaveFile(note, path);
+            global::Arken.ContentContainers.ArkenNoteFieldUIRollableTable table = OpenWindow(path).GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUIRollableTable>();
+
+            table.noOfRowsInput.text = "2";
+            table.AddRow();
+            table.Roll();
+
+            ArkenNoteFieldRollableTable saved = (ArkenNoteFieldRollableTable)((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Fields.AllFields.Single();
+            Assert.Equal(new[] { 1, 2, 3 }, saved.Rows.Select(r => r.To));
+            Assert.Matches("^Value: [1-3]\nEnter outcome here$", table.rollValueText.Text);
+        }
+
+        // notes-31: the index file keeps each indexed meta; loaded again it gives the same items.
+        [Fact]
+        public void Index_SavedAndLoaded()
+        {
+            NotesScene.Fresh();
+            NotesScene.Prompts();
+            CreateFromTemplate("Empty note", "Goblin Boss");
+            string indexed = Assert.Single(DrasavoIndex.Index).FullPathRelative;
+
+            DrasavoIndex.SaveIndex(DrasavoIndex.IndexCopy);
+            DrasavoIndex.Initialize();
+            DrasavoIndex.LoadIndex();
+
+            Assert.Equal(indexed, Assert.Single(DrasavoIndex.Index).FullPathRelative);
+        }
+
         // notes-37: campaigns are kept beside the selected world and come back when the world is selected again.
         [Fact]
         public void Campaigns_SavedPerWorld()
