@@ -38,7 +38,14 @@ public static class NotesViews
         Resources.Register(Encyclopedia + "noteAliasPanel", () => Build<NoteAliasPanel>("NoteAliasPanel"));
         Resources.Register(Encyclopedia + "noteAliasSelectionButton", () => Build<NoteAliasSelectionButton>("NoteAliasSelectionButton"));
         Resources.Register(Encyclopedia + "noteAliasSelectionPanel", () => Build<NoteAliasSelectionPanel>("NoteAliasSelectionPanel"));
-        Resources.Register(Encyclopedia + "notePresetButton", () => Build<NotePresetButton>("NotePresetButton"));
+        Resources.Register(Encyclopedia + "notePresetButton", () => Build<NotePresetButton>("NotePresetButton", p =>
+        {
+            // The highlight works on the button's own object.
+            GameObject button = Child(p.gameObject, "Button");
+            button.AddComponent<DrasavoText>();
+            p.myButton = button.AddComponent<TextButton>();
+            p.highlight = button.AddComponent<MultiMenuHighlight>();
+        }));
         Resources.Register(Encyclopedia + "popupGlobalSearchPanel", () => Build<PopupGlobalSearchPanel>("PopupGlobalSearchPanel"));
         Resources.Register(Encyclopedia + "popupGlobalSearchResultButton", () => Build<PopupGlobalSearchResult>("PopupGlobalSearchResult", null, typeof(Image)));
         Resources.Register(Encyclopedia + "noteFieldCategory", () =>
@@ -66,7 +73,8 @@ public static class NotesViews
         Resources.Register(Encyclopedia + "noteField5e2014ItemBlock", () => Build<ArkenNoteFieldUI5eItemBlock>("NoteField5eItemBlock"));
         Resources.Register(Encyclopedia + "noteField5e2014SpellBlock", () => Build<ArkenNoteFieldUI5eSpellBlock>("NoteField5eSpellBlock"));
         Resources.Register(Encyclopedia + "noteFieldDarkVigilStatBlock", () => Build<ArkenNoteFieldUIStatBlockDarkVigil>("NoteFieldDarkVigilStatBlock"));
-        Resources.Register(Encyclopedia + "noteFieldRollableTable", () => Build<ArkenNoteFieldUIRollableTable>("NoteFieldRollableTable"));
+        Resources.Register(Encyclopedia + "noteFieldRollableTable", () => Build<ArkenNoteFieldUIRollableTable>("NoteFieldRollableTable",
+            t => t.rowHolder = Child(t.gameObject, "RowHolder").AddComponent<DrasavoVerticalLayoutGroup>().transform));
         Resources.Register(Encyclopedia + "noteFieldRollableTableRow", () => Build<Arken.ContentContainers.ArkenNoteFieldUIRollableTableRow>("NoteFieldRollableTableRow"));
         Resources.Register(Encyclopedia + "noteField5e2024StatBlock", () => Build<ArkenNoteFieldUI5e2024StatBlock>("NoteField5e2024StatBlock"));
         Resources.Register(Encyclopedia + "noteField5e2024ItemBlock", () => Build<ArkenNoteFieldUI5e2024ItemBlock>("NoteField5e2024ItemBlock"));
@@ -109,7 +117,11 @@ public static class NotesViews
         GameObject go = new GameObject(name, typeof(RectTransform));
         // Built inactive, so that a live object's scripts wake with their fields set.
         go.SetActive(false);
-        foreach (Type t in before) go.AddComponent(t);
+        foreach (Type t in before)
+        {
+            Component c = go.AddComponent(t);
+            if (Project(t)) Fill(c, 1);
+        }
         T script = go.AddComponent<T>();
         set?.Invoke(script);
         Fill(script, 0);
@@ -133,7 +145,7 @@ public static class NotesViews
     /// <summary>
     /// Gives each unset reference field the project's scripts declare a child of its own named after
     /// the field: a GameObject, a Transform, or the field's component (an Image for a Graphic; under
-    /// a Selectable its target graphic, a text for a text button; an input field gets its text);
+    /// a Selectable its target graphic, a text for a text button; an input field gets its text, a slider its fill and handle);
     /// lists start empty, art is a blank texture or sprite. A project widget made so is filled in
     /// turn, two levels deep. The note window a field UI points back to is set by its Initialize,
     /// not here.
@@ -162,6 +174,11 @@ public static class NotesViews
                     Component made = child.AddComponent(t);
                     // An input field's text.
                     if (made is TMP_InputField input) input.textComponent = Child(child, "Text").AddComponent<TextMeshProUGUI>();
+                    if (made is Slider slider)
+                    {
+                        slider.fillRect = Child(child, "Fill").AddComponent<Image>().rectTransform;
+                        slider.handleRect = Child(child, "Handle").AddComponent<Image>().rectTransform;
+                    }
                     if (Project(t) && depth < 2) Fill(made, depth + 1);
                     value = made;
                 }

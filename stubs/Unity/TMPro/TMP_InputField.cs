@@ -249,6 +249,13 @@ namespace TMPro
         protected override void OnEnable()
         {
             base.OnEnable();
+            // As TextMesh Pro does, the caret is a rect made beside the text the first time the field is enabled.
+            if (caretRectTrans == null && m_TextComponent != null)
+            {
+                GameObject caret = new GameObject("Caret", typeof(RectTransform));
+                caret.transform.SetParent(m_TextComponent.transform.parent, false);
+                caretRectTrans = (RectTransform)caret.transform;
+            }
             UpdateLabel();
         }
 
