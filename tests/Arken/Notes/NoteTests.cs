@@ -119,16 +119,32 @@ namespace Tests.Arken.Notes
             Assert.Equal(indexed, Assert.Single(DrasavoIndex.Index).FullPathRelative);
         }
 
+        // notes-36: a world's description is saved in its .rworld; the selected world is selected again at start.
+        [Fact]
+        public void World_DescriptionSaved_SelectionRestored()
+        {
+            NotesScene.Fresh();
+            ContentItem world = NotesScene.NewWorld("Eldoria");
+            SelectedWorldPanel panel = NotesViews.Build<SelectedWorldPanel>("SelectedWorldPanel").GetComponent<SelectedWorldPanel>();
+
+            panel.Initialize(world);
+            panel.DescriptionChanged("Islands of the west");
+            WorldManager.SelectWorld(NotesScene.NewWorld("Other"));
+            WorldManager.SelectWorld(world);
+            WorldManager.Initialize();
+
+            Assert.Equal(world.FullFilePath, WorldManager.CurrentWorld.FullFilePath);
+            Assert.Equal("Islands of the west", ((World)FilesManager.LoadFile(world.FullFilePath)).Description);
+        }
+
         // notes-37: campaigns are kept beside the selected world and come back when the world is selected again.
         [Fact]
         public void Campaigns_SavedPerWorld()
         {
-            string dir = NotesScene.Fresh();
-            string worldPath = FilePathLocation.ReturnWorldsPath("", "") + "Eldoria/Eldoria.rworld";
-            Directory.CreateDirectory(Path.GetDirectoryName(worldPath));
-            FilesManager.SaveFile(new World("Eldoria"), worldPath);
+            NotesScene.Fresh();
+            ContentItem world = NotesScene.NewWorld("Eldoria");
             CampaignManager.Initialize();
-            WorldManager.SelectWorld(new ContentItem(worldPath, FilesManager.LoadFile(worldPath), false));
+            WorldManager.SelectWorld(world);
 
             CampaignManager.CreateCampaign("Curse of the Tide");
             CampaignManager.SelectCampaignByName("Curse of the Tide");
