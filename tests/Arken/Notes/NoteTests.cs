@@ -82,6 +82,49 @@ namespace Tests.Arken.Notes
             Assert.True(((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Locked);
         }
 
+        // notes-4: the open note's layout is saved as a named template and offered when the next note is made.
+        [Fact]
+        public void NoteLayout_SavedAsTemplate()
+        {
+            NotesScene.Fresh();
+            NotesScene.Prompts();
+            StandaloneNoteWindow w = OpenWindow(CreateFromTemplate("5e Spell", "Fireball"));
+
+            w.CreateNotePreset();
+            TextEntryPrompt prompt = Object.FindObjectOfType<TextEntryPrompt>();
+            prompt.textInput.text = "My Spell";
+            prompt.AnswerPrompt();
+
+            ArkenNoteUpgrade template = (ArkenNoteUpgrade)FilesManager.LoadFile(FilePathLocation.ReturnNotePresetsPath("", "") + "My Spell.rwnp");
+            Assert.IsType<ArkenNoteField5eSpellBlock>(template.Fields.AllFields.Single());
+            string path = CreateFromTemplate("My Spell", "Frostbolt");
+            Assert.IsType<ArkenNoteField5eSpellBlock>(((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Fields.AllFields.Single());
+        }
+
+        // notes-13: aliases added in the alias panel are saved in the note and its meta; a repeated one is refused; a removed one goes.
+        [Fact]
+        public void Aliases_SavedInNoteAndMeta()
+        {
+            NotesScene.Fresh();
+            NotesScene.Prompts();
+            string path = CreateFromTemplate("Empty note", "Captain Vex");
+            StandaloneNoteWindow w = OpenWindow(path);
+
+            w.ChangeAliases();
+            NoteAliasPanel panel = Object.FindObjectOfType<NoteAliasPanel>();
+            foreach (string alias in new[] { "Vex", "The Captain", "Vex" })
+            {
+                panel.nameField.text = alias;
+                panel.AddAlias();
+            }
+            panel.RemoveAlias("The Captain");
+            panel.Close();
+
+            Assert.Equal(new[] { "Vex" }, ((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Aliases);
+            Assert.Equal(new[] { "Vex" }, ((ArkenNoteUpgradeMeta)FilesManager.LoadFile(Path.ChangeExtension(path, ".rwmeta")))._aliases);
+            Assert.Equal("Vex; ", w.noteAliasText.Text);
+        }
+
         // notes-26: rows added in the table's UI are saved; a roll shows its value and the row holding it.
         [Fact]
         public void RollableTable_AddRowsAndRoll()

@@ -20,12 +20,23 @@ namespace Tests.Arken.Notes
             return dir;
         }
 
-        /// <summary>The prompt manager with its dice prompt, the holder prompts go under, and the encyclopedia prefabs.</summary>
+        /// <summary>The prompt manager with the prompts the notes use, the holder dice prompts go under, the popup canvas and the encyclopedia prefabs.</summary>
         public static GameObject Prompts()
         {
             GameObject holder = new GameObject("MessagePromptHolder", typeof(RectTransform)) { tag = "MessagePromptHolder" };
-            NotesViews.Build<PromptManager>("PromptManager", p => p.dicePromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/DicePrompt"));
-            NotesViews.Build<GameObjectReference>("GameObjectReference", r => NotesViews.SetSceneReferences(r));
+            NotesViews.Build<PromptManager>("PromptManager", p =>
+            {
+                p.dicePromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/DicePrompt");
+                p.inputPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/InputPrompt");
+                p.tempPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/TempPrompt");
+            });
+            NotesViews.Build<GameObjectReference>("GameObjectReference", r =>
+            {
+                r.popupCanvas = Resources.Load<GameObject>("Prefabs/UI/PopupCanvas");
+                r.popunderCanvas = Resources.Load<GameObject>("Prefabs/UI/PopunderCanvas");
+                NotesViews.SetSceneReferences(r);
+            });
+            CanvasManager.Initialize();
             return holder;
         }
 
