@@ -30,6 +30,14 @@ namespace Tests.Arken.Notes
             return w;
         }
 
+        static void Answer(string text)
+        {
+            TextEntryPrompt prompt = Object.FindObjectOfType<TextEntryPrompt>();
+            prompt.textInput.text = text;
+            prompt.AnswerPrompt();
+            EngineHost.RunFrame();
+        }
+
         // notes-3: a note from the 5e Character template is written with its meta; loaded again it has the template's fields.
         [Fact]
         public void NewNoteFromTemplate_WritesNoteAndMeta()
@@ -91,14 +99,35 @@ namespace Tests.Arken.Notes
             StandaloneNoteWindow w = OpenWindow(CreateFromTemplate("5e Spell", "Fireball"));
 
             w.CreateNotePreset();
-            TextEntryPrompt prompt = Object.FindObjectOfType<TextEntryPrompt>();
-            prompt.textInput.text = "My Spell";
-            prompt.AnswerPrompt();
+            Answer("My Spell");
 
             ArkenNoteUpgrade template = (ArkenNoteUpgrade)FilesManager.LoadFile(FilePathLocation.ReturnNotePresetsPath("", "") + "My Spell.rwnp");
             Assert.IsType<ArkenNoteField5eSpellBlock>(template.Fields.AllFields.Single());
             string path = CreateFromTemplate("My Spell", "Frostbolt");
             Assert.IsType<ArkenNoteField5eSpellBlock>(((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Fields.AllFields.Single());
+        }
+
+        // notes-6, notes-12: the hover text goes to the note and its meta; a rename moves the files and the window follows.
+        [Fact]
+        public void HoverTextAndRename()
+        {
+            NotesScene.Fresh();
+            NotesScene.Prompts();
+            string path = CreateFromTemplate("Adventure note", "Old Mill");
+            StandaloneNoteWindow w = OpenWindow(path);
+
+            w.ChangeHoverText();
+            Answer("A ruined mill");
+            w.StartNoteRename();
+            Answer("Haunted Mill");
+
+            string renamed = Path.GetDirectoryName(path).Replace('\\', '/') + "/Haunted Mill.rwnote";
+            Assert.False(File.Exists(path));
+            Assert.Equal(renamed, w.MyNoteContent.FullFilePath);
+            ArkenNoteUpgrade note = (ArkenNoteUpgrade)FilesManager.LoadFile(renamed);
+            Assert.Equal("Haunted Mill", note.Name);
+            Assert.Equal("A ruined mill", note.TooltipSummary);
+            Assert.Equal("A ruined mill", ((ArkenNoteUpgradeMeta)FilesManager.LoadFile(Path.ChangeExtension(renamed, ".rwmeta"))).TooltipSummary);
         }
 
         // notes-13: aliases added in the alias panel are saved in the note and its meta; a repeated one is refused; a removed one goes.
