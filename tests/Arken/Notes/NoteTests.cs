@@ -30,6 +30,14 @@ namespace Tests.Arken.Notes
             return w;
         }
 
+        static void Answer(string text)
+        {
+            TextEntryPrompt prompt = Object.FindObjectOfType<TextEntryPrompt>();
+            prompt.textInput.text = text;
+            prompt.AnswerPrompt();
+            EngineHost.RunFrame();
+        }
+
         // notes-3: a note from the 5e Character template is written with its meta; loaded again it has the template's fields.
         [Fact]
         public void NewNoteFromTemplate_WritesNoteAndMeta()
@@ -82,16 +90,133 @@ namespace Tests.Arken.Notes
             Assert.True(((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Locked);
         }
 
+        // notes-4: the open note's layout is saved as a named template and offered when the next note is made.
+        [Fact]
+        public void NoteLayout_SavedAsTemplate()
+        {
+            NotesScene.Fresh();
+            NotesScene.Prompts();
+            StandaloneNoteWindow w = OpenWindow(CreateFromTemplate("5e Spell", "Fireball"));
+
+            w.CreateNotePreset();
+            Answer("My Spell");
+
+            ArkenNoteUpgrade template = (ArkenNoteUpgrade)FilesManager.LoadFile(FilePathLocation.ReturnNotePresetsPath("", "") + "My Spell.rwnp");
+            Assert.IsType<ArkenNoteField5eSpellBlock>(template.Fields.AllFields.Single());
+            string path = CreateFromTemplate("My Spell", "Frostbolt");
+            Assert.IsType<ArkenNoteField5eSpellBlock>(((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Fields.AllFields.Single());
+        }
+
+        // notes-6, notes-12: the hover text goes to the note and its meta; a rename moves the files and the window follows.
+        [Fact]
+        public void HoverTextAndRename()
+        {
+            NotesScene.Fresh();
+            NotesScene.Prompts();
+            string path = CreateFromTemplate("Adventure note", "Old Mill");
+            StandaloneNoteWindow w = OpenWindow(path);
+
+            w.ChangeHoverText();
+            Answer("A ruined mill");
+            w.StartNoteRename();
+            Answer("Haunted Mill");
+
+            string renamed = Path.GetDirectoryName(path).Replace('\\', '/') + "/Haunted Mill.rwnote";
+            Assert.False(File.Exists(path));
+            Assert.Equal(renamed, w.MyNoteContent.FullFilePath);
+            ArkenNoteUpgrade note = (ArkenNoteUpgrade)FilesManager.LoadFile(renamed);
+            Assert.Equal("Haunted Mill", note.Name);
+            Assert.Equal("A ruined mill", note.TooltipSummary);
+            Assert.Equal("A ruined mill", ((ArkenNoteUpgradeMeta)FilesManager.LoadFile(Path.ChangeExtension(renamed, ".rwmeta"))).TooltipSummary);
+        }
+
+        // notes-13: aliases added in the alias panel are saved in the note and its meta; a repeated one is refused; a removed one goes.
+        [Fact]
+        public void Aliases_SavedInNoteAndMeta()
+        {
+            NotesScene.Fresh();
+            NotesScene.Prompts();
+            string path = CreateFromTemplate("Empty note", "Captain Vex");
+            StandaloneNoteWindow w = OpenWindow(path);
+
+            w.ChangeAliases();
+            NoteAliasPanel panel = Object.FindObjectOfType<NoteAliasPanel>();
+            foreach (string alias in new[] { "Vex", "The Captain", "Vex" })
+            {
+                panel.nameField.text = alias;
+                panel.AddAlias();
+            }
+            panel.RemoveAlias("The Captain");
+            panel.Close();
+
+            Assert.Equal(new[] { "Vex" }, ((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Aliases);
+            Assert.Equal(new[] { "Vex" }, ((ArkenNoteUpgradeMeta)FilesManager.LoadFile(Path.ChangeExtension(path, ".rwmeta")))._aliases);
+            Assert.Equal("Vex; ", w.noteAliasText.Text);
+        }
+
+        // notes-26: rows added in the table's UI are saved; a roll shows its value and the row holding it.
+        [Fact]
+        public void RollableTable_AddRowsAndRoll()
+        {
+            NotesScene.Fresh();
+            NotesScene.Prompts();
+            string path = CreateFromTemplate("Empty note", "Loot");
+            ArkenNoteUpgrade note = (ArkenNoteUpgrade)FilesManager.LoadFile(path);
+            note.Fields.AddRollableTableField("Loot table");
+            FilesManager.SaveFile(note, path);
+            global::Arken.ContentContainers.ArkenNoteFieldUIRollableTable table = OpenWindow(path).GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUIRollableTable>();
+
+            table.noOfRowsInput.text = "2";
+            table.AddRow();
+            table.Roll();
+
+            ArkenNoteFieldRollableTable saved = (ArkenNoteFieldRollableTable)((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Fields.AllFields.Single();
+            Assert.Equal(new[] { 1, 2, 3 }, saved.Rows.Select(r => r.To));
+            Assert.Matches("^Value: [1-3]\nEnter outcome here$", table.rollValueText.Text);
+        }
+
+        // notes-31: the index file keeps each indexed meta; loaded again it gives the same items.
+        [Fact]
+        public void Index_SavedAndLoaded()
+        {
+            NotesScene.Fresh();
+            NotesScene.Prompts();
+            CreateFromTemplate("Empty note", "Goblin Boss");
+            string indexed = Assert.Single(DrasavoIndex.Index).FullPathRelative;
+
+            DrasavoIndex.SaveIndex(DrasavoIndex.IndexCopy);
+            DrasavoIndex.Initialize();
+            DrasavoIndex.LoadIndex();
+
+            Assert.Equal(indexed, Assert.Single(DrasavoIndex.Index).FullPathRelative);
+        }
+
+        // notes-36: a world's description is saved in its .rworld; the selected world is selected again at start.
+        [Fact]
+        public void World_DescriptionSaved_SelectionRestored()
+        {
+            NotesScene.Fresh();
+            ContentItem world = NotesScene.NewWorld("Eldoria");
+            SelectedWorldPanel panel = NotesViews.Build<SelectedWorldPanel>("SelectedWorldPanel").GetComponent<SelectedWorldPanel>();
+
+            panel.Initialize(world);
+            panel.DescriptionChanged("Islands of the west");
+            WorldManager.SelectWorld(NotesScene.NewWorld("Other"));
+            WorldManager.SelectWorld(world);
+            WorldManager.Initialize();
+
+            Assert.Equal(world.FullFilePath, WorldManager.CurrentWorld.FullFilePath);
+            Assert.Equal("Islands of the west", ((World)FilesManager.LoadFile(world.FullFilePath)).Description);
+        }
+
         // notes-37: campaigns are kept beside the selected world and come back when the world is selected again.
         [Fact]
         public void Campaigns_SavedPerWorld()
         {
-            string dir = NotesScene.Fresh();
-            string worldPath = FilePathLocation.ReturnWorldsPath("", "") + "Eldoria/Eldoria.rworld";
-            Directory.CreateDirectory(Path.GetDirectoryName(worldPath));
-            FilesManager.SaveFile(new World("Eldoria"), worldPath);
+            NotesScene.Fresh();
+            ContentItem world = NotesScene.NewWorld("Eldoria");
             CampaignManager.Initialize();
-            WorldManager.SelectWorld(new ContentItem(worldPath, FilesManager.LoadFile(worldPath), false));
+            WorldManager.SelectWorld(world);
 
             CampaignManager.CreateCampaign("Curse of the Tide");
             CampaignManager.SelectCampaignByName("Curse of the Tide");
