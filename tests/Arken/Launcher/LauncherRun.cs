@@ -47,6 +47,7 @@ namespace Tests.Arken.Launcher
             foreach (Type t in new[] { typeof(AccountManager), typeof(NetworkTest), typeof(PackAuthManager), typeof(UpdateManager), typeof(InstallLocationManager), typeof(SetInstallLocation), typeof(PackInfoManager) })
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
                     f.SetValue(null, null);
+            ClearPatcherSettings();
             AccountManager.Logout();
             ConfigFileManager.Initialize();
 
@@ -106,6 +107,13 @@ namespace Tests.Arken.Launcher
             }
         }
 
+        /// <summary>The patcher's paths and addresses as a new process has them (empty): nothing logs into another run's folder.</summary>
+        static void ClearPatcherSettings()
+        {
+            foreach (FieldInfo f in typeof(MHLab.PATCH.Settings.SettingsManager).GetFields(BindingFlags.Public | BindingFlags.Static))
+                if (f.FieldType == typeof(string) && !f.IsLiteral && !f.IsInitOnly) f.SetValue(null, "");
+        }
+
         static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
@@ -118,6 +126,7 @@ namespace Tests.Arken.Launcher
         public void Dispose()
         {
             EngineHost.Reset();
+            ClearPatcherSettings();
             if (server != null) server.Stop();
             Environment.SetEnvironmentVariable("ARKEN_WEB_BASE", null);
             Application.SetDataPath(null);
