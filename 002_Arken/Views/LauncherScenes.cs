@@ -168,6 +168,7 @@ public static class LauncherScenes
         feedback.feedbackField = Field(status.feedbackForm, "Feedback");
 
         managers.AddComponent<PatchNotesManager>();
+        managers.AddComponent<MessageManager>().openMessagesObj = Panel(main, "OpenMessages", false);
         Panel(main, "News").AddComponent<NewsPanel>().newsText = Child<TextMeshProUGUI>(main, "NewsText");
 
         RedeemCodePanel redeem = Panel(main, "RedeemCodePanel").AddComponent<RedeemCodePanel>();

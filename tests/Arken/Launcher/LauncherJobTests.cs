@@ -274,6 +274,24 @@ namespace Tests.Arken.Launcher
             }
         }
 
+        [Fact] // launcher-23: after the online product check, the messages whose conditions hold (nothing owned, user ann)
+        public void MessagesForTheLicenceStateAreShown()
+        {
+            using (var run = new LauncherRun(prepare: folder => LauncherRun.Serve(folder, "downloads.example/Messages.txt",
+                "Welcome\nSHOWALL:true\nHello!\n--------\nBuyers\nTOOLKITPURCHASED:true\nThanks for buying.\n--------\nTry\nTOOLKITPURCHASED:false|USER:ann\nAnn, try it.<br>30 days.\n")))
+            {
+                MessageManager messages = run.Get<MessageManager>();
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn();
+                Assert.True(run.RunUntil(() => messages.openMessagesObj.activeSelf));
+                messages.ShowMessages();
+                string[] shown = Object.FindObjectsOfType<AlertPrompt>().Select(a => a.promptText.Text).ToArray();
+                Assert.Contains("Hello!", shown);
+                Assert.Contains("Ann, try it.\n30 days.", shown);
+                Assert.DoesNotContain("Thanks for buying.", shown);
+            }
+        }
+
         [Fact] // launcher-25
         public void FeedbackIsPosted()
         {

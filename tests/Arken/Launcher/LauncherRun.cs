@@ -56,10 +56,12 @@ namespace Tests.Arken.Launcher
             EngineHost.RunFrame();
         }
 
-        /// <summary>A file the servers' stand-in serves at HOST/PATH.</summary>
-        void Serve(string hostPath, string text)
+        void Serve(string hostPath, string text) { Serve(Folder, hostPath, text); }
+
+        /// <summary>A file the servers' stand-in of the run in that folder serves at HOST/PATH.</summary>
+        public static void Serve(string folder, string hostPath, string text)
         {
-            string file = Path.Combine(ServerData, "files", hostPath);
+            string file = Path.Combine(folder, "ServerData", "files", hostPath);
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllText(file, text);
         }
