@@ -167,6 +167,15 @@ public static class LauncherScenes
         feedback.alreadyPurchasedToggle = Child<Toggle>(status.feedbackForm, "AlreadyPurchased");
         feedback.feedbackField = Field(status.feedbackForm, "Feedback");
 
+        ShowCurrentVersion launcherVersion = Child<DrasavoText>(main, "LauncherVersion").gameObject.AddComponent<ShowCurrentVersion>();
+        launcherVersion.launcher = launcher;
+        launcherVersion.software = "QuavobexLauncher";
+        launcherVersion.textStart = "Launcher ";
+        ShowCurrentVersion toolkitVersion = Child<DrasavoText>(main, "ToolkitVersion").gameObject.AddComponent<ShowCurrentVersion>();
+        toolkitVersion.launcher = launcher;
+        toolkitVersion.software = "MastersToolkit";
+        toolkitVersion.shortVersion = true;
+
         managers.AddComponent<PatchNotesManager>();
         managers.AddComponent<MessageManager>().openMessagesObj = Panel(main, "OpenMessages", false);
         Panel(main, "News").AddComponent<NewsPanel>().newsText = Child<TextMeshProUGUI>(main, "NewsText");

@@ -362,6 +362,27 @@ namespace Tests.Arken.Launcher
             }
         }
 
+        [Fact] // launcher-20: the decrypted version files of the Launcher and the Toolkit; none installed, no label
+        public void VersionsOfTheInstalledSoftwareAreShown()
+        {
+            using (var run = new LauncherRun(prepare: folder =>
+            {
+                LauncherRun.WriteVersion(Path.Combine(folder, "Launcher"), "2.3.4");
+                LauncherRun.WriteVersion(Path.Combine(folder, "MastersToolkit"), "5.6.7");
+            }))
+            {
+                EngineHost.RunFrame();
+                ShowCurrentVersion[] labels = GameObject.Find("Launcher").GetComponentsInChildren<ShowCurrentVersion>(true);
+                Assert.Equal("Launcher version 2.3.4", labels.Single(l => l.software == "QuavobexLauncher").GetComponent<DrasavoText>().Text);
+                Assert.Equal("v5.6.7", labels.Single(l => l.software == "MastersToolkit").GetComponent<DrasavoText>().Text);
+            }
+            using (var run = new LauncherRun())
+            {
+                EngineHost.RunFrame();
+                Assert.Equal("", run.Get<ShowCurrentVersion>().GetComponent<DrasavoText>().Text);
+            }
+        }
+
         [Fact] // launcher-45
         public void CloseWritesTheConfigAndQuits()
         {
