@@ -48,7 +48,7 @@ public class TooltipTextObject : MonoBehaviour, IPointerEnterHandler, IEventSyst
 			myTextBox = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/TooltipTextBox"), CanvasManager.PopupCanvas) as GameObject;
 		}
 		myTextBox.GetComponent<TooltipText>().SetText(highlightText, offset, highlightImage);
-		myTextBox.transform.position = InputManager.MousePositionRelative + new Vector2(100f, -30f) + offset;
+		myTextBox.transform.position = (Vector2)InputManager.MousePositionRelative + new Vector2(100f, -30f) + offset;
 		// Buttons play no tooltip sound here.
 		if (!GetComponent<DrasavoButton>())
 		{

@@ -33,7 +33,7 @@ public class TooltipTextObjectOnClick : MonoBehaviour, IPointerClickHandler, IEv
 			myTextBox = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/TooltipTextBox"), CanvasManager.PopupCanvas) as GameObject;
 		}
 		myTextBox.GetComponent<TooltipText>().SetText(highlightText, offset, highlightImage);
-		myTextBox.transform.position = InputManager.MousePosition + new Vector2(100f, -30f) + offset;
+		myTextBox.transform.position = (Vector2)InputManager.MousePosition + new Vector2(100f, -30f) + offset;
 		if (!GetComponent<DrasavoButton>())
 		{
 			UISoundManager.PlaySound(UISoundManager.SoundType.Tooltip, base.transform.position.x, 1f, 1f, false);

@@ -131,6 +131,8 @@ public class UISettings
 
     public static Color32 DrasavoGreen = new Color32(38, 141, 79, 255);
     public static Color32 DrasavoRed = new Color32(200, 31, 16, 255);
+    public static Color32 ArkenGreen { get { return DrasavoGreen; } }
+    public static Color32 ArkenRed { get { return DrasavoRed; } }
     public static Color32 DrasavoYellow = new Color32(255, 255, 0, 255);
 
     public static Color32 DrasavoWindowCloseBtn = new Color32(255, 121, 96, 255);

@@ -26,4 +26,9 @@ public static class UIUtilitiesExtension
     {
         return UIUtilities.MousePointToGridHalfCorner(mousePoint);
     }
+
+    public static T As<T>(this Transform t) where T : Transform
+    {
+        return (T)t;
+    }
 }
