@@ -1,5 +1,6 @@
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -82,6 +83,87 @@ namespace Tests.Arken.Core
                 WindowManager.OnWindowOpened -= onOpened;
                 WindowManager.OnWindowClosed -= onClosed;
             }
+        }
+
+        /// <summary>core-19: texts follow the language in config; choosing another is saved and announced.</summary>
+        [Fact]
+        public void LanguageTableTranslatesAndTheChoiceIsSaved()
+        {
+            Resources.Load("Languages/Localisation");
+            Resources.Register("Languages/Localisation", () => new TextAsset("English\tDeutsch\nSettings\tEinstellungen\n"));
+            ConfigFileManager.SetConfigVariable("Language", "Deutsch");
+            new GameObject("Localisation").AddComponent<LocalisationManager>();
+            Assert.Equal("Einstellungen", LocalisationManager.Translation("Settings"));
+            Assert.Equal("Unknown", LocalisationManager.Translation("Unknown"));
+
+            string heard = null;
+            StringEvent onChanged = l => heard = l;
+            LocalisationManager.OnLanguageChanged += onChanged;
+            LocalisationManager.SelectLanguage("English");
+            LocalisationManager.OnLanguageChanged -= onChanged;
+            Assert.Equal("English", heard);
+            Assert.Equal("English", ConfigFileManager.GetVariable("Language"));
+            Assert.Equal("Settings", LocalisationManager.Translation("Settings"));
+        }
+
+        /// <summary>core-18: the settings panel shows the stored limits; a frame limit under 10 is raised to 10, applied and saved.</summary>
+        [Fact]
+        public void FramerateLimitIsAtLeastTenAppliedAndSaved()
+        {
+            ConfigFileManager.SetConfigVariable("MaxFramerate", 30);
+            var g = new GameObject("QualitySettings", typeof(RectTransform));
+            g.SetActive(false);
+            var panel = g.AddComponent<QualitySettingsPanel>();
+            panel.frameRateText = Widget<DrasavoText>(g);
+            panel.imageQualityDropdown = Widget<ArkenDropdown>(g);
+            panel.fogQualityDropdown = Widget<ArkenDropdown>(g);
+            panel.lightingQualityDropdown = Widget<ArkenDropdown>(g);
+            panel.renderModeDropdown = Widget<ArkenDropdown>(g);
+            panel.framerateInput = Widget<DrasavoInputField>(g);
+            panel.undoRedoSizeInput = Widget<DrasavoInputField>(g);
+            panel.thumbnailPlacementThreshold = Widget<DrasavoSlider>(g);
+            g.SetActive(true);
+            EngineHost.RunFrame();
+            Assert.Equal("30", panel.framerateInput.text);
+
+            panel.framerateInput.onEndEdit.Invoke("5");
+            Assert.Equal("10", panel.framerateInput.text);
+            Assert.Equal(10, Application.targetFrameRate);
+            Assert.Equal(10, ConfigFileManager.GetVariable("MaxFramerate", 0));
+        }
+
+        static T Widget<T>(GameObject parent) where T : Component
+        {
+            var g = new GameObject(typeof(T).Name, typeof(RectTransform));
+            g.transform.SetParent(parent.transform, false);
+            return g.AddComponent<T>();
+        }
+
+        /// <summary>core-22: a collapsible section keeps its open/closed state in config and opens that way next time.</summary>
+        [Fact]
+        public void CollapsibleSectionRemembersItsState()
+        {
+            var first = Collapsible();
+            EngineHost.RunFrame();
+            Assert.True(ConfigFileManager.GetVariable("T3CollapsibleState-Test", false));
+
+            ExecuteEvents.Execute(first.gameObject, new PointerEventData(null) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            Assert.False(first.collapsibleSection.activeSelf);
+            Assert.False(ConfigFileManager.GetVariable("T3CollapsibleState-Test", true));
+
+            Assert.False(Collapsible().collapsibleSection.activeSelf);
+        }
+
+        static T3CollapsibleBtn Collapsible()
+        {
+            var g = new GameObject("Heading", typeof(RectTransform), typeof(Button));
+            g.SetActive(false);
+            var b = g.AddComponent<T3CollapsibleBtn>();
+            b.dropdownSectionName = "Test";
+            b.collapsibleSection = new GameObject("Section", typeof(RectTransform));
+            b.dropdownArrow = new GameObject("Arrow", typeof(RectTransform)).transform;
+            g.SetActive(true);
+            return b;
         }
 
         /// <summary>core-23: the window takes the stored share of the screen, and stores its own on quit.</summary>
