@@ -93,6 +93,16 @@ public class ArkenTileMeta : ArkenBaseMeta
         CallUIRefresh();
     }
 
+    /// <summary>
+    /// A thumbnail made already (a pack tile's), kept as it is with its own scale.
+    /// </summary>
+    public void SetThumbnail(ArkenImage thumbnail, float scale)
+    {
+        _thumbnail = thumbnail;
+        _thumbnailScale = scale;
+        CallUIRefresh();
+    }
+
     public void SetThumbnailScale(float value)
     {
         _thumbnailScale = value;
