@@ -373,6 +373,23 @@ public class ArkenMapUpgrade
         _pack = pack;
     }
 
+    public void SetPackCreator(string packCreator)
+    {
+        _packCreator = packCreator;
+    }
+
+    /// <summary>
+    /// For a map moved into a pack: a player splash screen under MyAssets/ now lies in
+    /// Packs/&lt;packFolder&gt;/ (packFolder is creator and pack name joined, as pack folders are named).
+    /// </summary>
+    public void UpdateRelativePaths(string packFolder)
+    {
+        if (_playerSplashScreen != null && _playerSplashScreen.StartsWith("MyAssets/"))
+        {
+            _playerSplashScreen = "Packs/" + packFolder + "/" + _playerSplashScreen.Substring("MyAssets/".Length);
+        }
+    }
+
     public string LastModified => _lastModifiedDate;
 
     public string Creator => _creator;

@@ -186,6 +186,16 @@ public class CartographerPresetCollection
     }
 
 
+    public void SetPackDetails(string pack, string creator)
+    {
+        if (_presets == null) return;
+        foreach (DrasavoTilePresetBase preset in _presets)
+        {
+            preset.SetPack(pack);
+            preset.SetCreator(creator);
+        }
+    }
+
     //Equals opp
     public static bool operator ==(CartographerPresetCollection s1, CartographerPresetCollection s2)
     {

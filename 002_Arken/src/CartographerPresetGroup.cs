@@ -76,6 +76,22 @@ public class CartographerPresetGroup
         }
     }
 
+    public void SetOfficial(bool official)
+    {
+        _official = official;
+    }
+
+    /// <summary>
+    /// For a group imported with a pack: every preset it holds now belongs to that pack and creator.
+    /// </summary>
+    public void SetPackDetails(string pack, string creator)
+    {
+        foreach (CartographerPresetMajorCollection collection in _cartographerPresets)
+        {
+            collection.SetPackDetails(pack, creator);
+        }
+    }
+
     /////////////////////////////////////////////////////////
     //Accessors
 

@@ -150,6 +150,11 @@ public class CartographerPresetMajorCollection
         foreach (CartographerPresetCollection pre in _minorPresets) pre.ChangeCreator(newCreator);
     }
 
+    public void SetPackDetails(string pack, string creator)
+    {
+        foreach (CartographerPresetCollection pre in _minorPresets) pre.SetPackDetails(pack, creator);
+    }
+
     /// <summary>
     /// Equality is by name alone, so two categories with the same name compare equal whatever
     /// presets they hold.

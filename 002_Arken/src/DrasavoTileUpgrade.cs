@@ -144,6 +144,14 @@ public class DrasavoTileUpgrade
     {
         get { return _creator; }
     }
+    public void SetCreator(string creator)
+    {
+        _creator = creator;
+    }
+    public void SetPack(string pack)
+    {
+        _pack = pack;
+    }
     public TileCategory Category {
         get { return _category; }
         private set { }

@@ -31,6 +31,9 @@ public class GameObjectReference: MonoBehaviour
     public GameObject folderButton;
     public GameObject fileButton;
     public GameObject folderNest;
+    public GameObject contentCreatorBtn;
+    public GameObject contentPackNest;
+    public GameObject contentPackBtn;
 
     public GameObject activeAmbiencesButton;
     public GameObject ambienceMixNest;
