@@ -45,7 +45,7 @@ namespace Tests.Arken.Core
             Assert.Null(PromptManager.GetColourPrompt);
         }
 
-        /// <summary>core-6/7: a window opens from its view, keeps its moved position in config, closes, and reopens where it was.</summary>
+        /// <summary>core-6/7/24: a window opens from its view, shows the resize cursor, keeps its moved position in config, closes, and reopens where it was.</summary>
         [Fact]
         public void WindowOpensMovesClosesAndReopensWhereItWas()
         {
@@ -66,6 +66,10 @@ namespace Tests.Arken.Core
                 Assert.Equal("Test Window", opened);
                 var ui = WindowManager.WindowObjectForName("Test Window", "").GetComponent<ArkenWindowUI>();
                 Assert.Same(canvas.transform, ui.transform.parent);
+                ui.SetResizeCursor(true);
+                Assert.Equal(CursorManager.CursorHovering.ResizeableTopLeft, CursorManager.CurrentCursor);
+                ui.SetResizeCursor(false);
+                Assert.Equal(CursorManager.CursorHovering.None, CursorManager.CurrentCursor);
                 ui.SetWindowPosition(new Vector2(120, 240));
                 Assert.Equal(120, ConfigFileManager.GetVariable("Test WindowWindowPosX", 0));
                 Assert.Equal(240, ConfigFileManager.GetVariable("Test WindowWindowPosY", 0));

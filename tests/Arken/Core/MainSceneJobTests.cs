@@ -8,7 +8,11 @@ namespace Tests.Arken.Core
     /// <summary>Core jobs in the running main scene, started behind the gate.</summary>
     public class MainSceneJobTests : ToolkitFolder
     {
-        public MainSceneJobTests() { StartMainScene(); }
+        public MainSceneJobTests()
+        {
+            try { StartMainScene(); }
+            catch { Dispose(); throw; }
+        }
 
         /// <summary>core-12: a yes/no prompt opens once per text, Y answers it, and it closes.</summary>
         [Fact]

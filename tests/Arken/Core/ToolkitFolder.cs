@@ -32,10 +32,10 @@ namespace Tests.Arken.Core
 
         public void Dispose()
         {
-            if (launcher != null) { launcher.Kill(); launcher.WaitForExit(); }
+            if (launcher != null && !launcher.HasExited) { launcher.Kill(); launcher.WaitForExit(); }
             EngineHost.Reset();
             Application.SetDataPath(null);
-            Directory.Delete(folder, true);
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
         }
 
         static void ClearEvents(Type type, params string[] names)
@@ -61,6 +61,16 @@ namespace Tests.Arken.Core
             string exe = Path.Combine(folder, "QuavobexLauncher");
             File.Copy("/bin/sleep", exe);
             launcher = Process.Start(new ProcessStartInfo(exe, "600") { UseShellExecute = false });
+        }
+
+        /// <summary>
+        /// The gate sees every process of the machine: a start "alone" first waits for a launcher
+        /// stand-in of another run to end.
+        /// </summary>
+        protected static void WaitForNoLauncher()
+        {
+            for (int i = 0; i < 100 && Process.GetProcessesByName("QuavobexLauncher").Length > 0; i++)
+                System.Threading.Thread.Sleep(100);
         }
 
         protected static void RunUntilScene(string name, int maxFrames)

@@ -16,8 +16,8 @@ namespace Tests.Arken.Core
         {
             LauncherFiles();
             ToolkitScenes.Register();
-            SceneManager.LoadScene(ToolkitScenes.FirstScene);
-            RunUntilScene("PreScene", 2000);
+            WaitForNoLauncher();
+            SceneManager.LoadScene("PreScene");
             EngineHost.RunFrames(60);
 
             Assert.Equal("PreScene", SceneManager.GetActiveScene().name);
@@ -30,9 +30,14 @@ namespace Tests.Arken.Core
         }
 
         [Fact]
-        public void BehindTheGateTheMainSceneOpensAndTheSaveLoopWritesConfig()
+        public void BehindTheGateTheIntroLeadsToTheMainSceneAndTheSaveLoopWritesConfig()
         {
-            StartMainScene();
+            LauncherFiles();
+            StartLauncherProcess();
+            ToolkitScenes.Register();
+            SceneManager.LoadScene(ToolkitScenes.FirstScene);
+            RunUntilScene("PreScene", 2000);
+            RunUntilScene("MainMenu2", 3000);
 
             Assert.Equal("MainMenu2", SceneManager.GetActiveScene().name);
             Assert.False(File.Exists(Path.Combine(App, "user")));
