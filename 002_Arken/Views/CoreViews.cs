@@ -12,6 +12,9 @@ public static class CoreViews
 {
     public static void Register()
     {
+        // The language table (first line: the languages; then one key per line with its translations,
+        // tab-separated). The keys are the English texts, so English alone needs no rows.
+        Resources.Register("Languages/Localisation", () => new TextAsset("English\n"));
         Resources.Register("Prefabs/UI/PopupCanvas", () => Canvas("PopupCanvas"));
         Resources.Register("Prefabs/UI/PopunderCanvas", () => Canvas("PopunderCanvas"));
         Resources.Register("Prefabs/UI/ArkenText", () => Node("ArkenText", null, typeof(DrasavoText)));
@@ -137,7 +140,12 @@ public static class CoreViews
         });
         Resources.Register("Prefabs/UI/Windows/TaskbarWindowButton", () =>
         {
-            var g = Node("TaskbarWindowButton", null, typeof(Image), typeof(TaskbarWindowButton));
+            var g = Node("TaskbarWindowButton", null, typeof(DrasavoText), typeof(ArkenTextImageButton), typeof(TaskbarWindowButton));
+            var button = g.GetComponent<ArkenTextImageButton>();
+            button.targetGraphic = button.textComponent = g.GetComponent<DrasavoText>();
+            button.extraImages = new System.Collections.Generic.List<Graphic>();
+            button.backgroundImages = new System.Collections.Generic.List<Graphic>();
+            button.otherImages = new System.Collections.Generic.List<Graphic>();
             var b = g.GetComponent<TaskbarWindowButton>();
             b.windowIcon = Node("Icon", g.transform, typeof(RawImage)).GetComponent<RawImage>();
             b.closeBtn = Node("Close", g.transform, typeof(Button));
