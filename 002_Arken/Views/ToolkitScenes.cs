@@ -99,7 +99,6 @@ public static class ToolkitScenes
         prompts.sliderBorderlessPromptObj = prompts.sliderPromptObj;
         prompts.loadbarPromptObj = Resources.Load<GameObject>("Prefabs/UI/LoadbarPrompt");
         prompts.dicePromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/DicePrompt");
-        UI("MessagePromptHolder", canvas.transform).tag = "MessagePromptHolder";
 
         var windows = Manager<WindowManager>();
         windows.taskbarAnchor = UI("TaskbarAnchor", canvas.transform).GetComponent<RectTransform>();
