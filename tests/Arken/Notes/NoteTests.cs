@@ -54,6 +54,46 @@ namespace Tests.Arken.Notes
             Assert.Equal("5e Character", ConfigFileManager.GetVariable("DefaultNoteTemplate", ""));
         }
 
+        // Rules of notes-3: no note without a name; an existing note is only replaced when the overwrite is confirmed.
+        [Fact]
+        public void NewNote_NeedsName_AsksBeforeOverwrite()
+        {
+            NotesScene.Fresh();
+            NotesScene.Prompts();
+            string folder = FilePathLocation.ReturnNotesPath("", "");
+            CreateNewNotePanel panel = NotesViews.Build<CreateNewNotePanel>("NewNotePanel").GetComponent<CreateNewNotePanel>();
+            panel.Initialize(folder);
+            panel.ConfirmNewNote();
+            Assert.Empty(Directory.GetFiles(folder));
+
+            string path = CreateFromTemplate("Adventure note", "Keep");
+            CreateFromTemplate("Empty note", "Keep");
+            Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(false);
+            Assert.Single(((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Fields.AllFields);
+            EngineHost.RunFrame();
+            CreateFromTemplate("Empty note", "Keep");
+            Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+            Assert.Empty(((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Fields.AllFields);
+        }
+
+        // notes-38: legacy notes are written beside the selected world, read back by their meta, and converted.
+        [Fact]
+        public void LegacyNote_SavedLoadedAndUpgraded()
+        {
+            NotesScene.Fresh();
+            ContentItem world = NotesScene.NewWorld("Old World");
+            WorldManager.SelectWorld(world);
+            NoteManager.Initialize();
+
+            ArkenNoteMeta meta = NoteManager.CreateNote("Bandit Camp", NoteManager.GetNoteType("Detailed Quest", NoteType.Categories.Quest), new NoteHierarchyCategory("Act 1", NoteType.Categories.Quest));
+
+            Assert.True(File.Exists(Path.GetDirectoryName(world.FullFilePath) + "/Notes/Quest/Bandit Camp.rwmeta"));
+            DrasavoNote note = Assert.IsType<DrasavoNoteQuest>(NoteManager.LoadNote(meta));
+            Assert.Equal("Bandit Camp", note.Name);
+            ArkenNoteUpgrade upgraded = new ArkenNoteUpgrade(note, "Old World");
+            Assert.Equal("Bandit Camp", upgraded.Name);
+        }
+
         // notes-1/notes-2: a note opened in the note window shows each field's UI under its root folder.
         [Fact]
         public void OpenNote_ShowsItsFields()

@@ -29,13 +29,12 @@ namespace Tests.Arken.Notes
                 p.dicePromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/DicePrompt");
                 p.inputPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/InputPrompt");
                 p.tempPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/TempPrompt");
+                p.yesNoPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/YesNoPrompt");
             });
-            NotesViews.Build<GameObjectReference>("GameObjectReference", r =>
-            {
-                r.popupCanvas = Resources.Load<GameObject>("Prefabs/UI/PopupCanvas");
-                r.popunderCanvas = Resources.Load<GameObject>("Prefabs/UI/PopunderCanvas");
-                NotesViews.SetSceneReferences(r);
-            });
+            GameObjectReference references = new GameObject("GameObjectReference").AddComponent<GameObjectReference>();
+            references.popupCanvas = Resources.Load<GameObject>("Prefabs/UI/PopupCanvas");
+            references.popunderCanvas = Resources.Load<GameObject>("Prefabs/UI/PopunderCanvas");
+            NotesViews.SetSceneReferences(references);
             CanvasManager.Initialize();
             return holder;
         }
