@@ -145,6 +145,66 @@ namespace Tests.Arken.Library
             Assert.Equal("Goblin", ((ArkenNoteUpgradeMeta)found.Content).Name);
         }
 
+        // library-9
+        [Fact]
+        public void TheContentLibraryWindowOpensOnTheHomeFolders()
+        {
+            DrasavoLibraryUpgrade.Initialize();
+            ToolkitScenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu2");
+            EngineHost.RunFrame();
+            // The object references the start scene keeps: the window's path buttons are text buttons.
+            new GameObject("References").AddComponent<GameObjectReference>().drasavoTextButton = Resources.Load<GameObject>("Prefabs/UI/DrasavoTextButton");
+
+            GameObject window = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/Windows/Content Library"), GameObject.FindGameObjectWithTag("MainMenuCanvas").transform) as GameObject;
+            window.SetActive(true);
+            EngineHost.RunFrames(3);
+            ContentLibraryFileBrowser browser = window.GetComponent<ContentLibraryFileBrowser>();
+            Func<string[]> folders = () => browser.contentHolder.GetComponentsInChildren<ArkenFolderIconButton>()
+                .Select(f => f.GetComponent<DrasavoTextImageButton>().Text).ToArray();
+
+            Assert.Equal(new[] { "Content Packs", "User Content", "Deleted Content" }, folders());
+        }
+
+        // library-26
+        [Fact]
+        public void TagsOfLoadedContentAreCollectedByTypeAndDropWithTheirLastItem()
+        {
+            DrasavoLibraryUpgrade.Initialize();
+            TagManager.Initialize();
+            new GameObject("Library").AddComponent<DrasavoLibraryUpgrade>();
+            ArkenNoteUpgradeMeta goblin = new ArkenNoteUpgradeMeta("Goblin");
+            goblin.SetTags(new List<string> { "Undead", "Cave" });
+            string meta = FilePathLocation.ReturnNotesPath("", "") + "Goblin.rwmeta";
+            Write(goblin, meta);
+            File.WriteAllText(Utilities.ReplaceExtension(meta, ".rwnote"), "note");
+            string type = DrasavoLibraryUpgrade.ContentNiceType(goblin, meta);
+
+            DrasavoLibraryUpgrade.GetContentForType("note");
+            RunFramesUntil(() => TagManager.TagsForContentType(type).Count == 2);
+
+            Assert.Equal(new[] { "Cave", "Undead" }, TagManager.TagsForContentType(type).Select(t => t.TagName).OrderBy(t => t));
+            Assert.Equal(new[] { meta.Substring(data.Length) }, TagManager.GetTagForContentTypeAndName(type, "undead").Paths);
+            TagManager.RemoveTag("Undead", meta.Substring(data.Length), type);
+            Assert.Equal(new[] { "Cave" }, TagManager.TagsForContentType(type).Select(t => t.TagName));
+        }
+
+        // library-2
+        [Fact]
+        public void TheLegacyMapsFolderMovesIntoMyAssetsAndFinishedStepsAreSkipped()
+        {
+            DrasavoLibraryUpgrade.Initialize();
+            foreach (string step in new[] { "WorldsUpgradedAgain", "LegacySoundscapeUpgraded", "LegacyNoteUpgrade", "LegacyCartographerUpgraded" })
+                ConfigFileManager.SetConfigVariable(step, true);
+            Directory.CreateDirectory(data + "Maps/Dungeons");
+            File.WriteAllText(data + "Maps/Dungeons/Crypt.rwmap", "map");
+
+            DrasavoLibraryUpgrade.UpgradeAllContent(true);
+
+            Assert.True(File.Exists(FilePathLocation.ReturnMapBasePath("", "") + "Dungeons/Crypt.rwmap"));
+            Assert.False(File.Exists(data + "Maps/Dungeons/Crypt.rwmap"));
+        }
+
         // library-4
         [Fact]
         public void SavingWritesTheFileRaisesTheUpdateAndLoadsBack()
@@ -183,7 +243,107 @@ namespace Tests.Arken.Library
             Assert.False(File.Exists(pack + "Encyclopedia/Notes/Wolf.rwmeta"));
         }
 
-        // library-5 (export)
+        // library-5
+        [Fact]
+        public void DeletedContentMovesToTempDeleteWithItsPairAndIsRestoredToWhereItWas()
+        {
+            DrasavoLibraryUpgrade.Initialize();
+            string meta = UserNote("Goblin");
+            string notes = Path.GetDirectoryName(meta) + "/";
+
+            FilesManager.DeleteFile(meta);
+
+            Assert.False(File.Exists(meta));
+            Assert.False(File.Exists(notes + "Goblin.rwnote"));
+            string deleted = FilePathLocation.deletePath + "Goblin.rwmeta";
+            Assert.True(File.Exists(FilePathLocation.deletePath + "Goblin.rwnote"));
+            Assert.Equal(notes, ((ArkenBaseMeta)FilesManager.LoadFile(deleted)).PrevPathIfDeleted);
+
+            FilesManager.RestoreFile(deleted);
+
+            Assert.True(File.Exists(meta));
+            Assert.True(File.Exists(notes + "Goblin.rwnote"));
+            Assert.False(File.Exists(deleted));
+        }
+
+        [Fact]
+        public void PackContentIsNotDeletedForAUserWhoIsNoAdmin()
+        {
+            string pack = InstallPack("Forest", "Ann", false);
+            string meta = pack + "Encyclopedia/Notes/Wolf.rwmeta";
+            Write(new ArkenNoteUpgradeMeta("Wolf"), meta);
+
+            FilesManager.DeleteFile(meta);
+
+            Assert.True(File.Exists(meta));
+        }
+
+        // library-22
+        [Fact]
+        public void ADisabledPackIsSavedInTheConfigAndItsContentReadsAsAbsent()
+        {
+            string pack = InstallPack("Forest", "Ann", false);
+            ArkenNoteUpgradeMeta wolf = new ArkenNoteUpgradeMeta("Wolf");
+            wolf.SetPack("Forest");
+            wolf.SetCreator("Ann");
+            string meta = pack + "Encyclopedia/Notes/Wolf.rwmeta";
+            Write(wolf, meta);
+            File.WriteAllText(pack + "Encyclopedia/Notes/Wolf.rwnote", "note");
+            DrasavoLibraryUpgrade.Initialize();
+            ArkenPackMeta forest = DrasavoLibraryUpgrade.AllPacks().Single();
+            List<string> changed = new List<string>();
+            StringStringEvent onChanged = (n, c) => changed.Add(c + "/" + n);
+            DrasavoLibraryUpgrade.OnEnabledPackChanged += onChanged;
+            try
+            {
+                DrasavoLibraryUpgrade.SetPackDisabled(forest);
+                Assert.Null(DrasavoLibraryUpgrade.GetContentForFilepath(meta));
+                DrasavoLibraryUpgrade.SetPackEnabled(forest);
+            }
+            finally
+            {
+                DrasavoLibraryUpgrade.OnEnabledPackChanged -= onChanged;
+            }
+
+            Assert.Equal(new[] { "Ann/Forest", "Ann/Forest" }, changed);
+            Assert.True(ConfigFileManager.GetVariable("PackEnabled-Ann-Forest", false));
+            Assert.Equal("Wolf", DrasavoLibraryUpgrade.GetContentForFilepath(meta).As<ArkenNoteUpgradeMeta>().Name);
+        }
+
+        // library-13
+        [Fact]
+        public void AnImportedImageBecomesATileFileWithItsMeta()
+        {
+            DrasavoLibraryUpgrade.Initialize();
+            ToolkitScenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu2");
+            EngineHost.RunFrame();
+            string source = Path.Combine(root, "in", "Stone.png").Replace('\\', '/');
+            Directory.CreateDirectory(Path.GetDirectoryName(source));
+            Texture2D image = new Texture2D(4, 2);
+            File.WriteAllBytes(source, image.EncodeToPNG());
+            string target = FilePathLocation.ReturnCartographerMediaPath("", "");
+            bool done = false;
+            VoidEvent onDone = () => done = true;
+            FileImporter.OnContentImportComplete += onDone;
+            try
+            {
+                FileImporter.instance.ImportContent(new List<string> { source }, false, Path.GetDirectoryName(source) + "/", target, "cartographer");
+                RunFramesUntil(() => done);
+            }
+            finally
+            {
+                FileImporter.OnContentImportComplete -= onDone;
+            }
+
+            Assert.True(done);
+            Assert.True(File.Exists(target + "Stone.rwfile"));
+            ArkenTileMeta meta = (ArkenTileMeta)FilesManager.LoadFile(target + "Stone.rwmeta");
+            Assert.Equal("Stone", meta.Name);
+            Assert.NotNull(meta.Thumbnail);
+        }
+
+        // library-19
         [Fact]
         public void ExportingUserContentWritesAnArkenpackWithTheFilesInTheirFolders()
         {
