@@ -11,7 +11,7 @@ namespace Tests.Arken.Audio
     /// Music and ambience jobs through the project's own players: real WAV bytes kept in .rwfile, frames run by the engine
     /// host, each test in a fresh data folder.
     /// </summary>
-    [Collection("engine")]
+    [Collection("Engine")]
     public class AudioTests : IDisposable
     {
         readonly string folder = Path.Combine(Path.GetTempPath(), "arken-audio-" + Guid.NewGuid().ToString("N"));
@@ -50,6 +50,11 @@ namespace Tests.Arken.Audio
 
         public void Dispose()
         {
+            // The player's Initialize subscribes to the transport each time; a test's subscriptions go with it.
+            MusicCommand.OnNextSong -= MusicPlayer.MoveToNextSong;
+            MusicCommand.OnPrevSong -= MusicPlayer.MoveToPrevSong;
+            MusicCommand.OnShuffle -= MusicPlayer.ToggleShuffle;
+            MusicCommand.OnRepeat -= MusicPlayer.ToggleRepeat;
             EngineHost.Reset();
             try { Directory.Delete(folder, true); } catch (IOException) { }
         }
