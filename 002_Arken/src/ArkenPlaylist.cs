@@ -71,7 +71,9 @@ public class ArkenPlaylist : LinkableContent
         string packFolder = FilePathLocation.ReturnPackPath(_creator, _pack).Substring(FilePathLocation.dataPath.Length);
         foreach (ContentItem song in _songs.AllValues)
         {
-            if (song.FilePath.StartsWith("MyAssets/")) song.SetFilePath(packFolder + song.FilePath.Substring("MyAssets/".Length));
+            if (!song.FilePath.StartsWith("MyAssets/")) continue;
+            song.SetFilePath(packFolder + song.FilePath.Substring("MyAssets/".Length));
+            (song.Content as MusicTrackInfo)?.OverridePath(song.FilePath);
         }
     }
 

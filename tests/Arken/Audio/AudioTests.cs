@@ -124,6 +124,11 @@ namespace Tests.Arken.Audio
             Assert.Equal(new[] { "Alpha", "Beta" }, loaded.Songs.ConvertAll(s => s.As<MusicTrackInfo>().Name));
             Assert.Equal(0.8f, loaded.Songs[0].As<MusicTrackInfo>().GetTrackVolume("Strings"));
             Assert.Equal(0.3f, loaded.Songs[1].As<MusicTrackInfo>().GetTrackVolume("Main"));
+            // The playlist panel shows each song as a row of the view.
+            GameObject row = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/Files/Music/MusicTrackInfoButton"));
+            row.GetComponent<PlaylistSongButton>().Initialize(loaded.Songs[1], 1);
+            Assert.Equal("Beta", row.GetComponent<DrasavoTextImageButton>().Text);
+            Assert.Equal("2", row.GetComponent<PlaylistSongButton>().orderText.text);
         }
 
         [Fact]
@@ -270,6 +275,7 @@ namespace Tests.Arken.Audio
             preset.UpdatePaths();
 
             Assert.Equal("Packs/AnnForest/Audio/Songs/Alpha.rwmeta", playlist.Songs[0].FilePath);
+            Assert.Equal("Packs/AnnForest/Audio/Songs/Alpha.rwmeta", playlist.Songs[0].As<MusicTrackInfo>().Path);
             Assert.Equal("Packs/Belveto/Audio/Songs/Beta.rwmeta", playlist.Songs[1].FilePath);
             Assert.Equal("Packs/Core/Audio/SFX/Rain.rwmeta", preset.AllTracks[0].FilePath);
         }
