@@ -1,5 +1,6 @@
 using System.IO;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -11,23 +12,32 @@ namespace Tests.Arken.Core
         static LaunchTest Gate() { return Object.FindObjectOfType<LaunchTest>(); }
 
         [Fact]
-        public void StartedAloneShowsE01AndStaysInPreScene()
+        public void StartedAloneShowsE01UntilItsCloseButtonQuits()
         {
             LauncherFiles();
             ToolkitScenes.Register();
-            SceneManager.LoadScene(ToolkitScenes.FirstScene);
-            RunUntilScene("PreScene", 2000);
+            WaitForNoLauncher();
+            SceneManager.LoadScene("PreScene");
             EngineHost.RunFrames(60);
 
             Assert.Equal("PreScene", SceneManager.GetActiveScene().name);
             Assert.Contains("E01", Gate().errorText.text);
             Assert.True(Gate().closeButton.activeSelf);
+            Assert.False(EngineHost.QuitRequested);
+
+            ExecuteEvents.Execute(Gate().closeButton, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            Assert.True(EngineHost.QuitRequested);
         }
 
         [Fact]
-        public void BehindTheGateTheMainSceneOpensAndTheSaveLoopWritesConfig()
+        public void BehindTheGateTheIntroLeadsToTheMainSceneAndTheSaveLoopWritesConfig()
         {
-            StartMainScene();
+            LauncherFiles();
+            StartLauncherProcess();
+            ToolkitScenes.Register();
+            SceneManager.LoadScene(ToolkitScenes.FirstScene);
+            RunUntilScene("PreScene", 2000);
+            RunUntilScene("MainMenu2", 3000);
 
             Assert.Equal("MainMenu2", SceneManager.GetActiveScene().name);
             Assert.False(File.Exists(Path.Combine(App, "user")));

@@ -274,6 +274,24 @@ namespace Tests.Arken.Launcher
             }
         }
 
+        [Fact] // launcher-23: after the online product check, the messages whose conditions hold (nothing owned, user ann)
+        public void MessagesForTheLicenceStateAreShown()
+        {
+            using (var run = new LauncherRun(prepare: folder => LauncherRun.Serve(folder, "downloads.example/Messages.txt",
+                "Welcome\nSHOWALL:true\nHello!\n--------\nBuyers\nTOOLKITPURCHASED:true\nThanks for buying.\n--------\nTry\nTOOLKITPURCHASED:false|USER:ann\nAnn, try it.<br>30 days.\n")))
+            {
+                MessageManager messages = run.Get<MessageManager>();
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn();
+                Assert.True(run.RunUntil(() => messages.openMessagesObj.activeSelf));
+                messages.ShowMessages();
+                string[] shown = Object.FindObjectsOfType<AlertPrompt>().Select(a => a.promptText.Text).ToArray();
+                Assert.Contains("Hello!", shown);
+                Assert.Contains("Ann, try it.\n30 days.", shown);
+                Assert.DoesNotContain("Thanks for buying.", shown);
+            }
+        }
+
         [Fact] // launcher-25
         public void FeedbackIsPosted()
         {
@@ -341,6 +359,27 @@ namespace Tests.Arken.Launcher
                 Assert.Equal("1.1.0", UpdateManager.availableUpdates["QuavobexLauncher"]);
                 Assert.False(UpdateManager.UpdateAvailable("LauncherPatcher"));
                 Assert.Equal("1.0.0", run.Get<global::Launcher>().GetCurrentVersion("QuavobexLauncher"));
+            }
+        }
+
+        [Fact] // launcher-20: the decrypted version files of the Launcher and the Toolkit; none installed, no label
+        public void VersionsOfTheInstalledSoftwareAreShown()
+        {
+            using (var run = new LauncherRun(prepare: folder =>
+            {
+                LauncherRun.WriteVersion(Path.Combine(folder, "Launcher"), "2.3.4");
+                LauncherRun.WriteVersion(Path.Combine(folder, "MastersToolkit"), "5.6.7");
+            }))
+            {
+                EngineHost.RunFrame();
+                ShowCurrentVersion[] labels = GameObject.Find("Launcher").GetComponentsInChildren<ShowCurrentVersion>(true);
+                Assert.Equal("Launcher version 2.3.4", labels.Single(l => l.software == "QuavobexLauncher").GetComponent<DrasavoText>().Text);
+                Assert.Equal("v5.6.7", labels.Single(l => l.software == "MastersToolkit").GetComponent<DrasavoText>().Text);
+            }
+            using (var run = new LauncherRun())
+            {
+                EngineHost.RunFrame();
+                Assert.Equal("", run.Get<ShowCurrentVersion>().GetComponent<DrasavoText>().Text);
             }
         }
 

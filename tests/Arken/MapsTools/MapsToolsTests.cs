@@ -330,6 +330,83 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(3f, ConfigFileManager.GetVariable("PingSize", 0f));
         }
 
+        /// <summary>maps-tools-21: a ping click puts the chosen ping on the GM's canvas, sized by the ping size, with its sound pitched by it at the ping volume; it goes when its animation ends.</summary>
+        [Fact]
+        public void PingAppearsWithItsSoundAndGoes()
+        {
+            Cameras();
+            var refs = new GameObject("References").AddComponent<GameObjectReference>();
+            refs.popupCanvas = Resources.Load<GameObject>("Prefabs/UI/PopupCanvas");
+            refs.popunderCanvas = Resources.Load<GameObject>("Prefabs/UI/PopunderCanvas");
+            var sounds = new GameObject("UISounds");
+            sounds.SetActive(false);
+            var soundManager = sounds.AddComponent<UISoundManager>();
+            soundManager.clips = new System.Collections.Generic.List<AudioClip>();
+            for (int i = 0; i < 16; i++)
+                soundManager.clips.Add(AudioClip.Create("clip" + i, 100, 1, 44100, false));
+            sounds.SetActive(true);
+            EngineHost.RunFrame();
+            CanvasManager.Initialize();
+            new GameObject("Streaming").AddComponent<PlayerScreenStreaming>();
+            DisplayManager.Initialize();
+            MapOptions.SetPingSize(2f);
+            ConfigFileManager.SetConfigVariable("PingVolume", 0.5f);
+            ConfigFileManager.SetConfigVariable("UIVolume", 1f);
+
+            MapOptions.SetPlacementType(MapOptions.PlacementType.Circle);
+            new MapPingPlacement().StartPlacement(null, new Vector2(3f, 4f), null);
+
+            var ping = UnityEngine.Object.FindObjectOfType<MapPingObject>();
+            Assert.NotNull(ping);
+            Assert.Same(CanvasManager.PopunderCanvas, ping.transform.parent);
+            Assert.Equal("AlertPing", ping.name.Replace("(Clone)", "").Trim());
+            Assert.Equal(Vector3.one * 2f, ping.transform.localScale);
+            var source = sounds.GetComponent<AudioSource>();
+            Assert.Equal(0.5f, source.pitch);
+            Assert.Equal(0.5f, source.volume);
+
+            ping.myAnimSprites.Add(ping.myAnimSprites[0]);
+            EngineHost.FrameDeltaTime = 0.1f;
+            try { EngineHost.RunFrames(3); } finally { EngineHost.FrameDeltaTime = 1f / 60f; }
+            Assert.True(ping == null);
+        }
+
+        /// <summary>maps-tools-22: an overlay row stores its display mode, which the next start loads; polygon markers show always (2), only with Alt (1) or never (0).</summary>
+        [Fact]
+        public void OverlayModesAreStoredAndMarkersFollowThem()
+        {
+            new GameObject("MapOptions").AddComponent<MapOptions>();
+            var row = new GameObject("LockedRow");
+            row.SetActive(false);
+            var option = row.AddComponent<MapOverlayOption>();
+            option.myOverlay = "Locked";
+            option.OptionSelected(2);
+            Assert.Equal(2, ConfigFileManager.GetVariable("LockedOverlayState", 0));
+            new GameObject("MapOptions2").AddComponent<MapOptions>();
+            Assert.Equal(2, MapOptions.overlayState["Locked"]);
+
+            var marker = new GameObject("Marker", typeof(SpriteRenderer));
+            marker.SetActive(false);
+            marker.AddComponent<PolyTerrainMarker>().r = marker.GetComponent<SpriteRenderer>();
+            marker.SetActive(true);
+            MapOptions.SetOverlaySetting("PolygonTilePoints", 1);
+            EngineHost.RunFrame();
+            Assert.False(marker.GetComponent<SpriteRenderer>().enabled);
+            InputManager.AltHeld = true;
+            try
+            {
+                EngineHost.RunFrame();
+                Assert.True(marker.GetComponent<SpriteRenderer>().enabled);
+                MapOptions.SetOverlaySetting("PolygonTilePoints", 0);
+                EngineHost.RunFrame();
+                Assert.False(marker.GetComponent<SpriteRenderer>().enabled);
+            }
+            finally { InputManager.AltHeld = false; }
+            MapOptions.SetOverlaySetting("PolygonTilePoints", 2);
+            EngineHost.RunFrame();
+            Assert.True(marker.GetComponent<SpriteRenderer>().enabled);
+        }
+
         /// <summary>maps-tools-31: the lighting quality chosen in the settings panel is kept in config, and a change redraws the whole map once.</summary>
         [Fact]
         public void LightingQualityIsKeptInConfig()
@@ -349,6 +426,50 @@ namespace Tests.Arken.MapsTools
 
             Assert.Equal(2, ConfigFileManager.GetVariable("LightingQuality", 0));
             Assert.Equal(1, refreshes);
+        }
+
+        /// <summary>maps-tools-32: the time buttons set the ambient light at once with Shift, else fade forward through midnight; the nearest button lights.</summary>
+        [Fact]
+        public void TimeOfDayButtonsSetTheAmbientLight()
+        {
+            var sun = new GameObject("AmbientLight");
+            sun.SetActive(false);
+            sun.AddComponent<Light>();
+            var ambient = sun.AddComponent<AmbientLight>();
+            ambient.colorsForTime = new Gradient();
+            ambient.colorsForTime.SetKeys(
+                new[] { new GradientColorKey(Color.black, 0f), new GradientColorKey(Color.white, 0.5f), new GradientColorKey(Color.black, 1f) },
+                new[] { new GradientAlphaKey(1f, 0f) });
+            sun.SetActive(true);
+            var panel = new GameObject("TimeOfDay");
+            panel.SetActive(false);
+            var widget = panel.AddComponent<TimeOfDayWidget>();
+            widget.nightBtn = new GameObject("Night", typeof(RectTransform)).AddComponent<ArkenButton>();
+            widget.morningBtn = new GameObject("Morning", typeof(RectTransform)).AddComponent<ArkenButton>();
+            widget.noonBtn = new GameObject("Noon", typeof(RectTransform)).AddComponent<ArkenButton>();
+            widget.eveningBtn = new GameObject("Evening", typeof(RectTransform)).AddComponent<ArkenButton>();
+            panel.SetActive(true);
+            EngineHost.RunFrame();
+            Assert.Equal(0.5f, AmbientLight.timeOfDay);
+
+            InputManager.ShiftHeld = true;
+            try { widget.Night(); } finally { InputManager.ShiftHeld = false; }
+            Assert.Equal(1f, AmbientLight.timeOfDay);
+            Assert.Equal(Color.black, sun.GetComponent<Light>().color);
+            Assert.True(widget.nightBtn.toggledOn);
+            Assert.False(widget.noonBtn.toggledOn);
+
+            EngineHost.FrameDeltaTime = 1f;
+            try
+            {
+                widget.Noon();
+                EngineHost.RunFrames(6);
+            }
+            finally { EngineHost.FrameDeltaTime = 1f / 60f; }
+            Assert.Equal(0.5f, AmbientLight.timeOfDay, 3);
+            Assert.Equal(Color.white, sun.GetComponent<Light>().color);
+            Assert.True(widget.noonBtn.toggledOn);
+            Assert.False(widget.nightBtn.toggledOn);
         }
 
         /// <summary>maps-tools-42: the zoom readout is 2000 over the main camera's size, with two decimals under 10%.</summary>
