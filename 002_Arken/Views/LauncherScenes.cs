@@ -32,7 +32,14 @@ public static class LauncherScenes
         Resources.Register("Launcher/TempPrompt", () =>
         {
             GameObject g = UIObject("TempPrompt");
-            g.AddComponent<TempPromptObject>();
+            TempPromptObject prompt = g.AddComponent<TempPromptObject>();
+            prompt.g = g.AddComponent<CanvasGroup>();
+            prompt.promptText = Child<DrasavoText>(g, "Text");
+            DrasavoSlider slider = Child<Image>(g, "TimeRemaining").gameObject.AddComponent<DrasavoSlider>();
+            slider.targetGraphic = slider.GetComponent<Image>();
+            slider.fillRect = Child<Image>(slider.gameObject, "Fill").rectTransform;
+            slider.handleRect = Child<Image>(slider.gameObject, "Handle").rectTransform;
+            prompt.timeRemainingSlider = slider;
             return g;
         });
     }

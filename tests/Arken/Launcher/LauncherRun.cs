@@ -44,9 +44,7 @@ namespace Tests.Arken.Launcher
             typeof(NetworkTest).GetField("initialConnectionEstablished", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             foreach (string path in new[] { "_packsBasePath", "_tempPath" })
                 typeof(InstallLocationManager).GetField(path, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            foreach (Type t in new[] { typeof(AccountManager), typeof(NetworkTest), typeof(PackAuthManager), typeof(UpdateManager), typeof(InstallLocationManager), typeof(SetInstallLocation), typeof(PackInfoManager) })
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
-                    f.SetValue(null, null);
+            ClearListeners();
             ClearPatcherSettings();
             AccountManager.Logout();
             ConfigFileManager.Initialize();
@@ -109,6 +107,13 @@ namespace Tests.Arken.Launcher
             }
         }
 
+        static void ClearListeners()
+        {
+            foreach (Type t in new[] { typeof(AccountManager), typeof(NetworkTest), typeof(PackAuthManager), typeof(UpdateManager), typeof(InstallLocationManager), typeof(SetInstallLocation), typeof(PackInfoManager) })
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+                    f.SetValue(null, null);
+        }
+
         /// <summary>The patcher's paths and addresses as a new process has them (empty): nothing logs into another run's folder.</summary>
         static void ClearPatcherSettings()
         {
@@ -132,7 +137,17 @@ namespace Tests.Arken.Launcher
             if (server != null) server.Stop();
             Environment.SetEnvironmentVariable("ARKEN_WEB_BASE", null);
             Application.SetDataPath(null);
-            try { Directory.Delete(Folder, true); } catch (IOException) { }
+            // Nothing of this run is left for the next test: no listener, user, cached folder or config.
+            ClearListeners();
+            AccountManager.Logout();
+            typeof(FilePathLocation).GetField("localPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(ConfigFileManager).GetField("configData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // A patcher thread may still be finishing a write.
+            for (int i = 0; i < 3 && Directory.Exists(Folder); i++)
+            {
+                try { Directory.Delete(Folder, true); } catch (IOException) { }
+                Thread.Sleep(50);
+            }
         }
     }
 }
