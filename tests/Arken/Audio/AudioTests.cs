@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests.Arken.Audio
@@ -42,6 +44,7 @@ namespace Tests.Arken.Audio
             GameObjectReference refs = new GameObject("References").AddComponent<GameObjectReference>();
             refs.ambientSoundObject = Resources.Load<GameObject>("Tests/AmbientSound");
             refs.oneOffAmbienceObject = Resources.Load<GameObject>("Tests/OneOffAmbience");
+            refs.oneOffSFXObject = refs.oneOffAmbienceObject;
             AmbiencePlayer.Initialize();
         }
 
@@ -179,6 +182,190 @@ namespace Tests.Arken.Audio
             Assert.Single(AmbiencePlayer.ActiveAmbiences);
             Assert.Empty(UnityEngine.Object.FindObjectsOfType<AmbientSound>());
             Assert.Empty(PlayingSources());
+        }
+    
+
+        [Fact]
+        public void SoundEffectPlaysOneVariantOnceThenRemovesItself()
+        {
+            ContentItem door = SaveSFX("Door", 0.25f, "Creak", "Slam");
+
+            SFXPlayer.PlaySFX(door);
+            RunUntil(() => PlayingSources().Length > 0, 60);
+
+            AudioSource src = Assert.Single(PlayingSources());
+            Assert.Equal(0.25f, src.clip.length);
+            Assert.True(OnceOffSFXPlay.TrackIsPlaying(door));
+            RunUntil(() => src == null, 120);
+            Assert.True(src == null);
+            Assert.Empty(PlayingSources());
+        }
+
+        [Fact]
+        public void ChannelSliderSetsTheMixerInDecibelsSavesTheLevelAndMutes()
+        {
+            AudioMixer mixer = new AudioMixer();
+            GameObject go = new GameObject("Music volume", typeof(RectTransform));
+            Slider slider = go.AddComponent<Slider>();
+            MusicMasterSlider channel = go.AddComponent<MusicMasterSlider>();
+            channel.m = mixer;
+            channel.mixer = "SongVolume";
+            slider.onValueChanged.AddListener(channel.SetMixerValue);
+            EngineHost.RunFrame();
+
+            slider.value = 0.5f;
+            mixer.GetFloat("SongVolume", out float db);
+            Assert.Equal(-6.02f, db, 2);
+            Assert.Equal(0.5f, ConfigFileManager.GetVariable("SoundscapeSongVolume", 1f));
+
+            channel.ToggleMute();
+            mixer.GetFloat("SongVolume", out db);
+            Assert.True(db <= -80f);
+            channel.ToggleMute();
+            Assert.Equal(0.5f, slider.value);
+        }
+    
+
+        [Fact]
+        public void TransportMovesToTheNextSongAndStopEndsPlayback()
+        {
+            ArkenPlaylist playlist = new ArkenPlaylist("Tavern");
+            playlist.AddSong(SaveSong("Alpha", 2f, "Main"));
+            playlist.AddSong(SaveSong("Beta", 2f, "Main"));
+            MusicCommand transport = new GameObject("Transport").AddComponent<MusicCommand>();
+            MusicPlayer.SetPlaylist(new ContentItem("", playlist));
+            RunUntil(() => MusicPlayer.SongIsPlaying);
+
+            transport.NextSong();
+            Func<bool> onlyBeta = () => Array.TrueForAll(UnityEngine.Object.FindObjectsOfType<MusicTrackSound>(), t => t.name.Contains("Beta"));
+            RunUntil(() => onlyBeta() && MusicPlayer.SongIsPlaying);
+
+            Assert.True(onlyBeta());
+            Assert.True(MusicPlayer.SongIsPlaying);
+            transport.Stop();
+            RunUntil(() => !MusicPlayer.SongIsPlaying, 300);
+            Assert.False(MusicPlayer.SongIsPlaying);
+        }
+    
+
+        [Fact]
+        public void PackInstallRepointsOwnAudioIntoThePackAndLeavesOtherPacksAudio()
+        {
+            ArkenPlaylist playlist = new ArkenPlaylist("Tavern");
+            playlist.AddSong(SaveSong("Alpha", 0.1f, "Main"));
+            playlist.AddSong(SaveSong("Beta", 0.1f, "Main")).SetFilePath("Packs/Belveto/Audio/Songs/Beta.rwmeta");
+            AmbiencePreset preset = new AmbiencePreset("Storm");
+            preset.AddTrack(SaveSFX("Rain", 0.1f, "Rain 1"));
+
+            playlist.SetCreator("Ann");
+            playlist.SetPack("Forest");
+            playlist.UpdatePaths();
+            preset.SetCreator("Quavobex");
+            preset.SetPack("Core");
+            preset.UpdatePaths();
+
+            Assert.Equal("Packs/AnnForest/Audio/Songs/Alpha.rwmeta", playlist.Songs[0].FilePath);
+            Assert.Equal("Packs/Belveto/Audio/Songs/Beta.rwmeta", playlist.Songs[1].FilePath);
+            Assert.Equal("Packs/Core/Audio/SFX/Rain.rwmeta", preset.AllTracks[0].FilePath);
+        }
+    
+
+        [Fact]
+        public void OldAmbienceMixBecomesOnePresetOfAllItsTracks()
+        {
+            AmbiencePreset rain = new AmbiencePreset("Rain");
+            rain.AddTrack(SaveSFX("Rain", 0.1f, "Rain 1"));
+            AmbiencePreset wind = new AmbiencePreset("Wind");
+            wind.AddTrack(SaveSFX("Wind", 0.1f, "Gust"));
+            wind.AddTrack(SaveSFX("Howl", 0.1f, "Howl"));
+            AmbienceMix mix = new AmbienceMix("Storm");
+            foreach (AmbiencePreset p in new[] { rain, wind })
+            {
+                string path = FilePathLocation.ReturnAmbiencePresetBasePath() + p.Name + ".rwamb";
+                FilesManager.SaveFile(p, path);
+                mix.AddAmbiencePreset(new ContentItem(path, p));
+            }
+            string mixPath = FilePathLocation.dataPath + "MyAssets/Mixes/Storm.rwmix";
+            FilesManager.SaveFile(mix, mixPath);
+
+            new GameObject("Converter").AddComponent<ConvertMixToAmbiencePreset>();
+            EngineHost.RunFrame();
+
+            Assert.False(File.Exists(mixPath));
+            AmbiencePreset converted = FilesManager.LoadFile(Path.ChangeExtension(mixPath, ".rwamb")) as AmbiencePreset;
+            Assert.Equal("Storm", converted.Name);
+            Assert.Equal(new[] { "Rain", "Wind", "Howl" }, converted.AllTracks.ConvertAll(t => t.As<AmbienceTrack>().Name));
+        }
+
+        [Fact]
+        public void AmbienceFadeSettingIsSavedCappedAtFiveSecondsAndIgnoresText()
+        {
+            GameObject go = new GameObject("Soundscape settings");
+            go.SetActive(false);
+            SoundscapesSettingsPanel panel = go.AddComponent<SoundscapesSettingsPanel>();
+            panel.musicFadeTime = go.AddComponent<DrasavoInputField>();
+            panel.ambienceFadeTime = new GameObject("Ambience fade").AddComponent<DrasavoInputField>();
+            panel.musicStopButtonFadesOut = new GameObject("Music stop").AddComponent<ArkenCheckbox>();
+            panel.ambienceStopButtonFadesOut = new GameObject("Ambience stop").AddComponent<ArkenCheckbox>();
+            go.SetActive(true);
+
+            panel.SetAmbienceFade("3");
+            Assert.Equal(3f, AmbiencePlayer.CrossfadeTime);
+            Assert.Equal(3f, ConfigFileManager.GetVariable("AmbienceCrossfadeTime", 0f));
+
+            panel.SetAmbienceFade("9");
+            panel.SetAmbienceFade("soon");
+            Assert.Equal("5", panel.ambienceFadeTime.text);
+            Assert.Equal(3f, AmbiencePlayer.CrossfadeTime);
+        }
+    
+
+        [Fact]
+        public void UISoundPansByScreenPositionAtTheUIVolumeAndRespectsSwitchedOffSounds()
+        {
+            UISoundManager ui = new GameObject("UI sounds").AddComponent<UISoundManager>();
+            ui.clips = new System.Collections.Generic.List<AudioClip>();
+            for (int i = 0; i < 12; i++) ui.clips.Add(AudioClip.Create("ui" + i, 800, 1, 8000, false));
+            UISoundManager.SetVolume(0.4f);
+
+            UISoundManager.PlaySound(UISoundManager.SoundType.Error, Screen.width);
+            UISoundManager.PlaySound(UISoundManager.SoundType.Click, 0);
+
+            AudioSource error = Assert.Single(ui.GetComponents<AudioSource>());
+            Assert.Equal(0.75f, error.panStereo);
+            Assert.Equal(0.4f, error.volume);
+
+            UISoundManager.SetSoundActive("Click", true);
+            ConfigFileManager.SetConfigVariable("SpacializeUIAudio", false);
+            UISoundManager.PlaySound(UISoundManager.SoundType.Click, 0);
+
+            Assert.Equal(2, ui.GetComponents<AudioSource>().Length);
+            Assert.Equal(0f, ui.GetComponents<AudioSource>()[1].panStereo);
+            Assert.True(ConfigFileManager.GetVariable("UISound-Click", false));
+        }
+    
+
+        [Fact]
+        public void ClearAllStopsAmbienceMusicAndSoundEffects()
+        {
+            AmbiencePreset preset = new AmbiencePreset("Storm");
+            preset.AddTrack(SaveSFX("Rain", 2f, "Rain 1"));
+            AmbiencePlayer.AddActiveAmbience(new ContentItem(FilePathLocation.ReturnAmbiencePresetBasePath() + "Storm.rwamb", preset));
+            ArkenPlaylist playlist = new ArkenPlaylist("Tavern");
+            playlist.AddSong(SaveSong("Alpha", 2f, "Main"));
+            MusicPlayer.SetPlaylist(new ContentItem("", playlist));
+            ContentItem door = SaveSFX("Door", 2f, "Creak");
+            SFXPlayer.PlaySFX(door);
+            RunUntil(() => PlayingSources().Length == 3);
+            Assert.Equal(3, PlayingSources().Length);
+
+            new GameObject("Clear all").AddComponent<ClearContent>().ClearAll();
+            RunUntil(() => PlayingSources().Length == 0, 300);
+
+            Assert.Empty(PlayingSources());
+            Assert.Empty(AmbiencePlayer.ActiveAmbiences);
+            Assert.Equal(0, MusicPlayer.Queue.Count);
+            Assert.False(OnceOffSFXPlay.TrackIsPlaying(door));
         }
     }
 }

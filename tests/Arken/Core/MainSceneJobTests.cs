@@ -8,7 +8,11 @@ namespace Tests.Arken.Core
     /// <summary>Core jobs in the running main scene, started behind the gate.</summary>
     public class MainSceneJobTests : ToolkitFolder
     {
-        public MainSceneJobTests() { StartMainScene(); }
+        public MainSceneJobTests()
+        {
+            try { StartMainScene(); }
+            catch { Dispose(); throw; }
+        }
 
         /// <summary>core-12: a yes/no prompt opens once per text, Y answers it, and it closes.</summary>
         [Fact]
@@ -25,6 +29,39 @@ namespace Tests.Arken.Core
             EngineHost.RunFrames(2);
             Assert.True(answer);
             Assert.Empty(Object.FindObjectsOfType<YesNoPrompt>());
+        }
+
+        /// <summary>core-10: presses become click events; a second press within the double-click time is a double click.</summary>
+        [Fact]
+        public void SecondPressWithinTheThresholdIsADoubleClick()
+        {
+            int downs = 0, doubles = 0;
+            VoidEvent onDown = () => downs++, onDouble = () => doubles++;
+            InputManager.OnLeftClickDown += onDown;
+            InputManager.OnLeftDoubleClick += onDouble;
+            try
+            {
+                Click();
+                Click();
+                Assert.Equal(1, doubles);
+                EngineHost.RunFrames(30);
+                Click();
+                Assert.Equal(3, downs);
+                Assert.Equal(1, doubles);
+            }
+            finally
+            {
+                InputManager.OnLeftClickDown -= onDown;
+                InputManager.OnLeftDoubleClick -= onDouble;
+            }
+        }
+
+        static void Click()
+        {
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrame();
         }
 
         /// <summary>core-11: a command file dropped in &lt;install&gt;/ToolkitURI/ is pressed as a hotkey, then deleted.</summary>
@@ -82,6 +119,40 @@ namespace Tests.Arken.Core
             {
                 RightClickButton2.OnButtonPressed -= onPressed;
             }
+        }
+
+        /// <summary>core-14: hovering shows the tooltip box on the popup canvas, several lines on the taller box; leaving removes it.</summary>
+        [Fact]
+        public void TooltipBoxShowsOnHoverAndGoesOnExit()
+        {
+            var label = new GameObject("Label", typeof(RectTransform)).AddComponent<TooltipTextObject>();
+            label.highlightText = "Line one\\nLine two";
+            label.MouseStartHover();
+            var box = Object.FindObjectOfType<TooltipText>();
+            Assert.Same(CanvasManager.PopupCanvas, box.transform.parent);
+            Assert.Equal("Line one\nLine two", box.myText.text);
+            Assert.Equal(new Vector2(0f, 0.75f), box.GetComponent<RectTransform>().pivot);
+
+            ExecuteEvents.Execute(label.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerExitHandler);
+            EngineHost.RunFrame();
+            Assert.Null(Object.FindObjectOfType<TooltipText>());
+        }
+
+        /// <summary>core-8: an opened window gets a taskbar button; selecting the front window minimises it, again restores it.</summary>
+        [Fact]
+        public void TaskbarButtonMinimisesAndRestoresItsWindow()
+        {
+            Resources.Register("Prefabs/UI/Windows/Test Window", () => CoreViews.Window("Test Window", ""));
+            WindowManager.OpenWindow("Test Window", "");
+            var button = Object.FindObjectOfType<TaskbarWindowButton>();
+            var window = WindowManager.WindowObjectForName("Test Window", "");
+            Assert.Equal("Test Window", button.GetComponent<DrasavoTextImageButton>().Text);
+
+            button.WindowSelected();
+            Assert.False(window.activeSelf);
+            Assert.True(WindowManager.WindowForName("Test Window", "").IsMinimised);
+            button.WindowSelected();
+            Assert.True(window.activeSelf);
         }
 
         /// <summary>core-9: a web link pinned to the Arkenbar gets a button and is saved.</summary>
