@@ -38,10 +38,21 @@ namespace UnityEngine
             for (int i = 0; i < n; i++) RunFrame();
         }
 
-        /// <summary>Runs frames until Application.Quit goes through, then takes the objects down as a quitting player does (OnDisable, OnDestroy).</summary>
+        /// <summary>
+        /// Runs frames until Application.Quit goes through, then takes the objects down as a quitting player does (OnDisable,
+        /// OnDestroy). As a player does, a frame takes at least FrameDeltaTime of real time, so game time keeps pace with the clock.
+        /// </summary>
         public static void RunUntilQuit()
         {
-            while (!QuitRequested) RunFrame();
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            double due = 0;
+            while (!QuitRequested)
+            {
+                RunFrame();
+                due += FrameDeltaTime;
+                int wait = (int)((due - clock.Elapsed.TotalSeconds) * 1000);
+                if (wait > 0) Thread.Sleep(wait);
+            }
             Lifecycle.Clear();
         }
 
