@@ -140,6 +140,8 @@ public static class ToolkitScenes
             var camera = new GameObject(cameraTag);
             camera.tag = cameraTag;
             camera.AddComponent<Camera>();
+            if (cameraTag == "MainCamera" || cameraTag == "PlayerMapCam")
+                camera.AddComponent<FoW.FogOfWar>();
         }
         new GameObject("MapTileHolder").tag = "MapTileHolder";
         var mapCanvas = UI("MapCanvas", null, typeof(Canvas));
@@ -150,6 +152,7 @@ public static class ToolkitScenes
         transforms.pivotObj = UI("Pivot", transforms.transform).GetComponent<RectTransform>();
         transforms.rotationPivotLine = UI("RotationPivotLine", transforms.transform).GetComponent<RectTransform>();
         Manager<CameraManagement>();
+        Manager<FogOfWarOptions>();
         Manager<MapManagerUpgrade>();
         Manager<PlaceMapTile>();
         Manager<TileManager>();
