@@ -530,9 +530,9 @@ public class MapManagerUpgrade : MonoBehaviour
             return;
         }
 
-        // Autosaves themselves, unnamed maps, and a load where the user just turned down the
-        // autosave all skip the autosave check.
-        if (!autosaveDenied && !mapMeta.FilePath.Contains("/Autosave/") && mapMeta.As<DrasavoMapMeta>().Name != "New Map")
+        // Autosaves themselves, unnamed maps, the new-map marker, and a load where the user just
+        // turned down the autosave all skip the autosave check.
+        if (!autosaveDenied && !mapMeta.FilePath.Contains("/Autosave/") && mapMeta.Content is DrasavoMapMeta && mapMeta.As<DrasavoMapMeta>().Name != "New Map")
         {
             if (TestAutosave(mapMeta)) { return; }
         }

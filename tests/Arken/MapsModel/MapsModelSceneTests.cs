@@ -9,7 +9,7 @@ namespace Tests.Arken.MapsModel
     {
         public MapsModelSceneTests() { StartMainScene(); }
 
-        /// <summary>maps-model-1: a blank map opens unnamed with nothing written; once edited, another new map first asks about the unsaved changes and keeps the map.</summary>
+        /// <summary>maps-model-1: a blank map opens unnamed with nothing written; once edited, another new map first asks about the unsaved changes, and opens when they are dropped.</summary>
         [Fact]
         public void BlankMapOpensUnnamedAndUnsavedChangesAreAskedAbout()
         {
@@ -26,6 +26,14 @@ namespace Tests.Arken.MapsModel
             EngineHost.RunFrame();
             Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
             Assert.Same(blank, MapManagerUpgrade.CurrentMap);
+
+            // "No": the edits are dropped and the new blank map opens.
+            Input.SetKey(KeyCode.N, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.N, false);
+            EngineHost.RunFrames(2);
+            Assert.NotSame(blank, MapManagerUpgrade.CurrentMap);
+            Assert.Empty(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
         }
     }
 }
