@@ -71,6 +71,8 @@ public static class ToolkitScenes
         var everything = managers.AddComponent<EverythingManager>();
         everything.logger = managers.AddComponent<DrasavoLogger>();
         everything.receiver = receiver;
+        // The library files what its loader threads find each frame, from the start on.
+        managers.AddComponent<DrasavoLibraryUpgrade>();
     }
 
     /// <summary>
@@ -106,6 +108,7 @@ public static class ToolkitScenes
         windows.arkenbarAnchor = UI("ArkenbarAnchor", canvas.transform).GetComponent<RectTransform>();
 
         Manager<InputManager>();
+        Manager<LocalisationManager>();
         Manager<MapOptions>();
         Manager<CursorManager>();
         // Blank clips stand in for the UI sounds, one per SoundType in its order.
@@ -131,6 +134,7 @@ public static class ToolkitScenes
         progress.mainTextLeft = UI("MainText", canvas.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
         progress.detailTextRight = UI("DetailText", canvas.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
         Manager<DrasavoBar>().holder = UI("DrasavoBar", canvas.transform).transform;
+        Manager<Taskbar>().holder = UI("Taskbar", canvas.transform).transform;
 
         // The map editor: its cameras (map, player screen, player screen UI, export, dice), the
         // holder placed content goes under, the map canvas with the selection's transform
@@ -161,6 +165,9 @@ public static class ToolkitScenes
         Manager<CartographerUpgrade>();
         NotesViews.Build<DiceRoller>("DiceRoller");
         Manager<IndexFunctionsManager>();
+        Manager<FilesManager>();
+        Manager<FileImporter>();
+        Manager<FileSelection>();
     }
 
     static T Manager<T>() where T : Component
