@@ -53,6 +53,86 @@ public static class AudioViews
         Row<SyrinscapeAmbienceButton>("Prefabs/Music/Syrinscape/SyrinscapeSFXElementButton");
     }
 
+    /// <summary>
+    /// The main scene's audio: the objects the ambience and sound players spawn (held by GameObjectReference), the mixer,
+    /// the ambience, playlist, queue and SFX palette panels, and the Syrinscape sender.
+    /// </summary>
+    public static void AddToMainScene(Transform canvas)
+    {
+        Resources.Register("Prefabs/Music/Sounds/AmbientSound", () => new GameObject("AmbientSound").AddComponent<AmbientSound>().gameObject);
+        Resources.Register("Prefabs/Music/Sounds/OneOffSFX", () =>
+        {
+            GameObject go = new GameObject("OneOffSFX");
+            go.AddComponent<OnceOffSFXPlay>().src = go.AddComponent<AudioSource>();
+            return go;
+        });
+        Resources.Register("Prefabs/UI/Files/Music/AmbienceTrackButton", () =>
+        {
+            GameObject go = new GameObject("AmbienceTrackButton", typeof(RectTransform));
+            AmbienceTrackButton row = go.AddComponent<AmbienceTrackButton>();
+            row.songNameText = Child<DrasavoTextImageButton>(go, "Name");
+            row.songNameText.extraImages = new System.Collections.Generic.List<Graphic>();
+            row.songNameText.backgroundImages = new System.Collections.Generic.List<Graphic>();
+            row.songNameText.otherImages = new System.Collections.Generic.List<Graphic>();
+            row.songNameText.targetGraphic = row.songNameText.textComponent = Child<DrasavoText>(row.songNameText.gameObject, "Label");
+            row.nameButtonClick = row.songNameText.gameObject.AddComponent<PassClickToOther>();
+            row.numberIndicator = Child<DrasavoText>(go, "Number").gameObject;
+            row.playButton = Child<RectTransform>(go, "Playing").gameObject;
+            row.arrow = Child<RectTransform>(go, "Arrow");
+            row.visualiserL = Meter(go, "MeterL");
+            row.visualiserR = Meter(go, "MeterR");
+            return go;
+        });
+        // The references object comes from the start scene (kept across loads); a main scene loaded alone gets its own.
+        GameObjectReference refs = Object.FindObjectOfType<GameObjectReference>() ?? new GameObject("References").AddComponent<GameObjectReference>();
+        refs.ambientSoundObject = Resources.Load<GameObject>("Prefabs/Music/Sounds/AmbientSound");
+        refs.oneOffSFXObject = refs.oneOffAmbienceObject = Resources.Load<GameObject>("Prefabs/Music/Sounds/OneOffSFX");
+        refs.ambienceTrackButton = Resources.Load<GameObject>("Prefabs/UI/Files/Music/AmbienceTrackButton");
+
+        GameObject managers = new GameObject("AudioManagers");
+        managers.AddComponent<MixerReference>().mixer = new UnityEngine.Audio.AudioMixer();
+        managers.AddComponent<SyrinscapeSender>();
+
+        AmbiencePanel ambience = Panel<AmbiencePanel>(canvas);
+        ambience.holder = Child<RectTransform>(ambience.gameObject, "Holder");
+        ambience.addContentButton = Child<RectTransform>(ambience.holder.gameObject, "AddContentButton");
+        ambience.defaultVolumeSlider = Child<DrasavoSlider>(ambience.gameObject, "DefaultVolume");
+        ambience.playlistNameText = Child<DrasavoText>(ambience.gameObject, "Name");
+        ambience.playlistAboutText = Child<DrasavoText>(ambience.gameObject, "About");
+
+        PlaylistPanel playlist = Panel<PlaylistPanel>(canvas);
+        playlist.holder = Child<RectTransform>(playlist.gameObject, "Holder");
+        playlist.addContentButton = Child<RectTransform>(playlist.holder.gameObject, "AddContentButton");
+        playlist.playlistNameText = Child<DrasavoText>(playlist.gameObject, "Name");
+        playlist.playlistAboutText = Child<DrasavoText>(playlist.gameObject, "About");
+        playlist.playbar = Child<RectTransform>(playlist.gameObject, "Playbar").gameObject;
+
+        MusicQueuePanel queue = Panel<MusicQueuePanel>(canvas);
+        queue.holder = Child<RectTransform>(queue.gameObject, "Holder");
+
+        SFXPalettePanel palette = Panel<SFXPalettePanel>(canvas);
+        palette.unassignedHolder = Child<RectTransform>(palette.gameObject, "Unassigned");
+        palette.addContentButton = Child<RectTransform>(palette.unassignedHolder.gameObject, "AddContentButton");
+        palette.playlistNameText = Child<DrasavoText>(palette.gameObject, "Name");
+        palette.playlistAboutText = Child<DrasavoText>(palette.gameObject, "About");
+    }
+
+    static T Panel<T>(Transform canvas) where T : Component
+    {
+        GameObject go = new GameObject(typeof(T).Name, typeof(RectTransform));
+        go.transform.SetParent(canvas, false);
+        return go.AddComponent<T>();
+    }
+
+    static VolumeVisualiser Meter(GameObject parent, string name)
+    {
+        VolumeVisualiser meter = Child<VolumeVisualiser>(parent, name);
+        meter.visualiser = Child<Slider>(meter.gameObject, "Level");
+        meter.color = Child<Image>(meter.gameObject, "Fill");
+        meter.colours = new Gradient();
+        return meter;
+    }
+
     static T Child<T>(GameObject parent, string name) where T : Component
     {
         GameObject go = new GameObject(name, typeof(RectTransform));

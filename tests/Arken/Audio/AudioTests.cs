@@ -378,5 +378,25 @@ namespace Tests.Arken.Audio
             Assert.Equal(0, MusicPlayer.Queue.Count);
             Assert.False(OnceOffSFXPlay.TrackIsPlaying(door));
         }
+
+        [Fact]
+        public void MainSceneHoldsTheAudioPanelsAndTheAmbiencePanelPlaysAndListsAPreset()
+        {
+            ToolkitScenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu2");
+            EngineHost.RunFrame();
+            AmbiencePreset preset = new AmbiencePreset("Storm");
+            preset.AddTrack(SaveSFX("Rain", 1f, "Rain 1"));
+            string path = FilePathLocation.ReturnAmbiencePresetBasePath() + "Storm.rwamb";
+            FilesManager.SaveFile(preset, path);
+
+            AmbiencePanel.instance.Initialize(DrasavoLibraryUpgrade.GetContentForFilepath(path));
+            RunUntil(() => PlayingSources().Length >= 1);
+
+            Assert.Single(PlayingSources());
+            Assert.Equal("Storm", AmbiencePanel.instance.playlistNameText.Text);
+            Assert.Equal("Rain", Assert.Single(AmbiencePanel.instance.holder.GetComponentsInChildren<AmbienceTrackButton>()).songNameText.Text);
+            Assert.All(new UnityEngine.Object[] { PlaylistPanel.instance, MusicQueuePanel.instance, SFXPalettePanel.instance, MixerReference.instance, SyrinscapeSender.instance }, Assert.NotNull);
+        }
     }
 }
