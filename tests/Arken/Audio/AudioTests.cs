@@ -398,5 +398,78 @@ namespace Tests.Arken.Audio
             Assert.Equal("Rain", Assert.Single(AmbiencePanel.instance.holder.GetComponentsInChildren<AmbienceTrackButton>()).songNameText.Text);
             Assert.All(new UnityEngine.Object[] { PlaylistPanel.instance, MusicQueuePanel.instance, SFXPalettePanel.instance, MixerReference.instance, SyrinscapeSender.instance }, Assert.NotNull);
         }
+
+        // audio-14
+        [Fact]
+        public void QueuedSongsShowInTheQueuePanelAndARemovedOneGoes()
+        {
+            ToolkitScenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu2");
+            EngineHost.RunFrame();
+            MusicPlayer.AddToQueue(SaveSong("Alpha", 0.5f, "Main"));
+            MusicPlayer.AddToQueue(SaveSong("Beta", 0.5f, "Main"));
+            Func<string[]> rows = () => Array.ConvertAll(MusicQueuePanel.instance.holder.GetComponentsInChildren<DrasavoTextImageButton>(), r => r.Text);
+            EngineHost.RunFrames(5);
+            Assert.Equal(new[] { "Alpha", "Beta" }, rows());
+
+            MusicPlayer.RemoveSongFromQueue(0);
+            EngineHost.RunFrames(5);
+
+            Assert.Equal(new[] { "Beta" }, rows());
+        }
+
+        // audio-15
+        [Fact]
+        public void PreviewReplacesTheQueueWithTheSongAndStopEndsIt()
+        {
+            MusicPlayer.AddToQueue(SaveSong("Alpha", 0.5f, "Main"));
+            ContentItem beta = SaveSong("Beta", 1f, "Main");
+
+            MusicPlayer.SetPreviewSong(beta);
+            RunUntil(() => PlayingSources().Length > 0);
+
+            Assert.Equal("Beta", Assert.Single(MusicPlayer.Queue.Ordered).Value.As<MusicTrackInfo>().Name);
+            Assert.Equal(1f, Assert.Single(PlayingSources()).clip.length, 2);
+            MusicPlayer.StopPreviewSong();
+            RunUntil(() => PlayingSources().Length == 0, 60);
+            Assert.Empty(PlayingSources());
+        }
+
+        // audio-21
+        [Fact]
+        public void PingVolumeIsSavedAndShownByTheNextSlider()
+        {
+            GameObject first = new GameObject("Ping", typeof(RectTransform));
+            first.AddComponent<DrasavoSlider>();
+            first.AddComponent<SetPingVolume>().SetVolume(0.4f);
+
+            GameObject next = new GameObject("Ping", typeof(RectTransform));
+            next.SetActive(false);
+            next.AddComponent<DrasavoSlider>();
+            next.AddComponent<SetPingVolume>();
+            next.SetActive(true);
+
+            Assert.Equal(0.4f, next.GetComponent<DrasavoSlider>().value);
+            Assert.Equal(0.4f, ConfigFileManager.GetVariable("PingVolume", 1f));
+        }
+
+        // audio-23
+        [Fact]
+        public void MusicIndicatorTurnsGreenWhileASongPlays()
+        {
+            GameObject light = new GameObject("Indicator", typeof(RectTransform));
+            light.AddComponent<DrasavoUIRawImage>();
+            light.AddComponent<HighlightWhenMusicPlaying>();
+            EngineHost.RunFrame();
+            Assert.Equal((Color)UISettings.DrasavoRed, light.GetComponent<DrasavoUIRawImage>().color);
+
+            ArkenPlaylist playlist = new ArkenPlaylist("Tavern");
+            playlist.AddSong(SaveSong("Alpha", 2f, "Main"));
+            MusicPlayer.SetPlaylist(new ContentItem("", playlist));
+            RunUntil(() => MusicPlayer.SongIsPlaying);
+            EngineHost.RunFrame();
+
+            Assert.Equal((Color)UISettings.DrasavoGreen, light.GetComponent<DrasavoUIRawImage>().color);
+        }
     }
 }
