@@ -471,5 +471,29 @@ namespace Tests.Arken.Audio
 
             Assert.Equal((Color)UISettings.DrasavoGreen, light.GetComponent<DrasavoUIRawImage>().color);
         }
+
+        // audio-18
+        [Fact]
+        public void MapObjectSoundTriggerPlaysItsEffectAtItsVolumeUnlessHidden()
+        {
+            ToolkitScenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu2");
+            EngineHost.RunFrame();
+            // The start's display state: no player screen, not streaming.
+            new GameObject("Streaming").AddComponent<PlayerScreenStreaming>();
+            DisplayManager.Initialize();
+            ObjectEffectSoundTrigger trigger = new ObjectEffectSoundTrigger();
+            trigger.SetSFXPath(SaveSFX("Clap", 0.5f, "Clap 1").FilePath);
+            trigger.SetVolume(0.7f);
+            trigger.SetTriggerableWhenHidden(false);
+
+            trigger.PlaySFX(Vector2.zero, true);
+            RunUntil(() => PlayingSources().Length > 0, 30);
+            Assert.Empty(PlayingSources());
+
+            trigger.PlaySFX(Vector2.zero, false);
+            RunUntil(() => PlayingSources().Length > 0);
+            Assert.Equal(0.7f, Assert.Single(PlayingSources()).volume, 2);
+        }
     }
 }
