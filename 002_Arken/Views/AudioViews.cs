@@ -46,7 +46,12 @@ public static class AudioViews
             return go;
         });
         Row<SFXMetaListTrackBtn>("Prefabs/UI/Files/SFXMetaTrackButton");
-        Row<UnassignedSFXButton>("Prefabs/UI/Files/SFX/UnassignedSFXButton");
+        Resources.Register("Prefabs/UI/Files/SFX/UnassignedSFXButton", () =>
+        {
+            DrasavoTextImageButton button = TextImageButton<DrasavoTextImageButton>("UnassignedSFXButton");
+            button.gameObject.AddComponent<UnassignedSFXButton>().arrowButton = Child<RectTransform>(button.gameObject, "Arrow");
+            return button.gameObject;
+        });
         Row<SyrinscapeSoundsetButton>("Prefabs/Music/Syrinscape/SoundsetButton");
         Row<SyrinscapeMoodButton>("Prefabs/Music/Syrinscape/MoodButton");
         Row<SyrinscapeElementButton>("Prefabs/Music/Syrinscape/ElementButton");
@@ -88,6 +93,27 @@ public static class AudioViews
         refs.ambientSoundObject = Resources.Load<GameObject>("Prefabs/Music/Sounds/AmbientSound");
         refs.oneOffSFXObject = refs.oneOffAmbienceObject = Resources.Load<GameObject>("Prefabs/Music/Sounds/OneOffSFX");
         refs.ambienceTrackButton = Resources.Load<GameObject>("Prefabs/UI/Files/Music/AmbienceTrackButton");
+        // The file lists of the audio menus: the purchased-content folder, the nest a folder opens into, and a file row.
+        Resources.Register("Prefabs/UI/Files/PackFolderHierarchyBase", () =>
+        {
+            ArkenPackFolderHierarchyBase folder = TextImageButton<ArkenPackFolderHierarchyBase>("PackFolderHierarchyBase");
+            folder.folderOpenIndicator = Child<ArkenUIImage>(folder.gameObject, "OpenIndicator");
+            return folder.gameObject;
+        });
+        Resources.Register("Prefabs/UI/Files/FolderNest", () => new GameObject("FolderNest", typeof(RectTransform), typeof(VerticalLayoutGroup)));
+        Resources.Register("Prefabs/UI/Files/FileButton", () =>
+        {
+            GameObject go = new GameObject("FileButton", typeof(RectTransform));
+            TextButton text = go.AddComponent<TextButton>();
+            text.targetGraphic = text.textComponent = Child<DrasavoText>(go, "Label");
+            go.AddComponent<MultiMenuHighlight>();
+            go.AddComponent<MultiSelectable>();
+            go.AddComponent<DrasavoFileButton>().myImg = Child<DrasavoUIRawImage>(go, "Icon");
+            return go;
+        });
+        if (refs.packFolderHierarchyBase == null) refs.packFolderHierarchyBase = Resources.Load<GameObject>("Prefabs/UI/Files/PackFolderHierarchyBase");
+        if (refs.folderNest == null) refs.folderNest = Resources.Load<GameObject>("Prefabs/UI/Files/FolderNest");
+        if (refs.fileButton == null) refs.fileButton = Resources.Load<GameObject>("Prefabs/UI/Files/FileButton");
 
         GameObject managers = new GameObject("AudioManagers");
         managers.AddComponent<MixerReference>().mixer = new UnityEngine.Audio.AudioMixer();
@@ -107,6 +133,13 @@ public static class AudioViews
         playlist.playlistAboutText = Child<DrasavoText>(playlist.gameObject, "About");
         playlist.playbar = Child<RectTransform>(playlist.gameObject, "Playbar").gameObject;
 
+        // The menu lists its files when enabled, so its list area is set before it wakes.
+        GameObject menu = new GameObject("AmbienceMenu", typeof(RectTransform));
+        menu.SetActive(false);
+        menu.transform.SetParent(canvas, false);
+        menu.AddComponent<AmbienceMenu>().folderArea = Child<RectTransform>(menu, "Files");
+        menu.SetActive(true);
+
         MusicQueuePanel queue = Panel<MusicQueuePanel>(canvas);
         queue.holder = Child<RectTransform>(queue.gameObject, "Holder");
 
@@ -115,6 +148,16 @@ public static class AudioViews
         palette.addContentButton = Child<RectTransform>(palette.unassignedHolder.gameObject, "AddContentButton");
         palette.playlistNameText = Child<DrasavoText>(palette.gameObject, "Name");
         palette.playlistAboutText = Child<DrasavoText>(palette.gameObject, "About");
+
+        GameObject paletteMenu = new GameObject("SFXPaletteMenu", typeof(RectTransform));
+        paletteMenu.SetActive(false);
+        paletteMenu.transform.SetParent(canvas, false);
+        SFXPaletteMenu palettes = paletteMenu.AddComponent<SFXPaletteMenu>();
+        palettes.folderArea = Child<RectTransform>(paletteMenu, "Files");
+        palettes.introPanel = Child<RectTransform>(paletteMenu, "Intro").gameObject;
+        palettes.playlistPanel = palette;
+        palettes.playlistPanelObj = palette.gameObject;
+        paletteMenu.SetActive(true);
     }
 
     static T Panel<T>(Transform canvas) where T : Component
@@ -122,6 +165,17 @@ public static class AudioViews
         GameObject go = new GameObject(typeof(T).Name, typeof(RectTransform));
         go.transform.SetParent(canvas, false);
         return go.AddComponent<T>();
+    }
+
+    static T TextImageButton<T>(string name) where T : DrasavoTextImageButton
+    {
+        GameObject go = new GameObject(name, typeof(RectTransform));
+        T button = go.AddComponent<T>();
+        button.extraImages = new System.Collections.Generic.List<Graphic>();
+        button.backgroundImages = new System.Collections.Generic.List<Graphic>();
+        button.otherImages = new System.Collections.Generic.List<Graphic>();
+        button.targetGraphic = button.textComponent = Child<DrasavoText>(go, "Label");
+        return button;
     }
 
     static VolumeVisualiser Meter(GameObject parent, string name)

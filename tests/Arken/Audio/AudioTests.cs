@@ -96,6 +96,33 @@ namespace Tests.Arken.Audio
             return new ContentItem(meta, audioMeta);
         }
 
+        /// <summary>
+        /// The Toolkit's main scene, with what the start scene hands it: the references to the popup canvases prompts open
+        /// on, the right-click menu and the bar's buttons.
+        /// </summary>
+        static void LoadMainScene()
+        {
+            ToolkitScenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu2");
+            EngineHost.RunFrames(3);
+            GameObjectReference refs = GameObjectReference.instance;
+            refs.popupCanvas = Resources.Load<GameObject>("Prefabs/UI/PopupCanvas");
+            refs.popunderCanvas = Resources.Load<GameObject>("Prefabs/UI/PopunderCanvas");
+            refs.rightClickMenu = Resources.Load<GameObject>("Prefabs/UI/RightClickMenu");
+            refs.rightClickButton = Resources.Load<GameObject>("Prefabs/UI/RightClickButton");
+            refs.rightClickDivider = Resources.Load<GameObject>("Prefabs/UI/RightClickDivider");
+            refs.drasavoBarButton = Resources.Load<GameObject>("Prefabs/UI/DrasavoBarButton");
+            CanvasManager.Initialize();
+        }
+
+        static void Answer(string text)
+        {
+            TextEntryPrompt prompt = UnityEngine.Object.FindObjectOfType<TextEntryPrompt>();
+            prompt.textInput.text = text;
+            prompt.AnswerPrompt();
+            EngineHost.RunFrames(5);
+        }
+
         static AudioSource[] PlayingSources()
         {
             return Array.FindAll(UnityEngine.Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying);
@@ -382,9 +409,7 @@ namespace Tests.Arken.Audio
         [Fact]
         public void MainSceneHoldsTheAudioPanelsAndTheAmbiencePanelPlaysAndListsAPreset()
         {
-            ToolkitScenes.Register();
-            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu2");
-            EngineHost.RunFrame();
+            LoadMainScene();
             AmbiencePreset preset = new AmbiencePreset("Storm");
             preset.AddTrack(SaveSFX("Rain", 1f, "Rain 1"));
             string path = FilePathLocation.ReturnAmbiencePresetBasePath() + "Storm.rwamb";
@@ -403,9 +428,7 @@ namespace Tests.Arken.Audio
         [Fact]
         public void QueuedSongsShowInTheQueuePanelAndARemovedOneGoes()
         {
-            ToolkitScenes.Register();
-            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu2");
-            EngineHost.RunFrame();
+            LoadMainScene();
             MusicPlayer.AddToQueue(SaveSong("Alpha", 0.5f, "Main"));
             MusicPlayer.AddToQueue(SaveSong("Beta", 0.5f, "Main"));
             Func<string[]> rows = () => Array.ConvertAll(MusicQueuePanel.instance.holder.GetComponentsInChildren<DrasavoTextImageButton>(), r => r.Text);
@@ -476,9 +499,7 @@ namespace Tests.Arken.Audio
         [Fact]
         public void MapObjectSoundTriggerPlaysItsEffectAtItsVolumeUnlessHidden()
         {
-            ToolkitScenes.Register();
-            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu2");
-            EngineHost.RunFrame();
+            LoadMainScene();
             // The start's display state: no player screen, not streaming.
             new GameObject("Streaming").AddComponent<PlayerScreenStreaming>();
             DisplayManager.Initialize();
@@ -494,6 +515,40 @@ namespace Tests.Arken.Audio
             trigger.PlaySFX(Vector2.zero, false);
             RunUntil(() => PlayingSources().Length > 0);
             Assert.Equal(0.7f, Assert.Single(PlayingSources()).volume, 2);
+        }
+
+        // audio-3
+        [Fact]
+        public void NewAmbiencePresetIsWrittenWithItsMetaListedAndSwitchedOn()
+        {
+            LoadMainScene();
+
+            AmbienceMenu.instance.CreateAmbiencePreset();
+            Answer("Night Market");
+
+            string path = FilePathLocation.ReturnAmbiencePresetBasePath() + "Night Market.rwamb";
+            Assert.Equal("Night Market", ((AmbiencePreset)FilesManager.LoadFile(path)).Name);
+            Assert.True(File.Exists(Path.ChangeExtension(path, ".rwmeta")));
+            Assert.Equal(path, Assert.Single(AmbiencePlayer.ActiveAmbiences).FullFilePath);
+            Assert.Single(AmbienceMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>());
+        }
+
+        // audio-17
+        [Fact]
+        public void NewSFXPaletteOpensInItsPanelAndKeepsAnAddedEffect()
+        {
+            LoadMainScene();
+
+            SFXPaletteMenu.instance.CreateSFXPalette();
+            Answer("Tavern Brawl");
+            SFXPaletteMenu.instance.selectedSFXPalette.As<SFXPalette>().AddTrack(SaveSFX("Punch", 0.25f, "Punch 1"));
+            EngineHost.RunFrames(5);
+
+            string path = FilePathLocation.ReturnSFXPaletteBasePath() + "Tavern Brawl.rwsfx";
+            Assert.True(File.Exists(Path.ChangeExtension(path, ".rwmeta")));
+            Assert.Equal(1, ((SFXPalette)FilesManager.LoadFile(path)).NoOfTracks);
+            Assert.Equal("Tavern Brawl", SFXPalettePanel.instance.playlistNameText.Text);
+            Assert.Equal("Punch", Assert.Single(SFXPalettePanel.instance.unassignedHolder.GetComponentsInChildren<UnassignedSFXButton>()).GetComponent<DrasavoTextImageButton>().Text);
         }
     }
 }
