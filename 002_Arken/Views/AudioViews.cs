@@ -82,7 +82,8 @@ public static class AudioViews
             row.songNameText.targetGraphic = row.songNameText.textComponent = Child<DrasavoText>(row.songNameText.gameObject, "Label");
             row.nameButtonClick = row.songNameText.gameObject.AddComponent<PassClickToOther>();
             row.numberIndicator = Child<DrasavoText>(go, "Number").gameObject;
-            row.playButton = Child<RectTransform>(go, "Playing").gameObject;
+            row.playButton = Child<Image>(go, "Play").gameObject;
+            row.playButton.AddComponent<DrasavoButton>().targetGraphic = row.playButton.GetComponent<Image>();
             row.arrow = Child<RectTransform>(go, "Arrow");
             row.visualiserL = Meter(go, "MeterL");
             row.visualiserR = Meter(go, "MeterR");

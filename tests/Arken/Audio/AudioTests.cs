@@ -550,5 +550,30 @@ namespace Tests.Arken.Audio
             Assert.Equal("Tavern Brawl", SFXPalettePanel.instance.playlistNameText.Text);
             Assert.Equal("Punch", Assert.Single(SFXPalettePanel.instance.unassignedHolder.GetComponentsInChildren<UnassignedSFXButton>()).GetComponent<DrasavoTextImageButton>().Text);
         }
+
+        // audio-5
+        [Fact]
+        public void PresetOpenInTheAmbiencePanelGainsAndLosesTracksAndIsSaved()
+        {
+            LoadMainScene();
+            AmbiencePreset preset = new AmbiencePreset("Storm");
+            preset.AddTrack(SaveSFX("Rain", 1f, "Rain 1"));
+            string path = FilePathLocation.ReturnAmbiencePresetBasePath() + "Storm.rwamb";
+            FilesManager.SaveFile(preset, path);
+            AmbiencePanel.instance.Initialize(DrasavoLibraryUpgrade.GetContentForFilepath(path));
+            Func<AmbienceTrackButton[]> rows = () => AmbiencePanel.instance.holder.GetComponentsInChildren<AmbienceTrackButton>();
+            EngineHost.RunFrames(3);
+
+            AmbiencePlayer.ActiveAmbiences[0].As<AmbiencePreset>().AddTrack(SaveSFX("Wind", 1f, "Wind 1"));
+            EngineHost.RunFrames(3);
+            Assert.Equal(new[] { "Rain", "Wind" }, Array.ConvertAll(rows(), r => r.songNameText.Text));
+            rows()[0].RemoveAmbience();
+            EngineHost.RunFrame();
+            UnityEngine.Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+            EngineHost.RunFrames(3);
+
+            Assert.Equal("Wind", Assert.Single(rows()).songNameText.Text);
+            Assert.Equal(new[] { "Wind" }, ((AmbiencePreset)FilesManager.LoadFile(path)).AllTracks.ConvertAll(t => t.As<AmbienceTrack>().Name));
+        }
     }
 }
