@@ -85,15 +85,41 @@ public static class AudioViews
             row.playButton = Child<Image>(go, "Play").gameObject;
             row.playButton.AddComponent<DrasavoButton>().targetGraphic = row.playButton.GetComponent<Image>();
             row.arrow = Child<RectTransform>(go, "Arrow");
+            // The row is selectable: its background is a toggle button.
+            go.AddComponent<Image>();
+            go.AddComponent<DrasavoButton>().targetGraphic = go.GetComponent<Image>();
+            go.AddComponent<MultiSelectable>();
             row.visualiserL = Meter(go, "MeterL");
             row.visualiserR = Meter(go, "MeterR");
             return go;
         });
+        // A track row's dropdown: the nest (its first child holds the rows), an option row and the add-option button.
+        Resources.Register("Prefabs/UI/Files/Music/MusicTrackNest", () =>
+        {
+            GameObject go = new GameObject("MusicTrackNest", typeof(RectTransform));
+            Child<VerticalLayoutGroup>(go, "Content");
+            return go;
+        });
+        Resources.Register("Prefabs/UI/Files/Music/AmbienceOptionButton", () =>
+        {
+            GameObject go = new GameObject("AmbienceOptionButton", typeof(RectTransform));
+            AmbienceOptionButton row = go.AddComponent<AmbienceOptionButton>();
+            row.optionText = Child<DrasavoText>(go, "Name");
+            row.valueSlider = Child<DrasavoSlider>(go, "Value");
+            row.editButton = Child<RectTransform>(go, "Edit").gameObject;
+            row.percentageText = Child<DrasavoText>(go, "Percentage").gameObject;
+            row.removeEffectButton = Child<RectTransform>(go, "Remove").gameObject;
+            return go;
+        });
+        Row<AmbienceAddOptionButton>("Prefabs/UI/Files/Music/AmbienceAddOptionButton");
         // The references object comes from the start scene (kept across loads); a main scene loaded alone gets its own.
         GameObjectReference refs = Object.FindObjectOfType<GameObjectReference>() ?? new GameObject("References").AddComponent<GameObjectReference>();
         refs.ambientSoundObject = Resources.Load<GameObject>("Prefabs/Music/Sounds/AmbientSound");
         refs.oneOffSFXObject = refs.oneOffAmbienceObject = Resources.Load<GameObject>("Prefabs/Music/Sounds/OneOffSFX");
         refs.ambienceTrackButton = Resources.Load<GameObject>("Prefabs/UI/Files/Music/AmbienceTrackButton");
+        refs.musicTrackNest = Resources.Load<GameObject>("Prefabs/UI/Files/Music/MusicTrackNest");
+        refs.ambienceOptionButton = Resources.Load<GameObject>("Prefabs/UI/Files/Music/AmbienceOptionButton");
+        refs.ambienceAddOptionButton = Resources.Load<GameObject>("Prefabs/UI/Files/Music/AmbienceAddOptionButton");
         // The file lists of the audio menus: the purchased-content folder, the nest a folder opens into, and a file row.
         Resources.Register("Prefabs/UI/Files/PackFolderHierarchyBase", () =>
         {

@@ -575,5 +575,28 @@ namespace Tests.Arken.Audio
             Assert.Equal("Wind", Assert.Single(rows()).songNameText.Text);
             Assert.Equal(new[] { "Wind" }, ((AmbiencePreset)FilesManager.LoadFile(path)).AllTracks.ConvertAll(t => t.As<AmbienceTrack>().Name));
         }
+
+        // audio-6
+        [Fact]
+        public void OptionAddedToASelectedTrackShowsInItsDropdownAndIsSaved()
+        {
+            LoadMainScene();
+            AmbiencePreset preset = new AmbiencePreset("Storm");
+            preset.AddTrack(SaveSFX("Rain", 1f, "Rain 1"));
+            string path = FilePathLocation.ReturnAmbiencePresetBasePath() + "Storm.rwamb";
+            FilesManager.SaveFile(preset, path);
+            AmbiencePanel.instance.Initialize(DrasavoLibraryUpgrade.GetContentForFilepath(path));
+            EngineHost.RunFrames(3);
+            AmbienceTrackButton row = Assert.Single(AmbiencePanel.instance.holder.GetComponentsInChildren<AmbienceTrackButton>());
+
+            // The option menu's "Panning|-50%" entry, with the row selected.
+            FileSelection.IconSelected(row.GetComponent<MultiSelectable>());
+            RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("add effect", new ContentItem("", new System.Collections.Generic.KeyValuePair<string, float>("Panning", -0.5f))));
+            EngineHost.RunFrames(2);
+
+            AmbienceOptionButton panning = Array.Find(AmbiencePanel.instance.holder.GetComponentsInChildren<AmbienceOptionButton>(), o => o.optionText.Text == "Panning");
+            Assert.Equal(-0.5f, panning.valueSlider.value);
+            Assert.Equal(-0.5f, ((AmbiencePreset)FilesManager.LoadFile(path)).AllTracks[0].As<AmbienceTrack>().GetValueForOption("Panning", 0f));
+        }
     }
 }
