@@ -102,6 +102,57 @@ public static class MapsToolsViews
         });
     }
 
+    /// <summary>
+    /// The map tools' managers in the main scene, each setting the static instance the Toolkit
+    /// reaches: camera movement with the grid (one object, as GridManagement finds MapMovement
+    /// beside it), rotation, the ambient light, the status overlays and the widget strip with
+    /// one tinted widget per slot.
+    /// </summary>
+    public static void AddToMainScene(Transform canvas)
+    {
+        GameObject map = new GameObject("MapManagement");
+        MapMovement movement = map.AddComponent<MapMovement>();
+        movement.minZoom = 2f;
+        movement.smallMedRange = 20f;
+        movement.medRange = 40f;
+        movement.medBigRange = 80f;
+        movement.bigRange = 160f;
+        movement.maxZoom = 320f;
+        GridManagement grid = map.AddComponent<GridManagement>();
+        grid.gridHolder = new GameObject("GridHolder");
+        grid.smallGridHolder = new GameObject("SmallGrid").transform;
+        grid.mediumGridHolder = new GameObject("MediumGrid").transform;
+        grid.bigGridHolder = new GameObject("BigGrid").transform;
+        foreach (Transform t in new[] { grid.smallGridHolder, grid.mediumGridHolder, grid.bigGridHolder })
+            t.SetParent(grid.gridHolder.transform, false);
+
+        Plain("RotateMap", typeof(RotateMap));
+        GameObject ambient = Plain("AmbientLight", typeof(Light));
+        AmbientLight light = ambient.AddComponent<AmbientLight>();
+        light.colorsForTime = new Gradient();
+        light.colorsForTime.SetKeys(
+            new[] { new GradientColorKey(new Color(0.1f, 0.1f, 0.25f), 0f), new GradientColorKey(Color.white, 0.5f), new GradientColorKey(new Color(0.1f, 0.1f, 0.25f), 1f) },
+            new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) });
+        Plain("OverlayManager", typeof(OverlayManager)).GetComponent<OverlayManager>().lockAllcanvas = Node("LockAllCanvas", canvas);
+
+        GameObject strip = Node("WidgetHolder", canvas, typeof(DrasavoVerticalLayoutGroup));
+        WidgetManager widgets = strip.AddComponent<WidgetManager>();
+        widgets.defaultColour = Color.white;
+        widgets.otherWidgetScrollView = Node("WidgetScrollView", strip.transform, typeof(Image)).GetComponent<RectTransform>();
+        widgets.otherWidgetHolder = Node("OtherWidgets", widgets.otherWidgetScrollView).GetComponent<RectTransform>();
+        widgets.allWidgetObjects = new System.Collections.Generic.List<GameObject>();
+        widgets.widgetNameObjects = new System.Collections.Generic.List<GameObject>();
+        foreach (FieldInfo f in typeof(WidgetManager).GetFields())
+        {
+            if (f.FieldType != typeof(GameObject))
+                continue;
+            GameObject w = Node(f.Name, widgets.otherWidgetHolder, typeof(DrasavoUIImage));
+            widgets.widgetNameObjects.Add(Node("Name", w.transform));
+            widgets.allWidgetObjects.Add(w);
+            f.SetValue(widgets, w);
+        }
+    }
+
     static GameObject Measurement<T>(string name) where T : MeasurementTool
     {
         GameObject g = Node(name, null, typeof(DrasavoUIImage), typeof(T));

@@ -167,6 +167,7 @@ public static class ToolkitScenes
         Manager<FilesManager>();
         Manager<FileImporter>();
         Manager<FileSelection>();
+        MapsToolsViews.AddToMainScene(canvas.transform);
     }
 
     static T Manager<T>() where T : Component
