@@ -25,10 +25,22 @@ public static class MapsToolsViews
             return g;
         });
 
+        Resources.Register("Prefabs/UI/Prompts/BookmarkCreationPrompt", () =>
+        {
+            GameObject g = Node("BookmarkCreationPrompt", null, typeof(BookmarkCreationPrompt));
+            Fill(g, g.GetComponent<BookmarkCreationPrompt>(), "confirmButton", "bookmarkNameInput", "bookmarkDescriptionInput");
+            return g;
+        });
         Resources.Register("Prefabs/Map/MapBookmarkButton", () =>
         {
             GameObject g = Node("MapBookmarkButton", null, typeof(MapBookmarkButton));
-            Fill(g, g.GetComponent<MapBookmarkButton>(), "myText", "deleteButton");
+            MapBookmarkButton b = g.GetComponent<MapBookmarkButton>();
+            Fill(g, b, "deleteButton");
+            b.myText = Node("Text", g.transform, typeof(DrasavoText), typeof(ArkenTextImageButton)).GetComponent<ArkenTextImageButton>();
+            b.myText.targetGraphic = b.myText.textComponent = b.myText.GetComponent<DrasavoText>();
+            b.myText.extraImages = new System.Collections.Generic.List<Graphic>();
+            b.myText.backgroundImages = new System.Collections.Generic.List<Graphic>();
+            b.myText.otherImages = new System.Collections.Generic.List<Graphic>();
             return g;
         });
         Resources.Register("Prefabs/Map/MapBookmarkIconIndicator", () =>
@@ -110,6 +122,8 @@ public static class MapsToolsViews
     /// </summary>
     public static void AddToMainScene(Transform canvas)
     {
+        UnityEngine.Object.FindObjectOfType<PromptManager>().bookmarkCreationPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/BookmarkCreationPrompt");
+
         GameObject map = new GameObject("MapManagement");
         MapMovement movement = map.AddComponent<MapMovement>();
         movement.minZoom = 2f;

@@ -48,5 +48,42 @@ namespace Tests.Arken.MapsTools
             }
             finally { RotateMap.OnMapRotated -= count; }
         }
+
+        /// <summary>maps-tools-15/17/18: a click with the bookmark tool asks for a name and files the bookmark with its icon where clicked; going to it moves both cameras there; deleting it removes it from the map.</summary>
+        [Fact]
+        public void BookmarkIsPlacedVisitedAndDeleted()
+        {
+            ArkenMapUpgrade map = MapManagerUpgrade.CurrentMap;
+            int before = map.Bookmarks.Count;
+            PlaceMapTile.instance.BookmarkPlacement();
+            Input.SetMousePosition(new Vector3(Screen.width * 0.75f, Screen.height * 0.25f, 0f));
+            Vector2 clicked = Cam(CameraManagement.Cameras.Main).ScreenToWorldPoint(Input.mousePosition);
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrame();
+
+            var prompt = Object.FindObjectOfType<BookmarkCreationPrompt>();
+            prompt.bookmarkNameInput.text = "Cave";
+            prompt.bookmarkDescriptionInput.text = "Entrance";
+            prompt.AnswerPrompt();
+            EngineHost.RunFrames(2);
+            Assert.Null(Object.FindObjectOfType<BookmarkCreationPrompt>());
+            Assert.Equal(before + 1, map.Bookmarks.Count);
+            MapBookmark bookmark = map.Bookmarks.Find(b => b.Name == "Cave");
+            Assert.Equal("Entrance", bookmark.Description);
+            Assert.Equal(clicked.x, bookmark.Position.x, 3);
+            Assert.Equal(clicked.y, bookmark.Position.y, 3);
+            Assert.NotNull(Object.FindObjectOfType<MapBookmarkIndicatorIcon>());
+
+            var button = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Map/MapBookmarkButton"), new GameObject("List", typeof(RectTransform)).transform).GetComponent<MapBookmarkButton>();
+            button.Initialize(bookmark);
+            button.GoToBookmark();
+            foreach (var cam in new[] { CameraManagement.Cameras.Main, CameraManagement.Cameras.Player })
+                Assert.Equal(new Vector2(clicked.x, clicked.y), (Vector2)Cam(cam).transform.position);
+
+            button.DeleteBookmark();
+            Assert.DoesNotContain(bookmark, map.Bookmarks);
+        }
     }
 }
