@@ -115,15 +115,17 @@ namespace Tests.Arken.MapsModel
         [Fact]
         public void OptionCheckboxSetsAndKeepsTheMapOption()
         {
-            var box = new GameObject("LevelShadows", typeof(RectTransform)).AddComponent<ArkenCheckbox>();
+            MapOptions.SetAutoScroll(false);
+            var box = new GameObject("AutoScroll", typeof(RectTransform)).AddComponent<ArkenCheckbox>();
             var option = box.gameObject.AddComponent<SetMapOption>();
-            option.myOption = "EnableLevelShadow";
-            box.onValueChanged.AddListener(option.SetLevelShadowEnabled);
+            option.myOption = "AutoScrollEncounter";
+            box.onValueChanged.AddListener(option.SetAutoScroll);
             EngineHost.RunFrame();
+            Assert.False(box.isOn);
 
-            box.isOn = !box.isOn;
-            Assert.Equal(!box.isOn, MapOptions.hideLevelShadows);
-            Assert.Equal(!box.isOn, ConfigFileManager.GetVariable("HideLevelShadowsOption", box.isOn));
+            box.isOn = true;
+            Assert.True(MapOptions.autoScroll);
+            Assert.True(ConfigFileManager.GetVariable("AutoScrollEncounter", false));
         }
 
         /// <summary>Presets read from older files take the current defaults: an undefined placement becomes Object, and a sound-only collider mode constant is the box mode.</summary>
