@@ -11,7 +11,7 @@ namespace Tests.Arken.Audio
     /// Music and ambience jobs through the project's own players: real WAV bytes kept in .rwfile, frames run by the engine
     /// host, each test in a fresh data folder.
     /// </summary>
-    [Collection("engine")]
+    [Collection("Engine")]
     public class AudioTests : IDisposable
     {
         readonly string folder = Path.Combine(Path.GetTempPath(), "arken-audio-" + Guid.NewGuid().ToString("N"));
@@ -50,6 +50,11 @@ namespace Tests.Arken.Audio
 
         public void Dispose()
         {
+            // The player's Initialize subscribes to the transport each time; a test's subscriptions go with it.
+            MusicCommand.OnNextSong -= MusicPlayer.MoveToNextSong;
+            MusicCommand.OnPrevSong -= MusicPlayer.MoveToPrevSong;
+            MusicCommand.OnShuffle -= MusicPlayer.ToggleShuffle;
+            MusicCommand.OnRepeat -= MusicPlayer.ToggleRepeat;
             EngineHost.Reset();
             try { Directory.Delete(folder, true); } catch (IOException) { }
         }
@@ -119,6 +124,11 @@ namespace Tests.Arken.Audio
             Assert.Equal(new[] { "Alpha", "Beta" }, loaded.Songs.ConvertAll(s => s.As<MusicTrackInfo>().Name));
             Assert.Equal(0.8f, loaded.Songs[0].As<MusicTrackInfo>().GetTrackVolume("Strings"));
             Assert.Equal(0.3f, loaded.Songs[1].As<MusicTrackInfo>().GetTrackVolume("Main"));
+            // The playlist panel shows each song as a row of the view.
+            GameObject row = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/Files/Music/MusicTrackInfoButton"));
+            row.GetComponent<PlaylistSongButton>().Initialize(loaded.Songs[1], 1);
+            Assert.Equal("Beta", row.GetComponent<DrasavoTextImageButton>().Text);
+            Assert.Equal("2", row.GetComponent<PlaylistSongButton>().orderText.text);
         }
 
         [Fact]
@@ -265,6 +275,7 @@ namespace Tests.Arken.Audio
             preset.UpdatePaths();
 
             Assert.Equal("Packs/AnnForest/Audio/Songs/Alpha.rwmeta", playlist.Songs[0].FilePath);
+            Assert.Equal("Packs/AnnForest/Audio/Songs/Alpha.rwmeta", playlist.Songs[0].As<MusicTrackInfo>().Path);
             Assert.Equal("Packs/Belveto/Audio/Songs/Beta.rwmeta", playlist.Songs[1].FilePath);
             Assert.Equal("Packs/Core/Audio/SFX/Rain.rwmeta", preset.AllTracks[0].FilePath);
         }
