@@ -66,6 +66,7 @@ namespace UnityEngine
         public static void Reset()
         {
             Lifecycle.Clear();
+            DropDestroyedHandlers();
             SceneManager.Clear();
             Resources.Clear();
             MainThreadContext.Clear();
@@ -73,6 +74,28 @@ namespace UnityEngine
             Time.Reset();
             FrameDeltaTime = 1f / 60f;
             QuitRequested = false;
+        }
+
+        /// <summary>
+        /// Static events outlive the objects of a run: so that the next run starts as a fresh process would, each handler whose
+        /// target is a destroyed object is taken off the static delegate fields of the scripts' assembly.
+        /// </summary>
+        static void DropDestroyedHandlers()
+        {
+            foreach (Type type in typeof(EngineHost).Assembly.GetTypes())
+            {
+                if (type.ContainsGenericParameters) continue;
+                foreach (var field in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                {
+                    if (field.IsLiteral || field.IsInitOnly || !typeof(Delegate).IsAssignableFrom(field.FieldType)) continue;
+                    Delegate handlers = field.GetValue(null) as Delegate;
+                    if (handlers == null) continue;
+                    Delegate kept = handlers;
+                    foreach (Delegate d in handlers.GetInvocationList())
+                        if (d.Target is Object o && o == null) kept = Delegate.Remove(kept, d);
+                    if (kept != handlers) field.SetValue(null, kept);
+                }
+            }
         }
     }
 }
