@@ -20,7 +20,6 @@ namespace Tests.Arken.Core
         protected ToolkitFolder()
         {
             EngineHost.Reset();
-            DropHandlersOfDestroyedObjects();
             Directory.CreateDirectory(App);
             Application.SetDataPath(Path.Combine(App, "MastersToolkit_Data"));
             // The start's statics outlive a scene, as in a player run; each test starts from none.
@@ -35,31 +34,8 @@ namespace Tests.Arken.Core
         {
             if (launcher != null && !launcher.HasExited) { launcher.Kill(); launcher.WaitForExit(); }
             EngineHost.Reset();
-            DropHandlersOfDestroyedObjects();
             Application.SetDataPath(null);
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
-        }
-
-        /// <summary>
-        /// The main scene's managers subscribe to static events for the life of the program; the
-        /// handlers of a previous run's destroyed objects are taken off, so no later start calls them.
-        /// </summary>
-        static void DropHandlersOfDestroyedObjects()
-        {
-            foreach (Type t in new[] { typeof(MapOptions), typeof(FogOfWarOptions), typeof(InputManager), typeof(MapManagerUpgrade), typeof(AmbientLight), typeof(DisplayManager), typeof(UISettings), typeof(MapMovement), typeof(RotateMap) })
-            {
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                {
-                    if (!typeof(Delegate).IsAssignableFrom(f.FieldType) || !(f.GetValue(null) is Delegate d))
-                        continue;
-                    foreach (Delegate h in d.GetInvocationList())
-                    {
-                        if (h.Target is UnityEngine.Object o && o == null)
-                            d = Delegate.Remove(d, h);
-                    }
-                    f.SetValue(null, d);
-                }
-            }
         }
 
         static void ClearEvents(Type type, params string[] names)

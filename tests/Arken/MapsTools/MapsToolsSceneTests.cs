@@ -85,5 +85,32 @@ namespace Tests.Arken.MapsTools
             button.DeleteBookmark();
             Assert.DoesNotContain(bookmark, map.Bookmarks);
         }
+
+        /// <summary>maps-tools-33: the time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
+        [Fact]
+        public void MapDropShadowSettingsAreStoredInTheMap()
+        {
+            var go = new GameObject("TimeOfDayPanel");
+            go.SetActive(false);
+            var panel = go.AddComponent<TimeOfDayPanel>();
+            int moved = 0;
+            VoidEvent count = () => moved++;
+            MapOptions.OnDropShadowDirectionChanged += count;
+            try
+            {
+                panel.SetDropShadowsEnabled(true);
+                panel.SetShadowDistance(2f);
+                panel.SetShadowDirection(3.7f);
+                panel.SetShadowStrength(0.4f);
+            }
+            finally { MapOptions.OnDropShadowDirectionChanged -= count; }
+
+            MapDropShadowProperties shadows = MapManagerUpgrade.CurrentMap.DropShadowProperties;
+            Assert.True(shadows.DropShadowsEnabled);
+            Assert.Equal(5.12f, shadows.DropShadowDistance, 3);
+            Assert.Equal(3, shadows.DropShadowDirectionValue);
+            Assert.Equal(0.4f, shadows.DropShadowStrength);
+            Assert.Equal(3, moved);
+        }
     }
 }
