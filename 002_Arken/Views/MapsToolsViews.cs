@@ -140,6 +140,10 @@ public static class MapsToolsViews
         foreach (Transform t in new[] { grid.smallGridHolder, grid.mediumGridHolder, grid.bigGridHolder })
             t.SetParent(grid.gridHolder.transform, false);
 
+        // The player screen's camera takes the player view hotkeys; its UI camera follows it.
+        PlayerCamera player = GameObject.FindGameObjectWithTag("PlayerMapCam").AddComponent<PlayerCamera>();
+        player.uiCam = GameObject.FindGameObjectWithTag("PlayerMapUICam").GetComponent<Camera>();
+
         Plain("RotateMap", typeof(RotateMap));
         GameObject ambient = Plain("AmbientLight", typeof(Light));
         AmbientLight light = ambient.AddComponent<AmbientLight>();

@@ -112,5 +112,32 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(0.4f, shadows.DropShadowStrength);
             Assert.Equal(3, moved);
         }
+
+        /// <summary>maps-tools-43: the player view hotkeys move the player camera a square, zoom it a square (never under 5) and copy the GM view; the player UI camera follows.</summary>
+        [Fact]
+        public void PlayerViewHotkeysMoveAndZoomThePlayerCamera()
+        {
+            Camera player = Cam(CameraManagement.Cameras.Player), gm = Cam(CameraManagement.Cameras.Main);
+            player.transform.position = new Vector3(0f, 0f, -100f);
+            player.orthographicSize = 10f;
+            InputManager.ExternalHotkeyPress("Move player view up one square");
+            InputManager.ExternalHotkeyPress("Move player view right one square");
+            InputManager.ExternalHotkeyPress("Zoom in player view");
+            EngineHost.RunFrame();
+            Assert.Equal(new Vector3(2.56f, 2.56f, -100f), player.transform.position);
+            Assert.Equal(7.44f, player.orthographicSize, 3);
+            Camera ui = Cam(CameraManagement.Cameras.PlayerUI);
+            Assert.Equal(player.transform.position, ui.transform.position);
+            Assert.Equal(player.orthographicSize, ui.orthographicSize);
+
+            InputManager.ExternalHotkeyPress("Zoom in player view");
+            Assert.Equal(5f, player.orthographicSize);
+
+            gm.transform.position = new Vector3(20f, -4f, -100f);
+            gm.orthographicSize = 30f;
+            InputManager.ExternalHotkeyPress("Set player view to DM view");
+            Assert.Equal(gm.transform.position, player.transform.position);
+            Assert.Equal(30f, player.orthographicSize);
+        }
     }
 }
