@@ -29,8 +29,12 @@ namespace Tests.Arken.MapsTools
             Assert.NotNull(MapMovement.instance);
             Assert.NotNull(RotateMap.instance);
 
-            var panel = new GameObject("MapRotationPanel").AddComponent<MapRotationPanel>();
+            var go = new GameObject("MapRotationPanel");
+            go.SetActive(false);
+            var panel = go.AddComponent<MapRotationPanel>();
             panel.r = RotateMap.instance;
+            panel.mapRotationSlider = new GameObject("Slider", typeof(RectTransform)).AddComponent<DrasavoSlider>();
+            go.SetActive(true);
             int rotated = 0;
             VoidEvent count = () => rotated++;
             RotateMap.OnMapRotated += count;
