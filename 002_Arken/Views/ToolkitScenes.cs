@@ -127,6 +127,7 @@ public static class ToolkitScenes
         Manager<ThreadDispatcher>();
         Manager<GetCmds>();
         Manager<RunCoroutine>();
+        Manager<TakeScreenshot>();
         var progress = Manager<ProgressBarManager>();
         progress.topBar = UI("TopBar", canvas.transform, typeof(Slider)).GetComponent<Slider>();
         progress.bottomBar = UI("BottomBar", canvas.transform, typeof(Slider)).GetComponent<Slider>();

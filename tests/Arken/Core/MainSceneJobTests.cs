@@ -176,5 +176,22 @@ namespace Tests.Arken.Core
             Assert.Equal(0.5f, heard);
             Assert.Equal(0, ConfigFileManager.GetVariable("UISize", -1));
         }
+
+        /// <summary>core-28: F12 writes the screen to Screenshot_&lt;date&gt;.png in the current folder.</summary>
+        [Fact]
+        public void F12TakesAScreenshot()
+        {
+            string before = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(folder);
+            try
+            {
+                Input.SetKey(KeyCode.F12, true);
+                EngineHost.RunFrame();
+                Input.SetKey(KeyCode.F12, false);
+                EngineHost.RunFrame();
+            }
+            finally { Directory.SetCurrentDirectory(before); }
+            Assert.True(File.Exists(Path.Combine(folder, "Screenshot_" + System.DateTime.Now.ToLongDateString() + ".png")));
+        }
     }
 }
