@@ -177,6 +177,48 @@ namespace Tests.Arken.Core
             Assert.Equal(0, ConfigFileManager.GetVariable("UISize", -1));
         }
 
+        /// <summary>core-17: the accessibility panel shows the stored settings and its handlers apply and store valid values only; the first-run offer asks once.</summary>
+        [Fact]
+        public void AccessibilityPanelShowsAndStoresSettings()
+        {
+            ConfigFileManager.SetConfigVariable("DyslexicFont", true);
+            var go = new GameObject("Accessibility", typeof(RectTransform));
+            go.SetActive(false);
+            var panel = go.AddComponent<AccessibilitySettingsPanel>();
+            panel.dyslexicFontToggle = new GameObject("Dyslexic", typeof(RectTransform)).AddComponent<ArkenCheckbox>();
+            typeof(AccessibilitySettingsPanel).GetField("uiSizeOption", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(panel, new GameObject("UISize", typeof(RectTransform)).AddComponent<ArkenDropdown>());
+            panel.doubleClickTiming = new GameObject("DoubleClick", typeof(RectTransform)).AddComponent<DrasavoInputField>();
+            panel.doubleClickTiming.textComponent = new GameObject("Text", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
+            go.SetActive(true);
+            EngineHost.RunFrame();
+            Assert.True(panel.dyslexicFontToggle.isOn);
+            Assert.Equal(0.33f.ToString("F2"), panel.doubleClickTiming.text);
+
+            panel.SetDoubleClickTimingValue("0.5");
+            panel.SetDoubleClickTimingValue("0");
+            panel.SetDoubleClickTimingValue("slow");
+            Assert.Equal(0.5f, InputManager.DoubleClickTiming);
+            Assert.Equal(0.5f, ConfigFileManager.GetVariable("DoubleClickTiming", 0f));
+            panel.SetClickDragThreshold("12");
+            panel.SetClickDragThreshold("-3");
+            Assert.Equal(12, EventSystem.current.pixelDragThreshold);
+            Assert.Equal(12, ConfigFileManager.GetVariable("ClickDragThreshold", 0));
+            panel.SetDyslexicFont(false);
+            Assert.False(ConfigFileManager.GetVariable("DyslexicFont", true));
+
+            new GameObject("FirstTime").AddComponent<FirstTimeAccessibility>();
+            var prompt = Object.FindObjectOfType<YesNoPrompt>();
+            Assert.NotNull(prompt);
+            Input.SetKey(KeyCode.N, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.N, false);
+            EngineHost.RunFrames(2);
+            Assert.False(ConfigFileManager.GetVariable("FirstTimeAccessibilityNew", true));
+            new GameObject("FirstTime2").AddComponent<FirstTimeAccessibility>();
+            Assert.Null(Object.FindObjectOfType<YesNoPrompt>());
+        }
+
         /// <summary>core-28: F12 writes the screen to Screenshot_&lt;date&gt;.png in the current folder.</summary>
         [Fact]
         public void F12TakesAScreenshot()
