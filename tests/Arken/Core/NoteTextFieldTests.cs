@@ -6,11 +6,9 @@ namespace Tests.Arken.Core
 {
     public class NoteTextFieldTests : ToolkitFolder
     {
-        /// <summary>core-21: text set, pasted and typed through the input field keeps the note's formatting model in step; Ctrl+B bolds the selection; '@' opens the search.</summary>
-        [Fact]
-        public void RichTextFieldKeepsItsModelInStep()
+        /// <summary>A note's text field on the main canvas, as a note window holds it.</summary>
+        static TextStringInputField Field()
         {
-            StartMainScene();
             var go = new GameObject("NoteText", typeof(RectTransform));
             go.SetActive(false);
             go.transform.SetParent(GameObject.FindWithTag("MainMenuCanvas").transform, false);
@@ -20,6 +18,53 @@ namespace Tests.Arken.Core
             go.SetActive(true);
             field.SetText(new DrasavoTextString(""));
             EngineHost.RunFrame();
+            return field;
+        }
+
+        static void Press(params KeyCode[] keys)
+        {
+            foreach (var k in keys) Input.SetKey(k, true);
+            EngineHost.RunFrame();
+            foreach (var k in keys) Input.SetKey(k, false);
+            EngineHost.RunFrame();
+        }
+
+        /// <summary>core-20: a content type switched on by its settings toggle is linked where its name stands alone in the text, first match only.</summary>
+        [Fact]
+        public void AutoLinkLinksEnabledContentByName()
+        {
+            StartMainScene();
+            var toggleHolder = new GameObject("AutoLinkAmbience", typeof(RectTransform));
+            toggleHolder.SetActive(false);
+            var setting = toggleHolder.AddComponent<SetAutoLinkSetting>();
+            setting.myContentType = ArkenIndexItem.ContentType.AmbiencePreset;
+            setting.myToggle = new GameObject("Toggle", typeof(RectTransform)).AddComponent<ArkenCheckbox>();
+            toggleHolder.SetActive(true);
+            setting.myToggle.isOn = true;
+            Assert.True(ConfigFileManager.GetVariable("AutoLink-AmbiencePreset", false));
+
+            string path = FilePathLocation.dataPath + "Presets/Stormy Harbour.rwmeta";
+            DrasavoIndex.Initialize();
+            DrasavoIndex.AddFileToIndex(new ArkenAmbiencePresetMeta("Stormy Harbour", "Pack", "Me"), path);
+            var field = Field();
+            field.SetText("Sail to stormy harbour. Then Stormy Harbourside and stormy harbour.");
+            HotkeyManager.AssignHotkey("Auto generate links", new HotkeyManager.Hotkey((int)KeyCode.L, true, false, false, false, false), true);
+            EventSystem.current.SetSelectedGameObject(field.gameObject);
+            Press(KeyCode.LeftControl, KeyCode.L);
+
+            var chars = field.TString.Characters;
+            Assert.All(chars.GetRange(8, 14), c => Assert.Equal("Presets/Stormy Harbour.rwmeta", c.Link));
+            Assert.False(chars[7].HasLink || chars[22].HasLink);
+            Assert.DoesNotContain(chars.GetRange(23, chars.Count - 23), c => c.HasLink);
+        }
+
+        /// <summary>core-21: text set, pasted and typed through the input field keeps the note's formatting model in step; Ctrl+B bolds the selection; '@' opens the search.</summary>
+        [Fact]
+        public void RichTextFieldKeepsItsModelInStep()
+        {
+            StartMainScene();
+            var field = Field();
+            var go = field.gameObject;
 
             field.SetText("Hello ");
             field.SetHighlightPosition(0, 5);
@@ -31,12 +76,7 @@ namespace Tests.Arken.Core
 
             EventSystem.current.SetSelectedGameObject(go);
             field.SetHighlightPosition(0, 5);
-            Input.SetKey(KeyCode.LeftControl, true);
-            Input.SetKey(KeyCode.B, true);
-            EngineHost.RunFrame();
-            Input.SetKey(KeyCode.B, false);
-            Input.SetKey(KeyCode.LeftControl, false);
-            EngineHost.RunFrame();
+            Press(KeyCode.LeftControl, KeyCode.B);
             Assert.True(field.TString.AllSelectedCharactersHaveTag(DrasavoTextCharacter.FontSettings.BOLD, 0, 5));
             Assert.False(field.TString.AllSelectedCharactersHaveTag(DrasavoTextCharacter.FontSettings.BOLD, 5, 11));
 
