@@ -17,6 +17,21 @@ public static class CoreViews
         Resources.Register("Languages/Localisation", () => new TextAsset("English\n"));
         Resources.Register("Prefabs/UI/PopupCanvas", () => Canvas("PopupCanvas"));
         Resources.Register("Prefabs/UI/PopunderCanvas", () => Canvas("PopunderCanvas"));
+        // One display's canvas set: the display's UI canvas (raycaster), its popup and popunder
+        // layers, the cover that hides the UI, the camera and the display's name.
+        Resources.Register("Prefabs/UI/ExtendedCanvas", () =>
+        {
+            var g = Node("ExtendedCanvas", null, typeof(ExtendedCanvas));
+            var e = g.GetComponent<ExtendedCanvas>();
+            e.extendedCanvas = Node("Canvas", g.transform, typeof(Canvas), typeof(FixedCanvasScaler), typeof(GraphicRaycaster));
+            e.popupCanvas = Node("PopupCanvas", g.transform, typeof(Canvas), typeof(FixedCanvasScaler));
+            e.popunderCanvas = Node("PopunderCanvas", g.transform, typeof(Canvas), typeof(FixedCanvasScaler));
+            e.hideUIImage = Node("HideUI", g.transform, typeof(Canvas), typeof(Image));
+            e.extendedCam = new GameObject("Camera").AddComponent<Camera>();
+            e.extendedCam.transform.SetParent(g.transform, false);
+            e.displayName = Node("DisplayName", e.extendedCanvas.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+            return g;
+        });
         Resources.Register("Prefabs/UI/ArkenText", () => Node("ArkenText", null, typeof(DrasavoText)));
         Resources.Register("Prefabs/UI/DrasavoTextButton", () => TextButton("DrasavoTextButton", null).gameObject);
 

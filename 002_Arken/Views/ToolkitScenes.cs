@@ -56,6 +56,7 @@ public static class ToolkitScenes
         var references = managers.AddComponent<GameObjectReference>();
         references.popupCanvas = Resources.Load<GameObject>("Prefabs/UI/PopupCanvas");
         references.popunderCanvas = Resources.Load<GameObject>("Prefabs/UI/PopunderCanvas");
+        references.extendedCanvas = Resources.Load<GameObject>("Prefabs/UI/ExtendedCanvas");
         references.drasavoText = Resources.Load<GameObject>("Prefabs/UI/ArkenText");
         references.drasavoTextButton = Resources.Load<GameObject>("Prefabs/UI/DrasavoTextButton");
         references.drasavoBarButton = Resources.Load<GameObject>("Prefabs/UI/DrasavoBarButton");

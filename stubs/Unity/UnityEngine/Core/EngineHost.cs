@@ -71,6 +71,7 @@ namespace UnityEngine
             MainThreadContext.Clear();
             Application.Clear();
             Time.Reset();
+            Display.Clear();
             FrameDeltaTime = 1f / 60f;
             QuitRequested = false;
         }

@@ -64,6 +64,8 @@ namespace UnityEngine
         public static Display main { get { return all[0]; } }
         /// <summary>Stand-in only: plugs in another monitor of the given size, to the right of the others.</summary>
         public static Display Connect(int width, int height) { var d = new Display(width, height); all.Add(d); return d; }
+        /// <summary>Back to the main display alone.</summary>
+        internal static void Clear() { all.RemoveRange(1, all.Count - 1); }
 
         public int systemWidth { get; private set; }
         public int systemHeight { get; private set; }
