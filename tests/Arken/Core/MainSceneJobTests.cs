@@ -219,6 +219,32 @@ namespace Tests.Arken.Core
             Assert.Null(Object.FindObjectOfType<YesNoPrompt>());
         }
 
+        /// <summary>core-15: a themed text follows the UI size step, the dyslexic font and the theme colour.</summary>
+        [Fact]
+        public void ThemedTextFollowsSizeFontAndColour()
+        {
+            var text = new GameObject("Label", typeof(RectTransform)).AddComponent<DrasavoText>();
+            text.selectedTextSize = 0;
+            EngineHost.RunFrame();
+            Color32 dark = UISettings.UIDarkColor;
+            try
+            {
+                UISettings.SetUISize(0);
+                Assert.Equal(36, text.fontSize);
+                UISettings.dyslexicFont = true;
+                UISettings.RefreshUI();
+                Assert.Same(FontReference.instance.dyslexicFont, text.font);
+                UISettings.UIDarkColor = new Color32(200, 10, 10, 255);
+                UISettings.RefreshUIColour();
+                Assert.Equal((Color)UISettings.UIDarkColor, text.color);
+            }
+            finally
+            {
+                UISettings.dyslexicFont = false;
+                UISettings.UIDarkColor = dark;
+            }
+        }
+
         /// <summary>core-28: F12 writes the screen to Screenshot_&lt;date&gt;.png in the current folder.</summary>
         [Fact]
         public void F12TakesAScreenshot()
