@@ -34,8 +34,6 @@ namespace Tests.Arken.Core
         {
             if (launcher != null && !launcher.HasExited) { launcher.Kill(); launcher.WaitForExit(); }
             EngineHost.Reset();
-            // The main scene's Arkenbar listens to the library's pack changes; tests after this one hold no Arkenbar.
-            ClearEvents(typeof(DrasavoLibraryUpgrade), "OnEnabledPacksChanged");
             Application.SetDataPath(null);
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
         }
