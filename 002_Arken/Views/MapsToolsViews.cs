@@ -25,10 +25,22 @@ public static class MapsToolsViews
             return g;
         });
 
+        Resources.Register("Prefabs/UI/Prompts/BookmarkCreationPrompt", () =>
+        {
+            GameObject g = Node("BookmarkCreationPrompt", null, typeof(BookmarkCreationPrompt));
+            Fill(g, g.GetComponent<BookmarkCreationPrompt>(), "confirmButton", "bookmarkNameInput", "bookmarkDescriptionInput");
+            return g;
+        });
         Resources.Register("Prefabs/Map/MapBookmarkButton", () =>
         {
             GameObject g = Node("MapBookmarkButton", null, typeof(MapBookmarkButton));
-            Fill(g, g.GetComponent<MapBookmarkButton>(), "myText", "deleteButton");
+            MapBookmarkButton b = g.GetComponent<MapBookmarkButton>();
+            Fill(g, b, "deleteButton");
+            b.myText = Node("Text", g.transform, typeof(DrasavoText), typeof(ArkenTextImageButton)).GetComponent<ArkenTextImageButton>();
+            b.myText.targetGraphic = b.myText.textComponent = b.myText.GetComponent<DrasavoText>();
+            b.myText.extraImages = new System.Collections.Generic.List<Graphic>();
+            b.myText.backgroundImages = new System.Collections.Generic.List<Graphic>();
+            b.myText.otherImages = new System.Collections.Generic.List<Graphic>();
             return g;
         });
         Resources.Register("Prefabs/Map/MapBookmarkIconIndicator", () =>
@@ -100,6 +112,63 @@ public static class MapsToolsViews
             a.colorGradient = new Gradient();
             return g;
         });
+    }
+
+    /// <summary>
+    /// The map tools' managers in the main scene, each setting the static instance the Toolkit
+    /// reaches: camera movement with the grid (one object, as GridManagement finds MapMovement
+    /// beside it), rotation, the ambient light, the status overlays and the widget strip with
+    /// one tinted widget per slot.
+    /// </summary>
+    public static void AddToMainScene(Transform canvas)
+    {
+        UnityEngine.Object.FindObjectOfType<PromptManager>().bookmarkCreationPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/BookmarkCreationPrompt");
+
+        GameObject map = new GameObject("MapManagement");
+        MapMovement movement = map.AddComponent<MapMovement>();
+        movement.minZoom = 2f;
+        movement.smallMedRange = 20f;
+        movement.medRange = 40f;
+        movement.medBigRange = 80f;
+        movement.bigRange = 160f;
+        movement.maxZoom = 320f;
+        GridManagement grid = map.AddComponent<GridManagement>();
+        grid.gridHolder = new GameObject("GridHolder");
+        grid.smallGridHolder = new GameObject("SmallGrid").transform;
+        grid.mediumGridHolder = new GameObject("MediumGrid").transform;
+        grid.bigGridHolder = new GameObject("BigGrid").transform;
+        foreach (Transform t in new[] { grid.smallGridHolder, grid.mediumGridHolder, grid.bigGridHolder })
+            t.SetParent(grid.gridHolder.transform, false);
+
+        // The player screen's camera takes the player view hotkeys; its UI camera follows it.
+        PlayerCamera player = GameObject.FindGameObjectWithTag("PlayerMapCam").AddComponent<PlayerCamera>();
+        player.uiCam = GameObject.FindGameObjectWithTag("PlayerMapUICam").GetComponent<Camera>();
+
+        Plain("RotateMap", typeof(RotateMap));
+        GameObject ambient = Plain("AmbientLight", typeof(Light));
+        AmbientLight light = ambient.AddComponent<AmbientLight>();
+        light.colorsForTime = new Gradient();
+        light.colorsForTime.SetKeys(
+            new[] { new GradientColorKey(new Color(0.1f, 0.1f, 0.25f), 0f), new GradientColorKey(Color.white, 0.5f), new GradientColorKey(new Color(0.1f, 0.1f, 0.25f), 1f) },
+            new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) });
+        Plain("OverlayManager", typeof(OverlayManager)).GetComponent<OverlayManager>().lockAllcanvas = Node("LockAllCanvas", canvas);
+
+        GameObject strip = Node("WidgetHolder", canvas, typeof(DrasavoVerticalLayoutGroup));
+        WidgetManager widgets = strip.AddComponent<WidgetManager>();
+        widgets.defaultColour = Color.white;
+        widgets.otherWidgetScrollView = Node("WidgetScrollView", strip.transform, typeof(Image)).GetComponent<RectTransform>();
+        widgets.otherWidgetHolder = Node("OtherWidgets", widgets.otherWidgetScrollView).GetComponent<RectTransform>();
+        widgets.allWidgetObjects = new System.Collections.Generic.List<GameObject>();
+        widgets.widgetNameObjects = new System.Collections.Generic.List<GameObject>();
+        foreach (FieldInfo f in typeof(WidgetManager).GetFields())
+        {
+            if (f.FieldType != typeof(GameObject))
+                continue;
+            GameObject w = Node(f.Name, widgets.otherWidgetHolder, typeof(DrasavoUIImage));
+            widgets.widgetNameObjects.Add(Node("Name", w.transform));
+            widgets.allWidgetObjects.Add(w);
+            f.SetValue(widgets, w);
+        }
     }
 
     static GameObject Measurement<T>(string name) where T : MeasurementTool

@@ -56,6 +56,7 @@ public static class ToolkitScenes
         var references = managers.AddComponent<GameObjectReference>();
         references.popupCanvas = Resources.Load<GameObject>("Prefabs/UI/PopupCanvas");
         references.popunderCanvas = Resources.Load<GameObject>("Prefabs/UI/PopunderCanvas");
+        references.extendedCanvas = Resources.Load<GameObject>("Prefabs/UI/ExtendedCanvas");
         references.drasavoText = Resources.Load<GameObject>("Prefabs/UI/ArkenText");
         references.drasavoTextButton = Resources.Load<GameObject>("Prefabs/UI/DrasavoTextButton");
         references.drasavoBarButton = Resources.Load<GameObject>("Prefabs/UI/DrasavoBarButton");
@@ -127,6 +128,7 @@ public static class ToolkitScenes
         Manager<ThreadDispatcher>();
         Manager<GetCmds>();
         Manager<RunCoroutine>();
+        Manager<TakeScreenshot>();
         var progress = Manager<ProgressBarManager>();
         progress.topBar = UI("TopBar", canvas.transform, typeof(Slider)).GetComponent<Slider>();
         progress.bottomBar = UI("BottomBar", canvas.transform, typeof(Slider)).GetComponent<Slider>();
@@ -167,6 +169,7 @@ public static class ToolkitScenes
         Manager<FilesManager>();
         Manager<FileImporter>();
         Manager<FileSelection>();
+        MapsToolsViews.AddToMainScene(canvas.transform);
         AudioViews.AddToMainScene(canvas.transform);
     }
 

@@ -1,0 +1,147 @@
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Arken.MapsTools
+{
+    /// <summary>Map tool jobs in the running main scene, started behind the gate, on a blank map.</summary>
+    public class MapsToolsSceneTests : Tests.Arken.Core.ToolkitFolder
+    {
+        public MapsToolsSceneTests()
+        {
+            try
+            {
+                StartMainScene();
+                MapManagerUpgrade.instance.NewMapPublic();
+                EngineHost.RunFrame();
+            }
+            catch { Dispose(); throw; }
+        }
+
+        static Camera Cam(CameraManagement.Cameras c) => CameraManagement.GetCamera(c);
+
+        /// <summary>maps-tools-41: the main scene holds the tools' managers; the rotation panel turns both cameras the other way and stores the angle in the map; reset turns back north.</summary>
+        [Fact]
+        public void RotationPanelTurnsBothCamerasAndStoresTheAngle()
+        {
+            Assert.NotNull(WidgetManager.instance);
+            Assert.NotNull(OverlayManager.instance);
+            Assert.NotNull(GridManagement.instance);
+            Assert.NotNull(MapMovement.instance);
+            Assert.NotNull(RotateMap.instance);
+
+            var go = new GameObject("MapRotationPanel");
+            go.SetActive(false);
+            var panel = go.AddComponent<MapRotationPanel>();
+            panel.r = RotateMap.instance;
+            panel.mapRotationSlider = new GameObject("Slider", typeof(RectTransform)).AddComponent<DrasavoSlider>();
+            go.SetActive(true);
+            int rotated = 0;
+            VoidEvent count = () => rotated++;
+            RotateMap.OnMapRotated += count;
+            try
+            {
+                panel.SetMapRotation(90f);
+                Assert.Equal(270f, Cam(CameraManagement.Cameras.Main).transform.eulerAngles.z, 3);
+                Assert.Equal(270f, Cam(CameraManagement.Cameras.Player).transform.eulerAngles.z, 3);
+                Assert.Equal(90f, MapManagerUpgrade.CurrentMap.MapRotation);
+
+                panel.ResetMapRotation();
+                Assert.Equal(0f, Cam(CameraManagement.Cameras.Main).transform.eulerAngles.z, 3);
+                Assert.Equal(0f, MapManagerUpgrade.CurrentMap.MapRotation);
+                Assert.Equal(2, rotated);
+            }
+            finally { RotateMap.OnMapRotated -= count; }
+        }
+
+        /// <summary>maps-tools-15/17/18: a click with the bookmark tool asks for a name and files the bookmark with its icon where clicked; going to it moves both cameras there; deleting it removes it from the map.</summary>
+        [Fact]
+        public void BookmarkIsPlacedVisitedAndDeleted()
+        {
+            ArkenMapUpgrade map = MapManagerUpgrade.CurrentMap;
+            int before = map.Bookmarks.Count;
+            PlaceMapTile.instance.BookmarkPlacement();
+            Input.SetMousePosition(new Vector3(Screen.width * 0.75f, Screen.height * 0.25f, 0f));
+            Vector2 clicked = Cam(CameraManagement.Cameras.Main).ScreenToWorldPoint(Input.mousePosition);
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrame();
+
+            var prompt = Object.FindObjectOfType<BookmarkCreationPrompt>();
+            prompt.bookmarkNameInput.text = "Cave";
+            prompt.bookmarkDescriptionInput.text = "Entrance";
+            prompt.AnswerPrompt();
+            EngineHost.RunFrames(2);
+            Assert.Null(Object.FindObjectOfType<BookmarkCreationPrompt>());
+            Assert.Equal(before + 1, map.Bookmarks.Count);
+            MapBookmark bookmark = map.Bookmarks.Find(b => b.Name == "Cave");
+            Assert.Equal("Entrance", bookmark.Description);
+            Assert.Equal(clicked.x, bookmark.Position.x, 3);
+            Assert.Equal(clicked.y, bookmark.Position.y, 3);
+            Assert.NotNull(Object.FindObjectOfType<MapBookmarkIndicatorIcon>());
+
+            var button = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Map/MapBookmarkButton"), new GameObject("List", typeof(RectTransform)).transform).GetComponent<MapBookmarkButton>();
+            button.Initialize(bookmark);
+            button.GoToBookmark();
+            foreach (var cam in new[] { CameraManagement.Cameras.Main, CameraManagement.Cameras.Player })
+                Assert.Equal(new Vector2(clicked.x, clicked.y), (Vector2)Cam(cam).transform.position);
+
+            button.DeleteBookmark();
+            Assert.DoesNotContain(bookmark, map.Bookmarks);
+        }
+
+        /// <summary>maps-tools-33: the time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
+        [Fact]
+        public void MapDropShadowSettingsAreStoredInTheMap()
+        {
+            var go = new GameObject("TimeOfDayPanel");
+            go.SetActive(false);
+            var panel = go.AddComponent<TimeOfDayPanel>();
+            int moved = 0;
+            VoidEvent count = () => moved++;
+            MapOptions.OnDropShadowDirectionChanged += count;
+            try
+            {
+                panel.SetDropShadowsEnabled(true);
+                panel.SetShadowDistance(2f);
+                panel.SetShadowDirection(3.7f);
+                panel.SetShadowStrength(0.4f);
+            }
+            finally { MapOptions.OnDropShadowDirectionChanged -= count; }
+
+            MapDropShadowProperties shadows = MapManagerUpgrade.CurrentMap.DropShadowProperties;
+            Assert.True(shadows.DropShadowsEnabled);
+            Assert.Equal(5.12f, shadows.DropShadowDistance, 3);
+            Assert.Equal(3, shadows.DropShadowDirectionValue);
+            Assert.Equal(0.4f, shadows.DropShadowStrength);
+            Assert.Equal(3, moved);
+        }
+
+        /// <summary>maps-tools-43: the player view hotkeys move the player camera a square, zoom it a square (never under 5) and copy the GM view; the player UI camera follows.</summary>
+        [Fact]
+        public void PlayerViewHotkeysMoveAndZoomThePlayerCamera()
+        {
+            Camera player = Cam(CameraManagement.Cameras.Player), gm = Cam(CameraManagement.Cameras.Main);
+            player.transform.position = new Vector3(0f, 0f, -100f);
+            player.orthographicSize = 10f;
+            InputManager.ExternalHotkeyPress("Move player view up one square");
+            InputManager.ExternalHotkeyPress("Move player view right one square");
+            InputManager.ExternalHotkeyPress("Zoom in player view");
+            EngineHost.RunFrame();
+            Assert.Equal(new Vector3(2.56f, 2.56f, -100f), player.transform.position);
+            Assert.Equal(7.44f, player.orthographicSize, 3);
+            Camera ui = Cam(CameraManagement.Cameras.PlayerUI);
+            Assert.Equal(player.transform.position, ui.transform.position);
+            Assert.Equal(player.orthographicSize, ui.orthographicSize);
+
+            InputManager.ExternalHotkeyPress("Zoom in player view");
+            Assert.Equal(5f, player.orthographicSize);
+
+            gm.transform.position = new Vector3(20f, -4f, -100f);
+            gm.orthographicSize = 30f;
+            InputManager.ExternalHotkeyPress("Set player view to DM view");
+            Assert.Equal(gm.transform.position, player.transform.position);
+            Assert.Equal(30f, player.orthographicSize);
+        }
+    }
+}
