@@ -79,6 +79,15 @@ public static class NotesViews
         Resources.Register(Encyclopedia + "noteField5e2024StatBlock", () => Build<ArkenNoteFieldUI5e2024StatBlock>("NoteField5e2024StatBlock"));
         Resources.Register(Encyclopedia + "noteField5e2024ItemBlock", () => Build<ArkenNoteFieldUI5e2024ItemBlock>("NoteField5e2024ItemBlock"));
         Resources.Register(Encyclopedia + "noteField5e2024SpellBlock", () => Build<ArkenNoteFieldUI5e2024SpellBlock>("NoteField5e2024SpellBlock"));
+        // The notes folder tree's buttons and the search result row.
+        Resources.Register(Encyclopedia + "packFolderHierarchyBase", () => FolderButton<ArkenPackFolderHierarchyBase>("PackFolder"));
+        Resources.Register(Encyclopedia + "creatorFolderButton", () => FolderButton<DrasavoCreatorFolderHierarchyButton>("CreatorFolder"));
+        Resources.Register(Encyclopedia + "folderButton", () => FolderButton<DrasavoFolderHierarchyButton>("Folder"));
+        Resources.Register(Encyclopedia + "fileButton", () => Build<DrasavoFileButton>("FileButton",
+            f => f.GetComponent<TextButton>().targetGraphic = Child(f.gameObject, "Label").AddComponent<DrasavoText>(),
+            typeof(TextButton), typeof(MultiMenuHighlight), typeof(MultiSelectable)));
+        Resources.Register(Encyclopedia + "folderNest", () => Build<VerticalLayoutGroup>("FolderNest"));
+        Resources.Register(Encyclopedia + "drasavoBaseMetaViewerList", () => Build<DrasavoBaseMetaViewer>("BaseMetaViewer", null, typeof(Image)));
         Resources.Register(Encyclopedia + "noteFieldRemovableTextSection", () => Build<RemovableStatBlockTextSection>("RemovableTextSection"));
     }
 
@@ -91,6 +100,33 @@ public static class NotesViews
             GameObject prefab = Resources.Load(Encyclopedia + f.Name) as GameObject;
             if (prefab != null) f.SetValue(reference, prefab);
         }
+    }
+
+    /// <summary>
+    /// The main scene's part: the dice roller, the encyclopedia menu with its note panel and the
+    /// taskbar search, on a canvas of their own made after the managers they call on wake
+    /// (FilesManager, the references), which the engine wakes in the order made.
+    /// </summary>
+    public static void AddToMainScene()
+    {
+        Build<DiceRoller>("DiceRoller");
+        Transform canvas = new GameObject("NotesCanvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster)).transform;
+        StandaloneNoteWindow notePanel = Build<StandaloneNoteWindow>("NotePanel").GetComponent<StandaloneNoteWindow>();
+        notePanel.transform.SetParent(canvas, false);
+        notePanel.noteScroll.gameObject.AddComponent<ScrollRectOverride>();
+        notePanel.contentHolder.gameObject.AddComponent<LayoutElement>();
+        Build<EncyclopediaMenu>("EncyclopediaMenu", m => m.notePanel = notePanel).transform.SetParent(canvas, false);
+        Build<TaskbarSearch>("TaskbarSearch").transform.SetParent(canvas, false);
+    }
+
+    static GameObject FolderButton<T>(string name) where T : TextButton
+    {
+        GameObject go = Build<T>(name, b =>
+        {
+            b.targetGraphic = Child(b.gameObject, "Label").AddComponent<DrasavoText>();
+            Child(b.gameObject, "FolderIcon").AddComponent<DrasavoUIImage>();
+        }, typeof(MultiMenuHighlight), typeof(MultiSelectable));
+        return go;
     }
 
     static UnityEngine.Object NoteWindow()

@@ -162,11 +162,11 @@ public static class ToolkitScenes
         Manager<Condemner>();
         Manager<MapActionManager>();
         Manager<CartographerUpgrade>();
-        NotesViews.Build<DiceRoller>("DiceRoller");
         Manager<IndexFunctionsManager>();
         Manager<FilesManager>();
         Manager<FileImporter>();
         Manager<FileSelection>();
+        NotesViews.AddToMainScene();
     }
 
     static T Manager<T>() where T : Component
