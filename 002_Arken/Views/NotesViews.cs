@@ -87,7 +87,9 @@ public static class NotesViews
             f => f.GetComponent<TextButton>().targetGraphic = Child(f.gameObject, "Label").AddComponent<DrasavoText>(),
             typeof(TextButton), typeof(MultiMenuHighlight), typeof(MultiSelectable)));
         Resources.Register(Encyclopedia + "folderNest", () => Build<VerticalLayoutGroup>("FolderNest"));
-        Resources.Register(Encyclopedia + "drasavoBaseMetaViewerList", () => Build<DrasavoBaseMetaViewer>("BaseMetaViewer", null, typeof(Image)));
+        Resources.Register(Encyclopedia + "drasavoBaseMetaViewerList", () => Build<DrasavoBaseMetaViewer>("BaseMetaViewer",
+            v => v.GetComponent<DrasavoTextImageButton>().targetGraphic = Child(v.gameObject, "Label").AddComponent<DrasavoText>(),
+            typeof(DrasavoTextImageButton), typeof(MultiSelectable)));
         Resources.Register(Encyclopedia + "noteFieldRemovableTextSection", () => Build<RemovableStatBlockTextSection>("RemovableTextSection"));
     }
 
@@ -103,13 +105,14 @@ public static class NotesViews
     }
 
     /// <summary>
-    /// The main scene's part: the dice roller, the encyclopedia menu with its note panel and the
-    /// taskbar search, on a canvas of their own made after the managers they call on wake
+    /// The main scene's part: the dice roller, the content index's loader, the encyclopedia menu
+    /// with its note panel and the taskbar search, on a canvas of their own made after the managers they call on wake
     /// (FilesManager, the references), which the engine wakes in the order made.
     /// </summary>
     public static void AddToMainScene()
     {
         Build<DiceRoller>("DiceRoller");
+        new GameObject("LoadIndex").AddComponent<LoadIndex>();
         Transform canvas = new GameObject("NotesCanvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster)).transform;
         StandaloneNoteWindow notePanel = Build<StandaloneNoteWindow>("NotePanel").GetComponent<StandaloneNoteWindow>();
         notePanel.transform.SetParent(canvas, false);

@@ -1,0 +1,104 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Tests.Arken.Notes
+{
+    /// <summary>The notes managers in the Toolkit's started main scene (notes-1, notes-3, notes-5, notes-7, notes-28, notes-32).</summary>
+    public class NotesStartTests : Tests.Arken.Core.ToolkitFolder, System.IDisposable
+    {
+        // The main scene's taskbar (DrasavoBar) stays subscribed to the library's static pack event after the run.
+        void System.IDisposable.Dispose()
+        {
+            typeof(DrasavoLibraryUpgrade).GetField("OnEnabledPacksChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            Dispose();
+        }
+
+        string CreateNote(string name)
+        {
+            EncyclopediaMenu.instance.CreateNote();
+            EngineHost.RunFrame();
+            CreateNewNotePanel panel = Object.FindObjectOfType<CreateNewNotePanel>();
+            panel.presetHolder.GetComponentsInChildren<NotePresetButton>().First(b => b.myButton.Text == "Empty note").Selected();
+            panel.nameField.text = name;
+            panel.ConfirmNewNote();
+            EngineHost.RunFrames(5);
+            return FilePathLocation.ReturnNotesPath("", "") + name + ".rwnote";
+        }
+
+        [Fact]
+        public void InTheStartedMainSceneANewNoteIsListedShownAndFoundBySearch()
+        {
+            StartMainScene();
+            string note = CreateNote("Goblin");
+
+            Assert.Equal(new[] { "Goblin" }, EncyclopediaMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>().Select(b => b.GetComponent<TextButton>().Text));
+            Assert.Equal(note, EncyclopediaMenu.instance.notePanel.MyNoteContent.FullFilePath);
+
+            TaskbarSearch.instance.SetSearchText("Gob");
+            EngineHost.RunFrames(10);
+            DrasavoBaseMetaViewer found = Assert.Single(TaskbarSearch.instance.contentHolder.GetComponentsInChildren<DrasavoBaseMetaViewer>());
+            Assert.Equal("Goblin", found.GetComponent<DrasavoTextImageButton>().Text);
+        }
+
+        [Fact]
+        public void DeletingANoteFromItsMenuAsksThenRemovesItsFileAndButton()
+        {
+            StartMainScene();
+            string note = CreateNote("Orc");
+
+            RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("delete note", new ContentItem(note, null, false)));
+            EngineHost.RunFrame();
+            Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+            EngineHost.RunFrames(3);
+
+            Assert.False(File.Exists(note));
+            Assert.Empty(EncyclopediaMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>());
+        }
+
+        // notes-7
+        [Fact]
+        public void AFieldPickedFromTheAddMenuIsAddedToTheShownNoteAndSaved()
+        {
+            StartMainScene();
+            string note = CreateNote("Cave");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+
+            panel.AddNoteFieldPressed();
+            EngineHost.RunFrame();
+            RightClickButton2 text = Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Text");
+            ExecuteEvents.Execute(text.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrame();
+            TextEntryPrompt prompt = Object.FindObjectOfType<TextEntryPrompt>();
+            prompt.textInput.text = "Lore";
+            prompt.AnswerPrompt();
+            EngineHost.RunFrames(2);
+
+            Assert.Equal("Lore", Assert.Single(((ArkenNoteUpgrade)FilesManager.LoadFile(note)).Fields.AllFields).Name);
+            Assert.Equal("Lore", panel.GetComponentInChildren<DrasavoNoteFieldUIText>().fieldName.Text);
+        }
+
+        // notes-28
+        [Fact]
+        public void JumpingToAFieldOpensTheClosedFolderThatHoldsIt()
+        {
+            StartMainScene();
+            CreateNote("Vault");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            var folder = panel.BaseCategory.AddCategoryField("Secrets");
+            var lore = folder.AddTextField("Lore");
+            folder.SetOpen(false);
+            panel.RefreshWindow();
+            EngineHost.RunFrames(2);
+            Assert.Null(lore.GameObject);
+
+            panel.JumpToNoteField(lore);
+            EngineHost.RunFrames(3);
+
+            Assert.True(folder.Open);
+            Assert.NotNull(lore.GameObject);
+        }
+    }
+}
