@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Arken.Notes
 {
-    /// <summary>The notes managers in the Toolkit's started main scene (notes-1, notes-3, notes-5, notes-7, notes-28, notes-32).</summary>
+    /// <summary>The notes managers in the Toolkit's started main scene (notes-1, notes-3, notes-5, notes-7, notes-27, notes-28, notes-32).</summary>
     public class NotesStartTests : Tests.Arken.Core.ToolkitFolder, System.IDisposable
     {
         // The main scene's taskbar (DrasavoBar) stays subscribed to the library's static pack event after the run.
@@ -99,6 +99,25 @@ namespace Tests.Arken.Notes
 
             Assert.True(folder.Open);
             Assert.NotNull(lore.GameObject);
+        }
+
+        // notes-27
+        [Fact]
+        public void TheControllableFieldsTouchSettingIsSavedInTheNote()
+        {
+            StartMainScene();
+            string note = CreateNote("Scout");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            panel.BaseCategory.AddControllableField();
+            panel.RefreshWindow();
+            EngineHost.RunFrames(2);
+
+            ArkenNoteFieldUIControllable ui = panel.GetComponentInChildren<ArkenNoteFieldUIControllable>();
+            ui.SetTouchControl(true);
+            ui.Save();
+
+            ArkenNoteFieldControllable saved = Assert.IsType<ArkenNoteFieldControllable>(Assert.Single(((ArkenNoteUpgrade)FilesManager.LoadFile(note)).Fields.AllFields));
+            Assert.True(saved.TouchControl);
         }
     }
 }
