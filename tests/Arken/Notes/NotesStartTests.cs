@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Arken.Notes
 {
-    /// <summary>The notes managers in the Toolkit's started main scene (notes-1, notes-3, notes-5, notes-7, notes-27, notes-28, notes-32).</summary>
+    /// <summary>The notes managers in the Toolkit's started main scene (notes-1, notes-3, notes-5, notes-7, notes-9, notes-27, notes-28, notes-32).</summary>
     public class NotesStartTests : Tests.Arken.Core.ToolkitFolder, System.IDisposable
     {
         // The main scene's taskbar (DrasavoBar) stays subscribed to the library's static pack event after the run.
@@ -118,6 +118,26 @@ namespace Tests.Arken.Notes
 
             ArkenNoteFieldControllable saved = Assert.IsType<ArkenNoteFieldControllable>(Assert.Single(((ArkenNoteUpgrade)FilesManager.LoadFile(note)).Fields.AllFields));
             Assert.True(saved.TouchControl);
+        }
+
+        // notes-9
+        [Fact]
+        public void ACopiedFieldIsPastedFromTheNotesMenu()
+        {
+            StartMainScene();
+            string note = CreateNote("Camp");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            var lore = panel.BaseCategory.AddTextField("Lore");
+            RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("copynotefield", new ContentItem("", lore)));
+
+            ExecuteEvents.Execute(panel.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerDownHandler);
+            EngineHost.RunFrame();
+            RightClickButton2 paste = Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Paste Field");
+            ExecuteEvents.Execute(paste.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrames(2);
+            panel.SaveNote();
+
+            Assert.Equal(new[] { "Lore", "Lore" }, ((ArkenNoteUpgrade)FilesManager.LoadFile(note)).Fields.AllFields.Select(f => f.Name));
         }
     }
 }
