@@ -164,13 +164,13 @@ public static class ToolkitScenes
         Manager<Condemner>();
         Manager<MapActionManager>();
         Manager<CartographerUpgrade>();
-        NotesViews.Build<DiceRoller>("DiceRoller");
         Manager<IndexFunctionsManager>();
         Manager<FilesManager>();
         Manager<FileImporter>();
         Manager<FileSelection>();
         MapsToolsViews.AddToMainScene(canvas.transform);
         AudioViews.AddToMainScene(canvas.transform);
+        NotesViews.AddToMainScene();
     }
 
     static T Manager<T>() where T : Component
