@@ -11,8 +11,31 @@ using UnityEngine.UI;
 /// </summary>
 public static class LibraryViews
 {
+    /// <summary>The library's entries in the main scene's object references.</summary>
+    public static void AddToMainScene(GameObjectReference references)
+    {
+        references.drasavoBaseMetaViewerGrid = Resources.Load<GameObject>("Prefabs/UI/ContentLibrary/BaseMetaViewerGrid");
+        references.drasavoBaseMetaViewerList = Resources.Load<GameObject>("Prefabs/UI/ContentLibrary/BaseMetaViewerList");
+    }
+
     public static void Register()
     {
+        foreach (string viewer in new[] { "BaseMetaViewerGrid", "BaseMetaViewerList" })
+            Resources.Register("Prefabs/UI/ContentLibrary/" + viewer, () =>
+            {
+                var g = Node(viewer, null, typeof(DrasavoText), typeof(DrasavoTextImageButton), typeof(MultiSelectable), typeof(DrasavoBaseMetaViewer));
+                var b = g.GetComponent<DrasavoTextImageButton>();
+                b.targetGraphic = b.textComponent = g.GetComponent<DrasavoText>();
+                b.extraImages = new List<Graphic>();
+                b.backgroundImages = new List<Graphic>();
+                b.otherImages = new List<Graphic>();
+                var v = g.GetComponent<DrasavoBaseMetaViewer>();
+                v.myContentImg = Node("Image", Node("Frame", g.transform).transform, typeof(RawImage)).GetComponent<RawImage>();
+                v.contentTypeImg = Node("Type", g.transform, typeof(Image), typeof(TooltipTextObject)).GetComponent<Image>();
+                v.contentTypeIcon = v.contentTypeImg.gameObject;
+                v.playStopBtn = Node("PlayStop", g.transform, typeof(DrasavoUIImage)).GetComponent<DrasavoUIImage>();
+                return g;
+            });
         Resources.Register("Prefabs/UI/Files/FileIconButton", () =>
         {
             var g = TextImageButton("FileIconButton", typeof(DrasavoFileIconButton), typeof(MultiSelectable));

@@ -64,6 +64,7 @@ public static class ToolkitScenes
         references.rightClickDivider = Resources.Load<GameObject>("Prefabs/UI/RightClickDivider");
         references.mapBaseObject = Resources.Load<GameObject>("Prefabs/Map/MapBaseObject");
         NotesViews.SetSceneReferences(references);
+        LibraryViews.AddToMainScene(references);
         var receiver = managers.AddComponent<OSCReceiver>();
         int port;
         int.TryParse(Environment.GetEnvironmentVariable("ARKEN_OSC_PORT"), out port);

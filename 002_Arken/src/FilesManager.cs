@@ -1900,7 +1900,7 @@ public class FilesManager : MonoBehaviour
                 continue;
             }
             string path = GetBasePathForType(pack.Name, pack.Creator, contentType), newDir = path + dir;
-            if(DirectoryExists(newDir.ToLower()))
+            if(DirectoryExists(newDir))
             {
                 //Don't compile diffs and safebackups
                 foreach (string folder in FoldersInDirectory(newDir))
@@ -1949,7 +1949,7 @@ public class FilesManager : MonoBehaviour
                 //Don't show users the recovery folder
                 continue;
             }
-            if (DirectoryExists(newDir.ToLower()) && FoldersInDirectory(newDir.ToLower()).Count > 0)
+            if (DirectoryExists(newDir) && FoldersInDirectory(newDir).Count > 0)
             {
                 return true;
             }
@@ -1978,7 +1978,7 @@ public class FilesManager : MonoBehaviour
                 //Don't show users the recovery folder. This is used to store old unused content
                 continue;
             }
-            if (DirectoryExists(newDir.ToLower()))
+            if (DirectoryExists(newDir))
             {
                 foreach (string file in FilesinDirectory(newDir, "*.rwmeta"))
                 {

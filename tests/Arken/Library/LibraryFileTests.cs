@@ -18,6 +18,8 @@ namespace Tests.Arken.Library
             Directory.CreateDirectory(root);
             Application.SetDataPath(Path.Combine(root, "Toolkit_Data"));
             FilePathLocation.SetPaths(Path.Combine(root, "Data"));
+            // The install folder is found once a run, so the config file goes where the first test put it.
+            Directory.CreateDirectory(FilePathLocation.LocalPath);
             ConfigFileManager.Initialize();
             DrasavoIndex.Initialize();
             AccountManager.currentUser = "player";

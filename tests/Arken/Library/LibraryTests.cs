@@ -26,6 +26,8 @@ namespace Tests.Arken.Library
             Application.SetDataPath(Path.Combine(root, "Toolkit_Data"));
             FilePathLocation.SetPaths(Path.Combine(root, "Data"));
             data = FilePathLocation.dataPath;
+            // The install folder is found once a run, so the config file goes where the first test put it.
+            Directory.CreateDirectory(FilePathLocation.LocalPath);
             ConfigFileManager.Initialize();
             DrasavoIndex.Initialize();
             AccountManager.currentUser = "player";

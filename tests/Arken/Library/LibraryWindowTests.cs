@@ -20,6 +20,8 @@ namespace Tests.Arken.Library
             Directory.CreateDirectory(root);
             Application.SetDataPath(Path.Combine(root, "Toolkit_Data"));
             FilePathLocation.SetPaths(Path.Combine(root, "Data"));
+            // The install folder is found once a run, so the config file goes where the first test put it.
+            Directory.CreateDirectory(FilePathLocation.LocalPath);
             ConfigFileManager.Initialize();
             DrasavoIndex.Initialize();
             AccountManager.currentUser = "player";
@@ -27,7 +29,10 @@ namespace Tests.Arken.Library
             ToolkitScenes.Register();
             UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu2");
             EngineHost.RunFrame();
-            new GameObject("References").AddComponent<GameObjectReference>().drasavoTextButton = Resources.Load<GameObject>("Prefabs/UI/DrasavoTextButton");
+            GameObjectReference references = new GameObject("References").AddComponent<GameObjectReference>();
+            references.drasavoTextButton = Resources.Load<GameObject>("Prefabs/UI/DrasavoTextButton");
+            references.drasavoText = Resources.Load<GameObject>("Prefabs/UI/ArkenText");
+            LibraryViews.AddToMainScene(references);
             GameObject window = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/Windows/Content Library"), GameObject.FindGameObjectWithTag("MainMenuCanvas").transform) as GameObject;
             window.SetActive(true);
             EngineHost.RunFrames(3);
@@ -38,6 +43,30 @@ namespace Tests.Arken.Library
         {
             EngineHost.Reset();
             try { Directory.Delete(root, true); } catch (IOException) { }
+        }
+
+        // library-10
+        [Fact]
+        public void ContentPickedInTheLibraryIsHandedToTheCaller()
+        {
+            string meta = FilePathLocation.ReturnNotesPath("", "") + "Goblin.rwmeta";
+            FilesManager.SaveFile(new ArkenNoteUpgradeMeta("Goblin"), meta);
+            List<ContentItem> picked = null;
+            ContentLibraryFileBrowser.PrepareFileSelectionAction("Pick a note", true, items => picked = items, new List<Type> { typeof(ArkenNoteUpgradeMeta) });
+
+            browser.FolderChangedExternal("Encyclopedia/Notes", "", "");
+            DrasavoBaseMetaViewer viewer = null;
+            for (int i = 0; i < 200 && viewer == null; i++)
+            {
+                EngineHost.RunFrame();
+                viewer = browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>();
+            }
+            UnityEngine.EventSystems.ExecuteEvents.Execute(viewer.gameObject,
+                new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left },
+                UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            browser.SelectContent();
+
+            Assert.Equal(meta, picked.Single().FullFilePath);
         }
 
         // library-11
@@ -59,6 +88,24 @@ namespace Tests.Arken.Library
 
             Assert.Empty((List<ContentLibraryFileBrowser.FolderNavigation>)FilesManager.LoadFile(saved));
             Assert.Empty(panel.holder.GetComponentsInChildren<ContentLibraryFolderShortcut>());
+        }
+
+        // library-28
+        [Fact]
+        public void TheAutosaveListShowsTheAutosavedMaps()
+        {
+            string autosave = FilePathLocation.ReturnMapBasePath("", "") + "Autosave/";
+            FilesManager.SaveFile(new ArkenNoteUpgradeMeta("Autosave 1"), autosave + "Autosave 1.rwmeta");
+            GameObject panel = new GameObject("Autosaves", typeof(RectTransform));
+            panel.SetActive(false);
+            AutosaveList list = panel.AddComponent<AutosaveList>();
+            list.holder = new GameObject("Holder", typeof(RectTransform)).transform;
+            list.holder.SetParent(panel.transform, false);
+
+            panel.SetActive(true);
+            EngineHost.RunFrames(3);
+
+            Assert.Equal("Autosave 1", list.holder.GetComponentInChildren<DrasavoTextImageButton>().Text);
         }
     }
 }
