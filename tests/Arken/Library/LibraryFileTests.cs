@@ -104,5 +104,14 @@ namespace Tests.Arken.Library
             Assert.True(ConfigFileManager.GetVariable("ShowHidden", false));
             Assert.Equal("x", ConfigFileManager.GetVariable("Missing", "x"));
         }
+
+        // library-29
+        [Fact]
+        public void ThumbnailsKeepTheAspectWithTheLongerSideAtTheLimit()
+        {
+            Assert.Equal(new Vector3(200, 100, 0.1f), GenerateThumbnail.ThumbnailSize(2000, 1000, 200));
+            Assert.Equal(new Vector3(50, 200, 0.2f), GenerateThumbnail.ThumbnailSize(250, 1000, 200));
+            Assert.Equal(new Vector3(120, 80, 0), GenerateThumbnail.ThumbnailSize(120, 80, 200));
+        }
     }
 }
