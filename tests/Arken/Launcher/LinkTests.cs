@@ -1,0 +1,102 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Arken.Launcher
+{
+    /// <summary>The link scheme in the running Toolkit: ToolkitURI installed beside it, a registry folder of the test's own.</summary>
+    public class LinkTests : Tests.Arken.Core.ToolkitFolder
+    {
+        readonly string uriFolder;
+
+        public LinkTests()
+        {
+            try
+            {
+                uriFolder = Path.Combine(App, "ToolkitURI");
+                Directory.CreateDirectory(uriFolder);
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ToolkitURI.exe"), Path.Combine(uriFolder, "ToolkitURI.exe"));
+                Directory.CreateDirectory(Path.Combine(folder, "registry"));
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(folder, "registry"));
+                StartMainScene();
+            }
+            catch { Dispose(); throw; }
+        }
+
+        /// <summary>The settings panel as its window holds it, opened.</summary>
+        static URISettingsPanel Panel()
+        {
+            var g = new GameObject("URISettingsPanel", typeof(RectTransform));
+            g.SetActive(false);
+            var panel = g.AddComponent<URISettingsPanel>();
+            panel.uriRegisteredText = new GameObject("Text", typeof(RectTransform)).AddComponent<DrasavoText>();
+            panel.registerURI = new GameObject("Register");
+            panel.generateAllURIStringsBtn = new GameObject("GenerateAll");
+            panel.generateFunctions = new GameObject("Functions").AddComponent<ArkenCheckbox>();
+            panel.generateContentLibrary = new GameObject("Library").AddComponent<ArkenCheckbox>();
+            panel.generateActivePacks = new GameObject("Packs").AddComponent<ArkenCheckbox>();
+            panel.generateFunctions.isOn = true;
+            panel.generateContentLibrary.isOn = panel.generateActivePacks.isOn = false;
+            g.SetActive(true);
+            return panel;
+        }
+
+        static bool RunUntil(Func<bool> condition)
+        {
+            for (int i = 0; i < 600 && !condition(); i++)
+            {
+                System.Threading.Thread.Sleep(50);
+                EngineHost.RunFrame();
+            }
+            return condition();
+        }
+
+        [Fact] // launcher-29: Register starts ToolkitURI, whose marker the panel finds; launcher-30: a link opened reaches the hotkey
+        public void RegisteredLinkReachesTheToolkitsHotkey()
+        {
+            URISettingsPanel panel = Panel();
+            Assert.True(panel.registerURI.activeSelf);
+            panel.RegisterURIService();
+            Assert.True(RunUntil(() => panel.generateAllURIStringsBtn.activeSelf));
+            Assert.False(panel.registerURI.activeSelf);
+            Assert.StartsWith("URI Service registered!", panel.uriRegisteredText.Text);
+
+            string pressed = null;
+            StringEvent onPressed = h => pressed = h;
+            InputManager.OnHotkeyPressed += onPressed;
+            try
+            {
+                // What the system runs for a QuavobexMT: link once the scheme is registered.
+                using (Process p = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(uriFolder, "ToolkitURI.exe") + "\" \"QuavobexMT:Toggle%20T1%20Menu\"") { UseShellExecute = false }))
+                    Assert.True(p.WaitForExit(30000));
+                Assert.True(RunUntil(() => pressed != null));
+                Assert.Equal("Toggle T1 Menu", pressed);
+                Assert.False(File.Exists(Path.Combine(uriFolder, "URI.txt")));
+            }
+            finally { InputManager.OnHotkeyPressed -= onPressed; }
+        }
+
+        [Fact] // launcher-31: "Get URI" copies one link; Generate all writes every function's link to AllURIs.txt
+        public void GetURICopiesALinkAndGenerateAllWritesTheFunctions()
+        {
+            RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("Get URI", new ContentItem("Maps/Cave.rwmeta")));
+            Assert.Equal("QuavobexMT:Maps/Cave.rwmeta", GUIUtility.systemCopyBuffer);
+
+            File.Create(Path.Combine(uriFolder, "Registered")).Dispose();
+            URISettingsPanel panel = Panel();
+            EngineHost.RunFrame();
+            panel.GenerateAllURIs();
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Y, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Y, false);
+            string file = FilePathLocation.miscPath + "/AllURIs.txt";
+            Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<AlertPrompt>() != null));
+            string[] lines = File.ReadAllLines(file);
+            Assert.Equal("//All Quavobex Toolkit URI strings", lines[0]);
+            Assert.Contains("Toggle T1 Menu,QuavobexMT:Toggle T1 Menu", lines);
+        }
+    }
+}
