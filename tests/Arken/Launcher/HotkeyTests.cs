@@ -1,0 +1,65 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static HotkeyManager;
+
+namespace Tests.Arken.Launcher
+{
+    /// <summary>Hotkey profiles and bindings in the running Toolkit.</summary>
+    public class HotkeyTests : Tests.Arken.Core.ToolkitFolder
+    {
+        public HotkeyTests()
+        {
+            try { StartMainScene(); }
+            catch { Dispose(); throw; }
+        }
+
+        [Fact] // launcher-32: Default.rwhk from the start; a named profile added from the panel is saved and selected
+        public void AddedProfileIsSavedAndSelected()
+        {
+            Assert.True(File.Exists(FilePathLocation.miscPath + "Default.rwhk"));
+            Assert.Equal("Default", SelectedProfile);
+            var g = new GameObject("HotkeysPanel");
+            g.SetActive(false);
+            g.AddComponent<HotkeysPanel>().AddNewProfile();
+            EngineHost.RunFrame();
+            Object.FindObjectOfType<TextEntryPrompt>().textInput.text = "Stream Night";
+            Input.SetKey(KeyCode.Return, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Return, false);
+            EngineHost.RunFrames(2);
+            Assert.Equal("Stream Night", SelectedProfile);
+            string file = FilePathLocation.miscPath + Utilities.AllowableFilenameString("Stream Night") + ".rwhk";
+            Assert.True(File.Exists(file));
+            Assert.Equal(file, ConfigFileManager.GetVariable("HotkeyProfile", ""));
+        }
+
+        [Fact] // launcher-33: a key bound with overwrite fires its function only, is saved, and unbinds; editing Default makes Profile1
+        public void BoundKeyFiresIsSavedAndUnbinds()
+        {
+            var f5 = new Hotkey((int)KeyCode.F5, false, false, false, false, false);
+            AssignHotkey("Toggle T1 Menu", f5, true);
+            Assert.Equal("Profile1", SelectedProfile);
+            ChangeProfile(FilesManager.LoadFile(FilePathLocation.miscPath + "Profile1.rwhk") as HotkeyProfile);
+            Assert.Equal(new[] { "Toggle T1 Menu" }, FunctionForHotkey(f5).ToArray());
+
+            string pressed = null;
+            StringEvent onPressed = h => pressed = h;
+            InputManager.OnHotkeyPressed += onPressed;
+            try
+            {
+                Input.SetKey(KeyCode.F5, true);
+                EngineHost.RunFrame();
+                Input.SetKey(KeyCode.F5, false);
+                EngineHost.RunFrame();
+            }
+            finally { InputManager.OnHotkeyPressed -= onPressed; }
+            Assert.Equal("Toggle T1 Menu", pressed);
+
+            ClearHotkey("Toggle T1 Menu");
+            ChangeProfile(FilesManager.LoadFile(FilePathLocation.miscPath + "Profile1.rwhk") as HotkeyProfile);
+            Assert.Empty(HotkeysForFunction("Toggle T1 Menu"));
+        }
+    }
+}
