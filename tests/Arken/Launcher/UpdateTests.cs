@@ -1,0 +1,48 @@
+using System.IO;
+using ICSharpCode.SharpZipLib.Zip;
+using Xunit;
+
+namespace Tests.Arken.Launcher
+{
+    [Collection("Engine")]
+    public class UpdateTests
+    {
+        /// <summary>Installed Launcher and patcher at 1.0.0; the server lists the patcher's versions, the Launcher's is current.</summary>
+        static void Installed(string folder, string patcherVersions)
+        {
+            string launcher = Path.Combine(folder, "Launcher");
+            File.WriteAllText(Path.Combine(launcher, "config.cfg"), "AutoInstallToolkit=0\nAutoInstallBelveto=0\n");
+            LauncherRun.WriteVersion(launcher, "1.0.0");
+            LauncherRun.WriteVersion(Path.Combine(launcher, "LauncherPatcher"), "1.0.0");
+            File.WriteAllText(Path.Combine(launcher, "LauncherPatcher", "LauncherPatcher.exe"), "old");
+            LauncherRun.Serve(folder, "storage.example/contentserver/LauncherPatcher/patches/versions.txt", patcherVersions);
+            LauncherRun.Serve(folder, "storage.example/contentserver/Launcher/patches/versions.txt", "1.0.0\n");
+        }
+
+        [Fact] // launcher-12: the patcher's update found after sign-in is queued, patched through PatcherNew and completed
+        public void AvailableUpdateIsPatchedAndCompleted()
+        {
+            using (var run = new LauncherRun(prepare: folder =>
+            {
+                Installed(folder, "1.0.0\n1.1.0\n");
+                string patch = Path.Combine(folder, "patch");
+                LauncherRun.WriteVersion(patch, "1.1.0");
+                File.WriteAllText(Path.Combine(patch, "LauncherPatcher.exe"), "new");
+                string zip = Path.Combine(folder, "ServerData", "files", "content.example", "LauncherPatcher", "patches", "1.1.0.zip");
+                Directory.CreateDirectory(Path.GetDirectoryName(zip));
+                new FastZip().CreateZip(zip, patch, false, null);
+            }))
+            {
+                string completed = null;
+                UpdateManager.OnSoftwareUpdateComplete += p => completed = p;
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn();
+                Assert.True(run.RunUntil(() => completed == "LauncherPatcher"));
+                Assert.Equal("new", File.ReadAllText(Path.Combine(run.LauncherFolder, "LauncherPatcher", "LauncherPatcher.exe")));
+                Assert.Equal("1.1.0", run.Get<global::Launcher>().GetCurrentVersion("LauncherPatcher"));
+                Assert.False(UpdateManager.UpdateAvailable("LauncherPatcher"));
+                Assert.False(File.Exists(Path.Combine(run.LauncherFolder, "LauncherPatcher", "1.1.0.zip")));
+            }
+        }
+    }
+}
