@@ -44,5 +44,29 @@ namespace Tests.Arken.Launcher
                 Assert.False(File.Exists(Path.Combine(run.LauncherFolder, "LauncherPatcher", "1.1.0.zip")));
             }
         }
+
+        [Fact] // launcher-12, failure: a patch that can't be fetched deletes the product and installs its full build
+        public void FailedPatchReinstalls()
+        {
+            using (var run = new LauncherRun(prepare: folder =>
+            {
+                Installed(folder, "1.0.0\n1.1.0\n");
+                string build = Path.Combine(folder, "build");
+                LauncherRun.WriteVersion(build, "1.1.0");
+                File.WriteAllText(Path.Combine(build, "LauncherPatcher.exe"), "rebuilt");
+                string zip = Path.Combine(folder, "ServerData", "files", "content.example", "LauncherPatcher", "builds", "LauncherPatcher.zip");
+                Directory.CreateDirectory(Path.GetDirectoryName(zip));
+                new FastZip().CreateZip(zip, build, false, null);
+            }))
+            {
+                string completed = null;
+                UpdateManager.OnSoftwareUpdateComplete += p => completed = p;
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn();
+                Assert.True(run.RunUntil(() => completed == "LauncherPatcher"));
+                Assert.Equal("rebuilt", File.ReadAllText(Path.Combine(run.LauncherFolder, "LauncherPatcher", "LauncherPatcher.exe")));
+                Assert.Equal("1.1.0", run.Get<global::Launcher>().GetCurrentVersion("LauncherPatcher"));
+            }
+        }
     }
 }
