@@ -186,6 +186,13 @@ public static class LauncherScenes
         managers.AddComponent<PatchNotesManager>();
         managers.AddComponent<MessageManager>().openMessagesObj = Panel(main, "OpenMessages", false);
         Panel(main, "News").AddComponent<NewsPanel>().newsText = Child<TextMeshProUGUI>(main, "NewsText");
+        BannerManager banner = Panel(main, "Banner").AddComponent<BannerManager>();
+        banner.bannerObjImg = Panel(banner.gameObject, "BannerImage", false);
+        banner.bannerObjImg.AddComponent<RawImage>();
+        banner.bannerObjImg.AddComponent<OpenURL>();
+        banner.bannerObjVideo = Panel(banner.gameObject, "BannerVideo", false);
+        banner.bannerObjVideo.AddComponent<UnityEngine.Video.VideoPlayer>();
+        banner.bannerObjVideo.AddComponent<OpenURL>();
 
         RedeemCodePanel redeem = Panel(main, "RedeemCodePanel").AddComponent<RedeemCodePanel>();
         redeem.codeRedeemField = Field(redeem.gameObject, "Code");
