@@ -123,6 +123,7 @@ public static class LauncherScenes
         bars.mainTextLeft = Child<DrasavoText>(managers, "MainText");
         bars.detailTextRight = Child<DrasavoText>(managers, "DetailText");
         managers.AddComponent<QuitApplication>();
+        managers.AddComponent<SendAnalytics>();
 
         // Main window: the start screen LoadingScreen picks, the trial section and the play button.
         GameObject main = Panel(root, "MainCanvas");
@@ -212,6 +213,8 @@ public static class LauncherScenes
         online.offlineText = Child<DrasavoText>(online.offlineSection, "OfflineText");
 
         Panel(main, "UserName").AddComponent<DrasavoText>().gameObject.AddComponent<WelcomeText>();
+        DataLoggingPanel dataLogging = Panel(main, "DataLoggingPanel", false).AddComponent<DataLoggingPanel>();
+        dataLogging.optInToggle = Child<Toggle>(dataLogging.gameObject, "OptIn");
 
         // Sign-in canvas: the login and registration panels; LoginCanvas shows it until a user is valid.
         GameObject loginCanvas = Panel(root, "LoginCanvas");
