@@ -23,6 +23,12 @@ public static class LauncherScenes
             g.AddComponent<AlertPrompt>().promptText = Child<DrasavoText>(g, "Text");
             return g;
         });
+        Resources.Register("Launcher/YesNoPrompt", () =>
+        {
+            GameObject g = UIObject("YesNoPrompt");
+            g.AddComponent<YesNoPrompt>().promptText = Child<DrasavoText>(g, "Text");
+            return g;
+        });
         Resources.Register("Launcher/PopupCanvas", () =>
         {
             GameObject g = UIObject("PopupCanvas");
@@ -102,6 +108,7 @@ public static class LauncherScenes
         PromptManager prompts = managers.AddComponent<PromptManager>();
         prompts.alertPromptObj = Resources.Load<GameObject>("Launcher/AlertPrompt");
         prompts.tempPromptObj = Resources.Load<GameObject>("Launcher/TempPrompt");
+        prompts.yesNoPromptObj = Resources.Load<GameObject>("Launcher/YesNoPrompt");
         Panel(root, "MessagePromptHolder").tag = "MessagePromptHolder";
         Panel(root, "PopupCanvas").tag = "PopupCanvas";
 
@@ -159,6 +166,10 @@ public static class LauncherScenes
         playButtonWidget.targetGraphic = play.buttonText;
         play.logo = Child<Image>(playObject, "Logo");
         playButtonWidget.onClick.AddListener(play.OnPress);
+
+        ToolkitSettings toolkitSettings = Panel(loading.toolkitScreen, "ToolkitSettings").AddComponent<ToolkitSettings>();
+        toolkitSettings.software = "MastersToolkit";
+        toolkitSettings.softwareNiceName = "Masters Toolkit";
 
         SoftwareStatusText status = Panel(loading.toolkitScreen, "SoftwareStatus").AddComponent<SoftwareStatusText>();
         status.software = "MastersToolkit";
