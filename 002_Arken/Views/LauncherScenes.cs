@@ -224,6 +224,13 @@ public static class LauncherScenes
         online.offlineText = Child<DrasavoText>(online.offlineSection, "OfflineText");
 
         Panel(main, "UserName").AddComponent<DrasavoText>().gameObject.AddComponent<WelcomeText>();
+        InstallationSettingsPanel installSettings = Panel(main, "InstallationSettings", false).AddComponent<InstallationSettingsPanel>();
+        installSettings.contentLibraryText = Child<DrasavoText>(installSettings.gameObject, "ContentLibrary");
+        installSettings.install = play.installPath;
+        installSettings.launcher = launcher;
+        installSettings.autoInstallToolkit = Child<Toggle>(installSettings.gameObject, "AutoInstallToolkit");
+        installSettings.autoInstallBelveto = Child<Toggle>(installSettings.gameObject, "AutoInstallBelveto");
+        installSettings.installPanelTransform = installSettings.transform as RectTransform;
         DataLoggingPanel dataLogging = Panel(main, "DataLoggingPanel", false).AddComponent<DataLoggingPanel>();
         dataLogging.optInToggle = Child<Toggle>(dataLogging.gameObject, "OptIn");
 
