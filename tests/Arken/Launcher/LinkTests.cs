@@ -34,13 +34,22 @@ namespace Tests.Arken.Launcher
             panel.uriRegisteredText = new GameObject("Text", typeof(RectTransform)).AddComponent<DrasavoText>();
             panel.registerURI = new GameObject("Register");
             panel.generateAllURIStringsBtn = new GameObject("GenerateAll");
-            panel.generateFunctions = new GameObject("Functions").AddComponent<ArkenCheckbox>();
-            panel.generateContentLibrary = new GameObject("Library").AddComponent<ArkenCheckbox>();
-            panel.generateActivePacks = new GameObject("Packs").AddComponent<ArkenCheckbox>();
+            panel.generateFunctions = Box(g, "Functions");
+            panel.generateContentLibrary = Box(g, "Library");
+            panel.generateActivePacks = Box(g, "Packs");
             panel.generateFunctions.isOn = true;
             panel.generateContentLibrary.isOn = panel.generateActivePacks.isOn = false;
             g.SetActive(true);
             return panel;
+        }
+
+        static ArkenCheckbox Box(GameObject parent, string name)
+        {
+            var g = new GameObject(name, typeof(RectTransform));
+            g.transform.SetParent(parent.transform, false);
+            var box = g.AddComponent<ArkenCheckbox>();
+            box.targetGraphic = g.AddComponent<UnityEngine.UI.Image>();
+            return box;
         }
 
         static bool RunUntil(Func<bool> condition)
