@@ -23,6 +23,12 @@ public static class LauncherScenes
             g.AddComponent<AlertPrompt>().promptText = Child<DrasavoText>(g, "Text");
             return g;
         });
+        Resources.Register("Launcher/YesNoPrompt", () =>
+        {
+            GameObject g = UIObject("YesNoPrompt");
+            g.AddComponent<YesNoPrompt>().promptText = Child<DrasavoText>(g, "Text");
+            return g;
+        });
         Resources.Register("Launcher/PopupCanvas", () =>
         {
             GameObject g = UIObject("PopupCanvas");
@@ -102,6 +108,7 @@ public static class LauncherScenes
         PromptManager prompts = managers.AddComponent<PromptManager>();
         prompts.alertPromptObj = Resources.Load<GameObject>("Launcher/AlertPrompt");
         prompts.tempPromptObj = Resources.Load<GameObject>("Launcher/TempPrompt");
+        prompts.yesNoPromptObj = Resources.Load<GameObject>("Launcher/YesNoPrompt");
         Panel(root, "MessagePromptHolder").tag = "MessagePromptHolder";
         Panel(root, "PopupCanvas").tag = "PopupCanvas";
 
@@ -123,6 +130,7 @@ public static class LauncherScenes
         bars.mainTextLeft = Child<DrasavoText>(managers, "MainText");
         bars.detailTextRight = Child<DrasavoText>(managers, "DetailText");
         managers.AddComponent<QuitApplication>();
+        managers.AddComponent<SendAnalytics>();
 
         // Main window: the start screen LoadingScreen picks, the trial section and the play button.
         GameObject main = Panel(root, "MainCanvas");
@@ -159,6 +167,10 @@ public static class LauncherScenes
         play.logo = Child<Image>(playObject, "Logo");
         playButtonWidget.onClick.AddListener(play.OnPress);
 
+        ToolkitSettings toolkitSettings = Panel(loading.toolkitScreen, "ToolkitSettings").AddComponent<ToolkitSettings>();
+        toolkitSettings.software = "MastersToolkit";
+        toolkitSettings.softwareNiceName = "Masters Toolkit";
+
         SoftwareStatusText status = Panel(loading.toolkitScreen, "SoftwareStatus").AddComponent<SoftwareStatusText>();
         status.software = "MastersToolkit";
         status.launcher = launcher;
@@ -186,6 +198,13 @@ public static class LauncherScenes
         managers.AddComponent<PatchNotesManager>();
         managers.AddComponent<MessageManager>().openMessagesObj = Panel(main, "OpenMessages", false);
         Panel(main, "News").AddComponent<NewsPanel>().newsText = Child<TextMeshProUGUI>(main, "NewsText");
+        BannerManager banner = Panel(main, "Banner").AddComponent<BannerManager>();
+        banner.bannerObjImg = Panel(banner.gameObject, "BannerImage", false);
+        banner.bannerObjImg.AddComponent<RawImage>();
+        banner.bannerObjImg.AddComponent<OpenURL>();
+        banner.bannerObjVideo = Panel(banner.gameObject, "BannerVideo", false);
+        banner.bannerObjVideo.AddComponent<UnityEngine.Video.VideoPlayer>();
+        banner.bannerObjVideo.AddComponent<OpenURL>();
 
         RedeemCodePanel redeem = Panel(main, "RedeemCodePanel").AddComponent<RedeemCodePanel>();
         redeem.codeRedeemField = Field(redeem.gameObject, "Code");
@@ -205,6 +224,15 @@ public static class LauncherScenes
         online.offlineText = Child<DrasavoText>(online.offlineSection, "OfflineText");
 
         Panel(main, "UserName").AddComponent<DrasavoText>().gameObject.AddComponent<WelcomeText>();
+        InstallationSettingsPanel installSettings = Panel(main, "InstallationSettings", false).AddComponent<InstallationSettingsPanel>();
+        installSettings.contentLibraryText = Child<DrasavoText>(installSettings.gameObject, "ContentLibrary");
+        installSettings.install = play.installPath;
+        installSettings.launcher = launcher;
+        installSettings.autoInstallToolkit = Child<Toggle>(installSettings.gameObject, "AutoInstallToolkit");
+        installSettings.autoInstallBelveto = Child<Toggle>(installSettings.gameObject, "AutoInstallBelveto");
+        installSettings.installPanelTransform = installSettings.transform as RectTransform;
+        DataLoggingPanel dataLogging = Panel(main, "DataLoggingPanel", false).AddComponent<DataLoggingPanel>();
+        dataLogging.optInToggle = Child<Toggle>(dataLogging.gameObject, "OptIn");
 
         // Sign-in canvas: the login and registration panels; LoginCanvas shows it until a user is valid.
         GameObject loginCanvas = Panel(root, "LoginCanvas");
