@@ -135,7 +135,7 @@ namespace Tests.Arken.Launcher
             EngineHost.Reset();
             ClearPatcherSettings();
             if (server != null) server.Stop();
-            Environment.SetEnvironmentVariable("ARKEN_WEB_BASE", null);
+            Environment.SetEnvironmentVariable("ARKEN_WEB_BASE", WebBase.None);
             Application.SetDataPath(null);
             // Nothing of this run is left for the next test: no listener, user, cached folder or config.
             ClearListeners();

@@ -67,6 +67,7 @@ namespace UnityEngine
         {
             Lifecycle.Clear();
             DropDestroyedHandlers();
+            Input.Clear();
             SceneManager.Clear();
             Resources.Clear();
             MainThreadContext.Clear();

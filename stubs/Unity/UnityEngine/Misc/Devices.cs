@@ -166,6 +166,8 @@ namespace UnityEngine
         public static void SetTouches(params Touch[] touches) { touchList = (Touch[])(touches ?? new Touch[0]).Clone(); }
         /// <summary>Ends the frame: no key is Down or Up any more and the scroll is spent.</summary>
         public static void ResetFrame() { down.Clear(); up.Clear(); mouseScrollDelta = Vector2.zero; }
+        /// <summary>Nothing held, the mouse at the origin, no touches: the devices as a fresh process finds them.</summary>
+        internal static void Clear() { ResetFrame(); held.Clear(); mousePosition = Vector3.zero; touchList = new Touch[0]; }
 
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
