@@ -197,7 +197,7 @@ public static class CoreViews
     }
 
     /// <summary>A text button: the label is its own graphic, on the same object.</summary>
-    static TextButton TextButton(string name, Transform parent)
+    internal static TextButton TextButton(string name, Transform parent)
     {
         var g = Node(name, parent, typeof(DrasavoText), typeof(TextButton));
         var b = g.GetComponent<TextButton>();
@@ -205,12 +205,12 @@ public static class CoreViews
         return b;
     }
 
-    static DrasavoText Text(GameObject parent)
+    internal static DrasavoText Text(GameObject parent)
     {
         return Node("Text", parent.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
     }
 
-    static GameObject Node(string name, Transform parent, params Type[] components)
+    internal static GameObject Node(string name, Transform parent, params Type[] components)
     {
         var g = new GameObject(name, typeof(RectTransform));
         if (parent != null)

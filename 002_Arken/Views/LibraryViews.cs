@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using static CoreViews;
 
 /// <summary>
 /// The library part's prefabs: the file and folder buttons of the browsers, the content library
@@ -213,30 +214,6 @@ public static class LibraryViews
         b.textComponent = Text(g);
         b.targetGraphic = b.textComponent;
         foreach (Type t in scripts)
-            g.AddComponent(t);
-        return g;
-    }
-
-    /// <summary>A text button: the label is its own graphic, on the same object.</summary>
-    static TextButton TextButton(string name, Transform parent)
-    {
-        var g = Node(name, parent, typeof(DrasavoText), typeof(TextButton));
-        var b = g.GetComponent<TextButton>();
-        b.targetGraphic = b.textComponent = g.GetComponent<DrasavoText>();
-        return b;
-    }
-
-    static DrasavoText Text(GameObject parent)
-    {
-        return Node("Text", parent.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
-    }
-
-    static GameObject Node(string name, Transform parent, params Type[] components)
-    {
-        var g = new GameObject(name, typeof(RectTransform));
-        if (parent != null)
-            g.transform.SetParent(parent, false);
-        foreach (Type t in components)
             g.AddComponent(t);
         return g;
     }
