@@ -10,12 +10,21 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
-    /// <summary>Holds listeners in the order they were added; Invoke calls a snapshot so listeners may change the list.</summary>
+    /// <summary>Holds listeners in the order they were added; Invoke calls a snapshot so listeners may change the list. Listeners
+    /// added while a prefab is built stand for the ones wired in the inspector: they are persistent, and Instantiate copies them.</summary>
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> listeners = new List<Delegate>();
+        internal readonly List<Delegate> persistent = new List<Delegate>();
 
-        protected void Add(Delegate d) { if (d != null) listeners.Add(d); }
+        protected void Add(Delegate d)
+        {
+            if (d == null) return;
+            listeners.Add(d);
+            if (Lifecycle.buildingPrefab > 0) persistent.Add(d);
+        }
+
+        internal void AddPersistent(Delegate d) { listeners.Add(d); persistent.Add(d); }
         protected void Remove(Delegate d) { int i = listeners.LastIndexOf(d); if (i >= 0) listeners.RemoveAt(i); }
         public void RemoveAllListeners() { listeners.Clear(); }
         public int GetPersistentEventCount() { return 0; }

@@ -14,7 +14,8 @@ namespace UnityEngine
     /// component's instance fields (up its type chain) are copied as Unity's serialisation would: values and strings as they
     /// are; references to engine objects inside the copied hierarchy point at the copies, other engine objects are shared;
     /// arrays, lists, dictionaries, hash sets and [Serializable] classes are copied with their contents; a UnityEvent becomes a fresh
-    /// event of the same type with no listeners (runtime listeners are not copied). Fields Unity does not copy keep what the
+    /// event of the same type holding its persistent listeners only, their targets (or the engine objects their closures hold)
+    /// pointed at the copies. Fields Unity does not copy keep what the
     /// new component's constructor gave them: in project classes the private fields without [SerializeField]; everywhere
     /// [NonSerialized] and readonly fields, delegates, plain classes not marked [Serializable] and other library objects.
     /// The engine stand-ins' own classes (namespaces UnityEngine*, TMPro) have all their fields copied, as their state is
@@ -115,11 +116,33 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>A listener's target: an engine object maps to its copy; a closure is copied with the objects it holds mapped.</summary>
+        static object CopyTarget(object target, Dictionary<object, object> map, int depth)
+        {
+            if (target is Object engineObject) return map.TryGetValue(engineObject, out object mapped) ? mapped : engineObject;
+            if (!target.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false) || depth > 16) return target;
+            if (map.TryGetValue(target, out object seen)) return seen;
+            object copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, null);
+            map[target] = copy;
+            foreach (FieldInfo f in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                object v = f.GetValue(target);
+                if (v != null) f.SetValue(copy, CopyTarget(v, map, depth + 1));
+            }
+            return copy;
+        }
+
         static object CopyValue(object value, Dictionary<object, object> map, int depth)
         {
             if (value == null) return null;
             if (value is Object engineObject) return map.TryGetValue(engineObject, out object mapped) ? mapped : engineObject;
-            if (value is UnityEventBase) return Activator.CreateInstance(value.GetType(), true);
+            if (value is UnityEventBase unityEvent)
+            {
+                var copy = (UnityEventBase)Activator.CreateInstance(value.GetType(), true);
+                foreach (Delegate d in unityEvent.persistent)
+                    copy.AddPersistent(d.Target == null ? d : Delegate.CreateDelegate(d.GetType(), CopyTarget(d.Target, map, depth), d.Method));
+                return copy;
+            }
             if (value is Delegate) return Keep;
             Type type = value.GetType();
             if (type.IsValueType || value is string) return value;
