@@ -14,10 +14,10 @@ public static class MapsModelViews
         Resources.Register("Prefabs/Map/MapBaseObject", MapBaseObject);
         Resources.Register("Prefabs/UI/LoadBar", () =>
         {
-            var g = UINode("LoadBar", null, typeof(LoadBar));
+            var g = CoreViews.Node("LoadBar", null, typeof(LoadBar));
             var l = g.GetComponent<LoadBar>();
-            l.bar = UINode("Bar", g.transform, typeof(Image)).GetComponent<RectTransform>();
-            l.statusText = UINode("Status", g.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            l.bar = CoreViews.Node("Bar", g.transform, typeof(Image)).GetComponent<RectTransform>();
+            l.statusText = CoreViews.Node("Status", g.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
             return g;
         });
         Resources.Register("Prefabs/Map/MapGhostTile", () => Node("MapGhostTile", typeof(SpriteRenderer)));
@@ -36,51 +36,51 @@ public static class MapsModelViews
         Resources.Register("Prefabs/Map/MapGhostTileText", () => Node("MapGhostTileText", typeof(MeshRenderer), typeof(TextMeshPro)));
         Resources.Register("Prefabs/Map/XbyXIndicator", () =>
         {
-            var g = UINode("XbyXIndicator", null, typeof(XbyXIndicator));
-            g.GetComponent<XbyXIndicator>().myText = UINode("Text", g.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            var g = CoreViews.Node("XbyXIndicator", null, typeof(XbyXIndicator));
+            g.GetComponent<XbyXIndicator>().myText = CoreViews.Node("Text", g.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
             return g;
         });
         Resources.Register("Prefabs/Map/ContentMoveHandle", () =>
         {
-            var g = UINode("ContentMoveHandle", null, typeof(Image), typeof(ContentMoveHandle));
+            var g = CoreViews.Node("ContentMoveHandle", null, typeof(Image), typeof(ContentMoveHandle));
             g.GetComponent<ContentMoveHandle>().myImg = g.GetComponent<Image>();
             return g;
         });
         Resources.Register("Prefabs/UI/Cartographer/CartographerContentButton", () =>
         {
-            var g = UINode("CartographerContentButton", null, typeof(Image), typeof(DrasavoButton), typeof(MultiSelectable), typeof(CartographerContentSelectionButton));
+            var g = CoreViews.Node("CartographerContentButton", null, typeof(Image), typeof(DrasavoButton), typeof(MultiSelectable), typeof(CartographerContentSelectionButton));
             var b = g.GetComponent<CartographerContentSelectionButton>();
-            b.myImg = UINode("Image", g.transform, typeof(RawImage)).GetComponent<RawImage>();
-            b.myText = UINode("Name", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
-            b.contentTypeIcon = UINode("ContentType", g.transform, typeof(Image), typeof(TooltipTextObject));
+            b.myImg = CoreViews.Node("Image", g.transform, typeof(RawImage)).GetComponent<RawImage>();
+            b.myText = CoreViews.Node("Name", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+            b.contentTypeIcon = CoreViews.Node("ContentType", g.transform, typeof(Image), typeof(TooltipTextObject));
             b.contentTypeImg = b.contentTypeIcon.GetComponent<Image>();
-            b.placementTypeIcon = UINode("PlacementType", g.transform, typeof(Image));
-            b.hoverImageObj = UINode("Hover", g.transform);
-            b.largeImage = UINode("LargeImage", b.hoverImageObj.transform, typeof(DrasavoUIRawImage)).GetComponent<DrasavoUIRawImage>();
+            b.placementTypeIcon = CoreViews.Node("PlacementType", g.transform, typeof(Image));
+            b.hoverImageObj = CoreViews.Node("Hover", g.transform);
+            b.largeImage = CoreViews.Node("LargeImage", b.hoverImageObj.transform, typeof(DrasavoUIRawImage)).GetComponent<DrasavoUIRawImage>();
             b.delayedHover = g.AddComponent<DelayedHoverEffect>();
             b.hoverImageObj.SetActive(false);
             return g;
         });
         Resources.Register("Prefabs/Map/UI/MissingContentButton", () =>
         {
-            var g = UINode("MissingContentButton", null, typeof(CartographerMissingContentButton));
+            var g = CoreViews.Node("MissingContentButton", null, typeof(CartographerMissingContentButton));
             var b = g.GetComponent<CartographerMissingContentButton>();
-            b.myImage = UINode("Image", g.transform, typeof(Image)).GetComponent<Image>();
-            b.replacementImgBorder = UINode("ReplacementBorder", g.transform, typeof(DrasavoUIImage)).GetComponent<DrasavoUIImage>();
-            b.notSelectedObj = UINode("NotSelected", g.transform);
-            b.tooltipSection = UINode("Tooltip", g.transform, typeof(TooltipTextObject)).GetComponent<TooltipTextObject>();
-            b.presetNameText = UINode("Name", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+            b.myImage = CoreViews.Node("Image", g.transform, typeof(Image)).GetComponent<Image>();
+            b.replacementImgBorder = CoreViews.Node("ReplacementBorder", g.transform, typeof(DrasavoUIImage)).GetComponent<DrasavoUIImage>();
+            b.notSelectedObj = CoreViews.Node("NotSelected", g.transform);
+            b.tooltipSection = CoreViews.Node("Tooltip", g.transform, typeof(TooltipTextObject)).GetComponent<TooltipTextObject>();
+            b.presetNameText = CoreViews.Node("Name", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
             return g;
         });
         Resources.Register("Prefabs/UI/Cartographer/Layering/LayerStackItem", () =>
         {
-            var g = UINode("LayerStackItem", null, typeof(MultiSelectable), typeof(LayerStackItemUI));
+            var g = CoreViews.Node("LayerStackItem", null, typeof(MultiSelectable), typeof(LayerStackItemUI));
             var l = g.GetComponent<LayerStackItemUI>();
-            l.layerPositionText = UINode("Layer", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
-            l.contentImg = UINode("Image", g.transform, typeof(DrasavoUIRawImage), typeof(TooltipTextObject)).GetComponent<DrasavoUIRawImage>();
+            l.layerPositionText = CoreViews.Node("Layer", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+            l.contentImg = CoreViews.Node("Image", g.transform, typeof(DrasavoUIRawImage), typeof(TooltipTextObject)).GetComponent<DrasavoUIRawImage>();
             l.imageHover = l.contentImg.GetComponent<TooltipTextObject>();
-            l.myBtn = UINode("Button", g.transform, typeof(DrasavoTextImageButton)).GetComponent<DrasavoTextImageButton>();
-            l.myBtn.targetGraphic = l.myBtn.textComponent = UINode("Text", l.myBtn.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+            l.myBtn = CoreViews.Node("Button", g.transform, typeof(DrasavoTextImageButton)).GetComponent<DrasavoTextImageButton>();
+            l.myBtn.targetGraphic = l.myBtn.textComponent = CoreViews.Node("Text", l.myBtn.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
             return g;
         });
     }
@@ -98,16 +98,6 @@ public static class MapsModelViews
     static GameObject Node(string name, params Type[] components)
     {
         var g = new GameObject(name);
-        foreach (Type t in components)
-            g.AddComponent(t);
-        return g;
-    }
-
-    static GameObject UINode(string name, Transform parent, params Type[] components)
-    {
-        var g = new GameObject(name, typeof(RectTransform));
-        if (parent != null)
-            g.transform.SetParent(parent, false);
         foreach (Type t in components)
             g.AddComponent(t);
         return g;

@@ -27,9 +27,9 @@ public static class ToolkitScenes
     /// <summary>The intro: SplashScreenScript with its black cover and video player.</summary>
     static void BuildSplashScreen()
     {
-        var canvas = UI("Canvas", null, typeof(Canvas));
+        var canvas = CoreViews.Node("Canvas", null, typeof(Canvas));
         var splash = canvas.AddComponent<SplashScreenScript>();
-        splash.blackBGImage = UI("BlackBG", canvas.transform, typeof(Image)).GetComponent<Image>();
+        splash.blackBGImage = CoreViews.Node("BlackBG", canvas.transform, typeof(Image)).GetComponent<Image>();
         splash.blackBGImage.color = Color.black;
         splash.vid = new GameObject("Video").AddComponent<VideoPlayer>();
     }
@@ -42,12 +42,12 @@ public static class ToolkitScenes
     /// </summary>
     static void BuildPreScene()
     {
-        var canvas = UI("Canvas", null, typeof(Canvas), typeof(GraphicRaycaster));
+        var canvas = CoreViews.Node("Canvas", null, typeof(Canvas), typeof(GraphicRaycaster));
         var launch = canvas.AddComponent<LaunchTest>();
         launch.Level = "MainMenu2";
-        launch.statusText = UI("StatusText", canvas.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-        launch.errorText = UI("ErrorText", canvas.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-        launch.closeButton = UI("CloseButton", canvas.transform, typeof(Image), typeof(Button));
+        launch.statusText = CoreViews.Node("StatusText", canvas.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        launch.errorText = CoreViews.Node("ErrorText", canvas.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        launch.closeButton = CoreViews.Node("CloseButton", canvas.transform, typeof(Image), typeof(Button));
         launch.closeButton.GetComponent<Button>().onClick.AddListener(Application.Quit);
         launch.closeButton.SetActive(false);
 
@@ -87,9 +87,9 @@ public static class ToolkitScenes
         events.AddComponent<EventSystem>();
         events.AddComponent<CustomStandaloneInputModule>();
 
-        var canvas = UI("MainMenuCanvas", null, typeof(Canvas), typeof(GraphicRaycaster));
+        var canvas = CoreViews.Node("MainMenuCanvas", null, typeof(Canvas), typeof(GraphicRaycaster));
         canvas.tag = "MainMenuCanvas";
-        UI("MessagePromptHolder", canvas.transform, typeof(VerticalLayoutGroup)).tag = "MessagePromptHolder";
+        CoreViews.Node("MessagePromptHolder", canvas.transform, typeof(VerticalLayoutGroup)).tag = "MessagePromptHolder";
 
         var prompts = Manager<PromptManager>();
         prompts.alertPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/AlertPrompt");
@@ -105,8 +105,8 @@ public static class ToolkitScenes
         prompts.dicePromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/DicePrompt");
 
         var windows = Manager<WindowManager>();
-        windows.taskbarAnchor = UI("TaskbarAnchor", canvas.transform).GetComponent<RectTransform>();
-        windows.arkenbarAnchor = UI("ArkenbarAnchor", canvas.transform).GetComponent<RectTransform>();
+        windows.taskbarAnchor = CoreViews.Node("TaskbarAnchor", canvas.transform).GetComponent<RectTransform>();
+        windows.arkenbarAnchor = CoreViews.Node("ArkenbarAnchor", canvas.transform).GetComponent<RectTransform>();
 
         Manager<InputManager>();
         Manager<LocalisationManager>();
@@ -131,12 +131,12 @@ public static class ToolkitScenes
         Manager<RunCoroutine>();
         Manager<TakeScreenshot>();
         var progress = Manager<ProgressBarManager>();
-        progress.topBar = UI("TopBar", canvas.transform, typeof(Slider)).GetComponent<Slider>();
-        progress.bottomBar = UI("BottomBar", canvas.transform, typeof(Slider)).GetComponent<Slider>();
-        progress.mainTextLeft = UI("MainText", canvas.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
-        progress.detailTextRight = UI("DetailText", canvas.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
-        Manager<DrasavoBar>().holder = UI("DrasavoBar", canvas.transform).transform;
-        Manager<Taskbar>().holder = UI("Taskbar", canvas.transform).transform;
+        progress.topBar = CoreViews.Node("TopBar", canvas.transform, typeof(Slider)).GetComponent<Slider>();
+        progress.bottomBar = CoreViews.Node("BottomBar", canvas.transform, typeof(Slider)).GetComponent<Slider>();
+        progress.mainTextLeft = CoreViews.Node("MainText", canvas.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+        progress.detailTextRight = CoreViews.Node("DetailText", canvas.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+        Manager<DrasavoBar>().holder = CoreViews.Node("DrasavoBar", canvas.transform).transform;
+        Manager<Taskbar>().holder = CoreViews.Node("Taskbar", canvas.transform).transform;
 
         // The map editor: its cameras (map, player screen, player screen UI, export, dice), the
         // holder placed content goes under, the map canvas with the selection's transform
@@ -150,13 +150,13 @@ public static class ToolkitScenes
                 camera.AddComponent<FoW.FogOfWar>();
         }
         new GameObject("MapTileHolder").tag = "MapTileHolder";
-        var mapCanvas = UI("MapCanvas", null, typeof(Canvas));
+        var mapCanvas = CoreViews.Node("MapCanvas", null, typeof(Canvas));
         mapCanvas.tag = "MapCanvas";
-        var transforms = UI("MapObjectTransforms", mapCanvas.transform, typeof(MapObjectTransforms)).GetComponent<MapObjectTransforms>();
-        transforms.rotationObj = UI("Rotation", transforms.transform).GetComponent<RectTransform>();
-        transforms.rotationGraphicObj = UI("RotationGraphic", transforms.transform).GetComponent<RectTransform>();
-        transforms.pivotObj = UI("Pivot", transforms.transform).GetComponent<RectTransform>();
-        transforms.rotationPivotLine = UI("RotationPivotLine", transforms.transform).GetComponent<RectTransform>();
+        var transforms = CoreViews.Node("MapObjectTransforms", mapCanvas.transform, typeof(MapObjectTransforms)).GetComponent<MapObjectTransforms>();
+        transforms.rotationObj = CoreViews.Node("Rotation", transforms.transform).GetComponent<RectTransform>();
+        transforms.rotationGraphicObj = CoreViews.Node("RotationGraphic", transforms.transform).GetComponent<RectTransform>();
+        transforms.pivotObj = CoreViews.Node("Pivot", transforms.transform).GetComponent<RectTransform>();
+        transforms.rotationPivotLine = CoreViews.Node("RotationPivotLine", transforms.transform).GetComponent<RectTransform>();
         Manager<CameraManagement>();
         Manager<FogOfWarOptions>();
         Manager<MapManagerUpgrade>();
@@ -177,15 +177,5 @@ public static class ToolkitScenes
     static T Manager<T>() where T : Component
     {
         return new GameObject(typeof(T).Name).AddComponent<T>();
-    }
-
-    static GameObject UI(string name, Transform parent, params Type[] components)
-    {
-        var g = new GameObject(name, typeof(RectTransform));
-        if (parent != null)
-            g.transform.SetParent(parent, false);
-        foreach (Type t in components)
-            g.AddComponent(t);
-        return g;
     }
 }
