@@ -200,5 +200,18 @@ namespace Tests.Arken.Core
             EngineHost.RunFrame();
             Assert.Equal(Thread.CurrentThread.ManagedThreadId, ranOn);
         }
+
+        /// <summary>core-28: where the Escape script is on a scene, Escape quits.</summary>
+        [Fact]
+        public void EscapeQuitsWhereEscapeToExitIsPlaced()
+        {
+            new GameObject("Exit").AddComponent<EscapeToExit>();
+            EngineHost.RunFrame();
+            Assert.False(EngineHost.QuitRequested);
+            Input.SetKey(KeyCode.Escape, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Escape, false);
+            Assert.True(EngineHost.QuitRequested);
+        }
     }
 }

@@ -245,6 +245,61 @@ namespace Tests.Arken.Core
             }
         }
 
+        /// <summary>core-15: a themed image button takes the theme colour and follows its change; hover lights it with the hand cursor; a click plays the UI click sound where it is switched on.</summary>
+        [Fact]
+        public void ThemedButtonFollowsTheThemeAndClicksWithSound()
+        {
+            var go = new GameObject("Button", typeof(RectTransform), typeof(UnityEngine.UI.Image));
+            var button = go.AddComponent<DrasavoImageButton>();
+            button.targetGraphic = go.GetComponent<UnityEngine.UI.Image>();
+            go.AddComponent<PlayClickOnButtonClick>();
+            EngineHost.RunFrame();
+            Color32 light = UISettings.UILightColor;
+            try
+            {
+                Assert.Equal((Color)UISettings.UILightColor, button.targetGraphic.color);
+                UISettings.UILightColor = new Color32(10, 200, 10, 255);
+                UISettings.RefreshUIColour();
+                Assert.Equal((Color)UISettings.UILightColor, button.targetGraphic.color);
+            }
+            finally { UISettings.UILightColor = light; }
+
+            var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+            ExecuteEvents.Execute(go, pointer, ExecuteEvents.pointerEnterHandler);
+            Assert.Equal(CursorManager.CursorHovering.Clickable, CursorManager.CurrentCursor);
+            Assert.Equal((Color)UISettings.UIHighlightColor, button.targetGraphic.color);
+            var sounds = Object.FindObjectOfType<UISoundManager>();
+            UISoundManager.SetSoundActive("Click", true);
+            try { ExecuteEvents.Execute(go, pointer, ExecuteEvents.pointerClickHandler); }
+            finally { UISoundManager.SetSoundActive("Click", false); }
+            Assert.Contains(sounds.GetComponents<AudioSource>(), a => a.clip == sounds.clips[0]);
+        }
+
+        /// <summary>core-25: the lock panel forces the lock overlay on while its box is ticked and gives back the state it found when unticked or closed.</summary>
+        [Fact]
+        public void LockPanelShowsTheLockOverlayWhileOpen()
+        {
+            MapOptions.SetOverlaySetting("Locked", 1);
+            var go = new GameObject("LockPanel", typeof(RectTransform));
+            go.SetActive(false);
+            var panel = go.AddComponent<LockPanel>();
+            panel.lockEnabledCheckbox = new GameObject("Show", typeof(RectTransform)).AddComponent<ArkenCheckbox>();
+            panel.lockEnabledCheckbox.onValueChanged.AddListener(panel.SetShowLockOverlay);
+            go.SetActive(true);
+            EngineHost.RunFrame();
+            Assert.False(panel.lockEnabledCheckbox.isOn);
+
+            panel.lockEnabledCheckbox.isOn = true;
+            Assert.Equal(2, MapOptions.overlayState["Locked"]);
+            Assert.Equal(2, ConfigFileManager.GetVariable("LockedOverlayState", 0));
+            panel.lockEnabledCheckbox.isOn = false;
+            Assert.Equal(1, MapOptions.overlayState["Locked"]);
+            panel.lockEnabledCheckbox.isOn = true;
+            Object.Destroy(go);
+            EngineHost.RunFrame();
+            Assert.Equal(1, MapOptions.overlayState["Locked"]);
+        }
+
         /// <summary>core-28: F12 writes the screen to Screenshot_&lt;date&gt;.png in the current folder.</summary>
         [Fact]
         public void F12TakesAScreenshot()

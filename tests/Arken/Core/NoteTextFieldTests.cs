@@ -85,5 +85,35 @@ namespace Tests.Arken.Core
             Assert.Equal("Hello Hello@", field.TString.ToStringNoFormatting());
             Assert.NotNull(Object.FindObjectOfType<PopupGlobalSearchPanel>());
         }
+
+        /// <summary>core-21: a click on a linked word follows its link; core-20: the minimum length field keeps at least 1 and ignores what is no number.</summary>
+        [Fact]
+        public void ClickOnALinkFollowsItAndTheMinimumLinkLengthIsAtLeastOne()
+        {
+            StartMainScene();
+            var field = Field();
+            field.SetText("Visit the site now");
+            field.TString.SetLinkAtPosition("https://example.org/map", 6, 9);
+            field.SetText(field.TString);
+            EngineHost.RunFrame();
+            var c = field.textComponent.textInfo.characterInfo[7];
+            Input.SetMousePosition(field.textComponent.transform.TransformPoint((c.bottomLeft + c.topRight) / 2));
+            EngineHost.RunFrame();
+            ExecuteEvents.Execute(field.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            Assert.Equal("https://example.org/map", Application.LastOpenedURL);
+
+            var holder = new GameObject("MinLength", typeof(RectTransform));
+            holder.SetActive(false);
+            var minimum = holder.AddComponent<SetAutoLinkInt>();
+            minimum.myInput = new GameObject("Input", typeof(RectTransform)).AddComponent<DrasavoInputField>();
+            holder.SetActive(true);
+            Assert.Equal("3", minimum.myInput.text);
+            minimum.SetValue("0");
+            Assert.Equal("1", minimum.myInput.text);
+            Assert.Equal(1, ConfigFileManager.GetVariable("AutoLink-MinContentLength", 3));
+            minimum.SetValue("many");
+            Assert.Equal(1, AutoLink.MinimumContentLength);
+            AutoLink.SetMinimumContentLength(3);
+        }
     }
 }
