@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Canvas, CanvasGroup, CanvasRenderer, RenderMode and ICanvasRaycastFilter: the UI root's settings (nothing is drawn).
+// Stand-in for UnityEngine.Canvas, CanvasGroup, RenderMode and ICanvasRaycastFilter: the UI root's settings (nothing is drawn).
 namespace UnityEngine
 {
     public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
@@ -68,10 +68,5 @@ namespace UnityEngine
         public bool ignoreParentGroups { get; set; }
 
         public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) { return blocksRaycasts; }
-    }
-
-    /// <summary>Plain: nothing is drawn.</summary>
-    public sealed class CanvasRenderer : Component
-    {
     }
 }

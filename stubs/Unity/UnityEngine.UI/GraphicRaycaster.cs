@@ -6,10 +6,7 @@ namespace UnityEngine.UI
 {
     public class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }
 
-        /// <summary>Plain: there is no physics world to block UI hits.</summary>
-        public BlockingObjects blockingObjects { get; set; } = BlockingObjects.None;
         public bool ignoreReversedGraphics { get; set; } = true;
 
         Canvas canvas { get { return GetComponent<Canvas>(); } }

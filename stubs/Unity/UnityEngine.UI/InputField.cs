@@ -17,13 +17,8 @@ namespace UnityEngine.UI
         public Text textComponent { get; set; }
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 
-        /// <summary>0 is no limit; a lower limit cuts the current text.</summary>
-        public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); } }
-
         /// <summary>Setting the text cuts it to the limit, shows it in the text component and raises onValueChanged when it changed.</summary>
         public string text { get { return m_Text; } set { SetText(value, true); } }
-
-        public void SetTextWithoutNotify(string input) { SetText(input, false); }
 
         void SetText(string value, bool sendCallback)
         {

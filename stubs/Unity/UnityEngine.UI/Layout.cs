@@ -14,7 +14,6 @@ namespace UnityEngine.UI
     public static class LayoutRebuilder
     {
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 
     /// <summary>
@@ -33,13 +32,6 @@ namespace UnityEngine.UI
 
         /// <summary>The active children that take part in layout (no LayoutElement with ignoreLayout on).</summary>
         protected List<RectTransform> rectChildren { get { return m_RectChildren; } }
-
-        public virtual float minWidth { get { return m_Min[0]; } }
-        public virtual float preferredWidth { get { return m_Preferred[0]; } }
-        public virtual float flexibleWidth { get { return m_Flexible[0]; } }
-        public virtual float minHeight { get { return m_Min[1]; } }
-        public virtual float preferredHeight { get { return m_Preferred[1]; } }
-        public virtual float flexibleHeight { get { return m_Flexible[1]; } }
 
         protected LayoutGroup() { }
 
@@ -117,7 +109,6 @@ namespace UnityEngine.UI
         public bool childForceExpandHeight { get; set; } = true;
         public bool childControlWidth { get; set; } = true;
         public bool childControlHeight { get; set; } = true;
-        public bool childScaleWidth { get; set; }
         public bool childScaleHeight { get; set; }
 
         public override void CalculateLayoutInputVertical() { }
@@ -137,20 +128,12 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Corner { UpperLeft = 0, UpperRight = 1, LowerLeft = 2, LowerRight = 3 }
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
 
         protected Vector2 m_CellSize = new Vector2(100, 100);
         protected Vector2 m_Spacing = Vector2.zero;
         int m_ConstraintCount = 2;
 
-        public Corner startCorner { get; set; }
-        public Axis startAxis { get; set; }
-        public Vector2 cellSize { get { return m_CellSize; } set { SetProperty(ref m_CellSize, value); } }
         public Vector2 spacing { get { return m_Spacing; } set { SetProperty(ref m_Spacing, value); } }
-        public Constraint constraint { get; set; }
-        public int constraintCount { get { return m_ConstraintCount; } set { SetProperty(ref m_ConstraintCount, Math.Max(1, value)); } }
 
         protected GridLayoutGroup() { }
 
@@ -162,12 +145,9 @@ namespace UnityEngine.UI
     public class LayoutElement : UIBehaviour
     {
         public virtual bool ignoreLayout { get; set; }
-        public virtual float minWidth { get; set; } = -1;
         public virtual float minHeight { get; set; } = -1;
         public virtual float preferredWidth { get; set; } = -1;
         public virtual float preferredHeight { get; set; } = -1;
-        public virtual float flexibleWidth { get; set; } = -1;
-        public virtual float flexibleHeight { get; set; } = -1;
 
         protected LayoutElement() { }
     }

@@ -24,18 +24,6 @@ namespace UnityEngine.UI
         public Vector2 velocity { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
-        public Scrollbar horizontalScrollbar
-        {
-            get { return m_HorizontalScrollbar; }
-            set { Listen(m_HorizontalScrollbar, value, SetHorizontalNormalizedPosition); m_HorizontalScrollbar = value; UpdateScrollbars(); }
-        }
-
-        public Scrollbar verticalScrollbar
-        {
-            get { return m_VerticalScrollbar; }
-            set { Listen(m_VerticalScrollbar, value, SetVerticalNormalizedPosition); m_VerticalScrollbar = value; UpdateScrollbars(); }
-        }
-
         static void Listen(Scrollbar old, Scrollbar now, UnityAction<float> call)
         {
             if (old != null) old.onValueChanged.RemoveListener(call);
@@ -128,8 +116,6 @@ namespace UnityEngine.UI
             get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
             set { SetNormalizedPosition(value.x, 0); SetNormalizedPosition(value.y, 1); }
         }
-
-        public virtual void StopMovement() { velocity = Vector2.zero; }
 
         /// <summary>Moves the content by a view-space distance on the allowed axes, kept inside the view unless unrestricted.</summary>
         void Scroll(float dx, float dy)

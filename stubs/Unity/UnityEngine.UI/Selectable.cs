@@ -215,8 +215,6 @@ namespace UnityEngine.UI
 
         public ToggleEvent onValueChanged = new ToggleEvent();
 
-        public ToggleGroup group { get { return m_Group; } set { SetToggleGroup(value, true); } }
-
         public bool isOn { get { return m_IsOn; } set { Set(value, true); } }
 
         public void SetIsOnWithoutNotify(bool value) { Set(value, false); }
@@ -328,21 +326,5 @@ namespace UnityEngine.UI
         }
 
         public bool AnyTogglesOn() { return m_Toggles.Exists(t => t != null && t.isOn); }
-
-        public IEnumerable<Toggle> ActiveToggles() { return m_Toggles.Where(t => t != null && t.isOn); }
-
-        public Toggle GetFirstActiveToggle() { return ActiveToggles().FirstOrDefault(); }
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool oldAllowSwitchOff = allowSwitchOff;
-            allowSwitchOff = true;
-            foreach (Toggle t in m_Toggles.ToArray())
-            {
-                if (sendCallback) t.isOn = false;
-                else t.SetIsOnWithoutNotify(false);
-            }
-            allowSwitchOff = oldAllowSwitchOff;
-        }
     }
 }

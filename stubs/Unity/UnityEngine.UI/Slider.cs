@@ -28,8 +28,6 @@ namespace UnityEngine.UI
 
         public virtual float value { get { return m_WholeNumbers ? (float)Math.Round(m_Value) : m_Value; } set { Set(value, true); } }
 
-        public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
-
         public float normalizedValue
         {
             get { return m_MaxValue == m_MinValue ? 0 : Clamp01((value - m_MinValue) / (m_MaxValue - m_MinValue)); }
@@ -117,7 +115,6 @@ namespace UnityEngine.UI
         }
 
         public float size { get { return m_Size; } set { m_Size = Slider.Clamp01(value); } }
-        public int numberOfSteps { get { return m_NumberOfSteps; } set { if (m_NumberOfSteps == value) return; m_NumberOfSteps = value; Set(m_Value, true); } }
 
         public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
 
