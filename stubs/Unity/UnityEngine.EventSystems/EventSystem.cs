@@ -31,7 +31,6 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
         public bool alreadySelecting { get { return m_SelectionGuard; } }
-        public BaseInputModule currentInputModule { get { return GetComponent<BaseInputModule>(); } }
 
         protected override void OnEnable()
         {

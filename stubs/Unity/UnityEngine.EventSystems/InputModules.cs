@@ -9,8 +9,6 @@ namespace UnityEngine.EventSystems
 
         protected EventSystem eventSystem { get { return GetComponent<EventSystem>(); } }
 
-        public virtual void Process() { }
-
         protected static RaycastResult FindFirstRaycast(List<RaycastResult> candidates)
         {
             foreach (RaycastResult r in candidates)

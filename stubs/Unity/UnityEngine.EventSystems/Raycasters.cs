@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.EventSystems' raycasters: BaseRaycaster (registered while enabled), PhysicsRaycaster and Physics2DRaycaster (no physics world: no hits).
+// Stand-in for UnityEngine.EventSystems' raycasters: BaseRaycaster (registered while enabled).
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -40,15 +40,5 @@ namespace UnityEngine.EventSystems
         }
 
         public override string ToString() { return "Name: " + gameObject + "\neventCamera: " + eventCamera + "\nsortOrderPriority: " + sortOrderPriority + "\nrenderOrderPriority: " + renderOrderPriority; }
-    }
-
-    public class PhysicsRaycaster : BaseRaycaster
-    {
-        public override Camera eventCamera { get { Camera c = GetComponent<Camera>(); return c != null ? c : Camera.main; } }
-        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
-    }
-
-    public class Physics2DRaycaster : PhysicsRaycaster
-    {
     }
 }

@@ -14,8 +14,6 @@ namespace UnityEngine.EventSystems
         protected virtual void OnCanvasGroupChanged() { }
 
         public virtual bool IsActive() { return isActiveAndEnabled; }
-        /// <summary>True once the component has been destroyed (it then compares equal to null).</summary>
-        public bool IsDestroyed() { return this == null; }
 
         /// <summary>UI components live on a RectTransform: the GameObject's Transform is swapped for one when it has none.</summary>
         internal RectTransform EnsureRectTransform()
