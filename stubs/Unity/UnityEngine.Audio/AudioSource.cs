@@ -41,15 +41,10 @@ namespace UnityEngine
         public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public bool ignoreListenerPause { get; set; }
-        public bool bypassEffects { get; set; }
-        public bool bypassListenerEffects { get; set; }
-        public bool bypassReverbZones { get; set; }
         public UnityEngine.Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
         public float volume { get { return sourceVolume; } set { sourceVolume = Clamp(value, 0f, 1f); } }
         public float pitch { get { return sourcePitch; } set { sourcePitch = Clamp(value, -3f, 3f); } }
         public float panStereo { get { return pan; } set { pan = Clamp(value, -1f, 1f); } }
-        public float spatialBlend { get { return blend; } set { blend = Clamp(value, 0f, 1f); } }
-        public int priority { get { return sourcePriority; } set { sourcePriority = Math.Max(0, Math.Min(256, value)); } }
 
         public bool isPlaying { get { return (playing && !paused && delay <= 0f) || oneShotLeft > 0f; } }
 
@@ -62,12 +57,6 @@ namespace UnityEngine
                 if (!playing) playingClip = clip;
                 position = playingClip == null ? 0f : Clamp(value, 0f, playingClip.length);
             }
-        }
-
-        public int timeSamples
-        {
-            get { AudioClip c = playingClip ?? clip; return c == null ? 0 : (int)(position * c.frequency); }
-            set { AudioClip c = playingClip ?? clip; time = c == null || c.frequency == 0 ? 0f : (float)value / c.frequency; }
         }
 
         public void Play() { PlayDelayed(0f); }
@@ -102,14 +91,6 @@ namespace UnityEngine
             position = 0f;
             oneShotLeft = 0f;
             active.Remove(this);
-        }
-
-        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-            if (clip == null) return;
-            oneShotLeft = Math.Max(oneShotLeft, clip.length);
-            Track();
         }
 
         /// <summary>Nothing is rendered, so the output is silence.</summary>
@@ -176,7 +157,6 @@ namespace UnityEngine
     {
         static float listenerVolume = 1f;
 
-        public static float volume { get { return listenerVolume; } set { listenerVolume = value < 0f ? 0f : value > 1f ? 1f : value; } }
         public static bool pause { get; set; }
     }
 }

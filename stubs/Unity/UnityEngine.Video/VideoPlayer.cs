@@ -55,18 +55,14 @@ namespace UnityEngine.Video
         public Component targetMaterialRenderer { get; set; }
         public bool isPrepared { get; private set; }
         public bool isPlaying { get { return playing && !paused; } }
-        public bool isPaused { get { return paused; } }
         public double time { get; set; }
         public long frame { get { return 0; } }
         public ulong frameCount { get { return 0; } }
-        public double length { get { return 0; } }
         public uint width { get { return 0; } }
         public uint height { get { return 0; } }
 
         public void SetDirectAudioVolume(ushort trackIndex, float volume) { trackVolumes = new Dictionary<ushort, float>(trackVolumes) { [trackIndex] = volume < 0f ? 0f : volume > 1f ? 1f : volume }; }
-        public float GetDirectAudioVolume(ushort trackIndex) { float v; return trackVolumes.TryGetValue(trackIndex, out v) ? v : 1f; }
         public void SetDirectAudioMute(ushort trackIndex, bool mute) { trackMutes = new Dictionary<ushort, bool>(trackMutes) { [trackIndex] = mute }; }
-        public bool GetDirectAudioMute(ushort trackIndex) { bool m; return trackMutes.TryGetValue(trackIndex, out m) && m; }
 
         public void Prepare()
         {
