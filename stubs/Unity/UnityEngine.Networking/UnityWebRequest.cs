@@ -348,15 +348,5 @@ namespace UnityEngine.Networking
         }
 
         public override float progress { get { return webRequest.isDone ? 1f : Math.Max(0f, webRequest.downloadProgress); } }
-
-        public new event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (raised) value?.Invoke(this);
-                else completedHandlers += value;
-            }
-            remove { completedHandlers -= value; }
-        }
     }
 }
