@@ -4,7 +4,6 @@ using System;
 public static class NetStandardStringExtensions
 {
     public static bool Contains(this string s, char value) { return s.IndexOf(value) >= 0; }
-    public static bool StartsWith(this string s, char value) { return s.Length > 0 && s[0] == value; }
     public static bool EndsWith(this string s, char value) { return s.Length > 0 && s[s.Length - 1] == value; }
     public static string[] Split(this string s, char separator, StringSplitOptions options) { return s.Split(new[] { separator }, options); }
 }
