@@ -43,7 +43,6 @@ namespace UnityEngine
                 return Lifecycle.IsLive(this);
             }
         }
-        public Scene scene { get { return Lifecycle.SceneOf(this); } }
 
         public void SetActive(bool value)
         {
@@ -97,16 +96,7 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(c) && !c.destroyed) return c;
             return null;
         }
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in components)
-                if (c.GetType().Name == type && !c.destroyed) return c;
-            return null;
-        }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() { return components.Where(c => !c.destroyed).OfType<T>().ToArray(); }
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
-        public Component[] GetComponents(Type type) { return components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray(); }
 
         IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
         {
@@ -124,7 +114,6 @@ namespace UnityEngine
         {
             return SelfAndDescendants(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
         }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
         public T GetComponentInParent<T>() { return GetComponentsInParent<T>().FirstOrDefault(); }
         public T[] GetComponentsInParent<T>(bool includeInactive = false)
         {

@@ -1,4 +1,4 @@
-// Stand-in for Unity's coroutine scheduler and yield instructions: Coroutine, YieldInstruction, WaitForSeconds, WaitForEndOfFrame, WaitUntil, WaitWhile, CustomYieldInstruction and AsyncOperation.
+// Stand-in for Unity's coroutine scheduler and yield instructions: Coroutine, YieldInstruction, WaitForSeconds, WaitForEndOfFrame, CustomYieldInstruction and AsyncOperation.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -41,20 +41,6 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return !predicate(); } }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return predicate(); } }
-    }
-
     /// <summary>An operation finishing later (a scene load, a web request); a coroutine yielding it waits until isDone.
     /// Subclasses in other stand-ins finish it with Finish(), or override isDone.</summary>
     public class AsyncOperation : YieldInstruction
@@ -65,11 +51,6 @@ namespace UnityEngine
 
         public virtual bool isDone { get { return done; } }
         public virtual float progress { get { return done ? 1f : progressValue; } }
-        public event Action<AsyncOperation> completed
-        {
-            add { if (done) value(this); else completedHandlers += value; }
-            remove { completedHandlers -= value; }
-        }
 
         internal void SetProgress(float value) { progressValue = value; }
         internal void Finish()

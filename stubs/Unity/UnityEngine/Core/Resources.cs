@@ -146,7 +146,6 @@ namespace UnityEngine
         public TextAsset(string text) { content = text ?? ""; }
 
         public string text { get { return content; } }
-        public byte[] bytes { get { return Encoding.UTF8.GetBytes(content); } }
         public override string ToString() { return content; }
     }
 }

@@ -24,20 +24,17 @@ namespace UnityEngine
 
         /// <summary>The first enabled camera on an active object tagged "MainCamera".</summary>
         public static Camera main { get { return Live().FirstOrDefault(c => c.CompareTag("MainCamera")); } }
-        public static Camera[] allCameras { get { return Live().ToArray(); } }
 
         public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
         /// <summary>The vertical field of view in degrees.</summary>
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public RenderTexture targetTexture { get; set; }
         public int targetDisplay { get; set; }
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public int cullingMask { get; set; } = -1;
-        public float depth { get; set; }
         /// <summary>The part of the target drawn to, in [0, 1] of its width and height.</summary>
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
 
@@ -58,7 +55,6 @@ namespace UnityEngine
             get { return fixedAspect ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); }
             set { fixedAspect = value; }
         }
-        public void ResetAspect() { fixedAspect = null; }
 
         /// <summary>Renders into targetTexture in Unity; nothing is drawn here.</summary>
         public void Render() { }
@@ -108,7 +104,6 @@ namespace UnityEngine
             Vector3 near = ViewportToWorldPoint(new Vector3(v.x, v.y, nearClipPlane));
             return orthographic ? new Ray(near, transform.forward) : new Ray(near, near - transform.position);
         }
-        public Ray ViewportPointToRay(Vector3 p) { return ScreenPointToRay(ViewportToScreenPoint(p)); }
     }
 
     /// <summary>Copies and scaled draws between textures, worked out on their pixel arrays.</summary>

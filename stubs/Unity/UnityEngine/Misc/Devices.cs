@@ -24,11 +24,8 @@ namespace UnityEngine
 
         public static int width { get { return currentWidth; } }
         public static int height { get { return currentHeight; } }
-        public static float dpi { get { return 96f; } }
         public static bool fullScreen { get { return fullScreenMode != FullScreenMode.Windowed; } set { fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; } }
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static Resolution currentResolution { get { return new Resolution { width = Display.MainWidth, height = Display.MainHeight, refreshRate = 60 }; } }
-        public static Rect safeArea { get { return new Rect(0, 0, currentWidth, currentHeight); } }
 
         /// <summary>The common sizes that fit on the main display, smallest first, each at 60 Hz.</summary>
         public static Resolution[] resolutions
@@ -91,12 +88,9 @@ namespace UnityEngine
     }
 
     public enum CursorMode { Auto = 0, ForceSoftware = 1 }
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
 
     public static class Cursor
     {
-        public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
         /// <summary>Stand-in only: the cursor image last set (null is the system arrow) and its hotspot.</summary>
         public static Texture2D texture { get; private set; }
         public static Vector2 hotspot { get; private set; }
@@ -137,11 +131,8 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     /// <summary>Keyboard, mouse and touch. Nothing is pressed until a test calls the Set… methods (stand-in only).
@@ -176,11 +167,9 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
         public static bool anyKey { get { return held.Count > 0; } }
-        public static bool anyKeyDown { get { return down.Count > 0; } }
 
         public static int touchCount { get { return touchList.Length; } }
         public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
-        public static Touch GetTouch(int index) { return touchList[index]; }
     }
 
     /// <summary>Keys and mouse buttons, numbered as Unity numbers them (saved hotkeys store these numbers): characters by their ASCII code, other keys from 256.</summary>

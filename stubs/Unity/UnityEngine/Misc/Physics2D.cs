@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's 2D physics: colliders as real shapes (box, circle, polygon, edge) and Physics2D's queries over the live ones; no simulation (bodies never move by themselves).
+// Stand-in for UnityEngine's 2D physics: colliders as real shapes (box, polygon, edge) and Physics2D's queries over the live ones; no simulation (bodies never move by themselves).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,12 +13,8 @@ namespace UnityEngine
     {
         public RigidbodyType2D bodyType { get; set; }
         public bool isKinematic { get { return bodyType == RigidbodyType2D.Kinematic; } set { bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; } }
-        public bool simulated { get; set; } = true;
-        public float gravityScale { get; set; } = 1f;
-        public Vector2 velocity { get; set; }
         public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
         public float rotation { get { return transform.eulerAngles.z; } set { Vector3 e = transform.eulerAngles; transform.eulerAngles = new Vector3(e.x, e.y, value); } }
-        public void MovePosition(Vector2 p) { position = p; }
     }
 
     /// <summary>The base of 2D colliders: a shape in the object's local space, placed in the world by its transform.</summary>
@@ -39,8 +35,6 @@ namespace UnityEngine
 
         public bool isTrigger { get; set; }
         public Vector2 offset { get; set; }
-        public bool usedByComposite { get; set; }
-        public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
 
         /// <summary>The shape in world space.</summary>
         internal virtual Shape2D WorldShape() { return new Shape2D(); }
@@ -64,26 +58,10 @@ namespace UnityEngine
             set { boxSize = value; }
         }
         public float edgeRadius { get; set; }
-        public bool autoTiling { get; set; }
         internal override Shape2D WorldShape()
         {
             Vector2 h = size / 2f;
             return new Shape2D { closed = true, radius = edgeRadius * WorldScale, paths = { new[] { World(new Vector2(-h.x, -h.y)), World(new Vector2(h.x, -h.y)), World(new Vector2(h.x, h.y)), World(new Vector2(-h.x, h.y)) } } };
-        }
-    }
-
-    public sealed class CircleCollider2D : Collider2D
-    {
-        float? circleRadius;
-        /// <summary>Until set, half the larger side of the object's sprite (0.5 without one).</summary>
-        public float radius
-        {
-            get { if (circleRadius == null) { Sprite s = OwnSprite; circleRadius = s != null ? Math.Max(s.bounds.extents.x, s.bounds.extents.y) : 0.5f; } return circleRadius.Value; }
-            set { circleRadius = value; }
-        }
-        internal override Shape2D WorldShape()
-        {
-            return new Shape2D { closed = true, radius = radius * WorldScale, paths = { new[] { World(Vector2.zero) } } };
         }
     }
 
@@ -116,10 +94,8 @@ namespace UnityEngine
             if (index < 0 || index >= Paths.Count) throw new ArgumentOutOfRangeException("index", "Path " + index + " does not exist; pathCount is " + Paths.Count);
             Paths[index] = (Vector2[])(points ?? new Vector2[0]).Clone();
         }
-        public void SetPath(int index, List<Vector2> points) { SetPath(index, points.ToArray()); }
         /// <summary>The first path; setting it makes it the only path.</summary>
         public Vector2[] points { get { return Paths.Count > 0 ? GetPath(0) : new Vector2[0]; } set { paths = new List<Vector2[]> { (Vector2[])(value ?? new Vector2[0]).Clone() }; } }
-        public int GetTotalPointCount() { return Paths.Sum(p => p.Length); }
         /// <summary>Paths of fewer than three points make no shape: NoShapes when no path makes one, RemovedShapes when only some do.</summary>
         public ColliderErrorState2D errorState
         {
@@ -144,7 +120,6 @@ namespace UnityEngine
         public Vector2[] points { get { return (Vector2[])linePoints.Clone(); } set { linePoints = (Vector2[])(value ?? new Vector2[0]).Clone(); } }
         public int pointCount { get { return linePoints.Length; } }
         public float edgeRadius { get; set; }
-        public bool SetPoints(List<Vector2> points) { this.points = points.ToArray(); return true; }
         internal override Shape2D WorldShape()
         {
             return new Shape2D { closed = false, radius = edgeRadius * WorldScale, paths = { linePoints.Select(World).ToArray() } };
@@ -312,24 +287,18 @@ namespace UnityEngine
         public float distance { get; set; }
         public float fraction { get; set; }
         public Vector2 centroid { get; set; }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody2D rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
         public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
 
     /// <summary>A 3D hit; there is no 3D physics here, so none is ever made.</summary>
     public struct RaycastHit
     {
-        public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
-        public float distance { get; set; }
     }
 
     /// <summary>Queries over the live 2D colliders (layer masks and triggers honoured); there is no simulation.</summary>
     public static class Physics2D
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = -1;
         public static bool queriesHitTriggers { get; set; } = true;
 
         static IEnumerable<Collider2D> Candidates(int layerMask)
@@ -353,12 +322,9 @@ namespace UnityEngine
             }
             return hits.OrderBy(h => h.distance).ToArray();
         }
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) { return Raycast(origin, direction, float.PositiveInfinity, DefaultRaycastLayers); }
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) { return Raycast(origin, direction, distance, DefaultRaycastLayers); }
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask) { return RaycastAll(origin, direction, distance, layerMask).FirstOrDefault(); }
 
-        /// <summary>The colliders a 3D ray passes through, each met where the ray crosses the plane of its object's z; nearest first.</summary>
-        public static RaycastHit2D[] GetRayIntersectionAll(Ray ray) { return GetRayIntersectionAll(ray, float.PositiveInfinity, DefaultRaycastLayers); }
         public static RaycastHit2D[] GetRayIntersectionAll(Ray ray, float distance) { return GetRayIntersectionAll(ray, distance, DefaultRaycastLayers); }
         public static RaycastHit2D[] GetRayIntersectionAll(Ray ray, float distance, int layerMask)
         {
@@ -378,13 +344,8 @@ namespace UnityEngine
 
         static Collider2D[] Overlapping(Shape2D area, int layerMask) { return Candidates(layerMask).Where(c => c.WorldShape().Overlaps(area)).ToArray(); }
 
-        public static Collider2D OverlapPoint(Vector2 point) { return OverlapPoint(point, DefaultRaycastLayers); }
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask) { return Candidates(layerMask).FirstOrDefault(c => c.OverlapPoint(point)); }
-        public static Collider2D[] OverlapPointAll(Vector2 point) { return Candidates(DefaultRaycastLayers).Where(c => c.OverlapPoint(point)).ToArray(); }
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) { return OverlapCircleAll(point, radius, DefaultRaycastLayers); }
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask) { return Overlapping(Shape2D.Circle(point, radius), layerMask); }
-        public static Collider2D OverlapCircle(Vector2 point, float radius) { return OverlapCircleAll(point, radius).FirstOrDefault(); }
-        public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle) { return OverlapBoxAll(point, size, angle, DefaultRaycastLayers); }
         public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask) { return Overlapping(Shape2D.Box(point, size, angle), layerMask); }
 
         /// <summary>The colliders a box (turned by angle degrees) meets while moving distance along direction; those it starts in come first at distance 0.</summary>

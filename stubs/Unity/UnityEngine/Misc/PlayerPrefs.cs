@@ -68,7 +68,6 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) { Values[key] = new JValue((long)value); Write(); }
-        public static void SetFloat(string key, float value) { Values[key] = new JValue((double)value); Write(); }
         public static void SetString(string key, string value) { Values[key] = new JValue(value ?? ""); Write(); }
 
         public static int GetInt(string key) { return GetInt(key, 0); }

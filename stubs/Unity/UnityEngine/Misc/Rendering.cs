@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's renderers and their assets: Renderer, SpriteRenderer, MeshRenderer, LineRenderer, Mesh, MeshFilter, Material, Shader, Sprite, Light and Font. Plain holders: nothing is drawn.
+// Stand-in for UnityEngine's renderers and their assets: Renderer, SpriteRenderer, MeshRenderer, LineRenderer, Mesh, MeshFilter, Material, Shader, Sprite and Light. Plain holders: nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,10 +7,7 @@ namespace UnityEngine
 {
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
     public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
-    public enum SpriteMaskInteraction { None = 0, VisibleInsideMask = 1, VisibleOutsideMask = 2 }
     public enum LineTextureMode { Stretch = 0, Tile = 1, DistributePerSegment = 2, RepeatPerSegment = 3 }
-    public enum LineAlignment { View = 0, TransformZ = 1 }
-    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
     public enum SpriteTileMode { Continuous = 0, Adaptive = 1 }
 
     /// <summary>The sorting layers, back to front. The project's layer settings are not among its files, so these are the names its code sets,
@@ -19,17 +16,11 @@ namespace UnityEngine
     {
         static readonly string[] order = { "Default", "MapGrid", "Barrier", "InGameUI", "PlayerCamUI" };
 
-        public int id { get; private set; }
-        public string name { get { return order[id]; } }
-        public int value { get { return id; } }
-        public static SortingLayer[] layers { get { return order.Select((n, i) => new SortingLayer { id = i }).ToArray(); } }
-
         /// <summary>The layer's id; an unknown name gives Default's (0).</summary>
         public static int NameToID(string name) { return Math.Max(0, Array.IndexOf(order, name)); }
         public static string IDToName(int id) { return id >= 0 && id < order.Length ? order[id] : "<unknown layer>"; }
         /// <summary>The layer's place back to front; an unknown id is Default's.</summary>
         public static int GetLayerValueFromID(int id) { return id >= 0 && id < order.Length ? id : 0; }
-        public static int GetLayerValueFromName(string name) { return NameToID(name); }
     }
 
     public sealed class Sprite : Object
@@ -37,7 +28,6 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
         /// <summary>The part of the texture the sprite shows, in pixels.</summary>
         public Rect rect { get; private set; }
-        public Rect textureRect { get { return rect; } }
         /// <summary>The pivot in pixels from the rect's bottom left.</summary>
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
@@ -73,16 +63,6 @@ namespace UnityEngine
     public sealed class Shader : Object
     {
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
-        public static Shader Find(string name) { return new Shader { name = name }; }
-        public static int PropertyToID(string name)
-        {
-            lock (ids)
-            {
-                int id;
-                if (!ids.TryGetValue(name, out id)) { id = ids.Count + 1; ids[name] = id; }
-                return id;
-            }
-        }
         internal static string NameOf(int id) { lock (ids) return ids.FirstOrDefault(p => p.Value == id).Key; }
     }
 
@@ -110,27 +90,14 @@ namespace UnityEngine
         static string Name(int id) { return Shader.NameOf(id) ?? ("#" + id); }
 
         public bool HasProperty(string name) { return values.ContainsKey(name); }
-        public bool HasProperty(int nameID) { return HasProperty(Name(nameID)); }
         public void SetFloat(string name, float value) { values[name] = value; }
-        public void SetFloat(int nameID, float value) { SetFloat(Name(nameID), value); }
         public float GetFloat(string name) { object v; values.TryGetValue(name, out v); return v is float f ? f : v is int i ? i : 0f; }
-        public float GetFloat(int nameID) { return GetFloat(Name(nameID)); }
-        public void SetInt(string name, int value) { values[name] = (float)value; }
-        public void SetInt(int nameID, int value) { SetInt(Name(nameID), value); }
-        public int GetInt(string name) { return (int)GetFloat(name); }
-        public int GetInt(int nameID) { return GetInt(Name(nameID)); }
         public void SetColor(string name, Color value) { values[name] = value; }
-        public void SetColor(int nameID, Color value) { SetColor(Name(nameID), value); }
         public Color GetColor(string name) { return Get(name, new Color(0, 0, 0, 0)); }
-        public Color GetColor(int nameID) { return GetColor(Name(nameID)); }
         public void SetVector(string name, Vector4 value) { values[name] = value; }
-        public void SetVector(int nameID, Vector4 value) { SetVector(Name(nameID), value); }
         public Vector4 GetVector(string name) { return Get(name, Vector4.zero); }
-        public Vector4 GetVector(int nameID) { return GetVector(Name(nameID)); }
         public void SetTexture(string name, Texture value) { values[name] = value; }
-        public void SetTexture(int nameID, Texture value) { SetTexture(Name(nameID), value); }
         public Texture GetTexture(string name) { return Get<Texture>(name, null); }
-        public Texture GetTexture(int nameID) { return GetTexture(Name(nameID)); }
         public void SetTextureOffset(string name, Vector2 value) { values[name + "_ST.offset"] = value; }
         public void SetTextureScale(string name, Vector2 value) { values[name + "_ST.scale"] = value; }
         public Vector2 GetTextureOffset(string name) { return Get(name + "_ST.offset", Vector2.zero); }
@@ -140,11 +107,6 @@ namespace UnityEngine
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
         public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
-
-        public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
-        public void CopyPropertiesFromMaterial(Material mat) { foreach (var p in mat.values) values[p.Key] = p.Value; }
     }
 
     /// <summary>The base of renderers: materials, sorting and visibility as values.</summary>
@@ -154,12 +116,10 @@ namespace UnityEngine
         bool[] instanced = new bool[0];
 
         public bool enabled { get; set; } = true;
-        public bool isVisible { get { return enabled && gameObject != null && gameObject.activeInHierarchy; } }
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
         /// <summary>The name of sortingLayerID's layer; an unknown name sets Default.</summary>
         public string sortingLayerName { get { return SortingLayer.IDToName(sortingLayerID); } set { sortingLayerID = SortingLayer.NameToID(value); } }
-        public bool receiveShadows { get; set; } = true;
 
         public Material sharedMaterial { get { return shared.Length > 0 ? shared[0] : null; } set { sharedMaterials = new[] { value }; } }
         public Material[] sharedMaterials { get { return (Material[])shared.Clone(); } set { shared = (Material[])(value ?? new Material[0]).Clone(); instanced = new bool[shared.Length]; } }
@@ -169,11 +129,6 @@ namespace UnityEngine
         {
             get { return shared.Length > 0 ? Own(0) : null; }
             set { sharedMaterial = value; if (value != null) instanced[0] = true; }
-        }
-        public Material[] materials
-        {
-            get { for (int i = 0; i < shared.Length; i++) Own(i); return (Material[])shared.Clone(); }
-            set { sharedMaterials = value; for (int i = 0; i < instanced.Length; i++) instanced[i] = true; }
         }
         Material Own(int i)
         {
@@ -206,11 +161,8 @@ namespace UnityEngine
 
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public SpriteDrawMode drawMode { get; set; }
         public SpriteTileMode tileMode { get; set; }
-        public SpriteMaskInteraction maskInteraction { get; set; }
         /// <summary>The drawn size in Sliced and Tiled modes; until set, the sprite's own size.</summary>
         public Vector2 size
         {
@@ -249,22 +201,15 @@ namespace UnityEngine
         public int positionCount { get { return points.Length; } set { Array.Resize(ref points, Math.Max(0, value)); } }
         public void SetPosition(int index, Vector3 position) { points[index] = position; }
         public Vector3 GetPosition(int index) { return points[index]; }
-        public void SetPositions(Vector3[] positions) { Array.Copy(positions, points, Math.Min(positions.Length, points.Length)); }
-        public int GetPositions(Vector3[] positions) { int n = Math.Min(positions.Length, points.Length); Array.Copy(points, positions, n); return n; }
 
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
         public float widthMultiplier { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
         public Gradient colorGradient { get; set; } = new Gradient();
         public bool loop { get; set; }
         public bool useWorldSpace { get; set; } = true;
         public LineTextureMode textureMode { get; set; }
-        public LineAlignment alignment { get; set; }
         public bool generateLightingData { get; set; }
-        public int numCapVertices { get; set; }
-        public int numCornerVertices { get; set; }
 
         public override Bounds bounds
         {
@@ -291,11 +236,6 @@ namespace UnityEngine
 
         public Mesh() { name = ""; }
 
-        public int vertexCount { get { return verts.Count; } }
-        public Vector3[] vertices { get { return verts.ToArray(); } set { verts = new List<Vector3>(value ?? new Vector3[0]); } }
-        public Vector3[] normals { get { return norms.ToArray(); } set { norms = new List<Vector3>(value ?? new Vector3[0]); } }
-        public Vector2[] uv { get { return uvs.ToArray(); } set { uvs = new List<Vector2>(value ?? new Vector2[0]); } }
-        public int[] triangles { get { return tris.ToArray(); } set { SetTriangles(value, 0); } }
         public Bounds bounds { get; set; }
 
         public void Clear() { verts.Clear(); norms.Clear(); uvs.Clear(); tris.Clear(); bounds = new Bounds(); }
@@ -358,7 +298,6 @@ namespace UnityEngine
     {
         public Mesh mesh { get; set; }
         public Matrix4x4 transform { get; set; }
-        public int subMeshIndex { get; set; }
     }
 
     public sealed class MeshFilter : Component
@@ -370,17 +309,7 @@ namespace UnityEngine
     /// <summary>A light's settings as values; nothing is lit.</summary>
     public sealed class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
-    }
-
-    /// <summary>A font by name (no glyphs are drawn).</summary>
-    public sealed class Font : Object
-    {
-        public Font() { }
-        public Font(string name) { this.name = name; }
     }
 }

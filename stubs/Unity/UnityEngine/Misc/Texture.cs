@@ -28,7 +28,6 @@ namespace UnityEngine
         public virtual int height { get { return pixelHeight; } set { Allocate(pixelWidth, value); } }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-        public int anisoLevel { get; set; } = 1;
         public int mipmapCount { get; internal set; } = 1;
 
         /// <summary>Sets a new size with every pixel clear.</summary>
@@ -83,7 +82,6 @@ namespace UnityEngine
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain ? -1 : 1, false) { }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain ? -1 : 1, linear) { }
         /// <summary>mipCount -1 means the full chain down to 1x1.</summary>
         public Texture2D(int width, int height, TextureFormat textureFormat, int mipCount, bool linear)
         {
@@ -134,18 +132,9 @@ namespace UnityEngine
         /// <summary>Uploads to the GPU in Unity; here the pixels already are the texture.</summary>
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { if (makeNoLongerReadable) isReadable = false; }
 
         /// <summary>New size, every pixel cleared.</summary>
         public bool Reinitialize(int width, int height) { Allocate(width, height); return true; }
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            textureFormat = format;
-            mipmapCount = hasMipMap ? FullChain(width, height) : 1;
-            Allocate(width, height);
-            return true;
-        }
-        public bool Resize(int width, int height) { return Reinitialize(width, height); }
 
         int BytesPerPixel { get { return textureFormat == TextureFormat.RGB24 ? 3 : 4; } }
 
@@ -294,16 +283,10 @@ namespace UnityEngine
 
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public int antiAliasing { get; set; } = 1;
         bool created;
         public bool IsCreated() { return created; }
         public bool Create() { created = true; return true; }
         public void Release() { created = false; }
         public void DiscardContents() { }
-
-        public static RenderTexture GetTemporary(int width, int height) { return new RenderTexture(width, height, 0); }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return new RenderTexture(width, height, depthBuffer); }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) { return new RenderTexture(width, height, depthBuffer, format); }
-        public static void ReleaseTemporary(RenderTexture temp) { if (temp != null) temp.Release(); }
     }
 }
