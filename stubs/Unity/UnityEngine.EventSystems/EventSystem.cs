@@ -26,7 +26,6 @@ namespace UnityEngine.EventSystems
         }
 
         public GameObject firstSelectedGameObject;
-        public bool sendNavigationEvents = true;
         public int pixelDragThreshold = 10;
 
         public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
