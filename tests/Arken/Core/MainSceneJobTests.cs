@@ -300,6 +300,22 @@ namespace Tests.Arken.Core
             Assert.Equal(1, MapOptions.overlayState["Locked"]);
         }
 
+        /// <summary>core-28: Space on the prompt test scripts raises their prompts: a "Test" alert, and a message with a link as alert and as temporary prompt.</summary>
+        [Fact]
+        public void SpaceOnThePromptTestScriptsRaisesTheirPrompts()
+        {
+            new GameObject("Tests").AddComponent<FirePopup>().gameObject.AddComponent<CreateTempPrompt>();
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Space, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Space, false);
+
+            var alerts = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(Object.FindObjectsOfType<AlertPrompt>(), a => a.promptText.Text));
+            Assert.Contains("Test", alerts);
+            Assert.Contains(alerts, t => t.StartsWith("Message ") && t.EndsWith("link test</link>"));
+            Assert.NotNull(Object.FindObjectOfType<TempPromptObject>());
+        }
+
         /// <summary>core-28: F12 writes the screen to Screenshot_&lt;date&gt;.png in the current folder.</summary>
         [Fact]
         public void F12TakesAScreenshot()
