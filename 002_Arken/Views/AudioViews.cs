@@ -52,10 +52,61 @@ public static class AudioViews
             button.gameObject.AddComponent<UnassignedSFXButton>().arrowButton = Child<RectTransform>(button.gameObject, "Arrow");
             return button.gameObject;
         });
+        Resources.Register("Prefabs/UI/Windows/Reverb Settings", ReverbWindow);
         Row<SyrinscapeSoundsetButton>("Prefabs/Music/Syrinscape/SoundsetButton");
         Row<SyrinscapeMoodButton>("Prefabs/Music/Syrinscape/MoodButton");
         Row<SyrinscapeElementButton>("Prefabs/Music/Syrinscape/ElementButton");
         Row<SyrinscapeAmbienceButton>("Prefabs/Music/Syrinscape/SyrinscapeSFXElementButton");
+    }
+
+    /// <summary>
+    /// The reverb window: one slider per filter parameter (in the filter's ranges) wired to its setter, the list of saved
+    /// presets after the built-in presets' folder, and the new-preset button.
+    /// </summary>
+    static GameObject ReverbWindow()
+    {
+        GameObject g = CoreViews.Window("Reverb Settings", "reverb settings");
+        g.SetActive(false);
+        ReverbWindowUI w = g.AddComponent<ReverbWindowUI>();
+        DrasavoSlider Slider(string name, float min, float max, UnityEngine.Events.UnityAction<float> set)
+        {
+            DrasavoSlider slider = Child<DrasavoSlider>(g, name);
+            slider.minValue = min;
+            slider.maxValue = max;
+            slider.onValueChanged.AddListener(set);
+            return slider;
+        }
+        w.dryLevelSlider = Slider("DryLevel", -10000, 0, w.SetDryLevelValue);
+        w.roomSlider = Slider("Room", -10000, 0, w.SetRoomValue);
+        w.roomHFSlider = Slider("RoomHF", -10000, 0, w.SetRoomHFValue);
+        w.roomLFSlider = Slider("RoomLF", -10000, 0, w.SetRoomLFValue);
+        w.decayTimeSlider = Slider("DecayTime", 0.1f, 20, w.SetDecayTimeValue);
+        w.decayHFRatioSlider = Slider("DecayHFRatio", 0.1f, 2, w.SetDecayHFRatioValue);
+        w.reflectionsLevelSlider = Slider("ReflectionsLevel", -10000, 1000, w.SetReflectionsLevelValue);
+        w.reflectionsDelaySlider = Slider("ReflectionsDelay", 0, 0.3f, w.SetReflectionsDelayValue);
+        w.reverbLevelSlider = Slider("ReverbLevel", -10000, 2000, w.SetReverbLevelValue);
+        w.reverbDelaySlider = Slider("ReverbDelay", 0, 0.1f, w.SetReverbDelayValue);
+        w.hfReferenceSlider = Slider("HFReference", 1000, 20000, w.SetHFReferencesValue);
+        w.lfReferenceSlider = Slider("LFReference", 20, 1000, w.SetLFReferenceValue);
+        w.diffusionSlider = Slider("Diffusion", 0, 100, w.SetDiffusionValue);
+        w.densitySlider = Slider("Density", 0, 100, w.SetDensityValue);
+        w.fileHolder = Child<VerticalLayoutGroup>(g, "Presets").transform;
+        TextButton folder = CoreViews.TextButton("PreDefinedPresets", w.fileHolder);
+        folder.onClick.AddListener(w.TogglePredefined);
+        w.predefinedPresetFolderIndicator = Child<DrasavoText>(folder.gameObject, "Indicator");
+        w.predefinedPresetNest = Child<VerticalLayoutGroup>(w.fileHolder.gameObject, "FolderNest").gameObject;
+        w.predefinedPresetNest.SetActive(false);
+        for (int i = 1; i < 27; i++)
+        {
+            TextButton button = CoreViews.TextButton(((AudioReverbPreset)i).ToString(), w.predefinedPresetNest.transform);
+            button.Text = button.name;
+            ReverbPresetButton preset = button.gameObject.AddComponent<ReverbPresetButton>();
+            preset.preset = (AudioReverbPreset)i;
+            preset.reverbWindow = w;
+            button.onClick.AddListener(preset.Select);
+        }
+        CoreViews.TextButton("NewPreset", g.transform).onClick.AddListener(w.CreatePreset);
+        return g;
     }
 
     /// <summary>
@@ -145,6 +196,7 @@ public static class AudioViews
         GameObject managers = new GameObject("AudioManagers");
         managers.AddComponent<MixerReference>().mixer = new UnityEngine.Audio.AudioMixer();
         managers.AddComponent<SyrinscapeSender>();
+        managers.AddComponent<LoadAudioStuff>();
 
         AmbiencePanel ambience = Panel<AmbiencePanel>(canvas);
         ambience.holder = Child<RectTransform>(ambience.gameObject, "Holder");
@@ -185,6 +237,18 @@ public static class AudioViews
         palettes.playlistPanel = palette;
         palettes.playlistPanelObj = palette.gameObject;
         paletteMenu.SetActive(true);
+
+        GameObject playlistMenu = new GameObject("PlaylistMenu", typeof(RectTransform));
+        playlistMenu.SetActive(false);
+        playlistMenu.transform.SetParent(canvas, false);
+        PlaylistMenu playlists = playlistMenu.AddComponent<PlaylistMenu>();
+        playlists.folderArea = Child<RectTransform>(playlistMenu, "Files");
+        playlists.introPanel = Child<RectTransform>(playlistMenu, "Intro").gameObject;
+        playlists.playlistPanel = playlist;
+        playlists.playlistPanelObj = playlist.gameObject;
+        playlists.playbarObj = playlist.playbar;
+        playlists.playlistBottomAnchor = Child<RectTransform>(playlist.gameObject, "BottomAnchor");
+        playlistMenu.SetActive(true);
     }
 
     static T Panel<T>(Transform canvas) where T : Component

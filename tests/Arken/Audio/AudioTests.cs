@@ -89,6 +89,12 @@ namespace Tests.Arken.Audio
         {
             DrasavoAudio audio = new DrasavoAudio(name, "", "", false);
             foreach (string v in variants) audio.AddTrack(v, v + ".wav", Wav(seconds));
+            return SaveSFX(audio);
+        }
+
+        static ContentItem SaveSFX(DrasavoAudio audio)
+        {
+            string name = audio.Name;
             string meta = FilePathLocation.ReturnNewSFXPath() + name + ".rwmeta";
             FilesManager.SaveFile(audio, Path.ChangeExtension(meta, ".rwfile"));
             ArkenAudioMeta audioMeta = new ArkenAudioMeta(audio);
@@ -112,6 +118,7 @@ namespace Tests.Arken.Audio
             refs.rightClickButton = Resources.Load<GameObject>("Prefabs/UI/RightClickButton");
             refs.rightClickDivider = Resources.Load<GameObject>("Prefabs/UI/RightClickDivider");
             refs.drasavoBarButton = Resources.Load<GameObject>("Prefabs/UI/DrasavoBarButton");
+            refs.drasavoTextButton = Resources.Load<GameObject>("Prefabs/UI/DrasavoTextButton");
             CanvasManager.Initialize();
         }
 
@@ -597,6 +604,118 @@ namespace Tests.Arken.Audio
             AmbienceOptionButton panning = Array.Find(AmbiencePanel.instance.holder.GetComponentsInChildren<AmbienceOptionButton>(), o => o.optionText.Text == "Panning");
             Assert.Equal(-0.5f, panning.valueSlider.value);
             Assert.Equal(-0.5f, ((AmbiencePreset)FilesManager.LoadFile(path)).AllTracks[0].As<AmbienceTrack>().GetValueForOption("Panning", 0f));
+        }
+
+        // issue 4: Ogg Vorbis and MP3 (half a second of tone each, made by oggenc and lame at 32 kHz) decode through the audio stand-in
+        [Fact]
+        public void OggAndMp3EffectsPlayDecodedFromTheirFiles()
+        {
+            foreach (string file in new[] { "tone.mp3", "tone.ogg" })
+            {
+                DrasavoAudio audio = new DrasavoAudio(Path.GetExtension(file).Substring(1), "", "", false);
+                audio.AddTrack("Tone", file, File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Arken", "Audio", "Data", file)));
+                SFXPlayer.PlaySFX(SaveSFX(audio));
+                RunUntil(() => PlayingSources().Length > 0, 60);
+
+                AudioClip clip = Assert.Single(PlayingSources()).clip;
+                Assert.InRange(clip.length, 0.45f, 0.75f);
+                float[] samples = new float[clip.samples * clip.channels];
+                clip.GetData(samples, 0);
+                Assert.Contains(samples, v => Math.Abs(v) > 0.1f);
+                UnityEngine.Object.Destroy(PlayingSources()[0].gameObject);
+                EngineHost.RunFrame();
+            }
+        }
+
+        // audio-28
+        [Fact]
+        public void MainSceneWarmsTheIndexWithPlaylistsPresetsAndPalettes()
+        {
+            FilesManager.SaveFile(new ArkenPlaylist("Tavern"), FilePathLocation.ReturnPlaylistBasePath() + "Tavern.rwpl");
+            FilesManager.SaveFile(new AmbiencePreset("Storm"), FilePathLocation.ReturnAmbiencePresetBasePath() + "Storm.rwamb");
+
+            LoadMainScene();
+            Func<string, string[]> names = type => DrasavoLibraryUpgrade.GetContentForType(type, "").ConvertAll(c => Path.GetFileName(c.FilePath)).ToArray();
+            RunUntil(() => names("arkenplaylist").Length > 0 && names("ambiencepreset").Length > 0, 300);
+
+            Assert.Equal(new[] { "Tavern.rwpl" }, names("arkenplaylist"));
+            Assert.Equal(new[] { "Storm.rwamb" }, names("ambiencepreset"));
+        }
+
+        // audio-29
+        [Fact]
+        public void SpaceLogsTheEmptyOfficialAmbiencePresets()
+        {
+            // The pack's folder with its meta (not marked official: no licence is at hand, and none is faked).
+            FilesManager.SaveFile(new ArkenPackMeta("Belveto", "Quavobex"), FilePathLocation.ReturnPackPath("Quavobex", "Belveto") + "Belveto.rwmeta");
+            DrasavoLibraryUpgrade.Initialize();
+            string folder = FilesManager.GetBasePathForType("Belveto", "Quavobex", "ambience preset");
+            AmbiencePreset full = new AmbiencePreset("Rainy");
+            full.AddTrack(SaveSFX("Rain", 0.1f, "Rain 1"));
+            FilesManager.SaveFile(full, folder + "Rainy.rwamb");
+            FilesManager.SaveFile(new AmbiencePreset("Quiet"), folder + "Quiet.rwamb");
+            System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
+            Application.LogCallback keep = (text, trace, type) => log.Add(text);
+            Application.logMessageReceived += keep;
+            new GameObject("Check").AddComponent<ReturnEmptyAmbiences>();
+
+            Input.SetKey(KeyCode.Space, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Space, false);
+            RunUntil(() => log.Contains("Complete!"), 30);
+            Application.logMessageReceived -= keep;
+
+            Assert.Single(log, l => l.StartsWith("Empty preset: Quiet"));
+            Assert.DoesNotContain(log, l => l.Contains("Rainy"));
+        }
+
+        // PlaylistMenu in the main scene (audio-10)
+        [Fact]
+        public void MainScenePlaylistMenuCreatesAPlaylistAndOpensIt()
+        {
+            LoadMainScene();
+
+            PlaylistMenu.instance.CreatePlaylist();
+            Answer("Tavern");
+
+            string path = FilePathLocation.ReturnPlaylistBasePath() + "Tavern.rwpl";
+            Assert.Equal("Tavern", ((ArkenPlaylist)FilesManager.LoadFile(path)).Name);
+            Assert.True(File.Exists(Path.ChangeExtension(path, ".rwmeta")));
+            Assert.Equal("Tavern", PlaylistPanel.instance.playlistNameText.Text);
+        }
+
+        // audio-7
+        [Fact]
+        public void ReverbWindowSavesANamedPresetTheTrackKeepsAndItsSourcesPlayWith()
+        {
+            LoadMainScene();
+            AmbiencePreset preset = new AmbiencePreset("Cave");
+            preset.AddTrack(SaveSFX("Drip", 1f, "Drip 1"));
+            string path = FilePathLocation.ReturnAmbiencePresetBasePath() + "Cave.rwamb";
+            FilesManager.SaveFile(preset, path);
+            AmbiencePanel.instance.Initialize(DrasavoLibraryUpgrade.GetContentForFilepath(path));
+            EngineHost.RunFrames(3);
+            FileSelection.IconSelected(AmbiencePanel.instance.holder.GetComponentInChildren<AmbienceTrackButton>().GetComponent<MultiSelectable>());
+            RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("add effect", new ContentItem("", new System.Collections.Generic.KeyValuePair<string, DrasavoReverbPreset>("Reverb", new DrasavoReverbPreset("")))));
+            EngineHost.RunFrames(2);
+
+            Array.Find(AmbiencePanel.instance.holder.GetComponentsInChildren<AmbienceOptionButton>(), o => o.optionText.Text == "Reverb").Edit();
+            ReverbWindowUI window = WindowManager.WindowObjectForName("Reverb Settings", "reverb settings").GetComponent<ReverbWindowUI>();
+            window.CreatePreset();
+            Answer("Hall");
+            window.fileHolder.GetComponentInChildren<ReverbCustomPresetButton>().GetComponent<TextButton>().onClick.Invoke();
+            window.dryLevelSlider.value = -500;
+            UnityEngine.Object.Destroy(window.gameObject);
+            EngineHost.RunFrame();
+
+            DrasavoReverbPreset saved = Assert.Single((System.Collections.Generic.List<DrasavoReverbPreset>)FilesManager.LoadFile(FilePathLocation.ReturnPackPath() + "Audio/ReverbPresets.rwreverb"));
+            Assert.Equal(("Hall", -500f), (saved.Name, saved._dryLevel));
+            DrasavoReverbPreset kept = ((AmbiencePreset)FilesManager.LoadFile(path)).AllTracks[0].As<AmbienceTrack>().Reverb;
+            Assert.Equal(("Hall", -500f), (kept.Name, kept._dryLevel));
+            AmbiencePlayer.RemoveActiveAmbience(AmbiencePlayer.ActiveAmbiences[0], false);
+            AmbiencePlayer.AddActiveAmbience(new ContentItem(path, FilesManager.LoadFile(path)));
+            RunUntil(() => PlayingSources().Length > 0);
+            Assert.Equal(-500f, Assert.Single(PlayingSources()).GetComponent<AudioReverbFilter>().dryLevel);
         }
     }
 }
