@@ -53,10 +53,37 @@ public static class AudioViews
             return button.gameObject;
         });
         Resources.Register("Prefabs/UI/Windows/Reverb Settings", ReverbWindow);
-        Row<SyrinscapeSoundsetButton>("Prefabs/Music/Syrinscape/SoundsetButton");
-        Row<SyrinscapeMoodButton>("Prefabs/Music/Syrinscape/MoodButton");
-        Row<SyrinscapeElementButton>("Prefabs/Music/Syrinscape/ElementButton");
-        Row<SyrinscapeAmbienceButton>("Prefabs/Music/Syrinscape/SyrinscapeSFXElementButton");
+        // The Syrinscape rows: a button with its label; the ambience element's row has its volume slider too.
+        Resources.Register("Prefabs/Music/Syrinscape/SoundsetButton", () =>
+        {
+            SyrinscapeSoundsetButton b = SyrinscapeRow<SyrinscapeSoundsetButton>(out TMPro.TextMeshProUGUI text, out Button button);
+            b.myText = text;
+            button.onClick.AddListener(b.Pressed);
+            return b.gameObject;
+        });
+        Resources.Register("Prefabs/Music/Syrinscape/MoodButton", () =>
+        {
+            SyrinscapeMoodButton b = SyrinscapeRow<SyrinscapeMoodButton>(out TMPro.TextMeshProUGUI text, out Button button);
+            b.myText = text;
+            button.onClick.AddListener(b.Pressed);
+            return b.gameObject;
+        });
+        Resources.Register("Prefabs/Music/Syrinscape/ElementButton", () =>
+        {
+            SyrinscapeElementButton b = SyrinscapeRow<SyrinscapeElementButton>(out TMPro.TextMeshProUGUI text, out Button button);
+            b.myText = text;
+            button.onClick.AddListener(b.Pressed);
+            return b.gameObject;
+        });
+        Resources.Register("Prefabs/Music/Syrinscape/SyrinscapeSFXElementButton", () =>
+        {
+            SyrinscapeAmbienceButton b = SyrinscapeRow<SyrinscapeAmbienceButton>(out TMPro.TextMeshProUGUI text, out Button button);
+            b.myText = text;
+            button.onClick.AddListener(b.Pressed);
+            b.volumeSlider = Child<Slider>(b.gameObject, "Volume");
+            b.volumeSlider.onValueChanged.AddListener(b.SetVolume);
+            return b.gameObject;
+        });
     }
 
     /// <summary>
@@ -249,6 +276,15 @@ public static class AudioViews
         playlists.playbarObj = playlist.playbar;
         playlists.playlistBottomAnchor = Child<RectTransform>(playlist.gameObject, "BottomAnchor");
         playlistMenu.SetActive(true);
+    }
+
+    static T SyrinscapeRow<T>(out TMPro.TextMeshProUGUI text, out Button button) where T : Component
+    {
+        GameObject go = CoreViews.Node(typeof(T).Name, null, typeof(Image), typeof(Button));
+        button = go.GetComponent<Button>();
+        button.targetGraphic = go.GetComponent<Image>();
+        text = Child<TMPro.TextMeshProUGUI>(go, "Label");
+        return go.AddComponent<T>();
     }
 
     static T Panel<T>(Transform canvas) where T : Component

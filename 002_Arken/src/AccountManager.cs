@@ -84,12 +84,17 @@ public class AccountManager : MonoBehaviour
         // Null when the key is missing or empty, because GetVariable maps an empty value to the
         // default.
         _dpsBaseFolder = ConfigFileManager.GetVariable("DPSBaseFolder", (string)null);
+        _syrinscapeToken = ConfigFileManager.GetVariable("SyrinscapeToken", "");
     }
 
     static string _syrinscapeToken = "";
 
     public static void SetSyrinscapeToken(string token)
     {
+        _syrinscapeToken = token ?? "";
+        ConfigFileManager.SetConfigVariable("SyrinscapeToken", _syrinscapeToken);
+        if (OnSyrinscapeTokenChanged != null)
+            OnSyrinscapeTokenChanged(_syrinscapeToken);
     }
 
     public static string SyrinscapeToken
@@ -104,13 +109,16 @@ public class AccountManager : MonoBehaviour
     static bool _syrinscapeTokenValid = false;
     public static void SetSyrinscapeTokenValid(bool valid)
     {
+        _syrinscapeTokenValid = valid;
+        if (OnSyrinscapeTokenValid != null)
+            OnSyrinscapeTokenValid(valid);
     }
 
     public static bool ValidSyrinscapeToken
     {
         get
         {
-            return false;
+            return _syrinscapeTokenValid;
         }
         private set {}
     }

@@ -25,7 +25,13 @@ public class SyrinscapeSender : MonoBehaviour
 
     private void Start()
     {
+        AccountManager.OnSyrinscapeTokenChanged += TokenSet;
+        TokenSet(AccountManager.SyrinscapeToken);
+    }
 
+    private void OnDestroy()
+    {
+        AccountManager.OnSyrinscapeTokenChanged -= TokenSet;
     }
 
     /// <summary>
@@ -272,7 +278,13 @@ public class SyrinscapeSender : MonoBehaviour
         // The manager is reset before the global elements request starts, so the elements load
         // into a freshly initialised manager.
         SyrinscapeManager.Initialize();
-        SimpleJSON.JSON.Parse(result);
+        foreach (JSONNode node in SimpleJSON.JSON.Parse(result).Children)
+        {
+            SyrinscapeSoundset soundset = new SyrinscapeSoundset(node["name"], node["uuid"], node["url"], node["pk"]);
+            SyrinscapeManager.AddSoundset(soundset);
+            base.StartCoroutine(this.GetMoodList(soundset));
+            base.StartCoroutine(this.GetElements(soundset));
+        }
         base.StartCoroutine(this.GetGlobalElements());
     }
 
@@ -315,7 +327,8 @@ public class SyrinscapeSender : MonoBehaviour
 
     private void ShowMoods(string soundsetName, string result)
     {
-        SimpleJSON.JSON.Parse(result);
+        foreach (JSONNode node in SimpleJSON.JSON.Parse(result).Children)
+            SyrinscapeManager.GetSoundsetFromName(soundsetName).AddMood(new SyrinscapeMood(node["name"], node["url"], node["pk"]));
     }
 
     private IEnumerator GetElements(SyrinscapeSoundset soundset)
@@ -358,8 +371,8 @@ public class SyrinscapeSender : MonoBehaviour
 
     private void ShowElements(string soundsetName, string result)
     {
-        // The parsed node is discarded.
-        JSONNode.Parse(result);
+        foreach (JSONNode node in JSONNode.Parse(result).Children)
+            SyrinscapeManager.GetSoundsetFromName(soundsetName).AddElement(new SyrinscapeElement(node["name"], node["url"], node["icon"], node["element_type"], node["pk"], node["initial_volume"]));
     }
 
     public void PlaySyrinscapeObject(SyrinscapeObject ssObj)
@@ -398,7 +411,13 @@ public class SyrinscapeSender : MonoBehaviour
             PromptManager.AlertPrompt("A problem occurred trying to access your Syrinscape content");
             return;
         }
-        JSONNode.Parse(result);
+        // Each global element names the soundset it belongs to by that soundset's URL.
+        foreach (JSONNode node in JSONNode.Parse(result).Children)
+        {
+            SyrinscapeSoundset soundset = SyrinscapeManager.GetSoundsetFromURL(node["soundset"]);
+            if (soundset != null)
+                soundset.AddGlobalElement(new SyrinscapeElement(node["name"], node["url"], node["icon"], node["element_type"], node["pk"], node["initial_volume"]));
+        }
     }
 
     /// <summary>

@@ -70,7 +70,7 @@ namespace Servers
             Console.WriteLine(request.HttpMethod + " " + host + "/" + path);
 
             int status = 200;
-            byte[] reply = Answer(host, path, request.HttpMethod, form, body, ref status, request.Headers["Range"]);
+            byte[] reply = Answer(host, path, request.HttpMethod, form, body, ref status, request.Headers["Range"], request.QueryString);
             context.Response.StatusCode = status;
             if (reply != null)
             {
@@ -82,8 +82,10 @@ namespace Servers
         }
 
         /// <summary>What HOST answers for PATH; status is set for files that are missing.</summary>
-        public byte[] Answer(string host, string path, string method, NameValueCollection form, byte[] body, ref int status, string range = null)
+        public byte[] Answer(string host, string path, string method, NameValueCollection form, byte[] body, ref int status, string range = null, NameValueCollection query = null)
         {
+            if (host == "www.syrinscape.com" && path.StartsWith("online/frontend-api/"))
+                return Syrinscape(path.Substring("online/frontend-api/".Length).Trim('/').Split('/'), method, query ?? new NameValueCollection(), form, ref status);
             string file = path.Split('/').Last();
             switch (file)
             {
@@ -119,6 +121,45 @@ namespace Servers
                 return content.Skip((int)Math.Min(from, content.Length)).ToArray();
             }
             return content;
+        }
+
+        /// <summary>The sound service's player state (global volume, stopped), as PATCHes left it.</summary>
+        readonly Dictionary<string, string> syrinscapeState = new Dictionary<string, string> { { "volume", "1" }, { "stopped", "false" } };
+
+        /// <summary>
+        /// The sound service: only a token listed in syrinscape-tokens.txt is let in (others get 401). Lists are JSON files:
+        /// syrinscape/soundsets.json, syrinscape/global-elements.json, and per soundset syrinscape/moods/UUID.json and
+        /// syrinscape/elements/UUID.json. The global state answers what PATCHes set; play, stop and volume requests are kept
+        /// in posted/syrinscape.log.
+        /// </summary>
+        byte[] Syrinscape(string[] api, string method, NameValueCollection query, NameValueCollection form, ref int status)
+        {
+            string token = query["auth_token"];
+            if (string.IsNullOrEmpty(token) || !ReadData("syrinscape-tokens.txt").Split('\n').Contains(token))
+            {
+                status = 401;
+                return Text("{\"detail\":\"Invalid token.\"}");
+            }
+            if (api[0] == "state")
+            {
+                lock (fileLock)
+                {
+                    if (method == "PATCH")
+                        foreach (string key in form.AllKeys) syrinscapeState[key] = form[key];
+                    return Text("{" + string.Join(",", syrinscapeState.Select(kv => "\"" + kv.Key + "\":" + kv.Value)) + "}");
+                }
+            }
+            string action = api.Last();
+            if (action == "play" || action == "stop" || action == "set_current_volume")
+            {
+                var kept = new NameValueCollection(form) { { "request", method + " " + string.Join("/", api) } };
+                Keep("syrinscape.log", kept);
+                return Text("{}");
+            }
+            string list = api.Length == 1 && query["soundset__uuid"] != null ? api[0] + "/" + query["soundset__uuid"] : string.Join("/", api);
+            string file = Path.Combine(data, "syrinscape", list.Replace('/', Path.DirectorySeparatorChar) + ".json");
+            if (list.Contains("..") || !File.Exists(file)) { status = 404; return Text("{\"detail\":\"Not found.\"}"); }
+            return File.ReadAllBytes(file);
         }
 
         static byte[] Text(string s) { return Encoding.UTF8.GetBytes(s ?? ""); }

@@ -717,5 +717,112 @@ namespace Tests.Arken.Audio
             RunUntil(() => PlayingSources().Length > 0);
             Assert.Equal(-500f, Assert.Single(PlayingSources()).GetComponent<AudioReverbFilter>().dryLevel);
         }
+
+        /// <summary>
+        /// The sound service's stand-in on a free loopback port, with one accepted token and one soundset ("Tavern": a mood,
+        /// an ambience element and a global one-shot); returns its data folder. The caller stops it with StopSoundService.
+        /// </summary>
+        System.Net.HttpListener StartSoundService(out string data)
+        {
+            data = Path.Combine(folder, "ServerData");
+            string api = "https://www.syrinscape.com/online/frontend-api/";
+            Directory.CreateDirectory(Path.Combine(data, "syrinscape", "moods"));
+            Directory.CreateDirectory(Path.Combine(data, "syrinscape", "elements"));
+            File.WriteAllText(Path.Combine(data, "syrinscape-tokens.txt"), "good-token\n");
+            File.WriteAllText(Path.Combine(data, "syrinscape", "soundsets.json"), "[{\"name\":\"Tavern\",\"uuid\":\"u1\",\"url\":\"" + api + "soundsets/1/\",\"pk\":\"1\"}]");
+            File.WriteAllText(Path.Combine(data, "syrinscape", "moods", "u1.json"), "[{\"name\":\"Bustling\",\"url\":\"" + api + "moods/5/\",\"pk\":\"5\"}]");
+            File.WriteAllText(Path.Combine(data, "syrinscape", "elements", "u1.json"), "[{\"name\":\"Crowd\",\"url\":\"" + api + "elements/12/\",\"icon\":\"null\",\"element_type\":\"sfx\",\"pk\":\"12\"}]");
+            File.WriteAllText(Path.Combine(data, "syrinscape", "global-elements.json"), "[{\"name\":\"Thunder\",\"url\":\"" + api + "global-elements/3/\",\"icon\":\"null\",\"element_type\":\"oneshot\",\"pk\":\"3\",\"soundset\":\"" + api + "soundsets/1/\"}]");
+            System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            Environment.SetEnvironmentVariable("ARKEN_WEB_BASE", "http://127.0.0.1:" + port);
+            return Servers.Program.Serve(port, data);
+        }
+
+        static void StopSoundService(System.Net.HttpListener server)
+        {
+            server.Stop();
+            Environment.SetEnvironmentVariable("ARKEN_WEB_BASE", Tests.WebBase.None);
+            AccountManager.SetSyrinscapeToken("");
+            AccountManager.SetSyrinscapeTokenValid(false);
+        }
+
+        // audio-24
+        [Fact]
+        public void SyrinscapeTokenIsCheckedWithTheServiceAndItsStatusShown()
+        {
+            System.Net.HttpListener server = StartSoundService(out string data);
+            try
+            {
+                LoadMainScene();
+                GameObject go = new GameObject("Syrinscape settings", typeof(RectTransform));
+                go.SetActive(false);
+                SyrinscapePanel panel = go.AddComponent<SyrinscapePanel>();
+                panel.syrinscapeTokenField = go.AddComponent<TMPro.TMP_InputField>();
+                panel.syrinscapeTokenStatus = new GameObject("Token status").AddComponent<DrasavoText>();
+                panel.syrinscapePlayerStatus = new GameObject("Player status").AddComponent<DrasavoText>();
+                panel.readyTextObj = new GameObject("Ready");
+                go.SetActive(true);
+                EngineHost.RunFrame();
+
+                panel.SetSyrinscapeToken("wrong-token");
+                Assert.Contains("CHECKING TOKEN", panel.syrinscapeTokenStatus.text);
+                RunUntil(() => panel.syrinscapeTokenStatus.text == "Token Invalid", 300);
+                Assert.Equal("Token Invalid", panel.syrinscapeTokenStatus.text);
+
+                panel.SetSyrinscapeToken("good-token");
+                RunUntil(() => AccountManager.ValidSyrinscapeToken, 300);
+                Assert.Equal("Token valid", panel.syrinscapeTokenStatus.text);
+                Assert.Equal("good-token", ConfigFileManager.GetVariable("SyrinscapeToken", ""));
+                Assert.Equal("Online Player not running", panel.syrinscapePlayerStatus.text);
+                Assert.False(panel.readyTextObj.activeSelf);
+            }
+            finally { StopSoundService(server); }
+        }
+
+        // audio-25
+        [Fact]
+        public void SyrinscapeSoundsetsComeFromTheServiceAndAnElementPlaysAndSetsItsVolumeThere()
+        {
+            System.Net.HttpListener server = StartSoundService(out string data);
+            try
+            {
+                LoadMainScene();
+                GameObject content = new GameObject("Pack content", typeof(RectTransform));
+                SyrinscapeUIManager ui = new GameObject("Syrinscape", typeof(RectTransform)).AddComponent<SyrinscapeUIManager>();
+                ui.transform.SetParent(content.transform, false);
+                new GameObject("Next section", typeof(RectTransform)).transform.SetParent(content.transform, false);
+                ui.packContentPanel = content.transform;
+                ui.elementButtonCanvas = new GameObject("Elements", typeof(RectTransform)).transform;
+                ui.musicPanel = new GameObject("Music", typeof(RectTransform)).transform;
+                ui.ambientPanel = new GameObject("Ambient", typeof(RectTransform)).transform;
+                ui.tracksPanel = new GameObject("Tracks", typeof(RectTransform)).transform;
+                ui.sender = SyrinscapeSender.instance;
+
+                AccountManager.SetSyrinscapeToken("good-token");
+                RunUntil(() => SyrinscapeManager.AllSoundsets?.Count == 1 && SyrinscapeManager.AllSoundsets[0].Moods.Count == 1
+                    && SyrinscapeManager.AllSoundsets[0].Elements.Count == 1 && SyrinscapeManager.AllSoundsets[0].GlobalElements.Count == 1, 300);
+                ui.SyrinscapeOpened();
+                SyrinscapeSoundsetButton soundset = Assert.Single(content.GetComponentsInChildren<SyrinscapeSoundsetButton>());
+                Assert.Equal("Tavern", soundset.myText.text);
+                soundset.GetComponent<Button>().onClick.Invoke();
+                EngineHost.RunFrame();
+
+                Assert.Equal("Bustling", Assert.Single(content.GetComponentsInChildren<SyrinscapeMoodButton>()).myText.text);
+                Assert.Equal("Thunder", Assert.Single(ui.elementButtonCanvas.GetComponentsInChildren<SyrinscapeElementButton>()).myText.text);
+                SyrinscapeAmbienceButton crowd = Assert.Single(ui.ambientPanel.GetComponentsInChildren<SyrinscapeAmbienceButton>());
+                crowd.GetComponent<Button>().onClick.Invoke();
+                crowd.volumeSlider.value = 0.5f;
+                string log = Path.Combine(data, "posted", "syrinscape.log");
+                RunUntil(() => File.Exists(log) && File.ReadAllLines(log).Length == 2, 300);
+
+                string[] requests = File.ReadAllLines(log);
+                Assert.Single(requests, l => l.EndsWith("request=GET%20elements%2F12%2Fplay"));
+                Assert.Single(requests, l => l.EndsWith("current_volume=0.5&request=POST%20elements%2F12%2Fset_current_volume"));
+            }
+            finally { StopSoundService(server); }
+        }
     }
 }
