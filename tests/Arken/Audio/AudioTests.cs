@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
@@ -823,6 +824,55 @@ namespace Tests.Arken.Audio
                 Assert.Single(requests, l => l.EndsWith("current_volume=0.5&request=POST%20elements%2F12%2Fset_current_volume"));
             }
             finally { StopSoundService(server); }
+        }
+
+        // audio-4
+        [Fact]
+        public void AmbiencePresetRowCopiesItsTurnOnLinkAndRenamesThePreset()
+        {
+            LoadMainScene();
+            AmbienceMenu.instance.CreateAmbiencePreset();
+            Answer("Storm");
+            Action<string> choose = label =>
+            {
+                DrasavoFileButton row = Assert.Single(AmbienceMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>());
+                UnityEngine.EventSystems.ExecuteEvents.Execute(row.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Right }, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+                EngineHost.RunFrame();
+                RightClickButton2 button = Array.Find(UnityEngine.Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == label);
+                UnityEngine.EventSystems.ExecuteEvents.Execute(button.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left }, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+                EngineHost.RunFrames(2);
+            };
+
+            choose("Copy URI string (Turn on)");
+            Assert.Equal("QuavobexMT:AMBON|MyAssets/AmbiencePresets/Storm.rwmeta", GUIUtility.systemCopyBuffer);
+            choose("Rename");
+            Answer("Downpour");
+
+            string folder = FilePathLocation.ReturnAmbiencePresetBasePath();
+            Assert.Equal(new[] { "Downpour.rwamb", "Downpour.rwmeta" }, Array.ConvertAll(Directory.GetFiles(folder), Path.GetFileName).OrderBy(f => f).ToArray());
+        }
+
+        // audio-26
+        [Fact]
+        public void LegacySongsAndEffectsAreUpgradedIntoTheAudioFolderWithTheirMetas()
+        {
+            LoadMainScene();
+            Song song = new Song("", "Old Tune", "");
+            song.AddTrack("Main", "Main.wav", Wav(0.1f));
+            FilesManager.SaveFile(song, FilePathLocation.ReturnSongPath("", "") + "Old Tune.rwfile");
+            SoundEffect door = new SoundEffect("Door", "", "");
+            door.AddTrack("Creak", "Creak.wav", Wav(0.1f));
+            FilesManager.SaveFile(door, FilePathLocation.ReturnSFXPath("", "") + "Door.rwfile");
+
+            AudioUpgrade.UpgradeAudio();
+            RunUntil(() => UnityEngine.Object.FindObjectOfType<AlertPrompt>() != null);
+
+            DrasavoAudio tune = (DrasavoAudio)FilesManager.LoadFile(FilePathLocation.ReturnNewSongPath("", "") + "Old Tune.rwfile");
+            DrasavoAudio creak = (DrasavoAudio)FilesManager.LoadFile(FilePathLocation.ReturnNewSFXPath("", "") + "Door.rwfile");
+            Assert.Equal((true, "Main"), (tune.IsSong, Assert.Single(tune.GetTrackNames())));
+            Assert.Equal((false, "Creak"), (creak.IsSong, Assert.Single(creak.GetTrackNames())));
+            Assert.Equal("Old Tune", ((ArkenAudioMeta)FilesManager.LoadFile(FilePathLocation.ReturnNewSongPath("", "") + "Old Tune.rwmeta")).Name);
+            Assert.True(File.Exists(FilePathLocation.ReturnSongPath("", "") + "Old Tune.rwfile"));
         }
     }
 }
