@@ -132,7 +132,7 @@ public class AmbientSound : MonoBehaviour
         get
         {
             // Fraction of Timing. Timing 10 s with variance 0.2 gives a wait between 8 and 12 s.
-            return ((AmbienceTrack)this.myAmbTrack.Content).GetValueForOption("Time Variance", 0f);
+            return ((AmbienceTrack)this.myAmbTrack.Content).GetValueForOption("Timing Variance", 0f);
         }
     }
     public float NoOfTimesToPlay

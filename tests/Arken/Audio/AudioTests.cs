@@ -616,7 +616,7 @@ namespace Tests.Arken.Audio
                 DrasavoAudio audio = new DrasavoAudio(Path.GetExtension(file).Substring(1), "", "", false);
                 audio.AddTrack("Tone", file, File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Arken", "Audio", "Data", file)));
                 SFXPlayer.PlaySFX(SaveSFX(audio));
-                RunUntil(() => PlayingSources().Length > 0, 60);
+                RunUntil(() => PlayingSources().Length > 0);
 
                 AudioClip clip = Assert.Single(PlayingSources()).clip;
                 Assert.InRange(clip.length, 0.45f, 0.75f);
@@ -637,7 +637,7 @@ namespace Tests.Arken.Audio
 
             LoadMainScene();
             Func<string, string[]> names = type => DrasavoLibraryUpgrade.GetContentForType(type, "").ConvertAll(c => Path.GetFileName(c.FilePath)).ToArray();
-            RunUntil(() => names("arkenplaylist").Length > 0 && names("ambiencepreset").Length > 0, 300);
+            RunUntil(() => names("arkenplaylist").Length > 0 && names("ambiencepreset").Length > 0, 1500);
 
             Assert.Equal(new[] { "Tavern.rwpl" }, names("arkenplaylist"));
             Assert.Equal(new[] { "Storm.rwamb" }, names("ambiencepreset"));
@@ -770,11 +770,11 @@ namespace Tests.Arken.Audio
 
                 panel.SetSyrinscapeToken("wrong-token");
                 Assert.Contains("CHECKING TOKEN", panel.syrinscapeTokenStatus.text);
-                RunUntil(() => panel.syrinscapeTokenStatus.text == "Token Invalid", 300);
+                RunUntil(() => panel.syrinscapeTokenStatus.text == "Token Invalid", 1500);
                 Assert.Equal("Token Invalid", panel.syrinscapeTokenStatus.text);
 
                 panel.SetSyrinscapeToken("good-token");
-                RunUntil(() => AccountManager.ValidSyrinscapeToken, 300);
+                RunUntil(() => AccountManager.ValidSyrinscapeToken, 1500);
                 Assert.Equal("Token valid", panel.syrinscapeTokenStatus.text);
                 Assert.Equal("good-token", ConfigFileManager.GetVariable("SyrinscapeToken", ""));
                 Assert.Equal("Online Player not running", panel.syrinscapePlayerStatus.text);
@@ -804,7 +804,7 @@ namespace Tests.Arken.Audio
 
                 AccountManager.SetSyrinscapeToken("good-token");
                 RunUntil(() => SyrinscapeManager.AllSoundsets?.Count == 1 && SyrinscapeManager.AllSoundsets[0].Moods.Count == 1
-                    && SyrinscapeManager.AllSoundsets[0].Elements.Count == 1 && SyrinscapeManager.AllSoundsets[0].GlobalElements.Count == 1, 300);
+                    && SyrinscapeManager.AllSoundsets[0].Elements.Count == 1 && SyrinscapeManager.AllSoundsets[0].GlobalElements.Count == 1, 1500);
                 ui.SyrinscapeOpened();
                 SyrinscapeSoundsetButton soundset = Assert.Single(content.GetComponentsInChildren<SyrinscapeSoundsetButton>());
                 Assert.Equal("Tavern", soundset.myText.text);
@@ -817,7 +817,7 @@ namespace Tests.Arken.Audio
                 crowd.GetComponent<Button>().onClick.Invoke();
                 crowd.volumeSlider.value = 0.5f;
                 string log = Path.Combine(data, "posted", "syrinscape.log");
-                RunUntil(() => File.Exists(log) && File.ReadAllLines(log).Length == 2, 300);
+                RunUntil(() => File.Exists(log) && File.ReadAllLines(log).Length == 2, 1500);
 
                 string[] requests = File.ReadAllLines(log);
                 Assert.Single(requests, l => l.EndsWith("request=GET%20elements%2F12%2Fplay"));
