@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
@@ -89,6 +90,12 @@ namespace Tests.Arken.Audio
         {
             DrasavoAudio audio = new DrasavoAudio(name, "", "", false);
             foreach (string v in variants) audio.AddTrack(v, v + ".wav", Wav(seconds));
+            return SaveSFX(audio);
+        }
+
+        static ContentItem SaveSFX(DrasavoAudio audio)
+        {
+            string name = audio.Name;
             string meta = FilePathLocation.ReturnNewSFXPath() + name + ".rwmeta";
             FilesManager.SaveFile(audio, Path.ChangeExtension(meta, ".rwfile"));
             ArkenAudioMeta audioMeta = new ArkenAudioMeta(audio);
@@ -112,6 +119,7 @@ namespace Tests.Arken.Audio
             refs.rightClickButton = Resources.Load<GameObject>("Prefabs/UI/RightClickButton");
             refs.rightClickDivider = Resources.Load<GameObject>("Prefabs/UI/RightClickDivider");
             refs.drasavoBarButton = Resources.Load<GameObject>("Prefabs/UI/DrasavoBarButton");
+            refs.drasavoTextButton = Resources.Load<GameObject>("Prefabs/UI/DrasavoTextButton");
             CanvasManager.Initialize();
         }
 
@@ -597,6 +605,319 @@ namespace Tests.Arken.Audio
             AmbienceOptionButton panning = Array.Find(AmbiencePanel.instance.holder.GetComponentsInChildren<AmbienceOptionButton>(), o => o.optionText.Text == "Panning");
             Assert.Equal(-0.5f, panning.valueSlider.value);
             Assert.Equal(-0.5f, ((AmbiencePreset)FilesManager.LoadFile(path)).AllTracks[0].As<AmbienceTrack>().GetValueForOption("Panning", 0f));
+        }
+
+        // issue 4: Ogg Vorbis and MP3 (half a second of tone each, made by oggenc and lame at 32 kHz) decode through the audio stand-in
+        [Fact]
+        public void OggAndMp3EffectsPlayDecodedFromTheirFiles()
+        {
+            foreach (string file in new[] { "tone.mp3", "tone.ogg" })
+            {
+                DrasavoAudio audio = new DrasavoAudio(Path.GetExtension(file).Substring(1), "", "", false);
+                audio.AddTrack("Tone", file, File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Arken", "Audio", "Data", file)));
+                SFXPlayer.PlaySFX(SaveSFX(audio));
+                RunUntil(() => PlayingSources().Length > 0);
+
+                AudioClip clip = Assert.Single(PlayingSources()).clip;
+                Assert.InRange(clip.length, 0.45f, 0.75f);
+                float[] samples = new float[clip.samples * clip.channels];
+                clip.GetData(samples, 0);
+                Assert.Contains(samples, v => Math.Abs(v) > 0.1f);
+                UnityEngine.Object.Destroy(PlayingSources()[0].gameObject);
+                EngineHost.RunFrame();
+            }
+        }
+
+        // audio-28
+        [Fact]
+        public void MainSceneWarmsTheIndexWithPlaylistsPresetsAndPalettes()
+        {
+            FilesManager.SaveFile(new ArkenPlaylist("Tavern"), FilePathLocation.ReturnPlaylistBasePath() + "Tavern.rwpl");
+            FilesManager.SaveFile(new AmbiencePreset("Storm"), FilePathLocation.ReturnAmbiencePresetBasePath() + "Storm.rwamb");
+
+            LoadMainScene();
+            Func<string, string[]> names = type => DrasavoLibraryUpgrade.GetContentForType(type, "").ConvertAll(c => Path.GetFileName(c.FilePath)).ToArray();
+            RunUntil(() => names("arkenplaylist").Length > 0 && names("ambiencepreset").Length > 0, 1500);
+
+            Assert.Equal(new[] { "Tavern.rwpl" }, names("arkenplaylist"));
+            Assert.Equal(new[] { "Storm.rwamb" }, names("ambiencepreset"));
+        }
+
+        // audio-29
+        [Fact]
+        public void SpaceLogsTheEmptyOfficialAmbiencePresets()
+        {
+            // The pack's folder with its meta (not marked official: no licence is at hand, and none is faked).
+            FilesManager.SaveFile(new ArkenPackMeta("Belveto", "Quavobex"), FilePathLocation.ReturnPackPath("Quavobex", "Belveto") + "Belveto.rwmeta");
+            DrasavoLibraryUpgrade.Initialize();
+            string folder = FilesManager.GetBasePathForType("Belveto", "Quavobex", "ambience preset");
+            AmbiencePreset full = new AmbiencePreset("Rainy");
+            full.AddTrack(SaveSFX("Rain", 0.1f, "Rain 1"));
+            FilesManager.SaveFile(full, folder + "Rainy.rwamb");
+            FilesManager.SaveFile(new AmbiencePreset("Quiet"), folder + "Quiet.rwamb");
+            System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
+            Application.LogCallback keep = (text, trace, type) => log.Add(text);
+            Application.logMessageReceived += keep;
+            new GameObject("Check").AddComponent<ReturnEmptyAmbiences>();
+
+            Input.SetKey(KeyCode.Space, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Space, false);
+            RunUntil(() => log.Contains("Complete!"), 30);
+            Application.logMessageReceived -= keep;
+
+            Assert.Single(log, l => l.StartsWith("Empty preset: Quiet"));
+            Assert.DoesNotContain(log, l => l.Contains("Rainy"));
+        }
+
+        // PlaylistMenu in the main scene (audio-10)
+        [Fact]
+        public void MainScenePlaylistMenuCreatesAPlaylistAndOpensIt()
+        {
+            LoadMainScene();
+
+            PlaylistMenu.instance.CreatePlaylist();
+            Answer("Tavern");
+
+            string path = FilePathLocation.ReturnPlaylistBasePath() + "Tavern.rwpl";
+            Assert.Equal("Tavern", ((ArkenPlaylist)FilesManager.LoadFile(path)).Name);
+            Assert.True(File.Exists(Path.ChangeExtension(path, ".rwmeta")));
+            Assert.Equal("Tavern", PlaylistPanel.instance.playlistNameText.Text);
+        }
+
+        // audio-7
+        [Fact]
+        public void ReverbWindowSavesANamedPresetTheTrackKeepsAndItsSourcesPlayWith()
+        {
+            LoadMainScene();
+            AmbiencePreset preset = new AmbiencePreset("Cave");
+            preset.AddTrack(SaveSFX("Drip", 1f, "Drip 1"));
+            string path = FilePathLocation.ReturnAmbiencePresetBasePath() + "Cave.rwamb";
+            FilesManager.SaveFile(preset, path);
+            AmbiencePanel.instance.Initialize(DrasavoLibraryUpgrade.GetContentForFilepath(path));
+            EngineHost.RunFrames(3);
+            FileSelection.IconSelected(AmbiencePanel.instance.holder.GetComponentInChildren<AmbienceTrackButton>().GetComponent<MultiSelectable>());
+            RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("add effect", new ContentItem("", new System.Collections.Generic.KeyValuePair<string, DrasavoReverbPreset>("Reverb", new DrasavoReverbPreset("")))));
+            EngineHost.RunFrames(2);
+
+            Array.Find(AmbiencePanel.instance.holder.GetComponentsInChildren<AmbienceOptionButton>(), o => o.optionText.Text == "Reverb").Edit();
+            ReverbWindowUI window = WindowManager.WindowObjectForName("Reverb Settings", "reverb settings").GetComponent<ReverbWindowUI>();
+            window.CreatePreset();
+            Answer("Hall");
+            window.fileHolder.GetComponentInChildren<ReverbCustomPresetButton>().GetComponent<TextButton>().onClick.Invoke();
+            window.dryLevelSlider.value = -500;
+            UnityEngine.Object.Destroy(window.gameObject);
+            EngineHost.RunFrame();
+
+            DrasavoReverbPreset saved = Assert.Single((System.Collections.Generic.List<DrasavoReverbPreset>)FilesManager.LoadFile(FilePathLocation.ReturnPackPath() + "Audio/ReverbPresets.rwreverb"));
+            Assert.Equal(("Hall", -500f), (saved.Name, saved._dryLevel));
+            DrasavoReverbPreset kept = ((AmbiencePreset)FilesManager.LoadFile(path)).AllTracks[0].As<AmbienceTrack>().Reverb;
+            Assert.Equal(("Hall", -500f), (kept.Name, kept._dryLevel));
+            AmbiencePlayer.RemoveActiveAmbience(AmbiencePlayer.ActiveAmbiences[0], false);
+            AmbiencePlayer.AddActiveAmbience(new ContentItem(path, FilesManager.LoadFile(path)));
+            RunUntil(() => PlayingSources().Length > 0);
+            Assert.Equal(-500f, Assert.Single(PlayingSources()).GetComponent<AudioReverbFilter>().dryLevel);
+        }
+
+        /// <summary>
+        /// The sound service's stand-in on a free loopback port, with one accepted token and one soundset ("Tavern": a mood,
+        /// an ambience element and a global one-shot); returns its data folder. The caller stops it with StopSoundService.
+        /// </summary>
+        System.Net.HttpListener StartSoundService(out string data)
+        {
+            data = Path.Combine(folder, "ServerData");
+            string api = "https://www.syrinscape.com/online/frontend-api/";
+            Directory.CreateDirectory(Path.Combine(data, "syrinscape", "moods"));
+            Directory.CreateDirectory(Path.Combine(data, "syrinscape", "elements"));
+            File.WriteAllText(Path.Combine(data, "syrinscape-tokens.txt"), "good-token\n");
+            File.WriteAllText(Path.Combine(data, "syrinscape", "soundsets.json"), "[{\"name\":\"Tavern\",\"uuid\":\"u1\",\"url\":\"" + api + "soundsets/1/\",\"pk\":\"1\"}]");
+            File.WriteAllText(Path.Combine(data, "syrinscape", "moods", "u1.json"), "[{\"name\":\"Bustling\",\"url\":\"" + api + "moods/5/\",\"pk\":\"5\"}]");
+            File.WriteAllText(Path.Combine(data, "syrinscape", "elements", "u1.json"), "[{\"name\":\"Crowd\",\"url\":\"" + api + "elements/12/\",\"icon\":\"null\",\"element_type\":\"sfx\",\"pk\":\"12\"}]");
+            File.WriteAllText(Path.Combine(data, "syrinscape", "global-elements.json"), "[{\"name\":\"Thunder\",\"url\":\"" + api + "global-elements/3/\",\"icon\":\"null\",\"element_type\":\"oneshot\",\"pk\":\"3\",\"soundset\":\"" + api + "soundsets/1/\"}]");
+            System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            Environment.SetEnvironmentVariable("ARKEN_WEB_BASE", "http://127.0.0.1:" + port);
+            return Servers.Program.Serve(port, data);
+        }
+
+        static void StopSoundService(System.Net.HttpListener server)
+        {
+            server.Stop();
+            Environment.SetEnvironmentVariable("ARKEN_WEB_BASE", Tests.WebBase.None);
+            AccountManager.SetSyrinscapeToken("");
+            AccountManager.SetSyrinscapeTokenValid(false);
+        }
+
+        // audio-24
+        [Fact]
+        public void SyrinscapeTokenIsCheckedWithTheServiceAndItsStatusShown()
+        {
+            System.Net.HttpListener server = StartSoundService(out string data);
+            try
+            {
+                LoadMainScene();
+                GameObject go = new GameObject("Syrinscape settings", typeof(RectTransform));
+                go.SetActive(false);
+                SyrinscapePanel panel = go.AddComponent<SyrinscapePanel>();
+                panel.syrinscapeTokenField = go.AddComponent<TMPro.TMP_InputField>();
+                panel.syrinscapeTokenStatus = new GameObject("Token status").AddComponent<DrasavoText>();
+                panel.syrinscapePlayerStatus = new GameObject("Player status").AddComponent<DrasavoText>();
+                panel.readyTextObj = new GameObject("Ready");
+                go.SetActive(true);
+                EngineHost.RunFrame();
+
+                panel.SetSyrinscapeToken("wrong-token");
+                Assert.Contains("CHECKING TOKEN", panel.syrinscapeTokenStatus.text);
+                RunUntil(() => panel.syrinscapeTokenStatus.text == "Token Invalid", 1500);
+                Assert.Equal("Token Invalid", panel.syrinscapeTokenStatus.text);
+
+                panel.SetSyrinscapeToken("good-token");
+                RunUntil(() => AccountManager.ValidSyrinscapeToken, 1500);
+                Assert.Equal("Token valid", panel.syrinscapeTokenStatus.text);
+                Assert.Equal("good-token", ConfigFileManager.GetVariable("SyrinscapeToken", ""));
+                Assert.Equal("Online Player not running", panel.syrinscapePlayerStatus.text);
+                Assert.False(panel.readyTextObj.activeSelf);
+            }
+            finally { StopSoundService(server); }
+        }
+
+        // audio-25
+        [Fact]
+        public void SyrinscapeSoundsetsComeFromTheServiceAndAnElementPlaysAndSetsItsVolumeThere()
+        {
+            System.Net.HttpListener server = StartSoundService(out string data);
+            try
+            {
+                LoadMainScene();
+                GameObject content = new GameObject("Pack content", typeof(RectTransform));
+                SyrinscapeUIManager ui = new GameObject("Syrinscape", typeof(RectTransform)).AddComponent<SyrinscapeUIManager>();
+                ui.transform.SetParent(content.transform, false);
+                new GameObject("Next section", typeof(RectTransform)).transform.SetParent(content.transform, false);
+                ui.packContentPanel = content.transform;
+                ui.elementButtonCanvas = new GameObject("Elements", typeof(RectTransform)).transform;
+                ui.musicPanel = new GameObject("Music", typeof(RectTransform)).transform;
+                ui.ambientPanel = new GameObject("Ambient", typeof(RectTransform)).transform;
+                ui.tracksPanel = new GameObject("Tracks", typeof(RectTransform)).transform;
+                ui.sender = SyrinscapeSender.instance;
+
+                AccountManager.SetSyrinscapeToken("good-token");
+                RunUntil(() => SyrinscapeManager.AllSoundsets?.Count == 1 && SyrinscapeManager.AllSoundsets[0].Moods.Count == 1
+                    && SyrinscapeManager.AllSoundsets[0].Elements.Count == 1 && SyrinscapeManager.AllSoundsets[0].GlobalElements.Count == 1, 1500);
+                ui.SyrinscapeOpened();
+                SyrinscapeSoundsetButton soundset = Assert.Single(content.GetComponentsInChildren<SyrinscapeSoundsetButton>());
+                Assert.Equal("Tavern", soundset.myText.text);
+                soundset.GetComponent<Button>().onClick.Invoke();
+                EngineHost.RunFrame();
+
+                Assert.Equal("Bustling", Assert.Single(content.GetComponentsInChildren<SyrinscapeMoodButton>()).myText.text);
+                Assert.Equal("Thunder", Assert.Single(ui.elementButtonCanvas.GetComponentsInChildren<SyrinscapeElementButton>()).myText.text);
+                SyrinscapeAmbienceButton crowd = Assert.Single(ui.ambientPanel.GetComponentsInChildren<SyrinscapeAmbienceButton>());
+                crowd.GetComponent<Button>().onClick.Invoke();
+                crowd.volumeSlider.value = 0.5f;
+                string log = Path.Combine(data, "posted", "syrinscape.log");
+                RunUntil(() => File.Exists(log) && File.ReadAllLines(log).Length == 2, 1500);
+
+                string[] requests = File.ReadAllLines(log);
+                Assert.Single(requests, l => l.EndsWith("request=GET%20elements%2F12%2Fplay"));
+                Assert.Single(requests, l => l.EndsWith("current_volume=0.5&request=POST%20elements%2F12%2Fset_current_volume"));
+            }
+            finally { StopSoundService(server); }
+        }
+
+        // audio-4
+        [Fact]
+        public void AmbiencePresetRowCopiesItsTurnOnLinkAndRenamesThePreset()
+        {
+            LoadMainScene();
+            AmbienceMenu.instance.CreateAmbiencePreset();
+            Answer("Storm");
+            Action<string> choose = label =>
+            {
+                DrasavoFileButton row = Assert.Single(AmbienceMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>());
+                UnityEngine.EventSystems.ExecuteEvents.Execute(row.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Right }, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+                EngineHost.RunFrame();
+                RightClickButton2 button = Array.Find(UnityEngine.Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == label);
+                UnityEngine.EventSystems.ExecuteEvents.Execute(button.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left }, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+                EngineHost.RunFrames(2);
+            };
+
+            choose("Copy URI string (Turn on)");
+            Assert.Equal("QuavobexMT:AMBON|MyAssets/AmbiencePresets/Storm.rwmeta", GUIUtility.systemCopyBuffer);
+            choose("Rename");
+            Answer("Downpour");
+
+            string folder = FilePathLocation.ReturnAmbiencePresetBasePath();
+            Assert.Equal(new[] { "Downpour.rwamb", "Downpour.rwmeta" }, Array.ConvertAll(Directory.GetFiles(folder), Path.GetFileName).OrderBy(f => f).ToArray());
+        }
+
+        // audio-26
+        [Fact]
+        public void LegacySongsAndEffectsAreUpgradedIntoTheAudioFolderWithTheirMetas()
+        {
+            LoadMainScene();
+            Song song = new Song("", "Old Tune", "");
+            song.AddTrack("Main", "Main.wav", Wav(0.1f));
+            FilesManager.SaveFile(song, FilePathLocation.ReturnSongPath("", "") + "Old Tune.rwfile");
+            SoundEffect door = new SoundEffect("Door", "", "");
+            door.AddTrack("Creak", "Creak.wav", Wav(0.1f));
+            FilesManager.SaveFile(door, FilePathLocation.ReturnSFXPath("", "") + "Door.rwfile");
+
+            AudioUpgrade.UpgradeAudio();
+            RunUntil(() => UnityEngine.Object.FindObjectOfType<AlertPrompt>() != null);
+
+            DrasavoAudio tune = (DrasavoAudio)FilesManager.LoadFile(FilePathLocation.ReturnNewSongPath("", "") + "Old Tune.rwfile");
+            DrasavoAudio creak = (DrasavoAudio)FilesManager.LoadFile(FilePathLocation.ReturnNewSFXPath("", "") + "Door.rwfile");
+            Assert.Equal((true, "Main"), (tune.IsSong, Assert.Single(tune.GetTrackNames())));
+            Assert.Equal((false, "Creak"), (creak.IsSong, Assert.Single(creak.GetTrackNames())));
+            Assert.Equal("Old Tune", ((ArkenAudioMeta)FilesManager.LoadFile(FilePathLocation.ReturnNewSongPath("", "") + "Old Tune.rwmeta")).Name);
+            Assert.True(File.Exists(FilePathLocation.ReturnSongPath("", "") + "Old Tune.rwfile"));
+        }
+
+        // audio-8
+        [Fact]
+        public void SoundLinkedToASelectedMapObjectBecomesItsGeneratedAmbience()
+        {
+            LoadMainScene();
+            // What the start's EverythingManager sets up for the map editor.
+            TileManager.Initialize();
+            SelectedContentManager.Initialize();
+            ContentEditingManager.Initialize();
+            MapManagerUpgrade.instance.NewMapPublic();
+            EngineHost.RunFrames(2);
+            DrasavoTilePresetBase crate = new DrasavoTilePresetBase("Crate", "", "", DrasavoTile.TileType.Object);
+            crate.SetUID(42);
+            SelectedContentManager.AddSelectedContent(crate);
+            // The map panel's ambience section, as the object options panel holds it.
+            GameObject go = new GameObject("Ambience options", typeof(RectTransform));
+            go.SetActive(false);
+            CustomiseAmbiencePanel panel = go.AddComponent<CustomiseAmbiencePanel>();
+            panel.mapAmbienceVolumeWarning = new GameObject("Warning");
+            panel.ambienceActiveToggle = new GameObject("Active").AddComponent<ArkenCheckbox>();
+            panel.playWhileHidden = new GameObject("Hidden").AddComponent<ArkenCheckbox>();
+            panel.playOnAllLevels = new GameObject("All levels").AddComponent<ArkenCheckbox>();
+            panel.innerRadius = new GameObject("Radius").AddComponent<DrasavoSlider>();
+            panel.falloffRadius = new GameObject("Falloff").AddComponent<DrasavoSlider>();
+            panel.volume = new GameObject("Volume").AddComponent<DrasavoSlider>();
+            panel.activeTimeMin = new GameObject("From").AddComponent<DrasavoSlider>();
+            panel.activeTimeMax = new GameObject("To").AddComponent<DrasavoSlider>();
+            panel.dropAmbienceBox = new GameObject("Drop").AddComponent<ArkenDropContentBox>();
+            panel.dropAmbienceBox.myText = panel.dropAmbienceBox.gameObject.AddComponent<DrasavoText>();
+            panel.dropAmbienceBox.dropBoxImg = new GameObject("Box").AddComponent<DrasavoUIImage>();
+            panel.ambienceSetButtons = new System.Collections.Generic.List<GameObject> { new GameObject("Clear") };
+            go.SetActive(true);
+
+            panel.SetAmbience(SaveSFX("Water", 1f, "Water 1"));
+            panel.volume.value = 0.3f;
+
+            string generated = FilePathLocation.ReturnAmbiencePresetBasePath() + "Generated/" + Utilities.AllowableFilenameString(MapManagerUpgrade.CurrentMap.Name) + "/" + crate.UID + "-Water";
+            Assert.Equal("Water", ((AmbiencePreset)FilesManager.LoadFile(generated + ".rwamb")).AllTracks[0].As<AmbienceTrack>().Name);
+            Assert.True(File.Exists(generated + ".rwmeta"));
+            Assert.True(crate.Ambience.Active);
+            Assert.Equal(generated + ".rwamb", FilePathLocation.dataPath + crate.Ambience.Path);
+            Assert.Equal(0.3f, crate.Ambience.Volume);
+            Assert.Equal("Water", panel.dropAmbienceBox.myText.Text);
         }
     }
 }
