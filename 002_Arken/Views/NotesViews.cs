@@ -189,7 +189,7 @@ public static class NotesViews
     /// turn, two levels deep. The note window a field UI points back to is set by its Initialize,
     /// not here.
     /// </summary>
-    static void Fill(Component c, int depth)
+    internal static void Fill(Component c, int depth)
     {
         for (Type type = c.GetType(); Project(type); type = type.BaseType)
         {

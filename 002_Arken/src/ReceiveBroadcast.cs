@@ -9,6 +9,8 @@ using System.Threading.Tasks;
 
 public class ReceiveBroadcast : MonoBehaviour
 {
+    /// <summary>The discovery port touch clients and the hotkey app announce themselves to.</summary>
+    public static int port = 11811;
     private UdpClient _udpClient;
     public OSCTransmitter transmitter;
     bool inRoutine;
@@ -17,7 +19,7 @@ public class ReceiveBroadcast : MonoBehaviour
     void Start()
     {
 
-        _udpClient = new UdpClient(11811, AddressFamily.InterNetwork);
+        _udpClient = new UdpClient(port, AddressFamily.InterNetwork);
         connected = false;
         inRoutine = false;
         StartCoroutine(ReceiveBroadcastMsg());

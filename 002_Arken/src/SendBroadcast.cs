@@ -9,6 +9,8 @@ public class SendBroadcast : MonoBehaviour
 {
 
     public static SendBroadcast instance;
+    /// <summary>Where the announcements go: the LAN broadcast address unless the start points it elsewhere.</summary>
+    public static IPEndPoint broadcastEndPoint = new IPEndPoint(IPAddress.Broadcast, 8888);
 
     private void Awake()
     {
@@ -35,7 +37,7 @@ public class SendBroadcast : MonoBehaviour
         {
             UdpClient client = new UdpClient();
             client.EnableBroadcast = true;
-            IPEndPoint ip = new IPEndPoint(IPAddress.Broadcast, 8888);
+            IPEndPoint ip = broadcastEndPoint;
 
             byte[] bytes = System.Text.Encoding.ASCII.GetBytes("Toolkit");
             client.Send(bytes, bytes.Length, ip);
@@ -81,7 +83,7 @@ public class SendBroadcast : MonoBehaviour
 
                                 client.EnableBroadcast = true;
                                 byte[] bytes = System.Text.Encoding.ASCII.GetBytes("Toolkit");
-                                IPEndPoint ip = new IPEndPoint(IPAddress.Broadcast, 8888);
+                                IPEndPoint ip = broadcastEndPoint;
                                 client.Send(bytes, bytes.Length, ip);
 
                                 Debug.Log("Sending data: " + address.Address);
@@ -100,7 +102,7 @@ public class SendBroadcast : MonoBehaviour
         {
             UdpClient client = new UdpClient();
             client.EnableBroadcast = true;
-            IPEndPoint ip = new IPEndPoint(IPAddress.Broadcast, 8888);
+            IPEndPoint ip = broadcastEndPoint;
 
             byte[] bytes = System.Text.Encoding.ASCII.GetBytes("ToolkitClose");
             client.Send(bytes, bytes.Length, ip);
@@ -115,7 +117,7 @@ public class SendBroadcast : MonoBehaviour
     {
         UdpClient client = new UdpClient();
             client.EnableBroadcast = true;
-            IPEndPoint ip = new IPEndPoint(IPAddress.Broadcast, 8888);
+            IPEndPoint ip = broadcastEndPoint;
 
             byte[] bytes = System.Text.Encoding.ASCII.GetBytes("TouchClientClose");
             client.Send(bytes, bytes.Length, ip);

@@ -1,0 +1,165 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using extOSC;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Tests.Arken.Launcher
+{
+    /// <summary>
+    /// The Toolkit's main scene with its LAN ends on loopback ports of this test: the OSC receiver,
+    /// the discovery listener, the broadcast target, and a touch client (or hotkey app) played by
+    /// the test on its own UDP socket.
+    /// </summary>
+    public class TouchClientJobTests : Tests.Arken.Core.ToolkitFolder, IDisposable
+    {
+        readonly int oscPort = FreePort(), discoveryPort = FreePort(), broadcastPort = FreePort();
+        readonly UdpClient device = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+
+        public TouchClientJobTests()
+        {
+            Environment.SetEnvironmentVariable("ARKEN_OSC_PORT", oscPort.ToString());
+            Environment.SetEnvironmentVariable("ARKEN_DISCOVERY_PORT", discoveryPort.ToString());
+            Environment.SetEnvironmentVariable("ARKEN_BROADCAST_PORT", broadcastPort.ToString());
+            Environment.SetEnvironmentVariable("ARKEN_OSC_REMOTE_PORT", ((IPEndPoint)device.Client.LocalEndPoint).Port.ToString());
+            try { StartMainScene(); }
+            catch { Dispose(); throw; }
+        }
+
+        public new void Dispose()
+        {
+            foreach (string s in new[] { "ARKEN_OSC_PORT", "ARKEN_DISCOVERY_PORT", "ARKEN_BROADCAST_PORT", "ARKEN_OSC_REMOTE_PORT" })
+                Environment.SetEnvironmentVariable(s, null);
+            device.Close();
+            base.Dispose();
+        }
+
+        [Fact] // launcher-34: the hotkey app announces itself, then renames an app ID; the hotkey follows and is saved
+        public void HotkeyAppRenamesItsButton()
+        {
+            HotkeyManager.AssignHotkey("Undo", new HotkeyManager.Hotkey("deck-7", false, false), false);
+            Announce("HotkeyApp");
+            Assert.True(RunUntil(() => OSCTransmitter.instance.RemoteHost == "127.0.0.1"));
+            Osc("/HKEYAPPRENAME", "deck-7|deck-9");
+            Assert.True(RunUntil(() => HotkeyManager.FunctionForHotkey(new HotkeyManager.Hotkey("deck-9", false, false)).Contains("Undo")));
+            HotkeyManager.ChangeProfile(FilesManager.LoadFile(FilePathLocation.miscPath + HotkeyManager.SelectedProfile + ".rwhk") as HotkeyManager.HotkeyProfile);
+            Assert.Equal(new[] { "Undo" }, HotkeyManager.FunctionForHotkey(new HotkeyManager.Hotkey("deck-9", false, false)).ToArray());
+            Assert.Empty(HotkeyManager.FunctionForHotkey(new HotkeyManager.Hotkey("deck-7", false, false)));
+        }
+
+        [Fact] // launcher-35: a touch client's announcement lists it in the touch panel with the widget's notice; the Toolkit announces itself
+        public void AnnouncedTouchClientIsListed()
+        {
+            using (var listener = new UdpClient(new IPEndPoint(IPAddress.Loopback, broadcastPort)))
+            {
+                var panel = OpenTouchPanel();
+                Announce("TouchClient-Table");
+                Assert.True(RunUntil(() => TouchClientConnectionManager.DiscoveredTouchClients.Count == 1));
+                EngineHost.RunFrame();
+                Assert.Equal("Table\n127.0.0.1", panel.touchClientList.GetComponentInChildren<DetectedTouchClientBtn>().clientNameText.Text);
+                Assert.True(TouchScreenManager.instance.touchScreenWidget.GetComponent<TouchScreenWidget>().touchNotification.activeSelf);
+
+                EngineHost.FrameDeltaTime = 0.5f;
+                EngineHost.RunFrames(8);
+                EngineHost.FrameDeltaTime = 1f / 60f;
+                var from = new IPEndPoint(IPAddress.Any, 0);
+                listener.Client.ReceiveTimeout = 2000;
+                Assert.Equal("Toolkit", Encoding.ASCII.GetString(listener.Receive(ref from)));
+            }
+        }
+
+        [Fact] // launcher-36: the listed client's button connects through the /TouchClient handshake; the panel's disconnect tells the client
+        public void ListedClientConnectsAndDisconnects()
+        {
+            var panel = OpenTouchPanel();
+            Announce("TouchClient-Table");
+            Assert.True(RunUntil(() => panel.touchClientList.GetComponentInChildren<DetectedTouchClientBtn>() != null));
+            ExecuteEvents.Execute(panel.touchClientList.GetComponentInChildren<DetectedTouchClientBtn>().connectBtn.gameObject,
+                new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            Assert.Equal("/TouchClient ToolkitConnection", Received());
+            Osc("/TouchClient", "TouchConnected");
+            Assert.Equal("/TouchClient ToolkitVerified", Received());
+            Osc("/TouchClient", "TouchVerified");
+            Assert.True(RunUntil(() => TouchClientConnectionManager.ConnectedTouchClient != null));
+            Assert.Equal("Table", TouchClientConnectionManager.ConnectedTouchClient.Name);
+            Assert.True(panel.touchClientPropertiesHolder.activeSelf);
+            Assert.False(panel.detectedTouchClientsHolder.activeSelf);
+
+            panel.DisconnectTouchClient();
+            EngineHost.RunFrame();
+            UnityEngine.Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+            Assert.Equal("/TouchClient ToolkitDisconnect", Received());
+            Assert.Null(TouchClientConnectionManager.ConnectedTouchClient);
+            Assert.True(panel.detectedTouchClientsHolder.activeSelf);
+        }
+
+        [Fact] // launcher-36: a typed address that never answers gives "Connection failed!" after 3 s
+        public void UnansweredConnectionFails()
+        {
+            var panel = OpenTouchPanel();
+            panel.directConnectionInput.text = "127.0.0.1";
+            panel.DirectTouchClientConnection();
+            Assert.Equal("/TouchClient ToolkitConnection", Received());
+            EngineHost.FrameDeltaTime = 0.5f;
+            EngineHost.RunFrames(8);
+            EngineHost.FrameDeltaTime = 1f / 60f;
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<TempPromptObject>(), p => p.promptText.Text == "Connection failed!");
+            Assert.Null(TouchClientConnectionManager.ConnectedTouchClient);
+        }
+
+        static TouchFogSettingsPanel OpenTouchPanel()
+        {
+            var panel = GameObject.FindWithTag("MainMenuCanvas").GetComponentsInChildren<TouchFogSettingsPanel>(true).Single();
+            panel.gameObject.SetActive(true);
+            return panel;
+        }
+
+        void Announce(string text)
+        {
+            byte[] b = Encoding.ASCII.GetBytes(text);
+            device.Send(b, b.Length, new IPEndPoint(IPAddress.Loopback, discoveryPort));
+        }
+
+        void Osc(string address, string value)
+        {
+            byte[] b = new OSCMessage(address, OSCValue.String(value)).ToPacket();
+            device.Send(b, b.Length, new IPEndPoint(IPAddress.Loopback, oscPort));
+        }
+
+        /// <summary>The next OSC message the Toolkit sends the device, running frames meanwhile.</summary>
+        string Received()
+        {
+            string message = null;
+            RunUntil(() =>
+            {
+                if (device.Available == 0) return false;
+                var from = new IPEndPoint(IPAddress.Any, 0);
+                byte[] d = device.Receive(ref from);
+                message = OSCMessage.FromPacket(d, 0, d.Length)[0].ToString();
+                return true;
+            });
+            return message;
+        }
+
+        static bool RunUntil(Func<bool> condition)
+        {
+            for (int i = 0; i < 1000; i++)
+            {
+                if (condition()) return true;
+                EngineHost.RunFrame();
+                Thread.Sleep(3);
+            }
+            return false;
+        }
+
+        static int FreePort()
+        {
+            using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+        }
+    }
+}
