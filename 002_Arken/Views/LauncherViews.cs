@@ -56,8 +56,8 @@ public static class LauncherViews
             NotesViews.Fill(second, 0);
             foreach (string field in new[] { "widthField", "heightField", "squareSizeField", "streamFramerateField" })
                 Set(second, field, Input(second.gameObject, field));
-            Set(second, "unitTypeDropdown", Node("unitTypeDropdown", second.transform, typeof(Image), typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>());
-            Set(second, "streamSizeDropdown", Node("streamSizeDropdown", second.transform, typeof(Image), typeof(DrasavoDropdown)).GetComponent<DrasavoDropdown>());
+            Set(second, "unitTypeDropdown", Dropdown<TMP_Dropdown>(second.transform, "unitTypeDropdown", "Centimetres", "Inches"));
+            Set(second, "streamSizeDropdown", Dropdown<DrasavoDropdown>(second.transform, "streamSizeDropdown", "4K", "1080p", "720p", "576p"));
             panel.playerScreenFunctionBtn.onClick.AddListener(() => panel.SetSelectedScreenMode(1));
             panel.gmScreenFunctionBtn.onClick.AddListener(() => panel.SetSelectedScreenMode(2));
             panel.activateScreenBtn.AddComponent<Image>();
@@ -116,6 +116,9 @@ public static class LauncherViews
         playerScreen.splashImage = Node("Splash", playerCanvas.transform, typeof(DrasavoUIRawImage)).GetComponent<DrasavoUIRawImage>();
         playerScreen.filterImage = Node("Filter", playerCanvas.transform, typeof(DrasavoUIRawImage)).GetComponent<DrasavoUIRawImage>();
         playerScreen.filterImage.material = new Material(Shader.Find("UI/PlayerFilter"));
+        // What the player camera renders into, shown on the player canvas (the dice one turns for portrait screens).
+        Node("PlayerMapCanvasTarget", playerCanvas.transform, typeof(RawImage)).tag = "PlayerMapCanvasTarget";
+        Node("PlayerDiceCanvasTarget", playerCanvas.transform, typeof(RawImage)).tag = "PlayerDiceCanvasTarget";
 
         // A root of its own: the main canvas wakes before the streaming manager it reads.
         Filled<PlayerScreenWidget>("PlayerScreenWidget");
@@ -123,10 +126,9 @@ public static class LauncherViews
         GameObject display = Filled<GMScreenDisplay>("DisplaySettings", false);
         display.transform.SetParent(canvas, false);
         GMScreenDisplay gm = display.GetComponent<GMScreenDisplay>();
-        Set(gm, "resolutions", Node("Resolutions", display.transform, typeof(Image), typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>());
-        Set(gm, "fullscreenDropdown", Node("Fullscreen", display.transform, typeof(Image), typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>());
-        DrasavoDropdown uiSize = Node("UISize", display.transform, typeof(Image), typeof(DrasavoDropdown)).GetComponent<DrasavoDropdown>();
-        uiSize.options = new List<TMP_Dropdown.OptionData> { new TMP_Dropdown.OptionData("Small"), new TMP_Dropdown.OptionData("Medium"), new TMP_Dropdown.OptionData("Large"), new TMP_Dropdown.OptionData("Huge") };
+        Set(gm, "resolutions", Dropdown<TMP_Dropdown>(display.transform, "Resolutions"));
+        Set(gm, "fullscreenDropdown", Dropdown<TMP_Dropdown>(display.transform, "Fullscreen", "Fullscreen", "Windowed"));
+        DrasavoDropdown uiSize = Dropdown<DrasavoDropdown>(display.transform, "UISize", "Small", "Medium", "Large", "Huge");
         uiSize.onValueChanged.AddListener(gm.SetUISize);
         Set(gm, "uiSizeOption", uiSize);
 
@@ -148,6 +150,14 @@ public static class LauncherViews
             button.targetGraphic = button.textComponent = button.GetComponent<DrasavoText>();
         g.SetActive(active);
         return g;
+    }
+
+    static T Dropdown<T>(Transform parent, string name, params string[] options) where T : TMP_Dropdown
+    {
+        T dropdown = Node(name, parent, typeof(Image), typeof(T)).GetComponent<T>();
+        foreach (string option in options)
+            dropdown.options.Add(new TMP_Dropdown.OptionData(option));
+        return dropdown;
     }
 
     static TMP_InputField Input(GameObject parent, string name)

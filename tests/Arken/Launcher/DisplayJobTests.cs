@@ -1,0 +1,154 @@
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Tests.Arken.Launcher
+{
+    /// <summary>The main display, extra screens, screen profiles and the player screen in the running Toolkit.</summary>
+    public class DisplayJobTests : Tests.Arken.Core.ToolkitFolder
+    {
+        public DisplayJobTests()
+        {
+            Display.Connect(1280, 720);
+            try { StartMainScene(); }
+            catch { Dispose(); throw; }
+        }
+
+        static GMScreenDisplay OpenDisplaySettings()
+        {
+            var panel = GameObject.FindWithTag("MainMenuCanvas").GetComponentsInChildren<GMScreenDisplay>(true).Single();
+            panel.gameObject.SetActive(true);
+            EngineHost.RunFrame();
+            return panel;
+        }
+
+        static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o);
+        }
+
+        static void Click(Component c)
+        {
+            ExecuteEvents.Execute(c.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+        }
+
+        [Fact] // launcher-39: a resolution and windowed mode picked in the display settings are applied and kept; the UI size follows its dropdown
+        public void PickedResolutionIsAppliedAndSaved()
+        {
+            var panel = OpenDisplaySettings();
+            var resolutions = Field<TMP_Dropdown>(panel, "resolutions");
+            Field<TMP_Dropdown>(panel, "fullscreenDropdown").value = 1;
+            resolutions.value = resolutions.options.FindIndex(o => o.text == "1600 x 900");
+            Assert.Equal(1600, Screen.width);
+            Assert.Equal(900, Screen.height);
+            Assert.False(Screen.fullScreen);
+            Assert.Equal(1600, ConfigFileManager.GetVariable("MainScreenX", 0));
+            Assert.Equal(1, ConfigFileManager.GetVariable("MainScreenFullscreen", 0));
+
+            resolutions.value = resolutions.options.FindIndex(o => o.text == "1280 x 720");
+            Assert.Equal(1366, Screen.width); // never below 1366 x 768
+            Assert.Equal(768, Screen.height);
+
+            Field<ArkenDropdown>(panel, "uiSizeOption").value = 2;
+            Assert.Equal(2, UISettings.UISize);
+        }
+
+        [Fact] // launcher-40: the player screen widget's chooser puts the player view on the second screen, sized so a square is an inch
+        public void SecondScreenBecomesThePlayerScreen()
+        {
+            Object.FindObjectOfType<PlayerScreenWidget>().ActivatePlayerDisplay();
+            EngineHost.RunFrame();
+            var chooser = Object.FindObjectOfType<AddNewScreenPanel>();
+            Click(chooser.screenHolder.GetComponentsInChildren<ScreenSelectionButton>().Single(b => b.screenNumber.Text == "2").btn);
+            Click(chooser.playerScreenFunctionBtn);
+            var second = chooser.secondScreenPanel;
+            Field<TMP_InputField>(second, "widthField").text = "40";
+            Field<TMP_InputField>(second, "heightField").text = "22.5";
+            Field<TMP_Dropdown>(second, "unitTypeDropdown").value = 1;
+            Field<TMP_InputField>(second, "squareSizeField").text = "1";
+            Click(chooser.activateScreenBtn.GetComponent<UnityEngine.UI.Button>());
+            EngineHost.RunFrame();
+
+            Assert.True(Display.displays[1].active);
+            Assert.True(DisplayManager.PlayerScreenActivated);
+            Assert.Equal(1, DisplayManager.PlayerScreenNumber);
+            Assert.Equal(DisplayManager.DisplayType.PlayerScreen, DisplayManager.ActiveDisplayForDisplayNo(1).DisplayType);
+            Camera player = CameraManagement.GetCamera(CameraManagement.Cameras.Player);
+            Assert.Equal(28.8f, player.orthographicSize, 3); // 22.5 squares high: half of it, 2.56 units a square
+            Assert.Equal(1, player.targetDisplay);
+            Assert.Equal(1, GameObject.FindWithTag("PlayerCanvas").GetComponent<Canvas>().targetDisplay);
+            Assert.Equal("40", ConfigFileManager.GetVariable("SecondScreenX", ""));
+            Assert.Null(Object.FindObjectOfType<AddNewScreenPanel>());
+        }
+
+        [Fact] // launcher-42: a saved screen profile is listed, and selecting it (confirmed) brings its screens back
+        public void SavedScreenProfileIsRestored()
+        {
+            var panel = OpenDisplaySettings();
+            DisplayManager.SetMainDisplayProperties(0, 1600, 900, false);
+            DisplayManager.ActivateDisplay(1, "Table");
+            panel.SaveScreenProfile();
+            EngineHost.RunFrame();
+            Object.FindObjectOfType<TextEntryPrompt>().textInput.text = "Game Night";
+            Input.SetKey(KeyCode.Return, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Return, false);
+            EngineHost.RunFrames(2);
+            Assert.True(File.Exists(FilePathLocation.miscPath + Utilities.AllowableFilenameString("Game Night") + ".rwsp"));
+            var button = panel.screenProfilesHolder.GetComponentInChildren<ScreenProfileButton>();
+            Assert.Equal("Game Night", button.myBtn.Text);
+
+            DisplayManager.SetMainDisplayProperties(0, 1920, 1080, true);
+            DisplayManager.DeactivateDisplay(1);
+            Click(button.myBtn);
+            EngineHost.RunFrame();
+            Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+            Assert.Equal(1600, Screen.width);
+            Assert.False(Screen.fullScreen);
+            Assert.Equal("Table", DisplayManager.ActiveDisplayForDisplayNo(1).Name);
+            Assert.True(DisplayManager.DisplayActivated(1));
+        }
+
+        [Fact] // launcher-43: the player screen's hotkeys set its filter on the shader and fade its overlay
+        public void PlayerScreenHotkeysSetFilterAndOverlay()
+        {
+            var screen = GameObject.FindWithTag("PlayerCanvas").GetComponent<PlayerScreen>();
+            InputManager.ExternalHotkeyPress("Player Map Filter: Sepia");
+            EngineHost.RunFrame();
+            Assert.Equal(2, MapOptions.playerMapFilter);
+            Assert.Equal(2f, screen.filterImage.material.GetFloat("_FilterMode"));
+            InputManager.ExternalHotkeyPress("Enable Player Map Overlay");
+            EngineHost.RunFrame();
+            Assert.True(MapOptions.playerMapOverlayActive);
+        }
+
+        [Fact] // launcher-44: staff-only elements stay for a staff account and go for others or while it simulates a player
+        public void StaffOnlyElementsFollowTheAccount()
+        {
+            var staffOnly = new GameObject("StaffOnly", typeof(HideIfNotAdmin));
+            var simulated = new GameObject("ShownWhenSimulating", typeof(HideIfNotAdmin));
+            simulated.GetComponent<HideIfNotAdmin>().showIfSimulatingPlayer = true;
+            var admin = new GameObject("AdminSettings");
+            admin.SetActive(false);
+            admin.AddComponent<AdminSettingsPanel>();
+            try
+            {
+                AccountManager.SetUser("StaffOne");
+                EngineHost.RunFrame();
+                Assert.True(staffOnly.activeSelf);
+                admin.GetComponent<AdminSettingsPanel>().SetPlayerSimulation(true);
+                EngineHost.RunFrame();
+                Assert.False(staffOnly.activeSelf);
+                Assert.True(simulated.activeSelf);
+
+                AccountManager.SetUser("tester");
+                EngineHost.RunFrame();
+                Assert.False(simulated.activeSelf);
+            }
+            finally { AdminSettings.simulatePlayer = false; AccountManager.SetUser("tester"); }
+        }
+    }
+}
