@@ -81,7 +81,40 @@ namespace Tests.Arken.Launcher
             Assert.Equal(1, player.targetDisplay);
             Assert.Equal(1, GameObject.FindWithTag("PlayerCanvas").GetComponent<Canvas>().targetDisplay);
             Assert.Equal("40", ConfigFileManager.GetVariable("SecondScreenX", ""));
+            Assert.False(Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn.interactable); // launcher-49: OnPlayerScreenActivated
             Assert.Null(Object.FindObjectOfType<AddNewScreenPanel>());
+        }
+
+        [Fact] // launcher-41: choosing local streaming starts the bundled web server and the signaling, shows this machine's address and sizes the stream
+        public void LocalStreamingStartsTheWebServer()
+        {
+            string server = Application.streamingAssetsPath + "/StreamingWebserver/Windows/DrasavoWebServer.exe";
+            Directory.CreateDirectory(Path.GetDirectoryName(server));
+            File.Copy("/bin/true", server);
+            var log = new System.Collections.Generic.List<string>();
+            Application.LogCallback onLog = (message, stack, type) => log.Add(message);
+            Application.logMessageReceived += onLog;
+            try
+            {
+                Object.FindObjectOfType<PlayerScreenWidget>().ActivatePlayerDisplay();
+                EngineHost.RunFrame();
+                var chooser = Object.FindObjectOfType<AddNewScreenPanel>();
+                Click(chooser.screenHolder.GetComponentsInChildren<ScreenSelectionButton>().Last().btn);
+                Click(chooser.playerScreenFunctionBtn);
+                var second = chooser.secondScreenPanel;
+                Assert.Equal(NetworkUtilities.GetLocalIPAddress(), second.localIPAddress.Text);
+                Field<TMP_InputField>(second, "squareSizeField").text = "1";
+                Field<ArkenDropdown>(second, "streamSizeDropdown").value = 2;
+                Field<TMP_InputField>(second, "streamFramerateField").text = "25";
+                Click(chooser.activateScreenBtn.GetComponent<UnityEngine.UI.Button>());
+            }
+            finally { Application.logMessageReceived -= onLog; }
+
+            Assert.Contains("Process Started: " + server, log);
+            Assert.True(PlayerScreenStreaming.instance.isStreaming);
+            Assert.Equal(new Vector2Int(1280, 720), PlayerScreenStreaming.instance.videoStream.textureSize);
+            Assert.Equal(25, PlayerScreenStreaming.instance.framerate);
+            Assert.Equal(-1, DisplayManager.PlayerScreenNumber);
         }
 
         [Fact] // launcher-42: a saved screen profile is listed, and selecting it (confirmed) brings its screens back

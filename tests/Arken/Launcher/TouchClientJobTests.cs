@@ -73,8 +73,8 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-36: the listed client's button connects through the /TouchClient handshake; the panel's disconnect tells the client
-        public void ListedClientConnectsAndDisconnects()
+        /// <summary>Announces a client "Table", clicks its entry in the touch panel and answers the handshake as the client.</summary>
+        TouchFogSettingsPanel ConnectListedClient()
         {
             var panel = OpenTouchPanel();
             Announce("TouchClient-Table");
@@ -86,6 +86,13 @@ namespace Tests.Arken.Launcher
             Assert.Equal("/TouchClient ToolkitVerified", Received());
             Osc("/TouchClient", "TouchVerified");
             Assert.True(RunUntil(() => TouchClientConnectionManager.ConnectedTouchClient != null));
+            return panel;
+        }
+
+        [Fact] // launcher-36: the listed client's button connects through the /TouchClient handshake; the panel's disconnect tells the client
+        public void ListedClientConnectsAndDisconnects()
+        {
+            var panel = ConnectListedClient();
             Assert.Equal("Table", TouchClientConnectionManager.ConnectedTouchClient.Name);
             Assert.True(panel.touchClientPropertiesHolder.activeSelf);
             Assert.False(panel.detectedTouchClientsHolder.activeSelf);
@@ -96,6 +103,41 @@ namespace Tests.Arken.Launcher
             Assert.Equal("/TouchClient ToolkitDisconnect", Received());
             Assert.Null(TouchClientConnectionManager.ConnectedTouchClient);
             Assert.True(panel.detectedTouchClientsHolder.activeSelf);
+        }
+
+        [Fact] // launcher-37: a touch on the client shows a fog-revealing point where the player camera sees it (flipped as set); it goes when touches stop
+        public void TouchShowsARevealingPointUntilReleased()
+        {
+            var panel = ConnectListedClient();
+            panel.SetFlipX(true);
+            panel.SetVisionRadius("3");
+            Assert.True(ConfigFileManager.GetVariable("TouchFlipX", false));
+            EngineHost.RunFrames(6); // input waits five frames after the player view moved
+            Osc("/FogOfWarPosition", "2|0.25|0.5");
+            GameObject point = TouchScreenManager.instance.touchObjects[2];
+            Assert.True(RunUntil(() => point.activeSelf));
+            Vector3 expected = CameraManagement.GetCamera(CameraManagement.Cameras.Player).ViewportToWorldPoint(new Vector3(0.75f, 0.5f, 0f));
+            Assert.Equal(expected.x, point.transform.position.x, 3);
+            Assert.Equal(7.68f, point.GetComponent<FoW.FogOfWarUnit>().radius, 3);
+            Assert.True(point.GetComponent<FoW.FogOfWarUnit>().enabled);
+            EngineHost.RunFrames(TouchScreenManager.instance.framesBeforeRemoval + 2);
+            Assert.False(point.activeSelf);
+        }
+
+        [Fact] // launcher-38: with local streaming on, the panel streams the player screen to the client at the client's resolution
+        public void PlayerScreenStreamsToTheClient()
+        {
+            var panel = ConnectListedClient();
+            Osc("/TouchClient", "ScreenRes|2048|1536");
+            Assert.True(RunUntil(() => TouchClientConnectionManager.ConnectedTouchClient.Resolution.x == 2048));
+            PlayerScreenStreaming.instance.StartStream();
+            panel.ToggleTouchClientStream();
+            Assert.Equal("/TouchClient StartStream", Received());
+            Assert.Equal(new Vector2Int(2048, 1536), PlayerScreenStreaming.instance.videoStream.textureSize);
+            Assert.Equal("Stop player screen stream", panel.streamPlayerScreenBtn.Text);
+            panel.ToggleTouchClientStream();
+            Assert.Equal("/TouchClient StopStream", Received());
+            Assert.False(TouchClientConnectionManager.TouchClientStreaming);
         }
 
         [Fact] // launcher-36: a typed address that never answers gives "Connection failed!" after 3 s
