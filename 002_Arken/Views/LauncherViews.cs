@@ -36,6 +36,14 @@ public static class LauncherViews
             b.myBtn.onClick.AddListener(b.SelectProfile);
             return g;
         });
+        Resources.Register("Prefabs/UI/Prompts/HotkeyPrompt", () =>
+        {
+            GameObject g = Filled<HotkeyPrompt>("HotkeyPrompt");
+            HotkeyPrompt prompt = g.GetComponent<HotkeyPrompt>();
+            prompt.confirmButton.onClick.AddListener(prompt.ConfirmHotkey);
+            prompt.resetButton.onClick.AddListener(prompt.ResetHotkey);
+            return g;
+        });
         Resources.Register("Prefabs/UI/Settings/ActiveDisplayUI", () => Filled<ActiveDisplayUI>("ActiveDisplayUI"));
         Resources.Register("Prefabs/UI/Settings/ScreenSelectionButton", () =>
         {
@@ -78,6 +86,7 @@ public static class LauncherViews
         GameObjectReference references = GameObjectReference.instance;
         references.availableScreenBtn = Resources.Load<GameObject>("Prefabs/UI/Settings/ScreenSelectionButton");
         references.availableStreamBtn = references.availableScreenBtn;
+        GameObject.Find("PromptManager").GetComponent<PromptManager>().hotkeyPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/HotkeyPrompt");
 
         GameObject lan = new GameObject("TouchClientNetwork");
         OSCTransmitter transmitter = lan.AddComponent<OSCTransmitter>();

@@ -39,10 +39,15 @@ namespace Tests.Arken.Launcher
             base.Dispose();
         }
 
-        [Fact] // launcher-34: the hotkey app announces itself, then renames an app ID; the hotkey follows and is saved
-        public void HotkeyAppRenamesItsButton()
+        [Fact] // launcher-34: the hotkey app announces itself; a hotkey prompt takes an app button; the app renames an ID and the hotkey follows, saved
+        public void HotkeyAppBindsAndRenamesItsButton()
         {
-            HotkeyManager.AssignHotkey("Undo", new HotkeyManager.Hotkey("deck-7", false, false), false);
+            PromptManager.HotkeyPrompt("Undo");
+            Osc("/HKEYAPP", "deck-7");
+            var prompt = UnityEngine.Object.FindObjectOfType<HotkeyPrompt>();
+            Assert.True(RunUntil(() => prompt.keyText.text == "App: deck-7"));
+            prompt.confirmButton.onClick.Invoke();
+            Assert.Contains("Undo", HotkeyManager.FunctionForHotkey(new HotkeyManager.Hotkey("deck-7", false, false)));
             Announce("HotkeyApp");
             Assert.True(RunUntil(() => OSCTransmitter.instance.RemoteHost == "127.0.0.1"));
             Osc("/HKEYAPPRENAME", "deck-7|deck-9");
