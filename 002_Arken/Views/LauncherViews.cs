@@ -44,6 +44,18 @@ public static class LauncherViews
             prompt.resetButton.onClick.AddListener(prompt.ResetHotkey);
             return g;
         });
+        // Media shown on the player screen: the frame, the image and the (hidden) video player.
+        Resources.Register("Prefabs/UI/Windows/PlayerImageWindow", () =>
+        {
+            GameObject g = Node("PlayerImageWindow", null, typeof(Image), typeof(PlayerScreenImageWindow));
+            PlayerScreenImageWindow w = g.GetComponent<PlayerScreenImageWindow>();
+            w.t = g.GetComponent<RectTransform>();
+            w.frame = g.GetComponent<Image>();
+            w.img = Node("Image", g.transform, typeof(RawImage)).GetComponent<RawImage>();
+            w.myImgVideo = Node("Video", g.transform, typeof(RenderHeads.Media.AVProVideo.MediaPlayer)).GetComponent<RenderHeads.Media.AVProVideo.MediaPlayer>();
+            w.myImgVideo.gameObject.SetActive(false);
+            return g;
+        });
         Resources.Register("Prefabs/UI/Settings/ActiveDisplayUI", () => Filled<ActiveDisplayUI>("ActiveDisplayUI"));
         Resources.Register("Prefabs/UI/Settings/ScreenSelectionButton", () =>
         {

@@ -115,6 +115,13 @@ namespace Tests.Arken.Launcher
             Assert.Equal(new Vector2Int(1280, 720), PlayerScreenStreaming.instance.videoStream.textureSize);
             Assert.Equal(25, PlayerScreenStreaming.instance.framerate);
             Assert.Equal(-1, DisplayManager.PlayerScreenNumber);
+
+            // The stream's row in the display settings stops it.
+            var row = OpenDisplaySettings().activeScreensHolder.GetComponentsInChildren<ActiveDisplayUI>().Single(r => r.displayNoText.Text == "-1");
+            Assert.True(row.streamHolderGameobject.activeSelf);
+            row.DisableStream();
+            Assert.False(PlayerScreenStreaming.instance.isStreaming);
+            Assert.False(DisplayManager.PlayerScreenActivated);
         }
 
         [Fact] // launcher-42: a saved screen profile is listed, and selecting it (confirmed) brings its screens back
@@ -156,6 +163,15 @@ namespace Tests.Arken.Launcher
             InputManager.ExternalHotkeyPress("Enable Player Map Overlay");
             EngineHost.RunFrame();
             Assert.True(MapOptions.playerMapOverlayActive);
+
+            // Media shown to the players: framed and scaled up to at least 1920 wide.
+            var media = new DrasavoImage();
+            media.SetTexRAW(new byte[1000 * 800 * 4], 1000, 800);
+            var window = ((GameObject)Object.Instantiate(Resources.Load("Prefabs/UI/Windows/PlayerImageWindow"), screen.transform)).GetComponent<PlayerScreenImageWindow>();
+            window.Initialize(media, Color.red);
+            EngineHost.RunFrames(2);
+            Assert.Equal(Color.red, window.frame.color);
+            Assert.Equal(new Vector2(2020, 1636), window.t.sizeDelta);
         }
 
         [Fact] // launcher-44: staff-only elements stay for a staff account and go for others or while it simulates a player
