@@ -153,6 +153,15 @@ public static class LauncherViews
         uiSize.onValueChanged.AddListener(gm.SetUISize);
         Set(gm, "uiSizeOption", uiSize);
 
+        // At start: the saved main resolution, and the offer of a saved screen profile.
+        new GameObject("SetSavedResolution", typeof(SetSavedResolution));
+        GameObject startup = Filled<StartupScreenProfilePanel>("StartupScreenProfilePanel", false);
+        startup.transform.SetParent(canvas, false);
+        StartupScreenProfilePanel offer = startup.GetComponent<StartupScreenProfilePanel>();
+        offer.screenProfileDropdown.onValueChanged.AddListener(offer.SelectScreenProfile);
+        offer.activateButton.onClick.AddListener(offer.Activate);
+        startup.SetActive(true);
+
         GameObject touchSettings = Filled<TouchFogSettingsPanel>("TouchSettings", false);
         touchSettings.transform.SetParent(canvas, false);
     }

@@ -54,6 +54,13 @@ namespace Tests.Arken.Launcher
 
             Field<ArkenDropdown>(panel, "uiSizeOption").value = 2;
             Assert.Equal(2, UISettings.UISize);
+
+            // The next start applies the saved size.
+            Screen.SetResolution(1920, 1080, true);
+            new GameObject("SetSavedResolution", typeof(SetSavedResolution));
+            EngineHost.RunFrame();
+            Assert.Equal(1366, Screen.width);
+            Assert.False(Screen.fullScreen);
         }
 
         [Fact] // launcher-40: the player screen widget's chooser puts the player view on the second screen, sized so a square is an inch
