@@ -56,7 +56,13 @@ namespace UnityEngine
             Lifecycle.Clear();
         }
 
-        /// <summary>Destroys every object and forgets the registered scenes and resources, the quit flag, the log and scene handlers and the clock.</summary>
+        /// <summary>Stand-in only: the window gaining or losing focus; sends OnApplicationFocus to the scripts.</summary>
+        public static void SendFocus(bool focused)
+        {
+            Lifecycle.Broadcast("OnApplicationFocus", focused);
+        }
+
+        /// <summary>Destroys every object and forgets the registered scenes and resources, the quit flag, the log and scene handlers, the clock and the window's size.</summary>
         public static void Reset()
         {
             Lifecycle.Clear();
@@ -68,6 +74,7 @@ namespace UnityEngine
             Application.Clear();
             Time.Reset();
             Display.Clear();
+            Screen.SetResolution(Display.MainWidth, Display.MainHeight, FullScreenMode.FullScreenWindow);
             FrameDeltaTime = 1f / 60f;
             QuitRequested = false;
         }
