@@ -17,6 +17,12 @@ public static class LibraryViews
     {
         references.drasavoBaseMetaViewerGrid = Resources.Load<GameObject>("Prefabs/UI/ContentLibrary/BaseMetaViewerGrid");
         references.drasavoBaseMetaViewerList = Resources.Load<GameObject>("Prefabs/UI/ContentLibrary/BaseMetaViewerList");
+        references.packFolderHierarchyBase = Resources.Load<GameObject>("Prefabs/UI/Files/PackFolderHierarchyBase");
+        references.creatorFolderButton = Resources.Load<GameObject>("Prefabs/UI/Files/CreatorFolderButton");
+        references.userFolderButton = Resources.Load<GameObject>("Prefabs/UI/Files/UserFolderButton");
+        references.folderButton = Resources.Load<GameObject>("Prefabs/UI/Files/FolderButton");
+        references.fileButton = Resources.Load<GameObject>("Prefabs/UI/Files/FileButton");
+        references.folderNest = Resources.Load<GameObject>("Prefabs/UI/Files/FolderNest");
     }
 
     public static void Register()
@@ -57,6 +63,20 @@ public static class LibraryViews
         Resources.Register("Prefabs/UI/Files/FolderListButton", () => FolderButton("FolderListButton"));
         Resources.Register("Prefabs/UI/Files/NewFolderIconButton", () => NewFolderButton("NewFolderIconButton"));
         Resources.Register("Prefabs/UI/Files/NewFolderListButton", () => NewFolderButton("NewFolderListButton"));
+
+        // The menus' folder trees: the root of the packs, a creator's folder, a user folder, a
+        // folder, a file and the nest a folder's children go in.
+        Resources.Register("Prefabs/UI/Files/PackFolderHierarchyBase", () => TreeButton<ArkenPackFolderHierarchyBase>("PackFolderHierarchyBase").gameObject);
+        Resources.Register("Prefabs/UI/Files/CreatorFolderButton", () => TreeButton<DrasavoCreatorFolderHierarchyButton>("CreatorFolderButton").gameObject);
+        Resources.Register("Prefabs/UI/Files/UserFolderButton", () => TreeButton<ArkenUserFolderHierarchyButton>("UserFolderButton").gameObject);
+        Resources.Register("Prefabs/UI/Files/FolderButton", () => TreeButton<DrasavoFolderHierarchyButton>("FolderButton").gameObject);
+        Resources.Register("Prefabs/UI/Files/FileButton", () =>
+        {
+            var g = TextImageButton("FileButton", typeof(DrasavoFileButton), typeof(LayoutElement), typeof(MultiMenuHighlight), typeof(MultiSelectable));
+            g.GetComponent<DrasavoFileButton>().myImg = Node("Image", g.transform, typeof(DrasavoUIRawImage)).GetComponent<DrasavoUIRawImage>();
+            return g;
+        });
+        Resources.Register("Prefabs/UI/Files/FolderNest", () => Node("FolderNest", null, typeof(VerticalLayoutGroup), typeof(FolderNest)));
 
         Resources.Register("Prefabs/UI/ContentLibrary/ContentLibraryFolderButton", () =>
         {
@@ -101,6 +121,7 @@ public static class LibraryViews
             p.tagField = Node("TagField", g.transform, typeof(Image), typeof(DrasavoInputField)).GetComponent<DrasavoInputField>();
             p.tagField.textComponent = Text(p.tagField.gameObject);
             TextButton("AddTag", g.transform).onClick.AddListener(p.AddTag);
+            TextButton("Close", g.transform).onClick.AddListener(p.Close);
             return g;
         });
         Resources.Register("Prefabs/UI/TagsPanelTagButton", () =>
@@ -149,9 +170,13 @@ public static class LibraryViews
             b.newFolderButton = TextButton("NewFolder", g.transform);
             b.newFolderButton.gameObject.AddComponent<TooltipTextObject>();
             b.copyBtn = TextButton("Copy", g.transform);
+            b.copyBtn.onClick.AddListener(b.CopySelectedFiles);
             b.cutBtn = TextButton("Cut", g.transform);
+            b.cutBtn.onClick.AddListener(b.CutSelectedFiles);
             b.pasteBtn = TextButton("Paste", g.transform);
+            b.pasteBtn.onClick.AddListener(b.PasteSelectedFiles);
             b.deleteBtn = TextButton("Delete", g.transform);
+            b.deleteBtn.onClick.AddListener(b.DeleteSelectedFiles);
             b.clickthrough = b.contentHolder.gameObject.AddComponent<PassClickToOther>();
             b.fileSelectionActionTextHolder = Node("FileSelection", g.transform);
             b.fileSelectionActionTextText = Text(b.fileSelectionActionTextHolder);
@@ -192,6 +217,25 @@ public static class LibraryViews
         f.cleanFolder = Resources.Load<Sprite>("Sprites/UI/Folder");
         f.protectedFolder = Resources.Load<Sprite>("Sprites/UI/ProtectedFolder");
         return g;
+    }
+
+    /// <summary>A folder row of a tree: the button with its label, folder icon and open arrow.</summary>
+    static T TreeButton<T>(string name) where T : DrasavoTextImageButton
+    {
+        var g = Node(name, null, typeof(T));
+        var b = g.GetComponent<T>();
+        b.extraImages = new List<Graphic>();
+        b.backgroundImages = new List<Graphic>();
+        b.otherImages = new List<Graphic>();
+        b.textComponent = Text(g);
+        b.targetGraphic = b.textComponent;
+        Node("FolderIcon", g.transform, typeof(DrasavoUIImage));
+        var arrow = Node("OpenIndicator", g.transform, typeof(DrasavoUIImage)).GetComponent<DrasavoUIImage>();
+        if (b is ArkenPackFolderHierarchyBase) (b as ArkenPackFolderHierarchyBase).folderOpenIndicator = arrow;
+        if (b is DrasavoCreatorFolderHierarchyButton) (b as DrasavoCreatorFolderHierarchyButton).folderOpenIndicator = arrow;
+        if (b is ArkenUserFolderHierarchyButton) (b as ArkenUserFolderHierarchyButton).folderOpenIndicator = arrow;
+        if (b is DrasavoFolderHierarchyButton) (b as DrasavoFolderHierarchyButton).folderOpenIndicator = arrow;
+        return b;
     }
 
     static GameObject NewFolderButton(string name)

@@ -345,6 +345,39 @@ namespace Tests.Arken.Library
             Assert.NotNull(meta.Thumbnail);
         }
 
+        // library-14
+        [Fact]
+        public void AnImportedUVTTFileBecomesAMapWithItsBackgroundAndWalls()
+        {
+            DrasavoLibraryUpgrade.Initialize();
+            ToolkitScenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu2");
+            EngineHost.RunFrame();
+            string source = Path.Combine(root, "in", "Cave.dd2vtt").Replace('\\', '/');
+            Directory.CreateDirectory(Path.GetDirectoryName(source));
+            File.WriteAllText(source, "{\"format\": 0.3, \"resolution\": {\"map_origin\": {\"x\": 0, \"y\": 0}, \"map_size\": {\"x\": 2, \"y\": 1}, \"pixels_per_grid\": 2}, "
+                + "\"line_of_sight\": [[{\"x\": 0, \"y\": 0}, {\"x\": 2, \"y\": 0}]], \"objects_line_of_sight\": [], \"portals\": [], \"lights\": [], "
+                + "\"image\": \"" + Convert.ToBase64String(new Texture2D(4, 2).EncodeToPNG()) + "\"}");
+            string maps = FilePathLocation.ReturnMapBasePath("", "");
+            bool done = false;
+            VoidEvent onDone = () => done = true;
+            FileImporter.OnContentImportComplete += onDone;
+            try
+            {
+                FileImporter.instance.ImportContent(new List<string> { source }, false, Path.GetDirectoryName(source) + "/", maps, "map");
+                RunFramesUntil(() => done);
+            }
+            finally
+            {
+                FileImporter.OnContentImportComplete -= onDone;
+            }
+
+            ArkenMapUpgrade map = (ArkenMapUpgrade)FilesManager.LoadFile(maps + "Cave.rwmap");
+            Assert.Equal(new[] { MapOptions.PlacementType.Single, MapOptions.PlacementType.Polygon }, map.AllTilesPlaced.Select(t => t._brushType).OrderBy(t => t).ToArray());
+            Assert.Equal("Cave", ((ArkenMapMeta)FilesManager.LoadFile(maps + "Cave.rwmeta")).Name);
+            Assert.True(File.Exists(FilePathLocation.ReturnCartographerMediaPath("", "") + "Cave/Cave_BGImage.rwfile"));
+        }
+
         // library-19
         [Fact]
         public void ExportingUserContentWritesAnArkenpackWithTheFilesInTheirFolders()

@@ -32,7 +32,10 @@ namespace Tests.Arken.Library
             GameObjectReference references = new GameObject("References").AddComponent<GameObjectReference>();
             references.drasavoTextButton = Resources.Load<GameObject>("Prefabs/UI/DrasavoTextButton");
             references.drasavoText = Resources.Load<GameObject>("Prefabs/UI/ArkenText");
+            references.popupCanvas = Resources.Load<GameObject>("Prefabs/UI/PopupCanvas");
+            references.popunderCanvas = Resources.Load<GameObject>("Prefabs/UI/PopunderCanvas");
             LibraryViews.AddToMainScene(references);
+            CanvasManager.Initialize();
             GameObject window = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/Windows/Content Library"), GameObject.FindGameObjectWithTag("MainMenuCanvas").transform) as GameObject;
             window.SetActive(true);
             EngineHost.RunFrames(3);
@@ -54,19 +57,73 @@ namespace Tests.Arken.Library
             List<ContentItem> picked = null;
             ContentLibraryFileBrowser.PrepareFileSelectionAction("Pick a note", true, items => picked = items, new List<Type> { typeof(ArkenNoteUpgradeMeta) });
 
-            browser.FolderChangedExternal("Encyclopedia/Notes", "", "");
+            SelectFirstItemIn("Encyclopedia/Notes");
+            browser.SelectContent();
+
+            Assert.Equal(meta, picked.Single().FullFilePath);
+        }
+
+        /// <summary>Opens the folder in the window and clicks the first item shown there.</summary>
+        void SelectFirstItemIn(string folder)
+        {
+            browser.FolderChangedExternal(folder, "", "");
             DrasavoBaseMetaViewer viewer = null;
             for (int i = 0; i < 200 && viewer == null; i++)
             {
                 EngineHost.RunFrame();
                 viewer = browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>();
             }
-            UnityEngine.EventSystems.ExecuteEvents.Execute(viewer.gameObject,
+            Click(viewer.gameObject);
+        }
+
+        static void Click(GameObject target)
+        {
+            UnityEngine.EventSystems.ExecuteEvents.Execute(target,
                 new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left },
                 UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
-            browser.SelectContent();
+        }
 
-            Assert.Equal(meta, picked.Single().FullFilePath);
+        // library-18
+        [Fact]
+        public void CutFilesArePastedIntoAnotherFolderWithTheirPairAndLeaveTheOldFolder()
+        {
+            string notes = FilePathLocation.ReturnNotesPath("", "");
+            FilesManager.SaveFile(new ArkenNoteUpgradeMeta("Goblin"), notes + "Goblin.rwmeta");
+            File.WriteAllText(notes + "Goblin.rwnote", "note");
+            Directory.CreateDirectory(notes + "Monsters");
+
+            SelectFirstItemIn("Encyclopedia/Notes");
+            Click(browser.cutBtn.gameObject);
+            browser.FolderChangedExternal("Encyclopedia/Notes/Monsters", "", "");
+            EngineHost.RunFrame();
+            Click(browser.pasteBtn.gameObject);
+
+            Assert.True(File.Exists(notes + "Monsters/Goblin.rwmeta"));
+            Assert.Equal("note", File.ReadAllText(notes + "Monsters/Goblin.rwnote"));
+            Assert.False(File.Exists(notes + "Goblin.rwmeta"));
+            Assert.False(File.Exists(notes + "Goblin.rwnote"));
+        }
+
+        // library-8
+        [Fact]
+        public void TagsAddedInTheTagPanelAreSavedInTheMetaAndIndexed()
+        {
+            string meta = FilePathLocation.ReturnNotesPath("", "") + "Goblin.rwmeta";
+            FilesManager.SaveFile(new ArkenNoteUpgradeMeta("Goblin"), meta);
+            TagManager.Initialize();
+
+            SelectFirstItemIn("Encyclopedia/Notes");
+            RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("changetagsselected"));
+            ContentTagsPanel panel = UnityEngine.Object.FindObjectOfType<ContentTagsPanel>();
+            panel.tagField.text = "cave";
+            Click(panel.transform.Find("AddTag").gameObject);
+            Click(panel.transform.Find("Close").gameObject);
+            EngineHost.RunFrame();
+
+            ArkenNoteUpgradeMeta saved = (ArkenNoteUpgradeMeta)FilesManager.LoadFile(meta);
+            Assert.Equal(new[] { "Cave" }, saved.Tags);
+            Assert.NotNull(TagManager.GetTagForContentTypeAndName(DrasavoLibraryUpgrade.ContentNiceType(saved, meta), "cave"));
+            Assert.True(panel == null);
         }
 
         // library-11
@@ -88,6 +145,29 @@ namespace Tests.Arken.Library
 
             Assert.Empty((List<ContentLibraryFileBrowser.FolderNavigation>)FilesManager.LoadFile(saved));
             Assert.Empty(panel.holder.GetComponentsInChildren<ContentLibraryFolderShortcut>());
+        }
+
+        // library-12
+        [Fact]
+        public void AFolderTreeOpensOnItsFilesOfTheAllowedTypeAndHandsOnTheClickedOne()
+        {
+            string notes = FilePathLocation.ReturnNotesPath("", "");
+            FilesManager.SaveFile(new ArkenNoteUpgradeMeta("Goblin"), notes + "Monsters/Goblin.rwmeta");
+            File.WriteAllText(notes + "Monsters/Goblin.rwnote", "note");
+            GameObject row = UnityEngine.Object.Instantiate(GameObjectReference.instance.folderButton, browser.contentHolder);
+            row.AddComponent<MultiMenuHighlight>().SetButtonGroup("Tree");
+            DrasavoFolderHierarchyButton tree = row.GetComponent<DrasavoFolderHierarchyButton>();
+            string picked = null;
+            tree.SetSingleClickAction(path => picked = path);
+            tree.Initialize(notes + "Monsters", new List<string> { ".rwmeta" }, new List<Type> { typeof(ArkenNoteUpgradeMeta) }, notes, "", "Tree", true, true);
+
+            Click(row);
+            EngineHost.RunFrames(3);
+            DrasavoFileButton file = browser.contentHolder.GetComponentInChildren<DrasavoFileButton>();
+            Click(file.gameObject);
+
+            Assert.Equal("Goblin", file.GetComponent<TextButton>().Text);
+            Assert.Equal(notes + "Monsters/Goblin.rwmeta", picked);
         }
 
         // library-28
