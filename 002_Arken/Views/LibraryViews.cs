@@ -25,8 +25,53 @@ public static class LibraryViews
         references.folderNest = Resources.Load<GameObject>("Prefabs/UI/Files/FolderNest");
     }
 
+    /// <summary>
+    /// The library's objects of the main scene: the desktop drop hook and its importer, which
+    /// looks for the drop target under the main canvas's raycaster.
+    /// </summary>
+    public static void AddToMainScene(Transform canvas)
+    {
+        var drop = new GameObject("DragDropImporter");
+        drop.AddComponent<DragDropImporter>().caster = canvas.GetComponent<GraphicRaycaster>();
+        drop.AddComponent<FileDragDropInitializer>();
+    }
+
     public static void Register()
     {
+        // The import panel: picked files and folders, their options, the progress bar and the
+        // folder the media goes to ("ImportToolkitFolders", a drop target).
+        Resources.Register("Prefabs/UI/Windows/Import", () =>
+        {
+            var g = CoreViews.Window("Import", "import");
+            g.SetActive(false);
+            var p = g.AddComponent<ImportPanelNew>();
+            p.generalImportOptions = Node("GeneralOptions", g.transform);
+            p.visualMediaOptions = Node("VisualMediaOptions", g.transform);
+            p.visualUnderscoreOptions = Node("VisualUnderscoreOptions", g.transform);
+            p.audioOptions = Node("AudioOptions", g.transform);
+            p.audioUnderscoreOptions = Node("AudioUnderscoreOptions", g.transform);
+            p.visualMediaUnderscoreDefaultCheckbox = Node("UnderscoreDefault", p.visualUnderscoreOptions.transform, typeof(ArkenCheckbox)).GetComponent<ArkenCheckbox>();
+            p.deleteOriginalFileToggle = Node("DeleteOriginal", p.generalImportOptions.transform, typeof(ArkenCheckbox)).GetComponent<ArkenCheckbox>();
+            p.importCountText = Text(g);
+            var progress = Node("ImportProgress", g.transform, typeof(ImportProgressBar));
+            var bar = progress.GetComponent<ImportProgressBar>();
+            bar.progressText = Text(progress);
+            bar.progressBar = Slider("Progress", progress.transform);
+            bar.importProgressPanel = progress;
+            bar.contentLibraryBtn = TextButton("ContentLibrary", progress.transform).gameObject;
+            p.importProgressBar = progress;
+            progress.SetActive(false);
+            TextButton("SelectFiles", g.transform).onClick.AddListener(p.SelectFilesForImport);
+            TextButton("SelectFolder", g.transform).onClick.AddListener(p.SelectFolderForImport);
+            TextButton("Clear", g.transform).onClick.AddListener(p.ClearSelectedFiles);
+            TextButton("Import", g.transform).onClick.AddListener(p.ProcessImports);
+            var folders = Node("ImportToolkitFolders", g.transform, typeof(Image), typeof(FilesViewerPanel)).GetComponent<FilesViewerPanel>();
+            folders.contentType = "cartographer";
+            folders.contentHolder = Node("Content", folders.transform).transform;
+            folders.filePathHolder = Node("FilePath", folders.transform).transform;
+            folders.clickthrough = folders.contentHolder.gameObject.AddComponent<PassClickToOther>();
+            return g;
+        });
         foreach (string viewer in new[] { "BaseMetaViewerGrid", "BaseMetaViewerList" })
             Resources.Register("Prefabs/UI/ContentLibrary/" + viewer, () =>
             {
@@ -217,6 +262,16 @@ public static class LibraryViews
         f.cleanFolder = Resources.Load<Sprite>("Sprites/UI/Folder");
         f.protectedFolder = Resources.Load<Sprite>("Sprites/UI/ProtectedFolder");
         return g;
+    }
+
+    /// <summary>A slider with its track, fill and handle images.</summary>
+    static DrasavoSlider Slider(string name, Transform parent)
+    {
+        var slider = Node(name, parent, typeof(Image), typeof(DrasavoSlider)).GetComponent<DrasavoSlider>();
+        slider.targetGraphic = slider.GetComponent<Image>();
+        slider.fillRect = Node("Fill", slider.transform, typeof(Image)).GetComponent<RectTransform>();
+        slider.handleRect = Node("Handle", slider.transform, typeof(Image)).GetComponent<RectTransform>();
+        return slider;
     }
 
     /// <summary>A folder row of a tree: the button with its label, folder icon and open arrow.</summary>

@@ -172,6 +172,7 @@ public static class ToolkitScenes
         MapsToolsViews.AddToMainScene(canvas.transform);
         AudioViews.AddToMainScene(canvas.transform);
         NotesViews.AddToMainScene();
+        LibraryViews.AddToMainScene(canvas.transform);
     }
 
     static T Manager<T>() where T : Component

@@ -170,6 +170,40 @@ namespace Tests.Arken.Library
             Assert.Equal(notes + "Monsters/Goblin.rwmeta", picked);
         }
 
+        // library-16
+        [Fact]
+        public void AnImageDroppedFromTheDesktopOnTheImportFoldersIsImportedThere()
+        {
+            string source = Path.Combine(root, "in", "Stone.png");
+            Directory.CreateDirectory(Path.GetDirectoryName(source));
+            File.WriteAllBytes(source, new Texture2D(4, 2).EncodeToPNG());
+            WindowManager.OpenWindow("Import", "import");
+            EngineHost.RunFrames(3);
+            FilesViewerPanel folders = UnityEngine.Object.FindObjectOfType<FilesViewerPanel>();
+            ((RectTransform)folders.transform).sizeDelta = new Vector2(100000, 100000);
+            InputManager.mousePosition = folders.transform.position;
+            bool done = false;
+            VoidEvent onDone = () => done = true;
+            FileImporter.OnContentImportComplete += onDone;
+            try
+            {
+                B83.Win32.UnityDragAndDropHook.QueueDrop(new List<string> { source }, new B83.Win32.POINT(0, 0));
+                for (int i = 0; i < 600 && !done; i++)
+                {
+                    EngineHost.RunFrame();
+                    System.Threading.Thread.Sleep(5);
+                }
+            }
+            finally
+            {
+                FileImporter.OnContentImportComplete -= onDone;
+            }
+
+            Assert.Equal(FilePathLocation.ReturnCartographerMediaPath("", ""), folders.CurrentFolder);
+            Assert.True(File.Exists(folders.CurrentFolder + "Stone.rwfile"));
+            Assert.Equal("Stone", ((ArkenTileMeta)FilesManager.LoadFile(folders.CurrentFolder + "Stone.rwmeta")).Name);
+        }
+
         // library-28
         [Fact]
         public void TheAutosaveListShowsTheAutosavedMaps()
