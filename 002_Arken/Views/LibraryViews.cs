@@ -7,8 +7,8 @@ using static CoreViews;
 
 /// <summary>
 /// The library part's prefabs: the file and folder buttons of the browsers, the content library
-/// shortcut and filter buttons, the tag panel and its buttons, the export list row and the export
-/// selection area.
+/// shortcut and filter buttons, the tag panel and its buttons, the export list row, the menus'
+/// folder trees, the import window and the map export panel.
 /// </summary>
 public static class LibraryViews
 {
@@ -34,10 +34,62 @@ public static class LibraryViews
         var drop = new GameObject("DragDropImporter");
         drop.AddComponent<DragDropImporter>().caster = canvas.GetComponent<GraphicRaycaster>();
         drop.AddComponent<FileDragDropInitializer>();
+        // The map export panel sits in the export widget.
+        WidgetManager widgets = canvas.GetComponentInChildren<WidgetManager>(true);
+        if (widgets != null)
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/Widgets/Export"), widgets.exportWidget.transform).SetActive(true);
     }
 
     public static void Register()
     {
+        // The map export panel: the selected area and its properties, the type and file format,
+        // the DPI, paper and VTT choices, the option toggles and the export button.
+        Resources.Register("Prefabs/UI/Widgets/Export", () =>
+        {
+            var g = Node("ExportUI", null);
+            g.SetActive(false);
+            var e = g.AddComponent<ExportUI>();
+            var area = g.AddComponent<SelectExportArea>();
+            var properties = g.AddComponent<SetExportProperties>();
+            typeof(ExportUI).GetField("exportAreaSelection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(e, area);
+            typeof(ExportUI).GetField("exportAreaProperties", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(e, properties);
+            e.videoExportScript = g.AddComponent<VideoExport>();
+            e.foundryModuleExporter = g.AddComponent<FoundryExporter>();
+            e.pdfSettings = Node("PDFSettings", g.transform);
+            e.videoSettings = Node("VideoSettings", g.transform);
+            e.allOptionsHolder = new List<GameObject> { Node("Options", g.transform) };
+            Transform options = e.allOptionsHolder[0].transform;
+            foreach (string list in new[] { "imageOnlyOptions", "gifOnlyOptions", "gifR20OnlyOptions", "uvttOnlyOptions", "timedOptions", "specificVTTOptions", "foundryVTTOptions" })
+                typeof(ExportUI).GetField(list).SetValue(e, new List<GameObject>());
+            e.specificVTTOptions.Add(Node("VTTOptions", options));
+            e.foundryVTTOptions.Add(Node("FoundryOptions", options));
+            e.selectAreaButton = TextButton("SelectArea", g.transform);
+            e.selectAreaButton.onClick.AddListener(e.SelectArea);
+            e.clearSelectionButton = TextButton("ClearSelection", g.transform).gameObject;
+            e.clearSelectionButton.GetComponent<TextButton>().onClick.AddListener(e.CancelSelection);
+            e.exportButton = TextButton("Export", g.transform);
+            e.exportButton.onClick.AddListener(e.ExportMap);
+            e.ppiInput = TextField("PPI", options);
+            e.secondsField = TextField("Seconds", e.videoSettings.transform);
+            e.paperMarginWidthInput = TextField("PaperMargin", e.pdfSettings.transform);
+            e.paperMarginWidthInput.text = "0.25";
+            e.paperTypeDropdown = Dropdown("PaperType", e.pdfSettings.transform);
+            e.fileFormatDropdown = Dropdown("FileFormat", options);
+            e.fileFormatDropdown.onValueChanged.AddListener(e.SetFileExportType);
+            e.vttPlatformDropdown = Dropdown("VTTPlatform", e.specificVTTOptions[0].transform);
+            e.vttPlatformDropdown.options = new List<TMP_Dropdown.OptionData> { new TMP_Dropdown.OptionData("Select a VTT platform") };
+            foreach (string platform in new[] { "FoundryVTT", "Fantasy Grounds Classic", "Fantasy Grounds Unity", "Roll20", "D20 Pro", "Battlegrounds VTT", "D&D Beyond Maps", "Owlbear Rodeo", "Cauldron VTT", "Quest Portal" })
+                e.vttPlatformDropdown.options.Add(new TMP_Dropdown.OptionData(platform));
+            e.vttPlatformDropdown.onValueChanged.AddListener(e.SetVTTExportType);
+            e.foundryModuleOption = Dropdown("FoundryModuleVersion", e.foundryVTTOptions[0].transform);
+            e.foundryModuleOption.options = new List<TMP_Dropdown.OptionData> { new TMP_Dropdown.OptionData("v10"), new TMP_Dropdown.OptionData("v11") };
+            foreach (string toggle in new[] { "exportGridToggle", "exportHiddenToggle", "exportTokensToggle", "exportOnlyThisLevelToggle", "exportLightingToggle", "exportDropShadowsToggle", "exportUpperLevelShadowsToggle", "foundryModuleExportToggle", "showFileAfterExportToggle" })
+                typeof(ExportUI).GetField(toggle).SetValue(e, Checkbox(toggle, options));
+            foreach (string text in new[] { "selectionWidthText", "selectionHeightText", "selectedSquaresWidth", "selectedSquaresHeight", "pageUsageText", "exportStatusText" })
+                typeof(ExportUI).GetField(text).SetValue(e, Node(text, g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>());
+            e.exportPercentageSlider = Slider("ExportPercentage", g.transform);
+            return g;
+        });
         // The import panel: picked files and folders, their options, the progress bar and the
         // folder the media goes to ("ImportToolkitFolders", a drop target).
         Resources.Register("Prefabs/UI/Windows/Import", () =>
@@ -50,8 +102,8 @@ public static class LibraryViews
             p.visualUnderscoreOptions = Node("VisualUnderscoreOptions", g.transform);
             p.audioOptions = Node("AudioOptions", g.transform);
             p.audioUnderscoreOptions = Node("AudioUnderscoreOptions", g.transform);
-            p.visualMediaUnderscoreDefaultCheckbox = Node("UnderscoreDefault", p.visualUnderscoreOptions.transform, typeof(ArkenCheckbox)).GetComponent<ArkenCheckbox>();
-            p.deleteOriginalFileToggle = Node("DeleteOriginal", p.generalImportOptions.transform, typeof(ArkenCheckbox)).GetComponent<ArkenCheckbox>();
+            p.visualMediaUnderscoreDefaultCheckbox = Checkbox("UnderscoreDefault", p.visualUnderscoreOptions.transform);
+            p.deleteOriginalFileToggle = Checkbox("DeleteOriginal", p.generalImportOptions.transform);
             p.importCountText = Text(g);
             var progress = Node("ImportProgress", g.transform, typeof(ImportProgressBar));
             var bar = progress.GetComponent<ImportProgressBar>();
@@ -238,19 +290,6 @@ public static class LibraryViews
             b.shortcutPanel = shortcuts;
             return g;
         });
-
-        Resources.Register("Prefabs/Map/SelectionArea", () =>
-        {
-            var g = new GameObject("SelectionArea");
-            g.AddComponent<SpriteRenderer>();
-            return g;
-        });
-        Resources.Register("Prefabs/Map/XbyXIndicator", () =>
-        {
-            var g = Node("XbyXIndicator", null);
-            Text(g);
-            return g;
-        });
     }
 
     static GameObject FolderButton(string name)
@@ -262,6 +301,37 @@ public static class LibraryViews
         f.cleanFolder = Resources.Load<Sprite>("Sprites/UI/Folder");
         f.protectedFolder = Resources.Load<Sprite>("Sprites/UI/ProtectedFolder");
         return g;
+    }
+
+    static ArkenCheckbox Checkbox(string name, Transform parent)
+    {
+        var box = Node(name, parent, typeof(Image), typeof(ArkenCheckbox)).GetComponent<ArkenCheckbox>();
+        box.targetGraphic = box.GetComponent<Image>();
+        return box;
+    }
+
+    static DrasavoInputField TextField(string name, Transform parent)
+    {
+        var field = Node(name, parent, typeof(Image), typeof(DrasavoInputField)).GetComponent<DrasavoInputField>();
+        field.textComponent = Text(field.gameObject);
+        return field;
+    }
+
+    /// <summary>A dropdown with its caption, its arrow (second child) and the item template.</summary>
+    static ArkenDropdown Dropdown(string name, Transform parent)
+    {
+        var g = Node(name, parent);
+        var caption = Node("Label", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+        Node("Arrow", g.transform, typeof(Image));
+        var template = Node("Template", g.transform);
+        template.SetActive(false);
+        var item = Node("Item", template.transform, typeof(ArkenDropdownOption));
+        var d = g.AddComponent<ArkenDropdown>();
+        d.captionText = caption;
+        d.targetGraphic = caption;
+        d.itemText = Node("ItemLabel", item.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+        d.template = (RectTransform)template.transform;
+        return d;
     }
 
     /// <summary>A slider with its track, fill and handle images.</summary>

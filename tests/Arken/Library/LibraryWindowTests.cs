@@ -204,6 +204,20 @@ namespace Tests.Arken.Library
             Assert.Equal("Stone", ((ArkenTileMeta)FilesManager.LoadFile(folders.CurrentFolder + "Stone.rwmeta")).Name);
         }
 
+        // library-25
+        [Fact]
+        public void AFolderLinkOpensTheContentLibraryOnThatFolder()
+        {
+            Directory.CreateDirectory(FilePathLocation.ReturnNotesPath("", "") + "Monsters");
+
+            ContentLinkManager.ProcessLink("FOLDER|Encyclopedia/Notes/Monsters||");
+            EngineHost.RunFrame();
+
+            GameObject window = WindowManager.WindowObjectForName("Content Library", "content library");
+            Assert.True(window.activeInHierarchy);
+            Assert.Equal("Encyclopedia/Notes/Monsters", window.GetComponent<ContentLibraryFileBrowser>().CurrentFolderOnly);
+        }
+
         // library-28
         [Fact]
         public void TheAutosaveListShowsTheAutosavedMaps()

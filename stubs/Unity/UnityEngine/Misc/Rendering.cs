@@ -204,6 +204,9 @@ namespace UnityEngine
         Vector2 drawSize;
         bool sizeSet;
 
+        /// <summary>A new sprite renderer draws with the Sprites-Default material.</summary>
+        public SpriteRenderer() { sharedMaterial = new Material((Shader)null) { name = "Sprites-Default" }; }
+
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }
