@@ -66,5 +66,30 @@ namespace Tests.Arken.Library
             Assert.Contains("/Count " + pages + " ", text);
             Assert.Equal(pages, Regex.Matches(text, "/Subtype /Image").Count);
         }
+
+        // library-21
+        [Fact]
+        public void AFoundryV11ModuleHoldsTheManifestTheMapImageAndTheSceneRecord()
+        {
+            // The open map's name, as a saved map has it (saving a map is the maps part's job).
+            MapManagerUpgrade.CurrentMapMeta.SetName("Cave Level");
+            export.SetExportCategory("VTT");
+            export.vttPlatformDropdown.value = export.vttPlatformDropdown.options.FindIndex(o => o.text == "FoundryVTT");
+            export.fileFormatDropdown.value = export.fileFormatDropdown.options.FindIndex(o => o.text == "JPG");
+            export.foundryModuleExportToggle.isOn = true;
+            export.foundryModuleOption.value = 0;
+            DragArea(new Vector2(800, 400), new Vector2(1100, 600));
+            string module = FilePathLocation.dataPath + "FoundryVTT Exports/Cave-Level/";
+
+            FileBrowser.QueueResult(Path.Combine(folder, "Cave Level.jpg"));
+            export.ExportMap();
+            RunUntil(() => File.Exists(FilePathLocation.dataPath + "FoundryVTT Exports/Readme.txt"));
+
+            Assert.Contains("\"path\": \"packs/Cave-Level\",", File.ReadAllText(module + "module.json"));
+            Assert.True(File.Exists(module + "maps/Cave-Level.jpg"));
+            string records = Encoding.UTF8.GetString(File.ReadAllBytes(module + "packs/Cave-Level/records.log"));
+            Assert.Contains("!scenes!", records);
+            Assert.Contains("\"img\":\"modules/Cave-Level/maps/Cave-Level.jpg\"", records);
+        }
     }
 }
