@@ -218,6 +218,57 @@ namespace Tests.Arken.Library
             Assert.Equal("Encyclopedia/Notes/Monsters", window.GetComponent<ContentLibraryFileBrowser>().CurrentFolderOnly);
         }
 
+        /// <summary>A Dungeondraft pack: a Godot PCK holding pack.json and the given textures.</summary>
+        static void WriteDungeondraftPack(string path, string json, params KeyValuePair<string, byte[]>[] textures)
+        {
+            var files = new List<KeyValuePair<string, byte[]>> { new KeyValuePair<string, byte[]>("res://packs/dd01/pack.json", System.Text.Encoding.UTF8.GetBytes(json)) };
+            files.AddRange(textures.Select(t => new KeyValuePair<string, byte[]>("res://packs/dd01/textures/" + t.Key, t.Value)));
+            long offset = 4 + 16 + 64 + 4 + files.Sum(f => 4 + System.Text.Encoding.UTF8.GetByteCount(f.Key) + 8 + 8 + 16);
+            using (BinaryWriter w = new BinaryWriter(File.Create(path)))
+            {
+                w.Write(0x43504447);
+                foreach (int version in new[] { 1, 3, 2, 0 }) w.Write(version);
+                w.Write(new byte[64]);
+                w.Write(files.Count);
+                foreach (var f in files)
+                {
+                    byte[] name = System.Text.Encoding.UTF8.GetBytes(f.Key);
+                    w.Write(name.Length);
+                    w.Write(name);
+                    w.Write(offset);
+                    w.Write((long)f.Value.Length);
+                    w.Write(new byte[16]);
+                    offset += f.Value.Length;
+                }
+                foreach (var f in files) w.Write(f.Value);
+            }
+        }
+
+        // library-15
+        [Fact]
+        public void ADungeondraftPackIsImportedAsTilesOnlyWhenItAllowsThirdPartyReading()
+        {
+            string input = Path.Combine(root, "in").Replace('\\', '/') + "/";
+            Directory.CreateDirectory(input);
+            var crate = new KeyValuePair<string, byte[]>("objects/Crate.png", new Texture2D(4, 2).EncodeToPNG());
+            WriteDungeondraftPack(input + "Props.dungeondraft_pack", "{\"name\": \"Props\", \"id\": \"dd01\", \"allow_3rd_party_mapping_software_to_read\": true}", crate);
+            WriteDungeondraftPack(input + "Closed.dungeondraft_pack", "{\"name\": \"Closed\", \"id\": \"dd01\", \"allow_3rd_party_mapping_software_to_read\": false}", crate);
+            string media = FilePathLocation.ReturnCartographerMediaPath("", "");
+
+            FileImporter.instance.ImportContent(new List<string> { input + "Props.dungeondraft_pack", input + "Closed.dungeondraft_pack" }, false, input, media, "cartographer");
+            for (int i = 0; i < 600 && !(Directory.GetFiles(media, "Crate.rwmeta", SearchOption.AllDirectories).Length > 0 && UnityEngine.Object.FindObjectOfType<AlertPrompt>() != null); i++)
+            {
+                EngineHost.RunFrame();
+                System.Threading.Thread.Sleep(5);
+            }
+
+            string tile = Directory.GetFiles(media, "Crate.rwmeta", SearchOption.AllDirectories).Single().Replace('\\', '/');
+            Assert.Contains("/Props/objects/", tile);
+            Assert.Equal("Crate", ((ArkenTileMeta)FilesManager.LoadFile(tile)).Name);
+            Assert.Contains("may not be used in third party applications", UnityEngine.Object.FindObjectOfType<AlertPrompt>().promptText.Text);
+            Assert.False(Directory.Exists(media + "Closed"));
+        }
+
         // library-28
         [Fact]
         public void TheAutosaveListShowsTheAutosavedMaps()
