@@ -7,8 +7,8 @@ using static CoreViews;
 
 /// <summary>
 /// The library part's prefabs: the file and folder buttons of the browsers, the content library
-/// shortcut and filter buttons, the tag panel and its buttons, the export list row and the export
-/// selection area.
+/// shortcut and filter buttons, the tag panel and its buttons, the export list row, the menus'
+/// folder trees, the import window and the map export panel.
 /// </summary>
 public static class LibraryViews
 {
@@ -17,10 +17,113 @@ public static class LibraryViews
     {
         references.drasavoBaseMetaViewerGrid = Resources.Load<GameObject>("Prefabs/UI/ContentLibrary/BaseMetaViewerGrid");
         references.drasavoBaseMetaViewerList = Resources.Load<GameObject>("Prefabs/UI/ContentLibrary/BaseMetaViewerList");
+        references.packFolderHierarchyBase = Resources.Load<GameObject>("Prefabs/UI/Files/PackFolderHierarchyBase");
+        references.creatorFolderButton = Resources.Load<GameObject>("Prefabs/UI/Files/CreatorFolderButton");
+        references.userFolderButton = Resources.Load<GameObject>("Prefabs/UI/Files/UserFolderButton");
+        references.folderButton = Resources.Load<GameObject>("Prefabs/UI/Files/FolderButton");
+        references.fileButton = Resources.Load<GameObject>("Prefabs/UI/Files/FileButton");
+        references.folderNest = Resources.Load<GameObject>("Prefabs/UI/Files/FolderNest");
+    }
+
+    /// <summary>
+    /// The library's objects of the main scene: the desktop drop hook and its importer, which
+    /// looks for the drop target under the main canvas's raycaster.
+    /// </summary>
+    public static void AddToMainScene(Transform canvas)
+    {
+        var drop = new GameObject("DragDropImporter");
+        drop.AddComponent<DragDropImporter>().caster = canvas.GetComponent<GraphicRaycaster>();
+        drop.AddComponent<FileDragDropInitializer>();
+        // The map export panel sits in the export widget.
+        WidgetManager widgets = canvas.GetComponentInChildren<WidgetManager>(true);
+        if (widgets != null)
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/Widgets/Export"), widgets.exportWidget.transform).SetActive(true);
     }
 
     public static void Register()
     {
+        // The map export panel: the selected area and its properties, the type and file format,
+        // the DPI, paper and VTT choices, the option toggles and the export button.
+        Resources.Register("Prefabs/UI/Widgets/Export", () =>
+        {
+            var g = Node("ExportUI", null);
+            g.SetActive(false);
+            var e = g.AddComponent<ExportUI>();
+            var area = g.AddComponent<SelectExportArea>();
+            var properties = g.AddComponent<SetExportProperties>();
+            typeof(ExportUI).GetField("exportAreaSelection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(e, area);
+            typeof(ExportUI).GetField("exportAreaProperties", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(e, properties);
+            e.videoExportScript = g.AddComponent<VideoExport>();
+            e.foundryModuleExporter = g.AddComponent<FoundryExporter>();
+            e.pdfSettings = Node("PDFSettings", g.transform);
+            e.videoSettings = Node("VideoSettings", g.transform);
+            e.allOptionsHolder = new List<GameObject> { Node("Options", g.transform) };
+            Transform options = e.allOptionsHolder[0].transform;
+            foreach (string list in new[] { "imageOnlyOptions", "gifOnlyOptions", "gifR20OnlyOptions", "uvttOnlyOptions", "timedOptions", "specificVTTOptions", "foundryVTTOptions" })
+                typeof(ExportUI).GetField(list).SetValue(e, new List<GameObject>());
+            e.specificVTTOptions.Add(Node("VTTOptions", options));
+            e.foundryVTTOptions.Add(Node("FoundryOptions", options));
+            e.selectAreaButton = TextButton("SelectArea", g.transform);
+            e.selectAreaButton.onClick.AddListener(e.SelectArea);
+            e.clearSelectionButton = TextButton("ClearSelection", g.transform).gameObject;
+            e.clearSelectionButton.GetComponent<TextButton>().onClick.AddListener(e.CancelSelection);
+            e.exportButton = TextButton("Export", g.transform);
+            e.exportButton.onClick.AddListener(e.ExportMap);
+            e.ppiInput = TextField("PPI", options);
+            e.secondsField = TextField("Seconds", e.videoSettings.transform);
+            e.paperMarginWidthInput = TextField("PaperMargin", e.pdfSettings.transform);
+            e.paperMarginWidthInput.text = "0.25";
+            e.paperTypeDropdown = Dropdown("PaperType", e.pdfSettings.transform);
+            e.fileFormatDropdown = Dropdown("FileFormat", options);
+            e.fileFormatDropdown.onValueChanged.AddListener(e.SetFileExportType);
+            e.vttPlatformDropdown = Dropdown("VTTPlatform", e.specificVTTOptions[0].transform);
+            e.vttPlatformDropdown.options = new List<TMP_Dropdown.OptionData> { new TMP_Dropdown.OptionData("Select a VTT platform") };
+            foreach (string platform in new[] { "FoundryVTT", "Fantasy Grounds Classic", "Fantasy Grounds Unity", "Roll20", "D20 Pro", "Battlegrounds VTT", "D&D Beyond Maps", "Owlbear Rodeo", "Cauldron VTT", "Quest Portal" })
+                e.vttPlatformDropdown.options.Add(new TMP_Dropdown.OptionData(platform));
+            e.vttPlatformDropdown.onValueChanged.AddListener(e.SetVTTExportType);
+            e.foundryModuleOption = Dropdown("FoundryModuleVersion", e.foundryVTTOptions[0].transform);
+            e.foundryModuleOption.options = new List<TMP_Dropdown.OptionData> { new TMP_Dropdown.OptionData("v10"), new TMP_Dropdown.OptionData("v11") };
+            foreach (string toggle in new[] { "exportGridToggle", "exportHiddenToggle", "exportTokensToggle", "exportOnlyThisLevelToggle", "exportLightingToggle", "exportDropShadowsToggle", "exportUpperLevelShadowsToggle", "foundryModuleExportToggle", "showFileAfterExportToggle" })
+                typeof(ExportUI).GetField(toggle).SetValue(e, Checkbox(toggle, options));
+            foreach (string text in new[] { "selectionWidthText", "selectionHeightText", "selectedSquaresWidth", "selectedSquaresHeight", "pageUsageText", "exportStatusText" })
+                typeof(ExportUI).GetField(text).SetValue(e, Node(text, g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>());
+            e.exportPercentageSlider = Slider("ExportPercentage", g.transform);
+            return g;
+        });
+        // The import panel: picked files and folders, their options, the progress bar and the
+        // folder the media goes to ("ImportToolkitFolders", a drop target).
+        Resources.Register("Prefabs/UI/Windows/Import", () =>
+        {
+            var g = CoreViews.Window("Import", "import");
+            g.SetActive(false);
+            var p = g.AddComponent<ImportPanelNew>();
+            p.generalImportOptions = Node("GeneralOptions", g.transform);
+            p.visualMediaOptions = Node("VisualMediaOptions", g.transform);
+            p.visualUnderscoreOptions = Node("VisualUnderscoreOptions", g.transform);
+            p.audioOptions = Node("AudioOptions", g.transform);
+            p.audioUnderscoreOptions = Node("AudioUnderscoreOptions", g.transform);
+            p.visualMediaUnderscoreDefaultCheckbox = Checkbox("UnderscoreDefault", p.visualUnderscoreOptions.transform);
+            p.deleteOriginalFileToggle = Checkbox("DeleteOriginal", p.generalImportOptions.transform);
+            p.importCountText = Text(g);
+            var progress = Node("ImportProgress", g.transform, typeof(ImportProgressBar));
+            var bar = progress.GetComponent<ImportProgressBar>();
+            bar.progressText = Text(progress);
+            bar.progressBar = Slider("Progress", progress.transform);
+            bar.importProgressPanel = progress;
+            bar.contentLibraryBtn = TextButton("ContentLibrary", progress.transform).gameObject;
+            p.importProgressBar = progress;
+            progress.SetActive(false);
+            TextButton("SelectFiles", g.transform).onClick.AddListener(p.SelectFilesForImport);
+            TextButton("SelectFolder", g.transform).onClick.AddListener(p.SelectFolderForImport);
+            TextButton("Clear", g.transform).onClick.AddListener(p.ClearSelectedFiles);
+            TextButton("Import", g.transform).onClick.AddListener(p.ProcessImports);
+            var folders = Node("ImportToolkitFolders", g.transform, typeof(Image), typeof(FilesViewerPanel)).GetComponent<FilesViewerPanel>();
+            folders.contentType = "cartographer";
+            folders.contentHolder = Node("Content", folders.transform).transform;
+            folders.filePathHolder = Node("FilePath", folders.transform).transform;
+            folders.clickthrough = folders.contentHolder.gameObject.AddComponent<PassClickToOther>();
+            return g;
+        });
         foreach (string viewer in new[] { "BaseMetaViewerGrid", "BaseMetaViewerList" })
             Resources.Register("Prefabs/UI/ContentLibrary/" + viewer, () =>
             {
@@ -57,6 +160,20 @@ public static class LibraryViews
         Resources.Register("Prefabs/UI/Files/FolderListButton", () => FolderButton("FolderListButton"));
         Resources.Register("Prefabs/UI/Files/NewFolderIconButton", () => NewFolderButton("NewFolderIconButton"));
         Resources.Register("Prefabs/UI/Files/NewFolderListButton", () => NewFolderButton("NewFolderListButton"));
+
+        // The menus' folder trees: the root of the packs, a creator's folder, a user folder, a
+        // folder, a file and the nest a folder's children go in.
+        Resources.Register("Prefabs/UI/Files/PackFolderHierarchyBase", () => TreeButton<ArkenPackFolderHierarchyBase>("PackFolderHierarchyBase").gameObject);
+        Resources.Register("Prefabs/UI/Files/CreatorFolderButton", () => TreeButton<DrasavoCreatorFolderHierarchyButton>("CreatorFolderButton").gameObject);
+        Resources.Register("Prefabs/UI/Files/UserFolderButton", () => TreeButton<ArkenUserFolderHierarchyButton>("UserFolderButton").gameObject);
+        Resources.Register("Prefabs/UI/Files/FolderButton", () => TreeButton<DrasavoFolderHierarchyButton>("FolderButton").gameObject);
+        Resources.Register("Prefabs/UI/Files/FileButton", () =>
+        {
+            var g = TextImageButton("FileButton", typeof(DrasavoFileButton), typeof(LayoutElement), typeof(MultiMenuHighlight), typeof(MultiSelectable));
+            g.GetComponent<DrasavoFileButton>().myImg = Node("Image", g.transform, typeof(DrasavoUIRawImage)).GetComponent<DrasavoUIRawImage>();
+            return g;
+        });
+        Resources.Register("Prefabs/UI/Files/FolderNest", () => Node("FolderNest", null, typeof(VerticalLayoutGroup), typeof(FolderNest)));
 
         Resources.Register("Prefabs/UI/ContentLibrary/ContentLibraryFolderButton", () =>
         {
@@ -101,6 +218,7 @@ public static class LibraryViews
             p.tagField = Node("TagField", g.transform, typeof(Image), typeof(DrasavoInputField)).GetComponent<DrasavoInputField>();
             p.tagField.textComponent = Text(p.tagField.gameObject);
             TextButton("AddTag", g.transform).onClick.AddListener(p.AddTag);
+            TextButton("Close", g.transform).onClick.AddListener(p.Close);
             return g;
         });
         Resources.Register("Prefabs/UI/TagsPanelTagButton", () =>
@@ -149,9 +267,13 @@ public static class LibraryViews
             b.newFolderButton = TextButton("NewFolder", g.transform);
             b.newFolderButton.gameObject.AddComponent<TooltipTextObject>();
             b.copyBtn = TextButton("Copy", g.transform);
+            b.copyBtn.onClick.AddListener(b.CopySelectedFiles);
             b.cutBtn = TextButton("Cut", g.transform);
+            b.cutBtn.onClick.AddListener(b.CutSelectedFiles);
             b.pasteBtn = TextButton("Paste", g.transform);
+            b.pasteBtn.onClick.AddListener(b.PasteSelectedFiles);
             b.deleteBtn = TextButton("Delete", g.transform);
+            b.deleteBtn.onClick.AddListener(b.DeleteSelectedFiles);
             b.clickthrough = b.contentHolder.gameObject.AddComponent<PassClickToOther>();
             b.fileSelectionActionTextHolder = Node("FileSelection", g.transform);
             b.fileSelectionActionTextText = Text(b.fileSelectionActionTextHolder);
@@ -168,19 +290,6 @@ public static class LibraryViews
             b.shortcutPanel = shortcuts;
             return g;
         });
-
-        Resources.Register("Prefabs/Map/SelectionArea", () =>
-        {
-            var g = new GameObject("SelectionArea");
-            g.AddComponent<SpriteRenderer>();
-            return g;
-        });
-        Resources.Register("Prefabs/Map/XbyXIndicator", () =>
-        {
-            var g = Node("XbyXIndicator", null);
-            Text(g);
-            return g;
-        });
     }
 
     static GameObject FolderButton(string name)
@@ -192,6 +301,66 @@ public static class LibraryViews
         f.cleanFolder = Resources.Load<Sprite>("Sprites/UI/Folder");
         f.protectedFolder = Resources.Load<Sprite>("Sprites/UI/ProtectedFolder");
         return g;
+    }
+
+    static ArkenCheckbox Checkbox(string name, Transform parent)
+    {
+        var box = Node(name, parent, typeof(Image), typeof(ArkenCheckbox)).GetComponent<ArkenCheckbox>();
+        box.targetGraphic = box.GetComponent<Image>();
+        return box;
+    }
+
+    static DrasavoInputField TextField(string name, Transform parent)
+    {
+        var field = Node(name, parent, typeof(Image), typeof(DrasavoInputField)).GetComponent<DrasavoInputField>();
+        field.textComponent = Text(field.gameObject);
+        return field;
+    }
+
+    /// <summary>A dropdown with its caption, its arrow (second child) and the item template.</summary>
+    static ArkenDropdown Dropdown(string name, Transform parent)
+    {
+        var g = Node(name, parent);
+        var caption = Node("Label", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+        Node("Arrow", g.transform, typeof(Image));
+        var template = Node("Template", g.transform);
+        template.SetActive(false);
+        var item = Node("Item", template.transform, typeof(ArkenDropdownOption));
+        var d = g.AddComponent<ArkenDropdown>();
+        d.captionText = caption;
+        d.targetGraphic = caption;
+        d.itemText = Node("ItemLabel", item.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+        d.template = (RectTransform)template.transform;
+        return d;
+    }
+
+    /// <summary>A slider with its track, fill and handle images.</summary>
+    static DrasavoSlider Slider(string name, Transform parent)
+    {
+        var slider = Node(name, parent, typeof(Image), typeof(DrasavoSlider)).GetComponent<DrasavoSlider>();
+        slider.targetGraphic = slider.GetComponent<Image>();
+        slider.fillRect = Node("Fill", slider.transform, typeof(Image)).GetComponent<RectTransform>();
+        slider.handleRect = Node("Handle", slider.transform, typeof(Image)).GetComponent<RectTransform>();
+        return slider;
+    }
+
+    /// <summary>A folder row of a tree: the button with its label, folder icon and open arrow.</summary>
+    static T TreeButton<T>(string name) where T : DrasavoTextImageButton
+    {
+        var g = Node(name, null, typeof(T));
+        var b = g.GetComponent<T>();
+        b.extraImages = new List<Graphic>();
+        b.backgroundImages = new List<Graphic>();
+        b.otherImages = new List<Graphic>();
+        b.textComponent = Text(g);
+        b.targetGraphic = b.textComponent;
+        Node("FolderIcon", g.transform, typeof(DrasavoUIImage));
+        var arrow = Node("OpenIndicator", g.transform, typeof(DrasavoUIImage)).GetComponent<DrasavoUIImage>();
+        if (b is ArkenPackFolderHierarchyBase) (b as ArkenPackFolderHierarchyBase).folderOpenIndicator = arrow;
+        if (b is DrasavoCreatorFolderHierarchyButton) (b as DrasavoCreatorFolderHierarchyButton).folderOpenIndicator = arrow;
+        if (b is ArkenUserFolderHierarchyButton) (b as ArkenUserFolderHierarchyButton).folderOpenIndicator = arrow;
+        if (b is DrasavoFolderHierarchyButton) (b as DrasavoFolderHierarchyButton).folderOpenIndicator = arrow;
+        return b;
     }
 
     static GameObject NewFolderButton(string name)

@@ -173,6 +173,7 @@ public static class ToolkitScenes
         AudioViews.AddToMainScene(canvas.transform);
         NotesViews.AddToMainScene();
         LauncherViews.AddToMainScene(canvas.transform);
+        LibraryViews.AddToMainScene(canvas.transform);
     }
 
     static T Manager<T>() where T : Component
