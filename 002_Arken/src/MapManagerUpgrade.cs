@@ -231,6 +231,8 @@ public class MapManagerUpgrade : MonoBehaviour
                 return;
             }
         }
+        // Going ahead uses up a pending new-map load, so the next load asks about unsaved changes again.
+        proposedMapLoad = null;
         currentMap = new ContentItem("", new DrasavoMapUpgrade(""));
         currentMapMeta = new ContentItem("", new DrasavoMapMeta(currentMap.As<DrasavoMapUpgrade>(), false));
         // A new map starts fully covered by fog.

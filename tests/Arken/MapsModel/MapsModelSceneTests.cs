@@ -9,10 +9,11 @@ namespace Tests.Arken.MapsModel
     {
         public MapsModelSceneTests() { StartMainScene(); }
 
-        /// <summary>maps-model-1: a blank map opens unnamed with nothing written; once edited, another new map first asks about the unsaved changes, and opens when they are dropped.</summary>
-        [Fact(Skip = "Order-dependent here: in some full runs the unsaved-changes prompt is answered before the test answers it; to be looked into")]
+        /// <summary>maps-model-1: a blank map opens unnamed with nothing written; once edited, another new map first asks about the unsaved changes, and opens when they are dropped; the next edited map is asked about again.</summary>
+        [Fact]
         public void BlankMapOpensUnnamedAndUnsavedChangesAreAskedAbout()
         {
+            MapManagerUpgrade.UnloadMap(); // the map a former start left open
             MapManagerUpgrade.instance.NewMapPublic();
             EngineHost.RunFrame();
             ArkenMapUpgrade blank = MapManagerUpgrade.CurrentMap;
@@ -34,6 +35,11 @@ namespace Tests.Arken.MapsModel
             EngineHost.RunFrames(2);
             Assert.NotSame(blank, MapManagerUpgrade.CurrentMap);
             Assert.Empty(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
+
+            // The answer is used up: the next edited map is asked about again.
+            MapManagerUpgrade.CurrentMap.SetUnsavedChanges();
+            MapManagerUpgrade.instance.NewMapPublic();
+            Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
         }
     }
 }
