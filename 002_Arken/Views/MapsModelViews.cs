@@ -21,6 +21,12 @@ public static class MapsModelViews
             return g;
         });
         Resources.Register("Prefabs/Map/MapGhostTile", () => Node("MapGhostTile", typeof(SpriteRenderer)));
+        Resources.Register("Prefabs/Map/MapBaseDropShadow", () =>
+        {
+            var g = Node("MapBaseDropShadow", typeof(SpriteRenderer), typeof(MapDropShadowUpgrade));
+            g.GetComponent<SpriteRenderer>().sharedMaterial = Resources.Load<Material>("Materials/ObjectDropShadow");
+            return g;
+        });
         Resources.Register("Prefabs/Map/MapSingleTile", () => Node("MapSingleTile", typeof(SpriteRenderer)));
         Resources.Register("Prefabs/Map/GroupGhostObject", () => Node("GroupGhostObject", typeof(SpriteRenderer)));
         Resources.Register("Prefabs/Map/SelectionArea", () => Node("SelectionArea", typeof(SpriteRenderer)));
@@ -83,6 +89,46 @@ public static class MapsModelViews
             l.myBtn.targetGraphic = l.myBtn.textComponent = UINode("Text", l.myBtn.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
             return g;
         });
+    }
+
+    /// <summary>
+    /// The map editor's parts of the main scene: the holder placed content goes under, and the
+    /// map menu (its first-tier and second-tier tabs, each opening its own panel).
+    /// </summary>
+    public static void AddToMainScene(Transform canvas)
+    {
+        Transform holder = GameObject.FindGameObjectWithTag("MapTileHolder").transform;
+        UnityEngine.Object.FindObjectOfType<MapManagerUpgrade>().mapTileHolder = holder;
+        UnityEngine.Object.FindObjectOfType<PlaceMapTile>().mapTileHolder = holder;
+
+        var menuObject = CoreViews.Node("CartographerMenu", canvas);
+        menuObject.SetActive(false);
+        var menu = menuObject.AddComponent<CartographerTierMenuActivation>();
+        menu.currentT1MenuText = CoreViews.Text(menuObject);
+        menu.quickAccessShortcutBtn = MenuButton("QuickAccess", menuObject.transform);
+        menu.closeBtn = MenuButton("Close", menuObject.transform);
+        menu.forwardBtn = MenuButton("Forward", menuObject.transform);
+        menu.backBtn = MenuButton("Back", menuObject.transform);
+        foreach (System.Reflection.FieldInfo tabField in typeof(CartographerTierMenuActivation).GetFields())
+        {
+            if (tabField.FieldType != typeof(SwapTabsWithGroup))
+                continue;
+            var tab = MenuButton(tabField.Name, menuObject.transform).gameObject.AddComponent<SwapTabsWithGroup>();
+            tab.buttonGroup = tabField.Name.Substring(0, 2);
+            var panel = CoreViews.Node(tabField.Name + "Panel", menuObject.transform);
+            panel.SetActive(false);
+            tab.objs = new System.Collections.Generic.List<GameObject> { panel };
+            tabField.SetValue(menu, tab);
+        }
+        menuObject.SetActive(true);
+    }
+
+    static DrasavoButton MenuButton(string name, Transform parent)
+    {
+        var g = CoreViews.Node(name, parent, typeof(Image), typeof(DrasavoButton));
+        var b = g.GetComponent<DrasavoButton>();
+        b.targetGraphic = g.GetComponent<Image>();
+        return b;
     }
 
     /// <summary>

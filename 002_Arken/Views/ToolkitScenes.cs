@@ -169,6 +169,7 @@ public static class ToolkitScenes
         Manager<FilesManager>();
         Manager<FileImporter>();
         Manager<FileSelection>();
+        MapsModelViews.AddToMainScene(canvas.transform);
         MapsToolsViews.AddToMainScene(canvas.transform);
         AudioViews.AddToMainScene(canvas.transform);
         NotesViews.AddToMainScene();

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -40,6 +41,59 @@ namespace Tests.Arken.MapsModel
             MapManagerUpgrade.CurrentMap.SetUnsavedChanges();
             MapManagerUpgrade.instance.NewMapPublic();
             Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
+        }
+    
+        /// <summary>An installed pack holding one map object: the pack's meta, the tile (a 4x4 image) in .rwfile with its meta beside it, the pack loaded by the library; the preset the content browser picks for it.</summary>
+        static DrasavoTilePresetBase PackTile(string name)
+        {
+            string pack = FilePathLocation.ReturnPackPath("Someone", "Dungeon Pack");
+            var tile = new DrasavoTileUpgrade(name, "Dungeon Pack", "Someone", DrasavoTileUpgrade.TileCategory.Image);
+            var image = new DrasavoImage();
+            image.SetTexRAW(new byte[4 * 4 * 4], 4, 4);
+            tile.SetObjectContent(image);
+            var meta = new ArkenTileMeta(tile);
+            string path = pack + "Media/Cartographer/" + name;
+            FilesManager.SaveFile(new ArkenPackMeta("Dungeon Pack", "Someone"), pack + "Dungeon Pack.rwmeta", false, true);
+            FilesManager.SaveFile(tile, path + ".rwfile", false, true);
+            FilesManager.SaveFile(meta, path + ".rwmeta", false, true);
+            DrasavoLibraryUpgrade.LoadPackMetas(pack);
+            var preset = new DrasavoTilePresetBase(meta);
+            preset.SetFilepath(path + ".rwmeta");
+            return preset;
+        }
+
+        static void ClickMapAt(float x, float y)
+        {
+            Input.SetMousePosition(new Vector3(x, y, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrame();
+        }
+
+        /// <summary>maps-model-10: a picked pack object placed with "Placement: Object Single" and a click is built on the map and added to it; undo hides it and redo shows it again.</summary>
+        [Fact]
+        public void PickedObjectIsPlacedWhereClickedAndUndoHidesIt()
+        {
+            MapManagerUpgrade.UnloadMap();
+            MapManagerUpgrade.instance.NewMapPublic();
+            EngineHost.RunFrame();
+            SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Crate") });
+            PlaceMapTile.instance.ProcessCommand("Placement: Object Single");
+            ClickMapAt(300f, 200f);
+
+            ArkenMapUpgrade map = MapManagerUpgrade.CurrentMap;
+            DrasavoMapTileUpgradeBase placed = Assert.Single(map.AllTilesPlaced);
+            Assert.Equal("Crate", placed.TileInfo.PresetName);
+            MapObjectUpgrade obj = Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
+            Assert.Equal((Vector2)Camera.main.ScreenToWorldPoint(new Vector3(300f, 200f, 0f)), placed.TileInfo.Position.ToVector2());
+            Assert.True(map.UnsavedChanges);
+
+            MapManagerUpgrade.instance.Undo();
+            Assert.False(obj.gameObject.activeSelf);
+            MapManagerUpgrade.instance.Redo();
+            Assert.True(obj.gameObject.activeSelf);
         }
     }
 }
