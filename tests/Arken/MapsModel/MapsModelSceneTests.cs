@@ -49,7 +49,9 @@ namespace Tests.Arken.MapsModel
             string pack = FilePathLocation.ReturnPackPath("Someone", "Dungeon Pack");
             var tile = new DrasavoTileUpgrade(name, "Dungeon Pack", "Someone", DrasavoTileUpgrade.TileCategory.Image);
             var image = new DrasavoImage();
-            image.SetTexRAW(new byte[4 * 4 * 4], 4, 4);
+            byte[] opaque = new byte[4 * 4 * 4];
+            for (int i = 0; i < opaque.Length; i++) opaque[i] = 255;
+            image.SetTexRAW(opaque, 4, 4);
             tile.SetObjectContent(image);
             var meta = new ArkenTileMeta(tile);
             string path = pack + "Media/Cartographer/" + name;
@@ -72,9 +74,8 @@ namespace Tests.Arken.MapsModel
             EngineHost.RunFrame();
         }
 
-        /// <summary>maps-model-10: a picked pack object placed with "Placement: Object Single" and a click is built on the map and added to it; undo hides it and redo shows it again.</summary>
-        [Fact]
-        public void PickedObjectIsPlacedWhereClickedAndUndoHidesIt()
+        /// <summary>A blank map with a pack object picked, placed with "Placement: Object Single" and a click at (300, 200).</summary>
+        static MapObjectUpgrade PlacedCrate()
         {
             MapManagerUpgrade.UnloadMap();
             MapManagerUpgrade.instance.NewMapPublic();
@@ -82,11 +83,18 @@ namespace Tests.Arken.MapsModel
             SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Crate") });
             PlaceMapTile.instance.ProcessCommand("Placement: Object Single");
             ClickMapAt(300f, 200f);
+            return Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
+        }
 
+        /// <summary>maps-model-10: a picked pack object placed with "Placement: Object Single" and a click is built on the map and added to it; undo hides it and redo shows it again.</summary>
+        [Fact]
+        public void PickedObjectIsPlacedWhereClickedAndUndoHidesIt()
+        {
+            MapObjectUpgrade obj = PlacedCrate();
             ArkenMapUpgrade map = MapManagerUpgrade.CurrentMap;
             DrasavoMapTileUpgradeBase placed = Assert.Single(map.AllTilesPlaced);
+            Assert.Same(placed, obj.MyTile);
             Assert.Equal("Crate", placed.TileInfo.PresetName);
-            MapObjectUpgrade obj = Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
             Assert.Equal((Vector2)Camera.main.ScreenToWorldPoint(new Vector3(300f, 200f, 0f)), placed.TileInfo.Position.ToVector2());
             Assert.True(map.UnsavedChanges);
 
@@ -94,6 +102,52 @@ namespace Tests.Arken.MapsModel
             Assert.False(obj.gameObject.activeSelf);
             MapManagerUpgrade.instance.Redo();
             Assert.True(obj.gameObject.activeSelf);
+        }
+
+        /// <summary>maps-model-19: the eraser button picks the eraser; a drag over an object hides it when objects are erasable, as one undoable delete.</summary>
+        [Fact]
+        public void EraserDragHidesTheObjectUnderItAsOneUndoableDelete()
+        {
+            MapObjectUpgrade crate = PlacedCrate();
+            MapOptions.ChangeEraserOptions(MapOptions.EraserOptions.Objects, true);
+            var eraser = new GameObject("Eraser").AddComponent<EraserButton>();
+            eraser.eraserPanel = new GameObject("EraserPanel");
+            eraser.eraserPanel.SetActive(false);
+            eraser.ButtonPressed();
+
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrames(30); // held past the click threshold: a drag
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrame();
+            Assert.False(crate.gameObject.activeSelf);
+            MapManagerUpgrade.instance.Undo();
+            Assert.True(crate.gameObject.activeSelf);
+        }
+
+        /// <summary>maps-model-21: with placing ended, "Select All" selects the placed object, "Duplicate" adds a copy to the map, and the Delete key hides the selection as one undoable delete.</summary>
+        [Fact]
+        public void SelectAllDuplicateAndDeleteTheSelection()
+        {
+            MapObjectUpgrade crate = PlacedCrate();
+            Input.SetKey(KeyCode.Escape, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Escape, false);
+            InputManager.ExternalHotkeyPress("Select All");
+            InputManager.ExternalHotkeyPress("Duplicate");
+            EngineHost.RunFrame();
+            Assert.Equal(2, MapManagerUpgrade.CurrentMap.AllTilesPlaced.Count);
+            MapObjectUpgrade copy = System.Array.Find(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o != crate);
+            Assert.Equal("Crate", copy.MyTile.TileInfo.PresetName);
+
+            InputManager.ExternalHotkeyPress("Select All");
+            Input.SetKey(KeyCode.Delete, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Delete, false);
+            EngineHost.RunFrames(30); // the 0.15 s fade
+            Assert.False(crate.gameObject.activeSelf);
+            Assert.False(copy.gameObject.activeSelf);
+            MapManagerUpgrade.instance.Undo();
+            Assert.True(crate.gameObject.activeSelf && copy.gameObject.activeSelf);
         }
     }
 }
