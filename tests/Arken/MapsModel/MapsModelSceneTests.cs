@@ -30,10 +30,7 @@ namespace Tests.Arken.MapsModel
             Assert.Same(blank, MapManagerUpgrade.CurrentMap);
 
             // "No": the edits are dropped and the new blank map opens.
-            Input.SetKey(KeyCode.N, true);
-            EngineHost.RunFrame();
-            Input.SetKey(KeyCode.N, false);
-            EngineHost.RunFrames(2);
+            PressKey(KeyCode.N);
             Assert.NotSame(blank, MapManagerUpgrade.CurrentMap);
             Assert.Empty(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
 
@@ -129,9 +126,7 @@ namespace Tests.Arken.MapsModel
         public void SelectAllDuplicateAndDeleteTheSelection()
         {
             MapObjectUpgrade crate = PlacedCrate();
-            Input.SetKey(KeyCode.Escape, true);
-            EngineHost.RunFrame();
-            Input.SetKey(KeyCode.Escape, false);
+            PressKey(KeyCode.Escape);
             InputManager.ExternalHotkeyPress("Select All");
             InputManager.ExternalHotkeyPress("Duplicate");
             EngineHost.RunFrame();
@@ -148,6 +143,51 @@ namespace Tests.Arken.MapsModel
             Assert.False(copy.gameObject.activeSelf);
             MapManagerUpgrade.instance.Undo();
             Assert.True(crate.gameObject.activeSelf && copy.gameObject.activeSelf);
+        }
+
+        /// <summary>maps-model-22: the selected object moved to the top of its level's layers goes above one placed after it; undo puts it back.</summary>
+        [Fact]
+        public void SelectedObjectMovedToTheTopLayerAndBack()
+        {
+            MapObjectUpgrade first = PlacedCrate();
+            ClickMapAt(400f, 200f);
+            MapObjectUpgrade second = System.Array.Find(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o != first);
+            PressKey(KeyCode.Escape);
+            TileManager.SelectTile(first);
+            DrasavoTilePresetBase a = first.MyTile.TileInfo, b = second.MyTile.TileInfo;
+            int below = a.LayerOrder;
+            Assert.True(below < b.LayerOrder);
+
+            ContentEditingManager.MoveToTop();
+            Assert.True(a.LayerOrder > b.LayerOrder);
+            MapManagerUpgrade.instance.Undo();
+            Assert.Equal(below, a.LayerOrder);
+            Assert.True(a.LayerOrder < b.LayerOrder);
+        }
+
+        static void PressKey(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            EngineHost.RunFrame();
+            Input.SetKey(key, false);
+            EngineHost.RunFrames(2);
+        }
+
+        /// <summary>maps-model-5: unloading an edited map asks to confirm, then about saving; declined, the map's objects are cleared and no map is open, with nothing written.</summary>
+        [Fact]
+        public void UnloadingClearsTheMapWithoutSavingWhenDeclined()
+        {
+            PlacedCrate();
+            PressKey(KeyCode.Escape);
+            new GameObject("Unload").AddComponent<UnloadMap>().Unload();
+            PressKey(KeyCode.Y);
+            Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
+            PressKey(KeyCode.N);
+            EngineHost.RunFrames(30);
+
+            Assert.Null(MapManagerUpgrade.CurrentMap);
+            Assert.Empty(Object.FindObjectsOfType<MapObjectUpgrade>());
+            Assert.Empty(Directory.GetFiles(FilePathLocation.ReturnMapBasePath(), "*.rwmap", SearchOption.AllDirectories));
         }
     }
 }
