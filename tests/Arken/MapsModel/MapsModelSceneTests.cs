@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -9,10 +10,11 @@ namespace Tests.Arken.MapsModel
     {
         public MapsModelSceneTests() { StartMainScene(); }
 
-        /// <summary>maps-model-1: a blank map opens unnamed with nothing written; once edited, another new map first asks about the unsaved changes, and opens when they are dropped.</summary>
-        [Fact(Skip = "Order-dependent here: in some full runs the unsaved-changes prompt is answered before the test answers it; to be looked into")]
+        /// <summary>maps-model-1: a blank map opens unnamed with nothing written; once edited, another new map first asks about the unsaved changes, and opens when they are dropped; the next edited map is asked about again.</summary>
+        [Fact]
         public void BlankMapOpensUnnamedAndUnsavedChangesAreAskedAbout()
         {
+            MapManagerUpgrade.UnloadMap(); // the map a former start left open
             MapManagerUpgrade.instance.NewMapPublic();
             EngineHost.RunFrame();
             ArkenMapUpgrade blank = MapManagerUpgrade.CurrentMap;
@@ -28,12 +30,164 @@ namespace Tests.Arken.MapsModel
             Assert.Same(blank, MapManagerUpgrade.CurrentMap);
 
             // "No": the edits are dropped and the new blank map opens.
-            Input.SetKey(KeyCode.N, true);
-            EngineHost.RunFrame();
-            Input.SetKey(KeyCode.N, false);
-            EngineHost.RunFrames(2);
+            PressKey(KeyCode.N);
             Assert.NotSame(blank, MapManagerUpgrade.CurrentMap);
             Assert.Empty(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
+
+            // The answer is used up: the next edited map is asked about again.
+            MapManagerUpgrade.CurrentMap.SetUnsavedChanges();
+            MapManagerUpgrade.instance.NewMapPublic();
+            Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
+        }
+    
+        /// <summary>An installed pack holding one map object: the pack's meta, the tile (a 4x4 image) in .rwfile with its meta beside it, the pack loaded by the library; the preset the content browser picks for it.</summary>
+        static DrasavoTilePresetBase PackTile(string name)
+        {
+            string pack = FilePathLocation.ReturnPackPath("Someone", "Dungeon Pack");
+            var tile = new DrasavoTileUpgrade(name, "Dungeon Pack", "Someone", DrasavoTileUpgrade.TileCategory.Image);
+            var image = new DrasavoImage();
+            byte[] opaque = new byte[4 * 4 * 4];
+            for (int i = 0; i < opaque.Length; i++) opaque[i] = 255;
+            image.SetTexRAW(opaque, 4, 4);
+            tile.SetObjectContent(image);
+            var meta = new ArkenTileMeta(tile);
+            string path = pack + "Media/Cartographer/" + name;
+            FilesManager.SaveFile(new ArkenPackMeta("Dungeon Pack", "Someone"), pack + "Dungeon Pack.rwmeta", false, true);
+            FilesManager.SaveFile(tile, path + ".rwfile", false, true);
+            FilesManager.SaveFile(meta, path + ".rwmeta", false, true);
+            DrasavoLibraryUpgrade.LoadPackMetas(pack);
+            var preset = new DrasavoTilePresetBase(meta);
+            preset.SetFilepath(path + ".rwmeta");
+            return preset;
+        }
+
+        static void ClickMapAt(float x, float y)
+        {
+            Input.SetMousePosition(new Vector3(x, y, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrame();
+        }
+
+        /// <summary>A blank map with a pack object picked, placed with "Placement: Object Single" and a click at (300, 200).</summary>
+        static MapObjectUpgrade PlacedCrate()
+        {
+            MapManagerUpgrade.UnloadMap();
+            MapManagerUpgrade.instance.NewMapPublic();
+            EngineHost.RunFrame();
+            SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Crate") });
+            PlaceMapTile.instance.ProcessCommand("Placement: Object Single");
+            ClickMapAt(300f, 200f);
+            return Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
+        }
+
+        /// <summary>maps-model-10: a picked pack object placed with "Placement: Object Single" and a click is built on the map and added to it; undo hides it and redo shows it again.</summary>
+        [Fact]
+        public void PickedObjectIsPlacedWhereClickedAndUndoHidesIt()
+        {
+            MapObjectUpgrade obj = PlacedCrate();
+            ArkenMapUpgrade map = MapManagerUpgrade.CurrentMap;
+            DrasavoMapTileUpgradeBase placed = Assert.Single(map.AllTilesPlaced);
+            Assert.Same(placed, obj.MyTile);
+            Assert.Equal("Crate", placed.TileInfo.PresetName);
+            Assert.Equal((Vector2)Camera.main.ScreenToWorldPoint(new Vector3(300f, 200f, 0f)), placed.TileInfo.Position.ToVector2());
+            Assert.True(map.UnsavedChanges);
+
+            MapManagerUpgrade.instance.Undo();
+            Assert.False(obj.gameObject.activeSelf);
+            MapManagerUpgrade.instance.Redo();
+            Assert.True(obj.gameObject.activeSelf);
+        }
+
+        /// <summary>maps-model-19: the eraser button picks the eraser; a drag over an object hides it when objects are erasable, as one undoable delete.</summary>
+        [Fact]
+        public void EraserDragHidesTheObjectUnderItAsOneUndoableDelete()
+        {
+            MapObjectUpgrade crate = PlacedCrate();
+            MapOptions.ChangeEraserOptions(MapOptions.EraserOptions.Objects, true);
+            var eraser = new GameObject("Eraser").AddComponent<EraserButton>();
+            eraser.eraserPanel = new GameObject("EraserPanel");
+            eraser.eraserPanel.SetActive(false);
+            eraser.ButtonPressed();
+
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrames(30); // held past the click threshold: a drag
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrame();
+            Assert.False(crate.gameObject.activeSelf);
+            MapManagerUpgrade.instance.Undo();
+            Assert.True(crate.gameObject.activeSelf);
+        }
+
+        /// <summary>maps-model-21: with placing ended, "Select All" selects the placed object, "Duplicate" adds a copy to the map, and the Delete key hides the selection as one undoable delete.</summary>
+        [Fact]
+        public void SelectAllDuplicateAndDeleteTheSelection()
+        {
+            MapObjectUpgrade crate = PlacedCrate();
+            PressKey(KeyCode.Escape);
+            InputManager.ExternalHotkeyPress("Select All");
+            InputManager.ExternalHotkeyPress("Duplicate");
+            EngineHost.RunFrame();
+            Assert.Equal(2, MapManagerUpgrade.CurrentMap.AllTilesPlaced.Count);
+            MapObjectUpgrade copy = System.Array.Find(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o != crate);
+            Assert.Equal("Crate", copy.MyTile.TileInfo.PresetName);
+
+            InputManager.ExternalHotkeyPress("Select All");
+            Input.SetKey(KeyCode.Delete, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Delete, false);
+            EngineHost.RunFrames(30); // the 0.15 s fade
+            Assert.False(crate.gameObject.activeSelf);
+            Assert.False(copy.gameObject.activeSelf);
+            MapManagerUpgrade.instance.Undo();
+            Assert.True(crate.gameObject.activeSelf && copy.gameObject.activeSelf);
+        }
+
+        /// <summary>maps-model-22: the selected object moved to the top of its level's layers goes above one placed after it; undo puts it back.</summary>
+        [Fact]
+        public void SelectedObjectMovedToTheTopLayerAndBack()
+        {
+            MapObjectUpgrade first = PlacedCrate();
+            ClickMapAt(400f, 200f);
+            MapObjectUpgrade second = System.Array.Find(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o != first);
+            PressKey(KeyCode.Escape);
+            TileManager.SelectTile(first);
+            DrasavoTilePresetBase a = first.MyTile.TileInfo, b = second.MyTile.TileInfo;
+            int below = a.LayerOrder;
+            Assert.True(below < b.LayerOrder);
+
+            ContentEditingManager.MoveToTop();
+            Assert.True(a.LayerOrder > b.LayerOrder);
+            MapManagerUpgrade.instance.Undo();
+            Assert.Equal(below, a.LayerOrder);
+            Assert.True(a.LayerOrder < b.LayerOrder);
+        }
+
+        static void PressKey(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            EngineHost.RunFrame();
+            Input.SetKey(key, false);
+            EngineHost.RunFrames(2);
+        }
+
+        /// <summary>maps-model-5: unloading an edited map asks to confirm, then about saving; declined, the map's objects are cleared and no map is open, with nothing written.</summary>
+        [Fact]
+        public void UnloadingClearsTheMapWithoutSavingWhenDeclined()
+        {
+            PlacedCrate();
+            PressKey(KeyCode.Escape);
+            new GameObject("Unload").AddComponent<UnloadMap>().Unload();
+            PressKey(KeyCode.Y);
+            Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
+            PressKey(KeyCode.N);
+            EngineHost.RunFrames(30);
+
+            Assert.Null(MapManagerUpgrade.CurrentMap);
+            Assert.Empty(Object.FindObjectsOfType<MapObjectUpgrade>());
+            Assert.Empty(Directory.GetFiles(FilePathLocation.ReturnMapBasePath(), "*.rwmap", SearchOption.AllDirectories));
         }
     }
 }
