@@ -123,6 +123,8 @@ public static class MapsToolsViews
     public static void AddToMainScene(Transform canvas)
     {
         UnityEngine.Object.FindObjectOfType<PromptManager>().bookmarkCreationPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/BookmarkCreationPrompt");
+        // The tools place what they make under the scene's map holder.
+        UnityEngine.Object.FindObjectOfType<PlaceMapTile>().mapTileHolder = GameObject.FindGameObjectWithTag("MapTileHolder").transform;
 
         GameObject map = new GameObject("MapManagement");
         MapMovement movement = map.AddComponent<MapMovement>();
@@ -152,6 +154,26 @@ public static class MapsToolsViews
             new[] { new GradientColorKey(new Color(0.1f, 0.1f, 0.25f), 0f), new GradientColorKey(Color.white, 0.5f), new GradientColorKey(new Color(0.1f, 0.1f, 0.25f), 1f) },
             new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) });
         Plain("OverlayManager", typeof(OverlayManager)).GetComponent<OverlayManager>().lockAllcanvas = Node("LockAllCanvas", canvas);
+
+        // The side menu: each tab a button over one panel, the T1 and T2 tabs each one group.
+        GameObject menu = Node("CartographerMenu", canvas);
+        menu.SetActive(false);
+        CartographerTierMenuActivation tiers = menu.AddComponent<CartographerTierMenuActivation>();
+        foreach (FieldInfo f in typeof(CartographerTierMenuActivation).GetFields())
+        {
+            if (f.FieldType == typeof(DrasavoButton))
+                f.SetValue(tiers, Node(f.Name, menu.transform, typeof(Image), typeof(DrasavoButton)).GetComponent<DrasavoButton>());
+            if (f.FieldType != typeof(SwapTabsWithGroup))
+                continue;
+            GameObject panel = Node(f.Name + "Panel", menu.transform);
+            panel.SetActive(false);
+            SwapTabsWithGroup tab = Node(f.Name, menu.transform, typeof(Image), typeof(DrasavoButton)).AddComponent<SwapTabsWithGroup>();
+            tab.buttonGroup = f.Name.Substring(0, 2);
+            tab.objs = new System.Collections.Generic.List<GameObject> { panel };
+            f.SetValue(tiers, tab);
+        }
+        tiers.currentT1MenuText = CoreViews.Text(menu);
+        menu.SetActive(true);
 
         GameObject strip = Node("WidgetHolder", canvas, typeof(DrasavoVerticalLayoutGroup));
         WidgetManager widgets = strip.AddComponent<WidgetManager>();

@@ -90,6 +90,41 @@ namespace Tests.Arken.MapsTools
             Assert.DoesNotContain(bookmark, map.Bookmarks);
         }
 
+        /// <summary>A left click at the given share of the screen; returns the map point under it.</summary>
+        static Vector2 Click(float x, float y)
+        {
+            Input.SetMousePosition(new Vector3(Screen.width * x, Screen.height * y, 0f));
+            Vector2 point = Cam(CameraManagement.Cameras.Main).ScreenToWorldPoint(Input.mousePosition);
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrame();
+            return point;
+        }
+
+        /// <summary>maps-tools-30: with the light tool (its preset selected, which asks the side menu for the light panel) a click puts a "Light source" lit as the placement options say (radius x2.56x1.125, flicker); undo hides it.</summary>
+        [Fact]
+        public void LightSourceIsPlacedAndUndone()
+        {
+            MapPlacementOptions.lightRadius = 4f;
+            MapPlacementOptions.lightFlickers = true;
+            MapPlacementOptions.lightBlinks = false;
+            PlaceMapTile.instance.LightPlacement();
+            EngineHost.RunFrame();
+            Assert.True(PlaceMapTile.instance.IsStandaloneLightPlacement());
+            Vector2 clicked = Click(0.6f, 0.4f);
+
+            MapObjectUpgrade light = System.Array.Find(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o.MyTile?.TileInfo.PresetName == "Light Source");
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            Assert.True(preset.HasLight);
+            Assert.Equal(4f * 2.56f * 1.125f, preset.LightRadius, 3);
+            Assert.IsType<ObjectEffectLightFlicker>(Assert.Single(preset.AllEffectsNew));
+            Assert.Equal(clicked, (Vector2)light.transform.position);
+
+            MapActionManager.Undo();
+            Assert.False(light.gameObject.activeSelf);
+        }
+
         /// <summary>maps-tools-33: the time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
         [Fact]
         public void MapDropShadowSettingsAreStoredInTheMap()
