@@ -102,9 +102,8 @@ namespace Tests.Arken.MapsTools
             return point;
         }
 
-        /// <summary>maps-tools-30: with the light tool (its preset selected, which asks the side menu for the light panel) a click puts a "Light source" lit as the placement options say (radius x2.56x1.125, flicker); undo hides it.</summary>
-        [Fact]
-        public void LightSourceIsPlacedAndUndone()
+        /// <summary>The light tool as its panel arms it (a flickering radius-4 light), clicked at 60%/40% of the screen.</summary>
+        static MapObjectUpgrade PlaceLight(out Vector2 clicked)
         {
             MapPlacementOptions.lightRadius = 4f;
             MapPlacementOptions.lightFlickers = true;
@@ -112,17 +111,86 @@ namespace Tests.Arken.MapsTools
             PlaceMapTile.instance.LightPlacement();
             EngineHost.RunFrame();
             Assert.True(PlaceMapTile.instance.IsStandaloneLightPlacement());
-            Vector2 clicked = Click(0.6f, 0.4f);
+            clicked = Click(0.6f, 0.4f);
+            return System.Array.Find(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o.MyTile?.TileInfo.PresetName == "Light Source");
+        }
 
-            MapObjectUpgrade light = System.Array.Find(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o.MyTile?.TileInfo.PresetName == "Light Source");
+        /// <summary>maps-tools-30: with the light tool (its preset selected, which asks the side menu for the light panel) a click puts a "Light Source" lit as the placement options say (radius x2.56x1.125, flicker); undo hides it.</summary>
+        [Fact]
+        public void LightSourceIsPlacedAndUndone()
+        {
+            MapObjectUpgrade light = PlaceLight(out Vector2 clicked);
             DrasavoTilePresetBase preset = light.MyTile.TileInfo;
             Assert.True(preset.HasLight);
             Assert.Equal(4f * 2.56f * 1.125f, preset.LightRadius, 3);
             Assert.IsType<ObjectEffectLightFlicker>(Assert.Single(preset.AllEffectsNew));
             Assert.Equal(clicked, (Vector2)light.transform.position);
+            Assert.Equal(1, MapActionManager.UndoQueueSize);
 
             MapActionManager.Undo();
             Assert.False(light.gameObject.activeSelf);
+        }
+
+        /// <summary>maps-tools-26: a placed object's effects run each frame: flicker sets the light flickering until the effect is switched off; a rotation turns it by its speed per physics step (clockwise = negative).</summary>
+        [Fact]
+        public void ObjectEffectsRunEachFrame()
+        {
+            MapObjectUpgrade light = PlaceLight(out _);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            EngineHost.RunFrame();
+            Assert.True(preset.LightProperties._flicker);
+
+            preset.AddEffect(new ObjectEffectRotate());
+            float before = light.transform.eulerAngles.z;
+            EngineHost.RunFrames(3);
+            Assert.Equal(Mathf.Repeat(before - 3 * 30f * Time.fixedDeltaTime, 360f), light.transform.eulerAngles.z, 2);
+
+            preset.AllEffectsNew[0].SetEnabled(false);
+            EngineHost.RunFrame();
+            Assert.False(preset.LightProperties._flicker);
+        }
+
+        /// <summary>maps-tools-24: the bulk lock hotkeys lock the map's objects (no longer clickable), leave other kinds alone, and unlock everything.</summary>
+        [Fact]
+        public void BulkLockHotkeysLockAndUnlockContent()
+        {
+            MapObjectUpgrade light = PlaceLight(out _);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            InputManager.ExternalHotkeyPress("Lock all tiles");
+            Assert.False(preset.Locked);
+
+            InputManager.ExternalHotkeyPress("Lock all objects");
+            Assert.True(preset.Locked);
+            Assert.False(light.GetComponent<MapClickableObject>().enabled);
+
+            InputManager.ExternalHotkeyPress("Unlock all content");
+            Assert.False(preset.Locked);
+            Assert.True(light.GetComponent<MapClickableObject>().enabled);
+        }
+
+        /// <summary>maps-tools-29: the lighting panel's setters change the selected object's light (radius typed in squares, x1.125); switching the light off is undoable.</summary>
+        [Fact]
+        public void LightingPanelChangesTheSelectedLight()
+        {
+            MapObjectUpgrade light = PlaceLight(out _);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            var go = new GameObject("LightingPanel");
+            go.SetActive(false);
+            var panel = go.AddComponent<LightingPanel>();
+
+            panel.SetLightRadius("2");
+            panel.SetLightFOV(90.6f);
+            panel.SetLightIntensity(0.5f);
+            Assert.Equal(2f * 1.125f * 2.56f, preset.LightRadius, 3);
+            Assert.Equal(90, preset.LightProperties.FOV);
+            Assert.Equal(0.5f, ContentEditingManager.LightIntensity);
+
+            panel.SetLightEnabled(false);
+            Assert.False(preset.HasLight);
+            MapActionManager.Undo();
+            Assert.True(light.MyTile.TileInfo.HasLight);
         }
 
         /// <summary>maps-tools-33: the time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
