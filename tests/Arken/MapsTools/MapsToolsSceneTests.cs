@@ -193,6 +193,124 @@ namespace Tests.Arken.MapsTools
             Assert.True(light.MyTile.TileInfo.HasLight);
         }
 
+        /// <summary>Presses the left button at one share of the screen and moves to another, still held.</summary>
+        static void Press(float x0, float y0, float x1, float y1)
+        {
+            Input.SetMousePosition(new Vector3(Screen.width * x0, Screen.height * y0, 0f));
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            Input.SetMousePosition(new Vector3(Screen.width * x1, Screen.height * y1, 0f));
+            EngineHost.RunFrames(2);
+        }
+
+        static void Release()
+        {
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrames(2);
+        }
+
+        static MeasurementPanel Panel()
+        {
+            var go = new GameObject("MeasurementPanel");
+            go.SetActive(false);
+            var panel = go.AddComponent<MeasurementPanel>();
+            panel.arcSizeSlider = new GameObject("ArcSize", typeof(RectTransform)).AddComponent<DrasavoSlider>();
+            panel.arcSizeSlider.maxValue = 360f;
+            panel.arcSizeSlider.onValueChanged.AddListener(panel.UpdateArcSize);
+            return panel;
+        }
+
+        /// <summary>maps-tools-12: the widget's 90 degree choice draws a quarter sector from the pressed point, its edges as long as its radius.</summary>
+        [Fact]
+        public void ArcMeasurementDrawsTheChosenSector()
+        {
+            var widget = new GameObject("MeasurementWidget").AddComponent<MeasurementWidget>();
+            widget.panel = Panel();
+            widget.panel.SetPersistent(false);
+            widget.SelectMeasurement(2);
+            Assert.Equal(90f, MeasurementPanel.arcSize);
+
+            Press(0.5f, 0.5f, 0.7f, 0.5f);
+            var arc = CanvasManager.PopunderCanvas.GetComponentInChildren<MeasurementArcTool>();
+            Assert.Equal(0.25f, arc.GetComponent<DrasavoUIImage>().fillAmount);
+            var sector = arc.GetComponent<RectTransform>().sizeDelta;
+            Assert.True(sector.x > 0f);
+            Assert.Equal(sector.x / 2f, arc.line1.sizeDelta.x, 3);
+            Release();
+            Assert.True(arc == null);
+        }
+
+        /// <summary>maps-tools-13: kept measurements stay after release, with their twin, until "clear all"; the choice is kept in config.</summary>
+        [Fact]
+        public void KeptMeasurementsStayUntilCleared()
+        {
+            MeasurementPanel panel = Panel();
+            panel.SetPersistent(true);
+            try
+            {
+                int before = MeasurementPanel.PersistentMeasurements.Count;
+                panel.SetMeasurement(0);
+                Press(0.4f, 0.4f, 0.6f, 0.6f);
+                Release();
+                var kept = CanvasManager.PopunderCanvas.GetComponentInChildren<MeasurementToolStraight>();
+                Assert.NotNull(kept);
+                Assert.True(kept.clearMeasurementBtn.activeSelf);
+                Assert.True(MeasurementPanel.PersistentMeasurements.Count > before);
+                Assert.True(ConfigFileManager.GetVariable("MeasurementPersistent", false));
+
+                panel.RemoveAllMeasurement();
+                EngineHost.RunFrame();
+                Assert.True(kept == null);
+                Assert.Equal(before, MeasurementPanel.PersistentMeasurements.Count);
+            }
+            finally { panel.SetPersistent(false); }
+        }
+
+        /// <summary>maps-tools-16: the start point button's click moves the map's one start point there; the bookmark panel lists it.</summary>
+        [Fact]
+        public void StartPointIsSetAndListed()
+        {
+            var panel = new GameObject("BookmarkPanel");
+            panel.SetActive(false);
+            panel.AddComponent<BookmarkPanel>().bookmarkHolder = new GameObject("Holder", typeof(RectTransform)).transform;
+            panel.SetActive(true);
+            try
+            {
+                var button = new GameObject("StartPointButton");
+                button.SetActive(false);
+                button.AddComponent<AddMapBookmarkButton>().SetStartPoint();
+                Vector2 clicked = Click(0.3f, 0.7f);
+
+                ArkenMapUpgrade map = MapManagerUpgrade.CurrentMap;
+                Assert.Equal(clicked, map.StartPoint);
+                Assert.Single(map.Bookmarks, b => b.Description == "StartPoint");
+                Assert.Equal(map.Bookmarks.Count, panel.GetComponent<BookmarkPanel>().bookmarkHolder.childCount);
+
+            }
+            finally { panel.SetActive(false); }
+        }
+
+        /// <summary>maps-tools-20: the widget's toggle shows one icon per bookmark, each only on its own level, and takes them away again.</summary>
+        [Fact]
+        public void BookmarkIconsShowOnTheirLevelOnly()
+        {
+            ArkenMapUpgrade map = MapManagerUpgrade.CurrentMap;
+            map.AddBookmark(new MapBookmark("U", "Upstairs", new Vector2(5f, 5f), 1));
+            var widget = new GameObject("BookmarksWidget").AddComponent<BookmarksWidget>();
+            widget.ToggleBookmarkVisibility();
+            try
+            {
+                Assert.True(MapOptions.bookmarksVisible);
+                var icons = Object.FindObjectsOfType<MapBookmarkIndicatorIcon>();
+                Assert.Equal(map.Bookmarks.Count, icons.Length);
+                EngineHost.RunFrame();
+                Assert.Equal(map.Bookmarks.Count - 1, Object.FindObjectsOfType<MapBookmarkIndicatorIcon>().Length);
+            }
+            finally { if (MapOptions.bookmarksVisible) widget.ToggleBookmarkVisibility(); }
+            EngineHost.RunFrame();
+            Assert.Empty(Object.FindObjectsOfType<MapBookmarkIndicatorIcon>());
+        }
+
         /// <summary>maps-tools-33: the time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
         [Fact]
         public void MapDropShadowSettingsAreStoredInTheMap()
