@@ -1,4 +1,6 @@
+using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests.Arken.MapsTools
@@ -309,6 +311,42 @@ namespace Tests.Arken.MapsTools
             finally { if (MapOptions.bookmarksVisible) widget.ToggleBookmarkVisibility(); }
             EngineHost.RunFrame();
             Assert.Empty(Object.FindObjectsOfType<MapBookmarkIndicatorIcon>());
+        }
+
+        /// <summary>maps-tools-46: the transform hotkeys move the selection a square and turn it 45 degrees (clockwise = negative).</summary>
+        [Fact]
+        public void TransformHotkeysMoveAndTurnTheSelection()
+        {
+            MapObjectUpgrade light = PlaceLight(out Vector2 placed);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            EngineHost.RunFrame();
+
+            InputManager.ExternalHotkeyPress("Move right one square");
+            EngineHost.RunFrames(3);
+            Assert.Equal(placed + new Vector2(2.56f, 0f), preset.Position.ToVector2());
+            InputManager.ExternalHotkeyPress("Rotate 45 CW");
+            EngineHost.RunFrames(3);
+            Assert.Equal(315f, Mathf.Repeat(preset.Rotation, 360f), 2);
+        }
+
+        /// <summary>maps-tools-19: a bookmark row's right-click "Copy URI string" copies the link that opens this map at this bookmark: "&lt;map .rwmeta path&gt;|B|&lt;description&gt;".</summary>
+        [Fact]
+        public void BookmarkUriNamesTheMapAndTheBookmark()
+        {
+            MapManagerUpgrade.CurrentMapMetaContent.SetFilePath(FilePathLocation.dataPath + "Maps/Cave.rwmeta");
+            var bookmark = new MapBookmark("E", "Entrance", new Vector2(1f, 2f), 0);
+            MapManagerUpgrade.CurrentMap.AddBookmark(bookmark);
+            var button = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Map/MapBookmarkButton"), new GameObject("List", typeof(RectTransform)).transform).GetComponent<MapBookmarkButton>();
+            button.Initialize(bookmark);
+
+            button.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
+            EngineHost.RunFrame();
+            RightClickButton2 copy = Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Copy URI string");
+            ExecuteEvents.Execute(copy.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrames(2);
+            Assert.Equal("QuavobexMT:Maps/Cave.rwmeta|B|Entrance", GUIUtility.systemCopyBuffer);
         }
 
         /// <summary>maps-tools-33: the time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
