@@ -1,4 +1,6 @@
+using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests.Arken.MapsTools
@@ -88,6 +90,263 @@ namespace Tests.Arken.MapsTools
 
             button.DeleteBookmark();
             Assert.DoesNotContain(bookmark, map.Bookmarks);
+        }
+
+        /// <summary>A left click at the given share of the screen; returns the map point under it.</summary>
+        static Vector2 Click(float x, float y)
+        {
+            Input.SetMousePosition(new Vector3(Screen.width * x, Screen.height * y, 0f));
+            Vector2 point = Cam(CameraManagement.Cameras.Main).ScreenToWorldPoint(Input.mousePosition);
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrame();
+            return point;
+        }
+
+        /// <summary>The light tool as its panel arms it (a flickering radius-4 light), clicked at 60%/40% of the screen.</summary>
+        static MapObjectUpgrade PlaceLight(out Vector2 clicked)
+        {
+            MapPlacementOptions.lightRadius = 4f;
+            MapPlacementOptions.lightFlickers = true;
+            MapPlacementOptions.lightBlinks = false;
+            PlaceMapTile.instance.LightPlacement();
+            EngineHost.RunFrame();
+            Assert.True(PlaceMapTile.instance.IsStandaloneLightPlacement());
+            clicked = Click(0.6f, 0.4f);
+            return System.Array.Find(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o.MyTile?.TileInfo.PresetName == "Light Source");
+        }
+
+        /// <summary>maps-tools-30: with the light tool (its preset selected, which asks the side menu for the light panel) a click puts a "Light Source" lit as the placement options say (radius x2.56x1.125, flicker); undo hides it.</summary>
+        [Fact]
+        public void LightSourceIsPlacedAndUndone()
+        {
+            MapObjectUpgrade light = PlaceLight(out Vector2 clicked);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            Assert.True(preset.HasLight);
+            Assert.Equal(4f * 2.56f * 1.125f, preset.LightRadius, 3);
+            Assert.IsType<ObjectEffectLightFlicker>(Assert.Single(preset.AllEffectsNew));
+            Assert.Equal(clicked, (Vector2)light.transform.position);
+            Assert.Equal(1, MapActionManager.UndoQueueSize);
+
+            MapActionManager.Undo();
+            Assert.False(light.gameObject.activeSelf);
+        }
+
+        /// <summary>maps-tools-26: a placed object's effects run each frame: flicker sets the light flickering until the effect is switched off; a rotation turns it by its speed per physics step (clockwise = negative).</summary>
+        [Fact]
+        public void ObjectEffectsRunEachFrame()
+        {
+            MapObjectUpgrade light = PlaceLight(out _);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            EngineHost.RunFrame();
+            Assert.True(preset.LightProperties._flicker);
+
+            preset.AddEffect(new ObjectEffectRotate());
+            float before = light.transform.eulerAngles.z;
+            EngineHost.RunFrames(3);
+            Assert.Equal(Mathf.Repeat(before - 3 * 30f * Time.fixedDeltaTime, 360f), light.transform.eulerAngles.z, 2);
+
+            preset.AllEffectsNew[0].SetEnabled(false);
+            EngineHost.RunFrame();
+            Assert.False(preset.LightProperties._flicker);
+        }
+
+        /// <summary>maps-tools-24: the bulk lock hotkeys lock the map's objects (no longer clickable), leave other kinds alone, and unlock everything.</summary>
+        [Fact]
+        public void BulkLockHotkeysLockAndUnlockContent()
+        {
+            MapObjectUpgrade light = PlaceLight(out _);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            InputManager.ExternalHotkeyPress("Lock all tiles");
+            Assert.False(preset.Locked);
+
+            InputManager.ExternalHotkeyPress("Lock all objects");
+            Assert.True(preset.Locked);
+            Assert.False(light.GetComponent<MapClickableObject>().enabled);
+
+            InputManager.ExternalHotkeyPress("Unlock all content");
+            Assert.False(preset.Locked);
+            Assert.True(light.GetComponent<MapClickableObject>().enabled);
+        }
+
+        /// <summary>maps-tools-29: the lighting panel's setters change the selected object's light (radius typed in squares, x1.125); switching the light off is undoable.</summary>
+        [Fact]
+        public void LightingPanelChangesTheSelectedLight()
+        {
+            MapObjectUpgrade light = PlaceLight(out _);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            var go = new GameObject("LightingPanel");
+            go.SetActive(false);
+            var panel = go.AddComponent<LightingPanel>();
+
+            panel.SetLightRadius("2");
+            panel.SetLightFOV(90.6f);
+            panel.SetLightIntensity(0.5f);
+            Assert.Equal(2f * 1.125f * 2.56f, preset.LightRadius, 3);
+            Assert.Equal(90, preset.LightProperties.FOV);
+            Assert.Equal(0.5f, ContentEditingManager.LightIntensity);
+
+            panel.SetLightEnabled(false);
+            Assert.False(preset.HasLight);
+            MapActionManager.Undo();
+            Assert.True(light.MyTile.TileInfo.HasLight);
+        }
+
+        /// <summary>Presses the left button at one share of the screen and moves to another, still held.</summary>
+        static void Press(float x0, float y0, float x1, float y1)
+        {
+            Input.SetMousePosition(new Vector3(Screen.width * x0, Screen.height * y0, 0f));
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            Input.SetMousePosition(new Vector3(Screen.width * x1, Screen.height * y1, 0f));
+            EngineHost.RunFrames(2);
+        }
+
+        static void Release()
+        {
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrames(2);
+        }
+
+        static MeasurementPanel Panel()
+        {
+            var go = new GameObject("MeasurementPanel");
+            go.SetActive(false);
+            var panel = go.AddComponent<MeasurementPanel>();
+            panel.arcSizeSlider = new GameObject("ArcSize", typeof(RectTransform)).AddComponent<DrasavoSlider>();
+            panel.arcSizeSlider.maxValue = 360f;
+            panel.arcSizeSlider.onValueChanged.AddListener(panel.UpdateArcSize);
+            return panel;
+        }
+
+        /// <summary>maps-tools-12: the widget's 90 degree choice draws a quarter sector from the pressed point, its edges as long as its radius.</summary>
+        [Fact]
+        public void ArcMeasurementDrawsTheChosenSector()
+        {
+            var widget = new GameObject("MeasurementWidget").AddComponent<MeasurementWidget>();
+            widget.panel = Panel();
+            widget.panel.SetPersistent(false);
+            widget.SelectMeasurement(2);
+            Assert.Equal(90f, MeasurementPanel.arcSize);
+
+            Press(0.5f, 0.5f, 0.7f, 0.5f);
+            var arc = CanvasManager.PopunderCanvas.GetComponentInChildren<MeasurementArcTool>();
+            Assert.Equal(0.25f, arc.GetComponent<DrasavoUIImage>().fillAmount);
+            var sector = arc.GetComponent<RectTransform>().sizeDelta;
+            Assert.True(sector.x > 0f);
+            Assert.Equal(sector.x / 2f, arc.line1.sizeDelta.x, 3);
+            Release();
+            Assert.True(arc == null);
+        }
+
+        /// <summary>maps-tools-13: kept measurements stay after release, with their twin, until "clear all"; the choice is kept in config.</summary>
+        [Fact]
+        public void KeptMeasurementsStayUntilCleared()
+        {
+            MeasurementPanel panel = Panel();
+            panel.SetPersistent(true);
+            try
+            {
+                int before = MeasurementPanel.PersistentMeasurements.Count;
+                panel.SetMeasurement(0);
+                Press(0.4f, 0.4f, 0.6f, 0.6f);
+                Release();
+                var kept = CanvasManager.PopunderCanvas.GetComponentInChildren<MeasurementToolStraight>();
+                Assert.NotNull(kept);
+                Assert.True(kept.clearMeasurementBtn.activeSelf);
+                Assert.True(MeasurementPanel.PersistentMeasurements.Count > before);
+                Assert.True(ConfigFileManager.GetVariable("MeasurementPersistent", false));
+
+                panel.RemoveAllMeasurement();
+                EngineHost.RunFrame();
+                Assert.True(kept == null);
+                Assert.Equal(before, MeasurementPanel.PersistentMeasurements.Count);
+            }
+            finally { panel.SetPersistent(false); }
+        }
+
+        /// <summary>maps-tools-16: the start point button's click moves the map's one start point there; the bookmark panel lists it.</summary>
+        [Fact]
+        public void StartPointIsSetAndListed()
+        {
+            var panel = new GameObject("BookmarkPanel");
+            panel.SetActive(false);
+            panel.AddComponent<BookmarkPanel>().bookmarkHolder = new GameObject("Holder", typeof(RectTransform)).transform;
+            panel.SetActive(true);
+            try
+            {
+                var button = new GameObject("StartPointButton");
+                button.SetActive(false);
+                button.AddComponent<AddMapBookmarkButton>().SetStartPoint();
+                Vector2 clicked = Click(0.3f, 0.7f);
+
+                ArkenMapUpgrade map = MapManagerUpgrade.CurrentMap;
+                Assert.Equal(clicked, map.StartPoint);
+                Assert.Single(map.Bookmarks, b => b.Description == "StartPoint");
+                Assert.Equal(map.Bookmarks.Count, panel.GetComponent<BookmarkPanel>().bookmarkHolder.childCount);
+
+            }
+            finally { panel.SetActive(false); }
+        }
+
+        /// <summary>maps-tools-20: the widget's toggle shows one icon per bookmark, each only on its own level, and takes them away again.</summary>
+        [Fact]
+        public void BookmarkIconsShowOnTheirLevelOnly()
+        {
+            ArkenMapUpgrade map = MapManagerUpgrade.CurrentMap;
+            map.AddBookmark(new MapBookmark("U", "Upstairs", new Vector2(5f, 5f), 1));
+            var widget = new GameObject("BookmarksWidget").AddComponent<BookmarksWidget>();
+            widget.ToggleBookmarkVisibility();
+            try
+            {
+                Assert.True(MapOptions.bookmarksVisible);
+                var icons = Object.FindObjectsOfType<MapBookmarkIndicatorIcon>();
+                Assert.Equal(map.Bookmarks.Count, icons.Length);
+                EngineHost.RunFrame();
+                Assert.Equal(map.Bookmarks.Count - 1, Object.FindObjectsOfType<MapBookmarkIndicatorIcon>().Length);
+            }
+            finally { if (MapOptions.bookmarksVisible) widget.ToggleBookmarkVisibility(); }
+            EngineHost.RunFrame();
+            Assert.Empty(Object.FindObjectsOfType<MapBookmarkIndicatorIcon>());
+        }
+
+        /// <summary>maps-tools-46: the transform hotkeys move the selection a square and turn it 45 degrees (clockwise = negative).</summary>
+        [Fact]
+        public void TransformHotkeysMoveAndTurnTheSelection()
+        {
+            MapObjectUpgrade light = PlaceLight(out Vector2 placed);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            EngineHost.RunFrame();
+
+            InputManager.ExternalHotkeyPress("Move right one square");
+            EngineHost.RunFrames(3);
+            Assert.Equal(placed + new Vector2(2.56f, 0f), preset.Position.ToVector2());
+            InputManager.ExternalHotkeyPress("Rotate 45 CW");
+            EngineHost.RunFrames(3);
+            Assert.Equal(315f, Mathf.Repeat(preset.Rotation, 360f), 2);
+        }
+
+        /// <summary>maps-tools-19: a bookmark row's right-click "Copy URI string" copies the link that opens this map at this bookmark: "&lt;map .rwmeta path&gt;|B|&lt;description&gt;".</summary>
+        [Fact]
+        public void BookmarkUriNamesTheMapAndTheBookmark()
+        {
+            MapManagerUpgrade.CurrentMapMetaContent.SetFilePath(FilePathLocation.dataPath + "Maps/Cave.rwmeta");
+            var bookmark = new MapBookmark("E", "Entrance", new Vector2(1f, 2f), 0);
+            MapManagerUpgrade.CurrentMap.AddBookmark(bookmark);
+            var button = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Map/MapBookmarkButton"), new GameObject("List", typeof(RectTransform)).transform).GetComponent<MapBookmarkButton>();
+            button.Initialize(bookmark);
+
+            button.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
+            EngineHost.RunFrame();
+            RightClickButton2 copy = Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Copy URI string");
+            ExecuteEvents.Execute(copy.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrames(2);
+            Assert.Equal("QuavobexMT:Maps/Cave.rwmeta|B|Entrance", GUIUtility.systemCopyBuffer);
         }
 
         /// <summary>maps-tools-33: the time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
