@@ -65,9 +65,13 @@ public static class NotesViews
         Resources.Register(Encyclopedia + "noteFieldListener", () => Build<ArkenNoteFieldUIListener>("NoteFieldListener"));
         Resources.Register(Encyclopedia + "noteFieldStatBlockGeneric", () => Build<ArkenNoteFieldUIStatBlock>("NoteFieldStatBlock"));
         Resources.Register(Encyclopedia + "noteFieldStatBlockGenericAddStatButton", () => Build<DrasavoButton>("AddStatButton", null, typeof(Image)));
-        Resources.Register(Encyclopedia + "noteFieldStatBlockGenericSingleStatObject", () => Build<DrasavoNoteFieldUIStat>("SingleStat"));
-        Resources.Register(Encyclopedia + "noteFieldStatBlockGenericSplitStatObject", () => Build<DrasavoNoteFieldUIStat>("SplitStat"));
-        Resources.Register(Encyclopedia + "noteFieldStatBlockGenericMinMaxStatObject", () => Build<DrasavoNoteFieldUIStat>("MinMaxStat"));
+        Resources.Register(Encyclopedia + "noteFieldStatBlockGenericSingleStatObject", () => Build<DrasavoNoteFieldUIStat>("SingleStat", IndicatorButton));
+        Resources.Register(Encyclopedia + "noteFieldStatBlockGenericSplitStatObject", () => Build<DrasavoNoteFieldUIStat>("SplitStat", IndicatorButton));
+        Resources.Register(Encyclopedia + "noteFieldStatBlockGenericMinMaxStatObject", () => Build<DrasavoNoteFieldUIStat>("MinMaxStat", s =>
+        {
+            IndicatorButton(s);
+            s.altFieldIsNumber = true;
+        }));
         Resources.Register(Encyclopedia + "noteFieldSize", () => Build<ArkenNoteFieldUISize>("NoteFieldSize"));
         Resources.Register(Encyclopedia + "noteField5e2014StatBlock", () => Build<ArkenNoteFieldUIStatBlock5e>("NoteField5eStatBlock"));
         Resources.Register(Encyclopedia + "noteField5e2014ItemBlock", () => Build<ArkenNoteFieldUI5eItemBlock>("NoteField5eItemBlock"));
@@ -120,6 +124,14 @@ public static class NotesViews
         notePanel.contentHolder.gameObject.AddComponent<LayoutElement>();
         Build<EncyclopediaMenu>("EncyclopediaMenu", m => m.notePanel = notePanel).transform.SetParent(canvas, false);
         Build<TaskbarSearch>("TaskbarSearch").transform.SetParent(canvas, false);
+    }
+
+    /// <summary>A stat's token-indicator button shows its state on its own image.</summary>
+    static void IndicatorButton(DrasavoNoteFieldUIStat stat)
+    {
+        GameObject button = Child(stat.gameObject, "fieldindicatedBtn");
+        button.AddComponent<DrasavoUIImage>();
+        stat.fieldindicatedBtn = button.AddComponent<DrasavoButton>();
     }
 
     static GameObject FolderButton<T>(string name) where T : TextButton

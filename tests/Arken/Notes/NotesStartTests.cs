@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests.Arken.Notes
 {
     /// <summary>The notes managers in the Toolkit's started main scene (notes-1, notes-3, notes-5, notes-7, notes-9, notes-27, notes-28, notes-32).</summary>
-    public class NotesStartTests : Tests.Arken.Core.ToolkitFolder, System.IDisposable
+    public partial class NotesStartTests : Tests.Arken.Core.ToolkitFolder, System.IDisposable
     {
         // The main scene's taskbar (DrasavoBar) stays subscribed to the library's static pack event after the run.
         void System.IDisposable.Dispose()

@@ -1,0 +1,289 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Tests.Arken.Notes
+{
+    /// <summary>Field jobs of the note shown in the started Toolkit's encyclopedia (notes-8, notes-14 … notes-16, notes-20 … notes-24).</summary>
+    public partial class NotesStartTests
+    {
+        static void RightClick(GameObject target)
+        {
+            ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerDownHandler);
+            EngineHost.RunFrame();
+        }
+
+        /// <summary>Hovers the open menu's rows along the path (opening their submenus) and clicks the last.</summary>
+        static void Pick(params string[] path)
+        {
+            var seen = new List<RightClickMenu2>();
+            RightClickMenu2 menu = Object.FindObjectOfType<RightClickMenu2>();
+            for (int i = 0; ; i++)
+            {
+                seen.Add(menu);
+                RightClickButton2 row = menu.buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == path[i]);
+                var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+                if (i == path.Length - 1)
+                {
+                    ExecuteEvents.Execute(row.gameObject, pointer, ExecuteEvents.pointerClickHandler);
+                    EngineHost.RunFrames(2);
+                    return;
+                }
+                ExecuteEvents.Execute(row.gameObject, pointer, ExecuteEvents.pointerEnterHandler);
+                EngineHost.RunFrame();
+                menu = Object.FindObjectsOfType<RightClickMenu2>().First(m => !seen.Contains(m));
+            }
+        }
+
+        static void Answer(string text)
+        {
+            TextEntryPrompt prompt = Object.FindObjectOfType<TextEntryPrompt>();
+            Assert.True(prompt != null, "no prompt for " + text);
+            prompt.textInput.text = text;
+            prompt.AnswerPrompt();
+            EngineHost.RunFrames(2);
+        }
+
+        static void PickColour(Color c)
+        {
+            PromptManager.GetColourPrompt.GetComponent<AColorPicker>().SetColor(c);
+            EngineHost.RunFrame();
+        }
+
+        static ArkenNoteUpgrade Saved(string note) => (ArkenNoteUpgrade)FilesManager.LoadFile(note);
+
+        static StandaloneNoteWindow Refreshed()
+        {
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            panel.RefreshWindow();
+            EngineHost.RunFrames(15);
+            return panel;
+        }
+
+        // notes-8
+        [Fact]
+        public void DraggedFieldsAreReorderedAndMovedIntoAFolderButNoFolderIntoItsOwnSubFolder()
+        {
+            StartMainScene();
+            string note = CreateNote("Crypt");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            var a = panel.BaseCategory.AddTextField("A");
+            var b = panel.BaseCategory.AddTextField("B");
+            var box = panel.BaseCategory.AddCategoryField("Box");
+            var inner = box.AddCategoryField("Inner");
+            var deep = inner.AddTextField("Deep");
+            box.SetOpen(true);
+            inner.SetOpen(true);
+            Refreshed();
+            DrasavoNoteFieldUIText Ui(ArkenNoteField f) => panel.GetComponentsInChildren<DrasavoNoteFieldUIText>().First(u => u.fieldName.Text == f.Name);
+
+            panel.SetNoteFieldDropLocation(Ui(a), false);
+            Assert.True(panel.ConfirmNoteFieldDropLocation(new ContentItem("", b)));
+            EngineHost.RunFrames(15);
+            panel.SetNoteFieldDropLocation(Ui(deep), true);
+            Assert.False(panel.ConfirmNoteFieldDropLocation(new ContentItem("", box)));
+            panel.GetComponentsInChildren<ArkenNoteFieldUICategory>().First(c => c.MyCategory == box).dropBox.DropContent(new List<ContentItem> { new ContentItem("", a) });
+            panel.SaveNote();
+
+            ArkenNoteFieldCategory saved = Saved(note).Fields;
+            Assert.Equal(new[] { "B", "Box" }, saved.GetFields.Ordered.Select(f => f.Value.Name));
+            Assert.Equal(new[] { "Inner", "A" }, ((ArkenNoteFieldCategory)saved.GetFields.Ordered.Last().Value).GetFields.Ordered.Select(f => f.Value.Name));
+        }
+
+        // notes-14
+        [Fact]
+        public void TheNotesBackgroundColourIsPickedFromItsMenuAndCleared()
+        {
+            StartMainScene();
+            string note = CreateNote("Swamp");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+
+            RightClick(panel.gameObject);
+            Pick("Set Background", "Colour");
+            PickColour(Color.blue);
+            panel.SaveNote();
+            Assert.Equal(Color.blue, Saved(note).BGColor);
+
+            RightClick(panel.gameObject);
+            Pick("Clear Background");
+            Assert.Equal(Color.black, Saved(note).BGColor);
+            Assert.True(string.IsNullOrEmpty(Saved(note).BGImage));
+        }
+
+        // notes-15
+        [Fact]
+        public void AFolderIsRenamedRecolouredAndClosedFromItsRow()
+        {
+            StartMainScene();
+            string note = CreateNote("Keep");
+            var folder = EncyclopediaMenu.instance.notePanel.BaseCategory.AddCategoryField("Rooms");
+            folder.AddTextField("Hall");
+            StandaloneNoteWindow panel = Refreshed();
+            ArkenNoteFieldUICategory row = panel.GetComponentsInChildren<ArkenNoteFieldUICategory>().First(c => c.MyCategory == folder);
+
+            RightClick(row.gameObject);
+            Pick("Rename");
+            Answer("Halls");
+            RightClick(row.gameObject);
+            Pick("Set Text Colour");
+            PickColour(Color.red);
+            bool open = folder.Open;
+            row.ToggleCategory();
+            EngineHost.RunFrames(2);
+            panel.SaveNote();
+
+            ArkenNoteFieldCategory saved = (ArkenNoteFieldCategory)Saved(note).Fields.GetFields.Ordered.Single().Value;
+            Assert.Equal("Halls", saved.Name);
+            Assert.Equal(Color.red, saved.TextColor);
+            Assert.Equal(!open, saved.Open);
+            Assert.Equal(open ? 0 : 1, panel.GetComponentsInChildren<DrasavoNoteFieldUIText>().Length);
+        }
+
+        // notes-16
+        [Fact]
+        public void SelectedTextIsMadeBoldAndTheTextFieldRenamedFromItsMenu()
+        {
+            StartMainScene();
+            string note = CreateNote("Diary");
+            EncyclopediaMenu.instance.notePanel.BaseCategory.AddTextField("Notes");
+            StandaloneNoteWindow panel = Refreshed();
+            DrasavoNoteFieldUIText ui = panel.GetComponentInChildren<DrasavoNoteFieldUIText>();
+
+            ui.inputField.SetText("Hello world");
+            ui.inputField.SetHighlightPosition(0, 5);
+            RightClick(ui.inputField.gameObject);
+            Pick("Formatting", "Bold");
+            RightClick(ui.inputField.gameObject);
+            Pick("Rename");
+            Answer("Intro");
+
+            ArkenNoteFieldText saved = (ArkenNoteFieldText)Saved(note).Fields.AllFields.Single();
+            Assert.Equal("Intro", saved.Name);
+            Assert.Equal("Hello world", saved.Text.ToStringNoFormatting());
+            Assert.True(saved.Text.AllSelectedCharactersHaveTag(DrasavoTextCharacter.FontSettings.Bold, 0, 5));
+            Assert.False(saved.Text.AllSelectedCharactersHaveTag(DrasavoTextCharacter.FontSettings.Bold, 6, 11));
+        }
+
+        // notes-20
+        [Fact]
+        public void AStatAddedToAGenericStatBlockKeepsItsValueWithinItsMaximumAndIsIndicated()
+        {
+            StartMainScene();
+            string note = CreateNote("Ogre");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Stat Blocks", "Generic", "Stat Block");
+            Answer("Stats");
+            DrasavoNoteFieldUIStatBlock block = panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlock>();
+
+            block.OpenAddStatMenu();
+            EngineHost.RunFrame();
+            Pick("Add Min/Max Stat Field");
+            Answer("HP");
+            global::Arken.ContentContainers.ArkenNoteFieldUIStat stat = block.GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUIStat>();
+            stat.otherValField.text = "20";
+            stat.currentValField.text = "25";
+            stat.Toggleindicated();
+
+            ArkenNoteUpgrade saved = Saved(note);
+            ArkenNoteFieldStat hp = ((ArkenNoteFieldStatCollection)saved.Fields.AllFields.Single()).AllStats.Single().Value;
+            Assert.Equal(new[] { "Stats", "HP", "20", "20" }, new[] { saved.Fields.AllFields.Single().Name, hp.Name, hp.CurrentValue, hp.MaxValue });
+            Assert.Equal("HP", saved.IndicatedStat(0).Name);
+        }
+
+        // notes-21
+        [Fact]
+        public void A5eStatBlockFromTheMenuTakesActionsAndTrackedHitPoints()
+        {
+            StartMainScene();
+            string note = CreateNote("Goblin");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Stat Blocks", "5e", "Character Stat Block");
+            DrasavoNoteFieldUIStatBlock5e ui = panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlock5e>();
+            int actions = ((ArkenNoteFieldStatBlock5e)Saved(note).Fields.AllFields.Single()).Actions.Count;
+
+            ui.AddAction();
+            ui.SetHitPointsMaximum("30");
+            ui.SetHitPointsCurrent("12");
+            ui.ToggleHitPointsVisible();
+
+            ArkenNoteUpgrade saved = Saved(note);
+            ArkenNoteFieldStatBlock5e block = (ArkenNoteFieldStatBlock5e)saved.Fields.AllFields.Single();
+            Assert.Equal(actions + 1, block.Actions.Count);
+            Assert.Equal(new[] { "12", "30" }, new[] { block.HitPointsCurrent, block.HitPointsMax });
+            Assert.Equal("12", saved.IndicatedStat(0).CurrentValue);
+        }
+
+        // notes-22
+        [Fact]
+        public void A2024StatBlockFromTheMenuTakesTraitsBonusActionsAndGear()
+        {
+            StartMainScene();
+            string note = CreateNote("Hobgoblin");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Stat Blocks", "5.5e", "Character Stat Block");
+            ArkenNoteFieldUI5e2024StatBlock ui = panel.GetComponentInChildren<ArkenNoteFieldUI5e2024StatBlock>();
+            ArkenNoteField5e2024StatBlock before = (ArkenNoteField5e2024StatBlock)Saved(note).Fields.AllFields.Single();
+
+            ui.AddTrait();
+            ui.AddBonusAction();
+            ui.ToggleGearSection(!before.GearFieldActive);
+            ui.SetHitPointsMaximum("40");
+            ui.Save();
+
+            ArkenNoteField5e2024StatBlock block = (ArkenNoteField5e2024StatBlock)Saved(note).Fields.AllFields.Single();
+            Assert.Equal(new[] { before.Traits.Count + 1, before.BonusActions.Count + 1 }, new[] { block.Traits.Count, block.BonusActions.Count });
+            Assert.NotEqual(before.GearFieldActive, block.GearFieldActive);
+            Assert.Equal("40", block.HitPointsMax);
+        }
+
+        // notes-23
+        [Fact]
+        public void SpellAndItemBlocksFromTheMenuShowTheirTextAndKeepTheirOptions()
+        {
+            StartMainScene();
+            string note = CreateNote("Spellbook");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            foreach (string edition in new[] { "5e", "5.5e" })
+                foreach (string block in new[] { "Spell Block", "Item Block" })
+                {
+                    RightClick(panel.gameObject);
+                    Pick("Add Field", "Stat Blocks", edition, block);
+                }
+            EngineHost.RunFrames(10);
+            DrasavoNoteFieldUI5e2024ItemBlock item = panel.GetComponentInChildren<DrasavoNoteFieldUI5e2024ItemBlock>();
+            item.SetShowAbilityField(false);
+
+            var saved = Saved(note).Fields.AllFields;
+            Assert.Equal(new[] { typeof(ArkenNoteField5eSpellBlock), typeof(ArkenNoteField5eItemBlock), typeof(ArkenNoteField5e2024SpellBlock), typeof(ArkenNoteField5e2024ItemBlock) }, saved.Select(f => f.GetType()));
+            Assert.False(((ArkenNoteField5e2024ItemBlock)saved.Last()).ShowAbilityField);
+            Assert.Equal(((ArkenNoteField5eSpellBlock)saved.First()).NameField.ToString(), panel.GetComponentInChildren<DrasavoNoteFieldUI5eSpellBlock>().nameField.text);
+        }
+
+        // notes-24: only admin accounts are offered the Dark Vigil block; a note holding one edits it.
+        [Fact]
+        public void TheDarkVigilBlockIsOfferedToAdminsOnlyAndTakesAbilitiesAndActions()
+        {
+            StartMainScene();
+            string note = CreateNote("Vigil");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            RightClick(panel.gameObject);
+            Pick("Add Field");
+            Assert.DoesNotContain(Object.FindObjectsOfType<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == "Dark Vigil Stat Block");
+            RightClickMenu2.CloseMenuExternal();
+
+            panel.BaseCategory.AddStatBlockDarkVigilField();
+            Refreshed();
+            DrasavoNoteFieldUIStatBlockDarkVigil ui = panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlockDarkVigil>();
+            ui.AddAbility();
+            ui.AddAction();
+
+            ArkenNoteFieldStatBlockDarkVigil saved = (ArkenNoteFieldStatBlockDarkVigil)Saved(note).Fields.AllFields.Single();
+            Assert.Equal(new[] { 1, 1 }, new[] { saved.Abilities.Count, saved.Actions.Count });
+        }
+    }
+}
