@@ -1,12 +1,14 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests.Arken.Notes
 {
-    /// <summary>Field jobs of the note shown in the started Toolkit's encyclopedia (notes-8, notes-14 … notes-16, notes-20 … notes-24).</summary>
+    /// <summary>Field jobs of the note shown in the started Toolkit's encyclopedia (notes-8, notes-14 … notes-16, notes-18 … notes-24, notes-30).</summary>
     public partial class NotesStartTests
     {
         static void RightClick(GameObject target)
@@ -284,6 +286,97 @@ namespace Tests.Arken.Notes
 
             ArkenNoteFieldStatBlockDarkVigil saved = (ArkenNoteFieldStatBlockDarkVigil)Saved(note).Fields.AllFields.Single();
             Assert.Equal(new[] { 1, 1 }, new[] { saved.Abilities.Count, saved.Actions.Count });
+        }
+
+        /// <summary>A picture picked through the file browser (as the field's "From File Import" asks) and the frames until its import is done.</summary>
+        void ImportPicture(System.Action selectImage, System.Func<bool> done)
+        {
+            string png = Path.Combine(folder, "Wolf.png");
+            File.WriteAllBytes(png, new Texture2D(4, 4).EncodeToPNG());
+            Crosstales.FB.FileBrowser.QueueResult(png);
+            selectImage();
+            EngineHost.RunFrame();
+            Pick("From File Import");
+            for (int i = 0; i < 300 && !done(); i++) EngineHost.RunFrame();
+        }
+
+        // notes-18
+        [Fact]
+        public void AnImportedPictureFillsTheMediaFieldAndBecomesTheNotesIcon()
+        {
+            StartMainScene();
+            string note = CreateNote("Lair");
+            var media = EncyclopediaMenu.instance.notePanel.BaseCategory.AddMediaField("Map");
+            StandaloneNoteWindow panel = Refreshed();
+            DrasavoNoteFieldUIMedia ui = panel.GetComponentInChildren<DrasavoNoteFieldUIMedia>();
+
+            ImportPicture(ui.SelectImage, () => !string.IsNullOrEmpty(((ArkenNoteFieldMedia)Saved(note).Fields.AllFields.Single()).RelativeContentPath));
+            // The menu asks whether a player screen shows (the streaming host's part of the scene).
+            new GameObject("Streaming").AddComponent<PlayerScreenStreaming>();
+            ui.ProcessClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
+            EngineHost.RunFrame();
+            Pick("Set as note icon");
+
+            string picture = ((ArkenNoteFieldMedia)Saved(note).Fields.AllFields.Single()).RelativeContentPath;
+            Assert.EndsWith("Wolf.rwmeta", picture);
+            Assert.Equal(picture, Saved(note).NoteIcon.IconPath);
+            Assert.Equal(picture, ((ArkenNoteUpgradeMeta)FilesManager.LoadFile(Path.ChangeExtension(note, ".rwmeta"))).NoteIcon.IconPath);
+        }
+
+        // notes-19
+        [Fact]
+        public void AnImportedPictureBecomesTheTokenIconWithItsIdentifierNumber()
+        {
+            StartMainScene();
+            string note = CreateNote("Wolf");
+            EncyclopediaMenu.instance.notePanel.BaseCategory.AddIconField();
+            StandaloneNoteWindow panel = Refreshed();
+            DrasavoNoteFieldUIIcon ui = panel.GetComponentInChildren<DrasavoNoteFieldUIIcon>();
+
+            ImportPicture(ui.SelectImage, () => !string.IsNullOrEmpty(Saved(note).NoteIcon.IconPath));
+            ui.SetTokenIdentifier("7");
+            ui.SetShowTokenIdentifier(true);
+
+            ArkenNoteUpgrade saved = Saved(note);
+            ArkenNoteFieldIcon icon = (ArkenNoteFieldIcon)saved.Fields.AllFields.Single();
+            Assert.EndsWith("Wolf.rwmeta", saved.NoteIcon.IconPath);
+            Assert.Equal(saved.NoteIcon.IconPath, ((ArkenNoteUpgradeMeta)FilesManager.LoadFile(Path.ChangeExtension(note, ".rwmeta"))).NoteIcon.IconPath);
+            Assert.Equal(("7", true), (icon.TokenIdentifier, icon.ShowTokenIdentifier));
+        }
+
+        // notes-30: the settings panel's rows (as its prefab holds them) set the defaults new note fields take, kept in the config.
+        [Fact]
+        public void NoteDefaultsChosenInTheSettingsAreKeptAndUsedForNewFolders()
+        {
+            StartMainScene();
+            int size = NoteDefaultValues._textDefaultSize;
+            Color folderColour = NoteDefaultValues._categoryDefaultColor;
+            try
+            {
+                EncyclopediaSettingsPanel settings = NotesViews.Build<EncyclopediaSettingsPanel>("EncyclopediaSettings").GetComponent<EncyclopediaSettingsPanel>();
+                settings.allSettingsPanels.AddRange(new[] { settings.textSettings, settings.hLineSettings, settings.folderSettings, settings.mediaFrameSettings, settings.sizeSettings, settings.statBlockSettings, settings.visionSettings, settings.autoLinkSettings });
+                DefaultNoteNumber number = NotesViews.Build<DefaultNoteNumber>("TextSize", n => n.myVar = "NoteTextSize", typeof(Image), typeof(DrasavoInputField)).GetComponent<DefaultNoteNumber>();
+                number.transform.SetParent(settings.textSettings.transform, false);
+                DefaultNoteColourUI colour = NotesViews.Build<DefaultNoteColourUI>("FolderColour", c => c.myVar = "NoteCategoryColour", typeof(Image), typeof(ArkenColourSelector)).GetComponent<DefaultNoteColourUI>();
+                colour.transform.SetParent(settings.folderSettings.transform, false);
+                EngineHost.RunFrame();
+
+                settings.DropdownChanged(1);
+                Assert.Equal(new[] { settings.folderSettings }, settings.allSettingsPanels.Where(p => p.activeSelf));
+                colour.SelectNewColour();
+                EngineHost.RunFrame();
+                PickColour(Color.green);
+                number.SetNumber("14.6");
+
+                Assert.Equal(14, ConfigFileManager.GetVariable("NoteTextSize", 0));
+                Assert.Equal(Color.green, ConfigFileManager.GetVariable("NoteCategoryColour", Color.black));
+                Assert.Equal(Color.green, new ArkenNoteFieldCategory("Cellar").TextColor);
+            }
+            finally
+            {
+                NoteDefaultValues._textDefaultSize = size;
+                NoteDefaultValues._categoryDefaultColor = folderColour;
+            }
         }
     }
 }
