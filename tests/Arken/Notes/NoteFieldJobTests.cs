@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Arken.Notes
 {
-    /// <summary>Field jobs of the note shown in the started Toolkit's encyclopedia (notes-8, notes-14 … notes-16, notes-18 … notes-24, notes-30).</summary>
+    /// <summary>Field jobs of the note shown in the started Toolkit's encyclopedia (notes-8, notes-14 … notes-16, notes-18 … notes-24, notes-29, notes-30).</summary>
     public partial class NotesStartTests
     {
         static void RightClick(GameObject target)
@@ -377,6 +377,41 @@ namespace Tests.Arken.Notes
                 NoteDefaultValues._textDefaultSize = size;
                 NoteDefaultValues._categoryDefaultColor = folderColour;
             }
+        }
+
+        // notes-29
+        [Fact]
+        public void DraggingAPlayerTokenFromThePaletteWritesItsMapNote()
+        {
+            StartMainScene();
+            MapManagerUpgrade.instance.NewMapPublic();
+            EngineHost.RunFrame();
+            MapManagerUpgrade.CurrentMap.SetName("Ruins");
+            string png = Path.Combine(folder, "Knight.png");
+            File.WriteAllBytes(png, new Texture2D(4, 4).EncodeToPNG());
+            string token = FilePathLocation.ReturnEncyclopediaTokenPath() + "Knight.rwmeta";
+            FileImporter.instance.ImportContent(new List<FileImporter.FileImport> { new FileImporter.FileImport(png, folder, FilePathLocation.ReturnEncyclopediaTokenPath()) });
+            for (int i = 0; i < 300 && !File.Exists(token); i++) EngineHost.RunFrame();
+
+            TokenPanel palette = NotesViews.Build<TokenPanel>("TokenPanel").GetComponent<TokenPanel>();
+            EngineHost.RunFrames(10);
+            palette.SetIsPlayerToken(true);
+            DrasavoTokenViewer knight = Assert.Single(palette.tokenHolder.GetComponentsInChildren<DrasavoTokenViewer>());
+            knight.OnDrag(new PointerEventData(EventSystem.current));
+            EngineHost.RunFrame();
+            // Released over the map.
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrames(3);
+            TokenPanel.arePlayerTokens = false;
+
+            string note = FilePathLocation.ReturnNotesPath("", "") + "Map Notes/Ruins/Knight.rwnote";
+            ArkenNoteUpgrade saved = Saved(note);
+            Assert.Equal(token, FilePathLocation.dataPath + saved.NoteIcon.IconPath);
+            Assert.Equal(new[] { typeof(ArkenNoteFieldIcon), typeof(ArkenNoteFieldSize), typeof(ArkenNoteFieldVision), typeof(ArkenNoteFieldControllable) }, saved.Fields.AllFields.Select(f => f.GetType()));
+            Assert.True(File.Exists(Path.ChangeExtension(note, ".rwmeta")));
+            Assert.False(DraggedContent.dragging);
         }
     }
 }
