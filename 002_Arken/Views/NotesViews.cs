@@ -47,7 +47,9 @@ public static class NotesViews
             p.highlight = button.AddComponent<MultiMenuHighlight>();
         }));
         Resources.Register(Encyclopedia + "popupGlobalSearchPanel", () => Build<PopupGlobalSearchPanel>("PopupGlobalSearchPanel"));
-        Resources.Register(Encyclopedia + "popupGlobalSearchResultButton", () => Build<PopupGlobalSearchResult>("PopupGlobalSearchResult", null, typeof(Image)));
+        Resources.Register(Encyclopedia + "popupGlobalSearchResultButton", () => Build<PopupGlobalSearchResult>("PopupGlobalSearchResult",
+            r => r.GetComponent<ArkenTextImageButton>().targetGraphic = Child(r.gameObject, "Label").AddComponent<DrasavoText>(),
+            typeof(ArkenTextImageButton)));
         Resources.Register(Encyclopedia + "noteFieldCategory", () =>
         {
             GameObject go = Build<ArkenNoteFieldUICategory>("NoteFieldCategory", null, typeof(Image), typeof(ArkenTextImageButton));

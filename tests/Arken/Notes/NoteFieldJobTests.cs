@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Arken.Notes
 {
-    /// <summary>Field jobs of the note shown in the started Toolkit's encyclopedia (notes-8, notes-14 … notes-16, notes-18 … notes-24, notes-29, notes-30).</summary>
+    /// <summary>Field jobs of the note shown in the started Toolkit's encyclopedia (notes-8, notes-14 … notes-17, notes-18 … notes-24, notes-29, notes-30).</summary>
     public partial class NotesStartTests
     {
         static void RightClick(GameObject target)
@@ -412,6 +412,35 @@ namespace Tests.Arken.Notes
             Assert.Equal(new[] { typeof(ArkenNoteFieldIcon), typeof(ArkenNoteFieldSize), typeof(ArkenNoteFieldVision), typeof(ArkenNoteFieldControllable) }, saved.Fields.AllFields.Select(f => f.GetType()));
             Assert.True(File.Exists(Path.ChangeExtension(note, ".rwmeta")));
             Assert.False(DraggedContent.dragging);
+        }
+
+        // notes-17: an '@' typed in a note's text opens a search of all content; the picked result becomes a link.
+        [Fact]
+        public void AnAtSignSearchInsertsALinkToThePickedNote()
+        {
+            StartMainScene();
+            string goblin = CreateNote("Goblin");
+            string note = CreateNote("Cave");
+            EncyclopediaMenu.instance.notePanel.BaseCategory.AddTextField("Lore");
+            StandaloneNoteWindow panel = Refreshed();
+            TextStringInputField input = panel.GetComponentInChildren<DrasavoNoteFieldUIText>().inputField;
+
+            // "gob" copied, then pasted after an '@' as though typed.
+            input.SetText("gob ");
+            input.SetHighlightPosition(0, 3);
+            input.CopySelectedText();
+            input.SetHighlightPosition(4, 4);
+            input.InsertContentLinkCharacter();
+            input.PasteSelectedText();
+            EngineHost.RunFrames(10);
+            Object.FindObjectOfType<PopupGlobalSearchResult>().Activate();
+            EngineHost.RunFrame();
+            panel.SaveNote();
+
+            DrasavoTextString text = ((ArkenNoteFieldText)Saved(note).Fields.AllFields.Single()).Text;
+            Assert.Equal("gob Goblin ", text.ToStringNoFormatting());
+            Assert.Equal(Path.ChangeExtension(goblin, ".rwmeta"), FilePathLocation.dataPath + text.AllLinks().Single());
+            Assert.Null(Object.FindObjectOfType<PopupGlobalSearchPanel>());
         }
     }
 }
