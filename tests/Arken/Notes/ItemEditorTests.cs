@@ -7,8 +7,9 @@ using Xunit;
 namespace Tests.Arken.Notes
 {
     /// <summary>
-    /// notes-40, the legacy item editor: the create button adds a typed item to the current game
-    /// system and clears the form; the save button writes the system, which loads back whole.
+    /// notes-40, the legacy item editor: the type and category buttons pick weapons, the create
+    /// button adds one to the current game system, lists it and clears the form; the save button
+    /// writes the system, which loads back whole and is listed again; the list deletes it.
     /// </summary>
     public class ItemEditorTests
     {
@@ -33,9 +34,18 @@ namespace Tests.Arken.Notes
                 create.weaponDamage = Input("damage");
                 create.weaponDamageType = Input("damageType");
                 create.armourAC = Input("ac");
+                // The list of the system's items and the editor's category and type buttons.
+                new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+                ItemList list = NotesViews.Build<ItemList>("ItemList").GetComponent<ItemList>();
+                ItemCategoryButton weapons = new GameObject("Weapons").AddComponent<ItemCategoryButton>();
+                weapons.myCategory = Item.ItemTypes.Weapon;
+                weapons.itemList = list;
+                ItemTypeCheckbox weaponType = new GameObject("WeaponType", typeof(Toggle)).AddComponent<ItemTypeCheckbox>();
+                weaponType.myType = Item.ItemTypes.Weapon;
                 EngineHost.RunFrame();
 
-                ItemCreationUI.SetNewItemType(Item.ItemTypes.Weapon);
+                weapons.ButtonPressed();
+                weaponType.ButtonPressed();
                 create.itemName.text = "Sword";
                 create.itemWeight.text = "3";
                 create.itemValue.text = "15";
@@ -52,6 +62,8 @@ namespace Tests.Arken.Notes
                 Assert.Equal(new[] { "Sword", "3", "15", "1d8", "slashing" }, new[] { sword.Name, sword.Weight, sword.Value, sword.Damage, sword.DamageType });
                 Assert.Empty(SystemManager.currentSystem.GetAllItemsForType(Item.ItemTypes.Item));
                 Assert.Equal("", create.itemName.text);
+                GameObject row = Assert.Single(list.myList.GetComponentsInChildren<Button>()).gameObject;
+                Assert.Equal("Sword | 3 | 15", row.transform.Find("Text").GetComponent<TextMeshProUGUI>().text);
 
                 form.AddComponent<SaveSystemButton>().Save();
                 SystemStats announced = null;
@@ -64,6 +76,15 @@ namespace Tests.Arken.Notes
                 Assert.Same(SystemManager.currentSystem, announced);
                 Assert.Equal("Sword", Assert.Single(announced.GetAllItemsForType(Item.ItemTypes.Weapon)).Name);
                 Assert.False(SystemManager.LoadSystemFromFile("Missing"));
+
+                // The loaded system's weapon is listed again; selected and deleted, it leaves the system.
+                EngineHost.RunFrame();
+                row = Assert.Single(list.myList.GetComponentsInChildren<Button>()).gameObject;
+                UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(row);
+                row.GetComponent<Button>().onClick.Invoke();
+                EngineHost.RunFrame();
+                list.deleteButton.onClick.Invoke();
+                Assert.Empty(SystemManager.currentSystem.GetAllItemsForType(Item.ItemTypes.Weapon));
             }
             finally
             {
