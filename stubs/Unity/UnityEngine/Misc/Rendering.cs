@@ -60,6 +60,7 @@ namespace UnityEngine
     public sealed class Shader : Object
     {
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
+        public static Shader Find(string name) { return new Shader { name = name }; }
         internal static string NameOf(int id) { lock (ids) return ids.FirstOrDefault(p => p.Value == id).Key; }
     }
 
