@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>
@@ -75,15 +76,65 @@ public static class NotesViews
             s.altFieldIsNumber = true;
         }));
         Resources.Register(Encyclopedia + "noteFieldSize", () => Build<ArkenNoteFieldUISize>("NoteFieldSize"));
-        Resources.Register(Encyclopedia + "noteField5e2014StatBlock", () => Build<ArkenNoteFieldUIStatBlock5e>("NoteField5eStatBlock"));
+        Resources.Register(Encyclopedia + "noteField5e2014StatBlock", () =>
+        {
+            var b = Build<ArkenNoteFieldUIStatBlock5e>("NoteField5eStatBlock", s => s.fieldindicatedBtn = ImageButton(s, "fieldindicatedBtn")).GetComponent<ArkenNoteFieldUIStatBlock5e>();
+            Wire(b.editButton, b.ToggleEditMode);
+            Wire(b.addAbilityBtn, b.AddAbility);
+            Wire(b.addActionBtn, b.AddAction);
+            Wire(b.addReactionBtn, b.AddReaction);
+            Wire(b.addLegendaryActionBtn, b.AddLegendaryAction);
+            Wire(b.toggleSavingThrowsField, b.ToggleSavingThrowsSection);
+            Wire(b.toggleDamageResistanceField, b.ToggleDamageResistancesSection);
+            Wire(b.toggleDamageVulnerabilitiesField, b.ToggleDamageVulnerabilitiesSection);
+            Wire(b.toggleDamageImmunitiesField, b.ToggleDamageImmunitiesSection);
+            Wire(b.toggleConditionsField, b.ToggleConditionImmunitiesSection);
+            b.hitPointsCurrentField.onEndEdit.AddListener(b.SetHitPointsCurrent);
+            b.hitPointsMaxField.onEndEdit.AddListener(b.SetHitPointsMaximum);
+            b.fieldindicatedBtn.onClick.AddListener(b.ToggleHitPointsVisible);
+            return b.gameObject;
+        });
         Resources.Register(Encyclopedia + "noteField5e2014ItemBlock", () => Build<ArkenNoteFieldUI5eItemBlock>("NoteField5eItemBlock"));
         Resources.Register(Encyclopedia + "noteField5e2014SpellBlock", () => Build<ArkenNoteFieldUI5eSpellBlock>("NoteField5eSpellBlock"));
-        Resources.Register(Encyclopedia + "noteFieldDarkVigilStatBlock", () => Build<ArkenNoteFieldUIStatBlockDarkVigil>("NoteFieldDarkVigilStatBlock"));
+        Resources.Register(Encyclopedia + "noteFieldDarkVigilStatBlock", () =>
+        {
+            var b = Build<ArkenNoteFieldUIStatBlockDarkVigil>("NoteFieldDarkVigilStatBlock").GetComponent<ArkenNoteFieldUIStatBlockDarkVigil>();
+            // The edit toggle is wired in the prefab alone (the script names no field for it).
+            Wire(Child(b.gameObject, "EditButton"), b.ToggleEditMode);
+            Wire(b.addAbilityBtn, b.AddAbility);
+            Wire(b.addActionBtn, b.AddAction);
+            return b.gameObject;
+        });
         Resources.Register(Encyclopedia + "noteFieldRollableTable", () => Build<ArkenNoteFieldUIRollableTable>("NoteFieldRollableTable",
             t => t.rowHolder = Child(t.gameObject, "RowHolder").AddComponent<DrasavoVerticalLayoutGroup>().transform));
         Resources.Register(Encyclopedia + "noteFieldRollableTableRow", () => Build<Arken.ContentContainers.ArkenNoteFieldUIRollableTableRow>("NoteFieldRollableTableRow"));
-        Resources.Register(Encyclopedia + "noteField5e2024StatBlock", () => Build<ArkenNoteFieldUI5e2024StatBlock>("NoteField5e2024StatBlock"));
-        Resources.Register(Encyclopedia + "noteField5e2024ItemBlock", () => Build<ArkenNoteFieldUI5e2024ItemBlock>("NoteField5e2024ItemBlock"));
+        Resources.Register(Encyclopedia + "noteField5e2024StatBlock", () =>
+        {
+            var b = Build<ArkenNoteFieldUI5e2024StatBlock>("NoteField5e2024StatBlock", s => s.fieldindicatedBtn = ImageButton(s, "fieldindicatedBtn")).GetComponent<ArkenNoteFieldUI5e2024StatBlock>();
+            Wire(b.editButton, b.ToggleEditMode);
+            Wire(b.addTraitBtn, b.AddTrait);
+            Wire(b.addActionBtn, b.AddAction);
+            Wire(b.addBonusActionBtn, b.AddBonusAction);
+            Wire(b.addReactionBtn, b.AddReaction);
+            Wire(b.addLegendaryActionBtn, b.AddLegendaryAction);
+            Wire(b.toggleDamageResistanceField, b.ToggleResistancesSection);
+            Wire(b.toggleDamageVulnerabilitiesField, b.ToggleVulnerabilitiesSection);
+            Wire(b.toggleDamageImmunitiesField, b.ToggleImmunitiesSection);
+            Wire(b.toggleGearField, b.ToggleGearSection);
+            b.hitPointsCurrentField.onEndEdit.AddListener(b.SetHitPointsCurrent);
+            b.hitPointsMaxField.onEndEdit.AddListener(b.SetHitPointsMaximum);
+            b.fieldindicatedBtn.onClick.AddListener(b.ToggleHitPointsVisible);
+            return b.gameObject;
+        });
+        Resources.Register(Encyclopedia + "noteField5e2024ItemBlock", () =>
+        {
+            var b = Build<ArkenNoteFieldUI5e2024ItemBlock>("NoteField5e2024ItemBlock").GetComponent<ArkenNoteFieldUI5e2024ItemBlock>();
+            Wire(b.editButton, b.ToggleEditMode);
+            Wire(b.toggleAbilityField, b.SetShowAbilityField);
+            Wire(b.toggleUtilizeField, b.SetShowUtilizeField);
+            Wire(b.toggleCraftField, b.SetShowCraftField);
+            return b.gameObject;
+        });
         Resources.Register(Encyclopedia + "noteField5e2024SpellBlock", () => Build<ArkenNoteFieldUI5e2024SpellBlock>("NoteField5e2024SpellBlock"));
         // The notes folder tree's buttons and the search result row.
         Resources.Register(Encyclopedia + "packFolderHierarchyBase", () => FolderButton<ArkenPackFolderHierarchyBase>("PackFolder"));
@@ -131,9 +182,31 @@ public static class NotesViews
     /// <summary>A stat's token-indicator button shows its state on its own image.</summary>
     static void IndicatorButton(DrasavoNoteFieldUIStat stat)
     {
-        GameObject button = Child(stat.gameObject, "fieldindicatedBtn");
+        stat.fieldindicatedBtn = ImageButton(stat, "fieldindicatedBtn");
+    }
+
+    static DrasavoButton ImageButton(Component owner, string name)
+    {
+        GameObject button = Child(owner.gameObject, name);
         button.AddComponent<DrasavoUIImage>();
-        stat.fieldindicatedBtn = button.AddComponent<DrasavoButton>();
+        return button.AddComponent<DrasavoButton>();
+    }
+
+    /// <summary>A stat block's button object, clicked as its prefab wires it.</summary>
+    static void Wire(GameObject button, UnityAction pressed)
+    {
+        DrasavoButton b = button.AddComponent<DrasavoButton>();
+        b.targetGraphic = button.AddComponent<Image>();
+        b.onClick.AddListener(pressed);
+    }
+
+    /// <summary>A stat block's section checkbox, whose change is handed to the block.</summary>
+    static void Wire(GameObject checkbox, UnityAction<bool> changed)
+    {
+        Image graphic = checkbox.AddComponent<Image>();
+        DrasavoCheckbox c = checkbox.AddComponent<DrasavoCheckbox>();
+        c.targetGraphic = graphic;
+        c.onValueChanged.AddListener(changed);
     }
 
     static GameObject FolderButton<T>(string name) where T : TextButton

@@ -54,6 +54,19 @@ namespace Tests.Arken.Notes
             EngineHost.RunFrame();
         }
 
+        static void Click(GameObject button)
+        {
+            ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrame();
+        }
+
+        static void Type(TMPro.TMP_InputField field, string text)
+        {
+            field.ActivateInputField();
+            field.text = text;
+            field.DeactivateInputField();
+        }
+
         static ArkenNoteUpgrade Saved(string note) => (ArkenNoteUpgrade)FilesManager.LoadFile(note);
 
         static StandaloneNoteWindow Refreshed()
@@ -207,10 +220,11 @@ namespace Tests.Arken.Notes
             DrasavoNoteFieldUIStatBlock5e ui = panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlock5e>();
             int actions = ((ArkenNoteFieldStatBlock5e)Saved(note).Fields.AllFields.Single()).Actions.Count;
 
-            ui.AddAction();
-            ui.SetHitPointsMaximum("30");
-            ui.SetHitPointsCurrent("12");
-            ui.ToggleHitPointsVisible();
+            Click(ui.editButton);
+            Click(ui.addActionBtn);
+            Type(ui.hitPointsMaxField, "30");
+            Type(ui.hitPointsCurrentField, "12");
+            Click(ui.fieldindicatedBtn.gameObject);
 
             ArkenNoteUpgrade saved = Saved(note);
             ArkenNoteFieldStatBlock5e block = (ArkenNoteFieldStatBlock5e)saved.Fields.AllFields.Single();
@@ -231,11 +245,11 @@ namespace Tests.Arken.Notes
             ArkenNoteFieldUI5e2024StatBlock ui = panel.GetComponentInChildren<ArkenNoteFieldUI5e2024StatBlock>();
             ArkenNoteField5e2024StatBlock before = (ArkenNoteField5e2024StatBlock)Saved(note).Fields.AllFields.Single();
 
-            ui.AddTrait();
-            ui.AddBonusAction();
-            ui.ToggleGearSection(!before.GearFieldActive);
-            ui.SetHitPointsMaximum("40");
-            ui.Save();
+            Click(ui.editButton);
+            Click(ui.addTraitBtn);
+            Click(ui.addBonusActionBtn);
+            Type(ui.hitPointsMaxField, "40");
+            ui.toggleGearField.GetComponent<Toggle>().isOn = !before.GearFieldActive;
 
             ArkenNoteField5e2024StatBlock block = (ArkenNoteField5e2024StatBlock)Saved(note).Fields.AllFields.Single();
             Assert.Equal(new[] { before.Traits.Count + 1, before.BonusActions.Count + 1 }, new[] { block.Traits.Count, block.BonusActions.Count });
@@ -258,7 +272,8 @@ namespace Tests.Arken.Notes
                 }
             EngineHost.RunFrames(10);
             DrasavoNoteFieldUI5e2024ItemBlock item = panel.GetComponentInChildren<DrasavoNoteFieldUI5e2024ItemBlock>();
-            item.SetShowAbilityField(false);
+            Click(item.editButton);
+            item.toggleAbilityField.GetComponent<Toggle>().isOn = false;
 
             var saved = Saved(note).Fields.AllFields;
             Assert.Equal(new[] { typeof(ArkenNoteField5eSpellBlock), typeof(ArkenNoteField5eItemBlock), typeof(ArkenNoteField5e2024SpellBlock), typeof(ArkenNoteField5e2024ItemBlock) }, saved.Select(f => f.GetType()));
@@ -281,8 +296,9 @@ namespace Tests.Arken.Notes
             panel.BaseCategory.AddStatBlockDarkVigilField();
             Refreshed();
             DrasavoNoteFieldUIStatBlockDarkVigil ui = panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlockDarkVigil>();
-            ui.AddAbility();
-            ui.AddAction();
+            Click(ui.transform.Find("EditButton").gameObject);
+            Click(ui.addAbilityBtn);
+            Click(ui.addActionBtn);
 
             ArkenNoteFieldStatBlockDarkVigil saved = (ArkenNoteFieldStatBlockDarkVigil)Saved(note).Fields.AllFields.Single();
             Assert.Equal(new[] { 1, 1 }, new[] { saved.Abilities.Count, saved.Actions.Count });
