@@ -23,7 +23,15 @@ public static class NotesViews
         Resources.Register("Prefabs/UI/Dice/DiceResultList", () => Build<DiceResultListObject>("DiceResultList"));
         Resources.Register("Prefabs/UI/Prompts/DicePrompt", () => Build<DicePrompt>("DicePrompt"));
         Resources.Register("Prefabs/UI/ContentLibrary/SearchFilterBtn", () => Build<SearchFilterBtn>("SearchFilterBtn", null, typeof(Image), typeof(DrasavoButton)));
-        Resources.Register("Prefabs/UI/ContentLibrary/DrasavoTokenViewer", () => Build<DrasavoTokenViewer>("DrasavoTokenViewer", null, typeof(Image)));
+        Resources.Register("Prefabs/UI/ContentLibrary/DrasavoTokenViewer", () => Build<DrasavoTokenViewer>("DrasavoTokenViewer",
+            v =>
+            {
+                v.GetComponent<DrasavoTextImageButton>().targetGraphic = Child(v.gameObject, "Label").AddComponent<DrasavoText>();
+                // The content-type badge names its type in a tooltip.
+                v.contentTypeImg = Child(v.gameObject, "contentTypeImg").AddComponent<Image>();
+                v.contentTypeImg.gameObject.AddComponent<TooltipTextObject>();
+            },
+            typeof(DrasavoTextImageButton)));
         Resources.Register("Prefabs/Creation/ItemButton", () =>
         {
             GameObject go = Build<Image>("ItemButton", null, typeof(Button));
@@ -61,7 +69,13 @@ public static class NotesViews
         });
         Resources.Register(Encyclopedia + "noteFieldText", () => Build<ArkenNoteFieldUIText>("NoteFieldText"));
         Resources.Register(Encyclopedia + "noteFieldMedia", () => Build<ArkenNoteFieldUIMedia>("NoteFieldMedia"));
-        Resources.Register(Encyclopedia + "noteFieldIcon", () => Build<ArkenNoteFieldUIIcon>("NoteFieldIcon"));
+        Resources.Register(Encyclopedia + "noteFieldIcon", () => Build<ArkenNoteFieldUIIcon>("NoteFieldIcon", i =>
+        {
+            // The identifier's colour swatch shows on its own image.
+            GameObject swatch = Child(i.gameObject, "tokenIdentifierColourSelector");
+            swatch.AddComponent<Image>();
+            i.tokenIdentifierColourSelector = swatch.AddComponent<DrasavoColourSelector>();
+        }));
         Resources.Register(Encyclopedia + "noteFieldHLine", () => Build<ArkenNoteFieldUIHLine>("NoteFieldHLine"));
         Resources.Register(Encyclopedia + "noteFieldVision", () => Build<ArkenNoteFieldUIVision>("NoteFieldVision"));
         Resources.Register(Encyclopedia + "noteFieldControllable", () => Build<ArkenNoteFieldUIControllable>("NoteFieldControllable"));
