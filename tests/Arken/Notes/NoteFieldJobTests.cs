@@ -107,26 +107,6 @@ namespace Tests.Arken.Notes
             Assert.Equal(new[] { "Inner", "A" }, ((ArkenNoteFieldCategory)saved.GetFields.Ordered.Last().Value).GetFields.Ordered.Select(f => f.Value.Name));
         }
 
-        // notes-14
-        [Fact]
-        public void TheNotesBackgroundColourIsPickedFromItsMenuAndCleared()
-        {
-            StartMainScene();
-            string note = CreateNote("Swamp");
-            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
-
-            RightClick(panel.gameObject);
-            Pick("Set Background", "Colour");
-            PickColour(Color.blue);
-            panel.SaveNote();
-            Assert.Equal(Color.blue, Saved(note).BGColor);
-
-            RightClick(panel.gameObject);
-            Pick("Clear Background");
-            Assert.Equal(Color.black, Saved(note).BGColor);
-            Assert.True(string.IsNullOrEmpty(Saved(note).BGImage));
-        }
-
         // notes-15
         [Fact]
         public void AFolderIsRenamedRecolouredAndClosedFromItsRow()
@@ -457,6 +437,49 @@ namespace Tests.Arken.Notes
             Assert.Equal("gob Goblin ", text.ToStringNoFormatting());
             Assert.Equal(Path.ChangeExtension(goblin, ".rwmeta"), FilePathLocation.dataPath + text.AllLinks().Single());
             Assert.Null(Object.FindObjectOfType<PopupGlobalSearchPanel>());
+        }
+
+        // notes-14: a picture picked in the Content Library the menu opens becomes the note's background; then a colour; then cleared.
+        [Fact]
+        public void APicturePickedInTheLibraryBecomesTheNotesBackgroundThenAColourThenCleared()
+        {
+            StartMainScene();
+            string note = CreateNote("Forest");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            string png = Path.Combine(folder, "Leaves.png");
+            File.WriteAllBytes(png, new Texture2D(4, 4).EncodeToPNG());
+            string picture = FilePathLocation.ReturnEncyclopediaMediaPath() + "Leaves.rwmeta";
+            FileImporter.instance.ImportContent(new List<FileImporter.FileImport> { new FileImporter.FileImport(png, folder, FilePathLocation.ReturnEncyclopediaMediaPath()) });
+            for (int i = 0; i < 300 && !File.Exists(picture); i++) EngineHost.RunFrame();
+
+            RightClick(panel.gameObject);
+            Pick("Set Background", "Static Image");
+            EngineHost.RunFrames(3);
+            ContentLibraryFileBrowser browser = Object.FindObjectOfType<ContentLibraryFileBrowser>();
+            browser.FolderChangedExternal("Media/Encyclopedia", "", "");
+            DrasavoBaseMetaViewer leaves = null;
+            for (int i = 0; i < 200 && leaves == null; i++)
+            {
+                EngineHost.RunFrame();
+                leaves = browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>();
+            }
+            ExecuteEvents.Execute(leaves.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            browser.SelectContent();
+
+            Assert.Equal(picture, FilePathLocation.dataPath + Saved(note).BGImage);
+            Assert.False(Saved(note).BGImageTiled);
+            Assert.NotNull(panel.noteFieldBGStatic.sprite);
+
+            RightClick(panel.gameObject);
+            Pick("Set Background", "Colour");
+            PickColour(Color.blue);
+            panel.SaveNote();
+            Assert.Equal(Color.blue, Saved(note).BGColor);
+
+            RightClick(panel.gameObject);
+            Pick("Clear Background");
+            Assert.Equal(Color.black, Saved(note).BGColor);
+            Assert.True(string.IsNullOrEmpty(Saved(note).BGImage));
         }
     }
 }
