@@ -186,6 +186,7 @@ public static class NotesViews
         new GameObject("LoadIndex").AddComponent<LoadIndex>();
         Transform canvas = new GameObject("NotesCanvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster)).transform;
         StandaloneNoteWindow notePanel = Build<StandaloneNoteWindow>("NotePanel").GetComponent<StandaloneNoteWindow>();
+        FormatBar(notePanel);
         notePanel.transform.SetParent(canvas, false);
         notePanel.noteScroll.gameObject.AddComponent<ScrollRectOverride>();
         notePanel.contentHolder.gameObject.AddComponent<LayoutElement>();
@@ -223,6 +224,33 @@ public static class NotesViews
         c.onValueChanged.AddListener(changed);
     }
 
+    /// <summary>The note window's text toolbar: style toggles, colour, size and the '@' link button.</summary>
+    static void FormatBar(StandaloneNoteWindow w)
+    {
+        FormatButton(w, "Bold", ArkenTextCharacter.FontSettings.Bold, f => f.Pressed);
+        FormatButton(w, "Italic", ArkenTextCharacter.FontSettings.Italics, f => f.Pressed);
+        FormatButton(w, "Underline", ArkenTextCharacter.FontSettings.Underline, f => f.Pressed);
+        FormatButton(w, "Strikethrough", ArkenTextCharacter.FontSettings.StrikeThrough, f => f.Pressed);
+        FormatButton(w, "Colour", ArkenTextCharacter.FontSettings.Color, f => f.SelectColour);
+        FormatButton(w, "Size", ArkenTextCharacter.FontSettings.Size, f => f.SelectTextSize);
+        FormatButton(w, "Link", ArkenTextCharacter.FontSettings.Null, f => f.AddContentLink);
+    }
+
+    static void FormatButton(StandaloneNoteWindow w, string name, ArkenTextCharacter.FontSettings setting, Func<NoteFormattingButton, UnityAction> pressed)
+    {
+        GameObject go = Child(w.noteFormatBar, name);
+        Image image = go.AddComponent<Image>();
+        DrasavoButton button = go.AddComponent<DrasavoButton>();
+        button.targetGraphic = image;
+        NoteFormattingButton f = go.AddComponent<NoteFormattingButton>();
+        f.fontSetting = setting;
+        f.myImg = image;
+        f.noteWindow = w;
+        f.buttonText = Child(go, "Text").AddComponent<DrasavoText>();
+        if (setting == ArkenTextCharacter.FontSettings.Color) f.colourImg = Child(go, "Swatch").AddComponent<Image>();
+        button.onClick.AddListener(pressed(f));
+    }
+
     static GameObject FolderButton<T>(string name) where T : TextButton
     {
         GameObject go = Build<T>(name, b =>
@@ -243,6 +271,7 @@ public static class NotesViews
         ui.minSize = new List<Vector2> { new Vector2(300, 300), new Vector2(300, 300), new Vector2(300, 300), new Vector2(300, 300) };
         Fill(ui, 0);
         StandaloneNoteWindow w = go.GetComponent<StandaloneNoteWindow>();
+        FormatBar(w);
         w.noteScroll.gameObject.AddComponent<ScrollRectOverride>();
         w.contentHolder.gameObject.AddComponent<LayoutElement>();
         return go;

@@ -410,7 +410,7 @@ namespace Tests.Arken.Notes
             Assert.False(DraggedContent.dragging);
         }
 
-        // notes-17: an '@' typed in a note's text opens a search of all content; the picked result becomes a link.
+        // notes-17: an '@' put in a note's text (the toolbar's link button) opens a search of all content; the picked result becomes a link.
         [Fact]
         public void AnAtSignSearchInsertsALinkToThePickedNote()
         {
@@ -421,12 +421,13 @@ namespace Tests.Arken.Notes
             StandaloneNoteWindow panel = Refreshed();
             TextStringInputField input = panel.GetComponentInChildren<DrasavoNoteFieldUIText>().inputField;
 
-            // "gob" copied, then pasted after an '@' as though typed.
+            // "gob" copied, then pasted after the '@' as though typed.
             input.SetText("gob ");
             input.SetHighlightPosition(0, 3);
             input.CopySelectedText();
             input.SetHighlightPosition(4, 4);
-            input.InsertContentLinkCharacter();
+            ExecuteEvents.Execute(input.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.selectHandler);
+            Click(panel.noteFormatBar.transform.Find("Link").gameObject);
             input.PasteSelectedText();
             EngineHost.RunFrames(10);
             Object.FindObjectOfType<PopupGlobalSearchResult>().Activate();
