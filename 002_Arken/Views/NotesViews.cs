@@ -69,13 +69,21 @@ public static class NotesViews
         });
         Resources.Register(Encyclopedia + "noteFieldText", () => Build<ArkenNoteFieldUIText>("NoteFieldText"));
         Resources.Register(Encyclopedia + "noteFieldMedia", () => Build<ArkenNoteFieldUIMedia>("NoteFieldMedia"));
-        Resources.Register(Encyclopedia + "noteFieldIcon", () => Build<ArkenNoteFieldUIIcon>("NoteFieldIcon", i =>
+        Resources.Register(Encyclopedia + "noteFieldIcon", () =>
         {
-            // The identifier's colour swatch shows on its own image.
-            GameObject swatch = Child(i.gameObject, "tokenIdentifierColourSelector");
-            swatch.AddComponent<Image>();
-            i.tokenIdentifierColourSelector = swatch.AddComponent<DrasavoColourSelector>();
-        }));
+            var i = Build<ArkenNoteFieldUIIcon>("NoteFieldIcon", f =>
+            {
+                // The identifier's colour swatch shows on its own image.
+                GameObject swatch = Child(f.gameObject, "tokenIdentifierColourSelector");
+                swatch.AddComponent<Image>();
+                f.tokenIdentifierColourSelector = swatch.AddComponent<DrasavoColourSelector>();
+            }).GetComponent<ArkenNoteFieldUIIcon>();
+            // The token identifier's controls, as the prefab wires them.
+            i.showTokenNumber.onValueChanged.AddListener(i.SetShowTokenIdentifier);
+            i.tokenNumberField.onEndEdit.AddListener(i.SetTokenIdentifier);
+            Wire(Child(i.gameObject, "SelectImageButton"), i.SelectImage);
+            return i.gameObject;
+        });
         Resources.Register(Encyclopedia + "noteFieldHLine", () => Build<ArkenNoteFieldUIHLine>("NoteFieldHLine"));
         Resources.Register(Encyclopedia + "noteFieldVision", () => Build<ArkenNoteFieldUIVision>("NoteFieldVision"));
         Resources.Register(Encyclopedia + "noteFieldControllable", () => Build<ArkenNoteFieldUIControllable>("NoteFieldControllable"));

@@ -173,8 +173,7 @@ namespace Tests.Arken.Notes
             Answer("Stats");
             DrasavoNoteFieldUIStatBlock block = panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlock>();
 
-            block.OpenAddStatMenu();
-            EngineHost.RunFrame();
+            Click(block.statHolder.GetComponentInChildren<ArkenButton>().gameObject);
             Pick("Add Min/Max Stat Field");
             Answer("HP");
             global::Arken.ContentContainers.ArkenNoteFieldUIStat stat = block.GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUIStat>();
@@ -329,9 +328,9 @@ namespace Tests.Arken.Notes
             StandaloneNoteWindow panel = Refreshed();
             DrasavoNoteFieldUIIcon ui = panel.GetComponentInChildren<DrasavoNoteFieldUIIcon>();
 
-            ImportPicture(ui.SelectImage, () => !string.IsNullOrEmpty(Saved(note).NoteIcon.IconPath));
-            ui.SetTokenIdentifier("7");
-            ui.SetShowTokenIdentifier(true);
+            ImportPicture(() => Click(ui.transform.Find("SelectImageButton").gameObject), () => !string.IsNullOrEmpty(Saved(note).NoteIcon.IconPath));
+            Type(ui.tokenNumberField, "7");
+            ui.showTokenNumber.isOn = true;
 
             ArkenNoteUpgrade saved = Saved(note);
             ArkenNoteFieldIcon icon = (ArkenNoteFieldIcon)saved.Fields.AllFields.Single();
