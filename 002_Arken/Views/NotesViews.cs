@@ -68,7 +68,12 @@ public static class NotesViews
             return go;
         });
         Resources.Register(Encyclopedia + "noteFieldText", () => Build<ArkenNoteFieldUIText>("NoteFieldText"));
-        Resources.Register(Encyclopedia + "noteFieldMedia", () => Build<ArkenNoteFieldUIMedia>("NoteFieldMedia"));
+        Resources.Register(Encyclopedia + "noteFieldMedia", () =>
+        {
+            var m = Build<ArkenNoteFieldUIMedia>("NoteFieldMedia").GetComponent<ArkenNoteFieldUIMedia>();
+            Wire(Child(m.gameObject, "SelectImageButton"), m.SelectImage);
+            return m.gameObject;
+        });
         Resources.Register(Encyclopedia + "noteFieldIcon", () =>
         {
             var i = Build<ArkenNoteFieldUIIcon>("NoteFieldIcon", f =>
@@ -302,6 +307,8 @@ public static class NotesViews
         T script = go.AddComponent<T>();
         set?.Invoke(script);
         Fill(script, 0);
+        // A note field's body passes its clicks to the field (its menu).
+        if (script is DrasavoNoteFieldUIBase field) field.clickReaders.Add(Child(go, "ClickReader").AddComponent<PassClickToOther>());
         go.SetActive(true);
         return go;
     }

@@ -305,10 +305,10 @@ namespace Tests.Arken.Notes
             StandaloneNoteWindow panel = Refreshed();
             DrasavoNoteFieldUIMedia ui = panel.GetComponentInChildren<DrasavoNoteFieldUIMedia>();
 
-            ImportPicture(ui.SelectImage, () => !string.IsNullOrEmpty(((ArkenNoteFieldMedia)Saved(note).Fields.AllFields.Single()).RelativeContentPath));
+            ImportPicture(() => Click(ui.transform.Find("SelectImageButton").gameObject), () => !string.IsNullOrEmpty(((ArkenNoteFieldMedia)Saved(note).Fields.AllFields.Single()).RelativeContentPath));
             // The menu asks whether a player screen shows (the streaming host's part of the scene).
             new GameObject("Streaming").AddComponent<PlayerScreenStreaming>();
-            ui.ProcessClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
+            ExecuteEvents.Execute(ui.clickReaders[0].gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
             EngineHost.RunFrame();
             Pick("Set as note icon");
 
