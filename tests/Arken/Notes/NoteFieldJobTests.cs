@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Arken.Notes
 {
-    /// <summary>Field jobs of the note shown in the started Toolkit's encyclopedia (notes-8, notes-14 … notes-17, notes-18 … notes-24, notes-29, notes-30).</summary>
+    /// <summary>Field jobs of the note shown in the started Toolkit's encyclopedia (notes-8, notes-14 … notes-24, notes-29, notes-30).</summary>
     public partial class NotesStartTests
     {
         static void RightClick(GameObject target)

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests.Arken.Notes
@@ -68,13 +67,8 @@ namespace Tests.Arken.Notes
 
             panel.AddNoteFieldPressed();
             EngineHost.RunFrame();
-            RightClickButton2 text = Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Text");
-            ExecuteEvents.Execute(text.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
-            EngineHost.RunFrame();
-            TextEntryPrompt prompt = Object.FindObjectOfType<TextEntryPrompt>();
-            prompt.textInput.text = "Lore";
-            prompt.AnswerPrompt();
-            EngineHost.RunFrames(2);
+            Pick("Text");
+            Answer("Lore");
 
             Assert.Equal("Lore", Assert.Single(((ArkenNoteUpgrade)FilesManager.LoadFile(note)).Fields.AllFields).Name);
             Assert.Equal("Lore", panel.GetComponentInChildren<DrasavoNoteFieldUIText>().fieldName.Text);
@@ -130,11 +124,8 @@ namespace Tests.Arken.Notes
             var lore = panel.BaseCategory.AddTextField("Lore");
             RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("copynotefield", new ContentItem("", lore)));
 
-            ExecuteEvents.Execute(panel.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerDownHandler);
-            EngineHost.RunFrame();
-            RightClickButton2 paste = Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Paste Field");
-            ExecuteEvents.Execute(paste.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
-            EngineHost.RunFrames(2);
+            RightClick(panel.gameObject);
+            Pick("Paste Field");
             panel.SaveNote();
 
             Assert.Equal(new[] { "Lore", "Lore" }, ((ArkenNoteUpgrade)FilesManager.LoadFile(note)).Fields.AllFields.Select(f => f.Name));
