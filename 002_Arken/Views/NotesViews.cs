@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>
@@ -22,7 +23,15 @@ public static class NotesViews
         Resources.Register("Prefabs/UI/Dice/DiceResultList", () => Build<DiceResultListObject>("DiceResultList"));
         Resources.Register("Prefabs/UI/Prompts/DicePrompt", () => Build<DicePrompt>("DicePrompt"));
         Resources.Register("Prefabs/UI/ContentLibrary/SearchFilterBtn", () => Build<SearchFilterBtn>("SearchFilterBtn", null, typeof(Image), typeof(DrasavoButton)));
-        Resources.Register("Prefabs/UI/ContentLibrary/DrasavoTokenViewer", () => Build<DrasavoTokenViewer>("DrasavoTokenViewer", null, typeof(Image)));
+        Resources.Register("Prefabs/UI/ContentLibrary/DrasavoTokenViewer", () => Build<DrasavoTokenViewer>("DrasavoTokenViewer",
+            v =>
+            {
+                v.GetComponent<DrasavoTextImageButton>().targetGraphic = Child(v.gameObject, "Label").AddComponent<DrasavoText>();
+                // The content-type badge names its type in a tooltip.
+                v.contentTypeImg = Child(v.gameObject, "contentTypeImg").AddComponent<Image>();
+                v.contentTypeImg.gameObject.AddComponent<TooltipTextObject>();
+            },
+            typeof(DrasavoTextImageButton)));
         Resources.Register("Prefabs/Creation/ItemButton", () =>
         {
             GameObject go = Build<Image>("ItemButton", null, typeof(Button));
@@ -59,8 +68,27 @@ public static class NotesViews
             return go;
         });
         Resources.Register(Encyclopedia + "noteFieldText", () => Build<ArkenNoteFieldUIText>("NoteFieldText"));
-        Resources.Register(Encyclopedia + "noteFieldMedia", () => Build<ArkenNoteFieldUIMedia>("NoteFieldMedia"));
-        Resources.Register(Encyclopedia + "noteFieldIcon", () => Build<ArkenNoteFieldUIIcon>("NoteFieldIcon"));
+        Resources.Register(Encyclopedia + "noteFieldMedia", () =>
+        {
+            var m = Build<ArkenNoteFieldUIMedia>("NoteFieldMedia").GetComponent<ArkenNoteFieldUIMedia>();
+            Wire(Child(m.gameObject, "SelectImageButton"), m.SelectImage);
+            return m.gameObject;
+        });
+        Resources.Register(Encyclopedia + "noteFieldIcon", () =>
+        {
+            var i = Build<ArkenNoteFieldUIIcon>("NoteFieldIcon", f =>
+            {
+                // The identifier's colour swatch shows on its own image.
+                GameObject swatch = Child(f.gameObject, "tokenIdentifierColourSelector");
+                swatch.AddComponent<Image>();
+                f.tokenIdentifierColourSelector = swatch.AddComponent<DrasavoColourSelector>();
+            }).GetComponent<ArkenNoteFieldUIIcon>();
+            // The token identifier's controls, as the prefab wires them.
+            i.showTokenNumber.onValueChanged.AddListener(i.SetShowTokenIdentifier);
+            i.tokenNumberField.onEndEdit.AddListener(i.SetTokenIdentifier);
+            Wire(Child(i.gameObject, "SelectImageButton"), i.SelectImage);
+            return i.gameObject;
+        });
         Resources.Register(Encyclopedia + "noteFieldHLine", () => Build<ArkenNoteFieldUIHLine>("NoteFieldHLine"));
         Resources.Register(Encyclopedia + "noteFieldVision", () => Build<ArkenNoteFieldUIVision>("NoteFieldVision"));
         Resources.Register(Encyclopedia + "noteFieldControllable", () => Build<ArkenNoteFieldUIControllable>("NoteFieldControllable"));
@@ -75,15 +103,65 @@ public static class NotesViews
             s.altFieldIsNumber = true;
         }));
         Resources.Register(Encyclopedia + "noteFieldSize", () => Build<ArkenNoteFieldUISize>("NoteFieldSize"));
-        Resources.Register(Encyclopedia + "noteField5e2014StatBlock", () => Build<ArkenNoteFieldUIStatBlock5e>("NoteField5eStatBlock"));
+        Resources.Register(Encyclopedia + "noteField5e2014StatBlock", () =>
+        {
+            var b = Build<ArkenNoteFieldUIStatBlock5e>("NoteField5eStatBlock", s => s.fieldindicatedBtn = ImageButton(s, "fieldindicatedBtn")).GetComponent<ArkenNoteFieldUIStatBlock5e>();
+            Wire(b.editButton, b.ToggleEditMode);
+            Wire(b.addAbilityBtn, b.AddAbility);
+            Wire(b.addActionBtn, b.AddAction);
+            Wire(b.addReactionBtn, b.AddReaction);
+            Wire(b.addLegendaryActionBtn, b.AddLegendaryAction);
+            Wire(b.toggleSavingThrowsField, b.ToggleSavingThrowsSection);
+            Wire(b.toggleDamageResistanceField, b.ToggleDamageResistancesSection);
+            Wire(b.toggleDamageVulnerabilitiesField, b.ToggleDamageVulnerabilitiesSection);
+            Wire(b.toggleDamageImmunitiesField, b.ToggleDamageImmunitiesSection);
+            Wire(b.toggleConditionsField, b.ToggleConditionImmunitiesSection);
+            b.hitPointsCurrentField.onEndEdit.AddListener(b.SetHitPointsCurrent);
+            b.hitPointsMaxField.onEndEdit.AddListener(b.SetHitPointsMaximum);
+            b.fieldindicatedBtn.onClick.AddListener(b.ToggleHitPointsVisible);
+            return b.gameObject;
+        });
         Resources.Register(Encyclopedia + "noteField5e2014ItemBlock", () => Build<ArkenNoteFieldUI5eItemBlock>("NoteField5eItemBlock"));
         Resources.Register(Encyclopedia + "noteField5e2014SpellBlock", () => Build<ArkenNoteFieldUI5eSpellBlock>("NoteField5eSpellBlock"));
-        Resources.Register(Encyclopedia + "noteFieldDarkVigilStatBlock", () => Build<ArkenNoteFieldUIStatBlockDarkVigil>("NoteFieldDarkVigilStatBlock"));
+        Resources.Register(Encyclopedia + "noteFieldDarkVigilStatBlock", () =>
+        {
+            var b = Build<ArkenNoteFieldUIStatBlockDarkVigil>("NoteFieldDarkVigilStatBlock").GetComponent<ArkenNoteFieldUIStatBlockDarkVigil>();
+            // The edit toggle is wired in the prefab alone (the script names no field for it).
+            Wire(Child(b.gameObject, "EditButton"), b.ToggleEditMode);
+            Wire(b.addAbilityBtn, b.AddAbility);
+            Wire(b.addActionBtn, b.AddAction);
+            return b.gameObject;
+        });
         Resources.Register(Encyclopedia + "noteFieldRollableTable", () => Build<ArkenNoteFieldUIRollableTable>("NoteFieldRollableTable",
             t => t.rowHolder = Child(t.gameObject, "RowHolder").AddComponent<DrasavoVerticalLayoutGroup>().transform));
         Resources.Register(Encyclopedia + "noteFieldRollableTableRow", () => Build<Arken.ContentContainers.ArkenNoteFieldUIRollableTableRow>("NoteFieldRollableTableRow"));
-        Resources.Register(Encyclopedia + "noteField5e2024StatBlock", () => Build<ArkenNoteFieldUI5e2024StatBlock>("NoteField5e2024StatBlock"));
-        Resources.Register(Encyclopedia + "noteField5e2024ItemBlock", () => Build<ArkenNoteFieldUI5e2024ItemBlock>("NoteField5e2024ItemBlock"));
+        Resources.Register(Encyclopedia + "noteField5e2024StatBlock", () =>
+        {
+            var b = Build<ArkenNoteFieldUI5e2024StatBlock>("NoteField5e2024StatBlock", s => s.fieldindicatedBtn = ImageButton(s, "fieldindicatedBtn")).GetComponent<ArkenNoteFieldUI5e2024StatBlock>();
+            Wire(b.editButton, b.ToggleEditMode);
+            Wire(b.addTraitBtn, b.AddTrait);
+            Wire(b.addActionBtn, b.AddAction);
+            Wire(b.addBonusActionBtn, b.AddBonusAction);
+            Wire(b.addReactionBtn, b.AddReaction);
+            Wire(b.addLegendaryActionBtn, b.AddLegendaryAction);
+            Wire(b.toggleDamageResistanceField, b.ToggleResistancesSection);
+            Wire(b.toggleDamageVulnerabilitiesField, b.ToggleVulnerabilitiesSection);
+            Wire(b.toggleDamageImmunitiesField, b.ToggleImmunitiesSection);
+            Wire(b.toggleGearField, b.ToggleGearSection);
+            b.hitPointsCurrentField.onEndEdit.AddListener(b.SetHitPointsCurrent);
+            b.hitPointsMaxField.onEndEdit.AddListener(b.SetHitPointsMaximum);
+            b.fieldindicatedBtn.onClick.AddListener(b.ToggleHitPointsVisible);
+            return b.gameObject;
+        });
+        Resources.Register(Encyclopedia + "noteField5e2024ItemBlock", () =>
+        {
+            var b = Build<ArkenNoteFieldUI5e2024ItemBlock>("NoteField5e2024ItemBlock").GetComponent<ArkenNoteFieldUI5e2024ItemBlock>();
+            Wire(b.editButton, b.ToggleEditMode);
+            Wire(b.toggleAbilityField, b.SetShowAbilityField);
+            Wire(b.toggleUtilizeField, b.SetShowUtilizeField);
+            Wire(b.toggleCraftField, b.SetShowCraftField);
+            return b.gameObject;
+        });
         Resources.Register(Encyclopedia + "noteField5e2024SpellBlock", () => Build<ArkenNoteFieldUI5e2024SpellBlock>("NoteField5e2024SpellBlock"));
         // The notes folder tree's buttons and the search result row.
         Resources.Register(Encyclopedia + "packFolderHierarchyBase", () => FolderButton<ArkenPackFolderHierarchyBase>("PackFolder"));
@@ -121,6 +199,7 @@ public static class NotesViews
         new GameObject("LoadIndex").AddComponent<LoadIndex>();
         Transform canvas = new GameObject("NotesCanvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster)).transform;
         StandaloneNoteWindow notePanel = Build<StandaloneNoteWindow>("NotePanel").GetComponent<StandaloneNoteWindow>();
+        FormatBar(notePanel);
         notePanel.transform.SetParent(canvas, false);
         notePanel.noteScroll.gameObject.AddComponent<ScrollRectOverride>();
         notePanel.contentHolder.gameObject.AddComponent<LayoutElement>();
@@ -131,9 +210,58 @@ public static class NotesViews
     /// <summary>A stat's token-indicator button shows its state on its own image.</summary>
     static void IndicatorButton(DrasavoNoteFieldUIStat stat)
     {
-        GameObject button = Child(stat.gameObject, "fieldindicatedBtn");
+        stat.fieldindicatedBtn = ImageButton(stat, "fieldindicatedBtn");
+    }
+
+    static DrasavoButton ImageButton(Component owner, string name)
+    {
+        GameObject button = Child(owner.gameObject, name);
         button.AddComponent<DrasavoUIImage>();
-        stat.fieldindicatedBtn = button.AddComponent<DrasavoButton>();
+        return button.AddComponent<DrasavoButton>();
+    }
+
+    /// <summary>A stat block's button object, clicked as its prefab wires it.</summary>
+    static void Wire(GameObject button, UnityAction pressed)
+    {
+        DrasavoButton b = button.AddComponent<DrasavoButton>();
+        b.targetGraphic = button.AddComponent<Image>();
+        b.onClick.AddListener(pressed);
+    }
+
+    /// <summary>A stat block's section checkbox, whose change is handed to the block.</summary>
+    static void Wire(GameObject checkbox, UnityAction<bool> changed)
+    {
+        Image graphic = checkbox.AddComponent<Image>();
+        DrasavoCheckbox c = checkbox.AddComponent<DrasavoCheckbox>();
+        c.targetGraphic = graphic;
+        c.onValueChanged.AddListener(changed);
+    }
+
+    /// <summary>The note window's text toolbar: style toggles, colour, size and the '@' link button.</summary>
+    static void FormatBar(StandaloneNoteWindow w)
+    {
+        FormatButton(w, "Bold", ArkenTextCharacter.FontSettings.Bold, f => f.Pressed);
+        FormatButton(w, "Italic", ArkenTextCharacter.FontSettings.Italics, f => f.Pressed);
+        FormatButton(w, "Underline", ArkenTextCharacter.FontSettings.Underline, f => f.Pressed);
+        FormatButton(w, "Strikethrough", ArkenTextCharacter.FontSettings.StrikeThrough, f => f.Pressed);
+        FormatButton(w, "Colour", ArkenTextCharacter.FontSettings.Color, f => f.SelectColour);
+        FormatButton(w, "Size", ArkenTextCharacter.FontSettings.Size, f => f.SelectTextSize);
+        FormatButton(w, "Link", ArkenTextCharacter.FontSettings.Null, f => f.AddContentLink);
+    }
+
+    static void FormatButton(StandaloneNoteWindow w, string name, ArkenTextCharacter.FontSettings setting, Func<NoteFormattingButton, UnityAction> pressed)
+    {
+        GameObject go = Child(w.noteFormatBar, name);
+        Image image = go.AddComponent<Image>();
+        DrasavoButton button = go.AddComponent<DrasavoButton>();
+        button.targetGraphic = image;
+        NoteFormattingButton f = go.AddComponent<NoteFormattingButton>();
+        f.fontSetting = setting;
+        f.myImg = image;
+        f.noteWindow = w;
+        f.buttonText = Child(go, "Text").AddComponent<DrasavoText>();
+        if (setting == ArkenTextCharacter.FontSettings.Color) f.colourImg = Child(go, "Swatch").AddComponent<Image>();
+        button.onClick.AddListener(pressed(f));
     }
 
     static GameObject FolderButton<T>(string name) where T : TextButton
@@ -156,6 +284,7 @@ public static class NotesViews
         ui.minSize = new List<Vector2> { new Vector2(300, 300), new Vector2(300, 300), new Vector2(300, 300), new Vector2(300, 300) };
         Fill(ui, 0);
         StandaloneNoteWindow w = go.GetComponent<StandaloneNoteWindow>();
+        FormatBar(w);
         w.noteScroll.gameObject.AddComponent<ScrollRectOverride>();
         w.contentHolder.gameObject.AddComponent<LayoutElement>();
         return go;
@@ -178,6 +307,8 @@ public static class NotesViews
         T script = go.AddComponent<T>();
         set?.Invoke(script);
         Fill(script, 0);
+        // A note field's body passes its clicks to the field (its menu).
+        if (script is DrasavoNoteFieldUIBase field) field.clickReaders.Add(Child(go, "ClickReader").AddComponent<PassClickToOther>());
         go.SetActive(true);
         return go;
     }

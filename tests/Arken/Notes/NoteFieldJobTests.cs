@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Arken.Notes
 {
-    /// <summary>Field jobs of the note shown in the started Toolkit's encyclopedia (notes-8, notes-14 … notes-17, notes-18 … notes-24, notes-29, notes-30).</summary>
+    /// <summary>Field jobs of the note shown in the started Toolkit's encyclopedia (notes-8, notes-14 … notes-24, notes-29, notes-30).</summary>
     public partial class NotesStartTests
     {
         static void RightClick(GameObject target)
@@ -54,6 +54,19 @@ namespace Tests.Arken.Notes
             EngineHost.RunFrame();
         }
 
+        static void Click(GameObject button)
+        {
+            ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrame();
+        }
+
+        static void Type(TMPro.TMP_InputField field, string text)
+        {
+            field.ActivateInputField();
+            field.text = text;
+            field.DeactivateInputField();
+        }
+
         static ArkenNoteUpgrade Saved(string note) => (ArkenNoteUpgrade)FilesManager.LoadFile(note);
 
         static StandaloneNoteWindow Refreshed()
@@ -92,26 +105,6 @@ namespace Tests.Arken.Notes
             ArkenNoteFieldCategory saved = Saved(note).Fields;
             Assert.Equal(new[] { "B", "Box" }, saved.GetFields.Ordered.Select(f => f.Value.Name));
             Assert.Equal(new[] { "Inner", "A" }, ((ArkenNoteFieldCategory)saved.GetFields.Ordered.Last().Value).GetFields.Ordered.Select(f => f.Value.Name));
-        }
-
-        // notes-14
-        [Fact]
-        public void TheNotesBackgroundColourIsPickedFromItsMenuAndCleared()
-        {
-            StartMainScene();
-            string note = CreateNote("Swamp");
-            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
-
-            RightClick(panel.gameObject);
-            Pick("Set Background", "Colour");
-            PickColour(Color.blue);
-            panel.SaveNote();
-            Assert.Equal(Color.blue, Saved(note).BGColor);
-
-            RightClick(panel.gameObject);
-            Pick("Clear Background");
-            Assert.Equal(Color.black, Saved(note).BGColor);
-            Assert.True(string.IsNullOrEmpty(Saved(note).BGImage));
         }
 
         // notes-15
@@ -180,8 +173,7 @@ namespace Tests.Arken.Notes
             Answer("Stats");
             DrasavoNoteFieldUIStatBlock block = panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlock>();
 
-            block.OpenAddStatMenu();
-            EngineHost.RunFrame();
+            Click(block.statHolder.GetComponentInChildren<ArkenButton>().gameObject);
             Pick("Add Min/Max Stat Field");
             Answer("HP");
             global::Arken.ContentContainers.ArkenNoteFieldUIStat stat = block.GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUIStat>();
@@ -207,10 +199,11 @@ namespace Tests.Arken.Notes
             DrasavoNoteFieldUIStatBlock5e ui = panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlock5e>();
             int actions = ((ArkenNoteFieldStatBlock5e)Saved(note).Fields.AllFields.Single()).Actions.Count;
 
-            ui.AddAction();
-            ui.SetHitPointsMaximum("30");
-            ui.SetHitPointsCurrent("12");
-            ui.ToggleHitPointsVisible();
+            Click(ui.editButton);
+            Click(ui.addActionBtn);
+            Type(ui.hitPointsMaxField, "30");
+            Type(ui.hitPointsCurrentField, "12");
+            Click(ui.fieldindicatedBtn.gameObject);
 
             ArkenNoteUpgrade saved = Saved(note);
             ArkenNoteFieldStatBlock5e block = (ArkenNoteFieldStatBlock5e)saved.Fields.AllFields.Single();
@@ -231,11 +224,11 @@ namespace Tests.Arken.Notes
             ArkenNoteFieldUI5e2024StatBlock ui = panel.GetComponentInChildren<ArkenNoteFieldUI5e2024StatBlock>();
             ArkenNoteField5e2024StatBlock before = (ArkenNoteField5e2024StatBlock)Saved(note).Fields.AllFields.Single();
 
-            ui.AddTrait();
-            ui.AddBonusAction();
-            ui.ToggleGearSection(!before.GearFieldActive);
-            ui.SetHitPointsMaximum("40");
-            ui.Save();
+            Click(ui.editButton);
+            Click(ui.addTraitBtn);
+            Click(ui.addBonusActionBtn);
+            Type(ui.hitPointsMaxField, "40");
+            ui.toggleGearField.GetComponent<Toggle>().isOn = !before.GearFieldActive;
 
             ArkenNoteField5e2024StatBlock block = (ArkenNoteField5e2024StatBlock)Saved(note).Fields.AllFields.Single();
             Assert.Equal(new[] { before.Traits.Count + 1, before.BonusActions.Count + 1 }, new[] { block.Traits.Count, block.BonusActions.Count });
@@ -258,7 +251,8 @@ namespace Tests.Arken.Notes
                 }
             EngineHost.RunFrames(10);
             DrasavoNoteFieldUI5e2024ItemBlock item = panel.GetComponentInChildren<DrasavoNoteFieldUI5e2024ItemBlock>();
-            item.SetShowAbilityField(false);
+            Click(item.editButton);
+            item.toggleAbilityField.GetComponent<Toggle>().isOn = false;
 
             var saved = Saved(note).Fields.AllFields;
             Assert.Equal(new[] { typeof(ArkenNoteField5eSpellBlock), typeof(ArkenNoteField5eItemBlock), typeof(ArkenNoteField5e2024SpellBlock), typeof(ArkenNoteField5e2024ItemBlock) }, saved.Select(f => f.GetType()));
@@ -281,8 +275,9 @@ namespace Tests.Arken.Notes
             panel.BaseCategory.AddStatBlockDarkVigilField();
             Refreshed();
             DrasavoNoteFieldUIStatBlockDarkVigil ui = panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlockDarkVigil>();
-            ui.AddAbility();
-            ui.AddAction();
+            Click(ui.transform.Find("EditButton").gameObject);
+            Click(ui.addAbilityBtn);
+            Click(ui.addActionBtn);
 
             ArkenNoteFieldStatBlockDarkVigil saved = (ArkenNoteFieldStatBlockDarkVigil)Saved(note).Fields.AllFields.Single();
             Assert.Equal(new[] { 1, 1 }, new[] { saved.Abilities.Count, saved.Actions.Count });
@@ -310,10 +305,10 @@ namespace Tests.Arken.Notes
             StandaloneNoteWindow panel = Refreshed();
             DrasavoNoteFieldUIMedia ui = panel.GetComponentInChildren<DrasavoNoteFieldUIMedia>();
 
-            ImportPicture(ui.SelectImage, () => !string.IsNullOrEmpty(((ArkenNoteFieldMedia)Saved(note).Fields.AllFields.Single()).RelativeContentPath));
+            ImportPicture(() => Click(ui.transform.Find("SelectImageButton").gameObject), () => !string.IsNullOrEmpty(((ArkenNoteFieldMedia)Saved(note).Fields.AllFields.Single()).RelativeContentPath));
             // The menu asks whether a player screen shows (the streaming host's part of the scene).
             new GameObject("Streaming").AddComponent<PlayerScreenStreaming>();
-            ui.ProcessClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
+            ExecuteEvents.Execute(ui.clickReaders[0].gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
             EngineHost.RunFrame();
             Pick("Set as note icon");
 
@@ -333,9 +328,9 @@ namespace Tests.Arken.Notes
             StandaloneNoteWindow panel = Refreshed();
             DrasavoNoteFieldUIIcon ui = panel.GetComponentInChildren<DrasavoNoteFieldUIIcon>();
 
-            ImportPicture(ui.SelectImage, () => !string.IsNullOrEmpty(Saved(note).NoteIcon.IconPath));
-            ui.SetTokenIdentifier("7");
-            ui.SetShowTokenIdentifier(true);
+            ImportPicture(() => Click(ui.transform.Find("SelectImageButton").gameObject), () => !string.IsNullOrEmpty(Saved(note).NoteIcon.IconPath));
+            Type(ui.tokenNumberField, "7");
+            ui.showTokenNumber.isOn = true;
 
             ArkenNoteUpgrade saved = Saved(note);
             ArkenNoteFieldIcon icon = (ArkenNoteFieldIcon)saved.Fields.AllFields.Single();
@@ -414,7 +409,7 @@ namespace Tests.Arken.Notes
             Assert.False(DraggedContent.dragging);
         }
 
-        // notes-17: an '@' typed in a note's text opens a search of all content; the picked result becomes a link.
+        // notes-17: an '@' put in a note's text (the toolbar's link button) opens a search of all content; the picked result becomes a link.
         [Fact]
         public void AnAtSignSearchInsertsALinkToThePickedNote()
         {
@@ -425,12 +420,13 @@ namespace Tests.Arken.Notes
             StandaloneNoteWindow panel = Refreshed();
             TextStringInputField input = panel.GetComponentInChildren<DrasavoNoteFieldUIText>().inputField;
 
-            // "gob" copied, then pasted after an '@' as though typed.
+            // "gob" copied, then pasted after the '@' as though typed.
             input.SetText("gob ");
             input.SetHighlightPosition(0, 3);
             input.CopySelectedText();
             input.SetHighlightPosition(4, 4);
-            input.InsertContentLinkCharacter();
+            ExecuteEvents.Execute(input.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.selectHandler);
+            Click(panel.noteFormatBar.transform.Find("Link").gameObject);
             input.PasteSelectedText();
             EngineHost.RunFrames(10);
             Object.FindObjectOfType<PopupGlobalSearchResult>().Activate();
@@ -441,6 +437,49 @@ namespace Tests.Arken.Notes
             Assert.Equal("gob Goblin ", text.ToStringNoFormatting());
             Assert.Equal(Path.ChangeExtension(goblin, ".rwmeta"), FilePathLocation.dataPath + text.AllLinks().Single());
             Assert.Null(Object.FindObjectOfType<PopupGlobalSearchPanel>());
+        }
+
+        // notes-14: a picture picked in the Content Library the menu opens becomes the note's background; then a colour; then cleared.
+        [Fact]
+        public void APicturePickedInTheLibraryBecomesTheNotesBackgroundThenAColourThenCleared()
+        {
+            StartMainScene();
+            string note = CreateNote("Forest");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            string png = Path.Combine(folder, "Leaves.png");
+            File.WriteAllBytes(png, new Texture2D(4, 4).EncodeToPNG());
+            string picture = FilePathLocation.ReturnEncyclopediaMediaPath() + "Leaves.rwmeta";
+            FileImporter.instance.ImportContent(new List<FileImporter.FileImport> { new FileImporter.FileImport(png, folder, FilePathLocation.ReturnEncyclopediaMediaPath()) });
+            for (int i = 0; i < 300 && !File.Exists(picture); i++) EngineHost.RunFrame();
+
+            RightClick(panel.gameObject);
+            Pick("Set Background", "Static Image");
+            EngineHost.RunFrames(3);
+            ContentLibraryFileBrowser browser = Object.FindObjectOfType<ContentLibraryFileBrowser>();
+            browser.FolderChangedExternal("Media/Encyclopedia", "", "");
+            DrasavoBaseMetaViewer leaves = null;
+            for (int i = 0; i < 200 && leaves == null; i++)
+            {
+                EngineHost.RunFrame();
+                leaves = browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>();
+            }
+            ExecuteEvents.Execute(leaves.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            browser.SelectContent();
+
+            Assert.Equal(picture, FilePathLocation.dataPath + Saved(note).BGImage);
+            Assert.False(Saved(note).BGImageTiled);
+            Assert.NotNull(panel.noteFieldBGStatic.sprite);
+
+            RightClick(panel.gameObject);
+            Pick("Set Background", "Colour");
+            PickColour(Color.blue);
+            panel.SaveNote();
+            Assert.Equal(Color.blue, Saved(note).BGColor);
+
+            RightClick(panel.gameObject);
+            Pick("Clear Background");
+            Assert.Equal(Color.black, Saved(note).BGColor);
+            Assert.True(string.IsNullOrEmpty(Saved(note).BGImage));
         }
     }
 }
