@@ -86,16 +86,15 @@ namespace Tests.Arken.Core
             Assert.NotNull(Object.FindObjectOfType<PopupGlobalSearchPanel>());
         }
 
-        /// <summary>core-21: a click on a linked word follows its link; core-20: the minimum length field keeps at least 1 and ignores what is no number.</summary>
+        /// <summary>core-21: a web link dropped on the field is written in as a link, and a click on it follows it; core-20: the minimum length field keeps at least 1 and ignores what is no number.</summary>
         [Fact]
-        public void ClickOnALinkFollowsItAndTheMinimumLinkLengthIsAtLeastOne()
+        public void DroppedLinkIsFollowedOnClickAndTheMinimumLinkLengthIsAtLeastOne()
         {
             StartMainScene();
             var field = Field();
-            field.SetText("Visit the site now");
-            field.TString.SetLinkAtPosition("https://example.org/map", 6, 9);
-            field.SetText(field.TString);
+            field.SetLinkAtMousePos(new ContentItem("https://example.org/map"));
             EngineHost.RunFrame();
+            Assert.Equal("https://example.org/map ", field.TString.ToStringNoFormatting());
             var c = field.textComponent.textInfo.characterInfo[7];
             Input.SetMousePosition(field.textComponent.transform.TransformPoint((c.bottomLeft + c.topRight) / 2));
             EngineHost.RunFrame();
