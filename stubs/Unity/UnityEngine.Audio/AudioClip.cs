@@ -16,9 +16,22 @@ namespace UnityEngine
             loadState = AudioDataLoadState.Loaded;
         }
 
+        public int samples { get { return source.frames; } }
+        public int channels { get { return source.channels; } }
         public float length { get { return source.frequency > 0 ? (float)source.frames / source.frequency : 0f; } }
         public AudioDataLoadState loadState { get; private set; }
         public AudioClipLoadType loadType { get; private set; } = AudioClipLoadType.DecompressOnLoad;
+
+        /// <summary>Copies interleaved samples starting at frame offsetSamples (wrapping round the clip) into data.</summary>
+        public bool GetData(float[] data, int offsetSamples)
+        {
+            if (data == null || channels == 0) return false;
+            float[] all = Decoded();
+            if (all.Length == 0) { Array.Clear(data, 0, data.Length); return true; }
+            int start = (int)(((long)offsetSamples * channels) % all.Length);
+            for (int i = 0; i < data.Length; i++) data[i] = all[(start + i) % all.Length];
+            return true;
+        }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
