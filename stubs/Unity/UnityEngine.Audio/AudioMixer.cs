@@ -23,6 +23,20 @@ namespace UnityEngine.Audio
             value = 0f;
             return false;
         }
+
+        /// <summary>Groups whose path contains subPath; a group is made under that name the first time one is asked for.</summary>
+        public AudioMixerGroup[] FindMatchingGroups(string subPath)
+        {
+            string wanted = subPath ?? "";
+            List<AudioMixerGroup> found = groups.FindAll(g => g.name.Contains(wanted));
+            if (found.Count == 0)
+            {
+                AudioMixerGroup g = new AudioMixerGroup(this, wanted.Length == 0 ? "Master" : wanted);
+                groups.Add(g);
+                found.Add(g);
+            }
+            return found.ToArray();
+        }
     }
 
     public class AudioMixerGroup : Object

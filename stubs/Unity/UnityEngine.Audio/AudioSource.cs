@@ -152,11 +152,9 @@ namespace UnityEngine
         static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
     }
 
-    /// <summary>The ears of the scene: a static volume and pause, nothing heard.</summary>
+    /// <summary>The ears of the scene: a static pause, nothing heard.</summary>
     public sealed class AudioListener : Behaviour
     {
-        static float listenerVolume = 1f;
-
         public static bool pause { get; set; }
     }
 }

@@ -12,9 +12,6 @@ namespace UnityEngine.UI
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
-        Scrollbar m_HorizontalScrollbar;
-        Scrollbar m_VerticalScrollbar;
-
         public RectTransform content { get; set; }
         public RectTransform viewport { get; set; }
         public bool horizontal { get; set; } = true;
@@ -23,15 +20,6 @@ namespace UnityEngine.UI
         public float scrollSensitivity { get; set; } = 1;
         public Vector2 velocity { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
-
-        static void Listen(Scrollbar old, Scrollbar now, UnityAction<float> call)
-        {
-            if (old != null) old.onValueChanged.RemoveListener(call);
-            if (now != null) now.onValueChanged.AddListener(call);
-        }
-
-        void SetHorizontalNormalizedPosition(float value) { SetNormalizedPosition(value, 0); }
-        void SetVerticalNormalizedPosition(float value) { SetNormalizedPosition(value, 1); }
 
         RectTransform viewRect { get { return viewport != null ? viewport : EnsureRectTransform(); } }
 
@@ -86,27 +74,7 @@ namespace UnityEngine.UI
 
         void Changed()
         {
-            UpdateScrollbars();
             onValueChanged.Invoke(normalizedPosition);
-        }
-
-        void UpdateScrollbars()
-        {
-            if (content == null) return;
-            Vector2 cMin, cMax, vMin, vMax;
-            Bounds(out cMin, out cMax, out vMin, out vMax);
-            if (m_HorizontalScrollbar != null)
-            {
-                float cs = cMax.x - cMin.x;
-                m_HorizontalScrollbar.size = cs > 0 ? Slider.Clamp01((vMax.x - vMin.x) / cs) : 1;
-                m_HorizontalScrollbar.SetValueWithoutNotify(GetNormalizedPosition(0));
-            }
-            if (m_VerticalScrollbar != null)
-            {
-                float cs = cMax.y - cMin.y;
-                m_VerticalScrollbar.size = cs > 0 ? Slider.Clamp01((vMax.y - vMin.y) / cs) : 1;
-                m_VerticalScrollbar.SetValueWithoutNotify(GetNormalizedPosition(1));
-            }
         }
 
         public float horizontalNormalizedPosition { get { return GetNormalizedPosition(0); } set { SetNormalizedPosition(value, 0); } }

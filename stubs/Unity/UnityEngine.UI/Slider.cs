@@ -116,8 +116,6 @@ namespace UnityEngine.UI
 
         public float size { get { return m_Size; } set { m_Size = Slider.Clamp01(value); } }
 
-        public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
-
         protected virtual void Set(float input, bool sendCallback)
         {
             float before = value;

@@ -58,7 +58,6 @@ namespace UnityEngine
         }
 
         internal static SceneData SceneDataOf(GameObject g) { return g.transform.root.gameObject.sceneData; }
-        internal static Scene SceneOf(GameObject g) { return new Scene(SceneDataOf(g)); }
         internal static bool IsLive(GameObject g)
         {
             if (g.destroyed || g.dying) return false;

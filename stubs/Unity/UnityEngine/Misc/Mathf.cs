@@ -62,7 +62,6 @@ namespace UnityEngine
     public static class Random
     {
         static System.Random source = new System.Random();
-        static int currentSeed;
 
         /// <summary>A float in [0, 1].</summary>
         public static float value { get { return (float)(source.Next(0, 16777217) / 16777216.0); } }

@@ -59,15 +59,13 @@ namespace UnityEngine
     /// <summary>A shader by name; Find gives a placeholder of that name (no shaders are compiled here).</summary>
     public sealed class Shader : Object
     {
-        static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
-        internal static string NameOf(int id) { lock (ids) return ids.FirstOrDefault(p => p.Value == id).Key; }
+        public static Shader Find(string name) { return new Shader { name = name }; }
     }
 
     /// <summary>A material keeps the values set on it; it has the properties that were set on it or on the material it was copied from.</summary>
     public class Material : Object
     {
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        readonly HashSet<string> keywords = new HashSet<string>();
 
         public Material() : this((Shader)null) { }
         public Material(Shader shader) { this.shader = shader; name = ""; }
@@ -77,14 +75,12 @@ namespace UnityEngine
             name = source.name;
             renderQueue = source.renderQueue;
             foreach (var p in source.values) values[p.Key] = p.Value;
-            foreach (string k in source.keywords) keywords.Add(k);
         }
 
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = 2000;
 
         T Get<T>(string name, T fallback) { object v; return values.TryGetValue(name, out v) && v is T t ? t : fallback; }
-        static string Name(int id) { return Shader.NameOf(id) ?? ("#" + id); }
 
         public bool HasProperty(string name) { return values.ContainsKey(name); }
         public void SetFloat(string name, float value) { values[name] = value; }
