@@ -41,7 +41,7 @@ public static class AudioViews
             GameObject go = new GameObject("MusicTrackVolume", typeof(RectTransform));
             MusicTrackSliderButton row = go.AddComponent<MusicTrackSliderButton>();
             row.nameText = Child<DrasavoText>(go, "Name");
-            row.volumeSlider = Child<DrasavoSlider>(go, "Volume");
+            row.volumeSlider = CoreViews.Slider("Volume", go.transform);
             row.muteBtn = Child<DrasavoButton>(go, "Mute");
             return go;
         });
@@ -105,7 +105,7 @@ public static class AudioViews
             GameObject go = new GameObject("AmbienceOptionButton", typeof(RectTransform));
             AmbienceOptionButton row = go.AddComponent<AmbienceOptionButton>();
             row.optionText = Child<DrasavoText>(go, "Name");
-            row.valueSlider = Child<DrasavoSlider>(go, "Value");
+            row.valueSlider = CoreViews.Slider("Value", go.transform);
             row.editButton = Child<RectTransform>(go, "Edit").gameObject;
             row.percentageText = Child<DrasavoText>(go, "Percentage").gameObject;
             row.removeEffectButton = Child<RectTransform>(go, "Remove").gameObject;
@@ -149,7 +149,7 @@ public static class AudioViews
         AmbiencePanel ambience = Panel<AmbiencePanel>(canvas);
         ambience.holder = Child<RectTransform>(ambience.gameObject, "Holder");
         ambience.addContentButton = Child<RectTransform>(ambience.holder.gameObject, "AddContentButton");
-        ambience.defaultVolumeSlider = Child<DrasavoSlider>(ambience.gameObject, "DefaultVolume");
+        ambience.defaultVolumeSlider = CoreViews.Slider("DefaultVolume", ambience.transform);
         ambience.playlistNameText = Child<DrasavoText>(ambience.gameObject, "Name");
         ambience.playlistAboutText = Child<DrasavoText>(ambience.gameObject, "About");
 

@@ -98,7 +98,7 @@ public static class CoreViews
             var p = g.GetComponent<TempPromptObject>();
             p.promptText = Text(g);
             p.g = g.GetComponent<CanvasGroup>();
-            p.timeRemainingSlider = Node("TimeRemaining", g.transform, typeof(DrasavoSlider)).GetComponent<DrasavoSlider>();
+            p.timeRemainingSlider = Slider("TimeRemaining", g.transform);
             return g;
         });
         Resources.Register("Prefabs/UI/Prompts/SliderPrompt", () =>
@@ -106,7 +106,7 @@ public static class CoreViews
             var g = Node("SliderPrompt", null, typeof(SliderPrompt));
             var p = g.GetComponent<SliderPrompt>();
             p.promptText = Text(g);
-            p.slider = Node("Slider", g.transform, typeof(DrasavoSlider)).GetComponent<DrasavoSlider>();
+            p.slider = Slider("Slider", g.transform);
             p.sliderValue = Node("Value", g.transform, typeof(SliderUIValue)).GetComponent<SliderUIValue>();
             p.sliderValue.mySlider = p.slider;
             return g;
@@ -133,7 +133,7 @@ public static class CoreViews
             var p = g.GetComponent<LoadBarPrompt>();
             p.titleText = Text(g);
             p.statusText = Node("Status", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
-            p.progressBar = Node("Progress", g.transform, typeof(DrasavoSlider)).GetComponent<DrasavoSlider>();
+            p.progressBar = Slider("Progress", g.transform);
             return g;
         });
         Resources.Register("Prefabs/UI/TooltipTextBox", () =>
@@ -203,6 +203,16 @@ public static class CoreViews
         var b = g.GetComponent<TextButton>();
         b.targetGraphic = b.textComponent = g.GetComponent<DrasavoText>();
         return b;
+    }
+
+    /// <summary>A slider as DrasavoSlider recolours it: its track is its graphic, with a fill and a handle image.</summary>
+    internal static DrasavoSlider Slider(string name, Transform parent)
+    {
+        var s = Node(name, parent, typeof(Image), typeof(DrasavoSlider)).GetComponent<DrasavoSlider>();
+        s.targetGraphic = s.GetComponent<Image>();
+        s.fillRect = Node("Fill", s.transform, typeof(Image)).GetComponent<RectTransform>();
+        s.handleRect = Node("Handle", s.transform, typeof(Image)).GetComponent<RectTransform>();
+        return s;
     }
 
     internal static DrasavoText Text(GameObject parent)

@@ -41,11 +41,7 @@ public static class LauncherScenes
             TempPromptObject prompt = g.AddComponent<TempPromptObject>();
             prompt.g = g.AddComponent<CanvasGroup>();
             prompt.promptText = Child<DrasavoText>(g, "Text");
-            DrasavoSlider slider = Child<Image>(g, "TimeRemaining").gameObject.AddComponent<DrasavoSlider>();
-            slider.targetGraphic = slider.GetComponent<Image>();
-            slider.fillRect = Child<Image>(slider.gameObject, "Fill").rectTransform;
-            slider.handleRect = Child<Image>(slider.gameObject, "Handle").rectTransform;
-            prompt.timeRemainingSlider = slider;
+            prompt.timeRemainingSlider = CoreViews.Slider("TimeRemaining", g.transform);
             return g;
         });
     }
@@ -231,6 +227,18 @@ public static class LauncherScenes
         installSettings.autoInstallToolkit = Child<Toggle>(installSettings.gameObject, "AutoInstallToolkit");
         installSettings.autoInstallBelveto = Child<Toggle>(installSettings.gameObject, "AutoInstallBelveto");
         installSettings.installPanelTransform = installSettings.transform as RectTransform;
+        installSettings.autoInstallToolkit.onValueChanged.AddListener(installSettings.SetAutoInstallToolkit);
+        installSettings.autoInstallBelveto.onValueChanged.AddListener(installSettings.SetAutoInstallBelveto);
+        CoreViews.TextButton("MoveLibrary", installSettings.transform).onClick.AddListener(installSettings.MoveLibrary);
+        CoreViews.TextButton("OpenContentFolder", installSettings.transform).onClick.AddListener(installSettings.OpenContentFolder);
+        CoreViews.TextButton("RefreshPatchCheck", installSettings.transform).onClick.AddListener(installSettings.RefreshPatchCheck);
+        CoreViews.TextButton("DeleteBelveto", installSettings.transform).onClick.AddListener(installSettings.DeleteBelveto);
+        CoreViews.TextButton("DeleteQuavobexDataFolder", installSettings.transform).onClick.AddListener(installSettings.DeleteQuavobexDataFolder);
+        // The Launcher's own update: shown once a newer Launcher is found, it asks, then hands over to the patcher.
+        TextButton updateLauncherButton = CoreViews.TextButton("UpdateLauncher", main.transform);
+        UpdateButton updateLauncher = updateLauncherButton.gameObject.AddComponent<UpdateButton>();
+        updateLauncher.mySoftware = "QuavobexLauncher";
+        updateLauncherButton.onClick.AddListener(updateLauncher.StartUpdate);
         DataLoggingPanel dataLogging = Panel(main, "DataLoggingPanel", false).AddComponent<DataLoggingPanel>();
         dataLogging.optInToggle = Child<Toggle>(dataLogging.gameObject, "OptIn");
 

@@ -87,6 +87,8 @@ public static class ToolkitScenes
         events.AddComponent<EventSystem>();
         events.AddComponent<CustomStandaloneInputModule>();
 
+        // Woken before the canvas: its file menus ask it for their folders' state as they enable.
+        Manager<FilesManager>();
         var canvas = UI("MainMenuCanvas", null, typeof(Canvas), typeof(GraphicRaycaster));
         canvas.tag = "MainMenuCanvas";
         UI("MessagePromptHolder", canvas.transform, typeof(VerticalLayoutGroup)).tag = "MessagePromptHolder";
@@ -166,7 +168,6 @@ public static class ToolkitScenes
         Manager<MapActionManager>();
         Manager<CartographerUpgrade>();
         Manager<IndexFunctionsManager>();
-        Manager<FilesManager>();
         Manager<FileImporter>();
         Manager<FileSelection>();
         MapsToolsViews.AddToMainScene(canvas.transform);

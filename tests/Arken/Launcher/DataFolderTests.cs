@@ -1,6 +1,7 @@
 using System.IO;
 using Crosstales.FB;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests.Arken.Launcher
@@ -29,6 +30,46 @@ namespace Tests.Arken.Launcher
                 Assert.Equal("map", File.ReadAllText(Path.Combine(moved, "MyAssets", "map.rwmeta")));
                 Assert.Equal(moved + "/", panel.contentLibraryText.text);
             }
+        }
+
+        [Fact] // launcher-18: the installation settings' toggles set the config keys; Belveto deleted and the data folder cleared, each once confirmed
+        public void InstallationSettingsSetConfigAndDelete()
+        {
+            using (var run = new LauncherRun(online: false))
+            {
+                string data = InstallLocationManager.QuavobexDataPath, belveto = InstallLocationManager.PackPath("Belveto");
+                Directory.CreateDirectory(belveto);
+                File.WriteAllText(belveto + "Belveto.rwmeta", "");
+                File.WriteAllText(data + "notes.txt", "");
+                InstallationSettingsPanel panel = run.Get<InstallationSettingsPanel>();
+                panel.gameObject.SetActive(true);
+
+                Assert.True(panel.autoInstallToolkit.isOn);
+                Click(panel.autoInstallToolkit.gameObject);
+                Assert.False(ConfigFileManager.GetVariable("AutoInstallToolkit", true));
+                Assert.True(ConfigFileManager.GetVariable("AutoInstallBelveto", false));
+
+                Click(panel.transform.Find("DeleteBelveto").gameObject);
+                Confirm(run);
+                Assert.True(run.RunUntil(() => !Directory.Exists(belveto)));
+                Click(panel.transform.Find("DeleteQuavobexDataFolder").gameObject);
+                Confirm(run);
+                Assert.True(run.RunUntil(() => !File.Exists(data + "notes.txt")));
+                Assert.True(Directory.Exists(data));
+            }
+        }
+
+        /// <summary>Answers the open yes/no prompt "yes" and runs until it has closed.</summary>
+        static void Confirm(LauncherRun run)
+        {
+            YesNoPrompt prompt = Object.FindObjectOfType<YesNoPrompt>();
+            prompt.AnswerPrompt(true);
+            run.RunUntil(() => prompt == null);
+        }
+
+        static void Click(GameObject g)
+        {
+            ExecuteEvents.Execute(g, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
         }
     }
 }

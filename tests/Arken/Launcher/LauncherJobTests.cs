@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -195,7 +194,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact(Skip = "Fails in most full runs here: the stand-in Toolkit script it starts does not report back within the wait; to be looked into")] // launcher-14 behind the checks; launcher-15: a pack stamp is cleared at start and not set for a pack not owned; launcher-16: what the Launcher leaves for the Toolkit's start gate
+        [Fact] // launcher-14 behind the checks; launcher-15: a pack stamp is cleared at start and not set for a pack not owned; launcher-16: what the Launcher leaves for the Toolkit's start gate
         public void LaunchWritesUserFileAndConfigAndStartsTheToolkit()
         {
             string meta = null;
@@ -208,18 +207,15 @@ namespace Tests.Arken.Launcher
                 pack.SetOfficial(true);
                 pack.SetOfficialHash("ann");
                 using (var f = File.Create(meta)) new BinaryFormatter().Serialize(f, pack);
+                // A stand-in Toolkit at its default install path (beside the Launcher's folder).
+                LauncherRun.WriteProgram(Path.Combine(folder, "MastersToolkit", "MastersToolkit.exe"));
             }))
             {
                 Assert.False(ReadMeta(meta).Authorized("ann"));
                 run.RunUntil(() => NetworkTest.connected);
                 run.SignIn();
                 Assert.True(run.RunUntil(() => PackAuthManager.productsKnownOnline));
-                // A stand-in Toolkit at the install path: a script that notes its arguments.
                 string install = InstallLocationManager.SoftwarePath("MastersToolkit");
-                Directory.CreateDirectory(install);
-                string exe = install + "MastersToolkit.exe";
-                File.WriteAllText(exe, "#!/bin/sh\necho \"$@\" > \"$(dirname \"$0\")/started\"\n");
-                Process.Start("chmod", "+x \"" + exe + "\"").WaitForExit();
 
                 typeof(PlayButton).GetMethod("LaunchToolkit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(run.Get<PlayButton>(), null);
 

@@ -91,6 +91,18 @@ namespace Tests.Arken.Launcher
             login.AttemptLogin();
         }
 
+        /// <summary>
+        /// A stand-in program at that path: a script that notes its arguments in "started" beside it, written whole
+        /// (through a rename) so a reader never sees the file before its text. Written before the run starts, so no
+        /// process started meanwhile still holds it open for writing when it is run.
+        /// </summary>
+        public static void WriteProgram(string path)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, "#!/bin/sh\nd=\"$(dirname \"$0\")\"\necho \"$@\" > \"$d/started.tmp\" && mv \"$d/started.tmp\" \"$d/started\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x \"" + path + "\"").WaitForExit();
+        }
+
         /// <summary>An installed "version" file as the patcher writes it (AES, key and IV from the key text the code names).</summary>
         public static void WriteVersion(string folder, string version)
         {

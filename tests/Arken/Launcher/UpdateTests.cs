@@ -1,5 +1,7 @@
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests.Arken.Launcher
@@ -66,6 +68,27 @@ namespace Tests.Arken.Launcher
                 Assert.True(run.RunUntil(() => completed == "LauncherPatcher"));
                 Assert.Equal("rebuilt", File.ReadAllText(Path.Combine(run.LauncherFolder, "LauncherPatcher", "LauncherPatcher.exe")));
                 Assert.Equal("1.1.0", run.Get<global::Launcher>().GetCurrentVersion("LauncherPatcher"));
+            }
+        }
+
+        [Fact] // launcher-13: a newer Launcher found after sign-in; its update button, confirmed, starts the patcher and quits
+        public void LauncherUpdateStartsThePatcherAndQuits()
+        {
+            using (var run = new LauncherRun(prepare: folder =>
+            {
+                Installed(folder, "1.0.0\n");
+                LauncherRun.WriteProgram(Path.Combine(folder, "Launcher", "LauncherPatcher", "LauncherPatcher.exe"));
+                LauncherRun.Serve(folder, "storage.example/contentserver/Launcher/patches/versions.txt", "1.0.0\n1.1.0\n");
+            }))
+            {
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn();
+                UpdateButton update = run.Get<UpdateButton>();
+                Assert.True(run.RunUntil(() => update.gameObject.activeSelf && update.GetComponent<TextButton>().interactable));
+                ExecuteEvents.Execute(update.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+                Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+                Assert.True(EngineHost.QuitRequested);
+                Assert.True(run.RunUntil(() => File.Exists(InstallLocationManager.LauncherPatcherPath + "started")));
             }
         }
     }
