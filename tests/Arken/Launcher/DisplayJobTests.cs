@@ -159,7 +159,7 @@ namespace Tests.Arken.Launcher
             Assert.True(DisplayManager.DisplayActivated(1));
         }
 
-        [Fact] // launcher-43: the player screen's hotkeys set its filter on the shader and fade its overlay
+        [Fact] // launcher-43: the player screen's hotkeys set its filter on the shader and its overlay; the widget's buttons; media shown to the players
         public void PlayerScreenHotkeysSetFilterAndOverlay()
         {
             var screen = GameObject.FindWithTag("PlayerCanvas").GetComponent<PlayerScreen>();
@@ -170,6 +170,19 @@ namespace Tests.Arken.Launcher
             InputManager.ExternalHotkeyPress("Enable Player Map Overlay");
             EngineHost.RunFrame();
             Assert.True(MapOptions.playerMapOverlayActive);
+
+            // The widget's buttons: the view box and hiding the view from the players.
+            var widget = Object.FindObjectOfType<PlayerScreenWidget>();
+            bool boxShown = widget.playerViewBox.activeSelf, hidden = MapOptions.playerMapHidden;
+            widget.TogglePlayerViewBox();
+            Assert.Equal(!boxShown, widget.playerViewBox.activeSelf);
+            Assert.Equal(!boxShown, widget.playerScreenBtn.toggledOn);
+            widget.ToggleHideView();
+            Assert.Equal(!hidden, MapOptions.playerMapHidden);
+            widget.ToggleHideView();
+            InputManager.ExternalHotkeyPress("Player Map Filter: None");
+            InputManager.ExternalHotkeyPress("Disable Player Map Overlay");
+            EngineHost.RunFrame();
 
             // Media shown to the players: framed and scaled up to at least 1920 wide.
             var media = new DrasavoImage();

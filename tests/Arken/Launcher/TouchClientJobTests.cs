@@ -94,13 +94,22 @@ namespace Tests.Arken.Launcher
             return panel;
         }
 
-        [Fact] // launcher-36: the listed client's button connects through the /TouchClient handshake; the panel's disconnect tells the client
+        [Fact] // launcher-36: the listed client's button connects through the /TouchClient handshake; the panel renames it and disconnects, telling the client
         public void ListedClientConnectsAndDisconnects()
         {
             var panel = ConnectListedClient();
             Assert.Equal("Table", TouchClientConnectionManager.ConnectedTouchClient.Name);
             Assert.True(panel.touchClientPropertiesHolder.activeSelf);
             Assert.False(panel.detectedTouchClientsHolder.activeSelf);
+
+            panel.RenameTouchClient();
+            EngineHost.RunFrame();
+            UnityEngine.Object.FindObjectOfType<TextEntryPrompt>().textInput.text = "Board";
+            Input.SetKey(KeyCode.Return, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Return, false);
+            Assert.Equal("/TouchClient Rename:Board", Received());
+            Assert.Equal("Board", TouchClientConnectionManager.ConnectedTouchClient.Name);
 
             panel.DisconnectTouchClient();
             EngineHost.RunFrame();
