@@ -56,6 +56,33 @@ public static class LauncherViews
             w.myImgVideo.gameObject.SetActive(false);
             return g;
         });
+        // The hotkeys panel's rows: a profile (select, delete), a function (add a key) and one bound key (remove).
+        Resources.Register("Prefabs/UI/Settings/HotkeyProfileButton", () =>
+        {
+            TextButton button = TextButton("HotkeyProfileButton", null);
+            button.gameObject.AddComponent<MultiMenuHighlight>().textBtn = button;
+            HotkeyProfileButton profile = button.gameObject.AddComponent<HotkeyProfileButton>();
+            button.onClick.AddListener(profile.SelectProfile);
+            TextButton delete = TextButton("Delete", button.transform);
+            delete.onClick.AddListener(profile.DeleteProfile);
+            profile.deleteButton = delete.gameObject;
+            return button.gameObject;
+        });
+        Resources.Register("Prefabs/UI/Settings/HotkeySettingsButton", () =>
+        {
+            GameObject g = Filled<HotkeySettingsButton>("HotkeySettingsButton");
+            HotkeySettingsButton row = g.GetComponent<HotkeySettingsButton>();
+            TextButton("AddHotkey", g.transform).onClick.AddListener(row.AddNewHotkey);
+            return g;
+        });
+        Resources.Register("Prefabs/UI/Settings/HotkeySettingsHotkeyButton", () =>
+        {
+            GameObject g = Filled<HotkeySettingsHKeyButton>("HotkeySettingsHotkeyButton");
+            HotkeySettingsHKeyButton key = g.GetComponent<HotkeySettingsHKeyButton>();
+            TextButton("Remove", g.transform).onClick.AddListener(key.RemoveHotkey);
+            return g;
+        });
+        Resources.Register("Prefabs/UI/T3Divider", () => Node("T3Divider", null, typeof(Image)));
         Resources.Register("Prefabs/UI/Settings/ActiveDisplayUI", () => Filled<ActiveDisplayUI>("ActiveDisplayUI"));
         Resources.Register("Prefabs/UI/Settings/ScreenSelectionButton", () =>
         {
@@ -98,6 +125,8 @@ public static class LauncherViews
         GameObjectReference references = GameObjectReference.instance;
         references.availableScreenBtn = Resources.Load<GameObject>("Prefabs/UI/Settings/ScreenSelectionButton");
         references.availableStreamBtn = references.availableScreenBtn;
+        if (references.t3Divider == null)
+            references.t3Divider = Resources.Load<GameObject>("Prefabs/UI/T3Divider");
         GameObject.Find("PromptManager").GetComponent<PromptManager>().hotkeyPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/HotkeyPrompt");
 
         GameObject lan = new GameObject("TouchClientNetwork");

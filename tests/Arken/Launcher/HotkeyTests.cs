@@ -35,6 +35,33 @@ namespace Tests.Arken.Launcher
             Assert.Equal(file, ConfigFileManager.GetVariable("HotkeyProfile", ""));
         }
 
+        [Fact] // launcher-32/33: the hotkeys panel lists the profiles and a category's functions; a key bound from a row through the prompt shows in it
+        public void PanelRowBindsAKeyThroughThePrompt()
+        {
+            var g = new GameObject("HotkeysPanel");
+            g.SetActive(false);
+            var panel = g.AddComponent<HotkeysPanel>();
+            panel.profileHolder = new GameObject("Profiles", typeof(RectTransform)).transform;
+            panel.hotkeyHolder = new GameObject("Hotkeys", typeof(RectTransform)).transform;
+            panel.hotkeyCategoryDropdown = new GameObject("Category", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(ArkenDropdown)).GetComponent<ArkenDropdown>();
+            g.SetActive(true);
+            EngineHost.RunFrames(5);
+            Assert.Equal("Default", panel.profileHolder.GetComponentInChildren<HotkeyProfileButton>().GetComponent<TextButton>().Text);
+
+            var row = panel.hotkeyHolder.GetComponentsInChildren<HotkeySettingsButton>().First();
+            row.AddNewHotkey();
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.F6, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.F6, false);
+            Object.FindObjectOfType<HotkeyPrompt>().confirmButton.onClick.Invoke();
+            // Editing Default makes Profile1, and the panel rebuilds its rows for it.
+            EngineHost.RunFrames(40);
+            Assert.Equal("Profile1", SelectedProfile);
+            row = panel.hotkeyHolder.GetComponentsInChildren<HotkeySettingsButton>().Single(r => r.functionText.Text == row.functionText.Text);
+            Assert.Single(row.hotkeysHolder.GetComponentsInChildren<HotkeySettingsHKeyButton>().Where(k => k.myText.Text.Contains("F6")));
+        }
+
         [Fact] // launcher-33: a key bound with overwrite fires its function only, is saved, and unbinds; editing Default makes Profile1
         public void BoundKeyFiresIsSavedAndUnbinds()
         {
