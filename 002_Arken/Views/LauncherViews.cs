@@ -144,8 +144,9 @@ public static class LauncherViews
         touchManager.touchScreenWidget = Node("TouchScreenWidget", canvas, typeof(TouchScreenWidget));
         touchManager.touchScreenWidget.GetComponent<TouchScreenWidget>().touchNotification = Node("TouchNotification", touchManager.touchScreenWidget.transform);
         touchManager.touchScreenWidget.GetComponent<TouchScreenWidget>().touchNotification.SetActive(false);
+        // One marker per touch index the manager takes (MaxTouchPoints, 100 by default).
         touchManager.touchObjects = new List<GameObject>();
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < 100; i++)
         {
             GameObject point = new GameObject("TouchPoint" + i, typeof(SpriteRenderer), typeof(FoW.FogOfWarUnit));
             point.transform.SetParent(touch.transform, false);
