@@ -221,3 +221,33 @@ namespace Tests.Arken.Launcher
         }
     }
 }
+
+namespace Tests.Arken.Launcher
+{
+    public class StartupScreenProfileTests : Tests.Arken.Core.ToolkitFolder
+    {
+        [Fact] // launcher-42: at start a saved profile is offered; the chosen one is activated and the offer turned off
+        public void StartOffersTheSavedProfiles()
+        {
+            DisplayManager.Initialize();
+            DisplayManager.ActiveDisplayForDisplayName("GMScreen").SetGMScreenProperties(1600, 900, false);
+            string misc = Path.Combine(folder, "data", "MyAssets", "Misc");
+            Directory.CreateDirectory(misc);
+            // As a former run saved it (FilesManager.SaveFile writes the binary form).
+            using (var file = File.Create(Path.Combine(misc, Utilities.AllowableFilenameString("Game Night") + ".rwsp")))
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(file, new ScreenProfile("Game Night"));
+            StartMainScene();
+
+            var offer = Object.FindObjectOfType<StartupScreenProfilePanel>();
+            Assert.Equal("Game Night", offer.screenProfileDropdown.options[1].text);
+            offer.screenProfileDropdown.value = 1;
+            offer.dontshowAgainCheckbox.isOn = true;
+            offer.activateButton.onClick.Invoke();
+            EngineHost.RunFrame();
+            Assert.Equal(1600, Screen.width);
+            Assert.False(Screen.fullScreen);
+            Assert.False(ConfigFileManager.GetVariable("ShowStartupScreenProfile", true));
+            Assert.Null(Object.FindObjectOfType<StartupScreenProfilePanel>());
+        }
+    }
+}
