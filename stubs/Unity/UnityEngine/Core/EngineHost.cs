@@ -62,7 +62,7 @@ namespace UnityEngine
             Lifecycle.Broadcast("OnApplicationFocus", focused);
         }
 
-        /// <summary>Destroys every object and forgets the registered scenes and resources, the quit flag, the log and scene handlers, the clock and the window's size.</summary>
+        /// <summary>Destroys every object and forgets the registered scenes and resources, the quit flag, the log and scene handlers and the clock.</summary>
         public static void Reset()
         {
             Lifecycle.Clear();
@@ -74,6 +74,7 @@ namespace UnityEngine
             Application.Clear();
             Time.Reset();
             Display.Clear();
+            // The window back at the main display's size.
             Screen.SetResolution(Display.MainWidth, Display.MainHeight, FullScreenMode.FullScreenWindow);
             FrameDeltaTime = 1f / 60f;
             QuitRequested = false;
