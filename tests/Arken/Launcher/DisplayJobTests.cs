@@ -159,7 +159,7 @@ namespace Tests.Arken.Launcher
             Assert.True(DisplayManager.DisplayActivated(1));
         }
 
-        [Fact] // launcher-43: the player screen's hotkeys set its filter on the shader and fade its overlay
+        [Fact] // launcher-43: the player screen's hotkeys set its filter on the shader and its overlay; the widget's buttons; media shown to the players
         public void PlayerScreenHotkeysSetFilterAndOverlay()
         {
             var screen = GameObject.FindWithTag("PlayerCanvas").GetComponent<PlayerScreen>();
@@ -170,6 +170,19 @@ namespace Tests.Arken.Launcher
             InputManager.ExternalHotkeyPress("Enable Player Map Overlay");
             EngineHost.RunFrame();
             Assert.True(MapOptions.playerMapOverlayActive);
+
+            // The widget's buttons: the view box and hiding the view from the players.
+            var widget = Object.FindObjectOfType<PlayerScreenWidget>();
+            bool boxShown = widget.playerViewBox.activeSelf, hidden = MapOptions.playerMapHidden;
+            widget.TogglePlayerViewBox();
+            Assert.Equal(!boxShown, widget.playerViewBox.activeSelf);
+            Assert.Equal(!boxShown, widget.playerScreenBtn.toggledOn);
+            widget.ToggleHideView();
+            Assert.Equal(!hidden, MapOptions.playerMapHidden);
+            widget.ToggleHideView();
+            InputManager.ExternalHotkeyPress("Player Map Filter: None");
+            InputManager.ExternalHotkeyPress("Disable Player Map Overlay");
+            EngineHost.RunFrame();
 
             // Media shown to the players: framed and scaled up to at least 1920 wide.
             var media = new DrasavoImage();
@@ -205,6 +218,36 @@ namespace Tests.Arken.Launcher
                 Assert.False(simulated.activeSelf);
             }
             finally { AdminSettings.simulatePlayer = false; AccountManager.SetUser("tester"); }
+        }
+    }
+}
+
+namespace Tests.Arken.Launcher
+{
+    public class StartupScreenProfileTests : Tests.Arken.Core.ToolkitFolder
+    {
+        [Fact] // launcher-42: at start a saved profile is offered; the chosen one is activated and the offer turned off
+        public void StartOffersTheSavedProfiles()
+        {
+            DisplayManager.Initialize();
+            DisplayManager.ActiveDisplayForDisplayName("GMScreen").SetGMScreenProperties(1600, 900, false);
+            string misc = Path.Combine(folder, "data", "MyAssets", "Misc");
+            Directory.CreateDirectory(misc);
+            // As a former run saved it (FilesManager.SaveFile writes the binary form).
+            using (var file = File.Create(Path.Combine(misc, Utilities.AllowableFilenameString("Game Night") + ".rwsp")))
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(file, new ScreenProfile("Game Night"));
+            StartMainScene();
+
+            var offer = Object.FindObjectOfType<StartupScreenProfilePanel>();
+            Assert.Equal("Game Night", offer.screenProfileDropdown.options[1].text);
+            offer.screenProfileDropdown.value = 1;
+            offer.dontshowAgainCheckbox.isOn = true;
+            offer.activateButton.onClick.Invoke();
+            EngineHost.RunFrame();
+            Assert.Equal(1600, Screen.width);
+            Assert.False(Screen.fullScreen);
+            Assert.False(ConfigFileManager.GetVariable("ShowStartupScreenProfile", true));
+            Assert.Null(Object.FindObjectOfType<StartupScreenProfilePanel>());
         }
     }
 }
