@@ -147,7 +147,7 @@ public static class CoreViews
         });
         Resources.Register("Prefabs/UI/DraggedContent", () =>
         {
-            var g = Node("DraggedContent", null, typeof(CanvasGroup), typeof(DraggedContent));
+            var g = Node("DraggedContent", null, typeof(CanvasGroup), typeof(DrasavoUIImage), typeof(DraggedContent));
             var d = g.GetComponent<DraggedContent>();
             d.myText = Text(g);
             d.typeText = Node("Type", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();

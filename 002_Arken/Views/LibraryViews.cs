@@ -287,6 +287,7 @@ public static class LibraryViews
             shortcuts.dropBox = Node("DropBox", shortcuts.transform, typeof(ArkenDropContentBox)).GetComponent<ArkenDropContentBox>();
             shortcuts.dropBox.dropBoxImg = Node("Image", shortcuts.dropBox.transform, typeof(DrasavoUIImage)).GetComponent<DrasavoUIImage>();
             shortcuts.dropBox.myText = Text(shortcuts.dropBox.gameObject);
+            shortcuts.dropBox.allowedContent = new List<string> { FilesManager.TypeNiceName(typeof(ArkenFolderIconButton).ToString()).ToLower() };
             b.shortcutPanel = shortcuts;
             return g;
         });
@@ -294,7 +295,7 @@ public static class LibraryViews
 
     static GameObject FolderButton(string name)
     {
-        var g = TextImageButton(name, typeof(ArkenFolderIconButton), typeof(MultiSelectable));
+        var g = TextImageButton(name, typeof(Image), typeof(ArkenFolderIconButton), typeof(MultiSelectable));
         var f = g.GetComponent<ArkenFolderIconButton>();
         f.myText = g.GetComponent<DrasavoTextImageButton>().textComponent;
         f.folderIcon = Node("FolderIcon", g.transform, typeof(Image)).GetComponent<Image>();

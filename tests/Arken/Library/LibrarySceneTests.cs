@@ -8,12 +8,12 @@ using Xunit;
 
 namespace Tests.Arken.Library
 {
-    /// <summary>Map exports from the export widget of the running main scene, on a blank map.</summary>
-    public class LibraryExportTests : Tests.Arken.Core.ToolkitFolder
+    /// <summary>Jobs in the running main scene, started behind the gate, on a blank map: map exports from the export widget, drags in the Content Library.</summary>
+    public class LibrarySceneTests : Tests.Arken.Core.ToolkitFolder
     {
         readonly ExportUI export;
 
-        public LibraryExportTests()
+        public LibrarySceneTests()
         {
             try
             {
@@ -90,6 +90,39 @@ namespace Tests.Arken.Library
             string records = Encoding.UTF8.GetString(File.ReadAllBytes(module + "packs/Cave-Level/records.log"));
             Assert.Contains("!scenes!", records);
             Assert.Contains("\"img\":\"modules/Cave-Level/maps/Cave-Level.jpg\"", records);
+        }
+
+        // library-17
+        [Fact]
+        public void ANoteDraggedOntoAFolderOfTheLibraryMovesIntoIt()
+        {
+            string notes = FilePathLocation.ReturnNotesPath("", "");
+            FilesManager.SaveFile(new ArkenNoteUpgradeMeta("Goblin"), notes + "Goblin.rwmeta");
+            File.WriteAllText(notes + "Goblin.rwnote", "note");
+            Directory.CreateDirectory(notes + "Monsters");
+            WindowManager.OpenWindow("Content Library", "content library");
+            ContentLibraryFileBrowser browser = WindowManager.WindowObjectForName("Content Library", "content library").GetComponent<ContentLibraryFileBrowser>();
+            EngineHost.RunFrames(3);
+            browser.FolderChangedExternal("Encyclopedia/Notes", "", "");
+            RunUntil(() => browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>() != null);
+            ArkenFolderIconButton folder = browser.contentHolder.GetComponentInChildren<ArkenFolderIconButton>();
+            GameObject note = browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>().gameObject;
+            var pointer = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
+
+            // The note clicked, pressed, dragged and released over the folder.
+            UnityEngine.EventSystems.ExecuteEvents.Execute(note, pointer, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            Input.SetMousePosition(folder.transform.position);
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            UnityEngine.EventSystems.ExecuteEvents.Execute(note, pointer, UnityEngine.EventSystems.ExecuteEvents.dragHandler);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrames(2);
+
+            Assert.True(File.Exists(notes + "Monsters/Goblin.rwmeta"));
+            Assert.Equal("note", File.ReadAllText(notes + "Monsters/Goblin.rwnote"));
+            Assert.False(File.Exists(notes + "Goblin.rwmeta"));
+            Assert.False(DraggedContent.dragging);
         }
     }
 }
