@@ -124,5 +124,34 @@ namespace Tests.Arken.Library
             Assert.False(File.Exists(notes + "Goblin.rwmeta"));
             Assert.False(DraggedContent.dragging);
         }
+
+        // library-32
+        [Fact]
+        public void CtrlSpaceRipsThePackImagesAndSpaceDeletesTheConfiguredFile()
+        {
+            string packs = Path.Combine(folder, "packs");
+            Directory.CreateDirectory(Path.Combine(packs, "AnnForest"));
+            ArkenPackMeta forest = new ArkenPackMeta("Forest", "Ann");
+            DrasavoImage image = new DrasavoImage();
+            image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
+            forest.SetImage(image);
+            using (FileStream f = File.Create(Path.Combine(packs, "AnnForest", "Forest.rwmeta")))
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(f, forest);
+            string old = Path.Combine(folder, "old.txt");
+            File.WriteAllText(old, "old");
+            GameObject tools = new GameObject("DeveloperTools");
+            tools.AddComponent<RipPackMetaImages>().path = packs;
+            tools.AddComponent<DeleteFile>().path = old;
+
+            Input.SetKey(KeyCode.LeftControl, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Space, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Space, false);
+            Input.SetKey(KeyCode.LeftControl, false);
+
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(Path.Combine(packs, "AnnForest", "Forest.jpg")).Take(2));
+            Assert.False(File.Exists(old));
+        }
     }
 }
