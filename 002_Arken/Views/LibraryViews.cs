@@ -23,6 +23,8 @@ public static class LibraryViews
         references.folderButton = Resources.Load<GameObject>("Prefabs/UI/Files/FolderButton");
         references.fileButton = Resources.Load<GameObject>("Prefabs/UI/Files/FileButton");
         references.folderNest = Resources.Load<GameObject>("Prefabs/UI/Files/FolderNest");
+        references.enabledPacksCreatorButton = Resources.Load<GameObject>("Prefabs/UI/Packs/EnabledPackCreatorBtn");
+        references.enabledPacksPackButton = Resources.Load<GameObject>("Prefabs/UI/Packs/EnabledPackItem");
     }
 
     /// <summary>
@@ -160,6 +162,42 @@ public static class LibraryViews
         Resources.Register("Prefabs/UI/Files/FolderListButton", () => FolderButton("FolderListButton"));
         Resources.Register("Prefabs/UI/Files/NewFolderIconButton", () => NewFolderButton("NewFolderIconButton"));
         Resources.Register("Prefabs/UI/Files/NewFolderListButton", () => NewFolderButton("NewFolderListButton"));
+
+        // The packs window: one row per creator with its "all packs" toggle, one item per pack
+        // with its enabled toggle.
+        Resources.Register("Prefabs/UI/Windows/Enabled Packs", () =>
+        {
+            var g = CoreViews.Window("Enabled Packs", "enabled packs");
+            g.SetActive(false);
+            var p = g.AddComponent<EnabledPacksPanel>();
+            p.holder = Node("Creators", g.transform, typeof(VerticalLayoutGroup)).transform;
+            var all = Checkbox("AllPacks", g.transform);
+            all.onValueChanged.AddListener(p.ToggleAllPacks);
+            TextButton("OpenPacksFolder", g.transform).onClick.AddListener(p.OpenPacksFolderInBrowser);
+            return g;
+        });
+        Resources.Register("Prefabs/UI/Packs/EnabledPackCreatorBtn", () =>
+        {
+            var g = Node("EnabledPackCreatorBtn", null, typeof(EnabledPackCreatorBtn));
+            var c = g.GetComponent<EnabledPackCreatorBtn>();
+            c.btn = TreeButton<ArkenTextImageButton>("Creator", g.transform);
+            c.enableAllPacksToggle = Checkbox("EnableAllPacks", g.transform);
+            c.enableAllPacksToggle.onValueChanged.AddListener(c.SetAllPacksEnabledState);
+            // The creator's packs are shown once its row is opened.
+            c.contentHolder = Node("Packs", g.transform, typeof(VerticalLayoutGroup)).transform;
+            c.contentHolder.gameObject.SetActive(false);
+            c.btn.onClick.AddListener(() => c.contentHolder.gameObject.SetActive(!c.contentHolder.gameObject.activeSelf));
+            return g;
+        });
+        Resources.Register("Prefabs/UI/Packs/EnabledPackItem", () =>
+        {
+            var g = Node("EnabledPackItem", null, typeof(EnabledPackItem));
+            var item = g.GetComponent<EnabledPackItem>();
+            item.packNameText = Text(g);
+            item.packEnabledToggle = Checkbox("Enabled", g.transform);
+            item.packImage = Node("Image", g.transform, typeof(ArkenUIRawImage), typeof(TooltipTextObject)).GetComponent<ArkenUIRawImage>();
+            return g;
+        });
 
         // The menus' folder trees: the root of the packs, a creator's folder, a user folder, a
         // folder, a file and the nest a folder's children go in.
@@ -346,9 +384,9 @@ public static class LibraryViews
     }
 
     /// <summary>A folder row of a tree: the button with its label, folder icon and open arrow.</summary>
-    static T TreeButton<T>(string name) where T : DrasavoTextImageButton
+    static T TreeButton<T>(string name, Transform parent = null) where T : DrasavoTextImageButton
     {
-        var g = Node(name, null, typeof(T));
+        var g = Node(name, parent, typeof(T));
         var b = g.GetComponent<T>();
         b.extraImages = new List<Graphic>();
         b.backgroundImages = new List<Graphic>();

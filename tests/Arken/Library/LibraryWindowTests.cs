@@ -269,6 +269,35 @@ namespace Tests.Arken.Library
             Assert.False(Directory.Exists(media + "Closed"));
         }
 
+        // library-22, from the packs window
+        [Fact]
+        public void UntickingACreatorInThePacksWindowDisablesAllItsPacks()
+        {
+            foreach (string name in new[] { "Forest", "Swamp" })
+            {
+                ArkenPackMeta pack = new ArkenPackMeta(name, "Ann");
+                DrasavoImage image = new DrasavoImage();
+                image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
+                pack.SetImage(image);
+                Directory.CreateDirectory(FilePathLocation.packsBasePath + "Ann" + name);
+                using (FileStream f = File.Create(FilePathLocation.packsBasePath + "Ann" + name + "/" + name + ".rwmeta"))
+                    new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(f, pack);
+            }
+            DrasavoLibraryUpgrade.Initialize();
+            WindowManager.OpenWindow("Enabled Packs", "enabled packs");
+            EngineHost.RunFrames(3);
+            EnabledPackCreatorBtn ann = UnityEngine.Object.FindObjectOfType<EnabledPackCreatorBtn>();
+            Click(ann.btn.gameObject);
+            EngineHost.RunFrames(3);
+
+            Click(ann.enableAllPacksToggle.gameObject);
+
+            Assert.Equal("Ann", ann.btn.Text);
+            Assert.Empty(DrasavoLibraryUpgrade.AllPacks());
+            Assert.False(ConfigFileManager.GetVariable("PackEnabled-Ann-Swamp", true));
+            Assert.Equal(new[] { false, false }, ann.contentHolder.GetComponentsInChildren<EnabledPackItem>().Select(i => i.packEnabledToggle.isOn));
+        }
+
         // library-28
         [Fact]
         public void TheAutosaveListShowsTheAutosavedMaps()
