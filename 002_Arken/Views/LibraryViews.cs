@@ -106,6 +106,12 @@ public static class LibraryViews
             p.audioUnderscoreOptions = Node("AudioUnderscoreOptions", g.transform);
             p.visualMediaUnderscoreDefaultCheckbox = Checkbox("UnderscoreDefault", p.visualUnderscoreOptions.transform);
             p.deleteOriginalFileToggle = Checkbox("DeleteOriginal", p.generalImportOptions.transform);
+            // The choices, one checkbox each: visual media as 1 map assets, 2 maps, 3 tokens,
+            // 4 encyclopedia media; audio as 1 sound effects, 2 songs.
+            foreach (int type in new[] { 1, 2, 3, 4 })
+                Checkbox("VisualMediaType" + type, p.visualMediaOptions.transform).onValueChanged.AddListener(on => { if (on) p.SetVisualMediaImportType(type); });
+            foreach (int type in new[] { 1, 2 })
+                Checkbox("AudioType" + type, p.audioOptions.transform).onValueChanged.AddListener(on => { if (on) p.SetAudioImportType(type); });
             p.importCountText = Text(g);
             var progress = Node("ImportProgress", g.transform, typeof(ImportProgressBar));
             var bar = progress.GetComponent<ImportProgressBar>();

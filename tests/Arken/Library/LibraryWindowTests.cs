@@ -298,6 +298,33 @@ namespace Tests.Arken.Library
             Assert.Equal(new[] { false, false }, ann.contentHolder.GetComponentsInChildren<EnabledPackItem>().Select(i => i.packEnabledToggle.isOn));
         }
 
+        // library-13, from the import window
+        [Fact]
+        public void AnImagePickedInTheImportWindowAsATokenIsImportedIntoTheTokenFolder()
+        {
+            string source = Path.Combine(root, "in", "Orc.png");
+            Directory.CreateDirectory(Path.GetDirectoryName(source));
+            File.WriteAllBytes(source, new Texture2D(4, 2).EncodeToPNG());
+            WindowManager.OpenWindow("Import", "import");
+            EngineHost.RunFrames(2);
+            ImportPanelNew panel = UnityEngine.Object.FindObjectOfType<ImportPanelNew>();
+            string tokens = FilePathLocation.ReturnEncyclopediaTokenPath();
+
+            Crosstales.FB.FileBrowser.QueueResult(source);
+            Click(panel.transform.Find("SelectFiles").gameObject);
+            EngineHost.RunFrames(2);
+            Click(panel.visualMediaOptions.transform.Find("VisualMediaType3").gameObject);
+            Click(panel.transform.Find("Import").gameObject);
+            for (int i = 0; i < 600 && !File.Exists(tokens + "Orc.rwmeta"); i++)
+            {
+                EngineHost.RunFrame();
+                System.Threading.Thread.Sleep(5);
+            }
+
+            Assert.Equal("Orc", ((ArkenTileMeta)FilesManager.LoadFile(tokens + "Orc.rwmeta")).Name);
+            Assert.Equal("Select files for import", panel.importCountText.Text);
+        }
+
         // library-28
         [Fact]
         public void TheAutosaveListShowsTheAutosavedMaps()
