@@ -36,5 +36,41 @@ namespace Tests.Arken.Library
                 Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(notes + "Goblin.rwnote"));
             }
         }
+
+        // library-24: the installed custom packs as the Launcher's pack store lists them
+        [Fact]
+        public void InstalledCustomPacksAreListedAsCommunityPacksAndBrokenOnesNamed()
+        {
+            using (var run = new LauncherRun(online: false))
+            {
+                foreach (var pack in new[] { new ArkenPackMeta("Forest", "Ann"), new ArkenPackMeta("Castle", "Quavobex") })
+                {
+                    DrasavoImage image = new DrasavoImage();
+                    image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
+                    pack.SetImage(image);
+                    pack.SetOfficial(pack.Creator == "Quavobex");
+                    Directory.CreateDirectory(InstallLocationManager.PacksBasePath + pack.Creator + pack.Name);
+                    using (FileStream f = File.Create(InstallLocationManager.PacksBasePath + pack.Creator + pack.Name + "/" + pack.Name + ".rwmeta"))
+                        new BinaryFormatter().Serialize(f, pack);
+                }
+                Directory.CreateDirectory(InstallLocationManager.PacksBasePath + "BobBroken");
+                File.WriteAllText(InstallLocationManager.PacksBasePath + "BobBroken/Broken.rwmeta", "not a pack");
+                PackInfo[] listed = null;
+                PackInfoArrayEvent onListed = packs => listed = packs;
+                PackInfoManager.OnCustomPackInfoReturned += onListed;
+                try
+                {
+                    PackInfoManager.instance.GetAllCustomPacks();
+                }
+                finally
+                {
+                    PackInfoManager.OnCustomPackInfoReturned -= onListed;
+                }
+
+                Assert.Equal(new[] { "Ann/Forest" }, System.Linq.Enumerable.Select(listed, p => p.Creator + "/" + p.Name));
+                Assert.True(listed[0].Custom);
+                Assert.Contains("BobBroken", Object.FindObjectOfType<AlertPrompt>().promptText.Text);
+            }
+        }
     }
 }
