@@ -205,6 +205,42 @@ public static class LibraryViews
             return g;
         });
 
+        // Showing content to players: the window on the player screen, the list window and its rows.
+        Resources.Register("Prefabs/UI/Windows/PlayerImageWindow", () =>
+        {
+            var g = Node("PlayerImageWindow", null, typeof(PlayerScreenImageWindow));
+            var w = g.GetComponent<PlayerScreenImageWindow>();
+            w.t = (RectTransform)g.transform;
+            w.frame = Node("Frame", g.transform, typeof(Image)).GetComponent<Image>();
+            w.img = Node("Image", g.transform, typeof(RawImage)).GetComponent<RawImage>();
+            w.myImgVideo = Node("Video", g.transform, typeof(RenderHeads.Media.AVProVideo.MediaPlayer)).GetComponent<RenderHeads.Media.AVProVideo.MediaPlayer>();
+            w.myImgVideo.gameObject.SetActive(false);
+            return g;
+        });
+        Resources.Register("Prefabs/UI/Windows/Shown Content", () =>
+        {
+            var g = CoreViews.Window("Shown Content", "shown content");
+            g.SetActive(false);
+            var w = g.AddComponent<ShownContentWindow>();
+            w.holder = Node("Items", g.transform, typeof(VerticalLayoutGroup)).transform;
+            w.clearContentWhenMinimisedToggle = Checkbox("ClearWhenMinimised", g.transform);
+            w.clearContentWhenMinimisedToggle.onValueChanged.AddListener(w.SetShowContentWhenMinimised);
+            return g;
+        });
+        Resources.Register("Prefabs/UI/ShownContent/ShownContentItem", () =>
+        {
+            var g = Node("ShownContentItem", null, typeof(ShownContentButton));
+            var b = g.GetComponent<ShownContentButton>();
+            b.myText = Text(g);
+            b.contentImg = Node("Image", g.transform, typeof(DrasavoUIRawImage)).GetComponent<DrasavoUIRawImage>();
+            b.sizeSlider = Slider("Size", g.transform);
+            b.sizeSlider.onValueChanged.AddListener(b.SetContentSize);
+            TextButton("Close", g.transform).onClick.AddListener(b.Close);
+            TextButton("Rotate", g.transform).onClick.AddListener(b.RotateContent);
+            TextButton("MoveToTop", g.transform).onClick.AddListener(b.MoveToTop);
+            return g;
+        });
+
         // The menus' folder trees: the root of the packs, a creator's folder, a user folder, a
         // folder, a file and the nest a folder's children go in.
         Resources.Register("Prefabs/UI/Files/PackFolderHierarchyBase", () => TreeButton<ArkenPackFolderHierarchyBase>("PackFolderHierarchyBase").gameObject);

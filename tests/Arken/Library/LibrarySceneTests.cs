@@ -17,6 +17,8 @@ namespace Tests.Arken.Library
         {
             try
             {
+                // A second screen, for the player screen.
+                Display.Connect(1280, 720);
                 StartMainScene();
                 MapManagerUpgrade.instance.NewMapPublic();
                 WidgetManager.instance.exportWidget.SetActive(true);
@@ -152,6 +154,34 @@ namespace Tests.Arken.Library
 
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(Path.Combine(packs, "AnnForest", "Forest.jpg")).Take(2));
             Assert.False(File.Exists(old));
+        }
+
+        // library-27
+        [Fact]
+        public void AnImageShownToPlayersOpensOnThePlayerScreenAndClosesFromTheList()
+        {
+            DisplayManager.ActivateDisplay(1, "PlayerScreen");
+            string media = FilePathLocation.ReturnCartographerMediaPath("", "");
+            DrasavoTileUpgrade tile = new DrasavoTileUpgrade("Stone", "", "", DrasavoTileUpgrade.TileCategory.Image);
+            DrasavoImage image = new DrasavoImage();
+            image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
+            tile.SetObjectContent(image);
+            FilesManager.SaveFile(tile, media + "Stone.rwfile");
+            FilesManager.SaveFile(new ArkenTileMeta(tile), media + "Stone.rwmeta");
+
+            ShownContentManager.AddShowContent(DrasavoLibraryUpgrade.GetContentForFilepath(media + "Stone.rwmeta"));
+            EngineHost.RunFrames(2);
+
+            PlayerScreenImageWindow shown = CanvasManager.ExtendedCanvasForDisplay(1).popupCanvas.GetComponentInChildren<PlayerScreenImageWindow>();
+            Assert.Equal(4, shown.img.texture.width);
+            ShownContentButton row = Object.FindObjectOfType<ShownContentButton>();
+            Assert.Equal("Stone", row.myText.Text);
+            UnityEngine.EventSystems.ExecuteEvents.Execute(row.transform.Find("Close").gameObject,
+                new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left },
+                UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrame();
+            Assert.True(shown == null);
+            Assert.False(WindowManager.WindowOpened("Shown Content", "shown content"));
         }
     }
 }
