@@ -23,6 +23,8 @@ public static class LibraryViews
         references.folderButton = Resources.Load<GameObject>("Prefabs/UI/Files/FolderButton");
         references.fileButton = Resources.Load<GameObject>("Prefabs/UI/Files/FileButton");
         references.folderNest = Resources.Load<GameObject>("Prefabs/UI/Files/FolderNest");
+        references.enabledPacksCreatorButton = Resources.Load<GameObject>("Prefabs/UI/Packs/EnabledPackCreatorBtn");
+        references.enabledPacksPackButton = Resources.Load<GameObject>("Prefabs/UI/Packs/EnabledPackItem");
     }
 
     /// <summary>
@@ -104,6 +106,12 @@ public static class LibraryViews
             p.audioUnderscoreOptions = Node("AudioUnderscoreOptions", g.transform);
             p.visualMediaUnderscoreDefaultCheckbox = Checkbox("UnderscoreDefault", p.visualUnderscoreOptions.transform);
             p.deleteOriginalFileToggle = Checkbox("DeleteOriginal", p.generalImportOptions.transform);
+            // The choices, one checkbox each: visual media as 1 map assets, 2 maps, 3 tokens,
+            // 4 encyclopedia media; audio as 1 sound effects, 2 songs.
+            foreach (int type in new[] { 1, 2, 3, 4 })
+                Checkbox("VisualMediaType" + type, p.visualMediaOptions.transform).onValueChanged.AddListener(on => { if (on) p.SetVisualMediaImportType(type); });
+            foreach (int type in new[] { 1, 2 })
+                Checkbox("AudioType" + type, p.audioOptions.transform).onValueChanged.AddListener(on => { if (on) p.SetAudioImportType(type); });
             p.importCountText = Text(g);
             var progress = Node("ImportProgress", g.transform, typeof(ImportProgressBar));
             var bar = progress.GetComponent<ImportProgressBar>();
@@ -160,6 +168,78 @@ public static class LibraryViews
         Resources.Register("Prefabs/UI/Files/FolderListButton", () => FolderButton("FolderListButton"));
         Resources.Register("Prefabs/UI/Files/NewFolderIconButton", () => NewFolderButton("NewFolderIconButton"));
         Resources.Register("Prefabs/UI/Files/NewFolderListButton", () => NewFolderButton("NewFolderListButton"));
+
+        // The packs window: one row per creator with its "all packs" toggle, one item per pack
+        // with its enabled toggle.
+        Resources.Register("Prefabs/UI/Windows/Enabled Packs", () =>
+        {
+            var g = CoreViews.Window("Enabled Packs", "enabled packs");
+            g.SetActive(false);
+            var p = g.AddComponent<EnabledPacksPanel>();
+            p.holder = Node("Creators", g.transform, typeof(VerticalLayoutGroup)).transform;
+            var all = Checkbox("AllPacks", g.transform);
+            all.onValueChanged.AddListener(p.ToggleAllPacks);
+            TextButton("OpenPacksFolder", g.transform).onClick.AddListener(p.OpenPacksFolderInBrowser);
+            return g;
+        });
+        Resources.Register("Prefabs/UI/Packs/EnabledPackCreatorBtn", () =>
+        {
+            var g = Node("EnabledPackCreatorBtn", null, typeof(EnabledPackCreatorBtn));
+            var c = g.GetComponent<EnabledPackCreatorBtn>();
+            c.btn = TreeButton<ArkenTextImageButton>("Creator", g.transform);
+            c.enableAllPacksToggle = Checkbox("EnableAllPacks", g.transform);
+            c.enableAllPacksToggle.onValueChanged.AddListener(c.SetAllPacksEnabledState);
+            // The creator's packs are shown once its row is opened.
+            c.contentHolder = Node("Packs", g.transform, typeof(VerticalLayoutGroup)).transform;
+            c.contentHolder.gameObject.SetActive(false);
+            c.btn.onClick.AddListener(() => c.contentHolder.gameObject.SetActive(!c.contentHolder.gameObject.activeSelf));
+            return g;
+        });
+        Resources.Register("Prefabs/UI/Packs/EnabledPackItem", () =>
+        {
+            var g = Node("EnabledPackItem", null, typeof(EnabledPackItem));
+            var item = g.GetComponent<EnabledPackItem>();
+            item.packNameText = Text(g);
+            item.packEnabledToggle = Checkbox("Enabled", g.transform);
+            item.packImage = Node("Image", g.transform, typeof(ArkenUIRawImage), typeof(TooltipTextObject)).GetComponent<ArkenUIRawImage>();
+            return g;
+        });
+
+        // Showing content to players: the window on the player screen, the list window and its rows.
+        Resources.Register("Prefabs/UI/Windows/PlayerImageWindow", () =>
+        {
+            var g = Node("PlayerImageWindow", null, typeof(PlayerScreenImageWindow));
+            var w = g.GetComponent<PlayerScreenImageWindow>();
+            w.t = (RectTransform)g.transform;
+            w.frame = Node("Frame", g.transform, typeof(Image)).GetComponent<Image>();
+            w.img = Node("Image", g.transform, typeof(RawImage)).GetComponent<RawImage>();
+            w.myImgVideo = Node("Video", g.transform, typeof(RenderHeads.Media.AVProVideo.MediaPlayer)).GetComponent<RenderHeads.Media.AVProVideo.MediaPlayer>();
+            w.myImgVideo.gameObject.SetActive(false);
+            return g;
+        });
+        Resources.Register("Prefabs/UI/Windows/Shown Content", () =>
+        {
+            var g = CoreViews.Window("Shown Content", "shown content");
+            g.SetActive(false);
+            var w = g.AddComponent<ShownContentWindow>();
+            w.holder = Node("Items", g.transform, typeof(VerticalLayoutGroup)).transform;
+            w.clearContentWhenMinimisedToggle = Checkbox("ClearWhenMinimised", g.transform);
+            w.clearContentWhenMinimisedToggle.onValueChanged.AddListener(w.SetShowContentWhenMinimised);
+            return g;
+        });
+        Resources.Register("Prefabs/UI/ShownContent/ShownContentItem", () =>
+        {
+            var g = Node("ShownContentItem", null, typeof(ShownContentButton));
+            var b = g.GetComponent<ShownContentButton>();
+            b.myText = Text(g);
+            b.contentImg = Node("Image", g.transform, typeof(DrasavoUIRawImage)).GetComponent<DrasavoUIRawImage>();
+            b.sizeSlider = Slider("Size", g.transform);
+            b.sizeSlider.onValueChanged.AddListener(b.SetContentSize);
+            TextButton("Close", g.transform).onClick.AddListener(b.Close);
+            TextButton("Rotate", g.transform).onClick.AddListener(b.RotateContent);
+            TextButton("MoveToTop", g.transform).onClick.AddListener(b.MoveToTop);
+            return g;
+        });
 
         // The menus' folder trees: the root of the packs, a creator's folder, a user folder, a
         // folder, a file and the nest a folder's children go in.
@@ -287,6 +367,7 @@ public static class LibraryViews
             shortcuts.dropBox = Node("DropBox", shortcuts.transform, typeof(ArkenDropContentBox)).GetComponent<ArkenDropContentBox>();
             shortcuts.dropBox.dropBoxImg = Node("Image", shortcuts.dropBox.transform, typeof(DrasavoUIImage)).GetComponent<DrasavoUIImage>();
             shortcuts.dropBox.myText = Text(shortcuts.dropBox.gameObject);
+            shortcuts.dropBox.allowedContent = new List<string> { FilesManager.TypeNiceName(typeof(ArkenFolderIconButton).ToString()).ToLower() };
             b.shortcutPanel = shortcuts;
             return g;
         });
@@ -294,7 +375,7 @@ public static class LibraryViews
 
     static GameObject FolderButton(string name)
     {
-        var g = TextImageButton(name, typeof(ArkenFolderIconButton), typeof(MultiSelectable));
+        var g = TextImageButton(name, typeof(Image), typeof(ArkenFolderIconButton), typeof(MultiSelectable));
         var f = g.GetComponent<ArkenFolderIconButton>();
         f.myText = g.GetComponent<DrasavoTextImageButton>().textComponent;
         f.folderIcon = Node("FolderIcon", g.transform, typeof(Image)).GetComponent<Image>();
@@ -345,9 +426,9 @@ public static class LibraryViews
     }
 
     /// <summary>A folder row of a tree: the button with its label, folder icon and open arrow.</summary>
-    static T TreeButton<T>(string name) where T : DrasavoTextImageButton
+    static T TreeButton<T>(string name, Transform parent = null) where T : DrasavoTextImageButton
     {
-        var g = Node(name, null, typeof(T));
+        var g = Node(name, parent, typeof(T));
         var b = g.GetComponent<T>();
         b.extraImages = new List<Graphic>();
         b.backgroundImages = new List<Graphic>();
