@@ -92,14 +92,31 @@ public static class MapsModelViews
     }
 
     /// <summary>
-    /// The map editor's parts of the main scene: the holder placed content goes under, and the
+    /// The map editor's parts of the main scene: the holder placed content goes under, the list of
+    /// content a loaded map misses, the map cameras' fog levels, the map thumbnail camera, and the
     /// map menu (its first-tier and second-tier tabs, each opening its own panel).
     /// </summary>
     public static void AddToMainScene(Transform canvas)
     {
         Transform holder = GameObject.FindGameObjectWithTag("MapTileHolder").transform;
-        UnityEngine.Object.FindObjectOfType<MapManagerUpgrade>().mapTileHolder = holder;
+        var maps = UnityEngine.Object.FindObjectOfType<MapManagerUpgrade>();
+        maps.mapTileHolder = holder;
+        maps.missingContent = new GameObject("CartographerMissingContent").AddComponent<CartographerMissingContent>();
         UnityEngine.Object.FindObjectOfType<PlaceMapTile>().mapTileHolder = holder;
+
+        // The map and player cameras keep each level's fog, which a saved map stores and loads.
+        foreach (string cameraTag in new[] { "MainCamera", "PlayerMapCam" })
+        {
+            GameObject mapCamera = GameObject.FindGameObjectWithTag(cameraTag);
+            mapCamera.AddComponent<FoW.FogOfWarChunkManager>();
+            mapCamera.AddComponent<FogOfWarCamera>();
+        }
+
+        // The camera map thumbnails are taken with, rendering into its own texture when asked.
+        var thumbnailCamera = new GameObject("MapThumbnailCamera").AddComponent<Camera>();
+        thumbnailCamera.targetTexture = new RenderTexture(256, 256, 24);
+        thumbnailCamera.enabled = false;
+        thumbnailCamera.gameObject.AddComponent<CreateMapThumbnail>();
 
         var menuObject = CoreViews.Node("CartographerMenu", canvas);
         menuObject.SetActive(false);

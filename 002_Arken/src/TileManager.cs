@@ -71,6 +71,7 @@ public class TileManager : MonoBehaviour
     /// </summary>
     public static void Initialize()
     {
+        groupedTiles = new();
         MapManagerUpgrade.OnMapCleared += RemoveAllTiles;
 
         InputManager.OnRightClick += MapRightClick;

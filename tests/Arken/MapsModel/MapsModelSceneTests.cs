@@ -189,5 +189,32 @@ namespace Tests.Arken.MapsModel
             Assert.Empty(Object.FindObjectsOfType<MapObjectUpgrade>());
             Assert.Empty(Directory.GetFiles(FilePathLocation.ReturnMapBasePath(), "*.rwmap", SearchOption.AllDirectories));
         }
+
+        /// <summary>maps-model-3/2: an unnamed map saved asks for a name and writes .rwmap and .rwmeta (with a thumbnail) to the map folder; unloaded and opened again, its object is built where it was.</summary>
+        [Fact]
+        public void SavedMapOpensAgainWithItsObject()
+        {
+            Vector3 position = PlacedCrate().transform.position;
+            PressKey(KeyCode.Escape);
+            MapManagerUpgrade.SaveMap();
+            EngineHost.RunFrame();
+            Object.FindObjectOfType<TextEntryPrompt>().textInput.text = "Crypt";
+            PressKey(KeyCode.Return);
+            EngineHost.RunFrames(5);
+            string meta = FilePathLocation.ReturnMapBasePath() + "Crypt.rwmeta";
+            Assert.True(File.Exists(Path.ChangeExtension(meta, ".rwmap")));
+            Assert.NotNull(((ArkenMapMeta)FilesManager.LoadFile(meta)).Thumbnail);
+            Assert.Equal("Crypt", MapManagerUpgrade.CurrentMap.Name);
+
+            MapManagerUpgrade.ClearMap();
+            MapManagerUpgrade.UnloadMap();
+            EngineHost.RunFrame();
+            Assert.Empty(Object.FindObjectsOfType<MapObjectUpgrade>());
+            MapManagerUpgrade.LoadMap(DrasavoLibraryUpgrade.GetContentForFilepath(meta));
+            EngineHost.RunFrames(60);
+            MapObjectUpgrade crate = Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
+            Assert.Equal("Crate", crate.MyTile.TileInfo.PresetName);
+            Assert.Equal(position, crate.transform.position);
+        }
     }
 }
