@@ -190,28 +190,40 @@ namespace Tests.Arken.MapsModel
             Assert.Empty(Directory.GetFiles(FilePathLocation.ReturnMapBasePath(), "*.rwmap", SearchOption.AllDirectories));
         }
 
-        /// <summary>maps-model-3/2: an unnamed map saved asks for a name and writes .rwmap and .rwmeta (with a thumbnail) to the map folder; unloaded and opened again, its object is built where it was.</summary>
-        [Fact]
-        public void SavedMapOpensAgainWithItsObject()
+        /// <summary>Saves the open unnamed map under a name, answering the name prompt; returns its meta's path.</summary>
+        static string SaveAs(string name)
         {
-            Vector3 position = PlacedCrate().transform.position;
-            PressKey(KeyCode.Escape);
             MapManagerUpgrade.SaveMap();
             EngineHost.RunFrame();
-            Object.FindObjectOfType<TextEntryPrompt>().textInput.text = "Crypt";
+            Object.FindObjectOfType<TextEntryPrompt>().textInput.text = name;
             PressKey(KeyCode.Return);
             EngineHost.RunFrames(5);
-            string meta = FilePathLocation.ReturnMapBasePath() + "Crypt.rwmeta";
-            Assert.True(File.Exists(Path.ChangeExtension(meta, ".rwmap")));
-            Assert.NotNull(((ArkenMapMeta)FilesManager.LoadFile(meta)).Thumbnail);
-            Assert.Equal("Crypt", MapManagerUpgrade.CurrentMap.Name);
+            return FilePathLocation.ReturnMapBasePath() + name + ".rwmeta";
+        }
 
+        /// <summary>Unloads the open map and opens the saved one again, as the map browser does, until its objects are built.</summary>
+        static void Reopen(string meta)
+        {
             MapManagerUpgrade.ClearMap();
             MapManagerUpgrade.UnloadMap();
             EngineHost.RunFrame();
             Assert.Empty(Object.FindObjectsOfType<MapObjectUpgrade>());
             MapManagerUpgrade.LoadMap(DrasavoLibraryUpgrade.GetContentForFilepath(meta));
             EngineHost.RunFrames(60);
+        }
+
+        /// <summary>maps-model-3/2: an unnamed map saved asks for a name and writes .rwmap and .rwmeta (with a thumbnail) to the map folder; unloaded and opened again, its object is built where it was.</summary>
+        [Fact]
+        public void SavedMapOpensAgainWithItsObject()
+        {
+            Vector3 position = PlacedCrate().transform.position;
+            PressKey(KeyCode.Escape);
+            string meta = SaveAs("Crypt");
+            Assert.True(File.Exists(Path.ChangeExtension(meta, ".rwmap")));
+            Assert.NotNull(((ArkenMapMeta)FilesManager.LoadFile(meta)).Thumbnail);
+            Assert.Equal("Crypt", MapManagerUpgrade.CurrentMap.Name);
+
+            Reopen(meta);
             MapObjectUpgrade crate = Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
             Assert.Equal("Crate", crate.MyTile.TileInfo.PresetName);
             Assert.Equal(position, crate.transform.position);
