@@ -6,7 +6,8 @@ namespace TMPro
     {
     }
 
-    /// <summary>The world-space text component; laid out like the UI one.</summary>
+    /// <summary>The world-space text component; laid out like the UI one, drawn by the MeshRenderer it requires.</summary>
+    [UnityEngine.RequireComponent(typeof(UnityEngine.MeshRenderer))]
     public class TextMeshPro : TMP_Text
     {
     }

@@ -228,5 +228,21 @@ namespace Tests.Arken.MapsModel
             Assert.Equal("Crate", crate.MyTile.TileInfo.PresetName);
             Assert.Equal(position, crate.transform.position);
         }
+
+        /// <summary>maps-model-14: the text placement panel's text, placed with a click, becomes a text object on the map holding that text.</summary>
+        [Fact]
+        public void TextIsPlacedWhereClicked()
+        {
+            MapManagerUpgrade.UnloadMap();
+            MapManagerUpgrade.instance.NewMapPublic();
+            EngineHost.RunFrame();
+            MapPlacementOptions.placementText = "Here be dragons";
+            PlaceMapTile.instance.TextPlacement();
+            ClickMapAt(300f, 200f);
+
+            var text = Assert.IsType<DrasavoTilePresetText>(Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo);
+            Assert.Equal("Here be dragons", text.Text);
+            Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
+        }
     }
 }
