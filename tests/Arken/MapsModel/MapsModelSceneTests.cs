@@ -244,5 +244,52 @@ namespace Tests.Arken.MapsModel
             Assert.Equal("Here be dragons", text.Text);
             Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
         }
+
+        /// <summary>maps-model-13: the barrier tool draws a blocking line through the clicked points; ending it (Escape) puts it on the map as one undoable create.</summary>
+        [Fact]
+        public void BarrierDrawnThroughClickedPointsBlocks()
+        {
+            MapManagerUpgrade.UnloadMap();
+            MapManagerUpgrade.instance.NewMapPublic();
+            EngineHost.RunFrame();
+            PlaceMapTile.instance.BarrierPlacement();
+            ClickMapAt(200f, 200f);
+            ClickMapAt(400f, 200f);
+            PressKey(KeyCode.Escape);
+
+            var barrier = Assert.IsAssignableFrom<ArkenTilePresetRepeatable>(Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo);
+            Assert.Equal(2, barrier.Points.Count);
+            Assert.True(barrier.Blocking.BlockingEnabled);
+            MapObjectUpgrade wall = Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
+            MapManagerUpgrade.instance.Undo();
+            Assert.False(wall.gameObject.activeSelf);
+        }
+
+        /// <summary>maps-model-11: "Placement: Tile Tiled" paints the picked pack tile over the cells a drag crosses, as one terrain object.</summary>
+        [Fact]
+        public void TerrainStrokeIsOneTiledObject()
+        {
+            MapManagerUpgrade.UnloadMap();
+            MapManagerUpgrade.instance.NewMapPublic();
+            EngineHost.RunFrame();
+            SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Flagstones") });
+            PlaceMapTile.instance.ProcessCommand("Placement: Tile Tiled");
+            Input.SetMousePosition(new Vector3(200f, 200f, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrames(30);
+            for (float x = 200f; x <= 500f; x += 10f)
+            {
+                Input.SetMousePosition(new Vector3(x, 200f, 0f));
+                EngineHost.RunFrame();
+            }
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrames(2);
+
+            DrasavoMapTileUpgradeBase terrain = Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
+            Assert.Equal(MapOptions.ObjectPlacementType.Tile, terrain._placementType);
+            Assert.Equal("Flagstones", terrain.TileInfo.PresetName);
+            Assert.True(terrain.MyObject.GetComponent<SpriteRenderer>().size.x > 2.56f); // wider than one 2.56 cell
+        }
     }
 }
