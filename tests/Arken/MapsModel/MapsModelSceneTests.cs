@@ -189,5 +189,107 @@ namespace Tests.Arken.MapsModel
             Assert.Empty(Object.FindObjectsOfType<MapObjectUpgrade>());
             Assert.Empty(Directory.GetFiles(FilePathLocation.ReturnMapBasePath(), "*.rwmap", SearchOption.AllDirectories));
         }
+
+        /// <summary>Saves the open unnamed map under a name, answering the name prompt; returns its meta's path.</summary>
+        static string SaveAs(string name)
+        {
+            MapManagerUpgrade.SaveMap();
+            EngineHost.RunFrame();
+            Object.FindObjectOfType<TextEntryPrompt>().textInput.text = name;
+            PressKey(KeyCode.Return);
+            EngineHost.RunFrames(5);
+            return FilePathLocation.ReturnMapBasePath() + name + ".rwmeta";
+        }
+
+        /// <summary>Unloads the open map and opens the saved one again, as the map browser does, until its objects are built.</summary>
+        static void Reopen(string meta)
+        {
+            MapManagerUpgrade.ClearMap();
+            MapManagerUpgrade.UnloadMap();
+            EngineHost.RunFrame();
+            Assert.Empty(Object.FindObjectsOfType<MapObjectUpgrade>());
+            MapManagerUpgrade.LoadMap(DrasavoLibraryUpgrade.GetContentForFilepath(meta));
+            EngineHost.RunFrames(60);
+        }
+
+        /// <summary>maps-model-3/2: an unnamed map saved asks for a name and writes .rwmap and .rwmeta (with a thumbnail) to the map folder; unloaded and opened again, its object is built where it was.</summary>
+        [Fact]
+        public void SavedMapOpensAgainWithItsObject()
+        {
+            Vector3 position = PlacedCrate().transform.position;
+            PressKey(KeyCode.Escape);
+            string meta = SaveAs("Crypt");
+            Assert.True(File.Exists(Path.ChangeExtension(meta, ".rwmap")));
+            Assert.NotNull(((ArkenMapMeta)FilesManager.LoadFile(meta)).Thumbnail);
+            Assert.Equal("Crypt", MapManagerUpgrade.CurrentMap.Name);
+
+            Reopen(meta);
+            MapObjectUpgrade crate = Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
+            Assert.Equal("Crate", crate.MyTile.TileInfo.PresetName);
+            Assert.Equal(position, crate.transform.position);
+        }
+
+        /// <summary>maps-model-14: the text placement panel's text, placed with a click, becomes a text object on the map holding that text.</summary>
+        [Fact]
+        public void TextIsPlacedWhereClicked()
+        {
+            MapManagerUpgrade.UnloadMap();
+            MapManagerUpgrade.instance.NewMapPublic();
+            EngineHost.RunFrame();
+            MapPlacementOptions.placementText = "Here be dragons";
+            PlaceMapTile.instance.TextPlacement();
+            ClickMapAt(300f, 200f);
+
+            var text = Assert.IsType<DrasavoTilePresetText>(Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo);
+            Assert.Equal("Here be dragons", text.Text);
+            Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
+        }
+
+        /// <summary>maps-model-13: the barrier tool draws a blocking line through the clicked points; ending it (Escape) puts it on the map as one undoable create.</summary>
+        [Fact]
+        public void BarrierDrawnThroughClickedPointsBlocks()
+        {
+            MapManagerUpgrade.UnloadMap();
+            MapManagerUpgrade.instance.NewMapPublic();
+            EngineHost.RunFrame();
+            PlaceMapTile.instance.BarrierPlacement();
+            ClickMapAt(200f, 200f);
+            ClickMapAt(400f, 200f);
+            PressKey(KeyCode.Escape);
+
+            var barrier = Assert.IsAssignableFrom<ArkenTilePresetRepeatable>(Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo);
+            Assert.Equal(2, barrier.Points.Count);
+            Assert.True(barrier.Blocking.BlockingEnabled);
+            MapObjectUpgrade wall = Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
+            MapManagerUpgrade.instance.Undo();
+            Assert.False(wall.gameObject.activeSelf);
+        }
+
+        /// <summary>maps-model-11: "Placement: Tile Tiled" paints the picked pack tile over the cells a drag crosses, as one terrain object.</summary>
+        [Fact]
+        public void TerrainStrokeIsOneTiledObject()
+        {
+            MapManagerUpgrade.UnloadMap();
+            MapManagerUpgrade.instance.NewMapPublic();
+            EngineHost.RunFrame();
+            SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Flagstones") });
+            PlaceMapTile.instance.ProcessCommand("Placement: Tile Tiled");
+            Input.SetMousePosition(new Vector3(200f, 200f, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrames(30);
+            for (float x = 200f; x <= 500f; x += 10f)
+            {
+                Input.SetMousePosition(new Vector3(x, 200f, 0f));
+                EngineHost.RunFrame();
+            }
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrames(2);
+
+            DrasavoMapTileUpgradeBase terrain = Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
+            Assert.Equal(MapOptions.ObjectPlacementType.Tile, terrain._placementType);
+            Assert.Equal("Flagstones", terrain.TileInfo.PresetName);
+            Assert.True(terrain.MyObject.GetComponent<SpriteRenderer>().size.x > 2.56f); // wider than one 2.56 cell
+        }
     }
 }
