@@ -205,13 +205,20 @@ namespace FoW
             this.fog = fog;
         }
 
+        /// <summary>
+        /// Clears the drawn fog: each chunk is replaced by a new one of that value, so chunk lists
+        /// handed out before (saved per map level) keep what they held.
+        /// </summary>
         public void Clear(byte value)
         {
             fog.outsideValue = value;
-            foreach (FogOfWarChunk chunk in fog.chunks.Values)
+            foreach (long key in new List<long>(fog.chunks.Keys))
             {
+                FogOfWarChunk chunk = fog.chunks[key];
                 if (chunk.fogData == null) continue;
-                for (int i = 0; i < chunk.fogData.Length; i++) chunk.fogData[i] = value;
+                byte[] data = new byte[chunk.fogData.Length];
+                for (int i = 0; i < data.Length; i++) data[i] = value;
+                fog.chunks[key] = new FogOfWarChunk { coordinate = chunk.coordinate, fogData = data };
             }
         }
     }

@@ -136,6 +136,32 @@ namespace Tests.Arken.MapsTools
             Assert.True(Fog(CameraManagement.Cameras.Main).IsInPartialFog(somewhere));
         }
 
+        /// <summary>maps-tools-10: each map level keeps its own fog: a level seen first is fully fogged, and going back brings the level's revealed fog back; the saved chunk lists are per level.</summary>
+        [Fact]
+        public void FogIsKeptPerLevel()
+        {
+            Cameras();
+            new GameObject("FogOfWarOptions").AddComponent<FogOfWarOptions>();
+            EngineHost.RunFrame();
+            MapOptions.SetMapLevel(0);
+            Vector3 somewhere = new Vector3(30f, -12f, 0f);
+            try
+            {
+                new GameObject("FogButtons").AddComponent<SetFogOfWarOption>().ClearFog();
+                MapOptions.SetMapLevel(1);
+                Assert.True(Fog(CameraManagement.Cameras.Main).IsInPartialFog(somewhere));
+                Assert.True(Fog(CameraManagement.Cameras.Player).IsInPartialFog(somewhere));
+
+                MapOptions.SetMapLevel(0);
+                Assert.False(Fog(CameraManagement.Cameras.Main).IsInPartialFog(somewhere));
+                FogOfWarCamera levels = CameraManagement.GetCamera(CameraManagement.Cameras.Main).GetComponent<FogOfWarCamera>();
+                levels.SetFOWForLevel(0);
+                Assert.True(levels.fogLevelValues[1].TrueForAll(c => Array.TrueForAll(c.fogData, b => b == 255)));
+                Assert.True(levels.fogLevelValues[0].Exists(c => Array.Exists(c.fogData, b => b == 0)));
+            }
+            finally { MapOptions.SetMapLevel(0); }
+        }
+
         /// <summary>maps-tools-5: the brush size is kept in config; the function list and the hotkeys pick the brush and put fog placement on.</summary>
         [Fact]
         public void FogBrushIsChosenAndSized()
