@@ -349,6 +349,51 @@ namespace Tests.Arken.MapsTools
             Assert.Equal("QuavobexMT:Maps/Cave.rwmeta|B|Entrance", GUIUtility.systemCopyBuffer);
         }
 
+        /// <summary>maps-tools-38: two clicked grid corners on the selected image scale it so their spacing becomes one 2.56 square on each axis.</summary>
+        [Fact]
+        public void GridScalingFitsTheImageToTheGrid()
+        {
+            MapObjectUpgrade light = PlaceLight(out _);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            var go = new GameObject("GridScalingPanel");
+            go.SetActive(false);
+            var panel = go.AddComponent<GridScalingPanel>();
+            panel.placingBtn = new GameObject("Placing", typeof(RectTransform)).AddComponent<ArkenButton>();
+            panel.resetBtn = new GameObject("Reset");
+            panel.confirmBtn = new GameObject("Confirm");
+            go.SetActive(true);
+            Vector2 scale = preset.Scale.ToVector2();
+
+            panel.SetPlacing();
+            Vector2 a = Click(0.5f, 0.5f), b = Click(0.55f, 0.6f);
+            Assert.True(panel.confirmBtn.activeSelf);
+            panel.CalculateGridSize();
+
+            Assert.Equal(scale.x * 2.56f / Mathf.Abs(b.x - a.x), preset.Scale.x, 3);
+            Assert.Equal(scale.y * 2.56f / Mathf.Abs(b.y - a.y), preset.Scale.y, 3);
+        }
+
+        /// <summary>maps-tools-39: for an export the small square grid is laid over the whole area (256-unit tiles from the rounded-out corners), the coarser grids off.</summary>
+        [Fact]
+        public void ExportGridCoversTheWholeArea()
+        {
+            MapOptions.SetGridType(MapOptions.GridType.Square);
+            GridManagement grid = GridManagement.instance;
+            grid.ActivateFullGridForExport(new Rect(0f, 0f, 1000f, 600f));
+
+            Assert.True(grid.smallGridHolder.gameObject.activeSelf);
+            Assert.False(grid.mediumGridHolder.gameObject.activeSelf);
+            Assert.False(grid.bigGridHolder.gameObject.activeSelf);
+            var tiles = new System.Collections.Generic.List<Vector3>();
+            for (int i = 0; i < grid.smallGridHolder.childCount; i++)
+                tiles.Add(grid.smallGridHolder.GetChild(i).localPosition);
+            for (float x = -512f; x <= 512f; x += 256f)
+                for (float y = -512f; y <= 512f; y += 256f)
+                    Assert.Contains(new Vector3(x, y, 0f), tiles);
+        }
+
         /// <summary>maps-tools-33: the time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
         [Fact]
         public void MapDropShadowSettingsAreStoredInTheMap()
