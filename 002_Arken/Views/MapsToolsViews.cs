@@ -98,6 +98,14 @@ public static class MapsToolsViews
         Effect<SoundTriggerEffectUI>("SoundTrigger", "selectedFile", "triggerType", "playWhileHiddenTrigger", "variableSoundTrigger", "volumeSlider");
         Effect<TileScrollEffectUI>("TileScroll", "scrollDirectionSlider", "scrollSpeedSlider");
 
+        // An object's drop shadow: its sprite drawn black in the shadow material.
+        Resources.Register("Materials/ObjectDropShadow", () => new Material((Shader)null) { name = "ObjectDropShadow" });
+        Resources.Register("Prefabs/Map/MapBaseDropShadow", () =>
+        {
+            GameObject g = Plain("MapBaseDropShadow", typeof(SpriteRenderer), typeof(MapDropShadowUpgrade));
+            g.GetComponent<SpriteRenderer>().sharedMaterial = Resources.Load<Material>("Materials/ObjectDropShadow");
+            return g;
+        });
         Resources.Register("Prefabs/Map/LightSource", () => Plain("LightSource", typeof(ZippyLights2D)));
         Resources.Register("Prefabs/Map/RegularVisionAttachment", () => Plain("RegularVisionAttachment", typeof(SpriteRenderer)));
         Resources.Register("Prefabs/Map/NightvisionAttachment", () => Plain("NightvisionAttachment", typeof(MeshFilter), typeof(MeshRenderer), typeof(MapObjectVisionMeshGen)));

@@ -394,6 +394,58 @@ namespace Tests.Arken.MapsTools
                     Assert.Contains(new Vector3(x, y, 0f), tiles);
         }
 
+        /// <summary>A panel as its prefab holds it, still inactive: each control field a child with that control (with its graphic), each GameObject field a child.</summary>
+        static T Panel<T>() where T : Component
+        {
+            var go = new GameObject(typeof(T).Name, typeof(RectTransform));
+            go.SetActive(false);
+            T panel = go.AddComponent<T>();
+            foreach (var f in typeof(T).GetFields())
+            {
+                if (f.IsStatic || !(f.FieldType == typeof(GameObject) || typeof(UnityEngine.UI.Selectable).IsAssignableFrom(f.FieldType)))
+                    continue;
+                var child = new GameObject(f.Name, typeof(RectTransform));
+                child.transform.SetParent(go.transform, false);
+                if (f.FieldType == typeof(GameObject))
+                {
+                    f.SetValue(panel, child);
+                    continue;
+                }
+                var control = (UnityEngine.UI.Selectable)child.AddComponent(f.FieldType);
+                control.targetGraphic = child.AddComponent<UnityEngine.UI.Image>();
+                f.SetValue(panel, control);
+            }
+            return panel;
+        }
+
+        /// <summary>maps-tools-34: the drop shadow panel gives the selected object its shadow object, and its overrides set the shadow's size, strength and offset.</summary>
+        [Fact]
+        public void DropShadowPanelShadowsTheSelection()
+        {
+            MapObjectUpgrade light = PlaceLight(out Vector2 placed);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            DropShadowPanel panel = Panel<DropShadowPanel>();
+            panel.sizeField.maxValue = 3f;
+            panel.gameObject.SetActive(true);
+
+            panel.dropShadowEnabledCheckbox.isOn = true;
+            Assert.True(preset.HasDropShadow);
+            var shadow = light.GetComponentInChildren<MapDropShadowUpgrade>();
+            Assert.NotNull(shadow);
+
+            panel.sizeOverrideCheckbox.isOn = true;
+            panel.sizeField.value = 1.5f;
+            panel.strengthOverrideCheckbox.isOn = true;
+            panel.strengthField.value = 0.3f;
+            EngineHost.RunFrame();
+            Assert.Equal(1.5f, preset.DropShadowProperties.ShadowSize);
+            Assert.Equal(Vector3.one * 1.5f, shadow.transform.localScale);
+            Assert.Equal(0.3f, shadow.GetComponent<SpriteRenderer>().material.color.a, 3);
+            Assert.Equal(placed + preset.DropShadowProperties.DropShadowDirectionVector, (Vector2)shadow.transform.position);
+        }
+
         /// <summary>maps-tools-33: the time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
         [Fact]
         public void MapDropShadowSettingsAreStoredInTheMap()
