@@ -446,6 +446,51 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(placed + preset.DropShadowProperties.DropShadowDirectionVector, (Vector2)shadow.transform.position);
         }
 
+        /// <summary>maps-tools-36: the blur brush, opened at the slider's strength, paints a blur area where dragged; the blur panel changes the selected area's strength.</summary>
+        [Fact]
+        public void BlurIsPaintedAndItsStrengthChanged()
+        {
+            BlurPlacementPanel brush = Panel<BlurPlacementPanel>();
+            brush.blurStrengthField.value = 0.6f;
+            brush.gameObject.SetActive(true);
+            Assert.True(PlaceMapTile.instance.IsBlurPlacement());
+            Press(0.4f, 0.4f, 0.6f, 0.6f);
+            Release();
+
+            MapObjectUpgrade blur = System.Array.Find(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o.MyTile?.TileInfo is DrasavoTilePresetTileableBlur);
+            var preset = (DrasavoTilePresetTileableBlur)blur.MyTile.TileInfo;
+            Assert.Equal(0.6f, preset.BlurStrength, 3);
+
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(blur);
+            BlurPanel panel = Panel<BlurPanel>();
+            panel.gameObject.SetActive(true);
+            panel.blurStrengthSlider.value = 0.2f;
+            Assert.Equal(0.2f, preset.BlurStrength, 3);
+        }
+
+        /// <summary>maps-tools-35: the shadow panel arms a soft black shadow brush, its width in squares and a third of the chosen strength as opacity, and a drag paints shadow.</summary>
+        [Fact]
+        public void ShadowBrushPaintsShadow()
+        {
+            ShadowPlacementPanel panel = Panel<ShadowPlacementPanel>();
+            panel.lineOnlyOptions = new System.Collections.Generic.List<GameObject>();
+            panel.tileOnlyOptions = new System.Collections.Generic.List<GameObject>();
+            panel.shadowWidthSlider.maxValue = 10f;
+            panel.shadowWidthSlider.value = 2f;
+            panel.shadowStrenthSlider.value = 0.6f;
+            panel.gameObject.SetActive(true);
+
+            Assert.Equal("BrushShadow", SelectedContentManager.CurrentlySelectedPreset.PresetName);
+            Assert.Equal(5.12f, MapPlacementOptions.tileBrushWidth, 3);
+            Assert.Equal(0.2f, MapPlacementOptions.tileOpacity, 3);
+            Assert.True(MapOptions.softBrush);
+
+            Press(0.4f, 0.4f, 0.6f, 0.6f);
+            Release();
+            Assert.Contains(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o.MyTile?.TileInfo.PresetName == "BrushShadow");
+        }
+
         /// <summary>maps-tools-33: the time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
         [Fact]
         public void MapDropShadowSettingsAreStoredInTheMap()
