@@ -394,7 +394,7 @@ namespace Tests.Arken.MapsTools
                     Assert.Contains(new Vector3(x, y, 0f), tiles);
         }
 
-        /// <summary>A panel as its prefab holds it, still inactive: each control field a child with that control (with its graphic), each GameObject field a child.</summary>
+        /// <summary>A panel as its prefab holds it, still inactive: each control or graphic field a child with that component (controls with their graphic), each GameObject or RectTransform field a child.</summary>
         static T Panel<T>() where T : Component
         {
             var go = new GameObject(typeof(T).Name, typeof(RectTransform));
@@ -402,18 +402,20 @@ namespace Tests.Arken.MapsTools
             T panel = go.AddComponent<T>();
             foreach (var f in typeof(T).GetFields())
             {
-                if (f.IsStatic || !(f.FieldType == typeof(GameObject) || typeof(UnityEngine.UI.Selectable).IsAssignableFrom(f.FieldType)))
+                bool control = typeof(UnityEngine.UI.Selectable).IsAssignableFrom(f.FieldType);
+                if (f.IsStatic || !(f.FieldType == typeof(GameObject) || f.FieldType == typeof(RectTransform) || control || typeof(UnityEngine.UI.Graphic).IsAssignableFrom(f.FieldType)))
                     continue;
                 var child = new GameObject(f.Name, typeof(RectTransform));
                 child.transform.SetParent(go.transform, false);
-                if (f.FieldType == typeof(GameObject))
+                if (f.FieldType == typeof(GameObject) || f.FieldType == typeof(RectTransform))
                 {
-                    f.SetValue(panel, child);
+                    f.SetValue(panel, f.FieldType == typeof(GameObject) ? (object)child : child.transform);
                     continue;
                 }
-                var control = (UnityEngine.UI.Selectable)child.AddComponent(f.FieldType);
-                control.targetGraphic = child.AddComponent<UnityEngine.UI.Image>();
-                f.SetValue(panel, control);
+                Component c = child.AddComponent(f.FieldType);
+                if (control)
+                    ((UnityEngine.UI.Selectable)c).targetGraphic = child.AddComponent<UnityEngine.UI.Image>();
+                f.SetValue(panel, c);
             }
             return panel;
         }
@@ -489,6 +491,63 @@ namespace Tests.Arken.MapsTools
             Press(0.4f, 0.4f, 0.6f, 0.6f);
             Release();
             Assert.Contains(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o.MyTile?.TileInfo.PresetName == "BrushShadow");
+        }
+
+        /// <summary>maps-tools-25: the effects panel lists the selection's effects, adds one from its menu, switches them all off and clears them.</summary>
+        [Fact]
+        public void EffectsPanelAddsTogglesAndClearsEffects()
+        {
+            MapObjectUpgrade light = PlaceLight(out _);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            var go = new GameObject("EffectsPanel", typeof(RectTransform));
+            go.SetActive(false);
+            var panel = go.AddComponent<EffectsPanel>();
+            panel.effectsHolder = new GameObject("Effects", typeof(RectTransform)).transform;
+            go.SetActive(true);
+            Assert.IsType<LightFlickerEffectUI>(Assert.Single(panel.effectsHolder.GetComponentsInChildren<EffectUIBase>()));
+
+            panel.OpenAddEffectPanel();
+            EngineHost.RunFrame();
+            RightClickButton2 shake = Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Shake");
+            ExecuteEvents.Execute(shake.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrames(2);
+            Assert.Contains(preset.AllEffectsNew, e => e is ObjectEffectShake);
+            Assert.Equal(2, panel.effectsHolder.GetComponentsInChildren<EffectUIBase>().Length);
+
+            panel.ToggleAllEffects(false);
+            Assert.True(preset.AllEffectsNew.TrueForAll(e => !e.Enabled));
+            panel.ClearAllEffects();
+            Assert.Empty(preset.AllEffectsNew);
+        }
+
+        /// <summary>maps-tools-44: opening the player view box takes the GM view to the player camera; dragging the box moves the player camera, the link button makes the box follow the GM view, and the one-inch reset sets the player zoom.</summary>
+        [Fact]
+        public void PlayerViewBoxMovesThePlayerCamera()
+        {
+            Camera player = Cam(CameraManagement.Cameras.Player), gm = Cam(CameraManagement.Cameras.Main);
+            player.transform.position = new Vector3(10f, 5f, -100f);
+            PlayerMapBoxUI box = Panel<PlayerMapBoxUI>();
+            box.transform.SetParent(CanvasManager.PopupCanvas, false);
+            box.gameObject.SetActive(true);
+            Assert.Equal(new Vector2(10f, 5f), (Vector2)gm.transform.position);
+            EngineHost.RunFrame();
+
+            box.MouseDown();
+            box.transform.position = MapRaycast.MapToScreen(new Vector2(20f, 5f), gm);
+            EngineHost.RunFrame();
+            box.MouseUp();
+            Assert.Equal(20f, player.transform.position.x, 2);
+            Assert.Equal(5f, player.transform.position.y, 2);
+
+            box.TogglePlayerMapLinked();
+            Assert.True(MapOptions.playerFollowDM);
+            EngineHost.RunFrame();
+            Assert.Equal(new Vector2(3840f, 2160f), box.GetComponent<RectTransform>().sizeDelta);
+            box.ResetToOneInchSize();
+            Assert.False(MapOptions.playerFollowDM);
+            Assert.Equal(DisplayManager.playerMapSetSize, player.orthographicSize);
         }
 
         /// <summary>maps-tools-33: the time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
