@@ -349,6 +349,207 @@ namespace Tests.Arken.MapsTools
             Assert.Equal("QuavobexMT:Maps/Cave.rwmeta|B|Entrance", GUIUtility.systemCopyBuffer);
         }
 
+        /// <summary>maps-tools-38: two clicked grid corners on the selected image scale it so their spacing becomes one 2.56 square on each axis.</summary>
+        [Fact]
+        public void GridScalingFitsTheImageToTheGrid()
+        {
+            MapObjectUpgrade light = PlaceLight(out _);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            var go = new GameObject("GridScalingPanel");
+            go.SetActive(false);
+            var panel = go.AddComponent<GridScalingPanel>();
+            panel.placingBtn = new GameObject("Placing", typeof(RectTransform)).AddComponent<ArkenButton>();
+            panel.resetBtn = new GameObject("Reset");
+            panel.confirmBtn = new GameObject("Confirm");
+            go.SetActive(true);
+            Vector2 scale = preset.Scale.ToVector2();
+
+            panel.SetPlacing();
+            Vector2 a = Click(0.5f, 0.5f), b = Click(0.55f, 0.6f);
+            Assert.True(panel.confirmBtn.activeSelf);
+            panel.CalculateGridSize();
+
+            Assert.Equal(scale.x * 2.56f / Mathf.Abs(b.x - a.x), preset.Scale.x, 3);
+            Assert.Equal(scale.y * 2.56f / Mathf.Abs(b.y - a.y), preset.Scale.y, 3);
+        }
+
+        /// <summary>maps-tools-39: for an export the small square grid is laid over the whole area (256-unit tiles from the rounded-out corners), the coarser grids off.</summary>
+        [Fact]
+        public void ExportGridCoversTheWholeArea()
+        {
+            MapOptions.SetGridType(MapOptions.GridType.Square);
+            GridManagement grid = GridManagement.instance;
+            grid.ActivateFullGridForExport(new Rect(0f, 0f, 1000f, 600f));
+
+            Assert.True(grid.smallGridHolder.gameObject.activeSelf);
+            Assert.False(grid.mediumGridHolder.gameObject.activeSelf);
+            Assert.False(grid.bigGridHolder.gameObject.activeSelf);
+            var tiles = new System.Collections.Generic.List<Vector3>();
+            for (int i = 0; i < grid.smallGridHolder.childCount; i++)
+                tiles.Add(grid.smallGridHolder.GetChild(i).localPosition);
+            for (float x = -512f; x <= 512f; x += 256f)
+                for (float y = -512f; y <= 512f; y += 256f)
+                    Assert.Contains(new Vector3(x, y, 0f), tiles);
+        }
+
+        /// <summary>A panel as its prefab holds it, still inactive: each control or graphic field a child with that component (controls with their graphic), each GameObject or RectTransform field a child.</summary>
+        static T Panel<T>() where T : Component
+        {
+            var go = new GameObject(typeof(T).Name, typeof(RectTransform));
+            go.SetActive(false);
+            T panel = go.AddComponent<T>();
+            foreach (var f in typeof(T).GetFields())
+            {
+                bool control = typeof(UnityEngine.UI.Selectable).IsAssignableFrom(f.FieldType);
+                if (f.IsStatic || !(f.FieldType == typeof(GameObject) || f.FieldType == typeof(RectTransform) || control || typeof(UnityEngine.UI.Graphic).IsAssignableFrom(f.FieldType)))
+                    continue;
+                var child = new GameObject(f.Name, typeof(RectTransform));
+                child.transform.SetParent(go.transform, false);
+                if (f.FieldType == typeof(GameObject) || f.FieldType == typeof(RectTransform))
+                {
+                    f.SetValue(panel, f.FieldType == typeof(GameObject) ? (object)child : child.transform);
+                    continue;
+                }
+                Component c = child.AddComponent(f.FieldType);
+                if (control)
+                    ((UnityEngine.UI.Selectable)c).targetGraphic = child.AddComponent<UnityEngine.UI.Image>();
+                f.SetValue(panel, c);
+            }
+            return panel;
+        }
+
+        /// <summary>maps-tools-34: the drop shadow panel gives the selected object its shadow object, and its overrides set the shadow's size, strength and offset.</summary>
+        [Fact]
+        public void DropShadowPanelShadowsTheSelection()
+        {
+            MapObjectUpgrade light = PlaceLight(out Vector2 placed);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            DropShadowPanel panel = Panel<DropShadowPanel>();
+            panel.sizeField.maxValue = 3f;
+            panel.gameObject.SetActive(true);
+
+            panel.dropShadowEnabledCheckbox.isOn = true;
+            Assert.True(preset.HasDropShadow);
+            var shadow = light.GetComponentInChildren<MapDropShadowUpgrade>();
+            Assert.NotNull(shadow);
+
+            panel.sizeOverrideCheckbox.isOn = true;
+            panel.sizeField.value = 1.5f;
+            panel.strengthOverrideCheckbox.isOn = true;
+            panel.strengthField.value = 0.3f;
+            EngineHost.RunFrame();
+            Assert.Equal(1.5f, preset.DropShadowProperties.ShadowSize);
+            Assert.Equal(Vector3.one * 1.5f, shadow.transform.localScale);
+            Assert.Equal(0.3f, shadow.GetComponent<SpriteRenderer>().material.color.a, 3);
+            Assert.Equal(placed + preset.DropShadowProperties.DropShadowDirectionVector, (Vector2)shadow.transform.position);
+        }
+
+        /// <summary>maps-tools-36: the blur brush, opened at the slider's strength, paints a blur area where dragged; the blur panel changes the selected area's strength.</summary>
+        [Fact]
+        public void BlurIsPaintedAndItsStrengthChanged()
+        {
+            BlurPlacementPanel brush = Panel<BlurPlacementPanel>();
+            brush.blurStrengthField.value = 0.6f;
+            brush.gameObject.SetActive(true);
+            Assert.True(PlaceMapTile.instance.IsBlurPlacement());
+            Press(0.4f, 0.4f, 0.6f, 0.6f);
+            Release();
+
+            MapObjectUpgrade blur = System.Array.Find(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o.MyTile?.TileInfo is DrasavoTilePresetTileableBlur);
+            var preset = (DrasavoTilePresetTileableBlur)blur.MyTile.TileInfo;
+            Assert.Equal(0.6f, preset.BlurStrength, 3);
+
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(blur);
+            BlurPanel panel = Panel<BlurPanel>();
+            panel.gameObject.SetActive(true);
+            panel.blurStrengthSlider.value = 0.2f;
+            Assert.Equal(0.2f, preset.BlurStrength, 3);
+        }
+
+        /// <summary>maps-tools-35: the shadow panel arms a soft black shadow brush, its width in squares and a third of the chosen strength as opacity, and a drag paints shadow.</summary>
+        [Fact]
+        public void ShadowBrushPaintsShadow()
+        {
+            ShadowPlacementPanel panel = Panel<ShadowPlacementPanel>();
+            panel.lineOnlyOptions = new System.Collections.Generic.List<GameObject>();
+            panel.tileOnlyOptions = new System.Collections.Generic.List<GameObject>();
+            panel.shadowWidthSlider.maxValue = 10f;
+            panel.shadowWidthSlider.value = 2f;
+            panel.shadowStrenthSlider.value = 0.6f;
+            panel.gameObject.SetActive(true);
+
+            Assert.Equal("BrushShadow", SelectedContentManager.CurrentlySelectedPreset.PresetName);
+            Assert.Equal(5.12f, MapPlacementOptions.tileBrushWidth, 3);
+            Assert.Equal(0.2f, MapPlacementOptions.tileOpacity, 3);
+            Assert.True(MapOptions.softBrush);
+
+            Press(0.4f, 0.4f, 0.6f, 0.6f);
+            Release();
+            Assert.Contains(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o.MyTile?.TileInfo.PresetName == "BrushShadow");
+        }
+
+        /// <summary>maps-tools-25: the effects panel lists the selection's effects, adds one from its menu, switches them all off and clears them.</summary>
+        [Fact]
+        public void EffectsPanelAddsTogglesAndClearsEffects()
+        {
+            MapObjectUpgrade light = PlaceLight(out _);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            var go = new GameObject("EffectsPanel", typeof(RectTransform));
+            go.SetActive(false);
+            var panel = go.AddComponent<EffectsPanel>();
+            panel.effectsHolder = new GameObject("Effects", typeof(RectTransform)).transform;
+            go.SetActive(true);
+            Assert.IsType<LightFlickerEffectUI>(Assert.Single(panel.effectsHolder.GetComponentsInChildren<EffectUIBase>()));
+
+            panel.OpenAddEffectPanel();
+            EngineHost.RunFrame();
+            RightClickButton2 shake = Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Shake");
+            ExecuteEvents.Execute(shake.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrames(2);
+            Assert.Contains(preset.AllEffectsNew, e => e is ObjectEffectShake);
+            Assert.Equal(2, panel.effectsHolder.GetComponentsInChildren<EffectUIBase>().Length);
+
+            panel.ToggleAllEffects(false);
+            Assert.True(preset.AllEffectsNew.TrueForAll(e => !e.Enabled));
+            panel.ClearAllEffects();
+            Assert.Empty(preset.AllEffectsNew);
+        }
+
+        /// <summary>maps-tools-44: opening the player view box takes the GM view to the player camera; dragging the box moves the player camera, the link button makes the box follow the GM view, and the one-inch reset sets the player zoom.</summary>
+        [Fact]
+        public void PlayerViewBoxMovesThePlayerCamera()
+        {
+            Camera player = Cam(CameraManagement.Cameras.Player), gm = Cam(CameraManagement.Cameras.Main);
+            player.transform.position = new Vector3(10f, 5f, -100f);
+            PlayerMapBoxUI box = Panel<PlayerMapBoxUI>();
+            box.transform.SetParent(CanvasManager.PopupCanvas, false);
+            box.gameObject.SetActive(true);
+            Assert.Equal(new Vector2(10f, 5f), (Vector2)gm.transform.position);
+            EngineHost.RunFrame();
+
+            box.MouseDown();
+            box.transform.position = MapRaycast.MapToScreen(new Vector2(20f, 5f), gm);
+            EngineHost.RunFrame();
+            box.MouseUp();
+            Assert.Equal(20f, player.transform.position.x, 2);
+            Assert.Equal(5f, player.transform.position.y, 2);
+
+            box.TogglePlayerMapLinked();
+            Assert.True(MapOptions.playerFollowDM);
+            EngineHost.RunFrame();
+            Assert.Equal(new Vector2(3840f, 2160f), box.GetComponent<RectTransform>().sizeDelta);
+            box.ResetToOneInchSize();
+            Assert.False(MapOptions.playerFollowDM);
+            Assert.Equal(DisplayManager.playerMapSetSize, player.orthographicSize);
+        }
+
         /// <summary>maps-tools-33: the time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
         [Fact]
         public void MapDropShadowSettingsAreStoredInTheMap()
