@@ -214,7 +214,7 @@ namespace Tests.Arken.Launcher
                 Assert.False(ReadMeta(meta).Authorized("ann"));
                 run.RunUntil(() => NetworkTest.connected);
                 run.SignIn();
-                Assert.True(run.RunUntil(() => PackAuthManager.productsKnownOnline));
+                Assert.True(run.RunUntil(() => PackAuthManager.productsKnownOnline), "no answer to the product check");
                 string install = InstallLocationManager.SoftwarePath("MastersToolkit");
 
                 typeof(PlayButton).GetMethod("LaunchToolkit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(run.Get<PlayButton>(), null);
@@ -222,7 +222,7 @@ namespace Tests.Arken.Launcher
                 string[] user = File.ReadAllLines(install + "user");
                 Assert.Equal(new[] { "ann", InstallLocationManager.PacksBasePath, InstallLocationManager.QuavobexDataPath }, user);
                 Assert.Contains("datapath=" + InstallLocationManager.QuavobexDataPath, File.ReadAllLines(install + "config.cfg"));
-                Assert.True(run.RunUntil(() => File.Exists(install + "started")));
+                Assert.True(run.RunUntil(() => File.Exists(install + "started")), "the stand-in Toolkit did not report its start");
                 Assert.Equal("--LaunchArgs=default", File.ReadAllText(install + "started").Trim());
                 Assert.False(ReadMeta(meta).Authorized("ann"));
             }
