@@ -37,7 +37,12 @@ public static class MapsModelViews
         Resources.Register("Prefabs/Map/MapBrushCap", () => Node("MapBrushCap", typeof(MeshFilter), typeof(MeshRenderer)));
         Resources.Register("Prefabs/Map/MapGhostBrush", () => Node("MapGhostBrush", typeof(MeshFilter), typeof(MeshRenderer)));
         Resources.Register("Prefabs/Map/MapGenericGhostBrush", () => Node("MapGenericGhostBrush", typeof(LineRenderer)));
-        Resources.Register("Prefabs/Map/MapGhostWall", () => Node("MapGhostWall", typeof(LineRenderer)));
+        Resources.Register("Prefabs/Map/MapGhostWall", () =>
+        {
+            var g = Node("MapGhostWall", typeof(LineRenderer));
+            g.GetComponent<LineRenderer>().positionCount = 2; // the preview segment's two ends
+            return g;
+        });
         Resources.Register("Prefabs/Map/MapGhostBarrier", () => Node("MapGhostBarrier", typeof(LineRenderer)));
         Resources.Register("Prefabs/Map/MapGhostTileText", () => Node("MapGhostTileText", typeof(MeshRenderer), typeof(TextMeshPro)));
         Resources.Register("Prefabs/Map/XbyXIndicator", () =>
@@ -158,11 +163,13 @@ public static class MapsModelViews
         return Node("MapBaseObject", typeof(MapObjectUpgrade), typeof(MapClickableObject));
     }
 
+    /// <summary>A plain object with the components; a sprite renderer gets the default sprite material, as in Unity.</summary>
     static GameObject Node(string name, params Type[] components)
     {
         var g = new GameObject(name);
         foreach (Type t in components)
-            g.AddComponent(t);
+            if (g.AddComponent(t) is SpriteRenderer sprite)
+                sprite.sharedMaterial = Resources.Load<Material>("Materials/Sprites-Default");
         return g;
     }
 

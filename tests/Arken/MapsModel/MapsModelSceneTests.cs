@@ -40,8 +40,8 @@ namespace Tests.Arken.MapsModel
             Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
         }
     
-        /// <summary>An installed pack holding one map object: the pack's meta, the tile (a 4x4 image) in .rwfile with its meta beside it, the pack loaded by the library; the preset the content browser picks for it.</summary>
-        static DrasavoTilePresetBase PackTile(string name)
+        /// <summary>An installed pack holding one map object: the pack's meta, the tile (a 4x4 image) in .rwfile with its meta (and thumbnail) beside it, the pack loaded by the library; the preset the content browser picks for it, placed by default as asked.</summary>
+        static DrasavoTilePresetBase PackTile(string name, MapOptions.ObjectPlacementType placement = MapOptions.ObjectPlacementType.Object)
         {
             string pack = FilePathLocation.ReturnPackPath("Someone", "Dungeon Pack");
             var tile = new DrasavoTileUpgrade(name, "Dungeon Pack", "Someone", DrasavoTileUpgrade.TileCategory.Image);
@@ -51,6 +51,7 @@ namespace Tests.Arken.MapsModel
             image.SetTexRAW(opaque, 4, 4);
             tile.SetObjectContent(image);
             var meta = new ArkenTileMeta(tile);
+            meta.SetThumbnail(image);
             string path = pack + "Media/Cartographer/" + name;
             FilesManager.SaveFile(new ArkenPackMeta("Dungeon Pack", "Someone"), pack + "Dungeon Pack.rwmeta", false, true);
             FilesManager.SaveFile(tile, path + ".rwfile", false, true);
@@ -58,6 +59,7 @@ namespace Tests.Arken.MapsModel
             DrasavoLibraryUpgrade.LoadPackMetas(pack);
             var preset = new DrasavoTilePresetBase(meta);
             preset.SetFilepath(path + ".rwmeta");
+            preset.SetDefaultPlacementType(placement);
             return preset;
         }
 
@@ -290,6 +292,33 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(MapOptions.ObjectPlacementType.Tile, terrain._placementType);
             Assert.Equal("Flagstones", terrain.TileInfo.PresetName);
             Assert.True(terrain.MyObject.GetComponent<SpriteRenderer>().size.x > 2.56f); // wider than one 2.56 cell
+        }
+
+        /// <summary>maps-model-12: "Placement: Line Straight" lays the picked pack tile along a drag, spanning it.</summary>
+        [Fact]
+        public void LineLaidAlongADrag()
+        {
+            MapManagerUpgrade.UnloadMap();
+            MapManagerUpgrade.instance.NewMapPublic();
+            EngineHost.RunFrame();
+            SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Rope", MapOptions.ObjectPlacementType.Line) });
+            PlaceMapTile.instance.ProcessCommand("Placement: Line Straight");
+            Input.SetMousePosition(new Vector3(200f, 200f, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrames(30);
+            Input.SetMousePosition(new Vector3(400f, 300f, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrame();
+
+            DrasavoMapTileUpgradeBase line = Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
+            Assert.Equal(MapOptions.ObjectPlacementType.Line, line._placementType);
+            Assert.Equal("Rope", line.TileInfo.PresetName);
+            var points = Assert.IsAssignableFrom<ArkenTilePresetRepeatable>(line.TileInfo).Points;
+            // The points are kept about the line's pivot: their span is the drag's.
+            Vector2 drag = Camera.main.ScreenToWorldPoint(new Vector3(400f, 300f, 0f)) - Camera.main.ScreenToWorldPoint(new Vector3(200f, 200f, 0f));
+            Assert.True(Vector2.Distance(drag, points[points.Count - 1].ToVector2() - points[0].ToVector2()) < 0.001f);
         }
     }
 }
