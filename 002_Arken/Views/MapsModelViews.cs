@@ -109,10 +109,12 @@ public static class MapsModelViews
         maps.missingContent = new GameObject("CartographerMissingContent").AddComponent<CartographerMissingContent>();
         UnityEngine.Object.FindObjectOfType<PlaceMapTile>().mapTileHolder = holder;
 
-        // The map and player cameras keep each level's fog, which a saved map stores and loads.
+        // The map and player cameras look at the map from in front of it, and keep each level's
+        // fog, which a saved map stores and loads.
         foreach (string cameraTag in new[] { "MainCamera", "PlayerMapCam" })
         {
             GameObject mapCamera = GameObject.FindGameObjectWithTag(cameraTag);
+            mapCamera.transform.position = new Vector3(0f, 0f, -10f);
             mapCamera.AddComponent<FoW.FogOfWarChunkManager>();
             mapCamera.AddComponent<FogOfWarCamera>();
         }

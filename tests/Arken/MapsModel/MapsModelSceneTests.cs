@@ -40,15 +40,15 @@ namespace Tests.Arken.MapsModel
             Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
         }
     
-        /// <summary>An installed pack holding one map object: the pack's meta, the tile (a 4x4 image) in .rwfile with its meta (and thumbnail) beside it, the pack loaded by the library; the preset the content browser picks for it, placed by default as asked.</summary>
+        /// <summary>An installed pack holding one map object: the pack's meta, the tile (a 64x64 image) in .rwfile with its meta (and thumbnail) beside it, the pack loaded by the library; the preset the content browser picks for it, placed by default as asked.</summary>
         static DrasavoTilePresetBase PackTile(string name, MapOptions.ObjectPlacementType placement = MapOptions.ObjectPlacementType.Object)
         {
             string pack = FilePathLocation.ReturnPackPath("Someone", "Dungeon Pack");
             var tile = new DrasavoTileUpgrade(name, "Dungeon Pack", "Someone", DrasavoTileUpgrade.TileCategory.Image);
             var image = new DrasavoImage();
-            byte[] opaque = new byte[4 * 4 * 4];
+            byte[] opaque = new byte[64 * 64 * 4];
             for (int i = 0; i < opaque.Length; i++) opaque[i] = 255;
-            image.SetTexRAW(opaque, 4, 4);
+            image.SetTexRAW(opaque, 64, 64);
             tile.SetObjectContent(image);
             var meta = new ArkenTileMeta(tile);
             meta.SetThumbnail(image);
@@ -319,6 +319,20 @@ namespace Tests.Arken.MapsModel
             // The points are kept about the line's pivot: their span is the drag's.
             Vector2 drag = Camera.main.ScreenToWorldPoint(new Vector3(400f, 300f, 0f)) - Camera.main.ScreenToWorldPoint(new Vector3(200f, 200f, 0f));
             Assert.True(Vector2.Distance(drag, points[points.Count - 1].ToVector2() - points[0].ToVector2()) < 0.001f);
+        }
+
+        /// <summary>maps-model-18: "Placement: Replace" with another pack object picked turns the clicked object into it; undo turns it back.</summary>
+        [Fact]
+        public void ClickedObjectIsReplacedByThePickedOne()
+        {
+            MapObjectUpgrade crate = PlacedCrate();
+            SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Barrel") });
+            PlaceMapTile.instance.ProcessCommand("Placement: Replace");
+            ClickMapAt(300f, 200f);
+
+            Assert.Equal("Barrel", Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo.PresetName);
+            MapManagerUpgrade.instance.Undo();
+            Assert.Equal("Crate", Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo.PresetName);
         }
     }
 }
