@@ -37,7 +37,12 @@ public static class MapsModelViews
         Resources.Register("Prefabs/Map/MapBrushCap", () => Node("MapBrushCap", typeof(MeshFilter), typeof(MeshRenderer)));
         Resources.Register("Prefabs/Map/MapGhostBrush", () => Node("MapGhostBrush", typeof(MeshFilter), typeof(MeshRenderer)));
         Resources.Register("Prefabs/Map/MapGenericGhostBrush", () => Node("MapGenericGhostBrush", typeof(LineRenderer)));
-        Resources.Register("Prefabs/Map/MapGhostWall", () => Node("MapGhostWall", typeof(LineRenderer)));
+        Resources.Register("Prefabs/Map/MapGhostWall", () =>
+        {
+            var g = Node("MapGhostWall", typeof(LineRenderer));
+            g.GetComponent<LineRenderer>().positionCount = 2; // the preview segment's two ends
+            return g;
+        });
         Resources.Register("Prefabs/Map/MapGhostBarrier", () => Node("MapGhostBarrier", typeof(LineRenderer)));
         Resources.Register("Prefabs/Map/MapGhostTileText", () => Node("MapGhostTileText", typeof(MeshRenderer), typeof(TextMeshPro)));
         Resources.Register("Prefabs/Map/XbyXIndicator", () =>
@@ -104,10 +109,12 @@ public static class MapsModelViews
         maps.missingContent = new GameObject("CartographerMissingContent").AddComponent<CartographerMissingContent>();
         UnityEngine.Object.FindObjectOfType<PlaceMapTile>().mapTileHolder = holder;
 
-        // The map and player cameras keep each level's fog, which a saved map stores and loads.
+        // The map and player cameras look at the map from in front of it, and keep each level's
+        // fog, which a saved map stores and loads.
         foreach (string cameraTag in new[] { "MainCamera", "PlayerMapCam" })
         {
             GameObject mapCamera = GameObject.FindGameObjectWithTag(cameraTag);
+            mapCamera.transform.position = new Vector3(0f, 0f, -10f);
             mapCamera.AddComponent<FoW.FogOfWarChunkManager>();
             mapCamera.AddComponent<FogOfWarCamera>();
         }
@@ -158,11 +165,13 @@ public static class MapsModelViews
         return Node("MapBaseObject", typeof(MapObjectUpgrade), typeof(MapClickableObject));
     }
 
+    /// <summary>A plain object with the components; a sprite renderer gets the default sprite material, as in Unity.</summary>
     static GameObject Node(string name, params Type[] components)
     {
         var g = new GameObject(name);
         foreach (Type t in components)
-            g.AddComponent(t);
+            if (g.AddComponent(t) is SpriteRenderer sprite)
+                sprite.sharedMaterial = Resources.Load<Material>("Materials/Sprites-Default");
         return g;
     }
 }
