@@ -131,8 +131,10 @@ public static class MapsToolsViews
     public static void AddToMainScene(Transform canvas)
     {
         UnityEngine.Object.FindObjectOfType<PromptManager>().bookmarkCreationPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/BookmarkCreationPrompt");
-        // The tools place what they make under the scene's map holder.
-        UnityEngine.Object.FindObjectOfType<PlaceMapTile>().mapTileHolder = GameObject.FindGameObjectWithTag("MapTileHolder").transform;
+        // The tools place what they make under the scene's map holder, which a map load clears.
+        Transform holder = GameObject.FindGameObjectWithTag("MapTileHolder").transform;
+        UnityEngine.Object.FindObjectOfType<PlaceMapTile>().mapTileHolder = holder;
+        UnityEngine.Object.FindObjectOfType<MapManagerUpgrade>().mapTileHolder = holder;
 
         GameObject map = new GameObject("MapManagement");
         MapMovement movement = map.AddComponent<MapMovement>();
@@ -149,6 +151,14 @@ public static class MapsToolsViews
         grid.bigGridHolder = new GameObject("BigGrid").transform;
         foreach (Transform t in new[] { grid.smallGridHolder, grid.mediumGridHolder, grid.bigGridHolder })
             t.SetParent(grid.gridHolder.transform, false);
+
+        // Both map cameras keep their fog per map level, which the map saves and loads.
+        foreach (string tag in new[] { "MainCamera", "PlayerMapCam" })
+        {
+            GameObject cam = GameObject.FindGameObjectWithTag(tag);
+            cam.AddComponent<FoW.FogOfWarChunkManager>();
+            cam.AddComponent<FogOfWarCamera>();
+        }
 
         // The player screen's camera takes the player view hotkeys; its UI camera follows it.
         PlayerCamera player = GameObject.FindGameObjectWithTag("PlayerMapCam").AddComponent<PlayerCamera>();

@@ -550,6 +550,56 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(DisplayManager.playerMapSetSize, player.orthographicSize);
         }
 
+        /// <summary>maps-tools-45: the projection panel sets the player view's width in squares, the map's splash image and camera follow, and a filter only while filters are on.</summary>
+        [Fact]
+        public void ProjectionPanelSetsThePlayerView()
+        {
+            PlayerMapPanel panel = Panel<PlayerMapPanel>();
+            Camera player = Cam(CameraManagement.Cameras.Player);
+            panel.SetPlayerViewWidth("10");
+            Assert.Equal(10f / player.aspect * 1.28f, player.orthographicSize, 3);
+
+            panel.SetMapOverlay(new ContentItem("Images/Splash.png"));
+            Assert.Equal("Images/Splash.png", MapManagerUpgrade.CurrentMap.PlayerSplashScreen);
+            panel.SetFollowLinkedObject(true);
+            Assert.True(MapManagerUpgrade.CurrentMap.PlayerCameraFollowObjectEnabled);
+
+            try
+            {
+                panel.SetPlayerMapFilterEnabled(true);
+                Assert.True(panel.showFiltersSubToggle.isOn);
+                panel.SetPlayerMapFilter(2);
+                panel.SetPlayerMapFilterEnabled(false);
+                panel.SetPlayerMapFilter(3);
+                Assert.Equal(2, ConfigFileManager.GetVariable("PlayerMapFilter", 0));
+                Assert.False(ConfigFileManager.GetVariable("PlayerMapFilterEnabled", true));
+            }
+            finally { MapOptions.SetPlayerMapFilterEnabled(false); }
+        }
+
+        /// <summary>maps-tools-52: at start a blank "New Map" is written from the new-map defaults in config (time of day in hours, grid shape) and opened, its settings in force.</summary>
+        [Fact]
+        public void BlankMapIsWrittenAndOpenedAtStart()
+        {
+            ConfigFileManager.SetConfigVariable("NewMapDefaultTimeOfDay", 18f);
+            ConfigFileManager.SetConfigVariable("NewMapDefaultGridShape", 1);
+            new GameObject("StartWithMapOpen").AddComponent<StartWithMapOpen>();
+            EngineHost.FrameDeltaTime = 0.1f;
+            try
+            {
+                EngineHost.RunFrames(4);
+                Assert.True(System.IO.File.Exists(FilePathLocation.ReturnMapBasePath("", "") + "New Map.rwmap"));
+                Assert.Equal("New Map", MapManagerUpgrade.CurrentMap.Name);
+                Assert.Equal(0.75f, AmbientLight.timeOfDay, 3);
+                Assert.Equal(MapOptions.GridType.Hex, MapOptions.gridType);
+            }
+            finally
+            {
+                EngineHost.FrameDeltaTime = 1f / 60f;
+                MapOptions.SetGridType(MapOptions.GridType.Square);
+            }
+        }
+
         /// <summary>maps-tools-33: the time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
         [Fact]
         public void MapDropShadowSettingsAreStoredInTheMap()
