@@ -66,7 +66,12 @@ public static class MapsToolsViews
         }
 
         Resources.Register("Prefabs/Map/MapOverlayIconHolder", () => Node("MapOverlayIconHolder", null, typeof(HorizontalLayoutGroup)));
-        Resources.Register("Prefabs/Map/MapOverlayIcon", () => Node("MapOverlayIcon", null, typeof(Image), typeof(DrasavoImageButton), typeof(TooltipTextObject), typeof(MapOverlayIcon)));
+        Resources.Register("Prefabs/Map/MapOverlayIcon", () =>
+        {
+            GameObject g = Node("MapOverlayIcon", null, typeof(Image), typeof(DrasavoImageButton), typeof(TooltipTextObject), typeof(MapOverlayIcon));
+            g.GetComponent<DrasavoImageButton>().onClick.AddListener(g.GetComponent<MapOverlayIcon>().Clicked);
+            return g;
+        });
 
         Resources.Register("Prefabs/UI/Point", () => Node("Point", null, typeof(Image)));
         Resources.Register("Prefabs/UI/UIPointer", () => Node("UIPointer", null, typeof(Image)));

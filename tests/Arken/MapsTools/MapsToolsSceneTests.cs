@@ -600,6 +600,35 @@ namespace Tests.Arken.MapsTools
             }
         }
 
+        /// <summary>maps-tools-23: with the lock overlay always on, a locked object shows a lock icon; clicking it unlocks the object (undoably) and the icon goes.</summary>
+        [Fact]
+        public void LockIconClickUnlocksTheObject()
+        {
+            var states = new System.Collections.Generic.Dictionary<string, int>(MapOptions.overlayState);
+            try
+            {
+                foreach (string overlay in states.Keys)
+                    MapOptions.overlayState[overlay] = overlay == "Locked" ? 2 : 0;
+                MapObjectUpgrade light = PlaceLight(out _);
+                InputManager.ExternalHotkeyPress("Lock all objects");
+                EngineHost.RunFrames(3);
+                MapOverlayIcon icon = Assert.Single(Object.FindObjectsOfType<MapOverlayIcon>());
+
+                ExecuteEvents.Execute(icon.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+                EngineHost.RunFrame();
+                Assert.False(light.MyTile.TileInfo.Locked);
+                Assert.True(light.GetComponent<MapClickableObject>().enabled);
+                Assert.True(icon == null);
+                MapActionManager.Undo();
+                Assert.True(light.MyTile.TileInfo.Locked);
+            }
+            finally
+            {
+                foreach (var state in states)
+                    MapOptions.overlayState[state.Key] = state.Value;
+            }
+        }
+
         /// <summary>maps-tools-33: the time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
         [Fact]
         public void MapDropShadowSettingsAreStoredInTheMap()
