@@ -73,6 +73,8 @@ public static class MapsToolsViews
             return g;
         });
 
+        // The file browser asset's window the painter link opens (nothing takes its answer).
+        Resources.Register("Prefabs/UI/FileBrowser", () => Node("FileBrowser", null, typeof(Image)));
         Resources.Register("Prefabs/UI/Point", () => Node("Point", null, typeof(Image)));
         Resources.Register("Prefabs/UI/UIPointer", () => Node("UIPointer", null, typeof(Image)));
 

@@ -629,6 +629,49 @@ namespace Tests.Arken.MapsTools
             }
         }
 
+        /// <summary>maps-tools-51: the painter link panel shows the linked folder (kept in config with a trailing slash), opens the file browser to find another, and unlinking forgets it.</summary>
+        [Fact]
+        public void PainterFolderIsShownAndUnlinked()
+        {
+            AccountManager.SetDPSBaseFolder(folder + "\\DPS");
+            Assert.Equal(folder + "/DPS/", ConfigFileManager.GetVariable("DPSBaseFolder", ""));
+            var go = new GameObject("DPSPanel", typeof(RectTransform));
+            go.SetActive(false);
+            var panel = go.AddComponent<DPSPanel>();
+            panel.dpsLocationField = new GameObject("Location", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
+            go.SetActive(true);
+            Assert.Equal(folder + "/DPS/", panel.dpsLocationField.text);
+
+            panel.FindDPSDirectory();
+            Assert.NotNull(CanvasManager.PopupCanvas.Find("FileBrowser(Clone)"));
+            panel.UnlinkDPS();
+            Assert.Equal("", panel.dpsLocationField.text);
+            Assert.Equal("", AccountManager.DPSBaseFolder);
+            Assert.False(ConfigFileManager.VariableExists("DPSBaseFolder"));
+        }
+
+        /// <summary>maps-tools-50: an MP4 export records from the export camera for the given seconds, counting down, then reports its path as done.</summary>
+        [Fact]
+        public void VideoExportRecordsForItsLengthThenReports()
+        {
+            var export = new GameObject("VideoExport").AddComponent<VideoExport>();
+            EngineHost.RunFrame();
+            string done = null;
+            export.OnVideoComplete += path => done = path;
+            string file = System.IO.Path.Combine(folder, "Cave.mp4");
+
+            export.RecordMP4(0.5f, new Vector2(4f, 3f), file);
+            Assert.True(export.capturing);
+            EngineHost.FrameDeltaTime = 0.1f;
+            try { EngineHost.RunFrames(3); } finally { EngineHost.FrameDeltaTime = 1f / 60f; }
+            Assert.True(export.capturing);
+            Assert.True(export.timeRemaining > 0f);
+            EngineHost.FrameDeltaTime = 0.1f;
+            try { EngineHost.RunFrames(8); } finally { EngineHost.FrameDeltaTime = 1f / 60f; }
+            Assert.False(export.capturing);
+            Assert.Equal(file, done);
+        }
+
         /// <summary>maps-tools-33: the time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
         [Fact]
         public void MapDropShadowSettingsAreStoredInTheMap()
