@@ -550,6 +550,128 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(DisplayManager.playerMapSetSize, player.orthographicSize);
         }
 
+        /// <summary>maps-tools-45: the projection panel sets the player view's width in squares, the map's splash image and camera follow, and a filter only while filters are on.</summary>
+        [Fact]
+        public void ProjectionPanelSetsThePlayerView()
+        {
+            PlayerMapPanel panel = Panel<PlayerMapPanel>();
+            Camera player = Cam(CameraManagement.Cameras.Player);
+            panel.SetPlayerViewWidth("10");
+            Assert.Equal(10f / player.aspect * 1.28f, player.orthographicSize, 3);
+
+            panel.SetMapOverlay(new ContentItem("Images/Splash.png"));
+            Assert.Equal("Images/Splash.png", MapManagerUpgrade.CurrentMap.PlayerSplashScreen);
+            panel.SetFollowLinkedObject(true);
+            Assert.True(MapManagerUpgrade.CurrentMap.PlayerCameraFollowObjectEnabled);
+
+            try
+            {
+                panel.SetPlayerMapFilterEnabled(true);
+                Assert.True(panel.showFiltersSubToggle.isOn);
+                panel.SetPlayerMapFilter(2);
+                panel.SetPlayerMapFilterEnabled(false);
+                panel.SetPlayerMapFilter(3);
+                Assert.Equal(2, ConfigFileManager.GetVariable("PlayerMapFilter", 0));
+                Assert.False(ConfigFileManager.GetVariable("PlayerMapFilterEnabled", true));
+            }
+            finally { MapOptions.SetPlayerMapFilterEnabled(false); }
+        }
+
+        /// <summary>maps-tools-52: at start a blank "New Map" is written from the new-map defaults in config (time of day in hours, grid shape) and opened, its settings in force.</summary>
+        [Fact]
+        public void BlankMapIsWrittenAndOpenedAtStart()
+        {
+            ConfigFileManager.SetConfigVariable("NewMapDefaultTimeOfDay", 18f);
+            ConfigFileManager.SetConfigVariable("NewMapDefaultGridShape", 1);
+            new GameObject("StartWithMapOpen").AddComponent<StartWithMapOpen>();
+            EngineHost.FrameDeltaTime = 0.1f;
+            try
+            {
+                EngineHost.RunFrames(4);
+                Assert.True(System.IO.File.Exists(FilePathLocation.ReturnMapBasePath("", "") + "New Map.rwmap"));
+                Assert.Equal("New Map", MapManagerUpgrade.CurrentMap.Name);
+                Assert.Equal(0.75f, AmbientLight.timeOfDay, 3);
+                Assert.Equal(MapOptions.GridType.Hex, MapOptions.gridType);
+            }
+            finally
+            {
+                EngineHost.FrameDeltaTime = 1f / 60f;
+                MapOptions.SetGridType(MapOptions.GridType.Square);
+            }
+        }
+
+        /// <summary>maps-tools-23: with the lock overlay always on, a locked object shows a lock icon; clicking it unlocks the object (undoably) and the icon goes.</summary>
+        [Fact]
+        public void LockIconClickUnlocksTheObject()
+        {
+            var states = new System.Collections.Generic.Dictionary<string, int>(MapOptions.overlayState);
+            try
+            {
+                foreach (string overlay in states.Keys)
+                    MapOptions.overlayState[overlay] = overlay == "Locked" ? 2 : 0;
+                MapObjectUpgrade light = PlaceLight(out _);
+                InputManager.ExternalHotkeyPress("Lock all objects");
+                EngineHost.RunFrames(3);
+                MapOverlayIcon icon = Assert.Single(Object.FindObjectsOfType<MapOverlayIcon>());
+
+                ExecuteEvents.Execute(icon.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+                EngineHost.RunFrame();
+                Assert.False(light.MyTile.TileInfo.Locked);
+                Assert.True(light.GetComponent<MapClickableObject>().enabled);
+                Assert.True(icon == null);
+                MapActionManager.Undo();
+                Assert.True(light.MyTile.TileInfo.Locked);
+            }
+            finally
+            {
+                foreach (var state in states)
+                    MapOptions.overlayState[state.Key] = state.Value;
+            }
+        }
+
+        /// <summary>maps-tools-51: the painter link panel shows the linked folder (kept in config with a trailing slash), opens the file browser to find another, and unlinking forgets it.</summary>
+        [Fact]
+        public void PainterFolderIsShownAndUnlinked()
+        {
+            AccountManager.SetDPSBaseFolder(folder + "\\DPS");
+            Assert.Equal(folder + "/DPS/", ConfigFileManager.GetVariable("DPSBaseFolder", ""));
+            var go = new GameObject("DPSPanel", typeof(RectTransform));
+            go.SetActive(false);
+            var panel = go.AddComponent<DPSPanel>();
+            panel.dpsLocationField = new GameObject("Location", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
+            go.SetActive(true);
+            Assert.Equal(folder + "/DPS/", panel.dpsLocationField.text);
+
+            panel.FindDPSDirectory();
+            Assert.NotNull(CanvasManager.PopupCanvas.Find("FileBrowser(Clone)"));
+            panel.UnlinkDPS();
+            Assert.Equal("", panel.dpsLocationField.text);
+            Assert.Equal("", AccountManager.DPSBaseFolder);
+            Assert.False(ConfigFileManager.VariableExists("DPSBaseFolder"));
+        }
+
+        /// <summary>maps-tools-50: an MP4 export records from the export camera for the given seconds, counting down, then reports its path as done.</summary>
+        [Fact]
+        public void VideoExportRecordsForItsLengthThenReports()
+        {
+            var export = new GameObject("VideoExport").AddComponent<VideoExport>();
+            EngineHost.RunFrame();
+            string done = null;
+            export.OnVideoComplete += path => done = path;
+            string file = System.IO.Path.Combine(folder, "Cave.mp4");
+
+            export.RecordMP4(0.5f, new Vector2(4f, 3f), file);
+            Assert.True(export.capturing);
+            EngineHost.FrameDeltaTime = 0.1f;
+            try { EngineHost.RunFrames(3); } finally { EngineHost.FrameDeltaTime = 1f / 60f; }
+            Assert.True(export.capturing);
+            Assert.True(export.timeRemaining > 0f);
+            EngineHost.FrameDeltaTime = 0.1f;
+            try { EngineHost.RunFrames(8); } finally { EngineHost.FrameDeltaTime = 1f / 60f; }
+            Assert.False(export.capturing);
+            Assert.Equal(file, done);
+        }
+
         /// <summary>maps-tools-33: the time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
         [Fact]
         public void MapDropShadowSettingsAreStoredInTheMap()
