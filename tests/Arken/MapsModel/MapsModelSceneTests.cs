@@ -334,5 +334,24 @@ namespace Tests.Arken.MapsModel
             MapManagerUpgrade.instance.Undo();
             Assert.Equal("Crate", Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo.PresetName);
         }
+
+        /// <summary>maps-model-16: "Group" joins the selected objects in one group; "Ungroup" takes them out again.</summary>
+        [Fact]
+        public void SelectedObjectsAreGroupedAndUngrouped()
+        {
+            PlacedCrate();
+            ClickMapAt(400f, 200f);
+            PressKey(KeyCode.Escape);
+            InputManager.ExternalHotkeyPress("Select All");
+            InputManager.ExternalHotkeyPress("Group");
+            List<DrasavoMapTileUpgradeBase> tiles = MapManagerUpgrade.CurrentMap.AllTilesPlaced;
+            Assert.NotEqual(-1, tiles[0].TileInfo.GroupID);
+            Assert.Equal(tiles[0].TileInfo.GroupID, tiles[1].TileInfo.GroupID);
+            Assert.Equal(2, TileManager.GetAllObjectsInGroup(tiles[0].TileInfo.GroupID).Count);
+
+            InputManager.ExternalHotkeyPress("Ungroup");
+            Assert.Equal(-1, tiles[0].TileInfo.GroupID);
+            Assert.Equal(-1, tiles[1].TileInfo.GroupID);
+        }
     }
 }
