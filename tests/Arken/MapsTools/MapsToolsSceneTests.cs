@@ -672,6 +672,33 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(file, done);
         }
 
+        /// <summary>maps-tools-54: the display settings list the window sizes from 1280 wide, start on the current one, and a choice resizes the window and is kept in config.</summary>
+        [Fact]
+        public void DisplaySettingsResizeTheWindowAndAreKept()
+        {
+            Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow);
+            var go = new GameObject("VideoSettingsPanel", typeof(RectTransform));
+            go.SetActive(false);
+            var panel = go.AddComponent<VideoSettingsPanel>();
+            foreach (string name in new[] { "resolutions", "fullscreenDropdown" })
+                typeof(VideoSettingsPanel).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .SetValue(panel, new GameObject(name, typeof(RectTransform)).AddComponent<TMPro.TMP_Dropdown>());
+            var sizes = (TMPro.TMP_Dropdown)typeof(VideoSettingsPanel).GetField("resolutions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(panel);
+            go.SetActive(true);
+            EngineHost.RunFrame();
+            try
+            {
+                Assert.Equal("1280 x 720", sizes.options[0].text);
+                Assert.Equal("1920 x 1080", sizes.options[sizes.value].text);
+
+                sizes.value = sizes.options.FindIndex(o => o.text == "1600 x 900");
+                Assert.Equal(1600, Screen.width);
+                Assert.Equal(1600, ConfigFileManager.GetVariable("MainScreenX", 0));
+                Assert.Equal(900, ConfigFileManager.GetVariable("MainScreenY", 0));
+            }
+            finally { Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow); }
+        }
+
         /// <summary>maps-tools-33: the time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
         [Fact]
         public void MapDropShadowSettingsAreStoredInTheMap()
