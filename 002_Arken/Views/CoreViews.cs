@@ -74,7 +74,7 @@ public static class CoreViews
             var g = Node("InputPrompt", null, typeof(TextEntryPrompt));
             var p = g.GetComponent<TextEntryPrompt>();
             p.promptText = Text(g);
-            p.textInput = Node("Input", g.transform, typeof(DrasavoInputField)).GetComponent<DrasavoInputField>();
+            p.textInput = Node("Input", g.transform, typeof(Image), typeof(DrasavoInputField)).GetComponent<DrasavoInputField>();
             p.textInput.textComponent = Text(p.textInput.gameObject);
             p.confirmButton = TextButton("Confirm", g.transform);
             return g;
