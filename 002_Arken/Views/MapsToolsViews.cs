@@ -122,7 +122,6 @@ public static class MapsToolsViews
     /// </summary>
     public static void AddToMainScene(Transform canvas)
     {
-        FogOnMapCameras();
         UnityEngine.Object.FindObjectOfType<PromptManager>().bookmarkCreationPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/BookmarkCreationPrompt");
         // The tools place what they make under the scene's map holder.
         UnityEngine.Object.FindObjectOfType<PlaceMapTile>().mapTileHolder = GameObject.FindGameObjectWithTag("MapTileHolder").transform;
@@ -251,16 +250,5 @@ public static class MapsToolsViews
         foreach (Type t in components)
             g.AddComponent(t);
         return g;
-    }
-
-    /// <summary>The two map cameras keep their fog per map level, which a loaded map's fog is set into.</summary>
-    static void FogOnMapCameras()
-    {
-        foreach (string tag in new[] { "MainCamera", "PlayerMapCam" })
-        {
-            GameObject cam = GameObject.FindGameObjectWithTag(tag);
-            cam.AddComponent<FoW.FogOfWarChunkManager>();
-            cam.AddComponent<FogOfWarCamera>();
-        }
     }
 }

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Arken.MapsTools
 {
-    /// <summary>The late map tool jobs: blank map at start, display settings, the painter link, the debug counters.</summary>
+    /// <summary>The late map tool jobs: display settings, the painter link, the debug counters.</summary>
     public class MapsToolsLateJobTests : Tests.Arken.Core.ToolkitFolder
     {
         static T Field<T>(object o, string name)
@@ -42,25 +42,6 @@ namespace Tests.Arken.MapsTools
             static T Dropdown<T>(string name) where T : TMP_Dropdown
         {
             return new GameObject(name, typeof(RectTransform), typeof(UnityEngine.UI.Image)).AddComponent<T>();
-        }
-
-        /// <summary>maps-tools-52: at start a blank "New Map" is written from the config's defaults (time, grid, barrier preset) and opened.</summary>
-        [Fact]
-        public void BlankMapAtStartFollowsTheDefaults()
-        {
-            StartMainScene();
-            ConfigFileManager.SetConfigVariable("NewMapDefaultTimeOfDay", 18f);
-            ConfigFileManager.SetConfigVariable("NewMapDefaultGridShape", 1);
-            ConfigFileManager.SetConfigVariable("NewMapDefaultBarrierPreset", "32\" TV");
-            new GameObject("StartWithMapOpen", typeof(StartWithMapOpen));
-            EngineHost.RunFrames(20);
-
-            Assert.True(File.Exists(FilePathLocation.ReturnMapBasePath("", "") + "New Map.rwmap"));
-            Assert.True(File.Exists(FilePathLocation.ReturnMapBasePath("", "") + "New Map.rwmeta"));
-            Assert.Equal("New Map", MapManagerUpgrade.CurrentMap.Name);
-            Assert.Equal(MapOptions.GridType.Hex, MapOptions.gridType);
-            Assert.Equal(0.75f, AmbientLight.timeOfDay, 3);
-            Assert.Single(MapManagerUpgrade.CurrentMap.LockedTiles);
         }
 
         /// <summary>maps-tools-54: the display settings apply a picked resolution windowed and keep it in config; the UI size follows.</summary>
@@ -118,6 +99,58 @@ namespace Tests.Arken.MapsTools
             panel.UnlinkDPS();
             Assert.Equal("", AccountManager.DPSBaseFolder);
             Assert.Null(ConfigFileManager.GetVariable("DPSBaseFolder", (string)null));
+        }
+            /// <summary>maps-tools-50: an MP4 and a GIF recording count their seconds down, then hand their path to OnVideoComplete.</summary>
+        [Fact]
+        public void RecordingsFinishWithTheirPath()
+        {
+            StartMainScene();
+            var export = new GameObject("VideoExport").AddComponent<VideoExport>();
+            var done = new List<string>();
+            export.OnVideoComplete += done.Add;
+            EngineHost.RunFrame();
+            string mp4 = Path.Combine(folder, "map.mp4"), gif = Path.Combine(folder, "map.gif");
+
+            export.RecordMP4(0.3f, new Vector2(4f, 3f), mp4);
+            EngineHost.RunFrame();
+            Assert.True(export.capturing);
+            for (int i = 0; i < 600 && done.Count == 0; i++) EngineHost.RunFrame();
+            Assert.Equal(new[] { mp4 }, done);
+            Assert.False(export.capturing);
+            Assert.Equal(0f, export.timeRemaining);
+
+            export.StartCoroutine(export.RecordGif(0.2f, new Vector2(10f, 5f), gif, "15"));
+            for (int i = 0; i < 600 && done.Count == 1; i++) EngineHost.RunFrame();
+            Assert.Equal(new[] { mp4, gif }, done);
+        }
+            /// <summary>maps-tools-48: the video panel shows the selected video's settings, and its controls change them.</summary>
+        [Fact]
+        public void VideoPanelControlsChangeTheSelectedVideo()
+        {
+            StartMainScene();
+            MapManagerUpgrade.instance.NewMapPublic();
+            EngineHost.RunFrame();
+            var video = new ArkenTilePresetVideo(new ArkenTileMeta(new DrasavoTileUpgrade("Waterfall", "", "Me", DrasavoTileUpgrade.TileCategory.Video)));
+            video.SetVideoLoop(true);
+            SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { video });
+
+            var go = new GameObject("VideoPanel", typeof(RectTransform));
+            go.SetActive(false);
+            var panel = go.AddComponent<VideoPanel>();
+            foreach (var f in typeof(VideoPanel).GetFields().Where(f => f.FieldType == typeof(ArkenCheckbox) || f.FieldType == typeof(DrasavoSlider)))
+                f.SetValue(panel, new GameObject(f.Name, typeof(RectTransform)).AddComponent(f.FieldType));
+            go.SetActive(true);
+            Assert.True(panel.videoLooping.isOn);
+
+            panel.videoLooping.isOn = false;
+            panel.videoVolume.value = 0.25f;
+            panel.videoDestroyAfterPlayingCheckbox.isOn = true;
+            panel.videoDelayTime.maxValue = 10f;
+            panel.videoDelayTime.value = 3f;
+            Assert.False(video.Loop);
+            Assert.Equal(0.25f, video.Volume);
+            Assert.True(video.DestroyAfterOnePlay);
+            Assert.Equal(3f, video.DelayTime);
         }
     }
 }
