@@ -699,6 +699,26 @@ namespace Tests.Arken.MapsTools
             finally { Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow); }
         }
 
+        /// <summary>maps-tools-48: the video panel's setters change the selected video's looping and volume; an image in the selection is skipped.</summary>
+        [Fact]
+        public void VideoPanelChangesTheSelectedVideo()
+        {
+            var video = new ArkenTilePresetVideo(new DrasavoTilePresetBase("Waterfall", "Pack", "Someone", DrasavoTile.TileType.UNDEFINED, DrasavoTileUpgrade.TileCategory.Video));
+            var image = new DrasavoTilePresetBase("Crate", "Pack", "Someone", DrasavoTile.TileType.UNDEFINED, DrasavoTileUpgrade.TileCategory.Image);
+            SelectedContentManager.SetContentSelected(new System.Collections.Generic.List<DrasavoTilePresetBase> { video, image });
+            var go = new GameObject("VideoPanel");
+            go.SetActive(false);
+            var panel = go.AddComponent<VideoPanel>();
+
+            panel.SetVideoLooping(false);
+            Assert.False(video.Loop);
+            panel.SetVideoLooping(true);
+            Assert.True(video.Loop);
+            panel.SetVideoVolume(0.3f);
+            Assert.Equal(0.3f, video.Volume);
+            SelectedContentManager.SetContentSelected(null);
+        }
+
         /// <summary>maps-tools-33: the time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
         [Fact]
         public void MapDropShadowSettingsAreStoredInTheMap()
