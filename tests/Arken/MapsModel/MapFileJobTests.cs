@@ -83,5 +83,36 @@ namespace Tests.Arken.MapsModel
             Assert.Empty(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
             Assert.Empty(MapManagerUpgrade.instance.missingContent.MissingPresets);
         }
+
+        /// <summary>maps-model-28: the file settings' tile list writes the map's distinct pack tiles, one row each, to &lt;export&gt;/&lt;map&gt;-AllTiles.csv.</summary>
+        [Fact]
+        public void TileListHasOneRowPerDistinctPackTile()
+        {
+            SavedMap("Crypt");
+            MapManagerUpgrade.CurrentMap.AddTile(new DrasavoMapTileUpgradeBase(new DrasavoTilePresetBase("Crate", "Dungeon Pack", "Someone", DrasavoTile.TileType.Object)));
+            var holder = new GameObject("MapFileSettings");
+            holder.SetActive(false);
+            holder.AddComponent<MapFileSettingsPanel>().GenerateTileList();
+
+            string[] rows = File.ReadAllLines(FilePathLocation.exportPath + "Crypt-AllTiles.csv");
+            Assert.Equal("Name|Creator|Pack|Path", rows[0]);
+            Assert.StartsWith("Crate|Someone|Dungeon Pack|", Assert.Single(rows, r => r != rows[0]));
+        }
+
+        /// <summary>maps-model-8: at the index load, a map saved before metas existed gets its .rwmeta written; an unreadable map file is removed.</summary>
+        [Fact]
+        public void OldMapGetsItsMetaAndACorruptMapIsRemoved()
+        {
+            string meta = SavedMap("Crypt");
+            File.Delete(meta);
+            string broken = FilePathLocation.ReturnMapBasePath() + "Broken.rwmap";
+            File.WriteAllText(broken, "not a map");
+
+            MapManagerUpgrade.UpdateRequiredMaps();
+            EngineHost.FrameDeltaTime = 0.5f;
+            EngineHost.RunFrames(10);
+            Assert.Equal("Crypt", ((ArkenMapMeta)FilesManager.LoadFile(meta)).Name);
+            Assert.False(File.Exists(broken));
+        }
     }
 }
