@@ -27,16 +27,16 @@ public static class MapsToolsViews
 
         Resources.Register("Prefabs/UI/Prompts/BookmarkCreationPrompt", () =>
         {
-            GameObject g = Node("BookmarkCreationPrompt", null, typeof(BookmarkCreationPrompt));
+            GameObject g = CoreViews.Node("BookmarkCreationPrompt", null, typeof(BookmarkCreationPrompt));
             Fill(g, g.GetComponent<BookmarkCreationPrompt>(), "confirmButton", "bookmarkNameInput", "bookmarkDescriptionInput");
             return g;
         });
         Resources.Register("Prefabs/Map/MapBookmarkButton", () =>
         {
-            GameObject g = Node("MapBookmarkButton", null, typeof(MapBookmarkButton));
+            GameObject g = CoreViews.Node("MapBookmarkButton", null, typeof(MapBookmarkButton));
             MapBookmarkButton b = g.GetComponent<MapBookmarkButton>();
             Fill(g, b, "deleteButton");
-            b.myText = Node("Text", g.transform, typeof(DrasavoText), typeof(ArkenTextImageButton)).GetComponent<ArkenTextImageButton>();
+            b.myText = CoreViews.Node("Text", g.transform, typeof(DrasavoText), typeof(ArkenTextImageButton)).GetComponent<ArkenTextImageButton>();
             b.myText.targetGraphic = b.myText.textComponent = b.myText.GetComponent<DrasavoText>();
             b.myText.extraImages = new System.Collections.Generic.List<Graphic>();
             b.myText.backgroundImages = new System.Collections.Generic.List<Graphic>();
@@ -45,7 +45,7 @@ public static class MapsToolsViews
         });
         Resources.Register("Prefabs/Map/MapBookmarkIconIndicator", () =>
         {
-            GameObject g = Node("MapBookmarkIconIndicator", null, typeof(MapBookmarkIndicatorIcon));
+            GameObject g = CoreViews.Node("MapBookmarkIconIndicator", null, typeof(MapBookmarkIndicatorIcon));
             MapBookmarkIndicatorIcon i = g.GetComponent<MapBookmarkIndicatorIcon>();
             Fill(g, i, "bookmarkNameBackground", "bookmarkIcon", "rimImage", "descriptionRimImage", "bookmarkNameText", "bookmarkDescriptionText", "bookmarkDescriptionBackground");
             i.bookmarkNameBackground.gameObject.AddComponent<Image>();
@@ -57,7 +57,7 @@ public static class MapsToolsViews
         {
             Resources.Register("Prefabs/Scenario/MapPing/" + ping, () =>
             {
-                GameObject g = Node(ping, null, typeof(Image), typeof(MapPingObject));
+                GameObject g = CoreViews.Node(ping, null, typeof(Image), typeof(MapPingObject));
                 MapPingObject p = g.GetComponent<MapPingObject>();
                 p.myRenderer = g.GetComponent<Image>();
                 p.myAnimSprites = new System.Collections.Generic.List<Sprite> { Resources.Load<Sprite>("Sprites/Pings/" + ping) };
@@ -65,24 +65,24 @@ public static class MapsToolsViews
             });
         }
 
-        Resources.Register("Prefabs/Map/MapOverlayIconHolder", () => Node("MapOverlayIconHolder", null, typeof(HorizontalLayoutGroup)));
+        Resources.Register("Prefabs/Map/MapOverlayIconHolder", () => CoreViews.Node("MapOverlayIconHolder", null, typeof(HorizontalLayoutGroup)));
         Resources.Register("Prefabs/Map/MapOverlayIcon", () =>
         {
-            GameObject g = Node("MapOverlayIcon", null, typeof(Image), typeof(DrasavoImageButton), typeof(TooltipTextObject), typeof(MapOverlayIcon));
+            GameObject g = CoreViews.Node("MapOverlayIcon", null, typeof(Image), typeof(DrasavoImageButton), typeof(TooltipTextObject), typeof(MapOverlayIcon));
             g.GetComponent<DrasavoImageButton>().onClick.AddListener(g.GetComponent<MapOverlayIcon>().Clicked);
             return g;
         });
 
         // The file browser asset's window the painter link opens (nothing takes its answer).
-        Resources.Register("Prefabs/UI/FileBrowser", () => Node("FileBrowser", null, typeof(Image)));
-        Resources.Register("Prefabs/UI/Point", () => Node("Point", null, typeof(Image)));
-        Resources.Register("Prefabs/UI/UIPointer", () => Node("UIPointer", null, typeof(Image)));
+        Resources.Register("Prefabs/UI/FileBrowser", () => CoreViews.Node("FileBrowser", null, typeof(Image)));
+        Resources.Register("Prefabs/UI/Point", () => CoreViews.Node("Point", null, typeof(Image)));
+        Resources.Register("Prefabs/UI/UIPointer", () => CoreViews.Node("UIPointer", null, typeof(Image)));
 
         foreach (string grid in new[] { "BattleMapGrid", "BattleMapHexGrid", "BattleMapHexGridPointyTop", "BattleMapIsoGrid", "BattleMapGridMed", "BattleMapGridBig" })
         {
             Resources.Register("Prefabs/Map/" + grid, () =>
             {
-                GameObject g = Node(grid, null, typeof(SpriteRenderer), typeof(GridObject));
+                GameObject g = CoreViews.Node(grid, null, typeof(SpriteRenderer), typeof(GridObject));
                 GridObject o = g.GetComponent<GridObject>();
                 o.baseSpriteName = grid;
                 o.fullSprite = Resources.Load<Sprite>("Sprites/Grid/" + grid);
@@ -120,7 +120,7 @@ public static class MapsToolsViews
         Resources.Register("Prefabs/Map/TokenIdentifierText", () => Plain("TokenIdentifierText", typeof(TextMeshPro), typeof(MapObjectTokenIdentiferAttachment)));
         Resources.Register("Prefabs/Map/StatRadialIndicator", () =>
         {
-            GameObject g = Node("StatRadialIndicator", null, typeof(DrasavoUIImage), typeof(MapObjectIndicatorAttachment));
+            GameObject g = CoreViews.Node("StatRadialIndicator", null, typeof(DrasavoUIImage), typeof(MapObjectIndicatorAttachment));
             MapObjectIndicatorAttachment a = g.GetComponent<MapObjectIndicatorAttachment>();
             a.myImg = g.GetComponent<DrasavoUIImage>();
             Fill(g, a, "indicatorState");
@@ -178,21 +178,21 @@ public static class MapsToolsViews
         light.colorsForTime.SetKeys(
             new[] { new GradientColorKey(new Color(0.1f, 0.1f, 0.25f), 0f), new GradientColorKey(Color.white, 0.5f), new GradientColorKey(new Color(0.1f, 0.1f, 0.25f), 1f) },
             new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) });
-        Plain("OverlayManager", typeof(OverlayManager)).GetComponent<OverlayManager>().lockAllcanvas = Node("LockAllCanvas", canvas);
+        Plain("OverlayManager", typeof(OverlayManager)).GetComponent<OverlayManager>().lockAllcanvas = CoreViews.Node("LockAllCanvas", canvas);
 
         // The side menu: each tab a button over one panel, the T1 and T2 tabs each one group.
-        GameObject menu = Node("CartographerMenu", canvas);
+        GameObject menu = CoreViews.Node("CartographerMenu", canvas);
         menu.SetActive(false);
         CartographerTierMenuActivation tiers = menu.AddComponent<CartographerTierMenuActivation>();
         foreach (FieldInfo f in typeof(CartographerTierMenuActivation).GetFields())
         {
             if (f.FieldType == typeof(DrasavoButton))
-                f.SetValue(tiers, Node(f.Name, menu.transform, typeof(Image), typeof(DrasavoButton)).GetComponent<DrasavoButton>());
+                f.SetValue(tiers, CoreViews.Node(f.Name, menu.transform, typeof(Image), typeof(DrasavoButton)).GetComponent<DrasavoButton>());
             if (f.FieldType != typeof(SwapTabsWithGroup))
                 continue;
-            GameObject panel = Node(f.Name + "Panel", menu.transform);
+            GameObject panel = CoreViews.Node(f.Name + "Panel", menu.transform);
             panel.SetActive(false);
-            SwapTabsWithGroup tab = Node(f.Name, menu.transform, typeof(Image), typeof(DrasavoButton)).AddComponent<SwapTabsWithGroup>();
+            SwapTabsWithGroup tab = CoreViews.Node(f.Name, menu.transform, typeof(Image), typeof(DrasavoButton)).AddComponent<SwapTabsWithGroup>();
             tab.buttonGroup = f.Name.Substring(0, 2);
             tab.objs = new System.Collections.Generic.List<GameObject> { panel };
             f.SetValue(tiers, tab);
@@ -200,19 +200,19 @@ public static class MapsToolsViews
         tiers.currentT1MenuText = CoreViews.Text(menu);
         menu.SetActive(true);
 
-        GameObject strip = Node("WidgetHolder", canvas, typeof(DrasavoVerticalLayoutGroup));
+        GameObject strip = CoreViews.Node("WidgetHolder", canvas, typeof(DrasavoVerticalLayoutGroup));
         WidgetManager widgets = strip.AddComponent<WidgetManager>();
         widgets.defaultColour = Color.white;
-        widgets.otherWidgetScrollView = Node("WidgetScrollView", strip.transform, typeof(Image)).GetComponent<RectTransform>();
-        widgets.otherWidgetHolder = Node("OtherWidgets", widgets.otherWidgetScrollView).GetComponent<RectTransform>();
+        widgets.otherWidgetScrollView = CoreViews.Node("WidgetScrollView", strip.transform, typeof(Image)).GetComponent<RectTransform>();
+        widgets.otherWidgetHolder = CoreViews.Node("OtherWidgets", widgets.otherWidgetScrollView).GetComponent<RectTransform>();
         widgets.allWidgetObjects = new System.Collections.Generic.List<GameObject>();
         widgets.widgetNameObjects = new System.Collections.Generic.List<GameObject>();
         foreach (FieldInfo f in typeof(WidgetManager).GetFields())
         {
             if (f.FieldType != typeof(GameObject))
                 continue;
-            GameObject w = Node(f.Name, widgets.otherWidgetHolder, typeof(DrasavoUIImage));
-            widgets.widgetNameObjects.Add(Node("Name", w.transform));
+            GameObject w = CoreViews.Node(f.Name, widgets.otherWidgetHolder, typeof(DrasavoUIImage));
+            widgets.widgetNameObjects.Add(CoreViews.Node("Name", w.transform));
             widgets.allWidgetObjects.Add(w);
             f.SetValue(widgets, w);
         }
@@ -220,7 +220,7 @@ public static class MapsToolsViews
 
     static GameObject Measurement<T>(string name) where T : MeasurementTool
     {
-        GameObject g = Node(name, null, typeof(DrasavoUIImage), typeof(T));
+        GameObject g = CoreViews.Node(name, null, typeof(DrasavoUIImage), typeof(T));
         T m = g.GetComponent<T>();
         Fill(g, m, "textPoint", "clearMeasurementBtn", "moveMeasurementBtn");
         m.clearMeasurementBtn.AddComponent<Button>();
@@ -234,7 +234,7 @@ public static class MapsToolsViews
     {
         Resources.Register(Effects + name, () =>
         {
-            GameObject g = Node("EffectUI-" + name, null, typeof(T));
+            GameObject g = CoreViews.Node("EffectUI-" + name, null, typeof(T));
             Fill(g, g.GetComponent<T>(), fields);
             Fill(g, g.GetComponent<T>(), "effectEnabledToggle");
             return g;
@@ -251,7 +251,7 @@ public static class MapsToolsViews
         {
             FieldInfo field = c.GetType().GetField(f, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
             Type t = field.FieldType;
-            GameObject child = Node(f, g.transform);
+            GameObject child = CoreViews.Node(f, g.transform);
             object value = t == typeof(GameObject) ? child
                 : t == typeof(Transform) || t == typeof(RectTransform) ? (object)child.transform
                 : child.AddComponent(t);
@@ -262,16 +262,6 @@ public static class MapsToolsViews
     static GameObject Plain(string name, params Type[] components)
     {
         GameObject g = new GameObject(name);
-        foreach (Type t in components)
-            g.AddComponent(t);
-        return g;
-    }
-
-    static GameObject Node(string name, Transform parent, params Type[] components)
-    {
-        GameObject g = new GameObject(name, typeof(RectTransform));
-        if (parent != null)
-            g.transform.SetParent(parent, false);
         foreach (Type t in components)
             g.AddComponent(t);
         return g;
