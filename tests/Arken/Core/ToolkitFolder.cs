@@ -27,6 +27,7 @@ namespace Tests.Arken.Core
             ClearEvents(typeof(EverythingManager), "OnLoadError", "OnInitializeSuccessful", "OnUpdate", "OnFixedUpdate");
             ClearEvents(typeof(DrasavoLibraryUpgrade), "OnAllPacksLoaded", "OnContentLoadError", "OnContentLoadMessage");
             LaunchTest.flagBadStart = false;
+            ThreadDispatcher._tasks?.Clear();
             ConfigFileManager.Initialize();
         }
 

@@ -24,6 +24,7 @@ namespace Tests.Arken.Launcher
         public LauncherRun(bool online = true, string account = "ann|secret1|ann@example.org", Action<string> prepare = null)
         {
             EngineHost.Reset();
+            ThreadDispatcher._tasks?.Clear();
             Folder = Path.Combine(Path.GetTempPath(), "launcher-" + Guid.NewGuid().ToString("N"));
             ServerData = Path.Combine(Folder, "ServerData");
             Directory.CreateDirectory(ServerData);
