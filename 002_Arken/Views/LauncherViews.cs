@@ -212,13 +212,9 @@ public static class LauncherViews
         return g;
     }
 
-    /// <summary>A dropdown with its caption and its arrow (second child, which the themed dropdown looks up).</summary>
     static T Dropdown<T>(Transform parent, string name, params string[] options) where T : TMP_Dropdown
     {
-        GameObject g = Node(name, parent, typeof(Image));
-        Node("Label", g.transform, typeof(TextMeshProUGUI));
-        Node("Arrow", g.transform, typeof(Image));
-        T dropdown = g.AddComponent<T>();
+        T dropdown = typeof(T) == typeof(ArkenDropdown) ? (T)(TMP_Dropdown)LibraryViews.Dropdown(name, parent) : Node(name, parent, typeof(Image), typeof(T)).GetComponent<T>();
         foreach (string option in options)
             dropdown.options.Add(new TMP_Dropdown.OptionData(option));
         return dropdown;

@@ -399,7 +399,7 @@ public static class LibraryViews
     }
 
     /// <summary>A dropdown with its caption, its arrow (second child) and the item template.</summary>
-    static ArkenDropdown Dropdown(string name, Transform parent)
+    internal static ArkenDropdown Dropdown(string name, Transform parent)
     {
         var g = Node(name, parent);
         var caption = Node("Label", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();

@@ -349,6 +349,7 @@ public static class NotesViews
                 else if (t == typeof(Texture2D)) value = new Texture2D(1, 1);
                 else if (t == typeof(Sprite)) value = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
                 else if (t == typeof(Graphic)) value = Child(c.gameObject, f.Name).AddComponent<Image>();
+                else if (t == typeof(ArkenDropdown)) value = LibraryViews.Dropdown(f.Name, c.transform);
                 else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(StandaloneNoteWindow))
                 {
                     GameObject child = Child(c.gameObject, f.Name);
