@@ -138,6 +138,67 @@ namespace Tests.Arken.Launcher
             Assert.False(point.activeSelf);
         }
 
+        [Fact] // launcher-37: a touch on a touch-controlled token drags it after the touch; a barrier between the touch and the token stops it
+        public void TouchDragsATokenUntilABarrierIsInTheWay()
+        {
+            ConnectListedClient();
+            MapManagerUpgrade.UnloadMap();
+            MapManagerUpgrade.instance.NewMapPublic();
+            EngineHost.RunFrames(6); // input waits five frames after the player view moved
+            Camera player = CameraManagement.GetCamera(CameraManagement.Cameras.Player);
+            Vector2 start = player.ViewportToWorldPoint(new Vector3(0.3f, 0.5f, 0f)), near = player.ViewportToWorldPoint(new Vector3(0.35f, 0.5f, 0f)), beyond = player.ViewportToWorldPoint(new Vector3(0.7f, 0.5f, 0f));
+
+            // The token: a map note whose controllable field takes touch, on the map as the map's loader builds it.
+            var fields = new ArkenNoteFieldCategory("Scout");
+            fields.AddIconField(-1);
+            fields.AddControllableField().SetTouchControl(true);
+            var note = new ArkenNoteUpgrade("Scout", fields);
+            var meta = new ArkenNoteUpgradeMeta(note);
+            string path = FilePathLocation.ReturnNotesPath() + "Map Notes/New Map/Scout";
+            FilesManager.SaveFile(note, path + ".rwnote");
+            FilesManager.SaveFile(meta, path + ".rwmeta");
+            var token = new DrasavoMapTileUpgradeBase(new DrasavoTilePresetContentLink(new ContentItem(path + ".rwmeta", meta)), MapOptions.ObjectPlacementType.ContentLink, MapOptions.PlacementType.Single);
+            token.TileInfo.SetPosition(start);
+            token.TileInfo.SetMapLevel(MapOptions.mapLevel);
+            MapManagerUpgrade.CurrentMap.AddTile(token);
+            Assert.True(token.CreateMapTile());
+
+            // The barrier: drawn with the barrier tool across the player view, halfway to the far touch.
+            Camera main = CameraManagement.GetCamera(CameraManagement.Cameras.Main);
+            Vector2 wall = (near + beyond) / 2f;
+            MapPlacementOptions.blockMovement = true;
+            PlaceMapTile.instance.BarrierPlacement();
+            foreach (float dy in new[] { -20f, 20f })
+            {
+                Input.SetMousePosition(main.WorldToScreenPoint(new Vector3(wall.x, wall.y + dy, 0f)));
+                EngineHost.RunFrame();
+                Input.SetMouseButton(0, true);
+                EngineHost.RunFrame();
+                Input.SetMouseButton(0, false);
+                EngineHost.RunFrame();
+            }
+            Input.SetKey(KeyCode.Escape, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Escape, false);
+
+            Touch(0.3f, 10);
+            Touch(0.35f, 20);
+            Assert.InRange(token.TileInfo.Position.ToVector2().x, near.x - 0.33f, near.x + 0.33f);
+            Touch(0.7f, 20);
+            Assert.InRange(token.TileInfo.Position.ToVector2().x, near.x - 0.33f, near.x + 0.33f);
+        }
+
+        /// <summary>Holds touch 0 at (x, 0.5) of the client's view for some frames.</summary>
+        void Touch(float x, int frames)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                Osc("/FogOfWarPosition", "0|" + x + "|0.5");
+                Thread.Sleep(5);
+                EngineHost.RunFrame();
+            }
+        }
+
         [Fact] // launcher-38: with local streaming on, the panel streams the player screen to the client at the client's resolution
         public void PlayerScreenStreamsToTheClient()
         {
