@@ -234,6 +234,11 @@ public static class LauncherScenes
         CoreViews.TextButton("RefreshPatchCheck", installSettings.transform).onClick.AddListener(installSettings.RefreshPatchCheck);
         CoreViews.TextButton("DeleteBelveto", installSettings.transform).onClick.AddListener(installSettings.DeleteBelveto);
         CoreViews.TextButton("DeleteQuavobexDataFolder", installSettings.transform).onClick.AddListener(installSettings.DeleteQuavobexDataFolder);
+        // The pack import button (it hands the picked files to Launcher.instance, so it lives in the Launcher).
+        TextButton importPackButton = CoreViews.TextButton("ImportCustomPack", main.transform);
+        ImportCustomPackButton importPack = importPackButton.gameObject.AddComponent<ImportCustomPackButton>();
+        importPack.launcher = launcher;
+        importPackButton.onClick.AddListener(importPack.SelectFile);
         // The Launcher's own update: shown once a newer Launcher is found, it asks, then hands over to the patcher.
         TextButton updateLauncherButton = CoreViews.TextButton("UpdateLauncher", main.transform);
         UpdateButton updateLauncher = updateLauncherButton.gameObject.AddComponent<UpdateButton>();

@@ -1,5 +1,8 @@
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+using ICSharpCode.SharpZipLib.Zip;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests.Arken.Launcher
@@ -7,23 +10,41 @@ namespace Tests.Arken.Launcher
     [Collection("Engine")]
     public class ImportPackTests
     {
-        [Fact] // launcher-46: an .arkenpack file imported is unzipped through the data folder's Temp into its MyAssets
-        public void ImportedPackLandsInMyAssets()
+        [Fact] // launcher-46: a pack file picked with the Launcher's import button is unzipped through <data>/Temp, its metas tagged as the pack's, and moved to Packs/<creator><name>
+        public void ImportedPackIsTaggedAndMovedToItsPackFolder()
         {
             using (var run = new LauncherRun(online: false))
             {
-                string content = Path.Combine(run.Folder, "CastleContent");
-                Directory.CreateDirectory(Path.Combine(content, "Maps"));
-                File.WriteAllText(Path.Combine(content, "Maps", "castle.rwmap"), "castle");
-                string pack = Path.Combine(run.Folder, "Castle.arkenpack");
-                new ICSharpCode.SharpZipLib.Zip.FastZip().CreateZip(pack, content, true, null);
+                var packMeta = new ArkenPackMeta("Castle", "Ann");
+                DrasavoImage image = new DrasavoImage();
+                image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
+                packMeta.SetImage(image);
+                packMeta.SetOfficial(true);
+                string pack = Path.Combine(run.Folder, "Castle.rwpack");
+                using (var zip = new ZipOutputStream(File.Create(pack)))
+                {
+                    zip.PutNextEntry(new ZipEntry("Castle.rwmeta"));
+                    new BinaryFormatter().Serialize(zip, packMeta);
+                    zip.PutNextEntry(new ZipEntry("Songs/March.rwmeta"));
+                    new BinaryFormatter().Serialize(zip, new ArkenSongMeta(new Song("Old Pack", "March", "Bob")));
+                }
 
-                run.Get<global::Launcher>().ImportPack(pack);
+                Crosstales.FB.FileBrowser.QueueResult(pack);
+                ExecuteEvents.Execute(run.Get<ImportCustomPackButton>().gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
                 Assert.True(run.RunUntil(() => Object.FindObjectOfType<AlertPrompt>() != null));
+
                 Assert.Equal("Packs imported successfully!", Object.FindObjectOfType<AlertPrompt>().promptText.Text);
-                Assert.Equal("castle", File.ReadAllText(Path.Combine(InstallLocationManager.QuavobexDataPath, "MyAssets", "Maps", "castle.rwmap")));
-                Assert.False(Directory.Exists(Path.Combine(InstallLocationManager.QuavobexDataPath, "Temp", "Castle")));
+                string folder = InstallLocationManager.PackPath("AnnCastle");
+                Assert.False(((ArkenPackMeta)Read(folder + "Castle.rwmeta")).Official);
+                var song = (ArkenSongMeta)Read(folder + "Songs/March.rwmeta");
+                Assert.Equal("Ann/Castle", song.Creator + "/" + song.Pack);
+                Assert.False(Directory.Exists(InstallLocationManager.QuavobexDataPath + "/Temp/Castle"));
             }
+        }
+
+        static object Read(string file)
+        {
+            using (FileStream f = File.OpenRead(file)) return new BinaryFormatter().Deserialize(f);
         }
     }
 }
