@@ -196,11 +196,15 @@ public static class LauncherScenes
         Panel(main, "News").AddComponent<NewsPanel>().newsText = Child<TextMeshProUGUI>(main, "NewsText");
         BannerManager banner = Panel(main, "Banner").AddComponent<BannerManager>();
         banner.bannerObjImg = Panel(banner.gameObject, "BannerImage", false);
-        banner.bannerObjImg.AddComponent<RawImage>();
         banner.bannerObjImg.AddComponent<OpenURL>();
         banner.bannerObjVideo = Panel(banner.gameObject, "BannerVideo", false);
-        banner.bannerObjVideo.AddComponent<UnityEngine.Video.VideoPlayer>();
         banner.bannerObjVideo.AddComponent<OpenURL>();
+        // Staff only: the banner named in Banner.txt beside the Launcher, tried out in the banner's place.
+        BannerTesting bannerTesting = banner.gameObject.AddComponent<BannerTesting>();
+        bannerTesting.blackFridayBannerImg = banner.bannerObjImg;
+        bannerTesting.bannerImg = banner.bannerObjImg.AddComponent<DrasavoUIRawImage>();
+        bannerTesting.blackFridayBannerVid = banner.bannerObjVideo;
+        bannerTesting.player = banner.bannerObjVideo.AddComponent<UnityEngine.Video.VideoPlayer>();
 
         RedeemCodePanel redeem = Panel(main, "RedeemCodePanel").AddComponent<RedeemCodePanel>();
         redeem.codeRedeemField = Field(redeem.gameObject, "Code");

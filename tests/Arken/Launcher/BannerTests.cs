@@ -28,5 +28,25 @@ namespace Tests.Arken.Launcher
                 Assert.False(banner.bannerObjVideo.activeSelf);
             }
         }
+
+        [Fact] // launcher-44: for a staff account, the banner named in Banner.txt beside the Launcher is shown in the banner's place when the window regains focus; for others nothing
+        public void StaffSeeTheLocalTestBannerOnFocus()
+        {
+            using (var run = new LauncherRun(account: "staffone|secret1|staff@example.org"))
+            {
+                File.WriteAllText(Path.Combine(run.LauncherFolder, "Banner.txt"), "trial.png");
+                File.WriteAllBytes(Path.Combine(run.LauncherFolder, "trial.png"), new Texture2D(4, 2).EncodeToPNG());
+                GameObject image = run.Get<BannerManager>().bannerObjImg;
+                EngineHost.SendFocus(true);
+                Assert.False(image.activeSelf);
+
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn("staffone", "secret1");
+                Assert.True(run.RunUntil(() => AccountManager.AdminUser));
+                EngineHost.SendFocus(true);
+                Assert.True(image.activeSelf);
+                Assert.Equal(4, image.GetComponent<RawImage>().texture.width);
+            }
+        }
     }
 }

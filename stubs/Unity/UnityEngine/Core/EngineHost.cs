@@ -56,6 +56,12 @@ namespace UnityEngine
             Lifecycle.Clear();
         }
 
+        /// <summary>Stand-in only: the window gaining or losing focus; sends OnApplicationFocus to the scripts.</summary>
+        public static void SendFocus(bool focused)
+        {
+            Lifecycle.Broadcast("OnApplicationFocus", focused);
+        }
+
         /// <summary>Destroys every object and forgets the registered scenes and resources, the quit flag, the log and scene handlers and the clock.</summary>
         public static void Reset()
         {
