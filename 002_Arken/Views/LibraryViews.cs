@@ -29,10 +29,15 @@ public static class LibraryViews
 
     /// <summary>
     /// The library's objects of the main scene: the desktop drop hook and its importer, which
-    /// looks for the drop target under the main canvas's raycaster.
+    /// looks for the drop target under the main canvas's raycaster. With ARKEN_FTP_BASE set
+    /// (e.g. ftp://127.0.0.1:2121), the community map upload's ftp://HOST/PATH goes to
+    /// ARKEN_FTP_BASE/HOST/PATH.
     /// </summary>
     public static void AddToMainScene(Transform canvas)
     {
+        ftpBase = Environment.GetEnvironmentVariable("ARKEN_FTP_BASE") ?? ftpBase;
+        if (ftpBase != null)
+            System.Net.WebRequest.RegisterPrefix("ftp://maps.example/", new FtpBase());
         var drop = new GameObject("DragDropImporter");
         drop.AddComponent<DragDropImporter>().caster = canvas.GetComponent<GraphicRaycaster>();
         drop.AddComponent<FileDragDropInitializer>();
@@ -40,6 +45,16 @@ public static class LibraryViews
         WidgetManager widgets = canvas.GetComponentInChildren<WidgetManager>(true);
         if (widgets != null)
             UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/Widgets/Export"), widgets.exportWidget.transform).SetActive(true);
+    }
+
+    static string ftpBase;
+
+    class FtpBase : System.Net.IWebRequestCreate
+    {
+        public System.Net.WebRequest Create(Uri uri)
+        {
+            return System.Net.WebRequest.Create(ftpBase.TrimEnd('/') + "/" + uri.Host + uri.PathAndQuery);
+        }
     }
 
     public static void Register()

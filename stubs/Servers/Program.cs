@@ -14,13 +14,18 @@ namespace Servers
 {
     public class Program
     {
-        /// <summary>Usage: Servers.exe PORT [DATA_FOLDER]. The folder holds accounts.txt, store-packs.txt, files/HOST/PATH and what is posted (posted/).</summary>
+        /// <summary>Usage: Servers.exe PORT [DATA_FOLDER [FTP_PORT]]. The folder holds accounts.txt, store-packs.txt, files/HOST/PATH, what is posted (posted/) and what is uploaded by FTP (uploads/ftp/).</summary>
         public static void Main(string[] args)
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 8765;
             string data = args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServerData");
             HttpListener listener = Serve(port, data);
             Console.WriteLine("Serving " + data + " on http://127.0.0.1:" + port + "/ (set ARKEN_WEB_BASE to this address)");
+            if (args.Length > 2)
+            {
+                Ftp.Serve(int.Parse(args[2]), data);
+                Console.WriteLine("FTP on ftp://127.0.0.1:" + args[2] + " (set ARKEN_FTP_BASE to this address)");
+            }
             while (listener.IsListening) System.Threading.Thread.Sleep(500);
         }
 
@@ -176,7 +181,7 @@ namespace Servers
             return ReadData("accounts.txt").Split('\n').Where(l => l.Length > 0).Select(l => l.Split('|')).ToList();
         }
 
-        bool Known(string user, string password)
+        internal bool Known(string user, string password)
         {
             string secret;
             lock (fileLock) secrets.TryGetValue((user ?? "").ToLowerInvariant(), out secret);

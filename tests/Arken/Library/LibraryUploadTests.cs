@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Tests.Arken.Library
+{
+    /// <summary>The community map upload, in the running main scene with ARKEN_FTP_BASE pointing at the servers' FTP stand-in.</summary>
+    public class LibraryUploadTests : Tests.Arken.Core.ToolkitFolder, IDisposable
+    {
+        readonly TcpListener ftp;
+
+        public LibraryUploadTests()
+        {
+            try
+            {
+                Directory.CreateDirectory(Path.Combine(folder, "server"));
+                File.WriteAllText(Path.Combine(folder, "server", "accounts.txt"), "mapper|pw1|m@example.org\n");
+                ftp = Servers.Ftp.Serve(0, Path.Combine(folder, "server"));
+                Environment.SetEnvironmentVariable("ARKEN_FTP_BASE", "ftp://127.0.0.1:" + ((IPEndPoint)ftp.LocalEndpoint).Port);
+                StartMainScene();
+            }
+            catch { ((IDisposable)this).Dispose(); throw; }
+        }
+
+        void IDisposable.Dispose()
+        {
+            ftp?.Stop();
+            Environment.SetEnvironmentVariable("ARKEN_FTP_BASE", null);
+            base.Dispose();
+        }
+
+        // library-31
+        [Fact]
+        public void TheUploadButtonSendsTheOpenMapToTheFtpServer()
+        {
+            ConfigFileManager.SetConfigVariable("UploadUsername", "mapper");
+            ConfigFileManager.SetConfigVariable("UploadPassword", "pw1");
+            MapManagerUpgrade.instance.NewMapPublic();
+            EngineHost.RunFrame();
+            MapManagerUpgrade.SaveMap();
+            EngineHost.RunFrame();
+            UnityEngine.Object.FindObjectOfType<TextEntryPrompt>().textInput.text = "Crypt";
+            Input.SetKey(KeyCode.Return, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Return, false);
+            EngineHost.RunFrames(5);
+            string map = FilePathLocation.ReturnMapBasePath() + "Crypt.rwmap";
+
+            // The panel as the scene holds it: the accept box enables the upload button, whose click starts the upload.
+            var panel = new GameObject("CommunityUpload");
+            panel.SetActive(false);
+            var upload = panel.AddComponent<CommunityUpload>();
+            upload.statusText = panel.AddComponent<DrasavoText>();
+            upload.progressSlider = new GameObject("Progress").AddComponent<DrasavoSlider>();
+            upload.uploadButton = new GameObject("Upload", typeof(DrasavoText)).AddComponent<TextButton>();
+            upload.uploadButton.textComponent = upload.uploadButton.GetComponent<DrasavoText>();
+            upload.uploadButton.onClick.AddListener(upload.StartMapUpload);
+            upload.acceptCheckbox = new GameObject("Accept").AddComponent<ArkenCheckbox>();
+            upload.acceptCheckbox.onValueChanged.AddListener(upload.SetAccept);
+            panel.SetActive(true);
+            upload.acceptCheckbox.isOn = true;
+            ExecuteEvents.Execute(upload.uploadButton.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+
+            string uploaded = Path.Combine(folder, "server", "uploads", "ftp", "maps.example", "Maps", "Crypt.rwmap");
+            // One 1024-byte chunk a frame.
+            for (long i = 0; i < new FileInfo(map).Length / 1024 + 600 && !File.Exists(uploaded); i++)
+                EngineHost.RunFrame();
+            Assert.Equal(File.ReadAllBytes(map), File.ReadAllBytes(uploaded));
+        }
+    }
+}
