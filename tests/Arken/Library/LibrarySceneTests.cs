@@ -94,6 +94,83 @@ namespace Tests.Arken.Library
             Assert.Contains("\"img\":\"modules/Cave-Level/maps/Cave-Level.jpg\"", records);
         }
 
+        // library-20
+        [Fact]
+        public void AnImageExportWritesAPNGOfTheSelectedArea()
+        {
+            export.SetExportCategory("Image");
+            export.fileFormatDropdown.value = export.fileFormatDropdown.options.FindIndex(o => o.text == "PNG");
+            DragArea(new Vector2(800, 400), new Vector2(1100, 600));
+            string png = Path.Combine(folder, "Map.png");
+
+            FileBrowser.QueueResult(png);
+            export.ExportMap();
+            RunUntil(() => File.Exists(png));
+
+            var image = new Texture2D(2, 2);
+            Assert.True(image.LoadImage(File.ReadAllBytes(png)));
+            Assert.True(image.width > image.height);
+        }
+
+        // library-21
+        [Fact]
+        public void AUVTTExportHoldsTheMapSizeTheGridAndTheImage()
+        {
+            export.SetExportCategory("UVTT");
+            DragArea(new Vector2(800, 400), new Vector2(1100, 600));
+            string uvtt = Path.Combine(folder, "Map.uvtt");
+
+            FileBrowser.QueueResult(uvtt);
+            export.ExportMap();
+            RunUntil(() => File.Exists(uvtt) && File.ReadAllText(uvtt).TrimEnd().EndsWith("}"));
+
+            var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(uvtt));
+            Assert.Equal(export.ppiInput.text, (string)json["resolution"]["pixels_per_grid"]);
+            Assert.True((float)json["resolution"]["map_size"]["x"] > 0);
+            Assert.NotEmpty((string)json["image"]);
+        }
+
+        // library-21
+        [Fact]
+        public void AFantasyGroundsExportPutsTheGridXMLNextToTheImage()
+        {
+            export.SetExportCategory("VTT");
+            export.vttPlatformDropdown.value = export.vttPlatformDropdown.options.FindIndex(o => o.text == "Fantasy Grounds Unity");
+            export.fileFormatDropdown.value = export.fileFormatDropdown.options.FindIndex(o => o.text == "JPG");
+            DragArea(new Vector2(800, 400), new Vector2(1100, 600));
+            string xml = Path.Combine(folder, "Map.xml");
+
+            FileBrowser.QueueResult(Path.Combine(folder, "Map.jpg"));
+            export.ExportMap();
+            RunUntil(() => File.Exists(xml) && File.ReadAllText(xml).EndsWith("</root>"));
+
+            Assert.True(File.Exists(Path.Combine(folder, "Map.jpg")));
+            Assert.Contains("<gridsize>" + export.ppiInput.text + "," + export.ppiInput.text + "</gridsize>", File.ReadAllText(xml));
+        }
+
+        // library-21
+        [Fact]
+        public void AFoundryV10ModuleHoldsTheSceneInItsScenesDB()
+        {
+            MapManagerUpgrade.CurrentMapMeta.SetName("Cave Level");
+            export.SetExportCategory("VTT");
+            export.vttPlatformDropdown.value = export.vttPlatformDropdown.options.FindIndex(o => o.text == "FoundryVTT");
+            export.fileFormatDropdown.value = export.fileFormatDropdown.options.FindIndex(o => o.text == "PNG");
+            export.foundryModuleExportToggle.isOn = true;
+            export.foundryModuleOption.value = 1;
+            DragArea(new Vector2(800, 400), new Vector2(1100, 600));
+            string module = FilePathLocation.dataPath + "FoundryVTT Exports/Cave-Level/";
+
+            FileBrowser.QueueResult(Path.Combine(folder, "Cave Level.png"));
+            export.ExportMap();
+            RunUntil(() => File.Exists(module + "packs/scenes.db"));
+            EngineHost.RunFrames(10);
+
+            Assert.Contains("\"path\": \"packs/scenes.db\",", File.ReadAllText(module + "module.json"));
+            Assert.True(File.Exists(module + "maps/Cave-Level.png"));
+            Assert.Contains("modules/Cave-Level/maps/Cave-Level.png", File.ReadAllText(module + "packs/scenes.db"));
+        }
+
         // library-17
         [Fact]
         public void ANoteDraggedOntoAFolderOfTheLibraryMovesIntoIt()
