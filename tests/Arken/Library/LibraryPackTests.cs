@@ -4,6 +4,8 @@ using Crosstales.FB;
 using ICSharpCode.SharpZipLib.Zip;
 using Tests.Arken.Launcher;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests.Arken.Library
@@ -34,6 +36,67 @@ namespace Tests.Arken.Library
                 Assert.True(run.RunUntil(() => Object.FindObjectOfType<AlertPrompt>() != null));
                 Assert.Equal("Goblin", ((ArkenNoteUpgradeMeta)FilesManager.LoadFile(notes + "Goblin.rwmeta")).Name);
                 Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(notes + "Goblin.rwnote"));
+            }
+        }
+
+        /// <summary>
+        /// A tile of the Launcher's pack store for that pack, as the store's creator row makes it (the start builds no
+        /// pack store; the object holding the Launcher carries the scene's "Launcher" tag the tile looks for).
+        /// </summary>
+        static PackUI PackTile(LauncherRun run, PackInfo info)
+        {
+            run.Get<global::Launcher>().gameObject.tag = "Launcher";
+            var tile = new GameObject("Pack").AddComponent<PackUI>();
+            tile.packName = new GameObject("Name").AddComponent<DrasavoText>();
+            tile.packVersion = new GameObject("Version").AddComponent<DrasavoText>();
+            tile.myPackArt = new GameObject("Art").AddComponent<RawImage>();
+            tile.packInstallButton = new GameObject("Install");
+            tile.packUpdateButton = new GameObject("Update");
+            tile.packDeleteButton = new GameObject("Delete");
+            tile.packPurchaseButton = new GameObject("Purchase", typeof(OpenURL));
+            tile.Initialize(info);
+            return tile;
+        }
+
+        // library-24: PackUI's delete
+        [Fact]
+        public void DeletingAPackFromItsTileRemovesItsFolderOnceConfirmed()
+        {
+            using (var run = new LauncherRun(online: false))
+            {
+                string pack = InstallLocationManager.PackPath("AnnForest");
+                Directory.CreateDirectory(pack + "Tiles");
+                File.WriteAllText(pack + "Forest.rwmeta", "");
+                PackUI tile = PackTile(run, new PackInfo("Forest", "Ann", "AnnForest", true, new Texture2D(2, 2)));
+                Assert.True(tile.packDeleteButton.activeSelf);
+
+                tile.DeletePack();
+                Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+
+                Assert.True(run.RunUntil(() => !tile.packDeleteButton.activeSelf));
+                Assert.False(Directory.Exists(pack));
+            }
+        }
+
+        // library-24: PackUI's install and update stay behind the licence
+        [Fact]
+        public void AnUnlicensedPacksTileShowsItsDownloadedArtButRefusesToInstall()
+        {
+            using (var run = new LauncherRun())
+            {
+                string art = Path.Combine(run.ServerData, "files", "content.example", "StoreContent", "Pack Images Square", "QuavobexCastle.jpg");
+                Directory.CreateDirectory(Path.GetDirectoryName(art));
+                File.WriteAllBytes(art, new Texture2D(8, 4).EncodeToJPG());
+                run.SignIn();
+                PackUI tile = PackTile(run, new PackInfo("Castle", "Quavobex", "QuavobexCastle"));
+
+                Assert.True(run.RunUntil(() => tile.myPackArt.texture != null));
+                Assert.Equal(8, tile.myPackArt.texture.width);
+                Assert.False(tile.packInstallButton.activeSelf);
+                Assert.False(tile.packUpdateButton.activeSelf);
+                ExecuteEvents.Execute(tile.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = 1 }, ExecuteEvents.pointerClickHandler);
+                Assert.False(Directory.Exists(InstallLocationManager.PackPath("QuavobexCastle")));
+                Assert.DoesNotContain("QuavobexCastle", UpdateManager.installQueue);
             }
         }
 

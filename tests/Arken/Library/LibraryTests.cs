@@ -400,5 +400,25 @@ namespace Tests.Arken.Library
                     zip.Cast<ZipEntry>().Select(e => e.Name).OrderBy(n => n));
             }
         }
+
+        // library-19, as a folder; content outside MyAssets is refused
+        [Fact]
+        public void ExportingAsAFolderCopiesTheOwnFilesAndRefusesPackContent()
+        {
+            DrasavoLibraryUpgrade.Initialize();
+            new GameObject("Dispatcher").AddComponent<ThreadDispatcher>();
+            string meta = UserNote("Goblin");
+            string pack = InstallPack("Castle", "Quavobex", true);
+            ContentExport.Initialize();
+
+            ContentExport.AddFilesToMove(meta.Substring(data.Length));
+            ContentExport.AddFilesToMove(pack.Substring(data.Length) + "Castle.rwmeta");
+            EngineHost.RunFrame();
+            ContentExport.Export("MyExport", false);
+
+            Assert.Equal(new[] { "Goblin.rwmeta", "Goblin.rwnote" }, Directory.GetFiles(data + "Export/MyExport/Encyclopedia/Notes").Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Single(Directory.GetFiles(data + "Export/MyExport", "*", SearchOption.AllDirectories).Where(f => f.EndsWith(".rwmeta")));
+            Assert.True(File.Exists(meta));
+        }
     }
 }
