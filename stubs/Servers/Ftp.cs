@@ -89,7 +89,11 @@ namespace Servers
             switch (command)
             {
                 case "PWD": return "257 \"" + cwd + "\" is the current directory";
-                case "CWD": cwd = Resolve(argument) ?? cwd; return "250 OK";
+                case "CWD":
+                    string folder = Resolve(argument);
+                    if (folder == null) return "550 Not allowed";
+                    cwd = folder;
+                    return "250 OK";
                 case "TYPE": return "200 OK";
                 case "PASV":
                 case "EPSV":
