@@ -142,6 +142,8 @@ public static class AudioViews
     /// </summary>
     public static void AddToMainScene(Transform canvas)
     {
+        // The map's tile holder sits under the map object: MapAmbienceManager's rays skip the emitter's grandparent.
+        GameObject.FindGameObjectWithTag("MapTileHolder").transform.SetParent(new GameObject("Map").transform);
         Resources.Register("Prefabs/Music/Sounds/AmbientSound", () => new GameObject("AmbientSound").AddComponent<AmbientSound>().gameObject);
         Resources.Register("Prefabs/Music/Sounds/OneOffSFX", () =>
         {

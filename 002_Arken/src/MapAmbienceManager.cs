@@ -12,30 +12,79 @@ public class MapAmbienceManager : MonoBehaviour
 
 	public static void Initialize()
 	{
+		_ambiences = new Dictionary<ContentItem, List<MapObjectUpgrade>>();
+		_listeners = new List<MapObjectUpgrade>();
+		hasListeners = false;
+		// Volumes are rechecked whenever a listener token moves or the listener set changes; a map
+		// cleared for another starts with no emitters or listeners.
+		MapManagerUpgrade.OnListenerPositionChanged -= MapPositionUpdated;
+		MapManagerUpgrade.OnListenerPositionChanged += MapPositionUpdated;
+		MapManagerUpgrade.OnMapCleared -= NewMapLoaded;
+		MapManagerUpgrade.OnMapCleared += NewMapLoaded;
 	}
 
 	public static void NewMapLoaded()
 	{
+		_ambiences.Clear();
+		_listeners.Clear();
+		hasListeners = false;
 	}
 
 	public static void LoadMapAmbiences()
 	{
+		if (hasListeners)
+		{
+			MapPositionUpdated();
+		}
 	}
 
 	public static void RegisterListener(MapObjectUpgrade u)
 	{
+		if (!_listeners.Contains(u))
+		{
+			_listeners.Add(u);
+		}
+		hasListeners = true;
 	}
 
 	public static void DeregisterListener(MapObjectUpgrade u)
 	{
+		_listeners.Remove(u);
+		hasListeners = _listeners.Count > 0;
 	}
 
+	/// <summary>
+	/// Emitters are grouped by the ambience preset they play, looked up by path as the object's own
+	/// volume pass does.
+	/// </summary>
 	public static void RegisterAmbience(MapObjectUpgrade u)
 	{
+		ContentItem preset = ArkenLibraryUpgrade.GetContentForRelativeFilePath(u.MyTile.TileInfo.Ambience.Path);
+		if (preset == null)
+		{
+			return;
+		}
+		if (!_ambiences.ContainsKey(preset))
+		{
+			_ambiences.Add(preset, new List<MapObjectUpgrade>());
+		}
+		if (!_ambiences[preset].Contains(u))
+		{
+			_ambiences[preset].Add(u);
+		}
+		LoadMapAmbiences();
 	}
 
 	public static void DeregisterAmbience(MapObjectUpgrade u)
 	{
+		foreach (ContentItem key in _ambiences.Keys.ToList())
+		{
+			_ambiences[key].Remove(u);
+			if (_ambiences[key].Count == 0)
+			{
+				_ambiences.Remove(key);
+			}
+		}
 	}
 
 	/// <summary>

@@ -1,0 +1,81 @@
+using System;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Tests.Arken.Audio
+{
+    /// <summary>Positional ambience on the map, in the Toolkit's running main scene, started behind the gate.</summary>
+    public class MapAmbienceTests : Tests.Arken.Core.ToolkitFolder
+    {
+        public MapAmbienceTests() { StartMainScene(); }
+
+        static void Click(GameObject target)
+        {
+            ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrames(2);
+        }
+
+        static void Answer(string text)
+        {
+            TextEntryPrompt prompt = UnityEngine.Object.FindObjectOfType<TextEntryPrompt>();
+            prompt.textInput.text = text;
+            prompt.AnswerPrompt();
+            EngineHost.RunFrames(5);
+        }
+
+        /// <summary>
+        /// audio-8 (positional): the Toolkit's Ambience marker placed from the ambience menu is heard by a listener token at
+        /// the volume its distance gives, and not at all once a sound-blocking wall stands between them.
+        /// </summary>
+        [Fact]
+        public void MapAmbienceIsHeardByAListenerTokenUnlessASoundBlockingWallStandsBetween()
+        {
+            MapManagerUpgrade.UnloadMap();
+            MapManagerUpgrade.instance.NewMapPublic();
+            EngineHost.RunFrames(2);
+            AmbienceMenu.instance.CreateAmbiencePreset();
+            Answer("Stream");
+            ContentItem stream = DrasavoLibraryUpgrade.GetContentForFilepath(FilePathLocation.ReturnAmbiencePresetBasePath() + "Stream.rwamb");
+
+            // The volume passes run in the frame loop, whose exceptions are logged.
+            string errors = "";
+            Application.LogCallback logged = (c, st, t) => { if (t == LogType.Exception) errors += c + "\n" + st; };
+            Application.logMessageReceived += logged;
+            // The preset's row, clicked, offers "Add to map": the marker goes under the screen's centre.
+            Click(Assert.Single(AmbienceMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>()).gameObject);
+            Click(Array.Find(UnityEngine.Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == "Add to map").gameObject);
+            MapObjectUpgrade marker = Assert.Single(UnityEngine.Object.FindObjectsOfType<MapObjectUpgrade>());
+            Assert.True(marker.MyTile.TileInfo.Ambience.Active);
+            Vector2 at = marker.transform.position;
+
+            // A note with a listening field placed as a token 19.2 units to the right (as the map's "Create note" places
+            // one, without opening its window): radius 12.8, falloff 25.6 and volume 1 give 0.5.
+            ArkenNoteUpgrade scout = new ArkenNoteUpgrade("Scout");
+            scout.Fields.AddListenerField();
+            string note = FilePathLocation.ReturnNotesPath() + "Scout";
+            FilesManager.SaveFile(scout, note + ".rwnote");
+            ArkenNoteUpgradeMeta meta = new ArkenNoteUpgradeMeta(scout);
+            FilesManager.SaveFile(meta, note + ".rwmeta");
+            Transform holder = GameObject.FindGameObjectWithTag("MapTileHolder").transform;
+            GameObject token = UnityEngine.Object.Instantiate(GameObjectReference.instance.mapBaseObject, holder);
+            token.transform.position = at + new Vector2(19.2f, 0f);
+            DrasavoMapTileUpgradeBase tile = new DrasavoMapTileUpgradeBase(new DrasavoTilePresetContentLink(new ContentItem(note + ".rwmeta", meta)), MapOptions.ObjectPlacementType.ContentLink, MapOptions.PlacementType.Single);
+            tile.TileInfo.SetPosition(token.transform.position);
+            token.GetComponent<MapObjectUpgrade>().Initialize(tile);
+            EngineHost.RunFrames(2);
+            Assert.Equal(0.5f, stream.As<AmbiencePreset>().Volume, 2);
+
+            // A wall drawn across the line between them with the barrier tool (sound blocking on by default).
+            BarrierTilePlacement wall = new BarrierTilePlacement();
+            wall.StartPlacement(null, at + new Vector2(8f, -5f), holder);
+            wall.StartPlacement(null, at + new Vector2(8f, 5f), holder);
+            wall.EndPlacement(null, at + new Vector2(8f, 5f), holder);
+            MapManagerUpgrade.ListenerUpdateRequired(); // as dragging the token raises
+            EngineHost.RunFrames(2);
+            Assert.Equal(0f, stream.As<AmbiencePreset>().Volume);
+            Application.logMessageReceived -= logged;
+            Assert.True(errors == "", errors);
+        }
+    }
+}
