@@ -191,7 +191,7 @@ public class MapAmbienceManager : MonoBehaviour
 					}
 					if (!flag && AmbiencePlayer.ContainsAmbiencePresetFile(item2.MyTile.TileInfo.Ambience.Path))
 					{
-						AmbiencePlayer.SetQueuedVolume(key3, GetVolumeForDistance(num, item2));
+						AmbiencePlayer.SetQueuedVolume(key3, GetVolumeForDistance(num, item2) * MapOptions.mapAmbienceVolume);
 					}
 				}
 			}

@@ -49,8 +49,10 @@ namespace Tests.Arken.Audio
             Assert.True(marker.MyTile.TileInfo.Ambience.Active);
             Vector2 at = marker.transform.position;
 
-            // A note with a listening field placed as a token 19.2 units to the right (as the map's "Create note" places
-            // one, without opening its window): radius 12.8, falloff 25.6 and volume 1 give 0.5.
+            // The settings' map ambience volume at a half, and a note with a listening field placed as a token 19.2 units to
+            // the right (as the map's "Create note" places one, without opening its window): radius 12.8, falloff 25.6 and
+            // volume 1 give 0.5 of that half.
+            new GameObject("Map ambience volume", typeof(UnityEngine.UI.Slider)).AddComponent<SetMapAmbienceVolume>().SetVolume(0.5f);
             ArkenNoteUpgrade scout = new ArkenNoteUpgrade("Scout");
             scout.Fields.AddListenerField();
             string note = FilePathLocation.ReturnNotesPath() + "Scout";
@@ -64,7 +66,7 @@ namespace Tests.Arken.Audio
             tile.TileInfo.SetPosition(token.transform.position);
             token.GetComponent<MapObjectUpgrade>().Initialize(tile);
             EngineHost.RunFrames(2);
-            Assert.Equal(0.5f, stream.As<AmbiencePreset>().Volume, 2);
+            Assert.Equal(0.25f, stream.As<AmbiencePreset>().Volume, 2);
 
             // A wall drawn across the line between them with the barrier tool (sound blocking on by default).
             BarrierTilePlacement wall = new BarrierTilePlacement();
