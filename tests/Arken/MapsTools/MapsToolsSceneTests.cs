@@ -313,6 +313,53 @@ namespace Tests.Arken.MapsTools
             Assert.Empty(Object.FindObjectsOfType<MapBookmarkIndicatorIcon>());
         }
 
+        /// <summary>Right-clicks the bookmark icon and picks the entry of its menu.</summary>
+        static void IconMenu(MapBookmarkIndicatorIcon icon, string entry)
+        {
+            icon.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
+            EngineHost.RunFrame();
+            RightClickButton2 button = Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == entry);
+            ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrames(2);
+        }
+
+        /// <summary>maps-tools-18: a bookmark icon's right-click menu sets the bookmark's description (answering the prompt) and its rim colour, each marking the map unsaved; "Remove bookmark" takes it off the map with its icon.</summary>
+        [Fact]
+        public void BookmarkIconMenuEditsAndRemovesTheBookmark()
+        {
+            ArkenMapUpgrade map = MapManagerUpgrade.CurrentMap;
+            var bookmark = new MapBookmark("C", "Cave", new Vector2(1f, 2f), 0);
+            map.AddBookmark(bookmark);
+            var widget = new GameObject("BookmarksWidget").AddComponent<BookmarksWidget>();
+            widget.ToggleBookmarkVisibility();
+            try
+            {
+                MapBookmarkIndicatorIcon icon = Object.FindObjectsOfType<MapBookmarkIndicatorIcon>().First(i => i.bookmarkNameText.Text == "C");
+                map.RemoveUnsavedFlag();
+                IconMenu(icon, "Set Description");
+                TextEntryPrompt prompt = Object.FindObjectOfType<TextEntryPrompt>();
+                Assert.Equal("Cave", prompt.textInput.text);
+                prompt.textInput.text = "Lower cave";
+                prompt.AnswerPrompt();
+                EngineHost.RunFrames(2);
+                Assert.Equal("Lower cave", bookmark.Description);
+                Assert.Equal("Lower cave", icon.bookmarkDescriptionText.Text);
+                Assert.True(map.UnsavedChanges);
+
+                map.RemoveUnsavedFlag();
+                IconMenu(icon, "Rim colour");
+                PromptManager.GetColourPrompt.GetComponent<AColorPicker>().SetColor(Color.red);
+                Assert.Equal(Color.red, bookmark.RimColour);
+                Assert.Equal(Color.red, icon.rimImage.color);
+                Assert.True(map.UnsavedChanges);
+
+                IconMenu(icon, "Remove bookmark");
+                Assert.DoesNotContain(bookmark, map.Bookmarks);
+                Assert.True(icon == null);
+            }
+            finally { if (MapOptions.bookmarksVisible) widget.ToggleBookmarkVisibility(); }
+        }
+
         /// <summary>maps-tools-46: the transform hotkeys move the selection a square and turn it 45 degrees (clockwise = negative).</summary>
         [Fact]
         public void TransformHotkeysMoveAndTurnTheSelection()

@@ -612,5 +612,38 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(new Vector2(4, 50f), snap.CanSnap(300f, 400f, -100f, 40f));
             Assert.Equal(Vector2.zero, snap.CanSnap(180f, 280f, 100f, 200f));
         }
+
+        /// <summary>maps-tools-27: a map saved with the old effect list opens with each old effect turned into its new kind, its values carried over: float up (and sideways for the horizontal one), rotate (about the pivot when its second value is 1, speed unsigned), shake, tile scroll (direction and speed from its x/y speeds).</summary>
+        [Fact]
+        public void OldEffectsAreConvertedWhenTheMapIsOpened()
+        {
+            var preset = new DrasavoTilePresetBase("Torch", "Dungeon Pack", "Someone", DrasavoTile.TileType.Object);
+            IObjectEffect[] old = { new TileEffectFloat(), new TileEffectHFloat(), new TileEffectRotate(), new TileEffectRotate(), new TileEffectShake(), new TileEffectTileScroll() };
+            old[0].SetProperty1(0.8f);
+            old[1].SetProperty2(3f);
+            old[2].SetProperty1(-20f);
+            old[3].SetProperty2(1f);
+            old[4].SetProperty1(0.3f);
+            old[5].SetProperty1(0f);
+            old[5].SetProperty2(2f);
+            typeof(DrasavoTilePresetBase).GetField("_effects", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(preset, new System.Collections.Generic.List<IObjectEffect>(old));
+            FilePathLocation.SetPaths(Path.Combine(folder, "data"));
+            var map = new ArkenMapUpgrade("Old");
+            map.AddTile(new DrasavoMapTileUpgradeBase(preset));
+            string path = FilePathLocation.ReturnMapBasePath() + "Old.rwmap";
+            Assert.True(FilesManager.SaveFile(map, path));
+
+            var effects = ((ArkenMapUpgrade)FilesManager.LoadFile(path)).AllTilesPlaced[0].TileInfo.AllEffectsNew;
+            Assert.Equal(new[] { typeof(ObjectEffectFloat), typeof(ObjectEffectFloat), typeof(ObjectEffectRotate), typeof(ObjectEffectRotatePivot), typeof(ObjectEffectShake), typeof(ObjectEffectTileScroll) }, effects.ConvertAll(e => e.GetType()));
+            var up = (ObjectEffectFloat)effects[0];
+            var sideways = (ObjectEffectFloat)effects[1];
+            Assert.Equal((0f, 0.8f, 1f), (up.Direction, up.Distance, up.Speed));
+            Assert.Equal((90f, 0.5f, 3f), (sideways.Direction, sideways.Distance, sideways.Speed));
+            Assert.Equal(20f, ((ObjectEffectRotate)effects[2]).Speed);
+            Assert.Equal(20f, ((ObjectEffectRotatePivot)effects[3]).Speed);
+            Assert.Equal(0.3f, ((ObjectEffectShake)effects[4]).Intensity);
+            var scroll = (ObjectEffectTileScroll)effects[5];
+            Assert.Equal((180f, 2f), (scroll.Direction, scroll.Speed));
+        }
     }
 }
