@@ -132,7 +132,7 @@ public static class MapsToolsViews
     /// <summary>
     /// The map tools' managers in the main scene, each setting the static instance the Toolkit
     /// reaches: camera movement with the grid (one object, as GridManagement finds MapMovement
-    /// beside it), rotation, the ambient light, the status overlays and the widget strip with
+    /// beside it), rotation, the animation stepper, the video thumbnailer, the ambient light, the status overlays and the widget strip with
     /// one tinted widget per slot.
     /// </summary>
     public static void AddToMainScene(Transform canvas)
@@ -172,6 +172,10 @@ public static class MapsToolsViews
         player.uiCam = GameObject.FindGameObjectWithTag("PlayerMapUICam").GetComponent<Camera>();
 
         Plain("RotateMap", typeof(RotateMap));
+        Plain("AnimationManager", typeof(AnimationManager));
+        // Imported videos get their thumbnails from a frame this player opens.
+        GameObject thumbnails = Plain("VideoThumbnailGenerator", typeof(RenderHeads.Media.AVProVideo.MediaPlayer), typeof(VideoThumbnailGenerator));
+        thumbnails.GetComponent<VideoThumbnailGenerator>().mp = thumbnails.GetComponent<RenderHeads.Media.AVProVideo.MediaPlayer>();
         GameObject ambient = Plain("AmbientLight", typeof(Light));
         AmbientLight light = ambient.AddComponent<AmbientLight>();
         light.colorsForTime = new Gradient();

@@ -20,9 +20,10 @@ namespace RenderHeads.Media.AVProVideo
     }
 
     /// <summary>
-    /// Keeps the playback state honestly (open, playing, looping, volume, rate, position). With no
-    /// decoder the video size stays 0 and no frames come; a file that does not exist raises an Error
-    /// event with LoadFailed.
+    /// Keeps the playback state honestly (open, playing, looping, volume, rate, position). No frames
+    /// are decoded: the video size and length are what an MP4/MOV file's headers declare (0 for any
+    /// other file); playback runs through that length at the rate and, not looping, ends with a
+    /// FinishedPlaying event. A file that does not exist raises an Error event with LoadFailed.
     /// </summary>
     public class MediaPlayer : MonoBehaviour
     {
@@ -69,6 +70,7 @@ namespace RenderHeads.Media.AVProVideo
                 return false;
             }
             path = filePath;
+            info.Read(filePath);
             control.looping = m_Loop;
             control.muted = m_Muted;
             control.playing = autoPlay;
@@ -95,6 +97,23 @@ namespace RenderHeads.Media.AVProVideo
         }
 
         internal bool IsOpen { get { return path != null; } }
+
+        void Update()
+        {
+            if (!control.playing || info.lengthMs <= 0f)
+                return;
+            control.positionMs += Time.deltaTime * 1000f * control.rate;
+            if (control.positionMs < info.lengthMs)
+                return;
+            if (control.looping)
+            {
+                control.positionMs %= info.lengthMs;
+                return;
+            }
+            control.positionMs = info.lengthMs;
+            control.playing = false;
+            Events.Invoke(this, MediaPlayerEvent.EventType.FinishedPlaying, ErrorCode.None);
+        }
     }
 
     public class MediaControl
@@ -126,8 +145,65 @@ namespace RenderHeads.Media.AVProVideo
 
     public class MediaInfo
     {
-        public int GetVideoWidth() { return 0; }
-        public int GetVideoHeight() { return 0; }
+        int width, height;
+        internal float lengthMs;
+
+        public int GetVideoWidth() { return width; }
+        public int GetVideoHeight() { return height; }
+
+        /// <summary>
+        /// Reads the movie header ('mvhd': time scale and duration) and the first visual track
+        /// header ('tkhd': width and height in 16.16 fixed point) of an MP4/MOV file's box tree.
+        /// </summary>
+        internal void Read(string filePath)
+        {
+            width = height = 0;
+            lengthMs = 0f;
+            using (var s = System.IO.File.OpenRead(filePath))
+                Walk(s, 0, s.Length);
+        }
+
+        void Walk(System.IO.Stream s, long start, long end)
+        {
+            var b = new byte[16];
+            for (long at = start; at + 8 <= end; )
+            {
+                s.Position = at;
+                if (s.Read(b, 0, 8) < 8) return;
+                long size = Big(b, 0, 4), body = at + 8;
+                string type = System.Text.Encoding.ASCII.GetString(b, 4, 4);
+                if (size == 1)
+                {
+                    if (s.Read(b, 8, 8) < 8) return;
+                    size = Big(b, 8, 8);
+                    body += 8;
+                }
+                else if (size == 0) size = end - at;
+                if (size < body - at || at + size > end) return;
+                s.Position = body;
+                int version = s.ReadByte();
+                if (type == "moov" || type == "trak")
+                    Walk(s, body, at + size);
+                else if (type == "mvhd" && s.Seek(body + (version == 1 ? 20 : 12), System.IO.SeekOrigin.Begin) > 0 && s.Read(b, 0, version == 1 ? 12 : 8) > 0)
+                {
+                    long scale = Big(b, 0, 4);
+                    if (scale > 0) lengthMs = Big(b, 4, version == 1 ? 8 : 4) * 1000f / scale;
+                }
+                else if (type == "tkhd" && width == 0 && s.Seek(body + 4 + (version == 1 ? 32 : 20) + 52, System.IO.SeekOrigin.Begin) > 0 && s.Read(b, 0, 8) == 8)
+                {
+                    width = (int)(Big(b, 0, 4) >> 16);
+                    height = (int)(Big(b, 4, 4) >> 16);
+                }
+                at += size;
+            }
+        }
+
+        static long Big(byte[] b, int at, int count)
+        {
+            long v = 0;
+            for (int i = 0; i < count; i++) v = (v << 8) | b[at + i];
+            return v;
+        }
     }
 
     /// <summary>The player's frame output; there is nothing to draw.</summary>

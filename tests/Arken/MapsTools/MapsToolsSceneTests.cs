@@ -360,6 +360,131 @@ namespace Tests.Arken.MapsTools
             finally { if (MapOptions.bookmarksVisible) widget.ToggleBookmarkVisibility(); }
         }
 
+        /// <summary>An installed pack tile of the given kind (its content in .rwfile, its meta beside it; a video as the content browser picks its variant), placed on the map with "Placement: Object Single" and a click, then selected.</summary>
+        static MapObjectUpgrade PlacePackTile(string name, DrasavoTileUpgrade.TileCategory category, object content)
+        {
+            string pack = FilePathLocation.ReturnPackPath("Someone", "Dungeon Pack");
+            var tile = new DrasavoTileUpgrade(name, "Dungeon Pack", "Someone", category);
+            tile.SetContent(content);
+            var meta = new ArkenTileMeta(tile);
+            string path = pack + "Media/Cartographer/" + name;
+            FilesManager.SaveFile(new ArkenPackMeta("Dungeon Pack", "Someone"), pack + "Dungeon Pack.rwmeta", false, true);
+            FilesManager.SaveFile(tile, path + ".rwfile", false, true);
+            FilesManager.SaveFile(meta, path + ".rwmeta", false, true);
+            DrasavoLibraryUpgrade.LoadPackMetas(pack);
+            DrasavoTilePresetBase preset = category == DrasavoTileUpgrade.TileCategory.Video ? new ArkenTilePresetVideo(meta) : new DrasavoTilePresetBase(meta);
+            preset.SetFilepath(path + ".rwmeta");
+            preset.SetDefaultPlacementType(MapOptions.ObjectPlacementType.Object);
+            SelectedContentManager.SetContentSelected(new System.Collections.Generic.List<DrasavoTilePresetBase> { preset });
+            PlaceMapTile.instance.ProcessCommand("Placement: Object Single");
+            Click(0.5f, 0.5f);
+            PlaceMapTile.instance.HardCancel();
+            MapObjectUpgrade placed = Object.FindObjectsOfType<MapObjectUpgrade>().Single(o => o.MyTile.TileInfo.PresetName == name);
+            TileManager.SelectTile(placed);
+            EngineHost.RunFrame();
+            return placed;
+        }
+
+        /// <summary>maps-tools-28: a placed animated tile holds the frame the animation panel goes to, then steps its frames at the rate the panel sets (a negative rate plays backwards, wrapping to the last frame); with looping off it stops on its last frame, and "destroy after playing" then removes it.</summary>
+        [Fact]
+        public void AnimatedTileStepsAtThePanelsRate()
+        {
+            // Animations run once a map has loaded: the blank map the program opens at start.
+            new GameObject("StartWithMapOpen").AddComponent<StartWithMapOpen>();
+            EngineHost.FrameDeltaTime = 0.1f;
+            EngineHost.RunFrames(4);
+            var frames = new System.Collections.Generic.List<DrasavoImage>();
+            for (int i = 0; i < 4; i++)
+            {
+                var image = new DrasavoImage();
+                image.SetTexRAW(new byte[4 * 4 * 4], 4, 4);
+                frames.Add(image);
+            }
+            MapObjectUpgrade flame = PlacePackTile("Flame", DrasavoTileUpgrade.TileCategory.Animated, frames);
+            TileAnimationProperties animation = flame.MyTile.TileInfo.Animation;
+            Assert.NotNull(flame.GetComponent<MapObjectAnimator>());
+            Assert.Equal(4, animation._noOfFrames);
+            var go = new GameObject("AnimationPanel");
+            go.SetActive(false);
+            var panel = go.AddComponent<AnimationPanel>();
+            panel.GoDirectlyToFrame(1f);
+            EngineHost.RunFrame();
+            Assert.Equal(0, animation._currentFrame);
+            panel.SetAnimationFramerate("-10");
+            panel.SetAnimationPlaying(true);
+            EngineHost.RunFrame();
+            Assert.Equal(3, animation._currentFrame);
+            EngineHost.RunFrame();
+            Assert.Equal(2, animation._currentFrame);
+
+            panel.SetAnimationFramerate("10");
+            panel.SetAnimationLooping(false);
+            panel.SetAnimationDestroyAfterPlaying(true);
+            EngineHost.RunFrame();
+            Assert.Equal(3, animation._currentFrame);
+            Assert.False(animation._playing);
+            Assert.False(flame.gameObject.activeSelf);
+        }
+
+        static byte[] Big(int v) => new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v };
+
+        static byte[] Box(string type, params byte[][] parts)
+        {
+            byte[] body = parts.SelectMany(p => p).ToArray();
+            return Big(8 + body.Length).Concat(System.Text.Encoding.ASCII.GetBytes(type)).Concat(body).ToArray();
+        }
+
+        /// <summary>A minimal MP4 file: its movie header (the length in ms, at 1000 per second) and one video track header (width x height).</summary>
+        static byte[] Mp4(int width, int height, int lengthMs)
+        {
+            return Box("moov", Box("mvhd", new byte[12], Big(1000), Big(lengthMs), new byte[80]), Box("trak", Box("tkhd", new byte[76], Big(width << 16), Big(height << 16))));
+        }
+
+        /// <summary>maps-tools-47: a placed video tile plays its file in the tile's video player, sized from the video's frame at 50 pixels an inch and clickable; it loops, and once the video panel turns looping off with "destroy after playing" on, it is removed when the video ends.</summary>
+        [Fact]
+        public void VideoTilePlaysAtItsSizeAndGoesAfterOnePlay()
+        {
+            string file = System.IO.Path.Combine(folder, "Falls.mp4");
+            System.IO.File.WriteAllBytes(file, Mp4(100, 50, 1000));
+            var video = new DrasavoVideo();
+            video.SetVideo(file);
+            MapObjectUpgrade falls = PlacePackTile("Falls", DrasavoTileUpgrade.TileCategory.Video, video);
+            var player = falls.GetComponent<RenderHeads.Media.AVProVideo.MediaPlayer>();
+            Assert.True(player.Control.IsPlaying());
+            float inch = UnitConversion.ConvertDistanceUnit(1f, UnitConversion.DistanceUnit.inch, UnitConversion.DistanceUnit.unity);
+            Assert.Equal(2f * inch, falls.MyTile.TileInfo.Scale.x, 4);
+            Assert.Equal(1f * inch, falls.MyTile.TileInfo.Scale.y, 4);
+            Assert.NotNull(falls.GetComponent<BoxCollider2D>());
+
+            var go = new GameObject("VideoPanel");
+            go.SetActive(false);
+            var panel = go.AddComponent<VideoPanel>();
+            EngineHost.FrameDeltaTime = 0.1f;
+            EngineHost.RunFrames(15);
+            Assert.True(falls.gameObject.activeSelf);
+            panel.SetVideoLooping(false);
+            panel.SetVideoDestroyAfterPlaying(true);
+            EngineHost.RunFrames(11);
+            Assert.False(falls.gameObject.activeSelf);
+        }
+
+        /// <summary>maps-tools-49: an imported video becomes a video tile whose thumbnail, a frame of the video's size (scaled to 128 wide), is saved in the tile and in its meta.</summary>
+        [Fact]
+        public void ImportedVideoGetsAThumbnailOfItsFrame()
+        {
+            string source = System.IO.Path.Combine(folder, "in", "Falls.mp4");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(source));
+            System.IO.File.WriteAllBytes(source, Mp4(160, 90, 1000));
+            string target = FilePathLocation.ReturnCartographerMediaPath("", "");
+            FileImporter.instance.ImportContent(new System.Collections.Generic.List<string> { source }, false, System.IO.Path.GetDirectoryName(source) + "/", target, "cartographer");
+            for (int i = 0; i < 200 && ((ArkenTileMeta)FilesManager.LoadFile(target + "Falls.rwmeta"))?.Thumbnail == null; i++)
+                EngineHost.RunFrame();
+
+            Texture2D thumbnail = ((ArkenTileMeta)FilesManager.LoadFile(target + "Falls.rwmeta")).Thumbnail.GetTexture();
+            Assert.Equal((128, 72), (thumbnail.width, thumbnail.height));
+            Assert.NotNull(((DrasavoTileUpgrade)FilesManager.LoadFile(target + "Falls.rwfile")).Thumbnail);
+        }
+
         /// <summary>maps-tools-46: the transform hotkeys move the selection a square and turn it 45 degrees (clockwise = negative).</summary>
         [Fact]
         public void TransformHotkeysMoveAndTurnTheSelection()
