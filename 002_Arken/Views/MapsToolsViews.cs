@@ -132,8 +132,8 @@ public static class MapsToolsViews
     /// <summary>
     /// The map tools' managers in the main scene, each setting the static instance the Toolkit
     /// reaches: camera movement with the grid (one object, as GridManagement finds MapMovement
-    /// beside it), rotation, the animation stepper, the video thumbnailer, the ambient light, the status overlays and the widget strip with
-    /// one tinted widget per slot.
+    /// beside it), rotation, the animation stepper, the video thumbnailer, the ambient light, the
+    /// status overlays and the widget strip with one tinted widget per slot.
     /// </summary>
     public static void AddToMainScene(Transform canvas)
     {
