@@ -440,15 +440,39 @@ namespace Tests.Arken.MapsTools
             return Box("moov", Box("mvhd", new byte[12], Big(1000), Big(lengthMs), new byte[80]), Box("trak", Box("tkhd", new byte[76], Big(width << 16), Big(height << 16))));
         }
 
-        /// <summary>maps-tools-47: a placed video tile plays its file in the tile's video player, sized from the video's frame at 50 pixels an inch and clickable; it loops, and once the video panel turns looping off with "destroy after playing" on, it is removed when the video ends.</summary>
-        [Fact]
-        public void VideoTilePlaysAtItsSizeAndGoesAfterOnePlay()
+        /// <summary>A pack video of 100x50 pixels lasting a second, placed on the map and selected.</summary>
+        MapObjectUpgrade PlaceVideo()
         {
             string file = System.IO.Path.Combine(folder, "Falls.mp4");
             System.IO.File.WriteAllBytes(file, Mp4(100, 50, 1000));
             var video = new DrasavoVideo();
             video.SetVideo(file);
-            MapObjectUpgrade falls = PlacePackTile("Falls", DrasavoTileUpgrade.TileCategory.Video, video);
+            return PlacePackTile("Falls", DrasavoTileUpgrade.TileCategory.Video, video);
+        }
+
+        /// <summary>maps-tools-47: a placed video converted to a note through its right-click menu becomes a content link that shows the note's icon video, playing, in the object's player.</summary>
+        [Fact]
+        public void VideoConvertedToANoteShowsItsVideoAsTheLink()
+        {
+            // The object's menu lists the quick access shortcuts, whose manager the main scene does not hold yet.
+            new GameObject("T3ShortcutManager").AddComponent<T3ShortcutManager>();
+            MapObjectUpgrade falls = PlaceVideo();
+            falls.TileRightClick();
+            EngineHost.RunFrame();
+            RightClickButton2 convert = Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Convert to note/token");
+            ExecuteEvents.Execute(convert.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrames(3);
+
+            Assert.IsType<TileRendererContentLinkVideo>(falls.Renderer);
+            Assert.True(falls.GetComponent<RenderHeads.Media.AVProVideo.MediaPlayer>().Control.IsPlaying());
+            Assert.NotNull(falls.GetComponent<BoxCollider2D>());
+        }
+
+        /// <summary>maps-tools-47: a placed video tile plays its file in the tile's video player, sized from the video's frame at 50 pixels an inch and clickable; it loops, and once the video panel turns looping off with "destroy after playing" on, it is removed when the video ends.</summary>
+        [Fact]
+        public void VideoTilePlaysAtItsSizeAndGoesAfterOnePlay()
+        {
+            MapObjectUpgrade falls = PlaceVideo();
             var player = falls.GetComponent<RenderHeads.Media.AVProVideo.MediaPlayer>();
             Assert.True(player.Control.IsPlaying());
             float inch = UnitConversion.ConvertDistanceUnit(1f, UnitConversion.DistanceUnit.inch, UnitConversion.DistanceUnit.unity);
