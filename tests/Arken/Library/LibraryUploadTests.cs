@@ -66,9 +66,11 @@ namespace Tests.Arken.Library
             ExecuteEvents.Execute(upload.uploadButton.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 
             string uploaded = Path.Combine(folder, "server", "uploads", "ftp", "maps.example", "Maps", "Crypt.rwmap");
-            // One 1024-byte chunk a frame.
+            // One 1024-byte chunk a frame; the server keeps the file once the data connection closes.
             for (long i = 0; i < new FileInfo(map).Length / 1024 + 600 && !File.Exists(uploaded); i++)
                 EngineHost.RunFrame();
+            for (DateTime end = DateTime.UtcNow.AddSeconds(10); DateTime.UtcNow < end && !File.Exists(uploaded);)
+                System.Threading.Thread.Sleep(10);
             Assert.Equal(File.ReadAllBytes(map), File.ReadAllBytes(uploaded));
         }
     }
