@@ -194,7 +194,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact(Skip = "About one full run in 15 here (taskset -c 0,1) the program the Launcher starts does not write its report within 15 s (user file and config are written); passes alone and in 40+ other runs; cause not found")] // launcher-14 behind the checks; launcher-15: a pack stamp is cleared at start and not set for a pack not owned; launcher-16: what the Launcher leaves for the Toolkit's start gate
+        [Fact] // launcher-14 behind the checks; launcher-15: a pack stamp is cleared at start and not set for a pack not owned; launcher-16: what the Launcher leaves for the Toolkit's start gate
         public void LaunchWritesUserFileAndConfigAndStartsTheToolkit()
         {
             string meta = null;
@@ -209,6 +209,12 @@ namespace Tests.Arken.Launcher
                 using (var f = File.Create(meta)) new BinaryFormatter().Serialize(f, pack);
                 // A stand-in Toolkit at its default install path (beside the Launcher's folder).
                 LauncherRun.WriteProgram(Path.Combine(folder, "MastersToolkit", "MastersToolkit.exe"));
+                // The updater installed and no pack installed on its own: an install started at sign-in reads, after a pause,
+                // the folder it clears from the patcher's settings, which a launch in that pause points at the Toolkit's.
+                string launcher = Path.Combine(folder, "Launcher");
+                File.WriteAllText(Path.Combine(launcher, "config.cfg"), "AutoInstallBelveto=0\n");
+                LauncherRun.WriteVersion(Path.Combine(launcher, "LauncherPatcher"), "1.0.0");
+                File.WriteAllText(Path.Combine(launcher, "LauncherPatcher", "LauncherPatcher.exe"), "");
             }))
             {
                 Assert.False(ReadMeta(meta).Authorized("ann"));
