@@ -276,14 +276,11 @@ public static class NotesViews
 
     static UnityEngine.Object NoteWindow()
     {
-        GameObject go = Build<StandaloneNoteWindow>("NoteWindow");
-        ArkenWindowUI ui = go.AddComponent<ArkenWindowUI>();
-        ui.windowName = "NoteWindow";
-        ui.windowType = "note";
-        ui.defaultSize = new List<Vector2> { new Vector2(500, 700), new Vector2(600, 800), new Vector2(700, 900), new Vector2(800, 1000) };
-        ui.minSize = new List<Vector2> { new Vector2(300, 300), new Vector2(300, 300), new Vector2(300, 300), new Vector2(300, 300) };
-        Fill(ui, 0);
-        StandaloneNoteWindow w = go.GetComponent<StandaloneNoteWindow>();
+        GameObject go = CoreViews.Window("NoteWindow", "note");
+        go.SetActive(false);
+        StandaloneNoteWindow w = go.AddComponent<StandaloneNoteWindow>();
+        Fill(w, 0);
+        go.SetActive(true);
         FormatBar(w);
         w.noteScroll.gameObject.AddComponent<ScrollRectOverride>();
         w.contentHolder.gameObject.AddComponent<LayoutElement>();

@@ -109,7 +109,7 @@ namespace Tests.Arken.Notes
             Assert.Equal("Note text", w.GetComponentInChildren<DrasavoNoteFieldUIText>().fieldName.Text);
         }
 
-        // notes-11, notes-10: locking is saved in the note; undo brings back the note before a change.
+        // notes-11, notes-10: locking is saved in the note; undo brings back the note before a change, redo the change.
         [Fact]
         public void LockIsSaved_UndoRestoresFields()
         {
@@ -124,13 +124,15 @@ namespace Tests.Arken.Notes
             Assert.Equal(2, ((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Fields.GetFields.Count);
             w.Undo();
             Assert.Single(((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Fields.GetFields.Ordered);
+            w.Redo();
+            Assert.Equal(2, ((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Fields.GetFields.Count);
 
             w.ToggleNoteLock();
             Assert.True(w.Locked);
             Assert.True(((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Locked);
         }
 
-        // notes-4: the open note's layout is saved as a named template and offered when the next note is made.
+        // notes-4: the open note's layout is saved as a named template and offered when the next note is made; deleted, its file goes.
         [Fact]
         public void NoteLayout_SavedAsTemplate()
         {
@@ -145,6 +147,10 @@ namespace Tests.Arken.Notes
             Assert.IsType<ArkenNoteField5eSpellBlock>(template.Fields.AllFields.Single());
             string path = CreateFromTemplate("My Spell", "Frostbolt");
             Assert.IsType<ArkenNoteField5eSpellBlock>(((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Fields.AllFields.Single());
+
+            Object.FindObjectsOfType<NotePresetButton>().First(b => b.myButton.Text == "My Spell").Delete();
+            Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+            Assert.False(File.Exists(FilePathLocation.ReturnNotePresetsPath("", "") + "My Spell.rwnp"));
         }
 
         // notes-6, notes-12: the hover text goes to the note and its meta; a rename moves the files and the window follows.

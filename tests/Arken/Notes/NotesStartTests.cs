@@ -1,11 +1,12 @@
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests.Arken.Notes
 {
-    /// <summary>The notes managers in the Toolkit's started main scene (notes-1, notes-3, notes-5, notes-7, notes-9, notes-27, notes-28, notes-32).</summary>
+    /// <summary>The notes managers in the Toolkit's started main scene (notes-1, notes-2, notes-3, notes-5, notes-7, notes-9, notes-27, notes-28, notes-31, notes-32, notes-35).</summary>
     public partial class NotesStartTests : Tests.Arken.Core.ToolkitFolder, System.IDisposable
     {
         // The main scene's taskbar (DrasavoBar) stays subscribed to the library's static pack event after the run.
@@ -129,6 +130,86 @@ namespace Tests.Arken.Notes
             panel.SaveNote();
 
             Assert.Equal(new[] { "Lore", "Lore" }, ((ArkenNoteUpgrade)FilesManager.LoadFile(note)).Fields.AllFields.Select(f => f.Name));
+        }
+
+        // notes-2: a double-clicked note opens in a window of its own; clicked again, that window is raised, not doubled.
+        [Fact]
+        public void ADoubleClickedNoteOpensInItsOwnWindowOnce()
+        {
+            StartMainScene();
+            string note = CreateNote("Harbour");
+            GameObject button = EncyclopediaMenu.instance.folderArea.GetComponentInChildren<DrasavoFileButton>().gameObject;
+            void DoubleClick()
+            {
+                Input.SetMouseButton(0, true);
+                EngineHost.RunFrame();
+                Input.SetMouseButton(0, false);
+                EngineHost.RunFrame();
+                Input.SetMouseButton(0, true);
+                EngineHost.RunFrame();
+                ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+                Input.SetMouseButton(0, false);
+                EngineHost.RunFrames(30);
+            }
+
+            DoubleClick();
+            DoubleClick();
+
+            StandaloneNoteWindow window = Object.FindObjectsOfType<StandaloneNoteWindow>().Single(w => w != EncyclopediaMenu.instance.notePanel);
+            Assert.Equal(note, window.MyNoteContent.FullFilePath);
+        }
+
+        // notes-31: a full rebuild indexes the meta files and drops stale entries; a folder rebuilt without its subfolders keeps theirs.
+        [Fact]
+        public void TheIndexIsRebuiltFromTheMetaFilesWholeOrForOneFolder()
+        {
+            StartMainScene();
+            CreateNote("Lighthouse");
+            string notes = FilePathLocation.ReturnNotesPath("", "");
+            void Rebuild(System.Action start)
+            {
+                bool completed = false;
+                VoidEvent done = () => completed = true;
+                IndexFunctionsManager.OnIndexComplete += done;
+                start();
+                for (int i = 0; i < 600 && !completed; i++)
+                    EngineHost.RunFrame();
+                IndexFunctionsManager.OnIndexComplete -= done;
+                Assert.True(completed);
+            }
+
+            DrasavoIndex.SaveIndex(new System.Collections.Generic.List<ArkenIndexItem> { new ArkenIndexItem(notes + "Gone.rwmeta", "", "") });
+            Rebuild(() => IndexFunctionsManager.instance.FullIndexRebuild());
+            Assert.Equal("Lighthouse.rwmeta", Assert.Single(DrasavoIndex.Index).FileName);
+
+            DrasavoIndex.SaveIndex(new System.Collections.Generic.List<ArkenIndexItem> { new ArkenIndexItem(notes + "Gone.rwmeta", "", ""), new ArkenIndexItem(notes + "Deep/Old.rwmeta", "", "") });
+            Rebuild(() => IndexFunctionsManager.instance.PartialIndexRebuild("", "", "Encyclopedia/Notes", false));
+            Assert.Equal(new[] { "Old.rwmeta", "Lighthouse.rwmeta" }, DrasavoIndex.Index.Select(i => i.FileName));
+        }
+
+        // notes-35: a die type's colour picked in its options is kept in the config and shown when the options open again.
+        [Fact]
+        public void ADiceColourPickedForADieTypeIsKeptAndShownAgain()
+        {
+            StartMainScene();
+            ArkenColourSelector Swatch(string name) => NotesViews.Build<ArkenColourSelector>(name, null, typeof(UnityEngine.UI.Image)).GetComponent<ArkenColourSelector>();
+            SetDiceColourOptions options = NotesViews.Build<SetDiceColourOptions>("d20Colours", o =>
+            {
+                o.diceType = DeterministicDice.diceTypeList.d20;
+                o.diceColourSelector = Swatch("Dice");
+                o.textColourSelector = Swatch("Text");
+                o.resultColourSelector = Swatch("Result");
+            }).GetComponent<SetDiceColourOptions>();
+
+            options.BeginSetDiceColour();
+            EngineHost.RunFrame();
+            PickColour(Color.green);
+            options.diceColourSelector.GetComponent<UnityEngine.UI.Image>().color = Color.white;
+            options.gameObject.SetActive(false);
+            options.gameObject.SetActive(true);
+
+            Assert.Equal(Color.green, ConfigFileManager.GetVariable("Dice-d20-Colour", Color.blue));
+            Assert.Equal(Color.green, options.diceColourSelector.GetComponent<UnityEngine.UI.Image>().color);
         }
     }
 }
