@@ -204,7 +204,10 @@ public static class NotesViews
         notePanel.noteScroll.gameObject.AddComponent<ScrollRectOverride>();
         notePanel.contentHolder.gameObject.AddComponent<LayoutElement>();
         Build<EncyclopediaMenu>("EncyclopediaMenu", m => m.notePanel = notePanel).transform.SetParent(canvas, false);
-        Build<TaskbarSearch>("TaskbarSearch").transform.SetParent(canvas, false);
+        TaskbarSearch search = Build<TaskbarSearch>("TaskbarSearch").GetComponent<TaskbarSearch>();
+        // Typing in the search box runs the search, as the prefab wires it.
+        search.searchField.onValueChanged.AddListener(search.SetSearchText);
+        search.transform.SetParent(canvas, false);
     }
 
     /// <summary>A stat's token-indicator button shows its state on its own image.</summary>

@@ -211,5 +211,56 @@ namespace Tests.Arken.Notes
             Assert.Equal(Color.green, ConfigFileManager.GetVariable("Dice-d20-Colour", Color.blue));
             Assert.Equal(Color.green, options.diceColourSelector.GetComponent<UnityEngine.UI.Image>().color);
         }
+
+        // notes-27: the size and vision rows save what is typed and ticked; dark and night vision exclude each other.
+        [Fact]
+        public void TheSizeAndVisionRowsAreSavedInTheNote()
+        {
+            StartMainScene();
+            string note = CreateNote("Wolf");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            panel.BaseCategory.AddSizeField();
+            panel.BaseCategory.AddVisionField();
+            panel.RefreshWindow();
+            EngineHost.RunFrames(2);
+            DrasavoNoteFieldUIVision vision = panel.GetComponentInChildren<DrasavoNoteFieldUIVision>();
+
+            panel.GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUISize>().SetSize("2.5");
+            vision.SetVisionState(true);
+            vision.SetNightvision(true);
+            vision.SetDarkvision(true);
+
+            ArkenNoteUpgrade saved = (ArkenNoteUpgrade)FilesManager.LoadFile(note);
+            Assert.Equal(2.5f, saved.Fields.SizeField.SquareSize);
+            Assert.True(saved.Fields.VisionField.VisionActivated);
+            Assert.True(saved.Fields.VisionField.DarkVision);
+            Assert.False(saved.Fields.VisionField.NightVision);
+            Assert.False(vision.nightVisionCheckbox.isOn);
+        }
+
+        // notes-32: a term typed with a filter prefix and Enter becomes a filter chip the search keeps; removing the chip closes the search.
+        [Fact]
+        public void ATypedFilterBecomesAChipThatKeepsTheSearchUntilRemoved()
+        {
+            StartMainScene();
+            CreateNote("Goblin");
+            TaskbarSearch search = TaskbarSearch.instance;
+
+            search.searchField.ActivateInputField();
+            search.searchField.text = "type:note";
+            Input.SetKey(KeyCode.Return, true);
+            search.searchField.DeactivateInputField();
+            Input.SetKey(KeyCode.Return, false);
+            EngineHost.RunFrames(10);
+
+            SearchFilterBtn chip = Assert.Single(search.searchFilterHolder.GetComponentsInChildren<SearchFilterBtn>());
+            Assert.Equal("type: note", chip.myText.Text);
+            Assert.Equal("", search.searchField.text);
+            Assert.Equal("Goblin", Assert.Single(search.contentHolder.GetComponentsInChildren<DrasavoBaseMetaViewer>()).GetComponent<DrasavoTextImageButton>().Text);
+            chip.RemoveFilter();
+            EngineHost.RunFrames(3);
+            Assert.Empty(search.searchFilterHolder.GetComponentsInChildren<SearchFilterBtn>());
+            Assert.False(search.searchContentBox.activeSelf);
+        }
     }
 }
