@@ -237,22 +237,29 @@ namespace Tests.Arken.Notes
             Assert.Equal(indexed, Assert.Single(DrasavoIndex.Index).FullPathRelative);
         }
 
-        // notes-36: a world's description is saved in its .rworld; the selected world is selected again at start.
+        // notes-36: a world's description and the picture picked for it are saved in its .rworld; the selected world is selected again at start.
         [Fact]
         public void World_DescriptionSaved_SelectionRestored()
         {
-            NotesScene.Fresh();
+            string dir = NotesScene.Fresh();
             ContentItem world = NotesScene.NewWorld("Eldoria");
             SelectedWorldPanel panel = NotesViews.Build<SelectedWorldPanel>("SelectedWorldPanel").GetComponent<SelectedWorldPanel>();
+            File.WriteAllBytes(dir + "Map.png", new Texture2D(3, 2).EncodeToPNG());
+            Crosstales.FB.FileBrowser.QueueResult(dir + "Map.png");
 
             panel.Initialize(world);
             panel.DescriptionChanged("Islands of the west");
+            panel.SelectWorldImage();
+            EngineHost.RunFrames(2);
             WorldManager.SelectWorld(NotesScene.NewWorld("Other"));
             WorldManager.SelectWorld(world);
             WorldManager.Initialize();
 
             Assert.Equal(world.FullFilePath, WorldManager.CurrentWorld.FullFilePath);
-            Assert.Equal("Islands of the west", ((World)FilesManager.LoadFile(world.FullFilePath)).Description);
+            World saved = (World)FilesManager.LoadFile(world.FullFilePath);
+            Assert.Equal("Islands of the west", saved.Description);
+            Assert.Equal(3, saved.WorldImage.GetTexture(false).width);
+            Assert.Equal(Color.white, panel.worldImage.color);
         }
 
         // notes-37: campaigns are kept beside the selected world and come back when the world is selected again.
