@@ -17,8 +17,8 @@ namespace Tests.Arken.Notes
             EngineHost.RunFrame();
         }
 
-        /// <summary>Hovers the open menu's rows along the path (opening their submenus) and clicks the last.</summary>
-        static void Pick(params string[] path)
+        /// <summary>Hovers the open menu's rows along the path (opening their submenus) and gives the last.</summary>
+        static RightClickButton2 Hover(params string[] path)
         {
             var seen = new List<RightClickMenu2>();
             RightClickMenu2 menu = Object.FindObjectOfType<RightClickMenu2>();
@@ -26,17 +26,19 @@ namespace Tests.Arken.Notes
             {
                 seen.Add(menu);
                 RightClickButton2 row = menu.buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == path[i]);
-                var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
                 if (i == path.Length - 1)
-                {
-                    ExecuteEvents.Execute(row.gameObject, pointer, ExecuteEvents.pointerClickHandler);
-                    EngineHost.RunFrames(2);
-                    return;
-                }
-                ExecuteEvents.Execute(row.gameObject, pointer, ExecuteEvents.pointerEnterHandler);
+                    return row;
+                ExecuteEvents.Execute(row.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerEnterHandler);
                 EngineHost.RunFrame();
                 menu = Object.FindObjectsOfType<RightClickMenu2>().First(m => !seen.Contains(m));
             }
+        }
+
+        /// <summary>Hovers the open menu's rows along the path and clicks the last.</summary>
+        static void Pick(params string[] path)
+        {
+            ExecuteEvents.Execute(Hover(path).gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrames(2);
         }
 
         static void Answer(string text)

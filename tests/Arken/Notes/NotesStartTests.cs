@@ -262,5 +262,26 @@ namespace Tests.Arken.Notes
             Assert.Empty(search.searchFilterHolder.GetComponentsInChildren<SearchFilterBtn>());
             Assert.False(search.searchContentBox.activeSelf);
         }
+
+        // Rules of notes-9 and notes-7: a copied text field's look is pasted onto another text field; a size field already in the note is offered disabled.
+        [Fact]
+        public void ACopiedFieldsLookIsPastedAndASecondSizeFieldIsNotOffered()
+        {
+            StartMainScene();
+            string note = CreateNote("Inn");
+            var root = EncyclopediaMenu.instance.notePanel.BaseCategory;
+            var lore = root.AddTextField("Lore");
+            lore.SetHeadingColor(Color.red);
+            root.AddTextField("Rumours");
+            root.AddSizeField();
+            StandaloneNoteWindow panel = Refreshed();
+            RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("copynotefield", new ContentItem("", lore)));
+
+            RightClick(panel.GetComponentsInChildren<DrasavoNoteFieldUIText>().Single(t => t.fieldName.Text == "Rumours").inputField.gameObject);
+            Assert.False(Hover("Add Field Above", "Properties", "Size").GetComponent<TextButton>().interactable);
+            Pick("Paste Field properties");
+
+            Assert.Equal(Color.red, ((ArkenNoteFieldText)Saved(note).Fields.AllFields.Single(f => f.Name == "Rumours")).HeadingColor);
+        }
     }
 }
