@@ -283,5 +283,25 @@ namespace Tests.Arken.Notes
 
             Assert.Equal(Color.red, ((ArkenNoteFieldText)Saved(note).Fields.AllFields.Single(f => f.Name == "Rumours")).HeadingColor);
         }
+
+        // notes-7: a field is moved up and another removed from their field menus; the note is saved in the new order.
+        [Fact]
+        public void FieldsAreMovedUpAndRemovedFromTheirMenus()
+        {
+            StartMainScene();
+            string note = CreateNote("Market");
+            var root = EncyclopediaMenu.instance.notePanel.BaseCategory;
+            foreach (string name in new[] { "A", "B", "C" })
+                root.AddTextField(name);
+            StandaloneNoteWindow panel = Refreshed();
+            GameObject Row(string name) => panel.GetComponentsInChildren<DrasavoNoteFieldUIText>().Single(t => t.fieldName.Text == name).inputField.gameObject;
+
+            RightClick(Row("B"));
+            Pick("Move Up One");
+            RightClick(Row("C"));
+            Pick("Remove Field");
+
+            Assert.Equal(new[] { "B", "A" }, Saved(note).Fields.GetFields.Ordered.Select(f => f.Value.Name));
+        }
     }
 }
