@@ -303,5 +303,25 @@ namespace Tests.Arken.Notes
 
             Assert.Equal(new[] { "B", "A" }, Saved(note).Fields.GetFields.Ordered.Select(f => f.Value.Name));
         }
+
+        // notes-31: with indexing at start chosen in the index settings, the index loaded at start takes the library's notes again.
+        [Fact]
+        public void WithIndexingAtStartChosenTheIndexLoadedAtStartTakesTheNotesAgain()
+        {
+            StartMainScene();
+            CreateNote("Quay");
+            DrasavoIndex.SaveIndex(new System.Collections.Generic.List<ArkenIndexItem>());
+            NotesViews.Build<ContentIndexPanel>("ContentIndexPanel").GetComponent<ContentIndexPanel>().SetIndexOnStartup(true);
+            var shown = Object.FindObjectsOfType<TempPromptObject>().ToList();
+
+            new GameObject("LoadIndex").AddComponent<LoadIndex>();
+            for (int i = 0; i < 1000 && !Object.FindObjectsOfType<TempPromptObject>().Any(p => !shown.Contains(p) && p.promptText.Text == "All indexing complete!"); i++)
+            {
+                System.Threading.Thread.Sleep(10);
+                EngineHost.RunFrame();
+            }
+
+            Assert.Equal("Quay.rwmeta", Assert.Single(DrasavoIndex.Index).FileName);
+        }
     }
 }
