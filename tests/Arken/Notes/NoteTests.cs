@@ -76,22 +76,30 @@ namespace Tests.Arken.Notes
             Assert.Empty(((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Fields.AllFields);
         }
 
-        // notes-38: legacy notes are written beside the selected world, read back by their meta, and converted.
+        // notes-38: legacy notes are written beside the selected world, read back by their meta, and converted (with their world) by the content upgrade.
         [Fact]
         public void LegacyNote_SavedLoadedAndUpgraded()
         {
             NotesScene.Fresh();
-            ContentItem world = NotesScene.NewWorld("Old World");
-            WorldManager.SelectWorld(world);
+            NotesScene.Prompts();
+            string legacyWorld = FilePathLocation.dataPath + "Worlds/Old World/Old World.rwmeta";
+            Directory.CreateDirectory(Path.GetDirectoryName(legacyWorld));
+            FilesManager.SaveFile(new World("Old World"), legacyWorld);
+            WorldManager.SelectWorld(new ContentItem(legacyWorld, FilesManager.LoadFile(legacyWorld), false));
             NoteManager.Initialize();
 
             ArkenNoteMeta meta = NoteManager.CreateNote("Bandit Camp", NoteManager.GetNoteType("Detailed Quest", NoteType.Categories.Quest), new NoteHierarchyCategory("Act 1", NoteType.Categories.Quest));
 
-            Assert.True(File.Exists(Path.GetDirectoryName(world.FullFilePath) + "/Notes/Quest/Bandit Camp.rwmeta"));
+            Assert.True(File.Exists(FilePathLocation.dataPath + "Worlds/Old World/Notes/Quest/Bandit Camp.rwmeta"));
             DrasavoNote note = Assert.IsType<DrasavoNoteQuest>(NoteManager.LoadNote(meta));
             Assert.Equal("Bandit Camp", note.Name);
-            ArkenNoteUpgrade upgraded = new ArkenNoteUpgrade(note, "Old World");
+            // The map tiles' upgrade (maps part) is done; the upgrade the first start offers converts the notes.
+            ConfigFileManager.SetConfigVariable("LegacyCartographerUpgraded", true);
+            DrasavoLibraryUpgrade.UpgradeAllContent(true);
+
+            ArkenNoteUpgrade upgraded = Assert.IsType<ArkenNoteUpgrade>(FilesManager.LoadFile(FilePathLocation.ReturnNotesPath("", "") + "Old World/Act 1/Bandit Camp.rwnote"));
             Assert.Equal("Bandit Camp", upgraded.Name);
+            Assert.True(File.Exists(FilePathLocation.ReturnWorldsPath("", "") + "Old World.rworld"));
         }
 
         // notes-1/notes-2: a note opened in the note window shows each field's UI under its root folder.
