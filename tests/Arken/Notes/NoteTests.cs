@@ -229,6 +229,36 @@ namespace Tests.Arken.Notes
             Assert.Matches("^Value: [1-3]\nEnter outcome here$", table.rollValueText.Text);
         }
 
+        // Rules of notes-26: a widened row pushes the next rows on; a roll highlights the one row holding its value; an empty table says so.
+        [Fact]
+        public void RollableTable_RangesStayInSequence_OneRowHighlighted()
+        {
+            NotesScene.Fresh();
+            NotesScene.Prompts();
+            string path = CreateFromTemplate("Empty note", "Weather");
+            ArkenNoteUpgrade note = (ArkenNoteUpgrade)FilesManager.LoadFile(path);
+            note.Fields.AddRollableTableField("Weather table");
+            FilesManager.SaveFile(note, path);
+            var table = OpenWindow(path).GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUIRollableTable>();
+            table.noOfRowsInput.text = "2";
+            table.AddRow();
+            var rows = table.GetComponentsInChildren<global::Arken.ContentContainers.ArkenNoteFieldUIRollableTableRow>();
+
+            rows[0].SetTo("3");
+            table.Roll();
+
+            ArkenNoteFieldRollableTable saved = (ArkenNoteFieldRollableTable)((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Fields.AllFields.Single();
+            Assert.Equal(new[] { 4, 5 }, saved.Rows.Skip(1).Select(r => r.From));
+            Assert.Equal(new[] { 3, 4, 5 }, saved.Rows.Select(r => r.To));
+            int value = int.Parse(table.rollValueText.Text.Split('\n')[0].Substring("Value: ".Length));
+            var lit = Assert.Single(rows, r => r.highlightImage.activeSelf);
+            Assert.InRange(value, lit.Row.From, lit.Row.To);
+            foreach (var row in rows)
+                row.RemoveRow();
+            table.Roll();
+            Assert.Equal("Table has no rows", table.rollValueText.Text);
+        }
+
         // notes-31: the index file keeps each indexed meta; loaded again it gives the same items.
         [Fact]
         public void Index_SavedAndLoaded()
