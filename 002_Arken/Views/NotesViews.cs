@@ -204,7 +204,10 @@ public static class NotesViews
         notePanel.noteScroll.gameObject.AddComponent<ScrollRectOverride>();
         notePanel.contentHolder.gameObject.AddComponent<LayoutElement>();
         Build<EncyclopediaMenu>("EncyclopediaMenu", m => m.notePanel = notePanel).transform.SetParent(canvas, false);
-        Build<TaskbarSearch>("TaskbarSearch").transform.SetParent(canvas, false);
+        TaskbarSearch search = Build<TaskbarSearch>("TaskbarSearch").GetComponent<TaskbarSearch>();
+        // Typing in the search box runs the search, as the prefab wires it.
+        search.searchField.onValueChanged.AddListener(search.SetSearchText);
+        search.transform.SetParent(canvas, false);
     }
 
     /// <summary>A stat's token-indicator button shows its state on its own image.</summary>
@@ -276,14 +279,11 @@ public static class NotesViews
 
     static UnityEngine.Object NoteWindow()
     {
-        GameObject go = Build<StandaloneNoteWindow>("NoteWindow");
-        ArkenWindowUI ui = go.AddComponent<ArkenWindowUI>();
-        ui.windowName = "NoteWindow";
-        ui.windowType = "note";
-        ui.defaultSize = new List<Vector2> { new Vector2(500, 700), new Vector2(600, 800), new Vector2(700, 900), new Vector2(800, 1000) };
-        ui.minSize = new List<Vector2> { new Vector2(300, 300), new Vector2(300, 300), new Vector2(300, 300), new Vector2(300, 300) };
-        Fill(ui, 0);
-        StandaloneNoteWindow w = go.GetComponent<StandaloneNoteWindow>();
+        GameObject go = CoreViews.Window("NoteWindow", "note");
+        go.SetActive(false);
+        StandaloneNoteWindow w = go.AddComponent<StandaloneNoteWindow>();
+        Fill(w, 0);
+        go.SetActive(true);
         FormatBar(w);
         w.noteScroll.gameObject.AddComponent<ScrollRectOverride>();
         w.contentHolder.gameObject.AddComponent<LayoutElement>();

@@ -76,22 +76,30 @@ namespace Tests.Arken.Notes
             Assert.Empty(((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Fields.AllFields);
         }
 
-        // notes-38: legacy notes are written beside the selected world, read back by their meta, and converted.
+        // notes-38: legacy notes are written beside the selected world, read back by their meta, and converted (with their world) by the content upgrade.
         [Fact]
         public void LegacyNote_SavedLoadedAndUpgraded()
         {
             NotesScene.Fresh();
-            ContentItem world = NotesScene.NewWorld("Old World");
-            WorldManager.SelectWorld(world);
+            NotesScene.Prompts();
+            string legacyWorld = FilePathLocation.dataPath + "Worlds/Old World/Old World.rwmeta";
+            Directory.CreateDirectory(Path.GetDirectoryName(legacyWorld));
+            FilesManager.SaveFile(new World("Old World"), legacyWorld);
+            WorldManager.SelectWorld(new ContentItem(legacyWorld, FilesManager.LoadFile(legacyWorld), false));
             NoteManager.Initialize();
 
             ArkenNoteMeta meta = NoteManager.CreateNote("Bandit Camp", NoteManager.GetNoteType("Detailed Quest", NoteType.Categories.Quest), new NoteHierarchyCategory("Act 1", NoteType.Categories.Quest));
 
-            Assert.True(File.Exists(Path.GetDirectoryName(world.FullFilePath) + "/Notes/Quest/Bandit Camp.rwmeta"));
+            Assert.True(File.Exists(FilePathLocation.dataPath + "Worlds/Old World/Notes/Quest/Bandit Camp.rwmeta"));
             DrasavoNote note = Assert.IsType<DrasavoNoteQuest>(NoteManager.LoadNote(meta));
             Assert.Equal("Bandit Camp", note.Name);
-            ArkenNoteUpgrade upgraded = new ArkenNoteUpgrade(note, "Old World");
+            // The map tiles' upgrade (maps part) is done; the upgrade the first start offers converts the notes.
+            ConfigFileManager.SetConfigVariable("LegacyCartographerUpgraded", true);
+            DrasavoLibraryUpgrade.UpgradeAllContent(true);
+
+            ArkenNoteUpgrade upgraded = Assert.IsType<ArkenNoteUpgrade>(FilesManager.LoadFile(FilePathLocation.ReturnNotesPath("", "") + "Old World/Act 1/Bandit Camp.rwnote"));
             Assert.Equal("Bandit Camp", upgraded.Name);
+            Assert.True(File.Exists(FilePathLocation.ReturnWorldsPath("", "") + "Old World.rworld"));
         }
 
         // notes-1/notes-2: a note opened in the note window shows each field's UI under its root folder.
@@ -109,7 +117,7 @@ namespace Tests.Arken.Notes
             Assert.Equal("Note text", w.GetComponentInChildren<DrasavoNoteFieldUIText>().fieldName.Text);
         }
 
-        // notes-11, notes-10: locking is saved in the note; undo brings back the note before a change.
+        // notes-11, notes-10: locking is saved in the note; undo brings back the note before a change, redo the change.
         [Fact]
         public void LockIsSaved_UndoRestoresFields()
         {
@@ -124,13 +132,15 @@ namespace Tests.Arken.Notes
             Assert.Equal(2, ((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Fields.GetFields.Count);
             w.Undo();
             Assert.Single(((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Fields.GetFields.Ordered);
+            w.Redo();
+            Assert.Equal(2, ((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Fields.GetFields.Count);
 
             w.ToggleNoteLock();
             Assert.True(w.Locked);
             Assert.True(((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Locked);
         }
 
-        // notes-4: the open note's layout is saved as a named template and offered when the next note is made.
+        // notes-4: the open note's layout is saved as a named template and offered when the next note is made; deleted, its file goes.
         [Fact]
         public void NoteLayout_SavedAsTemplate()
         {
@@ -145,6 +155,10 @@ namespace Tests.Arken.Notes
             Assert.IsType<ArkenNoteField5eSpellBlock>(template.Fields.AllFields.Single());
             string path = CreateFromTemplate("My Spell", "Frostbolt");
             Assert.IsType<ArkenNoteField5eSpellBlock>(((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Fields.AllFields.Single());
+
+            Object.FindObjectsOfType<NotePresetButton>().First(b => b.myButton.Text == "My Spell").Delete();
+            Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+            Assert.False(File.Exists(FilePathLocation.ReturnNotePresetsPath("", "") + "My Spell.rwnp"));
         }
 
         // notes-6, notes-12: the hover text goes to the note and its meta; a rename moves the files and the window follows.
@@ -215,6 +229,36 @@ namespace Tests.Arken.Notes
             Assert.Matches("^Value: [1-3]\nEnter outcome here$", table.rollValueText.Text);
         }
 
+        // Rules of notes-26: a widened row pushes the next rows on; a roll highlights the one row holding its value; an empty table says so.
+        [Fact]
+        public void RollableTable_RangesStayInSequence_OneRowHighlighted()
+        {
+            NotesScene.Fresh();
+            NotesScene.Prompts();
+            string path = CreateFromTemplate("Empty note", "Weather");
+            ArkenNoteUpgrade note = (ArkenNoteUpgrade)FilesManager.LoadFile(path);
+            note.Fields.AddRollableTableField("Weather table");
+            FilesManager.SaveFile(note, path);
+            var table = OpenWindow(path).GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUIRollableTable>();
+            table.noOfRowsInput.text = "2";
+            table.AddRow();
+            var rows = table.GetComponentsInChildren<global::Arken.ContentContainers.ArkenNoteFieldUIRollableTableRow>();
+
+            rows[0].SetTo("3");
+            table.Roll();
+
+            ArkenNoteFieldRollableTable saved = (ArkenNoteFieldRollableTable)((ArkenNoteUpgrade)FilesManager.LoadFile(path)).Fields.AllFields.Single();
+            Assert.Equal(new[] { 4, 5 }, saved.Rows.Skip(1).Select(r => r.From));
+            Assert.Equal(new[] { 3, 4, 5 }, saved.Rows.Select(r => r.To));
+            int value = int.Parse(table.rollValueText.Text.Split('\n')[0].Substring("Value: ".Length));
+            var lit = Assert.Single(rows, r => r.highlightImage.activeSelf);
+            Assert.InRange(value, lit.Row.From, lit.Row.To);
+            foreach (var row in rows)
+                row.RemoveRow();
+            table.Roll();
+            Assert.Equal("Table has no rows", table.rollValueText.Text);
+        }
+
         // notes-31: the index file keeps each indexed meta; loaded again it gives the same items.
         [Fact]
         public void Index_SavedAndLoaded()
@@ -231,22 +275,29 @@ namespace Tests.Arken.Notes
             Assert.Equal(indexed, Assert.Single(DrasavoIndex.Index).FullPathRelative);
         }
 
-        // notes-36: a world's description is saved in its .rworld; the selected world is selected again at start.
+        // notes-36: a world's description and the picture picked for it are saved in its .rworld; the selected world is selected again at start.
         [Fact]
         public void World_DescriptionSaved_SelectionRestored()
         {
-            NotesScene.Fresh();
+            string dir = NotesScene.Fresh();
             ContentItem world = NotesScene.NewWorld("Eldoria");
             SelectedWorldPanel panel = NotesViews.Build<SelectedWorldPanel>("SelectedWorldPanel").GetComponent<SelectedWorldPanel>();
+            File.WriteAllBytes(dir + "Map.png", new Texture2D(3, 2).EncodeToPNG());
+            Crosstales.FB.FileBrowser.QueueResult(dir + "Map.png");
 
             panel.Initialize(world);
             panel.DescriptionChanged("Islands of the west");
+            panel.SelectWorldImage();
+            EngineHost.RunFrames(2);
             WorldManager.SelectWorld(NotesScene.NewWorld("Other"));
             WorldManager.SelectWorld(world);
             WorldManager.Initialize();
 
             Assert.Equal(world.FullFilePath, WorldManager.CurrentWorld.FullFilePath);
-            Assert.Equal("Islands of the west", ((World)FilesManager.LoadFile(world.FullFilePath)).Description);
+            World saved = (World)FilesManager.LoadFile(world.FullFilePath);
+            Assert.Equal("Islands of the west", saved.Description);
+            Assert.Equal(3, saved.WorldImage.GetTexture(false).width);
+            Assert.Equal(Color.white, panel.worldImage.color);
         }
 
         // notes-37: campaigns are kept beside the selected world and come back when the world is selected again.
