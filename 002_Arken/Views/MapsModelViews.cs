@@ -70,6 +70,29 @@ public static class MapsModelViews
             b.largeImage = CoreViews.Node("LargeImage", b.hoverImageObj.transform, typeof(DrasavoUIRawImage)).GetComponent<DrasavoUIRawImage>();
             b.delayedHover = g.AddComponent<DelayedHoverEffect>();
             b.hoverImageObj.SetActive(false);
+            g.GetComponent<DrasavoButton>().onClick.AddListener(b.SelectContent);
+            return g;
+        });
+        // The map browser: the folder tree of the map folder, and the chosen map's details, whose
+        // description edits are saved to its meta and whose Open button opens it.
+        Resources.Register("Prefabs/UI/Windows/Map Browser", () =>
+        {
+            var g = CoreViews.Window("Map Browser", "map browser");
+            g.SetActive(false);
+            var w = g.AddComponent<MapBrowserWindow>();
+            w.folderArea = CoreViews.Node("Folders", g.transform).transform;
+            var details = CoreViews.Node("Details", g.transform, typeof(MapBrowserPanel));
+            details.SetActive(false);
+            var p = w.selectionPanel = details.GetComponent<MapBrowserPanel>();
+            p.mapNameText = CoreViews.Node("Name", details.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+            p.mapThumbnailImg = CoreViews.Node("Image", CoreViews.Node("Thumbnail", details.transform).transform, typeof(DrasavoUIRawImage)).GetComponent<DrasavoUIRawImage>();
+            p.mapCreatorText = CoreViews.Node("Creator", details.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+            p.mapContentPackText = CoreViews.Node("Pack", details.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+            p.mapCreationDateText = CoreViews.Node("Created", details.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+            p.mapLastModifiedText = CoreViews.Node("Modified", details.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+            p.mapDescriptionField = CoreViews.Node("Description", details.transform, typeof(DrasavoInputField)).GetComponent<DrasavoInputField>();
+            p.mapDescriptionField.onEndEdit.AddListener(p.SetDescription);
+            CoreViews.TextButton("Open", details.transform).onClick.AddListener(p.OpenSelectedMap);
             return g;
         });
         Resources.Register("Prefabs/Map/UI/MissingContentButton", () =>

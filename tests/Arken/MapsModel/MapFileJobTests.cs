@@ -99,6 +99,37 @@ namespace Tests.Arken.MapsModel
             Assert.StartsWith("Crate|Someone|Dungeon Pack|", Assert.Single(rows, r => r != rows[0]));
         }
 
+        /// <summary>maps-model-6: the map browser lists the saved map; a click shows its details, an edited description is kept in its meta, and Open opens it and closes the browser.</summary>
+        [Fact]
+        public void MapBrowserShowsOpensAndDescribesASavedMap()
+        {
+            string meta = SavedMap("Crypt");
+            MapManagerUpgrade.ClearMap();
+            MapManagerUpgrade.UnloadMap();
+            WindowManager.OpenWindow("Map Browser", "map browser");
+            GameObject window = WindowManager.WindowObjectForName("Map Browser", "map browser");
+            EngineHost.RunFrames(3);
+            DrasavoFileButton file = Assert.Single(window.GetComponentsInChildren<DrasavoFileButton>());
+            Click(file.gameObject);
+            MapBrowserPanel details = window.GetComponentInChildren<MapBrowserPanel>();
+            Assert.Equal("Crypt", details.mapNameText.Text);
+
+            details.mapDescriptionField.text = "A damp crypt";
+            details.mapDescriptionField.onEndEdit.Invoke("A damp crypt");
+            Assert.Equal("A damp crypt", ((ArkenMapMeta)FilesManager.LoadFile(meta)).Description);
+
+            Click(details.transform.Find("Open").gameObject);
+            EngineHost.RunFrames(30);
+            Assert.Equal("Crypt", MapManagerUpgrade.CurrentMap.Name);
+            Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
+            Assert.True(window == null); // closed: destroyed
+        }
+
+        static void Click(GameObject target)
+        {
+            UnityEngine.EventSystems.ExecuteEvents.Execute(target, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left }, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+        }
+
         /// <summary>maps-model-8: at the index load, a map saved before metas existed gets its .rwmeta written; an unreadable map file is removed.</summary>
         [Fact]
         public void OldMapGetsItsMetaAndACorruptMapIsRemoved()

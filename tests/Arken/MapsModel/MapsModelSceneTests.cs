@@ -85,6 +85,33 @@ namespace Tests.Arken.MapsModel
             return Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
         }
 
+        /// <summary>maps-model-9: the content browser lists a pack folder's tiles as buttons; clicking one picks it for building, and a click on the map places it.</summary>
+        [Fact]
+        public void ContentPickedInTheBrowserIsBuiltWith()
+        {
+            MapManagerUpgrade.UnloadMap();
+            MapManagerUpgrade.instance.NewMapPublic();
+            PackTile("Crate");
+            var panel = new GameObject("ContentSelectionPanel");
+            var p = panel.AddComponent<CartographerContentSelectionPanel>();
+            p.holder = new GameObject("Holder").transform;
+            p.searchingStatusText = new GameObject("Status").AddComponent<DrasavoText>();
+            p.searchField = new GameObject("Search").AddComponent<DrasavoInputField>();
+            p.scrollbar = new GameObject("Scrollbar").AddComponent<DrasavoScrollbar>();
+            EngineHost.RunFrame(); // Start lists the folder viewed last
+            p.FolderChanged(FilePathLocation.ReturnPackPath("Someone", "Dungeon Pack") + "Media/Cartographer");
+            EngineHost.RunFrames(3);
+
+            var button = Assert.Single(p.holder.GetComponentsInChildren<CartographerContentSelectionButton>());
+            UnityEngine.EventSystems.ExecuteEvents.Execute(button.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            Assert.Equal("Crate", SelectedContentManager.CurrentlySelectedPreset.PresetName);
+            Assert.True(button.GetComponent<ArkenButton>().toggledOn);
+            Assert.True(SelectedContentManager.BuildMode);
+
+            ClickMapAt(300f, 200f);
+            Assert.Equal("Crate", Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo.PresetName);
+        }
+
         /// <summary>maps-model-10: a picked pack object placed with "Placement: Object Single" and a click is built on the map and added to it; undo hides it and redo shows it again.</summary>
         [Fact]
         public void PickedObjectIsPlacedWhereClickedAndUndoHidesIt()
