@@ -82,7 +82,7 @@ public class SelectViaEyedropper : MonoBehaviour
         // The brush and placement types come from the clicked tile and must be set before the
         // default placement type is read on the next call.
         MapOptions.SetPlacementType(eyedroppedObj.MyTile._brushType);
-        MapOptions.SetObjectPlacementType(eyedroppedObj.MyTile._placementType);
+        MapOptions.SetObjectPlacementType(eyedroppedObj.MyTile._placementType, false);
 
         // Now get the copy ready to place
         placementPreset.SetDefaultPlacementType(MapOptions.objectPlacementType);

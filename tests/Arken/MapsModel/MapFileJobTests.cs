@@ -125,6 +125,27 @@ namespace Tests.Arken.MapsModel
             Assert.True(window == null); // closed: destroyed
         }
 
+        /// <summary>maps-model-7: a map file picked with the map import button is copied to the media's MapImport folder with a meta, and opens when the offer is taken.</summary>
+        [Fact]
+        public void ImportedMapFileIsCopiedAndOpened()
+        {
+            string source = Path.Combine(folder, "in", "Crypt.rwmap");
+            Directory.CreateDirectory(Path.GetDirectoryName(source));
+            File.Copy(Path.ChangeExtension(SavedMap("Crypt"), ".rwmap"), source);
+            MapManagerUpgrade.ClearMap();
+            MapManagerUpgrade.UnloadMap();
+
+            Crosstales.FB.FileBrowser.QueueResult(source);
+            new GameObject("ImportMap").AddComponent<ImportMapBtn>().SelectFilesForImport();
+            for (int i = 0; i < 600 && Object.FindObjectOfType<YesNoPrompt>() == null; i++)
+                EngineHost.RunFrame();
+            PressKey(KeyCode.Y);
+            EngineHost.RunFrames(30);
+            Assert.Equal("Crypt", MapManagerUpgrade.CurrentMap.Name);
+            Assert.Equal(FilePathLocation.ReturnCartographerMediaPath("", "") + "MapImport/Crypt.rwmeta", MapManagerUpgrade.CurrentMapMetaContent.FullFilePath);
+            Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
+        }
+
         static void Click(GameObject target)
         {
             UnityEngine.EventSystems.ExecuteEvents.Execute(target, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left }, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);

@@ -130,6 +130,41 @@ namespace Tests.Arken.MapsModel
             Assert.True(obj.gameObject.activeSelf);
         }
 
+        /// <summary>maps-model-20: the eyedropper clicked on a placed object picks its content, ready to build in the object's own placement mode; the next click places a copy.</summary>
+        [Fact]
+        public void EyedroppedObjectIsBuiltAgain()
+        {
+            PlacedCrate();
+            PlaceMapTile.instance.ProcessCommand("Placement: Eyedropper");
+            ClickMapAt(300f, 200f);
+            Assert.Equal("Crate", SelectedContentManager.CurrentlySelectedPreset.PresetName);
+            Assert.Equal(MapOptions.ObjectPlacementType.Object, MapOptions.objectPlacementType);
+
+            ClickMapAt(400f, 200f);
+            Assert.Equal(new[] { "Crate", "Crate" }, MapManagerUpgrade.CurrentMap.AllTilesPlaced.ConvertAll(t => t.TileInfo.PresetName));
+        }
+
+        /// <summary>maps-model-17: content placed as a token, with the panel's generic item preset, writes a note of that preset beside the map's notes and places a token linked to it.</summary>
+        [Fact]
+        public void TokenPlacedWithANewLinkedNote()
+        {
+            MapManagerUpgrade.UnloadMap();
+            MapManagerUpgrade.instance.NewMapPublic();
+            var panel = new GameObject("ContentLinkPanel");
+            panel.SetActive(false);
+            panel.AddComponent<ContentLinkPlacementPanel>().GenericItemPreset();
+            SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Goblin", MapOptions.ObjectPlacementType.ContentLink) });
+            SelectedContentManager.SetBuildMode(false);
+            ClickMapAt(300f, 200f);
+
+            string note = FilePathLocation.ReturnNotesPath() + "Map Notes/New Map/Goblin";
+            var written = (ArkenNoteUpgrade)FilesManager.LoadFile(note + ".rwnote");
+            Assert.Contains("Properties", written.Fields.AllFields.ConvertAll(f => f.Name)); // the item preset's stats
+            Assert.Equal("Goblin", ((ArkenNoteUpgradeMeta)FilesManager.LoadFile(note + ".rwmeta")).Name);
+            var token = Assert.IsType<DrasavoTilePresetContentLink>(Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo);
+            Assert.EndsWith("Map Notes/New Map/Goblin.rwmeta", token.ContentPath);
+        }
+
         /// <summary>maps-model-19: the eraser button picks the eraser; a drag over an object hides it when objects are erasable, as one undoable delete.</summary>
         [Fact]
         public void EraserDragHidesTheObjectUnderItAsOneUndoableDelete()
