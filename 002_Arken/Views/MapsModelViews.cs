@@ -121,8 +121,9 @@ public static class MapsModelViews
 
     /// <summary>
     /// The map editor's parts of the main scene: the holder placed content goes under, the list of
-    /// content a loaded map misses, the map cameras' fog levels, the map thumbnail camera, and the
-    /// map menu (its first-tier and second-tier tabs, each opening its own panel).
+    /// content a loaded map misses, the quick access shortcuts, the map cameras' fog levels, the map
+    /// thumbnail camera, and the map menu (its first-tier and second-tier tabs, each opening its
+    /// own panel).
     /// </summary>
     public static void AddToMainScene(Transform canvas)
     {
@@ -131,6 +132,8 @@ public static class MapsModelViews
         maps.mapTileHolder = holder;
         maps.missingContent = new GameObject("CartographerMissingContent").AddComponent<CartographerMissingContent>();
         UnityEngine.Object.FindObjectOfType<PlaceMapTile>().mapTileHolder = holder;
+        // The quick access shortcuts the map's and its objects' right-click menus list.
+        new GameObject("T3ShortcutManager").AddComponent<T3ShortcutManager>();
 
         // The map and player cameras look at the map from in front of it, and keep each level's
         // fog, which a saved map stores and loads.

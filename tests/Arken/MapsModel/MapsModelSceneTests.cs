@@ -8,7 +8,24 @@ namespace Tests.Arken.MapsModel
     /// <summary>Map editor jobs in the running main scene, started behind the gate.</summary>
     public class MapsModelSceneTests : Tests.Arken.Core.ToolkitFolder
     {
-        public MapsModelSceneTests() { StartMainScene(); }
+        public MapsModelSceneTests()
+        {
+            StartMainScene();
+            KeepOneOfEachHandler(typeof(InputManager), typeof(RightClickButton2));
+        }
+
+        /// <summary>
+        /// Each start of the main scene in this test process adds the managers' static handlers to
+        /// these static events again (as TileManager.Initialize does); one start's set is kept, as
+        /// in a program run.
+        /// </summary>
+        static void KeepOneOfEachHandler(params System.Type[] types)
+        {
+            foreach (System.Type t in types)
+                foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
+                    if (f.GetValue(null) is System.Delegate d)
+                        f.SetValue(null, System.Delegate.Combine(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Distinct(d.GetInvocationList()))));
+        }
 
         /// <summary>maps-model-1: a blank map opens unnamed with nothing written; once edited, another new map first asks about the unsaved changes, and opens when they are dropped; the next edited map is asked about again.</summary>
         [Fact]
@@ -163,6 +180,43 @@ namespace Tests.Arken.MapsModel
             Assert.Equal("Goblin", ((ArkenNoteUpgradeMeta)FilesManager.LoadFile(note + ".rwmeta")).Name);
             var token = Assert.IsType<DrasavoTilePresetContentLink>(Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo);
             Assert.EndsWith("Map Notes/New Map/Goblin.rwmeta", token.ContentPath);
+        }
+
+        /// <summary>maps-model-25: the map's right-click menu "Create note here|Empty note", named at the prompt, writes the note beside the map's notes and places a token linked to it where the map was clicked.</summary>
+        [Fact]
+        public void NoteCreatedWhereTheMapWasRightClicked()
+        {
+            MapManagerUpgrade.UnloadMap();
+            MapManagerUpgrade.instance.NewMapPublic();
+            Input.SetMousePosition(new Vector3(300f, 200f, 0f));
+            EngineHost.RunFrame();
+            DrasavoLogger.errorOccurred = false;
+            Input.SetMouseButton(1, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(1, false);
+            EngineHost.RunFrame();
+
+            var pointer = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
+            RightClickMenu2 menu = Object.FindObjectOfType<RightClickMenu2>();
+            Assert.False(DrasavoLogger.errorOccurred); // built whole, with its quick access entries
+            UnityEngine.EventSystems.ExecuteEvents.Execute(Row(menu, "Create note here").gameObject, pointer, UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
+            EngineHost.RunFrame();
+            RightClickMenu2 notes = System.Array.Find(Object.FindObjectsOfType<RightClickMenu2>(), m => m != menu);
+            UnityEngine.EventSystems.ExecuteEvents.Execute(Row(notes, "Empty note").gameObject, pointer, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrames(2);
+            Object.FindObjectOfType<TextEntryPrompt>().textInput.text = "Trapdoor";
+            PressKey(KeyCode.Return);
+
+            string note = FilePathLocation.ReturnNotesPath() + "Map Notes/New Map/Trapdoor";
+            Assert.Equal("Trapdoor", ((ArkenNoteUpgrade)FilesManager.LoadFile(note + ".rwnote")).Name);
+            DrasavoTilePresetBase token = Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo;
+            Assert.EndsWith("Map Notes/New Map/Trapdoor.rwmeta", Assert.IsType<DrasavoTilePresetContentLink>(token).ContentPath);
+            Assert.Equal((Vector2)Camera.main.ScreenToWorldPoint(new Vector3(300f, 200f, 0f)), token.Position.ToVector2());
+        }
+
+        static RightClickButton2 Row(RightClickMenu2 menu, string text)
+        {
+            return System.Array.Find(menu.buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == text);
         }
 
         /// <summary>maps-model-19: the eraser button picks the eraser; a drag over an object hides it when objects are erasable, as one undoable delete.</summary>
@@ -381,6 +435,49 @@ namespace Tests.Arken.MapsModel
             // The points are kept about the line's pivot: their span is the drag's.
             Vector2 drag = Camera.main.ScreenToWorldPoint(new Vector3(400f, 300f, 0f)) - Camera.main.ScreenToWorldPoint(new Vector3(200f, 200f, 0f));
             Assert.True(Vector2.Distance(drag, points[points.Count - 1].ToVector2() - points[0].ToVector2()) < 0.001f);
+        }
+
+        /// <summary>maps-model-23: a selected line's right-click "Split Line Here" cuts it at the cursor into two polygon lines meeting there, as one undoable edit.</summary>
+        [Fact]
+        public void SelectedLineIsSplitWhereRightClicked()
+        {
+            MapManagerUpgrade.UnloadMap();
+            MapManagerUpgrade.instance.NewMapPublic();
+            SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Rope", MapOptions.ObjectPlacementType.Line) });
+            PlaceMapTile.instance.ProcessCommand("Placement: Line Straight");
+            Input.SetMousePosition(new Vector3(200f, 200f, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrames(30);
+            Input.SetMousePosition(new Vector3(400f, 200f, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrame();
+            PressKey(KeyCode.Escape);
+            MapObjectUpgrade line = Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
+            TileManager.SelectTile(line);
+
+            Input.SetMousePosition(new Vector3(250f, 200f, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(1, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(1, false);
+            EngineHost.RunFrame();
+            UnityEngine.EventSystems.ExecuteEvents.Execute(Row(Object.FindObjectOfType<RightClickMenu2>(), "Split Line Here").gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left }, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrames(2);
+
+            List<DrasavoMapTileUpgradeBase> halves = MapManagerUpgrade.CurrentMap.AllTilesPlaced;
+            Assert.Equal(2, halves.Count);
+            Assert.All(halves, h => Assert.Equal(MapOptions.PlacementType.Polygon, h._brushType));
+            var after = ((ArkenTilePresetRepeatable)halves[0].TileInfo).Points; // the line keeps the part after the cut
+            var before = ((ArkenTilePresetRepeatable)halves[1].TileInfo).Points;
+            // The halves meet at the cut: where the line was right-clicked, in its own space.
+            Vector2 cutPoint = Camera.main.ScreenToWorldPoint(new Vector3(250f, 200f, 0f)) - line.transform.position;
+            Assert.True(Vector2.Distance(cutPoint, after[0].ToVector2()) < 0.001f);
+            Assert.True(Vector2.Distance(cutPoint, before[before.Count - 1].ToVector2()) < 0.001f);
+            MapObjectUpgrade cut = System.Array.Find(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o != line);
+            MapManagerUpgrade.instance.Undo();
+            Assert.False(cut.gameObject.activeSelf);
         }
 
         /// <summary>maps-model-18: "Placement: Replace" with another pack object picked turns the clicked object into it; undo turns it back.</summary>
