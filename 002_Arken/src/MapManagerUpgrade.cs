@@ -565,7 +565,7 @@ public class MapManagerUpgrade : MonoBehaviour
         if (currentMap != null)
         {
             // Loading the file that is already open does nothing.
-            if (CurrentMapMetaContent.FilePath == mapMeta.FilePath)
+            if (CurrentMapMetaContent.FilePath == mapMeta.FilePath && !string.IsNullOrEmpty(mapMeta.FilePath))
             {
                 return; //If we're loading the map we already have open, why bother?
             }

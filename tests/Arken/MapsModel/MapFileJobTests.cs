@@ -22,7 +22,7 @@ namespace Tests.Arken.MapsModel
         {
             MapManagerUpgrade.UnloadMap();
             MapManagerUpgrade.instance.NewMapPublic();
-            EngineHost.RunFrame();
+            EngineHost.RunFrames(10);
             MapManagerUpgrade.CurrentMap.AddTile(new DrasavoMapTileUpgradeBase(new DrasavoTilePresetBase("Crate", "Dungeon Pack", "Someone", DrasavoTile.TileType.Object)));
             MapManagerUpgrade.SaveMap();
             EngineHost.RunFrame();
@@ -39,7 +39,7 @@ namespace Tests.Arken.MapsModel
             MapOptions.autosaveTimer = 1;
             DrasavoLogger.errorOccurred = false; // the loop stops for good after any logged exception (views of the start log some)
             string meta = SavedMap("Crypt");
-            Reopen(meta); // a blank map's load stops at "already open", so only an opened map runs the loop
+            Reopen(meta);
             MapManagerUpgrade.CurrentMap.SetUnsavedChanges();
 
             EngineHost.FrameDeltaTime = 61f;

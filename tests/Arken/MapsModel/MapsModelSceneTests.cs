@@ -27,29 +27,26 @@ namespace Tests.Arken.MapsModel
                         f.SetValue(null, System.Delegate.Combine(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Distinct(d.GetInvocationList()))));
         }
 
-        /// <summary>maps-model-1: a blank map opens unnamed with nothing written; once edited, another new map first asks about the unsaved changes, and opens when they are dropped; the next edited map is asked about again.</summary>
+        /// <summary>maps-model-1: a blank map opens unnamed with nothing written; once edited, another new map first asks about the unsaved changes, and opens cleared when they are dropped; the next edited map is asked about again.</summary>
         [Fact]
         public void BlankMapOpensUnnamedAndUnsavedChangesAreAskedAbout()
         {
-            MapManagerUpgrade.UnloadMap(); // the map a former start left open
-            MapManagerUpgrade.instance.NewMapPublic();
-            EngineHost.RunFrame();
+            MapObjectUpgrade crate = PlacedCrate(); // on a blank map
             ArkenMapUpgrade blank = MapManagerUpgrade.CurrentMap;
-            Assert.NotNull(blank);
             Assert.Equal("", blank.Name);
-            Assert.Empty(blank.AllTilesPlaced);
             Assert.Empty(Directory.GetFiles(FilePathLocation.ReturnMapBasePath(), "*.rwmap"));
 
-            blank.AddTile(new DrasavoMapTileUpgradeBase(new DrasavoTilePresetBase("Crate", "Dungeon Pack", "Someone", DrasavoTile.TileType.Object)));
+            PressKey(KeyCode.Escape);
             MapManagerUpgrade.instance.NewMapPublic();
             EngineHost.RunFrame();
             Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
             Assert.Same(blank, MapManagerUpgrade.CurrentMap);
 
-            // "No": the edits are dropped and the new blank map opens.
+            // "No": the edits are dropped and the new blank map opens, cleared of the old one's objects.
             PressKey(KeyCode.N);
             Assert.NotSame(blank, MapManagerUpgrade.CurrentMap);
             Assert.Empty(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
+            Assert.False(crate.gameObject.activeInHierarchy);
 
             // The answer is used up: the next edited map is asked about again.
             MapManagerUpgrade.CurrentMap.SetUnsavedChanges();
@@ -90,12 +87,18 @@ namespace Tests.Arken.MapsModel
             EngineHost.RunFrame();
         }
 
-        /// <summary>A blank map with a pack object picked, placed with "Placement: Object Single" and a click at (300, 200).</summary>
-        static MapObjectUpgrade PlacedCrate()
+        /// <summary>Unloads the map open and opens a blank one, running until its load has ended.</summary>
+        static void NewBlankMap()
         {
             MapManagerUpgrade.UnloadMap();
             MapManagerUpgrade.instance.NewMapPublic();
-            EngineHost.RunFrame();
+            EngineHost.RunFrames(10);
+        }
+
+        /// <summary>A blank map with a pack object picked, placed with "Placement: Object Single" and a click at (300, 200).</summary>
+        static MapObjectUpgrade PlacedCrate()
+        {
+            NewBlankMap();
             SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Crate") });
             PlaceMapTile.instance.ProcessCommand("Placement: Object Single");
             ClickMapAt(300f, 200f);
@@ -106,8 +109,7 @@ namespace Tests.Arken.MapsModel
         [Fact]
         public void ContentPickedInTheBrowserIsBuiltWith()
         {
-            MapManagerUpgrade.UnloadMap();
-            MapManagerUpgrade.instance.NewMapPublic();
+            NewBlankMap();
             PackTile("Crate");
             var panel = new GameObject("ContentSelectionPanel");
             var p = panel.AddComponent<CartographerContentSelectionPanel>();
@@ -165,8 +167,7 @@ namespace Tests.Arken.MapsModel
         [Fact]
         public void TokenPlacedWithANewLinkedNote()
         {
-            MapManagerUpgrade.UnloadMap();
-            MapManagerUpgrade.instance.NewMapPublic();
+            NewBlankMap();
             var panel = new GameObject("ContentLinkPanel");
             panel.SetActive(false);
             panel.AddComponent<ContentLinkPlacementPanel>().GenericItemPreset();
@@ -186,8 +187,7 @@ namespace Tests.Arken.MapsModel
         [Fact]
         public void NoteCreatedWhereTheMapWasRightClicked()
         {
-            MapManagerUpgrade.UnloadMap();
-            MapManagerUpgrade.instance.NewMapPublic();
+            NewBlankMap();
             Input.SetMousePosition(new Vector3(300f, 200f, 0f));
             EngineHost.RunFrame();
             DrasavoLogger.errorOccurred = false;
@@ -217,6 +217,18 @@ namespace Tests.Arken.MapsModel
         static RightClickButton2 Row(RightClickMenu2 menu, string text)
         {
             return System.Array.Find(menu.buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == text);
+        }
+
+        /// <summary>maps-model-28: the optimise panel renders the map's level, square by 40.96 square, each to a JPG in the temp folder named by map and square.</summary>
+        [Fact]
+        public void OptimisedMapIsWrittenAsJpgSquares()
+        {
+            PlacedCrate();
+            new GameObject("MapOptimisePanel").AddComponent<MapOptimisePanel>().BeginOptimiseMap();
+            EngineHost.RunFrames(20);
+            string square = Assert.Single(Directory.GetFiles(FilePathLocation.tempPath, "*.jpg")); // one crate: one square
+            Assert.Equal(FilePathLocation.tempPath + "-0-0.jpg", square); // an unnamed map, square (0, 0)
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, new System.ArraySegment<byte>(File.ReadAllBytes(square), 0, 2));
         }
 
         /// <summary>maps-model-19: the eraser button picks the eraser; a drag over an object hides it when objects are erasable, as one undoable delete.</summary>
@@ -351,9 +363,7 @@ namespace Tests.Arken.MapsModel
         [Fact]
         public void TextIsPlacedWhereClicked()
         {
-            MapManagerUpgrade.UnloadMap();
-            MapManagerUpgrade.instance.NewMapPublic();
-            EngineHost.RunFrame();
+            NewBlankMap();
             MapPlacementOptions.placementText = "Here be dragons";
             PlaceMapTile.instance.TextPlacement();
             ClickMapAt(300f, 200f);
@@ -367,9 +377,7 @@ namespace Tests.Arken.MapsModel
         [Fact]
         public void BarrierDrawnThroughClickedPointsBlocks()
         {
-            MapManagerUpgrade.UnloadMap();
-            MapManagerUpgrade.instance.NewMapPublic();
-            EngineHost.RunFrame();
+            NewBlankMap();
             PlaceMapTile.instance.BarrierPlacement();
             ClickMapAt(200f, 200f);
             ClickMapAt(400f, 200f);
@@ -387,9 +395,7 @@ namespace Tests.Arken.MapsModel
         [Fact]
         public void TerrainStrokeIsOneTiledObject()
         {
-            MapManagerUpgrade.UnloadMap();
-            MapManagerUpgrade.instance.NewMapPublic();
-            EngineHost.RunFrame();
+            NewBlankMap();
             SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Flagstones") });
             PlaceMapTile.instance.ProcessCommand("Placement: Tile Tiled");
             Input.SetMousePosition(new Vector3(200f, 200f, 0f));
@@ -410,13 +416,35 @@ namespace Tests.Arken.MapsModel
             Assert.True(terrain.MyObject.GetComponent<SpriteRenderer>().size.x > 2.56f); // wider than one 2.56 cell
         }
 
+        /// <summary>maps-model-15: a flat colour picked in the colour panel paints the terrain with the Toolkit's built-in colour tile, tinted that colour.</summary>
+        [Fact]
+        public void FlatColourPaintsTintedTerrain()
+        {
+            NewBlankMap();
+            PlaceMapTile.instance.FlatColourPlacement(Color.red);
+            Input.SetMousePosition(new Vector3(200f, 200f, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrames(30);
+            for (float x = 200f; x <= 400f; x += 10f)
+            {
+                Input.SetMousePosition(new Vector3(x, 200f, 0f));
+                EngineHost.RunFrame();
+            }
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrames(2);
+
+            DrasavoMapTileUpgradeBase terrain = Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
+            Assert.Equal(MapOptions.ObjectPlacementType.Tile, terrain._placementType);
+            Assert.True(LoadedTiles.IsBuiltInAsset(terrain.TileInfo));
+            Assert.Equal(Color.red, terrain.TileInfo.Tint);
+        }
+
         /// <summary>maps-model-12: "Placement: Line Straight" lays the picked pack tile along a drag, spanning it.</summary>
         [Fact]
         public void LineLaidAlongADrag()
         {
-            MapManagerUpgrade.UnloadMap();
-            MapManagerUpgrade.instance.NewMapPublic();
-            EngineHost.RunFrame();
+            NewBlankMap();
             SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Rope", MapOptions.ObjectPlacementType.Line) });
             PlaceMapTile.instance.ProcessCommand("Placement: Line Straight");
             Input.SetMousePosition(new Vector3(200f, 200f, 0f));
@@ -441,8 +469,7 @@ namespace Tests.Arken.MapsModel
         [Fact]
         public void SelectedLineIsSplitWhereRightClicked()
         {
-            MapManagerUpgrade.UnloadMap();
-            MapManagerUpgrade.instance.NewMapPublic();
+            NewBlankMap();
             SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Rope", MapOptions.ObjectPlacementType.Line) });
             PlaceMapTile.instance.ProcessCommand("Placement: Line Straight");
             Input.SetMousePosition(new Vector3(200f, 200f, 0f));

@@ -14,7 +14,7 @@ namespace Tests.Arken.MapsTools
             {
                 StartMainScene();
                 MapManagerUpgrade.instance.NewMapPublic();
-                EngineHost.RunFrame();
+                EngineHost.RunFrames(10);
             }
             catch { Dispose(); throw; }
         }
