@@ -40,7 +40,7 @@ namespace Tests.Arken.Library
             ConfigFileManager.SetConfigVariable("UploadUsername", "mapper");
             ConfigFileManager.SetConfigVariable("UploadPassword", "pw1");
             MapManagerUpgrade.instance.NewMapPublic();
-            EngineHost.RunFrame();
+            EngineHost.RunFrames(10);
             MapManagerUpgrade.SaveMap();
             EngineHost.RunFrame();
             UnityEngine.Object.FindObjectOfType<TextEntryPrompt>().textInput.text = "Crypt";
