@@ -22,7 +22,7 @@ namespace Tests.Arken.MapsModel
         {
             MapManagerUpgrade.UnloadMap();
             MapManagerUpgrade.instance.NewMapPublic();
-            EngineHost.RunFrame();
+            EngineHost.RunFrames(10);
             MapManagerUpgrade.CurrentMap.AddTile(new DrasavoMapTileUpgradeBase(new DrasavoTilePresetBase("Crate", "Dungeon Pack", "Someone", DrasavoTile.TileType.Object)));
             MapManagerUpgrade.SaveMap();
             EngineHost.RunFrame();
@@ -39,7 +39,7 @@ namespace Tests.Arken.MapsModel
             MapOptions.autosaveTimer = 1;
             DrasavoLogger.errorOccurred = false; // the loop stops for good after any logged exception (views of the start log some)
             string meta = SavedMap("Crypt");
-            Reopen(meta); // a blank map's load stops at "already open", so only an opened map runs the loop
+            Reopen(meta);
             MapManagerUpgrade.CurrentMap.SetUnsavedChanges();
 
             EngineHost.FrameDeltaTime = 61f;
@@ -97,6 +97,58 @@ namespace Tests.Arken.MapsModel
             string[] rows = File.ReadAllLines(FilePathLocation.exportPath + "Crypt-AllTiles.csv");
             Assert.Equal("Name|Creator|Pack|Path", rows[0]);
             Assert.StartsWith("Crate|Someone|Dungeon Pack|", Assert.Single(rows, r => r != rows[0]));
+        }
+
+        /// <summary>maps-model-6: the map browser lists the saved map; a click shows its details, an edited description is kept in its meta, and Open opens it and closes the browser.</summary>
+        [Fact]
+        public void MapBrowserShowsOpensAndDescribesASavedMap()
+        {
+            string meta = SavedMap("Crypt");
+            MapManagerUpgrade.ClearMap();
+            MapManagerUpgrade.UnloadMap();
+            WindowManager.OpenWindow("Map Browser", "map browser");
+            GameObject window = WindowManager.WindowObjectForName("Map Browser", "map browser");
+            EngineHost.RunFrames(3);
+            DrasavoFileButton file = Assert.Single(window.GetComponentsInChildren<DrasavoFileButton>());
+            Click(file.gameObject);
+            MapBrowserPanel details = window.GetComponentInChildren<MapBrowserPanel>();
+            Assert.Equal("Crypt", details.mapNameText.Text);
+
+            details.mapDescriptionField.text = "A damp crypt";
+            details.mapDescriptionField.onEndEdit.Invoke("A damp crypt");
+            Assert.Equal("A damp crypt", ((ArkenMapMeta)FilesManager.LoadFile(meta)).Description);
+
+            Click(details.transform.Find("Open").gameObject);
+            EngineHost.RunFrames(30);
+            Assert.Equal("Crypt", MapManagerUpgrade.CurrentMap.Name);
+            Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
+            Assert.True(window == null); // closed: destroyed
+        }
+
+        /// <summary>maps-model-7: a map file picked with the map import button is copied to the media's MapImport folder with a meta, and opens when the offer is taken.</summary>
+        [Fact]
+        public void ImportedMapFileIsCopiedAndOpened()
+        {
+            string source = Path.Combine(folder, "in", "Crypt.rwmap");
+            Directory.CreateDirectory(Path.GetDirectoryName(source));
+            File.Copy(Path.ChangeExtension(SavedMap("Crypt"), ".rwmap"), source);
+            MapManagerUpgrade.ClearMap();
+            MapManagerUpgrade.UnloadMap();
+
+            Crosstales.FB.FileBrowser.QueueResult(source);
+            new GameObject("ImportMap").AddComponent<ImportMapBtn>().SelectFilesForImport();
+            for (int i = 0; i < 600 && Object.FindObjectOfType<YesNoPrompt>() == null; i++)
+                EngineHost.RunFrame();
+            PressKey(KeyCode.Y);
+            EngineHost.RunFrames(30);
+            Assert.Equal("Crypt", MapManagerUpgrade.CurrentMap.Name);
+            Assert.Equal(FilePathLocation.ReturnCartographerMediaPath("", "") + "MapImport/Crypt.rwmeta", MapManagerUpgrade.CurrentMapMetaContent.FullFilePath);
+            Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
+        }
+
+        static void Click(GameObject target)
+        {
+            UnityEngine.EventSystems.ExecuteEvents.Execute(target, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left }, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
         }
 
         /// <summary>maps-model-8: at the index load, a map saved before metas existed gets its .rwmeta written; an unreadable map file is removed.</summary>

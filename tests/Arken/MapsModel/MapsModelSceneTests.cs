@@ -8,31 +8,45 @@ namespace Tests.Arken.MapsModel
     /// <summary>Map editor jobs in the running main scene, started behind the gate.</summary>
     public class MapsModelSceneTests : Tests.Arken.Core.ToolkitFolder
     {
-        public MapsModelSceneTests() { StartMainScene(); }
+        public MapsModelSceneTests()
+        {
+            StartMainScene();
+            KeepOneOfEachHandler(typeof(InputManager), typeof(RightClickButton2));
+        }
 
-        /// <summary>maps-model-1: a blank map opens unnamed with nothing written; once edited, another new map first asks about the unsaved changes, and opens when they are dropped; the next edited map is asked about again.</summary>
+        /// <summary>
+        /// Each start of the main scene in this test process adds the managers' static handlers to
+        /// these static events again (as TileManager.Initialize does); one start's set is kept, as
+        /// in a program run.
+        /// </summary>
+        static void KeepOneOfEachHandler(params System.Type[] types)
+        {
+            foreach (System.Type t in types)
+                foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
+                    if (f.GetValue(null) is System.Delegate d)
+                        f.SetValue(null, System.Delegate.Combine(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Distinct(d.GetInvocationList()))));
+        }
+
+        /// <summary>maps-model-1: a blank map opens unnamed with nothing written; once edited, another new map first asks about the unsaved changes, and opens cleared when they are dropped; the next edited map is asked about again.</summary>
         [Fact]
         public void BlankMapOpensUnnamedAndUnsavedChangesAreAskedAbout()
         {
-            MapManagerUpgrade.UnloadMap(); // the map a former start left open
-            MapManagerUpgrade.instance.NewMapPublic();
-            EngineHost.RunFrame();
+            MapObjectUpgrade crate = PlacedCrate(); // on a blank map
             ArkenMapUpgrade blank = MapManagerUpgrade.CurrentMap;
-            Assert.NotNull(blank);
             Assert.Equal("", blank.Name);
-            Assert.Empty(blank.AllTilesPlaced);
             Assert.Empty(Directory.GetFiles(FilePathLocation.ReturnMapBasePath(), "*.rwmap"));
 
-            blank.AddTile(new DrasavoMapTileUpgradeBase(new DrasavoTilePresetBase("Crate", "Dungeon Pack", "Someone", DrasavoTile.TileType.Object)));
+            PressKey(KeyCode.Escape);
             MapManagerUpgrade.instance.NewMapPublic();
             EngineHost.RunFrame();
             Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
             Assert.Same(blank, MapManagerUpgrade.CurrentMap);
 
-            // "No": the edits are dropped and the new blank map opens.
+            // "No": the edits are dropped and the new blank map opens, cleared of the old one's objects.
             PressKey(KeyCode.N);
             Assert.NotSame(blank, MapManagerUpgrade.CurrentMap);
             Assert.Empty(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
+            Assert.False(crate.gameObject.activeInHierarchy);
 
             // The answer is used up: the next edited map is asked about again.
             MapManagerUpgrade.CurrentMap.SetUnsavedChanges();
@@ -73,16 +87,48 @@ namespace Tests.Arken.MapsModel
             EngineHost.RunFrame();
         }
 
-        /// <summary>A blank map with a pack object picked, placed with "Placement: Object Single" and a click at (300, 200).</summary>
-        static MapObjectUpgrade PlacedCrate()
+        /// <summary>Unloads the map open and opens a blank one, running until its load has ended.</summary>
+        static void NewBlankMap()
         {
             MapManagerUpgrade.UnloadMap();
             MapManagerUpgrade.instance.NewMapPublic();
-            EngineHost.RunFrame();
+            EngineHost.RunFrames(10);
+        }
+
+        /// <summary>A blank map with a pack object picked, placed with "Placement: Object Single" and a click at (300, 200).</summary>
+        static MapObjectUpgrade PlacedCrate()
+        {
+            NewBlankMap();
             SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Crate") });
             PlaceMapTile.instance.ProcessCommand("Placement: Object Single");
             ClickMapAt(300f, 200f);
             return Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
+        }
+
+        /// <summary>maps-model-9: the content browser lists a pack folder's tiles as buttons; clicking one picks it for building, and a click on the map places it.</summary>
+        [Fact]
+        public void ContentPickedInTheBrowserIsBuiltWith()
+        {
+            NewBlankMap();
+            PackTile("Crate");
+            var panel = new GameObject("ContentSelectionPanel");
+            var p = panel.AddComponent<CartographerContentSelectionPanel>();
+            p.holder = new GameObject("Holder").transform;
+            p.searchingStatusText = new GameObject("Status").AddComponent<DrasavoText>();
+            p.searchField = new GameObject("Search").AddComponent<DrasavoInputField>();
+            p.scrollbar = new GameObject("Scrollbar").AddComponent<DrasavoScrollbar>();
+            EngineHost.RunFrame(); // Start lists the folder viewed last
+            p.FolderChanged(FilePathLocation.ReturnPackPath("Someone", "Dungeon Pack") + "Media/Cartographer");
+            EngineHost.RunFrames(3);
+
+            var button = Assert.Single(p.holder.GetComponentsInChildren<CartographerContentSelectionButton>());
+            UnityEngine.EventSystems.ExecuteEvents.Execute(button.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            Assert.Equal("Crate", SelectedContentManager.CurrentlySelectedPreset.PresetName);
+            Assert.True(button.GetComponent<ArkenButton>().toggledOn);
+            Assert.True(SelectedContentManager.BuildMode);
+
+            ClickMapAt(300f, 200f);
+            Assert.Equal("Crate", Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo.PresetName);
         }
 
         /// <summary>maps-model-10: a picked pack object placed with "Placement: Object Single" and a click is built on the map and added to it; undo hides it and redo shows it again.</summary>
@@ -101,6 +147,88 @@ namespace Tests.Arken.MapsModel
             Assert.False(obj.gameObject.activeSelf);
             MapManagerUpgrade.instance.Redo();
             Assert.True(obj.gameObject.activeSelf);
+        }
+
+        /// <summary>maps-model-20: the eyedropper clicked on a placed object picks its content, ready to build in the object's own placement mode; the next click places a copy.</summary>
+        [Fact]
+        public void EyedroppedObjectIsBuiltAgain()
+        {
+            PlacedCrate();
+            PlaceMapTile.instance.ProcessCommand("Placement: Eyedropper");
+            ClickMapAt(300f, 200f);
+            Assert.Equal("Crate", SelectedContentManager.CurrentlySelectedPreset.PresetName);
+            Assert.Equal(MapOptions.ObjectPlacementType.Object, MapOptions.objectPlacementType);
+
+            ClickMapAt(400f, 200f);
+            Assert.Equal(new[] { "Crate", "Crate" }, MapManagerUpgrade.CurrentMap.AllTilesPlaced.ConvertAll(t => t.TileInfo.PresetName));
+        }
+
+        /// <summary>maps-model-17: content placed as a token, with the panel's generic item preset, writes a note of that preset beside the map's notes and places a token linked to it.</summary>
+        [Fact]
+        public void TokenPlacedWithANewLinkedNote()
+        {
+            NewBlankMap();
+            var panel = new GameObject("ContentLinkPanel");
+            panel.SetActive(false);
+            panel.AddComponent<ContentLinkPlacementPanel>().GenericItemPreset();
+            SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Goblin", MapOptions.ObjectPlacementType.ContentLink) });
+            SelectedContentManager.SetBuildMode(false);
+            ClickMapAt(300f, 200f);
+
+            string note = FilePathLocation.ReturnNotesPath() + "Map Notes/New Map/Goblin";
+            var written = (ArkenNoteUpgrade)FilesManager.LoadFile(note + ".rwnote");
+            Assert.Contains("Properties", written.Fields.AllFields.ConvertAll(f => f.Name)); // the item preset's stats
+            Assert.Equal("Goblin", ((ArkenNoteUpgradeMeta)FilesManager.LoadFile(note + ".rwmeta")).Name);
+            var token = Assert.IsType<DrasavoTilePresetContentLink>(Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo);
+            Assert.EndsWith("Map Notes/New Map/Goblin.rwmeta", token.ContentPath);
+        }
+
+        /// <summary>maps-model-25: the map's right-click menu "Create note here|Empty note", named at the prompt, writes the note beside the map's notes and places a token linked to it where the map was clicked.</summary>
+        [Fact]
+        public void NoteCreatedWhereTheMapWasRightClicked()
+        {
+            NewBlankMap();
+            Input.SetMousePosition(new Vector3(300f, 200f, 0f));
+            EngineHost.RunFrame();
+            DrasavoLogger.errorOccurred = false;
+            Input.SetMouseButton(1, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(1, false);
+            EngineHost.RunFrame();
+
+            var pointer = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
+            RightClickMenu2 menu = Object.FindObjectOfType<RightClickMenu2>();
+            Assert.False(DrasavoLogger.errorOccurred); // built whole, with its quick access entries
+            UnityEngine.EventSystems.ExecuteEvents.Execute(Row(menu, "Create note here").gameObject, pointer, UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
+            EngineHost.RunFrame();
+            RightClickMenu2 notes = System.Array.Find(Object.FindObjectsOfType<RightClickMenu2>(), m => m != menu);
+            UnityEngine.EventSystems.ExecuteEvents.Execute(Row(notes, "Empty note").gameObject, pointer, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrames(2);
+            Object.FindObjectOfType<TextEntryPrompt>().textInput.text = "Trapdoor";
+            PressKey(KeyCode.Return);
+
+            string note = FilePathLocation.ReturnNotesPath() + "Map Notes/New Map/Trapdoor";
+            Assert.Equal("Trapdoor", ((ArkenNoteUpgrade)FilesManager.LoadFile(note + ".rwnote")).Name);
+            DrasavoTilePresetBase token = Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo;
+            Assert.EndsWith("Map Notes/New Map/Trapdoor.rwmeta", Assert.IsType<DrasavoTilePresetContentLink>(token).ContentPath);
+            Assert.Equal((Vector2)Camera.main.ScreenToWorldPoint(new Vector3(300f, 200f, 0f)), token.Position.ToVector2());
+        }
+
+        static RightClickButton2 Row(RightClickMenu2 menu, string text)
+        {
+            return System.Array.Find(menu.buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == text);
+        }
+
+        /// <summary>maps-model-28: the optimise panel renders the map's level, square by 40.96 square, each to a JPG in the temp folder named by map and square.</summary>
+        [Fact]
+        public void OptimisedMapIsWrittenAsJpgSquares()
+        {
+            PlacedCrate();
+            new GameObject("MapOptimisePanel").AddComponent<MapOptimisePanel>().BeginOptimiseMap();
+            EngineHost.RunFrames(20);
+            string square = Assert.Single(Directory.GetFiles(FilePathLocation.tempPath, "*.jpg")); // one crate: one square
+            Assert.Equal(FilePathLocation.tempPath + "-0-0.jpg", square); // an unnamed map, square (0, 0)
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, new System.ArraySegment<byte>(File.ReadAllBytes(square), 0, 2));
         }
 
         /// <summary>maps-model-19: the eraser button picks the eraser; a drag over an object hides it when objects are erasable, as one undoable delete.</summary>
@@ -235,9 +363,7 @@ namespace Tests.Arken.MapsModel
         [Fact]
         public void TextIsPlacedWhereClicked()
         {
-            MapManagerUpgrade.UnloadMap();
-            MapManagerUpgrade.instance.NewMapPublic();
-            EngineHost.RunFrame();
+            NewBlankMap();
             MapPlacementOptions.placementText = "Here be dragons";
             PlaceMapTile.instance.TextPlacement();
             ClickMapAt(300f, 200f);
@@ -251,9 +377,7 @@ namespace Tests.Arken.MapsModel
         [Fact]
         public void BarrierDrawnThroughClickedPointsBlocks()
         {
-            MapManagerUpgrade.UnloadMap();
-            MapManagerUpgrade.instance.NewMapPublic();
-            EngineHost.RunFrame();
+            NewBlankMap();
             PlaceMapTile.instance.BarrierPlacement();
             ClickMapAt(200f, 200f);
             ClickMapAt(400f, 200f);
@@ -271,9 +395,7 @@ namespace Tests.Arken.MapsModel
         [Fact]
         public void TerrainStrokeIsOneTiledObject()
         {
-            MapManagerUpgrade.UnloadMap();
-            MapManagerUpgrade.instance.NewMapPublic();
-            EngineHost.RunFrame();
+            NewBlankMap();
             SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Flagstones") });
             PlaceMapTile.instance.ProcessCommand("Placement: Tile Tiled");
             Input.SetMousePosition(new Vector3(200f, 200f, 0f));
@@ -294,13 +416,35 @@ namespace Tests.Arken.MapsModel
             Assert.True(terrain.MyObject.GetComponent<SpriteRenderer>().size.x > 2.56f); // wider than one 2.56 cell
         }
 
+        /// <summary>maps-model-15: a flat colour picked in the colour panel paints the terrain with the Toolkit's built-in colour tile, tinted that colour.</summary>
+        [Fact]
+        public void FlatColourPaintsTintedTerrain()
+        {
+            NewBlankMap();
+            PlaceMapTile.instance.FlatColourPlacement(Color.red);
+            Input.SetMousePosition(new Vector3(200f, 200f, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrames(30);
+            for (float x = 200f; x <= 400f; x += 10f)
+            {
+                Input.SetMousePosition(new Vector3(x, 200f, 0f));
+                EngineHost.RunFrame();
+            }
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrames(2);
+
+            DrasavoMapTileUpgradeBase terrain = Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
+            Assert.Equal(MapOptions.ObjectPlacementType.Tile, terrain._placementType);
+            Assert.True(LoadedTiles.IsBuiltInAsset(terrain.TileInfo));
+            Assert.Equal(Color.red, terrain.TileInfo.Tint);
+        }
+
         /// <summary>maps-model-12: "Placement: Line Straight" lays the picked pack tile along a drag, spanning it.</summary>
         [Fact]
         public void LineLaidAlongADrag()
         {
-            MapManagerUpgrade.UnloadMap();
-            MapManagerUpgrade.instance.NewMapPublic();
-            EngineHost.RunFrame();
+            NewBlankMap();
             SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Rope", MapOptions.ObjectPlacementType.Line) });
             PlaceMapTile.instance.ProcessCommand("Placement: Line Straight");
             Input.SetMousePosition(new Vector3(200f, 200f, 0f));
@@ -319,6 +463,48 @@ namespace Tests.Arken.MapsModel
             // The points are kept about the line's pivot: their span is the drag's.
             Vector2 drag = Camera.main.ScreenToWorldPoint(new Vector3(400f, 300f, 0f)) - Camera.main.ScreenToWorldPoint(new Vector3(200f, 200f, 0f));
             Assert.True(Vector2.Distance(drag, points[points.Count - 1].ToVector2() - points[0].ToVector2()) < 0.001f);
+        }
+
+        /// <summary>maps-model-23: a selected line's right-click "Split Line Here" cuts it at the cursor into two polygon lines meeting there, as one undoable edit.</summary>
+        [Fact]
+        public void SelectedLineIsSplitWhereRightClicked()
+        {
+            NewBlankMap();
+            SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Rope", MapOptions.ObjectPlacementType.Line) });
+            PlaceMapTile.instance.ProcessCommand("Placement: Line Straight");
+            Input.SetMousePosition(new Vector3(200f, 200f, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrames(30);
+            Input.SetMousePosition(new Vector3(400f, 200f, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrame();
+            PressKey(KeyCode.Escape);
+            MapObjectUpgrade line = Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
+            TileManager.SelectTile(line);
+
+            Input.SetMousePosition(new Vector3(250f, 200f, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(1, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(1, false);
+            EngineHost.RunFrame();
+            UnityEngine.EventSystems.ExecuteEvents.Execute(Row(Object.FindObjectOfType<RightClickMenu2>(), "Split Line Here").gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left }, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrames(2);
+
+            List<DrasavoMapTileUpgradeBase> halves = MapManagerUpgrade.CurrentMap.AllTilesPlaced;
+            Assert.Equal(2, halves.Count);
+            Assert.All(halves, h => Assert.Equal(MapOptions.PlacementType.Polygon, h._brushType));
+            var after = ((ArkenTilePresetRepeatable)halves[0].TileInfo).Points; // the line keeps the part after the cut
+            var before = ((ArkenTilePresetRepeatable)halves[1].TileInfo).Points;
+            // The halves meet at the cut: where the line was right-clicked, in its own space.
+            Vector2 cutPoint = Camera.main.ScreenToWorldPoint(new Vector3(250f, 200f, 0f)) - line.transform.position;
+            Assert.True(Vector2.Distance(cutPoint, after[0].ToVector2()) < 0.001f);
+            Assert.True(Vector2.Distance(cutPoint, before[before.Count - 1].ToVector2()) < 0.001f);
+            MapObjectUpgrade cut = System.Array.Find(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o != line);
+            MapManagerUpgrade.instance.Undo();
+            Assert.False(cut.gameObject.activeSelf);
         }
 
         /// <summary>maps-model-18: "Placement: Replace" with another pack object picked turns the clicked object into it; undo turns it back.</summary>
