@@ -188,6 +188,8 @@ namespace Tests.Arken.MapsModel
         public void NoteCreatedWhereTheMapWasRightClicked()
         {
             NewBlankMap();
+            PlaceMapTile.instance.HardCancel(); // the map menu opens with nothing picked or being placed (statics a former test may leave)
+            SelectedContentManager.RemoveAllSelectedContent();
             Input.SetMousePosition(new Vector3(300f, 200f, 0f));
             EngineHost.RunFrame();
             DrasavoLogger.errorOccurred = false;
