@@ -39,16 +39,20 @@ namespace Tests.Arken.Library
         {
             ConfigFileManager.SetConfigVariable("UploadUsername", "mapper");
             ConfigFileManager.SetConfigVariable("UploadPassword", "pw1");
+            bool loaded = false;
+            DrasavoMapUpgradeEvent onLoaded = m => loaded = true;
+            MapManagerUpgrade.OnMapLoaded += onLoaded;
             MapManagerUpgrade.instance.NewMapPublic();
-            EngineHost.RunFrames(10);
+            Until(() => loaded);
+            MapManagerUpgrade.OnMapLoaded -= onLoaded;
             MapManagerUpgrade.SaveMap();
-            EngineHost.RunFrame();
+            Until(() => UnityEngine.Object.FindObjectOfType<TextEntryPrompt>() != null);
             UnityEngine.Object.FindObjectOfType<TextEntryPrompt>().textInput.text = "Crypt";
             Input.SetKey(KeyCode.Return, true);
             EngineHost.RunFrame();
             Input.SetKey(KeyCode.Return, false);
-            EngineHost.RunFrames(5);
             string map = FilePathLocation.ReturnMapBasePath() + "Crypt.rwmap";
+            Until(() => File.Exists(map) && File.Exists(MapManagerUpgrade.CurrentMapMetaContent.FullFilePath));
 
             // The panel as the scene holds it: the accept box enables the upload button, whose click starts the upload.
             var panel = new GameObject("CommunityUpload");
@@ -69,9 +73,15 @@ namespace Tests.Arken.Library
             // One 1024-byte chunk a frame; the server keeps the file once the data connection closes.
             for (long i = 0; i < new FileInfo(map).Length / 1024 + 600 && !File.Exists(uploaded); i++)
                 EngineHost.RunFrame();
-            for (DateTime end = DateTime.UtcNow.AddSeconds(10); DateTime.UtcNow < end && !File.Exists(uploaded);)
-                System.Threading.Thread.Sleep(10);
+            Until(() => File.Exists(uploaded));
             Assert.Equal(File.ReadAllBytes(map), File.ReadAllBytes(uploaded));
+        }
+
+        /// <summary>Runs frames until the condition holds (saves and the FTP server work on other threads), 20 s at most.</summary>
+        static void Until(Func<bool> condition)
+        {
+            for (DateTime end = DateTime.UtcNow.AddSeconds(20); !condition() && DateTime.UtcNow < end; System.Threading.Thread.Sleep(1))
+                EngineHost.RunFrame();
         }
     }
 }
