@@ -233,6 +233,20 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, new System.ArraySegment<byte>(File.ReadAllBytes(square), 0, 2));
         }
 
+        /// <summary>maps-model-28: the developer's map converter (Space) stamps the placed objects with its creator and pack and saves the map so.</summary>
+        [Fact]
+        public void ConvertedMapIsSavedWithItsObjectsRestamped()
+        {
+            PlacedCrate();
+            PressKey(KeyCode.Escape);
+            string meta = SaveAs("Crypt");
+            new GameObject("ConvertMap").AddComponent<ConvertMap>();
+            PressKey(KeyCode.Space);
+            Reopen(meta);
+            DrasavoTilePresetBase crate = Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>()).MyTile.TileInfo;
+            Assert.Equal(new[] { "Quavobex", "Dungeons Deep" }, new[] { crate.TileCreator, crate.TilePack });
+        }
+
         /// <summary>maps-model-19: the eraser button picks the eraser; a drag over an object hides it when objects are erasable, as one undoable delete.</summary>
         [Fact]
         public void EraserDragHidesTheObjectUnderItAsOneUndoableDelete()
