@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Video.VideoPlayer: playback state and events without decoding; a video's length, which nothing here can read, is 0.
+// Stand-in for UnityEngine.Video.VideoPlayer: playback state and events without decoding; a WebM file's frame size is read from its header; a video's length is 0.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -6,7 +6,8 @@ using System.IO;
 namespace UnityEngine.Video
 {
     /// <summary>
-    /// Nothing is decoded or drawn, so a video has no frames, size or length. What callers wait on
+    /// Nothing is decoded or drawn, so a video has no frames or length; a prepared WebM file gives
+    /// its frame size (PixelWidth/PixelHeight of its first video track). What callers wait on
     /// still happens, a frame at a time, as the frame loop calls AdvanceAll each frame: a prepared
     /// file (one that exists) raises prepareCompleted, Play raises started and makes isPlaying true,
     /// and on the next frame the (empty) video reaches its end: loopPointReached is raised and
@@ -58,15 +59,16 @@ namespace UnityEngine.Video
         public double time { get; set; }
         public long frame { get { return 0; } }
         public ulong frameCount { get { return 0; } }
-        public uint width { get { return 0; } }
-        public uint height { get { return 0; } }
+        public uint width { get; private set; }
+        public uint height { get; private set; }
 
         public void SetDirectAudioVolume(ushort trackIndex, float volume) { trackVolumes = new Dictionary<ushort, float>(trackVolumes) { [trackIndex] = volume < 0f ? 0f : volume > 1f ? 1f : volume }; }
         public void SetDirectAudioMute(ushort trackIndex, bool mute) { trackMutes = new Dictionary<ushort, bool>(trackMutes) { [trackIndex] = mute }; }
 
+        /// <summary>With no source set there is nothing to open, so Prepare and Play wait for one (setting url plays on awake).</summary>
         public void Prepare()
         {
-            if (isPrepared) return;
+            if (isPrepared || string.IsNullOrEmpty(address)) return;
             prepareRequested = true;
             Track();
         }
@@ -78,7 +80,7 @@ namespace UnityEngine.Video
                 paused = false;
                 return;
             }
-            if (playing) return;
+            if (playing || string.IsNullOrEmpty(address)) return;
             prepareRequested = !isPrepared;
             playRequested = true;
             Track();
@@ -159,7 +161,54 @@ namespace UnityEngine.Video
             string path = address.StartsWith("file:", StringComparison.OrdinalIgnoreCase) ? address.Substring(5) : address;
             while (path.StartsWith("//", StringComparison.Ordinal)) path = path.Substring(1);
             if (path.Length > 2 && path[0] == '/' && path[2] == ':') path = path.Substring(1);
-            return File.Exists(path) || File.Exists(Uri.UnescapeDataString(path)) ? null : "Cannot read file.";
+            if (!File.Exists(path)) path = Uri.UnescapeDataString(path);
+            if (!File.Exists(path)) return "Cannot read file.";
+            width = height = 0;
+            using (Stream s = File.OpenRead(path))
+                ReadSize(s, s.Length);
+            return null;
+        }
+
+        /// <summary>
+        /// Walks the Matroska/WebM element tree (EBML: variable-length IDs and sizes) through
+        /// Segment, Tracks, TrackEntry and Video to the first track's PixelWidth and PixelHeight.
+        /// </summary>
+        void ReadSize(Stream s, long end)
+        {
+            while (s.Position < end && (width == 0 || height == 0))
+            {
+                long id = Number(s, false), size = Number(s, true);
+                if (id < 0 || size == -2) return;
+                long next = size < 0 ? end : Math.Min(end, s.Position + size);
+                if (id == 0x18538067 || id == 0x1654AE6B || id == 0xAE || id == 0xE0)
+                    ReadSize(s, next);
+                else if (id == 0xB0 || id == 0xBA)
+                {
+                    uint value = 0;
+                    for (long i = 0; i < size; i++) value = (value << 8) | (uint)s.ReadByte();
+                    if (id == 0xB0) width = value; else height = value;
+                }
+                s.Position = next;
+            }
+        }
+
+        /// <summary>An EBML variable-length number: an ID keeps its length marker, a size drops it (-1 when all ones, unknown); -2 at a bad byte or the end.</summary>
+        static long Number(Stream s, bool isSize)
+        {
+            int first = s.ReadByte();
+            if (first <= 0) return -2;
+            int length = 1;
+            while ((first & (0x80 >> (length - 1))) == 0) length++;
+            long value = isSize ? first & (0xFF >> length) : first;
+            bool allOnes = value == (0xFF >> length);
+            for (int i = 1; i < length; i++)
+            {
+                int b = s.ReadByte();
+                if (b < 0) return -2;
+                value = (value << 8) | (uint)b;
+                allOnes &= b == 0xFF;
+            }
+            return isSize && allOnes ? -1 : value;
         }
 
         void Track()

@@ -454,8 +454,6 @@ namespace Tests.Arken.MapsTools
         [Fact]
         public void VideoConvertedToANoteShowsItsVideoAsTheLink()
         {
-            // The object's menu lists the quick access shortcuts, whose manager the main scene does not hold yet.
-            new GameObject("T3ShortcutManager").AddComponent<T3ShortcutManager>();
             MapObjectUpgrade falls = PlaceVideo();
             falls.TileRightClick();
             EngineHost.RunFrame();
@@ -490,6 +488,29 @@ namespace Tests.Arken.MapsTools
             panel.SetVideoDestroyAfterPlaying(true);
             EngineHost.RunFrames(11);
             Assert.False(falls.gameObject.activeSelf);
+        }
+
+        /// <summary>maps-tools-47: a .webm tile plays through Unity's video player, sized from the frame in its header at 50 pixels an inch.</summary>
+        [Fact]
+        public void WebmTilePlaysAtItsSize()
+        {
+            // EBML elements (one-byte sizes): header, then Segment > Tracks > TrackEntry > Video > PixelWidth, PixelHeight.
+            System.Func<byte[], byte[], byte[]> el = (id, body) => id.Concat(new[] { (byte)(0x80 | body.Length) }).Concat(body).ToArray();
+            byte[] video = el(new byte[] { 0xE0 }, el(new byte[] { 0xB0 }, new byte[] { 0, 100 }).Concat(el(new byte[] { 0xBA }, new byte[] { 0, 50 })).ToArray());
+            byte[] webm = el(new byte[] { 0x1A, 0x45, 0xDF, 0xA3 }, System.Text.Encoding.ASCII.GetBytes("webm"))
+                .Concat(el(new byte[] { 0x18, 0x53, 0x80, 0x67 }, el(new byte[] { 0x16, 0x54, 0xAE, 0x6B }, el(new byte[] { 0xAE }, video)))).ToArray();
+            string file = System.IO.Path.Combine(folder, "Falls.webm");
+            System.IO.File.WriteAllBytes(file, webm);
+            var clip = new DrasavoVideo();
+            clip.SetVideo(file);
+            MapObjectUpgrade falls = PlacePackTile("Falls", DrasavoTileUpgrade.TileCategory.Video, clip);
+            EngineHost.RunFrames(5);
+
+            Assert.NotNull(falls.GetComponentInChildren<UnityEngine.Video.VideoPlayer>());
+            float inch = UnitConversion.ConvertDistanceUnit(1f, UnitConversion.DistanceUnit.inch, UnitConversion.DistanceUnit.unity);
+            Assert.Equal(2f * inch, falls.MyTile.TileInfo.Scale.x, 4);
+            Assert.Equal(1f * inch, falls.MyTile.TileInfo.Scale.y, 4);
+            Assert.NotNull(falls.GetComponent<BoxCollider2D>());
         }
 
         /// <summary>maps-tools-49: an imported video becomes a video tile whose thumbnail, a frame of the video's size (scaled to 128 wide), is saved in the tile and in its meta.</summary>
