@@ -190,6 +190,7 @@ namespace Tests.Arken.MapsModel
             NewBlankMap();
             PlaceMapTile.instance.HardCancel(); // the map menu opens with nothing picked or being placed (statics a former test may leave)
             SelectedContentManager.RemoveAllSelectedContent();
+            InputManager.doubleRightClicked = false; // a former test's double right-click would swallow this one
             Input.SetMousePosition(new Vector3(300f, 200f, 0f));
             EngineHost.RunFrame();
             DrasavoLogger.errorOccurred = false;
@@ -407,6 +408,22 @@ namespace Tests.Arken.MapsModel
             Assert.False(wall.gameObject.activeSelf);
         }
 
+        /// <summary>A left-button drag along y = 200 from x = 200 to toX, held first for half a second.</summary>
+        static void DragAlong(float toX)
+        {
+            Input.SetMousePosition(new Vector3(200f, 200f, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrames(30);
+            for (float x = 200f; x <= toX; x += 10f)
+            {
+                Input.SetMousePosition(new Vector3(x, 200f, 0f));
+                EngineHost.RunFrame();
+            }
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrames(2);
+        }
+
         /// <summary>maps-model-11: "Placement: Tile Tiled" paints the picked pack tile over the cells a drag crosses, as one terrain object.</summary>
         [Fact]
         public void TerrainStrokeIsOneTiledObject()
@@ -414,17 +431,7 @@ namespace Tests.Arken.MapsModel
             NewBlankMap();
             SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Flagstones") });
             PlaceMapTile.instance.ProcessCommand("Placement: Tile Tiled");
-            Input.SetMousePosition(new Vector3(200f, 200f, 0f));
-            EngineHost.RunFrame();
-            Input.SetMouseButton(0, true);
-            EngineHost.RunFrames(30);
-            for (float x = 200f; x <= 500f; x += 10f)
-            {
-                Input.SetMousePosition(new Vector3(x, 200f, 0f));
-                EngineHost.RunFrame();
-            }
-            Input.SetMouseButton(0, false);
-            EngineHost.RunFrames(2);
+            DragAlong(500f);
 
             DrasavoMapTileUpgradeBase terrain = Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
             Assert.Equal(MapOptions.ObjectPlacementType.Tile, terrain._placementType);
@@ -438,17 +445,7 @@ namespace Tests.Arken.MapsModel
         {
             NewBlankMap();
             PlaceMapTile.instance.FlatColourPlacement(Color.red);
-            Input.SetMousePosition(new Vector3(200f, 200f, 0f));
-            EngineHost.RunFrame();
-            Input.SetMouseButton(0, true);
-            EngineHost.RunFrames(30);
-            for (float x = 200f; x <= 400f; x += 10f)
-            {
-                Input.SetMousePosition(new Vector3(x, 200f, 0f));
-                EngineHost.RunFrame();
-            }
-            Input.SetMouseButton(0, false);
-            EngineHost.RunFrames(2);
+            DragAlong(400f);
 
             DrasavoMapTileUpgradeBase terrain = Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
             Assert.Equal(MapOptions.ObjectPlacementType.Tile, terrain._placementType);
