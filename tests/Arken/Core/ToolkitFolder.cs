@@ -24,6 +24,8 @@ namespace Tests.Arken.Core
             Application.SetDataPath(Path.Combine(App, "MastersToolkit_Data"));
             // The start's statics outlive a scene, as in a player run; each test starts from none.
             typeof(FilePathLocation).GetField("localPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            foreach (string map in new[] { "currentMap", "currentMapMeta", "proposedMapLoad", "proposedMapLoad2" })
+                typeof(MapManagerUpgrade).GetField(map, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             ClearEvents(typeof(EverythingManager), "OnLoadError", "OnInitializeSuccessful", "OnUpdate", "OnFixedUpdate");
             ClearEvents(typeof(DrasavoLibraryUpgrade), "OnAllPacksLoaded", "OnContentLoadError", "OnContentLoadMessage");
             LaunchTest.flagBadStart = false;

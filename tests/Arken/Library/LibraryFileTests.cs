@@ -7,29 +7,11 @@ using Xunit;
 namespace Tests.Arken.Library
 {
     /// <summary>Renaming, duplicating and folder operations on user content, and the settings file.</summary>
-    public class LibraryFileTests : IDisposable
+    public class LibraryFileTests : LibraryFolder
     {
-        readonly string root;
-
-        public LibraryFileTests()
+        public LibraryFileTests() : base("arken-libfiles")
         {
-            EngineHost.Reset();
-            root = Path.Combine(Path.GetTempPath(), "arken-libfiles-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(root);
-            Application.SetDataPath(Path.Combine(root, "Toolkit_Data"));
-            FilePathLocation.SetPaths(Path.Combine(root, "Data"));
-            // The install folder is found once a run, so the config file goes where the first test put it.
-            Directory.CreateDirectory(FilePathLocation.LocalPath);
-            ConfigFileManager.Initialize();
-            DrasavoIndex.Initialize();
-            AccountManager.currentUser = "player";
             DrasavoLibraryUpgrade.Initialize();
-        }
-
-        public void Dispose()
-        {
-            EngineHost.Reset();
-            try { Directory.Delete(root, true); } catch (IOException) { }
         }
 
         string UserNote(string name)

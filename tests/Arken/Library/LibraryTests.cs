@@ -13,30 +13,13 @@ namespace Tests.Arken.Library
     /// The content library: packs loaded from a data folder, content queried and loaded, files
     /// saved, content exported. Each test starts the engine afresh on a new data folder.
     /// </summary>
-    public class LibraryTests : IDisposable
+    public class LibraryTests : LibraryFolder
     {
-        readonly string root;
         readonly string data;
 
-        public LibraryTests()
+        public LibraryTests() : base("arken-library")
         {
-            EngineHost.Reset();
-            root = Path.Combine(Path.GetTempPath(), "arken-library-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(root);
-            Application.SetDataPath(Path.Combine(root, "Toolkit_Data"));
-            FilePathLocation.SetPaths(Path.Combine(root, "Data"));
             data = FilePathLocation.dataPath;
-            // The install folder is found once a run, so the config file goes where the first test put it.
-            Directory.CreateDirectory(FilePathLocation.LocalPath);
-            ConfigFileManager.Initialize();
-            DrasavoIndex.Initialize();
-            AccountManager.currentUser = "player";
-        }
-
-        public void Dispose()
-        {
-            EngineHost.Reset();
-            try { Directory.Delete(root, true); } catch (IOException) { }
         }
 
         static void Write(object o, string path)

@@ -34,7 +34,7 @@ namespace Tests.Arken.Library
         }
 
         // library-31
-        [Fact(Skip = "Passes alone and in most full runs; in about one full run in three the upload never reaches the FTP stand-in (no STOR arrives), after an earlier test: cause not found yet")]
+        [Fact]
         public void TheUploadButtonSendsTheOpenMapToTheFtpServer()
         {
             ConfigFileManager.SetConfigVariable("UploadUsername", "mapper");
@@ -59,11 +59,11 @@ namespace Tests.Arken.Library
             panel.SetActive(false);
             var upload = panel.AddComponent<CommunityUpload>();
             upload.statusText = panel.AddComponent<DrasavoText>();
-            upload.progressSlider = new GameObject("Progress").AddComponent<DrasavoSlider>();
             upload.uploadButton = new GameObject("Upload", typeof(DrasavoText)).AddComponent<TextButton>();
             upload.uploadButton.textComponent = upload.uploadButton.GetComponent<DrasavoText>();
             upload.uploadButton.onClick.AddListener(upload.StartMapUpload);
-            upload.acceptCheckbox = new GameObject("Accept").AddComponent<ArkenCheckbox>();
+            upload.acceptCheckbox = new GameObject("Accept", typeof(RectTransform), typeof(UnityEngine.UI.Image)).AddComponent<ArkenCheckbox>();
+            upload.acceptCheckbox.targetGraphic = upload.acceptCheckbox.GetComponent<UnityEngine.UI.Image>();
             upload.acceptCheckbox.onValueChanged.AddListener(upload.SetAccept);
             panel.SetActive(true);
             upload.acceptCheckbox.isOn = true;

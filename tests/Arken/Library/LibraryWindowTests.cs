@@ -8,23 +8,12 @@ using Xunit;
 namespace Tests.Arken.Library
 {
     /// <summary>Jobs run from the Content Library window, opened on the main scene.</summary>
-    public class LibraryWindowTests : IDisposable
+    public class LibraryWindowTests : LibraryFolder
     {
-        readonly string root;
         readonly ContentLibraryFileBrowser browser;
 
-        public LibraryWindowTests()
+        public LibraryWindowTests() : base("arken-libwindow")
         {
-            EngineHost.Reset();
-            root = Path.Combine(Path.GetTempPath(), "arken-libwindow-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(root);
-            Application.SetDataPath(Path.Combine(root, "Toolkit_Data"));
-            FilePathLocation.SetPaths(Path.Combine(root, "Data"));
-            // The install folder is found once a run, so the config file goes where the first test put it.
-            Directory.CreateDirectory(FilePathLocation.LocalPath);
-            ConfigFileManager.Initialize();
-            DrasavoIndex.Initialize();
-            AccountManager.currentUser = "player";
             DrasavoLibraryUpgrade.Initialize();
             ToolkitScenes.Register();
             UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu2");
@@ -40,12 +29,6 @@ namespace Tests.Arken.Library
             window.SetActive(true);
             EngineHost.RunFrames(3);
             browser = window.GetComponent<ContentLibraryFileBrowser>();
-        }
-
-        public void Dispose()
-        {
-            EngineHost.Reset();
-            try { Directory.Delete(root, true); } catch (IOException) { }
         }
 
         // library-10

@@ -453,9 +453,8 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(Color.red, terrain.TileInfo.Tint);
         }
 
-        /// <summary>maps-model-12: "Placement: Line Straight" lays the picked pack tile along a drag, spanning it.</summary>
-        [Fact]
-        public void LineLaidAlongADrag()
+        /// <summary>On a new blank map, lays the "Rope" pack line straight from (200, 200) to the given screen point.</summary>
+        static void LayRope(Vector3 to)
         {
             NewBlankMap();
             SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Rope", MapOptions.ObjectPlacementType.Line) });
@@ -464,10 +463,17 @@ namespace Tests.Arken.MapsModel
             EngineHost.RunFrame();
             Input.SetMouseButton(0, true);
             EngineHost.RunFrames(30);
-            Input.SetMousePosition(new Vector3(400f, 300f, 0f));
+            Input.SetMousePosition(to);
             EngineHost.RunFrame();
             Input.SetMouseButton(0, false);
             EngineHost.RunFrame();
+        }
+
+        /// <summary>maps-model-12: "Placement: Line Straight" lays the picked pack tile along a drag, spanning it.</summary>
+        [Fact]
+        public void LineLaidAlongADrag()
+        {
+            LayRope(new Vector3(400f, 300f, 0f));
 
             DrasavoMapTileUpgradeBase line = Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
             Assert.Equal(MapOptions.ObjectPlacementType.Line, line._placementType);
@@ -482,17 +488,7 @@ namespace Tests.Arken.MapsModel
         [Fact]
         public void SelectedLineIsSplitWhereRightClicked()
         {
-            NewBlankMap();
-            SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Rope", MapOptions.ObjectPlacementType.Line) });
-            PlaceMapTile.instance.ProcessCommand("Placement: Line Straight");
-            Input.SetMousePosition(new Vector3(200f, 200f, 0f));
-            EngineHost.RunFrame();
-            Input.SetMouseButton(0, true);
-            EngineHost.RunFrames(30);
-            Input.SetMousePosition(new Vector3(400f, 200f, 0f));
-            EngineHost.RunFrame();
-            Input.SetMouseButton(0, false);
-            EngineHost.RunFrame();
+            LayRope(new Vector3(400f, 200f, 0f));
             PressKey(KeyCode.Escape);
             MapObjectUpgrade line = Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
             TileManager.SelectTile(line);
