@@ -69,22 +69,31 @@ namespace Tests.Arken.Library
             Assert.Equal(pages, Regex.Matches(text, "/Subtype /Image").Count);
         }
 
+        /// <summary>
+        /// Exports the open map, named "Cave Level" as a saved map is (saving a map is the maps part's job), as a Foundry module
+        /// in the image format and module option given; returns the module's folder.
+        /// </summary>
+        string ExportFoundryModule(string format, int option)
+        {
+            MapManagerUpgrade.CurrentMapMeta.SetName("Cave Level");
+            export.SetExportCategory("VTT");
+            export.vttPlatformDropdown.value = export.vttPlatformDropdown.options.FindIndex(o => o.text == "FoundryVTT");
+            export.fileFormatDropdown.value = export.fileFormatDropdown.options.FindIndex(o => o.text == format);
+            export.foundryModuleExportToggle.isOn = true;
+            export.foundryModuleOption.value = option;
+            DragArea(new Vector2(800, 400), new Vector2(1100, 600));
+            string module = FilePathLocation.dataPath + "FoundryVTT Exports/Cave-Level/";
+
+            FileBrowser.QueueResult(Path.Combine(folder, "Cave Level." + format.ToLowerInvariant()));
+            export.ExportMap();
+            return module;
+        }
+
         // library-21
         [Fact]
         public void AFoundryV11ModuleHoldsTheManifestTheMapImageAndTheSceneRecord()
         {
-            // The open map's name, as a saved map has it (saving a map is the maps part's job).
-            MapManagerUpgrade.CurrentMapMeta.SetName("Cave Level");
-            export.SetExportCategory("VTT");
-            export.vttPlatformDropdown.value = export.vttPlatformDropdown.options.FindIndex(o => o.text == "FoundryVTT");
-            export.fileFormatDropdown.value = export.fileFormatDropdown.options.FindIndex(o => o.text == "JPG");
-            export.foundryModuleExportToggle.isOn = true;
-            export.foundryModuleOption.value = 0;
-            DragArea(new Vector2(800, 400), new Vector2(1100, 600));
-            string module = FilePathLocation.dataPath + "FoundryVTT Exports/Cave-Level/";
-
-            FileBrowser.QueueResult(Path.Combine(folder, "Cave Level.jpg"));
-            export.ExportMap();
+            string module = ExportFoundryModule("JPG", 0);
             RunUntil(() => File.Exists(FilePathLocation.dataPath + "FoundryVTT Exports/Readme.txt"));
 
             Assert.Contains("\"path\": \"packs/Cave-Level\",", File.ReadAllText(module + "module.json"));
@@ -152,17 +161,7 @@ namespace Tests.Arken.Library
         [Fact]
         public void AFoundryV10ModuleHoldsTheSceneInItsScenesDB()
         {
-            MapManagerUpgrade.CurrentMapMeta.SetName("Cave Level");
-            export.SetExportCategory("VTT");
-            export.vttPlatformDropdown.value = export.vttPlatformDropdown.options.FindIndex(o => o.text == "FoundryVTT");
-            export.fileFormatDropdown.value = export.fileFormatDropdown.options.FindIndex(o => o.text == "PNG");
-            export.foundryModuleExportToggle.isOn = true;
-            export.foundryModuleOption.value = 1;
-            DragArea(new Vector2(800, 400), new Vector2(1100, 600));
-            string module = FilePathLocation.dataPath + "FoundryVTT Exports/Cave-Level/";
-
-            FileBrowser.QueueResult(Path.Combine(folder, "Cave Level.png"));
-            export.ExportMap();
+            string module = ExportFoundryModule("PNG", 1);
             RunUntil(() => File.Exists(module + "packs/scenes.db"));
             EngineHost.RunFrames(10);
 

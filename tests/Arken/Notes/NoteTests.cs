@@ -208,17 +208,24 @@ namespace Tests.Arken.Notes
             Assert.Equal("Vex; ", w.noteAliasText.Text);
         }
 
+        /// <summary>In a fresh notes scene, a note from the empty template holding one rollable table, "NAME table"; returns its path.</summary>
+        static string RollableTableNote(string name)
+        {
+            NotesScene.Fresh();
+            NotesScene.Prompts();
+            string path = CreateFromTemplate("Empty note", name);
+            ArkenNoteUpgrade note = (ArkenNoteUpgrade)FilesManager.LoadFile(path);
+            note.Fields.AddRollableTableField(name + " table");
+            FilesManager.SaveFile(note, path);
+            return path;
+        }
+
         // notes-26: rows added in the table's UI are saved; a roll shows its value and the row holding it.
         [Fact]
         public void RollableTable_AddRowsAndRoll()
         {
-            NotesScene.Fresh();
-            NotesScene.Prompts();
-            string path = CreateFromTemplate("Empty note", "Loot");
-            ArkenNoteUpgrade note = (ArkenNoteUpgrade)FilesManager.LoadFile(path);
-            note.Fields.AddRollableTableField("Loot table");
-            FilesManager.SaveFile(note, path);
-            global::Arken.ContentContainers.ArkenNoteFieldUIRollableTable table = OpenWindow(path).GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUIRollableTable>();
+            string path = RollableTableNote("Loot");
+            var table = OpenWindow(path).GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUIRollableTable>();
 
             table.noOfRowsInput.text = "2";
             table.AddRow();
@@ -233,12 +240,7 @@ namespace Tests.Arken.Notes
         [Fact]
         public void RollableTable_RangesStayInSequence_OneRowHighlighted()
         {
-            NotesScene.Fresh();
-            NotesScene.Prompts();
-            string path = CreateFromTemplate("Empty note", "Weather");
-            ArkenNoteUpgrade note = (ArkenNoteUpgrade)FilesManager.LoadFile(path);
-            note.Fields.AddRollableTableField("Weather table");
-            FilesManager.SaveFile(note, path);
+            string path = RollableTableNote("Weather");
             var table = OpenWindow(path).GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUIRollableTable>();
             table.noOfRowsInput.text = "2";
             table.AddRow();
