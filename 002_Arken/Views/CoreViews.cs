@@ -2,6 +2,8 @@ using System;
 using SixThreeZero.UI;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -32,6 +34,9 @@ public static class CoreViews
             e.displayName = Node("DisplayName", e.extendedCanvas.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
             return g;
         });
+        // The fonts FontReference holds: the UI font, the dyslexia-friendly one and the 5e stat block font.
+        foreach (string font in new[] { "Fonts/Standard", "Fonts/Dyslexic", "Fonts/DnD5e" })
+            Resources.Register(font, () => new TMP_FontAsset());
         Resources.Register("Prefabs/UI/ArkenText", () => Node("ArkenText", null, typeof(DrasavoText)));
         Resources.Register("Prefabs/UI/DrasavoTextButton", () => TextButton("DrasavoTextButton", null).gameObject);
 
@@ -52,13 +57,22 @@ public static class CoreViews
             return b.gameObject;
         });
         Resources.Register("Prefabs/UI/RightClickDivider", () => Node("RightClickDivider", null, typeof(Image)));
+        // A left click follows the link; the fade copy of its icon plays over it, hidden until then.
         Resources.Register("Prefabs/UI/DrasavoBarButton", () =>
-            Node("DrasavoBarButton", null, typeof(ArkenUIRawImage), typeof(ArkenImageButton), typeof(TooltipTextObject), typeof(ArkenBarButton)));
+        {
+            var g = Node("DrasavoBarButton", null, typeof(ArkenUIRawImage), typeof(ArkenImageButton), typeof(TooltipTextObject), typeof(ArkenBarButton));
+            var b = g.GetComponent<ArkenBarButton>();
+            b.fadebutton = Node("Fade", g.transform, typeof(ArkenUIRawImage), typeof(SidePanelButtonFade)).GetComponent<SidePanelButtonFade>();
+            b.fadebutton.gameObject.SetActive(false);
+            g.GetComponent<ArkenImageButton>().onClick.AddListener(b.ButtonPressed);
+            return g;
+        });
 
         Resources.Register("Prefabs/UI/Prompts/AlertPrompt", () =>
         {
             var g = Node("AlertPrompt", null, typeof(AlertPrompt));
             g.GetComponent<AlertPrompt>().promptText = Text(g);
+            TextButton("OK", g.transform).onClick.AddListener(g.GetComponent<AlertPrompt>().ClosePrompt);
             return g;
         });
         Resources.Register("Prefabs/UI/Prompts/DontShowAgainAlertPrompt", () =>
@@ -67,6 +81,7 @@ public static class CoreViews
             var p = g.GetComponent<DontShowAgainAlertPrompt>();
             p.promptText = Text(g);
             p.dontShowAgainToggle = Node("DontShowAgain", g.transform, typeof(ArkenCheckbox)).GetComponent<ArkenCheckbox>();
+            TextButton("OK", g.transform).onClick.AddListener(p.ClosePrompt);
             return g;
         });
         Resources.Register("Prefabs/UI/Prompts/InputPrompt", () =>
@@ -77,19 +92,28 @@ public static class CoreViews
             p.textInput = Node("Input", g.transform, typeof(Image), typeof(DrasavoInputField)).GetComponent<DrasavoInputField>();
             p.textInput.textComponent = Text(p.textInput.gameObject);
             p.confirmButton = TextButton("Confirm", g.transform);
+            p.confirmButton.onClick.AddListener(p.AnswerPrompt);
+            TextButton("Cancel", g.transform).onClick.AddListener(p.ClosePrompt);
             return g;
         });
         Resources.Register("Prefabs/UI/Prompts/ErrorPrompt", () =>
         {
             var g = Node("ErrorPrompt", null, typeof(ErrorPrompt));
             g.GetComponent<ErrorPrompt>().myText = Text(g);
-            g.GetComponent<ErrorPrompt>().tellMeMoreBtn = TextButton("TellMeMore", g.transform);
+            var p = g.GetComponent<ErrorPrompt>();
+            p.tellMeMoreBtn = TextButton("TellMeMore", g.transform);
+            p.tellMeMoreBtn.onClick.AddListener(p.TellMeMore);
+            TextButton("OK", g.transform).onClick.AddListener(p.ClosePrompt);
+            TextButton("Quit", g.transform).onClick.AddListener(p.QuitToolkit);
             return g;
         });
         Resources.Register("Prefabs/UI/Prompts/YesNoPrompt", () =>
         {
             var g = Node("YesNoPrompt", null, typeof(YesNoPrompt));
-            g.GetComponent<YesNoPrompt>().promptText = Text(g);
+            var p = g.GetComponent<YesNoPrompt>();
+            p.promptText = Text(g);
+            TextButton("Yes", g.transform).onClick.AddListener(() => p.AnswerPrompt(true));
+            TextButton("No", g.transform).onClick.AddListener(() => p.AnswerPrompt(false));
             return g;
         });
         Resources.Register("Prefabs/UI/Prompts/TempPrompt", () =>
@@ -107,8 +131,12 @@ public static class CoreViews
             var p = g.GetComponent<SliderPrompt>();
             p.promptText = Text(g);
             p.slider = Slider("Slider", g.transform);
-            p.sliderValue = Node("Value", g.transform, typeof(SliderUIValue)).GetComponent<SliderUIValue>();
+            var field = Node("Value", g.transform, typeof(Image), typeof(DrasavoInputField)).GetComponent<DrasavoInputField>();
+            field.textComponent = Text(field.gameObject);
+            p.sliderValue = field.gameObject.AddComponent<SliderUIValue>();
             p.sliderValue.mySlider = p.slider;
+            field.onEndEdit.AddListener(p.sliderValue.ValueFinishedEntering);
+            p.slider.onValueChanged.AddListener(p.SetSliderValue);
             return g;
         });
         Resources.Register("Prefabs/UI/Prompts/ColourPrompt", () =>
@@ -119,12 +147,17 @@ public static class CoreViews
             p.presetHolder = Node("Presets", g.transform).transform;
             p.presetPrefab = Resources.Load<GameObject>("Prefabs/UI/Prompts/ColourPromptPreset");
             p.eyedropperButton = Node("Eyedropper", g.transform, typeof(Button));
+            p.eyedropperButton.GetComponent<Button>().onClick.AddListener(p.Eyedropper);
+            TextButton("Default", g.transform).onClick.AddListener(p.ResetToDefault);
+            TextButton("AddPreset", g.transform).onClick.AddListener(p.AddColourPreset);
+            TextButton("Close", g.transform).onClick.AddListener(p.Close);
             return g;
         });
         Resources.Register("Prefabs/UI/Prompts/ColourPromptPreset", () =>
         {
-            var g = Node("ColourPromptPreset", null, typeof(Image), typeof(ColourPromptPreset));
+            var g = Node("ColourPromptPreset", null, typeof(Image), typeof(Button), typeof(ColourPromptPreset));
             g.GetComponent<ColourPromptPreset>().i = g.GetComponent<Image>();
+            g.GetComponent<Button>().onClick.AddListener(g.GetComponent<ColourPromptPreset>().SelectColour);
             return g;
         });
         Resources.Register("Prefabs/UI/LoadbarPrompt", () =>
@@ -164,8 +197,120 @@ public static class CoreViews
             var b = g.GetComponent<TaskbarWindowButton>();
             b.windowIcon = Node("Icon", g.transform, typeof(RawImage)).GetComponent<RawImage>();
             b.closeBtn = Node("Close", g.transform, typeof(Button));
+            b.closeBtn.GetComponent<Button>().onClick.AddListener(b.CloseWindow);
+            button.onClick.AddListener(b.WindowSelected);
             return g;
         });
+    }
+
+    /// <summary>
+    /// Core's part of the main scene: the accessibility (with the language choice) and quality
+    /// settings panels and the auto-link options under the side menu's settings tabs, the side
+    /// menus' collapsing, the first-run accessibility offer and the taskbar's minimise-all button.
+    /// </summary>
+    public static void AddToMainScene(Transform canvas)
+    {
+        var menu = UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>();
+
+        var accessibility = Node("AccessibilitySettings", menu.t2SettingsAccessibility.objs[0].transform).AddComponent<AccessibilitySettingsPanel>();
+        Transform panel = accessibility.transform;
+        accessibility.dyslexicFontToggle = Checkbox("DyslexicFont", panel);
+        accessibility.dyslexicFontToggle.onValueChanged.AddListener(accessibility.SetDyslexicFont);
+        accessibility.selectionFadeEffectToggle = Checkbox("SelectionFadeEffect", panel);
+        accessibility.selectionFadeEffectToggle.onValueChanged.AddListener(accessibility.SetSelectionFadeEffectValue);
+        ArkenDropdown uiSize = Dropdown("UISize", panel, "Small", "Medium", "Large", "Huge");
+        uiSize.onValueChanged.AddListener(accessibility.SetUISize);
+        typeof(AccessibilitySettingsPanel).GetField("uiSizeOption", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(accessibility, uiSize);
+        accessibility.middleMouseOption = Dropdown("MiddleMouse", panel, "Pan", "Open content link", "Click to drag");
+        accessibility.middleMouseOption.onValueChanged.AddListener(accessibility.SetMiddleMouseMode);
+        accessibility.doubleClickTiming = Field("DoubleClickTiming", panel);
+        accessibility.doubleClickTiming.onEndEdit.AddListener(accessibility.SetDoubleClickTimingValue);
+        accessibility.clickDragThreshold = Field("ClickDragThreshold", panel);
+        accessibility.clickDragThreshold.onEndEdit.AddListener(accessibility.SetClickDragThreshold);
+        var language = Node("LanguageSettings", panel).AddComponent<LanguageSettingsPanel>();
+        language.languageDropdown = Dropdown("Language", language.transform);
+        language.languageDropdown.onValueChanged.AddListener(language.LanguageSelected);
+
+        // The quality panel hooks its own controls.
+        var quality = Node("QualitySettings", menu.t2SettingsQuality.objs[0].transform).AddComponent<QualitySettingsPanel>();
+        panel = quality.transform;
+        quality.frameRateText = Node("FrameRate", panel, typeof(DrasavoText)).GetComponent<DrasavoText>();
+        quality.imageQualityDropdown = Dropdown("ImageQuality", panel, "Low", "Medium", "High", "Full");
+        quality.fogQualityDropdown = Dropdown("FogQuality", panel, "Low", "Medium", "High");
+        quality.lightingQualityDropdown = Dropdown("LightingQuality", panel, "Low", "Medium", "High");
+        quality.renderModeDropdown = Dropdown("RenderMode", panel, "Standard", "Performance");
+        quality.framerateInput = Field("MaxFramerate", panel);
+        quality.undoRedoSizeInput = Field("UndoRedoQueueSize", panel);
+        quality.thumbnailPlacementThreshold = Slider("ThumbnailPlacementThreshold", panel);
+        TextButton("ClearUndoRedoQueue", panel).onClick.AddListener(quality.ClearUndoRedoQueue);
+
+        // Auto-link: one switch per content type AutoLink knows, "first match only" (NONE) and the
+        // shortest name linked.
+        panel = Node("AutoLinkSettings", menu.t2SettingsNotes.objs[0].transform).transform;
+        foreach (ArkenIndexItem.ContentType type in new[] { ArkenIndexItem.ContentType.AmbiencePreset, ArkenIndexItem.ContentType.EncyclopediaMedia,
+            ArkenIndexItem.ContentType.Map, ArkenIndexItem.ContentType.MapTile, ArkenIndexItem.ContentType.Note, ArkenIndexItem.ContentType.Playlist,
+            ArkenIndexItem.ContentType.SFX, ArkenIndexItem.ContentType.SFXPalette, ArkenIndexItem.ContentType.Song, ArkenIndexItem.ContentType.Token,
+            ArkenIndexItem.ContentType.NONE })
+        {
+            var setting = Node("AutoLink-" + type, panel).AddComponent<SetAutoLinkSetting>();
+            setting.myContentType = type;
+            setting.myToggle = Checkbox("Toggle", setting.transform);
+            if (type == ArkenIndexItem.ContentType.NONE)
+                setting.myToggle.onValueChanged.AddListener(setting.SetFindFirstLinkOnly);
+        }
+        var minimum = Node("AutoLink-MinContentLength", panel).AddComponent<SetAutoLinkInt>();
+        minimum.myInput = Field("Input", minimum.transform);
+        minimum.myInput.onEndEdit.AddListener(minimum.SetValue);
+
+        // The two side menu strips, each with its collapse arrow and button; the switch that makes
+        // them collapsible is an accessibility setting.
+        var sides = Node("SideMenus", menu.transform);
+        var collapse = sides.AddComponent<ExpandContractSideMenu>();
+        collapse.sideMenuT1 = Node("SideMenuT1", sides.transform, typeof(ArkenUIImage)).GetComponent<RectTransform>();
+        collapse.sideMenuT2 = Node("SideMenuT2", sides.transform, typeof(ArkenUIImage)).GetComponent<RectTransform>();
+        collapse.t1CollapseArrow = CollapseArrow(collapse.sideMenuT1, collapse.ToggleT1Collapse);
+        collapse.t2CollapseArrow = CollapseArrow(collapse.sideMenuT2, collapse.ToggleT2Collapse);
+        collapse.t1TextContent = new System.Collections.Generic.List<GameObject>();
+        collapse.t2TextContent = new System.Collections.Generic.List<GameObject>();
+        collapse.t3ContentPanel = Node("T3Content", sides.transform);
+        collapse.t3ContentPanel.SetActive(false);
+        collapse.sideMenusCollapsibleToggle = Checkbox("SideMenusCollapsible", accessibility.transform);
+        collapse.sideMenusCollapsibleToggle.onValueChanged.AddListener(collapse.SetMenusCollapsible);
+
+        // Woken with the scene, after the prompt manager.
+        new GameObject("FirstTimeAccessibility").AddComponent<FirstTimeAccessibility>().leftMenu = menu;
+
+        var taskbar = UnityEngine.Object.FindObjectOfType<Taskbar>().holder;
+        var minimiseAll = Node("MinimiseAllWindows", taskbar.parent, typeof(Image), typeof(Button), typeof(MinimiseAllWindowsBtn));
+        minimiseAll.GetComponent<Button>().onClick.AddListener(minimiseAll.GetComponent<MinimiseAllWindowsBtn>().Minimise);
+    }
+
+    static ArkenUIImage CollapseArrow(Transform menu, UnityAction toggle)
+    {
+        var arrow = Node("CollapseArrow", menu, typeof(ArkenUIImage), typeof(TooltipTextObject)).GetComponent<ArkenUIImage>();
+        Node("CollapseMenuButton", arrow.transform, typeof(Image), typeof(Button)).GetComponent<Button>().onClick.AddListener(toggle);
+        return arrow;
+    }
+
+    static ArkenCheckbox Checkbox(string name, Transform parent)
+    {
+        var box = Node(name, parent, typeof(Image), typeof(ArkenCheckbox)).GetComponent<ArkenCheckbox>();
+        box.targetGraphic = box.GetComponent<Image>();
+        return box;
+    }
+
+    static DrasavoInputField Field(string name, Transform parent)
+    {
+        var field = Node(name, parent, typeof(Image), typeof(DrasavoInputField)).GetComponent<DrasavoInputField>();
+        field.textComponent = Text(field.gameObject);
+        return field;
+    }
+
+    static ArkenDropdown Dropdown(string name, Transform parent, params string[] options)
+    {
+        ArkenDropdown d = LibraryViews.Dropdown(name, parent);
+        d.AddOptions(new System.Collections.Generic.List<string>(options));
+        return d;
     }
 
     /// <summary>
@@ -181,14 +326,53 @@ public static class CoreViews
         w.windowType = type;
         w.minSize = new System.Collections.Generic.List<Vector2> { new Vector2(200, 200), new Vector2(300, 300), new Vector2(400, 400), new Vector2(500, 500) };
         w.defaultSize = new System.Collections.Generic.List<Vector2> { new Vector2(400, 300), new Vector2(600, 450), new Vector2(800, 600), new Vector2(1000, 750) };
-        var header = Node("Header", g.transform, typeof(DoubleClickWindowHeader));
+        // The header drags the window and a double click on it toggles fullscreen.
+        var header = Node("Header", g.transform, typeof(DoubleClickWindowHeader), typeof(MovableUI));
         header.GetComponent<DoubleClickWindowHeader>().window = w;
+        header.GetComponent<MovableUI>().baseTransform = g.transform;
         w.headerText = Text(header);
         w.headerIcon = Node("Icon", header.transform, typeof(ArkenUIRawImage)).GetComponent<ArkenUIRawImage>();
         w.fullscreenImage = Node("Fullscreen", header.transform, typeof(ArkenUIImage), typeof(TooltipTextObject)).GetComponent<ArkenUIImage>();
-        w.resizer = Node("Resizer", g.transform).GetComponent<RectTransform>();
+        HeaderButton(w.fullscreenImage.gameObject, DrasavoWindowHeaderButton.WindowType.Maximise).onClick.AddListener(w.ToggleWindowFullScreen);
+        HeaderButton(Node("Minimise", header.transform, typeof(ArkenUIImage)), DrasavoWindowHeaderButton.WindowType.Minimise).onClick.AddListener(w.Minimise);
+        HeaderButton(Node("Close", header.transform, typeof(ArkenUIImage)), DrasavoWindowHeaderButton.WindowType.Close).onClick.AddListener(w.CloseWindow);
+        // Dragging the link button drags a "WINDOW|<name>" link to drop elsewhere.
+        var link = Node("Link", header.transform, typeof(ArkenUIImage));
+        HeaderButton(link, DrasavoWindowHeaderButton.WindowType.Link);
+        link.AddComponent<DragEventHolder>().dragEvent = Event(w.CreateLink);
+        // The corner handle is dragged (moving it resizes the window to it) and lights while hovered.
+        w.resizer = Node("Resizer", g.transform, typeof(MovableUI), typeof(DragEventHolder), typeof(EventTrigger)).GetComponent<RectTransform>();
         w.resizerIcon = Node("ResizerIcon", w.resizer, typeof(ArkenUIImage)).GetComponent<ArkenUIImage>();
+        var resize = w.resizer.GetComponent<DragEventHolder>();
+        resize.dragEvent = Event(w.UpdateSize);
+        resize.endDragEvent = Event(w.UpdateSizeComplete);
+        var hover = w.resizer.GetComponent<EventTrigger>();
+        hover.triggers.Add(ResizeHover(EventTriggerType.PointerEnter, w, true));
+        hover.triggers.Add(ResizeHover(EventTriggerType.PointerExit, w, false));
         return g;
+    }
+
+    /// <summary>A window header button: its image is its graphic, coloured by its kind.</summary>
+    static DrasavoImageButton HeaderButton(GameObject g, DrasavoWindowHeaderButton.WindowType type)
+    {
+        var b = g.AddComponent<DrasavoImageButton>();
+        b.targetGraphic = g.GetComponent<Image>();
+        g.AddComponent<DrasavoWindowHeaderButton>().myWindowType = type;
+        return b;
+    }
+
+    static UnityEvent Event(UnityAction action)
+    {
+        var e = new UnityEvent();
+        e.AddListener(action);
+        return e;
+    }
+
+    static EventTrigger.Entry ResizeHover(EventTriggerType type, ArkenWindowUI w, bool hovered)
+    {
+        var entry = new EventTrigger.Entry { eventID = type };
+        entry.callback.AddListener(d => w.SetResizeCursor(hovered));
+        return entry;
     }
 
     static GameObject Canvas(string name)

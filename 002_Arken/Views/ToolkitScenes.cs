@@ -176,6 +176,7 @@ public static class ToolkitScenes
         NotesViews.AddToMainScene();
         LauncherViews.AddToMainScene(canvas.transform);
         LibraryViews.AddToMainScene(canvas.transform);
+        CoreViews.AddToMainScene(canvas.transform);
     }
 
     static T Manager<T>() where T : Component

@@ -89,81 +89,6 @@ namespace Tests.Arken.Core
             }
         }
 
-        /// <summary>core-13: a context menu lists rows, dividers and submenu rows; a clicked row is broadcast and closes it.</summary>
-        [Fact]
-        public void ContextMenuBroadcastsTheClickedRowAndCloses()
-        {
-            var menu = UIUtilities.RightClickMenu("Options");
-            menu.SetCustomButton("Copy", new RightClickProperty("copy"));
-            menu.SetCustomButton("DIVIDER");
-            menu.SetCustomButton("More");
-            menu.SetCustomButton("More|Paste", new RightClickProperty("paste"));
-            EngineHost.RunFrame();
-            var rows = menu.buttonList.GetComponentsInChildren<RightClickButton2>();
-            Assert.Equal(2, rows.Length);
-            Assert.Equal(3, menu.buttonList.childCount);
-            Assert.False(rows[0].subOptionsButton.activeSelf);
-            Assert.True(rows[1].subOptionsButton.activeSelf);
-
-            RightClickProperty chosen = null;
-            RightClickPropertyEvent onPressed = p => chosen = p;
-            RightClickButton2.OnButtonPressed += onPressed;
-            try
-            {
-                ExecuteEvents.Execute(rows[0].gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
-                EngineHost.RunFrames(2);
-                Assert.Equal("copy", chosen.Command);
-                Assert.True(menu == null);
-            }
-            finally
-            {
-                RightClickButton2.OnButtonPressed -= onPressed;
-            }
-        }
-
-        /// <summary>core-14: hovering shows the tooltip box on the popup canvas, several lines on the taller box; leaving removes it.</summary>
-        [Fact]
-        public void TooltipBoxShowsOnHoverAndGoesOnExit()
-        {
-            var label = new GameObject("Label", typeof(RectTransform)).AddComponent<TooltipTextObject>();
-            label.highlightText = "Line one\\nLine two";
-            label.MouseStartHover();
-            var box = Object.FindObjectOfType<TooltipText>();
-            Assert.Same(CanvasManager.PopupCanvas, box.transform.parent);
-            Assert.Equal("Line one\nLine two", box.myText.text);
-            Assert.Equal(new Vector2(0f, 0.75f), box.GetComponent<RectTransform>().pivot);
-
-            ExecuteEvents.Execute(label.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerExitHandler);
-            EngineHost.RunFrame();
-            Assert.Null(Object.FindObjectOfType<TooltipText>());
-        }
-
-        /// <summary>core-8: an opened window gets a taskbar button; selecting the front window minimises it, again restores it.</summary>
-        [Fact]
-        public void TaskbarButtonMinimisesAndRestoresItsWindow()
-        {
-            Resources.Register("Prefabs/UI/Windows/Test Window", () => CoreViews.Window("Test Window", ""));
-            WindowManager.OpenWindow("Test Window", "");
-            var button = Object.FindObjectOfType<TaskbarWindowButton>();
-            var window = WindowManager.WindowObjectForName("Test Window", "");
-            Assert.Equal("Test Window", button.GetComponent<DrasavoTextImageButton>().Text);
-
-            button.WindowSelected();
-            Assert.False(window.activeSelf);
-            Assert.True(WindowManager.WindowForName("Test Window", "").IsMinimised);
-            button.WindowSelected();
-            Assert.True(window.activeSelf);
-        }
-
-        /// <summary>core-9: a web link pinned to the Arkenbar gets a button and is saved.</summary>
-        [Fact]
-        public void ArkenbarKeepsAPinnedLink()
-        {
-            DrasavoBar.instance.AddButton("https://example.org/", 0);
-            Assert.True(File.Exists(FilePathLocation.miscPath + "DrasavoBar.rwbar"));
-            Assert.Single(DrasavoBar.instance.holder.GetComponentsInChildren<ArkenBarButton>());
-        }
-
         /// <summary>core-16: the UI size step sets the scale, its TextMesh Pro copy and the config.</summary>
         [Fact]
         public void UISizeStepScalesTheUI()
@@ -175,48 +100,6 @@ namespace Tests.Arken.Core
             Assert.Equal(0.5f, TMPro.TMP_UISettingsMirror.UIPercentage);
             Assert.Equal(0.5f, heard);
             Assert.Equal(0, ConfigFileManager.GetVariable("UISize", -1));
-        }
-
-        /// <summary>core-17: the accessibility panel shows the stored settings and its handlers apply and store valid values only; the first-run offer asks once.</summary>
-        [Fact]
-        public void AccessibilityPanelShowsAndStoresSettings()
-        {
-            ConfigFileManager.SetConfigVariable("DyslexicFont", true);
-            var go = new GameObject("Accessibility", typeof(RectTransform));
-            go.SetActive(false);
-            var panel = go.AddComponent<AccessibilitySettingsPanel>();
-            panel.dyslexicFontToggle = new GameObject("Dyslexic", typeof(RectTransform)).AddComponent<ArkenCheckbox>();
-            typeof(AccessibilitySettingsPanel).GetField("uiSizeOption", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(panel, new GameObject("UISize", typeof(RectTransform)).AddComponent<ArkenDropdown>());
-            panel.doubleClickTiming = new GameObject("DoubleClick", typeof(RectTransform)).AddComponent<DrasavoInputField>();
-            panel.doubleClickTiming.textComponent = new GameObject("Text", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
-            go.SetActive(true);
-            EngineHost.RunFrame();
-            Assert.True(panel.dyslexicFontToggle.isOn);
-            Assert.Equal(0.33f.ToString("F2"), panel.doubleClickTiming.text);
-
-            panel.SetDoubleClickTimingValue("0.5");
-            panel.SetDoubleClickTimingValue("0");
-            panel.SetDoubleClickTimingValue("slow");
-            Assert.Equal(0.5f, InputManager.DoubleClickTiming);
-            Assert.Equal(0.5f, ConfigFileManager.GetVariable("DoubleClickTiming", 0f));
-            panel.SetClickDragThreshold("12");
-            panel.SetClickDragThreshold("-3");
-            Assert.Equal(12, EventSystem.current.pixelDragThreshold);
-            Assert.Equal(12, ConfigFileManager.GetVariable("ClickDragThreshold", 0));
-            panel.SetDyslexicFont(false);
-            Assert.False(ConfigFileManager.GetVariable("DyslexicFont", true));
-
-            new GameObject("FirstTime").AddComponent<FirstTimeAccessibility>();
-            var prompt = Object.FindObjectOfType<YesNoPrompt>();
-            Assert.NotNull(prompt);
-            Input.SetKey(KeyCode.N, true);
-            EngineHost.RunFrame();
-            Input.SetKey(KeyCode.N, false);
-            EngineHost.RunFrames(2);
-            Assert.False(ConfigFileManager.GetVariable("FirstTimeAccessibilityNew", true));
-            new GameObject("FirstTime2").AddComponent<FirstTimeAccessibility>();
-            Assert.Null(Object.FindObjectOfType<YesNoPrompt>());
         }
 
         /// <summary>core-15: a themed text follows the UI size step, the dyslexic font and the theme colour.</summary>

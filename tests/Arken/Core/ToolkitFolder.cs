@@ -47,10 +47,14 @@ namespace Tests.Arken.Core
                 type.GetField(n, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
-        /// <summary>What the Launcher's launch leaves: config.cfg naming the data folder, and the user file.</summary>
-        protected void LauncherFiles()
+        /// <summary>
+        /// What the Launcher's launch leaves: config.cfg naming the data folder (with the settings
+        /// given, by default a user who has already answered the first-run accessibility offer),
+        /// and the user file.
+        /// </summary>
+        protected void LauncherFiles(string settings = "FirstTimeAccessibilityNew=0\n")
         {
-            File.WriteAllText(Path.Combine(App, "config.cfg"), "datapath=" + Path.Combine(folder, "data") + "/\n");
+            File.WriteAllText(Path.Combine(App, "config.cfg"), "datapath=" + Path.Combine(folder, "data") + "/\n" + settings);
             File.WriteAllText(Path.Combine(App, "user"), "tester\n\n");
             ConfigFileManager.Initialize();
         }
@@ -83,9 +87,9 @@ namespace Tests.Arken.Core
         }
 
         /// <summary>Starts behind the gate and runs until the main scene is up.</summary>
-        protected void StartMainScene()
+        protected void StartMainScene(string settings = "FirstTimeAccessibilityNew=0\n")
         {
-            LauncherFiles();
+            LauncherFiles(settings);
             StartLauncherProcess();
             ToolkitScenes.Register();
             SceneManager.LoadScene("PreScene");
