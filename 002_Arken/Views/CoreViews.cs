@@ -242,6 +242,7 @@ public static class CoreViews
         quality.framerateInput = Field("MaxFramerate", panel);
         quality.undoRedoSizeInput = Field("UndoRedoQueueSize", panel);
         quality.thumbnailPlacementThreshold = Slider("ThumbnailPlacementThreshold", panel);
+        quality.thumbnailPlacementThreshold.gameObject.AddComponent<RightClickToSetValue>();
         TextButton("ClearUndoRedoQueue", panel).onClick.AddListener(quality.ClearUndoRedoQueue);
 
         // Auto-link: one switch per content type AutoLink knows, "first match only" (NONE) and the

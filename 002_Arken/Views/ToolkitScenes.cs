@@ -132,6 +132,7 @@ public static class ToolkitScenes
         Manager<GetCmds>();
         Manager<RunCoroutine>();
         Manager<TakeScreenshot>();
+        Manager<SetCorrectResolution>();
         var progress = Manager<ProgressBarManager>();
         progress.topBar = CoreViews.Node("TopBar", canvas.transform, typeof(Slider)).GetComponent<Slider>();
         progress.bottomBar = CoreViews.Node("BottomBar", canvas.transform, typeof(Slider)).GetComponent<Slider>();

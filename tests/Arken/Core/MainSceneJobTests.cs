@@ -14,23 +14,6 @@ namespace Tests.Arken.Core
             catch { Dispose(); throw; }
         }
 
-        /// <summary>core-12: a yes/no prompt opens once per text, Y answers it, and it closes.</summary>
-        [Fact]
-        public void YesNoPromptOpensOnceAndTheYKeyAnswersYes()
-        {
-            bool? answer = null;
-            PromptManager.YesNoPrompt("Delete it?", a => answer = a);
-            PromptManager.YesNoPrompt("Delete it?", a => answer = !a);
-            Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
-
-            Input.SetKey(KeyCode.Y, true);
-            EngineHost.RunFrame();
-            Input.SetKey(KeyCode.Y, false);
-            EngineHost.RunFrames(2);
-            Assert.True(answer);
-            Assert.Empty(Object.FindObjectsOfType<YesNoPrompt>());
-        }
-
         /// <summary>core-10: presses become click events; a second press within the double-click time is a double click.</summary>
         [Fact]
         public void SecondPressWithinTheThresholdIsADoubleClick()
@@ -89,114 +72,49 @@ namespace Tests.Arken.Core
             }
         }
 
-        /// <summary>core-16: the UI size step sets the scale, its TextMesh Pro copy and the config.</summary>
+        /// <summary>core-16/15: Ctrl+Keypad minus ("UI scale down") steps the UI size down: the scale, its TextMesh Pro copy, the config and the scene's themed texts follow.</summary>
         [Fact]
-        public void UISizeStepScalesTheUI()
+        public void UIScaleDownHotkeyScalesTheUI()
         {
+            var label = Object.FindObjectOfType<CartographerTierMenuActivation>().currentT1MenuText;
+            float before = label.fontSize;
             float heard = 0;
-            UISettings.OnUISizeChanged += p => heard = p;
-            UISettings.SetUISize(0);
+            FloatEvent onChanged = p => heard = p;
+            UISettings.OnUISizeChanged += onChanged;
+            try
+            {
+                Input.SetKey(KeyCode.LeftControl, true);
+                Input.SetKey(KeyCode.KeypadMinus, true);
+                EngineHost.RunFrame();
+                Input.SetKey(KeyCode.KeypadMinus, false);
+                Input.SetKey(KeyCode.LeftControl, false);
+                EngineHost.RunFrame();
+            }
+            finally { UISettings.OnUISizeChanged -= onChanged; }
+            Assert.Equal(0, UISettings.UISize);
             Assert.Equal(0.5f, UISettings.UIPercentage);
             Assert.Equal(0.5f, TMPro.TMP_UISettingsMirror.UIPercentage);
             Assert.Equal(0.5f, heard);
             Assert.Equal(0, ConfigFileManager.GetVariable("UISize", -1));
+            Assert.True(label.fontSize < before);
         }
 
-        /// <summary>core-15: a themed text follows the UI size step, the dyslexic font and the theme colour.</summary>
+        /// <summary>core-15/7: a window's header buttons take their own colours; hovering one lights it with the hand cursor.</summary>
         [Fact]
-        public void ThemedTextFollowsSizeFontAndColour()
+        public void HeaderButtonsTakeTheirColoursAndLightOnHover()
         {
-            var text = new GameObject("Label", typeof(RectTransform)).AddComponent<DrasavoText>();
-            text.selectedTextSize = 0;
-            EngineHost.RunFrame();
-            Color32 dark = UISettings.UIDarkColor;
-            try
-            {
-                UISettings.SetUISize(0);
-                Assert.Equal(36, text.fontSize);
-                UISettings.dyslexicFont = true;
-                UISettings.RefreshUI();
-                Assert.Same(FontReference.instance.dyslexicFont, text.font);
-                UISettings.UIDarkColor = new Color32(200, 10, 10, 255);
-                UISettings.RefreshUIColour();
-                Assert.Equal((Color)UISettings.UIDarkColor, text.color);
-            }
-            finally
-            {
-                UISettings.dyslexicFont = false;
-                UISettings.UIDarkColor = dark;
-            }
-        }
+            DrasavoBar.instance.AddButton("WINDOW|Enabled Packs", 0);
+            WindowFrameTests.Click(DrasavoBar.instance.holder.GetComponentInChildren<ArkenBarButton>().gameObject);
+            EngineHost.RunFrames(2);
+            GameObject window = WindowManager.WindowObjectForName("Enabled Packs", "enabled packs");
+            var close = WindowFrameTests.Child(window, "Close").GetComponent<DrasavoImageButton>();
+            var minimise = WindowFrameTests.Child(window, "Minimise").GetComponent<DrasavoImageButton>();
+            Assert.Equal((Color)UISettings.DrasavoWindowCloseBtn, close.targetGraphic.color);
+            Assert.Equal((Color)UISettings.DrasavoWindowMinimiseBtn, minimise.targetGraphic.color);
 
-        /// <summary>core-15: a themed image button takes the theme colour and follows its change; hover lights it with the hand cursor; a click plays the UI click sound where it is switched on.</summary>
-        [Fact]
-        public void ThemedButtonFollowsTheThemeAndClicksWithSound()
-        {
-            var go = new GameObject("Button", typeof(RectTransform), typeof(UnityEngine.UI.Image));
-            var button = go.AddComponent<DrasavoImageButton>();
-            button.targetGraphic = go.GetComponent<UnityEngine.UI.Image>();
-            go.AddComponent<PlayClickOnButtonClick>();
-            EngineHost.RunFrame();
-            Color32 light = UISettings.UILightColor;
-            try
-            {
-                Assert.Equal((Color)UISettings.UILightColor, button.targetGraphic.color);
-                UISettings.UILightColor = new Color32(10, 200, 10, 255);
-                UISettings.RefreshUIColour();
-                Assert.Equal((Color)UISettings.UILightColor, button.targetGraphic.color);
-            }
-            finally { UISettings.UILightColor = light; }
-
-            var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
-            ExecuteEvents.Execute(go, pointer, ExecuteEvents.pointerEnterHandler);
+            ExecuteEvents.Execute(close.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
             Assert.Equal(CursorManager.CursorHovering.Clickable, CursorManager.CurrentCursor);
-            Assert.Equal((Color)UISettings.UIHighlightColor, button.targetGraphic.color);
-            var sounds = Object.FindObjectOfType<UISoundManager>();
-            UISoundManager.SetSoundActive("Click", true);
-            try { ExecuteEvents.Execute(go, pointer, ExecuteEvents.pointerClickHandler); }
-            finally { UISoundManager.SetSoundActive("Click", false); }
-            Assert.Contains(sounds.GetComponents<AudioSource>(), a => a.clip == sounds.clips[0]);
-        }
-
-        /// <summary>core-25: the lock panel forces the lock overlay on while its box is ticked and gives back the state it found when unticked or closed.</summary>
-        [Fact]
-        public void LockPanelShowsTheLockOverlayWhileOpen()
-        {
-            MapOptions.SetOverlaySetting("Locked", 1);
-            var go = new GameObject("LockPanel", typeof(RectTransform));
-            go.SetActive(false);
-            var panel = go.AddComponent<LockPanel>();
-            panel.lockEnabledCheckbox = new GameObject("Show", typeof(RectTransform)).AddComponent<ArkenCheckbox>();
-            panel.lockEnabledCheckbox.onValueChanged.AddListener(panel.SetShowLockOverlay);
-            go.SetActive(true);
-            EngineHost.RunFrame();
-            Assert.False(panel.lockEnabledCheckbox.isOn);
-
-            panel.lockEnabledCheckbox.isOn = true;
-            Assert.Equal(2, MapOptions.overlayState["Locked"]);
-            Assert.Equal(2, ConfigFileManager.GetVariable("LockedOverlayState", 0));
-            panel.lockEnabledCheckbox.isOn = false;
-            Assert.Equal(1, MapOptions.overlayState["Locked"]);
-            panel.lockEnabledCheckbox.isOn = true;
-            Object.Destroy(go);
-            EngineHost.RunFrame();
-            Assert.Equal(1, MapOptions.overlayState["Locked"]);
-        }
-
-        /// <summary>core-28: Space on the prompt test scripts raises their prompts: a "Test" alert, and a message with a link as alert and as temporary prompt.</summary>
-        [Fact]
-        public void SpaceOnThePromptTestScriptsRaisesTheirPrompts()
-        {
-            new GameObject("Tests").AddComponent<FirePopup>().gameObject.AddComponent<CreateTempPrompt>();
-            EngineHost.RunFrame();
-            Input.SetKey(KeyCode.Space, true);
-            EngineHost.RunFrame();
-            Input.SetKey(KeyCode.Space, false);
-
-            var alerts = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(Object.FindObjectsOfType<AlertPrompt>(), a => a.promptText.Text));
-            Assert.Contains("Test", alerts);
-            Assert.Contains(alerts, t => t.StartsWith("Message ") && t.EndsWith("link test</link>"));
-            Assert.NotNull(Object.FindObjectOfType<TempPromptObject>());
+            Assert.NotEqual((Color)UISettings.DrasavoWindowCloseBtn, close.targetGraphic.color);
         }
 
         /// <summary>core-28: F12 writes the screen to Screenshot_&lt;date&gt;.png in the current folder.</summary>

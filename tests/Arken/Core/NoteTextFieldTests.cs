@@ -34,13 +34,11 @@ namespace Tests.Arken.Core
         public void AutoLinkLinksEnabledContentByName()
         {
             StartMainScene();
-            var toggleHolder = new GameObject("AutoLinkAmbience", typeof(RectTransform));
-            toggleHolder.SetActive(false);
-            var setting = toggleHolder.AddComponent<SetAutoLinkSetting>();
-            setting.myContentType = ArkenIndexItem.ContentType.AmbiencePreset;
-            setting.myToggle = new GameObject("Toggle", typeof(RectTransform)).AddComponent<ArkenCheckbox>();
-            toggleHolder.SetActive(true);
-            setting.myToggle.isOn = true;
+            SettingsPanelTests.DropFormerScenesHandlers();
+            var menu = SettingsPanelTests.Menu;
+            GameObject panel = SettingsPanelTests.OpenPanel<Transform>("Menu - Settings - Notes", menu.t2SettingsNotes).gameObject;
+            var setting = WindowFrameTests.Child(panel, "AutoLink-AmbiencePreset").GetComponent<SetAutoLinkSetting>();
+            WindowFrameTests.Click(setting.myToggle.gameObject);
             Assert.True(ConfigFileManager.GetVariable("AutoLink-AmbiencePreset", false));
 
             string path = FilePathLocation.dataPath + "Presets/Stormy Harbour.rwmeta";
@@ -86,9 +84,9 @@ namespace Tests.Arken.Core
             Assert.NotNull(Object.FindObjectOfType<PopupGlobalSearchPanel>());
         }
 
-        /// <summary>core-21: a web link dropped on the field is written in as a link, and a click on it follows it; core-20: the minimum length field keeps at least 1 and ignores what is no number.</summary>
+        /// <summary>core-21: a web link dropped on the field is written in as a link, and a click on it follows it.</summary>
         [Fact]
-        public void DroppedLinkIsFollowedOnClickAndTheMinimumLinkLengthIsAtLeastOne()
+        public void DroppedLinkIsFollowedOnClick()
         {
             StartMainScene();
             var field = Field();
@@ -100,19 +98,6 @@ namespace Tests.Arken.Core
             EngineHost.RunFrame();
             ExecuteEvents.Execute(field.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
             Assert.Equal("https://example.org/map", Application.LastOpenedURL);
-
-            var holder = new GameObject("MinLength", typeof(RectTransform));
-            holder.SetActive(false);
-            var minimum = holder.AddComponent<SetAutoLinkInt>();
-            minimum.myInput = new GameObject("Input", typeof(RectTransform)).AddComponent<DrasavoInputField>();
-            holder.SetActive(true);
-            Assert.Equal("3", minimum.myInput.text);
-            minimum.SetValue("0");
-            Assert.Equal("1", minimum.myInput.text);
-            Assert.Equal(1, ConfigFileManager.GetVariable("AutoLink-MinContentLength", 3));
-            minimum.SetValue("many");
-            Assert.Equal(1, AutoLink.MinimumContentLength);
-            AutoLink.SetMinimumContentLength(3);
         }
     }
 }

@@ -8,15 +8,21 @@ namespace Tests.Arken.Core
     /// <summary>The settings panels under the side menu's settings tabs, and the first-run offer, in the running main scene.</summary>
     public class SettingsPanelTests : ToolkitFolder
     {
-        static CartographerTierMenuActivation Menu => Object.FindObjectOfType<CartographerTierMenuActivation>();
+        internal static CartographerTierMenuActivation Menu => Object.FindObjectOfType<CartographerTierMenuActivation>();
 
-        /// <summary>
-        /// Starts the main scene. The side menu and its tabs hook static events they never leave, so
-        /// the handlers of former tests' (destroyed) scenes are dropped, as a new program run has none.
-        /// </summary>
+        /// <summary>Starts the main scene (see DropFormerScenesHandlers).</summary>
         void Start(string settings = "FirstTimeAccessibilityNew=0\n")
         {
             StartMainScene(settings);
+            DropFormerScenesHandlers();
+        }
+
+        /// <summary>
+        /// The side menu and its tabs hook static events they never leave, so the handlers of former
+        /// tests' (destroyed) scenes, and of a second side menu, are dropped, as a new program run has none.
+        /// </summary>
+        internal static void DropFormerScenesHandlers()
+        {
             var menu = Menu;
             foreach (System.Type type in new[] { typeof(InputManager), typeof(SwapTabsWithGroup) })
                 foreach (System.Reflection.FieldInfo f in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
@@ -26,7 +32,7 @@ namespace Tests.Arken.Core
         }
 
         /// <summary>Opens a side menu entry as its hotkey (or an Arkenbar or URI link) does.</summary>
-        static T OpenPanel<T>(string entry, SwapTabsWithGroup tab) where T : Component
+        internal static T OpenPanel<T>(string entry, SwapTabsWithGroup tab) where T : Component
         {
             InputManager.ExternalHotkeyPress(entry);
             EngineHost.RunFrames(2);
@@ -34,7 +40,7 @@ namespace Tests.Arken.Core
             return tab.objs[0].GetComponentInChildren<T>();
         }
 
-        static void Type(DrasavoInputField field, string text)
+        internal static void Type(DrasavoInputField field, string text)
         {
             Click(field.gameObject);
             field.text = text;
