@@ -23,6 +23,8 @@ namespace Tests.Arken.Audio
             Directory.CreateDirectory(folder);
             FilePathLocation.SetPaths(folder);
             ConfigFileManager.Initialize();
+            // A user past the main scene's first-run accessibility offer (its yes/no prompt).
+            ConfigFileManager.SetConfigVariable("FirstTimeAccessibilityNew", false);
             DrasavoLibraryUpgrade.Initialize();
             DrasavoIndex.Initialize();
             // The host's part of the scene: the prompt manager and the holder its notices go in.

@@ -6,19 +6,21 @@ namespace Tests.Arken.Core
 {
     public class NoteTextFieldTests : ToolkitFolder
     {
-        /// <summary>A note's text field on the main canvas, as a note window holds it.</summary>
+        /// <summary>The text field of a new note's text field, in the Encyclopedia's note panel of the main scene.</summary>
         static TextStringInputField Field()
         {
-            var go = new GameObject("NoteText", typeof(RectTransform));
-            go.SetActive(false);
-            go.transform.SetParent(GameObject.FindWithTag("MainMenuCanvas").transform, false);
-            var field = go.AddComponent<TextStringInputField>();
-            field.textComponent = new GameObject("Text", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
-            field.textComponent.transform.SetParent(go.transform, false);
-            go.SetActive(true);
-            field.SetText(new DrasavoTextString(""));
+            EncyclopediaMenu.instance.CreateNote();
             EngineHost.RunFrame();
-            return field;
+            CreateNewNotePanel create = Object.FindObjectOfType<CreateNewNotePanel>();
+            System.Linq.Enumerable.First(create.presetHolder.GetComponentsInChildren<NotePresetButton>(), b => b.myButton.Text == "Empty note").Selected();
+            create.nameField.text = "Harbour";
+            create.ConfirmNewNote();
+            EngineHost.RunFrames(5);
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            panel.BaseCategory.AddTextField("Lore");
+            panel.RefreshWindow();
+            EngineHost.RunFrames(15);
+            return panel.GetComponentInChildren<DrasavoNoteFieldUIText>().inputField;
         }
 
         static void Press(params KeyCode[] keys)
