@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The core part's prefabs: the canvases, the prompts PromptManager opens, tooltips, the dragged
-/// content, the taskbar button and the plain text and button widgets.
+/// content, the taskbar button and the plain text and button widgets; and core's part of the main scene.
 /// </summary>
 public static class CoreViews
 {

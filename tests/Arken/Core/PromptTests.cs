@@ -43,10 +43,46 @@ namespace Tests.Arken.Core
             Assert.Equal(0.5f, slider.value);
         }
 
+        /// <summary>core-12: the slider prompt shows the value scaled in its field; a value typed there moves the slider and reaches the caller; Enter closes it.</summary>
+        [Fact]
+        public void SliderPromptTakesATypedValueAndEnterCloses()
+        {
+            float heard = -1;
+            PromptManager.SliderPrompt("Set scale", v => heard = v, 0.5f, 5f, 1f, 100f);
+            var prompt = Object.FindObjectOfType<SliderPrompt>();
+            var field = prompt.sliderValue.GetComponent<DrasavoInputField>();
+            Assert.Equal("100", field.text);
+            SettingsPanelTests.Type(field, "250");
+            Assert.Equal(2.5f, prompt.slider.value);
+            Assert.Equal(2.5f, heard);
+
+            Input.SetKey(KeyCode.Return, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Return, false);
+            EngineHost.RunFrames(2);
+            Assert.True(prompt == null);
+        }
+
+        /// <summary>core-12: an alert with "don't show again" ticked and closed with OK is not shown again.</summary>
+        [Fact]
+        public void DontShowAgainTickedAndClosedIsNotShownAgain()
+        {
+            PromptManager.DontShowAgainAlertPrompt("Tip: drag content onto the map", "DragTip");
+            var prompt = Object.FindObjectOfType<DontShowAgainAlertPrompt>();
+            Click(prompt.dontShowAgainToggle.gameObject);
+            Click(Child(prompt.gameObject, "OK"));
+            EngineHost.RunFrames(2);
+            Assert.True(prompt == null);
+            Assert.True(ConfigFileManager.GetVariable("dontshow|DragTip", false));
+            PromptManager.DontShowAgainAlertPrompt("Tip: drag content onto the map", "DragTip");
+            Assert.Null(Object.FindObjectOfType<DontShowAgainAlertPrompt>());
+        }
+
         /// <summary>core-4/12: the first error raises the error prompt; "Tell me more" shows the message and where it was; OK closes it.</summary>
         [Fact]
         public void ErrorPromptTellsMoreAndCloses()
         {
+            DrasavoLogger.errorOccurred = false; // a new run's first error; former tests' scenes logged some
             Debug.LogException(new System.InvalidOperationException("map failed"));
             EngineHost.RunFrame();
             var prompt = Object.FindObjectOfType<ErrorPrompt>();
