@@ -73,7 +73,10 @@ namespace Tests.Arken.Core
             Assert.False(WindowManager.WindowOpened(Name, Name.ToLower()));
             UISettings.selectionFadeEffect = true;
             Assert.NotNull(OpenFromBar());
-            Assert.True(barButton.fadebutton.gameObject.activeSelf || barButton.fadebutton.transform.localPosition != Vector3.zero);
+            SidePanelButtonFade fade = barButton.fadebutton;
+            Assert.True(fade.gameObject.activeSelf);
+            Assert.InRange(fade.transform.localPosition.x, 1f, 149f);
+            Assert.Same(barButton.GetComponent<DrasavoUIRawImage>().texture, fade.GetComponent<DrasavoUIRawImage>().texture);
         }
 
         /// <summary>core-7: the header drags the window and the position is kept in config; the corner handle resizes it and the size is kept.</summary>
