@@ -156,11 +156,17 @@ namespace Tests.Arken.Core
             var dragged = Object.FindObjectOfType<DraggedContent>();
             Assert.NotNull(dragged);
             Assert.Equal("WINDOW|" + Name, started.FilePath);
+            // Escape drops it; the drag ends with the next release of the left button.
             Input.SetKey(KeyCode.Escape, true);
             EngineHost.RunFrame();
             Input.SetKey(KeyCode.Escape, false);
             EngineHost.RunFrame();
-            Assert.False(DraggedContent.dragging && dragged != null);
+            Assert.True(dragged == null);
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrame();
+            Assert.False(DraggedContent.dragging);
 
             Click(GameObject.Find("MinimiseAllWindows"));
             Assert.False(window.activeSelf);
