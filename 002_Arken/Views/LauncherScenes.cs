@@ -44,6 +44,17 @@ public static class LauncherScenes
             prompt.timeRemainingSlider = CoreViews.Slider("TimeRemaining", g.transform);
             return g;
         });
+        // The update check's progress (UpdateManager.RefreshPatchCheck) and the patch notes' version buttons.
+        Resources.Register("Prefabs/UI/LoadbarPrompt", () =>
+        {
+            GameObject g = UIObject("LoadbarPrompt");
+            LoadBarPrompt bar = g.AddComponent<LoadBarPrompt>();
+            bar.titleText = Child<DrasavoText>(g, "Title");
+            bar.statusText = Child<DrasavoText>(g, "Status");
+            bar.progressBar = CoreViews.Slider("Progress", g.transform);
+            return g;
+        });
+        Resources.Register("Prefabs/UI/DrasavoTextButton", () => CoreViews.TextButton("DrasavoTextButton", null).gameObject);
     }
 
     /// <summary>A UI object: as in Unity, it has a RectTransform before its widgets wake.</summary>
@@ -85,6 +96,17 @@ public static class LauncherScenes
         g.SetActive(active);
         return g;
     }
+
+    /// <summary>The menu command each T2 tab of the side menu opens (LeftSideMenu's hotkey names).</summary>
+    static readonly Dictionary<string, string> SideMenuCommands = new Dictionary<string, string>
+    {
+        { "t2SoftwareToolkit", "Menu - Software - Toolkit" }, { "t2SoftwareToolkitBeta", "Menu - Software - Toolkit Beta" },
+        { "t2SoftwareTouchClient", "Menu - Software - Touch Client" }, { "t2PatchLauncher", "Menu - Patch Notes - Launcher" },
+        { "t2PatchToolkit", "Menu - Patch Notes - Toolkit" }, { "t2PatchToolkitBeta", "Menu - Patch Notes - Toolkit Beta" },
+        { "t2PatchTouchClient", "Menu - Patch Notes - Touch Client" }, { "t2SettingsAccessibility", "Menu - Settings - Accessibility" },
+        { "t2SettingsDisplay", "Menu - Settings - Display" }, { "t2SettingsHotkey", "Menu - Settings - Hotkeys" },
+        { "t2SettingsInstallation", "Menu - Settings - Installation" }, { "t2SettingsAudio", "Menu - Settings - Audio" },
+    };
 
     static void Build()
     {
@@ -148,7 +170,9 @@ public static class LauncherScenes
         trial.gameObject.AddComponent<DrasavoUIRawImage>();
         trial.trialStatusText = Child<DrasavoText>(trial.gameObject, "TrialStatus");
         trial.timeRemainingText = Child<DrasavoText>(trial.gameObject, "TimeRemaining");
-        trial.activateTrialButton = Panel(trial.gameObject, "ActivateTrial");
+        TextButton activateTrial = CoreViews.TextButton("ActivateTrial", trial.transform);
+        activateTrial.onClick.AddListener(trial.StartTrial);
+        trial.activateTrialButton = activateTrial.gameObject;
         trial.purchaseToolkitButton = Panel(trial.gameObject, "PurchaseToolkit");
 
         GameObject playObject = Panel(loading.toolkitScreen, "PlayMastersToolkit");
@@ -181,6 +205,7 @@ public static class LauncherScenes
         feedback.wontPurchaseToggle = Child<Toggle>(status.feedbackForm, "WontPurchase");
         feedback.alreadyPurchasedToggle = Child<Toggle>(status.feedbackForm, "AlreadyPurchased");
         feedback.feedbackField = Field(status.feedbackForm, "Feedback");
+        CoreViews.TextButton("Submit", status.feedbackForm.transform).onClick.AddListener(feedback.SubmitPressed);
 
         ShowCurrentVersion launcherVersion = Child<DrasavoText>(main, "LauncherVersion").gameObject.AddComponent<ShowCurrentVersion>();
         launcherVersion.launcher = launcher;
@@ -191,8 +216,12 @@ public static class LauncherScenes
         toolkitVersion.software = "MastersToolkit";
         toolkitVersion.shortVersion = true;
 
-        managers.AddComponent<PatchNotesManager>();
-        managers.AddComponent<MessageManager>().openMessagesObj = Panel(main, "OpenMessages", false);
+        PatchNotesManager patchNotes = managers.AddComponent<PatchNotesManager>();
+        MessageManager messages = managers.AddComponent<MessageManager>();
+        TextButton openMessages = CoreViews.TextButton("OpenMessages", main.transform);
+        openMessages.gameObject.SetActive(false);
+        openMessages.onClick.AddListener(messages.ShowMessages);
+        messages.openMessagesObj = openMessages.gameObject;
         Panel(main, "News").AddComponent<NewsPanel>().newsText = Child<TextMeshProUGUI>(main, "NewsText");
         BannerManager banner = Panel(main, "Banner").AddComponent<BannerManager>();
         banner.bannerObjImg = Panel(banner.gameObject, "BannerImage", false);
@@ -208,14 +237,20 @@ public static class LauncherScenes
 
         RedeemCodePanel redeem = Panel(main, "RedeemCodePanel").AddComponent<RedeemCodePanel>();
         redeem.codeRedeemField = Field(redeem.gameObject, "Code");
-        redeem.redeemCodeBtn = Child<DrasavoButton>(redeem.gameObject, "Redeem");
+        redeem.redeemCodeBtn = CoreViews.TextButton("Redeem", redeem.transform);
+        redeem.redeemCodeBtn.onClick.AddListener(redeem.RedeemCode);
+        redeem.codeRedeemField.onValueChanged.AddListener(redeem.RedeemCodeTextFieldValueChanged);
         redeem.codeRedeemStatusText = Child<DrasavoText>(redeem.gameObject, "Status");
 
         GameObject keyPanel = Panel(main, "SoftwareKeyPanel", false);
         SoftwareKeyPanel key = keyPanel.AddComponent<SoftwareKeyPanel>();
         key.keyInput = Child<InputField>(keyPanel, "Key");
         key.statusText = Child<Text>(keyPanel, "Status");
-        Panel(main, "ShowSoftwareKeyPanel").AddComponent<ShowSoftwareKeyPanel>().softwareKeyPanel = keyPanel;
+        CoreViews.TextButton("Validate", keyPanel.transform).onClick.AddListener(key.ValidateKey);
+        TextButton showKey = CoreViews.TextButton("ShowSoftwareKeyPanel", main.transform);
+        ShowSoftwareKeyPanel showKeyPanel = showKey.gameObject.AddComponent<ShowSoftwareKeyPanel>();
+        showKeyPanel.softwareKeyPanel = keyPanel;
+        showKey.onClick.AddListener(showKeyPanel.ShowKeyPanel);
 
         OnlineIndicator online = Panel(main, "OnlineIndicator").AddComponent<OnlineIndicator>();
         online.gameObject.AddComponent<TooltipTextObject>();
@@ -224,7 +259,46 @@ public static class LauncherScenes
         online.offlineText = Child<DrasavoText>(online.offlineSection, "OfflineText");
 
         Panel(main, "UserName").AddComponent<DrasavoText>().gameObject.AddComponent<WelcomeText>();
-        InstallationSettingsPanel installSettings = Panel(main, "InstallationSettings", false).AddComponent<InstallationSettingsPanel>();
+        // The side menu: its sections (T1, opened by their number) and their pages (T2, opened by their menu command).
+        LeftSideMenu sideMenu = Panel(main, "LeftSideMenu").AddComponent<LeftSideMenu>();
+        Dictionary<string, GameObject> pages = new Dictionary<string, GameObject>();
+        foreach (System.Reflection.FieldInfo tabField in typeof(LeftSideMenu).GetFields())
+        {
+            if (tabField.FieldType != typeof(SwapTabsWithGroup))
+                continue;
+            bool section = tabField.Name.StartsWith("t1");
+            string sectionName = section ? tabField.Name.Substring(2) : SideMenuCommands[tabField.Name].Split(new[] { " - " }, System.StringSplitOptions.None)[1].Replace(" ", "");
+            Transform parent = section ? sideMenu.transform : pages["t1" + sectionName].transform;
+            TextButton button = CoreViews.TextButton(tabField.Name, parent);
+            SwapTabsWithGroup tab = button.gameObject.AddComponent<SwapTabsWithGroup>();
+            tab.buttonGroup = section ? "LeftSideMenuT1" : "LeftSideMenuT2";
+            pages[tabField.Name] = tabField.Name.StartsWith("t2Patch") && pages.ContainsKey("t2PatchNotes") ? pages["t2PatchNotes"] : Panel(parent.gameObject, tabField.Name + "Page", false);
+            if (tabField.Name.StartsWith("t2Patch")) pages["t2PatchNotes"] = pages[tabField.Name];
+            tab.objs = new List<GameObject> { pages[tabField.Name] };
+            tabField.SetValue(sideMenu, tab);
+            if (section)
+            {
+                int t1 = (int)System.Enum.Parse(typeof(LeftSideMenu.T1Menus), sectionName);
+                button.onClick.AddListener(() => sideMenu.OpenT1Menu(t1));
+            }
+            else
+            {
+                string command = SideMenuCommands[tabField.Name];
+                button.onClick.AddListener(() => sideMenu.ExternalMenuOpen(command));
+            }
+        }
+        // Support: the feedback form's opener.
+        CoreViews.TextButton("OpenFeedback", pages["t1Support"].transform).onClick.AddListener(() => status.feedbackForm.SetActive(true));
+        // One patch notes page for the four patch note tabs, each showing its software's versions.
+        PatchNotesUI patchNotesUI = pages["t2PatchNotes"].AddComponent<PatchNotesUI>();
+        patchNotesUI.noteManager = patchNotes;
+        patchNotesUI.versionsList = Panel(patchNotesUI.gameObject, "Versions").transform;
+        patchNotesUI.patchNoteText = Child<DrasavoText>(patchNotesUI.gameObject, "PatchNote");
+        foreach (KeyValuePair<string, string> patchTab in new Dictionary<string, string> { { "t2PatchLauncher", "Launcher" }, { "t2PatchToolkit", "MastersToolkit" }, { "t2PatchToolkitBeta", "MastersToolkitTest" }, { "t2PatchTouchClient", "MTTouchClient" } })
+            ((SwapTabsWithGroup)typeof(LeftSideMenu).GetField(patchTab.Key).GetValue(sideMenu)).GetComponent<TextButton>().onClick.AddListener(() => patchNotesUI.SetSoftware(patchTab.Value));
+
+        // Settings - Installation: the installation settings and the analytics opt-in.
+        InstallationSettingsPanel installSettings = Panel(pages["t2SettingsInstallation"], "InstallationSettings").AddComponent<InstallationSettingsPanel>();
         installSettings.contentLibraryText = Child<DrasavoText>(installSettings.gameObject, "ContentLibrary");
         installSettings.install = play.installPath;
         installSettings.launcher = launcher;
@@ -248,29 +322,45 @@ public static class LauncherScenes
         UpdateButton updateLauncher = updateLauncherButton.gameObject.AddComponent<UpdateButton>();
         updateLauncher.mySoftware = "QuavobexLauncher";
         updateLauncherButton.onClick.AddListener(updateLauncher.StartUpdate);
-        DataLoggingPanel dataLogging = Panel(main, "DataLoggingPanel", false).AddComponent<DataLoggingPanel>();
+        DataLoggingPanel dataLogging = Panel(pages["t2SettingsInstallation"], "DataLoggingPanel").AddComponent<DataLoggingPanel>();
         dataLogging.optInToggle = Child<Toggle>(dataLogging.gameObject, "OptIn");
+        CoreViews.TextButton("Apply", dataLogging.transform).onClick.AddListener(dataLogging.Apply);
+        // The update-all badge: the count of updates found, its button updating them all, and a fresh check.
+        UpdateAll updateAll = Panel(main, "UpdateAll").AddComponent<UpdateAll>();
+        updateAll.updateButton = Child<DrasavoUIImage>(updateAll.gameObject, "UpdateAllButton");
+        DrasavoButton updateAllButton = updateAll.updateButton.gameObject.AddComponent<DrasavoButton>();
+        updateAllButton.targetGraphic = updateAll.updateButton;
+        updateAllButton.onClick.AddListener(updateAll.UpdateAllContent);
+        updateAll.updateNoCounter = Panel(updateAll.gameObject, "Counter", false);
+        updateAll.updateCount = Child<TextMeshProUGUI>(updateAll.updateNoCounter, "Count");
+        CoreViews.TextButton("RefreshUpdates", updateAll.transform).onClick.AddListener(updateAll.RefreshUpdates);
 
-        // Sign-in canvas: the login and registration panels; LoginCanvas shows it until a user is valid.
+        // Sign-in canvas: the login panel, which Login hides once signed in and LoginCanvas shows while
+        // nobody is, and the registration form it opens.
         GameObject loginCanvas = Panel(root, "LoginCanvas");
-        GameObject loginPanel = Panel(loginCanvas, "LoginPanel");
-        loginCanvas.AddComponent<LoginCanvas>().loginPanel = loginPanel;
-        Login login = Panel(loginPanel, "Login").AddComponent<Login>();
+        Login login = Panel(loginCanvas, "LoginPanel").AddComponent<Login>();
+        loginCanvas.AddComponent<LoginCanvas>().loginPanel = login.gameObject;
         login.userName = Field(login.gameObject, "UserName");
         login.userPass = Field(login.gameObject, "Password");
         login.statusText = Child<DrasavoText>(login.gameObject, "Status");
         login.loadingPanel = loadingPanel;
+        CoreViews.TextButton("LoginButton", login.transform).onClick.AddListener(login.AttemptLogin);
 
-        UserRegistration register = Panel(loginPanel, "Registration", false).AddComponent<UserRegistration>();
+        // Once registered, the start screen is picked as after a sign-in.
+        UserRegistration register = Panel(login.gameObject, "Registration", false).AddComponent<UserRegistration>();
+        CoreViews.TextButton("CreateAccount", login.transform).onClick.AddListener(() => register.gameObject.SetActive(true));
         register.loginPanel = login.gameObject;
-        register.mainMenuPanel = main;
+        register.mainMenuPanel = loadingPanel;
         register.toolkitPanel = loading.toolkitScreen;
         register.username = Field(register.gameObject, "UserName");
         register.password = Field(register.gameObject, "Password");
         register.email = Field(register.gameObject, "Email");
         register.statusText = Child<DrasavoText>(register.gameObject, "Status");
+        CoreViews.TextButton("Register", register.transform).onClick.AddListener(register.ProcessRegistration);
 
-        LogoutButton logout = Panel(main, "Logout").AddComponent<LogoutButton>();
+        TextButton logoutButton = CoreViews.TextButton("Logout", main.transform);
+        LogoutButton logout = logoutButton.gameObject.AddComponent<LogoutButton>();
+        logoutButton.onClick.AddListener(logout.Logout);
         logout.loginCanvas = loginCanvas;
         logout.canvasesToClose = new List<GameObject> { loading.toolkitScreen, loading.softwareTab };
 

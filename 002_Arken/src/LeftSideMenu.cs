@@ -218,9 +218,6 @@ public class LeftSideMenu : MonoBehaviour
         ExternalMenuOpen(menu);
     }
 
-	/// <summary>
-	/// SettingsInstallation has no case here, so it only logs and refreshes the layout.
-	/// </summary>
 	public void OpenMenu(T2Menus menu){
 		Debug.Log("Opening T2 Menu - " + menu.ToString());
 		switch(menu){
@@ -299,6 +296,13 @@ public class LeftSideMenu : MonoBehaviour
                 if (!t2SettingsHotkey.MyTabActive)
                 {
                     t2SettingsHotkey.SwapToMyTab();
+                }
+				break;
+			case T2Menus.SettingsInstallation:
+				OpenMenu(T1Menus.Settings);
+                if (!t2SettingsInstallation.MyTabActive)
+                {
+                    t2SettingsInstallation.SwapToMyTab();
                 }
 				break;
 		}

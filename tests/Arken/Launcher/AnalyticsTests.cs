@@ -12,19 +12,22 @@ namespace Tests.Arken.Launcher
             using (var run = new LauncherRun(online: false))
             {
                 DataLoggingPanel panel = run.Get<DataLoggingPanel>();
-                panel.gameObject.SetActive(true);
+                run.OpenPage("t1Settings", "t2SettingsInstallation");
+                Assert.True(panel.gameObject.activeInHierarchy);
                 Assert.True(panel.optInToggle.isOn);
-                panel.optInToggle.isOn = false;
-                panel.Apply();
+                LauncherRun.Click(panel.optInToggle.gameObject);
+                Assert.Equal(0, PlayerPrefs.GetInt("OptedOut"));
+                run.Click("Apply");
                 Assert.Equal(1, PlayerPrefs.GetInt("OptedOut"));
                 Assert.True(SendAnalytics.OptedOut);
                 Assert.NotNull(Object.FindObjectOfType<AlertPrompt>());
 
-                panel.gameObject.SetActive(false);
-                panel.gameObject.SetActive(true);
+                run.Click("t2SettingsDisplay");
+                run.Click("t2SettingsInstallation");
+                Assert.True(panel.gameObject.activeInHierarchy);
                 Assert.False(panel.optInToggle.isOn);
-                panel.optInToggle.isOn = true;
-                panel.Apply();
+                LauncherRun.Click(panel.optInToggle.gameObject);
+                run.Click("Apply");
                 Assert.Equal(0, PlayerPrefs.GetInt("OptedOut"));
                 Assert.False(SendAnalytics.OptedOut);
             }

@@ -19,10 +19,10 @@ namespace Tests.Arken.Launcher
                 File.WriteAllText(Path.Combine(old, "MyAssets", "map.rwmeta"), "map");
                 string moved = Path.Combine(run.Folder, "NewData");
                 InstallationSettingsPanel panel = run.Get<InstallationSettingsPanel>();
-                panel.gameObject.SetActive(true);
+                run.OpenPage("t1Settings", "t2SettingsInstallation");
 
                 FileBrowser.QueueResult(moved);
-                panel.MoveLibrary();
+                run.Click("MoveLibrary");
                 Assert.True(run.RunUntil(() => Object.FindObjectOfType<YesNoPrompt>() != null));
                 Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
                 Assert.True(run.RunUntil(() => Object.FindObjectOfType<AlertPrompt>() != null));
@@ -42,7 +42,7 @@ namespace Tests.Arken.Launcher
                 File.WriteAllText(belveto + "Belveto.rwmeta", "");
                 File.WriteAllText(data + "notes.txt", "");
                 InstallationSettingsPanel panel = run.Get<InstallationSettingsPanel>();
-                panel.gameObject.SetActive(true);
+                run.OpenPage("t1Settings", "t2SettingsInstallation");
 
                 Assert.True(panel.autoInstallToolkit.isOn);
                 Click(panel.autoInstallToolkit.gameObject);

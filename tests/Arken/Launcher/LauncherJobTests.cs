@@ -43,30 +43,36 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-2: the account is kept by the server and signs in; a second one with that name is refused
+        [Fact] // launcher-2: the account is kept by the server, signs in and gets the start screen; a second one with that name is refused
         public void CreateAccountSignsIn()
         {
             using (var run = new LauncherRun(account: null))
             {
+                run.RunUntil(() => NetworkTest.connected);
                 UserRegistration register = run.Get<UserRegistration>();
-                register.gameObject.SetActive(true);
+                run.Click("CreateAccount");
+                Assert.True(register.gameObject.activeInHierarchy);
                 register.username.text = "bea";
                 register.password.text = "secret2";
                 register.email.text = "bea@example.org";
-                register.ProcessRegistration();
+                run.Click("Register");
                 Assert.True(run.RunUntil(() => AccountManager.validUser));
                 Assert.Equal("bea", AccountManager.currentUser);
                 Assert.Contains("bea|secret2|bea@example.org", File.ReadAllText(Path.Combine(run.ServerData, "accounts.txt")));
+                LoadingScreen loading = run.Get<LoadingScreen>();
+                Assert.True(run.RunUntil(() => loading.trialActivateScreen.activeSelf), "no start screen after the account was created");
+                Assert.False(run.Get<LoginCanvas>().loginPanel.activeSelf);
 
-                AccountManager.Logout();
-                register.gameObject.SetActive(true);
-                register.ProcessRegistration();
+                run.Click("Logout");
+                EngineHost.RunFrame();
+                run.Click("CreateAccount");
+                run.Click("Register");
                 Assert.True(run.RunUntil(() => register.statusText.text == "Error: Username already exists!"));
                 Assert.False(AccountManager.validUser);
             }
         }
 
-        [Fact] // launcher-3
+        [Fact] // launcher-3: signed out, the sign-in form is shown again and signs in again
         public void SignOutShowsTheLoginCanvas()
         {
             using (var run = new LauncherRun())
@@ -74,14 +80,18 @@ namespace Tests.Arken.Launcher
                 run.RunUntil(() => NetworkTest.connected);
                 run.SignIn();
                 Assert.True(run.RunUntil(() => AccountManager.validUser));
-                LogoutButton logout = run.Get<LogoutButton>();
-                logout.Logout();
-                run.RunUntil(() => run.Get<LoginCanvas>().loginPanel.activeSelf);
+                Login login = run.Get<Login>();
+                Assert.True(run.RunUntil(() => !login.gameObject.activeInHierarchy));
+                run.Click("Logout");
+                run.RunUntil(() => login.gameObject.activeInHierarchy);
                 Assert.False(AccountManager.validUser);
                 Assert.Equal("", AccountManager.currentPassword);
-                Assert.True(logout.loginCanvas.activeSelf);
-                Assert.True(run.Get<LoginCanvas>().loginPanel.activeSelf);
+                Assert.True(login.gameObject.activeInHierarchy);
                 Assert.Equal("", run.Get<WelcomeText>().GetComponent<DrasavoText>().Text);
+
+                run.SignIn();
+                Assert.True(run.RunUntil(() => AccountManager.validUser));
+                Assert.Equal("ann", AccountManager.currentUser);
             }
         }
 
@@ -115,7 +125,7 @@ namespace Tests.Arken.Launcher
                 Assert.False(PackAuthManager.ItemIsValid("MastersToolkit"));
                 Assert.False(PackAuthManager.TrialHasBeenActivated("MastersToolkit"));
 
-                run.Get<PlayButton>().OnPress();
+                run.Click("PlayMastersToolkit");
                 EngineHost.RunFrames(30);
                 Assert.DoesNotContain("MastersToolkit", UpdateManager.installQueue);
                 Assert.False(File.Exists(InstallLocationManager.SoftwarePath("MastersToolkit") + "user"));
@@ -132,7 +142,9 @@ namespace Tests.Arken.Launcher
                 Assert.True(run.RunUntil(() => PackAuthManager.productsKnownOnline));
                 bool? activated = null;
                 PackAuthManager.OnTrialActivated += ok => activated = ok;
-                run.Get<TrialSectionUI>().StartTrial();
+                GameObject activate = run.Find("ActivateTrial");
+                Assert.True(run.RunUntil(() => activate.activeInHierarchy));
+                LauncherRun.Click(activate);
                 Assert.True(run.RunUntil(() => activated != null));
                 Assert.False(activated.Value);
                 Assert.Contains(Object.FindObjectsOfType<AlertPrompt>(), a => a.promptText.Text.StartsWith("Could not activate your trial!"));
@@ -150,8 +162,12 @@ namespace Tests.Arken.Launcher
                 run.SignIn();
                 Assert.True(run.RunUntil(() => PackAuthManager.productsKnownOnline));
                 RedeemCodePanel redeem = run.Get<RedeemCodePanel>();
+                redeem.codeRedeemField.text = "A";
+                redeem.codeRedeemField.text = "";
+                Assert.False(redeem.redeemCodeBtn.interactable);
                 redeem.codeRedeemField.text = "ABCD-1234";
-                redeem.RedeemCode();
+                Assert.True(redeem.redeemCodeBtn.interactable);
+                run.Click("Redeem");
                 Assert.True(run.RunUntil(() => redeem.codeRedeemStatusText.Text == "This is not a valid code!"));
                 Assert.Empty(PackAuthManager.GetAllowedProducts());
                 Assert.Contains("softwarekey=ABCD-1234", File.ReadAllText(Path.Combine(run.ServerData, "posted", "keys.log")));
@@ -166,11 +182,12 @@ namespace Tests.Arken.Launcher
                 run.RunUntil(() => NetworkTest.connected);
                 run.SignIn();
                 Assert.True(run.RunUntil(() => PackAuthManager.productsKnownOnline));
-                run.Get<ShowSoftwareKeyPanel>().ShowKeyPanel();
                 SoftwareKeyPanel key = run.Get<SoftwareKeyPanel>();
+                Assert.False(key.gameObject.activeSelf);
+                run.Click("ShowSoftwareKeyPanel");
                 Assert.True(key.gameObject.activeSelf);
                 key.keyInput.text = "KEY-0000";
-                key.ValidateKey();
+                run.Click("Validate");
                 Assert.True(run.RunUntil(() => key.statusText.text == "That is not a valid key"));
                 Assert.False(PackAuthManager.ItemIsValid("MastersToolkit"));
                 Assert.True(key.gameObject.activeSelf);
@@ -262,15 +279,20 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-21 and launcher-22: patch notes by software and version, and the news ticker, from the server's files
+        [Fact] // launcher-21 and launcher-22: the side menu's Toolkit patch notes list its versions, newest shown, another picked; the news ticker
         public void PatchNotesAndNewsComeFromTheServer()
         {
             using (var run = new LauncherRun())
             {
                 PatchNotesManager notes = run.Get<PatchNotesManager>();
                 Assert.True(run.RunUntil(() => notes.VersionsForSoftware("MastersToolkit").Count == 2));
-                Assert.Equal(new[] { "1.1.0", "1.0.0" }, notes.VersionsForSoftware("MastersToolkit").Select(n => n.Version));
-                Assert.Equal("First release.", notes.GetPatchForVersion("MastersToolkit", "1.0.0").Text);
+                run.OpenPage("t1PatchNotes", "t2PatchToolkit");
+                PatchNotesUI page = run.Get<PatchNotesUI>();
+                Assert.True(page.gameObject.activeInHierarchy);
+                Assert.True(run.RunUntil(() => page.patchNoteText.Text == "Version 1.1.0\nFaster map loading."));
+                Assert.Equal(new[] { "1.1.0", "1.0.0" }, page.versionsList.GetComponentsInChildren<TextButton>().Select(b => b.Text));
+                LauncherRun.Click(page.versionsList.GetComponentsInChildren<PatchVersionButton>()[1].gameObject);
+                Assert.Equal("Version 1.0.0\nFirst release.", page.patchNoteText.Text);
                 NewsPanel news = run.Get<NewsPanel>();
                 Assert.True(run.RunUntil(() => news.newsText.text == "Winter sale on packs"));
             }
@@ -286,7 +308,7 @@ namespace Tests.Arken.Launcher
                 run.RunUntil(() => NetworkTest.connected);
                 run.SignIn();
                 Assert.True(run.RunUntil(() => messages.openMessagesObj.activeSelf));
-                messages.ShowMessages();
+                run.Click("OpenMessages");
                 string[] shown = Object.FindObjectsOfType<AlertPrompt>().Select(a => a.promptText.Text).ToArray();
                 Assert.Contains("Hello!", shown);
                 Assert.Contains("Ann, try it.\n30 days.", shown);
@@ -300,11 +322,13 @@ namespace Tests.Arken.Launcher
             using (var run = new LauncherRun())
             {
                 SubmitFeedback feedback = run.Get<SubmitFeedback>();
-                feedback.gameObject.SetActive(true);
-                feedback.enjoyedToggle.isOn = true;
-                feedback.alreadyPurchasedToggle.isOn = true;
+                run.Click("t1Support");
+                run.Click("OpenFeedback");
+                Assert.True(feedback.gameObject.activeInHierarchy);
+                LauncherRun.Click(feedback.enjoyedToggle.gameObject);
+                LauncherRun.Click(feedback.alreadyPurchasedToggle.gameObject);
                 feedback.feedbackField.text = "More maps";
-                feedback.SubmitPressed();
+                run.Click("Submit");
                 string log = Path.Combine(run.ServerData, "posted", "feedback.log");
                 Assert.True(run.RunUntil(() => feedback == null));
                 Assert.Contains("enjoyed=1&wouldpurchase=2&feedback=More%20maps", File.ReadAllText(log));
@@ -338,7 +362,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-11, auto after sign-in: the patcher is current, the Launcher has an update
+        [Fact] // launcher-11, auto after sign-in: the patcher is current, the Launcher has an update; the installation settings' check counts it
         public void SignInChecksForUpdates()
         {
             using (var run = new LauncherRun(prepare: folder =>
@@ -361,6 +385,10 @@ namespace Tests.Arken.Launcher
                 Assert.Equal("1.1.0", UpdateManager.availableUpdates["QuavobexLauncher"]);
                 Assert.False(UpdateManager.UpdateAvailable("LauncherPatcher"));
                 Assert.Equal("1.0.0", run.Get<global::Launcher>().GetCurrentVersion("QuavobexLauncher"));
+
+                run.OpenPage("t1Settings", "t2SettingsInstallation");
+                run.Click("RefreshPatchCheck");
+                Assert.True(run.RunUntil(() => Object.FindObjectsOfType<AlertPrompt>().Any(a => a.promptText.Text == "1 updates found")));
             }
         }
 

@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 namespace Tests.Arken.Launcher
@@ -70,6 +71,28 @@ namespace Tests.Arken.Launcher
         /// <summary>The scene's component of that type, active or not.</summary>
         public T Get<T>() { return GameObject.Find("Launcher").GetComponentsInChildren<T>(true).First(); }
 
+        /// <summary>The scene's object of that name, active or not.</summary>
+        public GameObject Find(string name)
+        {
+            return GameObject.Find("Launcher").GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject;
+        }
+
+        /// <summary>A left click on the scene's object of that name, as the pointer gives it.</summary>
+        public void Click(string name) { Click(Find(name)); }
+
+        public static void Click(GameObject target)
+        {
+            ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+        }
+
+        /// <summary>Opens a page of the side menu: its section's tab, then its own.</summary>
+        public void OpenPage(string section, string page)
+        {
+            Click(section);
+            Click(page);
+            EngineHost.RunFrame();
+        }
+
         /// <summary>Runs frames (web replies arrive on other threads) until the condition holds; false after 15 s.</summary>
         public bool RunUntil(Func<bool> condition)
         {
@@ -89,7 +112,7 @@ namespace Tests.Arken.Launcher
             Login login = Get<Login>();
             login.userName.text = user;
             login.userPass.text = password;
-            login.AttemptLogin();
+            Click("LoginButton");
         }
 
         /// <summary>
