@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using TMPro;
@@ -33,7 +34,12 @@ public static class LauncherViews
             ScreenProfileButton b = g.GetComponent<ScreenProfileButton>();
             b.myBtn = g.GetComponent<DrasavoTextImageButton>();
             b.myBtn.targetGraphic = b.myBtn.textComponent = g.GetComponent<DrasavoText>();
+            // Serialized lists: never null in a prefab.
+            b.myBtn.extraImages = new List<Graphic>();
+            b.myBtn.backgroundImages = new List<Graphic>();
+            b.myBtn.otherImages = new List<Graphic>();
             b.myBtn.onClick.AddListener(b.SelectProfile);
+            TextButton("Delete", g.transform).onClick.AddListener(b.DeleteProfile);
             return g;
         });
         Resources.Register("Prefabs/UI/Prompts/HotkeyPrompt", () =>
@@ -83,7 +89,15 @@ public static class LauncherViews
             return g;
         });
         Resources.Register("Prefabs/UI/T3Divider", () => Node("T3Divider", null, typeof(Image)));
-        Resources.Register("Prefabs/UI/Settings/ActiveDisplayUI", () => Filled<ActiveDisplayUI>("ActiveDisplayUI"));
+        // One active screen's row: its settings applied, and the local stream stopped.
+        Resources.Register("Prefabs/UI/Settings/ActiveDisplayUI", () =>
+        {
+            GameObject g = Filled<ActiveDisplayUI>("ActiveDisplayUI");
+            ActiveDisplayUI row = g.GetComponent<ActiveDisplayUI>();
+            TextButton("Apply", g.transform).onClick.AddListener(row.Applysettings);
+            TextButton("StopStream", row.streamHolderGameobject.transform).onClick.AddListener(row.DisableStream);
+            return g;
+        });
         Resources.Register("Prefabs/UI/Settings/ScreenSelectionButton", () =>
         {
             GameObject g = Filled<ScreenSelectionButton>("ScreenSelectionButton");
@@ -172,11 +186,21 @@ public static class LauncherViews
         Node("PlayerDiceCanvasTarget", playerCanvas.transform, typeof(RawImage)).tag = "PlayerDiceCanvasTarget";
 
         // A root of its own: the main canvas wakes before the streaming manager it reads.
-        Filled<PlayerScreenWidget>("PlayerScreenWidget");
+        PlayerScreenWidget widget = Filled<PlayerScreenWidget>("PlayerScreenWidget").GetComponent<PlayerScreenWidget>();
+        widget.activateDisplayBtn.onClick.AddListener(widget.ActivatePlayerDisplay);
+        widget.playerScreenBtn.onClick.AddListener(widget.TogglePlayerViewBox);
+        TextButton("HideView", widget.transform).onClick.AddListener(widget.ToggleHideView);
+        TextButton("MatchCurrentView", widget.transform).onClick.AddListener(widget.MatchCurrentView);
+        TextButton("ResetToOneInch", widget.transform).onClick.AddListener(widget.ResetToOneInch);
+        TextButton("MoreOptions", widget.transform).onClick.AddListener(widget.MoreOptions);
 
-        GameObject display = Filled<GMScreenDisplay>("DisplaySettings", false);
-        display.transform.SetParent(canvas, false);
+        // The settings panels, each on its tab's page of the side menu.
+        // (While the maps views still build a second menu, the later one: its tabs are the last to answer a menu hotkey.)
+        CartographerTierMenuActivation menu = UnityEngine.Object.FindObjectsOfType<CartographerTierMenuActivation>().Last();
+        GameObject display = Filled<GMScreenDisplay>("DisplaySettings");
+        display.transform.SetParent(menu.t2SettingsDisplay.objs[0].transform, false);
         GMScreenDisplay gm = display.GetComponent<GMScreenDisplay>();
+        TextButton("SaveScreenProfile", display.transform).onClick.AddListener(gm.SaveScreenProfile);
         Set(gm, "resolutions", Dropdown<TMP_Dropdown>(display.transform, "Resolutions"));
         Set(gm, "fullscreenDropdown", Dropdown<TMP_Dropdown>(display.transform, "Fullscreen", "Fullscreen", "Windowed"));
         DrasavoDropdown uiSize = Dropdown<DrasavoDropdown>(display.transform, "UISize", "Small", "Medium", "Large", "Huge");
@@ -192,8 +216,59 @@ public static class LauncherViews
         offer.activateButton.onClick.AddListener(offer.Activate);
         startup.SetActive(true);
 
-        GameObject touchSettings = Filled<TouchFogSettingsPanel>("TouchSettings", false);
-        touchSettings.transform.SetParent(canvas, false);
+        GameObject touchSettings = Filled<TouchFogSettingsPanel>("TouchSettings");
+        touchSettings.transform.SetParent(menu.t2LivePlayTouchSettings.objs[0].transform, false);
+        TouchFogSettingsPanel touchPanel = touchSettings.GetComponent<TouchFogSettingsPanel>();
+        TextButton("Connect", touchPanel.manualConnectionHolder.transform).onClick.AddListener(touchPanel.DirectTouchClientConnection);
+        TextButton("Rename", touchPanel.touchClientPropertiesHolder.transform).onClick.AddListener(touchPanel.RenameTouchClient);
+        TextButton("Disconnect", touchPanel.touchClientPropertiesHolder.transform).onClick.AddListener(touchPanel.DisconnectTouchClient);
+        TextButton("CloseClient", touchPanel.touchClientPropertiesHolder.transform).onClick.AddListener(touchPanel.CloseMTTouchClient);
+        touchPanel.streamPlayerScreenBtn.onClick.AddListener(touchPanel.ToggleTouchClientStream);
+        touchPanel.receiveInput.onValueChanged.AddListener(touchPanel.SetTouchScreenReceiveInput);
+        touchPanel.flip90.onValueChanged.AddListener(touchPanel.SetRotate90);
+        touchPanel.flipX.onValueChanged.AddListener(touchPanel.SetFlipX);
+        touchPanel.flipY.onValueChanged.AddListener(touchPanel.SetFlipY);
+        touchPanel.touchPointsVisible.onValueChanged.AddListener(touchPanel.SetTouchPointsVisible);
+        touchPanel.playersSeeTouchPoints.onValueChanged.AddListener(touchPanel.SetPlayersSeeTouchPoints);
+        touchPanel.touchWhilePlayerScreenMoving.onValueChanged.AddListener(touchPanel.SetTouchActiveWhilePlayerScreenMoving);
+        touchPanel.touchPointSize.onValueChanged.AddListener(touchPanel.SetTouchPointSize);
+        touchPanel.fovSlider.onValueChanged.AddListener(touchPanel.SetFOV);
+        touchPanel.touchRevealsFog.onClick.AddListener(() => touchPanel.SetTouchPointsRevealFog(true));
+        touchPanel.touchDoesntRevealFog.onClick.AddListener(() => touchPanel.SetTouchPointsRevealFog(false));
+        touchPanel.touchPointsRevealFogPresetBtn.onClick.AddListener(touchPanel.SetTouchReveals);
+        touchPanel.tokensRevealFogPresetBtn.onClick.AddListener(touchPanel.SetTokensReveal);
+        // The vision radius skips what is half typed, so it follows each change; the others apply once typed.
+        touchPanel.visionRadius.onValueChanged.AddListener(touchPanel.SetVisionRadius);
+        touchPanel.maxTouchPoints.onEndEdit.AddListener(touchPanel.SetMaxTouchPoints);
+        touchPanel.framesBeforeRemovalInput.onEndEdit.AddListener(touchPanel.SetFramesBeforeTouchRemoval);
+
+        GameObject hotkeys = Filled<HotkeysPanel>("HotkeysPanel", false);
+        hotkeys.transform.SetParent(menu.t2SettingsHotkey.objs[0].transform, false);
+        HotkeysPanel hotkeysPanel = hotkeys.GetComponent<HotkeysPanel>();
+        TextButton("AddProfile", hotkeys.transform).onClick.AddListener(hotkeysPanel.AddNewProfile);
+        hotkeysPanel.hotkeyCategoryDropdown.onValueChanged.AddListener(hotkeysPanel.CategoryChanged);
+        Input(hotkeys, "Search").onValueChanged.AddListener(hotkeysPanel.SearchTextUpdated);
+        hotkeys.SetActive(true);
+
+        GameObject uri = Filled<URISettingsPanel>("URISettingsPanel", false);
+        uri.transform.SetParent(menu.t2SettingsURI.objs[0].transform, false);
+        URISettingsPanel uriPanel = uri.GetComponent<URISettingsPanel>();
+        uriPanel.registerURI.AddComponent<DrasavoText>();
+        uriPanel.registerURI.AddComponent<TextButton>().onClick.AddListener(uriPanel.RegisterURIService);
+        uriPanel.generateAllURIStringsBtn.AddComponent<DrasavoText>();
+        uriPanel.generateAllURIStringsBtn.AddComponent<TextButton>().onClick.AddListener(uriPanel.GenerateAllURIs);
+        uri.SetActive(true);
+
+        // Staff only: the admin switches, on the map settings' page.
+        GameObject admin = Filled<AdminSettingsPanel>("AdminSettings", false);
+        admin.transform.SetParent(menu.t2SettingsMap.objs[0].transform, false);
+        admin.AddComponent<HideIfNotAdmin>().showIfSimulatingPlayer = true;
+        AdminSettingsPanel adminPanel = admin.GetComponent<AdminSettingsPanel>();
+        adminPanel.playerSimulateToggle.onValueChanged.AddListener(adminPanel.SetPlayerSimulation);
+        adminPanel.defaultPlacementToggle.onValueChanged.AddListener(adminPanel.SetDefaultPropertiesMode);
+        adminPanel.superLockToggle.onValueChanged.AddListener(adminPanel.SetSuperLocks);
+        adminPanel.canRenameOfficialContentToggle.onValueChanged.AddListener(adminPanel.SetCanRenameOfficialContent);
+        admin.SetActive(true);
     }
 
     /// <summary>A node with T, its public fields filled as the notes views fill a widget's.</summary>

@@ -17,11 +17,13 @@ namespace Tests.Arken.Launcher
             catch { Dispose(); throw; }
         }
 
+        /// <summary>The display settings, opened with their menu hotkey.</summary>
         static GMScreenDisplay OpenDisplaySettings()
         {
-            var panel = GameObject.FindWithTag("MainMenuCanvas").GetComponentsInChildren<GMScreenDisplay>(true).Single();
-            panel.gameObject.SetActive(true);
+            InputManager.ExternalHotkeyPress("Menu - Settings - Display");
             EngineHost.RunFrame();
+            var panel = Object.FindObjectOfType<GMScreenDisplay>();
+            Assert.NotNull(panel);
             return panel;
         }
 
@@ -66,7 +68,7 @@ namespace Tests.Arken.Launcher
         [Fact] // launcher-40: the player screen widget's chooser puts the player view on the second screen, sized so a square is an inch
         public void SecondScreenBecomesThePlayerScreen()
         {
-            Object.FindObjectOfType<PlayerScreenWidget>().ActivatePlayerDisplay();
+            Click(Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn);
             EngineHost.RunFrame();
             var chooser = Object.FindObjectOfType<AddNewScreenPanel>();
             Click(chooser.screenHolder.GetComponentsInChildren<ScreenSelectionButton>().Single(b => b.screenNumber.Text == "2").btn);
@@ -103,7 +105,7 @@ namespace Tests.Arken.Launcher
             Application.logMessageReceived += onLog;
             try
             {
-                Object.FindObjectOfType<PlayerScreenWidget>().ActivatePlayerDisplay();
+                Click(Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn);
                 EngineHost.RunFrame();
                 var chooser = Object.FindObjectOfType<AddNewScreenPanel>();
                 Click(chooser.screenHolder.GetComponentsInChildren<ScreenSelectionButton>().Last().btn);
@@ -126,7 +128,7 @@ namespace Tests.Arken.Launcher
             // The stream's row in the display settings stops it.
             var row = OpenDisplaySettings().activeScreensHolder.GetComponentsInChildren<ActiveDisplayUI>().Single(r => r.displayNoText.Text == "-1");
             Assert.True(row.streamHolderGameobject.activeSelf);
-            row.DisableStream();
+            Click(row.streamHolderGameobject.transform.Find("StopStream"));
             Assert.False(PlayerScreenStreaming.instance.isStreaming);
             Assert.False(DisplayManager.PlayerScreenActivated);
         }
@@ -137,7 +139,7 @@ namespace Tests.Arken.Launcher
             var panel = OpenDisplaySettings();
             DisplayManager.SetMainDisplayProperties(0, 1600, 900, false);
             DisplayManager.ActivateDisplay(1, "Table");
-            panel.SaveScreenProfile();
+            Click(panel.transform.Find("SaveScreenProfile"));
             EngineHost.RunFrame();
             Object.FindObjectOfType<TextEntryPrompt>().textInput.text = "Game Night";
             Input.SetKey(KeyCode.Return, true);
@@ -174,12 +176,12 @@ namespace Tests.Arken.Launcher
             // The widget's buttons: the view box and hiding the view from the players.
             var widget = Object.FindObjectOfType<PlayerScreenWidget>();
             bool boxShown = widget.playerViewBox.activeSelf, hidden = MapOptions.playerMapHidden;
-            widget.TogglePlayerViewBox();
+            Click(widget.playerScreenBtn);
             Assert.Equal(!boxShown, widget.playerViewBox.activeSelf);
             Assert.Equal(!boxShown, widget.playerScreenBtn.toggledOn);
-            widget.ToggleHideView();
+            Click(widget.transform.Find("HideView"));
             Assert.Equal(!hidden, MapOptions.playerMapHidden);
-            widget.ToggleHideView();
+            Click(widget.transform.Find("HideView"));
             InputManager.ExternalHotkeyPress("Player Map Filter: None");
             InputManager.ExternalHotkeyPress("Disable Player Map Overlay");
             EngineHost.RunFrame();
@@ -194,28 +196,26 @@ namespace Tests.Arken.Launcher
             Assert.Equal(new Vector2(2020, 1636), window.t.sizeDelta);
         }
 
-        [Fact] // launcher-44: staff-only elements stay for a staff account and go for others or while it simulates a player
+        [Fact] // launcher-44: the map settings' staff switches stay for a staff account, also while it simulates a player, and go for others
         public void StaffOnlyElementsFollowTheAccount()
         {
-            var staffOnly = new GameObject("StaffOnly", typeof(HideIfNotAdmin));
-            var simulated = new GameObject("ShownWhenSimulating", typeof(HideIfNotAdmin));
-            simulated.GetComponent<HideIfNotAdmin>().showIfSimulatingPlayer = true;
-            var admin = new GameObject("AdminSettings");
-            admin.SetActive(false);
-            admin.AddComponent<AdminSettingsPanel>();
             try
             {
                 AccountManager.SetUser("StaffOne");
+                InputManager.ExternalHotkeyPress("Menu - Settings - Map");
                 EngineHost.RunFrame();
-                Assert.True(staffOnly.activeSelf);
-                admin.GetComponent<AdminSettingsPanel>().SetPlayerSimulation(true);
+                var admin = Object.FindObjectOfType<AdminSettingsPanel>();
+                Assert.NotNull(admin);
+                Assert.False(admin.playerSimulateToggle.isOn);
+                Click(admin.playerSimulateToggle);
                 EngineHost.RunFrame();
-                Assert.False(staffOnly.activeSelf);
-                Assert.True(simulated.activeSelf);
+                Assert.True(AdminSettings.simulatePlayer);
+                Assert.False(AccountManager.AdminUser);
+                Assert.True(admin.gameObject.activeSelf);
 
                 AccountManager.SetUser("tester");
                 EngineHost.RunFrame();
-                Assert.False(simulated.activeSelf);
+                Assert.False(admin.gameObject.activeSelf);
             }
             finally { AdminSettings.simulatePlayer = false; AccountManager.SetUser("tester"); }
         }

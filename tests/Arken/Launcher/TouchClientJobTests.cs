@@ -102,7 +102,7 @@ namespace Tests.Arken.Launcher
             Assert.True(panel.touchClientPropertiesHolder.activeSelf);
             Assert.False(panel.detectedTouchClientsHolder.activeSelf);
 
-            panel.RenameTouchClient();
+            Click("Rename", panel.transform);
             EngineHost.RunFrame();
             UnityEngine.Object.FindObjectOfType<TextEntryPrompt>().textInput.text = "Board";
             Input.SetKey(KeyCode.Return, true);
@@ -111,7 +111,7 @@ namespace Tests.Arken.Launcher
             Assert.Equal("/TouchClient Rename:Board", Received());
             Assert.Equal("Board", TouchClientConnectionManager.ConnectedTouchClient.Name);
 
-            panel.DisconnectTouchClient();
+            Click("Disconnect", panel.transform);
             EngineHost.RunFrame();
             UnityEngine.Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
             Assert.Equal("/TouchClient ToolkitDisconnect", Received());
@@ -123,8 +123,8 @@ namespace Tests.Arken.Launcher
         public void TouchShowsARevealingPointUntilReleased()
         {
             var panel = ConnectListedClient();
-            panel.SetFlipX(true);
-            panel.SetVisionRadius("3");
+            LauncherRun.Click(panel.flipX.gameObject);
+            panel.visionRadius.text = "3";
             Assert.True(ConfigFileManager.GetVariable("TouchFlipX", false));
             EngineHost.RunFrames(6); // input waits five frames after the player view moved
             Osc("/FogOfWarPosition", "2|0.25|0.5");
@@ -206,11 +206,11 @@ namespace Tests.Arken.Launcher
             Osc("/TouchClient", "ScreenRes|2048|1536");
             Assert.True(RunUntil(() => TouchClientConnectionManager.ConnectedTouchClient.Resolution.x == 2048));
             PlayerScreenStreaming.instance.StartStream();
-            panel.ToggleTouchClientStream();
+            LauncherRun.Click(panel.streamPlayerScreenBtn.gameObject);
             Assert.Equal("/TouchClient StartStream", Received());
             Assert.Equal(new Vector2Int(2048, 1536), PlayerScreenStreaming.instance.videoStream.textureSize);
             Assert.Equal("Stop player screen stream", panel.streamPlayerScreenBtn.Text);
-            panel.ToggleTouchClientStream();
+            LauncherRun.Click(panel.streamPlayerScreenBtn.gameObject);
             Assert.Equal("/TouchClient StopStream", Received());
             Assert.False(TouchClientConnectionManager.TouchClientStreaming);
         }
@@ -220,7 +220,7 @@ namespace Tests.Arken.Launcher
         {
             var panel = OpenTouchPanel();
             panel.directConnectionInput.text = "127.0.0.1";
-            panel.DirectTouchClientConnection();
+            Click("Connect", panel.manualConnectionHolder.transform);
             Assert.Equal("/TouchClient ToolkitConnection", Received());
             EngineHost.FrameDeltaTime = 0.5f;
             EngineHost.RunFrames(8);
@@ -229,11 +229,19 @@ namespace Tests.Arken.Launcher
             Assert.Null(TouchClientConnectionManager.ConnectedTouchClient);
         }
 
+        /// <summary>The touch settings, opened with their menu hotkey.</summary>
         static TouchFogSettingsPanel OpenTouchPanel()
         {
-            var panel = GameObject.FindWithTag("MainMenuCanvas").GetComponentsInChildren<TouchFogSettingsPanel>(true).Single();
-            panel.gameObject.SetActive(true);
+            InputManager.ExternalHotkeyPress("Menu - Live Play - Touch");
+            EngineHost.RunFrame();
+            var panel = UnityEngine.Object.FindObjectOfType<TouchFogSettingsPanel>();
+            Assert.NotNull(panel);
             return panel;
+        }
+
+        static void Click(string name, Transform under)
+        {
+            LauncherRun.Click(under.GetComponentsInChildren<Transform>().First(t => t.name == name).gameObject);
         }
 
         void Announce(string text)
