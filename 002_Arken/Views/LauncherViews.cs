@@ -253,10 +253,13 @@ public static class LauncherViews
         GameObject uri = Filled<URISettingsPanel>("URISettingsPanel", false);
         uri.transform.SetParent(menu.t2SettingsURI.objs[0].transform, false);
         URISettingsPanel uriPanel = uri.GetComponent<URISettingsPanel>();
-        uriPanel.registerURI.AddComponent<DrasavoText>();
-        uriPanel.registerURI.AddComponent<TextButton>().onClick.AddListener(uriPanel.RegisterURIService);
-        uriPanel.generateAllURIStringsBtn.AddComponent<DrasavoText>();
-        uriPanel.generateAllURIStringsBtn.AddComponent<TextButton>().onClick.AddListener(uriPanel.GenerateAllURIs);
+        foreach (GameObject button in new[] { uriPanel.registerURI, uriPanel.generateAllURIStringsBtn })
+        {
+            TextButton b = button.AddComponent<TextButton>();
+            b.targetGraphic = b.textComponent = button.AddComponent<DrasavoText>();
+        }
+        uriPanel.registerURI.GetComponent<TextButton>().onClick.AddListener(uriPanel.RegisterURIService);
+        uriPanel.generateAllURIStringsBtn.GetComponent<TextButton>().onClick.AddListener(uriPanel.GenerateAllURIs);
         uri.SetActive(true);
 
         // Staff only: the admin switches, on the map settings' page.

@@ -15,14 +15,22 @@ namespace Tests.Arken.Launcher
             catch { Dispose(); throw; }
         }
 
+        /// <summary>The hotkey settings, opened with their menu hotkey.</summary>
+        static HotkeysPanel OpenPanel()
+        {
+            InputManager.ExternalHotkeyPress("Menu - Settings - Hotkeys");
+            EngineHost.RunFrame();
+            var panel = Object.FindObjectOfType<HotkeysPanel>();
+            Assert.NotNull(panel);
+            return panel;
+        }
+
         [Fact] // launcher-32: Default.rwhk from the start; a named profile added from the panel is saved and selected
         public void AddedProfileIsSavedAndSelected()
         {
             Assert.True(File.Exists(FilePathLocation.miscPath + "Default.rwhk"));
             Assert.Equal("Default", SelectedProfile);
-            var g = new GameObject("HotkeysPanel");
-            g.SetActive(false);
-            g.AddComponent<HotkeysPanel>().AddNewProfile();
+            LauncherRun.Click(OpenPanel().transform.Find("AddProfile").gameObject);
             EngineHost.RunFrame();
             Object.FindObjectOfType<TextEntryPrompt>().textInput.text = "Stream Night";
             Input.SetKey(KeyCode.Return, true);
@@ -38,23 +46,17 @@ namespace Tests.Arken.Launcher
         [Fact] // launcher-32/33: the hotkeys panel lists the profiles and a category's functions; a key bound from a row through the prompt shows in it
         public void PanelRowBindsAKeyThroughThePrompt()
         {
-            var g = new GameObject("HotkeysPanel");
-            g.SetActive(false);
-            var panel = g.AddComponent<HotkeysPanel>();
-            panel.profileHolder = new GameObject("Profiles", typeof(RectTransform)).transform;
-            panel.hotkeyHolder = new GameObject("Hotkeys", typeof(RectTransform)).transform;
-            panel.hotkeyCategoryDropdown = new GameObject("Category", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(ArkenDropdown)).GetComponent<ArkenDropdown>();
-            g.SetActive(true);
+            var panel = OpenPanel();
             EngineHost.RunFrames(5);
             Assert.Equal("Default", panel.profileHolder.GetComponentInChildren<HotkeyProfileButton>().GetComponent<TextButton>().Text);
 
             var row = panel.hotkeyHolder.GetComponentsInChildren<HotkeySettingsButton>().First();
-            row.AddNewHotkey();
+            LauncherRun.Click(row.transform.Find("AddHotkey").gameObject);
             EngineHost.RunFrame();
             Input.SetKey(KeyCode.F6, true);
             EngineHost.RunFrame();
             Input.SetKey(KeyCode.F6, false);
-            Object.FindObjectOfType<HotkeyPrompt>().confirmButton.onClick.Invoke();
+            LauncherRun.Click(Object.FindObjectOfType<HotkeyPrompt>().confirmButton.gameObject);
             // Editing Default makes Profile1, and the panel rebuilds its rows for it.
             EngineHost.RunFrames(40);
             Assert.Equal("Profile1", SelectedProfile);

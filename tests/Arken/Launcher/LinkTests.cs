@@ -25,31 +25,14 @@ namespace Tests.Arken.Launcher
             catch { Dispose(); throw; }
         }
 
-        /// <summary>The settings panel as its window holds it, opened.</summary>
+        /// <summary>The link settings, opened with their menu hotkey.</summary>
         static URISettingsPanel Panel()
         {
-            var g = new GameObject("URISettingsPanel", typeof(RectTransform));
-            g.SetActive(false);
-            var panel = g.AddComponent<URISettingsPanel>();
-            panel.uriRegisteredText = new GameObject("Text", typeof(RectTransform)).AddComponent<DrasavoText>();
-            panel.registerURI = new GameObject("Register");
-            panel.generateAllURIStringsBtn = new GameObject("GenerateAll");
-            panel.generateFunctions = Box(g, "Functions");
-            panel.generateContentLibrary = Box(g, "Library");
-            panel.generateActivePacks = Box(g, "Packs");
-            panel.generateFunctions.isOn = true;
-            panel.generateContentLibrary.isOn = panel.generateActivePacks.isOn = false;
-            g.SetActive(true);
+            InputManager.ExternalHotkeyPress("Menu - Settings - URI");
+            EngineHost.RunFrame();
+            var panel = UnityEngine.Object.FindObjectOfType<URISettingsPanel>();
+            Assert.NotNull(panel);
             return panel;
-        }
-
-        static ArkenCheckbox Box(GameObject parent, string name)
-        {
-            var g = new GameObject(name, typeof(RectTransform));
-            g.transform.SetParent(parent.transform, false);
-            var box = g.AddComponent<ArkenCheckbox>();
-            box.targetGraphic = g.AddComponent<UnityEngine.UI.Image>();
-            return box;
         }
 
         static bool RunUntil(Func<bool> condition)
@@ -67,7 +50,7 @@ namespace Tests.Arken.Launcher
         {
             URISettingsPanel panel = Panel();
             Assert.True(panel.registerURI.activeSelf);
-            panel.RegisterURIService();
+            LauncherRun.Click(panel.registerURI);
             Assert.True(RunUntil(() => panel.generateAllURIStringsBtn.activeSelf));
             Assert.False(panel.registerURI.activeSelf);
             Assert.StartsWith("URI Service registered!", panel.uriRegisteredText.Text);
@@ -96,7 +79,10 @@ namespace Tests.Arken.Launcher
             File.Create(Path.Combine(uriFolder, "Registered")).Dispose();
             URISettingsPanel panel = Panel();
             EngineHost.RunFrame();
-            panel.GenerateAllURIs();
+            // Only the functions' links.
+            if (!panel.generateFunctions.isOn) LauncherRun.Click(panel.generateFunctions.gameObject);
+            Assert.False(panel.generateContentLibrary.isOn || panel.generateActivePacks.isOn);
+            LauncherRun.Click(panel.generateAllURIStringsBtn);
             EngineHost.RunFrame();
             Input.SetKey(KeyCode.Y, true);
             EngineHost.RunFrame();
