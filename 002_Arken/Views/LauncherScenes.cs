@@ -345,6 +345,13 @@ public static class LauncherScenes
         login.statusText = Child<DrasavoText>(login.gameObject, "Status");
         login.loadingPanel = loadingPanel;
         CoreViews.TextButton("LoginButton", login.transform).onClick.AddListener(login.AttemptLogin);
+        // The eye beside the password: shows it in plain text, or hides it again.
+        login.userPass.contentType = TMPro.TMP_InputField.ContentType.Password;
+        DrasavoImageButton eyeButton = Child<Image>(login.gameObject, "ShowPassword").gameObject.AddComponent<DrasavoImageButton>();
+        eyeButton.targetGraphic = eyeButton.GetComponent<Image>();
+        ShowHidePassword eye = eyeButton.gameObject.AddComponent<ShowHidePassword>();
+        eye.passField = login.userPass;
+        eyeButton.onClick.AddListener(eye.TogglePasswordField);
 
         // Once registered, the start screen is picked as after a sign-in.
         UserRegistration register = Panel(login.gameObject, "Registration", false).AddComponent<UserRegistration>();
