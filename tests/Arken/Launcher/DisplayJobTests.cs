@@ -133,7 +133,7 @@ namespace Tests.Arken.Launcher
             Assert.False(DisplayManager.PlayerScreenActivated);
         }
 
-        [Fact] // launcher-42: a saved screen profile is listed, and selecting it (confirmed) brings its screens back
+        [Fact] // launcher-42: a saved screen profile is listed, selecting it (confirmed) brings its screens back, and its delete button removes it
         public void SavedScreenProfileIsRestored()
         {
             var panel = OpenDisplaySettings();
@@ -159,6 +159,14 @@ namespace Tests.Arken.Launcher
             Assert.False(Screen.fullScreen);
             Assert.Equal("Table", DisplayManager.ActiveDisplayForDisplayNo(1).Name);
             Assert.True(DisplayManager.DisplayActivated(1));
+
+            // Its row's delete button, confirmed, removes the file and the row.
+            Click(button.transform.Find("Delete"));
+            EngineHost.RunFrame();
+            Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+            EngineHost.RunFrame();
+            Assert.False(File.Exists(FilePathLocation.miscPath + Utilities.AllowableFilenameString("Game Night") + ".rwsp"));
+            Assert.Null(panel.screenProfilesHolder.GetComponentInChildren<ScreenProfileButton>());
         }
 
         [Fact] // launcher-43: the player screen's hotkeys set its filter on the shader and its overlay; the widget's buttons; media shown to the players
