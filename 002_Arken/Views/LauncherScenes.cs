@@ -44,17 +44,6 @@ public static class LauncherScenes
             prompt.timeRemainingSlider = CoreViews.Slider("TimeRemaining", g.transform);
             return g;
         });
-        // The update check's progress (UpdateManager.RefreshPatchCheck) and the patch notes' version buttons.
-        Resources.Register("Prefabs/UI/LoadbarPrompt", () =>
-        {
-            GameObject g = UIObject("LoadbarPrompt");
-            LoadBarPrompt bar = g.AddComponent<LoadBarPrompt>();
-            bar.titleText = Child<DrasavoText>(g, "Title");
-            bar.statusText = Child<DrasavoText>(g, "Status");
-            bar.progressBar = CoreViews.Slider("Progress", g.transform);
-            return g;
-        });
-        Resources.Register("Prefabs/UI/DrasavoTextButton", () => CoreViews.TextButton("DrasavoTextButton", null).gameObject);
     }
 
     /// <summary>A UI object: as in Unity, it has a RectTransform before its widgets wake.</summary>
@@ -122,6 +111,11 @@ public static class LauncherScenes
         GameObjectReference references = managers.AddComponent<GameObjectReference>();
         references.popupCanvas = Resources.Load<GameObject>("Launcher/PopupCanvas");
         references.popunderCanvas = references.popupCanvas;
+        // The right-click menus (the banner's, the software options) use the shared UI prefabs.
+        references.drasavoText = Resources.Load<GameObject>("Prefabs/UI/ArkenText");
+        references.rightClickMenu = Resources.Load<GameObject>("Prefabs/UI/RightClickMenu");
+        references.rightClickButton = Resources.Load<GameObject>("Prefabs/UI/RightClickButton");
+        references.rightClickDivider = Resources.Load<GameObject>("Prefabs/UI/RightClickDivider");
         managers.AddComponent<Canvases>();
         PromptManager prompts = managers.AddComponent<PromptManager>();
         prompts.alertPromptObj = Resources.Load<GameObject>("Launcher/AlertPrompt");
@@ -187,7 +181,9 @@ public static class LauncherScenes
         play.logo = Child<Image>(playObject, "Logo");
         playButtonWidget.onClick.AddListener(play.OnPress);
 
-        ToolkitSettings toolkitSettings = Panel(loading.toolkitScreen, "ToolkitSettings").AddComponent<ToolkitSettings>();
+        TextButton toolkitSettingsButton = CoreViews.TextButton("ToolkitSettings", loading.toolkitScreen.transform);
+        ToolkitSettings toolkitSettings = toolkitSettingsButton.gameObject.AddComponent<ToolkitSettings>();
+        toolkitSettingsButton.onClick.AddListener(toolkitSettings.CreateMenu);
         toolkitSettings.software = "MastersToolkit";
         toolkitSettings.softwareNiceName = "Masters Toolkit";
 
@@ -228,6 +224,12 @@ public static class LauncherScenes
         banner.bannerObjImg.AddComponent<OpenURL>();
         banner.bannerObjVideo = Panel(banner.gameObject, "BannerVideo", false);
         banner.bannerObjVideo.AddComponent<OpenURL>();
+        // Either banner: right-clicked, its options; its close button hides it for good once confirmed.
+        foreach (GameObject shown in new[] { banner.bannerObjImg, banner.bannerObjVideo })
+        {
+            shown.AddComponent<BannerManagerRightClick>().bannerManager = banner;
+            CoreViews.TextButton("CloseBanner", shown.transform).onClick.AddListener(banner.CloseBanner);
+        }
         // Staff only: the banner named in Banner.txt beside the Launcher, tried out in the banner's place.
         BannerTesting bannerTesting = banner.gameObject.AddComponent<BannerTesting>();
         bannerTesting.blackFridayBannerImg = banner.bannerObjImg;

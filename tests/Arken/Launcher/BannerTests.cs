@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -9,7 +11,7 @@ namespace Tests.Arken.Launcher
     [Collection("Engine")]
     public class BannerTests
     {
-        [Fact] // launcher-24: the banner the server names is fetched once, kept beside the data folder and shown with its link
+        [Fact] // launcher-24: the banner the server names is fetched once, kept beside the data folder and shown with its link; its right-click menu hides it for good
         public void BannerFromTheServerIsShown()
         {
             using (var run = new LauncherRun(prepare: folder =>
@@ -26,6 +28,15 @@ namespace Tests.Arken.Launcher
                 Assert.Equal("https://store.example/sale", banner.bannerObjImg.GetComponent<OpenURL>().url);
                 Assert.NotNull(banner.bannerObjImg.GetComponent<RawImage>().texture);
                 Assert.False(banner.bannerObjVideo.activeSelf);
+
+                // Right-clicked: "Don't show this banner again", confirmed, hides it for good.
+                ExecuteEvents.Execute(banner.bannerObjImg, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
+                EngineHost.RunFrame();
+                RightClickMenu2 menu = UnityEngine.Object.FindObjectOfType<RightClickMenu2>();
+                LauncherRun.Click(menu.buttonList.GetComponentsInChildren<RightClickButton2>().Single(b => b.GetComponent<TextButton>().Text == "Don't show this banner again").gameObject);
+                UnityEngine.Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+                Assert.False(banner.bannerObjImg.activeSelf);
+                Assert.False(ConfigFileManager.GetVariable("Banner-Sale", true));
             }
         }
 
