@@ -48,6 +48,8 @@ public static class LauncherViews
             HotkeyPrompt prompt = g.GetComponent<HotkeyPrompt>();
             prompt.confirmButton.onClick.AddListener(prompt.ConfirmHotkey);
             prompt.resetButton.onClick.AddListener(prompt.ResetHotkey);
+            TextButton("Overwrite", g.transform).onClick.AddListener(prompt.ConfirmHotkeyWithOverwrite);
+            TextButton("Cancel", g.transform).onClick.AddListener(prompt.ClosePrompt);
             return g;
         });
         // Media shown on the player screen: the frame, the image and the (hidden) video player.

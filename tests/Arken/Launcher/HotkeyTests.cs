@@ -64,11 +64,21 @@ namespace Tests.Arken.Launcher
             Assert.Single(row.hotkeysHolder.GetComponentsInChildren<HotkeySettingsHKeyButton>().Where(k => k.myText.Text.Contains("F6")));
         }
 
-        [Fact] // launcher-33: a key bound with overwrite fires its function only, is saved, and unbinds; editing Default makes Profile1
+        [Fact] // launcher-33: a key bound with overwrite from the panel's row fires its function only, is saved, and its remove button unbinds it; editing Default makes Profile1
         public void BoundKeyFiresIsSavedAndUnbinds()
         {
+            var panel = OpenPanel();
+            panel.GetComponentsInChildren<TMPro.TMP_InputField>().Single(f => f.name == "Search").text = "Toggle T1 Menu";
+            EngineHost.RunFrames(3);
+            var row = panel.hotkeyHolder.GetComponentsInChildren<HotkeySettingsButton>().Single(r => r.functionText.Text == "Toggle T1 Menu");
+            LauncherRun.Click(row.transform.Find("AddHotkey").gameObject);
+            EngineHost.RunFrame();
+                Input.SetKey(KeyCode.F5, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.F5, false);
+            LauncherRun.Click(Object.FindObjectOfType<HotkeyPrompt>().transform.Find("Overwrite").gameObject);
+            EngineHost.RunFrames(10);
             var f5 = new Hotkey((int)KeyCode.F5, false, false, false, false, false);
-            AssignHotkey("Toggle T1 Menu", f5, true);
             Assert.Equal("Profile1", SelectedProfile);
             ChangeProfile(FilesManager.LoadFile(FilePathLocation.miscPath + "Profile1.rwhk") as HotkeyProfile);
             Assert.Equal(new[] { "Toggle T1 Menu" }, FunctionForHotkey(f5).ToArray());
@@ -86,7 +96,9 @@ namespace Tests.Arken.Launcher
             finally { InputManager.OnHotkeyPressed -= onPressed; }
             Assert.Equal("Toggle T1 Menu", pressed);
 
-            ClearHotkey("Toggle T1 Menu");
+            EngineHost.RunFrames(10);
+            row = panel.hotkeyHolder.GetComponentsInChildren<HotkeySettingsButton>().Single(r => r.functionText.Text == "Toggle T1 Menu");
+            LauncherRun.Click(row.hotkeysHolder.GetComponentsInChildren<HotkeySettingsHKeyButton>().Single(k => k.myText.Text.Contains("F5")).transform.Find("Remove").gameObject);
             ChangeProfile(FilesManager.LoadFile(FilePathLocation.miscPath + "Profile1.rwhk") as HotkeyProfile);
             Assert.Empty(HotkeysForFunction("Toggle T1 Menu"));
         }

@@ -42,11 +42,18 @@ namespace Tests.Arken.Launcher
         [Fact] // launcher-34: the hotkey app announces itself; a hotkey prompt takes an app button; the app renames an ID and the hotkey follows, saved
         public void HotkeyAppBindsAndRenamesItsButton()
         {
-            PromptManager.HotkeyPrompt("Undo");
+            // The hotkey settings' row for Undo, found by the search field, opens the prompt.
+            InputManager.ExternalHotkeyPress("Menu - Settings - Hotkeys");
+            EngineHost.RunFrame();
+            var panel = UnityEngine.Object.FindObjectOfType<HotkeysPanel>();
+            panel.GetComponentsInChildren<TMPro.TMP_InputField>().Single(f => f.name == "Search").text = "Undo";
+            Assert.True(RunUntil(() => panel.hotkeyHolder.GetComponentsInChildren<HotkeySettingsButton>().Any(r => r.functionText.Text == "Undo")));
+            Click("AddHotkey", panel.hotkeyHolder.GetComponentsInChildren<HotkeySettingsButton>().First(r => r.functionText.Text == "Undo").transform);
+            EngineHost.RunFrame();
             Osc("/HKEYAPP", "deck-7");
             var prompt = UnityEngine.Object.FindObjectOfType<HotkeyPrompt>();
             Assert.True(RunUntil(() => prompt.keyText.text == "App: deck-7"));
-            prompt.confirmButton.onClick.Invoke();
+            LauncherRun.Click(prompt.confirmButton.gameObject);
             Assert.Contains("Undo", HotkeyManager.FunctionForHotkey(new HotkeyManager.Hotkey("deck-7", false, false)));
             Announce("HotkeyApp");
             Assert.True(RunUntil(() => OSCTransmitter.instance.RemoteHost == "127.0.0.1"));
