@@ -70,11 +70,18 @@ namespace Tests.Arken.Launcher
             finally { InputManager.OnHotkeyPressed -= onPressed; }
         }
 
-        [Fact] // launcher-31: "Get URI" copies one link; Generate all writes every function's link to AllURIs.txt
+        [Fact] // launcher-31: a hotkey profile's "Copy URI string" copies its link; Generate all writes every function's link to AllURIs.txt
         public void GetURICopiesALinkAndGenerateAllWritesTheFunctions()
         {
-            RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("Get URI", new ContentItem("Maps/Cave.rwmeta")));
-            Assert.Equal("QuavobexMT:Maps/Cave.rwmeta", GUIUtility.systemCopyBuffer);
+            // The hotkey settings' Default profile, right-clicked: "Copy URI string".
+            InputManager.ExternalHotkeyPress("Menu - Settings - Hotkeys");
+            EngineHost.RunFrames(3);
+            var profile = UnityEngine.Object.FindObjectOfType<HotkeysPanel>().profileHolder.GetComponentInChildren<HotkeyProfileButton>();
+            UnityEngine.EventSystems.ExecuteEvents.Execute(profile.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Right }, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrame();
+            RightClickMenu2 menu = UnityEngine.Object.FindObjectOfType<RightClickMenu2>();
+            LauncherRun.Click(System.Array.Find(menu.buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == "Copy URI string").gameObject);
+            Assert.Equal("QuavobexMT:MyAssets/Misc/Default.rwhk", GUIUtility.systemCopyBuffer);
 
             File.Create(Path.Combine(uriFolder, "Registered")).Dispose();
             URISettingsPanel panel = Panel();
