@@ -169,7 +169,7 @@ namespace Tests.Arken.Launcher
             Assert.Null(panel.screenProfilesHolder.GetComponentInChildren<ScreenProfileButton>());
         }
 
-        [Fact] // launcher-43: the player screen's hotkeys set its filter on the shader and its overlay; the widget's buttons; media shown to the players
+        [Fact] // launcher-43: the player screen's hotkeys set its filter on the shader and its overlay; the widget's buttons; an image's link shows it to the players
         public void PlayerScreenHotkeysSetFilterAndOverlay()
         {
             var screen = GameObject.FindWithTag("PlayerCanvas").GetComponent<PlayerScreen>();
@@ -194,13 +194,19 @@ namespace Tests.Arken.Launcher
             InputManager.ExternalHotkeyPress("Disable Player Map Overlay");
             EngineHost.RunFrame();
 
-            // Media shown to the players: framed and scaled up to at least 1920 wide.
+            // An image shown to the players through its link: framed and scaled up to at least 1920 wide.
+            DisplayManager.ActivateDisplay(1, "PlayerScreen");
+            string folder = FilePathLocation.ReturnCartographerMediaPath("", "");
+            var tile = new DrasavoTileUpgrade("Poster", "", "", DrasavoTileUpgrade.TileCategory.Image);
             var media = new DrasavoImage();
             media.SetTexRAW(new byte[1000 * 800 * 4], 1000, 800);
-            var window = ((GameObject)Object.Instantiate(Resources.Load("Prefabs/UI/Windows/PlayerImageWindow"), screen.transform)).GetComponent<PlayerScreenImageWindow>();
-            window.Initialize(media, Color.red);
+            tile.SetObjectContent(media);
+            FilesManager.SaveFile(tile, folder + "Poster.rwfile");
+            FilesManager.SaveFile(new ArkenTileMeta(tile), folder + "Poster.rwmeta");
+            InputManager.ExternalHotkeyPress("SHOW|" + (folder + "Poster.rwmeta").Substring(FilePathLocation.dataPath.Length));
             EngineHost.RunFrames(2);
-            Assert.Equal(Color.red, window.frame.color);
+            var window = CanvasManager.ExtendedCanvasForDisplay(1).popupCanvas.GetComponentInChildren<PlayerScreenImageWindow>();
+            Assert.Equal(NoteDefaultValues._mediaFrameDefaultColor, window.frame.color);
             Assert.Equal(new Vector2(2020, 1636), window.t.sizeDelta);
         }
 
