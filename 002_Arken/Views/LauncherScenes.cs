@@ -17,6 +17,7 @@ public static class LauncherScenes
     public static void Register()
     {
         SceneManager.Register(Scene, Build);
+        Resources.Register("Prefabs/UI/UpdateQueueButton", UpdateQueueRow);
         Resources.Register("Launcher/AlertPrompt", () =>
         {
             GameObject g = UIObject("AlertPrompt");
@@ -44,6 +45,21 @@ public static class LauncherScenes
             prompt.timeRemainingSlider = CoreViews.Slider("TimeRemaining", g.transform);
             return g;
         });
+    }
+
+    /// <summary>One queued update or install: the product's image, the version, what it does and its cancel button.</summary>
+    static GameObject UpdateQueueRow()
+    {
+        GameObject g = UIObject("UpdateQueueButton");
+        UpdateQueueButton row = g.AddComponent<UpdateQueueButton>();
+        row.image = Child<DrasavoUIRawImage>(g, "Image");
+        row.versionText = Child<DrasavoText>(g, "Version");
+        row.updatingText = Child<DrasavoText>(g, "Updating").gameObject;
+        row.installingText = Child<DrasavoText>(g, "Installing").gameObject;
+        TextButton cancel = CoreViews.TextButton("Cancel", g.transform);
+        cancel.onClick.AddListener(row.Cancel);
+        row.cancelText = cancel.gameObject;
+        return g;
     }
 
     /// <summary>A UI object: as in Unity, it has a RectTransform before its widgets wake.</summary>
@@ -127,6 +143,9 @@ public static class LauncherScenes
         Launcher launcher = managers.AddComponent<Launcher>();
         launcher.anvilAnim = Panel(root, "AnvilAnimation", false);
         launcher.updateQueue = Panel(root, "UpdateQueue", false);
+        // The queued updates and installs, one row each, listed as they are queued.
+        UpdateQueue queue = Panel(root, "UpdateQueueList").AddComponent<UpdateQueue>();
+        queue.holder = Panel(queue.gameObject, "Rows").transform;
         launcher.restartCanvas = Panel(root, "RestartCanvas", false);
         managers.AddComponent<UpdateManager>();
         // A serialized list: never null in a scene.

@@ -168,8 +168,8 @@ public class UpdateQueueButton : MonoBehaviour
     void Update()
     {
         // A version text under three characters is refilled each frame from availableUpdates for
-        // myID.
-        if (versionText.text.Length < 3)
+        // myID, once it has one (an install row has none until its install completes).
+        if (versionText.text.Length < 3 && UpdateManager.availableUpdates.ContainsKey(myID))
         {
             versionText.Text = UpdateManager.availableUpdates[myID];
         }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using ICSharpCode.SharpZipLib.Zip;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -21,7 +22,7 @@ namespace Tests.Arken.Launcher
             LauncherRun.Serve(folder, "storage.example/contentserver/Launcher/patches/versions.txt", "1.0.0\n");
         }
 
-        [Fact] // launcher-12: the patcher's update found after sign-in is queued, patched through PatcherNew and completed
+        [Fact] // launcher-12: the patcher's update found after sign-in is queued (listed in the update queue), patched through PatcherNew and completed
         public void AvailableUpdateIsPatchedAndCompleted()
         {
             using (var run = new LauncherRun(prepare: folder =>
@@ -35,11 +36,17 @@ namespace Tests.Arken.Launcher
                 new FastZip().CreateZip(zip, patch, false, null);
             }))
             {
-                string completed = null;
+                string completed = null, listed = null;
                 UpdateManager.OnSoftwareUpdateComplete += p => completed = p;
+                // When it starts, the queue lists it with the version it updates to.
+                Transform rows = run.Get<UpdateQueue>().holder;
+                UpdateManager.OnSoftwareUpdateStarted += p => listed = listed ?? string.Join(",", rows.GetComponentsInChildren<UpdateQueueButton>().Select(r => r.versionText.Text));
                 run.RunUntil(() => NetworkTest.connected);
                 run.SignIn();
                 Assert.True(run.RunUntil(() => completed == "LauncherPatcher"));
+                Assert.Equal("1.1.0", listed);
+                EngineHost.RunFrame();
+                Assert.Empty(rows.GetComponentsInChildren<UpdateQueueButton>());
                 Assert.Equal("new", File.ReadAllText(Path.Combine(run.LauncherFolder, "LauncherPatcher", "LauncherPatcher.exe")));
                 Assert.Equal("1.1.0", run.Get<global::Launcher>().GetCurrentVersion("LauncherPatcher"));
                 Assert.False(UpdateManager.UpdateAvailable("LauncherPatcher"));
