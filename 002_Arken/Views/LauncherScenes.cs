@@ -160,7 +160,7 @@ public static class LauncherScenes
         bars.bottomBar = Child<Slider>(managers, "BottomBar");
         bars.mainTextLeft = Child<DrasavoText>(managers, "MainText");
         bars.detailTextRight = Child<DrasavoText>(managers, "DetailText");
-        managers.AddComponent<QuitApplication>();
+        QuitApplication quit = managers.AddComponent<QuitApplication>();
         managers.AddComponent<SendAnalytics>();
 
         // Main window: the start screen LoadingScreen picks, the trial section and the play button.
@@ -176,6 +176,8 @@ public static class LauncherScenes
 
         NetworkTest network = managers.AddComponent<NetworkTest>();
         network.loadingScreen = loadingPanel;
+        // The server error screen's way on without the servers.
+        CoreViews.TextButton("OfflineMode", loading.serverErrorScreen.transform).onClick.AddListener(network.SetOfflineMode);
 
         TrialSectionUI trial = Panel(loading.trialActivateScreen, "TrialSection").AddComponent<TrialSectionUI>();
         trial.software = "MastersToolkit";
@@ -276,6 +278,10 @@ public static class LauncherScenes
         OnlineIndicator online = Panel(main, "OnlineIndicator").AddComponent<OnlineIndicator>();
         online.gameObject.AddComponent<TooltipTextObject>();
         online.image = online.gameObject.AddComponent<DrasavoUIImage>();
+        // Clicked, the indicator tests the connection again.
+        DrasavoButton onlineButton = online.gameObject.AddComponent<DrasavoButton>();
+        onlineButton.targetGraphic = online.image;
+        onlineButton.onClick.AddListener(online.RefreshNetwork);
         online.offlineSection = Panel(online.gameObject, "Offline", false);
         online.offlineText = Child<DrasavoText>(online.offlineSection, "OfflineText");
 
@@ -385,6 +391,10 @@ public static class LauncherScenes
         register.email = Field(register.gameObject, "Email");
         register.statusText = Child<DrasavoText>(register.gameObject, "Status");
         CoreViews.TextButton("Register", register.transform).onClick.AddListener(register.ProcessRegistration);
+
+        // The window's close and quit buttons.
+        CoreViews.TextButton("Close", main.transform).onClick.AddListener(launcher.CloseButton_click);
+        CoreViews.TextButton("Quit", main.transform).onClick.AddListener(quit.Quit);
 
         TextButton logoutButton = CoreViews.TextButton("Logout", main.transform);
         LogoutButton logout = logoutButton.gameObject.AddComponent<LogoutButton>();

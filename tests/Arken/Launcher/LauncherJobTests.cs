@@ -256,7 +256,7 @@ namespace Tests.Arken.Launcher
             using (var f = File.OpenRead(path)) return (ArkenPackMeta)new BinaryFormatter().Deserialize(f);
         }
 
-        [Fact] // launcher-28
+        [Fact] // launcher-28: the indicator follows the network; clicked, it tests again; offline, it shows so
         public void OnlineIndicatorFollowsTheNetworkAndOfflineMode()
         {
             using (var run = new LauncherRun())
@@ -266,10 +266,9 @@ namespace Tests.Arken.Launcher
                 EngineHost.RunFrame();
                 Assert.False(indicator.offlineSection.activeSelf);
 
-                run.Get<NetworkTest>().SetOfflineMode();
-                Assert.False(NetworkTest.connected);
-                Assert.True(indicator.offlineSection.activeSelf);
-                Assert.Equal("OFFLINE", indicator.offlineText.Text);
+                run.Click("OnlineIndicator");
+                Assert.Equal("CONNECTING", indicator.offlineText.Text);
+                Assert.True(run.RunUntil(() => NetworkTest.connected && !indicator.offlineSection.activeSelf));
             }
             using (var run = new LauncherRun(online: false))
             {
@@ -419,7 +418,7 @@ namespace Tests.Arken.Launcher
             using (var run = new LauncherRun())
             {
                 ConfigFileManager.SetConfigVariable("AutoInstallToolkit", false);
-                run.Get<QuitApplication>().Quit();
+                run.Click("Quit");
                 EngineHost.RunFrame();
                 Assert.True(EngineHost.QuitRequested);
                 Assert.Contains("AutoInstallToolkit=0", File.ReadAllLines(Path.Combine(run.LauncherFolder, "config.cfg")));
