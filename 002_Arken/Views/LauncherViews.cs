@@ -216,6 +216,7 @@ public static class LauncherViews
         StartupScreenProfilePanel offer = startup.GetComponent<StartupScreenProfilePanel>();
         offer.screenProfileDropdown.onValueChanged.AddListener(offer.SelectScreenProfile);
         offer.activateButton.onClick.AddListener(offer.Activate);
+        TextButton("Cancel", startup.transform).onClick.AddListener(offer.Cancel);
         startup.SetActive(true);
 
         GameObject touchSettings = Filled<TouchFogSettingsPanel>("TouchSettings");

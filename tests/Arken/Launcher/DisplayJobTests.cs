@@ -255,8 +255,8 @@ namespace Tests.Arken.Launcher
             var offer = Object.FindObjectOfType<StartupScreenProfilePanel>();
             Assert.Equal("Game Night", offer.screenProfileDropdown.options[1].text);
             offer.screenProfileDropdown.value = 1;
-            offer.dontshowAgainCheckbox.isOn = true;
-            offer.activateButton.onClick.Invoke();
+            LauncherRun.Click(offer.dontshowAgainCheckbox.gameObject);
+            LauncherRun.Click(offer.activateButton.gameObject);
             EngineHost.RunFrame();
             Assert.Equal(1600, Screen.width);
             Assert.False(Screen.fullScreen);
