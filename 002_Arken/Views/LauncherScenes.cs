@@ -162,6 +162,7 @@ public static class LauncherScenes
         bars.detailTextRight = Child<DrasavoText>(managers, "DetailText");
         QuitApplication quit = managers.AddComponent<QuitApplication>();
         managers.AddComponent<SendAnalytics>();
+        managers.AddComponent<LogLaunch>();
 
         // Main window: the start screen LoadingScreen picks, the trial section and the play button.
         GameObject main = Panel(root, "MainCanvas");
@@ -202,8 +203,12 @@ public static class LauncherScenes
         play.logo = Child<Image>(playObject, "Logo");
         playButtonWidget.onClick.AddListener(play.OnPress);
 
-        TextButton toolkitSettingsButton = CoreViews.TextButton("ToolkitSettings", loading.toolkitScreen.transform);
-        ToolkitSettings toolkitSettings = toolkitSettingsButton.gameObject.AddComponent<ToolkitSettings>();
+        // The software options (uninstall, repair, folder), shown once the Toolkit is installed.
+        DrasavoUIImage toolkitSettingsImage = Child<DrasavoUIImage>(loading.toolkitScreen, "ToolkitSettings");
+        DrasavoButton toolkitSettingsButton = toolkitSettingsImage.gameObject.AddComponent<DrasavoButton>();
+        toolkitSettingsButton.targetGraphic = toolkitSettingsImage;
+        toolkitSettingsImage.gameObject.AddComponent<ShowIfSoftwareInstalled>().software = "MastersToolkit";
+        ToolkitSettings toolkitSettings = toolkitSettingsImage.gameObject.AddComponent<ToolkitSettings>();
         toolkitSettingsButton.onClick.AddListener(toolkitSettings.CreateMenu);
         toolkitSettings.software = "MastersToolkit";
         toolkitSettings.softwareNiceName = "Masters Toolkit";

@@ -219,6 +219,9 @@ public static class LauncherViews
         TextButton("Cancel", startup.transform).onClick.AddListener(offer.Cancel);
         startup.SetActive(true);
 
+        // The Toolkit's own version, read from the installed version file.
+        Node("ToolkitVersion", canvas, typeof(TextMeshProUGUI), typeof(UpdateVersionText));
+
         GameObject touchSettings = Filled<TouchFogSettingsPanel>("TouchSettings");
         touchSettings.transform.SetParent(menu.t2LivePlayTouchSettings.objs[0].transform, false);
         TouchFogSettingsPanel touchPanel = touchSettings.GetComponent<TouchFogSettingsPanel>();

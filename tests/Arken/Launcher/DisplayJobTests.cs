@@ -240,6 +240,14 @@ namespace Tests.Arken.Launcher
 {
     public class StartupScreenProfileTests : Tests.Arken.Core.ToolkitFolder
     {
+        [Fact] // launcher-20: the Toolkit shows its installed version, decrypted from the version file beside it
+        public void ToolkitShowsItsVersion()
+        {
+            LauncherRun.WriteVersion(App, "5.6.7");
+            StartMainScene();
+            Assert.Equal("v.5.6.7", Object.FindObjectOfType<UpdateVersionText>().GetComponent<TextMeshProUGUI>().text);
+        }
+
         [Fact] // launcher-42: at start a saved profile is offered; the chosen one is activated and the offer turned off
         public void StartOffersTheSavedProfiles()
         {

@@ -212,7 +212,18 @@ namespace Tests.Arken.Launcher
             var panel = ConnectListedClient();
             Osc("/TouchClient", "ScreenRes|2048|1536");
             Assert.True(RunUntil(() => TouchClientConnectionManager.ConnectedTouchClient.Resolution.x == 2048));
-            PlayerScreenStreaming.instance.StartStream();
+            // Local streaming chosen for the player screen in the widget's chooser (the bundled web server a stand-in).
+            string webServer = Application.streamingAssetsPath + "/StreamingWebserver/Windows/DrasavoWebServer.exe";
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(webServer));
+            System.IO.File.Copy("/bin/true", webServer);
+            LauncherRun.Click(UnityEngine.Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn.gameObject);
+            EngineHost.RunFrame();
+            var chooser = UnityEngine.Object.FindObjectOfType<AddNewScreenPanel>();
+            LauncherRun.Click(chooser.screenHolder.GetComponentsInChildren<ScreenSelectionButton>().Last().btn.gameObject);
+            LauncherRun.Click(chooser.playerScreenFunctionBtn.gameObject);
+            chooser.secondScreenPanel.GetComponentsInChildren<TMPro.TMP_InputField>().Single(f => f.name == "squareSizeField").text = "1";
+            LauncherRun.Click(chooser.activateScreenBtn);
+            Assert.True(PlayerScreenStreaming.instance.isStreaming);
             LauncherRun.Click(panel.streamPlayerScreenBtn.gameObject);
             Assert.Equal("/TouchClient StartStream", Received());
             Assert.Equal(new Vector2Int(2048, 1536), PlayerScreenStreaming.instance.videoStream.textureSize);
