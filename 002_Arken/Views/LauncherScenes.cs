@@ -17,6 +17,7 @@ public static class LauncherScenes
     public static void Register()
     {
         SceneManager.Register(Scene, Build);
+        Resources.Register("Prefabs/UI/UpdateQueueButton", UpdateQueueRow);
         Resources.Register("Launcher/AlertPrompt", () =>
         {
             GameObject g = UIObject("AlertPrompt");
@@ -44,6 +45,21 @@ public static class LauncherScenes
             prompt.timeRemainingSlider = CoreViews.Slider("TimeRemaining", g.transform);
             return g;
         });
+    }
+
+    /// <summary>One queued update or install: the product's image, the version, what it does and its cancel button.</summary>
+    static GameObject UpdateQueueRow()
+    {
+        GameObject g = UIObject("UpdateQueueButton");
+        UpdateQueueButton row = g.AddComponent<UpdateQueueButton>();
+        row.image = Child<DrasavoUIRawImage>(g, "Image");
+        row.versionText = Child<DrasavoText>(g, "Version");
+        row.updatingText = Child<DrasavoText>(g, "Updating").gameObject;
+        row.installingText = Child<DrasavoText>(g, "Installing").gameObject;
+        TextButton cancel = CoreViews.TextButton("Cancel", g.transform);
+        cancel.onClick.AddListener(row.Cancel);
+        row.cancelText = cancel.gameObject;
+        return g;
     }
 
     /// <summary>A UI object: as in Unity, it has a RectTransform before its widgets wake.</summary>
@@ -86,6 +102,17 @@ public static class LauncherScenes
         return g;
     }
 
+    /// <summary>The menu command each T2 tab of the side menu opens (LeftSideMenu's hotkey names).</summary>
+    static readonly Dictionary<string, string> SideMenuCommands = new Dictionary<string, string>
+    {
+        { "t2SoftwareToolkit", "Menu - Software - Toolkit" }, { "t2SoftwareToolkitBeta", "Menu - Software - Toolkit Beta" },
+        { "t2SoftwareTouchClient", "Menu - Software - Touch Client" }, { "t2PatchLauncher", "Menu - Patch Notes - Launcher" },
+        { "t2PatchToolkit", "Menu - Patch Notes - Toolkit" }, { "t2PatchToolkitBeta", "Menu - Patch Notes - Toolkit Beta" },
+        { "t2PatchTouchClient", "Menu - Patch Notes - Touch Client" }, { "t2SettingsAccessibility", "Menu - Settings - Accessibility" },
+        { "t2SettingsDisplay", "Menu - Settings - Display" }, { "t2SettingsHotkey", "Menu - Settings - Hotkeys" },
+        { "t2SettingsInstallation", "Menu - Settings - Installation" }, { "t2SettingsAudio", "Menu - Settings - Audio" },
+    };
+
     static void Build()
     {
         // Everything is built inactive and switched on at the end, so each Awake sees its fields.
@@ -100,6 +127,11 @@ public static class LauncherScenes
         GameObjectReference references = managers.AddComponent<GameObjectReference>();
         references.popupCanvas = Resources.Load<GameObject>("Launcher/PopupCanvas");
         references.popunderCanvas = references.popupCanvas;
+        // The right-click menus (the banner's, the software options) use the shared UI prefabs.
+        references.drasavoText = Resources.Load<GameObject>("Prefabs/UI/ArkenText");
+        references.rightClickMenu = Resources.Load<GameObject>("Prefabs/UI/RightClickMenu");
+        references.rightClickButton = Resources.Load<GameObject>("Prefabs/UI/RightClickButton");
+        references.rightClickDivider = Resources.Load<GameObject>("Prefabs/UI/RightClickDivider");
         managers.AddComponent<Canvases>();
         PromptManager prompts = managers.AddComponent<PromptManager>();
         prompts.alertPromptObj = Resources.Load<GameObject>("Launcher/AlertPrompt");
@@ -111,6 +143,9 @@ public static class LauncherScenes
         Launcher launcher = managers.AddComponent<Launcher>();
         launcher.anvilAnim = Panel(root, "AnvilAnimation", false);
         launcher.updateQueue = Panel(root, "UpdateQueue", false);
+        // The queued updates and installs, one row each, listed as they are queued.
+        UpdateQueue queue = Panel(root, "UpdateQueueList").AddComponent<UpdateQueue>();
+        queue.holder = Panel(queue.gameObject, "Rows").transform;
         launcher.restartCanvas = Panel(root, "RestartCanvas", false);
         managers.AddComponent<UpdateManager>();
         // A serialized list: never null in a scene.
@@ -125,8 +160,9 @@ public static class LauncherScenes
         bars.bottomBar = Child<Slider>(managers, "BottomBar");
         bars.mainTextLeft = Child<DrasavoText>(managers, "MainText");
         bars.detailTextRight = Child<DrasavoText>(managers, "DetailText");
-        managers.AddComponent<QuitApplication>();
+        QuitApplication quit = managers.AddComponent<QuitApplication>();
         managers.AddComponent<SendAnalytics>();
+        managers.AddComponent<LogLaunch>();
 
         // Main window: the start screen LoadingScreen picks, the trial section and the play button.
         GameObject main = Panel(root, "MainCanvas");
@@ -141,6 +177,8 @@ public static class LauncherScenes
 
         NetworkTest network = managers.AddComponent<NetworkTest>();
         network.loadingScreen = loadingPanel;
+        // The server error screen's way on without the servers.
+        CoreViews.TextButton("OfflineMode", loading.serverErrorScreen.transform).onClick.AddListener(network.SetOfflineMode);
 
         TrialSectionUI trial = Panel(loading.trialActivateScreen, "TrialSection").AddComponent<TrialSectionUI>();
         trial.software = "MastersToolkit";
@@ -148,7 +186,9 @@ public static class LauncherScenes
         trial.gameObject.AddComponent<DrasavoUIRawImage>();
         trial.trialStatusText = Child<DrasavoText>(trial.gameObject, "TrialStatus");
         trial.timeRemainingText = Child<DrasavoText>(trial.gameObject, "TimeRemaining");
-        trial.activateTrialButton = Panel(trial.gameObject, "ActivateTrial");
+        TextButton activateTrial = CoreViews.TextButton("ActivateTrial", trial.transform);
+        activateTrial.onClick.AddListener(trial.StartTrial);
+        trial.activateTrialButton = activateTrial.gameObject;
         trial.purchaseToolkitButton = Panel(trial.gameObject, "PurchaseToolkit");
 
         GameObject playObject = Panel(loading.toolkitScreen, "PlayMastersToolkit");
@@ -163,7 +203,13 @@ public static class LauncherScenes
         play.logo = Child<Image>(playObject, "Logo");
         playButtonWidget.onClick.AddListener(play.OnPress);
 
-        ToolkitSettings toolkitSettings = Panel(loading.toolkitScreen, "ToolkitSettings").AddComponent<ToolkitSettings>();
+        // The software options (uninstall, repair, folder), shown once the Toolkit is installed.
+        DrasavoUIImage toolkitSettingsImage = Child<DrasavoUIImage>(loading.toolkitScreen, "ToolkitSettings");
+        DrasavoButton toolkitSettingsButton = toolkitSettingsImage.gameObject.AddComponent<DrasavoButton>();
+        toolkitSettingsButton.targetGraphic = toolkitSettingsImage;
+        toolkitSettingsImage.gameObject.AddComponent<ShowIfSoftwareInstalled>().software = "MastersToolkit";
+        ToolkitSettings toolkitSettings = toolkitSettingsImage.gameObject.AddComponent<ToolkitSettings>();
+        toolkitSettingsButton.onClick.AddListener(toolkitSettings.CreateMenu);
         toolkitSettings.software = "MastersToolkit";
         toolkitSettings.softwareNiceName = "Masters Toolkit";
 
@@ -181,6 +227,7 @@ public static class LauncherScenes
         feedback.wontPurchaseToggle = Child<Toggle>(status.feedbackForm, "WontPurchase");
         feedback.alreadyPurchasedToggle = Child<Toggle>(status.feedbackForm, "AlreadyPurchased");
         feedback.feedbackField = Field(status.feedbackForm, "Feedback");
+        CoreViews.TextButton("Submit", status.feedbackForm.transform).onClick.AddListener(feedback.SubmitPressed);
 
         ShowCurrentVersion launcherVersion = Child<DrasavoText>(main, "LauncherVersion").gameObject.AddComponent<ShowCurrentVersion>();
         launcherVersion.launcher = launcher;
@@ -191,14 +238,24 @@ public static class LauncherScenes
         toolkitVersion.software = "MastersToolkit";
         toolkitVersion.shortVersion = true;
 
-        managers.AddComponent<PatchNotesManager>();
-        managers.AddComponent<MessageManager>().openMessagesObj = Panel(main, "OpenMessages", false);
+        PatchNotesManager patchNotes = managers.AddComponent<PatchNotesManager>();
+        MessageManager messages = managers.AddComponent<MessageManager>();
+        TextButton openMessages = CoreViews.TextButton("OpenMessages", main.transform);
+        openMessages.gameObject.SetActive(false);
+        openMessages.onClick.AddListener(messages.ShowMessages);
+        messages.openMessagesObj = openMessages.gameObject;
         Panel(main, "News").AddComponent<NewsPanel>().newsText = Child<TextMeshProUGUI>(main, "NewsText");
         BannerManager banner = Panel(main, "Banner").AddComponent<BannerManager>();
         banner.bannerObjImg = Panel(banner.gameObject, "BannerImage", false);
         banner.bannerObjImg.AddComponent<OpenURL>();
         banner.bannerObjVideo = Panel(banner.gameObject, "BannerVideo", false);
         banner.bannerObjVideo.AddComponent<OpenURL>();
+        // Either banner: right-clicked, its options; its close button hides it for good once confirmed.
+        foreach (GameObject shown in new[] { banner.bannerObjImg, banner.bannerObjVideo })
+        {
+            shown.AddComponent<BannerManagerRightClick>().bannerManager = banner;
+            CoreViews.TextButton("CloseBanner", shown.transform).onClick.AddListener(banner.CloseBanner);
+        }
         // Staff only: the banner named in Banner.txt beside the Launcher, tried out in the banner's place.
         BannerTesting bannerTesting = banner.gameObject.AddComponent<BannerTesting>();
         bannerTesting.blackFridayBannerImg = banner.bannerObjImg;
@@ -208,23 +265,72 @@ public static class LauncherScenes
 
         RedeemCodePanel redeem = Panel(main, "RedeemCodePanel").AddComponent<RedeemCodePanel>();
         redeem.codeRedeemField = Field(redeem.gameObject, "Code");
-        redeem.redeemCodeBtn = Child<DrasavoButton>(redeem.gameObject, "Redeem");
+        redeem.redeemCodeBtn = CoreViews.TextButton("Redeem", redeem.transform);
+        redeem.redeemCodeBtn.onClick.AddListener(redeem.RedeemCode);
+        redeem.codeRedeemField.onValueChanged.AddListener(redeem.RedeemCodeTextFieldValueChanged);
         redeem.codeRedeemStatusText = Child<DrasavoText>(redeem.gameObject, "Status");
 
         GameObject keyPanel = Panel(main, "SoftwareKeyPanel", false);
         SoftwareKeyPanel key = keyPanel.AddComponent<SoftwareKeyPanel>();
         key.keyInput = Child<InputField>(keyPanel, "Key");
         key.statusText = Child<Text>(keyPanel, "Status");
-        Panel(main, "ShowSoftwareKeyPanel").AddComponent<ShowSoftwareKeyPanel>().softwareKeyPanel = keyPanel;
+        CoreViews.TextButton("Validate", keyPanel.transform).onClick.AddListener(key.ValidateKey);
+        TextButton showKey = CoreViews.TextButton("ShowSoftwareKeyPanel", main.transform);
+        ShowSoftwareKeyPanel showKeyPanel = showKey.gameObject.AddComponent<ShowSoftwareKeyPanel>();
+        showKeyPanel.softwareKeyPanel = keyPanel;
+        showKey.onClick.AddListener(showKeyPanel.ShowKeyPanel);
 
         OnlineIndicator online = Panel(main, "OnlineIndicator").AddComponent<OnlineIndicator>();
         online.gameObject.AddComponent<TooltipTextObject>();
         online.image = online.gameObject.AddComponent<DrasavoUIImage>();
+        // Clicked, the indicator tests the connection again.
+        DrasavoButton onlineButton = online.gameObject.AddComponent<DrasavoButton>();
+        onlineButton.targetGraphic = online.image;
+        onlineButton.onClick.AddListener(online.RefreshNetwork);
         online.offlineSection = Panel(online.gameObject, "Offline", false);
         online.offlineText = Child<DrasavoText>(online.offlineSection, "OfflineText");
 
         Panel(main, "UserName").AddComponent<DrasavoText>().gameObject.AddComponent<WelcomeText>();
-        InstallationSettingsPanel installSettings = Panel(main, "InstallationSettings", false).AddComponent<InstallationSettingsPanel>();
+        // The side menu: its sections (T1, opened by their number) and their pages (T2, opened by their menu command).
+        LeftSideMenu sideMenu = Panel(main, "LeftSideMenu").AddComponent<LeftSideMenu>();
+        Dictionary<string, GameObject> pages = new Dictionary<string, GameObject>();
+        foreach (System.Reflection.FieldInfo tabField in typeof(LeftSideMenu).GetFields())
+        {
+            if (tabField.FieldType != typeof(SwapTabsWithGroup))
+                continue;
+            bool section = tabField.Name.StartsWith("t1");
+            string sectionName = section ? tabField.Name.Substring(2) : SideMenuCommands[tabField.Name].Split(new[] { " - " }, System.StringSplitOptions.None)[1].Replace(" ", "");
+            Transform parent = section ? sideMenu.transform : pages["t1" + sectionName].transform;
+            TextButton button = CoreViews.TextButton(tabField.Name, parent);
+            SwapTabsWithGroup tab = button.gameObject.AddComponent<SwapTabsWithGroup>();
+            tab.buttonGroup = section ? "LeftSideMenuT1" : "LeftSideMenuT2";
+            pages[tabField.Name] = tabField.Name.StartsWith("t2Patch") && pages.ContainsKey("t2PatchNotes") ? pages["t2PatchNotes"] : Panel(parent.gameObject, tabField.Name + "Page", false);
+            if (tabField.Name.StartsWith("t2Patch")) pages["t2PatchNotes"] = pages[tabField.Name];
+            tab.objs = new List<GameObject> { pages[tabField.Name] };
+            tabField.SetValue(sideMenu, tab);
+            if (section)
+            {
+                int t1 = (int)System.Enum.Parse(typeof(LeftSideMenu.T1Menus), sectionName);
+                button.onClick.AddListener(() => sideMenu.OpenT1Menu(t1));
+            }
+            else
+            {
+                string command = SideMenuCommands[tabField.Name];
+                button.onClick.AddListener(() => sideMenu.ExternalMenuOpen(command));
+            }
+        }
+        // Support: the feedback form's opener.
+        CoreViews.TextButton("OpenFeedback", pages["t1Support"].transform).onClick.AddListener(() => status.feedbackForm.SetActive(true));
+        // One patch notes page for the four patch note tabs, each showing its software's versions.
+        PatchNotesUI patchNotesUI = pages["t2PatchNotes"].AddComponent<PatchNotesUI>();
+        patchNotesUI.noteManager = patchNotes;
+        patchNotesUI.versionsList = Panel(patchNotesUI.gameObject, "Versions").transform;
+        patchNotesUI.patchNoteText = Child<DrasavoText>(patchNotesUI.gameObject, "PatchNote");
+        foreach (KeyValuePair<string, string> patchTab in new Dictionary<string, string> { { "t2PatchLauncher", "Launcher" }, { "t2PatchToolkit", "MastersToolkit" }, { "t2PatchToolkitBeta", "MastersToolkitTest" }, { "t2PatchTouchClient", "MTTouchClient" } })
+            ((SwapTabsWithGroup)typeof(LeftSideMenu).GetField(patchTab.Key).GetValue(sideMenu)).GetComponent<TextButton>().onClick.AddListener(() => patchNotesUI.SetSoftware(patchTab.Value));
+
+        // Settings - Installation: the installation settings and the analytics opt-in.
+        InstallationSettingsPanel installSettings = Panel(pages["t2SettingsInstallation"], "InstallationSettings").AddComponent<InstallationSettingsPanel>();
         installSettings.contentLibraryText = Child<DrasavoText>(installSettings.gameObject, "ContentLibrary");
         installSettings.install = play.installPath;
         installSettings.launcher = launcher;
@@ -248,29 +354,56 @@ public static class LauncherScenes
         UpdateButton updateLauncher = updateLauncherButton.gameObject.AddComponent<UpdateButton>();
         updateLauncher.mySoftware = "QuavobexLauncher";
         updateLauncherButton.onClick.AddListener(updateLauncher.StartUpdate);
-        DataLoggingPanel dataLogging = Panel(main, "DataLoggingPanel", false).AddComponent<DataLoggingPanel>();
+        DataLoggingPanel dataLogging = Panel(pages["t2SettingsInstallation"], "DataLoggingPanel").AddComponent<DataLoggingPanel>();
         dataLogging.optInToggle = Child<Toggle>(dataLogging.gameObject, "OptIn");
+        CoreViews.TextButton("Apply", dataLogging.transform).onClick.AddListener(dataLogging.Apply);
+        // The update-all badge: the count of updates found, its button updating them all, and a fresh check.
+        UpdateAll updateAll = Panel(main, "UpdateAll").AddComponent<UpdateAll>();
+        updateAll.updateButton = Child<DrasavoUIImage>(updateAll.gameObject, "UpdateAllButton");
+        DrasavoButton updateAllButton = updateAll.updateButton.gameObject.AddComponent<DrasavoButton>();
+        updateAllButton.targetGraphic = updateAll.updateButton;
+        updateAllButton.onClick.AddListener(updateAll.UpdateAllContent);
+        updateAll.updateNoCounter = Panel(updateAll.gameObject, "Counter", false);
+        updateAll.updateCount = Child<TextMeshProUGUI>(updateAll.updateNoCounter, "Count");
+        CoreViews.TextButton("RefreshUpdates", updateAll.transform).onClick.AddListener(updateAll.RefreshUpdates);
 
-        // Sign-in canvas: the login and registration panels; LoginCanvas shows it until a user is valid.
+        // Sign-in canvas: the login panel, which Login hides once signed in and LoginCanvas shows while
+        // nobody is, and the registration form it opens.
         GameObject loginCanvas = Panel(root, "LoginCanvas");
-        GameObject loginPanel = Panel(loginCanvas, "LoginPanel");
-        loginCanvas.AddComponent<LoginCanvas>().loginPanel = loginPanel;
-        Login login = Panel(loginPanel, "Login").AddComponent<Login>();
+        Login login = Panel(loginCanvas, "LoginPanel").AddComponent<Login>();
+        loginCanvas.AddComponent<LoginCanvas>().loginPanel = login.gameObject;
         login.userName = Field(login.gameObject, "UserName");
         login.userPass = Field(login.gameObject, "Password");
         login.statusText = Child<DrasavoText>(login.gameObject, "Status");
         login.loadingPanel = loadingPanel;
+        CoreViews.TextButton("LoginButton", login.transform).onClick.AddListener(login.AttemptLogin);
+        // The eye beside the password: shows it in plain text, or hides it again.
+        login.userPass.contentType = TMPro.TMP_InputField.ContentType.Password;
+        DrasavoImageButton eyeButton = Child<Image>(login.gameObject, "ShowPassword").gameObject.AddComponent<DrasavoImageButton>();
+        eyeButton.targetGraphic = eyeButton.GetComponent<Image>();
+        ShowHidePassword eye = eyeButton.gameObject.AddComponent<ShowHidePassword>();
+        eye.passField = login.userPass;
+        eyeButton.onClick.AddListener(eye.TogglePasswordField);
 
-        UserRegistration register = Panel(loginPanel, "Registration", false).AddComponent<UserRegistration>();
+        // Once registered, the start screen is picked as after a sign-in.
+        UserRegistration register = Panel(login.gameObject, "Registration", false).AddComponent<UserRegistration>();
+        CoreViews.TextButton("CreateAccount", login.transform).onClick.AddListener(() => register.gameObject.SetActive(true));
         register.loginPanel = login.gameObject;
-        register.mainMenuPanel = main;
+        register.mainMenuPanel = loadingPanel;
         register.toolkitPanel = loading.toolkitScreen;
         register.username = Field(register.gameObject, "UserName");
         register.password = Field(register.gameObject, "Password");
         register.email = Field(register.gameObject, "Email");
         register.statusText = Child<DrasavoText>(register.gameObject, "Status");
+        CoreViews.TextButton("Register", register.transform).onClick.AddListener(register.ProcessRegistration);
 
-        LogoutButton logout = Panel(main, "Logout").AddComponent<LogoutButton>();
+        // The window's close and quit buttons.
+        CoreViews.TextButton("Close", main.transform).onClick.AddListener(launcher.CloseButton_click);
+        CoreViews.TextButton("Quit", main.transform).onClick.AddListener(quit.Quit);
+
+        TextButton logoutButton = CoreViews.TextButton("Logout", main.transform);
+        LogoutButton logout = logoutButton.gameObject.AddComponent<LogoutButton>();
+        logoutButton.onClick.AddListener(logout.Logout);
         logout.loginCanvas = loginCanvas;
         logout.canvasesToClose = new List<GameObject> { loading.toolkitScreen, loading.softwareTab };
 

@@ -17,11 +17,13 @@ namespace Tests.Arken.Launcher
             catch { Dispose(); throw; }
         }
 
+        /// <summary>The display settings, opened with their menu hotkey.</summary>
         static GMScreenDisplay OpenDisplaySettings()
         {
-            var panel = GameObject.FindWithTag("MainMenuCanvas").GetComponentsInChildren<GMScreenDisplay>(true).Single();
-            panel.gameObject.SetActive(true);
+            InputManager.ExternalHotkeyPress("Menu - Settings - Display");
             EngineHost.RunFrame();
+            var panel = Object.FindObjectOfType<GMScreenDisplay>();
+            Assert.NotNull(panel);
             return panel;
         }
 
@@ -66,7 +68,7 @@ namespace Tests.Arken.Launcher
         [Fact] // launcher-40: the player screen widget's chooser puts the player view on the second screen, sized so a square is an inch
         public void SecondScreenBecomesThePlayerScreen()
         {
-            Object.FindObjectOfType<PlayerScreenWidget>().ActivatePlayerDisplay();
+            Click(Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn);
             EngineHost.RunFrame();
             var chooser = Object.FindObjectOfType<AddNewScreenPanel>();
             Click(chooser.screenHolder.GetComponentsInChildren<ScreenSelectionButton>().Single(b => b.screenNumber.Text == "2").btn);
@@ -103,7 +105,7 @@ namespace Tests.Arken.Launcher
             Application.logMessageReceived += onLog;
             try
             {
-                Object.FindObjectOfType<PlayerScreenWidget>().ActivatePlayerDisplay();
+                Click(Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn);
                 EngineHost.RunFrame();
                 var chooser = Object.FindObjectOfType<AddNewScreenPanel>();
                 Click(chooser.screenHolder.GetComponentsInChildren<ScreenSelectionButton>().Last().btn);
@@ -126,18 +128,18 @@ namespace Tests.Arken.Launcher
             // The stream's row in the display settings stops it.
             var row = OpenDisplaySettings().activeScreensHolder.GetComponentsInChildren<ActiveDisplayUI>().Single(r => r.displayNoText.Text == "-1");
             Assert.True(row.streamHolderGameobject.activeSelf);
-            row.DisableStream();
+            Click(row.streamHolderGameobject.transform.Find("StopStream"));
             Assert.False(PlayerScreenStreaming.instance.isStreaming);
             Assert.False(DisplayManager.PlayerScreenActivated);
         }
 
-        [Fact] // launcher-42: a saved screen profile is listed, and selecting it (confirmed) brings its screens back
+        [Fact] // launcher-42: a saved screen profile is listed, selecting it (confirmed) brings its screens back, and its delete button removes it
         public void SavedScreenProfileIsRestored()
         {
             var panel = OpenDisplaySettings();
             DisplayManager.SetMainDisplayProperties(0, 1600, 900, false);
             DisplayManager.ActivateDisplay(1, "Table");
-            panel.SaveScreenProfile();
+            Click(panel.transform.Find("SaveScreenProfile"));
             EngineHost.RunFrame();
             Object.FindObjectOfType<TextEntryPrompt>().textInput.text = "Game Night";
             Input.SetKey(KeyCode.Return, true);
@@ -157,9 +159,17 @@ namespace Tests.Arken.Launcher
             Assert.False(Screen.fullScreen);
             Assert.Equal("Table", DisplayManager.ActiveDisplayForDisplayNo(1).Name);
             Assert.True(DisplayManager.DisplayActivated(1));
+
+            // Its row's delete button, confirmed, removes the file and the row.
+            Click(button.transform.Find("Delete"));
+            EngineHost.RunFrame();
+            Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+            EngineHost.RunFrame();
+            Assert.False(File.Exists(FilePathLocation.miscPath + Utilities.AllowableFilenameString("Game Night") + ".rwsp"));
+            Assert.Null(panel.screenProfilesHolder.GetComponentInChildren<ScreenProfileButton>());
         }
 
-        [Fact] // launcher-43: the player screen's hotkeys set its filter on the shader and its overlay; the widget's buttons; media shown to the players
+        [Fact] // launcher-43: the player screen's hotkeys set its filter on the shader and its overlay; the widget's buttons; an image's link shows it to the players
         public void PlayerScreenHotkeysSetFilterAndOverlay()
         {
             var screen = GameObject.FindWithTag("PlayerCanvas").GetComponent<PlayerScreen>();
@@ -174,48 +184,52 @@ namespace Tests.Arken.Launcher
             // The widget's buttons: the view box and hiding the view from the players.
             var widget = Object.FindObjectOfType<PlayerScreenWidget>();
             bool boxShown = widget.playerViewBox.activeSelf, hidden = MapOptions.playerMapHidden;
-            widget.TogglePlayerViewBox();
+            Click(widget.playerScreenBtn);
             Assert.Equal(!boxShown, widget.playerViewBox.activeSelf);
             Assert.Equal(!boxShown, widget.playerScreenBtn.toggledOn);
-            widget.ToggleHideView();
+            Click(widget.transform.Find("HideView"));
             Assert.Equal(!hidden, MapOptions.playerMapHidden);
-            widget.ToggleHideView();
+            Click(widget.transform.Find("HideView"));
             InputManager.ExternalHotkeyPress("Player Map Filter: None");
             InputManager.ExternalHotkeyPress("Disable Player Map Overlay");
             EngineHost.RunFrame();
 
-            // Media shown to the players: framed and scaled up to at least 1920 wide.
+            // An image shown to the players through its link: framed and scaled up to at least 1920 wide.
+            DisplayManager.ActivateDisplay(1, "PlayerScreen");
+            string folder = FilePathLocation.ReturnCartographerMediaPath("", "");
+            var tile = new DrasavoTileUpgrade("Poster", "", "", DrasavoTileUpgrade.TileCategory.Image);
             var media = new DrasavoImage();
             media.SetTexRAW(new byte[1000 * 800 * 4], 1000, 800);
-            var window = ((GameObject)Object.Instantiate(Resources.Load("Prefabs/UI/Windows/PlayerImageWindow"), screen.transform)).GetComponent<PlayerScreenImageWindow>();
-            window.Initialize(media, Color.red);
+            tile.SetObjectContent(media);
+            FilesManager.SaveFile(tile, folder + "Poster.rwfile");
+            FilesManager.SaveFile(new ArkenTileMeta(tile), folder + "Poster.rwmeta");
+            InputManager.ExternalHotkeyPress("SHOW|" + (folder + "Poster.rwmeta").Substring(FilePathLocation.dataPath.Length));
             EngineHost.RunFrames(2);
-            Assert.Equal(Color.red, window.frame.color);
+            var window = CanvasManager.ExtendedCanvasForDisplay(1).popupCanvas.GetComponentInChildren<PlayerScreenImageWindow>();
+            Assert.Equal(NoteDefaultValues._mediaFrameDefaultColor, window.frame.color);
             Assert.Equal(new Vector2(2020, 1636), window.t.sizeDelta);
         }
 
-        [Fact] // launcher-44: staff-only elements stay for a staff account and go for others or while it simulates a player
+        [Fact] // launcher-44: the map settings' staff switches stay for a staff account, also while it simulates a player, and go for others
         public void StaffOnlyElementsFollowTheAccount()
         {
-            var staffOnly = new GameObject("StaffOnly", typeof(HideIfNotAdmin));
-            var simulated = new GameObject("ShownWhenSimulating", typeof(HideIfNotAdmin));
-            simulated.GetComponent<HideIfNotAdmin>().showIfSimulatingPlayer = true;
-            var admin = new GameObject("AdminSettings");
-            admin.SetActive(false);
-            admin.AddComponent<AdminSettingsPanel>();
             try
             {
                 AccountManager.SetUser("StaffOne");
+                InputManager.ExternalHotkeyPress("Menu - Settings - Map");
                 EngineHost.RunFrame();
-                Assert.True(staffOnly.activeSelf);
-                admin.GetComponent<AdminSettingsPanel>().SetPlayerSimulation(true);
+                var admin = Object.FindObjectOfType<AdminSettingsPanel>();
+                Assert.NotNull(admin);
+                Assert.False(admin.playerSimulateToggle.isOn);
+                Click(admin.playerSimulateToggle);
                 EngineHost.RunFrame();
-                Assert.False(staffOnly.activeSelf);
-                Assert.True(simulated.activeSelf);
+                Assert.True(AdminSettings.simulatePlayer);
+                Assert.False(AccountManager.AdminUser);
+                Assert.True(admin.gameObject.activeSelf);
 
                 AccountManager.SetUser("tester");
                 EngineHost.RunFrame();
-                Assert.False(simulated.activeSelf);
+                Assert.False(admin.gameObject.activeSelf);
             }
             finally { AdminSettings.simulatePlayer = false; AccountManager.SetUser("tester"); }
         }
@@ -226,6 +240,14 @@ namespace Tests.Arken.Launcher
 {
     public class StartupScreenProfileTests : Tests.Arken.Core.ToolkitFolder
     {
+        [Fact] // launcher-20: the Toolkit shows its installed version, decrypted from the version file beside it
+        public void ToolkitShowsItsVersion()
+        {
+            LauncherRun.WriteVersion(App, "5.6.7");
+            StartMainScene();
+            Assert.Equal("v.5.6.7", Object.FindObjectOfType<UpdateVersionText>().GetComponent<TextMeshProUGUI>().text);
+        }
+
         [Fact] // launcher-42: at start a saved profile is offered; the chosen one is activated and the offer turned off
         public void StartOffersTheSavedProfiles()
         {
@@ -241,8 +263,8 @@ namespace Tests.Arken.Launcher
             var offer = Object.FindObjectOfType<StartupScreenProfilePanel>();
             Assert.Equal("Game Night", offer.screenProfileDropdown.options[1].text);
             offer.screenProfileDropdown.value = 1;
-            offer.dontshowAgainCheckbox.isOn = true;
-            offer.activateButton.onClick.Invoke();
+            LauncherRun.Click(offer.dontshowAgainCheckbox.gameObject);
+            LauncherRun.Click(offer.activateButton.gameObject);
             EngineHost.RunFrame();
             Assert.Equal(1600, Screen.width);
             Assert.False(Screen.fullScreen);

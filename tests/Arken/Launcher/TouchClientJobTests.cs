@@ -42,11 +42,18 @@ namespace Tests.Arken.Launcher
         [Fact] // launcher-34: the hotkey app announces itself; a hotkey prompt takes an app button; the app renames an ID and the hotkey follows, saved
         public void HotkeyAppBindsAndRenamesItsButton()
         {
-            PromptManager.HotkeyPrompt("Undo");
+            // The hotkey settings' row for Undo, found by the search field, opens the prompt.
+            InputManager.ExternalHotkeyPress("Menu - Settings - Hotkeys");
+            EngineHost.RunFrame();
+            var panel = UnityEngine.Object.FindObjectOfType<HotkeysPanel>();
+            panel.GetComponentsInChildren<TMPro.TMP_InputField>().Single(f => f.name == "Search").text = "Undo";
+            Assert.True(RunUntil(() => panel.hotkeyHolder.GetComponentsInChildren<HotkeySettingsButton>().Any(r => r.functionText.Text == "Undo")));
+            Click("AddHotkey", panel.hotkeyHolder.GetComponentsInChildren<HotkeySettingsButton>().First(r => r.functionText.Text == "Undo").transform);
+            EngineHost.RunFrame();
             Osc("/HKEYAPP", "deck-7");
             var prompt = UnityEngine.Object.FindObjectOfType<HotkeyPrompt>();
             Assert.True(RunUntil(() => prompt.keyText.text == "App: deck-7"));
-            prompt.confirmButton.onClick.Invoke();
+            LauncherRun.Click(prompt.confirmButton.gameObject);
             Assert.Contains("Undo", HotkeyManager.FunctionForHotkey(new HotkeyManager.Hotkey("deck-7", false, false)));
             Announce("HotkeyApp");
             Assert.True(RunUntil(() => OSCTransmitter.instance.RemoteHost == "127.0.0.1"));
@@ -102,7 +109,7 @@ namespace Tests.Arken.Launcher
             Assert.True(panel.touchClientPropertiesHolder.activeSelf);
             Assert.False(panel.detectedTouchClientsHolder.activeSelf);
 
-            panel.RenameTouchClient();
+            Click("Rename", panel.transform);
             EngineHost.RunFrame();
             UnityEngine.Object.FindObjectOfType<TextEntryPrompt>().textInput.text = "Board";
             Input.SetKey(KeyCode.Return, true);
@@ -111,7 +118,7 @@ namespace Tests.Arken.Launcher
             Assert.Equal("/TouchClient Rename:Board", Received());
             Assert.Equal("Board", TouchClientConnectionManager.ConnectedTouchClient.Name);
 
-            panel.DisconnectTouchClient();
+            Click("Disconnect", panel.transform);
             EngineHost.RunFrame();
             UnityEngine.Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
             Assert.Equal("/TouchClient ToolkitDisconnect", Received());
@@ -123,8 +130,8 @@ namespace Tests.Arken.Launcher
         public void TouchShowsARevealingPointUntilReleased()
         {
             var panel = ConnectListedClient();
-            panel.SetFlipX(true);
-            panel.SetVisionRadius("3");
+            LauncherRun.Click(panel.flipX.gameObject);
+            panel.visionRadius.text = "3";
             Assert.True(ConfigFileManager.GetVariable("TouchFlipX", false));
             EngineHost.RunFrames(6); // input waits five frames after the player view moved
             Osc("/FogOfWarPosition", "2|0.25|0.5");
@@ -205,12 +212,23 @@ namespace Tests.Arken.Launcher
             var panel = ConnectListedClient();
             Osc("/TouchClient", "ScreenRes|2048|1536");
             Assert.True(RunUntil(() => TouchClientConnectionManager.ConnectedTouchClient.Resolution.x == 2048));
-            PlayerScreenStreaming.instance.StartStream();
-            panel.ToggleTouchClientStream();
+            // Local streaming chosen for the player screen in the widget's chooser (the bundled web server a stand-in).
+            string webServer = Application.streamingAssetsPath + "/StreamingWebserver/Windows/DrasavoWebServer.exe";
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(webServer));
+            System.IO.File.Copy("/bin/true", webServer);
+            LauncherRun.Click(UnityEngine.Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn.gameObject);
+            EngineHost.RunFrame();
+            var chooser = UnityEngine.Object.FindObjectOfType<AddNewScreenPanel>();
+            LauncherRun.Click(chooser.screenHolder.GetComponentsInChildren<ScreenSelectionButton>().Last().btn.gameObject);
+            LauncherRun.Click(chooser.playerScreenFunctionBtn.gameObject);
+            chooser.secondScreenPanel.GetComponentsInChildren<TMPro.TMP_InputField>().Single(f => f.name == "squareSizeField").text = "1";
+            LauncherRun.Click(chooser.activateScreenBtn);
+            Assert.True(PlayerScreenStreaming.instance.isStreaming);
+            LauncherRun.Click(panel.streamPlayerScreenBtn.gameObject);
             Assert.Equal("/TouchClient StartStream", Received());
             Assert.Equal(new Vector2Int(2048, 1536), PlayerScreenStreaming.instance.videoStream.textureSize);
             Assert.Equal("Stop player screen stream", panel.streamPlayerScreenBtn.Text);
-            panel.ToggleTouchClientStream();
+            LauncherRun.Click(panel.streamPlayerScreenBtn.gameObject);
             Assert.Equal("/TouchClient StopStream", Received());
             Assert.False(TouchClientConnectionManager.TouchClientStreaming);
         }
@@ -220,7 +238,7 @@ namespace Tests.Arken.Launcher
         {
             var panel = OpenTouchPanel();
             panel.directConnectionInput.text = "127.0.0.1";
-            panel.DirectTouchClientConnection();
+            Click("Connect", panel.manualConnectionHolder.transform);
             Assert.Equal("/TouchClient ToolkitConnection", Received());
             EngineHost.FrameDeltaTime = 0.5f;
             EngineHost.RunFrames(8);
@@ -229,11 +247,19 @@ namespace Tests.Arken.Launcher
             Assert.Null(TouchClientConnectionManager.ConnectedTouchClient);
         }
 
+        /// <summary>The touch settings, opened with their menu hotkey.</summary>
         static TouchFogSettingsPanel OpenTouchPanel()
         {
-            var panel = GameObject.FindWithTag("MainMenuCanvas").GetComponentsInChildren<TouchFogSettingsPanel>(true).Single();
-            panel.gameObject.SetActive(true);
+            InputManager.ExternalHotkeyPress("Menu - Live Play - Touch");
+            EngineHost.RunFrame();
+            var panel = UnityEngine.Object.FindObjectOfType<TouchFogSettingsPanel>();
+            Assert.NotNull(panel);
             return panel;
+        }
+
+        static void Click(string name, Transform under)
+        {
+            LauncherRun.Click(under.GetComponentsInChildren<Transform>().First(t => t.name == name).gameObject);
         }
 
         void Announce(string text)
