@@ -45,6 +45,47 @@ public static class LibraryViews
         WidgetManager widgets = canvas.GetComponentInChildren<WidgetManager>(true);
         if (widgets != null)
             UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/Widgets/Export"), widgets.exportWidget.transform).SetActive(true);
+
+        // The side menu's panels (each copy's, while the scene holds a second copy of the menu).
+        foreach (var menu in UnityEngine.Object.FindObjectsOfType<CartographerTierMenuActivation>())
+            AddToSideMenu(menu);
+    }
+
+    static void AddToSideMenu(CartographerTierMenuActivation menu)
+    {
+        // The content export panel (Content - Export): the rows of the files to export, which
+        // library items are dropped on ("ContentPanel-Content-ArkenExport"), the drop box, the
+        // name, the linked-content option and its buttons.
+        Transform panel = menu.t2ContentExport.objs[0].transform;
+        var export = panel.gameObject.AddComponent<ContentExportPanel>();
+        export.contentHolder = Node("ContentPanel-Content-ArkenExport", panel, typeof(Image), typeof(VerticalLayoutGroup)).transform;
+        export.contentDropBox = Node("DropBox", panel, typeof(DrasavoUIImage), typeof(ArkenDropContentBox)).GetComponent<ArkenDropContentBox>();
+        export.contentDropBox.allowedContent = new List<string>();
+        export.contentDropBox.oneItemOnly = false;
+        export.contentDropBox.dropBoxImg = export.contentDropBox.GetComponent<DrasavoUIImage>();
+        export.contentDropBox.myText = Text(export.contentDropBox.gameObject);
+        export.exportNameField = TextField("ExportName", panel);
+        export.linkContentAutomatically = Checkbox("LinkContentAutomatically", panel);
+        TextButton("FindLinkedContent", panel).onClick.AddListener(export.FindLinkedContent);
+        TextButton("RemoveAll", panel).onClick.AddListener(export.RemoveAllFiles);
+        TextButton("ExportAsFolder", panel).onClick.AddListener(export.ExportAsFolder);
+        TextButton("ExportAsArkenpack", panel).onClick.AddListener(export.ExportAsArkenpack);
+
+        // The autosaved maps, listed in the maps menu (Maps - New Map) beside the new map.
+        Transform maps = menu.t2MapsNewMap.objs[0].transform;
+        var autosaves = Node("AutosaveList", maps, typeof(AutosaveList)).GetComponent<AutosaveList>();
+        autosaves.holder = Node("Autosaves", autosaves.transform, typeof(VerticalLayoutGroup)).transform;
+
+        // The community upload of the open map (Export Map - Export): the accept box enables the
+        // upload button.
+        Transform mapExport = menu.t2MapExport.objs[0].transform;
+        var upload = Node("CommunityUpload", mapExport, typeof(CommunityUpload)).GetComponent<CommunityUpload>();
+        upload.statusText = Text(upload.gameObject);
+        upload.progressSlider = Slider("Progress", upload.transform);
+        upload.acceptCheckbox = Checkbox("Accept", upload.transform);
+        upload.acceptCheckbox.onValueChanged.AddListener(upload.SetAccept);
+        upload.uploadButton = TextButton("Upload", upload.transform);
+        upload.uploadButton.onClick.AddListener(upload.StartMapUpload);
     }
 
     static string ftpBase;
@@ -86,6 +127,10 @@ public static class LibraryViews
             e.clearSelectionButton.GetComponent<TextButton>().onClick.AddListener(e.CancelSelection);
             e.exportButton = TextButton("Export", g.transform);
             e.exportButton.onClick.AddListener(e.ExportMap);
+            // One button per export category ExportUI knows.
+            Transform categories = Node("Categories", g.transform).transform;
+            foreach (string category in new[] { "Image", "Video", "PDF", "UVTT", "VTT" })
+                TextButton(category, categories).onClick.AddListener(() => e.SetExportCategory(category));
             e.ppiInput = TextField("PPI", options);
             e.secondsField = TextField("Seconds", e.videoSettings.transform);
             e.paperMarginWidthInput = TextField("PaperMargin", e.pdfSettings.transform);
@@ -99,7 +144,8 @@ public static class LibraryViews
                 e.vttPlatformDropdown.options.Add(new TMP_Dropdown.OptionData(platform));
             e.vttPlatformDropdown.onValueChanged.AddListener(e.SetVTTExportType);
             e.foundryModuleOption = Dropdown("FoundryModuleVersion", e.foundryVTTOptions[0].transform);
-            e.foundryModuleOption.options = new List<TMP_Dropdown.OptionData> { new TMP_Dropdown.OptionData("v10"), new TMP_Dropdown.OptionData("v11") };
+            // ExportUI reads 0 as the v11 module, 1 as v10.
+            e.foundryModuleOption.options = new List<TMP_Dropdown.OptionData> { new TMP_Dropdown.OptionData("v11"), new TMP_Dropdown.OptionData("v10") };
             foreach (string toggle in new[] { "exportGridToggle", "exportHiddenToggle", "exportTokensToggle", "exportOnlyThisLevelToggle", "exportLightingToggle", "exportDropShadowsToggle", "exportUpperLevelShadowsToggle", "foundryModuleExportToggle", "showFileAfterExportToggle" })
                 typeof(ExportUI).GetField(toggle).SetValue(e, Checkbox(toggle, options));
             foreach (string text in new[] { "selectionWidthText", "selectionHeightText", "selectedSquaresWidth", "selectedSquaresHeight", "pageUsageText", "exportStatusText" })
@@ -119,7 +165,13 @@ public static class LibraryViews
             p.visualUnderscoreOptions = Node("VisualUnderscoreOptions", g.transform);
             p.audioOptions = Node("AudioOptions", g.transform);
             p.audioUnderscoreOptions = Node("AudioUnderscoreOptions", g.transform);
+            // The underscore choices: name_N files as 1 separate files (the default), 2 one file's
+            // frames or tracks.
             p.visualMediaUnderscoreDefaultCheckbox = Checkbox("UnderscoreDefault", p.visualUnderscoreOptions.transform);
+            p.visualMediaUnderscoreDefaultCheckbox.onValueChanged.AddListener(on => { if (on) p.SetVisualMediaUnderscoreSetting(1); });
+            Checkbox("UnderscoreSameFile", p.visualUnderscoreOptions.transform).onValueChanged.AddListener(on => { if (on) p.SetVisualMediaUnderscoreSetting(2); });
+            Checkbox("AudioUnderscoreDefault", p.audioUnderscoreOptions.transform).onValueChanged.AddListener(on => { if (on) p.SetAudioUnderscoreSetting(1); });
+            Checkbox("AudioUnderscoreSameFile", p.audioUnderscoreOptions.transform).onValueChanged.AddListener(on => { if (on) p.SetAudioUnderscoreSetting(2); });
             p.deleteOriginalFileToggle = Checkbox("DeleteOriginal", p.generalImportOptions.transform);
             // The choices, one checkbox each: visual media as 1 map assets, 2 maps, 3 tokens,
             // 4 encyclopedia media; audio as 1 sound effects, 2 songs.
@@ -161,6 +213,7 @@ public static class LibraryViews
                 v.contentTypeImg = Node("Type", g.transform, typeof(Image), typeof(TooltipTextObject)).GetComponent<Image>();
                 v.contentTypeIcon = v.contentTypeImg.gameObject;
                 v.playStopBtn = Node("PlayStop", g.transform, typeof(DrasavoUIImage)).GetComponent<DrasavoUIImage>();
+                TextButton("Star", g.transform).onClick.AddListener(v.ToggleStar);
                 return g;
             });
         Resources.Register("Prefabs/UI/Files/FileIconButton", () =>
@@ -275,6 +328,7 @@ public static class LibraryViews
             var g = Node("ContentLibraryFolderButton", null, typeof(ContentLibraryFolderShortcut), typeof(TooltipTextObject));
             var s = g.GetComponent<ContentLibraryFolderShortcut>();
             s.myBtn = TextButton("Button", g.transform);
+            s.myBtn.onClick.AddListener(s.FolderSelected);
             s.hoverText = g.GetComponent<TooltipTextObject>();
             return g;
         });
@@ -361,6 +415,17 @@ public static class LibraryViews
             b.nextButton.onClick.AddListener(b.GoToNextFolder);
             b.newFolderButton = TextButton("NewFolder", g.transform);
             b.newFolderButton.gameObject.AddComponent<TooltipTextObject>();
+            b.newFolderButton.onClick.AddListener(b.CreateNewFolder);
+            TextButton("IconView", g.transform).onClick.AddListener(b.SetIconView);
+            TextButton("ListView", g.transform).onClick.AddListener(b.SetListView);
+            TextButton("SizeUp", g.transform).onClick.AddListener(b.SizeUp);
+            TextButton("SizeDown", g.transform).onClick.AddListener(b.SizeDown);
+            // The sort header of the browser's one order, "Name", with its direction arrow.
+            var sort = TextButton("SortName", g.transform).gameObject.AddComponent<FilePanelOrdering>();
+            sort.order = "Name";
+            sort.orderEnabled = Node("Arrow", sort.transform);
+            sort.myPanelWithInterface = g;
+            sort.GetComponent<TextButton>().onClick.AddListener(sort.FilterPressed);
             b.copyBtn = TextButton("Copy", g.transform);
             b.copyBtn.onClick.AddListener(b.CopySelectedFiles);
             b.cutBtn = TextButton("Cut", g.transform);
@@ -377,10 +442,13 @@ public static class LibraryViews
             b.importingHeader = Node("ImportingHeader", g.transform);
             b.importingDivider = Node("ImportingDivider", g.transform);
             var shortcuts = Node("Shortcuts", g.transform, typeof(ContentLibraryShortcutPanel)).GetComponent<ContentLibraryShortcutPanel>();
+            // The shortcut side bar, left of the content.
+            shortcuts.transform.localPosition = new Vector3(-600, 0, 0);
             shortcuts.holder = Node("Holder", shortcuts.transform).transform;
             shortcuts.browser = b;
-            shortcuts.dropBox = Node("DropBox", shortcuts.transform, typeof(ArkenDropContentBox)).GetComponent<ArkenDropContentBox>();
-            shortcuts.dropBox.dropBoxImg = Node("Image", shortcuts.dropBox.transform, typeof(DrasavoUIImage)).GetComponent<DrasavoUIImage>();
+            // The box's image is on the box, so a drop hits the object holding ArkenDropContentBox.
+            shortcuts.dropBox = Node("DropBox", shortcuts.transform, typeof(DrasavoUIImage), typeof(ArkenDropContentBox)).GetComponent<ArkenDropContentBox>();
+            shortcuts.dropBox.dropBoxImg = shortcuts.dropBox.GetComponent<DrasavoUIImage>();
             shortcuts.dropBox.myText = Text(shortcuts.dropBox.gameObject);
             shortcuts.dropBox.allowedContent = new List<string> { FilesManager.TypeNiceName(typeof(ArkenFolderIconButton).ToString()).ToLower() };
             b.shortcutPanel = shortcuts;

@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-public class ContentLibraryFileBrowser : MonoBehaviour, IPointerClickHandler
+public class ContentLibraryFileBrowser : MonoBehaviour, IPointerClickHandler, IOrderable
 {
     public Transform contentHolder;
     public Transform filePathHolder;

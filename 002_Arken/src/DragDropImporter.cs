@@ -27,8 +27,8 @@ public class DragDropImporter : MonoBehaviour
 
     /// <summary>
     /// Handler for files dropped from the desktop at point p. Unsupported entries raise an alert
-    /// but the remaining files still go through. Folders are collected but not imported, and
-    /// nothing happens when no plain files remain.
+    /// but the remaining files still go through. The supported files of dropped folders join
+    /// them, and nothing happens when no files remain.
     /// </summary>
     void ImportFiles(List<string> f, B83.Win32.POINT p)
     {
@@ -39,7 +39,7 @@ public class DragDropImporter : MonoBehaviour
 
             foreach (string fi in f)
             {
-                if (!FileImporter.IsValidContent(fi))
+                if (!Directory.Exists(fi) && !FileImporter.IsValidContent(fi))
                 {
                     PromptManager.AlertPrompt("One or more of the selected files is not supported by the Toolkit");
                 }
@@ -52,6 +52,8 @@ public class DragDropImporter : MonoBehaviour
                     files.Add(fi);
                 }
             }
+            foreach (string folder in folders)
+                files.AddRange(Array.FindAll(Directory.GetFiles(folder, "*", SearchOption.AllDirectories), FileImporter.IsValidContent));
 
             if (files.Count > 0)
             {

@@ -1320,7 +1320,7 @@ public class FilesManager : MonoBehaviour
         {
             return;
         }
-        string parentFolder = Directory.GetParent(proposedDirectory).Parent.FullName + '/';
+        string parentFolder = Directory.GetParent(proposedDirectory.TrimEnd('/')).FullName + '/';
         string newDirectory = parentFolder + newName + '/';
         if (DirectoryExists(newDirectory))
         {

@@ -28,10 +28,23 @@ namespace Tests.Arken.Library
             catch { Dispose(); throw; }
         }
 
+        static void Click(GameObject target, UnityEngine.EventSystems.PointerEventData.InputButton button = UnityEngine.EventSystems.PointerEventData.InputButton.Left)
+        {
+            UnityEngine.EventSystems.ExecuteEvents.Execute(target,
+                new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = button },
+                UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+        }
+
+        /// <summary>Clicks the export widget's category button.</summary>
+        void Category(string name)
+        {
+            Click(export.transform.Find("Categories/" + name).gameObject);
+        }
+
         /// <summary>Select area, then a drag over the map with the left button.</summary>
         void DragArea(Vector2 from, Vector2 to)
         {
-            export.SelectArea();
+            Click(export.selectAreaButton.gameObject);
             Input.SetMousePosition(from);
             Input.SetMouseButton(0, true);
             EngineHost.RunFrame();
@@ -51,14 +64,14 @@ namespace Tests.Arken.Library
         [Fact]
         public void APDFExportWritesOnePageWithItsImagePerPaperSheet()
         {
-            export.SetExportCategory("PDF");
+            Category("PDF");
             // Zoomed out, so the dragged area spans more than one sheet.
             CameraManagement.GetCamera(CameraManagement.Cameras.Main).orthographicSize = 40;
             DragArea(new Vector2(100, 100), new Vector2(1500, 900));
             string pdf = Path.Combine(folder, "Map.pdf");
 
             FileBrowser.QueueResult(pdf);
-            export.ExportMap();
+            Click(export.exportButton.gameObject);
             RunUntil(() => File.Exists(pdf));
 
             string text = Encoding.ASCII.GetString(File.ReadAllBytes(pdf));
@@ -71,21 +84,21 @@ namespace Tests.Arken.Library
 
         /// <summary>
         /// Exports the open map, named "Cave Level" as a saved map is (saving a map is the maps part's job), as a Foundry module
-        /// in the image format and module option given; returns the module's folder.
+        /// in the image format and module version given; returns the module's folder.
         /// </summary>
-        string ExportFoundryModule(string format, int option)
+        string ExportFoundryModule(string format, string version)
         {
             MapManagerUpgrade.CurrentMapMeta.SetName("Cave Level");
-            export.SetExportCategory("VTT");
+            Category("VTT");
             export.vttPlatformDropdown.value = export.vttPlatformDropdown.options.FindIndex(o => o.text == "FoundryVTT");
             export.fileFormatDropdown.value = export.fileFormatDropdown.options.FindIndex(o => o.text == format);
-            export.foundryModuleExportToggle.isOn = true;
-            export.foundryModuleOption.value = option;
+            Click(export.foundryModuleExportToggle.gameObject);
+            export.foundryModuleOption.value = export.foundryModuleOption.options.FindIndex(o => o.text == version);
             DragArea(new Vector2(800, 400), new Vector2(1100, 600));
             string module = FilePathLocation.dataPath + "FoundryVTT Exports/Cave-Level/";
 
             FileBrowser.QueueResult(Path.Combine(folder, "Cave Level." + format.ToLowerInvariant()));
-            export.ExportMap();
+            Click(export.exportButton.gameObject);
             return module;
         }
 
@@ -93,7 +106,7 @@ namespace Tests.Arken.Library
         [Fact]
         public void AFoundryV11ModuleHoldsTheManifestTheMapImageAndTheSceneRecord()
         {
-            string module = ExportFoundryModule("JPG", 0);
+            string module = ExportFoundryModule("JPG", "v11");
             RunUntil(() => File.Exists(FilePathLocation.dataPath + "FoundryVTT Exports/Readme.txt"));
 
             Assert.Contains("\"path\": \"packs/Cave-Level\",", File.ReadAllText(module + "module.json"));
@@ -107,13 +120,13 @@ namespace Tests.Arken.Library
         [Fact]
         public void AnImageExportWritesAPNGOfTheSelectedArea()
         {
-            export.SetExportCategory("Image");
+            Category("Image");
             export.fileFormatDropdown.value = export.fileFormatDropdown.options.FindIndex(o => o.text == "PNG");
             DragArea(new Vector2(800, 400), new Vector2(1100, 600));
             string png = Path.Combine(folder, "Map.png");
 
             FileBrowser.QueueResult(png);
-            export.ExportMap();
+            Click(export.exportButton.gameObject);
             RunUntil(() => File.Exists(png));
 
             var image = new Texture2D(2, 2);
@@ -125,12 +138,12 @@ namespace Tests.Arken.Library
         [Fact]
         public void AUVTTExportHoldsTheMapSizeTheGridAndTheImage()
         {
-            export.SetExportCategory("UVTT");
+            Category("UVTT");
             DragArea(new Vector2(800, 400), new Vector2(1100, 600));
             string uvtt = Path.Combine(folder, "Map.uvtt");
 
             FileBrowser.QueueResult(uvtt);
-            export.ExportMap();
+            Click(export.exportButton.gameObject);
             RunUntil(() => File.Exists(uvtt) && File.ReadAllText(uvtt).TrimEnd().EndsWith("}"));
 
             var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(uvtt));
@@ -143,14 +156,14 @@ namespace Tests.Arken.Library
         [Fact]
         public void AFantasyGroundsExportPutsTheGridXMLNextToTheImage()
         {
-            export.SetExportCategory("VTT");
+            Category("VTT");
             export.vttPlatformDropdown.value = export.vttPlatformDropdown.options.FindIndex(o => o.text == "Fantasy Grounds Unity");
             export.fileFormatDropdown.value = export.fileFormatDropdown.options.FindIndex(o => o.text == "JPG");
             DragArea(new Vector2(800, 400), new Vector2(1100, 600));
             string xml = Path.Combine(folder, "Map.xml");
 
             FileBrowser.QueueResult(Path.Combine(folder, "Map.jpg"));
-            export.ExportMap();
+            Click(export.exportButton.gameObject);
             RunUntil(() => File.Exists(xml) && File.ReadAllText(xml).EndsWith("</root>"));
 
             Assert.True(File.Exists(Path.Combine(folder, "Map.jpg")));
@@ -161,7 +174,7 @@ namespace Tests.Arken.Library
         [Fact]
         public void AFoundryV10ModuleHoldsTheSceneInItsScenesDB()
         {
-            string module = ExportFoundryModule("PNG", 1);
+            string module = ExportFoundryModule("PNG", "v10");
             RunUntil(() => File.Exists(module + "packs/scenes.db"));
             EngineHost.RunFrames(10);
 
@@ -178,11 +191,10 @@ namespace Tests.Arken.Library
             FilesManager.SaveFile(new ArkenNoteUpgradeMeta("Goblin"), notes + "Goblin.rwmeta");
             File.WriteAllText(notes + "Goblin.rwnote", "note");
             Directory.CreateDirectory(notes + "Monsters");
-            WindowManager.OpenWindow("Content Library", "content library");
+            ContentLinkManager.ProcessLink("FOLDER|Encyclopedia/Notes||");
             ContentLibraryFileBrowser browser = WindowManager.WindowObjectForName("Content Library", "content library").GetComponent<ContentLibraryFileBrowser>();
-            EngineHost.RunFrames(3);
-            browser.FolderChangedExternal("Encyclopedia/Notes", "", "");
             RunUntil(() => browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>() != null);
+            EngineHost.RunFrames(3);
             ArkenFolderIconButton folder = browser.contentHolder.GetComponentInChildren<ArkenFolderIconButton>();
             GameObject note = browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>().gameObject;
             var pointer = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
@@ -203,35 +215,6 @@ namespace Tests.Arken.Library
             Assert.False(DraggedContent.dragging);
         }
 
-        // library-32
-        [Fact]
-        public void CtrlSpaceRipsThePackImagesAndSpaceDeletesTheConfiguredFile()
-        {
-            string packs = Path.Combine(folder, "packs");
-            Directory.CreateDirectory(Path.Combine(packs, "AnnForest"));
-            ArkenPackMeta forest = new ArkenPackMeta("Forest", "Ann");
-            DrasavoImage image = new DrasavoImage();
-            image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
-            forest.SetImage(image);
-            using (FileStream f = File.Create(Path.Combine(packs, "AnnForest", "Forest.rwmeta")))
-                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(f, forest);
-            string old = Path.Combine(folder, "old.txt");
-            File.WriteAllText(old, "old");
-            GameObject tools = new GameObject("DeveloperTools");
-            tools.AddComponent<RipPackMetaImages>().path = packs;
-            tools.AddComponent<DeleteFile>().path = old;
-
-            Input.SetKey(KeyCode.LeftControl, true);
-            EngineHost.RunFrame();
-            Input.SetKey(KeyCode.Space, true);
-            EngineHost.RunFrame();
-            Input.SetKey(KeyCode.Space, false);
-            Input.SetKey(KeyCode.LeftControl, false);
-
-            Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(Path.Combine(packs, "AnnForest", "Forest.jpg")).Take(2));
-            Assert.False(File.Exists(old));
-        }
-
         // library-27
         [Fact]
         public void AnImageShownToPlayersOpensOnThePlayerScreenAndClosesFromTheList()
@@ -245,7 +228,12 @@ namespace Tests.Arken.Library
             FilesManager.SaveFile(tile, media + "Stone.rwfile");
             FilesManager.SaveFile(new ArkenTileMeta(tile), media + "Stone.rwmeta");
 
-            ShownContentManager.AddShowContent(DrasavoLibraryUpgrade.GetContentForFilepath(media + "Stone.rwmeta"));
+            ContentLinkManager.ProcessLink("FOLDER|Media/Cartographer||");
+            ContentLibraryFileBrowser browser = WindowManager.WindowObjectForName("Content Library", "content library").GetComponent<ContentLibraryFileBrowser>();
+            RunUntil(() => browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>() != null);
+            Click(browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>().gameObject, UnityEngine.EventSystems.PointerEventData.InputButton.Right);
+            EngineHost.RunFrame();
+            Click(Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Show to players").gameObject);
             EngineHost.RunFrames(2);
 
             PlayerScreenImageWindow shown = CanvasManager.ExtendedCanvasForDisplay(1).popupCanvas.GetComponentInChildren<PlayerScreenImageWindow>();

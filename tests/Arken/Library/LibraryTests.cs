@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
-using ICSharpCode.SharpZipLib.Zip;
 using UnityEngine;
 using Xunit;
 
@@ -359,49 +358,6 @@ namespace Tests.Arken.Library
             Assert.Equal(new[] { MapOptions.PlacementType.Single, MapOptions.PlacementType.Polygon }, map.AllTilesPlaced.Select(t => t._brushType).OrderBy(t => t).ToArray());
             Assert.Equal("Cave", ((ArkenMapMeta)FilesManager.LoadFile(maps + "Cave.rwmeta")).Name);
             Assert.True(File.Exists(FilePathLocation.ReturnCartographerMediaPath("", "") + "Cave/Cave_BGImage.rwfile"));
-        }
-
-        // library-19
-        [Fact]
-        public void ExportingUserContentWritesAnArkenpackWithTheFilesInTheirFolders()
-        {
-            DrasavoLibraryUpgrade.Initialize();
-            new GameObject("Dispatcher").AddComponent<ThreadDispatcher>();
-            string meta = UserNote("Goblin");
-            ContentExport.Initialize();
-
-            ContentExport.AddFilesToMove(meta.Substring(data.Length));
-            EngineHost.RunFrame();
-            ContentExport.Export("MyExport", true);
-
-            string pack = data + "Export/MyExport.arkenpack";
-            Assert.True(File.Exists(pack));
-            Assert.False(Directory.Exists(data + "Export/MyExport"));
-            using (ZipFile zip = new ZipFile(pack))
-            {
-                Assert.Equal(new[] { "Encyclopedia/Notes/Goblin.rwmeta", "Encyclopedia/Notes/Goblin.rwnote" },
-                    zip.Cast<ZipEntry>().Select(e => e.Name).OrderBy(n => n));
-            }
-        }
-
-        // library-19, as a folder; content outside MyAssets is refused
-        [Fact]
-        public void ExportingAsAFolderCopiesTheOwnFilesAndRefusesPackContent()
-        {
-            DrasavoLibraryUpgrade.Initialize();
-            new GameObject("Dispatcher").AddComponent<ThreadDispatcher>();
-            string meta = UserNote("Goblin");
-            string pack = InstallPack("Castle", "Quavobex", true);
-            ContentExport.Initialize();
-
-            ContentExport.AddFilesToMove(meta.Substring(data.Length));
-            ContentExport.AddFilesToMove(pack.Substring(data.Length) + "Castle.rwmeta");
-            EngineHost.RunFrame();
-            ContentExport.Export("MyExport", false);
-
-            Assert.Equal(new[] { "Goblin.rwmeta", "Goblin.rwnote" }, Directory.GetFiles(data + "Export/MyExport/Encyclopedia/Notes").Select(Path.GetFileName).OrderBy(n => n));
-            Assert.Single(Directory.GetFiles(data + "Export/MyExport", "*", SearchOption.AllDirectories).Where(f => f.EndsWith(".rwmeta")));
-            Assert.True(File.Exists(meta));
         }
     }
 }

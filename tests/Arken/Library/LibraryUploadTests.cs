@@ -54,19 +54,11 @@ namespace Tests.Arken.Library
             string map = FilePathLocation.ReturnMapBasePath() + "Crypt.rwmap";
             Until(() => File.Exists(map) && File.Exists(MapManagerUpgrade.CurrentMapMetaContent.FullFilePath));
 
-            // The panel as the scene holds it: the accept box enables the upload button, whose click starts the upload.
-            var panel = new GameObject("CommunityUpload");
-            panel.SetActive(false);
-            var upload = panel.AddComponent<CommunityUpload>();
-            upload.statusText = panel.AddComponent<DrasavoText>();
-            upload.uploadButton = new GameObject("Upload", typeof(DrasavoText)).AddComponent<TextButton>();
-            upload.uploadButton.textComponent = upload.uploadButton.GetComponent<DrasavoText>();
-            upload.uploadButton.onClick.AddListener(upload.StartMapUpload);
-            upload.acceptCheckbox = new GameObject("Accept", typeof(RectTransform), typeof(UnityEngine.UI.Image)).AddComponent<ArkenCheckbox>();
-            upload.acceptCheckbox.targetGraphic = upload.acceptCheckbox.GetComponent<UnityEngine.UI.Image>();
-            upload.acceptCheckbox.onValueChanged.AddListener(upload.SetAccept);
-            panel.SetActive(true);
-            upload.acceptCheckbox.isOn = true;
+            // The panel of the map export menu, opened by its menu link: the accept box enables the upload button.
+            ContentLinkManager.ProcessLink("Menu - Export - Export");
+            EngineHost.RunFrame();
+            CommunityUpload upload = CartographerTierMenuActivation.instance.t2MapExport.objs[0].GetComponentInChildren<CommunityUpload>();
+            ExecuteEvents.Execute(upload.acceptCheckbox.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
             ExecuteEvents.Execute(upload.uploadButton.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 
             string uploaded = Path.Combine(folder, "server", "uploads", "ftp", "maps.example", "Maps", "Crypt.rwmap");

@@ -3,32 +3,39 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests.Arken.Library
 {
-    /// <summary>Jobs run from the Content Library window, opened on the main scene.</summary>
-    public class LibraryWindowTests : LibraryFolder
+    /// <summary>Jobs run from the Content Library window and the import window of the started Toolkit.</summary>
+    public class LibraryWindowTests : Tests.Arken.Core.ToolkitFolder
     {
-        readonly ContentLibraryFileBrowser browser;
+        ContentLibraryFileBrowser browser;
 
-        public LibraryWindowTests() : base("arken-libwindow")
+        public LibraryWindowTests()
         {
-            DrasavoLibraryUpgrade.Initialize();
-            ToolkitScenes.Register();
-            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu2");
-            EngineHost.RunFrame();
-            GameObjectReference references = new GameObject("References").AddComponent<GameObjectReference>();
-            references.drasavoTextButton = Resources.Load<GameObject>("Prefabs/UI/DrasavoTextButton");
-            references.drasavoText = Resources.Load<GameObject>("Prefabs/UI/ArkenText");
-            references.popupCanvas = Resources.Load<GameObject>("Prefabs/UI/PopupCanvas");
-            references.popunderCanvas = Resources.Load<GameObject>("Prefabs/UI/PopunderCanvas");
-            LibraryViews.AddToMainScene(references);
-            CanvasManager.Initialize();
-            GameObject window = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/Windows/Content Library"), GameObject.FindGameObjectWithTag("MainMenuCanvas").transform) as GameObject;
-            window.SetActive(true);
-            EngineHost.RunFrames(3);
-            browser = window.GetComponent<ContentLibraryFileBrowser>();
+            try { StartMainScene(); }
+            catch { Dispose(); throw; }
+        }
+
+        string root => folder;
+
+        /// <summary>Opens the Content Library on the folder through a folder link, as a link button or hotkey does.</summary>
+        void Open(string folder)
+        {
+            ContentLinkManager.ProcessLink("FOLDER|" + folder + "||");
+            EngineHost.RunFrames(2);
+            browser = WindowManager.WindowObjectForName("Content Library", "content library").GetComponent<ContentLibraryFileBrowser>();
+        }
+
+        static void Until(Func<bool> done)
+        {
+            for (int i = 0; i < 600 && !done(); i++)
+            {
+                EngineHost.RunFrame();
+                System.Threading.Thread.Sleep(5);
+            }
         }
 
         // library-10
@@ -41,29 +48,81 @@ namespace Tests.Arken.Library
             ContentLibraryFileBrowser.PrepareFileSelectionAction("Pick a note", true, items => picked = items, new List<Type> { typeof(ArkenNoteUpgradeMeta) });
 
             SelectFirstItemIn("Encyclopedia/Notes");
-            browser.SelectContent();
+            Click(browser.fileSelectionButton);
 
             Assert.Equal(meta, picked.Single().FullFilePath);
         }
 
-        /// <summary>Opens the folder in the window and clicks the first item shown there.</summary>
-        void SelectFirstItemIn(string folder)
+        /// <summary>Opens the folder in the window and gives the first item shown there.</summary>
+        DrasavoBaseMetaViewer FirstItemIn(string folder)
         {
-            browser.FolderChangedExternal(folder, "", "");
+            Open(folder);
             DrasavoBaseMetaViewer viewer = null;
             for (int i = 0; i < 200 && viewer == null; i++)
             {
                 EngineHost.RunFrame();
                 viewer = browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>();
             }
-            Click(viewer.gameObject);
+            return viewer;
         }
 
-        static void Click(GameObject target)
+        /// <summary>Opens the folder in the window and clicks the first item shown there.</summary>
+        DrasavoBaseMetaViewer SelectFirstItemIn(string folder)
         {
-            UnityEngine.EventSystems.ExecuteEvents.Execute(target,
-                new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left },
-                UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            DrasavoBaseMetaViewer viewer = FirstItemIn(folder);
+            Click(viewer.gameObject);
+            return viewer;
+        }
+
+        string UserNote(string name, string folder = "")
+        {
+            string meta = FilePathLocation.ReturnNotesPath("", "") + folder + name + ".rwmeta";
+            FilesManager.SaveFile(new ArkenNoteUpgradeMeta(name), meta);
+            File.WriteAllText(Utilities.ReplaceExtension(meta, ".rwnote"), "note");
+            return meta;
+        }
+
+        static void Click(GameObject target, PointerEventData.InputButton button = PointerEventData.InputButton.Left)
+        {
+            ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { button = button }, ExecuteEvents.pointerClickHandler);
+        }
+
+        static void Click(Component target)
+        {
+            Click(target.gameObject);
+        }
+
+        /// <summary>Right-clicks the target and clicks the row of its menu.</summary>
+        static void RightClickPick(GameObject target, string row)
+        {
+            Click(target, PointerEventData.InputButton.Right);
+            EngineHost.RunFrame();
+            RightClickMenu2 menu = UnityEngine.Object.FindObjectOfType<RightClickMenu2>();
+            Click(menu.buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == row));
+            EngineHost.RunFrames(2);
+        }
+
+        /// <summary>Types the answer into the open text prompt and presses Return.</summary>
+        static void Answer(string text)
+        {
+            UnityEngine.Object.FindObjectOfType<TextEntryPrompt>().textInput.text = text;
+            Input.SetKey(KeyCode.Return, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.Return, false);
+            EngineHost.RunFrame();
+        }
+
+        /// <summary>Presses on the item, drags it over the target and lets go there.</summary>
+        static void Drag(GameObject item, GameObject target)
+        {
+            Click(item);
+            Input.SetMousePosition(target.transform.position);
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            ExecuteEvents.Execute(item, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.dragHandler);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrames(2);
         }
 
         // library-18
@@ -77,8 +136,7 @@ namespace Tests.Arken.Library
 
             SelectFirstItemIn("Encyclopedia/Notes");
             Click(browser.cutBtn.gameObject);
-            browser.FolderChangedExternal("Encyclopedia/Notes/Monsters", "", "");
-            EngineHost.RunFrame();
+            Open("Encyclopedia/Notes/Monsters");
             Click(browser.pasteBtn.gameObject);
 
             Assert.True(File.Exists(notes + "Monsters/Goblin.rwmeta"));
@@ -93,10 +151,8 @@ namespace Tests.Arken.Library
         {
             string meta = FilePathLocation.ReturnNotesPath("", "") + "Goblin.rwmeta";
             FilesManager.SaveFile(new ArkenNoteUpgradeMeta("Goblin"), meta);
-            TagManager.Initialize();
 
-            SelectFirstItemIn("Encyclopedia/Notes");
-            RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("changetagsselected"));
+            RightClickPick(SelectFirstItemIn("Encyclopedia/Notes").gameObject, "Set Tags");
             ContentTagsPanel panel = UnityEngine.Object.FindObjectOfType<ContentTagsPanel>();
             panel.tagField.text = "cave";
             Click(panel.transform.Find("AddTag").gameObject);
@@ -109,58 +165,68 @@ namespace Tests.Arken.Library
             Assert.True(panel == null);
         }
 
-        // library-11
+        // library-11: a folder dragged onto the shortcut box, its shortcut clicked, then removed from its menu
         [Fact]
-        public void FolderShortcutsAreSavedAndRemoved()
+        public void AFolderShortcutIsSavedOpensItsFolderAndIsRemoved()
         {
+            Directory.CreateDirectory(FilePathLocation.ReturnMapBasePath("", "") + "Dungeons");
+            Open("Maps");
+            ArkenFolderIconButton dungeons = null;
+            Until(() => (dungeons = browser.contentHolder.GetComponentsInChildren<ArkenFolderIconButton>().FirstOrDefault(f => f.GetComponent<DrasavoTextImageButton>().Text == "Dungeons")) != null);
             ContentLibraryShortcutPanel panel = browser.shortcutPanel;
             string saved = FilePathLocation.miscPath + "CLShortcuts.rwfile";
+            // Laid apart from the folders (the stand-in lays nothing out).
+            panel.dropBox.transform.position = new Vector3(3000, 3000, 0);
 
-            panel.AddShortcut(new List<ContentItem> { new ContentItem("folder|Maps/Dungeons||") });
-            EngineHost.RunFrame();
+            Drag(dungeons.gameObject, panel.dropBox.gameObject);
 
             var folders = (List<ContentLibraryFileBrowser.FolderNavigation>)FilesManager.LoadFile(saved);
             Assert.Equal("Maps/Dungeons", folders.Single()._filePath);
-            Assert.Single(panel.holder.GetComponentsInChildren<ContentLibraryFolderShortcut>());
-
-            panel.RemoveShortcut(panel.ShortcutFolders[0]);
+            ContentLibraryFolderShortcut shortcut = Assert.Single(panel.holder.GetComponentsInChildren<ContentLibraryFolderShortcut>());
+            Open("Encyclopedia/Notes");
+            Click(shortcut.myBtn);
             EngineHost.RunFrame();
+            Assert.Equal("Maps/Dungeons", browser.CurrentFolderOnly);
+
+            RightClickPick(shortcut.gameObject, "Remove shortcut");
 
             Assert.Empty((List<ContentLibraryFileBrowser.FolderNavigation>)FilesManager.LoadFile(saved));
             Assert.Empty(panel.holder.GetComponentsInChildren<ContentLibraryFolderShortcut>());
         }
 
-        // library-12
+        // library-12: the map browser's folder tree
         [Fact]
         public void AFolderTreeOpensOnItsFilesOfTheAllowedTypeAndHandsOnTheClickedOne()
         {
-            string notes = FilePathLocation.ReturnNotesPath("", "");
-            FilesManager.SaveFile(new ArkenNoteUpgradeMeta("Goblin"), notes + "Monsters/Goblin.rwmeta");
-            File.WriteAllText(notes + "Monsters/Goblin.rwnote", "note");
-            GameObject row = UnityEngine.Object.Instantiate(GameObjectReference.instance.folderButton, browser.contentHolder);
-            row.AddComponent<MultiMenuHighlight>().SetButtonGroup("Tree");
-            DrasavoFolderHierarchyButton tree = row.GetComponent<DrasavoFolderHierarchyButton>();
-            string picked = null;
-            tree.SetSingleClickAction(path => picked = path);
-            tree.Initialize(notes + "Monsters", new List<string> { ".rwmeta" }, new List<Type> { typeof(ArkenNoteUpgradeMeta) }, notes, "", "Tree", true, true);
-
-            Click(row);
+            string maps = FilePathLocation.ReturnMapBasePath("", "");
+            var map = new ArkenMapUpgrade("Crypt");
+            FilesManager.SaveFile(map, maps + "Dungeons/Crypt.rwmap");
+            FilesManager.SaveFile(new ArkenMapMeta(map), maps + "Dungeons/Crypt.rwmeta");
+            FilesManager.SaveFile(new ArkenNoteUpgradeMeta("Goblin"), maps + "Dungeons/Goblin.rwmeta");
+            ContentLinkManager.ProcessLink("WINDOW|Map Browser");
             EngineHost.RunFrames(3);
-            DrasavoFileButton file = browser.contentHolder.GetComponentInChildren<DrasavoFileButton>();
-            Click(file.gameObject);
+            MapBrowserWindow window = UnityEngine.Object.FindObjectOfType<MapBrowserWindow>();
+            DrasavoFolderHierarchyButton tree = window.folderArea.GetComponentsInChildren<DrasavoFolderHierarchyButton>().Single(b => b.Text == "Dungeons");
 
-            Assert.Equal("Goblin", file.GetComponent<TextButton>().Text);
-            Assert.Equal(notes + "Monsters/Goblin.rwmeta", picked);
+            Click(tree);
+            EngineHost.RunFrames(3);
+            DrasavoFileButton file = Assert.Single(window.folderArea.GetComponentsInChildren<DrasavoFileButton>());
+            Click(file);
+            EngineHost.RunFrame();
+
+            Assert.Equal("Crypt", file.GetComponent<TextButton>().Text);
+            Assert.Equal("Crypt", window.selectionPanel.mapNameText.Text);
         }
 
-        // library-16
+        // library-16: a folder of images dropped from the desktop
         [Fact]
-        public void AnImageDroppedFromTheDesktopOnTheImportFoldersIsImportedThere()
+        public void AFolderDroppedFromTheDesktopOnTheImportFoldersHasItsImagesImportedThere()
         {
             string source = Path.Combine(root, "in", "Stone.png");
             Directory.CreateDirectory(Path.GetDirectoryName(source));
             File.WriteAllBytes(source, new Texture2D(4, 2).EncodeToPNG());
-            WindowManager.OpenWindow("Import", "import");
+            File.WriteAllText(Path.Combine(root, "in", "notes.txt"), "not media");
+            ContentLinkManager.ProcessLink("WINDOW|Import");
             EngineHost.RunFrames(3);
             FilesViewerPanel folders = UnityEngine.Object.FindObjectOfType<FilesViewerPanel>();
             ((RectTransform)folders.transform).sizeDelta = new Vector2(100000, 100000);
@@ -170,7 +236,7 @@ namespace Tests.Arken.Library
             FileImporter.OnContentImportComplete += onDone;
             try
             {
-                B83.Win32.UnityDragAndDropHook.QueueDrop(new List<string> { source }, new B83.Win32.POINT(0, 0));
+                B83.Win32.UnityDragAndDropHook.QueueDrop(new List<string> { Path.GetDirectoryName(source) }, new B83.Win32.POINT(0, 0));
                 for (int i = 0; i < 600 && !done; i++)
                 {
                     EngineHost.RunFrame();
@@ -267,7 +333,7 @@ namespace Tests.Arken.Library
                     new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(f, pack);
             }
             DrasavoLibraryUpgrade.Initialize();
-            WindowManager.OpenWindow("Enabled Packs", "enabled packs");
+            ContentLinkManager.ProcessLink("WINDOW|Enabled Packs");
             EngineHost.RunFrames(3);
             EnabledPackCreatorBtn ann = UnityEngine.Object.FindObjectOfType<EnabledPackCreatorBtn>();
             Click(ann.btn.gameObject);
@@ -288,7 +354,7 @@ namespace Tests.Arken.Library
             string source = Path.Combine(root, "in", "Orc.png");
             Directory.CreateDirectory(Path.GetDirectoryName(source));
             File.WriteAllBytes(source, new Texture2D(4, 2).EncodeToPNG());
-            WindowManager.OpenWindow("Import", "import");
+            ContentLinkManager.ProcessLink("WINDOW|Import");
             EngineHost.RunFrames(2);
             ImportPanelNew panel = UnityEngine.Object.FindObjectOfType<ImportPanelNew>();
             string tokens = FilePathLocation.ReturnEncyclopediaTokenPath();
@@ -308,22 +374,158 @@ namespace Tests.Arken.Library
             Assert.Equal("Select files for import", panel.importCountText.Text);
         }
 
-        // library-28
+        // library-28: the list in the maps menu
         [Fact]
-        public void TheAutosaveListShowsTheAutosavedMaps()
+        public void TheAutosaveListOfTheMapsMenuShowsTheAutosavedMaps()
         {
             string autosave = FilePathLocation.ReturnMapBasePath("", "") + "Autosave/";
             FilesManager.SaveFile(new ArkenNoteUpgradeMeta("Autosave 1"), autosave + "Autosave 1.rwmeta");
-            GameObject panel = new GameObject("Autosaves", typeof(RectTransform));
-            panel.SetActive(false);
-            AutosaveList list = panel.AddComponent<AutosaveList>();
-            list.holder = new GameObject("Holder", typeof(RectTransform)).transform;
-            list.holder.SetParent(panel.transform, false);
 
-            panel.SetActive(true);
+            ContentLinkManager.ProcessLink("Menu - Maps - New Map");
             EngineHost.RunFrames(3);
 
+            AutosaveList list = CartographerTierMenuActivation.instance.t2MapsNewMap.objs[0].GetComponentInChildren<AutosaveList>();
             Assert.Equal("Autosave 1", list.holder.GetComponentInChildren<DrasavoTextImageButton>().Text);
+        }
+
+        /// <summary>Opens the content export panel (Content - Export) by its menu link; its list laid apart from the library window.</summary>
+        static ContentExportPanel ExportPanel()
+        {
+            ContentLinkManager.ProcessLink("Menu - Content - Export");
+            EngineHost.RunFrame();
+            ContentExportPanel panel = CartographerTierMenuActivation.instance.t2ContentExport.objs[0].GetComponent<ContentExportPanel>();
+            panel.contentHolder.position = new Vector3(3000, 3000, 0);
+            return panel;
+        }
+
+        // library-19
+        [Fact]
+        public void ANoteDroppedOnTheContentExportPanelIsExportedAsAnArkenpackOfItsFiles()
+        {
+            UserNote("Goblin");
+            ContentExportPanel panel = ExportPanel();
+
+            Drag(FirstItemIn("Encyclopedia/Notes").gameObject, panel.contentHolder.gameObject);
+            EngineHost.RunFrame();
+            Assert.Equal("Goblin", panel.contentHolder.GetComponentInChildren<ContentExportItem>().myText.Text);
+            panel.exportNameField.text = "Goblins";
+            Click(panel.transform.Find("ExportAsArkenpack").gameObject);
+
+            string pack = FilePathLocation.dataPath + "Export/Goblins.arkenpack";
+            using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(pack))
+                Assert.Equal(new[] { "Encyclopedia/Notes/Goblin.rwmeta", "Encyclopedia/Notes/Goblin.rwnote" },
+                    zip.Cast<ICSharpCode.SharpZipLib.Zip.ZipEntry>().Select(e => e.Name).OrderBy(n => n));
+            Assert.False(Directory.Exists(FilePathLocation.dataPath + "Export/Goblins"));
+        }
+
+        // library-19, as a folder: pack content dropped with it is refused
+        [Fact]
+        public void ExportingAsAFolderCopiesTheOwnFilesAndRefusesPackContent()
+        {
+            UserNote("Goblin");
+            ArkenPackMeta forest = new ArkenPackMeta("Forest", "Ann");
+            DrasavoImage image = new DrasavoImage();
+            image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
+            forest.SetImage(image);
+            string pack = FilePathLocation.packsBasePath + "AnnForest/";
+            FilesManager.SaveFile(forest, pack + "Forest.rwmeta");
+            FilesManager.SaveFile(new ArkenNoteUpgradeMeta("Wolf"), pack + "Encyclopedia/Notes/Wolf.rwmeta");
+            File.WriteAllText(pack + "Encyclopedia/Notes/Wolf.rwnote", "note");
+            DrasavoLibraryUpgrade.Initialize();
+            ContentExportPanel panel = ExportPanel();
+
+            Drag(FirstItemIn("Encyclopedia/Notes").gameObject, panel.contentHolder.gameObject);
+            ContentLinkManager.ProcessLink("FOLDER|Encyclopedia/Notes|Ann|Forest");
+            DrasavoBaseMetaViewer wolf = null;
+            Until(() => (wolf = browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>()) != null);
+            Drag(wolf.gameObject, panel.contentHolder.gameObject);
+            EngineHost.RunFrame();
+            panel.exportNameField.text = "Mine";
+            Click(panel.transform.Find("ExportAsFolder").gameObject);
+
+            string export = FilePathLocation.dataPath + "Export/Mine/";
+            Assert.Equal(new[] { "Goblin.rwmeta", "Goblin.rwnote" }, Directory.GetFiles(export + "Encyclopedia/Notes").Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Single(Directory.GetFiles(export, "*.rwmeta", SearchOption.AllDirectories));
+            Assert.True(File.Exists(pack + "Encyclopedia/Notes/Wolf.rwmeta"));
+        }
+
+        // library-9: list view, size and sort
+        [Fact]
+        public void TheLibraryShowsItsItemsAsAListSizesThemAndFlipsTheSortOrder()
+        {
+            UserNote("Goblin");
+            FirstItemIn("Encyclopedia/Notes");
+            GameObject window = browser.gameObject;
+
+            Click(window.transform.Find("ListView").gameObject);
+            Until(() => browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>()?.name.StartsWith("BaseMetaViewerList") == true);
+            Click(window.transform.Find("SizeUp").gameObject);
+            Click(window.transform.Find("SortName").gameObject);
+            EngineHost.RunFrame();
+
+            Assert.All(browser.contentHolder.GetComponentsInChildren<DrasavoBaseMetaViewer>(), v => Assert.StartsWith("BaseMetaViewerList", v.name));
+            Assert.Equal(1.1f, ConfigFileManager.GetVariable("ContentLibrarySizeList", 0f), 3);
+            Assert.Equal(1.0f, ConfigFileManager.GetVariable("ContentLibrarySizeIcon", 1.0f), 3);
+            Assert.Equal("Name", browser.SortType);
+            Assert.False(browser.OrderAscending);
+        }
+
+        // library-7: the browser's new-folder button, and a folder duplicated from its menu
+        [Fact]
+        public void ANewFolderIsMadeFromTheLibraryAndADuplicateLandsBesideTheFolder()
+        {
+            UserNote("Wolf", "Monsters/");
+            Open("Encyclopedia/Notes");
+            EngineHost.RunFrames(2);
+
+            Click(browser.newFolderButton);
+            EngineHost.RunFrame();
+            Answer("Places");
+            ArkenFolderIconButton monsters = null;
+            Until(() => (monsters = browser.contentHolder.GetComponentsInChildren<ArkenFolderIconButton>().FirstOrDefault(f => f.GetComponent<DrasavoTextImageButton>().Text == "Monsters")) != null);
+            RightClickPick(monsters.gameObject, "Duplicate");
+            Answer("Beasts");
+
+            string notes = FilePathLocation.ReturnNotesPath("", "");
+            Assert.True(Directory.Exists(notes + "Places"));
+            Assert.True(File.Exists(notes + "Beasts/Wolf.rwnote"));
+            Assert.True(File.Exists(notes + "Monsters/Wolf.rwnote"));
+        }
+
+        // library-8: the star of an item
+        [Fact]
+        public void TheStarOfALibraryItemIsSavedInItsMeta()
+        {
+            string meta = UserNote("Goblin");
+
+            Click(FirstItemIn("Encyclopedia/Notes").transform.Find("Star").gameObject);
+
+            Assert.True(((ArkenNoteUpgradeMeta)FilesManager.LoadFile(meta)).Starred);
+        }
+
+        // library-13: name_N images merged into one animated file's frames
+        [Fact]
+        public void ImagesNamedWithAnUnderscoreNumberAreMergedIntoOneFileWhenChosen()
+        {
+            string input = Path.Combine(root, "in");
+            Directory.CreateDirectory(input);
+            foreach (string frame in new[] { "Fire_1.png", "Fire_2.png" })
+                File.WriteAllBytes(Path.Combine(input, frame), new Texture2D(4, 2).EncodeToPNG());
+            ContentLinkManager.ProcessLink("WINDOW|Import");
+            EngineHost.RunFrames(2);
+            ImportPanelNew panel = UnityEngine.Object.FindObjectOfType<ImportPanelNew>();
+            string media = FilePathLocation.ReturnCartographerMediaPath();
+
+            Crosstales.FB.FileBrowser.QueueResult(Path.Combine(input, "Fire_1.png"), Path.Combine(input, "Fire_2.png"));
+            Click(panel.transform.Find("SelectFiles").gameObject);
+            EngineHost.RunFrames(2);
+            Click(panel.visualUnderscoreOptions.transform.Find("UnderscoreSameFile").gameObject);
+            Click(panel.transform.Find("Import").gameObject);
+            Func<string[]> imported = () => Directory.GetFiles(media, "*.rwfile", SearchOption.AllDirectories).Select(Path.GetFileName).ToArray();
+            Until(() => imported().Length > 0 && ((DrasavoTileUpgrade)FilesManager.LoadFile(Directory.GetFiles(media, "*.rwfile", SearchOption.AllDirectories)[0])).AnimationContent?.Count == 2);
+
+            Assert.Equal(new[] { "Fire.rwfile" }, imported());
+            Assert.Equal(2, ((DrasavoTileUpgrade)FilesManager.LoadFile(Directory.GetFiles(media, "Fire.rwfile", SearchOption.AllDirectories)[0])).AnimationContent.Count);
         }
     }
 }
