@@ -27,10 +27,8 @@ namespace Tests.Arken.Library
                     zip.PutNextEntry(new ZipEntry("Encyclopedia/Notes/Goblin.rwnote"));
                     zip.Write(new byte[] { 1, 2, 3 }, 0, 3);
                 }
-                ImportCustomPackButton button = new GameObject("ImportPack").AddComponent<ImportCustomPackButton>();
-
                 FileBrowser.QueueResult(pack);
-                button.SelectFile();
+                ExecuteEvents.Execute(GameObject.Find("ImportCustomPack"), new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
 
                 string notes = InstallLocationManager.QuavobexDataPath + "MyAssets/Encyclopedia/Notes/";
                 Assert.True(run.RunUntil(() => Object.FindObjectOfType<AlertPrompt>() != null));

@@ -24,7 +24,7 @@ namespace Tests.Arken.Library
         /// <summary>Opens the Content Library on the folder through a folder link, as a link button or hotkey does.</summary>
         void Open(string folder)
         {
-            ContentLinkManager.ProcessLink("FOLDER|" + folder + "||");
+            ContentLinkManager.ProcessLink("FOLDER|" + folder + (folder.Contains("|") ? "" : "||"));
             EngineHost.RunFrames(2);
             browser = WindowManager.WindowObjectForName("Content Library", "content library").GetComponent<ContentLibraryFileBrowser>();
         }
@@ -74,11 +74,28 @@ namespace Tests.Arken.Library
             return viewer;
         }
 
+        /// <summary>A file written as another program would, unknown to the running library.</summary>
+        static void Write(object o, string path)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using (FileStream f = new FileStream(path, FileMode.Create))
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(f, o);
+        }
+
+        /// <summary>A note of Ann's Forest pack.</summary>
+        static ArkenNoteUpgradeMeta PackNote(string name)
+        {
+            ArkenNoteUpgradeMeta note = new ArkenNoteUpgradeMeta(name);
+            note.SetPack("Forest");
+            note.SetCreator("Ann");
+            return note;
+        }
+
         string UserNote(string name, string folder = "")
         {
             string meta = FilePathLocation.ReturnNotesPath("", "") + folder + name + ".rwmeta";
             FilesManager.SaveFile(new ArkenNoteUpgradeMeta(name), meta);
-            File.WriteAllText(Utilities.ReplaceExtension(meta, ".rwnote"), "note");
+            FilesManager.SaveFile(new ArkenNoteUpgrade(name), Utilities.ReplaceExtension(meta, ".rwnote"));
             return meta;
         }
 
@@ -332,6 +349,9 @@ namespace Tests.Arken.Library
                 using (FileStream f = File.Create(FilePathLocation.packsBasePath + "Ann" + name + "/" + name + ".rwmeta"))
                     new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(f, pack);
             }
+            string wolf = FilePathLocation.packsBasePath + "AnnSwamp/Encyclopedia/Notes/Wolf.rwmeta";
+            Write(new ArkenNoteUpgradeMeta("Wolf"), wolf);
+            File.WriteAllText(Utilities.ReplaceExtension(wolf, ".rwnote"), "note");
             DrasavoLibraryUpgrade.Initialize();
             ContentLinkManager.ProcessLink("WINDOW|Enabled Packs");
             EngineHost.RunFrames(3);
@@ -344,6 +364,8 @@ namespace Tests.Arken.Library
             Assert.Equal("Ann", ann.btn.Text);
             Assert.Empty(DrasavoLibraryUpgrade.AllPacks());
             Assert.False(ConfigFileManager.GetVariable("PackEnabled-Ann-Swamp", true));
+            // The files of a disabled pack read as absent.
+            Assert.Null(DrasavoLibraryUpgrade.GetContentForFilepath(wolf));
             Assert.Equal(new[] { false, false }, ann.contentHolder.GetComponentsInChildren<EnabledPackItem>().Select(i => i.packEnabledToggle.isOn));
         }
 
@@ -370,7 +392,9 @@ namespace Tests.Arken.Library
                 System.Threading.Thread.Sleep(5);
             }
 
-            Assert.Equal("Orc", ((ArkenTileMeta)FilesManager.LoadFile(tokens + "Orc.rwmeta")).Name);
+            ArkenTileMeta orc = (ArkenTileMeta)FilesManager.LoadFile(tokens + "Orc.rwmeta");
+            Assert.Equal("Orc", orc.Name);
+            Assert.NotNull(orc.Thumbnail);
             Assert.Equal("Select files for import", panel.importCountText.Text);
         }
 
@@ -428,8 +452,8 @@ namespace Tests.Arken.Library
             image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
             forest.SetImage(image);
             string pack = FilePathLocation.packsBasePath + "AnnForest/";
-            FilesManager.SaveFile(forest, pack + "Forest.rwmeta");
-            FilesManager.SaveFile(new ArkenNoteUpgradeMeta("Wolf"), pack + "Encyclopedia/Notes/Wolf.rwmeta");
+            Write(forest, pack + "Forest.rwmeta");
+            Write(PackNote("Wolf"), pack + "Encyclopedia/Notes/Wolf.rwmeta");
             File.WriteAllText(pack + "Encyclopedia/Notes/Wolf.rwnote", "note");
             DrasavoLibraryUpgrade.Initialize();
             ContentExportPanel panel = ExportPanel();
@@ -437,9 +461,10 @@ namespace Tests.Arken.Library
             Drag(FirstItemIn("Encyclopedia/Notes").gameObject, panel.contentHolder.gameObject);
             ContentLinkManager.ProcessLink("FOLDER|Encyclopedia/Notes|Ann|Forest");
             DrasavoBaseMetaViewer wolf = null;
-            Until(() => (wolf = browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>()) != null);
+            Until(() => (wolf = browser.contentHolder.GetComponentsInChildren<DrasavoBaseMetaViewer>().FirstOrDefault(v => v.Content.FilePath.EndsWith("Wolf.rwmeta"))) != null);
             Drag(wolf.gameObject, panel.contentHolder.gameObject);
             EngineHost.RunFrame();
+            Assert.Equal(new[] { "Goblin" }, panel.contentHolder.GetComponentsInChildren<ContentExportItem>().Select(i => i.myText.Text));
             panel.exportNameField.text = "Mine";
             Click(panel.transform.Find("ExportAsFolder").gameObject);
 
@@ -526,6 +551,190 @@ namespace Tests.Arken.Library
 
             Assert.Equal(new[] { "Fire.rwfile" }, imported());
             Assert.Equal(2, ((DrasavoTileUpgrade)FilesManager.LoadFile(Directory.GetFiles(media, "Fire.rwfile", SearchOption.AllDirectories)[0])).AnimationContent.Count);
+        }
+
+        static void Press(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            EngineHost.RunFrame();
+            Input.SetKey(key, false);
+            EngineHost.RunFrame();
+        }
+
+        // library-9
+        [Fact]
+        public void TheContentLibraryWindowOpensOnTheHomeFolders()
+        {
+            ContentLinkManager.ProcessLink("WINDOW|Content Library");
+            EngineHost.RunFrames(3);
+            browser = WindowManager.WindowObjectForName("Content Library", "content library").GetComponent<ContentLibraryFileBrowser>();
+
+            Assert.Equal(new[] { "Content Packs", "User Content", "Deleted Content" },
+                browser.contentHolder.GetComponentsInChildren<ArkenFolderIconButton>().Select(f => f.GetComponent<DrasavoTextImageButton>().Text));
+        }
+
+        // library-3
+        [Fact]
+        public void ContentOfATypeIsScannedOnAThreadAndFiledOnTheNextFrame()
+        {
+            string meta = FilePathLocation.ReturnNotesPath("", "") + "Goblin.rwmeta";
+            Write(new ArkenNoteUpgradeMeta("Goblin"), meta);
+            File.WriteAllText(Utilities.ReplaceExtension(meta, ".rwnote"), "note");
+            string orphan = FilePathLocation.ReturnNotesPath("", "") + "Orphan.rwmeta";
+            Write(new ArkenNoteUpgradeMeta("Orphan"), orphan);
+            List<string> loaded = new List<string>();
+            ContentItemEvent onLoaded = c => loaded.Add(c.FilePath);
+            DrasavoLibraryUpgrade.OnContentLoaded += onLoaded;
+            try
+            {
+                DrasavoLibraryUpgrade.GetContentForType("note");
+                Until(() => loaded.Count > 0 && !File.Exists(orphan));
+            }
+            finally
+            {
+                DrasavoLibraryUpgrade.OnContentLoaded -= onLoaded;
+            }
+
+            Assert.Equal(new[] { meta.Substring(FilePathLocation.dataPath.Length) }, loaded);
+            // A meta under MyAssets with no file beside it is moved to Temp/Delete while scanning.
+            Assert.False(File.Exists(orphan));
+            Assert.True(File.Exists(FilePathLocation.deletePath + "Orphan.rwmeta"));
+            ContentItem found = Assert.Single(DrasavoLibraryUpgrade.GetContentForType("note"), c => c.FilePath.StartsWith("MyAssets/"));
+            Assert.Equal("Goblin", ((ArkenNoteUpgradeMeta)found.Content).Name);
+        }
+
+        // library-26
+        [Fact]
+        public void TagsOfLoadedContentAreCollectedByTypeAndDropWithTheirLastItem()
+        {
+            ArkenNoteUpgradeMeta goblin = new ArkenNoteUpgradeMeta("Goblin");
+            goblin.SetTags(new List<string> { "Undead", "Cave" });
+            string meta = FilePathLocation.ReturnNotesPath("", "") + "Goblin.rwmeta";
+            Write(goblin, meta);
+            File.WriteAllText(Utilities.ReplaceExtension(meta, ".rwnote"), "note");
+            string type = DrasavoLibraryUpgrade.ContentNiceType(goblin, meta);
+            string relative = meta.Substring(FilePathLocation.dataPath.Length);
+
+            DrasavoLibraryUpgrade.GetContentForType("note");
+            Until(() => TagManager.TagsForContentType(type).Count == 2);
+
+            Assert.Equal(new[] { "Cave", "Undead" }, TagManager.TagsForContentType(type).Select(t => t.TagName).OrderBy(t => t));
+            Assert.Equal(new[] { relative }, TagManager.GetTagForContentTypeAndName(type, "undead").Paths);
+            TagManager.RemoveTag("Undead", relative, type);
+            Assert.Equal(new[] { "Cave" }, TagManager.TagsForContentType(type).Select(t => t.TagName));
+        }
+
+        // library-5: deleted from the item's menu, restored from Deleted Content
+        [Fact]
+        public void DeletedContentMovesToTempDeleteWithItsPairAndIsRestoredToWhereItWas()
+        {
+            string meta = UserNote("Goblin");
+            string notes = Path.GetDirectoryName(meta) + "/";
+
+            RightClickPick(SelectFirstItemIn("Encyclopedia/Notes").gameObject, "Delete");
+            Press(KeyCode.Y);
+
+            Assert.False(File.Exists(meta));
+            Assert.False(File.Exists(notes + "Goblin.rwnote"));
+            string deleted = FilePathLocation.deletePath + "Goblin.rwmeta";
+            Assert.True(File.Exists(FilePathLocation.deletePath + "Goblin.rwnote"));
+            Assert.Equal(notes, ((ArkenBaseMeta)FilesManager.LoadFile(deleted)).PrevPathIfDeleted);
+
+            RightClickPick(SelectFirstItemIn("Deleted Content|?|?").gameObject, "Restore Content");
+
+            Assert.True(File.Exists(meta));
+            Assert.True(File.Exists(notes + "Goblin.rwnote"));
+            Assert.False(File.Exists(deleted));
+        }
+
+        // library-5: pack content stays for a user who is no admin
+        [Fact]
+        public void PackContentIsNotDeletedForAUserWhoIsNoAdmin()
+        {
+            ArkenPackMeta forest = new ArkenPackMeta("Forest", "Ann");
+            DrasavoImage image = new DrasavoImage();
+            image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
+            forest.SetImage(image);
+            string pack = FilePathLocation.packsBasePath + "AnnForest/";
+            Write(forest, pack + "Forest.rwmeta");
+            string wolf = pack + "Encyclopedia/Notes/Wolf.rwmeta";
+            Write(PackNote("Wolf"), wolf);
+            File.WriteAllText(pack + "Encyclopedia/Notes/Wolf.rwnote", "note");
+            DrasavoLibraryUpgrade.Initialize();
+
+            SelectFirstItemIn("Encyclopedia/Notes|Ann|Forest");
+            Click(browser.deleteBtn);
+            Press(KeyCode.Y);
+
+            Assert.True(File.Exists(wolf));
+        }
+
+        // library-6: renamed and duplicated from the item's menu
+        [Fact]
+        public void RenamingMovesTheFileAndItsPairAndDuplicatingKeepsBoth()
+        {
+            string meta = UserNote("Goblin");
+            string dir = Path.GetDirectoryName(meta).Replace('\\', '/') + "/";
+
+            RightClickPick(SelectFirstItemIn("Encyclopedia/Notes").gameObject, "Rename");
+            Answer("Orc");
+
+            Assert.False(File.Exists(meta));
+            Assert.False(File.Exists(dir + "Goblin.rwnote"));
+            Assert.True(File.Exists(dir + "Orc.rwnote"));
+            Assert.Equal("Orc", ((ArkenNoteUpgradeMeta)FilesManager.LoadFile(dir + "Orc.rwmeta")).Name);
+
+            RightClickPick(SelectFirstItemIn("Encyclopedia/Notes").gameObject, "Duplicate");
+            Answer("Troll");
+
+            Assert.True(File.Exists(dir + "Orc.rwmeta"));
+            Assert.True(File.Exists(dir + "Troll.rwnote"));
+            Assert.Equal("Troll", ((ArkenNoteUpgradeMeta)FilesManager.LoadFile(dir + "Troll.rwmeta")).Name);
+        }
+
+        // library-7: a folder renamed from its menu
+        [Fact]
+        public void RenamingAFolderMovesItsContent()
+        {
+            UserNote("Wolf", "Monsters/");
+            string notes = FilePathLocation.ReturnNotesPath("", "");
+            Open("Encyclopedia/Notes");
+            ArkenFolderIconButton monsters = null;
+            Until(() => (monsters = browser.contentHolder.GetComponentsInChildren<ArkenFolderIconButton>().FirstOrDefault(f => f.GetComponent<DrasavoTextImageButton>().Text == "Monsters")) != null);
+
+            RightClickPick(monsters.gameObject, "Rename");
+            Answer("Beasts");
+
+            Assert.True(File.Exists(notes + "Beasts/Wolf.rwnote"));
+            Assert.False(File.Exists(notes + "Monsters/Wolf.rwnote"));
+        }
+
+        // library-14: a UVTT map picked in the import window
+        [Fact]
+        public void AnImportedUVTTFileBecomesAMapWithItsBackgroundAndWalls()
+        {
+            string source = Path.Combine(root, "in", "Cave.uvtt");
+            Directory.CreateDirectory(Path.GetDirectoryName(source));
+            File.WriteAllText(source, "{\"format\": 0.3, \"resolution\": {\"map_origin\": {\"x\": 0, \"y\": 0}, \"map_size\": {\"x\": 2, \"y\": 1}, \"pixels_per_grid\": 2}, "
+                + "\"line_of_sight\": [[{\"x\": 0, \"y\": 0}, {\"x\": 2, \"y\": 0}]], \"objects_line_of_sight\": [], \"portals\": [], \"lights\": [], "
+                + "\"image\": \"" + Convert.ToBase64String(new Texture2D(4, 2).EncodeToPNG()) + "\"}");
+            string maps = FilePathLocation.ReturnMapBasePath("", "");
+            ContentLinkManager.ProcessLink("WINDOW|Import");
+            EngineHost.RunFrames(2);
+            ImportPanelNew panel = UnityEngine.Object.FindObjectOfType<ImportPanelNew>();
+
+            Crosstales.FB.FileBrowser.QueueResult(source);
+            Click(panel.transform.Find("SelectFiles").gameObject);
+            EngineHost.RunFrames(2);
+            Click(panel.transform.Find("Import").gameObject);
+            Func<string> found = () => Directory.GetFiles(maps, "Cave.rwmeta", SearchOption.AllDirectories).FirstOrDefault();
+            Until(() => found() != null);
+
+            string meta = found().Replace('\\', '/');
+            ArkenMapUpgrade map = (ArkenMapUpgrade)FilesManager.LoadFile(Utilities.ReplaceExtension(meta, ".rwmap"));
+            Assert.Equal(new[] { MapOptions.PlacementType.Single, MapOptions.PlacementType.Polygon }, map.AllTilesPlaced.Select(t => t._brushType).OrderBy(t => t).ToArray());
+            Assert.Equal("Cave", ((ArkenMapMeta)FilesManager.LoadFile(meta)).Name);
+            Assert.Single(Directory.GetFiles(FilePathLocation.ReturnCartographerMediaPath("", ""), "Cave_BGImage.rwfile", SearchOption.AllDirectories));
         }
     }
 }
