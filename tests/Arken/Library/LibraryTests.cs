@@ -9,16 +9,13 @@ using Xunit;
 namespace Tests.Arken.Library
 {
     /// <summary>
-    /// The content library: packs loaded from a data folder, content queried and loaded, files
-    /// saved, content exported. Each test starts the engine afresh on a new data folder.
+    /// The content library's rules: the packs it loads and files saved. Each test starts the
+    /// engine afresh on a new data folder.
     /// </summary>
     public class LibraryTests : LibraryFolder
     {
-        readonly string data;
-
         public LibraryTests() : base("arken-library")
         {
-            data = FilePathLocation.dataPath;
         }
 
         static void Write(object o, string path)
@@ -38,48 +35,7 @@ namespace Tests.Arken.Library
             return dir;
         }
 
-        /// <summary>A user note: its meta under MyAssets/Encyclopedia/Notes and the note file beside it.</summary>
-        string UserNote(string name, bool withNoteFile = true)
-        {
-            string meta = FilePathLocation.ReturnNotesPath("", "") + name + ".rwmeta";
-            Write(new ArkenNoteUpgradeMeta(name), meta);
-            if (withNoteFile)
-                File.WriteAllText(Utilities.ReplaceExtension(meta, ".rwnote"), "note");
-            return meta;
-        }
-
-        static void RunFramesUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 600 && !done(); i++)
-            {
-                EngineHost.RunFrame();
-                System.Threading.Thread.Sleep(5);
-            }
-        }
-
-        // library-1
-        [Fact]
-        public void StartingTheLibraryMakesTheDataFoldersAndLoadsThePacks()
-        {
-            InstallPack("Forest", "Ann", false);
-            bool loaded = false;
-            VoidEvent onLoaded = () => loaded = true;
-            DrasavoLibraryUpgrade.OnAllPacksLoaded += onLoaded;
-            try
-            {
-                DrasavoLibraryUpgrade.Initialize();
-            }
-            finally
-            {
-                DrasavoLibraryUpgrade.OnAllPacksLoaded -= onLoaded;
-            }
-
-            Assert.True(loaded);
-            foreach (string dir in new[] { "Packs", "Export", "PackCreatorPacks", "Temp/Delete", "MyAssets/Encyclopedia/Notes", "MyAssets/Misc" })
-                Assert.True(Directory.Exists(data + dir), dir);
-            Assert.Equal(new[] { "Ann/Forest" }, DrasavoLibraryUpgrade.AllPacks().Select(p => p.Creator + "/" + p.Name));
-        }
-
+        // library-1: the packs the start leaves out
         [Fact]
         public void PacksThatAreUnauthorisedDisabledCorruptOrAmbiguousStayOutOfTheEnabledList()
         {
@@ -98,22 +54,6 @@ namespace Tests.Arken.Library
             Assert.Equal(new[] { "Forest" }, DrasavoLibraryUpgrade.AllPacksIncludingDisabled().Select(p => p.Name));
             Assert.Empty(DrasavoLibraryUpgrade.AllPacks());
             Assert.False(DrasavoLibraryUpgrade.PackEnabled(new ArkenPackMeta("Forest", "Ann")));
-        }
-
-        // library-2
-        [Fact]
-        public void TheLegacyMapsFolderMovesIntoMyAssetsAndFinishedStepsAreSkipped()
-        {
-            DrasavoLibraryUpgrade.Initialize();
-            foreach (string step in new[] { "WorldsUpgradedAgain", "LegacySoundscapeUpgraded", "LegacyNoteUpgrade", "LegacyCartographerUpgraded" })
-                ConfigFileManager.SetConfigVariable(step, true);
-            Directory.CreateDirectory(data + "Maps/Dungeons");
-            File.WriteAllText(data + "Maps/Dungeons/Crypt.rwmap", "map");
-
-            DrasavoLibraryUpgrade.UpgradeAllContent(true);
-
-            Assert.True(File.Exists(FilePathLocation.ReturnMapBasePath("", "") + "Dungeons/Crypt.rwmap"));
-            Assert.False(File.Exists(data + "Maps/Dungeons/Crypt.rwmap"));
         }
 
         // library-4

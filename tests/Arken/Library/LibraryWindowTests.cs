@@ -321,7 +321,13 @@ namespace Tests.Arken.Library
             WriteDungeondraftPack(input + "Closed.dungeondraft_pack", "{\"name\": \"Closed\", \"id\": \"dd01\", \"allow_3rd_party_mapping_software_to_read\": false}", crate);
             string media = FilePathLocation.ReturnCartographerMediaPath("", "");
 
-            FileImporter.instance.ImportContent(new List<string> { input + "Props.dungeondraft_pack", input + "Closed.dungeondraft_pack" }, false, input, media, "cartographer");
+            ContentLinkManager.ProcessLink("WINDOW|Import");
+            EngineHost.RunFrames(2);
+            ImportPanelNew panel = UnityEngine.Object.FindObjectOfType<ImportPanelNew>();
+            Crosstales.FB.FileBrowser.QueueResult(input + "Props.dungeondraft_pack", input + "Closed.dungeondraft_pack");
+            Click(panel.transform.Find("SelectFiles").gameObject);
+            EngineHost.RunFrames(2);
+            Click(panel.transform.Find("Import").gameObject);
             for (int i = 0; i < 600 && !(Directory.GetFiles(media, "Crate.rwmeta", SearchOption.AllDirectories).Length > 0 && UnityEngine.Object.FindObjectOfType<AlertPrompt>() != null); i++)
             {
                 EngineHost.RunFrame();
@@ -332,7 +338,7 @@ namespace Tests.Arken.Library
             Assert.Contains("/Props/objects/", tile);
             Assert.Equal("Crate", ((ArkenTileMeta)FilesManager.LoadFile(tile)).Name);
             Assert.Contains("may not be used in third party applications", UnityEngine.Object.FindObjectOfType<AlertPrompt>().promptText.Text);
-            Assert.False(Directory.Exists(media + "Closed"));
+            Assert.Empty(Directory.GetDirectories(media, "Closed", SearchOption.AllDirectories));
         }
 
         // library-22, from the packs window
