@@ -29,7 +29,9 @@ public static class LibraryViews
 
     /// <summary>
     /// The library's objects of the main scene: the desktop drop hook and its importer, which
-    /// looks for the drop target under the main canvas's raycaster. With ARKEN_FTP_BASE set
+    /// looks for the drop target under the main canvas's raycaster; the map export panel in the
+    /// export widget; in the side menu, the content export panel, the autosave list and the
+    /// community upload. With ARKEN_FTP_BASE set
     /// (e.g. ftp://127.0.0.1:2121), the community map upload's ftp://HOST/PATH goes to
     /// ARKEN_FTP_BASE/HOST/PATH.
     /// </summary>
@@ -212,7 +214,9 @@ public static class LibraryViews
                 v.myContentImg = Node("Image", Node("Frame", g.transform).transform, typeof(RawImage)).GetComponent<RawImage>();
                 v.contentTypeImg = Node("Type", g.transform, typeof(Image), typeof(TooltipTextObject)).GetComponent<Image>();
                 v.contentTypeIcon = v.contentTypeImg.gameObject;
-                v.playStopBtn = Node("PlayStop", g.transform, typeof(DrasavoUIImage)).GetComponent<DrasavoUIImage>();
+                v.playStopBtn = Node("PlayStop", g.transform, typeof(DrasavoUIImage), typeof(Button)).GetComponent<DrasavoUIImage>();
+                v.playStopBtn.GetComponent<Button>().targetGraphic = v.playStopBtn;
+                v.playStopBtn.GetComponent<Button>().onClick.AddListener(v.ActivateFromButton);
                 TextButton("Star", g.transform).onClick.AddListener(v.ToggleStar);
                 return g;
             });
@@ -413,6 +417,7 @@ public static class LibraryViews
             b.prevButton.onClick.AddListener(b.GoToPreviousFolder);
             b.nextButton = TextButton("Next", g.transform);
             b.nextButton.onClick.AddListener(b.GoToNextFolder);
+            TextButton("Up", g.transform).onClick.AddListener(b.GoUpOneFolder);
             b.newFolderButton = TextButton("NewFolder", g.transform);
             b.newFolderButton.gameObject.AddComponent<TooltipTextObject>();
             b.newFolderButton.onClick.AddListener(b.CreateNewFolder);

@@ -480,9 +480,9 @@ namespace Tests.Arken.Library
             Assert.True(File.Exists(pack + "Encyclopedia/Notes/Wolf.rwmeta"));
         }
 
-        // library-9: list view, size and sort
+        // library-9: list view, size, sort and up a folder
         [Fact]
-        public void TheLibraryShowsItsItemsAsAListSizesThemAndFlipsTheSortOrder()
+        public void TheLibraryShowsItsItemsAsAListSizesThemFlipsTheSortOrderAndGoesUp()
         {
             UserNote("Goblin");
             FirstItemIn("Encyclopedia/Notes");
@@ -499,6 +499,9 @@ namespace Tests.Arken.Library
             Assert.Equal(1.0f, ConfigFileManager.GetVariable("ContentLibrarySizeIcon", 1.0f), 3);
             Assert.Equal("Name", browser.SortType);
             Assert.False(browser.OrderAscending);
+
+            Click(window.transform.Find("Up").gameObject);
+            Assert.Equal("Encyclopedia", browser.CurrentFolderOnly);
         }
 
         // library-7: the browser's new-folder button, and a folder duplicated from its menu
