@@ -446,6 +446,19 @@ public static class LibraryViews
             b.fileSelectionButton.GetComponent<TextButton>().onClick.AddListener(b.SelectContent);
             b.importingHeader = Node("ImportingHeader", g.transform);
             b.importingDivider = Node("ImportingDivider", g.transform);
+            // The import buttons of the open folder: its files, or a PNG sequence (media folders).
+            foreach (bool png in new[] { false, true })
+            {
+                var importButton = TextButton(png ? "ImportPNGSequence" : "Import", g.transform);
+                importButton.gameObject.AddComponent<TooltipTextObject>();
+                var import = importButton.gameObject.AddComponent<ImportContentToLibrary>();
+                import.browser = b;
+                import.myBtn = importButton;
+                import.importingHeader = b.importingHeader;
+                import.importingDivider = b.importingDivider;
+                import.pngImport = png;
+                importButton.onClick.AddListener(png ? import.SelectPNGFilesToImport : import.SelectFilesForImport);
+            }
             var shortcuts = Node("Shortcuts", g.transform, typeof(ContentLibraryShortcutPanel)).GetComponent<ContentLibraryShortcutPanel>();
             // The shortcut side bar, left of the content.
             shortcuts.transform.localPosition = new Vector3(-600, 0, 0);

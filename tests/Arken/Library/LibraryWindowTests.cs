@@ -404,6 +404,27 @@ namespace Tests.Arken.Library
             Assert.Equal("Select files for import", panel.importCountText.Text);
         }
 
+        // library-13, from the Content Library's import button: refused in a notes folder, taken in a map assets folder
+        [Fact]
+        public void AnImageImportedFromTheContentLibraryLandsInTheOpenFolderWhereItAcceptsImports()
+        {
+            string source = Path.Combine(root, "in", "Orc.png");
+            Directory.CreateDirectory(Path.GetDirectoryName(source));
+            File.WriteAllBytes(source, new Texture2D(4, 2).EncodeToPNG());
+            Open("Encyclopedia/Notes");
+            TextButton import = browser.transform.Find("Import").GetComponent<TextButton>();
+            Assert.False(import.interactable);
+
+            Open("Media/Cartographer");
+            Assert.True(import.interactable);
+            Crosstales.FB.FileBrowser.QueueResult(source);
+            Click(import);
+            string meta = FilePathLocation.ReturnCartographerMediaPath("", "") + "Orc.rwmeta";
+            Until(() => File.Exists(meta));
+
+            Assert.Equal("Orc", ((ArkenTileMeta)FilesManager.LoadFile(meta)).Name);
+        }
+
         // library-28: the list in the maps menu
         [Fact]
         public void TheAutosaveListOfTheMapsMenuShowsTheAutosavedMaps()
