@@ -274,6 +274,7 @@ public static class LauncherScenes
         logout.loginCanvas = loginCanvas;
         logout.canvasesToClose = new List<GameObject> { loading.toolkitScreen, loading.softwareTab };
 
+        LibraryViews.AddToLauncherScene(managers, main.transform);
         root.SetActive(true);
     }
 }

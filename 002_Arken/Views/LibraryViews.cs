@@ -90,6 +90,31 @@ public static class LibraryViews
         upload.uploadButton.onClick.AddListener(upload.StartMapUpload);
     }
 
+    /// <summary>
+    /// The Launcher's pack store: the "CONTENT PACKS" section of the main window (as the Launcher's
+    /// own prompts name it) with its install-all and update-all buttons, one row per creator and a
+    /// tile per pack from the prefabs the scene's object references hold. A tile finds the Launcher
+    /// by the "Launcher" tag of the object holding it; the pack image queue checks cached art.
+    /// </summary>
+    public static void AddToLauncherScene(GameObject managers, Transform mainCanvas)
+    {
+        managers.tag = "Launcher";
+        managers.AddComponent<PackImageQueue>();
+        GameObjectReference references = managers.GetComponent<GameObjectReference>();
+        references.contentCreatorBtn = Resources.Load<GameObject>("Prefabs/UI/Packs/ContentCreatorBtn");
+        references.contentPackNest = Resources.Load<GameObject>("Prefabs/UI/Packs/ContentPackNest");
+        references.contentPackBtn = Resources.Load<GameObject>("Prefabs/UI/Packs/ContentPackBtn");
+
+        var packs = Node("ContentPacks", mainCanvas, typeof(ContentPackPanel)).GetComponent<ContentPackPanel>();
+        packs.holder = Node("Creators", packs.transform, typeof(VerticalLayoutGroup)).transform;
+        var installAll = TextButton("InstallAll", packs.transform);
+        installAll.onClick.AddListener(packs.InstallAllAvailablePacks);
+        packs.installAllBtn = installAll.gameObject;
+        var updateAll = TextButton("UpdateAll", packs.transform);
+        updateAll.onClick.AddListener(packs.UpdateAllAvailablePacks);
+        packs.updateAllBtn = updateAll.gameObject;
+    }
+
     static string ftpBase;
 
     class FtpBase : System.Net.IWebRequestCreate
@@ -274,6 +299,56 @@ public static class LibraryViews
             item.packNameText = Text(g);
             item.packEnabledToggle = Checkbox("Enabled", g.transform);
             item.packImage = Node("Image", g.transform, typeof(ArkenUIRawImage), typeof(TooltipTextObject)).GetComponent<ArkenUIRawImage>();
+            return g;
+        });
+
+        // The Launcher's pack store: a creator row (opens its nest of pack tiles below it, with the
+        // creator's install-all and update-all buttons), the nest, and a pack tile with its art, name,
+        // version, status, install, update, delete and store buttons and its progress bars.
+        Resources.Register("Prefabs/UI/Packs/ContentCreatorBtn", () =>
+        {
+            var g = Node("ContentCreatorBtn", null, typeof(PackCreatorUI));
+            var c = g.GetComponent<PackCreatorUI>();
+            c.myButton = TreeButton<DrasavoTextImageButton>("Creator", g.transform);
+            c.myButton.onClick.AddListener(c.Select);
+            c.openArrow = c.myButton.transform.Find("OpenIndicator");
+            var installAll = TextButton("InstallAll", g.transform);
+            installAll.onClick.AddListener(c.InstallAllFromCreator);
+            c.installAllPacksBtn = installAll.gameObject;
+            var updateAll = TextButton("UpdateAll", g.transform);
+            updateAll.onClick.AddListener(c.UpdateAllFromCreator);
+            c.updateAllPacksBtn = updateAll.gameObject;
+            return g;
+        });
+        Resources.Register("Prefabs/UI/Packs/ContentPackNest", () => Node("ContentPackNest", null, typeof(GridLayoutGroup)));
+        Resources.Register("Prefabs/UI/Packs/ContentPackBtn", () =>
+        {
+            var g = Node("ContentPackBtn", null, typeof(Image), typeof(PackUI));
+            var p = g.GetComponent<PackUI>();
+            p.myPackArt = Node("Art", g.transform, typeof(RawImage)).GetComponent<RawImage>();
+            p.packName = Node("Name", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+            p.packVersion = Node("Version", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+            p.packUpdateStatus = Node("UpdateStatus", g.transform, typeof(Image)).GetComponent<Image>();
+            p.packUpdateStatus.gameObject.SetActive(false);
+            var install = TextButton("Install", g.transform);
+            install.onClick.AddListener(p.Install);
+            p.packInstallButton = install.gameObject;
+            var update = TextButton("Update", g.transform);
+            update.onClick.AddListener(p.UpdatePack);
+            p.packUpdateButton = update.gameObject;
+            var delete = TextButton("Delete", g.transform);
+            delete.onClick.AddListener(p.DeletePack);
+            p.packDeleteButton = delete.gameObject;
+            var purchase = TextButton("Purchase", g.transform);
+            purchase.onClick.AddListener(purchase.gameObject.AddComponent<OpenURL>().GoToURL);
+            p.packPurchaseButton = purchase.gameObject;
+            p.packPurchaseButton.SetActive(false);
+            p.packUpdatingAnimation = Node("Updating", g.transform);
+            p.packUpdatingAnimation.SetActive(false);
+            p.topSlider = Slider("TopBar", g.transform);
+            p.topSlider.gameObject.SetActive(false);
+            p.bottomSlider = Slider("BottomBar", g.transform);
+            p.bottomSlider.gameObject.SetActive(false);
             return g;
         });
 

@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 using Crosstales.FB;
 using ICSharpCode.SharpZipLib.Zip;
@@ -38,99 +41,98 @@ namespace Tests.Arken.Library
         }
 
         /// <summary>
-        /// A tile of the Launcher's pack store for that pack, as the store's creator row makes it (the start builds no
-        /// pack store; the object holding the Launcher carries the scene's "Launcher" tag the tile looks for).
+        /// Packs a former run left in the Launcher's data folder: Ann's own Forest pack (with its Tiles folder), an
+        /// official Quavobex pack, and Bob's pack whose meta is broken.
         /// </summary>
-        static PackUI PackTile(LauncherRun run, PackInfo info)
+        static void LeavePacks(string folder)
         {
-            run.Get<global::Launcher>().gameObject.tag = "Launcher";
-            var tile = new GameObject("Pack").AddComponent<PackUI>();
-            tile.packName = new GameObject("Name").AddComponent<DrasavoText>();
-            tile.packVersion = new GameObject("Version").AddComponent<DrasavoText>();
-            tile.myPackArt = new GameObject("Art").AddComponent<RawImage>();
-            tile.packInstallButton = new GameObject("Install");
-            tile.packUpdateButton = new GameObject("Update");
-            tile.packDeleteButton = new GameObject("Delete");
-            tile.packPurchaseButton = new GameObject("Purchase", typeof(OpenURL));
-            tile.Initialize(info);
-            return tile;
+            string packs = Path.Combine(folder, "QuavobexData", "Packs");
+            foreach (var pack in new[] { new ArkenPackMeta("Forest", "Ann"), new ArkenPackMeta("Castle", "Quavobex") })
+            {
+                DrasavoImage image = new DrasavoImage();
+                image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
+                pack.SetImage(image);
+                pack.SetOfficial(pack.Creator == "Quavobex");
+                Directory.CreateDirectory(Path.Combine(packs, pack.Creator + pack.Name, "Tiles"));
+                using (FileStream f = File.Create(Path.Combine(packs, pack.Creator + pack.Name, pack.Name + ".rwmeta")))
+                    new BinaryFormatter().Serialize(f, pack);
+            }
+            Directory.CreateDirectory(Path.Combine(packs, "BobBroken"));
+            File.WriteAllText(Path.Combine(packs, "BobBroken", "Broken.rwmeta"), "not a pack");
         }
 
-        // library-24: PackUI's delete
-        [Fact]
-        public void DeletingAPackFromItsTileRemovesItsFolderOnceConfirmed()
+        static void Click(GameObject target)
         {
-            using (var run = new LauncherRun(online: false))
-            {
-                string pack = InstallLocationManager.PackPath("AnnForest");
-                Directory.CreateDirectory(pack + "Tiles");
-                File.WriteAllText(pack + "Forest.rwmeta", "");
-                PackUI tile = PackTile(run, new PackInfo("Forest", "Ann", "AnnForest", true, new Texture2D(2, 2)));
-                Assert.True(tile.packDeleteButton.activeSelf);
+            ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = 1 }, ExecuteEvents.pointerClickHandler);
+        }
 
-                tile.DeletePack();
+        /// <summary>
+        /// The tiles the Launcher's pack store shows under the creator's row once the owned products are known,
+        /// the row opened by a click where it is closed (its arrow turned).
+        /// </summary>
+        static List<PackUI> Tiles(LauncherRun run, string creator)
+        {
+            ContentPackPanel store = run.Get<ContentPackPanel>();
+            Assert.True(run.RunUntil(() => NetworkTest._testedConnection && (bool)typeof(PackAuthManager).GetField("productsKnown", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)));
+            EngineHost.RunFrames(3);
+            PackCreatorUI row = null;
+            Assert.True(run.RunUntil(() => (row = store.holder.GetComponentsInChildren<PackCreatorUI>().FirstOrDefault(r => r.myButton.Text == creator)) != null));
+            if (row.openArrow.localEulerAngles.z > 45)
+                Click(row.myButton.gameObject);
+            EngineHost.RunFrames(5);
+            return store.holder.GetComponentsInChildren<PackUI>().Where(t => creator == "Community Packs" ? t.MyPack.Custom : t.MyPack.Creator == creator).ToList();
+        }
+
+        // library-24: the store lists the own packs as community packs (the official one not), names the broken one;
+        // a pack's tile deletes it once confirmed
+        [Fact]
+        public void OwnPacksAreListedAsCommunityPacksAndDeletedFromTheirTileOnceConfirmed()
+        {
+            using (var run = new LauncherRun(online: false, prepare: LeavePacks))
+            {
+                List<PackUI> tiles = Tiles(run, "Community Packs");
+
+                Assert.Equal(new[] { "Ann/Forest" }, tiles.Select(t => t.MyPack.Creator + "/" + t.MyPack.Name));
+                Assert.Contains("BobBroken", Object.FindObjectOfType<AlertPrompt>().promptText.Text);
+                PackUI forest = tiles[0];
+                Assert.Equal("Ann", forest.packVersion.Text);
+                GameObject delete = forest.transform.Find("Delete").gameObject;
+                Assert.True(delete.activeSelf);
+
+                Click(delete);
                 Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
 
-                Assert.True(run.RunUntil(() => !tile.packDeleteButton.activeSelf));
-                Assert.False(Directory.Exists(pack));
+                Assert.True(run.RunUntil(() => !delete.activeSelf));
+                Assert.False(Directory.Exists(InstallLocationManager.PackPath("AnnForest")));
+                Assert.True(Directory.Exists(InstallLocationManager.PackPath("QuavobexCastle")));
             }
         }
 
-        // library-24: PackUI's install and update stay behind the licence
+        // library-24: an official pack not owned shows its downloaded art and its store page, and refuses to install
         [Fact]
         public void AnUnlicensedPacksTileShowsItsDownloadedArtButRefusesToInstall()
         {
-            using (var run = new LauncherRun())
+            using (var run = new LauncherRun(prepare: folder =>
             {
-                string art = Path.Combine(run.ServerData, "files", "content.example", "StoreContent", "Pack Images Square", "QuavobexCastle.jpg");
+                File.AppendAllText(Path.Combine(folder, "ServerData", "store-packs.txt"), "the castle|QuavobexCastle|Castle|Quavobex|https://store.example/castle\n");
+                string art = Path.Combine(folder, "ServerData", "files", "content.example", "StoreContent", "Pack Images Square", "QuavobexCastle.jpg");
                 Directory.CreateDirectory(Path.GetDirectoryName(art));
                 File.WriteAllBytes(art, new Texture2D(8, 4).EncodeToJPG());
+            }))
+            {
                 run.SignIn();
-                PackUI tile = PackTile(run, new PackInfo("Castle", "Quavobex", "QuavobexCastle"));
+                Assert.True(run.RunUntil(() => PackAuthManager.productsKnownOnline));
+                PackUI tile = Tiles(run, "Quavobex").Single(t => t.MyPack.Identifier == "QuavobexCastle");
 
                 Assert.True(run.RunUntil(() => tile.myPackArt.texture != null));
                 Assert.Equal(8, tile.myPackArt.texture.width);
                 Assert.False(tile.packInstallButton.activeSelf);
                 Assert.False(tile.packUpdateButton.activeSelf);
-                ExecuteEvents.Execute(tile.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = 1 }, ExecuteEvents.pointerClickHandler);
+                Assert.True(tile.packPurchaseButton.activeSelf);
+                Assert.Equal("https://store.example/castle", tile.packPurchaseButton.GetComponent<OpenURL>().url);
+                Click(tile.gameObject);
                 Assert.False(Directory.Exists(InstallLocationManager.PackPath("QuavobexCastle")));
                 Assert.DoesNotContain("QuavobexCastle", UpdateManager.installQueue);
-            }
-        }
-
-        // library-24: the installed custom packs as the Launcher's pack store lists them
-        [Fact]
-        public void InstalledCustomPacksAreListedAsCommunityPacksAndBrokenOnesNamed()
-        {
-            using (var run = new LauncherRun(online: false))
-            {
-                foreach (var pack in new[] { new ArkenPackMeta("Forest", "Ann"), new ArkenPackMeta("Castle", "Quavobex") })
-                {
-                    DrasavoImage image = new DrasavoImage();
-                    image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
-                    pack.SetImage(image);
-                    pack.SetOfficial(pack.Creator == "Quavobex");
-                    Directory.CreateDirectory(InstallLocationManager.PacksBasePath + pack.Creator + pack.Name);
-                    using (FileStream f = File.Create(InstallLocationManager.PacksBasePath + pack.Creator + pack.Name + "/" + pack.Name + ".rwmeta"))
-                        new BinaryFormatter().Serialize(f, pack);
-                }
-                Directory.CreateDirectory(InstallLocationManager.PacksBasePath + "BobBroken");
-                File.WriteAllText(InstallLocationManager.PacksBasePath + "BobBroken/Broken.rwmeta", "not a pack");
-                PackInfo[] listed = null;
-                PackInfoArrayEvent onListed = packs => listed = packs;
-                PackInfoManager.OnCustomPackInfoReturned += onListed;
-                try
-                {
-                    PackInfoManager.instance.GetAllCustomPacks();
-                }
-                finally
-                {
-                    PackInfoManager.OnCustomPackInfoReturned -= onListed;
-                }
-
-                Assert.Equal(new[] { "Ann/Forest" }, System.Linq.Enumerable.Select(listed, p => p.Creator + "/" + p.Name));
-                Assert.True(listed[0].Custom);
-                Assert.Contains("BobBroken", Object.FindObjectOfType<AlertPrompt>().promptText.Text);
             }
         }
     }
