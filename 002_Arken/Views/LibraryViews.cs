@@ -29,7 +29,9 @@ public static class LibraryViews
 
     /// <summary>
     /// The library's objects of the main scene: the desktop drop hook and its importer, which
-    /// looks for the drop target under the main canvas's raycaster. With ARKEN_FTP_BASE set
+    /// looks for the drop target under the main canvas's raycaster; the map export panel in the
+    /// export widget; in the side menu, the content export panel, the autosave list and the
+    /// community upload. With ARKEN_FTP_BASE set
     /// (e.g. ftp://127.0.0.1:2121), the community map upload's ftp://HOST/PATH goes to
     /// ARKEN_FTP_BASE/HOST/PATH.
     /// </summary>
@@ -45,6 +47,72 @@ public static class LibraryViews
         WidgetManager widgets = canvas.GetComponentInChildren<WidgetManager>(true);
         if (widgets != null)
             UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/Widgets/Export"), widgets.exportWidget.transform).SetActive(true);
+
+        // The side menu's panels (each copy's, while the scene holds a second copy of the menu).
+        foreach (var menu in UnityEngine.Object.FindObjectsOfType<CartographerTierMenuActivation>())
+            AddToSideMenu(menu);
+    }
+
+    static void AddToSideMenu(CartographerTierMenuActivation menu)
+    {
+        // The content export panel (Content - Export): the rows of the files to export, which
+        // library items are dropped on ("ContentPanel-Content-ArkenExport"), the drop box, the
+        // name, the linked-content option and its buttons.
+        Transform panel = menu.t2ContentExport.objs[0].transform;
+        var export = panel.gameObject.AddComponent<ContentExportPanel>();
+        export.contentHolder = Node("ContentPanel-Content-ArkenExport", panel, typeof(Image), typeof(VerticalLayoutGroup)).transform;
+        export.contentDropBox = Node("DropBox", panel, typeof(DrasavoUIImage), typeof(ArkenDropContentBox)).GetComponent<ArkenDropContentBox>();
+        export.contentDropBox.allowedContent = new List<string>();
+        export.contentDropBox.oneItemOnly = false;
+        export.contentDropBox.dropBoxImg = export.contentDropBox.GetComponent<DrasavoUIImage>();
+        export.contentDropBox.myText = Text(export.contentDropBox.gameObject);
+        export.exportNameField = TextField("ExportName", panel);
+        export.linkContentAutomatically = Checkbox("LinkContentAutomatically", panel);
+        TextButton("FindLinkedContent", panel).onClick.AddListener(export.FindLinkedContent);
+        TextButton("RemoveAll", panel).onClick.AddListener(export.RemoveAllFiles);
+        TextButton("ExportAsFolder", panel).onClick.AddListener(export.ExportAsFolder);
+        TextButton("ExportAsArkenpack", panel).onClick.AddListener(export.ExportAsArkenpack);
+
+        // The autosaved maps, listed in the maps menu (Maps - New Map) beside the new map.
+        Transform maps = menu.t2MapsNewMap.objs[0].transform;
+        var autosaves = Node("AutosaveList", maps, typeof(AutosaveList)).GetComponent<AutosaveList>();
+        autosaves.holder = Node("Autosaves", autosaves.transform, typeof(VerticalLayoutGroup)).transform;
+
+        // The community upload of the open map (Export Map - Export): the accept box enables the
+        // upload button.
+        Transform mapExport = menu.t2MapExport.objs[0].transform;
+        var upload = Node("CommunityUpload", mapExport, typeof(CommunityUpload)).GetComponent<CommunityUpload>();
+        upload.statusText = Text(upload.gameObject);
+        upload.progressSlider = Slider("Progress", upload.transform);
+        upload.acceptCheckbox = Checkbox("Accept", upload.transform);
+        upload.acceptCheckbox.onValueChanged.AddListener(upload.SetAccept);
+        upload.uploadButton = TextButton("Upload", upload.transform);
+        upload.uploadButton.onClick.AddListener(upload.StartMapUpload);
+    }
+
+    /// <summary>
+    /// The Launcher's pack store: the "CONTENT PACKS" section of the main window (as the Launcher's
+    /// own prompts name it) with its install-all and update-all buttons, one row per creator and a
+    /// tile per pack from the prefabs the scene's object references hold. A tile finds the Launcher
+    /// by the "Launcher" tag of the object holding it; the pack image queue checks cached art.
+    /// </summary>
+    public static void AddToLauncherScene(GameObject managers, Transform mainCanvas)
+    {
+        managers.tag = "Launcher";
+        managers.AddComponent<PackImageQueue>();
+        GameObjectReference references = managers.GetComponent<GameObjectReference>();
+        references.contentCreatorBtn = Resources.Load<GameObject>("Prefabs/UI/Packs/ContentCreatorBtn");
+        references.contentPackNest = Resources.Load<GameObject>("Prefabs/UI/Packs/ContentPackNest");
+        references.contentPackBtn = Resources.Load<GameObject>("Prefabs/UI/Packs/ContentPackBtn");
+
+        var packs = Node("ContentPacks", mainCanvas, typeof(ContentPackPanel)).GetComponent<ContentPackPanel>();
+        packs.holder = Node("Creators", packs.transform, typeof(VerticalLayoutGroup)).transform;
+        var installAll = TextButton("InstallAll", packs.transform);
+        installAll.onClick.AddListener(packs.InstallAllAvailablePacks);
+        packs.installAllBtn = installAll.gameObject;
+        var updateAll = TextButton("UpdateAll", packs.transform);
+        updateAll.onClick.AddListener(packs.UpdateAllAvailablePacks);
+        packs.updateAllBtn = updateAll.gameObject;
     }
 
     static string ftpBase;
@@ -86,6 +154,10 @@ public static class LibraryViews
             e.clearSelectionButton.GetComponent<TextButton>().onClick.AddListener(e.CancelSelection);
             e.exportButton = TextButton("Export", g.transform);
             e.exportButton.onClick.AddListener(e.ExportMap);
+            // One button per export category ExportUI knows.
+            Transform categories = Node("Categories", g.transform).transform;
+            foreach (string category in new[] { "Image", "Video", "PDF", "UVTT", "VTT" })
+                TextButton(category, categories).onClick.AddListener(() => e.SetExportCategory(category));
             e.ppiInput = TextField("PPI", options);
             e.secondsField = TextField("Seconds", e.videoSettings.transform);
             e.paperMarginWidthInput = TextField("PaperMargin", e.pdfSettings.transform);
@@ -99,7 +171,8 @@ public static class LibraryViews
                 e.vttPlatformDropdown.options.Add(new TMP_Dropdown.OptionData(platform));
             e.vttPlatformDropdown.onValueChanged.AddListener(e.SetVTTExportType);
             e.foundryModuleOption = Dropdown("FoundryModuleVersion", e.foundryVTTOptions[0].transform);
-            e.foundryModuleOption.options = new List<TMP_Dropdown.OptionData> { new TMP_Dropdown.OptionData("v10"), new TMP_Dropdown.OptionData("v11") };
+            // ExportUI reads 0 as the v11 module, 1 as v10.
+            e.foundryModuleOption.options = new List<TMP_Dropdown.OptionData> { new TMP_Dropdown.OptionData("v11"), new TMP_Dropdown.OptionData("v10") };
             foreach (string toggle in new[] { "exportGridToggle", "exportHiddenToggle", "exportTokensToggle", "exportOnlyThisLevelToggle", "exportLightingToggle", "exportDropShadowsToggle", "exportUpperLevelShadowsToggle", "foundryModuleExportToggle", "showFileAfterExportToggle" })
                 typeof(ExportUI).GetField(toggle).SetValue(e, Checkbox(toggle, options));
             foreach (string text in new[] { "selectionWidthText", "selectionHeightText", "selectedSquaresWidth", "selectedSquaresHeight", "pageUsageText", "exportStatusText" })
@@ -119,7 +192,13 @@ public static class LibraryViews
             p.visualUnderscoreOptions = Node("VisualUnderscoreOptions", g.transform);
             p.audioOptions = Node("AudioOptions", g.transform);
             p.audioUnderscoreOptions = Node("AudioUnderscoreOptions", g.transform);
+            // The underscore choices: name_N files as 1 separate files (the default), 2 one file's
+            // frames or tracks.
             p.visualMediaUnderscoreDefaultCheckbox = Checkbox("UnderscoreDefault", p.visualUnderscoreOptions.transform);
+            p.visualMediaUnderscoreDefaultCheckbox.onValueChanged.AddListener(on => { if (on) p.SetVisualMediaUnderscoreSetting(1); });
+            Checkbox("UnderscoreSameFile", p.visualUnderscoreOptions.transform).onValueChanged.AddListener(on => { if (on) p.SetVisualMediaUnderscoreSetting(2); });
+            Checkbox("AudioUnderscoreDefault", p.audioUnderscoreOptions.transform).onValueChanged.AddListener(on => { if (on) p.SetAudioUnderscoreSetting(1); });
+            Checkbox("AudioUnderscoreSameFile", p.audioUnderscoreOptions.transform).onValueChanged.AddListener(on => { if (on) p.SetAudioUnderscoreSetting(2); });
             p.deleteOriginalFileToggle = Checkbox("DeleteOriginal", p.generalImportOptions.transform);
             // The choices, one checkbox each: visual media as 1 map assets, 2 maps, 3 tokens,
             // 4 encyclopedia media; audio as 1 sound effects, 2 songs.
@@ -160,7 +239,10 @@ public static class LibraryViews
                 v.myContentImg = Node("Image", Node("Frame", g.transform).transform, typeof(RawImage)).GetComponent<RawImage>();
                 v.contentTypeImg = Node("Type", g.transform, typeof(Image), typeof(TooltipTextObject)).GetComponent<Image>();
                 v.contentTypeIcon = v.contentTypeImg.gameObject;
-                v.playStopBtn = Node("PlayStop", g.transform, typeof(DrasavoUIImage)).GetComponent<DrasavoUIImage>();
+                v.playStopBtn = Node("PlayStop", g.transform, typeof(DrasavoUIImage), typeof(Button)).GetComponent<DrasavoUIImage>();
+                v.playStopBtn.GetComponent<Button>().targetGraphic = v.playStopBtn;
+                v.playStopBtn.GetComponent<Button>().onClick.AddListener(v.ActivateFromButton);
+                TextButton("Star", g.transform).onClick.AddListener(v.ToggleStar);
                 return g;
             });
         Resources.Register("Prefabs/UI/Files/FileIconButton", () =>
@@ -220,6 +302,56 @@ public static class LibraryViews
             return g;
         });
 
+        // The Launcher's pack store: a creator row (opens its nest of pack tiles below it, with the
+        // creator's install-all and update-all buttons), the nest, and a pack tile with its art, name,
+        // version, status, install, update, delete and store buttons and its progress bars.
+        Resources.Register("Prefabs/UI/Packs/ContentCreatorBtn", () =>
+        {
+            var g = Node("ContentCreatorBtn", null, typeof(PackCreatorUI));
+            var c = g.GetComponent<PackCreatorUI>();
+            c.myButton = TreeButton<DrasavoTextImageButton>("Creator", g.transform);
+            c.myButton.onClick.AddListener(c.Select);
+            c.openArrow = c.myButton.transform.Find("OpenIndicator");
+            var installAll = TextButton("InstallAll", g.transform);
+            installAll.onClick.AddListener(c.InstallAllFromCreator);
+            c.installAllPacksBtn = installAll.gameObject;
+            var updateAll = TextButton("UpdateAll", g.transform);
+            updateAll.onClick.AddListener(c.UpdateAllFromCreator);
+            c.updateAllPacksBtn = updateAll.gameObject;
+            return g;
+        });
+        Resources.Register("Prefabs/UI/Packs/ContentPackNest", () => Node("ContentPackNest", null, typeof(GridLayoutGroup)));
+        Resources.Register("Prefabs/UI/Packs/ContentPackBtn", () =>
+        {
+            var g = Node("ContentPackBtn", null, typeof(Image), typeof(PackUI));
+            var p = g.GetComponent<PackUI>();
+            p.myPackArt = Node("Art", g.transform, typeof(RawImage)).GetComponent<RawImage>();
+            p.packName = Node("Name", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+            p.packVersion = Node("Version", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+            p.packUpdateStatus = Node("UpdateStatus", g.transform, typeof(Image)).GetComponent<Image>();
+            p.packUpdateStatus.gameObject.SetActive(false);
+            var install = TextButton("Install", g.transform);
+            install.onClick.AddListener(p.Install);
+            p.packInstallButton = install.gameObject;
+            var update = TextButton("Update", g.transform);
+            update.onClick.AddListener(p.UpdatePack);
+            p.packUpdateButton = update.gameObject;
+            var delete = TextButton("Delete", g.transform);
+            delete.onClick.AddListener(p.DeletePack);
+            p.packDeleteButton = delete.gameObject;
+            var purchase = TextButton("Purchase", g.transform);
+            purchase.onClick.AddListener(purchase.gameObject.AddComponent<OpenURL>().GoToURL);
+            p.packPurchaseButton = purchase.gameObject;
+            p.packPurchaseButton.SetActive(false);
+            p.packUpdatingAnimation = Node("Updating", g.transform);
+            p.packUpdatingAnimation.SetActive(false);
+            p.topSlider = Slider("TopBar", g.transform);
+            p.topSlider.gameObject.SetActive(false);
+            p.bottomSlider = Slider("BottomBar", g.transform);
+            p.bottomSlider.gameObject.SetActive(false);
+            return g;
+        });
+
         // Showing content to players: the window on the player screen, the list window and its rows.
         Resources.Register("Prefabs/UI/Windows/PlayerImageWindow", () =>
         {
@@ -275,6 +407,7 @@ public static class LibraryViews
             var g = Node("ContentLibraryFolderButton", null, typeof(ContentLibraryFolderShortcut), typeof(TooltipTextObject));
             var s = g.GetComponent<ContentLibraryFolderShortcut>();
             s.myBtn = TextButton("Button", g.transform);
+            s.myBtn.onClick.AddListener(s.FolderSelected);
             s.hoverText = g.GetComponent<TooltipTextObject>();
             return g;
         });
@@ -359,8 +492,20 @@ public static class LibraryViews
             b.prevButton.onClick.AddListener(b.GoToPreviousFolder);
             b.nextButton = TextButton("Next", g.transform);
             b.nextButton.onClick.AddListener(b.GoToNextFolder);
+            TextButton("Up", g.transform).onClick.AddListener(b.GoUpOneFolder);
             b.newFolderButton = TextButton("NewFolder", g.transform);
             b.newFolderButton.gameObject.AddComponent<TooltipTextObject>();
+            b.newFolderButton.onClick.AddListener(b.CreateNewFolder);
+            TextButton("IconView", g.transform).onClick.AddListener(b.SetIconView);
+            TextButton("ListView", g.transform).onClick.AddListener(b.SetListView);
+            TextButton("SizeUp", g.transform).onClick.AddListener(b.SizeUp);
+            TextButton("SizeDown", g.transform).onClick.AddListener(b.SizeDown);
+            // The sort header of the browser's one order, "Name", with its direction arrow.
+            var sort = TextButton("SortName", g.transform).gameObject.AddComponent<FilePanelOrdering>();
+            sort.order = "Name";
+            sort.orderEnabled = Node("Arrow", sort.transform);
+            sort.myPanelWithInterface = g;
+            sort.GetComponent<TextButton>().onClick.AddListener(sort.FilterPressed);
             b.copyBtn = TextButton("Copy", g.transform);
             b.copyBtn.onClick.AddListener(b.CopySelectedFiles);
             b.cutBtn = TextButton("Cut", g.transform);
@@ -376,11 +521,27 @@ public static class LibraryViews
             b.fileSelectionButton.GetComponent<TextButton>().onClick.AddListener(b.SelectContent);
             b.importingHeader = Node("ImportingHeader", g.transform);
             b.importingDivider = Node("ImportingDivider", g.transform);
+            // The import buttons of the open folder: its files, or a PNG sequence (media folders).
+            foreach (bool png in new[] { false, true })
+            {
+                var importButton = TextButton(png ? "ImportPNGSequence" : "Import", g.transform);
+                importButton.gameObject.AddComponent<TooltipTextObject>();
+                var import = importButton.gameObject.AddComponent<ImportContentToLibrary>();
+                import.browser = b;
+                import.myBtn = importButton;
+                import.importingHeader = b.importingHeader;
+                import.importingDivider = b.importingDivider;
+                import.pngImport = png;
+                importButton.onClick.AddListener(png ? import.SelectPNGFilesToImport : import.SelectFilesForImport);
+            }
             var shortcuts = Node("Shortcuts", g.transform, typeof(ContentLibraryShortcutPanel)).GetComponent<ContentLibraryShortcutPanel>();
+            // The shortcut side bar, left of the content.
+            shortcuts.transform.localPosition = new Vector3(-600, 0, 0);
             shortcuts.holder = Node("Holder", shortcuts.transform).transform;
             shortcuts.browser = b;
-            shortcuts.dropBox = Node("DropBox", shortcuts.transform, typeof(ArkenDropContentBox)).GetComponent<ArkenDropContentBox>();
-            shortcuts.dropBox.dropBoxImg = Node("Image", shortcuts.dropBox.transform, typeof(DrasavoUIImage)).GetComponent<DrasavoUIImage>();
+            // The box's image is on the box, so a drop hits the object holding ArkenDropContentBox.
+            shortcuts.dropBox = Node("DropBox", shortcuts.transform, typeof(DrasavoUIImage), typeof(ArkenDropContentBox)).GetComponent<ArkenDropContentBox>();
+            shortcuts.dropBox.dropBoxImg = shortcuts.dropBox.GetComponent<DrasavoUIImage>();
             shortcuts.dropBox.myText = Text(shortcuts.dropBox.gameObject);
             shortcuts.dropBox.allowedContent = new List<string> { FilesManager.TypeNiceName(typeof(ArkenFolderIconButton).ToString()).ToLower() };
             b.shortcutPanel = shortcuts;
