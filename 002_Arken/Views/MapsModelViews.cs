@@ -36,7 +36,12 @@ public static class MapsModelViews
         Resources.Register("Prefabs/Map/IsoTile", () => Node("IsoTile", typeof(MeshFilter), typeof(MeshRenderer)));
         Resources.Register("Prefabs/Map/MapBrushCap", () => Node("MapBrushCap", typeof(MeshFilter), typeof(MeshRenderer)));
         Resources.Register("Prefabs/Map/MapGhostBrush", () => Node("MapGhostBrush", typeof(MeshFilter), typeof(MeshRenderer)));
-        Resources.Register("Prefabs/Map/MapGenericGhostBrush", () => Node("MapGenericGhostBrush", typeof(LineRenderer)));
+        Resources.Register("Prefabs/Map/MapGenericGhostBrush", () =>
+        {
+            var g = Node("MapGenericGhostBrush", typeof(LineRenderer));
+            g.GetComponent<LineRenderer>().positionCount = 2; // the brush dot: both ends at the cursor
+            return g;
+        });
         Resources.Register("Prefabs/Map/MapGhostWall", () =>
         {
             var g = Node("MapGhostWall", typeof(LineRenderer));
@@ -93,6 +98,12 @@ public static class MapsModelViews
             p.mapDescriptionField = CoreViews.Node("Description", details.transform, typeof(DrasavoInputField)).GetComponent<DrasavoInputField>();
             p.mapDescriptionField.onEndEdit.AddListener(p.SetDescription);
             CoreViews.TextButton("Open", details.transform).onClick.AddListener(p.OpenSelectedMap);
+            return g;
+        });
+        Resources.Register("Prefabs/UI/Windows/Asset Browser", () =>
+        {
+            var g = CoreViews.Window("Asset Browser", "asset browser");
+            FillAssetBrowser(g.transform);
             return g;
         });
         Resources.Register("Prefabs/Map/UI/MissingContentButton", () =>
@@ -159,6 +170,10 @@ public static class MapsModelViews
         menu.closeBtn = MenuButton("Close", menuObject.transform);
         menu.forwardBtn = MenuButton("Forward", menuObject.transform);
         menu.backBtn = MenuButton("Back", menuObject.transform);
+        menu.quickAccessShortcutBtn.onClick.AddListener(menu.ToggleMenu);
+        menu.closeBtn.onClick.AddListener(menu.CloseAllMenus);
+        menu.forwardBtn.onClick.AddListener(menu.ForwardOneMenu);
+        menu.backBtn.onClick.AddListener(menu.BackOneMenu);
         foreach (System.Reflection.FieldInfo tabField in typeof(CartographerTierMenuActivation).GetFields())
         {
             if (tabField.FieldType != typeof(SwapTabsWithGroup))
@@ -169,8 +184,341 @@ public static class MapsModelViews
             panel.SetActive(false);
             tab.objs = new System.Collections.Generic.List<GameObject> { panel };
             tabField.SetValue(menu, tab);
+            // A first-tier tab opens its menu by its place in T1Menus (OpenT1Menu takes the int a
+            // UI event passes); a second-tier tab opens as its "Menu - …" hotkey does.
+            if (tab.buttonGroup == "t1")
+            {
+                int t1 = (int)Enum.Parse(typeof(CartographerTierMenuActivation.T1Menus), tabField.Name.Substring(2));
+                tab.GetComponent<DrasavoButton>().onClick.AddListener(() => menu.OpenT1Menu(t1));
+            }
+            else if (tabField.Name == "t2MapsNewMap")
+                tab.GetComponent<DrasavoButton>().onClick.AddListener(tab.gameObject.AddComponent<NewMapBtn>().OpenNewMapPanel);
+            else
+            {
+                string command = MenuCommands[tabField.Name];
+                tab.GetComponent<DrasavoButton>().onClick.AddListener(() => menu.ExternalMenuOpen(command));
+            }
         }
+        MapsPanel(menu.t1Maps.objs[0].transform, maps);
+        NewMapPanel(menu.t2MapsNewMap.objs[0].transform);
+        MapBuildingPanel(menu.t1MapBuilding.objs[0].transform);
+        AssetsPanel(menu.t2MapBuildingAssets.objs[0].transform);
+        TextPanel(menu.t2MapBuildingText.objs[0].transform);
+        var colour = menu.t2MapBuildingColour.objs[0].AddComponent<FlatColourPlacementPanel>();
+        colour.flatColourSelector = ColourSwatch("Colour", colour.transform, colour.StartFlatColourSelection);
+        BarrierPanel(menu.t2MapBuildingBarrier.objs[0].transform);
+        menu.t2MapBuildingEyedropper.objs[0].AddComponent<EyedropperPlacementPanel>();
+        LayeringPanels(menu.t2LayerLayering.objs[0].transform, menu.t2LayerStack.objs[0].transform);
+        MapToolsPanels(menu);
         menuObject.SetActive(true);
+
+        // Clicks on the map select, drag and cycle through the objects under the cursor.
+        new GameObject("MapRaycast").AddComponent<MapRaycast>();
+    }
+
+    /// <summary>The "Menu - …" command each second-tier tab opens (CartographerTierMenuActivation.ProcessHotkey).</summary>
+    static readonly System.Collections.Generic.Dictionary<string, string> MenuCommands = new System.Collections.Generic.Dictionary<string, string>
+    {
+        { "t2MapBuildingAssets", "Menu - Builder - Assets" }, { "t2MapBuildingText", "Menu - Builder - Text" },
+        { "t2MapBuildingShadows", "Menu - Builder - Shadows" }, { "t2MapBuildingColour", "Menu - Builder - Colour" },
+        { "t2MapBuildingLight", "Menu - Builder - Light" }, { "t2MapBuildingBarrier", "Menu - Builder - Barrier" },
+        { "t2MapBuildingBlur", "Menu - Builder - Blur" }, { "t2MapBuildingEyedropper", "Menu - Builder - Eyedropper" },
+        { "t2CustomizeTransforms", "Menu - Customize - Transforms" }, { "t2CustomizeColour", "Menu - Customize - Colour" },
+        { "t2CustomizeBlocking", "Menu - Customize - Blocking" }, { "t2CustomizeLine", "Menu - Customize - Line" },
+        { "t2CustomizeTile", "Menu - Customize - Tile" }, { "t2CustomizeText", "Menu - Customize - Text" },
+        { "t2CustomizeBlur", "Menu - Customize - Blur" }, { "t2CustomizeLight", "Menu - Customize - Light" },
+        { "t2CustomizeVideo", "Menu - Customize - Video" }, { "t2CustomizeAmbience", "Menu - Customize - Ambience" },
+        { "t2CustomizeAnimation", "Menu - Customize - Animation" }, { "t2CustomizeEffects", "Menu - Customize - Effects" },
+        { "t2CustomizeContentLink", "Menu - Customize - Content Link" }, { "t2CustomizeGroup", "Menu - Customize - Group" },
+        { "t2CustomizeGridScaling", "Menu - Customize - Grid Scaling" }, { "t2CustomizeShadows", "Menu - Customize - Shadows" },
+        { "t2LayerLayering", "Menu - Layering - Layering" }, { "t2LayerStack", "Menu - Layering - Layer Stack" },
+        { "t2MapToolsMapInfo", "Menu - Map Tools - Map Info" }, { "t2MapToolsGrid", "Menu - Map Tools - Grid" },
+        { "t2MapToolsMapBackground", "Menu - Map Tools - Map Background" }, { "t2MapToolsTimeOfDay", "Menu - Map Tools - Time of Day" },
+        { "t2MapToolsBookmarks", "Menu - Map Tools - Bookmarks" }, { "t2MapToolsLockedContent", "Menu - Map Tools - Locked Content" },
+        { "t2MapToolsMapRotation", "Menu - Map Tools - Map Rotation" }, { "t2MapToolsMissingAssets", "Menu - Map Tools - Missing Assets" },
+        { "t2MapToolsOptimise", "Menu - Map Tools - Optimise" }, { "t2LivePlayTokens", "Menu - Live Play - Tokens" },
+        { "t2LivePlayDice", "Menu - Live Play - Dice" }, { "t2LivePlayPlayerScreen", "Menu - Live Play - Player Screen" },
+        { "t2LivePlayFogOfWar", "Menu - Live Play - Fog Of War" }, { "t2LivePlayPing", "Menu - Live Play - Ping" },
+        { "t2LivePlayMeasurement", "Menu - Live Play - Measurement" }, { "t2LivePlayTouchSettings", "Menu - Live Play - Touch" },
+        { "t2ContentExport", "Menu - Content - Export" }, { "t2ContentPacks", "Menu - Content - Packs" },
+        { "t2ContentIndex", "Menu - Content - Index" }, { "t2MapExport", "Menu - Export - Export" },
+        { "t2SettingsAccessibility", "Menu - Settings - Accessibility" }, { "t2SettingsDisplay", "Menu - Settings - Display" },
+        { "t2SettingsHotkey", "Menu - Settings - Hotkeys" }, { "t2SettingsMap", "Menu - Settings - Map" },
+        { "t2SettingsQuality", "Menu - Settings - Performance" }, { "t2SettingsWidget", "Menu - Settings - Widgets" },
+        { "t2SettingsAutosave", "Menu - Settings - Autosave" }, { "t2SettingsDefaultIconColour", "Menu - Settings - Icon Colour" },
+        { "t2SettingsNotes", "Menu - Settings - Notes" }, { "t2SettingsLayering", "Menu - Settings - Layering" },
+        { "t2SettingsLighting", "Menu - Settings - Lighting" }, { "t2SettingsIndicators", "Menu - Settings - Indicators" },
+        { "t2SettingsQuickAccess", "Menu - Settings - Quick Access" }, { "t2SettingsAudio", "Menu - Settings - Audio" },
+        { "t2SettingsURI", "Menu - Settings - URI" },
+    };
+
+    /// <summary>
+    /// The Maps tab: a blank map, the map browser, save, unload and the map import.
+    /// </summary>
+    static void MapsPanel(Transform panel, MapManagerUpgrade maps)
+    {
+        Button("BlankMap", panel, maps.NewMapPublic);
+        var browser = Button("MapBrowser", panel, null);
+        var open = browser.gameObject.AddComponent<OpenWindow>();
+        open.windowName = "Map Browser";
+        browser.onClick.AddListener(open.Open);
+        var save = Button("SaveMap", panel, null);
+        save.interactable = false;
+        save.onClick.AddListener(save.gameObject.AddComponent<SaveMapButton>().Pressed);
+        Button("UnloadMap", panel, null).onClick.AddListener(panel.gameObject.AddComponent<UnloadMap>().Unload);
+        Button("ImportMap", panel, null).onClick.AddListener(panel.gameObject.AddComponent<ImportMapBtn>().SelectFilesForImport);
+    }
+
+    /// <summary>The New Map tab: the map's name, grid, background, time of day, drop shadows and boundary, and Create.</summary>
+    static void NewMapPanel(Transform panel)
+    {
+        var p = panel.gameObject.AddComponent<NewMapPanel>();
+        p.mapNameField = Field("MapName", panel);
+        p.createMapBtn = Button("CreateMap", panel, p.CreateMap);
+        p.noGridBtn = Button("NoGrid", panel, () => p.SetGridShape(-1));
+        p.squareGridBtn = Button("SquareGrid", panel, () => p.SetGridShape(0));
+        p.hexGridBtn = Button("HexGrid", panel, () => p.SetGridShape(1));
+        p.isoGridBtn = Button("IsoGrid", panel, () => p.SetGridShape(2));
+        p.gridStyleDropdown = LibraryViews.Dropdown("GridStyle", panel);
+        foreach (string style in new[] { "Full", "Half", "Dot", "None" })
+            p.gridStyleDropdown.options.Add(new TMP_Dropdown.OptionData(style));
+        p.gridOpacitySlider = CoreViews.Slider("GridOpacity", panel);
+        p.gridColorSelector = ColourSwatch("GridColour", panel, p.SelectGridColour);
+        p.mapBGColorSelector = ColourSwatch("BackgroundColour", panel, p.SelectMapBGColour);
+        p.timeOfDaySlider = CoreViews.Slider("TimeOfDay", panel);
+        p.timeOfDaySlider.maxValue = 24f;
+        p.mapBGTextureDropdown = LibraryViews.Dropdown("BackgroundTexture", panel);
+        p.mapBGTextureDropdown.options.Add(new TMP_Dropdown.OptionData("None"));
+        p.mapBGTextureDropdown.options.Add(new TMP_Dropdown.OptionData("Grass1"));
+        p.useDropShadowsCheckbox = Checkbox("UseDropShadows", panel, null);
+        p.preDefinedMapSizeSelectionText = CoreViews.TextButton("MapBoundary", panel);
+        p.preDefinedMapSizeSelectionText.onClick.AddListener(p.ChangeDefaultMapBarrierSize);
+        Button("SaveAsDefault", panel, p.SaveAsDefault);
+        Button("ResetDefaults", panel, p.ResetDefaultSettings);
+    }
+
+    /// <summary>The Map Building tab: the eraser, whose button opens its panel of what it erases.</summary>
+    static void MapBuildingPanel(Transform panel)
+    {
+        var eraser = Button("Eraser", panel, null).gameObject.AddComponent<EraserButton>();
+        eraser.eraserPanel = CoreViews.Node("EraserPanel", panel);
+        eraser.eraserPanel.SetActive(false);
+        eraser.GetComponent<DrasavoButton>().onClick.AddListener(eraser.ButtonPressed);
+        foreach (MapOptions.EraserOptions option in new[] { MapOptions.EraserOptions.Tiles, MapOptions.EraserOptions.Objects, MapOptions.EraserOptions.Repeatables, MapOptions.EraserOptions.Barriers })
+        {
+            var o = Checkbox(option.ToString(), eraser.eraserPanel.transform, null).gameObject.AddComponent<EraserOption>();
+            o.option = option;
+            o.GetComponent<Toggle>().onValueChanged.AddListener(o.Pressed);
+        }
+    }
+
+    /// <summary>
+    /// The Assets tab: the button that opens the content browser (the "Asset Browser" window, or
+    /// the docked panel when docking is chosen), and the content link options tokens are placed with.
+    /// </summary>
+    static void AssetsPanel(Transform panel)
+    {
+        panel.gameObject.AddComponent<AssetPlacementPanel>();
+        var button = Button("AssetBrowser", panel, null);
+        var window = button.gameObject.AddComponent<OpenWindow>();
+        window.windowName = "Asset Browser";
+        var open = button.gameObject.AddComponent<OpenContentSelectionPanel>();
+        open.buttonFade = button.gameObject.AddComponent<SidePanelButtonFade>();
+        open.dockedPanel = AssetBrowser(CoreViews.Node("DockedAssetBrowser", panel).transform).gameObject;
+        open.dockedPanel.SetActive(false);
+        open.dockedPanelWindowButtons = CoreViews.Node("DockedWindowButtons", panel);
+        open.dockedPanelWindowButtons.SetActive(false);
+        open.assetBrowserWindow = open.dockedPanel.GetComponent<ArkenWindowUI>();
+        button.onClick.AddListener(open.Open);
+
+        var links = CoreViews.Node("ContentLinkPlacement", panel).AddComponent<ContentLinkPlacementPanel>();
+        links.gameObject.SetActive(false);
+        links.contentLinkType = LibraryViews.Dropdown("CustomPresets", links.transform);
+        links.contentLinkType.onValueChanged.AddListener(links.ContentTypeSelected);
+        links.genericItemDropdown = LibraryViews.Dropdown("GenericItems", links.transform);
+        foreach (string item in new[] { "Item", "Weapon", "Armour" })
+            links.genericItemDropdown.options.Add(new TMP_Dropdown.OptionData(item));
+        links.genericItemDropdown.onValueChanged.AddListener(links.GenericItemSelected);
+        links.genericTokenDropdown = LibraryViews.Dropdown("GenericTokens", links.transform);
+        links.genericTokenDropdown.options.Add(new TMP_Dropdown.OptionData("Token"));
+        links.genericTokenDropdown.onValueChanged.AddListener(links.SystemTokenSelected);
+        Button("EmptyTokenPreset", links.transform, links.EmptyTokenPreset);
+        Button("GenericItemPreset", links.transform, links.GenericItemSelected);
+        Button("GenericTokenPreset", links.transform, links.GenericTokenSelected);
+        Button("CustomNotePreset", links.transform, links.GenericCustomSelected);
+        links.gameObject.SetActive(true);
+    }
+
+    /// <summary>
+    /// The content browser (window "Asset Browser" and the docked panel alike): the media folder
+    /// tree, and the chosen folder's content as buttons that pick it, with its search field.
+    /// </summary>
+    static ArkenWindowUI AssetBrowser(Transform g)
+    {
+        var w = g.gameObject.AddComponent<ArkenWindowUI>();
+        w.windowName = "Asset Browser";
+        w.windowType = "asset browser";
+        w.minSize = new System.Collections.Generic.List<Vector2> { new Vector2(200, 200), new Vector2(300, 300), new Vector2(400, 400), new Vector2(500, 500) };
+        w.defaultSize = new System.Collections.Generic.List<Vector2> { new Vector2(400, 300), new Vector2(600, 450), new Vector2(800, 600), new Vector2(1000, 750) };
+        w.headerText = CoreViews.Text(g.gameObject);
+        w.headerIcon = CoreViews.Node("Icon", g, typeof(ArkenUIRawImage)).GetComponent<ArkenUIRawImage>();
+        w.fullscreenImage = CoreViews.Node("Fullscreen", g, typeof(ArkenUIImage), typeof(TooltipTextObject)).GetComponent<ArkenUIImage>();
+        w.resizer = CoreViews.Node("Resizer", g).GetComponent<RectTransform>();
+        w.resizerIcon = CoreViews.Node("ResizerIcon", w.resizer, typeof(ArkenUIImage)).GetComponent<ArkenUIImage>();
+        FillAssetBrowser(g);
+        return w;
+    }
+
+    static void FillAssetBrowser(Transform g)
+    {
+        var menu = g.gameObject.AddComponent<CartographerContentSelectionMenu>();
+        menu.folderArea = CoreViews.Node("Folders", g).transform;
+        var content = CoreViews.Node("Content", g);
+        var p = menu.selectionPanel = content.AddComponent<CartographerContentSelectionPanel>();
+        p.searchField = Field("Search", content.transform);
+        p.searchField.onEndEdit.AddListener(p.SetSearchText);
+        p.searchingStatusText = CoreViews.Node("Status", content.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
+        p.scrollbar = CoreViews.Node("Scrollbar", content.transform, typeof(Image), typeof(DrasavoScrollbar)).GetComponent<DrasavoScrollbar>();
+        p.scrollbar.targetGraphic = p.scrollbar.GetComponent<Image>();
+        p.scrollbar.handleRect = CoreViews.Node("Handle", p.scrollbar.transform, typeof(Image)).GetComponent<RectTransform>();
+        CoreViews.Node("Hover", p.scrollbar.handleRect, typeof(Image));
+        p.scrollbar.size = 1f; // the list fits in its view until it grows past it
+        p.holder = CoreViews.Node("Holder", content.transform).transform;
+        Button("Dock", g, menu.ToggleDockState);
+    }
+
+    /// <summary>The Text tab: the text placed, its size, colour, outline and style.</summary>
+    static void TextPanel(Transform panel)
+    {
+        panel.gameObject.SetActive(false);
+        var p = panel.gameObject.AddComponent<TextPlacementPanel>();
+        p.textField = Field("Text", panel);
+        p.textField.onValueChanged.AddListener(p.SetText);
+        Field("FontSize", panel).onEndEdit.AddListener(p.SetFontSize);
+        p.textColourSelector = ColourSwatch("TextColour", panel, p.StartTextColourSelection);
+        p.outlineColour = ColourSwatch("OutlineColour", panel, p.StartOutlineColourSelection);
+        Checkbox("Outline", panel, p.SetOutline);
+        CoreViews.Slider("OutlineWidth", panel).onValueChanged.AddListener(p.SetOutlineWidth);
+        Checkbox("Bold", panel, p.SetBold);
+        Checkbox("Italic", panel, p.SetItalic);
+        Checkbox("Underline", panel, p.SetUnderline);
+    }
+
+    /// <summary>The Barrier tab: the wall, door, window, illusion and custom presets and what a barrier blocks.</summary>
+    static void BarrierPanel(Transform panel)
+    {
+        var p = panel.gameObject.AddComponent<BarrierPlacementPanel>();
+        p.wallPresetBtn = Button("Wall", panel, () => p.SetBarrierPreset("wall"));
+        p.doorPresetBtn = Button("Door", panel, () => p.SetBarrierPreset("door"));
+        p.windowPresetBtn = Button("Window", panel, () => p.SetBarrierPreset("window"));
+        p.illusionPresetBtn = Button("Illusion", panel, () => p.SetBarrierPreset("illusion"));
+        p.customPresetBtn = Button("Custom", panel, () => p.SetBarrierPreset("custom"));
+        p.blockLightToggle = Checkbox("BlocksLight", panel, p.SetBlocksLight);
+        p.blockVisionToggle = Checkbox("BlocksVision", panel, p.SetBlocksVision);
+        p.blockSoundToggle = Checkbox("BlocksSound", panel, p.SetBlocksSound);
+        p.blockMovementToggle = Checkbox("BlocksMovement", panel, p.SetBlocksMovement);
+        p.toggleableToggle = Checkbox("Toggleable", panel, p.SetBlockToggleable);
+        p.oneWayToggle = Checkbox("OneWay", panel, p.SetOneWayBlocking);
+        p.oneWayDirectionToggle = Checkbox("OneWayDirection", panel, p.SetOneWayBlockingDirection);
+    }
+
+    /// <summary>The Layering tabs: moving the selection through the layers and levels, and the layer stack.</summary>
+    static void LayeringPanels(Transform layering, Transform stack)
+    {
+        var l = layering.gameObject.AddComponent<LayerManipulationPanel>();
+        l.onTerrainLayerText = CoreViews.Node("OnTerrainLayer", layering, typeof(DrasavoText)).GetComponent<DrasavoText>();
+        l.currentLevelText = CoreViews.Node("CurrentLevel", layering, typeof(DrasavoText)).GetComponent<DrasavoText>();
+        l.layerIDInput = Field("LayerID", layering);
+        l.layerIDInput.onEndEdit.AddListener(l.SetLayerID);
+        Button("MoveUpOne", layering, l.MoveUpOne);
+        Button("MoveDownOne", layering, l.MoveDownOne);
+        Button("MoveToTop", layering, l.MoveToTop);
+        Button("MoveToBottom", layering, l.MoveToBottom);
+        Button("MoveUpOneLevel", layering, l.MoveUpOneLevel);
+        Button("MoveDownOneLevel", layering, l.MoveDownOneLevel);
+        Button("MoveAboveObject", layering, l.MoveAboveObject);
+        Button("MoveBelowObject", layering, l.MoveBelowObject);
+        Checkbox("TerrainLayer", layering, l.SetTerrainLayer);
+
+        stack.gameObject.SetActive(false);
+        var s = stack.gameObject.AddComponent<LayerStackPanel>();
+        s.showSelectedToggle = Checkbox("ShowOnlySelected", stack, s.SetShowOnlySelected);
+        Field("Search", stack).onValueChanged.AddListener(s.SetSearchTerm);
+        s.terrainLayerHeader = LayerStackHeading("TerrainLayer", stack, s, true);
+        s.objectLayerHeader = LayerStackHeading("ObjectLayer", stack, s, false);
+    }
+
+    /// <summary>A layer stack heading: its button folds its layer's list (items go beside it, under the list).</summary>
+    static LayerStackHeadingUI LayerStackHeading(string name, Transform stack, LayerStackPanel panel, bool terrain)
+    {
+        var list = CoreViews.Node(name, stack);
+        var h = Button("Heading", list.transform, null).gameObject.AddComponent<LayerStackHeadingUI>();
+        h.panel = panel;
+        h.showTerrainLayer = terrain;
+        h.toggledIndicator = CoreViews.Node("Indicator", h.transform).transform;
+        h.GetComponent<DrasavoButton>().onClick.AddListener(h.Toggle);
+        return h;
+    }
+
+    /// <summary>The Map Tools tabs of this part: the map's file details and tile list, its missing content, and optimising.</summary>
+    static void MapToolsPanels(CartographerTierMenuActivation menu)
+    {
+        Transform info = menu.t2MapToolsMapInfo.objs[0].transform;
+        var f = info.gameObject.AddComponent<MapFileSettingsPanel>();
+        foreach (string text in new[] { "mapNameText", "creationDateText", "lastModifiedText", "createdByText", "filenameText", "fileSizeText", "assetsUsedText" })
+            typeof(MapFileSettingsPanel).GetField(text).SetValue(f, CoreViews.Node(text, info, typeof(DrasavoText)).GetComponent<DrasavoText>());
+        Button("GenerateTileList", info, f.GenerateTileList);
+        Button("ShowMapInBrowser", info, f.ShowMapInBrowser);
+
+        Transform missing = menu.t2MapToolsMissingAssets.objs[0].transform;
+        var m = missing.gameObject.AddComponent<CartographerMissingContentPanel>();
+        m.holder = CoreViews.Node("Holder", missing).transform;
+        m.missingContentAutoFindSlider = CoreViews.Slider("AutoFindProgress", missing);
+        m.missingContentAutoFinderUpdateText = CoreViews.Node("AutoFindStatus", missing, typeof(DrasavoText)).GetComponent<DrasavoText>();
+        Button("AutoFind", missing, m.AutoFindContent);
+        Button("SaveChanges", missing, m.SaveChanges);
+        Button("ClearAll", missing, m.ClearAllMissingAssets);
+
+        Transform optimise = menu.t2MapToolsOptimise.objs[0].transform;
+        var o = optimise.gameObject.AddComponent<MapOptimisePanel>();
+        o.flattenTerrainToggle = Checkbox("FlattenTerrain", optimise, null);
+        o.flattenLinesToggle = Checkbox("FlattenLines", optimise, null);
+        o.flattenObjectsToggle = Checkbox("FlattenObjects", optimise, null);
+        o.onlyRenderThisLevelToggle = Checkbox("OnlyThisLevel", optimise, null);
+        o.lowerAssetQualityToggle = Checkbox("LowerAssetQuality", optimise, null);
+        o.openOptimisedMapWhenCompleteToggle = Checkbox("OpenWhenComplete", optimise, null);
+        Button("Optimise", optimise, o.BeginOptimiseMap);
+    }
+
+    static DrasavoButton Button(string name, Transform parent, UnityEngine.Events.UnityAction onClick)
+    {
+        var b = MenuButton(name, parent);
+        if (onClick != null)
+            b.onClick.AddListener(onClick);
+        return b;
+    }
+
+    static DrasavoCheckbox Checkbox(string name, Transform parent, UnityEngine.Events.UnityAction<bool> onChanged)
+    {
+        var c = CoreViews.Node(name, parent, typeof(Image), typeof(DrasavoCheckbox)).GetComponent<DrasavoCheckbox>();
+        c.targetGraphic = c.GetComponent<Image>();
+        if (onChanged != null)
+            c.onValueChanged.AddListener(onChanged);
+        return c;
+    }
+
+    static DrasavoInputField Field(string name, Transform parent)
+    {
+        var f = CoreViews.Node(name, parent, typeof(Image), typeof(DrasavoInputField)).GetComponent<DrasavoInputField>();
+        f.textComponent = CoreViews.Text(f.gameObject);
+        return f;
+    }
+
+    /// <summary>A colour swatch: its image shows the colour; a click opens the colour prompt.</summary>
+    static DrasavoColourSelector ColourSwatch(string name, Transform parent, UnityEngine.Events.UnityAction onClick)
+    {
+        var b = Button(name, parent, onClick);
+        return b.gameObject.AddComponent<DrasavoColourSelector>();
     }
 
     static DrasavoButton MenuButton(string name, Transform parent)

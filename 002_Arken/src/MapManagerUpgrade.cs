@@ -1087,12 +1087,12 @@ public class MapManagerUpgrade : MonoBehaviour
     }
 
     /// <summary>
-    /// Stopping all coroutines also stops the autosave loop.
+    /// Only a load in progress is stopped (its coroutines with it); otherwise the autosave loop
+    /// keeps running.
     /// </summary>
     void CancelLoad()
     {
-        StopAllCoroutines();
-        if (loading) { StartCoroutine(FinaliseMap(true)); }
+        if (loading) { StopAllCoroutines(); StartCoroutine(FinaliseMap(true)); }
     }
 
     Coroutine autosaveRoutine;

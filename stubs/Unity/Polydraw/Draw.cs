@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Polydraw
 {
     /// <summary>
-    /// The shared drawer, created on first use. NewShape starts a point list and a preview object (a mesh renderer the caller gives its material);
+    /// The shared drawer, created on first use. NewShape starts a point list and a preview object (a mesh renderer with a material the caller sets up);
     /// FinishDrawing ends the shape (no mesh is built on the target); CleanUp drops both.
     /// </summary>
     public class Draw : MonoBehaviour
@@ -44,6 +44,7 @@ namespace Polydraw
             if (preview == null)
             {
                 preview = new GameObject("Polydraw Preview", typeof(MeshFilter), typeof(MeshRenderer));
+                preview.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { name = "Polydraw Preview" };
             }
             preview.SetActive(true);
         }

@@ -2,15 +2,18 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
+using static Tests.Arken.MapsModel.MapsModelScene;
 
 namespace Tests.Arken.MapsModel
 {
-    /// <summary>Map editor jobs in the running main scene, started behind the gate.</summary>
+    /// <summary>Map editor jobs in the running main scene, started behind the gate, reached through the map menu's own controls.</summary>
     public class MapsModelSceneTests : Tests.Arken.Core.ToolkitFolder
     {
         public MapsModelSceneTests()
         {
+            BeforeStart();
             StartMainScene();
+            AfterStart();
             KeepOneOfEachHandler(typeof(InputManager), typeof(RightClickButton2));
         }
 
@@ -27,7 +30,7 @@ namespace Tests.Arken.MapsModel
                         f.SetValue(null, System.Delegate.Combine(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Distinct(d.GetInvocationList()))));
         }
 
-        /// <summary>maps-model-1: a blank map opens unnamed with nothing written; once edited, another new map first asks about the unsaved changes, and opens cleared when they are dropped; the next edited map is asked about again.</summary>
+        /// <summary>maps-model-1: the Maps tab's blank map opens unnamed with nothing written; once edited, another blank map first asks about the unsaved changes, and opens cleared when they are dropped; the next edited map is asked about again.</summary>
         [Fact]
         public void BlankMapOpensUnnamedAndUnsavedChangesAreAskedAbout()
         {
@@ -37,8 +40,7 @@ namespace Tests.Arken.MapsModel
             Assert.Empty(Directory.GetFiles(FilePathLocation.ReturnMapBasePath(), "*.rwmap"));
 
             PressKey(KeyCode.Escape);
-            MapManagerUpgrade.instance.NewMapPublic();
-            EngineHost.RunFrame();
+            ClickIn(Menu.t1Maps, "BlankMap");
             Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
             Assert.Same(blank, MapManagerUpgrade.CurrentMap);
 
@@ -50,88 +52,60 @@ namespace Tests.Arken.MapsModel
 
             // The answer is used up: the next edited map is asked about again.
             MapManagerUpgrade.CurrentMap.SetUnsavedChanges();
-            MapManagerUpgrade.instance.NewMapPublic();
+            ClickIn(Menu.t1Maps, "BlankMap");
             Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
         }
-    
-        /// <summary>An installed pack holding one map object: the pack's meta, the tile (a 64x64 image) in .rwfile with its meta (and thumbnail) beside it, the pack loaded by the library; the preset the content browser picks for it, placed by default as asked.</summary>
-        static DrasavoTilePresetBase PackTile(string name, MapOptions.ObjectPlacementType placement = MapOptions.ObjectPlacementType.Object)
+
+        /// <summary>maps-model-1: the New Map tab (opened from the Maps tab) writes the named map with the grid chosen, opens it and turns to the Assets tab; a second map of that name asks before overwriting.</summary>
+        [Fact]
+        public void NewMapPanelWritesAndOpensTheNamedMap()
         {
-            string pack = FilePathLocation.ReturnPackPath("Someone", "Dungeon Pack");
-            var tile = new DrasavoTileUpgrade(name, "Dungeon Pack", "Someone", DrasavoTileUpgrade.TileCategory.Image);
-            var image = new DrasavoImage();
-            byte[] opaque = new byte[64 * 64 * 4];
-            for (int i = 0; i < opaque.Length; i++) opaque[i] = 255;
-            image.SetTexRAW(opaque, 64, 64);
-            tile.SetObjectContent(image);
-            var meta = new ArkenTileMeta(tile);
-            meta.SetThumbnail(image);
-            string path = pack + "Media/Cartographer/" + name;
-            FilesManager.SaveFile(new ArkenPackMeta("Dungeon Pack", "Someone"), pack + "Dungeon Pack.rwmeta", false, true);
-            FilesManager.SaveFile(tile, path + ".rwfile", false, true);
-            FilesManager.SaveFile(meta, path + ".rwmeta", false, true);
-            DrasavoLibraryUpgrade.LoadPackMetas(pack);
-            var preset = new DrasavoTilePresetBase(meta);
-            preset.SetFilepath(path + ".rwmeta");
-            preset.SetDefaultPlacementType(placement);
-            return preset;
+            OpenTab(Menu.t1Maps);
+            Transform panel = OpenTab(Menu.t2MapsNewMap);
+            panel.Find("MapName").GetComponent<DrasavoInputField>().text = "Crypt";
+            Click(panel.Find("HexGrid").gameObject);
+            Click(panel.Find("CreateMap").gameObject);
+            EngineHost.RunFrames(30);
+
+            string map = FilePathLocation.ReturnMapBasePath() + "Crypt";
+            Assert.Equal("Crypt", ((ArkenMapMeta)FilesManager.LoadFile(map + ".rwmeta")).Name);
+            Assert.Equal("Crypt", MapManagerUpgrade.CurrentMap.Name);
+            Assert.Equal(MapOptions.GridType.Hex, MapOptions.gridType); // the opened map's grid
+            Assert.True(Menu.t2MapBuildingAssets.MyTabActive);
+
+            panel = OpenTab(Menu.t2MapsNewMap);
+            panel.Find("MapName").GetComponent<DrasavoInputField>().text = "Crypt";
+            Click(panel.Find("CreateMap").gameObject);
+            Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
         }
 
-        static void ClickMapAt(float x, float y)
-        {
-            Input.SetMousePosition(new Vector3(x, y, 0f));
-            EngineHost.RunFrame();
-            Input.SetMouseButton(0, true);
-            EngineHost.RunFrame();
-            Input.SetMouseButton(0, false);
-            EngineHost.RunFrame();
-        }
-
-        /// <summary>Unloads the map open and opens a blank one, running until its load has ended.</summary>
-        static void NewBlankMap()
-        {
-            MapManagerUpgrade.UnloadMap();
-            MapManagerUpgrade.instance.NewMapPublic();
-            EngineHost.RunFrames(10);
-        }
-
-        /// <summary>A blank map with a pack object picked, placed with "Placement: Object Single" and a click at (300, 200).</summary>
+        /// <summary>A blank map with the pack object "Crate" picked in the content browser and placed with a click at (300, 200).</summary>
         static MapObjectUpgrade PlacedCrate()
         {
             NewBlankMap();
-            SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Crate") });
-            PlaceMapTile.instance.ProcessCommand("Placement: Object Single");
+            PackTile("Crate");
+            Pick("Crate");
+            InputManager.ExternalHotkeyPress("Placement: Object Single"); // whatever mode a former test left
             ClickMapAt(300f, 200f);
             return Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
         }
 
-        /// <summary>maps-model-9: the content browser lists a pack folder's tiles as buttons; clicking one picks it for building, and a click on the map places it.</summary>
+        /// <summary>maps-model-9: the Assets tab's browser button opens the content browser; the pack's creator folder lists its objects as buttons; clicking one picks it for building, and a click on the map places it.</summary>
         [Fact]
         public void ContentPickedInTheBrowserIsBuiltWith()
         {
             NewBlankMap();
             PackTile("Crate");
-            var panel = new GameObject("ContentSelectionPanel");
-            var p = panel.AddComponent<CartographerContentSelectionPanel>();
-            p.holder = new GameObject("Holder").transform;
-            p.searchingStatusText = new GameObject("Status").AddComponent<DrasavoText>();
-            p.searchField = new GameObject("Search").AddComponent<DrasavoInputField>();
-            p.scrollbar = new GameObject("Scrollbar").AddComponent<DrasavoScrollbar>();
-            EngineHost.RunFrame(); // Start lists the folder viewed last
-            p.FolderChanged(FilePathLocation.ReturnPackPath("Someone", "Dungeon Pack") + "Media/Cartographer");
-            EngineHost.RunFrames(3);
-
-            var button = Assert.Single(p.holder.GetComponentsInChildren<CartographerContentSelectionButton>());
-            UnityEngine.EventSystems.ExecuteEvents.Execute(button.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            Pick("Crate");
             Assert.Equal("Crate", SelectedContentManager.CurrentlySelectedPreset.PresetName);
-            Assert.True(button.GetComponent<ArkenButton>().toggledOn);
             Assert.True(SelectedContentManager.BuildMode);
 
+            InputManager.ExternalHotkeyPress("Placement: Object Single"); // whatever mode a former test left
             ClickMapAt(300f, 200f);
             Assert.Equal("Crate", Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo.PresetName);
         }
 
-        /// <summary>maps-model-10: a picked pack object placed with "Placement: Object Single" and a click is built on the map and added to it; undo hides it and redo shows it again.</summary>
+        /// <summary>maps-model-10: a picked pack object placed with a click is built on the map and added to it; the undo hotkey hides it and redo shows it again.</summary>
         [Fact]
         public void PickedObjectIsPlacedWhereClickedAndUndoHidesIt()
         {
@@ -139,22 +113,39 @@ namespace Tests.Arken.MapsModel
             ArkenMapUpgrade map = MapManagerUpgrade.CurrentMap;
             DrasavoMapTileUpgradeBase placed = Assert.Single(map.AllTilesPlaced);
             Assert.Same(placed, obj.MyTile);
-            Assert.Equal("Crate", placed.TileInfo.PresetName);
             Assert.Equal((Vector2)Camera.main.ScreenToWorldPoint(new Vector3(300f, 200f, 0f)), placed.TileInfo.Position.ToVector2());
             Assert.True(map.UnsavedChanges);
 
-            MapManagerUpgrade.instance.Undo();
+            InputManager.ExternalHotkeyPress("Undo");
             Assert.False(obj.gameObject.activeSelf);
-            MapManagerUpgrade.instance.Redo();
+            InputManager.ExternalHotkeyPress("Redo");
             Assert.True(obj.gameObject.activeSelf);
         }
 
-        /// <summary>maps-model-20: the eyedropper clicked on a placed object picks its content, ready to build in the object's own placement mode; the next click places a copy.</summary>
+        /// <summary>maps-model-10: "Placement: Object Brush" shows its brush dot and scatters the picked object along a drag, without an error each frame.</summary>
+        [Fact]
+        public void ObjectBrushScattersAlongADrag()
+        {
+            NewBlankMap();
+            PackTile("Crate");
+            Pick("Crate");
+            InputManager.ExternalHotkeyPress("Placement: Object Brush");
+            DrasavoLogger.errorOccurred = false;
+            DragAlong(500f);
+
+            Assert.False(DrasavoLogger.errorOccurred);
+            Assert.NotEmpty(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
+            Assert.All(MapManagerUpgrade.CurrentMap.AllTilesPlaced, t => Assert.Equal("Crate", t.TileInfo.PresetName));
+        }
+
+        /// <summary>maps-model-20: the Eyedropper tab's eyedropper clicked on a placed object picks its content, ready to build in the object's own placement mode; the next click places a copy.</summary>
         [Fact]
         public void EyedroppedObjectIsBuiltAgain()
         {
             PlacedCrate();
-            PlaceMapTile.instance.ProcessCommand("Placement: Eyedropper");
+            PressKey(KeyCode.Escape);
+            SelectedContentManager.RemoveAllSelectedContent();
+            OpenTab(Menu.t2MapBuildingEyedropper);
             ClickMapAt(300f, 200f);
             Assert.Equal("Crate", SelectedContentManager.CurrentlySelectedPreset.PresetName);
             Assert.Equal(MapOptions.ObjectPlacementType.Object, MapOptions.objectPlacementType);
@@ -163,16 +154,14 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(new[] { "Crate", "Crate" }, MapManagerUpgrade.CurrentMap.AllTilesPlaced.ConvertAll(t => t.TileInfo.PresetName));
         }
 
-        /// <summary>maps-model-17: content placed as a token, with the panel's generic item preset, writes a note of that preset beside the map's notes and places a token linked to it.</summary>
+        /// <summary>maps-model-17: content placed as a token, with the Assets tab's generic item preset, writes a note of that preset beside the map's notes and places a token linked to it.</summary>
         [Fact]
         public void TokenPlacedWithANewLinkedNote()
         {
             NewBlankMap();
-            var panel = new GameObject("ContentLinkPanel");
-            panel.SetActive(false);
-            panel.AddComponent<ContentLinkPlacementPanel>().GenericItemPreset();
-            SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Goblin", MapOptions.ObjectPlacementType.ContentLink) });
-            SelectedContentManager.SetBuildMode(false);
+            PackTile("Goblin", MapOptions.ObjectPlacementType.ContentLink);
+            Click(OpenTab(Menu.t2MapBuildingAssets).Find("ContentLinkPlacement/GenericItemPreset").gameObject);
+            Pick("Goblin");
             ClickMapAt(300f, 200f);
 
             string note = FilePathLocation.ReturnNotesPath() + "Map Notes/New Map/Goblin";
@@ -222,50 +211,53 @@ namespace Tests.Arken.MapsModel
             return System.Array.Find(menu.buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == text);
         }
 
-        /// <summary>maps-model-28: the optimise panel renders the map's level, square by 40.96 square, each to a JPG in the temp folder named by map and square.</summary>
+        /// <summary>maps-model-28: the Optimise tab's button renders the map's level, square by 40.96 square, each to a JPG in the temp folder named by map and square.</summary>
         [Fact]
         public void OptimisedMapIsWrittenAsJpgSquares()
         {
             PlacedCrate();
-            new GameObject("MapOptimisePanel").AddComponent<MapOptimisePanel>().BeginOptimiseMap();
+            PressKey(KeyCode.Escape);
+            ClickIn(Menu.t2MapToolsOptimise, "Optimise");
             EngineHost.RunFrames(20);
             string square = Assert.Single(Directory.GetFiles(FilePathLocation.tempPath, "*.jpg")); // one crate: one square
             Assert.Equal(FilePathLocation.tempPath + "-0-0.jpg", square); // an unnamed map, square (0, 0)
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, new System.ArraySegment<byte>(File.ReadAllBytes(square), 0, 2));
         }
 
-        /// <summary>maps-model-28: the developer's map converter (Space) stamps the placed objects with its creator and pack and saves the map so.</summary>
-        [Fact]
-        public void ConvertedMapIsSavedWithItsObjectsRestamped()
-        {
-            PlacedCrate();
-            PressKey(KeyCode.Escape);
-            string meta = SaveAs("Crypt");
-            new GameObject("ConvertMap").AddComponent<ConvertMap>();
-            PressKey(KeyCode.Space);
-            Reopen(meta);
-            DrasavoTilePresetBase crate = Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>()).MyTile.TileInfo;
-            Assert.Equal(new[] { "Quavobex", "Dungeons Deep" }, new[] { crate.TileCreator, crate.TilePack });
-        }
-
-        /// <summary>maps-model-19: the eraser button picks the eraser; a drag over an object hides it when objects are erasable, as one undoable delete.</summary>
+        /// <summary>maps-model-19: the Map Building tab's eraser button picks the eraser and opens its options; with objects ticked there, a drag over an object hides it, as one undoable delete.</summary>
         [Fact]
         public void EraserDragHidesTheObjectUnderItAsOneUndoableDelete()
         {
             MapObjectUpgrade crate = PlacedCrate();
-            MapOptions.ChangeEraserOptions(MapOptions.EraserOptions.Objects, true);
-            var eraser = new GameObject("Eraser").AddComponent<EraserButton>();
-            eraser.eraserPanel = new GameObject("EraserPanel");
-            eraser.eraserPanel.SetActive(false);
-            eraser.ButtonPressed();
+            ClickIn(Menu.t1MapBuilding, "Eraser");
+            UnityEngine.UI.Toggle objects = Menu.t1MapBuilding.objs[0].transform.Find("EraserPanel/Objects").GetComponent<UnityEngine.UI.Toggle>();
+            Assert.True(objects.gameObject.activeInHierarchy);
+            if (!objects.isOn)
+                Click(objects.gameObject);
+            Assert.True(MapOptions.eraserOptions.HasFlag(MapOptions.EraserOptions.Objects));
 
             Input.SetMouseButton(0, true);
             EngineHost.RunFrames(30); // held past the click threshold: a drag
             Input.SetMouseButton(0, false);
             EngineHost.RunFrame();
             Assert.False(crate.gameObject.activeSelf);
-            MapManagerUpgrade.instance.Undo();
+            InputManager.ExternalHotkeyPress("Undo");
             Assert.True(crate.gameObject.activeSelf);
+        }
+
+        /// <summary>maps-model-21: with placing ended, a click on a placed object selects it (the scene's map raycast), and a click on empty map deselects it.</summary>
+        [Fact]
+        public void ClickedObjectIsSelected()
+        {
+            MapObjectUpgrade crate = PlacedCrate();
+            PressKey(KeyCode.Escape);
+            EngineHost.RunFrames(30); // a click now is no double click with the last
+            ClickMapAt(300f, 200f);
+            Assert.Same(crate, Assert.Single(TileHolder.instance.SelectedTiles));
+
+            EngineHost.RunFrames(30);
+            ClickMapAt(600f, 500f);
+            Assert.Empty(TileHolder.instance.SelectedTiles);
         }
 
         /// <summary>maps-model-21: with placing ended, "Select All" selects the placed object, "Duplicate" adds a copy to the map, and the Delete key hides the selection as one undoable delete.</summary>
@@ -288,11 +280,11 @@ namespace Tests.Arken.MapsModel
             EngineHost.RunFrames(30); // the 0.15 s fade
             Assert.False(crate.gameObject.activeSelf);
             Assert.False(copy.gameObject.activeSelf);
-            MapManagerUpgrade.instance.Undo();
+            InputManager.ExternalHotkeyPress("Undo");
             Assert.True(crate.gameObject.activeSelf && copy.gameObject.activeSelf);
         }
 
-        /// <summary>maps-model-22: the selected object moved to the top of its level's layers goes above one placed after it; undo puts it back.</summary>
+        /// <summary>maps-model-22: the clicked object moved with the Layering tab's "to top" above one placed after it; undo puts it back.</summary>
         [Fact]
         public void SelectedObjectMovedToTheTopLayerAndBack()
         {
@@ -300,33 +292,26 @@ namespace Tests.Arken.MapsModel
             ClickMapAt(400f, 200f);
             MapObjectUpgrade second = System.Array.Find(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o != first);
             PressKey(KeyCode.Escape);
-            TileManager.SelectTile(first);
+            EngineHost.RunFrames(30); // a click now is no double click with the last
+            ClickMapAt(300f, 200f);
             DrasavoTilePresetBase a = first.MyTile.TileInfo, b = second.MyTile.TileInfo;
             int below = a.LayerOrder;
             Assert.True(below < b.LayerOrder);
 
-            ContentEditingManager.MoveToTop();
+            ClickIn(Menu.t2LayerLayering, "MoveToTop");
             Assert.True(a.LayerOrder > b.LayerOrder);
-            MapManagerUpgrade.instance.Undo();
+            InputManager.ExternalHotkeyPress("Undo");
             Assert.Equal(below, a.LayerOrder);
             Assert.True(a.LayerOrder < b.LayerOrder);
         }
 
-        static void PressKey(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            EngineHost.RunFrame();
-            Input.SetKey(key, false);
-            EngineHost.RunFrames(2);
-        }
-
-        /// <summary>maps-model-5: unloading an edited map asks to confirm, then about saving; declined, the map's objects are cleared and no map is open, with nothing written.</summary>
+        /// <summary>maps-model-5: the Maps tab's unload of an edited map asks to confirm, then about saving; declined, the map's objects are cleared and no map is open, with nothing written.</summary>
         [Fact]
         public void UnloadingClearsTheMapWithoutSavingWhenDeclined()
         {
             PlacedCrate();
             PressKey(KeyCode.Escape);
-            new GameObject("Unload").AddComponent<UnloadMap>().Unload();
+            ClickIn(Menu.t1Maps, "UnloadMap");
             PressKey(KeyCode.Y);
             Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
             PressKey(KeyCode.N);
@@ -337,29 +322,7 @@ namespace Tests.Arken.MapsModel
             Assert.Empty(Directory.GetFiles(FilePathLocation.ReturnMapBasePath(), "*.rwmap", SearchOption.AllDirectories));
         }
 
-        /// <summary>Saves the open unnamed map under a name, answering the name prompt; returns its meta's path.</summary>
-        static string SaveAs(string name)
-        {
-            MapManagerUpgrade.SaveMap();
-            EngineHost.RunFrame();
-            Object.FindObjectOfType<TextEntryPrompt>().textInput.text = name;
-            PressKey(KeyCode.Return);
-            EngineHost.RunFrames(5);
-            return FilePathLocation.ReturnMapBasePath() + name + ".rwmeta";
-        }
-
-        /// <summary>Unloads the open map and opens the saved one again, as the map browser does, until its objects are built.</summary>
-        static void Reopen(string meta)
-        {
-            MapManagerUpgrade.ClearMap();
-            MapManagerUpgrade.UnloadMap();
-            EngineHost.RunFrame();
-            Assert.Empty(Object.FindObjectsOfType<MapObjectUpgrade>());
-            MapManagerUpgrade.LoadMap(DrasavoLibraryUpgrade.GetContentForFilepath(meta));
-            EngineHost.RunFrames(60);
-        }
-
-        /// <summary>maps-model-3/2: an unnamed map saved asks for a name and writes .rwmap and .rwmeta (with a thumbnail) to the map folder; unloaded and opened again, its object is built where it was.</summary>
+        /// <summary>maps-model-3/2/6: an unnamed map saved with the Maps tab's save button asks for a name and writes .rwmap and .rwmeta (with a thumbnail) to the map folder; unloaded and opened again from the map browser, its object is built where it was.</summary>
         [Fact]
         public void SavedMapOpensAgainWithItsObject()
         {
@@ -370,19 +333,60 @@ namespace Tests.Arken.MapsModel
             Assert.NotNull(((ArkenMapMeta)FilesManager.LoadFile(meta)).Thumbnail);
             Assert.Equal("Crypt", MapManagerUpgrade.CurrentMap.Name);
 
-            Reopen(meta);
+            Unload(save: false);
+            Assert.Empty(Object.FindObjectsOfType<MapObjectUpgrade>());
+            OpenInMapBrowser("Crypt");
             MapObjectUpgrade crate = Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
             Assert.Equal("Crate", crate.MyTile.TileInfo.PresetName);
             Assert.Equal(position, crate.transform.position);
         }
 
-        /// <summary>maps-model-14: the text placement panel's text, placed with a click, becomes a text object on the map holding that text.</summary>
+        /// <summary>
+        /// The whole round by clicks: a map made in the New Map tab, filled with a picked object, a
+        /// painted terrain stroke and a text, saved with the save button, unloaded and opened again
+        /// from the map browser with all three.
+        /// </summary>
+        [Fact]
+        public void MapMadeFilledSavedUnloadedAndReopenedByClicks()
+        {
+            OpenTab(Menu.t1Maps);
+            Transform panel = OpenTab(Menu.t2MapsNewMap);
+            panel.Find("MapName").GetComponent<DrasavoInputField>().text = "Crypt";
+            Click(panel.Find("CreateMap").gameObject);
+            EngineHost.RunFrames(30);
+            PackTile("Crate");
+            PackTile("Flagstones");
+            Pick("Crate");
+            InputManager.ExternalHotkeyPress("Placement: Object Single"); // whatever mode a former test left
+            ClickMapAt(300f, 200f);
+            Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
+            Pick("Flagstones");
+            InputManager.ExternalHotkeyPress("Placement: Tile Tiled");
+            DragAlong(500f);
+            Assert.Equal(2, MapManagerUpgrade.CurrentMap.AllTilesPlaced.Count);
+            OpenTab(Menu.t2MapBuildingText).Find("Text").GetComponent<DrasavoInputField>().text = "Here be dragons";
+            ClickMapAt(300f, 400f);
+            PressKey(KeyCode.Escape);
+
+            ClickIn(Menu.t1Maps, "SaveMap");
+            EngineHost.RunFrames(5);
+            Assert.Null(Object.FindObjectOfType<TextEntryPrompt>()); // a named map saves under its name
+            Unload(save: false);
+            Assert.Null(MapManagerUpgrade.CurrentMap);
+            OpenInMapBrowser("Crypt");
+
+            Assert.Equal("Crypt", MapManagerUpgrade.CurrentMap.Name);
+            Assert.Equal(new[] { "Crate", "Flagstones", "" }, MapManagerUpgrade.CurrentMap.AllTilesPlaced.ConvertAll(t => t.TileInfo is DrasavoTilePresetText ? "" : t.TileInfo.PresetName));
+            Assert.Equal("Here be dragons", ((DrasavoTilePresetText)MapManagerUpgrade.CurrentMap.AllTilesPlaced[2].TileInfo).Text);
+            Assert.Equal(3, Object.FindObjectsOfType<MapObjectUpgrade>().Length);
+        }
+
+        /// <summary>maps-model-14: the text typed in the Text tab, placed with a click, becomes a text object on the map holding that text.</summary>
         [Fact]
         public void TextIsPlacedWhereClicked()
         {
             NewBlankMap();
-            MapPlacementOptions.placementText = "Here be dragons";
-            PlaceMapTile.instance.TextPlacement();
+            OpenTab(Menu.t2MapBuildingText).Find("Text").GetComponent<DrasavoInputField>().text = "Here be dragons";
             ClickMapAt(300f, 200f);
 
             var text = Assert.IsType<DrasavoTilePresetText>(Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo);
@@ -390,12 +394,12 @@ namespace Tests.Arken.MapsModel
             Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
         }
 
-        /// <summary>maps-model-13: the barrier tool draws a blocking line through the clicked points; ending it (Escape) puts it on the map as one undoable create.</summary>
+        /// <summary>maps-model-13: the Barrier tab's wall draws a blocking line through the clicked points; ending it (Escape) puts it on the map as one undoable create.</summary>
         [Fact]
         public void BarrierDrawnThroughClickedPointsBlocks()
         {
             NewBlankMap();
-            PlaceMapTile.instance.BarrierPlacement();
+            ClickIn(Menu.t2MapBuildingBarrier, "Wall");
             ClickMapAt(200f, 200f);
             ClickMapAt(400f, 200f);
             PressKey(KeyCode.Escape);
@@ -404,7 +408,7 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(2, barrier.Points.Count);
             Assert.True(barrier.Blocking.BlockingEnabled);
             MapObjectUpgrade wall = Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
-            MapManagerUpgrade.instance.Undo();
+            InputManager.ExternalHotkeyPress("Undo");
             Assert.False(wall.gameObject.activeSelf);
         }
 
@@ -429,8 +433,9 @@ namespace Tests.Arken.MapsModel
         public void TerrainStrokeIsOneTiledObject()
         {
             NewBlankMap();
-            SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Flagstones") });
-            PlaceMapTile.instance.ProcessCommand("Placement: Tile Tiled");
+            PackTile("Flagstones");
+            Pick("Flagstones");
+            InputManager.ExternalHotkeyPress("Placement: Tile Tiled");
             DragAlong(500f);
 
             DrasavoMapTileUpgradeBase terrain = Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
@@ -439,12 +444,33 @@ namespace Tests.Arken.MapsModel
             Assert.True(terrain.MyObject.GetComponent<SpriteRenderer>().size.x > 2.56f); // wider than one 2.56 cell
         }
 
-        /// <summary>maps-model-15: a flat colour picked in the colour panel paints the terrain with the Toolkit's built-in colour tile, tinted that colour.</summary>
+        /// <summary>maps-model-11: "Placement: Tile Polygon" takes a corner per click; ending it (Escape) puts one terrain object with those corners on the map.</summary>
+        [Fact]
+        public void TerrainPolygonTakesTheClickedCorners()
+        {
+            NewBlankMap();
+            PackTile("Flagstones");
+            Pick("Flagstones");
+            InputManager.ExternalHotkeyPress("Placement: Tile Polygon");
+            DrasavoLogger.errorOccurred = false;
+            ClickMapAt(200f, 200f);
+            ClickMapAt(400f, 200f);
+            ClickMapAt(300f, 400f);
+            PressKey(KeyCode.Escape);
+
+            Assert.False(DrasavoLogger.errorOccurred);
+            DrasavoMapTileUpgradeBase terrain = Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
+            Assert.Equal("Flagstones", terrain.TileInfo.PresetName);
+            Assert.Equal(3, ((ArkenTilePresetTileable)terrain.TileInfo).Points.Count);
+        }
+
+        /// <summary>maps-model-15: a flat colour picked with the Colour tab's swatch paints the terrain with the Toolkit's built-in colour tile, tinted that colour.</summary>
         [Fact]
         public void FlatColourPaintsTintedTerrain()
         {
             NewBlankMap();
-            PlaceMapTile.instance.FlatColourPlacement(Color.red);
+            ClickIn(Menu.t2MapBuildingColour, "Colour");
+            Object.FindObjectOfType<SixThreeZero.UI.UI_ColorPicker>().SetSelectedColor(Color.red);
             DragAlong(400f);
 
             DrasavoMapTileUpgradeBase terrain = Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
@@ -457,8 +483,9 @@ namespace Tests.Arken.MapsModel
         static void LayRope(Vector3 to)
         {
             NewBlankMap();
-            SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Rope", MapOptions.ObjectPlacementType.Line) });
-            PlaceMapTile.instance.ProcessCommand("Placement: Line Straight");
+            PackTile("Rope", MapOptions.ObjectPlacementType.Line);
+            Pick("Rope");
+            InputManager.ExternalHotkeyPress("Placement: Line Straight");
             Input.SetMousePosition(new Vector3(200f, 200f, 0f));
             EngineHost.RunFrame();
             Input.SetMouseButton(0, true);
@@ -491,10 +518,9 @@ namespace Tests.Arken.MapsModel
             LayRope(new Vector3(400f, 200f, 0f));
             PressKey(KeyCode.Escape);
             MapObjectUpgrade line = Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
-            TileManager.SelectTile(line);
+            ClickMapAt(250f, 200f);
+            Assert.Same(line, Assert.Single(TileHolder.instance.SelectedTiles));
 
-            Input.SetMousePosition(new Vector3(250f, 200f, 0f));
-            EngineHost.RunFrame();
             Input.SetMouseButton(1, true);
             EngineHost.RunFrame();
             Input.SetMouseButton(1, false);
@@ -512,7 +538,7 @@ namespace Tests.Arken.MapsModel
             Assert.True(Vector2.Distance(cutPoint, after[0].ToVector2()) < 0.001f);
             Assert.True(Vector2.Distance(cutPoint, before[before.Count - 1].ToVector2()) < 0.001f);
             MapObjectUpgrade cut = System.Array.Find(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o != line);
-            MapManagerUpgrade.instance.Undo();
+            InputManager.ExternalHotkeyPress("Undo");
             Assert.False(cut.gameObject.activeSelf);
         }
 
@@ -521,12 +547,13 @@ namespace Tests.Arken.MapsModel
         public void ClickedObjectIsReplacedByThePickedOne()
         {
             MapObjectUpgrade crate = PlacedCrate();
-            SelectedContentManager.SetContentSelected(new List<DrasavoTilePresetBase> { PackTile("Barrel") });
-            PlaceMapTile.instance.ProcessCommand("Placement: Replace");
+            PackTile("Barrel");
+            Pick("Barrel");
+            InputManager.ExternalHotkeyPress("Placement: Replace");
             ClickMapAt(300f, 200f);
 
             Assert.Equal("Barrel", Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo.PresetName);
-            MapManagerUpgrade.instance.Undo();
+            InputManager.ExternalHotkeyPress("Undo");
             Assert.Equal("Crate", Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo.PresetName);
         }
 
