@@ -83,7 +83,6 @@ public static class MapsModelViews
         Resources.Register("Prefabs/UI/Windows/Map Browser", () =>
         {
             var g = CoreViews.Window("Map Browser", "map browser");
-            g.SetActive(false);
             var w = g.AddComponent<MapBrowserWindow>();
             w.folderArea = CoreViews.Node("Folders", g.transform).transform;
             var details = CoreViews.Node("Details", g.transform, typeof(MapBrowserPanel));
@@ -95,7 +94,7 @@ public static class MapsModelViews
             p.mapContentPackText = CoreViews.Node("Pack", details.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
             p.mapCreationDateText = CoreViews.Node("Created", details.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
             p.mapLastModifiedText = CoreViews.Node("Modified", details.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
-            p.mapDescriptionField = CoreViews.Node("Description", details.transform, typeof(DrasavoInputField)).GetComponent<DrasavoInputField>();
+            p.mapDescriptionField = Field("Description", details.transform);
             p.mapDescriptionField.onEndEdit.AddListener(p.SetDescription);
             CoreViews.TextButton("Open", details.transform).onClick.AddListener(p.OpenSelectedMap);
             return g;
@@ -210,6 +209,7 @@ public static class MapsModelViews
         menu.t2MapBuildingEyedropper.objs[0].AddComponent<EyedropperPlacementPanel>();
         LayeringPanels(menu.t2LayerLayering.objs[0].transform, menu.t2LayerStack.objs[0].transform);
         MapToolsPanels(menu);
+        SettingsPanels(menu);
         menuObject.SetActive(true);
 
         // Clicks on the map select, drag and cycle through the objects under the cursor.
@@ -488,6 +488,68 @@ public static class MapsModelViews
         o.lowerAssetQualityToggle = Checkbox("LowerAssetQuality", optimise, null);
         o.openOptimisedMapWhenCompleteToggle = Checkbox("OpenWhenComplete", optimise, null);
         Button("Optimise", optimise, o.BeginOptimiseMap);
+    }
+
+    /// <summary>
+    /// The map's settings tabs: each option a checkbox or colour swatch named by its option
+    /// (SetMapOption shows the kept value and its setter keeps the change), the barrier and map
+    /// icon colours, and the window position reset.
+    /// </summary>
+    static void SettingsPanels(CartographerTierMenuActivation menu)
+    {
+        Transform map = menu.t2SettingsMap.objs[0].transform;
+        foreach (string option in new[] { "GridBehindObjects:SetGridBehindObjects", "SnapToGrid:SetSnapToGrid", "AutoScrollEncounter:SetAutoScroll",
+            "BarriersVisible:SetShowBarriers", "UseDefaultLineWidth:SetUseDefaultLineWidth", "DoubleClickActivatesContentLinks:SetDoubleClickActivatesContentLinks",
+            "DoubleClickEndsPlacement:SetDoubleClickEndsPlacement", "DuplicateOffset:SetDuplicateOffset", "ShowContentWindowWhenSelecting:SetShowContentWindowWhenContentSelected",
+            "HiddenContentTransparent:SetHiddenContentTransparent", "ContentFadeIn:SetContentFadeInOnPlacement", "ContentFadeOnHide:SetContentFadeOnUnhide",
+            "ContentFadeOut:SetContentFadeOutOnDelete" })
+            Option(map, option);
+        foreach (string option in new[] { "MapBGColour:SetCartographerBGColour", "SelectionBracketColor:SetSelectionBracketColor",
+            "SubSelectionBracketColor:SetSubSelectionBracketColor", "SelectionBoxColor:SetSelectionBoxColor", "AltTextColour:SetAltTextColour" })
+            ColourOption(map, option);
+        foreach (string barrier in new[] { "Wall", "Door", "Window", "Other" })
+        {
+            var b = CoreViews.Node(barrier + "BarrierColour", map).AddComponent<SetBarrierColour>();
+            b.myBarrierType = barrier;
+            b.myColour = ColourSwatch("Colour", b.transform, b.SetBarrierColor);
+        }
+        Button("ResetWindowPositions", map, null).onClick.AddListener(map.Find("MapBGColour").GetComponent<SetMapOption>().ResetWindowPositions);
+
+        Option(menu.t2SettingsAutosave.objs[0].transform, "AutosaveToggle:SetAutosaveEnabled");
+        foreach (string option in new[] { "EnableLevelShadow:SetLevelShadowEnabled", "DarkenLowerLevels:SetDarkenLowerLevels", "HideLowerLevels:SetLowerLevelsHidden",
+            "ShowUpperLevel:SetShowLevelAbove", "ReverseLayerStackOrder:SetReverseLayerStack" })
+            Option(menu.t2SettingsLayering.objs[0].transform, option);
+        Transform lighting = menu.t2SettingsLighting.objs[0].transform;
+        foreach (string option in new[] { "DynamicLightsEnabled:SetDynamicLightsEnabled", "DynamicLightsAutoUpdate:SetDynamicLightsAutoUpdate", "LightFade:SetLightFadesOnChange" })
+            Option(lighting, option);
+        Button("UpdateLighting", lighting, null).onClick.AddListener(lighting.Find("DynamicLightsEnabled").GetComponent<SetMapOption>().DynamicLightingManualUpdate);
+
+        foreach (string icon in new[] { "AmbiencePreset", "Bookmark", "File", "Folder", "GenericLink", "HotkeyProfile", "LightSource", "Map", "MediaFile",
+            "Playlist", "Note", "ScreenProfile", "SFXPalette", "SFX", "Song", "TimeOfDay", "UIWindow", "WebLink" }) // MapOptions.mapIconDefaultColour's icons
+        {
+            var c = CoreViews.Node(icon + "IconColour", menu.t2SettingsDefaultIconColour.objs[0].transform).AddComponent<MapContentLinkDefaultColourOption>();
+            c.myIcon = icon;
+            c.iconColour = ColourSwatch("Colour", c.transform, c.SetOverlayColor);
+        }
+    }
+
+    /// <summary>A checkbox for "Option:Setter": SetMapOption for the option, the change going to its setter.</summary>
+    static void Option(Transform panel, string optionAndSetter)
+    {
+        string[] parts = optionAndSetter.Split(':');
+        var box = Checkbox(parts[0], panel, null);
+        var o = box.gameObject.AddComponent<SetMapOption>();
+        o.myOption = parts[0];
+        box.onValueChanged.AddListener((UnityEngine.Events.UnityAction<bool>)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<bool>), o, parts[1]));
+    }
+
+    /// <summary>A colour swatch for "Option:Setter": SetMapOption for the option, a click opening the colour prompt through its setter.</summary>
+    static void ColourOption(Transform panel, string optionAndSetter)
+    {
+        string[] parts = optionAndSetter.Split(':');
+        var o = ColourSwatch(parts[0], panel, null).gameObject.AddComponent<SetMapOption>();
+        o.myOption = parts[0];
+        o.GetComponent<DrasavoButton>().onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), o, parts[1]));
     }
 
     static DrasavoButton Button(string name, Transform parent, UnityEngine.Events.UnityAction onClick)

@@ -1000,6 +1000,14 @@ public class CartographerTierMenuActivation : MonoBehaviour
                 break;
 
             //Map Tools
+            case T2Menus.ToolMapInfo:
+                OpenMenu(T1Menus.MapTools);
+                currentT1MenuText.Text = "Map Tools";
+                if (!t2MapToolsMapInfo.MyTabActive)
+                {
+                    t2MapToolsMapInfo.SwapToMyTab();
+                }
+                break;
             case T2Menus.ToolTimeOfDay:
                 OpenMenu(T1Menus.MapTools);
                 currentT1MenuText.Text = "Map Tools";

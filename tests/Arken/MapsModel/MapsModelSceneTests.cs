@@ -557,6 +557,21 @@ namespace Tests.Arken.MapsModel
             Assert.Equal("Crate", Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo.PresetName);
         }
 
+        /// <summary>maps-model-27: a checkbox of the Map settings tab shows the kept option; clicked, it sets the map option and keeps it in the config file.</summary>
+        [Fact]
+        public void SettingsCheckboxSetsAndKeepsTheMapOption()
+        {
+            MapOptions.SetAutoScroll(false);
+            Transform settings = OpenTab(Menu.t2SettingsMap);
+            EngineHost.RunFrame();
+            var box = settings.Find("AutoScrollEncounter").GetComponent<UnityEngine.UI.Toggle>();
+            Assert.False(box.isOn);
+
+            Click(box.gameObject);
+            Assert.True(MapOptions.autoScroll);
+            Assert.True(ConfigFileManager.GetVariable("AutoScrollEncounter", false));
+        }
+
         /// <summary>maps-model-16: "Group" joins the selected objects in one group; "Ungroup" takes them out again.</summary>
         [Fact]
         public void SelectedObjectsAreGroupedAndUngrouped()
