@@ -160,6 +160,11 @@ public static class MapsModelViews
         thumbnailCamera.targetTexture = new RenderTexture(256, 256, 24);
         thumbnailCamera.enabled = false;
         thumbnailCamera.gameObject.AddComponent<CreateMapThumbnail>();
+        // The camera group presets' thumbnails are taken with, the same way.
+        var groupCamera = new GameObject("GroupThumbnailCamera").AddComponent<Camera>();
+        groupCamera.targetTexture = new RenderTexture(256, 256, 24);
+        groupCamera.enabled = false;
+        groupCamera.gameObject.AddComponent<CreateGroupThumbnail>();
 
         var menuObject = CoreViews.Node("CartographerMenu", canvas);
         menuObject.SetActive(false);
@@ -331,22 +336,92 @@ public static class MapsModelViews
         open.assetBrowserWindow = open.dockedPanel.GetComponent<ArkenWindowUI>();
         button.onClick.AddListener(open.Open);
 
-        var links = CoreViews.Node("ContentLinkPlacement", panel).AddComponent<ContentLinkPlacementPanel>();
-        links.gameObject.SetActive(false);
-        links.contentLinkType = LibraryViews.Dropdown("CustomPresets", links.transform);
-        links.contentLinkType.onValueChanged.AddListener(links.ContentTypeSelected);
-        links.genericItemDropdown = LibraryViews.Dropdown("GenericItems", links.transform);
+        // The placement modes: each major mode's button, and the modes within it.
+        Transform modes = CoreViews.Node("PlacementModes", panel).transform;
+        foreach (MapOptions.ObjectPlacementType major in new[] { MapOptions.ObjectPlacementType.Object, MapOptions.ObjectPlacementType.Tile, MapOptions.ObjectPlacementType.Line })
+        {
+            var m = Button(major.ToString(), modes, null).gameObject.AddComponent<SetMapMajorPlacementMode>();
+            m.myType = major;
+            m.GetComponent<DrasavoButton>().onClick.AddListener(m.SetMapPlacement);
+        }
+        foreach (string minor in new[] { "Object:Single:Single", "Object:Fill:Tile", "Object:Brush:Brush", "Tile:Tiled:Tile", "Tile:Brush:Brush", "Tile:Polygon:Polygon",
+            "Line:Straight:Line", "Line:Polygon:Polygon", "Line:Circle:Circle", "Line:Freeform:Brush" })
+        {
+            string[] parts = minor.Split(':');
+            var m = Button(parts[0] + parts[1], modes, null).gameObject.AddComponent<SetMapMinorPlacementMode>();
+            m.majorType = (MapOptions.ObjectPlacementType)Enum.Parse(typeof(MapOptions.ObjectPlacementType), parts[0]);
+            m.myType = (MapOptions.PlacementType)Enum.Parse(typeof(MapOptions.PlacementType), parts[2]);
+            m.GetComponent<DrasavoButton>().onClick.AddListener(m.SetMapPlacement);
+        }
+
+        // The placement options the mode shows (SetPlacementOptions), each a slider or checkbox
+        // for its MapPlacementOptions value; the layer button's label names the layer placed on.
+        var options = CoreViews.Node("PlacementOptions", panel);
+        options.SetActive(false);
+        var o = options.AddComponent<SetPlacementOptions>();
+        o.layerButton = CoreViews.Node("Layer", options.transform, typeof(DrasavoText));
+        var layer = PlacementValue(Button("ToggleLayer", o.layerButton.transform, null).gameObject, SetPlacementSliderValue.PlacementSliders.Layer);
+        layer.GetComponent<DrasavoButton>().onClick.AddListener(layer.ToggleLayer);
+        o.softBrushCheckbox = PlacementCheckbox("SoftBrush", options.transform, SetPlacementSliderValue.PlacementSliders.SoftBrush);
+        o.tileBrushWidthSlider = PlacementSlider("TileBrushWidth", options.transform, SetPlacementSliderValue.PlacementSliders.TileableBrushWidth);
+        o.objectDensitySlider = PlacementSlider("ObjectDensity", options.transform, SetPlacementSliderValue.PlacementSliders.ObjectBrushDensity);
+        o.objectBrushWidthSlider = PlacementSlider("ObjectBrushWidth", options.transform, SetPlacementSliderValue.PlacementSliders.ObjectBrushWidth);
+        o.lineWidthSlider = PlacementSlider("LineWidth", options.transform, SetPlacementSliderValue.PlacementSliders.RepeatableWidth);
+        o.opacitySlider = PlacementSlider("Opacity", options.transform, SetPlacementSliderValue.PlacementSliders.TileableOpacity);
+        o.worldspaceSliderCheckbox = PlacementCheckbox("WorldspaceLine", options.transform, SetPlacementSliderValue.PlacementSliders.WorldspaceLine);
+        o.lineOverhangCheckbox = PlacementCheckbox("LineOverhang", options.transform, SetPlacementSliderValue.PlacementSliders.LineOverhang);
+        o.alphaFriendlyCollidersCheckbox = PlacementCheckbox("AlphaFriendlyColliders", options.transform, SetPlacementSliderValue.PlacementSliders.ColliderMode);
+        o.randomisePlacementCheckbox = PlacementCheckbox("Randomise", options.transform, SetPlacementSliderValue.PlacementSliders.Randomise);
+        o.animationPlayOnce = PlacementCheckbox("AnimationPlayOnce", options.transform, SetPlacementSliderValue.PlacementSliders.AnimPlayOnce);
+        o.animationDestroyAfterOnePlay = PlacementCheckbox("AnimationDestroyAfterPlay", options.transform, SetPlacementSliderValue.PlacementSliders.AnimDestroyAfterPlay);
+        o.animationGhostTileFrame = PlacementSlider("AnimationGhostFrame", options.transform, SetPlacementSliderValue.PlacementSliders.AnimationGhostFrame);
+
+        // The content link presets tokens are placed with, by kind (SetNotePlacement shows one):
+        // the generic token, the generic item, or a custom note preset.
+        var links = options.AddComponent<ContentLinkPlacementPanel>();
+        Button("TokenNotes", options.transform, () => o.SetNotePlacement("token"));
+        Button("ItemNotes", options.transform, () => o.SetNotePlacement("item"));
+        Button("CustomNotes", options.transform, () => o.SetNotePlacement("custom"));
+        o.noteGenericToken = CoreViews.Node("GenericToken", options.transform);
+        links.genericTokenDropdown = LibraryViews.Dropdown("GenericTokens", o.noteGenericToken.transform);
+        links.genericTokenDropdown.options.Add(new TMP_Dropdown.OptionData("Token"));
+        links.genericTokenDropdown.onValueChanged.AddListener(links.SystemTokenSelected);
+        Button("GenericTokenPreset", o.noteGenericToken.transform, links.GenericTokenSelected);
+        Button("EmptyTokenPreset", o.noteGenericToken.transform, links.EmptyTokenPreset);
+        o.noteGenericItem = CoreViews.Node("GenericItem", options.transform);
+        links.genericItemDropdown = LibraryViews.Dropdown("GenericItems", o.noteGenericItem.transform);
         foreach (string item in new[] { "Item", "Weapon", "Armour" })
             links.genericItemDropdown.options.Add(new TMP_Dropdown.OptionData(item));
         links.genericItemDropdown.onValueChanged.AddListener(links.GenericItemSelected);
-        links.genericTokenDropdown = LibraryViews.Dropdown("GenericTokens", links.transform);
-        links.genericTokenDropdown.options.Add(new TMP_Dropdown.OptionData("Token"));
-        links.genericTokenDropdown.onValueChanged.AddListener(links.SystemTokenSelected);
-        Button("EmptyTokenPreset", links.transform, links.EmptyTokenPreset);
-        Button("GenericItemPreset", links.transform, links.GenericItemSelected);
-        Button("GenericTokenPreset", links.transform, links.GenericTokenSelected);
-        Button("CustomNotePreset", links.transform, links.GenericCustomSelected);
-        links.gameObject.SetActive(true);
+        Button("GenericItemPreset", o.noteGenericItem.transform, links.GenericItemSelected);
+        o.noteGenericCustom = CoreViews.Node("CustomNote", options.transform);
+        links.contentLinkType = LibraryViews.Dropdown("CustomPresets", o.noteGenericCustom.transform);
+        links.contentLinkType.onValueChanged.AddListener(links.ContentTypeSelected);
+        Button("CustomNotePreset", o.noteGenericCustom.transform, links.GenericCustomSelected);
+        options.SetActive(true);
+    }
+
+    static SetPlacementSliderValue PlacementValue(GameObject control, SetPlacementSliderValue.PlacementSliders value)
+    {
+        var v = control.AddComponent<SetPlacementSliderValue>();
+        v.mySliderType = value;
+        return v;
+    }
+
+    static GameObject PlacementSlider(string name, Transform parent, SetPlacementSliderValue.PlacementSliders value)
+    {
+        var slider = CoreViews.Slider(name, parent);
+        var v = PlacementValue(slider.gameObject, value);
+        slider.onValueChanged.AddListener(f => v.SetValue(f));
+        return slider.gameObject;
+    }
+
+    static GameObject PlacementCheckbox(string name, Transform parent, SetPlacementSliderValue.PlacementSliders value)
+    {
+        var box = Checkbox(name, parent, null);
+        var v = PlacementValue(box.gameObject, value);
+        box.onValueChanged.AddListener(b => v.SetValue(b));
+        return box.gameObject;
     }
 
     /// <summary>

@@ -106,11 +106,11 @@ namespace Tests.Arken.MapsModel
         }
 
         /// <summary>
-        /// Picks a pack object in the content browser: the Assets tab's browser button opens the
-        /// "Asset Browser" window (if not open), the creator's folder lists the pack's objects, and
-        /// the object's button is clicked.
+        /// Picks content in the content browser: the Assets tab's browser button opens the "Asset
+        /// Browser" window (if not open), the folder (a pack's creator, or "Your Content") lists its
+        /// content, and the content's button is clicked.
         /// </summary>
-        public static void Pick(string name)
+        public static void Pick(string name, string folder = "Someone")
         {
             GameObject window = WindowManager.WindowObjectForName("Asset Browser", "asset browser");
             if (window == null)
@@ -119,7 +119,7 @@ namespace Tests.Arken.MapsModel
                 EngineHost.RunFrames(2);
                 window = WindowManager.WindowObjectForName("Asset Browser", "asset browser");
             }
-            DrasavoTextImageButton creator = System.Array.Find(window.transform.Find("Folders").GetComponentsInChildren<DrasavoTextImageButton>(), f => ((DrasavoText)f.textComponent).Text.Trim('[', ']') == "Someone");
+            DrasavoTextImageButton creator = System.Array.Find(window.transform.Find("Folders").GetComponentsInChildren<DrasavoTextImageButton>(), f => ((DrasavoText)f.textComponent).Text.Trim('[', ']') == folder);
             Click(creator.gameObject);
             EngineHost.RunFrames(5);
             CartographerContentSelectionButton button = System.Array.Find(window.GetComponentsInChildren<CartographerContentSelectionButton>(), b => b.myText.Text == name);

@@ -122,14 +122,21 @@ namespace Tests.Arken.MapsModel
             Assert.True(obj.gameObject.activeSelf);
         }
 
-        /// <summary>maps-model-10: "Placement: Object Brush" shows its brush dot and scatters the picked object along a drag, without an error each frame.</summary>
+        /// <summary>maps-model-10/27: the Assets tab's object brush mode shows its brush width (kept as the brush size), shows its brush dot and scatters the picked object along a drag, without an error each frame.</summary>
         [Fact]
         public void ObjectBrushScattersAlongADrag()
         {
             NewBlankMap();
             PackTile("Crate");
             Pick("Crate");
-            InputManager.ExternalHotkeyPress("Placement: Object Brush");
+            Transform assets = Menu.t2MapBuildingAssets.objs[0].transform;
+            Click(assets.Find("PlacementModes/ObjectBrush").gameObject);
+            EngineHost.RunFrame();
+            Assert.Equal(MapOptions.PlacementType.Brush, MapOptions.placementType);
+            var width = assets.Find("PlacementOptions/ObjectBrushWidth").GetComponent<DrasavoSlider>();
+            Assert.True(width.gameObject.activeInHierarchy);
+            width.value = 0.5f;
+            Assert.Equal(1.28f, MapPlacementOptions.objectBrushSize, 3);
             DrasavoLogger.errorOccurred = false;
             DragAlong(500f);
 
@@ -154,14 +161,16 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(new[] { "Crate", "Crate" }, MapManagerUpgrade.CurrentMap.AllTilesPlaced.ConvertAll(t => t.TileInfo.PresetName));
         }
 
-        /// <summary>maps-model-17: content placed as a token, with the Assets tab's generic item preset, writes a note of that preset beside the map's notes and places a token linked to it.</summary>
+        /// <summary>maps-model-17: content placed as a token, with the Assets tab's generic item preset (its item kind chosen first), writes a note of that preset beside the map's notes and places a token linked to it.</summary>
         [Fact]
         public void TokenPlacedWithANewLinkedNote()
         {
             NewBlankMap();
             PackTile("Goblin", MapOptions.ObjectPlacementType.ContentLink);
-            Click(OpenTab(Menu.t2MapBuildingAssets).Find("ContentLinkPlacement/GenericItemPreset").gameObject);
             Pick("Goblin");
+            Transform options = Menu.t2MapBuildingAssets.objs[0].transform.Find("PlacementOptions");
+            Click(options.Find("ItemNotes").gameObject);
+            Click(options.Find("GenericItem/GenericItemPreset").gameObject);
             ClickMapAt(300f, 200f);
 
             string note = FilePathLocation.ReturnNotesPath() + "Map Notes/New Map/Goblin";
@@ -555,6 +564,36 @@ namespace Tests.Arken.MapsModel
             Assert.Equal("Barrel", Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo.PresetName);
             InputManager.ExternalHotkeyPress("Undo");
             Assert.Equal("Crate", Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo.PresetName);
+        }
+
+        /// <summary>maps-model-16: a group's right-click "Create Group Preset", named at the prompt, writes the group preset to the media folder; picked in the content browser ("Your Content"), a click places the group's objects again.</summary>
+        [Fact]
+        public void GroupPresetIsWrittenAndPlacedAgain()
+        {
+            PlacedCrate();
+            ClickMapAt(400f, 200f);
+            PressKey(KeyCode.Escape);
+            InputManager.ExternalHotkeyPress("Select All");
+            InputManager.ExternalHotkeyPress("Group");
+            InputManager.doubleRightClicked = false;
+            Input.SetMousePosition(new Vector3(300f, 200f, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(1, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(1, false);
+            EngineHost.RunFrame();
+            Click(Row(Object.FindObjectOfType<RightClickMenu2>(), "Create Group Preset").gameObject);
+            EngineHost.RunFrames(2);
+            Object.FindObjectOfType<TextEntryPrompt>().textInput.text = "Camp";
+            PressKey(KeyCode.Return);
+            EngineHost.RunFrames(5);
+            string preset = FilePathLocation.ReturnCartographerMediaPath("", "") + "Camp.rwmeta";
+            Assert.Equal(DrasavoTileUpgrade.TileCategory.Group, ((ArkenTileMeta)FilesManager.LoadFile(preset)).TileCategory);
+
+            Pick("Camp", "Your Content");
+            ClickMapAt(300f, 500f);
+            Assert.Equal(4, MapManagerUpgrade.CurrentMap.AllTilesPlaced.Count);
+            Assert.All(MapManagerUpgrade.CurrentMap.AllTilesPlaced, t => Assert.Equal("Crate", t.TileInfo.PresetName));
         }
 
         /// <summary>maps-model-27: a checkbox of the Map settings tab shows the kept option; clicked, it sets the map option and keeps it in the config file.</summary>
