@@ -48,7 +48,12 @@ public static class MapsModelViews
             g.GetComponent<LineRenderer>().positionCount = 2; // the preview segment's two ends
             return g;
         });
-        Resources.Register("Prefabs/Map/MapGhostBarrier", () => Node("MapGhostBarrier", typeof(LineRenderer)));
+        Resources.Register("Prefabs/Map/MapGhostBarrier", () =>
+        {
+            var g = Node("MapGhostBarrier", typeof(LineRenderer));
+            g.GetComponent<LineRenderer>().positionCount = 2; // the cursor's short upright mark
+            return g;
+        });
         Resources.Register("Prefabs/Map/MapGhostTileText", () => Node("MapGhostTileText", typeof(MeshRenderer), typeof(TextMeshPro)));
         Resources.Register("Prefabs/Map/XbyXIndicator", () =>
         {

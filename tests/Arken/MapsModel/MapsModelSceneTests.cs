@@ -403,15 +403,17 @@ namespace Tests.Arken.MapsModel
             Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
         }
 
-        /// <summary>maps-model-13: the Barrier tab's wall draws a blocking line through the clicked points; ending it (Escape) puts it on the map as one undoable create.</summary>
+        /// <summary>maps-model-13: the Barrier tab's wall draws a blocking line through the clicked points, its preview following the cursor; ending it (Escape) puts it on the map as one undoable create.</summary>
         [Fact]
         public void BarrierDrawnThroughClickedPointsBlocks()
         {
             NewBlankMap();
+            DrasavoLogger.errorOccurred = false;
             ClickIn(Menu.t2MapBuildingBarrier, "Wall");
             ClickMapAt(200f, 200f);
             ClickMapAt(400f, 200f);
             PressKey(KeyCode.Escape);
+            Assert.False(DrasavoLogger.errorOccurred); // the barrier's preview mark follows the cursor
 
             var barrier = Assert.IsAssignableFrom<ArkenTilePresetRepeatable>(Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo);
             Assert.Equal(2, barrier.Points.Count);
