@@ -137,8 +137,9 @@ public static class MapsModelViews
     /// <summary>
     /// The map editor's parts of the main scene: the holder placed content goes under, the list of
     /// content a loaded map misses, the quick access shortcuts, the map cameras' fog levels, the map
-    /// thumbnail camera, and the map menu (its first-tier and second-tier tabs, each opening its
-    /// own panel).
+    /// and group preset thumbnail cameras, the map raycast, and the map menu: its first-tier and
+    /// second-tier tabs, each opening its own panel, and this part's panels under them (other parts
+    /// fill their tabs' panels from their own views).
     /// </summary>
     public static void AddToMainScene(Transform canvas)
     {

@@ -314,6 +314,20 @@ namespace Tests.Arken.MapsModel
             Assert.True(a.LayerOrder < b.LayerOrder);
         }
 
+        /// <summary>maps-model-22: the Layer Stack tab lists the level's objects, one row each; a row added for an object placed while it is open.</summary>
+        [Fact]
+        public void LayerStackListsThePlacedObjects()
+        {
+            PlacedCrate();
+            Transform stack = OpenTab(Menu.t2LayerStack);
+            EngineHost.RunFrames(5);
+            Assert.Single(stack.GetComponentsInChildren<LayerStackItemUI>());
+
+            ClickMapAt(400f, 200f);
+            EngineHost.RunFrames(5);
+            Assert.Equal(2, stack.GetComponentsInChildren<LayerStackItemUI>().Length);
+        }
+
         /// <summary>maps-model-5: the Maps tab's unload of an edited map asks to confirm, then about saving; declined, the map's objects are cleared and no map is open, with nothing written.</summary>
         [Fact]
         public void UnloadingClearsTheMapWithoutSavingWhenDeclined()
