@@ -31,9 +31,10 @@ public static class AudioViews
             row.songDurationText = Child<DrasavoText>(go, "Duration");
             row.orderText = Child<DrasavoText>(go, "Number");
             row.numberIndicator = row.orderText.gameObject;
-            row.playButton = Child<RectTransform>(go, "Playing").gameObject;
-            row.arrow = Child<RectTransform>(go, "Arrow");
+            row.playButton = ImageButton("Playing", go.transform, row.PlaySong).gameObject;
+            row.arrow = ImageButton("Arrow", go.transform, row.ToggleTracks).transform;
             row.clickReaders = new System.Collections.Generic.List<PassClickToOther>();
+            go.AddComponent<MultiSelectable>();
             return go;
         });
         Resources.Register("Prefabs/UI/Files/Music/MusicTrackVolume", () =>
@@ -42,14 +43,63 @@ public static class AudioViews
             MusicTrackSliderButton row = go.AddComponent<MusicTrackSliderButton>();
             row.nameText = Child<DrasavoText>(go, "Name");
             row.volumeSlider = CoreViews.Slider("Volume", go.transform);
-            row.muteBtn = Child<DrasavoButton>(go, "Mute");
+            row.volumeSlider.onValueChanged.AddListener(row.SetVolume);
+            Trigger(row.volumeSlider.gameObject, UnityEngine.EventSystems.EventTriggerType.PointerUp, row.DragEnded);
+            row.muteBtn = Child<DrasavoUIImage>(go, "Mute").gameObject.AddComponent<DrasavoButton>();
+            row.muteBtn.targetGraphic = row.muteBtn.GetComponent<DrasavoUIImage>();
+            row.muteBtn.onClick.AddListener(row.ToggleMute);
             return go;
         });
-        Row<SFXMetaListTrackBtn>("Prefabs/UI/Files/SFXMetaTrackButton");
+        Resources.Register("Prefabs/UI/Files/SFXMetaTrackButton", () =>
+        {
+            DrasavoTextImageButton button = TextImageButton<DrasavoTextImageButton>("SFXMetaTrackButton");
+            button.onClick.AddListener(button.gameObject.AddComponent<SFXMetaListTrackBtn>().Play);
+            return button.gameObject;
+        });
         Resources.Register("Prefabs/UI/Files/SFX/UnassignedSFXButton", () =>
         {
             DrasavoTextImageButton button = TextImageButton<DrasavoTextImageButton>("UnassignedSFXButton");
-            button.gameObject.AddComponent<UnassignedSFXButton>().arrowButton = Child<RectTransform>(button.gameObject, "Arrow");
+            button.gameObject.AddComponent<MultiSelectable>();
+            UnassignedSFXButton row = button.gameObject.AddComponent<UnassignedSFXButton>();
+            row.arrowButton = Child<RectTransform>(button.gameObject, "Arrow");
+            ImageButton("Toggle", row.arrowButton, row.ToggleTracks);
+            CoreViews.TextButton("Play", button.transform).onClick.AddListener(row.Play);
+            CoreViews.TextButton("Stop", button.transform).onClick.AddListener(row.Stop);
+            CoreViews.TextButton("Remove", button.transform).onClick.AddListener(row.RemoveFromPalette);
+            return button.gameObject;
+        });
+        // The rows of a song or sound effect listed from the library (FilesViewerPanel, FilteredFilePanel).
+        Resources.Register("Prefabs/UI/Files/SongMetaListButton", () =>
+        {
+            DrasavoTextImageButton button = TextImageButton<DrasavoTextImageButton>("SongMetaListButton");
+            button.gameObject.AddComponent<MultiSelectable>();
+            SongMetaListButton row = button.gameObject.AddComponent<SongMetaListButton>();
+            row.songNameText = button.textComponent as TMPro.TextMeshProUGUI;
+            row.songArtistText = Child<DrasavoText>(button.gameObject, "Artist");
+            row.songDurationText = Child<DrasavoText>(button.gameObject, "Duration");
+            row.orderText = Child<DrasavoText>(button.gameObject, "Number");
+            row.numberIndicator = row.orderText.gameObject;
+            row.playButton = CoreViews.TextButton("Play", button.transform).gameObject;
+            row.playButton.GetComponent<TextButton>().onClick.AddListener(row.PlaySong);
+            CoreViews.TextButton("Stop", button.transform).onClick.AddListener(row.StopSong);
+            return button.gameObject;
+        });
+        Resources.Register("Prefabs/UI/Files/SFXMetaListButton", () =>
+        {
+            DrasavoTextImageButton button = TextImageButton<DrasavoTextImageButton>("SFXMetaListButton");
+            button.gameObject.AddComponent<MultiSelectable>();
+            SFXMetaListButton row = button.gameObject.AddComponent<SFXMetaListButton>();
+            row.sfxNameText = button.textComponent as TMPro.TextMeshProUGUI;
+            row.sfxCategoryText = Child<DrasavoText>(button.gameObject, "Category");
+            row.orderText = Child<DrasavoText>(button.gameObject, "Number");
+            row.numberIndicator = row.orderText.gameObject;
+            row.playButton = Child<Image>(button.gameObject, "Play").gameObject;
+            DrasavoButton play = row.playButton.AddComponent<DrasavoButton>();
+            play.targetGraphic = row.playButton.GetComponent<Image>();
+            play.onClick.AddListener(row.PlaySFX);
+            CoreViews.TextButton("Stop", button.transform).onClick.AddListener(row.Stop);
+            row.arrow = Child<RectTransform>(button.gameObject, "Arrow");
+            ImageButton("Toggle", row.arrow, row.ToggleTracks);
             return button.gameObject;
         });
         Resources.Register("Prefabs/UI/Windows/Reverb Settings", ReverbWindow);
@@ -177,7 +227,7 @@ public static class AudioViews
         Resources.Register("Prefabs/UI/Files/Music/MusicTrackNest", () =>
         {
             GameObject go = new GameObject("MusicTrackNest", typeof(RectTransform));
-            Child<VerticalLayoutGroup>(go, "Content");
+            Child<ArkenGridLayout>(go, "Content");
             return go;
         });
         Resources.Register("Prefabs/UI/Files/Music/AmbienceOptionButton", () =>
@@ -223,35 +273,130 @@ public static class AudioViews
         if (refs.fileButton == null) refs.fileButton = Resources.Load<GameObject>("Prefabs/UI/Files/FileButton");
 
         GameObject managers = new GameObject("AudioManagers");
-        managers.AddComponent<MixerReference>().mixer = new UnityEngine.Audio.AudioMixer();
+        UnityEngine.Audio.AudioMixer mixer = new UnityEngine.Audio.AudioMixer();
+        managers.AddComponent<MixerReference>().mixer = mixer;
+        managers.AddComponent<SetStartingSoundscapeVolumes>().m = mixer;
         managers.AddComponent<SyrinscapeSender>();
         managers.AddComponent<LoadAudioStuff>();
+        managers.AddComponent<ConvertMixToAmbiencePreset>();
+        managers.AddComponent<ReturnEmptyAmbiences>();
 
-        AmbiencePanel ambience = Panel<AmbiencePanel>(canvas);
+        // The rows the mix lists (one per active preset, its track nest and the nest's add button).
+        Resources.Register("Prefabs/UI/Files/Music/AmbienceMixerButton", () =>
+        {
+            GameObject go = new GameObject("AmbienceMixerButton", typeof(RectTransform));
+            go.AddComponent<MultiSelectable>();
+            AmbienceMixerButton row = go.AddComponent<AmbienceMixerButton>();
+            row.nameText = TextImageButton<DrasavoTextImageButton>("Name");
+            row.nameText.transform.SetParent(go.transform, false);
+            row.nameButtonClick = row.nameText.gameObject.AddComponent<PassClickToOther>();
+            row.playButton = ImageButton("Play", go.transform, row.PlayAmbience).gameObject;
+            row.stopButton = ImageButton("Stop", go.transform, row.StopAmbience).gameObject;
+            row.volumeSlider = CoreViews.Slider("Volume", go.transform);
+            row.arrow = ImageButton("Arrow", go.transform, row.ToggleTracks).transform;
+            return go;
+        });
+        Resources.Register("Prefabs/UI/Files/Music/AmbienceMixNest", () =>
+        {
+            GameObject go = new GameObject("AmbienceMixNest", typeof(RectTransform));
+            Child<VerticalLayoutGroup>(go, "Content");
+            return go;
+        });
+        Resources.Register("Prefabs/UI/Files/AddContentButton", () =>
+        {
+            GameObject go = new GameObject("AddContentButton", typeof(RectTransform));
+            TextImageButton<DrasavoTextImageButton>("Button").transform.SetParent(go.transform, false);
+            return go;
+        });
+        refs.activeAmbiencesButton = Resources.Load<GameObject>("Prefabs/UI/Files/Music/AmbienceMixerButton");
+        refs.ambienceMixNest = Resources.Load<GameObject>("Prefabs/UI/Files/Music/AmbienceMixNest");
+        refs.addContentButton = Resources.Load<GameObject>("Prefabs/UI/Files/AddContentButton");
+        if (refs.t3Divider == null) refs.t3Divider = Resources.Load<GameObject>("Prefabs/UI/T3Divider");
+
+        // The map menu's audio tab holds the audio menus and panels; its button opens it.
+        CartographerTierMenuActivation cartographer = Object.FindObjectOfType<CartographerTierMenuActivation>();
+        cartographer.t1Audio.GetComponent<DrasavoButton>().onClick.AddListener(() => cartographer.OpenT1Menu((int)CartographerTierMenuActivation.T1Menus.Audio));
+        Transform audio = cartographer.t1Audio.objs[0].transform;
+
+        // What plays: lit while music, ambience or an effect plays; its clear buttons stop each kind.
+        DrasavoButton playing = ImageButton("CurrentlyPlaying", audio, null);
+        playing.gameObject.AddComponent<CurrentlyPlayingBtn>().myBtn = playing;
+        ClearContent clear = playing.gameObject.AddComponent<ClearContent>();
+        CoreViews.TextButton("ClearAll", playing.transform).onClick.AddListener(clear.ClearAll);
+        CoreViews.TextButton("ClearAmbience", playing.transform).onClick.AddListener(clear.ClearAmbience);
+        CoreViews.TextButton("ClearPlaylist", playing.transform).onClick.AddListener(clear.ClearPlaylist);
+        CoreViews.TextButton("ClearSFX", playing.transform).onClick.AddListener(clear.ClearSFX);
+        CoreViews.TextButton("ClearPreviews", playing.transform).onClick.AddListener(clear.ClearPreviewSounds);
+
+        // The mixer: one slider per exposed channel, each with its mute icon; the ambience channel's mute button; the
+        // speaker icon that mutes the master.
+        GameObject mixerPanel = CoreViews.Node("Mixer", audio);
+        MusicMasterSlider master = null;
+        foreach (string channel in new[] { "MasterVolume", "SongVolume", "AmbientVolume", "SFXVolume" })
+        {
+            DrasavoSlider slider = CoreViews.Slider(channel, mixerPanel.transform);
+            MusicMasterSlider channelSlider = slider.gameObject.AddComponent<MusicMasterSlider>();
+            channelSlider.m = mixer;
+            channelSlider.mixer = channel;
+            slider.onValueChanged.AddListener(channelSlider.SetMixerValue);
+            GameObject icon = CoreViews.Node("VolumeButton", slider.transform, typeof(DrasavoUIImage), typeof(DrasavoImageButton));
+            icon.GetComponent<DrasavoImageButton>().targetGraphic = icon.GetComponent<DrasavoUIImage>();
+            if (master == null) master = channelSlider;
+        }
+        MuteMixer mute = ImageButton("MuteAmbience", mixerPanel.transform, null).gameObject.AddComponent<MuteMixer>();
+        mute.mixer = mixer;
+        mute.mixerVar = "AmbientVolume";
+        mute.GetComponent<DrasavoButton>().onClick.AddListener(mute.MuteAmbientMixerToggle);
+        GameObject speaker = CoreViews.Node("GlobalMute", mixerPanel.transform);
+        speaker.SetActive(false);
+        speaker.AddComponent<DrasavoUIImage>();
+        speaker.AddComponent<ToggleGlobalMute>().volumeSlider = master;
+        speaker.SetActive(true);
+
+        // The live mix: a row per active preset, the play/stop/clear-all buttons, the play-all toggle and its light.
+        GameObject mix = CoreViews.Node("ActiveAmbiences", audio);
+        ActiveAmbiencesPanel mixPanel = mix.AddComponent<ActiveAmbiencesPanel>();
+        mixPanel.holder = CoreViews.Node("Holder", mix.transform, typeof(VerticalLayoutGroup)).transform;
+        CoreViews.TextButton("PlayAll", mix.transform).onClick.AddListener(mixPanel.PlayAllAmbiences);
+        CoreViews.TextButton("StopAll", mix.transform).onClick.AddListener(mixPanel.StopAllAmbiences);
+        CoreViews.TextButton("ClearAll", mix.transform).onClick.AddListener(mixPanel.ClearAllAmbiences);
+        Checkbox("PlayAllToggle", mix.transform, mix.AddComponent<AmbienceControls>().SetPlayAll);
+        CoreViews.Node("Playing", mix.transform, typeof(DrasavoUIRawImage), typeof(HighlightWhenAmbiencePlaying));
+
+        AmbiencePanel ambience = Panel<AmbiencePanel>(audio);
         ambience.holder = Child<RectTransform>(ambience.gameObject, "Holder");
         ambience.addContentButton = Child<RectTransform>(ambience.holder.gameObject, "AddContentButton");
         ambience.defaultVolumeSlider = CoreViews.Slider("DefaultVolume", ambience.transform);
+        ambience.defaultVolumeSlider.onValueChanged.AddListener(ambience.SetDefaultVolume);
         ambience.playlistNameText = Child<DrasavoText>(ambience.gameObject, "Name");
         ambience.playlistAboutText = Child<DrasavoText>(ambience.gameObject, "About");
+        AmbiencePlaybar ambiencePlaybar = Child<AmbiencePlaybar>(ambience.gameObject, "Playbar");
+        ambiencePlaybar.ambiencePanelHolder = ambience.holder;
+        Checkbox("Play", ambiencePlaybar.transform, ambiencePlaybar.SetPlay);
 
-        PlaylistPanel playlist = Panel<PlaylistPanel>(canvas);
+        PlaylistPanel playlist = Panel<PlaylistPanel>(audio);
         playlist.holder = Child<RectTransform>(playlist.gameObject, "Holder");
         playlist.addContentButton = Child<RectTransform>(playlist.holder.gameObject, "AddContentButton");
         playlist.playlistNameText = Child<DrasavoText>(playlist.gameObject, "Name");
         playlist.playlistAboutText = Child<DrasavoText>(playlist.gameObject, "About");
-        playlist.playbar = Child<RectTransform>(playlist.gameObject, "Playbar").gameObject;
+        CoreViews.TextButton("Play", playlist.transform).onClick.AddListener(playlist.PlayPlaylist);
+        CoreViews.TextButton("Shuffle", playlist.transform).onClick.AddListener(playlist.PlayPlaylistShuffled);
+        playlist.playbar = Playbar(playlist.transform);
 
         // The menu lists its files when enabled, so its list area is set before it wakes.
         GameObject menu = new GameObject("AmbienceMenu", typeof(RectTransform));
         menu.SetActive(false);
-        menu.transform.SetParent(canvas, false);
-        menu.AddComponent<AmbienceMenu>().folderArea = Child<RectTransform>(menu, "Files");
+        menu.transform.SetParent(audio, false);
+        AmbienceMenu ambiences = menu.AddComponent<AmbienceMenu>();
+        ambiences.folderArea = Child<RectTransform>(menu, "Files");
+        CoreViews.TextButton("NewPreset", menu.transform).onClick.AddListener(ambiences.CreateAmbiencePreset);
+        CoreViews.TextButton("NewPresetFromPlaying", menu.transform).onClick.AddListener(ambiences.CreateFullAmbiencePreset);
         menu.SetActive(true);
 
-        MusicQueuePanel queue = Panel<MusicQueuePanel>(canvas);
+        MusicQueuePanel queue = Panel<MusicQueuePanel>(audio);
         queue.holder = Child<RectTransform>(queue.gameObject, "Holder");
 
-        SFXPalettePanel palette = Panel<SFXPalettePanel>(canvas);
+        SFXPalettePanel palette = Panel<SFXPalettePanel>(audio);
         palette.unassignedHolder = Child<RectTransform>(palette.gameObject, "Unassigned");
         palette.addContentButton = Child<RectTransform>(palette.unassignedHolder.gameObject, "AddContentButton");
         palette.playlistNameText = Child<DrasavoText>(palette.gameObject, "Name");
@@ -259,17 +404,20 @@ public static class AudioViews
 
         GameObject paletteMenu = new GameObject("SFXPaletteMenu", typeof(RectTransform));
         paletteMenu.SetActive(false);
-        paletteMenu.transform.SetParent(canvas, false);
+        paletteMenu.transform.SetParent(audio, false);
         SFXPaletteMenu palettes = paletteMenu.AddComponent<SFXPaletteMenu>();
         palettes.folderArea = Child<RectTransform>(paletteMenu, "Files");
         palettes.introPanel = Child<RectTransform>(paletteMenu, "Intro").gameObject;
         palettes.playlistPanel = palette;
         palettes.playlistPanelObj = palette.gameObject;
+        CoreViews.TextButton("NewPalette", paletteMenu.transform).onClick.AddListener(palettes.CreateSFXPalette);
+        TextImageButton<DrasavoTextImageButton>("AddSFX").transform.SetParent(palette.addContentButton, false);
+        palette.addContentButton.GetComponentInChildren<DrasavoTextImageButton>().onClick.AddListener(palettes.AddNewSFXButtonPressed);
         paletteMenu.SetActive(true);
 
         GameObject playlistMenu = new GameObject("PlaylistMenu", typeof(RectTransform));
         playlistMenu.SetActive(false);
-        playlistMenu.transform.SetParent(canvas, false);
+        playlistMenu.transform.SetParent(audio, false);
         PlaylistMenu playlists = playlistMenu.AddComponent<PlaylistMenu>();
         playlists.folderArea = Child<RectTransform>(playlistMenu, "Files");
         playlists.introPanel = Child<RectTransform>(playlistMenu, "Intro").gameObject;
@@ -277,7 +425,181 @@ public static class AudioViews
         playlists.playlistPanelObj = playlist.gameObject;
         playlists.playbarObj = playlist.playbar;
         playlists.playlistBottomAnchor = Child<RectTransform>(playlist.gameObject, "BottomAnchor");
+        CoreViews.TextButton("NewPlaylist", playlistMenu.transform).onClick.AddListener(playlists.CreatePlaylist);
+        TextImageButton<DrasavoTextImageButton>("AddSongs").transform.SetParent(playlist.addContentButton, false);
+        playlist.addContentButton.GetComponentInChildren<DrasavoTextImageButton>().onClick.AddListener(playlists.AddNewSongButtonPressed);
         playlistMenu.SetActive(true);
+
+        // The Syrinscape section: its button opens the soundsets listed after it (a plain section follows them).
+        Transform syrinscape = CoreViews.Node("Syrinscape", audio).transform;
+        GameObject opener = CoreViews.Node("SyrinscapeButton", syrinscape);
+        opener.SetActive(false);
+        SyrinscapeUIManager soundsets = opener.AddComponent<SyrinscapeUIManager>();
+        soundsets.packContentPanel = syrinscape;
+        soundsets.elementButtonCanvas = CoreViews.Node("Elements", syrinscape).transform;
+        soundsets.musicPanel = CoreViews.Node("Music", syrinscape).transform;
+        soundsets.ambientPanel = CoreViews.Node("Ambient", syrinscape).transform;
+        soundsets.tracksPanel = CoreViews.Node("Tracks", syrinscape).transform;
+        soundsets.sender = managers.GetComponent<SyrinscapeSender>();
+        TextButton openButton = opener.AddComponent<TextButton>();
+        openButton.targetGraphic = openButton.textComponent = Child<DrasavoText>(opener, "Label");
+        openButton.onClick.AddListener(soundsets.SyrinscapeOpened);
+        opener.SetActive(true);
+
+        SettingsPanel(cartographer.t2SettingsAudio.objs[0].transform);
+        CustomiseAmbience(cartographer.t2CustomizeAmbience.objs[0].transform);
+    }
+
+    /// <summary>
+    /// The playlist's playbar: the transport (MusicCommand), the seek bar (pressed, dragged and released) with its
+    /// times, the song name and the light that shows music playing.
+    /// </summary>
+    static GameObject Playbar(Transform parent)
+    {
+        GameObject go = CoreViews.Node("Playbar", parent);
+        go.SetActive(false);
+        MusicCommand transport = go.AddComponent<MusicCommand>();
+        CoreViews.TextButton("Play", go.transform).onClick.AddListener(transport.Play);
+        CoreViews.TextButton("Stop", go.transform).onClick.AddListener(transport.Stop);
+        CoreViews.TextButton("Next", go.transform).onClick.AddListener(transport.NextSong);
+        CoreViews.TextButton("Prev", go.transform).onClick.AddListener(transport.PrevSong);
+        Playbar2 bar = go.AddComponent<Playbar2>();
+        bar.shuffleButton = ImageButton("Shuffle", go.transform, transport.Shuffle);
+        bar.repeatButton = ImageButton("Repeat", go.transform, transport.Repeat);
+        bar.seekBar = CoreViews.Slider("Seek", go.transform);
+        bar.seekBar.onValueChanged.AddListener(bar.SetSongTime);
+        Trigger(bar.seekBar.gameObject, UnityEngine.EventSystems.EventTriggerType.PointerDown, bar.SongProgressClicked);
+        Trigger(bar.seekBar.gameObject, UnityEngine.EventSystems.EventTriggerType.PointerUp, bar.SongProgressReleased);
+        bar.durationText = Child<DrasavoText>(go, "Duration");
+        bar.currentProgressText = Child<DrasavoText>(go, "Progress");
+        bar.currentlyPlayingText = Child<DrasavoText>(go, "CurrentlyPlaying");
+        CoreViews.Node("Playing", go.transform, typeof(DrasavoUIRawImage), typeof(HighlightWhenMusicPlaying));
+        go.SetActive(true);
+        return go;
+    }
+
+    /// <summary>
+    /// The audio settings (the Settings menu's Audio tab): fades and stop buttons, the default ambience volume, UI
+    /// sounds (volume, one switch per sound, spatial panning), ping, dice and map ambience volumes, and the Syrinscape
+    /// token.
+    /// </summary>
+    static void SettingsPanel(Transform panel)
+    {
+        GameObject go = CoreViews.Node("SoundscapesSettings", panel);
+        go.SetActive(false);
+        SoundscapesSettingsPanel fades = go.AddComponent<SoundscapesSettingsPanel>();
+        fades.musicFadeTime = Field("MusicFade", go.transform, fades.SetMusicFade);
+        fades.ambienceFadeTime = Field("AmbienceFade", go.transform, fades.SetAmbienceFade);
+        fades.musicStopButtonFadesOut = Checkbox("MusicStopFadesOut", go.transform, fades.SetMusicStopButtonFadesOut);
+        fades.ambienceStopButtonFadesOut = Checkbox("AmbienceStopFadesOut", go.transform, fades.SetAmbienceStopButtonFadesOut);
+        CoreViews.TextButton("UpgradeAllAudio", go.transform).onClick.AddListener(fades.UpgradeAllAudio);
+        go.SetActive(true);
+
+        VolumeSlider<SetDefaultAmbienceVolume>("DefaultAmbienceVolume", panel, v => v.SetVolume);
+        VolumeSlider<SetUIVolume>("UIVolume", panel, v => v.SetVolume);
+        foreach (string sound in System.Enum.GetNames(typeof(UISoundManager.SoundType)))
+        {
+            GameObject toggle = CoreViews.Node("UISound-" + sound, panel);
+            toggle.SetActive(false);
+            AudioSettingsUIToggle uiSound = toggle.AddComponent<AudioSettingsUIToggle>();
+            uiSound.uiSoundName = sound;
+            uiSound.audioState = CoreViews.Node("Checkbox", toggle.transform, typeof(Image), typeof(ArkenCheckbox)).GetComponent<ArkenCheckbox>();
+            toggle.SetActive(true);
+        }
+        GameObject spatial = CoreViews.Node("SpacializeUIAudio", panel);
+        spatial.SetActive(false);
+        SpacializeUIAudioToggle spatialToggle = spatial.AddComponent<SpacializeUIAudioToggle>();
+        spatialToggle.audioState = Checkbox("Checkbox", spatial.transform, spatialToggle.SetSpacializeUIaudio);
+        spatial.SetActive(true);
+        VolumeSlider<SetPingVolume>("PingVolume", panel, v => v.SetVolume);
+        VolumeSlider<SetDiceVolume>("DiceVolume", panel, v => v.SetVolume);
+        VolumeSlider<SetMapAmbienceVolume>("MapAmbienceVolume", panel, v => v.SetVolume);
+
+        GameObject syrinscape = CoreViews.Node("Syrinscape", panel);
+        syrinscape.SetActive(false);
+        SyrinscapePanel token = syrinscape.AddComponent<SyrinscapePanel>();
+        token.syrinscapeTokenField = Field("Token", syrinscape.transform, token.SetSyrinscapeToken);
+        token.syrinscapeTokenStatus = Child<DrasavoText>(syrinscape, "TokenStatus");
+        token.syrinscapePlayerStatus = Child<DrasavoText>(syrinscape, "PlayerStatus");
+        token.readyTextObj = CoreViews.Node("Ready", syrinscape.transform, typeof(DrasavoText));
+        syrinscape.SetActive(true);
+    }
+
+    /// <summary>
+    /// The Customize menu's Ambience tab: the selected objects' ambience (drop box, select and clear buttons), its
+    /// radii, volume, switches and active hours; each slider press sets an undo point first.
+    /// </summary>
+    static void CustomiseAmbience(Transform parent)
+    {
+        GameObject go = CoreViews.Node("CustomiseAmbience", parent);
+        go.SetActive(false);
+        CustomiseAmbiencePanel panel = go.AddComponent<CustomiseAmbiencePanel>();
+        panel.mapAmbienceVolumeWarning = CoreViews.Node("MapAmbienceVolumeWarning", go.transform, typeof(DrasavoText));
+        panel.ambienceActiveToggle = CoreViews.Node("Active", go.transform, typeof(Image), typeof(ArkenCheckbox)).GetComponent<ArkenCheckbox>();
+        panel.playWhileHidden = CoreViews.Node("PlayWhileHidden", go.transform, typeof(Image), typeof(ArkenCheckbox)).GetComponent<ArkenCheckbox>();
+        panel.playOnAllLevels = CoreViews.Node("PlayOnAllLevels", go.transform, typeof(Image), typeof(ArkenCheckbox)).GetComponent<ArkenCheckbox>();
+        DrasavoSlider Slider(string name, float max)
+        {
+            DrasavoSlider slider = CoreViews.Slider(name, go.transform);
+            slider.maxValue = max;
+            Trigger(slider.gameObject, UnityEngine.EventSystems.EventTriggerType.PointerDown, panel.SetUndoPoint);
+            return slider;
+        }
+        panel.innerRadius = Slider("InnerRadius", 50);
+        panel.falloffRadius = Slider("FalloffRadius", 50);
+        panel.volume = Slider("Volume", 1);
+        panel.activeTimeMin = Slider("ActiveFrom", 24);
+        panel.activeTimeMax = Slider("ActiveTo", 24);
+        GameObject box = CoreViews.Node("DropAmbience", go.transform, typeof(ArkenDropContentBox));
+        panel.dropAmbienceBox = box.GetComponent<ArkenDropContentBox>();
+        panel.dropAmbienceBox.myText = Child<DrasavoText>(box, "Text");
+        panel.dropAmbienceBox.dropBoxImg = Child<DrasavoUIImage>(box, "Box");
+        CoreViews.TextButton("Select", go.transform).onClick.AddListener(panel.SelectAmbience);
+        TextButton clearButton = CoreViews.TextButton("Clear", go.transform);
+        clearButton.onClick.AddListener(panel.ClearAmbience);
+        panel.ambienceSetButtons = new System.Collections.Generic.List<GameObject> { clearButton.gameObject };
+        go.SetActive(true);
+    }
+
+    static DrasavoInputField Field(string name, Transform parent, UnityEngine.Events.UnityAction<string> onEndEdit)
+    {
+        DrasavoInputField field = CoreViews.Node(name, parent, typeof(Image), typeof(DrasavoInputField)).GetComponent<DrasavoInputField>();
+        field.textComponent = CoreViews.Text(field.gameObject);
+        field.onEndEdit.AddListener(onEndEdit);
+        return field;
+    }
+
+    static ArkenCheckbox Checkbox(string name, Transform parent, UnityEngine.Events.UnityAction<bool> onValueChanged)
+    {
+        ArkenCheckbox box = CoreViews.Node(name, parent, typeof(Image), typeof(ArkenCheckbox)).GetComponent<ArkenCheckbox>();
+        box.onValueChanged.AddListener(onValueChanged);
+        return box;
+    }
+
+    /// <summary>A settings slider whose script reads its value as it enables and whose changes go to its setter.</summary>
+    static void VolumeSlider<T>(string name, Transform parent, System.Func<T, UnityEngine.Events.UnityAction<float>> setter) where T : Component
+    {
+        DrasavoSlider slider = CoreViews.Slider(name, parent);
+        slider.gameObject.SetActive(false);
+        slider.onValueChanged.AddListener(setter(slider.gameObject.AddComponent<T>()));
+        slider.gameObject.SetActive(true);
+    }
+
+    static DrasavoButton ImageButton(string name, Transform parent, UnityEngine.Events.UnityAction onClick)
+    {
+        GameObject go = CoreViews.Node(name, parent, typeof(Image), typeof(DrasavoButton));
+        DrasavoButton button = go.GetComponent<DrasavoButton>();
+        button.targetGraphic = go.GetComponent<Image>();
+        if (onClick != null) button.onClick.AddListener(onClick);
+        return button;
+    }
+
+    static void Trigger(GameObject go, UnityEngine.EventSystems.EventTriggerType type, UnityEngine.Events.UnityAction action)
+    {
+        UnityEngine.EventSystems.EventTrigger trigger = go.GetComponent<UnityEngine.EventSystems.EventTrigger>() ?? go.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+        UnityEngine.EventSystems.EventTrigger.Entry entry = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = type };
+        entry.callback.AddListener(_ => action());
+        trigger.triggers.Add(entry);
     }
 
     static T SyrinscapeRow<T>(out TMPro.TextMeshProUGUI text, out Button button) where T : Component
