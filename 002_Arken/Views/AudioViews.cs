@@ -44,7 +44,7 @@ public static class AudioViews
             row.nameText = Child<DrasavoText>(go, "Name");
             row.volumeSlider = CoreViews.Slider("Volume", go.transform);
             row.volumeSlider.onValueChanged.AddListener(row.SetVolume);
-            Trigger(row.volumeSlider.gameObject, UnityEngine.EventSystems.EventTriggerType.PointerUp, row.DragEnded);
+            Trigger(row.volumeSlider.gameObject, UnityEngine.EventSystems.EventTriggerType.PointerUp, row, t => t.DragEnded());
             row.muteBtn = Child<DrasavoUIImage>(go, "Mute").gameObject.AddComponent<DrasavoButton>();
             row.muteBtn.targetGraphic = row.muteBtn.GetComponent<DrasavoUIImage>();
             row.muteBtn.onClick.AddListener(row.ToggleMute);
@@ -103,6 +103,20 @@ public static class AudioViews
             return button.gameObject;
         });
         Resources.Register("Prefabs/UI/Windows/Reverb Settings", ReverbWindow);
+        // A track's timing: its interval, how many times it plays, and the interval's unit.
+        Resources.Register("Prefabs/UI/Windows/Ambience Timing", () =>
+        {
+            GameObject g = CoreViews.Window("Ambience Timing", "ambience timing");
+            g.SetActive(false);
+            AmbienceTimingWindow w = g.AddComponent<AmbienceTimingWindow>();
+            w.timingInput = Field("Timing", g.transform, w.SetTiming);
+            w.noOfTimesInput = Field("NoOfTimes", g.transform, w.SetNoOfTimePlay);
+            w.timeUnitDropdown = LibraryViews.Dropdown("TimeUnit", g.transform);
+            w.timeUnitDropdown.options = new System.Collections.Generic.List<TMPro.TMP_Dropdown.OptionData>
+                { new TMPro.TMP_Dropdown.OptionData("Seconds"), new TMPro.TMP_Dropdown.OptionData("Minutes"), new TMPro.TMP_Dropdown.OptionData("Hours") };
+            w.timeUnitDropdown.onValueChanged.AddListener(w.SetTimeInterval);
+            return g;
+        });
         // The Syrinscape rows: a button with its label; the ambience element's row has its volume slider too.
         Resources.Register("Prefabs/Music/Syrinscape/SoundsetButton", () =>
         {
@@ -212,9 +226,9 @@ public static class AudioViews
             row.songNameText.targetGraphic = row.songNameText.textComponent = Child<DrasavoText>(row.songNameText.gameObject, "Label");
             row.nameButtonClick = row.songNameText.gameObject.AddComponent<PassClickToOther>();
             row.numberIndicator = Child<DrasavoText>(go, "Number").gameObject;
-            row.playButton = Child<Image>(go, "Play").gameObject;
-            row.playButton.AddComponent<DrasavoButton>().targetGraphic = row.playButton.GetComponent<Image>();
-            row.arrow = Child<RectTransform>(go, "Arrow");
+            row.playButton = ImageButton("Play", go.transform, row.SetSongPlaying).gameObject;
+            row.arrow = ImageButton("Arrow", go.transform, row.ToggleTracks).transform;
+            CoreViews.TextButton("Remove", go.transform).onClick.AddListener(row.RemoveAmbience);
             // The row is selectable: its background is a toggle button.
             go.AddComponent<Image>();
             go.AddComponent<DrasavoButton>().targetGraphic = go.GetComponent<Image>();
@@ -236,9 +250,13 @@ public static class AudioViews
             AmbienceOptionButton row = go.AddComponent<AmbienceOptionButton>();
             row.optionText = Child<DrasavoText>(go, "Name");
             row.valueSlider = CoreViews.Slider("Value", go.transform);
-            row.editButton = Child<RectTransform>(go, "Edit").gameObject;
+            row.valueSlider.onValueChanged.AddListener(row.SetValue);
+            Trigger(row.valueSlider.gameObject, UnityEngine.EventSystems.EventTriggerType.PointerUp, row, t => t.DragEnded());
+            row.editButton = CoreViews.TextButton("Edit", go.transform).gameObject;
+            row.editButton.GetComponent<TextButton>().onClick.AddListener(row.Edit);
             row.percentageText = Child<DrasavoText>(go, "Percentage").gameObject;
-            row.removeEffectButton = Child<RectTransform>(go, "Remove").gameObject;
+            row.removeEffectButton = CoreViews.TextButton("Remove", go.transform).gameObject;
+            row.removeEffectButton.GetComponent<TextButton>().onClick.AddListener(row.RemoveOption);
             return go;
         });
         Row<AmbienceAddOptionButton>("Prefabs/UI/Files/Music/AmbienceAddOptionButton");
@@ -284,7 +302,9 @@ public static class AudioViews
         // The rows the mix lists (one per active preset, its track nest and the nest's add button).
         Resources.Register("Prefabs/UI/Files/Music/AmbienceMixerButton", () =>
         {
-            GameObject go = new GameObject("AmbienceMixerButton", typeof(RectTransform));
+            // The row is selectable: its background is a toggle button.
+            GameObject go = new GameObject("AmbienceMixerButton", typeof(RectTransform), typeof(Image));
+            go.AddComponent<DrasavoButton>().targetGraphic = go.GetComponent<Image>();
             go.AddComponent<MultiSelectable>();
             AmbienceMixerButton row = go.AddComponent<AmbienceMixerButton>();
             row.nameText = TextImageButton<DrasavoTextImageButton>("Name");
@@ -313,7 +333,8 @@ public static class AudioViews
         refs.addContentButton = Resources.Load<GameObject>("Prefabs/UI/Files/AddContentButton");
         if (refs.t3Divider == null) refs.t3Divider = Resources.Load<GameObject>("Prefabs/UI/T3Divider");
 
-        // The map menu's audio tab holds the audio menus and panels; its button opens it.
+        // The map menu's audio tab holds the audio menus and panels; its button opens it. The tabs' panels are closed,
+        // so what is built under them wakes when its tab first opens.
         CartographerTierMenuActivation cartographer = Object.FindObjectOfType<CartographerTierMenuActivation>();
         cartographer.t1Audio.GetComponent<DrasavoButton>().onClick.AddListener(() => cartographer.OpenT1Menu((int)CartographerTierMenuActivation.T1Menus.Audio));
         Transform audio = cartographer.t1Audio.objs[0].transform;
@@ -348,10 +369,8 @@ public static class AudioViews
         mute.mixerVar = "AmbientVolume";
         mute.GetComponent<DrasavoButton>().onClick.AddListener(mute.MuteAmbientMixerToggle);
         GameObject speaker = CoreViews.Node("GlobalMute", mixerPanel.transform);
-        speaker.SetActive(false);
         speaker.AddComponent<DrasavoUIImage>();
         speaker.AddComponent<ToggleGlobalMute>().volumeSlider = master;
-        speaker.SetActive(true);
 
         // The live mix: a row per active preset, the play/stop/clear-all buttons, the play-all toggle and its light.
         GameObject mix = CoreViews.Node("ActiveAmbiences", audio);
@@ -362,17 +381,6 @@ public static class AudioViews
         CoreViews.TextButton("ClearAll", mix.transform).onClick.AddListener(mixPanel.ClearAllAmbiences);
         Checkbox("PlayAllToggle", mix.transform, mix.AddComponent<AmbienceControls>().SetPlayAll);
         CoreViews.Node("Playing", mix.transform, typeof(DrasavoUIRawImage), typeof(HighlightWhenAmbiencePlaying));
-
-        AmbiencePanel ambience = Panel<AmbiencePanel>(audio);
-        ambience.holder = Child<RectTransform>(ambience.gameObject, "Holder");
-        ambience.addContentButton = Child<RectTransform>(ambience.holder.gameObject, "AddContentButton");
-        ambience.defaultVolumeSlider = CoreViews.Slider("DefaultVolume", ambience.transform);
-        ambience.defaultVolumeSlider.onValueChanged.AddListener(ambience.SetDefaultVolume);
-        ambience.playlistNameText = Child<DrasavoText>(ambience.gameObject, "Name");
-        ambience.playlistAboutText = Child<DrasavoText>(ambience.gameObject, "About");
-        AmbiencePlaybar ambiencePlaybar = Child<AmbiencePlaybar>(ambience.gameObject, "Playbar");
-        ambiencePlaybar.ambiencePanelHolder = ambience.holder;
-        Checkbox("Play", ambiencePlaybar.transform, ambiencePlaybar.SetPlay);
 
         PlaylistPanel playlist = Panel<PlaylistPanel>(audio);
         playlist.holder = Child<RectTransform>(playlist.gameObject, "Holder");
@@ -411,8 +419,9 @@ public static class AudioViews
         palettes.playlistPanel = palette;
         palettes.playlistPanelObj = palette.gameObject;
         CoreViews.TextButton("NewPalette", paletteMenu.transform).onClick.AddListener(palettes.CreateSFXPalette);
-        TextImageButton<DrasavoTextImageButton>("AddSFX").transform.SetParent(palette.addContentButton, false);
-        palette.addContentButton.GetComponentInChildren<DrasavoTextImageButton>().onClick.AddListener(palettes.AddNewSFXButtonPressed);
+        DrasavoTextImageButton addSFX = TextImageButton<DrasavoTextImageButton>("AddSFX");
+        addSFX.transform.SetParent(palette.addContentButton, false);
+        addSFX.onClick.AddListener(palettes.AddNewSFXButtonPressed);
         paletteMenu.SetActive(true);
 
         GameObject playlistMenu = new GameObject("PlaylistMenu", typeof(RectTransform));
@@ -426,14 +435,14 @@ public static class AudioViews
         playlists.playbarObj = playlist.playbar;
         playlists.playlistBottomAnchor = Child<RectTransform>(playlist.gameObject, "BottomAnchor");
         CoreViews.TextButton("NewPlaylist", playlistMenu.transform).onClick.AddListener(playlists.CreatePlaylist);
-        TextImageButton<DrasavoTextImageButton>("AddSongs").transform.SetParent(playlist.addContentButton, false);
-        playlist.addContentButton.GetComponentInChildren<DrasavoTextImageButton>().onClick.AddListener(playlists.AddNewSongButtonPressed);
+        DrasavoTextImageButton addSongs = TextImageButton<DrasavoTextImageButton>("AddSongs");
+        addSongs.transform.SetParent(playlist.addContentButton, false);
+        addSongs.onClick.AddListener(playlists.AddNewSongButtonPressed);
         playlistMenu.SetActive(true);
 
         // The Syrinscape section: its button opens the soundsets listed after it (a plain section follows them).
         Transform syrinscape = CoreViews.Node("Syrinscape", audio).transform;
         GameObject opener = CoreViews.Node("SyrinscapeButton", syrinscape);
-        opener.SetActive(false);
         SyrinscapeUIManager soundsets = opener.AddComponent<SyrinscapeUIManager>();
         soundsets.packContentPanel = syrinscape;
         soundsets.elementButtonCanvas = CoreViews.Node("Elements", syrinscape).transform;
@@ -444,7 +453,6 @@ public static class AudioViews
         TextButton openButton = opener.AddComponent<TextButton>();
         openButton.targetGraphic = openButton.textComponent = Child<DrasavoText>(opener, "Label");
         openButton.onClick.AddListener(soundsets.SyrinscapeOpened);
-        opener.SetActive(true);
 
         SettingsPanel(cartographer.t2SettingsAudio.objs[0].transform);
         CustomiseAmbience(cartographer.t2CustomizeAmbience.objs[0].transform);
@@ -457,7 +465,6 @@ public static class AudioViews
     static GameObject Playbar(Transform parent)
     {
         GameObject go = CoreViews.Node("Playbar", parent);
-        go.SetActive(false);
         MusicCommand transport = go.AddComponent<MusicCommand>();
         CoreViews.TextButton("Play", go.transform).onClick.AddListener(transport.Play);
         CoreViews.TextButton("Stop", go.transform).onClick.AddListener(transport.Stop);
@@ -468,13 +475,12 @@ public static class AudioViews
         bar.repeatButton = ImageButton("Repeat", go.transform, transport.Repeat);
         bar.seekBar = CoreViews.Slider("Seek", go.transform);
         bar.seekBar.onValueChanged.AddListener(bar.SetSongTime);
-        Trigger(bar.seekBar.gameObject, UnityEngine.EventSystems.EventTriggerType.PointerDown, bar.SongProgressClicked);
-        Trigger(bar.seekBar.gameObject, UnityEngine.EventSystems.EventTriggerType.PointerUp, bar.SongProgressReleased);
+        Trigger(bar.seekBar.gameObject, UnityEngine.EventSystems.EventTriggerType.PointerDown, bar, t => t.SongProgressClicked());
+        Trigger(bar.seekBar.gameObject, UnityEngine.EventSystems.EventTriggerType.PointerUp, bar, t => t.SongProgressReleased());
         bar.durationText = Child<DrasavoText>(go, "Duration");
         bar.currentProgressText = Child<DrasavoText>(go, "Progress");
         bar.currentlyPlayingText = Child<DrasavoText>(go, "CurrentlyPlaying");
         CoreViews.Node("Playing", go.transform, typeof(DrasavoUIRawImage), typeof(HighlightWhenMusicPlaying));
-        go.SetActive(true);
         return go;
     }
 
@@ -486,43 +492,35 @@ public static class AudioViews
     static void SettingsPanel(Transform panel)
     {
         GameObject go = CoreViews.Node("SoundscapesSettings", panel);
-        go.SetActive(false);
         SoundscapesSettingsPanel fades = go.AddComponent<SoundscapesSettingsPanel>();
         fades.musicFadeTime = Field("MusicFade", go.transform, fades.SetMusicFade);
         fades.ambienceFadeTime = Field("AmbienceFade", go.transform, fades.SetAmbienceFade);
         fades.musicStopButtonFadesOut = Checkbox("MusicStopFadesOut", go.transform, fades.SetMusicStopButtonFadesOut);
         fades.ambienceStopButtonFadesOut = Checkbox("AmbienceStopFadesOut", go.transform, fades.SetAmbienceStopButtonFadesOut);
         CoreViews.TextButton("UpgradeAllAudio", go.transform).onClick.AddListener(fades.UpgradeAllAudio);
-        go.SetActive(true);
 
         VolumeSlider<SetDefaultAmbienceVolume>("DefaultAmbienceVolume", panel, v => v.SetVolume);
         VolumeSlider<SetUIVolume>("UIVolume", panel, v => v.SetVolume);
         foreach (string sound in System.Enum.GetNames(typeof(UISoundManager.SoundType)))
         {
             GameObject toggle = CoreViews.Node("UISound-" + sound, panel);
-            toggle.SetActive(false);
             AudioSettingsUIToggle uiSound = toggle.AddComponent<AudioSettingsUIToggle>();
             uiSound.uiSoundName = sound;
             uiSound.audioState = CoreViews.Node("Checkbox", toggle.transform, typeof(Image), typeof(ArkenCheckbox)).GetComponent<ArkenCheckbox>();
-            toggle.SetActive(true);
         }
         GameObject spatial = CoreViews.Node("SpacializeUIAudio", panel);
-        spatial.SetActive(false);
         SpacializeUIAudioToggle spatialToggle = spatial.AddComponent<SpacializeUIAudioToggle>();
         spatialToggle.audioState = Checkbox("Checkbox", spatial.transform, spatialToggle.SetSpacializeUIaudio);
-        spatial.SetActive(true);
         VolumeSlider<SetPingVolume>("PingVolume", panel, v => v.SetVolume);
         VolumeSlider<SetDiceVolume>("DiceVolume", panel, v => v.SetVolume);
         VolumeSlider<SetMapAmbienceVolume>("MapAmbienceVolume", panel, v => v.SetVolume);
 
         GameObject syrinscape = CoreViews.Node("Syrinscape", panel);
-        syrinscape.SetActive(false);
         SyrinscapePanel token = syrinscape.AddComponent<SyrinscapePanel>();
         token.syrinscapeTokenField = Field("Token", syrinscape.transform, token.SetSyrinscapeToken);
         token.syrinscapeTokenStatus = Child<DrasavoText>(syrinscape, "TokenStatus");
         token.syrinscapePlayerStatus = Child<DrasavoText>(syrinscape, "PlayerStatus");
         token.readyTextObj = CoreViews.Node("Ready", syrinscape.transform, typeof(DrasavoText));
-        syrinscape.SetActive(true);
     }
 
     /// <summary>
@@ -532,7 +530,6 @@ public static class AudioViews
     static void CustomiseAmbience(Transform parent)
     {
         GameObject go = CoreViews.Node("CustomiseAmbience", parent);
-        go.SetActive(false);
         CustomiseAmbiencePanel panel = go.AddComponent<CustomiseAmbiencePanel>();
         panel.mapAmbienceVolumeWarning = CoreViews.Node("MapAmbienceVolumeWarning", go.transform, typeof(DrasavoText));
         panel.ambienceActiveToggle = CoreViews.Node("Active", go.transform, typeof(Image), typeof(ArkenCheckbox)).GetComponent<ArkenCheckbox>();
@@ -542,7 +539,7 @@ public static class AudioViews
         {
             DrasavoSlider slider = CoreViews.Slider(name, go.transform);
             slider.maxValue = max;
-            Trigger(slider.gameObject, UnityEngine.EventSystems.EventTriggerType.PointerDown, panel.SetUndoPoint);
+            Trigger(slider.gameObject, UnityEngine.EventSystems.EventTriggerType.PointerDown, panel, t => t.SetUndoPoint());
             return slider;
         }
         panel.innerRadius = Slider("InnerRadius", 50);
@@ -558,7 +555,6 @@ public static class AudioViews
         TextButton clearButton = CoreViews.TextButton("Clear", go.transform);
         clearButton.onClick.AddListener(panel.ClearAmbience);
         panel.ambienceSetButtons = new System.Collections.Generic.List<GameObject> { clearButton.gameObject };
-        go.SetActive(true);
     }
 
     static DrasavoInputField Field(string name, Transform parent, UnityEngine.Events.UnityAction<string> onEndEdit)
@@ -576,13 +572,11 @@ public static class AudioViews
         return box;
     }
 
-    /// <summary>A settings slider whose script reads its value as it enables and whose changes go to its setter.</summary>
+    /// <summary>A settings slider (in the closed tab) whose script reads its value as it enables and whose changes go to its setter.</summary>
     static void VolumeSlider<T>(string name, Transform parent, System.Func<T, UnityEngine.Events.UnityAction<float>> setter) where T : Component
     {
         DrasavoSlider slider = CoreViews.Slider(name, parent);
-        slider.gameObject.SetActive(false);
         slider.onValueChanged.AddListener(setter(slider.gameObject.AddComponent<T>()));
-        slider.gameObject.SetActive(true);
     }
 
     static DrasavoButton ImageButton(string name, Transform parent, UnityEngine.Events.UnityAction onClick)
@@ -594,11 +588,13 @@ public static class AudioViews
         return button;
     }
 
-    static void Trigger(GameObject go, UnityEngine.EventSystems.EventTriggerType type, UnityEngine.Events.UnityAction action)
+    /// <summary>An event trigger entry calling the component's handler (the component, not a delegate, is held, so a copy of
+    /// the prefab calls its own).</summary>
+    static void Trigger<T>(GameObject go, UnityEngine.EventSystems.EventTriggerType type, T target, System.Action<T> action) where T : Component
     {
         UnityEngine.EventSystems.EventTrigger trigger = go.GetComponent<UnityEngine.EventSystems.EventTrigger>() ?? go.AddComponent<UnityEngine.EventSystems.EventTrigger>();
         UnityEngine.EventSystems.EventTrigger.Entry entry = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = type };
-        entry.callback.AddListener(_ => action());
+        entry.callback.AddListener(_ => action(target));
         trigger.triggers.Add(entry);
     }
 

@@ -241,7 +241,7 @@ public class AmbientSound : MonoBehaviour
     }
 
     /// <summary>
-    /// A track that already has a clip is not loaded again.
+    /// A track that already has a clip is not loaded again; it counts as loaded, so the loader moves on.
     /// </summary>
     private IEnumerator LoadEffect()
     {
@@ -253,6 +253,10 @@ public class AmbientSound : MonoBehaviour
         if (track.Clip == null)
         {
             yield return StartCoroutine(this.LoadTrack(track));
+        }
+        else
+        {
+            this.ClipFullyLoaded("");
         }
     }
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -56,6 +57,11 @@ namespace Tests.Arken.Audio
             MusicCommand.OnPrevSong -= MusicPlayer.MoveToPrevSong;
             MusicCommand.OnShuffle -= MusicPlayer.ToggleShuffle;
             MusicCommand.OnRepeat -= MusicPlayer.ToggleRepeat;
+            foreach (var (source, name, handler) in new[] { (typeof(InputManager), "OnHotkeyPressed", "ProcessHotkey"), (typeof(RightClickButton2), "OnButtonPressed", "ProcessRightClick") })
+            {
+                System.Reflection.EventInfo e = source.GetEvent(name);
+                e.RemoveEventHandler(null, Delegate.CreateDelegate(e.EventHandlerType, typeof(MusicPlayer).GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)));
+            }
             EngineHost.Reset();
             try { Directory.Delete(folder, true); } catch (IOException) { }
         }
@@ -78,6 +84,7 @@ namespace Tests.Arken.Audio
         {
             DrasavoAudio audio = new DrasavoAudio(name, "", "", true);
             foreach (string stem in stems) audio.AddTrack(stem, stem + ".wav", Wav(seconds));
+            audio.SetDuration(seconds);
             string meta = FilePathLocation.ReturnNewSongPath() + name + ".rwmeta";
             FilesManager.SaveFile(audio, Path.ChangeExtension(meta, ".rwfile"));
             ArkenAudioMeta audioMeta = new ArkenAudioMeta(audio);
@@ -246,52 +253,68 @@ namespace Tests.Arken.Audio
             Assert.Empty(PlayingSources());
         }
 
+        // audio-19
         [Fact]
         public void ChannelSliderSetsTheMixerInDecibelsSavesTheLevelAndMutes()
         {
-            AudioMixer mixer = new AudioMixer();
-            GameObject go = new GameObject("Music volume", typeof(RectTransform));
-            Slider slider = go.AddComponent<Slider>();
-            MusicMasterSlider channel = go.AddComponent<MusicMasterSlider>();
-            channel.m = mixer;
-            channel.mixer = "SongVolume";
-            slider.onValueChanged.AddListener(channel.SetMixerValue);
-            EngineHost.RunFrame();
+            LoadMainScene();
+            Transform audio = AudioTab();
+            Slider slider = At(audio, "Mixer/SongVolume").GetComponent<Slider>();
+            AudioMixer mixer = MixerReference.instance.mixer;
 
-            slider.value = 0.5f;
+            Slide(slider, 0.5f);
             mixer.GetFloat("SongVolume", out float db);
             Assert.Equal(-6.02f, db, 2);
             Assert.Equal(0.5f, ConfigFileManager.GetVariable("SoundscapeSongVolume", 1f));
 
-            channel.ToggleMute();
+            Click(At(audio, "Mixer/SongVolume/VolumeButton"));
             mixer.GetFloat("SongVolume", out db);
             Assert.True(db <= -80f);
-            channel.ToggleMute();
+            Click(At(audio, "Mixer/SongVolume/VolumeButton"));
             Assert.Equal(0.5f, slider.value);
+            mixer.GetFloat("SongVolume", out db);
+            Assert.Equal(-6.02f, db, 2);
         }
-    
 
+        // audio-13
         [Fact]
         public void TransportMovesToTheNextSongAndStopEndsPlayback()
         {
-            ArkenPlaylist playlist = new ArkenPlaylist("Tavern");
-            playlist.AddSong(SaveSong("Alpha", 2f, "Main"));
-            playlist.AddSong(SaveSong("Beta", 2f, "Main"));
-            MusicCommand transport = new GameObject("Transport").AddComponent<MusicCommand>();
-            MusicPlayer.SetPlaylist(new ContentItem("", playlist));
+            LoadMainScene();
+            SavePlaylist("Tavern", SaveSong("Alpha", 2f, "Main"), SaveSong("Beta", 2f, "Main"));
+            Transform audio = AudioTab();
+            OpenPlaylist(audio, "Tavern");
+            Click(At(audio, "PlaylistPanel/Play"));
             RunUntil(() => MusicPlayer.SongIsPlaying);
 
-            transport.NextSong();
+            Click(At(audio, "PlaylistPanel/Playbar/Next"));
             Func<bool> onlyBeta = () => Array.TrueForAll(UnityEngine.Object.FindObjectsOfType<MusicTrackSound>(), t => t.name.Contains("Beta"));
             RunUntil(() => onlyBeta() && MusicPlayer.SongIsPlaying);
 
             Assert.True(onlyBeta());
             Assert.True(MusicPlayer.SongIsPlaying);
-            transport.Stop();
+            Click(At(audio, "PlaylistPanel/Playbar/Stop"));
             RunUntil(() => !MusicPlayer.SongIsPlaying, 300);
             Assert.False(MusicPlayer.SongIsPlaying);
         }
-    
+
+        // audio-13
+        [Fact]
+        public void SeekBarDraggedAndReleasedMovesThePlayingSong()
+        {
+            LoadMainScene();
+            SavePlaylist("Tavern", SaveSong("Alpha", 8f, "Drums", "Strings"));
+            Transform audio = AudioTab();
+            OpenPlaylist(audio, "Tavern");
+            Click(At(audio, "PlaylistPanel/Play"));
+            RunUntil(() => MusicPlayer.SongIsPlaying);
+            Slider seek = At(audio, "PlaylistPanel/Playbar/Seek").GetComponent<Slider>();
+            RunUntil(() => seek.maxValue > 0, 30);
+
+            Slide(seek, 3f);
+
+            Assert.All(UnityEngine.Object.FindObjectsOfType<MusicTrackSound>(), t => Assert.InRange(t.src.time, 2.9f, 3.2f));
+        }
 
         [Fact]
         public void PackInstallRepointsOwnAudioIntoThePackAndLeavesOtherPacksAudio()
@@ -316,6 +339,7 @@ namespace Tests.Arken.Audio
         }
     
 
+        // audio-27
         [Fact]
         public void OldAmbienceMixBecomesOnePresetOfAllItsTracks()
         {
@@ -334,8 +358,7 @@ namespace Tests.Arken.Audio
             string mixPath = FilePathLocation.dataPath + "MyAssets/Mixes/Storm.rwmix";
             FilesManager.SaveFile(mix, mixPath);
 
-            new GameObject("Converter").AddComponent<ConvertMixToAmbiencePreset>();
-            EngineHost.RunFrame();
+            LoadMainScene();
 
             Assert.False(File.Exists(mixPath));
             AmbiencePreset converted = FilesManager.LoadFile(Path.ChangeExtension(mixPath, ".rwamb")) as AmbiencePreset;
@@ -343,57 +366,69 @@ namespace Tests.Arken.Audio
             Assert.Equal(new[] { "Rain", "Wind", "Howl" }, converted.AllTracks.ConvertAll(t => t.As<AmbienceTrack>().Name));
         }
 
+        // audio-9
         [Fact]
         public void AmbienceFadeSettingIsSavedCappedAtFiveSecondsAndIgnoresText()
         {
-            GameObject go = new GameObject("Soundscape settings");
-            go.SetActive(false);
-            SoundscapesSettingsPanel panel = go.AddComponent<SoundscapesSettingsPanel>();
-            panel.musicFadeTime = go.AddComponent<DrasavoInputField>();
-            panel.ambienceFadeTime = new GameObject("Ambience fade").AddComponent<DrasavoInputField>();
-            panel.musicStopButtonFadesOut = new GameObject("Music stop").AddComponent<ArkenCheckbox>();
-            panel.ambienceStopButtonFadesOut = new GameObject("Ambience stop").AddComponent<ArkenCheckbox>();
-            go.SetActive(true);
+            LoadMainScene();
+            Transform settings = OpenMenu("Menu - Settings - Audio", m => m.t2SettingsAudio);
+            TMPro.TMP_InputField fade = At(settings, "SoundscapesSettings/AmbienceFade").GetComponent<TMPro.TMP_InputField>();
 
-            panel.SetAmbienceFade("3");
+            Type(fade, "3");
             Assert.Equal(3f, AmbiencePlayer.CrossfadeTime);
             Assert.Equal(3f, ConfigFileManager.GetVariable("AmbienceCrossfadeTime", 0f));
 
-            panel.SetAmbienceFade("9");
-            panel.SetAmbienceFade("soon");
-            Assert.Equal("5", panel.ambienceFadeTime.text);
+            Type(fade, "9");
+            Assert.Equal("5", fade.text);
             Assert.Equal(3f, AmbiencePlayer.CrossfadeTime);
-        }
-    
+            Type(fade, "soon");
+            Assert.Equal(3f, AmbiencePlayer.CrossfadeTime);
 
+            Click(At(settings, "SoundscapesSettings/MusicStopFadesOut"));
+            Assert.Equal(!MusicPlayer.StopButtonFadesOut, !At(settings, "SoundscapesSettings/MusicStopFadesOut").GetComponent<Toggle>().isOn);
+            Slide(At(settings, "DefaultAmbienceVolume").GetComponent<Slider>(), 0.7f);
+            Assert.Equal(0.7f, ConfigFileManager.GetVariable("DefaultAmbienceVolume", 0f));
+            Assert.Equal(0.7f, AmbiencePlayer._defaultAmbienceVolume);
+        }
+
+        // audio-20
         [Fact]
         public void UISoundPansByScreenPositionAtTheUIVolumeAndRespectsSwitchedOffSounds()
         {
-            UISoundManager ui = new GameObject("UI sounds").AddComponent<UISoundManager>();
-            ui.clips = new System.Collections.Generic.List<AudioClip>();
-            for (int i = 0; i < 12; i++) ui.clips.Add(AudioClip.Create("ui" + i, 800, 1, 8000, false));
-            UISoundManager.SetVolume(0.4f);
+            LoadMainScene();
+            UISoundManager ui = UnityEngine.Object.FindObjectOfType<UISoundManager>();
+            Transform settings = OpenMenu("Menu - Settings - Audio", m => m.t2SettingsAudio);
+            Slide(At(settings, "UIVolume").GetComponent<Slider>(), 0.4f);
+            Toggle click = At(settings, "UISound-Click/Checkbox").GetComponent<Toggle>();
+            if (click.isOn) Click(click.gameObject);
+            Func<AudioSource[]> sources = () => ui.GetComponents<AudioSource>();
+            int before = sources().Length;
 
             UISoundManager.PlaySound(UISoundManager.SoundType.Error, Screen.width);
             UISoundManager.PlaySound(UISoundManager.SoundType.Click, 0);
 
-            AudioSource error = Assert.Single(ui.GetComponents<AudioSource>());
+            AudioSource error = Assert.Single(sources().Skip(before));
             Assert.Equal(0.75f, error.panStereo);
             Assert.Equal(0.4f, error.volume);
+            Assert.Equal(0.4f, ConfigFileManager.GetVariable("UIVolume", 1f));
 
-            UISoundManager.SetSoundActive("Click", true);
-            ConfigFileManager.SetConfigVariable("SpacializeUIAudio", false);
+            Click(click.gameObject);
+            Toggle spatial = At(settings, "SpacializeUIAudio/Checkbox").GetComponent<Toggle>();
+            if (spatial.isOn) Click(spatial.gameObject);
             UISoundManager.PlaySound(UISoundManager.SoundType.Click, 0);
 
-            Assert.Equal(2, ui.GetComponents<AudioSource>().Length);
-            Assert.Equal(0f, ui.GetComponents<AudioSource>()[1].panStereo);
+            Assert.Equal(0f, sources().Last().panStereo);
             Assert.True(ConfigFileManager.GetVariable("UISound-Click", false));
+            Assert.False(ConfigFileManager.GetVariable("SpacializeUIAudio", true));
         }
-    
 
+        // audio-22, audio-23
         [Fact]
         public void ClearAllStopsAmbienceMusicAndSoundEffects()
         {
+            LoadMainScene();
+            Transform audio = AudioTab();
+            ArkenButton lit = At(audio, "CurrentlyPlaying").GetComponent<ArkenButton>();
             AmbiencePreset preset = new AmbiencePreset("Storm");
             preset.AddTrack(SaveSFX("Rain", 2f, "Rain 1"));
             AmbiencePlayer.AddActiveAmbience(new ContentItem(FilePathLocation.ReturnAmbiencePresetBasePath() + "Storm.rwamb", preset));
@@ -404,8 +439,9 @@ namespace Tests.Arken.Audio
             SFXPlayer.PlaySFX(door);
             RunUntil(() => PlayingSources().Length == 3);
             Assert.Equal(3, PlayingSources().Length);
+            Assert.True(lit.toggledOn);
 
-            new GameObject("Clear all").AddComponent<ClearContent>().ClearAll();
+            Click(At(audio, "CurrentlyPlaying/ClearAll"));
             RunUntil(() => PlayingSources().Length == 0, 300);
 
             Assert.Empty(PlayingSources());
@@ -414,93 +450,118 @@ namespace Tests.Arken.Audio
             Assert.False(OnceOffSFXPlay.TrackIsPlaying(door));
         }
 
+        // audio-1, audio-2
         [Fact]
-        public void MainSceneHoldsTheAudioPanelsAndTheAmbiencePanelPlaysAndListsAPreset()
+        public void PresetAddedToThePlayerGetsAMixRowWhoseControlsRunItsSources()
         {
             LoadMainScene();
-            AmbiencePreset preset = new AmbiencePreset("Storm");
-            preset.AddTrack(SaveSFX("Rain", 1f, "Rain 1"));
-            string path = FilePathLocation.ReturnAmbiencePresetBasePath() + "Storm.rwamb";
-            FilesManager.SaveFile(preset, path);
+            SavePreset("Storm", SaveSFX("Rain", 10f, "Rain 1"));
+            Transform audio = AudioTab();
 
-            AmbiencePanel.instance.Initialize(DrasavoLibraryUpgrade.GetContentForFilepath(path));
-            RunUntil(() => PlayingSources().Length >= 1);
+            AddToPlayer(audio, "Storm");
+            RunUntil(() => PlayingSources().Length == 1, 3000);
+            AmbienceMixerButton row = Assert.Single(At(audio, "ActiveAmbiences/Holder").GetComponentsInChildren<AmbienceMixerButton>());
+            Assert.Equal("Storm", row.nameText.Text);
+            Assert.Equal(UISettings.DrasavoGreen, (Color32)At(audio, "ActiveAmbiences/Playing").GetComponent<DrasavoUIRawImage>().color);
+            AmbiencePreset preset = AmbiencePlayer.ActiveAmbiences[0].As<AmbiencePreset>();
 
+            Slide(row.volumeSlider, 0.25f);
+            Assert.Equal(0.25f, preset.Volume);
+
+            Click(row.stopButton);
+            RunUntil(() => PlayingSources().Length == 0, 300);
+            Assert.Empty(PlayingSources());
+            Assert.True(row.playButton.activeSelf);
+            Click(row.playButton);
+            RunUntil(() => PlayingSources().Length == 1, 3000);
             Assert.Single(PlayingSources());
-            Assert.Equal("Storm", AmbiencePanel.instance.playlistNameText.Text);
-            Assert.Equal("Rain", Assert.Single(AmbiencePanel.instance.holder.GetComponentsInChildren<AmbienceTrackButton>()).songNameText.Text);
-            Assert.All(new UnityEngine.Object[] { PlaylistPanel.instance, MusicQueuePanel.instance, SFXPalettePanel.instance, MixerReference.instance, SyrinscapeSender.instance }, Assert.NotNull);
+
+            Click(At(audio, "ActiveAmbiences/StopAll"));
+            RunUntil(() => PlayingSources().Length == 0, 300);
+            Assert.Empty(PlayingSources());
+            Click(At(audio, "ActiveAmbiences/PlayAll"));
+            RunUntil(() => PlayingSources().Length == 1, 3000);
+            Assert.Single(PlayingSources());
+
+            Click(At(audio, "ActiveAmbiences/ClearAll"));
+            RunUntil(() => PlayingSources().Length == 0, 300);
+            Assert.Empty(AmbiencePlayer.ActiveAmbiences);
+            EngineHost.RunFrames(2);
+            Assert.Empty(At(audio, "ActiveAmbiences/Holder").GetComponentsInChildren<AmbienceMixerButton>());
         }
 
         // audio-14
         [Fact]
-        public void QueuedSongsShowInTheQueuePanelAndARemovedOneGoes()
+        public void SongRowOfAPlaylistAddedToTheQueueShowsInTheQueuePanel()
         {
             LoadMainScene();
-            MusicPlayer.AddToQueue(SaveSong("Alpha", 0.5f, "Main"));
-            MusicPlayer.AddToQueue(SaveSong("Beta", 0.5f, "Main"));
-            Func<string[]> rows = () => Array.ConvertAll(MusicQueuePanel.instance.holder.GetComponentsInChildren<DrasavoTextImageButton>(), r => r.Text);
-            EngineHost.RunFrames(5);
-            Assert.Equal(new[] { "Alpha", "Beta" }, rows());
+            SavePlaylist("Tavern", SaveSong("Alpha", 0.5f, "Main"), SaveSong("Beta", 0.5f, "Main"));
+            Transform audio = AudioTab();
+            OpenPlaylist(audio, "Tavern");
+            PlaylistSongButton beta = Array.Find(At(audio, "PlaylistPanel/Holder").GetComponentsInChildren<PlaylistSongButton>(), r => r.MyContent.As<MusicTrackInfo>().Name == "Beta");
 
-            MusicPlayer.RemoveSongFromQueue(0);
+            int queued = MusicPlayer.Queue.Count;
+
+            RightClick(beta.gameObject);
+            Choose("Add to queue");
             EngineHost.RunFrames(5);
 
-            Assert.Equal(new[] { "Beta" }, rows());
+            Assert.Equal(queued + 1, MusicPlayer.Queue.Count);
+            Assert.Equal("Beta", MusicPlayer.Queue.Ordered.Last().Value.As<MusicTrackInfo>().Name);
+            Assert.Equal("Beta", At(audio, "MusicQueuePanel/Holder").GetComponentsInChildren<DrasavoTextImageButton>().Last().Text);
         }
 
-        // audio-15
+        // audio-15: the library's song row (as a song list builds it; no scene view lists songs)
         [Fact]
         public void PreviewReplacesTheQueueWithTheSongAndStopEndsIt()
         {
             MusicPlayer.AddToQueue(SaveSong("Alpha", 0.5f, "Main"));
             ContentItem beta = SaveSong("Beta", 1f, "Main");
+            GameObject row = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/Files/SongMetaListButton"));
+            row.GetComponent<SongMetaListButton>().Initialize(beta, 1);
 
-            MusicPlayer.SetPreviewSong(beta);
+            row.transform.Find("Play").GetComponent<Button>().onClick.Invoke();
             RunUntil(() => PlayingSources().Length > 0);
 
             Assert.Equal("Beta", Assert.Single(MusicPlayer.Queue.Ordered).Value.As<MusicTrackInfo>().Name);
             Assert.Equal(1f, Assert.Single(PlayingSources()).clip.length, 2);
-            MusicPlayer.StopPreviewSong();
+            row.transform.Find("Stop").GetComponent<Button>().onClick.Invoke();
             RunUntil(() => PlayingSources().Length == 0, 60);
             Assert.Empty(PlayingSources());
         }
 
         // audio-21
         [Fact]
-        public void PingVolumeIsSavedAndShownByTheNextSlider()
+        public void PingAndDiceVolumesAreSavedAndShownWhenTheSettingsReopen()
         {
-            GameObject first = new GameObject("Ping", typeof(RectTransform));
-            first.AddComponent<DrasavoSlider>();
-            first.AddComponent<SetPingVolume>().SetVolume(0.4f);
+            LoadMainScene();
+            Transform settings = OpenMenu("Menu - Settings - Audio", m => m.t2SettingsAudio);
+            Slide(At(settings, "PingVolume").GetComponent<Slider>(), 0.4f);
+            Slide(At(settings, "DiceVolume").GetComponent<Slider>(), 0.6f);
 
-            GameObject next = new GameObject("Ping", typeof(RectTransform));
-            next.SetActive(false);
-            next.AddComponent<DrasavoSlider>();
-            next.AddComponent<SetPingVolume>();
-            next.SetActive(true);
+            OpenMenu("Menu - Settings - Display", m => m.t2SettingsDisplay);
+            OpenMenu("Menu - Settings - Audio", m => m.t2SettingsAudio);
 
-            Assert.Equal(0.4f, next.GetComponent<DrasavoSlider>().value);
             Assert.Equal(0.4f, ConfigFileManager.GetVariable("PingVolume", 1f));
+            Assert.Equal(0.6f, ConfigFileManager.GetVariable("DiceVolume", 1f));
+            Assert.Equal(0.4f, At(settings, "PingVolume").GetComponent<Slider>().value);
         }
 
         // audio-23
         [Fact]
         public void MusicIndicatorTurnsGreenWhileASongPlays()
         {
-            GameObject light = new GameObject("Indicator", typeof(RectTransform));
-            light.AddComponent<DrasavoUIRawImage>();
-            light.AddComponent<HighlightWhenMusicPlaying>();
-            EngineHost.RunFrame();
-            Assert.Equal((Color)UISettings.DrasavoRed, light.GetComponent<DrasavoUIRawImage>().color);
+            LoadMainScene();
+            SavePlaylist("Tavern", SaveSong("Alpha", 2f, "Main"));
+            Transform audio = AudioTab();
+            DrasavoUIRawImage light = At(audio, "PlaylistPanel/Playbar/Playing").GetComponent<DrasavoUIRawImage>();
 
-            ArkenPlaylist playlist = new ArkenPlaylist("Tavern");
-            playlist.AddSong(SaveSong("Alpha", 2f, "Main"));
-            MusicPlayer.SetPlaylist(new ContentItem("", playlist));
+            OpenPlaylist(audio, "Tavern");
+            Click(At(audio, "PlaylistPanel/Play"));
             RunUntil(() => MusicPlayer.SongIsPlaying);
             EngineHost.RunFrame();
 
-            Assert.Equal((Color)UISettings.DrasavoGreen, light.GetComponent<DrasavoUIRawImage>().color);
+            Assert.Equal((Color)UISettings.DrasavoGreen, light.color);
         }
 
         // audio-18
@@ -530,53 +591,68 @@ namespace Tests.Arken.Audio
         public void NewAmbiencePresetIsWrittenWithItsMetaListedAndSwitchedOn()
         {
             LoadMainScene();
+            Transform audio = AudioTab();
 
-            AmbienceMenu.instance.CreateAmbiencePreset();
+            Click(At(audio, "AmbienceMenu/NewPreset"));
             Answer("Night Market");
 
             string path = FilePathLocation.ReturnAmbiencePresetBasePath() + "Night Market.rwamb";
             Assert.Equal("Night Market", ((AmbiencePreset)FilesManager.LoadFile(path)).Name);
             Assert.True(File.Exists(Path.ChangeExtension(path, ".rwmeta")));
             Assert.Equal(path, Assert.Single(AmbiencePlayer.ActiveAmbiences).FullFilePath);
-            Assert.Single(AmbienceMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>());
+            Assert.Single(At(audio, "AmbienceMenu/Files").GetComponentsInChildren<DrasavoFileButton>());
+            Assert.Single(At(audio, "ActiveAmbiences/Holder").GetComponentsInChildren<AmbienceMixerButton>());
         }
 
         // audio-17
         [Fact]
-        public void NewSFXPaletteOpensInItsPanelAndKeepsAnAddedEffect()
+        public void NewSFXPaletteOpensInItsPanelAndKeepsAnImportedEffectThatPlays()
         {
             LoadMainScene();
-
-            SFXPaletteMenu.instance.CreateSFXPalette();
+            Transform audio = AudioTab();
+            Click(At(audio, "SFXPaletteMenu/NewPalette"));
             Answer("Tavern Brawl");
-            SFXPaletteMenu.instance.selectedSFXPalette.As<SFXPalette>().AddTrack(SaveSFX("Punch", 0.25f, "Punch 1"));
+
+            Crosstales.FB.FileBrowser.QueueResult(WavFile("Punch.wav", 0.25f));
+            Click(At(audio, "SFXPalettePanel/Unassigned/AddContentButton/AddSFX"));
+            Choose("From File Import");
+            string path = FilePathLocation.ReturnSFXPaletteBasePath() + "Tavern Brawl.rwsfx";
+            RunUntil(() => (FilesManager.LoadFile(path) as SFXPalette)?.NoOfTracks == 1, 1500);
             EngineHost.RunFrames(5);
 
-            string path = FilePathLocation.ReturnSFXPaletteBasePath() + "Tavern Brawl.rwsfx";
             Assert.True(File.Exists(Path.ChangeExtension(path, ".rwmeta")));
             Assert.Equal(1, ((SFXPalette)FilesManager.LoadFile(path)).NoOfTracks);
             Assert.Equal("Tavern Brawl", SFXPalettePanel.instance.playlistNameText.Text);
-            Assert.Equal("Punch", Assert.Single(SFXPalettePanel.instance.unassignedHolder.GetComponentsInChildren<UnassignedSFXButton>()).GetComponent<DrasavoTextImageButton>().Text);
+            UnassignedSFXButton row = Assert.Single(At(audio, "SFXPalettePanel/Unassigned").GetComponentsInChildren<UnassignedSFXButton>());
+            Assert.Equal("Punch", row.GetComponent<DrasavoTextImageButton>().Text);
+            Click(row.transform.Find("Play").gameObject);
+            RunUntil(() => PlayingSources().Length > 0);
+            Assert.Equal(0.25f, Assert.Single(PlayingSources()).clip.length, 2);
         }
 
         // audio-5
         [Fact]
-        public void PresetOpenInTheAmbiencePanelGainsAndLosesTracksAndIsSaved()
+        public void MixRowsTrackNestImportsAnEffectAndARemovedTrackGoes()
         {
             LoadMainScene();
-            AmbiencePreset preset = new AmbiencePreset("Storm");
-            preset.AddTrack(SaveSFX("Rain", 1f, "Rain 1"));
-            string path = FilePathLocation.ReturnAmbiencePresetBasePath() + "Storm.rwamb";
-            FilesManager.SaveFile(preset, path);
-            AmbiencePanel.instance.Initialize(DrasavoLibraryUpgrade.GetContentForFilepath(path));
-            Func<AmbienceTrackButton[]> rows = () => AmbiencePanel.instance.holder.GetComponentsInChildren<AmbienceTrackButton>();
+            string path = SavePreset("Storm", SaveSFX("Rain", 1f, "Rain 1"));
+            Transform audio = AudioTab();
+            AddToPlayer(audio, "Storm");
+            AmbienceMixerButton mix = Assert.Single(At(audio, "ActiveAmbiences/Holder").GetComponentsInChildren<AmbienceMixerButton>());
+            Click(mix.arrow.gameObject);
             EngineHost.RunFrames(3);
+            Func<AmbienceTrackButton[]> rows = () => At(audio, "ActiveAmbiences/Holder").GetComponentsInChildren<AmbienceTrackButton>();
+            Assert.Equal("Rain", Assert.Single(rows()).songNameText.Text);
 
-            AmbiencePlayer.ActiveAmbiences[0].As<AmbiencePreset>().AddTrack(SaveSFX("Wind", 1f, "Wind 1"));
+            Crosstales.FB.FileBrowser.QueueResult(WavFile("Wind.wav", 1f));
+            Click(At(audio, "ActiveAmbiences/Holder").GetComponentsInChildren<DrasavoTextImageButton>().Last(b => b.Text == "Add new SFX").gameObject);
+            Choose("From File Import");
+            RunUntil(() => ((AmbiencePreset)FilesManager.LoadFile(path)).AllTracks.Count == 2, 1500);
             EngineHost.RunFrames(3);
             Assert.Equal(new[] { "Rain", "Wind" }, Array.ConvertAll(rows(), r => r.songNameText.Text));
-            rows()[0].RemoveAmbience();
-            EngineHost.RunFrame();
+            Assert.True(File.Exists(FilePathLocation.ReturnNewSFXPath("", "") + "Quick Import/Storm/Wind.rwmeta"));
+
+            Click(rows()[0].transform.Find("Remove").gameObject);
             UnityEngine.Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
             EngineHost.RunFrames(3);
 
@@ -589,22 +665,18 @@ namespace Tests.Arken.Audio
         public void OptionAddedToASelectedTrackShowsInItsDropdownAndIsSaved()
         {
             LoadMainScene();
-            AmbiencePreset preset = new AmbiencePreset("Storm");
-            preset.AddTrack(SaveSFX("Rain", 1f, "Rain 1"));
-            string path = FilePathLocation.ReturnAmbiencePresetBasePath() + "Storm.rwamb";
-            FilesManager.SaveFile(preset, path);
-            AmbiencePanel.instance.Initialize(DrasavoLibraryUpgrade.GetContentForFilepath(path));
-            EngineHost.RunFrames(3);
-            AmbienceTrackButton row = Assert.Single(AmbiencePanel.instance.holder.GetComponentsInChildren<AmbienceTrackButton>());
+            string path = SavePreset("Storm", SaveSFX("Rain", 1f, "Rain 1"));
+            Transform audio = AudioTab();
+            AmbienceTrackButton row = OpenTracks(audio, "Storm")[0];
 
-            // The option menu's "Panning|-50%" entry, with the row selected.
-            FileSelection.IconSelected(row.GetComponent<MultiSelectable>());
-            RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("add effect", new ContentItem("", new System.Collections.Generic.KeyValuePair<string, float>("Panning", -0.5f))));
-            EngineHost.RunFrames(2);
+            RightClick(row.gameObject);
+            Choose("Add effect", "Panning", "-50%");
 
-            AmbienceOptionButton panning = Array.Find(AmbiencePanel.instance.holder.GetComponentsInChildren<AmbienceOptionButton>(), o => o.optionText.Text == "Panning");
+            AmbienceOptionButton panning = Array.Find(At(audio, "ActiveAmbiences/Holder").GetComponentsInChildren<AmbienceOptionButton>(), o => o.optionText.Text == "Panning");
             Assert.Equal(-0.5f, panning.valueSlider.value);
             Assert.Equal(-0.5f, ((AmbiencePreset)FilesManager.LoadFile(path)).AllTracks[0].As<AmbienceTrack>().GetValueForOption("Panning", 0f));
+            Slide(panning.valueSlider, 0.5f);
+            Assert.Equal(0.5f, ((AmbiencePreset)FilesManager.LoadFile(path)).AllTracks[0].As<AmbienceTrack>().GetValueForOption("Panning", 0f));
         }
 
         // issue 4: Ogg Vorbis and MP3 (half a second of tone each, made by oggenc and lame at 32 kHz) decode through the audio stand-in
@@ -655,10 +727,10 @@ namespace Tests.Arken.Audio
             full.AddTrack(SaveSFX("Rain", 0.1f, "Rain 1"));
             FilesManager.SaveFile(full, folder + "Rainy.rwamb");
             FilesManager.SaveFile(new AmbiencePreset("Quiet"), folder + "Quiet.rwamb");
+            LoadMainScene();
             System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
             Application.LogCallback keep = (text, trace, type) => log.Add(text);
             Application.logMessageReceived += keep;
-            new GameObject("Check").AddComponent<ReturnEmptyAmbiences>();
 
             Input.SetKey(KeyCode.Space, true);
             EngineHost.RunFrame();
@@ -670,13 +742,14 @@ namespace Tests.Arken.Audio
             Assert.DoesNotContain(log, l => l.Contains("Rainy"));
         }
 
-        // PlaylistMenu in the main scene (audio-10)
+        // audio-10
         [Fact]
         public void MainScenePlaylistMenuCreatesAPlaylistAndOpensIt()
         {
             LoadMainScene();
+            Transform audio = AudioTab();
 
-            PlaylistMenu.instance.CreatePlaylist();
+            Click(At(audio, "PlaylistMenu/NewPlaylist"));
             Answer("Tavern");
 
             string path = FilePathLocation.ReturnPlaylistBasePath() + "Tavern.rwpl";
@@ -685,27 +758,46 @@ namespace Tests.Arken.Audio
             Assert.Equal("Tavern", PlaylistPanel.instance.playlistNameText.Text);
         }
 
+        // audio-11
+        [Fact]
+        public void StemSliderOfAPlaylistSongSetsItsVolumeSavedWhenReleasedAndItsMuteSilencesIt()
+        {
+            LoadMainScene();
+            SavePlaylist("Tavern", SaveSong("Alpha", 0.5f, "Drums", "Strings"));
+            Transform audio = AudioTab();
+            OpenPlaylist(audio, "Tavern");
+            PlaylistSongButton song = Assert.Single(At(audio, "PlaylistPanel/Holder").GetComponentsInChildren<PlaylistSongButton>());
+
+            Click(song.arrow.gameObject);
+            MusicTrackSliderButton drums = Array.Find(At(audio, "PlaylistPanel/Holder").GetComponentsInChildren<MusicTrackSliderButton>(), t => t.nameText.Text == "Drums");
+            Slide(drums.volumeSlider, 0.3f);
+            Func<MusicTrackInfo> saved = () => ((ArkenPlaylist)FilesManager.LoadFile(FilePathLocation.ReturnPlaylistBasePath() + "Tavern.rwpl")).Songs[0].As<MusicTrackInfo>();
+            Assert.Equal(0.3f, saved().GetTrackVolume("Drums"));
+
+            Click(drums.muteBtn.gameObject);
+            Assert.Equal(0f, song.MyContent.As<MusicTrackInfo>().GetTrackVolume("Drums"));
+            Click(drums.muteBtn.gameObject);
+            Assert.Equal(0.3f, song.MyContent.As<MusicTrackInfo>().GetTrackVolume("Drums"));
+        }
+
         // audio-7
         [Fact]
         public void ReverbWindowSavesANamedPresetTheTrackKeepsAndItsSourcesPlayWith()
         {
             LoadMainScene();
-            AmbiencePreset preset = new AmbiencePreset("Cave");
-            preset.AddTrack(SaveSFX("Drip", 1f, "Drip 1"));
-            string path = FilePathLocation.ReturnAmbiencePresetBasePath() + "Cave.rwamb";
-            FilesManager.SaveFile(preset, path);
-            AmbiencePanel.instance.Initialize(DrasavoLibraryUpgrade.GetContentForFilepath(path));
-            EngineHost.RunFrames(3);
-            FileSelection.IconSelected(AmbiencePanel.instance.holder.GetComponentInChildren<AmbienceTrackButton>().GetComponent<MultiSelectable>());
-            RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("add effect", new ContentItem("", new System.Collections.Generic.KeyValuePair<string, DrasavoReverbPreset>("Reverb", new DrasavoReverbPreset("")))));
-            EngineHost.RunFrames(2);
+            string path = SavePreset("Cave", SaveSFX("Drip", 1f, "Drip 1"));
+            Transform audio = AudioTab();
+            AmbienceTrackButton row = OpenTracks(audio, "Cave")[0];
+            RightClick(row.gameObject);
+            Choose("Add effect", "Reverb", "Default");
 
-            Array.Find(AmbiencePanel.instance.holder.GetComponentsInChildren<AmbienceOptionButton>(), o => o.optionText.Text == "Reverb").Edit();
+            AmbienceOptionButton reverb = Array.Find(At(audio, "ActiveAmbiences/Holder").GetComponentsInChildren<AmbienceOptionButton>(), o => o.optionText.Text == "Reverb");
+            Click(reverb.editButton);
             ReverbWindowUI window = WindowManager.WindowObjectForName("Reverb Settings", "reverb settings").GetComponent<ReverbWindowUI>();
-            window.CreatePreset();
+            Click(window.transform.Find("NewPreset").gameObject);
             Answer("Hall");
-            window.fileHolder.GetComponentInChildren<ReverbCustomPresetButton>().GetComponent<TextButton>().onClick.Invoke();
-            window.dryLevelSlider.value = -500;
+            Click(window.fileHolder.GetComponentInChildren<ReverbCustomPresetButton>().gameObject);
+            Slide(window.dryLevelSlider, -500);
             UnityEngine.Object.Destroy(window.gameObject);
             EngineHost.RunFrame();
 
@@ -713,8 +805,8 @@ namespace Tests.Arken.Audio
             Assert.Equal(("Hall", -500f), (saved.Name, saved._dryLevel));
             DrasavoReverbPreset kept = ((AmbiencePreset)FilesManager.LoadFile(path)).AllTracks[0].As<AmbienceTrack>().Reverb;
             Assert.Equal(("Hall", -500f), (kept.Name, kept._dryLevel));
-            AmbiencePlayer.RemoveActiveAmbience(AmbiencePlayer.ActiveAmbiences[0], false);
-            AmbiencePlayer.AddActiveAmbience(new ContentItem(path, FilesManager.LoadFile(path)));
+            Click(At(audio, "ActiveAmbiences/ClearAll"));
+            AddToPlayer(audio, "Cave");
             RunUntil(() => PlayingSources().Length > 0);
             Assert.Equal(-500f, Assert.Single(PlayingSources()).GetComponent<AudioReverbFilter>().dryLevel);
         }
@@ -758,22 +850,16 @@ namespace Tests.Arken.Audio
             try
             {
                 LoadMainScene();
-                GameObject go = new GameObject("Syrinscape settings", typeof(RectTransform));
-                go.SetActive(false);
-                SyrinscapePanel panel = go.AddComponent<SyrinscapePanel>();
-                panel.syrinscapeTokenField = go.AddComponent<TMPro.TMP_InputField>();
-                panel.syrinscapeTokenStatus = new GameObject("Token status").AddComponent<DrasavoText>();
-                panel.syrinscapePlayerStatus = new GameObject("Player status").AddComponent<DrasavoText>();
-                panel.readyTextObj = new GameObject("Ready");
-                go.SetActive(true);
-                EngineHost.RunFrame();
+                Transform settings = OpenMenu("Menu - Settings - Audio", m => m.t2SettingsAudio);
+                SyrinscapePanel panel = At(settings, "Syrinscape").GetComponent<SyrinscapePanel>();
+                TMPro.TMP_InputField token = At(settings, "Syrinscape/Token").GetComponent<TMPro.TMP_InputField>();
 
-                panel.SetSyrinscapeToken("wrong-token");
+                Type(token, "wrong-token");
                 Assert.Contains("CHECKING TOKEN", panel.syrinscapeTokenStatus.text);
                 RunUntil(() => panel.syrinscapeTokenStatus.text == "Token Invalid", 1500);
                 Assert.Equal("Token Invalid", panel.syrinscapeTokenStatus.text);
 
-                panel.SetSyrinscapeToken("good-token");
+                Type(token, "good-token");
                 RunUntil(() => AccountManager.ValidSyrinscapeToken, 1500);
                 Assert.Equal("Token valid", panel.syrinscapeTokenStatus.text);
                 Assert.Equal("good-token", ConfigFileManager.GetVariable("SyrinscapeToken", ""));
@@ -791,31 +877,23 @@ namespace Tests.Arken.Audio
             try
             {
                 LoadMainScene();
-                GameObject content = new GameObject("Pack content", typeof(RectTransform));
-                SyrinscapeUIManager ui = new GameObject("Syrinscape", typeof(RectTransform)).AddComponent<SyrinscapeUIManager>();
-                ui.transform.SetParent(content.transform, false);
-                new GameObject("Next section", typeof(RectTransform)).transform.SetParent(content.transform, false);
-                ui.packContentPanel = content.transform;
-                ui.elementButtonCanvas = new GameObject("Elements", typeof(RectTransform)).transform;
-                ui.musicPanel = new GameObject("Music", typeof(RectTransform)).transform;
-                ui.ambientPanel = new GameObject("Ambient", typeof(RectTransform)).transform;
-                ui.tracksPanel = new GameObject("Tracks", typeof(RectTransform)).transform;
-                ui.sender = SyrinscapeSender.instance;
-
-                AccountManager.SetSyrinscapeToken("good-token");
+                Transform settings = OpenMenu("Menu - Settings - Audio", m => m.t2SettingsAudio);
+                Type(At(settings, "Syrinscape/Token").GetComponent<TMPro.TMP_InputField>(), "good-token");
                 RunUntil(() => SyrinscapeManager.AllSoundsets?.Count == 1 && SyrinscapeManager.AllSoundsets[0].Moods.Count == 1
                     && SyrinscapeManager.AllSoundsets[0].Elements.Count == 1 && SyrinscapeManager.AllSoundsets[0].GlobalElements.Count == 1, 1500);
-                ui.SyrinscapeOpened();
+                Transform audio = AudioTab();
+                Transform content = At(audio, "Syrinscape").transform;
+
+                Click(At(audio, "Syrinscape/SyrinscapeButton"));
                 SyrinscapeSoundsetButton soundset = Assert.Single(content.GetComponentsInChildren<SyrinscapeSoundsetButton>());
                 Assert.Equal("Tavern", soundset.myText.text);
-                soundset.GetComponent<Button>().onClick.Invoke();
-                EngineHost.RunFrame();
+                Click(soundset.gameObject);
 
                 Assert.Equal("Bustling", Assert.Single(content.GetComponentsInChildren<SyrinscapeMoodButton>()).myText.text);
-                Assert.Equal("Thunder", Assert.Single(ui.elementButtonCanvas.GetComponentsInChildren<SyrinscapeElementButton>()).myText.text);
-                SyrinscapeAmbienceButton crowd = Assert.Single(ui.ambientPanel.GetComponentsInChildren<SyrinscapeAmbienceButton>());
-                crowd.GetComponent<Button>().onClick.Invoke();
-                crowd.volumeSlider.value = 0.5f;
+                Assert.Equal("Thunder", Assert.Single(At(audio, "Syrinscape/Elements").GetComponentsInChildren<SyrinscapeElementButton>()).myText.text);
+                SyrinscapeAmbienceButton crowd = Assert.Single(At(audio, "Syrinscape/Ambient").GetComponentsInChildren<SyrinscapeAmbienceButton>());
+                Click(crowd.gameObject);
+                Slide(crowd.volumeSlider, 0.5f);
                 string log = Path.Combine(data, "posted", "syrinscape.log");
                 RunUntil(() => File.Exists(log) && File.ReadAllLines(log).Length == 2, 1500);
 
@@ -831,16 +909,13 @@ namespace Tests.Arken.Audio
         public void AmbiencePresetRowCopiesItsTurnOnLinkAndRenamesThePreset()
         {
             LoadMainScene();
-            AmbienceMenu.instance.CreateAmbiencePreset();
+            Transform audio = AudioTab();
+            Click(At(audio, "AmbienceMenu/NewPreset"));
             Answer("Storm");
             Action<string> choose = label =>
             {
-                DrasavoFileButton row = Assert.Single(AmbienceMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>());
-                UnityEngine.EventSystems.ExecuteEvents.Execute(row.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Right }, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
-                EngineHost.RunFrame();
-                RightClickButton2 button = Array.Find(UnityEngine.Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == label);
-                UnityEngine.EventSystems.ExecuteEvents.Execute(button.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left }, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
-                EngineHost.RunFrames(2);
+                RightClick(Assert.Single(At(audio, "AmbienceMenu/Files").GetComponentsInChildren<DrasavoFileButton>()).gameObject);
+                Choose(label);
             };
 
             choose("Copy URI string (Turn on)");
@@ -864,7 +939,7 @@ namespace Tests.Arken.Audio
             door.AddTrack("Creak", "Creak.wav", Wav(0.1f));
             FilesManager.SaveFile(door, FilePathLocation.ReturnSFXPath("", "") + "Door.rwfile");
 
-            AudioUpgrade.UpgradeAudio();
+            Click(At(OpenMenu("Menu - Settings - Audio", m => m.t2SettingsAudio), "SoundscapesSettings/UpgradeAllAudio"));
             RunUntil(() => UnityEngine.Object.FindObjectOfType<AlertPrompt>() != null);
 
             DrasavoAudio tune = (DrasavoAudio)FilesManager.LoadFile(FilePathLocation.ReturnNewSongPath("", "") + "Old Tune.rwfile");
@@ -918,6 +993,140 @@ namespace Tests.Arken.Audio
             Assert.Equal(generated + ".rwamb", FilePathLocation.dataPath + crate.Ambience.Path);
             Assert.Equal(0.3f, crate.Ambience.Volume);
             Assert.Equal("Water", panel.dropAmbienceBox.myText.Text);
+        }
+
+        /// <summary>A preset with its meta in the presets folder, as the ambience menu lists them.</summary>
+        static string SavePreset(string name, params ContentItem[] tracks)
+        {
+            AmbiencePreset preset = new AmbiencePreset(name);
+            foreach (ContentItem t in tracks) preset.AddTrack(t);
+            string path = FilePathLocation.ReturnAmbiencePresetBasePath() + name + ".rwamb";
+            FilesManager.SaveFile(preset, path);
+            FilesManager.SaveFile(new ArkenAmbiencePresetMeta(preset), Path.ChangeExtension(path, ".rwmeta"));
+            return path;
+        }
+
+        /// <summary>A WAV file of the user's, outside the data folder, for the importers to bring in.</summary>
+        string WavFile(string name, float seconds)
+        {
+            string path = Path.Combine(folder, "import", name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, Wav(seconds));
+            return path;
+        }
+
+        static void Press(GameObject target, PointerEventData.InputButton button)
+        {
+            PointerEventData data = new PointerEventData(EventSystem.current) { button = button };
+            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute(target, data, PointerUp);
+            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrames(2);
+        }
+
+        static readonly ExecuteEvents.EventFunction<IPointerUpHandler> PointerUp = (h, d) => h.OnPointerUp((PointerEventData)d);
+
+        static void Click(GameObject target) { Press(target, PointerEventData.InputButton.Left); }
+
+        static void RightClick(GameObject target) { Press(target, PointerEventData.InputButton.Right); }
+
+        /// <summary>A slider pressed, moved to the value and released.</summary>
+        static void Slide(Slider slider, float value)
+        {
+            PointerEventData data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+            ExecuteEvents.Execute(slider.gameObject, data, ExecuteEvents.pointerDownHandler);
+            slider.value = value;
+            ExecuteEvents.Execute(slider.gameObject, data, PointerUp);
+            EngineHost.RunFrame();
+        }
+
+        /// <summary>Text typed into a field and the edit ended.</summary>
+        static void Type(TMPro.TMP_InputField field, string text)
+        {
+            field.ActivateInputField();
+            field.text = text;
+            field.DeactivateInputField();
+            EngineHost.RunFrame();
+        }
+
+        /// <summary>The map menu's Audio tab, opened by its button; returns its panel.</summary>
+        static Transform AudioTab()
+        {
+            CartographerTierMenuActivation menu = UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>();
+            Click(menu.t1Audio.gameObject);
+            EngineHost.RunFrames(3);
+            return menu.t1Audio.objs[0].transform;
+        }
+
+        /// <summary>A side-menu entry opened by name, as its quick-access shortcut opens it; returns the tab's panel.</summary>
+        static Transform OpenMenu(string entry, Func<CartographerTierMenuActivation, SwapTabsWithGroup> tab)
+        {
+            CartographerTierMenuActivation menu = UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>();
+            menu.ExternalMenuOpen(entry);
+            EngineHost.RunFrames(3);
+            return tab(menu).objs[0].transform;
+        }
+
+        static GameObject At(Transform root, string path)
+        {
+            Transform found = root.Find(path);
+            Assert.True(found != null, path);
+            return found.gameObject;
+        }
+
+        /// <summary>Chooses an entry of the open right-click menu; earlier labels open the sub-menus on the way.</summary>
+        static void Choose(params string[] labels)
+        {
+            for (int i = 0; i < labels.Length; i++)
+            {
+                string label = labels[i];
+                RightClickButton2 button = Array.FindLast(UnityEngine.Object.FindObjectsOfType<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == label || b.GetComponent<TextButton>().Text.EndsWith("|" + label));
+                Assert.True(button != null, label);
+                if (i < labels.Length - 1)
+                {
+                    ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+                    EngineHost.RunFrames(2);
+                }
+                else
+                    Click(button.gameObject);
+            }
+        }
+
+        /// <summary>The preset's row of the ambience menu clicked, and "Add to player" chosen.</summary>
+        static void AddToPlayer(Transform audio, string name)
+        {
+            RunUntil(() => Array.Exists(At(audio, "AmbienceMenu/Files").GetComponentsInChildren<TextButton>(), b => b.Text == name), 30);
+            Click(Array.Find(At(audio, "AmbienceMenu/Files").GetComponentsInChildren<TextButton>(), b => b.Text == name).gameObject);
+            Choose("Add to player");
+            EngineHost.RunFrames(3);
+        }
+
+        /// <summary>The preset added to the player and its mix row's tracks opened; returns the track rows.</summary>
+        static AmbienceTrackButton[] OpenTracks(Transform audio, string name)
+        {
+            AddToPlayer(audio, name);
+            AmbienceMixerButton mix = Array.Find(At(audio, "ActiveAmbiences/Holder").GetComponentsInChildren<AmbienceMixerButton>(), m => m.nameText.Text == name);
+            Click(mix.arrow.gameObject);
+            EngineHost.RunFrames(3);
+            return At(audio, "ActiveAmbiences/Holder").GetComponentsInChildren<AmbienceTrackButton>();
+        }
+
+        /// <summary>A playlist of the songs, with its meta, in the playlists folder the playlist menu lists.</summary>
+        static void SavePlaylist(string name, params ContentItem[] songs)
+        {
+            ArkenPlaylist playlist = new ArkenPlaylist(name);
+            foreach (ContentItem song in songs) playlist.AddSong(song);
+            string path = FilePathLocation.ReturnPlaylistBasePath() + name + ".rwpl";
+            FilesManager.SaveFile(playlist, path);
+            FilesManager.SaveFile(new ArkenPlaylistMeta(playlist), Path.ChangeExtension(path, ".rwmeta"));
+        }
+
+        /// <summary>The playlist's row of the playlist menu clicked: it opens in the playlist panel.</summary>
+        static void OpenPlaylist(Transform audio, string name)
+        {
+            RunUntil(() => Array.Exists(At(audio, "PlaylistMenu/Files").GetComponentsInChildren<TextButton>(), b => b.Text == name), 30);
+            Click(Array.Find(At(audio, "PlaylistMenu/Files").GetComponentsInChildren<TextButton>(), b => b.Text == name).gameObject);
+            EngineHost.RunFrames(5);
         }
     }
 }

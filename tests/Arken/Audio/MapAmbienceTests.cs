@@ -34,7 +34,12 @@ namespace Tests.Arken.Audio
             MapManagerUpgrade.UnloadMap();
             MapManagerUpgrade.instance.NewMapPublic();
             EngineHost.RunFrames(2);
-            AmbienceMenu.instance.CreateAmbiencePreset();
+            // The map menu's Audio tab, opened by its button; its ambience menu's New button makes the preset.
+            CartographerTierMenuActivation menu = UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>();
+            Click(menu.t1Audio.gameObject);
+            EngineHost.RunFrames(3);
+            Transform ambienceMenu = menu.t1Audio.objs[0].transform.Find("AmbienceMenu");
+            Click(ambienceMenu.Find("NewPreset").gameObject);
             Answer("Stream");
             ContentItem stream = DrasavoLibraryUpgrade.GetContentForFilepath(FilePathLocation.ReturnAmbiencePresetBasePath() + "Stream.rwamb");
 
@@ -43,7 +48,7 @@ namespace Tests.Arken.Audio
             Application.LogCallback logged = (c, st, t) => { if (t == LogType.Exception) errors += c + "\n" + st; };
             Application.logMessageReceived += logged;
             // The preset's row, clicked, offers "Add to map": the marker goes under the screen's centre.
-            Click(Assert.Single(AmbienceMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>()).gameObject);
+            Click(Assert.Single(ambienceMenu.Find("Files").GetComponentsInChildren<DrasavoFileButton>()).gameObject);
             Click(Array.Find(UnityEngine.Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == "Add to map").gameObject);
             MapObjectUpgrade marker = Assert.Single(UnityEngine.Object.FindObjectsOfType<MapObjectUpgrade>());
             Assert.True(marker.MyTile.TileInfo.Ambience.Active);
@@ -52,7 +57,9 @@ namespace Tests.Arken.Audio
             // The settings' map ambience volume at a half, and a note with a listening field placed as a token 19.2 units to
             // the right (as the map's "Create note" places one, without opening its window): radius 12.8, falloff 25.6 and
             // volume 1 give 0.5 of that half.
-            new GameObject("Map ambience volume", typeof(UnityEngine.UI.Slider)).AddComponent<SetMapAmbienceVolume>().SetVolume(0.5f);
+            menu.ExternalMenuOpen("Menu - Settings - Audio");
+            EngineHost.RunFrames(2);
+            menu.t2SettingsAudio.objs[0].transform.Find("MapAmbienceVolume").GetComponent<UnityEngine.UI.Slider>().value = 0.5f;
             ArkenNoteUpgrade scout = new ArkenNoteUpgrade("Scout");
             scout.Fields.AddListenerField();
             string note = FilePathLocation.ReturnNotesPath() + "Scout";
