@@ -551,6 +551,7 @@ public static class AudioViews
         panel.dropAmbienceBox = box.GetComponent<ArkenDropContentBox>();
         panel.dropAmbienceBox.myText = Child<DrasavoText>(box, "Text");
         panel.dropAmbienceBox.dropBoxImg = Child<DrasavoUIImage>(box, "Box");
+        panel.dropAmbienceBox.allowedContent = new System.Collections.Generic.List<string> { "ambience preset", "sound effect" };
         CoreViews.TextButton("Select", go.transform).onClick.AddListener(panel.SelectAmbience);
         TextButton clearButton = CoreViews.TextButton("Clear", go.transform);
         clearButton.onClick.AddListener(panel.ClearAmbience);

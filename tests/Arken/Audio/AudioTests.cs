@@ -950,51 +950,6 @@ namespace Tests.Arken.Audio
             Assert.True(File.Exists(FilePathLocation.ReturnSongPath("", "") + "Old Tune.rwfile"));
         }
 
-        // audio-8
-        [Fact]
-        public void SoundLinkedToASelectedMapObjectBecomesItsGeneratedAmbience()
-        {
-            LoadMainScene();
-            // What the start's EverythingManager sets up for the map editor.
-            TileManager.Initialize();
-            SelectedContentManager.Initialize();
-            ContentEditingManager.Initialize();
-            MapManagerUpgrade.instance.NewMapPublic();
-            EngineHost.RunFrames(2);
-            DrasavoTilePresetBase crate = new DrasavoTilePresetBase("Crate", "", "", DrasavoTile.TileType.Object);
-            crate.SetUID(42);
-            SelectedContentManager.AddSelectedContent(crate);
-            // The map panel's ambience section, as the object options panel holds it.
-            GameObject go = new GameObject("Ambience options", typeof(RectTransform));
-            go.SetActive(false);
-            CustomiseAmbiencePanel panel = go.AddComponent<CustomiseAmbiencePanel>();
-            panel.mapAmbienceVolumeWarning = new GameObject("Warning");
-            panel.ambienceActiveToggle = new GameObject("Active").AddComponent<ArkenCheckbox>();
-            panel.playWhileHidden = new GameObject("Hidden").AddComponent<ArkenCheckbox>();
-            panel.playOnAllLevels = new GameObject("All levels").AddComponent<ArkenCheckbox>();
-            panel.innerRadius = new GameObject("Radius").AddComponent<DrasavoSlider>();
-            panel.falloffRadius = new GameObject("Falloff").AddComponent<DrasavoSlider>();
-            panel.volume = new GameObject("Volume").AddComponent<DrasavoSlider>();
-            panel.activeTimeMin = new GameObject("From").AddComponent<DrasavoSlider>();
-            panel.activeTimeMax = new GameObject("To").AddComponent<DrasavoSlider>();
-            panel.dropAmbienceBox = new GameObject("Drop").AddComponent<ArkenDropContentBox>();
-            panel.dropAmbienceBox.myText = panel.dropAmbienceBox.gameObject.AddComponent<DrasavoText>();
-            panel.dropAmbienceBox.dropBoxImg = new GameObject("Box").AddComponent<DrasavoUIImage>();
-            panel.ambienceSetButtons = new System.Collections.Generic.List<GameObject> { new GameObject("Clear") };
-            go.SetActive(true);
-
-            panel.SetAmbience(SaveSFX("Water", 1f, "Water 1"));
-            panel.volume.value = 0.3f;
-
-            string generated = FilePathLocation.ReturnAmbiencePresetBasePath() + "Generated/" + Utilities.AllowableFilenameString(MapManagerUpgrade.CurrentMap.Name) + "/" + crate.UID + "-Water";
-            Assert.Equal("Water", ((AmbiencePreset)FilesManager.LoadFile(generated + ".rwamb")).AllTracks[0].As<AmbienceTrack>().Name);
-            Assert.True(File.Exists(generated + ".rwmeta"));
-            Assert.True(crate.Ambience.Active);
-            Assert.Equal(generated + ".rwamb", FilePathLocation.dataPath + crate.Ambience.Path);
-            Assert.Equal(0.3f, crate.Ambience.Volume);
-            Assert.Equal("Water", panel.dropAmbienceBox.myText.Text);
-        }
-
         /// <summary>A preset with its meta in the presets folder, as the ambience menu lists them.</summary>
         static string SavePreset(string name, params ContentItem[] tracks)
         {

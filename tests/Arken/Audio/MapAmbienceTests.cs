@@ -86,5 +86,47 @@ namespace Tests.Arken.Audio
             Application.logMessageReceived -= logged;
             Assert.True(errors == "", errors);
         }
+
+        /// <summary>
+        /// audio-8 (an object's own ambience): with a map object selected, the Customize menu's Ambience tab takes a sound
+        /// dropped into its box as the object's generated ambience preset; its volume slider sets the object's volume and
+        /// its Clear button unlinks it.
+        /// </summary>
+        [Fact]
+        public void SoundDroppedIntoTheAmbienceTabBecomesTheSelectedObjectsGeneratedAmbience()
+        {
+            MapManagerUpgrade.UnloadMap();
+            MapManagerUpgrade.instance.NewMapPublic();
+            EngineHost.RunFrames(2);
+            DrasavoAudio water = new DrasavoAudio("Water", "", "", false);
+            water.AddTrack("Water 1", "Water 1.wav", new byte[44]);
+            string sfx = FilePathLocation.ReturnNewSFXPath("", "") + "Water.rwmeta";
+            FilesManager.SaveFile(water, System.IO.Path.ChangeExtension(sfx, ".rwfile"));
+            FilesManager.SaveFile(new ArkenAudioMeta(water), sfx);
+            DrasavoTilePresetBase crate = new DrasavoTilePresetBase("Crate", "", "", DrasavoTile.TileType.Object);
+            crate.SetUID(42);
+            SelectedContentManager.AddSelectedContent(crate);
+            CartographerTierMenuActivation menu = UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>();
+            menu.ExternalMenuOpen("Menu - Customize - Ambience");
+            EngineHost.RunFrames(2);
+            Transform panel = menu.t2CustomizeAmbience.objs[0].transform.Find("CustomiseAmbience");
+            ArkenDropContentBox box = panel.Find("DropAmbience").GetComponent<ArkenDropContentBox>();
+
+            box.DropContent(new System.Collections.Generic.List<ContentItem> { DrasavoLibraryUpgrade.GetContentForFilepath(sfx) });
+            panel.Find("Volume").GetComponent<UnityEngine.UI.Slider>().value = 0.3f;
+
+            string generated = FilePathLocation.ReturnAmbiencePresetBasePath() + "Generated/" + Utilities.AllowableFilenameString(MapManagerUpgrade.CurrentMap.Name) + "/" + crate.UID + "-Water";
+            Assert.Equal("Water", ((AmbiencePreset)FilesManager.LoadFile(generated + ".rwamb")).AllTracks[0].As<AmbienceTrack>().Name);
+            Assert.True(System.IO.File.Exists(generated + ".rwmeta"));
+            Assert.True(crate.Ambience.Active);
+            Assert.Equal(generated + ".rwamb", FilePathLocation.dataPath + crate.Ambience.Path);
+            Assert.Equal(0.3f, crate.Ambience.Volume);
+            Assert.Equal("Water", box.myText.Text);
+            Assert.True(panel.Find("Clear").gameObject.activeSelf);
+
+            Click(panel.Find("Clear").gameObject);
+            Assert.True(string.IsNullOrEmpty(crate.Ambience.Path));
+            Assert.False(panel.Find("Clear").gameObject.activeSelf);
+        }
     }
 }
