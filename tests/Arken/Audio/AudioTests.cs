@@ -34,6 +34,7 @@ namespace Tests.Arken.Audio
             notice.GetComponent<TempPromptObject>().timeRemainingSlider = new GameObject("Slider").AddComponent<DrasavoSlider>();
             notice.SetActive(false);
             new GameObject("PromptManager").AddComponent<PromptManager>().tempPromptObj = notice;
+            DropMusicPlayerMenuHandlers();
             MusicPlayer.Initialize();
             // The scene's references to the ambience players, held as prefabs are.
             Resources.Register("Tests/AmbientSound", () => new GameObject("AmbientSound").AddComponent<AmbientSound>().gameObject);
@@ -57,17 +58,27 @@ namespace Tests.Arken.Audio
             MusicCommand.OnPrevSong -= MusicPlayer.MoveToPrevSong;
             MusicCommand.OnShuffle -= MusicPlayer.ToggleShuffle;
             MusicCommand.OnRepeat -= MusicPlayer.ToggleRepeat;
-            foreach (var (source, name, handler) in new[] { (typeof(InputManager), "OnHotkeyPressed", "ProcessHotkey"), (typeof(RightClickButton2), "OnButtonPressed", "ProcessRightClick") })
-            {
-                System.Reflection.EventInfo e = source.GetEvent(name);
-                e.RemoveEventHandler(null, Delegate.CreateDelegate(e.EventHandlerType, typeof(MusicPlayer).GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)));
-            }
+            DropMusicPlayerMenuHandlers();
             EngineHost.Reset();
             try { Directory.Delete(folder, true); } catch (IOException) { }
         }
 
+        /// <summary>
+        /// The player's hotkey and menu handlers, static and subscribed by each Initialize (this class's and the Toolkit
+        /// start's in other test classes), all taken off so each test's player answers a menu entry once.
+        /// </summary>
+        static void DropMusicPlayerMenuHandlers()
+        {
+            foreach (var (source, name, handler) in new[] { (typeof(InputManager), "OnHotkeyPressed", "ProcessHotkey"), (typeof(RightClickButton2), "OnButtonPressed", "ProcessRightClick") })
+            {
+                System.Reflection.EventInfo e = source.GetEvent(name);
+                Delegate d = Delegate.CreateDelegate(e.EventHandlerType, typeof(MusicPlayer).GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static));
+                for (int i = 0; i < 20; i++) e.RemoveEventHandler(null, d);
+            }
+        }
+
         /// <summary>A mono 16-bit WAV of the given length: a 440 Hz tone.</summary>
-        static byte[] Wav(float seconds, int rate = 8000)
+        internal static byte[] Wav(float seconds, int rate = 8000)
         {
             int n = (int)(seconds * rate);
             MemoryStream ms = new MemoryStream();
@@ -93,7 +104,7 @@ namespace Tests.Arken.Audio
         }
 
         /// <summary>A sound effect with one variant per name, as the library keeps it.</summary>
-        static ContentItem SaveSFX(string name, float seconds, params string[] variants)
+        internal static ContentItem SaveSFX(string name, float seconds, params string[] variants)
         {
             DrasavoAudio audio = new DrasavoAudio(name, "", "", false);
             foreach (string v in variants) audio.AddTrack(v, v + ".wav", Wav(seconds));
@@ -173,13 +184,16 @@ namespace Tests.Arken.Audio
             Assert.Equal("2", row.GetComponent<PlaylistSongButton>().orderText.text);
         }
 
+        // audio-12
         [Fact]
         public void PlayingAPlaylistStartsEveryStemTogetherAndTimeAdvances()
         {
-            ArkenPlaylist playlist = new ArkenPlaylist("Tavern");
-            playlist.AddSong(SaveSong("Alpha", 2f, "Drums", "Strings"));
+            LoadMainScene();
+            SavePlaylist("Tavern", SaveSong("Alpha", 2f, "Drums", "Strings"));
+            Transform audio = AudioTab();
+            OpenPlaylist(audio, "Tavern");
 
-            MusicPlayer.SetPlaylist(new ContentItem("", playlist));
+            Click(At(audio, "PlaylistPanel/Play"));
             RunUntil(() => MusicPlayer.SongIsPlaying);
 
             Assert.True(MusicPlayer.SongIsPlaying);
@@ -191,31 +205,29 @@ namespace Tests.Arken.Audio
             Assert.InRange(stems[0].src.time - start, 0.4f, 0.6f);
             Assert.Equal(stems[0].src.time, stems[1].src.time, 3);
         }
-    
 
+        // audio-16: the library's sound effect row (as a sound list builds it; no scene view lists effects)
         [Fact]
-        public void AmbiencePresetSwitchedOnPlaysItsVariantsAndSwitchedOffStops()
+        public void SoundEffectRowPlaysItAndItsTrackButtonPlaysThatVariant()
         {
-            AmbiencePreset preset = new AmbiencePreset("Storm");
-            preset.AddTrack(SaveSFX("Rain", 1f, "Rain 1", "Rain 2"));
-            preset.AddTrack(SaveSFX("Thunder", 0.5f, "Clap"));
-            string path = FilePathLocation.ReturnAmbiencePresetBasePath() + "Storm.rwamb";
-            FilesManager.SaveFile(preset, path);
-            ContentItem item = DrasavoLibraryUpgrade.GetContentForFilepath(path);
+            LoadMainScene();
+            ContentItem door = SaveSFX("Door", 0.25f, "Creak", "Slam");
+            Transform list = new GameObject("List", typeof(RectTransform)).transform;
+            GameObject row = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/Files/SFXMetaListButton"), list);
+            row.GetComponent<SFXMetaListButton>().Initialize(door, 1);
 
-            AmbiencePlayer.AddActiveAmbience(item);
-            RunUntil(() => PlayingSources().Length >= 2);
+            Click(row.transform.Find("Play").gameObject);
+            RunUntil(() => PlayingSources().Length > 0, 60);
+            Assert.Equal(0.25f, Assert.Single(PlayingSources()).clip.length);
+            RunUntil(() => PlayingSources().Length == 0, 120);
 
-            Assert.Equal(new[] { item }, AmbiencePlayer.ActiveAmbiences.ToArray());
-            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<AmbientSound>().Length);
-            Assert.Equal(0.5f, item.As<AmbiencePreset>().Volume);
-            Assert.All(PlayingSources(), s => Assert.Contains(s.clip.length, new[] { 1f, 0.5f }));
-
-            AmbiencePlayer.RemoveActiveAmbience(item, true);
-            RunUntil(() => PlayingSources().Length == 0, 60);
-
-            Assert.Empty(AmbiencePlayer.ActiveAmbiences);
-            Assert.Empty(PlayingSources());
+            Click(row.transform.Find("Arrow/Toggle").gameObject);
+            SFXMetaListTrackBtn[] tracks = list.GetComponentsInChildren<SFXMetaListTrackBtn>();
+            Assert.Equal(new[] { "Track 0", "Track 1" }, Array.ConvertAll(tracks, t => t.GetComponent<DrasavoTextImageButton>().Text));
+            Click(tracks[1].gameObject);
+            RunUntil(() => PlayingSources().Length > 0, 60);
+            Assert.Single(PlayingSources());
+            Assert.True(OnceOffSFXPlay.TrackIsPlaying(door));
         }
     
 
@@ -236,22 +248,6 @@ namespace Tests.Arken.Audio
             Assert.Empty(PlayingSources());
         }
     
-
-        [Fact]
-        public void SoundEffectPlaysOneVariantOnceThenRemovesItself()
-        {
-            ContentItem door = SaveSFX("Door", 0.25f, "Creak", "Slam");
-
-            SFXPlayer.PlaySFX(door);
-            RunUntil(() => PlayingSources().Length > 0, 60);
-
-            AudioSource src = Assert.Single(PlayingSources());
-            Assert.Equal(0.25f, src.clip.length);
-            Assert.True(OnceOffSFXPlay.TrackIsPlaying(door));
-            RunUntil(() => src == null, 120);
-            Assert.True(src == null);
-            Assert.Empty(PlayingSources());
-        }
 
         // audio-19
         [Fact]
@@ -951,7 +947,7 @@ namespace Tests.Arken.Audio
         }
 
         /// <summary>A preset with its meta in the presets folder, as the ambience menu lists them.</summary>
-        static string SavePreset(string name, params ContentItem[] tracks)
+        internal static string SavePreset(string name, params ContentItem[] tracks)
         {
             AmbiencePreset preset = new AmbiencePreset(name);
             foreach (ContentItem t in tracks) preset.AddTrack(t);
