@@ -103,6 +103,18 @@ public static class AudioViews
             return button.gameObject;
         });
         Resources.Register("Prefabs/UI/Windows/Reverb Settings", ReverbWindow);
+        // A palette in its own window: the palette panel within it.
+        Resources.Register("Prefabs/UI/Windows/StandaloneSFXPalette", () =>
+        {
+            GameObject g = CoreViews.Window("StandaloneSFXPalette", "sfx palette");
+            g.SetActive(false);
+            SFXPalettePanel palette = Child<SFXPalettePanel>(g, "SFXPalettePanel");
+            palette.unassignedHolder = Child<RectTransform>(palette.gameObject, "Unassigned");
+            palette.playlistNameText = Child<DrasavoText>(palette.gameObject, "Name");
+            palette.playlistAboutText = Child<DrasavoText>(palette.gameObject, "About");
+            g.AddComponent<StandaloneSFXPanel>().panel = palette;
+            return g;
+        });
         // A track's timing: its interval, how many times it plays, and the interval's unit.
         Resources.Register("Prefabs/UI/Windows/Ambience Timing", () =>
         {

@@ -626,6 +626,23 @@ namespace Tests.Arken.Audio
             Assert.Equal(0.25f, Assert.Single(PlayingSources()).clip.length, 2);
         }
 
+        // audio-17
+        [Fact]
+        public void PaletteRowOpensThePaletteInItsOwnWindow()
+        {
+            LoadMainScene();
+            Transform audio = AudioTab();
+            Click(At(audio, "SFXPaletteMenu/NewPalette"));
+            Answer("Tavern Brawl");
+            RunUntil(() => At(audio, "SFXPaletteMenu/Files").GetComponentsInChildren<DrasavoFileButton>().Length == 1, 30);
+
+            RightClick(Assert.Single(At(audio, "SFXPaletteMenu/Files").GetComponentsInChildren<DrasavoFileButton>()).gameObject);
+            Choose("Open in new window");
+
+            StandaloneSFXPanel window = Assert.Single(UnityEngine.Object.FindObjectsOfType<StandaloneSFXPanel>());
+            Assert.Equal("Tavern Brawl", window.panel.playlistNameText.Text);
+        }
+
         // audio-5
         [Fact]
         public void MixRowsTrackNestImportsAnEffectAndARemovedTrackGoes()
