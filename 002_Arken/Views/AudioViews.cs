@@ -2,8 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The audio part's prefabs: the music track player the MusicPlayer spawns per stem, and the rows the playlist, queue,
-/// SFX and Syrinscape lists instantiate.
+/// The audio part's prefabs: the music track player the MusicPlayer spawns per stem, the rows the playlist, queue,
+/// library, SFX and Syrinscape lists instantiate, and the reverb, timing and standalone palette windows.
 /// </summary>
 public static class AudioViews
 {
@@ -214,7 +214,9 @@ public static class AudioViews
 
     /// <summary>
     /// The main scene's audio: the objects the ambience and sound players spawn (held by GameObjectReference), the mixer,
-    /// the ambience, playlist, queue and SFX palette panels, and the Syrinscape sender.
+    /// the start-up managers (mixer levels, old mix conversion, the developer's empty-preset check), and under the map
+    /// menu's tabs: the Audio tab (now playing and clear, mixer, live mix, playlist, ambience and SFX palette menus and
+    /// panels, queue, Syrinscape), the Settings menu's Audio tab and the Customize menu's Ambience tab.
     /// </summary>
     public static void AddToMainScene(Transform canvas)
     {

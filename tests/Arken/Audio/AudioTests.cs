@@ -253,7 +253,10 @@ namespace Tests.Arken.Audio
         [Fact]
         public void ChannelSliderSetsTheMixerInDecibelsSavesTheLevelAndMutes()
         {
+            ConfigFileManager.SetConfigVariable("SoundscapeSFXVolume", 0.5f);
             LoadMainScene();
+            MixerReference.instance.mixer.GetFloat("SFXVolume", out float sfx);
+            Assert.Equal(-6.02f, sfx, 2);
             Transform audio = AudioTab();
             Slider slider = At(audio, "Mixer/SongVolume").GetComponent<Slider>();
             AudioMixer mixer = MixerReference.instance.mixer;
@@ -380,8 +383,10 @@ namespace Tests.Arken.Audio
             Type(fade, "soon");
             Assert.Equal(3f, AmbiencePlayer.CrossfadeTime);
 
-            Click(At(settings, "SoundscapesSettings/MusicStopFadesOut"));
-            Assert.Equal(!MusicPlayer.StopButtonFadesOut, !At(settings, "SoundscapesSettings/MusicStopFadesOut").GetComponent<Toggle>().isOn);
+            Toggle stopFades = At(settings, "SoundscapesSettings/MusicStopFadesOut").GetComponent<Toggle>();
+            Click(stopFades.gameObject);
+            Assert.Equal(stopFades.isOn, MusicPlayer.StopButtonFadesOut);
+            Assert.Equal(stopFades.isOn, ConfigFileManager.GetVariable("MusicStopButtonFadesOut", !stopFades.isOn));
             Slide(At(settings, "DefaultAmbienceVolume").GetComponent<Slider>(), 0.7f);
             Assert.Equal(0.7f, ConfigFileManager.GetVariable("DefaultAmbienceVolume", 0f));
             Assert.Equal(0.7f, AmbiencePlayer._defaultAmbienceVolume);
