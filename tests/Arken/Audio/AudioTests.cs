@@ -273,6 +273,13 @@ namespace Tests.Arken.Audio
             Assert.Equal(0.5f, slider.value);
             mixer.GetFloat("SongVolume", out db);
             Assert.Equal(-6.02f, db, 2);
+
+            Click(At(audio, "Mixer/MuteAmbience"));
+            mixer.GetFloat("AmbientVolume", out db);
+            Assert.Equal(-80f, db);
+            Click(At(audio, "Mixer/MuteAmbience"));
+            mixer.GetFloat("AmbientVolume", out db);
+            Assert.Equal(0f, db);
         }
 
         // audio-13
@@ -1019,7 +1026,6 @@ namespace Tests.Arken.Audio
             field.ActivateInputField();
             field.text = text;
             field.DeactivateInputField();
-            EngineHost.RunFrame();
         }
 
         /// <summary>The map menu's Audio tab, opened by its button; returns its panel.</summary>
