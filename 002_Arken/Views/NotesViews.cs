@@ -19,7 +19,14 @@ public static class NotesViews
     public static void Register()
     {
         Resources.Register("Prefabs/UI/Windows/NoteWindow", NoteWindow);
-        Resources.Register("Prefabs/UI/Dice/DiceResultCollectionObject", () => Build<DiceResultCollectionObject>("DiceResultCollectionObject"));
+        Resources.Register("Prefabs/UI/Dice/DiceResultCollectionObject", () =>
+        {
+            // The roll's row shows its details when clicked; its button rolls the same dice again.
+            var r = Build<DiceResultCollectionObject>("DiceResultCollectionObject").GetComponent<DiceResultCollectionObject>();
+            r.myText.onClick.AddListener(r.ToggleDetailedResults);
+            Wire(Child(r.gameObject, "RerollButton"), r.RerollDice);
+            return r.gameObject;
+        });
         Resources.Register("Prefabs/UI/Dice/DiceResultList", () => Build<DiceResultListObject>("DiceResultList"));
         Resources.Register("Prefabs/UI/Prompts/DicePrompt", () => Build<DicePrompt>("DicePrompt"));
         Resources.Register("Prefabs/UI/ContentLibrary/SearchFilterBtn", () => Build<SearchFilterBtn>("SearchFilterBtn", null, typeof(Image), typeof(DrasavoButton)));
@@ -42,19 +49,43 @@ public static class NotesViews
         Resources.Register(Encyclopedia + "addNoteFieldButton", () => Build<DrasavoButton>("AddNoteFieldButton", null, typeof(Image)));
         Resources.Register(Encyclopedia + "noteFieldNest", () => Build<VerticalLayoutGroup>("NoteFieldNest"));
         Resources.Register(Encyclopedia + "noteFormatBar", () => Build<HorizontalLayoutGroup>("NoteFormatBar"));
-        Resources.Register(Encyclopedia + "newNotePanel", () => Build<CreateNewNotePanel>("NewNotePanel"));
-        Resources.Register(Encyclopedia + "noteAliasButton", () => Build<NoteAliasButton>("NoteAliasButton"));
-        Resources.Register(Encyclopedia + "noteAliasPanel", () => Build<NoteAliasPanel>("NoteAliasPanel"));
+        Resources.Register(Encyclopedia + "newNotePanel", () =>
+        {
+            var p = Build<CreateNewNotePanel>("NewNotePanel").GetComponent<CreateNewNotePanel>();
+            Wire(Child(p.gameObject, "ConfirmButton"), p.ConfirmNewNote);
+            Wire(Child(p.gameObject, "CancelButton"), p.Cancel);
+            return p.gameObject;
+        });
+        Resources.Register(Encyclopedia + "noteAliasButton", () =>
+        {
+            var b = Build<NoteAliasButton>("NoteAliasButton").GetComponent<NoteAliasButton>();
+            Wire(Child(b.gameObject, "RemoveButton"), b.RemoveAlias);
+            return b.gameObject;
+        });
+        Resources.Register(Encyclopedia + "noteAliasPanel", () =>
+        {
+            var p = Build<NoteAliasPanel>("NoteAliasPanel").GetComponent<NoteAliasPanel>();
+            Wire(Child(p.gameObject, "AddButton"), p.AddAlias);
+            Wire(Child(p.gameObject, "CloseButton"), p.Close);
+            return p.gameObject;
+        });
         Resources.Register(Encyclopedia + "noteAliasSelectionButton", () => Build<NoteAliasSelectionButton>("NoteAliasSelectionButton"));
         Resources.Register(Encyclopedia + "noteAliasSelectionPanel", () => Build<NoteAliasSelectionPanel>("NoteAliasSelectionPanel"));
-        Resources.Register(Encyclopedia + "notePresetButton", () => Build<NotePresetButton>("NotePresetButton", p =>
+        Resources.Register(Encyclopedia + "notePresetButton", () =>
         {
-            // The highlight works on the button's own object.
-            GameObject button = Child(p.gameObject, "Button");
-            button.AddComponent<DrasavoText>();
-            p.myButton = button.AddComponent<TextButton>();
-            p.highlight = button.AddComponent<MultiMenuHighlight>();
-        }));
+            var b = Build<NotePresetButton>("NotePresetButton", p =>
+            {
+                // The highlight works on the button's own object.
+                GameObject button = Child(p.gameObject, "Button");
+                button.AddComponent<DrasavoText>();
+                p.myButton = button.AddComponent<TextButton>();
+                p.highlight = button.AddComponent<MultiMenuHighlight>();
+            }).GetComponent<NotePresetButton>();
+            // A click picks the template; the cross deletes a user template.
+            b.myButton.onClick.AddListener(b.Selected);
+            Wire(b.closeButton, b.Delete);
+            return b.gameObject;
+        });
         Resources.Register(Encyclopedia + "popupGlobalSearchPanel", () => Build<PopupGlobalSearchPanel>("PopupGlobalSearchPanel"));
         Resources.Register(Encyclopedia + "popupGlobalSearchResultButton", () => Build<PopupGlobalSearchResult>("PopupGlobalSearchResult",
             r => r.GetComponent<ArkenTextImageButton>().targetGraphic = Child(r.gameObject, "Label").AddComponent<DrasavoText>(),
@@ -89,10 +120,43 @@ public static class NotesViews
             Wire(Child(i.gameObject, "SelectImageButton"), i.SelectImage);
             return i.gameObject;
         });
-        Resources.Register(Encyclopedia + "noteFieldHLine", () => Build<ArkenNoteFieldUIHLine>("NoteFieldHLine"));
-        Resources.Register(Encyclopedia + "noteFieldVision", () => Build<ArkenNoteFieldUIVision>("NoteFieldVision"));
-        Resources.Register(Encyclopedia + "noteFieldControllable", () => Build<ArkenNoteFieldUIControllable>("NoteFieldControllable"));
-        Resources.Register(Encyclopedia + "noteFieldListener", () => Build<ArkenNoteFieldUIListener>("NoteFieldListener"));
+        // The line's drag point takes its clicks (its menu).
+        Resources.Register(Encyclopedia + "noteFieldHLine", () => Build<ArkenNoteFieldUIHLine>("NoteFieldHLine",
+            h => h.mainDragPoint = Child(h.gameObject, "mainDragPoint").AddComponent<PassClickToOther>().gameObject));
+        Resources.Register(Encyclopedia + "noteFieldVision", () =>
+        {
+            var v = Build<ArkenNoteFieldUIVision>("NoteFieldVision", f =>
+            {
+                // Distance in squares; angles in degrees.
+                f.visionDistanceSlider = CoreViews.Slider("visionDistanceSlider", f.transform);
+                f.visionDistanceSlider.maxValue = 100;
+                f.visionFOVSlider = CoreViews.Slider("visionFOVSlider", f.transform);
+                f.visionFOVSlider.maxValue = 360;
+                f.visionDirectionSlider = CoreViews.Slider("visionDirectionSlider", f.transform);
+                f.visionDirectionSlider.maxValue = 360;
+            }).GetComponent<ArkenNoteFieldUIVision>();
+            v.visionStateToggle.onValueChanged.AddListener(v.SetVisionState);
+            v.visionWorksWhileHiddenToggle.onValueChanged.AddListener(v.SetVisionWorksWhileHidden);
+            v.darkVisionCheckbox.onValueChanged.AddListener(v.SetDarkvision);
+            v.nightVisionCheckbox.onValueChanged.AddListener(v.SetNightvision);
+            v.visionDistanceSlider.onValueChanged.AddListener(v.SetVisionDistance);
+            v.visionFOVSlider.onValueChanged.AddListener(v.SetVisionFOV);
+            v.visionDirectionSlider.onValueChanged.AddListener(v.SetVisionDirection);
+            return v.gameObject;
+        });
+        Resources.Register(Encyclopedia + "noteFieldControllable", () =>
+        {
+            var c = Build<ArkenNoteFieldUIControllable>("NoteFieldControllable").GetComponent<ArkenNoteFieldUIControllable>();
+            c.touchControllableToggle.onValueChanged.AddListener(c.SetTouchControl);
+            c.controlGroupedToggle.onValueChanged.AddListener(c.SetControlGrouped);
+            return c.gameObject;
+        });
+        Resources.Register(Encyclopedia + "noteFieldListener", () =>
+        {
+            var l = Build<ArkenNoteFieldUIListener>("NoteFieldListener").GetComponent<ArkenNoteFieldUIListener>();
+            l.listenerActiveToggle.onValueChanged.AddListener(l.SetListenerActive);
+            return l.gameObject;
+        });
         Resources.Register(Encyclopedia + "noteFieldStatBlockGeneric", () => Build<ArkenNoteFieldUIStatBlock>("NoteFieldStatBlock"));
         Resources.Register(Encyclopedia + "noteFieldStatBlockGenericAddStatButton", () => Build<DrasavoButton>("AddStatButton", null, typeof(Image)));
         Resources.Register(Encyclopedia + "noteFieldStatBlockGenericSingleStatObject", () => Build<DrasavoNoteFieldUIStat>("SingleStat", IndicatorButton));
@@ -102,7 +166,12 @@ public static class NotesViews
             IndicatorButton(s);
             s.altFieldIsNumber = true;
         }));
-        Resources.Register(Encyclopedia + "noteFieldSize", () => Build<ArkenNoteFieldUISize>("NoteFieldSize"));
+        Resources.Register(Encyclopedia + "noteFieldSize", () =>
+        {
+            var z = Build<ArkenNoteFieldUISize>("NoteFieldSize").GetComponent<ArkenNoteFieldUISize>();
+            z.sizeInput.onEndEdit.AddListener(z.SetSize);
+            return z.gameObject;
+        });
         Resources.Register(Encyclopedia + "noteField5e2014StatBlock", () =>
         {
             var b = Build<ArkenNoteFieldUIStatBlock5e>("NoteField5eStatBlock", s => s.fieldindicatedBtn = ImageButton(s, "fieldindicatedBtn")).GetComponent<ArkenNoteFieldUIStatBlock5e>();
@@ -132,9 +201,23 @@ public static class NotesViews
             Wire(b.addActionBtn, b.AddAction);
             return b.gameObject;
         });
-        Resources.Register(Encyclopedia + "noteFieldRollableTable", () => Build<ArkenNoteFieldUIRollableTable>("NoteFieldRollableTable",
-            t => t.rowHolder = Child(t.gameObject, "RowHolder").AddComponent<DrasavoVerticalLayoutGroup>().transform));
-        Resources.Register(Encyclopedia + "noteFieldRollableTableRow", () => Build<Arken.ContentContainers.ArkenNoteFieldUIRollableTableRow>("NoteFieldRollableTableRow"));
+        Resources.Register(Encyclopedia + "noteFieldRollableTable", () =>
+        {
+            var t = Build<ArkenNoteFieldUIRollableTable>("NoteFieldRollableTable",
+                f => f.rowHolder = Child(f.gameObject, "RowHolder").AddComponent<DrasavoVerticalLayoutGroup>().transform).GetComponent<ArkenNoteFieldUIRollableTable>();
+            Wire(t.addRowBtn, t.AddRow);
+            Wire(Child(t.gameObject, "RollButton"), t.Roll);
+            Wire(Child(t.gameObject, "EditButton"), t.ToggleEditMode);
+            return t.gameObject;
+        });
+        Resources.Register(Encyclopedia + "noteFieldRollableTableRow", () =>
+        {
+            var r = Build<Arken.ContentContainers.ArkenNoteFieldUIRollableTableRow>("NoteFieldRollableTableRow").GetComponent<Arken.ContentContainers.ArkenNoteFieldUIRollableTableRow>();
+            r.fromField.onEndEdit.AddListener(r.SetFrom);
+            r.toField.onEndEdit.AddListener(r.SetTo);
+            Wire(r.removeRowBtn, r.RemoveRow);
+            return r.gameObject;
+        });
         Resources.Register(Encyclopedia + "noteField5e2024StatBlock", () =>
         {
             var b = Build<ArkenNoteFieldUI5e2024StatBlock>("NoteField5e2024StatBlock", s => s.fieldindicatedBtn = ImageButton(s, "fieldindicatedBtn")).GetComponent<ArkenNoteFieldUI5e2024StatBlock>();
@@ -200,14 +283,167 @@ public static class NotesViews
         Transform canvas = new GameObject("NotesCanvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster)).transform;
         StandaloneNoteWindow notePanel = Build<StandaloneNoteWindow>("NotePanel").GetComponent<StandaloneNoteWindow>();
         FormatBar(notePanel);
+        HeaderButtons(notePanel);
         notePanel.transform.SetParent(canvas, false);
         notePanel.noteScroll.gameObject.AddComponent<ScrollRectOverride>();
         notePanel.contentHolder.gameObject.AddComponent<LayoutElement>();
-        Build<EncyclopediaMenu>("EncyclopediaMenu", m => m.notePanel = notePanel).transform.SetParent(canvas, false);
+        EncyclopediaMenu menu = Build<EncyclopediaMenu>("EncyclopediaMenu", m => m.notePanel = notePanel).GetComponent<EncyclopediaMenu>();
+        menu.transform.SetParent(canvas, false);
+        Wire(Child(menu.gameObject, "NewNoteButton"), menu.CreateNote);
+        Wire(Child(menu.gameObject, "NewTemplateButton"), menu.CreateNotePreset);
+        Wire(Child(menu.gameObject, "ContentLibraryButton"), menu.OpenContentLibrary);
         TaskbarSearch search = Build<TaskbarSearch>("TaskbarSearch").GetComponent<TaskbarSearch>();
         // Typing in the search box runs the search, as the prefab wires it.
         search.searchField.onValueChanged.AddListener(search.SetSearchText);
         search.transform.SetParent(canvas, false);
+
+        CartographerTierMenuActivation tabs = UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>();
+        DicePanel dice = DiceTab(tabs.t2LivePlayDice.objs[0].transform);
+        DiceWidget(UnityEngine.Object.FindObjectOfType<WidgetManager>().diceWidget);
+        TokenTab(tabs.t2LivePlayTokens.objs[0].transform);
+        ContentIndexTab(tabs.t2ContentIndex.objs[0].transform);
+        NoteSettingsTab(tabs.t2SettingsNotes.objs[0].transform);
+    }
+
+    static readonly string[] Dice = { "d4", "d6", "d8", "d10", "d12", "d20", "d100" };
+
+    /// <summary>
+    /// The Live Play dice tab: one button per die (click adds one, right click removes one, shift
+    /// asks the count), the modifier, roll and clear buttons, the options, the history, and below
+    /// them the dice settings with each die type's colours.
+    /// </summary>
+    static DicePanel DiceTab(Transform tab)
+    {
+        DicePanel panel = Build<DicePanel>("DicePanel").GetComponent<DicePanel>();
+        panel.transform.SetParent(tab, false);
+        foreach (string die in Dice)
+        {
+            DrasavoText count = (DrasavoText)typeof(DicePanel).GetField(die + "Count").GetValue(panel);
+            GameObject button = Build<DicePanelDiceUI>(die, u =>
+            {
+                u.dicePanel = panel;
+                u.diceType = die;
+                u.diceCountText = count;
+            }, typeof(Image), typeof(DrasavoButton));
+            button.transform.SetParent(panel.transform, false);
+            count.transform.SetParent(button.transform, false);
+        }
+        panel.modifier.onEndEdit.AddListener(panel.SetModifierValue);
+        Wire(Child(panel.gameObject, "RollButton"), panel.Roll);
+        Wire(Child(panel.gameObject, "ClearAllDiceButton"), panel.ClearAllDice);
+        Wire(Child(panel.gameObject, "ClearHistoryButton"), panel.ClearDiceHistory);
+        Wire(panel.clear3DDiceBtn, panel.Clear3DDice);
+        panel.roll3DToggle.onValueChanged.AddListener(panel.SetDiceRoll3D);
+        panel.playersSeeDiceRoll.onValueChanged.AddListener(panel.SetPlayersSeeDice);
+
+        DiceSettingsPanel settings = Build<DiceSettingsPanel>("DiceSettings", d => d.diceDurationSlider = CoreViews.Slider("diceDurationSlider", d.transform)).GetComponent<DiceSettingsPanel>();
+        settings.transform.SetParent(tab, false);
+        // Seconds the 3D dice stay.
+        settings.diceDurationSlider.minValue = 1;
+        settings.diceDurationSlider.maxValue = 30;
+        settings.diceDurationSlider.onValueChanged.AddListener(settings.SetDiceDuration);
+        settings.diceRollAboveUIToggle.onValueChanged.AddListener(panel.SetDiceRollAboveUI);
+        foreach (DeterministicDice.diceTypeList type in Enum.GetValues(typeof(DeterministicDice.diceTypeList)))
+        {
+            SetDiceColourOptions colours = Build<SetDiceColourOptions>(type + "Colours", o =>
+            {
+                o.diceType = type;
+                o.diceColourSelector = ColourButton(o, "DiceColour");
+                o.textColourSelector = ColourButton(o, "TextColour");
+                o.resultColourSelector = ColourButton(o, "ResultColour");
+            }).GetComponent<SetDiceColourOptions>();
+            colours.transform.SetParent(settings.transform, false);
+            colours.diceColourSelector.GetComponent<DrasavoButton>().onClick.AddListener(colours.BeginSetDiceColour);
+            colours.textColourSelector.GetComponent<DrasavoButton>().onClick.AddListener(colours.BeginSetTextColour);
+            colours.resultColourSelector.GetComponent<DrasavoButton>().onClick.AddListener(colours.BeginSetResultColour);
+        }
+        return panel;
+    }
+
+    /// <summary>A colour swatch clicked to pick its colour.</summary>
+    static DrasavoColourSelector ColourButton(Component owner, string name)
+    {
+        GameObject swatch = Child(owner.gameObject, name);
+        DrasavoButton button = swatch.AddComponent<DrasavoButton>();
+        button.targetGraphic = swatch.AddComponent<Image>();
+        return swatch.AddComponent<DrasavoColourSelector>();
+    }
+
+    /// <summary>The widget strip's dice slot: one 3D roll button per die and the button opening the dice tab.</summary>
+    static void DiceWidget(GameObject slot)
+    {
+        DiceWidget widget = slot.AddComponent<DiceWidget>();
+        UnityAction[] rolls = { widget.RollD4, widget.RollD6, widget.RollD8, widget.RollD10, widget.RollD12, widget.RollD20, widget.RollD100 };
+        for (int i = 0; i < Dice.Length; i++)
+            Wire(Child(slot, Dice[i].ToUpper()), rolls[i]);
+        Wire(Child(slot, "OpenFullPanel"), widget.OpenFullPanel);
+    }
+
+    /// <summary>The Live Play tokens tab: the search box and the player / NPC switch over the token palette.</summary>
+    static void TokenTab(Transform tab)
+    {
+        TokenPanel tokens = Build<TokenPanel>("TokenPanel").GetComponent<TokenPanel>();
+        tokens.transform.SetParent(tab, false);
+        tokens.searchText.onValueChanged.AddListener(tokens.LoadTokens);
+        tokens.playerPlacementBtn.onClick.AddListener(() => tokens.SetIsPlayerToken(true));
+        tokens.npcPlacementBtn.onClick.AddListener(() => tokens.SetIsPlayerToken(false));
+    }
+
+    /// <summary>The Content tab's index panel: the rebuild button and the start-up option.</summary>
+    static void ContentIndexTab(Transform tab)
+    {
+        ContentIndexPanel index = Build<ContentIndexPanel>("ContentIndexPanel").GetComponent<ContentIndexPanel>();
+        index.transform.SetParent(tab, false);
+        Wire(Child(index.gameObject, "RebuildButton"), index.RebuildIndex);
+        index.indexContentLibraryOnStartup.onValueChanged.AddListener(index.SetIndexOnStartup);
+    }
+
+    /// <summary>
+    /// The notes settings tab: the dropdown (options in the order DropdownChanged reads them)
+    /// over one subpanel each, holding the rows of the defaults it names.
+    /// </summary>
+    static void NoteSettingsTab(Transform tab)
+    {
+        EncyclopediaSettingsPanel settings = Build<EncyclopediaSettingsPanel>("EncyclopediaSettings").GetComponent<EncyclopediaSettingsPanel>();
+        settings.gameObject.SetActive(false);
+        settings.transform.SetParent(tab, false);
+        settings.settingsDropdown.AddOptions(new List<string> { "Autolinking", "Folders", "Horizontal Lines", "Media Frames", "Size", "Stat Blocks", "Text", "Vision" });
+        settings.settingsDropdown.onValueChanged.AddListener(settings.DropdownChanged);
+        settings.allSettingsPanels.AddRange(new[] { settings.autoLinkSettings, settings.folderSettings, settings.hLineSettings, settings.mediaFrameSettings, settings.sizeSettings, settings.statBlockSettings, settings.textSettings, settings.visionSettings });
+        NumberRow(settings.textSettings, "NoteTextSize");
+        NumberRow(settings.hLineSettings, "NoteHLineThickness");
+        ColourRows(settings.folderSettings, "NoteCategoryColour");
+        ColourRows(settings.textSettings, "NoteTextColour", "NoteTextFieldColour", "NoteTextHeadingColour", "NoteLinkColour");
+        ColourRows(settings.hLineSettings, "NoteHLineColour");
+        ColourRows(settings.mediaFrameSettings, "NoteMediaFrameColour");
+        ColourRows(settings.sizeSettings, "NoteSizeFieldHeadingColour");
+        ColourRows(settings.statBlockSettings, "NoteStatBlockFieldNameColour", "NoteStatBlockFieldFrameColour", "NoteStatFieldNameColour", "NoteStatFieldFrameColour", "NoteStatFieldCurrentValueColour", "NoteStatFieldAltValueColour");
+        ColourRows(settings.visionSettings, "NoteVisionFieldHeadingColour");
+        DrasavoSlider caret = CoreViews.Slider("CaretWidth", settings.textSettings.transform);
+        caret.minValue = 1;
+        caret.maxValue = 10;
+        caret.gameObject.AddComponent<DefaultNoteNumber>().myVar = "CaretWidth";
+        caret.onValueChanged.AddListener(caret.GetComponent<DefaultNoteNumber>().SetNumber);
+        settings.gameObject.SetActive(true);
+    }
+
+    static void NumberRow(GameObject panel, string variable)
+    {
+        DefaultNoteNumber row = Build<DefaultNoteNumber>(variable, n => n.myVar = variable, typeof(Image), typeof(DrasavoInputField)).GetComponent<DefaultNoteNumber>();
+        DrasavoInputField input = row.GetComponent<DrasavoInputField>();
+        input.textComponent = Child(row.gameObject, "Text").AddComponent<TextMeshProUGUI>();
+        input.onEndEdit.AddListener(row.SetNumber);
+        row.transform.SetParent(panel.transform, false);
+    }
+
+    static void ColourRows(GameObject panel, params string[] variables)
+    {
+        foreach (string variable in variables)
+        {
+            DefaultNoteColourUI row = Build<DefaultNoteColourUI>(variable, c => c.myVar = variable).GetComponent<DefaultNoteColourUI>();
+            ColourButton(row, "Colour").GetComponent<DrasavoButton>().onClick.AddListener(row.SelectNewColour);
+            row.transform.SetParent(panel.transform, false);
+        }
     }
 
     /// <summary>A stat's token-indicator button shows its state on its own image.</summary>
@@ -250,6 +486,17 @@ public static class NotesViews
         FormatButton(w, "Colour", ArkenTextCharacter.FontSettings.Color, f => f.SelectColour);
         FormatButton(w, "Size", ArkenTextCharacter.FontSettings.Size, f => f.SelectTextSize);
         FormatButton(w, "Link", ArkenTextCharacter.FontSettings.Null, f => f.AddContentLink);
+        FormatButton(w, "Undo", ArkenTextCharacter.FontSettings.Null, f => f.Undo);
+        FormatButton(w, "Redo", ArkenTextCharacter.FontSettings.Null, f => f.Redo);
+    }
+
+    /// <summary>The note window's header buttons: the lock, the name (rename), the hover text and the aliases.</summary>
+    static void HeaderButtons(StandaloneNoteWindow w)
+    {
+        w.noteLockBtn.onClick.AddListener(w.ToggleNoteLock);
+        w.noteNameText.onClick.AddListener(w.StartNoteRename);
+        w.highlightTextBtn.onClick.AddListener(w.ChangeHoverText);
+        w.aliasButton.onClick.AddListener(w.ChangeAliases);
     }
 
     static void FormatButton(StandaloneNoteWindow w, string name, ArkenTextCharacter.FontSettings setting, Func<NoteFormattingButton, UnityAction> pressed)
@@ -285,6 +532,7 @@ public static class NotesViews
         Fill(w, 0);
         go.SetActive(true);
         FormatBar(w);
+        HeaderButtons(w);
         w.noteScroll.gameObject.AddComponent<ScrollRectOverride>();
         w.contentHolder.gameObject.AddComponent<LayoutElement>();
         return go;
@@ -308,7 +556,18 @@ public static class NotesViews
         set?.Invoke(script);
         Fill(script, 0);
         // A note field's body passes its clicks to the field (its menu).
-        if (script is DrasavoNoteFieldUIBase field) field.clickReaders.Add(Child(go, "ClickReader").AddComponent<PassClickToOther>());
+        if (script is DrasavoNoteFieldUIBase field)
+        {
+            field.clickReaders.Add(Child(go, "ClickReader").AddComponent<PassClickToOther>());
+            // Its drag point drags the field (to reorder it or move it into a folder).
+            MethodInfo drag = typeof(T).GetMethod("CreateDraggable", Type.EmptyTypes);
+            if (drag != null)
+            {
+                DragEventHolder holder = field.mainDragPoint.AddComponent<DragEventHolder>();
+                holder.dragEvent = new UnityEvent();
+                holder.dragEvent.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), script, drag));
+            }
+        }
         go.SetActive(true);
         return go;
     }

@@ -127,6 +127,8 @@ public class EncyclopediaMenu : FolderBasePanel
 	{
 		// Reloads first so the new note's button exists, then opens it in the main panel.
 		LoadContent();
+		// An overwritten note on display is not saved back over its new file.
+		if (selectedNote != null && selectedNote.FullFilePath == Utilities.ReplaceExtension(path, ".rwnote")) selectedNote = null;
 		FileSelected(path);
 	}
 

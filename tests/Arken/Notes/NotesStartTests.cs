@@ -16,16 +16,67 @@ namespace Tests.Arken.Notes
             Dispose();
         }
 
-        string CreateNote(string name)
+        /// <summary>The encyclopedia's new note button, the template's button, the name typed, the confirm button.</summary>
+        static string CreateNote(string name, string template = "Empty note")
         {
-            EncyclopediaMenu.instance.CreateNote();
-            EngineHost.RunFrame();
+            Click(EncyclopediaMenu.instance.transform.Find("NewNoteButton").gameObject);
+            EngineHost.RunFrames(2);
             CreateNewNotePanel panel = Object.FindObjectOfType<CreateNewNotePanel>();
-            panel.presetHolder.GetComponentsInChildren<NotePresetButton>().First(b => b.myButton.Text == "Empty note").Selected();
-            panel.nameField.text = name;
-            panel.ConfirmNewNote();
+            Click(TemplateButton(panel, template).myButton.gameObject);
+            Type(panel.nameField, name);
+            Click(panel.transform.Find("ConfirmButton").gameObject);
             EngineHost.RunFrames(5);
             return FilePathLocation.ReturnNotesPath("", "") + name + ".rwnote";
+        }
+
+        static NotePresetButton TemplateButton(CreateNewNotePanel panel, string template) =>
+            panel.presetHolder.GetComponentsInChildren<NotePresetButton>().First(b => b.myButton.Text == template);
+
+        /// <summary>Double-clicks the note's button in the encyclopedia; gives the note's own window.</summary>
+        static StandaloneNoteWindow DoubleClick(string name)
+        {
+            GameObject button = EncyclopediaMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>().First(b => b.GetComponent<TextButton>().Text == name).gameObject;
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrames(30);
+            return Object.FindObjectsOfType<StandaloneNoteWindow>().Single(w => w != EncyclopediaMenu.instance.notePanel);
+        }
+
+        static GameObject FormatButton(StandaloneNoteWindow w, string name) => w.noteFormatBar.transform.Find(name).gameObject;
+
+        // notes-3, notes-10, notes-11, notes-12, notes-2: a note from a template, a line added from its menu, its hover text set,
+        // the line undone and redone and the note locked by the window's buttons; opened in its own window it shows the same.
+        [Fact]
+        public void ANoteFromATemplateEditedByTheWindowsButtonsReopensWithTheSameFields()
+        {
+            StartMainScene();
+            string note = CreateNote("Tower", "Adventure note");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Horizontal Line");
+            Click(panel.highlightTextBtn.gameObject);
+            Answer("A ruined tower");
+            Click(FormatButton(panel, "Undo"));
+            Assert.Equal(new[] { typeof(ArkenNoteFieldText) }, Saved(note).Fields.AllFields.Select(f => f.GetType()));
+            Click(FormatButton(panel, "Redo"));
+            Click(panel.noteLockBtn.gameObject);
+
+            ArkenNoteUpgrade saved = Saved(note);
+            Assert.Equal(new[] { typeof(ArkenNoteFieldText), typeof(ArkenNoteFieldHLine) }, saved.Fields.AllFields.Select(f => f.GetType()));
+            Assert.True(saved.Locked);
+            Assert.Equal("A ruined tower", saved.TooltipSummary);
+            StandaloneNoteWindow window = DoubleClick("Tower");
+            Assert.Equal("Note text", window.GetComponentInChildren<DrasavoNoteFieldUIText>().fieldName.Text);
+            Assert.NotNull(window.GetComponentInChildren<DrasavoNoteFieldUIHLine>());
+            Assert.Equal("A ruined tower", window.noteHoverText.Text);
+            Assert.False(window.noteFormatBar.activeSelf);
         }
 
         [Fact]
@@ -138,24 +189,10 @@ namespace Tests.Arken.Notes
         {
             StartMainScene();
             string note = CreateNote("Harbour");
-            GameObject button = EncyclopediaMenu.instance.folderArea.GetComponentInChildren<DrasavoFileButton>().gameObject;
-            void DoubleClick()
-            {
-                Input.SetMouseButton(0, true);
-                EngineHost.RunFrame();
-                Input.SetMouseButton(0, false);
-                EngineHost.RunFrame();
-                Input.SetMouseButton(0, true);
-                EngineHost.RunFrame();
-                ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
-                Input.SetMouseButton(0, false);
-                EngineHost.RunFrames(30);
-            }
 
-            DoubleClick();
-            DoubleClick();
+            DoubleClick("Harbour");
+            StandaloneNoteWindow window = DoubleClick("Harbour");
 
-            StandaloneNoteWindow window = Object.FindObjectsOfType<StandaloneNoteWindow>().Single(w => w != EncyclopediaMenu.instance.notePanel);
             Assert.Equal(note, window.MyNoteContent.FullFilePath);
         }
 
