@@ -147,14 +147,18 @@ public static class NotesViews
         Resources.Register(Encyclopedia + "noteFieldControllable", () =>
         {
             var c = Build<ArkenNoteFieldUIControllable>("NoteFieldControllable").GetComponent<ArkenNoteFieldUIControllable>();
+            // Each change is saved, as the prefab wires the row's Save beside it.
             c.touchControllableToggle.onValueChanged.AddListener(c.SetTouchControl);
+            c.touchControllableToggle.onValueChanged.AddListener(v => c.Save());
             c.controlGroupedToggle.onValueChanged.AddListener(c.SetControlGrouped);
+            c.controlGroupedToggle.onValueChanged.AddListener(v => c.Save());
             return c.gameObject;
         });
         Resources.Register(Encyclopedia + "noteFieldListener", () =>
         {
             var l = Build<ArkenNoteFieldUIListener>("NoteFieldListener").GetComponent<ArkenNoteFieldUIListener>();
             l.listenerActiveToggle.onValueChanged.AddListener(l.SetListenerActive);
+            l.listenerActiveToggle.onValueChanged.AddListener(v => l.Save());
             return l.gameObject;
         });
         Resources.Register(Encyclopedia + "noteFieldStatBlockGeneric", () => Build<ArkenNoteFieldUIStatBlock>("NoteFieldStatBlock"));
@@ -297,12 +301,15 @@ public static class NotesViews
         search.searchField.onValueChanged.AddListener(search.SetSearchText);
         search.transform.SetParent(canvas, false);
 
-        CartographerTierMenuActivation tabs = UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>();
-        DicePanel dice = DiceTab(tabs.t2LivePlayDice.objs[0].transform);
+        // The side menu's tabs of this part (on each side menu the scene holds).
+        foreach (CartographerTierMenuActivation tabs in UnityEngine.Object.FindObjectsOfType<CartographerTierMenuActivation>())
+        {
+            DiceTab(tabs.t2LivePlayDice.objs[0].transform);
+            TokenTab(tabs.t2LivePlayTokens.objs[0].transform);
+            ContentIndexTab(tabs.t2ContentIndex.objs[0].transform);
+            NoteSettingsTab(tabs.t2SettingsNotes.objs[0].transform);
+        }
         DiceWidget(UnityEngine.Object.FindObjectOfType<WidgetManager>().diceWidget);
-        TokenTab(tabs.t2LivePlayTokens.objs[0].transform);
-        ContentIndexTab(tabs.t2ContentIndex.objs[0].transform);
-        NoteSettingsTab(tabs.t2SettingsNotes.objs[0].transform);
     }
 
     static readonly string[] Dice = { "d4", "d6", "d8", "d10", "d12", "d20", "d100" };
@@ -312,7 +319,7 @@ public static class NotesViews
     /// asks the count), the modifier, roll and clear buttons, the options, the history, and below
     /// them the dice settings with each die type's colours.
     /// </summary>
-    static DicePanel DiceTab(Transform tab)
+    static void DiceTab(Transform tab)
     {
         DicePanel panel = Build<DicePanel>("DicePanel").GetComponent<DicePanel>();
         panel.transform.SetParent(tab, false);
@@ -357,7 +364,6 @@ public static class NotesViews
             colours.textColourSelector.GetComponent<DrasavoButton>().onClick.AddListener(colours.BeginSetTextColour);
             colours.resultColourSelector.GetComponent<DrasavoButton>().onClick.AddListener(colours.BeginSetResultColour);
         }
-        return panel;
     }
 
     /// <summary>A colour swatch clicked to pick its colour.</summary>

@@ -5,127 +5,145 @@ using Xunit;
 
 namespace Tests.Arken.Notes
 {
-    [Collection("Engine")]
-    public class DiceTests
+    /// <summary>Dice from the started Toolkit: the dice widget and the Live Play dice tab it opens (notes-33, notes-34, notes-35).</summary>
+    public partial class NotesStartTests
     {
-        static DicePanel Panel()
+        /// <summary>Starts with the dice widget shown (the widget settings' choice kept in the config).</summary>
+        void StartWithDiceWidget()
         {
-            return NotesViews.Build<DicePanel>("DicePanel").GetComponent<DicePanel>();
+            StartWith(() => ConfigFileManager.SetConfigVariable("WidgetActive-Dice", true));
         }
 
-        // notes-33: dice counted by clicks, a 2D roll with a modifier, the prompt and the history row.
-        [Fact]
-        public void PanelRoll2D_GivesFacesWithinTheDice_PromptAndHistory()
+        /// <summary>The dice tab, opened by the dice widget's button.</summary>
+        static DicePanel DiceTab()
         {
-            NotesScene.Fresh();
-            GameObject holder = NotesScene.Prompts();
-            DiceRoller roller = NotesScene.Dice();
-            roller.SetDiceRoll3D(false);
-            DicePanel panel = Panel();
-            GameObject d6 = NotesViews.Build<DicePanelDiceUI>("d6", u => { u.dicePanel = panel; u.diceType = "d6"; }, typeof(UnityEngine.UI.Image), typeof(ArkenButton));
+            Click(WidgetManager.instance.diceWidget.transform.Find("OpenFullPanel").gameObject);
+            EngineHost.RunFrames(2);
+            DicePanel panel = Object.FindObjectOfType<DicePanel>();
+            Assert.True(panel.gameObject.activeInHierarchy);
+            return panel;
+        }
+
+        static GameObject Die(DicePanel panel, string die) => panel.transform.Find(die).gameObject;
+
+        // notes-33: dice counted by clicks on the tab, a 2D roll with a typed modifier, the prompt and the history row.
+        [Fact]
+        public void DiceCountedByClicksRollIn2DWithTheTypedModifier()
+        {
+            StartWithDiceWidget();
+            DicePanel panel = DiceTab();
+            Click(panel.roll3DToggle.gameObject);
+            Assert.False(DiceRoller.instance.DiceRoll3D);
+
             for (int i = 0; i < 3; i++)
-                ExecuteEvents.Execute(d6, new PointerEventData(null) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
-            panel.modifier.text = "2";
+                Click(Die(panel, "d6"));
+            Type(panel.modifier, "2");
+            Click(panel.transform.Find("RollButton").gameObject);
+            EngineHost.RunFrames(2);
 
-            panel.Roll();
-
-            DiceResultCollection roll = Assert.Single(roller.AllRolls);
+            DiceResultCollection roll = Assert.Single(DiceRoller.instance.AllRolls);
             Assert.Equal(3, roll.ResultsForDiceType("d6").Count);
+            Assert.Equal(roll.AllResults.Count, roll.AllResults.Count(r => r.DiceType == "d6"));
             Assert.All(roll.AllResults, r => Assert.InRange(r.Result, 1, 6));
             Assert.Equal(roll.AllResults.Sum(r => r.Result) + 2, roll.TotalResult);
-            Assert.Equal("Dice roll result: " + roll.TotalResult, holder.GetComponentInChildren<DicePrompt>().diceResultText.Text);
+            Assert.Equal("Dice roll result: " + roll.TotalResult, GameObject.FindGameObjectWithTag("MessagePromptHolder").GetComponentInChildren<DicePrompt>().diceResultText.Text);
             Assert.Equal(roll.TotalResult.ToString(), panel.diceResults.GetComponentInChildren<DiceResultCollectionObject>().diceValueText.text);
         }
 
-        // notes-33: a 3D d100 (as its hotkey adds it) is a tens and a units die summing to 1..100; the dice leave after the set duration.
+        // notes-33, notes-35: the widget's d100 rolls a 3D tens and units die summing to 1..100; they leave after the duration set on the tab.
         [Fact]
-        public void Percentile3D_RollsTensAndUnits_DiceClearedAfterDuration()
+        public void TheWidgetsD100RollsTensAndUnitsThatLeaveAfterTheSetDuration()
         {
-            NotesScene.Fresh();
-            NotesScene.Prompts();
-            DiceRoller roller = NotesScene.Dice();
-            roller.SetDiceDuration(1f);
+            StartWithDiceWidget();
+            DiceTab();
+            Object.FindObjectOfType<DiceSettingsPanel>().diceDurationSlider.value = 1f;
 
-            roller.Add3DDice(DeterministicDiceRoller.DiceType.dPercentile100);
+            Click(WidgetManager.instance.diceWidget.transform.Find("D100").gameObject);
 
-            DiceResultCollection roll = Assert.Single(roller.AllRolls);
+            DiceResultCollection roll = Assert.Single(DiceRoller.instance.AllRolls);
             Assert.Equal(new[] { "dpercentile10", "dpercentile100" }, roll.AllResults.Select(r => r.DiceType).OrderBy(t => t));
             Assert.InRange(roll.TotalResult, 1, 100);
-            Assert.True(roller.AreDiceOnScreen);
+            Assert.True(DiceRoller.instance.AreDiceOnScreen);
+            Assert.Equal(1f, ConfigFileManager.GetVariable("DiceDuration", 0f));
             EngineHost.FrameDeltaTime = 0.5f;
             EngineHost.RunFrames(4);
-            Assert.False(roller.AreDiceOnScreen);
+            Assert.False(DiceRoller.instance.AreDiceOnScreen);
         }
 
-        // notes-34: the history's details, a reroll of the same dice and modifier, then clearing.
+        // notes-34: a history row's details, a reroll of the same dice and modifier, then the history cleared.
         [Fact]
-        public void History_DetailsRerollAndClear()
+        public void AHistoryRowShowsItsDetailsRerollsAndIsCleared()
         {
-            NotesScene.Fresh();
-            NotesScene.Prompts();
-            DiceRoller roller = NotesScene.Dice();
-            roller.SetDiceRoll3D(false);
-            DicePanel panel = Panel();
-            panel.SetD20Value("2");
-            panel.SetD4Value("1");
-            panel.modifier.text = "-1";
-            panel.Roll();
+            StartWithDiceWidget();
+            DicePanel panel = DiceTab();
+            Click(panel.roll3DToggle.gameObject);
+            Click(Die(panel, "d20"));
+            Click(Die(panel, "d20"));
+            Click(Die(panel, "d4"));
+            Type(panel.modifier, "-1");
+            Click(panel.transform.Find("RollButton").gameObject);
             DiceResultCollectionObject row = panel.diceResults.GetComponentInChildren<DiceResultCollectionObject>();
 
-            row.ToggleDetailedResults();
+            Click(row.myText.gameObject);
             Assert.NotNull(panel.diceResults.GetComponentInChildren<DiceResultListObject>());
-            row.RerollDice();
+            Click(row.transform.Find("RerollButton").gameObject);
 
-            Assert.Equal(2, roller.AllRolls.Count);
-            Assert.Equal(2, roller.AllRolls[1].ResultsForDiceType("d20").Count);
-            Assert.Single(roller.AllRolls[1].ResultsForDiceType("d4"));
-            Assert.Equal(-1, roller.AllRolls[1].Modifier);
+            Assert.Equal(2, DiceRoller.instance.AllRolls.Count);
+            Assert.Equal(2, DiceRoller.instance.AllRolls[1].ResultsForDiceType("d20").Count);
+            Assert.Single(DiceRoller.instance.AllRolls[1].ResultsForDiceType("d4"));
+            Assert.Equal(-1, DiceRoller.instance.AllRolls[1].Modifier);
 
-            panel.ClearDiceHistory();
+            Click(panel.transform.Find("ClearHistoryButton").gameObject);
             EngineHost.RunFrame();
-            Assert.Empty(roller.AllRolls);
+            Assert.Empty(DiceRoller.instance.AllRolls);
             Assert.Null(panel.diceResults.GetComponentInChildren<DiceResultCollectionObject>());
         }
 
-        // notes-35: the settings go to the config and back into a new roller.
+        // notes-35: the tab's options go to the config and the roller.
         [Fact]
-        public void Settings_KeptInConfig()
+        public void TheDiceOptionsAreKeptInTheConfig()
         {
-            NotesScene.Fresh();
-            DiceRoller roller = NotesScene.Dice();
-            DicePanel panel = Panel();
-            DiceSettingsPanel settings = NotesViews.Build<DiceSettingsPanel>("DiceSettings").GetComponent<DiceSettingsPanel>();
+            StartWithDiceWidget();
+            DicePanel panel = DiceTab();
+            DiceSettingsPanel settings = Object.FindObjectOfType<DiceSettingsPanel>();
 
-            panel.SetDiceRoll3D(false);
-            panel.SetPlayersSeeDice(false);
-            settings.SetDiceDuration(2.5f);
+            bool seen = DiceRoller.instance.PlayersSeeDice, above = DiceRoller.instance.DiceRollAboveUI;
+
+            Click(panel.roll3DToggle.gameObject);
+            Click(panel.playersSeeDiceRoll.gameObject);
+            Click(settings.diceRollAboveUIToggle.gameObject);
+            settings.diceDurationSlider.value = 2.5f;
 
             Assert.False(ConfigFileManager.GetVariable("DiceRoll3D", true));
-            Assert.False(roller.playerDiceScreen.activeSelf);
-            DiceRoller next = NotesScene.Dice();
-            Assert.False(next.DiceRoll3D);
-            Assert.False(next.PlayersSeeDice);
-            Assert.Equal(2.5f, next.DiceDuration);
+            Assert.Equal(!seen, ConfigFileManager.GetVariable("DicePlayerVisible", seen));
+            Assert.Equal(!seen, DiceRoller.instance.playerDiceScreen.activeSelf);
+            Assert.Equal(!above, ConfigFileManager.GetVariable("DiceRollAboveUI", above));
+            Assert.Equal(2.5f, ConfigFileManager.GetVariable("DiceDuration", 0f));
         }
 
-        // Rules: negative counts become 0, non-numbers are ignored, an unknown single die is a d20.
+        // Rules of notes-33: a right click takes one die off but never below none; a count typed after a shift-click is taken, a negative one is none.
         [Fact]
-        public void Counts_AndUnknownSingleDie()
+        public void DiceCountsNeverGoBelowNone()
         {
-            NotesScene.Fresh();
-            NotesScene.Prompts();
-            DiceRoller roller = NotesScene.Dice();
-            DicePanel panel = Panel();
+            StartWithDiceWidget();
+            DicePanel panel = DiceTab();
+            void ShiftClick(string die, string count)
+            {
+                Input.SetKey(KeyCode.LeftShift, true);
+                EngineHost.RunFrame();
+                Click(Die(panel, die));
+                Input.SetKey(KeyCode.LeftShift, false);
+                EngineHost.RunFrame();
+                Answer(count);
+            }
 
-            panel.SetD8Value("-4");
-            panel.SetD10Value("x");
-            roller.RollSingle2DDice("d7");
+            ShiftClick("d10", "5");
+            ShiftClick("d8", "-4");
+            ExecuteEvents.Execute(Die(panel, "d10"), new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
+            ExecuteEvents.Execute(Die(panel, "d12"), new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
 
-            Assert.Equal(0, panel.diceVals["d8"]);
-            Assert.Equal(0, panel.diceVals["d10"]);
-            DiceResult r = Assert.Single(Assert.Single(roller.AllRolls).AllResults);
-            Assert.Equal("d20", r.DiceType);
-            Assert.InRange(r.Result, 1, 20);
+            Assert.Equal(new[] { 4, 0, 0 }, new[] { panel.diceVals["d10"], panel.diceVals["d8"], panel.diceVals["d12"] });
+            Assert.Equal("4", panel.d10Count.Text);
         }
     }
 }

@@ -350,20 +350,17 @@ namespace Tests.Arken.Notes
             Color folderColour = NoteDefaultValues._categoryDefaultColor;
             try
             {
-                EncyclopediaSettingsPanel settings = NotesViews.Build<EncyclopediaSettingsPanel>("EncyclopediaSettings").GetComponent<EncyclopediaSettingsPanel>();
-                settings.allSettingsPanels.AddRange(new[] { settings.textSettings, settings.hLineSettings, settings.folderSettings, settings.mediaFrameSettings, settings.sizeSettings, settings.statBlockSettings, settings.visionSettings, settings.autoLinkSettings });
-                DefaultNoteNumber number = NotesViews.Build<DefaultNoteNumber>("TextSize", n => n.myVar = "NoteTextSize", typeof(Image), typeof(DrasavoInputField)).GetComponent<DefaultNoteNumber>();
-                number.transform.SetParent(settings.textSettings.transform, false);
-                DefaultNoteColourUI colour = NotesViews.Build<DefaultNoteColourUI>("FolderColour", c => c.myVar = "NoteCategoryColour", typeof(Image), typeof(ArkenColourSelector)).GetComponent<DefaultNoteColourUI>();
-                colour.transform.SetParent(settings.folderSettings.transform, false);
+                InputManager.ExternalHotkeyPress("Menu - Settings - Notes");
                 EngineHost.RunFrame();
-
-                settings.DropdownChanged(1);
+                EncyclopediaSettingsPanel settings = Object.FindObjectOfType<EncyclopediaSettingsPanel>();
+                DefaultNoteNumber number = settings.textSettings.GetComponentsInChildren<DefaultNoteNumber>(true).Single(n => n.myVar == "NoteTextSize");
+                DefaultNoteColourUI colour = settings.folderSettings.GetComponentsInChildren<DefaultNoteColourUI>(true).Single(c => c.myVar == "NoteCategoryColour");
+                settings.settingsDropdown.value = 1;
                 Assert.Equal(new[] { settings.folderSettings }, settings.allSettingsPanels.Where(p => p.activeSelf));
-                colour.SelectNewColour();
-                EngineHost.RunFrame();
+                Click(colour.transform.Find("Colour").gameObject);
                 PickColour(Color.green);
-                number.SetNumber("14.6");
+                settings.settingsDropdown.value = 6;
+                Type(number.GetComponent<DrasavoInputField>(), "14.6");
 
                 Assert.Equal(14, ConfigFileManager.GetVariable("NoteTextSize", 0));
                 Assert.Equal(Color.green, ConfigFileManager.GetVariable("NoteCategoryColour", Color.black));
@@ -390,9 +387,10 @@ namespace Tests.Arken.Notes
             FileImporter.instance.ImportContent(new List<FileImporter.FileImport> { new FileImporter.FileImport(png, folder, FilePathLocation.ReturnEncyclopediaTokenPath()) });
             for (int i = 0; i < 300 && !File.Exists(token); i++) EngineHost.RunFrame();
 
-            TokenPanel palette = NotesViews.Build<TokenPanel>("TokenPanel").GetComponent<TokenPanel>();
+            InputManager.ExternalHotkeyPress("Menu - Live Play - Tokens");
             EngineHost.RunFrames(10);
-            palette.SetIsPlayerToken(true);
+            TokenPanel palette = Object.FindObjectOfType<TokenPanel>();
+            Click(palette.playerPlacementBtn.gameObject);
             DrasavoTokenViewer knight = Assert.Single(palette.tokenHolder.GetComponentsInChildren<DrasavoTokenViewer>());
             knight.OnDrag(new PointerEventData(EventSystem.current));
             EngineHost.RunFrame();

@@ -242,17 +242,15 @@ namespace Tests.Arken.Notes
         [Fact]
         public void TheWorldSelectedLastIsSelectedAgainAtStart()
         {
-            LauncherFiles();
-            FilePathLocation.SetPaths(Path.Combine(folder, "data") + "/");
-            string world = FilePathLocation.ReturnWorldsPath("", "") + "Eldoria/Eldoria.rworld";
-            Directory.CreateDirectory(Path.GetDirectoryName(world));
-            FilesManager.SaveFile(new World("Eldoria"), world);
-            ConfigFileManager.SetConfigVariable("LastWorldSelected", world.Substring(FilePathLocation.dataPath.Length));
-
-            StartLauncherProcess();
-            ToolkitScenes.Register();
-            UnityEngine.SceneManagement.SceneManager.LoadScene("PreScene");
-            RunUntilScene("MainMenu2", 3000);
+            string world = null;
+            StartWith(() =>
+            {
+                FilePathLocation.SetPaths(Path.Combine(folder, "data") + "/");
+                world = FilePathLocation.ReturnWorldsPath("", "") + "Eldoria/Eldoria.rworld";
+                Directory.CreateDirectory(Path.GetDirectoryName(world));
+                FilesManager.SaveFile(new World("Eldoria"), world);
+                ConfigFileManager.SetConfigVariable("LastWorldSelected", world.Substring(FilePathLocation.dataPath.Length));
+            });
 
             Assert.Equal(world, WorldManager.CurrentWorld.FullFilePath);
             Assert.Equal("Eldoria", ((World)WorldManager.CurrentWorld.Content).Name);

@@ -16,6 +16,18 @@ namespace Tests.Arken.Notes
             Dispose();
         }
 
+        /// <summary>The start (as StartMainScene) with the config given what configure sets, as a former run left it.</summary>
+        void StartWith(System.Action configure)
+        {
+            LauncherFiles();
+            configure();
+            StartLauncherProcess();
+            ToolkitScenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("PreScene");
+            RunUntilScene("MainMenu2", 3000);
+            EngineHost.RunFrame();
+        }
+
         /// <summary>The encyclopedia's new note button, the template's button, the name typed, the confirm button.</summary>
         static string CreateNote(string name, string template = "Empty note")
         {
@@ -88,7 +100,7 @@ namespace Tests.Arken.Notes
             Assert.Equal(new[] { "Goblin" }, EncyclopediaMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>().Select(b => b.GetComponent<TextButton>().Text));
             Assert.Equal(note, EncyclopediaMenu.instance.notePanel.MyNoteContent.FullFilePath);
 
-            TaskbarSearch.instance.SetSearchText("Gob");
+            TaskbarSearch.instance.searchField.text = "Gob";
             EngineHost.RunFrames(10);
             DrasavoBaseMetaViewer found = Assert.Single(TaskbarSearch.instance.contentHolder.GetComponentsInChildren<DrasavoBaseMetaViewer>());
             Assert.Equal("Goblin", found.GetComponent<DrasavoTextImageButton>().Text);
@@ -117,8 +129,7 @@ namespace Tests.Arken.Notes
             string note = CreateNote("Cave");
             StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
 
-            panel.AddNoteFieldPressed();
-            EngineHost.RunFrame();
+            Click(panel.contentHolder.GetComponentInChildren<ArkenButton>().gameObject);
             Pick("Text");
             Answer("Lore");
 
@@ -154,16 +165,18 @@ namespace Tests.Arken.Notes
             StartMainScene();
             string note = CreateNote("Scout");
             StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
-            panel.BaseCategory.AddControllableField();
-            panel.RefreshWindow();
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Properties", "Controllable");
             EngineHost.RunFrames(2);
 
             ArkenNoteFieldUIControllable ui = panel.GetComponentInChildren<ArkenNoteFieldUIControllable>();
-            ui.SetTouchControl(true);
-            ui.Save();
+            Click(ui.touchControllableToggle.gameObject);
+            Click(ui.controlGroupedToggle.gameObject);
 
+            // A new controllable field is touch-controlled and not grouped; the clicks turn both over.
             ArkenNoteFieldControllable saved = Assert.IsType<ArkenNoteFieldControllable>(Assert.Single(((ArkenNoteUpgrade)FilesManager.LoadFile(note)).Fields.AllFields));
-            Assert.True(saved.TouchControl);
+            Assert.False(saved.TouchControl);
+            Assert.True(saved.ControlGrouped);
         }
 
         // notes-9
@@ -228,18 +241,10 @@ namespace Tests.Arken.Notes
         [Fact]
         public void ADiceColourPickedForADieTypeIsKeptAndShownAgain()
         {
-            StartMainScene();
-            ArkenColourSelector Swatch(string name) => NotesViews.Build<ArkenColourSelector>(name, null, typeof(UnityEngine.UI.Image)).GetComponent<ArkenColourSelector>();
-            SetDiceColourOptions options = NotesViews.Build<SetDiceColourOptions>("d20Colours", o =>
-            {
-                o.diceType = DeterministicDice.diceTypeList.d20;
-                o.diceColourSelector = Swatch("Dice");
-                o.textColourSelector = Swatch("Text");
-                o.resultColourSelector = Swatch("Result");
-            }).GetComponent<SetDiceColourOptions>();
-
-            options.BeginSetDiceColour();
-            EngineHost.RunFrame();
+            StartWithDiceWidget();
+            DiceTab();
+            SetDiceColourOptions options = Object.FindObjectsOfType<SetDiceColourOptions>().Single(o => o.diceType == DeterministicDice.diceTypeList.d20);
+            Click(options.diceColourSelector.gameObject);
             PickColour(Color.green);
             options.diceColourSelector.GetComponent<UnityEngine.UI.Image>().color = Color.white;
             options.gameObject.SetActive(false);
@@ -256,20 +261,22 @@ namespace Tests.Arken.Notes
             StartMainScene();
             string note = CreateNote("Wolf");
             StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
-            panel.BaseCategory.AddSizeField();
-            panel.BaseCategory.AddVisionField();
-            panel.RefreshWindow();
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Properties", "Size");
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Properties", "Vision");
             EngineHost.RunFrames(2);
             DrasavoNoteFieldUIVision vision = panel.GetComponentInChildren<DrasavoNoteFieldUIVision>();
 
-            panel.GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUISize>().SetSize("2.5");
-            vision.SetVisionState(true);
-            vision.SetNightvision(true);
-            vision.SetDarkvision(true);
+            Type(panel.GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUISize>().sizeInput, "2.5");
+            Click(vision.visionStateToggle.gameObject);
+            Click(vision.nightVisionCheckbox.gameObject);
+            Click(vision.darkVisionCheckbox.gameObject);
 
             ArkenNoteUpgrade saved = (ArkenNoteUpgrade)FilesManager.LoadFile(note);
             Assert.Equal(2.5f, saved.Fields.SizeField.SquareSize);
-            Assert.True(saved.Fields.VisionField.VisionActivated);
+            // A new vision field is on; the click turns it off.
+            Assert.False(saved.Fields.VisionField.VisionActivated);
             Assert.True(saved.Fields.VisionField.DarkVision);
             Assert.False(saved.Fields.VisionField.NightVision);
             Assert.False(vision.nightVisionCheckbox.isOn);
@@ -348,7 +355,11 @@ namespace Tests.Arken.Notes
             StartMainScene();
             CreateNote("Quay");
             DrasavoIndex.SaveIndex(new System.Collections.Generic.List<ArkenIndexItem>());
-            NotesViews.Build<ContentIndexPanel>("ContentIndexPanel").GetComponent<ContentIndexPanel>().SetIndexOnStartup(true);
+            InputManager.ExternalHotkeyPress("Menu - Content - Index");
+            EngineHost.RunFrame();
+            ContentIndexPanel index = Object.FindObjectOfType<ContentIndexPanel>();
+            Click(index.indexContentLibraryOnStartup.gameObject);
+            Assert.True(ConfigFileManager.GetVariable("IndexContentLibraryOnStartup", false));
             var shown = Object.FindObjectsOfType<TempPromptObject>().ToList();
 
             new GameObject("LoadIndex").AddComponent<LoadIndex>();
