@@ -29,7 +29,13 @@ public static class NotesViews
         });
         Resources.Register("Prefabs/UI/Dice/DiceResultList", () => Build<DiceResultListObject>("DiceResultList"));
         Resources.Register("Prefabs/UI/Prompts/DicePrompt", () => Build<DicePrompt>("DicePrompt"));
-        Resources.Register("Prefabs/UI/ContentLibrary/SearchFilterBtn", () => Build<SearchFilterBtn>("SearchFilterBtn", null, typeof(Image), typeof(DrasavoButton)));
+        // A filter chip is removed by its click.
+        Resources.Register("Prefabs/UI/ContentLibrary/SearchFilterBtn", () =>
+        {
+            GameObject go = Build<SearchFilterBtn>("SearchFilterBtn", null, typeof(Image), typeof(DrasavoButton));
+            go.GetComponent<DrasavoButton>().onClick.AddListener(go.GetComponent<SearchFilterBtn>().RemoveFilter);
+            return go;
+        });
         Resources.Register("Prefabs/UI/ContentLibrary/DrasavoTokenViewer", () => Build<DrasavoTokenViewer>("DrasavoTokenViewer",
             v =>
             {
@@ -96,6 +102,9 @@ public static class NotesViews
             go.GetComponent<ArkenTextImageButton>().targetGraphic = Child(go, "Label").AddComponent<DrasavoText>();
             // The root row removes two pairs of drag points.
             foreach (string n in new[] { "TopDragPoint", "BottomDragPoint", "TopDragPoint", "BottomDragPoint" }) Child(go, n);
+            // The folder's name opens and closes it.
+            ArkenNoteFieldUICategory row = go.GetComponent<ArkenNoteFieldUICategory>();
+            row.myText.onClick.AddListener(row.ToggleCategory);
             return go;
         });
         Resources.Register(Encyclopedia + "noteFieldText", () => Build<ArkenNoteFieldUIText>("NoteFieldText"));
@@ -456,6 +465,7 @@ public static class NotesViews
     static void IndicatorButton(DrasavoNoteFieldUIStat stat)
     {
         stat.fieldindicatedBtn = ImageButton(stat, "fieldindicatedBtn");
+        stat.fieldindicatedBtn.onClick.AddListener(stat.Toggleindicated);
     }
 
     static DrasavoButton ImageButton(Component owner, string name)

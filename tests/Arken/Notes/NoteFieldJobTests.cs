@@ -127,7 +127,7 @@ namespace Tests.Arken.Notes
             Pick("Set Text Colour");
             PickColour(Color.red);
             bool open = folder.Open;
-            row.ToggleCategory();
+            Click(row.myText.gameObject);
             EngineHost.RunFrames(2);
             panel.SaveNote();
 
@@ -181,7 +181,7 @@ namespace Tests.Arken.Notes
             global::Arken.ContentContainers.ArkenNoteFieldUIStat stat = block.GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUIStat>();
             stat.otherValField.text = "20";
             stat.currentValField.text = "25";
-            stat.Toggleindicated();
+            Click(stat.fieldindicatedBtn.gameObject);
 
             ArkenNoteUpgrade saved = Saved(note);
             ArkenNoteFieldStat hp = ((ArkenNoteFieldStatCollection)saved.Fields.AllFields.Single()).AllStats.Single().Value;

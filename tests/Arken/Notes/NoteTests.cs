@@ -9,32 +9,6 @@ namespace Tests.Arken.Notes
     [Collection("Engine")]
     public class NoteTests
     {
-        // notes-38: legacy notes are written beside the selected world, read back by their meta, and converted (with their world) by the content upgrade.
-        [Fact]
-        public void LegacyNote_SavedLoadedAndUpgraded()
-        {
-            NotesScene.Fresh();
-            NotesScene.Prompts();
-            string legacyWorld = FilePathLocation.dataPath + "Worlds/Old World/Old World.rwmeta";
-            Directory.CreateDirectory(Path.GetDirectoryName(legacyWorld));
-            FilesManager.SaveFile(new World("Old World"), legacyWorld);
-            WorldManager.SelectWorld(new ContentItem(legacyWorld, FilesManager.LoadFile(legacyWorld), false));
-            NoteManager.Initialize();
-
-            ArkenNoteMeta meta = NoteManager.CreateNote("Bandit Camp", NoteManager.GetNoteType("Detailed Quest", NoteType.Categories.Quest), new NoteHierarchyCategory("Act 1", NoteType.Categories.Quest));
-
-            Assert.True(File.Exists(FilePathLocation.dataPath + "Worlds/Old World/Notes/Quest/Bandit Camp.rwmeta"));
-            DrasavoNote note = Assert.IsType<DrasavoNoteQuest>(NoteManager.LoadNote(meta));
-            Assert.Equal("Bandit Camp", note.Name);
-            // The map tiles' upgrade (maps part) is done; the upgrade the first start offers converts the notes.
-            ConfigFileManager.SetConfigVariable("LegacyCartographerUpgraded", true);
-            DrasavoLibraryUpgrade.UpgradeAllContent(true);
-
-            ArkenNoteUpgrade upgraded = Assert.IsType<ArkenNoteUpgrade>(FilesManager.LoadFile(FilePathLocation.ReturnNotesPath("", "") + "Old World/Act 1/Bandit Camp.rwnote"));
-            Assert.Equal("Bandit Camp", upgraded.Name);
-            Assert.True(File.Exists(FilePathLocation.ReturnWorldsPath("", "") + "Old World.rworld"));
-        }
-
         // notes-37: campaigns are kept beside the selected world and come back when the world is selected again.
         [Fact]
         public void Campaigns_SavedPerWorld()
@@ -236,6 +210,34 @@ namespace Tests.Arken.Notes
             DrasavoIndex.LoadIndex();
 
             Assert.Equal(indexed, Assert.Single(DrasavoIndex.Index).FullPathRelative);
+        }
+
+        // notes-38: an older version's notes (a quest note beside its world) are converted, with their world, when the upgrade
+        // the first start offers is accepted.
+        [Fact]
+        public void LegacyNotesAreConvertedByTheUpgradeTheFirstStartOffers()
+        {
+            StartWith(() =>
+            {
+                FilePathLocation.SetPaths(Path.Combine(folder, "data") + "/");
+                Directory.CreateDirectory(FilePathLocation.dataPath + "MyAssets/Tiles");
+                string legacyWorld = FilePathLocation.dataPath + "Worlds/Old World/Old World.rwmeta";
+                Directory.CreateDirectory(Path.GetDirectoryName(legacyWorld));
+                FilesManager.SaveFile(new World("Old World"), legacyWorld);
+                WorldManager.SelectWorld(new ContentItem(legacyWorld, FilesManager.LoadFile(legacyWorld), false));
+                NoteManager.Initialize();
+                NoteManager.CreateNote("Bandit Camp", NoteManager.GetNoteType("Detailed Quest", NoteType.Categories.Quest), new NoteHierarchyCategory("Act 1", NoteType.Categories.Quest));
+                Assert.True(File.Exists(FilePathLocation.dataPath + "Worlds/Old World/Notes/Quest/Bandit Camp.rwmeta"));
+                // The map tiles' upgrade (maps part) is done.
+                ConfigFileManager.SetConfigVariable("LegacyCartographerUpgraded", true);
+            });
+
+            Object.FindObjectsOfType<YesNoPrompt>().Single(p => p.promptText.Text.StartsWith("Welcome")).AnswerPrompt(true);
+            EngineHost.RunFrames(2);
+
+            ArkenNoteUpgrade upgraded = Assert.IsType<ArkenNoteUpgrade>(FilesManager.LoadFile(FilePathLocation.ReturnNotesPath("", "") + "Old World/Act 1/Bandit Camp.rwnote"));
+            Assert.Equal("Bandit Camp", upgraded.Name);
+            Assert.True(File.Exists(FilePathLocation.ReturnWorldsPath("", "") + "Old World.rworld"));
         }
 
         // notes-36: the world selected last (kept in the config) is selected again at the Toolkit's start.

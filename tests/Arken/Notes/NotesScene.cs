@@ -47,10 +47,5 @@ namespace Tests.Arken.Notes
             FilesManager.SaveFile(new World(name), path);
             return new ContentItem(path, FilesManager.LoadFile(path), false);
         }
-
-        public static DiceRoller Dice()
-        {
-            return NotesViews.Build<DiceRoller>("DiceRoller").GetComponent<DiceRoller>();
-        }
     }
 }

@@ -106,14 +106,18 @@ namespace Tests.Arken.Notes
             Assert.Equal("Goblin", found.GetComponent<DrasavoTextImageButton>().Text);
         }
 
+        // notes-5: the note's Delete in its file menu (handled by FileSelection: no menu offers the encyclopedia's own "delete note").
         [Fact]
         public void DeletingANoteFromItsMenuAsksThenRemovesItsFileAndButton()
         {
             StartMainScene();
             string note = CreateNote("Orc");
 
-            RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("delete note", new ContentItem(note, null, false)));
+            GameObject button = EncyclopediaMenu.instance.folderArea.GetComponentInChildren<DrasavoFileButton>().gameObject;
+            Click(button);
+            ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
             EngineHost.RunFrame();
+            Pick("Delete");
             Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
             EngineHost.RunFrames(3);
 
@@ -186,8 +190,10 @@ namespace Tests.Arken.Notes
             StartMainScene();
             string note = CreateNote("Camp");
             StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
-            var lore = panel.BaseCategory.AddTextField("Lore");
-            RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("copynotefield", new ContentItem("", lore)));
+            panel.BaseCategory.AddTextField("Lore");
+            Refreshed();
+            RightClick(panel.GetComponentInChildren<DrasavoNoteFieldUIText>().inputField.gameObject);
+            Pick("Copy Field");
 
             RightClick(panel.gameObject);
             Pick("Paste Field");
@@ -229,7 +235,9 @@ namespace Tests.Arken.Notes
             }
 
             DrasavoIndex.SaveIndex(new System.Collections.Generic.List<ArkenIndexItem> { new ArkenIndexItem(notes + "Gone.rwmeta", "", "") });
-            Rebuild(() => IndexFunctionsManager.instance.FullIndexRebuild());
+            InputManager.ExternalHotkeyPress("Menu - Content - Index");
+            EngineHost.RunFrame();
+            Rebuild(() => Click(Object.FindObjectOfType<ContentIndexPanel>().transform.Find("RebuildButton").gameObject));
             Assert.Equal("Lighthouse.rwmeta", Assert.Single(DrasavoIndex.Index).FileName);
 
             DrasavoIndex.SaveIndex(new System.Collections.Generic.List<ArkenIndexItem> { new ArkenIndexItem(notes + "Gone.rwmeta", "", ""), new ArkenIndexItem(notes + "Deep/Old.rwmeta", "", "") });
@@ -301,7 +309,7 @@ namespace Tests.Arken.Notes
             Assert.Equal("type: note", chip.myText.Text);
             Assert.Equal("", search.searchField.text);
             Assert.Equal("Goblin", Assert.Single(search.contentHolder.GetComponentsInChildren<DrasavoBaseMetaViewer>()).GetComponent<DrasavoTextImageButton>().Text);
-            chip.RemoveFilter();
+            Click(chip.gameObject);
             EngineHost.RunFrames(3);
             Assert.Empty(search.searchFilterHolder.GetComponentsInChildren<SearchFilterBtn>());
             Assert.False(search.searchContentBox.activeSelf);
@@ -319,7 +327,8 @@ namespace Tests.Arken.Notes
             root.AddTextField("Rumours");
             root.AddSizeField();
             StandaloneNoteWindow panel = Refreshed();
-            RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("copynotefield", new ContentItem("", lore)));
+            RightClick(panel.GetComponentsInChildren<DrasavoNoteFieldUIText>().Single(t => t.fieldName.Text == "Lore").inputField.gameObject);
+            Pick("Copy Field");
 
             RightClick(panel.GetComponentsInChildren<DrasavoNoteFieldUIText>().Single(t => t.fieldName.Text == "Rumours").inputField.gameObject);
             Assert.False(Hover("Add Field Above", "Properties", "Size").GetComponent<TextButton>().interactable);
