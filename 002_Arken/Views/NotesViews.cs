@@ -75,8 +75,19 @@ public static class NotesViews
             Wire(Child(p.gameObject, "CloseButton"), p.Close);
             return p.gameObject;
         });
-        Resources.Register(Encyclopedia + "noteAliasSelectionButton", () => Build<NoteAliasSelectionButton>("NoteAliasSelectionButton"));
-        Resources.Register(Encyclopedia + "noteAliasSelectionPanel", () => Build<NoteAliasSelectionPanel>("NoteAliasSelectionPanel"));
+        // A link's name is picked by its button and confirmed by the panel's.
+        Resources.Register(Encyclopedia + "noteAliasSelectionButton", () =>
+        {
+            var b = Build<NoteAliasSelectionButton>("NoteAliasSelectionButton").GetComponent<NoteAliasSelectionButton>();
+            b.aliasName.onClick.AddListener(b.AliasSelected);
+            return b.gameObject;
+        });
+        Resources.Register(Encyclopedia + "noteAliasSelectionPanel", () =>
+        {
+            var p = Build<NoteAliasSelectionPanel>("NoteAliasSelectionPanel").GetComponent<NoteAliasSelectionPanel>();
+            Wire(Child(p.gameObject, "ConfirmButton"), p.ConfirmSelection);
+            return p.gameObject;
+        });
         Resources.Register(Encyclopedia + "notePresetButton", () =>
         {
             var b = Build<NotePresetButton>("NotePresetButton", p =>
@@ -93,9 +104,15 @@ public static class NotesViews
             return b.gameObject;
         });
         Resources.Register(Encyclopedia + "popupGlobalSearchPanel", () => Build<PopupGlobalSearchPanel>("PopupGlobalSearchPanel"));
-        Resources.Register(Encyclopedia + "popupGlobalSearchResultButton", () => Build<PopupGlobalSearchResult>("PopupGlobalSearchResult",
-            r => r.GetComponent<ArkenTextImageButton>().targetGraphic = Child(r.gameObject, "Label").AddComponent<DrasavoText>(),
-            typeof(ArkenTextImageButton)));
+        Resources.Register(Encyclopedia + "popupGlobalSearchResultButton", () =>
+        {
+            GameObject go = Build<PopupGlobalSearchResult>("PopupGlobalSearchResult",
+                r => r.GetComponent<ArkenTextImageButton>().targetGraphic = Child(r.gameObject, "Label").AddComponent<DrasavoText>(),
+                typeof(ArkenTextImageButton));
+            // A result is picked by its click.
+            go.GetComponent<ArkenTextImageButton>().onClick.AddListener(go.GetComponent<PopupGlobalSearchResult>().Activate);
+            return go;
+        });
         Resources.Register(Encyclopedia + "noteFieldCategory", () =>
         {
             GameObject go = Build<ArkenNoteFieldUICategory>("NoteFieldCategory", null, typeof(Image), typeof(ArkenTextImageButton));

@@ -392,7 +392,7 @@ namespace Tests.Arken.Notes
             TokenPanel palette = Object.FindObjectOfType<TokenPanel>();
             Click(palette.playerPlacementBtn.gameObject);
             DrasavoTokenViewer knight = Assert.Single(palette.tokenHolder.GetComponentsInChildren<DrasavoTokenViewer>());
-            knight.OnDrag(new PointerEventData(EventSystem.current));
+            ExecuteEvents.Execute(knight.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.dragHandler);
             EngineHost.RunFrame();
             // Released over the map.
             Input.SetMouseButton(0, true);
@@ -429,7 +429,7 @@ namespace Tests.Arken.Notes
             Click(panel.noteFormatBar.transform.Find("Link").gameObject);
             input.PasteSelectedText();
             EngineHost.RunFrames(10);
-            Object.FindObjectOfType<PopupGlobalSearchResult>().Activate();
+            Click(Object.FindObjectOfType<PopupGlobalSearchResult>().gameObject);
             EngineHost.RunFrame();
             panel.SaveNote();
 

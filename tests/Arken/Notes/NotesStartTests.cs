@@ -141,25 +141,53 @@ namespace Tests.Arken.Notes
             Assert.Equal("Lore", panel.GetComponentInChildren<DrasavoNoteFieldUIText>().fieldName.Text);
         }
 
-        // notes-28
+        // notes-28: a field's link sent by the hotkey app (OSC "/CLINK") opens the note in its own window and opens the closed folder holding the field.
         [Fact]
-        public void JumpingToAFieldOpensTheClosedFolderThatHoldsIt()
+        public void AFieldsLinkOpensItsNoteAndTheClosedFolderThatHoldsIt()
         {
-            StartMainScene();
-            CreateNote("Vault");
-            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
-            var folder = panel.BaseCategory.AddCategoryField("Secrets");
-            var lore = folder.AddTextField("Lore");
-            folder.SetOpen(false);
-            panel.RefreshWindow();
-            EngineHost.RunFrames(2);
-            Assert.Null(lore.GameObject);
+            int port;
+            using (var probe = new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 0))) port = ((System.Net.IPEndPoint)probe.Client.LocalEndPoint).Port;
+            System.Environment.SetEnvironmentVariable("ARKEN_OSC_PORT", port.ToString());
+            try
+            {
+                // The note as an earlier session left it: the field in a closed folder.
+                string note = null;
+                StartWith(() =>
+                {
+                    FilePathLocation.SetPaths(Path.Combine(folder, "data") + "/");
+                    DrasavoIndex.Initialize();
+                    note = FilePathLocation.ReturnNotesPath("", "") + "Vault.rwnote";
+                    Directory.CreateDirectory(Path.GetDirectoryName(note));
+                    var vault = new ArkenNoteUpgrade("Vault");
+                    var secrets = vault.Fields.AddCategoryField("Secrets");
+                    secrets.AddTextField("Lore");
+                    secrets.SetOpen(false);
+                    FilesManager.SaveFile(vault, note);
+                    FilesManager.SaveFile(new ArkenNoteUpgradeMeta(vault), Path.ChangeExtension(note, ".rwmeta"));
+                });
+                // The link as the note window makes it: the note's path, "|F|", the field's UID.
+                int uid = Saved(note).Fields.AllFields.Single(f => f.Name == "Lore").UID;
 
-            panel.JumpToNoteField(lore);
-            EngineHost.RunFrames(3);
+                string link = note.Substring(FilePathLocation.dataPath.Length) + "|F|" + uid;
+                byte[] packet = new extOSC.OSCMessage("/CLINK", extOSC.OSCValue.String(link)).ToPacket();
+                using (var sender = new System.Net.Sockets.UdpClient()) sender.Send(packet, packet.Length, new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, port));
+                StandaloneNoteWindow window = null;
+                for (int i = 0; i < 200 && window == null; i++)
+                {
+                    System.Threading.Thread.Sleep(5);
+                    EngineHost.RunFrame();
+                    window = Object.FindObjectsOfType<StandaloneNoteWindow>().FirstOrDefault(w => w != EncyclopediaMenu.instance.notePanel);
+                }
+                EngineHost.RunFrames(10);
 
-            Assert.True(folder.Open);
-            Assert.NotNull(lore.GameObject);
+                ArkenNoteUpgrade shown = window.MyNoteContent.As<ArkenNoteUpgrade>();
+                Assert.True(((ArkenNoteFieldCategory)shown.Fields.AllFields.Single(f => f.Name == "Secrets")).Open);
+                Assert.NotNull(shown.FieldForUID(uid).GameObject);
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("ARKEN_OSC_PORT", null);
+            }
         }
 
         // notes-27
