@@ -118,7 +118,7 @@ public static class NotesViews
             GameObject go = Build<ArkenNoteFieldUICategory>("NoteFieldCategory", null, typeof(Image), typeof(ArkenTextImageButton));
             go.GetComponent<ArkenTextImageButton>().targetGraphic = Child(go, "Label").AddComponent<DrasavoText>();
             // The root row removes two pairs of drag points.
-            foreach (string n in new[] { "TopDragPoint", "BottomDragPoint", "TopDragPoint", "BottomDragPoint" }) Child(go, n);
+            foreach (string n in new[] { "TopDragPoint", "BottomDragPoint", "TopDragPoint", "BottomDragPoint" }) Child(go, n).AddComponent<Image>();
             // The folder's name opens and closes it.
             ArkenNoteFieldUICategory row = go.GetComponent<ArkenNoteFieldUICategory>();
             row.myText.onClick.AddListener(row.ToggleCategory);
@@ -592,6 +592,9 @@ public static class NotesViews
         if (script is DrasavoNoteFieldUIBase field)
         {
             field.clickReaders.Add(Child(go, "ClickReader").AddComponent<PassClickToOther>());
+            // A field dragged over its top or bottom half is dropped above or below it (a folder's row has its own).
+            if (!(script is ArkenNoteFieldUICategory))
+                foreach (string n in new[] { "TopDragPoint", "BottomDragPoint" }) Child(go, n).AddComponent<Image>();
             // Its drag point drags the field (to reorder it or move it into a folder).
             MethodInfo drag = typeof(T).GetMethod("CreateDraggable", Type.EmptyTypes);
             if (drag != null)
