@@ -70,6 +70,25 @@ namespace Tests.Arken.Notes
             Assert.False(DiceRoller.instance.AreDiceOnScreen);
         }
 
+        // notes-33, notes-34: a 3D die rolled by its hotkey stays until the tab's clear button (shown while dice are out) takes it away;
+        // a 2D hotkey rolls one die of its type.
+        [Fact]
+        public void HotkeysRollOneDieAndTheClearButtonTakesThe3DDiceAway()
+        {
+            StartWithDiceWidget();
+            DicePanel panel = DiceTab();
+
+            InputManager.ExternalHotkeyPress("Roll3D - d12");
+            EngineHost.RunFrame();
+            Assert.True(panel.clear3DDiceBtn.activeSelf);
+            Click(panel.clear3DDiceBtn);
+            Assert.False(DiceRoller.instance.AreDiceOnScreen);
+            InputManager.ExternalHotkeyPress("Roll2D - d8");
+
+            Assert.Equal(new[] { "d12", "d8" }, DiceRoller.instance.AllRolls.Select(r => Assert.Single(r.AllResults).DiceType));
+            Assert.All(DiceRoller.instance.AllRolls, r => Assert.InRange(r.TotalResult, 1, r.AllResults[0].DiceType == "d8" ? 8 : 12));
+        }
+
         // notes-34: a history row's details, a reroll of the same dice and modifier, then the history cleared.
         [Fact]
         public void AHistoryRowShowsItsDetailsRerollsAndIsCleared()
@@ -144,6 +163,8 @@ namespace Tests.Arken.Notes
 
             Assert.Equal(new[] { 4, 0, 0 }, new[] { panel.diceVals["d10"], panel.diceVals["d8"], panel.diceVals["d12"] });
             Assert.Equal("4", panel.d10Count.Text);
+            Click(panel.transform.Find("ClearAllDiceButton").gameObject);
+            Assert.Equal("0", panel.d10Count.Text);
         }
     }
 }
