@@ -304,7 +304,9 @@ public static class NotesViews
     /// <summary>
     /// The main scene's part: the dice roller, the content index's loader, the encyclopedia menu
     /// with its note panel and the taskbar search, on a canvas of their own made after the managers they call on wake
-    /// (FilesManager, the references), which the engine wakes in the order made.
+    /// (FilesManager, the references), which the engine wakes in the order made; then this part's
+    /// panels under the side menu's tabs (dice, tokens, content index, notes settings) and the
+    /// widget strip's dice widget.
     /// </summary>
     public static void AddToMainScene()
     {
@@ -335,7 +337,7 @@ public static class NotesViews
             ContentIndexTab(tabs.t2ContentIndex.objs[0].transform);
             NoteSettingsTab(tabs.t2SettingsNotes.objs[0].transform);
         }
-        DiceWidget(UnityEngine.Object.FindObjectOfType<WidgetManager>().diceWidget);
+        DiceWidgetSlot(UnityEngine.Object.FindObjectOfType<WidgetManager>().diceWidget);
     }
 
     static readonly string[] Dice = { "d4", "d6", "d8", "d10", "d12", "d20", "d100" };
@@ -402,7 +404,7 @@ public static class NotesViews
     }
 
     /// <summary>The widget strip's dice slot: one 3D roll button per die and the button opening the dice tab.</summary>
-    static void DiceWidget(GameObject slot)
+    static void DiceWidgetSlot(GameObject slot)
     {
         DiceWidget widget = slot.AddComponent<DiceWidget>();
         UnityAction[] rolls = { widget.RollD4, widget.RollD6, widget.RollD8, widget.RollD10, widget.RollD12, widget.RollD20, widget.RollD100 };
