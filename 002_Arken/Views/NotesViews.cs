@@ -127,8 +127,18 @@ public static class NotesViews
         Resources.Register(Encyclopedia + "noteFieldText", () => Build<ArkenNoteFieldUIText>("NoteFieldText"));
         Resources.Register(Encyclopedia + "noteFieldMedia", () =>
         {
-            var m = Build<ArkenNoteFieldUIMedia>("NoteFieldMedia").GetComponent<ArkenNoteFieldUIMedia>();
+            var m = Build<ArkenNoteFieldUIMedia>("NoteFieldMedia", f =>
+            {
+                // The corner handle resizes its own field's frame, springing back to its rest point.
+                f.mediaDragHandle = Child(f.gameObject, "mediaDragHandle").AddComponent<ExpandMediaFieldHandle>();
+                f.mediaDragHandle.gameObject.AddComponent<Image>();
+                f.mediaDragHandle.mediaField = f;
+                f.mediaDragHandle.defaultPos = Child(f.gameObject, "HandleRestPoint").transform;
+            }).GetComponent<ArkenNoteFieldUIMedia>();
             Wire(Child(m.gameObject, "SelectImageButton"), m.SelectImage);
+            Wire(m.openInNewWindowBtn, m.OpenImageWindow);
+            Wire(Child(m.gameObject, "PlayButton"), m.PlayVideo);
+            Wire(Child(m.gameObject, "StopButton"), m.StopVideo);
             return m.gameObject;
         });
         Resources.Register(Encyclopedia + "noteFieldIcon", () =>

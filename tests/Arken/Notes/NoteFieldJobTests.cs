@@ -318,6 +318,16 @@ namespace Tests.Arken.Notes
             Assert.EndsWith("Wolf.rwmeta", picture);
             Assert.Equal(picture, Saved(note).NoteIcon.IconPath);
             Assert.Equal(picture, ((ArkenNoteUpgradeMeta)FilesManager.LoadFile(Path.ChangeExtension(note, ".rwmeta"))).NoteIcon.IconPath);
+
+            // The corner handle dragged out and let go: the frame's scale is saved.
+            float scale = ((ArkenNoteFieldMedia)Saved(note).Fields.AllFields.Single()).CustomScale;
+            ui = panel.GetComponentInChildren<DrasavoNoteFieldUIMedia>();
+            GameObject handle = ui.mediaDragHandle.gameObject;
+            handle.transform.localPosition = new Vector3(400, 300, 0);
+            ExecuteEvents.Execute(handle, new PointerEventData(EventSystem.current), ExecuteEvents.dragHandler);
+            // The release (the stand-in's ExecuteEvents has no pointer-up entry): the handler the event system calls.
+            ui.mediaDragHandle.OnPointerUp(new PointerEventData(EventSystem.current));
+            Assert.NotEqual(scale, ((ArkenNoteFieldMedia)Saved(note).Fields.AllFields.Single()).CustomScale);
         }
 
         // notes-19
