@@ -521,7 +521,7 @@ public static class NotesViews
         c.onValueChanged.AddListener(changed);
     }
 
-    /// <summary>The note window's text toolbar: style toggles, colour, size and the '@' link button.</summary>
+    /// <summary>The note window's text toolbar: style toggles, colour, size (set, up, down, headings), the '@' link and link removal, the text menu, undo and redo.</summary>
     static void FormatBar(StandaloneNoteWindow w)
     {
         FormatButton(w, "Bold", ArkenTextCharacter.FontSettings.Bold, f => f.Pressed);
@@ -531,6 +531,13 @@ public static class NotesViews
         FormatButton(w, "Colour", ArkenTextCharacter.FontSettings.Color, f => f.SelectColour);
         FormatButton(w, "Size", ArkenTextCharacter.FontSettings.Size, f => f.SelectTextSize);
         FormatButton(w, "Link", ArkenTextCharacter.FontSettings.Null, f => f.AddContentLink);
+        FormatButton(w, "SizeUp", ArkenTextCharacter.FontSettings.Null, f => f.TextSizeUp);
+        FormatButton(w, "SizeDown", ArkenTextCharacter.FontSettings.Null, f => f.TextSizeDown);
+        FormatButton(w, "H1", ArkenTextCharacter.FontSettings.Null, f => f.H1);
+        FormatButton(w, "H2", ArkenTextCharacter.FontSettings.Null, f => f.H2);
+        FormatButton(w, "H3", ArkenTextCharacter.FontSettings.Null, f => f.H3);
+        FormatButton(w, "RemoveLinks", ArkenTextCharacter.FontSettings.Null, f => f.RemoveContentLinks);
+        FormatButton(w, "TextMenu", ArkenTextCharacter.FontSettings.Null, f => f.OpenRightClickMenu);
         FormatButton(w, "Undo", ArkenTextCharacter.FontSettings.Null, f => f.Undo);
         FormatButton(w, "Redo", ArkenTextCharacter.FontSettings.Null, f => f.Redo);
     }
