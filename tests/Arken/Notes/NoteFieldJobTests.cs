@@ -127,7 +127,7 @@ namespace Tests.Arken.Notes
             Pick("Set Text Colour");
             PickColour(Color.red);
             bool open = folder.Open;
-            row.ToggleCategory();
+            Click(row.myText.gameObject);
             EngineHost.RunFrames(2);
             panel.SaveNote();
 
@@ -181,7 +181,7 @@ namespace Tests.Arken.Notes
             global::Arken.ContentContainers.ArkenNoteFieldUIStat stat = block.GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUIStat>();
             stat.otherValField.text = "20";
             stat.currentValField.text = "25";
-            stat.Toggleindicated();
+            Click(stat.fieldindicatedBtn.gameObject);
 
             ArkenNoteUpgrade saved = Saved(note);
             ArkenNoteFieldStat hp = ((ArkenNoteFieldStatCollection)saved.Fields.AllFields.Single()).AllStats.Single().Value;
@@ -318,6 +318,16 @@ namespace Tests.Arken.Notes
             Assert.EndsWith("Wolf.rwmeta", picture);
             Assert.Equal(picture, Saved(note).NoteIcon.IconPath);
             Assert.Equal(picture, ((ArkenNoteUpgradeMeta)FilesManager.LoadFile(Path.ChangeExtension(note, ".rwmeta"))).NoteIcon.IconPath);
+
+            // The corner handle dragged out and let go: the frame's scale is saved.
+            float scale = ((ArkenNoteFieldMedia)Saved(note).Fields.AllFields.Single()).CustomScale;
+            ui = panel.GetComponentInChildren<DrasavoNoteFieldUIMedia>();
+            GameObject handle = ui.mediaDragHandle.gameObject;
+            handle.transform.localPosition = new Vector3(400, 300, 0);
+            ExecuteEvents.Execute(handle, new PointerEventData(EventSystem.current), ExecuteEvents.dragHandler);
+            // The release (the stand-in's ExecuteEvents has no pointer-up entry): the handler the event system calls.
+            ui.mediaDragHandle.OnPointerUp(new PointerEventData(EventSystem.current));
+            Assert.NotEqual(scale, ((ArkenNoteFieldMedia)Saved(note).Fields.AllFields.Single()).CustomScale);
         }
 
         // notes-19
@@ -350,20 +360,17 @@ namespace Tests.Arken.Notes
             Color folderColour = NoteDefaultValues._categoryDefaultColor;
             try
             {
-                EncyclopediaSettingsPanel settings = NotesViews.Build<EncyclopediaSettingsPanel>("EncyclopediaSettings").GetComponent<EncyclopediaSettingsPanel>();
-                settings.allSettingsPanels.AddRange(new[] { settings.textSettings, settings.hLineSettings, settings.folderSettings, settings.mediaFrameSettings, settings.sizeSettings, settings.statBlockSettings, settings.visionSettings, settings.autoLinkSettings });
-                DefaultNoteNumber number = NotesViews.Build<DefaultNoteNumber>("TextSize", n => n.myVar = "NoteTextSize", typeof(Image), typeof(DrasavoInputField)).GetComponent<DefaultNoteNumber>();
-                number.transform.SetParent(settings.textSettings.transform, false);
-                DefaultNoteColourUI colour = NotesViews.Build<DefaultNoteColourUI>("FolderColour", c => c.myVar = "NoteCategoryColour", typeof(Image), typeof(ArkenColourSelector)).GetComponent<DefaultNoteColourUI>();
-                colour.transform.SetParent(settings.folderSettings.transform, false);
+                InputManager.ExternalHotkeyPress("Menu - Settings - Notes");
                 EngineHost.RunFrame();
-
-                settings.DropdownChanged(1);
+                EncyclopediaSettingsPanel settings = Object.FindObjectOfType<EncyclopediaSettingsPanel>();
+                DefaultNoteNumber number = settings.textSettings.GetComponentsInChildren<DefaultNoteNumber>(true).Single(n => n.myVar == "NoteTextSize");
+                DefaultNoteColourUI colour = settings.folderSettings.GetComponentsInChildren<DefaultNoteColourUI>(true).Single(c => c.myVar == "NoteCategoryColour");
+                settings.settingsDropdown.value = 1;
                 Assert.Equal(new[] { settings.folderSettings }, settings.allSettingsPanels.Where(p => p.activeSelf));
-                colour.SelectNewColour();
-                EngineHost.RunFrame();
+                Click(colour.transform.Find("Colour").gameObject);
                 PickColour(Color.green);
-                number.SetNumber("14.6");
+                settings.settingsDropdown.value = 6;
+                Type(number.GetComponent<DrasavoInputField>(), "14.6");
 
                 Assert.Equal(14, ConfigFileManager.GetVariable("NoteTextSize", 0));
                 Assert.Equal(Color.green, ConfigFileManager.GetVariable("NoteCategoryColour", Color.black));
@@ -390,11 +397,12 @@ namespace Tests.Arken.Notes
             FileImporter.instance.ImportContent(new List<FileImporter.FileImport> { new FileImporter.FileImport(png, folder, FilePathLocation.ReturnEncyclopediaTokenPath()) });
             for (int i = 0; i < 300 && !File.Exists(token); i++) EngineHost.RunFrame();
 
-            TokenPanel palette = NotesViews.Build<TokenPanel>("TokenPanel").GetComponent<TokenPanel>();
+            InputManager.ExternalHotkeyPress("Menu - Live Play - Tokens");
             EngineHost.RunFrames(10);
-            palette.SetIsPlayerToken(true);
+            TokenPanel palette = Object.FindObjectOfType<TokenPanel>();
+            Click(palette.playerPlacementBtn.gameObject);
             DrasavoTokenViewer knight = Assert.Single(palette.tokenHolder.GetComponentsInChildren<DrasavoTokenViewer>());
-            knight.OnDrag(new PointerEventData(EventSystem.current));
+            ExecuteEvents.Execute(knight.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.dragHandler);
             EngineHost.RunFrame();
             // Released over the map.
             Input.SetMouseButton(0, true);
@@ -431,7 +439,7 @@ namespace Tests.Arken.Notes
             Click(panel.noteFormatBar.transform.Find("Link").gameObject);
             input.PasteSelectedText();
             EngineHost.RunFrames(10);
-            Object.FindObjectOfType<PopupGlobalSearchResult>().Activate();
+            Click(Object.FindObjectOfType<PopupGlobalSearchResult>().gameObject);
             EngineHost.RunFrame();
             panel.SaveNote();
 

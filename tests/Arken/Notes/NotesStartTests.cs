@@ -16,16 +16,79 @@ namespace Tests.Arken.Notes
             Dispose();
         }
 
-        string CreateNote(string name)
+        /// <summary>The start (as StartMainScene) with the config given what configure sets, as a former run left it.</summary>
+        void StartWith(System.Action configure)
         {
-            EncyclopediaMenu.instance.CreateNote();
+            LauncherFiles();
+            configure();
+            StartLauncherProcess();
+            ToolkitScenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("PreScene");
+            RunUntilScene("MainMenu2", 3000);
             EngineHost.RunFrame();
+        }
+
+        /// <summary>The encyclopedia's new note button, the template's button, the name typed, the confirm button.</summary>
+        static string CreateNote(string name, string template = "Empty note")
+        {
+            Click(EncyclopediaMenu.instance.transform.Find("NewNoteButton").gameObject);
+            EngineHost.RunFrames(2);
             CreateNewNotePanel panel = Object.FindObjectOfType<CreateNewNotePanel>();
-            panel.presetHolder.GetComponentsInChildren<NotePresetButton>().First(b => b.myButton.Text == "Empty note").Selected();
-            panel.nameField.text = name;
-            panel.ConfirmNewNote();
+            Click(TemplateButton(panel, template).myButton.gameObject);
+            Type(panel.nameField, name);
+            Click(panel.transform.Find("ConfirmButton").gameObject);
             EngineHost.RunFrames(5);
             return FilePathLocation.ReturnNotesPath("", "") + name + ".rwnote";
+        }
+
+        static NotePresetButton TemplateButton(CreateNewNotePanel panel, string template) =>
+            panel.presetHolder.GetComponentsInChildren<NotePresetButton>().First(b => b.myButton.Text == template);
+
+        /// <summary>Double-clicks the note's button in the encyclopedia; gives the note's own window.</summary>
+        static StandaloneNoteWindow DoubleClick(string name)
+        {
+            GameObject button = EncyclopediaMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>().First(b => b.GetComponent<TextButton>().Text == name).gameObject;
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrames(30);
+            return Object.FindObjectsOfType<StandaloneNoteWindow>().Single(w => w != EncyclopediaMenu.instance.notePanel);
+        }
+
+        static GameObject FormatButton(StandaloneNoteWindow w, string name) => w.noteFormatBar.transform.Find(name).gameObject;
+
+        // notes-3, notes-10, notes-11, notes-12, notes-2: a note from a template, a line added from its menu, its hover text set,
+        // the line undone and redone and the note locked by the window's buttons; opened in its own window it shows the same.
+        [Fact]
+        public void ANoteFromATemplateEditedByTheWindowsButtonsReopensWithTheSameFields()
+        {
+            StartMainScene();
+            string note = CreateNote("Tower", "Adventure note");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Horizontal Line");
+            Click(panel.highlightTextBtn.gameObject);
+            Answer("A ruined tower");
+            Click(FormatButton(panel, "Undo"));
+            Assert.Equal(new[] { typeof(ArkenNoteFieldText) }, Saved(note).Fields.AllFields.Select(f => f.GetType()));
+            Click(FormatButton(panel, "Redo"));
+            Click(panel.noteLockBtn.gameObject);
+
+            ArkenNoteUpgrade saved = Saved(note);
+            Assert.Equal(new[] { typeof(ArkenNoteFieldText), typeof(ArkenNoteFieldHLine) }, saved.Fields.AllFields.Select(f => f.GetType()));
+            Assert.True(saved.Locked);
+            Assert.Equal("A ruined tower", saved.TooltipSummary);
+            StandaloneNoteWindow window = DoubleClick("Tower");
+            Assert.Equal("Note text", window.GetComponentInChildren<DrasavoNoteFieldUIText>().fieldName.Text);
+            Assert.NotNull(window.GetComponentInChildren<DrasavoNoteFieldUIHLine>());
+            Assert.Equal("A ruined tower", window.noteHoverText.Text);
+            Assert.False(window.noteFormatBar.activeSelf);
         }
 
         [Fact]
@@ -37,20 +100,24 @@ namespace Tests.Arken.Notes
             Assert.Equal(new[] { "Goblin" }, EncyclopediaMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>().Select(b => b.GetComponent<TextButton>().Text));
             Assert.Equal(note, EncyclopediaMenu.instance.notePanel.MyNoteContent.FullFilePath);
 
-            TaskbarSearch.instance.SetSearchText("Gob");
+            TaskbarSearch.instance.searchField.text = "Gob";
             EngineHost.RunFrames(10);
             DrasavoBaseMetaViewer found = Assert.Single(TaskbarSearch.instance.contentHolder.GetComponentsInChildren<DrasavoBaseMetaViewer>());
             Assert.Equal("Goblin", found.GetComponent<DrasavoTextImageButton>().Text);
         }
 
+        // notes-5: the note's Delete in its file menu (handled by FileSelection: no menu offers the encyclopedia's own "delete note").
         [Fact]
         public void DeletingANoteFromItsMenuAsksThenRemovesItsFileAndButton()
         {
             StartMainScene();
             string note = CreateNote("Orc");
 
-            RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("delete note", new ContentItem(note, null, false)));
+            GameObject button = EncyclopediaMenu.instance.folderArea.GetComponentInChildren<DrasavoFileButton>().gameObject;
+            Click(button);
+            ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
             EngineHost.RunFrame();
+            Pick("Delete");
             Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
             EngineHost.RunFrames(3);
 
@@ -66,8 +133,7 @@ namespace Tests.Arken.Notes
             string note = CreateNote("Cave");
             StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
 
-            panel.AddNoteFieldPressed();
-            EngineHost.RunFrame();
+            Click(panel.contentHolder.GetComponentInChildren<ArkenButton>().gameObject);
             Pick("Text");
             Answer("Lore");
 
@@ -75,25 +141,53 @@ namespace Tests.Arken.Notes
             Assert.Equal("Lore", panel.GetComponentInChildren<DrasavoNoteFieldUIText>().fieldName.Text);
         }
 
-        // notes-28
+        // notes-28: a field's link sent by the hotkey app (OSC "/CLINK") opens the note in its own window and opens the closed folder holding the field.
         [Fact]
-        public void JumpingToAFieldOpensTheClosedFolderThatHoldsIt()
+        public void AFieldsLinkOpensItsNoteAndTheClosedFolderThatHoldsIt()
         {
-            StartMainScene();
-            CreateNote("Vault");
-            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
-            var folder = panel.BaseCategory.AddCategoryField("Secrets");
-            var lore = folder.AddTextField("Lore");
-            folder.SetOpen(false);
-            panel.RefreshWindow();
-            EngineHost.RunFrames(2);
-            Assert.Null(lore.GameObject);
+            int port;
+            using (var probe = new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 0))) port = ((System.Net.IPEndPoint)probe.Client.LocalEndPoint).Port;
+            System.Environment.SetEnvironmentVariable("ARKEN_OSC_PORT", port.ToString());
+            try
+            {
+                // The note as an earlier session left it: the field in a closed folder.
+                string note = null;
+                StartWith(() =>
+                {
+                    FilePathLocation.SetPaths(Path.Combine(folder, "data") + "/");
+                    DrasavoIndex.Initialize();
+                    note = FilePathLocation.ReturnNotesPath("", "") + "Vault.rwnote";
+                    Directory.CreateDirectory(Path.GetDirectoryName(note));
+                    var vault = new ArkenNoteUpgrade("Vault");
+                    var secrets = vault.Fields.AddCategoryField("Secrets");
+                    secrets.AddTextField("Lore");
+                    secrets.SetOpen(false);
+                    FilesManager.SaveFile(vault, note);
+                    FilesManager.SaveFile(new ArkenNoteUpgradeMeta(vault), Path.ChangeExtension(note, ".rwmeta"));
+                });
+                // The link as the note window makes it: the note's path, "|F|", the field's UID.
+                int uid = Saved(note).Fields.AllFields.Single(f => f.Name == "Lore").UID;
 
-            panel.JumpToNoteField(lore);
-            EngineHost.RunFrames(3);
+                string link = note.Substring(FilePathLocation.dataPath.Length) + "|F|" + uid;
+                byte[] packet = new extOSC.OSCMessage("/CLINK", extOSC.OSCValue.String(link)).ToPacket();
+                using (var sender = new System.Net.Sockets.UdpClient()) sender.Send(packet, packet.Length, new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, port));
+                StandaloneNoteWindow window = null;
+                for (int i = 0; i < 200 && window == null; i++)
+                {
+                    System.Threading.Thread.Sleep(5);
+                    EngineHost.RunFrame();
+                    window = Object.FindObjectsOfType<StandaloneNoteWindow>().FirstOrDefault(w => w != EncyclopediaMenu.instance.notePanel);
+                }
+                EngineHost.RunFrames(10);
 
-            Assert.True(folder.Open);
-            Assert.NotNull(lore.GameObject);
+                ArkenNoteUpgrade shown = window.MyNoteContent.As<ArkenNoteUpgrade>();
+                Assert.True(((ArkenNoteFieldCategory)shown.Fields.AllFields.Single(f => f.Name == "Secrets")).Open);
+                Assert.NotNull(shown.FieldForUID(uid).GameObject);
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("ARKEN_OSC_PORT", null);
+            }
         }
 
         // notes-27
@@ -103,16 +197,18 @@ namespace Tests.Arken.Notes
             StartMainScene();
             string note = CreateNote("Scout");
             StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
-            panel.BaseCategory.AddControllableField();
-            panel.RefreshWindow();
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Properties", "Controllable");
             EngineHost.RunFrames(2);
 
             ArkenNoteFieldUIControllable ui = panel.GetComponentInChildren<ArkenNoteFieldUIControllable>();
-            ui.SetTouchControl(true);
-            ui.Save();
+            Click(ui.touchControllableToggle.gameObject);
+            Click(ui.controlGroupedToggle.gameObject);
 
+            // A new controllable field is touch-controlled and not grouped; the clicks turn both over.
             ArkenNoteFieldControllable saved = Assert.IsType<ArkenNoteFieldControllable>(Assert.Single(((ArkenNoteUpgrade)FilesManager.LoadFile(note)).Fields.AllFields));
-            Assert.True(saved.TouchControl);
+            Assert.False(saved.TouchControl);
+            Assert.True(saved.ControlGrouped);
         }
 
         // notes-9
@@ -122,8 +218,10 @@ namespace Tests.Arken.Notes
             StartMainScene();
             string note = CreateNote("Camp");
             StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
-            var lore = panel.BaseCategory.AddTextField("Lore");
-            RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("copynotefield", new ContentItem("", lore)));
+            panel.BaseCategory.AddTextField("Lore");
+            Refreshed();
+            RightClick(panel.GetComponentInChildren<DrasavoNoteFieldUIText>().inputField.gameObject);
+            Pick("Copy Field");
 
             RightClick(panel.gameObject);
             Pick("Paste Field");
@@ -138,24 +236,10 @@ namespace Tests.Arken.Notes
         {
             StartMainScene();
             string note = CreateNote("Harbour");
-            GameObject button = EncyclopediaMenu.instance.folderArea.GetComponentInChildren<DrasavoFileButton>().gameObject;
-            void DoubleClick()
-            {
-                Input.SetMouseButton(0, true);
-                EngineHost.RunFrame();
-                Input.SetMouseButton(0, false);
-                EngineHost.RunFrame();
-                Input.SetMouseButton(0, true);
-                EngineHost.RunFrame();
-                ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
-                Input.SetMouseButton(0, false);
-                EngineHost.RunFrames(30);
-            }
 
-            DoubleClick();
-            DoubleClick();
+            DoubleClick("Harbour");
+            StandaloneNoteWindow window = DoubleClick("Harbour");
 
-            StandaloneNoteWindow window = Object.FindObjectsOfType<StandaloneNoteWindow>().Single(w => w != EncyclopediaMenu.instance.notePanel);
             Assert.Equal(note, window.MyNoteContent.FullFilePath);
         }
 
@@ -179,7 +263,9 @@ namespace Tests.Arken.Notes
             }
 
             DrasavoIndex.SaveIndex(new System.Collections.Generic.List<ArkenIndexItem> { new ArkenIndexItem(notes + "Gone.rwmeta", "", "") });
-            Rebuild(() => IndexFunctionsManager.instance.FullIndexRebuild());
+            InputManager.ExternalHotkeyPress("Menu - Content - Index");
+            EngineHost.RunFrame();
+            Rebuild(() => Click(Object.FindObjectOfType<ContentIndexPanel>().transform.Find("RebuildButton").gameObject));
             Assert.Equal("Lighthouse.rwmeta", Assert.Single(DrasavoIndex.Index).FileName);
 
             DrasavoIndex.SaveIndex(new System.Collections.Generic.List<ArkenIndexItem> { new ArkenIndexItem(notes + "Gone.rwmeta", "", ""), new ArkenIndexItem(notes + "Deep/Old.rwmeta", "", "") });
@@ -191,18 +277,10 @@ namespace Tests.Arken.Notes
         [Fact]
         public void ADiceColourPickedForADieTypeIsKeptAndShownAgain()
         {
-            StartMainScene();
-            ArkenColourSelector Swatch(string name) => NotesViews.Build<ArkenColourSelector>(name, null, typeof(UnityEngine.UI.Image)).GetComponent<ArkenColourSelector>();
-            SetDiceColourOptions options = NotesViews.Build<SetDiceColourOptions>("d20Colours", o =>
-            {
-                o.diceType = DeterministicDice.diceTypeList.d20;
-                o.diceColourSelector = Swatch("Dice");
-                o.textColourSelector = Swatch("Text");
-                o.resultColourSelector = Swatch("Result");
-            }).GetComponent<SetDiceColourOptions>();
-
-            options.BeginSetDiceColour();
-            EngineHost.RunFrame();
+            StartWithDiceWidget();
+            DiceTab();
+            SetDiceColourOptions options = Object.FindObjectsOfType<SetDiceColourOptions>().Single(o => o.diceType == DeterministicDice.diceTypeList.d20);
+            Click(options.diceColourSelector.gameObject);
             PickColour(Color.green);
             options.diceColourSelector.GetComponent<UnityEngine.UI.Image>().color = Color.white;
             options.gameObject.SetActive(false);
@@ -219,20 +297,22 @@ namespace Tests.Arken.Notes
             StartMainScene();
             string note = CreateNote("Wolf");
             StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
-            panel.BaseCategory.AddSizeField();
-            panel.BaseCategory.AddVisionField();
-            panel.RefreshWindow();
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Properties", "Size");
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Properties", "Vision");
             EngineHost.RunFrames(2);
             DrasavoNoteFieldUIVision vision = panel.GetComponentInChildren<DrasavoNoteFieldUIVision>();
 
-            panel.GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUISize>().SetSize("2.5");
-            vision.SetVisionState(true);
-            vision.SetNightvision(true);
-            vision.SetDarkvision(true);
+            Type(panel.GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUISize>().sizeInput, "2.5");
+            Click(vision.visionStateToggle.gameObject);
+            Click(vision.nightVisionCheckbox.gameObject);
+            Click(vision.darkVisionCheckbox.gameObject);
 
             ArkenNoteUpgrade saved = (ArkenNoteUpgrade)FilesManager.LoadFile(note);
             Assert.Equal(2.5f, saved.Fields.SizeField.SquareSize);
-            Assert.True(saved.Fields.VisionField.VisionActivated);
+            // A new vision field is on; the click turns it off.
+            Assert.False(saved.Fields.VisionField.VisionActivated);
             Assert.True(saved.Fields.VisionField.DarkVision);
             Assert.False(saved.Fields.VisionField.NightVision);
             Assert.False(vision.nightVisionCheckbox.isOn);
@@ -257,7 +337,7 @@ namespace Tests.Arken.Notes
             Assert.Equal("type: note", chip.myText.Text);
             Assert.Equal("", search.searchField.text);
             Assert.Equal("Goblin", Assert.Single(search.contentHolder.GetComponentsInChildren<DrasavoBaseMetaViewer>()).GetComponent<DrasavoTextImageButton>().Text);
-            chip.RemoveFilter();
+            Click(chip.gameObject);
             EngineHost.RunFrames(3);
             Assert.Empty(search.searchFilterHolder.GetComponentsInChildren<SearchFilterBtn>());
             Assert.False(search.searchContentBox.activeSelf);
@@ -275,7 +355,8 @@ namespace Tests.Arken.Notes
             root.AddTextField("Rumours");
             root.AddSizeField();
             StandaloneNoteWindow panel = Refreshed();
-            RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("copynotefield", new ContentItem("", lore)));
+            RightClick(panel.GetComponentsInChildren<DrasavoNoteFieldUIText>().Single(t => t.fieldName.Text == "Lore").inputField.gameObject);
+            Pick("Copy Field");
 
             RightClick(panel.GetComponentsInChildren<DrasavoNoteFieldUIText>().Single(t => t.fieldName.Text == "Rumours").inputField.gameObject);
             Assert.False(Hover("Add Field Above", "Properties", "Size").GetComponent<TextButton>().interactable);
@@ -311,7 +392,11 @@ namespace Tests.Arken.Notes
             StartMainScene();
             CreateNote("Quay");
             DrasavoIndex.SaveIndex(new System.Collections.Generic.List<ArkenIndexItem>());
-            NotesViews.Build<ContentIndexPanel>("ContentIndexPanel").GetComponent<ContentIndexPanel>().SetIndexOnStartup(true);
+            InputManager.ExternalHotkeyPress("Menu - Content - Index");
+            EngineHost.RunFrame();
+            ContentIndexPanel index = Object.FindObjectOfType<ContentIndexPanel>();
+            Click(index.indexContentLibraryOnStartup.gameObject);
+            Assert.True(ConfigFileManager.GetVariable("IndexContentLibraryOnStartup", false));
             var shown = Object.FindObjectsOfType<TempPromptObject>().ToList();
 
             new GameObject("LoadIndex").AddComponent<LoadIndex>();
