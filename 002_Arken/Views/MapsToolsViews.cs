@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -159,14 +160,6 @@ public static class MapsToolsViews
         foreach (Transform t in new[] { grid.smallGridHolder, grid.mediumGridHolder, grid.bigGridHolder })
             t.SetParent(grid.gridHolder.transform, false);
 
-        // Both map cameras keep their fog per map level, which the map saves and loads.
-        foreach (string tag in new[] { "MainCamera", "PlayerMapCam" })
-        {
-            GameObject cam = GameObject.FindGameObjectWithTag(tag);
-            cam.AddComponent<FoW.FogOfWarChunkManager>();
-            cam.AddComponent<FogOfWarCamera>();
-        }
-
         // The player screen's camera takes the player view hotkeys; its UI camera follows it.
         PlayerCamera player = GameObject.FindGameObjectWithTag("PlayerMapCam").AddComponent<PlayerCamera>();
         player.uiCam = GameObject.FindGameObjectWithTag("PlayerMapUICam").GetComponent<Camera>();
@@ -184,26 +177,29 @@ public static class MapsToolsViews
             new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) });
         Plain("OverlayManager", typeof(OverlayManager)).GetComponent<OverlayManager>().lockAllcanvas = CoreViews.Node("LockAllCanvas", canvas);
 
-        // The side menu: each tab a button over one panel, the T1 and T2 tabs each one group.
-        GameObject menu = CoreViews.Node("CartographerMenu", canvas);
-        menu.SetActive(false);
-        CartographerTierMenuActivation tiers = menu.AddComponent<CartographerTierMenuActivation>();
-        foreach (FieldInfo f in typeof(CartographerTierMenuActivation).GetFields())
-        {
-            if (f.FieldType == typeof(DrasavoButton))
-                f.SetValue(tiers, CoreViews.Node(f.Name, menu.transform, typeof(Image), typeof(DrasavoButton)).GetComponent<DrasavoButton>());
-            if (f.FieldType != typeof(SwapTabsWithGroup))
-                continue;
-            GameObject panel = CoreViews.Node(f.Name + "Panel", menu.transform);
-            panel.SetActive(false);
-            SwapTabsWithGroup tab = CoreViews.Node(f.Name, menu.transform, typeof(Image), typeof(DrasavoButton)).AddComponent<SwapTabsWithGroup>();
-            tab.buttonGroup = f.Name.Substring(0, 2);
-            tab.objs = new System.Collections.Generic.List<GameObject> { panel };
-            f.SetValue(tiers, tab);
-        }
-        tiers.currentT1MenuText = CoreViews.Text(menu);
-        menu.SetActive(true);
+        // The fog brush: its sprite follows the mouse over the map, its unit paints while held.
+        GameObject fogBrush = Plain("FogOfWarBrush", typeof(SpriteRenderer), typeof(FoW.FogOfWarUnit));
+        FogOfWarBrush brush = fogBrush.AddComponent<FogOfWarBrush>();
+        brush.brush = fogBrush.GetComponent<FoW.FogOfWarUnit>();
+        brush.brush.enabled = false;
+        brush.circleSprite = Resources.Load<Sprite>("Sprites/FogBrushCircle");
+        brush.squareSprite = Resources.Load<Sprite>("Sprites/FogBrushSquare");
+        // The blank map the Toolkit opens at start.
+        Plain("StartWithMapOpen", typeof(StartWithMapOpen));
 
+        CartographerTierMenuActivation menu = UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>();
+        WidgetManager widgets = WidgetStrip(canvas);
+        SidePanels(menu, widgets, canvas);
+        Widgets(widgets, menu);
+    }
+
+    /// <summary>
+    /// The widget strip: one tinted widget per WidgetManager slot, each with its name label and
+    /// a close button (shown by the widget settings widget); the slots start hidden and the
+    /// manager shows the ones config says.
+    /// </summary>
+    static WidgetManager WidgetStrip(Transform canvas)
+    {
         GameObject strip = CoreViews.Node("WidgetHolder", canvas, typeof(DrasavoVerticalLayoutGroup));
         WidgetManager widgets = strip.AddComponent<WidgetManager>();
         widgets.defaultColour = Color.white;
@@ -216,10 +212,489 @@ public static class MapsToolsViews
             if (f.FieldType != typeof(GameObject))
                 continue;
             GameObject w = CoreViews.Node(f.Name, widgets.otherWidgetHolder, typeof(DrasavoUIImage));
+            w.SetActive(false);
             widgets.widgetNameObjects.Add(CoreViews.Node("Name", w.transform));
             widgets.allWidgetObjects.Add(w);
             f.SetValue(widgets, w);
         }
+        return widgets;
+    }
+
+    /// <summary>The widget names WidgetManager keeps each widget's state under.</summary>
+    static readonly string[] WidgetNames = { "Map functions", "Edit", "Zoom", "Import", "Export", "Time of day", "Map level", "Bookmarks", "Player screen", "Grid", "Fog of war", "Dice", "Projection", "Ping", "Overlays", "Measurement", "Touch", "Lights", "Barriers", "Widget settings" };
+
+    /// <summary>The map tools' panels under the side menu's tabs (each tab's panel is objs[0]).</summary>
+    static void SidePanels(CartographerTierMenuActivation menu, WidgetManager widgets, Transform canvas)
+    {
+        // Live play: fog of war, with the fog switch, fill/clear, brush size and function list.
+        Transform fogTab = menu.t2LivePlayFogOfWar.objs[0].transform;
+        FogOfWarPanel fog = Panel<FogOfWarPanel>(fogTab);
+        fog.toggleFogOfWarBtn.onClick.AddListener(fog.ToggleFogOfWar);
+        fog.fogOfWarWarningCheckbox.onValueChanged.AddListener(fog.FogOfWarWarningTextChanged);
+        fog.gmFogStrengthSlider.onValueChanged.AddListener(fog.SetDMTransparency);
+        Selector(fog.fogColourSelector).onClick.AddListener(fog.SetFogColour);
+        Selector(fog.fogBrushColourSelector).onClick.AddListener(fog.SetFogBrushColour);
+        fog.manualFogReveal.onClick.AddListener(() => fog.SetDynamicFog(false));
+        fog.dynamicFogReveal.onClick.AddListener(() => fog.SetDynamicFog(true));
+        fog.ignoreTokenVisionToggle.onValueChanged.AddListener(fog.SetIgnoreTokenVision);
+        fog.brushTypeNoneBtn.onClick.AddListener(() => fog.SetBrushFunction(0));
+        fog.brushTypeEraseBtn.onClick.AddListener(() => fog.SetBrushFunction(1));
+        fog.brushTypeBrushBtn.onClick.AddListener(() => fog.SetBrushFunction(2));
+        fog.brushShapeCircleBtn.onClick.AddListener(() => fog.SetBrushShape(0));
+        fog.brushShapeSquareBtn.onClick.AddListener(() => fog.SetBrushShape(1));
+        fog.brushShapeBoxDragBtn.onClick.AddListener(() => fog.SetBrushShape(2));
+        fog.brushShapePolygonBtn.onClick.AddListener(() => fog.SetBrushShape(3));
+        fog.hideAlreadySeenCheckbox.onValueChanged.AddListener(fog.SetHideAlreadySeen);
+        fog.simulateDarknessCheckbox.onValueChanged.AddListener(fog.SetSimulateDarkness);
+        EnableFogOfWarButton enable = Control<ArkenCheckbox>("EnableFogOfWar", fogTab).gameObject.AddComponent<EnableFogOfWarButton>();
+        enable.GetComponent<ArkenCheckbox>().onValueChanged.AddListener(enable.EnableFogOfWar);
+        SetFogOfWarOption fill = CoreViews.Node("FogOptions", fogTab, typeof(SetFogOfWarOption)).GetComponent<SetFogOfWarOption>();
+        CoreViews.TextButton("ResetFog", fill.transform).onClick.AddListener(fill.ResetFog);
+        CoreViews.TextButton("ClearFog", fill.transform).onClick.AddListener(fill.ClearFog);
+        DrasavoSlider size = CoreViews.Slider("FogBrushSize", fogTab);
+        size.minValue = 0.5f;
+        size.maxValue = 20f;
+        size.onValueChanged.AddListener(size.gameObject.AddComponent<FogOfWarBrushSize>().SetBrushSize);
+        Show(fog);
+
+        // Live play: measurement and ping.
+        MeasurementPanel measure = Panel<MeasurementPanel>(menu.t2LivePlayMeasurement.objs[0].transform);
+        measure.arcSizeSlider.maxValue = 360f;
+        measure.arcSizeSlider.onValueChanged.AddListener(measure.UpdateArcSize);
+        measure.persistentCheckbox.onValueChanged.AddListener(measure.SetPersistent);
+        measure.visibleToPlayerCheckbox.onValueChanged.AddListener(measure.SetVisibleToPlayers);
+        measure.squareSizeInput.onEndEdit.AddListener(measure.SetSquareSize);
+        Options(measure.unitsDropdown, "Feet", "Metres", "Inches").onValueChanged.AddListener(measure.SetSquareUnits);
+        Selector(measure.colourSelector).onClick.AddListener(measure.StartSetColour);
+        measure.playerTextCheckbox.onValueChanged.AddListener(measure.SetPlayerTextActive);
+        measure.coordinateTextCheckbox.onValueChanged.AddListener(measure.SetCoordinateTextActive);
+        measure.distanceSquareTextCheckbox.onValueChanged.AddListener(measure.SetDistanceSquareTextActive);
+        measure.distanceUnitsTextCheckbox.onValueChanged.AddListener(measure.SetDistanceUnitTextActive);
+        measure.clearPersistentMeasurementsBtn.AddComponent<Image>();
+        measure.clearPersistentMeasurementsBtn.AddComponent<DrasavoButton>().onClick.AddListener(measure.RemoveAllMeasurement);
+        CoreViews.TextButton("Straight", measure.transform).onClick.AddListener(() => measure.SetMeasurement(0));
+        CoreViews.TextButton("Arc", measure.transform).onClick.AddListener(() => measure.SetMeasurement(1));
+        Show(measure);
+        widgets.measurementWidget.AddComponent<MeasurementWidget>().panel = measure;
+
+        PingMenu ping = Panel<PingMenu>(menu.t2LivePlayPing.objs[0].transform);
+        ping.standardPingBtn.onClick.AddListener(() => ping.SelectPing(0));
+        ping.alertPingBtn.onClick.AddListener(() => ping.SelectPing(1));
+        ping.questionPingBtn.onClick.AddListener(() => ping.SelectPing(2));
+        Show(ping);
+
+        // Live play: the player screen, with the player view box over the map.
+        PlayerMapPanel player = Panel<PlayerMapPanel>(menu.t2LivePlayPlayerScreen.objs[0].transform, "playerBox");
+        player.stopPlayerScreenBtn.AddComponent<Image>();
+        player.stopPlayerScreenBtn.AddComponent<DrasavoButton>().onClick.AddListener(player.StopPlayerScreen);
+        player.showMapProjectionBoxBtn.onClick.AddListener(player.TogglePlayerMapBoxVisible);
+        player.playerMapFrozen.onValueChanged.AddListener(player.SetPlayerMapFrozen);
+        player.playerMapHidden.onValueChanged.AddListener(player.SetPlayerMapHidden);
+        player.showOverlayMasterToggle.onValueChanged.AddListener(player.SetPlayerOverlayActive);
+        player.showOverlaySubToggle.onValueChanged.AddListener(player.SetPlayerOverlayActive);
+        player.linkToMapObjectMasterToggle.onValueChanged.AddListener(player.SetFollowLinkedObject);
+        player.linkToMapObjectSubToggle.onValueChanged.AddListener(player.SetFollowLinkedObject);
+        player.showFiltersMasterToggle.onValueChanged.AddListener(player.SetPlayerMapFilterEnabled);
+        player.showFiltersSubToggle.onValueChanged.AddListener(player.SetPlayerMapFilterEnabled);
+        player.playerMapOverlayVisibleForGM.onValueChanged.AddListener(player.SetOverlayVisibleForGM);
+        player.playerMapOverlayVisibleWhenMapLoading.onValueChanged.AddListener(player.SetOverlayVisibleWhenMapLoading);
+        player.playerMapOverlayTransparency.onValueChanged.AddListener(player.SetPlayerOverlayOpacity);
+        player.selectObjectToLinkBtn.onClick.AddListener(player.SelectObjectToFollow);
+        Options(player.playerMapFilterDropdown, "None", "Sepia", "Greyscale", "Night", "Blur").onValueChanged.AddListener(player.SetPlayerMapFilter);
+        player.playerMapFilterStrengthSlider.onValueChanged.AddListener(player.SetPlayerMapFilterStrength);
+        player.playerViewWidthInput.onEndEdit.AddListener(player.SetPlayerViewWidth);
+        Selector(player.playerMapBorderColor).onClick.AddListener(player.StartPlayerMapBoxBorderColourSelection);
+        player.mirrorDMViewToggle.onValueChanged.AddListener(player.SetLockToDMView);
+        player.simulatePlayerScreenToggle.onValueChanged.AddListener(player.SetSimulatePlayerScreen);
+        player.playerBox = PlayerBox(canvas).gameObject;
+        Show(player);
+
+        // Map tools: bookmarks, grid, time of day and rotation.
+        Transform bookmarkTab = menu.t2MapToolsBookmarks.objs[0].transform;
+        BookmarkPanel bookmarks = Panel<BookmarkPanel>(bookmarkTab);
+        Show(bookmarks);
+        foreach (string b in new[] { "AddBookmark", "SetStartPoint" })
+        {
+            DrasavoTextImageButton button = Control<DrasavoTextImageButton>(b, bookmarkTab);
+            AddMapBookmarkButton add = button.gameObject.AddComponent<AddMapBookmarkButton>();
+            button.onClick.AddListener(b == "AddBookmark" ? (UnityEngine.Events.UnityAction)add.AddBookmark : add.SetStartPoint);
+        }
+
+        MapGridSettingsPanel grid = Panel<MapGridSettingsPanel>(menu.t2MapToolsGrid.objs[0].transform);
+        grid.noGridBtn.onClick.AddListener(grid.SetGridDisabled);
+        grid.squareGridBtn.onClick.AddListener(() => grid.SetGridShape(0));
+        grid.hexGridBtn.onClick.AddListener(() => grid.SetGridShape(1));
+        grid.isoGridBtn.onClick.AddListener(() => grid.SetGridShape(2));
+        Options(grid.gridMarkingDropdown, "Full", "Half", "Dot").onValueChanged.AddListener(grid.SetGridMarkings);
+        Selector(grid.gridColourSelector).onClick.AddListener(grid.SelectGridColour);
+        grid.gridTransparencySlider.onValueChanged.AddListener(grid.SetGridTransparency);
+        grid.gridSnapPointsSlider.maxValue = 4f;
+        grid.gridSnapPointsSlider.onValueChanged.AddListener(grid.SetGridSnapPoints);
+        Show(grid);
+
+        TimeOfDayPanel time = Panel<TimeOfDayPanel>(menu.t2MapToolsTimeOfDay.objs[0].transform);
+        time.timeOfDaySlider.maxValue = 24f;
+        time.timeFadeSpeedSlider.maxValue = 24f;
+        time.shadowDirectionSlider.maxValue = 7f;
+        time.shadowDistanceSlider.maxValue = 10f;
+        time.shadowSizeSlider.maxValue = 3f;
+        Selector(time.customAmbienceColour).onClick.AddListener(time.StartSetCustomAmbienceColour);
+        Show(time);
+
+        MapRotationPanel rotation = Panel<MapRotationPanel>(menu.t2MapToolsMapRotation.objs[0].transform, "r");
+        rotation.r = RotateMap.instance;
+        rotation.mapRotationSlider.maxValue = 360f;
+        rotation.mapRotationSlider.onValueChanged.AddListener(rotation.SetMapRotation);
+        CoreViews.TextButton("ResetRotation", rotation.transform).onClick.AddListener(rotation.ResetMapRotation);
+        Show(rotation);
+
+        // Map building: light, shadow and blur brushes.
+        LightPlacementPanel place = Panel<LightPlacementPanel>(menu.t2MapBuildingLight.objs[0].transform);
+        Valued(place.lightRadiusInput, 100f);
+        Selector(place.lightColourSelector).onClick.AddListener(place.StartLightColourSelection);
+        place.lightRadiusInput.onValueChanged.AddListener(place.SetRadius);
+        place.lightFOVSlider.maxValue = 360f;
+        place.lightFOVSlider.onValueChanged.AddListener(place.SetFOV);
+        place.lightThroughFogToggle.onValueChanged.AddListener(place.SetThroughFog);
+        place.flickerToggle.onValueChanged.AddListener(place.SetLightFlickers);
+        place.blinkToggle.onValueChanged.AddListener(place.SetLightBlinks);
+        place.emitsDarknessToggle.onValueChanged.AddListener(place.SetEmitsDarkness);
+        place.lightIntensitySlider.onValueChanged.AddListener(place.SetLightIntensity);
+        Options(place.updateTypeDropdown, "Dynamic", "Static").onValueChanged.AddListener(place.SetUpdateType);
+        Options(place.lightQualityDropdown, "Very high", "High", "Medium", "Low", "Very low").onValueChanged.AddListener(place.SetQuality);
+        foreach (var preset in new[] { (place.candlePresetBtn, "candle"), (place.campfirePresetBtn, "campfire"), (place.lanternPresetBtn, "lantern"), (place.torchPresetBtn, "torch"), (place.lampPresetBtn, "lamp"), (place.genericPresetBtn, "light") })
+            preset.Item1.onClick.AddListener(() => place.LightPresets(preset.Item2));
+        CoreViews.TextButton("PlaceLight", place.transform).onClick.AddListener(place.SetLightPlacement);
+        Show(place);
+
+        ShadowPlacementPanel shadows = Panel<ShadowPlacementPanel>(menu.t2MapBuildingShadows.objs[0].transform);
+        shadows.shadowStrenthSlider.onValueChanged.AddListener(v => shadows.SetShadowStrength());
+        shadows.shadowWidthSlider.maxValue = 10f;
+        shadows.shadowWidthSlider.onValueChanged.AddListener(shadows.SetShadowWidth);
+        shadows.singleSidedToggle.onValueChanged.AddListener(shadows.SetSingleSided);
+        Show(shadows);
+
+        BlurPlacementPanel blurBrush = Panel<BlurPlacementPanel>(menu.t2MapBuildingBlur.objs[0].transform);
+        blurBrush.blurStrengthField.onValueChanged.AddListener(blurBrush.SetBlurStrength);
+        Show(blurBrush);
+
+        // Customize: the selection's light, video, animation, effects, blur, grid scaling and drop shadow.
+        LightingPanel lighting = Panel<LightingPanel>(menu.t2CustomizeLight.objs[0].transform);
+        Valued(lighting.lightRadiusInput, 100f);
+        Selector(lighting.lightColourSelector).onClick.AddListener(lighting.SetLightColour);
+        lighting.lightFOVSlider.maxValue = 360f;
+        lighting.lightDirectionSlider.maxValue = 360f;
+        Options(lighting.updateTypeDropdown, "Dynamic", "Static");
+        Options(lighting.lightQualityDropdown, "Very high", "High", "Medium", "Low", "Very low");
+        foreach (string preset in new[] { "candle", "campfire", "lantern", "torch", "lamp", "light" })
+            CoreViews.TextButton(preset, lighting.transform).onClick.AddListener(() => lighting.LightPresets(preset));
+        Show(lighting);
+
+        VideoPanel video = Panel<VideoPanel>(menu.t2CustomizeVideo.objs[0].transform);
+        video.videoPlaybackSpeed.maxValue = 4f;
+        video.videoDelayTime.maxValue = 60f;
+        video.videoVariance.maxValue = 60f;
+        CoreViews.TextButton("ResetVideo", video.transform).onClick.AddListener(video.ResetVideo);
+        Show(video);
+
+        AnimationPanel animation = Panel<AnimationPanel>(menu.t2CustomizeAnimation.objs[0].transform);
+        Valued(animation.animationFramerateInput, 60f);
+        animation.animationDelayTime.maxValue = 60f;
+        animation.animationVariance.maxValue = 60f;
+        Show(animation);
+
+        EffectsPanel effects = Panel<EffectsPanel>(menu.t2CustomizeEffects.objs[0].transform);
+        CoreViews.TextButton("AddEffect", effects.transform).onClick.AddListener(effects.OpenAddEffectPanel);
+        ArkenCheckbox all = Control<ArkenCheckbox>("AllEffects", effects.transform);
+        all.isOn = true;
+        all.onValueChanged.AddListener(effects.ToggleAllEffects);
+        CoreViews.TextButton("ClearEffects", effects.transform).onClick.AddListener(effects.ClearAllEffects);
+        Show(effects);
+
+        BlurPanel blur = Panel<BlurPanel>(menu.t2CustomizeBlur.objs[0].transform);
+        Show(blur);
+
+        GridScalingPanel scaling = Panel<GridScalingPanel>(menu.t2CustomizeGridScaling.objs[0].transform);
+        scaling.placingBtn.onClick.AddListener(scaling.SetPlacing);
+        scaling.resetBtn.AddComponent<Image>();
+        scaling.resetBtn.AddComponent<DrasavoButton>().onClick.AddListener(scaling.Reset);
+        scaling.confirmBtn.AddComponent<Image>();
+        scaling.confirmBtn.AddComponent<DrasavoButton>().onClick.AddListener(scaling.CalculateGridSize);
+        Show(scaling);
+
+        DropShadowPanel drop = Panel<DropShadowPanel>(menu.t2CustomizeShadows.objs[0].transform);
+        drop.sizeField.maxValue = 3f;
+        drop.distanceField.maxValue = 10f;
+        drop.directionField.maxValue = 7f;
+        Show(drop);
+
+        // Settings: widgets, status overlays, lighting and fog quality, map options.
+        Transform widgetTab = menu.t2SettingsWidget.objs[0].transform;
+        WidgetSettingsPanel strip = Panel<WidgetSettingsPanel>(widgetTab);
+        strip.showWidgetNamesToggle.onValueChanged.AddListener(strip.ToggleWidgetNames);
+        strip.widgetHeightSlider.onValueChanged.AddListener(widgets.SetHeight);
+        Show(strip);
+        foreach (string name in WidgetNames)
+        {
+            WidgetSettingsBlock block = Named<WidgetSettingsBlock>(widgetTab, name);
+            block.gameObject.AddComponent<DrasavoText>();
+            block.myWidgetName = name;
+            Selector(block.myColourSelector).onClick.AddListener(block.SetWidgetColourExternal);
+            CoreViews.TextButton("ResetColour", block.transform).onClick.AddListener(block.ResetWidgetColour);
+            Show(block);
+        }
+
+        foreach (string overlay in new[] { "Light", "Locked", "SuperLocked", "ContentLink", "Hidden", "Selection", "Animation", "Ambience", "WallPoints", "PolygonTilePoints", "Blocking", "BlockingDirection" })
+        {
+            MapOverlayOption option = Named<MapOverlayOption>(menu.t2SettingsIndicators.objs[0].transform, overlay);
+            option.myOverlay = overlay;
+            Options(option.selectedOption, "Off", "With Alt", "Always").onValueChanged.AddListener(option.OptionSelected);
+            Selector(option.iconColour).onClick.AddListener(option.SetOverlayColor);
+            if (overlay == "Ambience" || overlay == "Blocking")
+                Selector(option.icon2Colour).onClick.AddListener(option.SetAltOverlayColour);
+            else
+                option.icon2Colour = null;
+            Show(option);
+        }
+
+        LightingSettingsPanel lightingQuality = Panel<LightingSettingsPanel>(menu.t2SettingsLighting.objs[0].transform);
+        Options(lightingQuality.lightingQualityDropdown, "Low", "Medium", "High", "Very high");
+        Show(lightingQuality);
+
+        Transform mapSettings = menu.t2SettingsMap.objs[0].transform;
+        // Each numeric option a field whose end of editing calls its setter.
+        foreach (var option in new[] { ("AutosaveTimer", "SetAutosaveTimer"), ("CustomMoveAmount", "SetCustomMoveValue"), ("WASDMoveSpeed", "SetWASDMoveSpeed"), ("LinePlacementWidth", "SetDefaultLinePlacementWidth"), ("PingSize", "SetPingSize"), ("QuickMenuVisibleOptions", "SetQuickMenuVisibleOptions") })
+        {
+            Transform parent = option.Item1 == "AutosaveTimer" ? menu.t2SettingsAutosave.objs[0].transform : mapSettings;
+            TMP_InputField field = option.Item1 == "QuickMenuVisibleOptions" ? Control<DrasavoInputField>(option.Item1, parent) : Control<TMP_InputField>(option.Item1, parent);
+            field.gameObject.SetActive(false);
+            SetMapOptionFloat set = field.gameObject.AddComponent<SetMapOptionFloat>();
+            set.myOption = option.Item1;
+            field.onEndEdit.AddListener((UnityEngine.Events.UnityAction<string>)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<string>), set, option.Item2));
+            field.gameObject.SetActive(true);
+        }
+        DrasavoSlider upper = CoreViews.Slider("UpperLevelShadowStrength", mapSettings);
+        upper.gameObject.SetActive(false);
+        SetMapOptionFloat upperOption = upper.gameObject.AddComponent<SetMapOptionFloat>();
+        upperOption.myOption = "UpperLevelShadowStrength";
+        upper.onValueChanged.AddListener(upperOption.SetUpperShadowStrength);
+        upper.gameObject.SetActive(true);
+
+        // The painter link sits with the content packs it imports.
+        DPSPanel painter = Panel<DPSPanel>(menu.t2ContentPacks.objs[0].transform);
+        CoreViews.TextButton("FindDPS", painter.transform).onClick.AddListener(painter.FindDPSDirectory);
+        CoreViews.TextButton("UnlinkDPS", painter.transform).onClick.AddListener(painter.UnlinkDPS);
+        Show(painter);
+    }
+
+    /// <summary>
+    /// The player view box over the map (hidden until the player screen panel shows it): its
+    /// header drags it, its corner resizes it, its buttons link it to the GM view, set it to one
+    /// inch a square and open its bookmark menu.
+    /// </summary>
+    static PlayerMapBoxUI PlayerBox(Transform canvas)
+    {
+        PlayerMapBoxUI box = Panel<PlayerMapBoxUI>(canvas);
+        Trigger(box.header.gameObject, EventTriggerType.PointerDown, box.MouseDown);
+        Trigger(box.header.gameObject, EventTriggerType.PointerUp, box.MouseUp);
+        Trigger(box.resizer.gameObject, EventTriggerType.Drag, box.ResizeView);
+        Trigger(box.resizer.gameObject, EventTriggerType.PointerEnter, box.SetResizeCursorOn);
+        Trigger(box.resizer.gameObject, EventTriggerType.PointerExit, box.SetResizeCursorOff);
+        box.playerScreenLinkBtn.onClick.AddListener(box.TogglePlayerMapLinked);
+        CoreViews.TextButton("OneInch", box.transform).onClick.AddListener(box.ResetToOneInchSize);
+        CoreViews.TextButton("Bookmarks", box.transform).onClick.AddListener(box.BookmarkButtonSelected);
+        return box;
+    }
+
+    static void Trigger(GameObject g, EventTriggerType type, UnityEngine.Events.UnityAction action)
+    {
+        EventTrigger trigger = g.GetComponent<EventTrigger>() ?? g.AddComponent<EventTrigger>();
+        EventTrigger.Entry entry = new EventTrigger.Entry { eventID = type };
+        entry.callback.AddListener(e => action());
+        trigger.triggers.Add(entry);
+    }
+
+    /// <summary>
+    /// Each widget's own component on its slot, its buttons wired, each with a close button and
+    /// a button opening its full panel where it has one.
+    /// </summary>
+    static void Widgets(WidgetManager widgets, CartographerTierMenuActivation menu)
+    {
+        FogOfWarWidget fog = Controls(widgets.fogOfWarWidget.AddComponent<FogOfWarWidget>());
+        fog.toggleFogBtn.onClick.AddListener(fog.ToggleFog);
+        fog.fogVisionBtn.onClick.AddListener(fog.ToggleFogMode);
+        fog.brushFogBtn.onClick.AddListener(fog.PaintFog);
+        fog.eraseFogBtn.onClick.AddListener(fog.EraseFog);
+        fog.brushShapeCircleBtn.onClick.AddListener(() => fog.SetBrushShape(0));
+        fog.brushShapeSquareBtn.onClick.AddListener(() => fog.SetBrushShape(1));
+        fog.brushShapeBoxDragBtn.onClick.AddListener(() => fog.SetBrushShape(2));
+        fog.brushShapePolygonBtn.onClick.AddListener(() => fog.SetBrushShape(3));
+        fog.manualFogOptions.Add(fog.brushFogBtn.gameObject);
+        fog.manualFogOptions.Add(fog.eraseFogBtn.gameObject);
+        CoreViews.TextButton("Open", fog.transform).onClick.AddListener(fog.OpenFoWFullPanel);
+
+        BookmarksWidget bookmarks = Controls(widgets.bookmarksWidget.AddComponent<BookmarksWidget>());
+        CoreViews.TextButton("CreateBookmark", bookmarks.transform).onClick.AddListener(bookmarks.CreateBookmark);
+        bookmarks.bookmarksVisibleBtn.onClick.AddListener(bookmarks.ToggleBookmarkVisibility);
+        CoreViews.TextButton("SetStartPoint", bookmarks.transform).onClick.AddListener(bookmarks.SetStartPoint);
+        CoreViews.TextButton("Open", bookmarks.transform).onClick.AddListener(bookmarks.OpenFullBookmarkPanel);
+
+        PingWidget ping = Controls(widgets.pingWidget.AddComponent<PingWidget>());
+        ping.standardPingBtn.onClick.AddListener(() => ping.SelectPing(0));
+        ping.alertPingBtn.onClick.AddListener(() => ping.SelectPing(1));
+        ping.questionPingBtn.onClick.AddListener(() => ping.SelectPing(2));
+        CoreViews.TextButton("Open", ping.transform).onClick.AddListener(ping.OpenPingMenu);
+
+        OverlayWidget overlays = Controls(widgets.overlaysWidget.AddComponent<OverlayWidget>());
+        overlays.hiddenBtn.onClick.AddListener(overlays.ToggleHiddenOverlay);
+        overlays.lockedBtn.onClick.AddListener(overlays.ToggleLockedOverlay);
+        CoreViews.TextButton("Open", overlays.transform).onClick.AddListener(overlays.OpenOverlaysMenu);
+
+        PlayerOverlayWidget projection = Controls(widgets.playerOverlayWidget.AddComponent<PlayerOverlayWidget>());
+        projection.playerSplashBtn.onClick.AddListener(projection.TogglePlayerOverlay);
+        projection.playerFrozenBtn.onClick.AddListener(projection.TogglePlayerScreenFrozen);
+        projection.playerHiddenBtn.onClick.AddListener(projection.TogglePlayerScreenHidden);
+
+        MeasurementWidget measurement = widgets.measurementWidget.GetComponent<MeasurementWidget>();
+        for (int i = 0; i < 4; i++)
+        {
+            int choice = i;
+            CoreViews.TextButton("Measurement" + i, measurement.transform).onClick.AddListener(() => measurement.SelectMeasurement(choice));
+        }
+        CoreViews.TextButton("Open", measurement.transform).onClick.AddListener(measurement.OpenMeasurementMenu);
+
+        GridWidget grid = Controls(widgets.gridOptionsWidget.AddComponent<GridWidget>());
+        grid.noGridBtn.onClick.AddListener(grid.SetGridDisabled);
+        grid.squareGridBtn.onClick.AddListener(() => grid.SetGridShape(0));
+        grid.hexGridBtn.onClick.AddListener(() => grid.SetGridShape(1));
+        grid.isoGridBtn.onClick.AddListener(() => grid.SetGridShape(2));
+        CoreViews.TextButton("Open", grid.transform).onClick.AddListener(grid.OpenFullPanel);
+
+        Controls(widgets.zoomWidget.AddComponent<ZoomWidget>());
+
+        TimeOfDayWidget time = Controls(widgets.timeOfDayWidget.AddComponent<TimeOfDayWidget>());
+        time.morningBtn.onClick.AddListener(time.Morning);
+        time.noonBtn.onClick.AddListener(time.Noon);
+        time.eveningBtn.onClick.AddListener(time.Evening);
+        time.nightBtn.onClick.AddListener(time.Night);
+        CoreViews.TextButton("Open", time.transform).onClick.AddListener(time.OpenAmbientLightingPanel);
+
+        WidgetSettingsWidget settings = Controls(widgets.widgetSettingsWidget.AddComponent<WidgetSettingsWidget>());
+        CoreViews.TextButton("CloseButtons", settings.transform).onClick.AddListener(settings.ToggleCloseButtons);
+        foreach (string name in WidgetNames)
+        {
+            GameObject close = CoreViews.Node("Close", widgets.GetWidget(name).transform, typeof(Image), typeof(DrasavoButton), typeof(CloseWidgetButton));
+            close.GetComponent<CloseWidgetButton>().myWidget = name;
+            close.GetComponent<DrasavoButton>().onClick.AddListener(close.GetComponent<CloseWidgetButton>().CloseWidget);
+            close.SetActive(false);
+            settings.widgetCloseButtons.Add(close);
+        }
+    }
+
+    /// <summary>A panel object named after its class (or the given name) under parent, still inactive, its controls filled.</summary>
+    static T Panel<T>(Transform parent, params string[] skip) where T : Component
+    {
+        GameObject g = CoreViews.Node(typeof(T).Name, parent);
+        g.SetActive(false);
+        return Controls(g.AddComponent<T>(), skip);
+    }
+
+    static T Named<T>(Transform parent, string name) where T : Component
+    {
+        T panel = Panel<T>(parent);
+        panel.gameObject.name = name;
+        return panel;
+    }
+
+    static void Show(Component c)
+    {
+        c.gameObject.SetActive(true);
+    }
+
+    /// <summary>
+    /// Gives each public field of c's class that is unset a child named after it: a GameObject,
+    /// a transform, an empty list, or a control with its graphic (an input field that its class
+    /// reads through SliderUIValue gets one, over a slider of its own).
+    /// </summary>
+    static T Controls<T>(T c, params string[] skip) where T : Component
+    {
+        foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+        {
+            Type t = f.FieldType;
+            if (Array.IndexOf(skip, f.Name) >= 0 || f.GetValue(c) != null || t == typeof(string) || t == typeof(Sprite) || !(t.IsClass))
+                continue;
+            if (t == typeof(System.Collections.Generic.List<GameObject>))
+                f.SetValue(c, new System.Collections.Generic.List<GameObject>());
+            else if (t == typeof(GameObject))
+                f.SetValue(c, CoreViews.Node(f.Name, c.transform));
+            else if (t == typeof(Transform) || t == typeof(RectTransform))
+                f.SetValue(c, CoreViews.Node(f.Name, c.transform).transform);
+            else if (typeof(Component).IsAssignableFrom(t))
+                f.SetValue(c, Control(t, f.Name, c.transform));
+        }
+        return c;
+    }
+
+    static T Control<T>(string name, Transform parent) where T : Component
+    {
+        return (T)Control(typeof(T), name, parent);
+    }
+
+    static Component Control(Type t, string name, Transform parent)
+    {
+        if (typeof(ArkenDropdown).IsAssignableFrom(t))
+            return LibraryViews.Dropdown(name, parent);
+        if (t == typeof(DrasavoSlider))
+            return CoreViews.Slider(name, parent);
+        if (typeof(TextButton).IsAssignableFrom(t))
+        {
+            TextButton b = (TextButton)CoreViews.Node(name, parent, typeof(DrasavoText), t).GetComponent(t);
+            b.targetGraphic = b.textComponent = b.GetComponent<DrasavoText>();
+            if (b is DrasavoTextImageButton i)
+            {
+                i.extraImages = new System.Collections.Generic.List<Graphic>();
+                i.backgroundImages = new System.Collections.Generic.List<Graphic>();
+                i.otherImages = new System.Collections.Generic.List<Graphic>();
+            }
+            return b;
+        }
+        if (t == typeof(ArkenColourSelector))
+        {
+            GameObject g = CoreViews.Node(name, parent, typeof(Image), typeof(DrasavoImageButton), typeof(ArkenColourSelector));
+            g.GetComponent<DrasavoImageButton>().targetGraphic = g.GetComponent<Image>();
+            return g.GetComponent<ArkenColourSelector>();
+        }
+        if (typeof(Selectable).IsAssignableFrom(t))
+        {
+            Selectable s = (Selectable)CoreViews.Node(name, parent, typeof(Image), t).GetComponent(t);
+            s.targetGraphic = s.GetComponent<Image>();
+            if (s is TMP_InputField field)
+            {
+                field.textComponent = CoreViews.Text(s.gameObject);
+            }
+            return s;
+        }
+        return CoreViews.Node(name, parent, t).GetComponent(t);
+    }
+
+    /// <summary>A field its panel sets through SliderUIValue, over a slider of its own.</summary>
+    static void Valued(TMP_InputField field, float max)
+    {
+        DrasavoSlider slider = CoreViews.Slider("Slider", field.transform);
+        slider.maxValue = max;
+        field.gameObject.AddComponent<SliderUIValue>().mySlider = slider;
+    }
+
+    static DrasavoImageButton Selector(ArkenColourSelector selector)
+    {
+        return selector.GetComponent<DrasavoImageButton>();
+    }
+
+    static T Options<T>(T dropdown, params string[] options) where T : TMP_Dropdown
+    {
+        foreach (string option in options)
+            dropdown.options.Add(new TMP_Dropdown.OptionData(option));
+        return dropdown;
     }
 
     static GameObject Measurement<T>(string name) where T : MeasurementTool

@@ -31,15 +31,14 @@ public class RotateMap : MonoBehaviour
         {
             CameraManagement.GetCamera(CameraManagement.Cameras.Main).transform.eulerAngles += new Vector3(0, 0, 30 * Time.deltaTime);
             CameraManagement.GetCamera(CameraManagement.Cameras.Player).transform.eulerAngles += new Vector3(0, 0, 30 * Time.deltaTime);
-            // The map stores the camera's own angle here, but SetMapRotation stores the value
-            // before negation, so the two paths use opposite sign conventions.
-            MapManagerUpgrade.CurrentMap.SetMapRotation(CameraManagement.GetCamera(CameraManagement.Cameras.Main).transform.eulerAngles.z);
+            // The map stores the negated camera angle, as SetMapRotation does.
+            MapManagerUpgrade.CurrentMap.SetMapRotation(-CameraManagement.GetCamera(CameraManagement.Cameras.Main).transform.eulerAngles.z);
         }
         else if(command == "Rotate Map Clockwise")
         {
             CameraManagement.GetCamera(CameraManagement.Cameras.Main).transform.eulerAngles += new Vector3(0, 0, -30 * Time.deltaTime);
             CameraManagement.GetCamera(CameraManagement.Cameras.Player).transform.eulerAngles += new Vector3(0, 0, -30 * Time.deltaTime);
-            MapManagerUpgrade.CurrentMap.SetMapRotation(CameraManagement.GetCamera(CameraManagement.Cameras.Main).transform.eulerAngles.z);
+            MapManagerUpgrade.CurrentMap.SetMapRotation(-CameraManagement.GetCamera(CameraManagement.Cameras.Main).transform.eulerAngles.z);
         }
     }
 
