@@ -520,7 +520,13 @@ public static class MapsToolsViews
     /// </summary>
     static void Widgets(WidgetManager widgets, CartographerTierMenuActivation menu)
     {
-        FogOfWarWidget fog = Controls(widgets.fogOfWarWidget.AddComponent<FogOfWarWidget>());
+        FogOfWarWidget fog = widgets.fogOfWarWidget.AddComponent<FogOfWarWidget>();
+        // The mode button shows the mode's sprite.
+        fog.fogVisionBtn = CoreViews.Node("fogVisionBtn", fog.transform, typeof(DrasavoUIImage), typeof(DrasavoButton)).GetComponent<DrasavoButton>();
+        fog.fogVisionBtn.targetGraphic = fog.fogVisionBtn.GetComponent<DrasavoUIImage>();
+        fog.dynamicFogModeSprite = Resources.Load<Sprite>("Sprites/FogModeDynamic");
+        fog.manualFogModeSprite = Resources.Load<Sprite>("Sprites/FogModeManual");
+        Controls(fog);
         fog.toggleFogBtn.onClick.AddListener(fog.ToggleFog);
         fog.fogVisionBtn.onClick.AddListener(fog.ToggleFogMode);
         fog.brushFogBtn.onClick.AddListener(fog.PaintFog);

@@ -91,6 +91,9 @@ namespace Tests.Arken.Core
             SceneManager.LoadScene("PreScene");
             RunUntilScene("MainMenu2", 3000);
             EngineHost.RunFrame();
+            // The main scene opens a blank "New Map" at start; its load ends with no unsaved changes.
+            for (int i = 0; i < 600 && (MapManagerUpgrade.CurrentMap?.Name != "New Map" || MapManagerUpgrade.CurrentMap.UnsavedChanges); i++)
+                EngineHost.RunFrame();
         }
     }
 }
