@@ -29,7 +29,10 @@ public static class MapsToolsViews
         Resources.Register("Prefabs/UI/Prompts/BookmarkCreationPrompt", () =>
         {
             GameObject g = CoreViews.Node("BookmarkCreationPrompt", null, typeof(BookmarkCreationPrompt));
-            Fill(g, g.GetComponent<BookmarkCreationPrompt>(), "confirmButton", "bookmarkNameInput", "bookmarkDescriptionInput");
+            BookmarkCreationPrompt p = g.GetComponent<BookmarkCreationPrompt>();
+            Fill(g, p, "bookmarkNameInput", "bookmarkDescriptionInput");
+            p.confirmButton = CoreViews.TextButton("confirmButton", g.transform);
+            p.confirmButton.onClick.AddListener(p.AnswerPrompt);
             return g;
         });
         Resources.Register("Prefabs/Map/MapBookmarkButton", () =>
@@ -42,6 +45,11 @@ public static class MapsToolsViews
             b.myText.extraImages = new System.Collections.Generic.List<Graphic>();
             b.myText.backgroundImages = new System.Collections.Generic.List<Graphic>();
             b.myText.otherImages = new System.Collections.Generic.List<Graphic>();
+            // The row's name goes to the bookmark; its delete and edit buttons do as named.
+            b.myText.onClick.AddListener(b.GoToBookmark);
+            b.deleteButton.AddComponent<Image>();
+            b.deleteButton.AddComponent<DrasavoButton>().onClick.AddListener(b.DeleteBookmark);
+            CoreViews.TextButton("Edit", g.transform).onClick.AddListener(b.EditBookmark);
             return g;
         });
         Resources.Register("Prefabs/Map/MapBookmarkIconIndicator", () =>
@@ -342,7 +350,7 @@ public static class MapsToolsViews
         Show(time);
 
         MapRotationPanel rotation = Panel<MapRotationPanel>(menu.t2MapToolsMapRotation.objs[0].transform, "r");
-        rotation.r = RotateMap.instance;
+        rotation.r = UnityEngine.Object.FindObjectOfType<RotateMap>();
         rotation.mapRotationSlider.maxValue = 360f;
         rotation.mapRotationSlider.onValueChanged.AddListener(rotation.SetMapRotation);
         CoreViews.TextButton("ResetRotation", rotation.transform).onClick.AddListener(rotation.ResetMapRotation);
@@ -728,7 +736,7 @@ public static class MapsToolsViews
 
     /// <summary>
     /// Sets each named field of c to a new child named after it: a GameObject, a transform, or the
-    /// component the field's type names.
+    /// control (with its graphic) or component the field's type names.
     /// </summary>
     static void Fill(GameObject g, Component c, params string[] fields)
     {
@@ -736,10 +744,9 @@ public static class MapsToolsViews
         {
             FieldInfo field = c.GetType().GetField(f, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
             Type t = field.FieldType;
-            GameObject child = CoreViews.Node(f, g.transform);
-            object value = t == typeof(GameObject) ? child
-                : t == typeof(Transform) || t == typeof(RectTransform) ? (object)child.transform
-                : child.AddComponent(t);
+            object value = t == typeof(GameObject) ? CoreViews.Node(f, g.transform)
+                : t == typeof(Transform) || t == typeof(RectTransform) ? (object)CoreViews.Node(f, g.transform).transform
+                : Control(t, f, g.transform);
             field.SetValue(c, value);
         }
     }

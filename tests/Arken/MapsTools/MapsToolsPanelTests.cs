@@ -18,6 +18,17 @@ namespace Tests.Arken.MapsTools
             catch { Dispose(); throw; }
         }
 
+        /// <summary>maps-tools-52: at start a blank "New Map" is written from the new-map defaults in config (time of day in hours) and opened, its settings in force.</summary>
+        [Fact]
+        public void BlankMapIsWrittenAndOpenedAtStart()
+        {
+            Assert.True(System.IO.File.Exists(FilePathLocation.ReturnMapBasePath("", "") + "New Map.rwmap"));
+            Assert.True(System.IO.File.Exists(FilePathLocation.ReturnMapBasePath("", "") + "New Map.rwmeta"));
+            Assert.Equal("New Map", MapManagerUpgrade.CurrentMap.Name);
+            Assert.Equal(0.5f, AmbientLight.timeOfDay, 3);
+            Assert.False(MapManagerUpgrade.CurrentMap.UnsavedChanges);
+        }
+
         static FoW.FogOfWar Fog(CameraManagement.Cameras c) => CameraManagement.GetCamera(c).GetComponent<FoW.FogOfWar>();
 
         static readonly Vector3 Somewhere = new Vector3(30f, -12f, 0f);
@@ -489,6 +500,8 @@ namespace Tests.Arken.MapsTools
         /// <summary>Opens a side menu panel by its menu hotkey and returns its (now active) panel.</summary>
         public static T Open<T>(string menu) where T : Component
         {
+            // Menus a selection asks for open a frame later; those come first.
+            EngineHost.RunFrames(2);
             InputManager.ExternalHotkeyPress(menu);
             EngineHost.RunFrames(2);
             T panel = Object.FindObjectOfType<T>();

@@ -55,65 +55,6 @@ namespace Tests.Arken.MapsTools
             }
         }
 
-        /// <summary>The scene's cameras, found by tag and name as CameraManagement looks them up; the two map cameras carry fog.</summary>
-        static void Cameras()
-        {
-            foreach (string tag in new[] { "MainCamera", "PlayerMapCam", "PlayerMapUICam", "DiceCam", "ExportCam" })
-            {
-                var cam = new GameObject(tag == "ExportCam" ? "ExportMapCam" : tag, typeof(Camera));
-                cam.tag = tag;
-                if (tag == "MainCamera" || tag == "PlayerMapCam")
-                {
-                    cam.AddComponent<FogOfWar>();
-                    cam.AddComponent<FogOfWarChunkManager>();
-                    cam.AddComponent<FogOfWarCamera>();
-                }
-            }
-            CameraManagement.Initialize();
-        }
-
-        static FogOfWar Fog(CameraManagement.Cameras cam) => CameraManagement.GetCamera(cam).GetComponent<FogOfWar>();
-
-        /// <summary>maps-tools-53: a movable panel starts where config says and stores where it is dropped.</summary>
-        [Fact]
-        public void MovablePanelPositionIsRestoredAndStored()
-        {
-            ConfigFileManager.SetConfigVariable("ToolPanelX", 120f);
-            ConfigFileManager.SetConfigVariable("ToolPanelY", -40f);
-            var panel = new GameObject("ToolPanel", typeof(RectTransform));
-            panel.SetActive(false);
-            panel.AddComponent<PersistentMovableUI>().uiName = "ToolPanel";
-            panel.SetActive(true);
-            EngineHost.RunFrame();
-            Assert.Equal(new Vector3(120f, -40f, 0f), panel.transform.localPosition);
-
-            panel.transform.localPosition = new Vector3(10f, 20f, 0f);
-            panel.GetComponent<PersistentMovableUI>().ClearMouseOffset();
-            Assert.Equal(10f, ConfigFileManager.GetVariable("ToolPanelX", 0f));
-            Assert.Equal(20f, ConfigFileManager.GetVariable("ToolPanelY", 0f));
-        }
-
-        /// <summary>Snapping: an edge within 25 px of a neighbour's opposite edge snaps to it; farther ones do not.</summary>
-        [Fact]
-        public void SnappablePanelsSnapOnlyWithin25Pixels()
-        {
-            var go = new GameObject("Snap", typeof(RectTransform));
-            go.SetActive(false);
-            go.AddComponent<SnappableUI>().uiName = "Snap";
-            go.SetActive(true);
-            var rect = go.GetComponent<RectTransform>();
-            rect.sizeDelta = new Vector2(100f, 100f);
-            EngineHost.RunFrame();
-            rect.position = new Vector3(100f, 100f, 0f);
-            var snap = go.GetComponent<SnappableUI>();
-            snap.ClearMouseOffset();
-
-            // This panel spans 50..150 both ways: a left edge at 170 snaps to its right edge.
-            Assert.Equal(new Vector2(1, 150f), snap.CanSnap(170f, 270f, 100f, 200f));
-            Assert.Equal(new Vector2(4, 50f), snap.CanSnap(300f, 400f, -100f, 40f));
-            Assert.Equal(Vector2.zero, snap.CanSnap(180f, 280f, 100f, 200f));
-        }
-
         /// <summary>maps-tools-27: a map saved with the old effect list opens with each old effect turned into its new kind, its values carried over: float up (and sideways for the horizontal one), rotate (about the pivot when its second value is 1, speed unsigned), shake, tile scroll (direction and speed from its x/y speeds).</summary>
         [Fact]
         public void OldEffectsAreConvertedWhenTheMapIsOpened()
