@@ -142,7 +142,8 @@ public static class MapsToolsViews
     /// The map tools' managers in the main scene, each setting the static instance the Toolkit
     /// reaches: camera movement with the grid (one object, as GridManagement finds MapMovement
     /// beside it), rotation, the animation stepper, the video thumbnailer, the ambient light, the
-    /// status overlays and the widget strip with one tinted widget per slot.
+    /// status overlays, the fog brush, the blank map at start, the tools' panels under the side
+    /// menu's tabs (built by MapsModelViews) and the widget strip with each widget on its slot.
     /// </summary>
     public static void AddToMainScene(Transform canvas)
     {
@@ -198,7 +199,7 @@ public static class MapsToolsViews
         CartographerTierMenuActivation menu = UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>();
         WidgetManager widgets = WidgetStrip(canvas);
         SidePanels(menu, widgets, canvas);
-        Widgets(widgets, menu);
+        Widgets(widgets);
     }
 
     /// <summary>
@@ -526,7 +527,7 @@ public static class MapsToolsViews
     /// Each widget's own component on its slot, its buttons wired, each with a close button and
     /// a button opening its full panel where it has one.
     /// </summary>
-    static void Widgets(WidgetManager widgets, CartographerTierMenuActivation menu)
+    static void Widgets(WidgetManager widgets)
     {
         FogOfWarWidget fog = widgets.fogOfWarWidget.AddComponent<FogOfWarWidget>();
         // The mode button shows the mode's sprite.

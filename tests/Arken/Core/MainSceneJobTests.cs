@@ -128,14 +128,15 @@ namespace Tests.Arken.Core
             var label = new GameObject("Label", typeof(RectTransform)).AddComponent<TooltipTextObject>();
             label.highlightText = "Line one\\nLine two";
             label.MouseStartHover();
-            var box = Object.FindObjectOfType<TooltipText>();
+            // (A box the start left under the resting pointer may be open too.)
+            var box = System.Array.Find(Object.FindObjectsOfType<TooltipText>(), t => t.myText.text == "Line one\nLine two");
             Assert.Same(CanvasManager.PopupCanvas, box.transform.parent);
             Assert.Equal("Line one\nLine two", box.myText.text);
             Assert.Equal(new Vector2(0f, 0.75f), box.GetComponent<RectTransform>().pivot);
 
             ExecuteEvents.Execute(label.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerExitHandler);
             EngineHost.RunFrame();
-            Assert.Null(Object.FindObjectOfType<TooltipText>());
+            Assert.True(box == null);
         }
 
         /// <summary>core-8: an opened window gets a taskbar button; selecting the front window minimises it, again restores it.</summary>

@@ -109,7 +109,8 @@ namespace Tests.Arken.MapsModel
             WindowManager.OpenWindow("Map Browser", "map browser");
             GameObject window = WindowManager.WindowObjectForName("Map Browser", "map browser");
             EngineHost.RunFrames(3);
-            DrasavoFileButton file = Assert.Single(window.GetComponentsInChildren<DrasavoFileButton>());
+            // The blank "New Map" the start writes is listed beside it.
+            DrasavoFileButton file = Assert.Single(window.GetComponentsInChildren<DrasavoFileButton>(), b => b.GetComponent<TextButton>().Text != "New Map");
             Click(file.gameObject);
             MapBrowserPanel details = window.GetComponentInChildren<MapBrowserPanel>();
             Assert.Equal("Crypt", details.mapNameText.Text);

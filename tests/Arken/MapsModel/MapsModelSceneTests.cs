@@ -34,7 +34,8 @@ namespace Tests.Arken.MapsModel
             MapObjectUpgrade crate = PlacedCrate(); // on a blank map
             ArkenMapUpgrade blank = MapManagerUpgrade.CurrentMap;
             Assert.Equal("", blank.Name);
-            Assert.Empty(Directory.GetFiles(FilePathLocation.ReturnMapBasePath(), "*.rwmap"));
+            // Only the blank "New Map" the start writes is on disk.
+            Assert.Empty(System.Array.FindAll(Directory.GetFiles(FilePathLocation.ReturnMapBasePath(), "*.rwmap"), f => Path.GetFileName(f) != "New Map.rwmap"));
 
             PressKey(KeyCode.Escape);
             MapManagerUpgrade.instance.NewMapPublic();
@@ -334,7 +335,7 @@ namespace Tests.Arken.MapsModel
 
             Assert.Null(MapManagerUpgrade.CurrentMap);
             Assert.Empty(Object.FindObjectsOfType<MapObjectUpgrade>());
-            Assert.Empty(Directory.GetFiles(FilePathLocation.ReturnMapBasePath(), "*.rwmap", SearchOption.AllDirectories));
+            Assert.Empty(System.Array.FindAll(Directory.GetFiles(FilePathLocation.ReturnMapBasePath(), "*.rwmap", SearchOption.AllDirectories), f => Path.GetFileName(f) != "New Map.rwmap"));
         }
 
         /// <summary>Saves the open unnamed map under a name, answering the name prompt; returns its meta's path.</summary>

@@ -39,7 +39,7 @@ namespace Tests.Arken.Notes
 
             TaskbarSearch.instance.SetSearchText("Gob");
             EngineHost.RunFrames(10);
-            DrasavoBaseMetaViewer found = Assert.Single(TaskbarSearch.instance.contentHolder.GetComponentsInChildren<DrasavoBaseMetaViewer>());
+            DrasavoBaseMetaViewer found = Assert.Single(TaskbarSearch.instance.contentHolder.GetComponentsInChildren<DrasavoBaseMetaViewer>(), v => v.GetComponent<DrasavoTextImageButton>().Text != "New Map");
             Assert.Equal("Goblin", found.GetComponent<DrasavoTextImageButton>().Text);
         }
 
@@ -180,7 +180,7 @@ namespace Tests.Arken.Notes
 
             DrasavoIndex.SaveIndex(new System.Collections.Generic.List<ArkenIndexItem> { new ArkenIndexItem(notes + "Gone.rwmeta", "", "") });
             Rebuild(() => IndexFunctionsManager.instance.FullIndexRebuild());
-            Assert.Equal("Lighthouse.rwmeta", Assert.Single(DrasavoIndex.Index).FileName);
+            Assert.Equal("Lighthouse.rwmeta", Assert.Single(DrasavoIndex.Index, i => i.FileName != "New Map.rwmeta").FileName);
 
             DrasavoIndex.SaveIndex(new System.Collections.Generic.List<ArkenIndexItem> { new ArkenIndexItem(notes + "Gone.rwmeta", "", ""), new ArkenIndexItem(notes + "Deep/Old.rwmeta", "", "") });
             Rebuild(() => IndexFunctionsManager.instance.PartialIndexRebuild("", "", "Encyclopedia/Notes", false));
@@ -321,7 +321,7 @@ namespace Tests.Arken.Notes
                 EngineHost.RunFrame();
             }
 
-            Assert.Equal("Quay.rwmeta", Assert.Single(DrasavoIndex.Index).FileName);
+            Assert.Equal("Quay.rwmeta", Assert.Single(DrasavoIndex.Index, i => i.FileName != "New Map.rwmeta").FileName);
         }
     }
 }
