@@ -91,7 +91,8 @@ namespace Tests.Arken.MapsModel
             ClickIn(Menu.t1Maps, "MapBrowser");
             GameObject window = WindowManager.WindowObjectForName("Map Browser", "map browser");
             EngineHost.RunFrames(3);
-            DrasavoFileButton file = Assert.Single(window.GetComponentsInChildren<DrasavoFileButton>());
+            // The blank "New Map" the start writes is listed beside it.
+            DrasavoFileButton file = Assert.Single(window.GetComponentsInChildren<DrasavoFileButton>(), b => b.GetComponent<TextButton>().Text != "New Map");
             Click(file.gameObject);
             MapBrowserPanel details = window.GetComponentInChildren<MapBrowserPanel>();
             Assert.Equal("Crypt", details.mapNameText.Text);

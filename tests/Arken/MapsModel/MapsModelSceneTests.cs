@@ -37,7 +37,8 @@ namespace Tests.Arken.MapsModel
             MapObjectUpgrade crate = PlacedCrate(); // on a blank map
             ArkenMapUpgrade blank = MapManagerUpgrade.CurrentMap;
             Assert.Equal("", blank.Name);
-            Assert.Empty(Directory.GetFiles(FilePathLocation.ReturnMapBasePath(), "*.rwmap"));
+            // Only the blank "New Map" the start writes is on disk.
+            Assert.Empty(System.Array.FindAll(Directory.GetFiles(FilePathLocation.ReturnMapBasePath(), "*.rwmap"), f => Path.GetFileName(f) != "New Map.rwmap"));
 
             PressKey(KeyCode.Escape);
             ClickIn(Menu.t1Maps, "BlankMap");
@@ -342,7 +343,7 @@ namespace Tests.Arken.MapsModel
 
             Assert.Null(MapManagerUpgrade.CurrentMap);
             Assert.Empty(Object.FindObjectsOfType<MapObjectUpgrade>());
-            Assert.Empty(Directory.GetFiles(FilePathLocation.ReturnMapBasePath(), "*.rwmap", SearchOption.AllDirectories));
+            Assert.Empty(System.Array.FindAll(Directory.GetFiles(FilePathLocation.ReturnMapBasePath(), "*.rwmap", SearchOption.AllDirectories), f => Path.GetFileName(f) != "New Map.rwmap"));
         }
 
         /// <summary>maps-model-3/2/6: an unnamed map saved with the Maps tab's save button asks for a name and writes .rwmap and .rwmeta (with a thumbnail) to the map folder; unloaded and opened again from the map browser, its object is built where it was.</summary>

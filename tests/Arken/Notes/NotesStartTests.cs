@@ -102,7 +102,7 @@ namespace Tests.Arken.Notes
 
             TaskbarSearch.instance.searchField.text = "Gob";
             EngineHost.RunFrames(10);
-            DrasavoBaseMetaViewer found = Assert.Single(TaskbarSearch.instance.contentHolder.GetComponentsInChildren<DrasavoBaseMetaViewer>());
+            DrasavoBaseMetaViewer found = Assert.Single(TaskbarSearch.instance.contentHolder.GetComponentsInChildren<DrasavoBaseMetaViewer>(), v => v.GetComponent<DrasavoTextImageButton>().Text != "New Map");
             Assert.Equal("Goblin", found.GetComponent<DrasavoTextImageButton>().Text);
         }
 
@@ -266,7 +266,7 @@ namespace Tests.Arken.Notes
             InputManager.ExternalHotkeyPress("Menu - Content - Index");
             EngineHost.RunFrame();
             Rebuild(() => Click(Object.FindObjectOfType<ContentIndexPanel>().transform.Find("RebuildButton").gameObject));
-            Assert.Equal("Lighthouse.rwmeta", Assert.Single(DrasavoIndex.Index).FileName);
+            Assert.Equal("Lighthouse.rwmeta", Assert.Single(DrasavoIndex.Index, i => i.FileName != "New Map.rwmeta").FileName);
 
             DrasavoIndex.SaveIndex(new System.Collections.Generic.List<ArkenIndexItem> { new ArkenIndexItem(notes + "Gone.rwmeta", "", ""), new ArkenIndexItem(notes + "Deep/Old.rwmeta", "", "") });
             Rebuild(() => IndexFunctionsManager.instance.PartialIndexRebuild("", "", "Encyclopedia/Notes", false));
@@ -406,7 +406,7 @@ namespace Tests.Arken.Notes
                 EngineHost.RunFrame();
             }
 
-            Assert.Equal("Quay.rwmeta", Assert.Single(DrasavoIndex.Index).FileName);
+            Assert.Equal("Quay.rwmeta", Assert.Single(DrasavoIndex.Index, i => i.FileName != "New Map.rwmeta").FileName);
         }
     }
 }
