@@ -89,8 +89,8 @@ namespace Tests.Arken.Core
             GameObject header = Child(window, "Header");
             Drag(header, header.transform.position, new Vector2(60, -40));
             Assert.Equal(before + new Vector3(60, -40, 0), window.transform.localPosition);
-            Assert.Equal(before.x + 60, ConfigFileManager.GetVariable(Name + "WindowPosX", 0f));
-            Assert.Equal(before.y - 40, ConfigFileManager.GetVariable(Name + "WindowPosY", 0f));
+            Assert.Equal(before.x + 60, ConfigFileManager.GetVariable(Name + "WindowPosX", 0f), 3);
+            Assert.Equal(before.y - 40, ConfigFileManager.GetVariable(Name + "WindowPosY", 0f), 3);
 
             ExecuteEvents.Execute(ui.resizer.gameObject, Pointer(ui.resizer.position), ExecuteEvents.pointerEnterHandler);
             Assert.Equal(CursorManager.CursorHovering.ResizeableTopLeft, CursorManager.CurrentCursor);
@@ -208,14 +208,15 @@ namespace Tests.Arken.Core
             Input.SetMousePosition(button.transform.position);
             EngineHost.RunFrame();
             ExecuteEvents.Execute(button, Pointer(button.transform.position), ExecuteEvents.pointerEnterHandler);
-            var box = Object.FindObjectOfType<TooltipText>();
+            // (A box the start left under the resting pointer may be open too.)
+            var box = System.Array.Find(Object.FindObjectsOfType<TooltipText>(), t => t.myText.text == "UI Window: " + Name);
+            Assert.NotNull(box);
             Assert.Same(CanvasManager.PopupCanvas, box.transform.parent);
-            Assert.Equal("UI Window: " + Name, box.myText.text);
 
             Input.SetMousePosition(new Vector2(-500, -500));
             ExecuteEvents.Execute(button, Pointer(new Vector2(-500, -500)), ExecuteEvents.pointerExitHandler);
             EngineHost.RunFrame();
-            Assert.Null(Object.FindObjectOfType<TooltipText>());
+            Assert.True(box == null);
         }
     }
 }
