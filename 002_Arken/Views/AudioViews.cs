@@ -382,9 +382,15 @@ public static class AudioViews
         mute.mixer = mixer;
         mute.mixerVar = "AmbientVolume";
         mute.GetComponent<DrasavoButton>().onClick.AddListener(mute.MuteAmbientMixerToggle);
-        GameObject speaker = CoreViews.Node("GlobalMute", mixerPanel.transform);
+        // The speaker opens the mixer (the volume panel) while hovered or on its hotkey.
+        GameObject speaker = CoreViews.Node("GlobalMute", audio);
         speaker.AddComponent<DrasavoUIImage>();
         speaker.AddComponent<ToggleGlobalMute>().volumeSlider = master;
+        HoverActivation hover = speaker.AddComponent<HoverActivation>();
+        hover.g = mixerPanel;
+        hover.hoverOpenHotkey = "Open volume panel";
+        hover.otherHovers = new System.Collections.Generic.List<HoverActivation>();
+        hover.dropdownsInHover = new System.Collections.Generic.List<DrasavoDropdown>();
 
         // The live mix: a row per active preset, the play/stop/clear-all buttons, the play-all toggle and its light.
         GameObject mix = CoreViews.Node("ActiveAmbiences", audio);
@@ -535,6 +541,17 @@ public static class AudioViews
         token.syrinscapeTokenStatus = Child<DrasavoText>(syrinscape, "TokenStatus");
         token.syrinscapePlayerStatus = Child<DrasavoText>(syrinscape, "PlayerStatus");
         token.readyTextObj = CoreViews.Node("Ready", syrinscape.transform, typeof(DrasavoText));
+    }
+
+    /// <summary>
+    /// The Launcher's Settings - Audio page: the UI and music volume sliders (AudioSettingsPanel reads their stored values
+    /// as it starts, then listens to them).
+    /// </summary>
+    public static void LauncherSettings(Transform page)
+    {
+        AudioSettingsPanel panel = CoreViews.Node("AudioSettings", page).AddComponent<AudioSettingsPanel>();
+        panel.UIVolumeSlider = CoreViews.Slider("UIVolume", panel.transform);
+        panel.musicVolumeSlider = CoreViews.Slider("MusicVolume", panel.transform);
     }
 
     /// <summary>

@@ -357,6 +357,7 @@ public static class LauncherScenes
         DataLoggingPanel dataLogging = Panel(pages["t2SettingsInstallation"], "DataLoggingPanel").AddComponent<DataLoggingPanel>();
         dataLogging.optInToggle = Child<Toggle>(dataLogging.gameObject, "OptIn");
         CoreViews.TextButton("Apply", dataLogging.transform).onClick.AddListener(dataLogging.Apply);
+        AudioViews.LauncherSettings(pages["t2SettingsAudio"].transform);
         // The update-all badge: the count of updates found, its button updating them all, and a fresh check.
         UpdateAll updateAll = Panel(main, "UpdateAll").AddComponent<UpdateAll>();
         updateAll.updateButton = Child<DrasavoUIImage>(updateAll.gameObject, "UpdateAllButton");
