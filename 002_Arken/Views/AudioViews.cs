@@ -115,6 +115,14 @@ public static class AudioViews
             g.AddComponent<StandaloneSFXPanel>().panel = palette;
             return g;
         });
+        // The Ambience window (its hotkey's WINDOW|Ambience; its mix rows clean up when it closes): the live mix.
+        Resources.Register("Prefabs/UI/Windows/Ambience", () =>
+        {
+            GameObject g = CoreViews.Window("Ambience", "ambience");
+            g.SetActive(false);
+            Mix(g.transform);
+            return g;
+        });
         // A track's timing: its interval, how many times it plays, and the interval's unit.
         Resources.Register("Prefabs/UI/Windows/Ambience Timing", () =>
         {
@@ -392,15 +400,7 @@ public static class AudioViews
         hover.otherHovers = new System.Collections.Generic.List<HoverActivation>();
         hover.dropdownsInHover = new System.Collections.Generic.List<DrasavoDropdown>();
 
-        // The live mix: a row per active preset, the play/stop/clear-all buttons, the play-all toggle and its light.
-        GameObject mix = CoreViews.Node("ActiveAmbiences", audio);
-        ActiveAmbiencesPanel mixPanel = mix.AddComponent<ActiveAmbiencesPanel>();
-        mixPanel.holder = CoreViews.Node("Holder", mix.transform, typeof(VerticalLayoutGroup)).transform;
-        CoreViews.TextButton("PlayAll", mix.transform).onClick.AddListener(mixPanel.PlayAllAmbiences);
-        CoreViews.TextButton("StopAll", mix.transform).onClick.AddListener(mixPanel.StopAllAmbiences);
-        CoreViews.TextButton("ClearAll", mix.transform).onClick.AddListener(mixPanel.ClearAllAmbiences);
-        Checkbox("PlayAllToggle", mix.transform, mix.AddComponent<AmbienceControls>().SetPlayAll);
-        CoreViews.Node("Playing", mix.transform, typeof(DrasavoUIRawImage), typeof(HighlightWhenAmbiencePlaying));
+        Mix(audio);
 
         PlaylistPanel playlist = Panel<PlaylistPanel>(audio);
         playlist.holder = Child<RectTransform>(playlist.gameObject, "Holder");
@@ -476,6 +476,19 @@ public static class AudioViews
 
         SettingsPanel(cartographer.t2SettingsAudio.objs[0].transform);
         CustomiseAmbience(cartographer.t2CustomizeAmbience.objs[0].transform);
+    }
+
+    /// <summary>The live mix: a row per active preset, the play/stop/clear-all buttons, the play-all toggle and its light.</summary>
+    static void Mix(Transform parent)
+    {
+        GameObject mix = CoreViews.Node("ActiveAmbiences", parent);
+        ActiveAmbiencesPanel mixPanel = mix.AddComponent<ActiveAmbiencesPanel>();
+        mixPanel.holder = CoreViews.Node("Holder", mix.transform, typeof(VerticalLayoutGroup)).transform;
+        CoreViews.TextButton("PlayAll", mix.transform).onClick.AddListener(mixPanel.PlayAllAmbiences);
+        CoreViews.TextButton("StopAll", mix.transform).onClick.AddListener(mixPanel.StopAllAmbiences);
+        CoreViews.TextButton("ClearAll", mix.transform).onClick.AddListener(mixPanel.ClearAllAmbiences);
+        Checkbox("PlayAllToggle", mix.transform, mix.AddComponent<AmbienceControls>().SetPlayAll);
+        CoreViews.Node("Playing", mix.transform, typeof(DrasavoUIRawImage), typeof(HighlightWhenAmbiencePlaying));
     }
 
     /// <summary>

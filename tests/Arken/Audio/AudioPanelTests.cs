@@ -94,4 +94,46 @@ namespace Tests.Arken.Audio
             }
         }
     }
+
+    /// <summary>The Ambience window in the Toolkit's running main scene, started behind the gate.</summary>
+    public class AmbienceWindowTests : Tests.Arken.Core.ToolkitFolder
+    {
+        public AmbienceWindowTests()
+        {
+            typeof(InputManager).GetField("OnHotkeyPressed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            StartMainScene();
+        }
+
+        static void Click(GameObject target)
+        {
+            ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrames(2);
+        }
+
+        /// <summary>audio-2: Ctrl+Alt+2 opens the Ambience window with a row per playing preset; its clear-all empties the mix.</summary>
+        [Fact]
+        public void HotkeyOpensTheAmbienceWindowWhoseMixClears()
+        {
+            AudioTests.SavePreset("Storm", AudioTests.SaveSFX("Rain", 1f, "Rain 1"));
+            InputManager.ExternalHotkeyPress("AMBON|MyAssets/AmbiencePresets/Storm.rwamb");
+            EngineHost.RunFrames(5);
+            Assert.Single(AmbiencePlayer.ActiveAmbiences);
+
+            foreach (KeyCode k in new[] { KeyCode.LeftControl, KeyCode.LeftAlt, KeyCode.Alpha2 }) Input.SetKey(k, true);
+            EngineHost.RunFrame();
+            foreach (KeyCode k in new[] { KeyCode.LeftControl, KeyCode.LeftAlt, KeyCode.Alpha2 }) Input.SetKey(k, false);
+            EngineHost.RunFrames(3);
+
+            Assert.True(WindowManager.WindowOpened("Ambience", "ambience"));
+            ArkenWindowUI window = Array.Find(UnityEngine.Object.FindObjectsOfType<ArkenWindowUI>(), w => w.windowName == "Ambience");
+            Transform mix = window.transform.Find("ActiveAmbiences");
+            AmbienceMixerButton row = Assert.Single(mix.Find("Holder").GetComponentsInChildren<AmbienceMixerButton>());
+            Assert.Equal("Storm", row.nameText.Text);
+
+            Click(mix.Find("ClearAll").gameObject);
+            EngineHost.RunFrames(3);
+            Assert.Empty(AmbiencePlayer.ActiveAmbiences);
+            Assert.Empty(mix.Find("Holder").GetComponentsInChildren<AmbienceMixerButton>());
+        }
+    }
 }
