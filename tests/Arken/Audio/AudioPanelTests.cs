@@ -134,6 +134,15 @@ namespace Tests.Arken.Audio
             EngineHost.RunFrames(3);
             Assert.Empty(AmbiencePlayer.ActiveAmbiences);
             Assert.Empty(mix.Find("Holder").GetComponentsInChildren<AmbienceMixerButton>());
+
+            // A preset played while it is open gets its row; the header's close button closes it.
+            InputManager.ExternalHotkeyPress("AMBON|MyAssets/AmbiencePresets/Storm.rwamb");
+            EngineHost.RunFrames(3);
+            Assert.Single(mix.Find("Holder").GetComponentsInChildren<AmbienceMixerButton>());
+            Click(window.transform.Find("Header/Close").gameObject);
+            EngineHost.RunFrames(3);
+            Assert.False(WindowManager.WindowOpened("Ambience", "ambience"));
+            Assert.Single(AmbiencePlayer.ActiveAmbiences);
         }
     }
 }
