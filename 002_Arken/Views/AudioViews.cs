@@ -115,6 +115,14 @@ public static class AudioViews
             g.AddComponent<StandaloneSFXPanel>().panel = palette;
             return g;
         });
+        // The Ambience window (its hotkey's WINDOW|Ambience; its mix rows clean up when it closes): the live mix.
+        Resources.Register("Prefabs/UI/Windows/Ambience", () =>
+        {
+            GameObject g = CoreViews.Window("Ambience", "ambience");
+            g.SetActive(false);
+            Mix(g.transform);
+            return g;
+        });
         // A track's timing: its interval, how many times it plays, and the interval's unit.
         Resources.Register("Prefabs/UI/Windows/Ambience Timing", () =>
         {
@@ -382,19 +390,17 @@ public static class AudioViews
         mute.mixer = mixer;
         mute.mixerVar = "AmbientVolume";
         mute.GetComponent<DrasavoButton>().onClick.AddListener(mute.MuteAmbientMixerToggle);
-        GameObject speaker = CoreViews.Node("GlobalMute", mixerPanel.transform);
+        // The speaker opens the mixer (the volume panel) while hovered or on its hotkey.
+        GameObject speaker = CoreViews.Node("GlobalMute", audio);
         speaker.AddComponent<DrasavoUIImage>();
         speaker.AddComponent<ToggleGlobalMute>().volumeSlider = master;
+        HoverActivation hover = speaker.AddComponent<HoverActivation>();
+        hover.g = mixerPanel;
+        hover.hoverOpenHotkey = "Open volume panel";
+        hover.otherHovers = new System.Collections.Generic.List<HoverActivation>();
+        hover.dropdownsInHover = new System.Collections.Generic.List<DrasavoDropdown>();
 
-        // The live mix: a row per active preset, the play/stop/clear-all buttons, the play-all toggle and its light.
-        GameObject mix = CoreViews.Node("ActiveAmbiences", audio);
-        ActiveAmbiencesPanel mixPanel = mix.AddComponent<ActiveAmbiencesPanel>();
-        mixPanel.holder = CoreViews.Node("Holder", mix.transform, typeof(VerticalLayoutGroup)).transform;
-        CoreViews.TextButton("PlayAll", mix.transform).onClick.AddListener(mixPanel.PlayAllAmbiences);
-        CoreViews.TextButton("StopAll", mix.transform).onClick.AddListener(mixPanel.StopAllAmbiences);
-        CoreViews.TextButton("ClearAll", mix.transform).onClick.AddListener(mixPanel.ClearAllAmbiences);
-        Checkbox("PlayAllToggle", mix.transform, mix.AddComponent<AmbienceControls>().SetPlayAll);
-        CoreViews.Node("Playing", mix.transform, typeof(DrasavoUIRawImage), typeof(HighlightWhenAmbiencePlaying));
+        Mix(audio);
 
         PlaylistPanel playlist = Panel<PlaylistPanel>(audio);
         playlist.holder = Child<RectTransform>(playlist.gameObject, "Holder");
@@ -472,6 +478,19 @@ public static class AudioViews
         CustomiseAmbience(cartographer.t2CustomizeAmbience.objs[0].transform);
     }
 
+    /// <summary>The live mix: a row per active preset, the play/stop/clear-all buttons, the play-all toggle and its light.</summary>
+    static void Mix(Transform parent)
+    {
+        GameObject mix = CoreViews.Node("ActiveAmbiences", parent);
+        ActiveAmbiencesPanel mixPanel = mix.AddComponent<ActiveAmbiencesPanel>();
+        mixPanel.holder = CoreViews.Node("Holder", mix.transform, typeof(VerticalLayoutGroup)).transform;
+        CoreViews.TextButton("PlayAll", mix.transform).onClick.AddListener(mixPanel.PlayAllAmbiences);
+        CoreViews.TextButton("StopAll", mix.transform).onClick.AddListener(mixPanel.StopAllAmbiences);
+        CoreViews.TextButton("ClearAll", mix.transform).onClick.AddListener(mixPanel.ClearAllAmbiences);
+        Checkbox("PlayAllToggle", mix.transform, mix.AddComponent<AmbienceControls>().SetPlayAll);
+        CoreViews.Node("Playing", mix.transform, typeof(DrasavoUIRawImage), typeof(HighlightWhenAmbiencePlaying));
+    }
+
     /// <summary>
     /// The playlist's playbar: the transport (MusicCommand), the seek bar (pressed, dragged and released) with its
     /// times, the song name and the light that shows music playing.
@@ -535,6 +554,17 @@ public static class AudioViews
         token.syrinscapeTokenStatus = Child<DrasavoText>(syrinscape, "TokenStatus");
         token.syrinscapePlayerStatus = Child<DrasavoText>(syrinscape, "PlayerStatus");
         token.readyTextObj = CoreViews.Node("Ready", syrinscape.transform, typeof(DrasavoText));
+    }
+
+    /// <summary>
+    /// The Launcher's Settings - Audio page: the UI and music volume sliders (AudioSettingsPanel reads their stored values
+    /// as it starts, then listens to them).
+    /// </summary>
+    public static void LauncherSettings(Transform page)
+    {
+        AudioSettingsPanel panel = CoreViews.Node("AudioSettings", page).AddComponent<AudioSettingsPanel>();
+        panel.UIVolumeSlider = CoreViews.Slider("UIVolume", panel.transform);
+        panel.musicVolumeSlider = CoreViews.Slider("MusicVolume", panel.transform);
     }
 
     /// <summary>
