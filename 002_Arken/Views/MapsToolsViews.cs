@@ -587,6 +587,11 @@ public static class MapsToolsViews
 
         Controls(widgets.zoomWidget.AddComponent<ZoomWidget>());
 
+        // The map level widget: the current level and a button up and down a level.
+        MapLevelPanel levels = Controls(widgets.levelsWidget.AddComponent<MapLevelPanel>());
+        CoreViews.TextButton("MoveUp", levels.transform).onClick.AddListener(levels.MoveUpOneLevel);
+        CoreViews.TextButton("MoveDown", levels.transform).onClick.AddListener(levels.MoveDownOneLevel);
+
         TimeOfDayWidget time = Controls(widgets.timeOfDayWidget.AddComponent<TimeOfDayWidget>());
         time.morningBtn.onClick.AddListener(time.Morning);
         time.noonBtn.onClick.AddListener(time.Noon);

@@ -329,6 +329,25 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(2, stack.GetComponentsInChildren<LayerStackItemUI>().Length);
         }
 
+        /// <summary>maps-model-22: the map level widget's down button shows level -1 with a ground-level object above it (not clickable); its up button brings the view back to the object's level.</summary>
+        [Fact]
+        public void LevelWidgetMovesTheViewDownAndUpALevel()
+        {
+            MapObjectUpgrade crate = PlacedCrate();
+            Transform widget = WidgetManager.instance.levelsWidget.transform;
+            Assert.True(widget.gameObject.activeInHierarchy);
+
+            Click(widget.Find("MoveDown").gameObject);
+            Assert.Equal(-1, MapOptions.mapLevel);
+            Assert.Equal("-1", widget.GetComponent<MapLevelPanel>().currentLevelText.Text);
+            Assert.False(crate.GetComponent<MapClickableObject>().enabled);
+
+            Click(widget.Find("MoveUp").gameObject);
+            Assert.Equal(0, MapOptions.mapLevel);
+            Assert.Equal("0", widget.GetComponent<MapLevelPanel>().currentLevelText.Text);
+            Assert.True(crate.GetComponent<MapClickableObject>().enabled);
+        }
+
         /// <summary>maps-model-5: the Maps tab's unload of an edited map asks to confirm, then about saving; declined, the map's objects are cleared and no map is open, with nothing written.</summary>
         [Fact]
         public void UnloadingClearsTheMapWithoutSavingWhenDeclined()
