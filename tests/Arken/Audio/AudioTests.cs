@@ -13,47 +13,19 @@ namespace Tests.Arken.Audio
     /// Music and ambience jobs through the project's own players: real WAV bytes kept in .rwfile, frames run by the engine
     /// host, each test in a fresh data folder.
     /// </summary>
-    [Collection("Engine")]
-    public class AudioTests : IDisposable
+    public class AudioTests : Tests.Arken.Core.ToolkitFolder, IDisposable
     {
-        readonly string folder = Path.Combine(Path.GetTempPath(), "arken-audio-" + Guid.NewGuid().ToString("N"));
-
         public AudioTests()
         {
-            EngineHost.Reset();
-            Directory.CreateDirectory(folder);
-            FilePathLocation.SetPaths(folder);
-            ConfigFileManager.Initialize();
-            // A user past the main scene's first-run accessibility offer (its yes/no prompt).
-            ConfigFileManager.SetConfigVariable("FirstTimeAccessibilityNew", false);
+            // What the Launcher's launch leaves, the data folder set as the start sets it, so files saved before the start are found.
+            LauncherFiles();
+            FilePathLocation.SetPaths(ConfigFileManager.GetVariable("datapath"));
             DrasavoLibraryUpgrade.Initialize();
             DrasavoIndex.Initialize();
-            // The host's part of the scene: the prompt manager and the holder its notices go in.
-            GameObject holder = new GameObject("Prompts", typeof(RectTransform)) { tag = "MessagePromptHolder" };
-            GameObject notice = new GameObject("TempPrompt", typeof(RectTransform));
-            notice.AddComponent<TempPromptObject>().promptText = notice.AddComponent<DrasavoText>();
-            notice.GetComponent<TempPromptObject>().g = notice.AddComponent<CanvasGroup>();
-            notice.GetComponent<TempPromptObject>().timeRemainingSlider = new GameObject("Slider").AddComponent<DrasavoSlider>();
-            notice.SetActive(false);
-            new GameObject("PromptManager").AddComponent<PromptManager>().tempPromptObj = notice;
             DropMusicPlayerMenuHandlers();
-            MusicPlayer.Initialize();
-            // The scene's references to the ambience players, held as prefabs are.
-            Resources.Register("Tests/AmbientSound", () => new GameObject("AmbientSound").AddComponent<AmbientSound>().gameObject);
-            Resources.Register("Tests/OneOffAmbience", () =>
-            {
-                GameObject go = new GameObject("OneOffAmbience");
-                go.AddComponent<OnceOffSFXPlay>().src = go.AddComponent<AudioSource>();
-                return go;
-            });
-            GameObjectReference refs = new GameObject("References").AddComponent<GameObjectReference>();
-            refs.ambientSoundObject = Resources.Load<GameObject>("Tests/AmbientSound");
-            refs.oneOffAmbienceObject = Resources.Load<GameObject>("Tests/OneOffAmbience");
-            refs.oneOffSFXObject = refs.oneOffAmbienceObject;
-            AmbiencePlayer.Initialize();
         }
 
-        public void Dispose()
+        void IDisposable.Dispose()
         {
             // The player's Initialize subscribes to the transport each time; a test's subscriptions go with it.
             MusicCommand.OnNextSong -= MusicPlayer.MoveToNextSong;
@@ -61,8 +33,8 @@ namespace Tests.Arken.Audio
             MusicCommand.OnShuffle -= MusicPlayer.ToggleShuffle;
             MusicCommand.OnRepeat -= MusicPlayer.ToggleRepeat;
             DropMusicPlayerMenuHandlers();
-            EngineHost.Reset();
-            try { Directory.Delete(folder, true); } catch (IOException) { }
+            typeof(DrasavoLibraryUpgrade).GetField("OnEnabledPacksChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            Dispose();
         }
 
         /// <summary>
@@ -123,31 +95,21 @@ namespace Tests.Arken.Audio
             return new ContentItem(meta, audioMeta);
         }
 
-        /// <summary>
-        /// The Toolkit's main scene, with what the start scene hands it: the references to the popup canvases prompts open
-        /// on, the right-click menu and the bar's buttons.
-        /// </summary>
-        static void LoadMainScene()
+        /// <summary>The Toolkit's start behind the gate, run until its main scene is up (the config as the test left it).</summary>
+        void LoadMainScene()
         {
+            StartLauncherProcess();
             ToolkitScenes.Register();
-            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu2");
+            UnityEngine.SceneManagement.SceneManager.LoadScene("PreScene");
+            RunUntilScene("MainMenu2", 3000);
             EngineHost.RunFrames(3);
-            GameObjectReference refs = GameObjectReference.instance;
-            refs.popupCanvas = Resources.Load<GameObject>("Prefabs/UI/PopupCanvas");
-            refs.popunderCanvas = Resources.Load<GameObject>("Prefabs/UI/PopunderCanvas");
-            refs.rightClickMenu = Resources.Load<GameObject>("Prefabs/UI/RightClickMenu");
-            refs.rightClickButton = Resources.Load<GameObject>("Prefabs/UI/RightClickButton");
-            refs.rightClickDivider = Resources.Load<GameObject>("Prefabs/UI/RightClickDivider");
-            refs.drasavoBarButton = Resources.Load<GameObject>("Prefabs/UI/DrasavoBarButton");
-            refs.drasavoTextButton = Resources.Load<GameObject>("Prefabs/UI/DrasavoTextButton");
-            CanvasManager.Initialize();
         }
 
         static void Answer(string text)
         {
             TextEntryPrompt prompt = UnityEngine.Object.FindObjectOfType<TextEntryPrompt>();
-            prompt.textInput.text = text;
-            prompt.AnswerPrompt();
+            Type(prompt.textInput, text);
+            Click(prompt.confirmButton.gameObject);
             EngineHost.RunFrames(5);
         }
 
@@ -236,6 +198,7 @@ namespace Tests.Arken.Audio
         [Fact]
         public void AmbienceTrackOfAPackNotInstalledStaysSilent()
         {
+            LoadMainScene();
             ContentItem rain = SaveSFX("Rain", 1f, "Rain 1");
             rain.As<ArkenAudioMeta>().SetPack("Forest");
             rain.As<ArkenAudioMeta>().SetCreator("Ann");
@@ -525,6 +488,7 @@ namespace Tests.Arken.Audio
         [Fact]
         public void PreviewReplacesTheQueueWithTheSongAndStopEndsIt()
         {
+            LoadMainScene();
             MusicPlayer.AddToQueue(SaveSong("Alpha", 0.5f, "Main"));
             ContentItem beta = SaveSong("Beta", 1f, "Main");
             GameObject row = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/Files/SongMetaListButton"));
@@ -579,9 +543,6 @@ namespace Tests.Arken.Audio
         public void MapObjectSoundTriggerPlaysItsEffectAtItsVolumeUnlessHidden()
         {
             LoadMainScene();
-            // The start's display state: no player screen, not streaming.
-            new GameObject("Streaming").AddComponent<PlayerScreenStreaming>();
-            DisplayManager.Initialize();
             ObjectEffectSoundTrigger trigger = new ObjectEffectSoundTrigger();
             trigger.SetSFXPath(SaveSFX("Clap", 0.5f, "Clap 1").FilePath);
             trigger.SetVolume(0.7f);
@@ -710,6 +671,7 @@ namespace Tests.Arken.Audio
         [Fact]
         public void OggAndMp3EffectsPlayDecodedFromTheirFiles()
         {
+            LoadMainScene();
             foreach (string file in new[] { "tone.mp3", "tone.ogg" })
             {
                 DrasavoAudio audio = new DrasavoAudio(Path.GetExtension(file).Substring(1), "", "", false);

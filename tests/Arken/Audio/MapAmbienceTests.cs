@@ -19,8 +19,10 @@ namespace Tests.Arken.Audio
         static void Answer(string text)
         {
             TextEntryPrompt prompt = UnityEngine.Object.FindObjectOfType<TextEntryPrompt>();
+            prompt.textInput.ActivateInputField();
             prompt.textInput.text = text;
-            prompt.AnswerPrompt();
+            prompt.textInput.DeactivateInputField();
+            Click(prompt.confirmButton.gameObject);
             EngineHost.RunFrames(5);
         }
 

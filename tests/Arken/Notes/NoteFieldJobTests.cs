@@ -45,8 +45,8 @@ namespace Tests.Arken.Notes
         {
             TextEntryPrompt prompt = Object.FindObjectOfType<TextEntryPrompt>();
             Assert.True(prompt != null, "no prompt for " + text);
-            prompt.textInput.text = text;
-            prompt.AnswerPrompt();
+            Type(prompt.textInput, text);
+            Click(prompt.confirmButton.gameObject);
             EngineHost.RunFrames(2);
         }
 
@@ -308,8 +308,6 @@ namespace Tests.Arken.Notes
             DrasavoNoteFieldUIMedia ui = panel.GetComponentInChildren<DrasavoNoteFieldUIMedia>();
 
             ImportPicture(() => Click(ui.transform.Find("SelectImageButton").gameObject), () => !string.IsNullOrEmpty(((ArkenNoteFieldMedia)Saved(note).Fields.AllFields.Single()).RelativeContentPath));
-            // The menu asks whether a player screen shows (the streaming host's part of the scene).
-            new GameObject("Streaming").AddComponent<PlayerScreenStreaming>();
             ExecuteEvents.Execute(ui.clickReaders[0].gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
             EngineHost.RunFrame();
             Pick("Set as note icon");

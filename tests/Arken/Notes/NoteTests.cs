@@ -203,13 +203,14 @@ namespace Tests.Arken.Notes
         {
             StartMainScene();
             CreateNote("Goblin Boss");
-            string indexed = Assert.Single(DrasavoIndex.Index).FullPathRelative;
+            // The blank map the start opens is indexed beside it.
+            string indexed = Assert.Single(DrasavoIndex.Index, i => i.FileName != "New Map.rwmeta").FullPathRelative;
 
             DrasavoIndex.SaveIndex(DrasavoIndex.IndexCopy);
             DrasavoIndex.Initialize();
             DrasavoIndex.LoadIndex();
 
-            Assert.Equal(indexed, Assert.Single(DrasavoIndex.Index).FullPathRelative);
+            Assert.Equal(indexed, Assert.Single(DrasavoIndex.Index, i => i.FileName != "New Map.rwmeta").FullPathRelative);
         }
 
         // notes-38: an older version's notes (a quest note beside its world) are converted, with their world, when the upgrade

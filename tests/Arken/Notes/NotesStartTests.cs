@@ -399,7 +399,8 @@ namespace Tests.Arken.Notes
             Assert.True(ConfigFileManager.GetVariable("IndexContentLibraryOnStartup", false));
             var shown = Object.FindObjectsOfType<TempPromptObject>().ToList();
 
-            new GameObject("LoadIndex").AddComponent<LoadIndex>();
+            // The next run's main scene: its index loader starts again.
+            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu2");
             for (int i = 0; i < 1000 && !Object.FindObjectsOfType<TempPromptObject>().Any(p => !shown.Contains(p) && p.promptText.Text == "All indexing complete!"); i++)
             {
                 System.Threading.Thread.Sleep(10);
