@@ -60,11 +60,11 @@ namespace Tests.Arken.Notes
             Click(TemplateButton(panel, "5e Character").myButton.gameObject);
             Type(panel.nameField, "Keep");
             Click(confirm);
-            Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(false);
+            Click(Object.FindObjectOfType<YesNoPrompt>().transform.Find("No").gameObject);
             EngineHost.RunFrames(2);
             Assert.Equal(new[] { typeof(ArkenNoteFieldText) }, Saved(note).Fields.AllFields.Select(f => f.GetType()));
             Click(confirm);
-            Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+            Click(Object.FindObjectOfType<YesNoPrompt>().transform.Find("Yes").gameObject);
             EngineHost.RunFrames(5);
 
             Assert.Equal(new[] { typeof(ArkenNoteFieldIcon), typeof(ArkenNoteFieldStatBlock5e) }, Saved(note).Fields.GetFields.Ordered.Select(f => f.Value.GetType()));
@@ -91,7 +91,7 @@ namespace Tests.Arken.Notes
             Click(EncyclopediaMenu.instance.transform.Find("NewNoteButton").gameObject);
             EngineHost.RunFrames(2);
             Click(TemplateButton(Object.FindObjectOfType<CreateNewNotePanel>(), "My Spell").closeButton);
-            Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+            Click(Object.FindObjectOfType<YesNoPrompt>().transform.Find("Yes").gameObject);
             Assert.False(File.Exists(template));
         }
 
@@ -134,7 +134,7 @@ namespace Tests.Arken.Notes
             }
             NoteAliasButton captain = panel.presetHolder.GetComponentsInChildren<NoteAliasButton>().Single(b => b.aliasName.Text == "The Captain");
             Click(captain.transform.Find("RemoveButton").gameObject);
-            Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+            Click(Object.FindObjectOfType<YesNoPrompt>().transform.Find("Yes").gameObject);
             Click(panel.transform.Find("CloseButton").gameObject);
 
             Assert.Equal(new[] { "Vex" }, Saved(path).Aliases);
@@ -233,7 +233,7 @@ namespace Tests.Arken.Notes
                 ConfigFileManager.SetConfigVariable("LegacyCartographerUpgraded", true);
             });
 
-            Object.FindObjectsOfType<YesNoPrompt>().Single(p => p.promptText.Text.StartsWith("Welcome")).AnswerPrompt(true);
+            Click(Object.FindObjectsOfType<YesNoPrompt>().Single(p => p.promptText.Text.StartsWith("Welcome")).transform.Find("Yes").gameObject);
             EngineHost.RunFrames(2);
 
             ArkenNoteUpgrade upgraded = Assert.IsType<ArkenNoteUpgrade>(FilesManager.LoadFile(FilePathLocation.ReturnNotesPath("", "") + "Old World/Act 1/Bandit Camp.rwnote"));

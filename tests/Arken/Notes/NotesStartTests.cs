@@ -118,7 +118,7 @@ namespace Tests.Arken.Notes
             ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
             EngineHost.RunFrame();
             Pick("Delete");
-            Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+            Click(Object.FindObjectOfType<YesNoPrompt>().transform.Find("Yes").gameObject);
             EngineHost.RunFrames(3);
 
             Assert.False(File.Exists(note));
