@@ -28,6 +28,9 @@ public static class LauncherScenes
         {
             GameObject g = UIObject("YesNoPrompt");
             g.AddComponent<YesNoPrompt>().promptText = Child<DrasavoText>(g, "Text");
+            // Its answer buttons (the Launcher has no InputManager for its Enter/Y/N keys).
+            CoreViews.TextButton("Yes", g.transform).onClick.AddListener(() => g.GetComponent<YesNoPrompt>().AnswerPrompt(true));
+            CoreViews.TextButton("No", g.transform).onClick.AddListener(() => g.GetComponent<YesNoPrompt>().AnswerPrompt(false));
             return g;
         });
         Resources.Register("Launcher/PopupCanvas", () =>

@@ -1,7 +1,6 @@
 using TMPro;
 using Tests.Arken.Launcher;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests.Arken.Core
@@ -15,21 +14,16 @@ namespace Tests.Arken.Core
         {
             using (var run = new LauncherRun(online: false))
             {
-                var go = new GameObject("ShowPassword", typeof(RectTransform), typeof(UnityEngine.UI.Image));
-                var button = go.AddComponent<DrasavoImageButton>();
-                button.targetGraphic = go.GetComponent<UnityEngine.UI.Image>();
-                var eye = go.AddComponent<ShowHidePassword>();
-                eye.passField = run.Get<Login>().userPass;
-                eye.passField.contentType = TMP_InputField.ContentType.Password;
-                button.onClick.AddListener(eye.TogglePasswordField);
-                EngineHost.RunFrame();
-                var click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+                GameObject eye = run.Find("ShowPassword");
+                var button = eye.GetComponent<DrasavoImageButton>();
+                TMP_InputField pass = run.Get<Login>().userPass;
+                Assert.Equal(TMP_InputField.ContentType.Password, pass.contentType);
 
-                ExecuteEvents.Execute(go, click, ExecuteEvents.pointerClickHandler);
-                Assert.Equal(TMP_InputField.ContentType.Standard, eye.passField.contentType);
+                run.Click("ShowPassword");
+                Assert.Equal(TMP_InputField.ContentType.Standard, pass.contentType);
                 Assert.Equal((Color)UISettings.UISelectedColor, button.targetGraphic.color);
-                ExecuteEvents.Execute(go, click, ExecuteEvents.pointerClickHandler);
-                Assert.Equal(TMP_InputField.ContentType.Password, eye.passField.contentType);
+                run.Click("ShowPassword");
+                Assert.Equal(TMP_InputField.ContentType.Password, pass.contentType);
                 Assert.False(button.toggledOn);
             }
         }

@@ -27,7 +27,7 @@ namespace Tests.Arken.Core
                     z.Write(new byte[] { 1, 2, 3 }, 0, 3);
                 }
                 Crosstales.FB.FileBrowser.QueueResult(pack);
-                new GameObject("Import").AddComponent<ImportCustomPackButton>().SelectFile();
+                run.Click("ImportCustomPack");
 
                 Assert.True(run.RunUntil(() => Object.FindObjectsOfType<AlertPrompt>().Any()));
                 Assert.Equal("Packs imported successfully!", Object.FindObjectOfType<AlertPrompt>().promptText.Text);

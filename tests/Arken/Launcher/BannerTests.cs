@@ -34,7 +34,7 @@ namespace Tests.Arken.Launcher
                 EngineHost.RunFrame();
                 RightClickMenu2 menu = UnityEngine.Object.FindObjectOfType<RightClickMenu2>();
                 LauncherRun.Click(menu.buttonList.GetComponentsInChildren<RightClickButton2>().Single(b => b.GetComponent<TextButton>().Text == "Don't show this banner again").gameObject);
-                UnityEngine.Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+                LauncherRun.Answer();
                 Assert.False(banner.bannerObjImg.activeSelf);
                 Assert.False(ConfigFileManager.GetVariable("Banner-Sale", true));
             }

@@ -24,7 +24,7 @@ namespace Tests.Arken.Launcher
                 FileBrowser.QueueResult(moved);
                 run.Click("MoveLibrary");
                 Assert.True(run.RunUntil(() => Object.FindObjectOfType<YesNoPrompt>() != null));
-                Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+                LauncherRun.Answer();
                 Assert.True(run.RunUntil(() => Object.FindObjectOfType<AlertPrompt>() != null));
                 Assert.Equal(moved + "/", InstallLocationManager.QuavobexDataPath);
                 Assert.Equal("map", File.ReadAllText(Path.Combine(moved, "MyAssets", "map.rwmeta")));
@@ -63,7 +63,7 @@ namespace Tests.Arken.Launcher
         static void Confirm(LauncherRun run)
         {
             YesNoPrompt prompt = Object.FindObjectOfType<YesNoPrompt>();
-            prompt.AnswerPrompt(true);
+            LauncherRun.Answer();
             run.RunUntil(() => prompt == null);
         }
 

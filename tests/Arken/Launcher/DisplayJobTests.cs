@@ -154,7 +154,7 @@ namespace Tests.Arken.Launcher
             DisplayManager.DeactivateDisplay(1);
             Click(button.myBtn);
             EngineHost.RunFrame();
-            Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+            LauncherRun.Answer();
             Assert.Equal(1600, Screen.width);
             Assert.False(Screen.fullScreen);
             Assert.Equal("Table", DisplayManager.ActiveDisplayForDisplayNo(1).Name);
@@ -163,7 +163,7 @@ namespace Tests.Arken.Launcher
             // Its row's delete button, confirmed, removes the file and the row.
             Click(button.transform.Find("Delete"));
             EngineHost.RunFrame();
-            Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+            LauncherRun.Answer();
             EngineHost.RunFrame();
             Assert.False(File.Exists(FilePathLocation.miscPath + Utilities.AllowableFilenameString("Game Night") + ".rwsp"));
             Assert.Null(panel.screenProfilesHolder.GetComponentInChildren<ScreenProfileButton>());

@@ -85,6 +85,12 @@ namespace Tests.Arken.Launcher
             ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
         }
 
+        /// <summary>Clicks the open yes/no prompt's Yes (or No) button.</summary>
+        public static void Answer(bool yes = true)
+        {
+            Click(UnityEngine.Object.FindObjectOfType<YesNoPrompt>().transform.Find(yes ? "Yes" : "No").gameObject);
+        }
+
         /// <summary>Opens a page of the side menu: its section's tab, then its own.</summary>
         public void OpenPage(string section, string page)
         {

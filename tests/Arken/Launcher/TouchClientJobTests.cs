@@ -120,7 +120,7 @@ namespace Tests.Arken.Launcher
 
             Click("Disconnect", panel.transform);
             EngineHost.RunFrame();
-            UnityEngine.Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+            LauncherRun.Answer();
             Assert.Equal("/TouchClient ToolkitDisconnect", Received());
             Assert.Null(TouchClientConnectionManager.ConnectedTouchClient);
             Assert.True(panel.detectedTouchClientsHolder.activeSelf);

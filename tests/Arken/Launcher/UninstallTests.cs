@@ -17,9 +17,10 @@ namespace Tests.Arken.Launcher
                 File.WriteAllText(Path.Combine(install, "MastersToolkit.exe"), "");
                 PlayerPrefs.SetString("MastersToolkitPath", install);
 
+                // Its gear on the Toolkit screen, which hides itself unless the Toolkit is licensed or on trial (never here).
                 run.Get<ToolkitSettings>().Uninstall();
                 EngineHost.RunFrame();
-                Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+                LauncherRun.Answer();
                 EngineHost.RunFrames(2);
                 Assert.False(File.Exists(Path.Combine(install, "MastersToolkit.exe")));
                 Assert.False(PlayerPrefs.HasKey("MastersToolkitPath"));

@@ -93,7 +93,7 @@ namespace Tests.Arken.Launcher
                 UpdateButton update = run.Get<UpdateButton>();
                 Assert.True(run.RunUntil(() => update.gameObject.activeSelf && update.GetComponent<TextButton>().interactable));
                 ExecuteEvents.Execute(update.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
-                Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+                LauncherRun.Answer();
                 Assert.True(EngineHost.QuitRequested);
                 Assert.True(run.RunUntil(() => File.Exists(InstallLocationManager.LauncherPatcherPath + "started")));
             }

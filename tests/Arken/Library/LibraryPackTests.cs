@@ -100,7 +100,7 @@ namespace Tests.Arken.Library
                 Assert.True(delete.activeSelf);
 
                 Click(delete);
-                Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+                LauncherRun.Answer();
 
                 Assert.True(run.RunUntil(() => !delete.activeSelf));
                 Assert.False(Directory.Exists(InstallLocationManager.PackPath("AnnForest")));

@@ -528,7 +528,7 @@ namespace Tests.Arken.MapsTools
         {
             YesNoPrompt prompt = Object.FindObjectOfType<YesNoPrompt>();
             Assert.NotNull(prompt);
-            prompt.AnswerPrompt(yes);
+            Click(prompt.transform.Find(yes ? "Yes" : "No"));
             EngineHost.RunFrames(2);
         }
     }

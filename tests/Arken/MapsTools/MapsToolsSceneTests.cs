@@ -330,7 +330,7 @@ namespace Tests.Arken.MapsTools
         /// <summary>Right-clicks the bookmark icon and picks the entry of its menu.</summary>
         static void IconMenu(MapBookmarkIndicatorIcon icon, string entry)
         {
-            icon.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
+            ExecuteEvents.Execute(icon.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
             EngineHost.RunFrame();
             RightClickButton2 button = Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == entry);
             ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
@@ -354,8 +354,8 @@ namespace Tests.Arken.MapsTools
                 IconMenu(icon, "Set Description");
                 TextEntryPrompt prompt = Object.FindObjectOfType<TextEntryPrompt>();
                 Assert.Equal("Cave", prompt.textInput.text);
-                prompt.textInput.text = "Lower cave";
-                prompt.AnswerPrompt();
+                Scene.Type(prompt.textInput, "Lower cave");
+                Scene.Click(prompt.confirmButton);
                 EngineHost.RunFrames(2);
                 Assert.Equal("Lower cave", bookmark.Description);
                 Assert.Equal("Lower cave", icon.bookmarkDescriptionText.Text);
@@ -571,10 +571,10 @@ namespace Tests.Arken.MapsTools
             MapManagerUpgrade.CurrentMapMetaContent.SetFilePath(FilePathLocation.dataPath + "Maps/Cave.rwmeta");
             var bookmark = new MapBookmark("E", "Entrance", new Vector2(1f, 2f), 0);
             MapManagerUpgrade.CurrentMap.AddBookmark(bookmark);
-            var button = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Map/MapBookmarkButton"), new GameObject("List", typeof(RectTransform)).transform).GetComponent<MapBookmarkButton>();
-            button.Initialize(bookmark);
+            BookmarkPanel panel = Scene.Open<BookmarkPanel>("Menu - Map Tools - Bookmarks");
+            MapBookmarkButton button = panel.bookmarkHolder.GetComponentsInChildren<MapBookmarkButton>().Single(b => b.myText.Text == "E: Entrance");
 
-            button.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
+            ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerDownHandler);
             EngineHost.RunFrame();
             RightClickButton2 copy = Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Copy URI string");
             ExecuteEvents.Execute(copy.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
