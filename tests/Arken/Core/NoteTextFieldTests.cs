@@ -9,18 +9,30 @@ namespace Tests.Arken.Core
         /// <summary>The text field of a new note's text field, in the Encyclopedia's note panel of the main scene.</summary>
         static TextStringInputField Field()
         {
-            EncyclopediaMenu.instance.CreateNote();
+            WindowFrameTests.Click(WindowFrameTests.Child(EncyclopediaMenu.instance.gameObject, "NewNoteButton"));
             EngineHost.RunFrame();
             CreateNewNotePanel create = Object.FindObjectOfType<CreateNewNotePanel>();
-            System.Linq.Enumerable.First(create.presetHolder.GetComponentsInChildren<NotePresetButton>(), b => b.myButton.Text == "Empty note").Selected();
+            WindowFrameTests.Click(System.Linq.Enumerable.First(create.presetHolder.GetComponentsInChildren<NotePresetButton>(), b => b.myButton.Text == "Empty note").myButton.gameObject);
+            create.nameField.ActivateInputField();
             create.nameField.text = "Harbour";
-            create.ConfirmNewNote();
+            create.nameField.DeactivateInputField();
+            WindowFrameTests.Click(WindowFrameTests.Child(create.gameObject, "ConfirmButton"));
             EngineHost.RunFrames(5);
             StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
             panel.BaseCategory.AddTextField("Lore");
             panel.RefreshWindow();
             EngineHost.RunFrames(15);
             return panel.GetComponentInChildren<DrasavoNoteFieldUIText>().inputField;
+        }
+
+        /// <summary>Right-clicks the field and picks the row of its text menu.</summary>
+        static void TextMenu(TextStringInputField field, string row)
+        {
+            ExecuteEvents.Execute(field.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerDownHandler);
+            EngineHost.RunFrame();
+            RightClickMenu2 menu = Object.FindObjectOfType<RightClickMenu2>();
+            WindowFrameTests.Click(System.Linq.Enumerable.First(menu.buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == row).gameObject);
+            EngineHost.RunFrames(2);
         }
 
         static void Press(params KeyCode[] keys)
@@ -67,10 +79,11 @@ namespace Tests.Arken.Core
             var go = field.gameObject;
 
             field.SetText("Hello ");
+            EventSystem.current.SetSelectedGameObject(go);
             field.SetHighlightPosition(0, 5);
-            field.CopySelectedText();
+            TextMenu(field, "Copy Text");
             field.caretPosition = 6;
-            field.PasteSelectedText();
+            TextMenu(field, "Paste Text");
             Assert.Equal("Hello Hello", field.text);
             Assert.Equal(field.text, field.TString.ToStringNoFormatting());
 
@@ -81,7 +94,7 @@ namespace Tests.Arken.Core
             Assert.False(field.TString.AllSelectedCharactersHaveTag(DrasavoTextCharacter.FontSettings.BOLD, 5, 11));
 
             field.caretPosition = 11;
-            field.InsertContentLinkCharacter();
+            WindowFrameTests.Click(WindowFrameTests.Child(EncyclopediaMenu.instance.notePanel.noteFormatBar, "Link"));
             Assert.Equal("Hello Hello@", field.TString.ToStringNoFormatting());
             Assert.NotNull(Object.FindObjectOfType<PopupGlobalSearchPanel>());
         }

@@ -391,7 +391,7 @@ namespace Tests.Arken.MapsTools
             preset.SetFilepath(path + ".rwmeta");
             preset.SetDefaultPlacementType(MapOptions.ObjectPlacementType.Object);
             SelectedContentManager.SetContentSelected(new System.Collections.Generic.List<DrasavoTilePresetBase> { preset });
-            PlaceMapTile.instance.ProcessCommand("Placement: Object Single");
+            InputManager.ExternalHotkeyPress("Placement: Object Single");
             Click(0.5f, 0.5f);
             PlaceMapTile.instance.HardCancel();
             MapObjectUpgrade placed = Object.FindObjectsOfType<MapObjectUpgrade>().Single(o => o.MyTile.TileInfo.PresetName == name);
@@ -472,7 +472,13 @@ namespace Tests.Arken.MapsTools
         public void VideoConvertedToANoteShowsItsVideoAsTheLink()
         {
             MapObjectUpgrade falls = PlaceVideo();
-            falls.TileRightClick();
+            // Right-clicked where it was placed (it is selected).
+            InputManager.doubleRightClicked = false;
+            Input.SetMousePosition(new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(1, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(1, false);
             EngineHost.RunFrame();
             RightClickButton2 convert = Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Convert to note/token");
             ExecuteEvents.Execute(convert.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
@@ -730,7 +736,7 @@ namespace Tests.Arken.MapsTools
             ExecuteEvents.Execute(box.header.gameObject, pointer, ExecuteEvents.pointerDownHandler);
             box.transform.position = MapRaycast.MapToScreen(new Vector2(20f, 5f), gm);
             EngineHost.RunFrame();
-            box.header.GetComponent<EventTrigger>().OnPointerUp(pointer);
+            ExecuteEvents.Execute(box.header.gameObject, pointer, ExecuteEvents.pointerUpHandler);
             Assert.Equal(20f, player.transform.position.x, 2);
             Assert.Equal(5f, player.transform.position.y, 2);
 
