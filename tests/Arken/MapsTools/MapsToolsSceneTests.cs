@@ -147,7 +147,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(clicked, (Vector2)light.transform.position);
             Assert.Equal(1, MapActionManager.UndoQueueSize);
 
-            MapActionManager.Undo();
+            InputManager.ExternalHotkeyPress("Undo");
             Assert.False(light.gameObject.activeSelf);
         }
 
@@ -160,12 +160,18 @@ namespace Tests.Arken.MapsTools
             EngineHost.RunFrame();
             Assert.True(preset.LightProperties._flicker);
 
-            preset.AddEffect(new ObjectEffectRotate());
+            // Added and switched off from the effects panel of the selected light.
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            EffectsPanel panel = Scene.Open<EffectsPanel>("Menu - Customize - Effects");
+            Scene.Click(panel, "AddEffect");
+            Scene.Click(Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Rotate - Regular"));
+            Assert.IsType<ObjectEffectRotate>(preset.AllEffectsNew.Last());
             float before = light.transform.eulerAngles.z;
             EngineHost.RunFrames(3);
             Assert.Equal(Mathf.Repeat(before - 3 * 30f * Time.fixedDeltaTime, 360f), light.transform.eulerAngles.z, 2);
 
-            preset.AllEffectsNew[0].SetEnabled(false);
+            Scene.Click(panel.GetComponentInChildren<LightFlickerEffectUI>().effectEnabledToggle);
             EngineHost.RunFrame();
             Assert.False(preset.LightProperties._flicker);
         }
