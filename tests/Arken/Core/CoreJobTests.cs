@@ -37,9 +37,7 @@ namespace Tests.Arken.Core
         public void CollapsibleSectionRemembersItsState()
         {
             StartMainScene();
-            DrasavoBar.instance.AddButton("WINDOW|Content Library", 0);
-            GameObject bar = DrasavoBar.instance.holder.GetComponentInChildren<ArkenBarButton>().gameObject;
-            Click(bar);
+            InputManager.ExternalHotkeyPress("WINDOW|Content Library");
             EngineHost.RunFrames(2);
             GameObject window = WindowManager.WindowObjectForName("Content Library", "content library");
             var section = Child(window, "SearchSection").GetComponent<T3CollapsibleBtn>();
@@ -51,7 +49,7 @@ namespace Tests.Arken.Core
 
             Click(Child(window, "Close"));
             EngineHost.RunFrames(2);
-            Click(bar);
+            InputManager.ExternalHotkeyPress("WINDOW|Content Library");
             EngineHost.RunFrames(2);
             window = WindowManager.WindowObjectForName("Content Library", "content library");
             Assert.Equal(!open, Child(window, "SearchSection").GetComponent<T3CollapsibleBtn>().collapsibleSection.activeSelf);

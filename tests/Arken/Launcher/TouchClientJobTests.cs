@@ -173,8 +173,8 @@ namespace Tests.Arken.Launcher
             // The barrier: drawn with the barrier tool across the player view, halfway to the far touch.
             Camera main = CameraManagement.GetCamera(CameraManagement.Cameras.Main);
             Vector2 wall = (near + beyond) / 2f;
-            MapPlacementOptions.blockMovement = true;
-            PlaceMapTile.instance.BarrierPlacement();
+            InputManager.ExternalHotkeyPress("Placement: Barrier - Wall");
+            Assert.True(MapPlacementOptions.blockMovement);
             foreach (float dy in new[] { -20f, 20f })
             {
                 Input.SetMousePosition(main.WorldToScreenPoint(new Vector3(wall.x, wall.y + dy, 0f)));
