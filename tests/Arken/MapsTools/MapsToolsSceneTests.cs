@@ -548,14 +548,22 @@ namespace Tests.Arken.MapsTools
             string source = System.IO.Path.Combine(folder, "in", "Falls.mp4");
             System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(source));
             System.IO.File.WriteAllBytes(source, Mp4(160, 90, 1000));
-            string target = FilePathLocation.ReturnCartographerMediaPath("", "");
-            FileImporter.instance.ImportContent(new System.Collections.Generic.List<string> { source }, false, System.IO.Path.GetDirectoryName(source) + "/", target, "cartographer");
-            for (int i = 0; i < 200 && ((ArkenTileMeta)FilesManager.LoadFile(target + "Falls.rwmeta"))?.Thumbnail == null; i++)
+            string media = FilePathLocation.ReturnCartographerMediaPath("", "");
+            // Picked and imported in the Import window.
+            ContentLinkManager.ProcessLink("WINDOW|Import");
+            EngineHost.RunFrames(2);
+            ImportPanelNew import = Object.FindObjectOfType<ImportPanelNew>();
+            Crosstales.FB.FileBrowser.QueueResult(source);
+            Scene.Click(import, "SelectFiles");
+            EngineHost.RunFrames(2);
+            Scene.Click(import, "Import");
+            System.Func<string> target = () => System.IO.Directory.Exists(media) ? System.IO.Directory.GetFiles(media, "Falls.rwmeta", System.IO.SearchOption.AllDirectories).Select(f => f.Substring(0, f.Length - "rwmeta".Length)).FirstOrDefault() : null;
+            for (int i = 0; i < 200 && (target() == null || ((ArkenTileMeta)FilesManager.LoadFile(target() + "rwmeta"))?.Thumbnail == null); i++)
                 EngineHost.RunFrame();
 
-            Texture2D thumbnail = ((ArkenTileMeta)FilesManager.LoadFile(target + "Falls.rwmeta")).Thumbnail.GetTexture();
+            Texture2D thumbnail = ((ArkenTileMeta)FilesManager.LoadFile(target() + "rwmeta")).Thumbnail.GetTexture();
             Assert.Equal((128, 72), (thumbnail.width, thumbnail.height));
-            Assert.NotNull(((DrasavoTileUpgrade)FilesManager.LoadFile(target + "Falls.rwfile")).Thumbnail);
+            Assert.NotNull(((DrasavoTileUpgrade)FilesManager.LoadFile(target() + "rwfile")).Thumbnail);
         }
 
         /// <summary>maps-tools-46: the transform hotkeys move the selection a square and turn it 45 degrees (clockwise = negative).</summary>
