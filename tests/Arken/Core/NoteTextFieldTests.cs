@@ -19,8 +19,16 @@ namespace Tests.Arken.Core
             WindowFrameTests.Click(WindowFrameTests.Child(create.gameObject, "ConfirmButton"));
             EngineHost.RunFrames(5);
             StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
-            panel.BaseCategory.AddTextField("Lore");
-            panel.RefreshWindow();
+            // The empty note's add button: a text field named in its prompt.
+            WindowFrameTests.Click(System.Linq.Enumerable.First(panel.contentHolder.GetComponentsInChildren<ArkenButton>(), b => b.name.StartsWith("AddNoteFieldButton")).gameObject);
+            EngineHost.RunFrame();
+            WindowFrameTests.Click(System.Linq.Enumerable.First(Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == "Text").gameObject);
+            EngineHost.RunFrames(2);
+            TextEntryPrompt prompt = Object.FindObjectOfType<TextEntryPrompt>();
+            prompt.textInput.ActivateInputField();
+            prompt.textInput.text = "Lore";
+            prompt.textInput.DeactivateInputField();
+            WindowFrameTests.Click(prompt.confirmButton.gameObject);
             EngineHost.RunFrames(15);
             return panel.GetComponentInChildren<DrasavoNoteFieldUIText>().inputField;
         }
