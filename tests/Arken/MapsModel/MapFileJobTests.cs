@@ -97,8 +97,9 @@ namespace Tests.Arken.MapsModel
             MapBrowserPanel details = window.GetComponentInChildren<MapBrowserPanel>();
             Assert.Equal("Crypt", details.mapNameText.Text);
 
+            details.mapDescriptionField.ActivateInputField();
             details.mapDescriptionField.text = "A damp crypt";
-            details.mapDescriptionField.onEndEdit.Invoke("A damp crypt");
+            details.mapDescriptionField.DeactivateInputField();
             Assert.Equal("A damp crypt", ((ArkenMapMeta)FilesManager.LoadFile(meta)).Description);
 
             Click(details.transform.Find("Open").gameObject);
