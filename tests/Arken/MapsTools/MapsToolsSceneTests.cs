@@ -147,7 +147,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(clicked, (Vector2)light.transform.position);
             Assert.Equal(1, MapActionManager.UndoQueueSize);
 
-            MapActionManager.Undo();
+            InputManager.ExternalHotkeyPress("Undo");
             Assert.False(light.gameObject.activeSelf);
         }
 
@@ -160,12 +160,18 @@ namespace Tests.Arken.MapsTools
             EngineHost.RunFrame();
             Assert.True(preset.LightProperties._flicker);
 
-            preset.AddEffect(new ObjectEffectRotate());
+            // Added and switched off from the effects panel of the selected light.
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            EffectsPanel panel = Scene.Open<EffectsPanel>("Menu - Customize - Effects");
+            Scene.Click(panel, "AddEffect");
+            Scene.Click(Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Rotate - Regular"));
+            Assert.IsType<ObjectEffectRotate>(preset.AllEffectsNew.Last());
             float before = light.transform.eulerAngles.z;
             EngineHost.RunFrames(3);
             Assert.Equal(Mathf.Repeat(before - 3 * 30f * Time.fixedDeltaTime, 360f), light.transform.eulerAngles.z, 2);
 
-            preset.AllEffectsNew[0].SetEnabled(false);
+            Scene.Click(panel.GetComponentInChildren<LightFlickerEffectUI>().effectEnabledToggle);
             EngineHost.RunFrame();
             Assert.False(preset.LightProperties._flicker);
         }
@@ -330,7 +336,7 @@ namespace Tests.Arken.MapsTools
         /// <summary>Right-clicks the bookmark icon and picks the entry of its menu.</summary>
         static void IconMenu(MapBookmarkIndicatorIcon icon, string entry)
         {
-            icon.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
+            ExecuteEvents.Execute(icon.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
             EngineHost.RunFrame();
             RightClickButton2 button = Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == entry);
             ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
@@ -354,8 +360,8 @@ namespace Tests.Arken.MapsTools
                 IconMenu(icon, "Set Description");
                 TextEntryPrompt prompt = Object.FindObjectOfType<TextEntryPrompt>();
                 Assert.Equal("Cave", prompt.textInput.text);
-                prompt.textInput.text = "Lower cave";
-                prompt.AnswerPrompt();
+                Scene.Type(prompt.textInput, "Lower cave");
+                Scene.Click(prompt.confirmButton);
                 EngineHost.RunFrames(2);
                 Assert.Equal("Lower cave", bookmark.Description);
                 Assert.Equal("Lower cave", icon.bookmarkDescriptionText.Text);
@@ -391,7 +397,7 @@ namespace Tests.Arken.MapsTools
             preset.SetFilepath(path + ".rwmeta");
             preset.SetDefaultPlacementType(MapOptions.ObjectPlacementType.Object);
             SelectedContentManager.SetContentSelected(new System.Collections.Generic.List<DrasavoTilePresetBase> { preset });
-            PlaceMapTile.instance.ProcessCommand("Placement: Object Single");
+            InputManager.ExternalHotkeyPress("Placement: Object Single");
             Click(0.5f, 0.5f);
             PlaceMapTile.instance.HardCancel();
             MapObjectUpgrade placed = Object.FindObjectsOfType<MapObjectUpgrade>().Single(o => o.MyTile.TileInfo.PresetName == name);
@@ -472,7 +478,13 @@ namespace Tests.Arken.MapsTools
         public void VideoConvertedToANoteShowsItsVideoAsTheLink()
         {
             MapObjectUpgrade falls = PlaceVideo();
-            falls.TileRightClick();
+            // Right-clicked where it was placed (it is selected).
+            InputManager.doubleRightClicked = false;
+            Input.SetMousePosition(new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(1, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(1, false);
             EngineHost.RunFrame();
             RightClickButton2 convert = Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Convert to note/token");
             ExecuteEvents.Execute(convert.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
@@ -536,14 +548,22 @@ namespace Tests.Arken.MapsTools
             string source = System.IO.Path.Combine(folder, "in", "Falls.mp4");
             System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(source));
             System.IO.File.WriteAllBytes(source, Mp4(160, 90, 1000));
-            string target = FilePathLocation.ReturnCartographerMediaPath("", "");
-            FileImporter.instance.ImportContent(new System.Collections.Generic.List<string> { source }, false, System.IO.Path.GetDirectoryName(source) + "/", target, "cartographer");
-            for (int i = 0; i < 200 && ((ArkenTileMeta)FilesManager.LoadFile(target + "Falls.rwmeta"))?.Thumbnail == null; i++)
+            string media = FilePathLocation.ReturnCartographerMediaPath("", "");
+            // Picked and imported in the Import window.
+            ContentLinkManager.ProcessLink("WINDOW|Import");
+            EngineHost.RunFrames(2);
+            ImportPanelNew import = Object.FindObjectOfType<ImportPanelNew>();
+            Crosstales.FB.FileBrowser.QueueResult(source);
+            Scene.Click(import, "SelectFiles");
+            EngineHost.RunFrames(2);
+            Scene.Click(import, "Import");
+            System.Func<string> target = () => System.IO.Directory.Exists(media) ? System.IO.Directory.GetFiles(media, "Falls.rwmeta", System.IO.SearchOption.AllDirectories).Select(f => f.Substring(0, f.Length - "rwmeta".Length)).FirstOrDefault() : null;
+            for (int i = 0; i < 200 && (target() == null || ((ArkenTileMeta)FilesManager.LoadFile(target() + "rwmeta"))?.Thumbnail == null); i++)
                 EngineHost.RunFrame();
 
-            Texture2D thumbnail = ((ArkenTileMeta)FilesManager.LoadFile(target + "Falls.rwmeta")).Thumbnail.GetTexture();
+            Texture2D thumbnail = ((ArkenTileMeta)FilesManager.LoadFile(target() + "rwmeta")).Thumbnail.GetTexture();
             Assert.Equal((128, 72), (thumbnail.width, thumbnail.height));
-            Assert.NotNull(((DrasavoTileUpgrade)FilesManager.LoadFile(target + "Falls.rwfile")).Thumbnail);
+            Assert.NotNull(((DrasavoTileUpgrade)FilesManager.LoadFile(target() + "rwfile")).Thumbnail);
         }
 
         /// <summary>maps-tools-46: the transform hotkeys move the selection a square and turn it 45 degrees (clockwise = negative).</summary>
@@ -571,10 +591,10 @@ namespace Tests.Arken.MapsTools
             MapManagerUpgrade.CurrentMapMetaContent.SetFilePath(FilePathLocation.dataPath + "Maps/Cave.rwmeta");
             var bookmark = new MapBookmark("E", "Entrance", new Vector2(1f, 2f), 0);
             MapManagerUpgrade.CurrentMap.AddBookmark(bookmark);
-            var button = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Map/MapBookmarkButton"), new GameObject("List", typeof(RectTransform)).transform).GetComponent<MapBookmarkButton>();
-            button.Initialize(bookmark);
+            BookmarkPanel panel = Scene.Open<BookmarkPanel>("Menu - Map Tools - Bookmarks");
+            MapBookmarkButton button = panel.bookmarkHolder.GetComponentsInChildren<MapBookmarkButton>().Single(b => b.myText.Text == "E: Entrance");
 
-            button.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
+            ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerDownHandler);
             EngineHost.RunFrame();
             RightClickButton2 copy = Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Copy URI string");
             ExecuteEvents.Execute(copy.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
@@ -730,7 +750,7 @@ namespace Tests.Arken.MapsTools
             ExecuteEvents.Execute(box.header.gameObject, pointer, ExecuteEvents.pointerDownHandler);
             box.transform.position = MapRaycast.MapToScreen(new Vector2(20f, 5f), gm);
             EngineHost.RunFrame();
-            box.header.GetComponent<EventTrigger>().OnPointerUp(pointer);
+            ExecuteEvents.Execute(box.header.gameObject, pointer, ExecuteEvents.pointerUpHandler);
             Assert.Equal(20f, player.transform.position.x, 2);
             Assert.Equal(5f, player.transform.position.y, 2);
 
