@@ -22,6 +22,7 @@ public static class LauncherScenes
         {
             GameObject g = UIObject("AlertPrompt");
             g.AddComponent<AlertPrompt>().promptText = Child<DrasavoText>(g, "Text");
+            CoreViews.TextButton("OK", g.transform).onClick.AddListener(g.GetComponent<AlertPrompt>().ClosePrompt);
             return g;
         });
         Resources.Register("Launcher/YesNoPrompt", () =>

@@ -33,7 +33,10 @@ namespace Tests.Arken.Launcher
                 ExecuteEvents.Execute(run.Get<ImportCustomPackButton>().gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
                 Assert.True(run.RunUntil(() => Object.FindObjectOfType<AlertPrompt>() != null));
 
-                Assert.Equal("Packs imported successfully!", Object.FindObjectOfType<AlertPrompt>().promptText.Text);
+                AlertPrompt done = Object.FindObjectOfType<AlertPrompt>();
+                Assert.Equal("Packs imported successfully!", done.promptText.Text);
+                LauncherRun.Click(done.transform.Find("OK").gameObject);
+                Assert.True(run.RunUntil(() => done == null));
                 string folder = InstallLocationManager.PackPath("AnnCastle");
                 Assert.False(((ArkenPackMeta)Read(folder + "Castle.rwmeta")).Official);
                 var song = (ArkenSongMeta)Read(folder + "Songs/March.rwmeta");
