@@ -227,7 +227,8 @@ namespace Tests.Arken.Library
 
             Click(tree);
             EngineHost.RunFrames(3);
-            DrasavoFileButton file = Assert.Single(window.folderArea.GetComponentsInChildren<DrasavoFileButton>());
+            // (The tree also lists the blank map the start opened, at its top.)
+            DrasavoFileButton file = Assert.Single(window.folderArea.GetComponentsInChildren<DrasavoFileButton>(), b => b.GetComponent<TextButton>().Text != "New Map");
             Click(file);
             EngineHost.RunFrame();
 
