@@ -214,18 +214,18 @@ public static class CoreViews
 
         var accessibility = Node("AccessibilitySettings", menu.t2SettingsAccessibility.objs[0].transform).AddComponent<AccessibilitySettingsPanel>();
         Transform panel = accessibility.transform;
-        accessibility.dyslexicFontToggle = Checkbox("DyslexicFont", panel);
+        accessibility.dyslexicFontToggle = LibraryViews.Checkbox("DyslexicFont", panel);
         accessibility.dyslexicFontToggle.onValueChanged.AddListener(accessibility.SetDyslexicFont);
-        accessibility.selectionFadeEffectToggle = Checkbox("SelectionFadeEffect", panel);
+        accessibility.selectionFadeEffectToggle = LibraryViews.Checkbox("SelectionFadeEffect", panel);
         accessibility.selectionFadeEffectToggle.onValueChanged.AddListener(accessibility.SetSelectionFadeEffectValue);
         ArkenDropdown uiSize = Dropdown("UISize", panel, "Small", "Medium", "Large", "Huge");
         uiSize.onValueChanged.AddListener(accessibility.SetUISize);
         typeof(AccessibilitySettingsPanel).GetField("uiSizeOption", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(accessibility, uiSize);
         accessibility.middleMouseOption = Dropdown("MiddleMouse", panel, "Pan", "Open content link", "Click to drag");
         accessibility.middleMouseOption.onValueChanged.AddListener(accessibility.SetMiddleMouseMode);
-        accessibility.doubleClickTiming = Field("DoubleClickTiming", panel);
+        accessibility.doubleClickTiming = LibraryViews.TextField("DoubleClickTiming", panel);
         accessibility.doubleClickTiming.onEndEdit.AddListener(accessibility.SetDoubleClickTimingValue);
-        accessibility.clickDragThreshold = Field("ClickDragThreshold", panel);
+        accessibility.clickDragThreshold = LibraryViews.TextField("ClickDragThreshold", panel);
         accessibility.clickDragThreshold.onEndEdit.AddListener(accessibility.SetClickDragThreshold);
         var language = Node("LanguageSettings", panel).AddComponent<LanguageSettingsPanel>();
         language.languageDropdown = Dropdown("Language", language.transform);
@@ -239,8 +239,8 @@ public static class CoreViews
         quality.fogQualityDropdown = Dropdown("FogQuality", panel, "Low", "Medium", "High");
         quality.lightingQualityDropdown = Dropdown("LightingQuality", panel, "Low", "Medium", "High");
         quality.renderModeDropdown = Dropdown("RenderMode", panel, "Standard", "Performance");
-        quality.framerateInput = Field("MaxFramerate", panel);
-        quality.undoRedoSizeInput = Field("UndoRedoQueueSize", panel);
+        quality.framerateInput = LibraryViews.TextField("MaxFramerate", panel);
+        quality.undoRedoSizeInput = LibraryViews.TextField("UndoRedoQueueSize", panel);
         quality.thumbnailPlacementThreshold = Slider("ThumbnailPlacementThreshold", panel);
         quality.thumbnailPlacementThreshold.gameObject.AddComponent<RightClickToSetValue>();
         TextButton("ClearUndoRedoQueue", panel).onClick.AddListener(quality.ClearUndoRedoQueue);
@@ -255,12 +255,12 @@ public static class CoreViews
         {
             var setting = Node("AutoLink-" + type, panel).AddComponent<SetAutoLinkSetting>();
             setting.myContentType = type;
-            setting.myToggle = Checkbox("Toggle", setting.transform);
+            setting.myToggle = LibraryViews.Checkbox("Toggle", setting.transform);
             if (type == ArkenIndexItem.ContentType.NONE)
                 setting.myToggle.onValueChanged.AddListener(setting.SetFindFirstLinkOnly);
         }
         var minimum = Node("AutoLink-MinContentLength", panel).AddComponent<SetAutoLinkInt>();
-        minimum.myInput = Field("Input", minimum.transform);
+        minimum.myInput = LibraryViews.TextField("Input", minimum.transform);
         minimum.myInput.onEndEdit.AddListener(minimum.SetValue);
 
         // The two side menu strips, each with its collapse arrow and button; the switch that makes
@@ -275,7 +275,7 @@ public static class CoreViews
         collapse.t2TextContent = new System.Collections.Generic.List<GameObject>();
         collapse.t3ContentPanel = Node("T3Content", sides.transform);
         collapse.t3ContentPanel.SetActive(false);
-        collapse.sideMenusCollapsibleToggle = Checkbox("SideMenusCollapsible", accessibility.transform);
+        collapse.sideMenusCollapsibleToggle = LibraryViews.Checkbox("SideMenusCollapsible", accessibility.transform);
         collapse.sideMenusCollapsibleToggle.onValueChanged.AddListener(collapse.SetMenusCollapsible);
 
         // Woken with the scene, after the prompt manager.
@@ -291,20 +291,6 @@ public static class CoreViews
         var arrow = Node("CollapseArrow", menu, typeof(ArkenUIImage), typeof(TooltipTextObject)).GetComponent<ArkenUIImage>();
         Node("CollapseMenuButton", arrow.transform, typeof(Image), typeof(Button)).GetComponent<Button>().onClick.AddListener(toggle);
         return arrow;
-    }
-
-    static ArkenCheckbox Checkbox(string name, Transform parent)
-    {
-        var box = Node(name, parent, typeof(Image), typeof(ArkenCheckbox)).GetComponent<ArkenCheckbox>();
-        box.targetGraphic = box.GetComponent<Image>();
-        return box;
-    }
-
-    static DrasavoInputField Field(string name, Transform parent)
-    {
-        var field = Node(name, parent, typeof(Image), typeof(DrasavoInputField)).GetComponent<DrasavoInputField>();
-        field.textComponent = Text(field.gameObject);
-        return field;
     }
 
     static ArkenDropdown Dropdown(string name, Transform parent, params string[] options)

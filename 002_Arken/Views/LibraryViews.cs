@@ -560,14 +560,14 @@ public static class LibraryViews
         return g;
     }
 
-    static ArkenCheckbox Checkbox(string name, Transform parent)
+    internal static ArkenCheckbox Checkbox(string name, Transform parent)
     {
         var box = Node(name, parent, typeof(Image), typeof(ArkenCheckbox)).GetComponent<ArkenCheckbox>();
         box.targetGraphic = box.GetComponent<Image>();
         return box;
     }
 
-    static DrasavoInputField TextField(string name, Transform parent)
+    internal static DrasavoInputField TextField(string name, Transform parent)
     {
         var field = Node(name, parent, typeof(Image), typeof(DrasavoInputField)).GetComponent<DrasavoInputField>();
         field.textComponent = Text(field.gameObject);
