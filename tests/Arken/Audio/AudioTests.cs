@@ -807,6 +807,8 @@ namespace Tests.Arken.Audio
         System.Net.HttpListener StartSoundService(out string data)
         {
             data = Path.Combine(folder, "ServerData");
+            // The soundsets a former run fetched are static: each run waits for its own, as a fresh process would.
+            typeof(SyrinscapeManager).GetField("_soundsets", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             string api = "https://www.syrinscape.com/online/frontend-api/";
             Directory.CreateDirectory(Path.Combine(data, "syrinscape", "moods"));
             Directory.CreateDirectory(Path.Combine(data, "syrinscape", "elements"));

@@ -68,6 +68,9 @@ namespace Tests.Arken.Core
             string exe = Path.Combine(folder, "QuavobexLauncher");
             File.Copy("/bin/sleep", exe);
             launcher = Process.Start(new ProcessStartInfo(exe, "600") { UseShellExecute = false });
+            // Started, the child may not yet bear its name (it is named at exec).
+            for (int i = 0; i < 100 && Array.TrueForAll(Process.GetProcessesByName("QuavobexLauncher"), p => p.Id != launcher.Id); i++)
+                System.Threading.Thread.Sleep(20);
         }
 
         /// <summary>
