@@ -641,7 +641,7 @@ namespace Tests.Arken.Audio
             Assert.True(File.Exists(FilePathLocation.ReturnNewSFXPath("", "") + "Quick Import/Storm/Wind.rwmeta"));
 
             Click(rows()[0].transform.Find("Remove").gameObject);
-            UnityEngine.Object.FindObjectOfType<YesNoPrompt>().AnswerPrompt(true);
+            Click(UnityEngine.Object.FindObjectOfType<YesNoPrompt>().transform.Find("Yes").gameObject);
             EngineHost.RunFrames(3);
 
             Assert.Equal("Wind", Assert.Single(rows()).songNameText.Text);
