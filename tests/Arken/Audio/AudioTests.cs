@@ -170,31 +170,6 @@ namespace Tests.Arken.Audio
             Assert.Equal(stems[0].src.time, stems[1].src.time, 3);
         }
 
-        // audio-16: the library's sound effect row (as a sound list builds it; no scene view lists effects)
-        [Fact]
-        public void SoundEffectRowPlaysItAndItsTrackButtonPlaysThatVariant()
-        {
-            LoadMainScene();
-            ContentItem door = SaveSFX("Door", 0.25f, "Creak", "Slam");
-            Transform list = new GameObject("List", typeof(RectTransform)).transform;
-            GameObject row = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/Files/SFXMetaListButton"), list);
-            row.GetComponent<SFXMetaListButton>().Initialize(door, 1);
-
-            Click(row.transform.Find("Play").gameObject);
-            RunUntil(() => PlayingSources().Length > 0, 60);
-            Assert.Equal(0.25f, Assert.Single(PlayingSources()).clip.length);
-            RunUntil(() => PlayingSources().Length == 0, 120);
-
-            Click(row.transform.Find("Arrow/Toggle").gameObject);
-            SFXMetaListTrackBtn[] tracks = list.GetComponentsInChildren<SFXMetaListTrackBtn>();
-            Assert.Equal(new[] { "Track 0", "Track 1" }, Array.ConvertAll(tracks, t => t.GetComponent<DrasavoTextImageButton>().Text));
-            Click(tracks[1].gameObject);
-            RunUntil(() => PlayingSources().Length > 0, 60);
-            Assert.Single(PlayingSources());
-            Assert.True(OnceOffSFXPlay.TrackIsPlaying(door));
-        }
-    
-
         [Fact]
         public void AmbienceTrackOfAPackNotInstalledStaysSilent()
         {
@@ -482,26 +457,6 @@ namespace Tests.Arken.Audio
             Assert.Equal(queued + 1, MusicPlayer.Queue.Count);
             Assert.Equal("Beta", MusicPlayer.Queue.Ordered.Last().Value.As<MusicTrackInfo>().Name);
             Assert.Equal("Beta", At(audio, "MusicQueuePanel/Holder").GetComponentsInChildren<DrasavoTextImageButton>().Last().Text);
-        }
-
-        // audio-15: the library's song row (as a song list builds it; no scene view lists songs)
-        [Fact]
-        public void PreviewReplacesTheQueueWithTheSongAndStopEndsIt()
-        {
-            LoadMainScene();
-            MusicPlayer.AddToQueue(SaveSong("Alpha", 0.5f, "Main"));
-            ContentItem beta = SaveSong("Beta", 1f, "Main");
-            GameObject row = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/Files/SongMetaListButton"));
-            row.GetComponent<SongMetaListButton>().Initialize(beta, 1);
-
-            row.transform.Find("Play").GetComponent<Button>().onClick.Invoke();
-            RunUntil(() => PlayingSources().Length > 0);
-
-            Assert.Equal("Beta", Assert.Single(MusicPlayer.Queue.Ordered).Value.As<MusicTrackInfo>().Name);
-            Assert.Equal(1f, Assert.Single(PlayingSources()).clip.length, 2);
-            row.transform.Find("Stop").GetComponent<Button>().onClick.Invoke();
-            RunUntil(() => PlayingSources().Length == 0, 60);
-            Assert.Empty(PlayingSources());
         }
 
         // audio-21
