@@ -284,6 +284,13 @@ public static class CoreViews
         var taskbar = UnityEngine.Object.FindObjectOfType<Taskbar>().holder;
         var minimiseAll = Node("MinimiseAllWindows", taskbar.parent, typeof(Image), typeof(Button), typeof(MinimiseAllWindowsBtn));
         minimiseAll.GetComponent<Button>().onClick.AddListener(minimiseAll.GetComponent<MinimiseAllWindowsBtn>().Minimise);
+
+        // The Arkenbar's add button sits beside its holder, whose children DrasavoBar rebuilds, at the bar's foot.
+        var bar = UnityEngine.Object.FindObjectOfType<DrasavoBar>();
+        var addContent = Node("AddArkenbarContent", bar.transform, typeof(Image), typeof(Button), typeof(AddArkenbarContentBtn));
+        ((RectTransform)addContent.transform).anchoredPosition = new Vector2(0, 25 - Screen.height / 2f);
+        ((RectTransform)addContent.transform).sizeDelta = new Vector2(50, 50);
+        addContent.GetComponent<Button>().onClick.AddListener(addContent.GetComponent<AddArkenbarContentBtn>().Selected);
     }
 
     static ArkenUIImage CollapseArrow(Transform menu, UnityAction toggle)

@@ -138,7 +138,12 @@ public static class ToolkitScenes
         progress.bottomBar = CoreViews.Node("BottomBar", canvas.transform, typeof(Slider)).GetComponent<Slider>();
         progress.mainTextLeft = CoreViews.Node("MainText", canvas.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
         progress.detailTextRight = CoreViews.Node("DetailText", canvas.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
-        Manager<DrasavoBar>().holder = CoreViews.Node("DrasavoBar", canvas.transform).transform;
+        // The Arkenbar: a strip along the screen's right edge (WindowManager's right attach
+        // point), its image the target content is dropped on; its buttons go in the holder.
+        var bar = CoreViews.Node("Arkenbar", canvas.transform, typeof(Image), typeof(DrasavoBar));
+        ((RectTransform)bar.transform).anchoredPosition = new Vector2(Screen.width - 25, Screen.height / 2f);
+        ((RectTransform)bar.transform).sizeDelta = new Vector2(50, Screen.height);
+        bar.GetComponent<DrasavoBar>().holder = CoreViews.Node("DrasavoBar", bar.transform).transform;
         Manager<Taskbar>().holder = CoreViews.Node("Taskbar", canvas.transform).transform;
 
         // The map editor: its cameras (map, player screen, player screen UI, export, dice), the

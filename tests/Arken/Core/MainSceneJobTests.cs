@@ -99,24 +99,6 @@ namespace Tests.Arken.Core
             Assert.True(label.fontSize < before);
         }
 
-        /// <summary>core-15/7: a window's header buttons take their own colours; hovering one lights it with the hand cursor.</summary>
-        [Fact]
-        public void HeaderButtonsTakeTheirColoursAndLightOnHover()
-        {
-            DrasavoBar.instance.AddButton("WINDOW|Enabled Packs", 0);
-            WindowFrameTests.Click(DrasavoBar.instance.holder.GetComponentInChildren<ArkenBarButton>().gameObject);
-            EngineHost.RunFrames(2);
-            GameObject window = WindowManager.WindowObjectForName("Enabled Packs", "enabled packs");
-            var close = WindowFrameTests.Child(window, "Close").GetComponent<DrasavoImageButton>();
-            var minimise = WindowFrameTests.Child(window, "Minimise").GetComponent<DrasavoImageButton>();
-            Assert.Equal((Color)UISettings.DrasavoWindowCloseBtn, close.targetGraphic.color);
-            Assert.Equal((Color)UISettings.DrasavoWindowMinimiseBtn, minimise.targetGraphic.color);
-
-            ExecuteEvents.Execute(close.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
-            Assert.Equal(CursorManager.CursorHovering.Clickable, CursorManager.CurrentCursor);
-            Assert.NotEqual((Color)UISettings.DrasavoWindowCloseBtn, close.targetGraphic.color);
-        }
-
         /// <summary>core-28: F12 writes the screen to Screenshot_&lt;date&gt;.png in the current folder.</summary>
         [Fact]
         public void F12TakesAScreenshot()

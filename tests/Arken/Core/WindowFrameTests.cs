@@ -1,3 +1,7 @@
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -17,9 +21,20 @@ namespace Tests.Arken.Core
         {
             try
             {
-                StartMainScene();
-                // What a window link dropped on the bar pins.
-                DrasavoBar.instance.AddButton("WINDOW|" + Name, 0);
+                int port;
+                using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+                System.Environment.SetEnvironmentVariable("ARKEN_OSC_PORT", port.ToString());
+                try { StartMainScene(); }
+                finally { System.Environment.SetEnvironmentVariable("ARKEN_OSC_PORT", null); }
+                // Pinned as a user does: the window opened by an outside link (OSC "/CLINK"), its
+                // header's link button dragged onto the bar and let go there, then the window closed.
+                byte[] packet = new extOSC.OSCMessage("/CLINK", extOSC.OSCValue.String("WINDOW|" + Name)).ToPacket();
+                using (var sender = new UdpClient()) sender.Send(packet, packet.Length, new IPEndPoint(IPAddress.Loopback, port));
+                GameObject window = null;
+                for (int i = 0; i < 200 && window == null; i++) { Thread.Sleep(5); EngineHost.RunFrame(); window = WindowManager.WindowObjectForName(Name, Name.ToLower()); }
+                DropAt(Child(window, "Link"), DrasavoBar.instance.transform.position + Vector3.down * 300);
+                Click(Child(window, "Close"));
+                EngineHost.RunFrame();
                 barButton = DrasavoBar.instance.holder.GetComponentInChildren<ArkenBarButton>();
             }
             catch { Dispose(); throw; }
@@ -57,6 +72,18 @@ namespace Tests.Arken.Core
             ExecuteEvents.Execute(g, Pointer(from + by), ExecuteEvents.pointerUpHandler);
             ExecuteEvents.Execute(g, Pointer(from + by), ExecuteEvents.endDragHandler);
             EngineHost.RunFrame();
+        }
+
+        /// <summary>Drags the object and lets go with the pointer over the point.</summary>
+        static void DropAt(GameObject g, Vector2 at)
+        {
+            Input.SetMousePosition(at);
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            ExecuteEvents.Execute(g, Pointer(at), ExecuteEvents.dragHandler);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrames(2);
         }
 
         GameObject OpenFromBar()
@@ -180,6 +207,50 @@ namespace Tests.Arken.Core
             EngineHost.RunFrame();
             Assert.False(WindowManager.WindowOpened(Name, Name.ToLower()));
             Assert.Equal(kept, OpenFromBar().transform.localPosition);
+        }
+
+        /// <summary>core-15/7: a window's header buttons take their own colours; hovering one lights it with the hand cursor.</summary>
+        [Fact]
+        public void HeaderButtonsTakeTheirColoursAndLightOnHover()
+        {
+            GameObject window = OpenFromBar();
+            var close = Child(window, "Close").GetComponent<DrasavoImageButton>();
+            var minimise = Child(window, "Minimise").GetComponent<DrasavoImageButton>();
+            Assert.Equal((Color)UISettings.DrasavoWindowCloseBtn, close.targetGraphic.color);
+            Assert.Equal((Color)UISettings.DrasavoWindowMinimiseBtn, minimise.targetGraphic.color);
+
+            ExecuteEvents.Execute(close.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+            Assert.Equal(CursorManager.CursorHovering.Clickable, CursorManager.CurrentCursor);
+            Assert.NotEqual((Color)UISettings.DrasavoWindowCloseBtn, close.targetGraphic.color);
+        }
+
+        /// <summary>core-9: the bar's add button offers a divider, a heading (typed into its prompt) and a website link, which must hold "://"; each goes to the bar's end and into DrasavoBar.rwbar.</summary>
+        [Fact]
+        public void AddButtonPutsDividerHeadingAndWebLinkOnTheBar()
+        {
+            AddToBar("Divider");
+            AddToBar("Heading", "Monsters");
+            AddToBar("Website link", "example.org");
+            AddToBar("Website link", "https://example.org");
+            var saved = (KVPOrderedList<string>)FilesManager.LoadFile(FilePathLocation.miscPath + "DrasavoBar.rwbar");
+            Assert.Equal(new[] { "WINDOW|" + Name, "ARKENBAR|DIVIDER", "ARKENBAR|Monsters", "https://example.org" }, saved.Ordered.Select(e => e.Value));
+            var buttons = DrasavoBar.instance.holder.GetComponentsInChildren<ArkenBarButton>();
+            Assert.Equal(new[] { 0, 1, 2, 3 }, buttons.Select(b => b.Order));
+            Assert.Equal("Monsters", buttons[2].GetComponent<TooltipTextObject>().highlightText);
+        }
+
+        static void AddToBar(string row, string typed = null)
+        {
+            Click(GameObject.Find("AddArkenbarContent"));
+            EngineHost.RunFrame();
+            var rows = Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>();
+            Click(rows.First(r => r.GetComponent<TextButton>().Text == row).gameObject);
+            EngineHost.RunFrames(2);
+            if (typed == null) return;
+            var prompt = Object.FindObjectOfType<TextEntryPrompt>();
+            SettingsPanelTests.Type(prompt.textInput, typed);
+            Click(prompt.confirmButton.gameObject);
+            EngineHost.RunFrames(2);
         }
 
         /// <summary>core-9/13: a right click on the Arkenbar button opens its menu (rows and a divider); "Remove from Arkenbar" removes the button and saves the bar.</summary>
