@@ -239,6 +239,19 @@ namespace Tests.Arken.Core
             Assert.Equal("Monsters", buttons[2].GetComponent<TooltipTextObject>().highlightText);
         }
 
+        /// <summary>library-17/core-9: a link let go over a bar button goes in at that button's place, before it.</summary>
+        [Fact]
+        public void LinkDroppedOnABarButtonGoesInAtItsPlace()
+        {
+            GameObject window = OpenFromBar();
+            AddToBar("Divider");
+            var divider = DrasavoBar.instance.holder.GetComponentsInChildren<ArkenBarButton>()[1];
+            DropAt(Child(window, "Link"), divider.transform.position);
+            var saved = (KVPOrderedList<string>)FilesManager.LoadFile(FilePathLocation.miscPath + "DrasavoBar.rwbar");
+            Assert.Equal(new[] { "WINDOW|" + Name, "WINDOW|" + Name, "ARKENBAR|DIVIDER" }, saved.Ordered.Select(e => e.Value));
+            Assert.Equal(3, DrasavoBar.instance.holder.GetComponentsInChildren<ArkenBarButton>().Length);
+        }
+
         static void AddToBar(string row, string typed = null)
         {
             Click(GameObject.Find("AddArkenbarContent"));
