@@ -342,19 +342,26 @@ public static class MapsModelViews
         open.assetBrowserWindow = open.dockedPanel.GetComponent<ArkenWindowUI>();
         button.onClick.AddListener(open.Open);
 
-        // The placement modes: each major mode's button, and the modes within it.
+        // The placement modes: each major mode's button, and the row of modes within it, which the
+        // button shows in place of the other rows (SwapTabs) when its mode is set.
         Transform modes = CoreViews.Node("PlacementModes", panel).transform;
-        foreach (MapOptions.ObjectPlacementType major in new[] { MapOptions.ObjectPlacementType.Object, MapOptions.ObjectPlacementType.Tile, MapOptions.ObjectPlacementType.Line })
+        var majors = new[] { MapOptions.ObjectPlacementType.Object, MapOptions.ObjectPlacementType.Tile, MapOptions.ObjectPlacementType.Line };
+        var rows = Array.ConvertAll(majors, major => CoreViews.Node(major + "Modes", modes));
+        for (int i = 0; i < majors.Length; i++)
         {
-            var m = Button(major.ToString(), modes, null).gameObject.AddComponent<SetMapMajorPlacementMode>();
-            m.myType = major;
+            rows[i].SetActive(false);
+            var tabs = Button(majors[i].ToString(), modes, null).gameObject.AddComponent<SwapTabs>();
+            tabs.myTab = rows[i];
+            tabs.allTabs = rows;
+            var m = tabs.gameObject.AddComponent<SetMapMajorPlacementMode>();
+            m.myType = majors[i];
             m.GetComponent<DrasavoButton>().onClick.AddListener(m.SetMapPlacement);
         }
         foreach (string minor in new[] { "Object:Single:Single", "Object:Fill:Tile", "Object:Brush:Brush", "Tile:Tiled:Tile", "Tile:Brush:Brush", "Tile:Polygon:Polygon",
             "Line:Straight:Line", "Line:Polygon:Polygon", "Line:Circle:Circle", "Line:Freeform:Brush" })
         {
             string[] parts = minor.Split(':');
-            var m = Button(parts[0] + parts[1], modes, null).gameObject.AddComponent<SetMapMinorPlacementMode>();
+            var m = Button(parts[0] + parts[1], modes.Find(parts[0] + "Modes"), null).gameObject.AddComponent<SetMapMinorPlacementMode>();
             m.majorType = (MapOptions.ObjectPlacementType)Enum.Parse(typeof(MapOptions.ObjectPlacementType), parts[0]);
             m.myType = (MapOptions.PlacementType)Enum.Parse(typeof(MapOptions.PlacementType), parts[2]);
             m.GetComponent<DrasavoButton>().onClick.AddListener(m.SetMapPlacement);

@@ -9,23 +9,26 @@ namespace Tests.Arken.Core
     /// <summary>Core jobs in the running main scene, started behind the gate.</summary>
     public class CoreJobTests : ToolkitFolder
     {
-        /// <summary>core-12: the colour prompt's buttons: the picked colour reaches the caller, "AddPreset" keeps it as a preset swatch in config, a click on the swatch picks it again, "Default" goes back to the default colour, "Close" closes it.</summary>
+        /// <summary>core-12: a colour swatch of the scene (the New Map tab's grid colour) opens the colour prompt; the colour picked on its wheel reaches the swatch, "AddPreset" keeps it as a preset swatch in config, "Default" goes back to the default colour, a click on the preset swatch picks it again, "Close" closes it.</summary>
         [Fact]
         public void ColourPromptButtonsPickKeepAndClose()
         {
+            MapsModel.MapsModelScene.BeforeStart();
             StartMainScene();
-            Color picked = Color.clear;
-            PromptManager.ColourPrompt(null, c => picked = c, Color.red, Color.white);
+            MapsModel.MapsModelScene.AfterStart();
+            MapsModel.MapsModelScene.OpenTab(MapsModel.MapsModelScene.Menu.t1Maps);
+            var swatch = MapsModel.MapsModelScene.OpenTab(MapsModel.MapsModelScene.Menu.t2MapsNewMap).Find("GridColour").GetComponent<UnityEngine.UI.Image>();
+            Click(swatch.gameObject);
             var picker = PromptManager.GetColourPrompt.GetComponent<AColorPicker>();
-            picker.SetColor(Color.blue);
-            Assert.Equal(Color.blue, picked);
+            picker.picker.SetSelectedColor(Color.blue); // the wheel: the outside picker's part
+            Assert.Equal(Color.blue, swatch.color);
 
             Click(Child(picker.gameObject, "AddPreset"));
             Assert.Equal("#0000FFFF", ConfigFileManager.GetVariable("ColourPresets"));
             Click(Child(picker.gameObject, "Default"));
-            Assert.Equal(Color.white, picked);
+            Assert.Equal(Color.black, swatch.color);
             Click(picker.presetHolder.GetChild(0).gameObject);
-            Assert.Equal(Color.blue, picked);
+            Assert.Equal(Color.blue, swatch.color);
 
             Click(Child(picker.gameObject, "Close"));
             EngineHost.RunFrame();

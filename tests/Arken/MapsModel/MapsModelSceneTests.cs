@@ -131,7 +131,7 @@ namespace Tests.Arken.MapsModel
             PackTile("Crate");
             Pick("Crate");
             Transform assets = Menu.t2MapBuildingAssets.objs[0].transform;
-            Click(assets.Find("PlacementModes/ObjectBrush").gameObject);
+            Click(assets.Find("PlacementModes/ObjectModes/ObjectBrush").gameObject);
             EngineHost.RunFrame();
             Assert.Equal(MapOptions.PlacementType.Brush, MapOptions.placementType);
             var width = assets.Find("PlacementOptions/ObjectBrushWidth").GetComponent<DrasavoSlider>();
@@ -144,6 +144,27 @@ namespace Tests.Arken.MapsModel
             Assert.False(DrasavoLogger.errorOccurred);
             Assert.NotEmpty(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
             Assert.All(MapManagerUpgrade.CurrentMap.AllTilesPlaced, t => Assert.Equal("Crate", t.TileInfo.PresetName));
+        }
+
+        /// <summary>core-22: a major placement mode's button on the Assets tab sets its mode and shows its own row of modes in place of the other rows; a mode in that row is then set within it.</summary>
+        [Fact]
+        public void MajorPlacementModeButtonShowsItsRowOfModes()
+        {
+            NewBlankMap();
+            Transform modes = OpenTab(Menu.t2MapBuildingAssets).Find("PlacementModes");
+            Click(modes.Find("Line").gameObject);
+            EngineHost.RunFrame();
+            Assert.Equal(MapOptions.ObjectPlacementType.Line, MapOptions.objectPlacementType);
+            Click(modes.Find("Tile").gameObject);
+            EngineHost.RunFrame();
+
+            Assert.Equal(MapOptions.ObjectPlacementType.Tile, MapOptions.objectPlacementType);
+            Assert.True(modes.Find("TileModes").gameObject.activeSelf);
+            Assert.False(modes.Find("ObjectModes").gameObject.activeSelf);
+            Assert.False(modes.Find("LineModes").gameObject.activeSelf);
+            Click(modes.Find("TileModes/TileBrush").gameObject);
+            Assert.Equal(MapOptions.PlacementType.Brush, MapOptions.placementType);
+            Assert.Equal(MapOptions.ObjectPlacementType.Tile, MapOptions.objectPlacementType);
         }
 
         /// <summary>maps-model-20: the Eyedropper tab's eyedropper clicked on a placed object picks its content, ready to build in the object's own placement mode; the next click places a copy.</summary>
