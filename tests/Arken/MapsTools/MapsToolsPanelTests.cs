@@ -50,7 +50,7 @@ namespace Tests.Arken.MapsTools
 
             WidgetSettingsBlock row = Object.FindObjectsOfType<WidgetSettingsBlock>().Single(b => b.myWidgetName == "Zoom");
             Scene.Click(row.myColourSelector);
-            PromptManager.GetColourPrompt.GetComponent<AColorPicker>().SetColor(Color.red);
+            PromptManager.GetColourPrompt.GetComponent<AColorPicker>().picker.SetSelectedColor(Color.red); // the wheel: the outside picker's part
             Assert.Equal(Color.red, WidgetManager.instance.zoomWidget.GetComponent<DrasavoUIImage>().color);
             Assert.Equal(Color.red, ConfigFileManager.GetVariable("WidgetColour-Zoom", Color.white));
         }
@@ -208,7 +208,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(!warning, ConfigFileManager.GetVariable("FogOfWarWarningTextEnabled", warning));
 
             Scene.Click(panel.fogColourSelector);
-            PromptManager.GetColourPrompt.GetComponent<AColorPicker>().SetColor(Color.blue);
+            PromptManager.GetColourPrompt.GetComponent<AColorPicker>().picker.SetSelectedColor(Color.blue); // the wheel: the outside picker's part
             Assert.Equal(Color.blue, FogOfWarOptions.fogColour);
             Assert.Equal(new Color(0f, 0f, 1f, 0.3f), Fog(CameraManagement.Cameras.Main).fogColor);
             Assert.Equal(Color.blue, Fog(CameraManagement.Cameras.Player).fogColor);

@@ -369,7 +369,7 @@ namespace Tests.Arken.MapsTools
 
                 map.RemoveUnsavedFlag();
                 IconMenu(icon, "Rim colour");
-                PromptManager.GetColourPrompt.GetComponent<AColorPicker>().SetColor(Color.red);
+                PromptManager.GetColourPrompt.GetComponent<AColorPicker>().picker.SetSelectedColor(Color.red); // the wheel: the outside picker's part
                 Assert.Equal(Color.red, bookmark.RimColour);
                 Assert.Equal(Color.red, icon.rimImage.color);
                 Assert.True(map.UnsavedChanges);

@@ -52,7 +52,7 @@ namespace Tests.Arken.Notes
 
         static void PickColour(Color c)
         {
-            PromptManager.GetColourPrompt.GetComponent<AColorPicker>().SetColor(c);
+            PromptManager.GetColourPrompt.GetComponent<AColorPicker>().picker.SetSelectedColor(c); // the wheel: the outside picker's part
             EngineHost.RunFrame();
         }
 
@@ -364,6 +364,7 @@ namespace Tests.Arken.Notes
                 DefaultNoteNumber number = settings.textSettings.GetComponentsInChildren<DefaultNoteNumber>(true).Single(n => n.myVar == "NoteTextSize");
                 DefaultNoteColourUI colour = settings.folderSettings.GetComponentsInChildren<DefaultNoteColourUI>(true).Single(c => c.myVar == "NoteCategoryColour");
                 settings.settingsDropdown.value = 1;
+                EngineHost.RunFrame(); // the shown rows start
                 Assert.Equal(new[] { settings.folderSettings }, settings.allSettingsPanels.Where(p => p.activeSelf));
                 Click(colour.transform.Find("Colour").gameObject);
                 PickColour(Color.green);
