@@ -26,8 +26,12 @@ namespace Tests.Arken.Core
             typeof(FilePathLocation).GetField("localPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             foreach (string map in new[] { "currentMap", "currentMapMeta", "proposedMapLoad", "proposedMapLoad2" })
                 typeof(MapManagerUpgrade).GetField(map, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            ClearEvents(typeof(EverythingManager), "OnLoadError", "OnInitializeSuccessful", "OnUpdate", "OnFixedUpdate");
-            ClearEvents(typeof(DrasavoLibraryUpgrade), "OnAllPacksLoaded", "OnContentLoadError", "OnContentLoadMessage");
+            // A start subscribes static handlers to static events (TileManager.Initialize and the like); a fresh process has none.
+            foreach (Type type in typeof(EverythingManager).Assembly.GetTypes())
+                if (!type.ContainsGenericParameters)
+                    foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                        if (!field.IsLiteral && !field.IsInitOnly && typeof(Delegate).IsAssignableFrom(field.FieldType))
+                            field.SetValue(null, null);
             LaunchTest.flagBadStart = false;
             ThreadDispatcher._tasks?.Clear();
             ConfigFileManager.Initialize();
@@ -39,12 +43,6 @@ namespace Tests.Arken.Core
             EngineHost.Reset();
             Application.SetDataPath(null);
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
-        }
-
-        static void ClearEvents(Type type, params string[] names)
-        {
-            foreach (string n in names)
-                type.GetField(n, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         /// <summary>
