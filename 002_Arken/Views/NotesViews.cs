@@ -115,7 +115,15 @@ public static class NotesViews
         });
         Resources.Register(Encyclopedia + "noteFieldCategory", () =>
         {
-            GameObject go = Build<ArkenNoteFieldUICategory>("NoteFieldCategory", null, typeof(Image), typeof(ArkenTextImageButton));
+            GameObject go = Build<ArkenNoteFieldUICategory>("NoteFieldCategory", r =>
+            {
+                // The drop box's image is on the box, so a dragged field let go over it hits the object holding ArkenDropContentBox.
+                GameObject box = Child(r.gameObject, "dropBox");
+                DrasavoUIImage image = box.AddComponent<DrasavoUIImage>();
+                r.dropBox = box.AddComponent<ArkenDropContentBox>();
+                r.dropBox.dropBoxImg = image;
+                Fill(r.dropBox, 1);
+            }, typeof(Image), typeof(ArkenTextImageButton));
             go.GetComponent<ArkenTextImageButton>().targetGraphic = Child(go, "Label").AddComponent<DrasavoText>();
             // The root row removes two pairs of drag points.
             foreach (string n in new[] { "TopDragPoint", "BottomDragPoint", "TopDragPoint", "BottomDragPoint" }) Child(go, n).AddComponent<Image>();
@@ -326,6 +334,7 @@ public static class NotesViews
         StandaloneNoteWindow notePanel = Build<StandaloneNoteWindow>("NotePanel").GetComponent<StandaloneNoteWindow>();
         FormatBar(notePanel);
         HeaderButtons(notePanel);
+        DropIndicator(notePanel);
         notePanel.transform.SetParent(canvas, false);
         notePanel.noteScroll.gameObject.AddComponent<ScrollRectOverride>();
         notePanel.contentHolder.gameObject.AddComponent<LayoutElement>();
@@ -551,6 +560,14 @@ public static class NotesViews
         w.aliasButton.onClick.AddListener(w.ChangeAliases);
     }
 
+    /// <summary>The field drop indicator: a hidden child of the content holder, under the name the window spares when it clears its rows.</summary>
+    static void DropIndicator(StandaloneNoteWindow w)
+    {
+        w.contentDropIndicator.name = "ContentDropIndicator";
+        w.contentDropIndicator.SetParent(w.contentHolder, false);
+        w.contentDropIndicator.gameObject.SetActive(false);
+    }
+
     static void FormatButton(StandaloneNoteWindow w, string name, ArkenTextCharacter.FontSettings setting, Func<NoteFormattingButton, UnityAction> pressed)
     {
         GameObject go = Child(w.noteFormatBar, name);
@@ -585,6 +602,7 @@ public static class NotesViews
         go.SetActive(true);
         FormatBar(w);
         HeaderButtons(w);
+        DropIndicator(w);
         w.noteScroll.gameObject.AddComponent<ScrollRectOverride>();
         w.contentHolder.gameObject.AddComponent<LayoutElement>();
         return go;

@@ -79,34 +79,54 @@ namespace Tests.Arken.Notes
             return panel;
         }
 
-        // notes-8
+        /// <summary>
+        /// Presses on the field's drag point, drags it and lets go over the target, which is put at the given point of the
+        /// window, apart from the other rows, as the window's layout (which the stand-in does not run) would show it.
+        /// </summary>
+        static void DragField(DrasavoNoteFieldUIBase field, GameObject target, Vector3 at)
+        {
+            target.transform.position = at;
+            Input.SetMousePosition(at);
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            ExecuteEvents.Execute(field.mainDragPoint, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.dragHandler);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrames(15);
+        }
+
+        // notes-8: in the note's own window (the windows' canvas takes drops), a folder dragged onto a row of its own
+        // sub-folder stays, a field dragged onto a folder's drop box moves into it, a field dragged onto another row goes below it.
         [Fact]
         public void DraggedFieldsAreReorderedAndMovedIntoAFolderButNoFolderIntoItsOwnSubFolder()
         {
             StartMainScene();
             string note = CreateNote("Crypt");
             StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
-            var a = panel.BaseCategory.AddTextField("A");
-            var b = panel.BaseCategory.AddTextField("B");
+            foreach (string name in new[] { "A", "B", "C" })
+                panel.BaseCategory.AddTextField(name);
             var box = panel.BaseCategory.AddCategoryField("Box");
             var inner = box.AddCategoryField("Inner");
-            var deep = inner.AddTextField("Deep");
+            inner.AddTextField("Deep");
             box.SetOpen(true);
             inner.SetOpen(true);
-            Refreshed();
-            DrasavoNoteFieldUIText Ui(ArkenNoteField f) => panel.GetComponentsInChildren<DrasavoNoteFieldUIText>().First(u => u.fieldName.Text == f.Name);
+            Refreshed().SaveNote();
+            StandaloneNoteWindow window = DoubleClick("Crypt");
+            DrasavoNoteFieldUIText Row(string name) => window.GetComponentsInChildren<DrasavoNoteFieldUIText>().First(u => u.fieldName.Text == name);
+            ArkenNoteFieldUICategory Folder(string name) => window.GetComponentsInChildren<ArkenNoteFieldUICategory>().First(c => c.MyCategory.Name == name);
 
-            panel.SetNoteFieldDropLocation(Ui(a), false);
-            Assert.True(panel.ConfirmNoteFieldDropLocation(new ContentItem("", b)));
-            EngineHost.RunFrames(15);
-            panel.SetNoteFieldDropLocation(Ui(deep), true);
-            Assert.False(panel.ConfirmNoteFieldDropLocation(new ContentItem("", box)));
-            panel.GetComponentsInChildren<ArkenNoteFieldUICategory>().First(c => c.MyCategory == box).dropBox.DropContent(new List<ContentItem> { new ContentItem("", a) });
-            panel.SaveNote();
+            DragField(Folder("Box"), Row("Deep").gameObject, new Vector3(150, 700, 0));
+            DragField(Row("C"), Folder("Box").dropBox.gameObject, new Vector3(550, 700, 0));
+            DragField(Row("A"), Row("B").gameObject, new Vector3(550, 1000, 0));
+            Assert.False(DraggedContent.dragging);
+            // The window's close button (a closing window saves its note).
+            Click(window.transform.Find("Header/Close").gameObject);
+            EngineHost.RunFrames(2);
 
             ArkenNoteFieldCategory saved = Saved(note).Fields;
-            Assert.Equal(new[] { "B", "Box" }, saved.GetFields.Ordered.Select(f => f.Value.Name));
-            Assert.Equal(new[] { "Inner", "A" }, ((ArkenNoteFieldCategory)saved.GetFields.Ordered.Last().Value).GetFields.Ordered.Select(f => f.Value.Name));
+            Assert.Equal(new[] { "B", "A", "Box" }, saved.GetFields.Ordered.Select(f => f.Value.Name));
+            Assert.Equal(new[] { "Inner", "C" }, ((ArkenNoteFieldCategory)saved.GetFields.Ordered.Last().Value).GetFields.Ordered.Select(f => f.Value.Name));
+            Assert.Equal(new[] { "Deep" }, ((ArkenNoteFieldCategory)((ArkenNoteFieldCategory)saved.GetFields.Ordered.Last().Value).GetFields.Ordered.First().Value).GetFields.Ordered.Select(f => f.Value.Name));
         }
 
         // notes-15
@@ -161,6 +181,28 @@ namespace Tests.Arken.Notes
             Assert.Equal("Hello world", saved.Text.ToStringNoFormatting());
             Assert.True(saved.Text.AllSelectedCharactersHaveTag(DrasavoTextCharacter.FontSettings.Bold, 0, 5));
             Assert.False(saved.Text.AllSelectedCharactersHaveTag(DrasavoTextCharacter.FontSettings.Bold, 6, 11));
+        }
+
+        // notes-16: the toolbar's H1 button gives the selected text the heading size; the note keeps it.
+        [Fact]
+        public void TheToolbarsH1ButtonGivesTheSelectedTextTheHeadingSize()
+        {
+            StartMainScene();
+            string note = CreateNote("Chronicle");
+            EncyclopediaMenu.instance.notePanel.BaseCategory.AddTextField("Notes");
+            StandaloneNoteWindow panel = Refreshed();
+            TextStringInputField input = panel.GetComponentInChildren<DrasavoNoteFieldUIText>().inputField;
+
+            input.SetText("Title body");
+            input.SetHighlightPosition(0, 5);
+            ExecuteEvents.Execute(input.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.selectHandler);
+            Click(FormatButton(panel, "H1"));
+            EngineHost.RunFrames(3);
+            panel.SaveNote();
+
+            DrasavoTextString saved = ((ArkenNoteFieldText)Saved(note).Fields.AllFields.Single()).Text;
+            Assert.Equal(new[] { 90, 90 }, new[] { saved.Characters[0].Size, saved.Characters[4].Size });
+            Assert.NotEqual(90, saved.Characters[6].Size);
         }
 
         // notes-20
@@ -445,6 +487,47 @@ namespace Tests.Arken.Notes
             Assert.Equal("gob Goblin ", text.ToStringNoFormatting());
             Assert.Equal(Path.ChangeExtension(goblin, ".rwmeta"), FilePathLocation.dataPath + text.AllLinks().Single());
             Assert.Null(Object.FindObjectOfType<PopupGlobalSearchPanel>());
+        }
+
+        // notes-17: a note with an alias dragged from the encyclopedia onto a text field offers its name and alias; the picked alias becomes the link.
+        [Fact]
+        public void ANoteDroppedOnATextFieldIsLinkedUnderTheAliasPickedForIt()
+        {
+            StartMainScene();
+            string goblin = CreateNote("Goblin");
+            Click(EncyclopediaMenu.instance.notePanel.aliasButton.gameObject);
+            NoteAliasPanel aliases = Object.FindObjectOfType<NoteAliasPanel>();
+            Type(aliases.nameField, "Snaggletooth");
+            Click(aliases.transform.Find("AddButton").gameObject);
+            Click(aliases.transform.Find("CloseButton").gameObject);
+            string note = CreateNote("Cave");
+            EncyclopediaMenu.instance.notePanel.BaseCategory.AddTextField("Lore");
+            Refreshed().SaveNote();
+            // The note in its own window (the windows' canvas takes drops).
+            StandaloneNoteWindow panel = DoubleClick("Cave");
+            TextStringInputField input = panel.GetComponentInChildren<DrasavoNoteFieldUIText>().inputField;
+            GameObject button = EncyclopediaMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>().First(b => b.GetComponent<TextButton>().Text == "Goblin").gameObject;
+
+            // Pressed on the note's button, dragged over the text field and let go there.
+            Input.SetMousePosition(input.transform.position);
+            Input.SetMouseButton(0, true);
+            ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerDownHandler);
+            EngineHost.RunFrame();
+            ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.dragHandler);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrames(3);
+            NoteAliasSelectionPanel choice = Object.FindObjectOfType<NoteAliasSelectionPanel>();
+            Assert.Equal(new[] { "Goblin", "Snaggletooth" }, choice.presetHolder.GetComponentsInChildren<NoteAliasSelectionButton>().Select(b => b.aliasName.Text));
+            Click(choice.presetHolder.GetComponentsInChildren<NoteAliasSelectionButton>().Last().aliasName.gameObject);
+            Click(choice.transform.Find("ConfirmButton").gameObject);
+            Click(panel.transform.Find("Header/Close").gameObject);
+            EngineHost.RunFrames(2);
+
+            DrasavoTextString text = ((ArkenNoteFieldText)Saved(note).Fields.AllFields.Single()).Text;
+            Assert.Equal("Snaggletooth", text.ToStringNoFormatting().Trim());
+            Assert.Equal(Path.ChangeExtension(goblin, ".rwmeta"), FilePathLocation.dataPath + text.AllLinks().Single());
+            Assert.Null(Object.FindObjectOfType<NoteAliasSelectionPanel>());
         }
 
         // notes-14: a picture picked in the Content Library the menu opens becomes the note's background; then a colour; then cleared.
