@@ -304,27 +304,38 @@ namespace Tests.Arken.Notes
             Assert.Equal(((ArkenNoteField5eSpellBlock)saved.First()).NameField.ToString(), panel.GetComponentInChildren<DrasavoNoteFieldUI5eSpellBlock>().nameField.text);
         }
 
-        // notes-24: only admin accounts are offered the Dark Vigil block; a note holding one edits it.
+        // notes-24: a staff account (named in the user file the Launcher writes at its start) is offered the Dark Vigil block,
+        // which takes abilities and actions; simulating a player (the map settings' staff switch) takes the entry away.
         [Fact]
         public void TheDarkVigilBlockIsOfferedToAdminsOnlyAndTakesAbilitiesAndActions()
         {
-            StartMainScene();
-            string note = CreateNote("Vigil");
-            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
-            RightClick(panel.gameObject);
-            Pick("Add Field");
-            Assert.DoesNotContain(Object.FindObjectsOfType<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == "Dark Vigil Stat Block");
-            RightClickMenu2.CloseMenuExternal();
+            try
+            {
+                StartWith(() => File.WriteAllText(Path.Combine(App, "user"), "staffone\n\n"));
+                string note = CreateNote("Vigil");
+                StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+                RightClick(panel.gameObject);
+                Pick("Add Field", "Dark Vigil Stat Block");
+                DrasavoNoteFieldUIStatBlockDarkVigil ui = panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlockDarkVigil>();
+                Click(ui.transform.Find("EditButton").gameObject);
+                Click(ui.addAbilityBtn);
+                Click(ui.addActionBtn);
 
-            panel.BaseCategory.AddStatBlockDarkVigilField();
-            Refreshed();
-            DrasavoNoteFieldUIStatBlockDarkVigil ui = panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlockDarkVigil>();
-            Click(ui.transform.Find("EditButton").gameObject);
-            Click(ui.addAbilityBtn);
-            Click(ui.addActionBtn);
+                ArkenNoteFieldStatBlockDarkVigil saved = (ArkenNoteFieldStatBlockDarkVigil)Saved(note).Fields.AllFields.Single();
+                Assert.Equal(new[] { 1, 1 }, new[] { saved.Abilities.Count, saved.Actions.Count });
 
-            ArkenNoteFieldStatBlockDarkVigil saved = (ArkenNoteFieldStatBlockDarkVigil)Saved(note).Fields.AllFields.Single();
-            Assert.Equal(new[] { 1, 1 }, new[] { saved.Abilities.Count, saved.Actions.Count });
+                InputManager.ExternalHotkeyPress("Menu - Settings - Map");
+                EngineHost.RunFrame();
+                Click(Object.FindObjectOfType<AdminSettingsPanel>().playerSimulateToggle.gameObject);
+                RightClick(panel.gameObject);
+                Pick("Add Field");
+                Assert.DoesNotContain(Object.FindObjectsOfType<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == "Dark Vigil Stat Block");
+            }
+            finally
+            {
+                AdminSettings.simulatePlayer = false;
+                AccountManager.SetUser("tester");
+            }
         }
 
         /// <summary>A picture picked through the file browser (as the field's "From File Import" asks) and the frames until its import is done.</summary>
