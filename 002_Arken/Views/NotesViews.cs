@@ -321,8 +321,8 @@ public static class NotesViews
 
     /// <summary>
     /// The main scene's part: the dice roller, the content index's loader, the encyclopedia menu
-    /// with its note panel and the taskbar search, on a canvas of their own made after the managers they call on wake
-    /// (FilesManager, the references), which the engine wakes in the order made; then this part's
+    /// with its note panel and the taskbar search, on the main canvas (the one a drag looks under) in a holder made after
+    /// the managers they call on wake (FilesManager, the references), which the engine wakes in the order made; then this part's
     /// panels under the side menu's tabs (dice, tokens, content index, notes settings) and the
     /// widget strip's dice widget.
     /// </summary>
@@ -330,7 +330,8 @@ public static class NotesViews
     {
         Build<DiceRoller>("DiceRoller");
         new GameObject("LoadIndex").AddComponent<LoadIndex>();
-        Transform canvas = new GameObject("NotesCanvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster)).transform;
+        Transform canvas = new GameObject("NotesCanvas", typeof(RectTransform)).transform;
+        canvas.SetParent(GameObject.FindGameObjectWithTag("MainMenuCanvas").transform, false);
         StandaloneNoteWindow notePanel = Build<StandaloneNoteWindow>("NotePanel").GetComponent<StandaloneNoteWindow>();
         FormatBar(notePanel);
         HeaderButtons(notePanel);

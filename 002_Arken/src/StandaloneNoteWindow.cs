@@ -163,12 +163,12 @@ public class StandaloneNoteWindow : UIBehaviour, IPointerDownHandler
         }
         else //Remove the field from any category it's in so we can add it to the new category (no duplicate frames)
         {
-            // The field must leave its old category before it is added to the new one, or it would
-            // appear in both.
             // A field moved down its own category leaves its place above the drop point, and the
             // removal moves the orders after it up by one.
             int oldOrder = dropField.ParentCategory.GetFields.GetOrderForEntry(droppedField.As<DrasavoNoteField>());
             if (oldOrder > -1 && oldOrder < dropOrder) dropOrder--;
+            // The field must leave its old category before it is added to the new one, or it would
+            // appear in both.
             selectedNote.As<DrasavoNoteUpgrade>().RemoveNoteField(droppedField.As<DrasavoNoteField>());
 
             dropField.ParentCategory.AddNoteField(droppedField.As<DrasavoNoteField>(), dropOrder);

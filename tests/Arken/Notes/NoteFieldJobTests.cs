@@ -500,7 +500,7 @@ namespace Tests.Arken.Notes
             Assert.Null(Object.FindObjectOfType<PopupGlobalSearchPanel>());
         }
 
-        // notes-17: a note with an alias dragged from the encyclopedia onto a text field offers its name and alias; the picked alias becomes the link.
+        // notes-17: a note with an alias dragged from the encyclopedia's list onto a text field of the shown note offers its name and alias; the picked alias becomes the link.
         [Fact]
         public void ANoteDroppedOnATextFieldIsLinkedUnderTheAliasPickedForIt()
         {
@@ -513,9 +513,7 @@ namespace Tests.Arken.Notes
             Click(aliases.transform.Find("CloseButton").gameObject);
             string note = CreateNote("Cave");
             EncyclopediaMenu.instance.notePanel.BaseCategory.AddTextField("Lore");
-            Refreshed().SaveNote();
-            // The note in its own window (the windows' canvas takes drops).
-            StandaloneNoteWindow panel = DoubleClick("Cave");
+            StandaloneNoteWindow panel = Refreshed();
             TextStringInputField input = panel.GetComponentInChildren<DrasavoNoteFieldUIText>().inputField;
             GameObject button = EncyclopediaMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>().First(b => b.GetComponent<TextButton>().Text == "Goblin").gameObject;
 
@@ -532,8 +530,7 @@ namespace Tests.Arken.Notes
             Assert.Equal(new[] { "Goblin", "Snaggletooth" }, choice.presetHolder.GetComponentsInChildren<NoteAliasSelectionButton>().Select(b => b.aliasName.Text));
             Click(choice.presetHolder.GetComponentsInChildren<NoteAliasSelectionButton>().Last().aliasName.gameObject);
             Click(choice.transform.Find("ConfirmButton").gameObject);
-            Click(panel.transform.Find("Header/Close").gameObject);
-            EngineHost.RunFrames(2);
+            panel.SaveNote();
 
             DrasavoTextString text = ((ArkenNoteFieldText)Saved(note).Fields.AllFields.Single()).Text;
             Assert.Equal("Snaggletooth", text.ToStringNoFormatting().Trim());
