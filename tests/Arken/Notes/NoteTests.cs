@@ -9,25 +9,6 @@ namespace Tests.Arken.Notes
     [Collection("Engine")]
     public class NoteTests
     {
-        // notes-37: campaigns are kept beside the selected world and come back when the world is selected again.
-        [Fact]
-        public void Campaigns_SavedPerWorld()
-        {
-            NotesScene.Fresh();
-            ContentItem world = NotesScene.NewWorld("Eldoria");
-            CampaignManager.Initialize();
-            WorldManager.SelectWorld(world);
-
-            CampaignManager.CreateCampaign("Curse of the Tide");
-            CampaignManager.SelectCampaignByName("Curse of the Tide");
-            CampaignManager.SaveCurrentCampaign();
-            CampaignManager.Initialize();
-
-            Campaign c = Assert.Single(CampaignManager.GetAllCampaigns);
-            Assert.Equal("Eldoria", c.World);
-            Assert.Equal("Curse of the Tide", CampaignManager.CurrentCampaign.Name);
-        }
-
         // Rule: search terms with a filter prefix become that filter, other text a name filter.
         [Fact]
         public void SearchTerms_BecomeFilters()

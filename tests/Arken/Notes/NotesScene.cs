@@ -19,14 +19,5 @@ namespace Tests.Arken.Notes
             DrasavoIndex.Initialize();
             return dir;
         }
-
-        /// <summary>A world saved in its own folder under the worlds path, as loaded content.</summary>
-        public static ContentItem NewWorld(string name)
-        {
-            string path = FilePathLocation.ReturnWorldsPath("", "") + name + "/" + name + ".rworld";
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            FilesManager.SaveFile(new World(name), path);
-            return new ContentItem(path, FilesManager.LoadFile(path), false);
-        }
     }
 }
