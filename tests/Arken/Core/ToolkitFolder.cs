@@ -33,6 +33,7 @@ namespace Tests.Arken.Core
                         if (!field.IsLiteral && !field.IsInitOnly && typeof(Delegate).IsAssignableFrom(field.FieldType))
                             field.SetValue(null, null);
             LaunchTest.flagBadStart = false;
+            PlaceMapTile.isPlacingTile = false; // a former test may end in the middle of a placement
             ThreadDispatcher._tasks?.Clear();
             ConfigFileManager.Initialize();
         }
