@@ -158,21 +158,28 @@ namespace Tests.Arken.Notes
             Assert.Equal(open ? 0 : 1, panel.GetComponentsInChildren<DrasavoNoteFieldUIText>().Length);
         }
 
+        /// <summary>A new note given a text field from its own menu; gives the field's input.</summary>
+        TextStringInputField NoteWithTextField(string name, out string note)
+        {
+            StartMainScene();
+            note = CreateNote(name);
+            RightClick(EncyclopediaMenu.instance.notePanel.gameObject);
+            Pick("Add Field", "Text");
+            Answer("Notes");
+            return EncyclopediaMenu.instance.notePanel.GetComponentInChildren<DrasavoNoteFieldUIText>().inputField;
+        }
+
         // notes-16
         [Fact]
         public void SelectedTextIsMadeBoldAndTheTextFieldRenamedFromItsMenu()
         {
-            StartMainScene();
-            string note = CreateNote("Diary");
-            EncyclopediaMenu.instance.notePanel.BaseCategory.AddTextField("Notes");
-            StandaloneNoteWindow panel = Refreshed();
-            DrasavoNoteFieldUIText ui = panel.GetComponentInChildren<DrasavoNoteFieldUIText>();
+            TextStringInputField input = NoteWithTextField("Diary", out string note);
 
-            ui.inputField.SetText("Hello world");
-            ui.inputField.SetHighlightPosition(0, 5);
-            RightClick(ui.inputField.gameObject);
+            input.SetText("Hello world");
+            input.SetHighlightPosition(0, 5);
+            RightClick(input.gameObject);
             Pick("Formatting", "Bold");
-            RightClick(ui.inputField.gameObject);
+            RightClick(input.gameObject);
             Pick("Rename");
             Answer("Intro");
 
@@ -187,11 +194,8 @@ namespace Tests.Arken.Notes
         [Fact]
         public void TheToolbarsH1ButtonGivesTheSelectedTextTheHeadingSize()
         {
-            StartMainScene();
-            string note = CreateNote("Chronicle");
-            EncyclopediaMenu.instance.notePanel.BaseCategory.AddTextField("Notes");
-            StandaloneNoteWindow panel = Refreshed();
-            TextStringInputField input = panel.GetComponentInChildren<DrasavoNoteFieldUIText>().inputField;
+            TextStringInputField input = NoteWithTextField("Chronicle", out string note);
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
 
             input.SetText("Title body");
             input.SetHighlightPosition(0, 5);
