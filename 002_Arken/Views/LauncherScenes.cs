@@ -170,6 +170,10 @@ public static class LauncherScenes
 
         // Main window: the start screen LoadingScreen picks, the trial section and the play button.
         GameObject main = Panel(root, "MainCanvas");
+        // The canvas the right-click menus place themselves on (CanvasManager finds it by its tag).
+        main.AddComponent<Canvas>();
+        main.AddComponent<GraphicRaycaster>();
+        main.tag = "MainMenuCanvas";
         GameObject loadingPanel = Panel(main, "LoadingScreen", false);
         LoadingScreen loading = loadingPanel.AddComponent<LoadingScreen>();
         loading.toolkitScreen = Panel(main, "ToolkitScreen", false);
@@ -322,6 +326,21 @@ public static class LauncherScenes
                 string command = SideMenuCommands[tabField.Name];
                 button.onClick.AddListener(() => sideMenu.ExternalMenuOpen(command));
             }
+        }
+        // The Toolkit Beta's and the Touch Client's pages: each its software's play button, built as the Toolkit screen's.
+        foreach (string[] software in new[] { new[] { "t2SoftwareToolkitBeta", "MastersToolkitTest", "Masters Toolkit Beta" }, new[] { "t2SoftwareTouchClient", "MTTouchClient", "MT Touch Client" } })
+        {
+            GameObject pageObject = Panel(pages[software[0]], "Play" + software[1]);
+            DrasavoTextImageButton pageButtonWidget = pageObject.AddComponent<DrasavoTextImageButton>();
+            PlayButton pagePlay = pageObject.AddComponent<PlayButton>();
+            pagePlay.launcher = launcher;
+            pagePlay.installPath = play.installPath;
+            pagePlay.mySoftware = software[1];
+            pagePlay.softwareNiceName = software[2];
+            pagePlay.buttonText = Child<DrasavoText>(pageObject, "Label");
+            pageButtonWidget.targetGraphic = pagePlay.buttonText;
+            pagePlay.logo = Child<Image>(pageObject, "Logo");
+            pageButtonWidget.onClick.AddListener(pagePlay.OnPress);
         }
         // Support: the feedback form's opener.
         CoreViews.TextButton("OpenFeedback", pages["t1Support"].transform).onClick.AddListener(() => status.feedbackForm.SetActive(true));

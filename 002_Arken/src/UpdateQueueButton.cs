@@ -185,6 +185,6 @@ public class UpdateQueueButton : MonoBehaviour
     public void Cancel()
     {
         // UpdateQueue drops this row when the cancel event arrives.
-        UpdateManager.RemoveSoftware(pack.Identifier);
+        UpdateManager.RemoveSoftware(myID);
     }
 }

@@ -11,7 +11,7 @@ namespace Tests.Arken.Launcher
     [Collection("Engine")]
     public class BannerTests
     {
-        [Fact] // launcher-24: the banner the server names is fetched once, kept beside the data folder and shown with its link; its right-click menu hides it for good
+        [Fact] // launcher-24: the banner the server names is fetched once, kept beside the data folder and shown with its link; its right-click menu opens without an exception and hides it for good
         public void BannerFromTheServerIsShown()
         {
             using (var run = new LauncherRun(prepare: folder =>
@@ -22,6 +22,8 @@ namespace Tests.Arken.Launcher
                     Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
             }))
             {
+                var exceptions = new System.Collections.Generic.List<string>();
+                Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message); };
                 BannerManager banner = run.Get<BannerManager>();
                 Assert.True(run.RunUntil(() => banner.bannerObjImg.activeSelf));
                 Assert.True(File.Exists(Path.Combine(Application.dataPath, "sale.png")));
@@ -31,7 +33,8 @@ namespace Tests.Arken.Launcher
 
                 // Right-clicked: "Don't show this banner again", confirmed, hides it for good.
                 ExecuteEvents.Execute(banner.bannerObjImg, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
-                EngineHost.RunFrame();
+                EngineHost.RunFrames(3);
+                Assert.Empty(exceptions); // the menu places itself on the main canvas
                 RightClickMenu2 menu = UnityEngine.Object.FindObjectOfType<RightClickMenu2>();
                 LauncherRun.Click(menu.buttonList.GetComponentsInChildren<RightClickButton2>().Single(b => b.GetComponent<TextButton>().Text == "Don't show this banner again").gameObject);
                 LauncherRun.Answer();

@@ -132,6 +132,25 @@ namespace Tests.Arken.Launcher
             }
         }
 
+        [Fact] // launcher-10/14, the Toolkit Beta's and the Touch Client's pages: for a user who owns nothing the beta's play button stays off;
+                // the touch client's is on (no licence test) but its click stops at OnPress's licence check: nothing is installed
+        public void BetaAndTouchClientPagesStayBehindTheLicence()
+        {
+            using (var run = new LauncherRun())
+            {
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn();
+                Assert.True(run.RunUntil(() => PackAuthManager.productsKnownOnline));
+                run.OpenPage("t1Software", "t2SoftwareToolkitBeta");
+                Assert.False(run.Find("PlayMastersToolkitTest").GetComponent<UnityEngine.UI.Button>().interactable);
+                run.OpenPage("t1Software", "t2SoftwareTouchClient");
+                Assert.True(run.Find("PlayMTTouchClient").GetComponent<UnityEngine.UI.Button>().interactable);
+                run.Click("PlayMTTouchClient");
+                EngineHost.RunFrames(30);
+                Assert.DoesNotContain("MTTouchClient", UpdateManager.installQueue);
+            }
+        }
+
         [Fact] // launcher-6
         public void StartTrialIsRefused()
         {

@@ -78,6 +78,30 @@ namespace Tests.Arken.Launcher
             }
         }
 
+        [Fact] // launcher-12, cancel: the patcher installed at sign-in is queued for its update while the Toolkit's install holds the Launcher; its row's Cancel drops the row and the queue entry
+        public void CancelDropsTheQueuedPatcher()
+        {
+            using (var run = new LauncherRun(prepare: folder =>
+            {
+                string build = Path.Combine(folder, "build");
+                LauncherRun.WriteVersion(build, "1.0.0");
+                File.WriteAllText(Path.Combine(build, "LauncherPatcher.exe"), "");
+                string zip = Path.Combine(folder, "ServerData", "files", "content.example", "LauncherPatcher", "builds", "LauncherPatcher.zip");
+                Directory.CreateDirectory(Path.GetDirectoryName(zip));
+                new FastZip().CreateZip(zip, build, false, null);
+            }))
+            {
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn();
+                Assert.True(run.RunUntil(() => UpdateManager.softwareQueue.Contains("LauncherPatcher")));
+                UpdateQueueButton row = run.Get<UpdateQueue>().holder.GetComponentsInChildren<UpdateQueueButton>().Single(r => r.cancelText.activeSelf);
+                LauncherRun.Click(row.cancelText);
+                EngineHost.RunFrame();
+                Assert.True(row == null);
+                Assert.DoesNotContain("LauncherPatcher", UpdateManager.softwareQueue);
+            }
+        }
+
         [Fact] // launcher-13: a newer Launcher found after sign-in; its update button, confirmed, starts the patcher and quits
         public void LauncherUpdateStartsThePatcherAndQuits()
         {
