@@ -96,6 +96,8 @@ public static class LauncherViews
         {
             GameObject g = Filled<ActiveDisplayUI>("ActiveDisplayUI");
             ActiveDisplayUI row = g.GetComponent<ActiveDisplayUI>();
+            // The chooser's units.
+            row.unitsDropdown.AddOptions(new List<string> { "Centimetres", "Inches" });
             TextButton("Apply", g.transform).onClick.AddListener(row.Applysettings);
             TextButton("StopStream", row.streamHolderGameobject.transform).onClick.AddListener(row.DisableStream);
             return g;

@@ -124,12 +124,12 @@ public class ActiveDisplayUI : MonoBehaviour
                     }
                     if (myDisplay.DisplayNo == -1)
                     {
-                        // Dropdown index 0 means metres; any other index means centimetres.
-                        DisplayManager.ActivatePlayerStreamDisplay(xVal, yVal, unitsDropdown.value == 0 ? UnitConversion.DistanceUnit.meter : UnitConversion.DistanceUnit.centimeter, myDisplay.SquareSize, myDisplay.StreamResolution, myDisplay.StreamFramerate);
+                        // Dropdown index 0 means centimetres; any other index means inches.
+                        DisplayManager.ActivatePlayerStreamDisplay(xVal, yVal, unitsDropdown.value == 0 ? UnitConversion.DistanceUnit.centimeter : UnitConversion.DistanceUnit.inch, myDisplay.SquareSize, myDisplay.StreamResolution, myDisplay.StreamFramerate);
                     }
                     else
                     {
-                        DisplayManager.SetPlayerCamProperties(myDisplay.DisplayNo, xVal, yVal, unitsDropdown.value == 0 ? UnitConversion.DistanceUnit.meter : UnitConversion.DistanceUnit.centimeter, myDisplay.SquareSize);
+                        DisplayManager.SetPlayerCamProperties(myDisplay.DisplayNo, xVal, yVal, unitsDropdown.value == 0 ? UnitConversion.DistanceUnit.centimeter : UnitConversion.DistanceUnit.inch, myDisplay.SquareSize);
                     }
                 }
                 break;

@@ -270,7 +270,7 @@ public class URISettingsPanel : MonoBehaviour
             }
 
             wr.WriteLine("//Ambience Presets");
-            foreach (string filepath in FilesManager.FilesInAllSubDirectories(FilePathLocation.ReturnAmbiencePresetBasePath(p.Name, p.Creator), "*.rwamb"))
+            foreach (string filepath in FilesManager.FilesInAllSubDirectories(FilePathLocation.ReturnAmbiencePresetBasePath(p.Name, p.Creator), "*.rwmeta"))
             {
                 ContentItem item = ArkenLibraryUpgrade.GetContentForFilepath(filepath, false);
                 if (item == null) { continue; }
@@ -286,7 +286,7 @@ public class URISettingsPanel : MonoBehaviour
             }
 
             wr.WriteLine("//SFX Palettes");
-            foreach (string filepath in FilesManager.FilesInAllSubDirectories(FilePathLocation.ReturnSFXPaletteBasePath(p.Name, p.Creator), "*.rwsfx"))
+            foreach (string filepath in FilesManager.FilesInAllSubDirectories(FilePathLocation.ReturnSFXPaletteBasePath(p.Name, p.Creator), "*.rwmeta"))
             {
                 ContentItem item = ArkenLibraryUpgrade.GetContentForFilepath(filepath, false);
                 if (item == null) { continue; }

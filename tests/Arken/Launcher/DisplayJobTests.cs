@@ -65,7 +65,7 @@ namespace Tests.Arken.Launcher
             Assert.False(Screen.fullScreen);
         }
 
-        [Fact] // launcher-40: the player screen widget's chooser puts the player view on the second screen, sized so a square is an inch
+        [Fact] // launcher-40: the player screen widget's chooser puts the player view on the second screen, sized so a square is an inch; its row's Apply keeps that size
         public void SecondScreenBecomesThePlayerScreen()
         {
             Click(Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn);
@@ -92,6 +92,13 @@ namespace Tests.Arken.Launcher
             Assert.Equal("40", ConfigFileManager.GetVariable("SecondScreenX", ""));
             Assert.False(Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn.interactable); // launcher-49: OnPlayerScreenActivated
             Assert.Null(Object.FindObjectOfType<AddNewScreenPanel>());
+
+            // Its row in the display settings shows inches; Apply with its values unchanged keeps the camera size.
+            var row = OpenDisplaySettings().activeScreensHolder.GetComponentsInChildren<ActiveDisplayUI>().Single(r => r.displayNoText.Text == "1");
+            Assert.Equal("Inches", row.unitsDropdown.options[row.unitsDropdown.value].text);
+            Click(row.transform.Find("Apply").GetComponent<TextButton>());
+            EngineHost.RunFrame();
+            Assert.Equal(28.8f, player.orthographicSize, 3);
         }
 
         [Fact] // launcher-41: choosing local streaming starts the bundled web server and the signaling, shows this machine's address and sizes the stream

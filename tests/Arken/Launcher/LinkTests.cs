@@ -83,22 +83,49 @@ namespace Tests.Arken.Launcher
             LauncherRun.Click(System.Array.Find(menu.buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == "Copy URI string").gameObject);
             Assert.Equal("QuavobexMT:MyAssets/Misc/Default.rwhk", GUIUtility.systemCopyBuffer);
 
+            // Only the functions' links.
+            string[] lines = GenerateAll(true, false);
+            Assert.Equal("//All Quavobex Toolkit URI strings", lines[0]);
+            Assert.Contains("Toggle T1 Menu,QuavobexMT:Toggle T1 Menu", lines);
+        }
+
+        /// <summary>The link settings' Generate all, confirmed with Y, for the functions and/or the content library; the lines of AllURIs.txt.</summary>
+        string[] GenerateAll(bool functions, bool contentLibrary)
+        {
             File.Create(Path.Combine(uriFolder, "Registered")).Dispose();
             URISettingsPanel panel = Panel();
             EngineHost.RunFrame();
-            // Only the functions' links.
-            if (!panel.generateFunctions.isOn) LauncherRun.Click(panel.generateFunctions.gameObject);
-            Assert.False(panel.generateContentLibrary.isOn || panel.generateActivePacks.isOn);
+            if (panel.generateFunctions.isOn != functions) LauncherRun.Click(panel.generateFunctions.gameObject);
+            if (panel.generateContentLibrary.isOn != contentLibrary) LauncherRun.Click(panel.generateContentLibrary.gameObject);
+            Assert.False(panel.generateActivePacks.isOn);
             LauncherRun.Click(panel.generateAllURIStringsBtn);
             EngineHost.RunFrame();
             Input.SetKey(KeyCode.Y, true);
             EngineHost.RunFrame();
             Input.SetKey(KeyCode.Y, false);
-            string file = FilePathLocation.miscPath + "/AllURIs.txt";
             Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<AlertPrompt>() != null));
-            string[] lines = File.ReadAllLines(file);
-            Assert.Equal("//All Quavobex Toolkit URI strings", lines[0]);
-            Assert.Contains("Toggle T1 Menu,QuavobexMT:Toggle T1 Menu", lines);
+            return File.ReadAllLines(FilePathLocation.miscPath + "/AllURIs.txt");
+        }
+
+        [Fact] // launcher-31: Generate all, for the content library, lists an ambience preset and an SFX palette made in the Audio tab
+        public void GenerateAllListsAmbiencePresetsAndSFXPalettes()
+        {
+            CartographerTierMenuActivation menu = UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>();
+            LauncherRun.Click(menu.t1Audio.gameObject);
+            EngineHost.RunFrames(3);
+            Transform audio = menu.t1Audio.objs[0].transform;
+            foreach (string[] made in new[] { new[] { "AmbienceMenu/NewPreset", "Night Market" }, new[] { "SFXPaletteMenu/NewPalette", "Tavern Brawl" } })
+            {
+                LauncherRun.Click(audio.Find(made[0]).gameObject);
+                TextEntryPrompt prompt = UnityEngine.Object.FindObjectOfType<TextEntryPrompt>();
+                prompt.textInput.text = made[1];
+                LauncherRun.Click(prompt.confirmButton.gameObject);
+                EngineHost.RunFrames(5);
+            }
+
+            string[] lines = GenerateAll(false, true);
+            Assert.Contains("Night Market,QuavobexMT:MyAssets/AmbiencePresets/Night Market.rwmeta", lines);
+            Assert.Contains("Tavern Brawl,QuavobexMT:MyAssets/SFXPalettes/Tavern Brawl.rwmeta", lines);
         }
     }
 }
