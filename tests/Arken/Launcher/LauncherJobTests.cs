@@ -145,8 +145,11 @@ namespace Tests.Arken.Launcher
                 Assert.False(run.Find("PlayMastersToolkitTest").GetComponent<UnityEngine.UI.Button>().interactable);
                 run.OpenPage("t1Software", "t2SoftwareTouchClient");
                 Assert.True(run.Find("PlayMTTouchClient").GetComponent<UnityEngine.UI.Button>().interactable);
+                var log = new System.Collections.Generic.List<string>();
+                Application.logMessageReceived += (message, stack, type) => log.Add(message);
                 run.Click("PlayMTTouchClient");
                 EngineHost.RunFrames(30);
+                Assert.Contains("Item isn't valid: MTTouchClient", log);
                 Assert.DoesNotContain("MTTouchClient", UpdateManager.installQueue);
             }
         }
