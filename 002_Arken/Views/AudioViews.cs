@@ -120,7 +120,7 @@ public static class AudioViews
         {
             GameObject g = CoreViews.Window("Ambience", "ambience");
             g.SetActive(false);
-            Mix(g.transform);
+            Mix(g.transform, false);
             return g;
         });
         // A track's timing: its interval, how many times it plays, and the interval's unit.
@@ -400,7 +400,7 @@ public static class AudioViews
         hover.otherHovers = new System.Collections.Generic.List<HoverActivation>();
         hover.dropdownsInHover = new System.Collections.Generic.List<DrasavoDropdown>();
 
-        Mix(audio);
+        Mix(audio, true);
 
         PlaylistPanel playlist = Panel<PlaylistPanel>(audio);
         playlist.holder = Child<RectTransform>(playlist.gameObject, "Holder");
@@ -478,8 +478,9 @@ public static class AudioViews
         CustomiseAmbience(cartographer.t2CustomizeAmbience.objs[0].transform);
     }
 
-    /// <summary>The live mix: a row per active preset, the play/stop/clear-all buttons, the play-all toggle and its light.</summary>
-    static void Mix(Transform parent)
+    /// <summary>The live mix: a row per active preset, the play/stop/clear-all buttons, the play-all toggle and (in the Audio
+    /// tab only: the light keeps its static events for good, so the closable window has none) its light.</summary>
+    static void Mix(Transform parent, bool light)
     {
         GameObject mix = CoreViews.Node("ActiveAmbiences", parent);
         ActiveAmbiencesPanel mixPanel = mix.AddComponent<ActiveAmbiencesPanel>();
@@ -488,7 +489,7 @@ public static class AudioViews
         CoreViews.TextButton("StopAll", mix.transform).onClick.AddListener(mixPanel.StopAllAmbiences);
         CoreViews.TextButton("ClearAll", mix.transform).onClick.AddListener(mixPanel.ClearAllAmbiences);
         Checkbox("PlayAllToggle", mix.transform, mix.AddComponent<AmbienceControls>().SetPlayAll);
-        CoreViews.Node("Playing", mix.transform, typeof(DrasavoUIRawImage), typeof(HighlightWhenAmbiencePlaying));
+        if (light) CoreViews.Node("Playing", mix.transform, typeof(DrasavoUIRawImage), typeof(HighlightWhenAmbiencePlaying));
     }
 
     /// <summary>

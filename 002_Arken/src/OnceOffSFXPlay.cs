@@ -341,13 +341,11 @@ public class OnceOffSFXPlay : MonoBehaviour
         return items;
     }
 
-    /// <summary>
-    /// Throws if the tables have not been created yet, because no DictionaryCheck runs here.
-    /// </summary>
     public static bool SFXIsPlaying
     {
         get
         {
+            DictionaryCheck();
             return playingObjects.Count > 0;
         }
     }

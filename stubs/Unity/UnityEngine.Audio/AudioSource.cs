@@ -93,8 +93,20 @@ namespace UnityEngine
             active.Remove(this);
         }
 
-        /// <summary>Nothing is rendered, so the output is silence.</summary>
-        public void GetOutputData(float[] samples, int channel) { if (samples != null) Array.Clear(samples, 0, samples.Length); }
+        /// <summary>
+        /// The last samples.Length frames played of the channel (a mono clip's one channel feeds both), at the source's volume;
+        /// silence while nothing plays or the source is muted.
+        /// </summary>
+        public void GetOutputData(float[] samples, int channel)
+        {
+            if (samples == null) return;
+            Array.Clear(samples, 0, samples.Length);
+            if (!isPlaying || mute || playingClip == null || playingClip.channels == 0 || playingClip.length <= 0f) return;
+            int channels = playingClip.channels;
+            float[] frames = new float[samples.Length * channels];
+            playingClip.GetData(frames, Math.Max(0, (int)(position / playingClip.length * playingClip.samples) - samples.Length));
+            for (int i = 0; i < samples.Length; i++) samples[i] = frames[i * channels + Math.Min(channel, channels - 1)] * sourceVolume;
+        }
 
         /// <summary>Advances every playing source; the frame loop calls this once per frame.</summary>
         public static void AdvanceAll(float deltaTime)

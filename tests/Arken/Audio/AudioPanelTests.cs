@@ -144,5 +144,28 @@ namespace Tests.Arken.Audio
             Assert.False(WindowManager.WindowOpened("Ambience", "ambience"));
             Assert.Single(AmbiencePlayer.ActiveAmbiences);
         }
+
+        /// <summary>audio-1 (issue 34): once the Ambience window has been opened and closed, the links still switch the preset, with its prompt.</summary>
+        [Fact]
+        public void AmbienceLinksAfterTheAmbienceWindowClosedSwitchThePresetWithItsPrompt()
+        {
+            AudioTests.SavePreset("Storm", AudioTests.SaveSFX("Rain", 1f, "Rain 1"));
+            foreach (KeyCode k in new[] { KeyCode.LeftControl, KeyCode.LeftAlt, KeyCode.Alpha2 }) Input.SetKey(k, true);
+            EngineHost.RunFrame();
+            foreach (KeyCode k in new[] { KeyCode.LeftControl, KeyCode.LeftAlt, KeyCode.Alpha2 }) Input.SetKey(k, false);
+            EngineHost.RunFrames(3);
+            Click(Array.Find(UnityEngine.Object.FindObjectsOfType<ArkenWindowUI>(), w => w.windowName == "Ambience").transform.Find("Header/Close").gameObject);
+            EngineHost.RunFrames(3);
+            Func<string, bool> prompted = text => Array.Exists(UnityEngine.Object.FindObjectsOfType<TempPromptObject>(), p => p.promptText.Text == text);
+
+            InputManager.ExternalHotkeyPress("AMBON|MyAssets/AmbiencePresets/Storm.rwamb");
+            EngineHost.RunFrames(3);
+            Assert.Single(AmbiencePlayer.ActiveAmbiences);
+            Assert.True(prompted("Ambience added: Storm"));
+            InputManager.ExternalHotkeyPress("AMBOFF|MyAssets/AmbiencePresets/Storm.rwamb");
+            EngineHost.RunFrames(3);
+            Assert.Empty(AmbiencePlayer.ActiveAmbiences);
+            Assert.True(prompted("Ambience removed: Storm"));
+        }
     }
 }

@@ -244,13 +244,18 @@ namespace Tests.Arken.Audio
             Assert.False(MusicPlayer.SongIsPlaying);
         }
 
-        // audio-13
+        // audio-12, audio-13 (issue 34: a playlist played before any effect, as in a fresh process, shows its song and seeks)
         [Fact]
         public void SeekBarDraggedAndReleasedMovesThePlayingSong()
         {
+            foreach (string table in new[] { "playingTracks", "playingObjects" })
+                typeof(OnceOffSFXPlay).GetField(table, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             LoadMainScene();
             SavePlaylist("Tavern", SaveSong("Alpha", 8f, "Drums", "Strings"));
             Transform audio = AudioTab();
+            // The tab left and opened again, as a user would: the playlist menu now answers a song change after the lit button does.
+            Click(UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>().t1Notes.gameObject);
+            audio = AudioTab();
             OpenPlaylist(audio, "Tavern");
             Click(At(audio, "PlaylistPanel/Play"));
             RunUntil(() => MusicPlayer.SongIsPlaying);
@@ -259,6 +264,7 @@ namespace Tests.Arken.Audio
 
             Slide(seek, 3f);
 
+            Assert.Contains("Alpha", At(audio, "PlaylistPanel/Playbar/CurrentlyPlaying").GetComponent<DrasavoText>().Text);
             Assert.All(UnityEngine.Object.FindObjectsOfType<MusicTrackSound>(), t => Assert.InRange(t.src.time, 2.9f, 3.2f));
         }
 
@@ -571,6 +577,25 @@ namespace Tests.Arken.Audio
 
             StandaloneSFXPanel window = Assert.Single(UnityEngine.Object.FindObjectsOfType<StandaloneSFXPanel>());
             Assert.Equal("Tavern Brawl", window.panel.playlistNameText.Text);
+        }
+
+        // audio-2 (issue 34): a shown track row's meter moves, and the hotkeys still answer meanwhile
+        [Fact]
+        public void HotkeyWorksWhileATrackRowWithItsMeterIsShown()
+        {
+            LoadMainScene();
+            SavePreset("Storm", SaveSFX("Rain", 10f, "Rain 1"));
+            AmbienceTrackButton row = OpenTracks(AudioTab(), "Storm")[0];
+            RunUntil(() => row.visualiserL.visualiser.value > 0, 300);
+            Assert.True(row.visualiserL.visualiser.value > 0);
+
+            KeyCode[] keys = { KeyCode.LeftControl, KeyCode.LeftAlt, KeyCode.Alpha2 };
+            foreach (KeyCode k in keys) Input.SetKey(k, true);
+            EngineHost.RunFrame();
+            foreach (KeyCode k in keys) Input.SetKey(k, false);
+            EngineHost.RunFrames(3);
+
+            Assert.True(WindowManager.WindowOpened("Ambience", "ambience"));
         }
 
         // audio-5

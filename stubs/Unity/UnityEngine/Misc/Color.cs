@@ -174,6 +174,7 @@ namespace UnityEngine
     }
 
     /// <summary>Colour and alpha keys over [0, 1]; Evaluate blends between neighbouring keys (or steps, in Fixed mode).</summary>
+    [Serializable]
     public class Gradient
     {
         GradientColorKey[] colours = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
