@@ -478,8 +478,8 @@ public static class AudioViews
         CustomiseAmbience(cartographer.t2CustomizeAmbience.objs[0].transform);
     }
 
-    /// <summary>The live mix: a row per active preset, the play/stop/clear-all buttons, the play-all toggle and (in the Audio
-    /// tab only: the light keeps its static events for good, so the closable window has none) its light.</summary>
+    /// <summary>The live mix: a row per active preset, the play/stop/clear-all buttons, the play-all toggle and, in the Audio
+    /// tab's mix only, its light (the light never leaves its static events, so the closable Ambience window has none).</summary>
     static void Mix(Transform parent, bool light)
     {
         GameObject mix = CoreViews.Node("ActiveAmbiences", parent);
