@@ -834,7 +834,7 @@ public class Launcher : MonoBehaviour
         packQueue.Push(path);
         if (!isOfficial)
         {
-            if (m_importPackThread == null)
+            if (m_importPackThread == null && packQueue.Count == 1)
             {
                 StartImportPackThread();
             }

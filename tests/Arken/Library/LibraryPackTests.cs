@@ -40,6 +40,36 @@ namespace Tests.Arken.Library
             }
         }
 
+        // library-23: two packs picked at once are imported one after the other
+        [Fact]
+        public void TwoPacksPickedAtOnceBothLandUnderPacks()
+        {
+            using (var run = new LauncherRun(online: false))
+            {
+                string[] picked = new[] { "Fen", "Bog" }.Select(name =>
+                {
+                    var meta = new ArkenPackMeta(name, "Ann");
+                    DrasavoImage image = new DrasavoImage();
+                    image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
+                    meta.SetImage(image);
+                    string pack = Path.Combine(run.Folder, name + ".zip");
+                    using (ZipOutputStream zip = new ZipOutputStream(File.Create(pack)))
+                    {
+                        zip.PutNextEntry(new ZipEntry(name + ".rwmeta"));
+                        new BinaryFormatter().Serialize(zip, meta);
+                    }
+                    return pack;
+                }).ToArray();
+
+                FileBrowser.QueueResult(picked);
+                Click(GameObject.Find("ImportCustomPack"));
+
+                Assert.True(run.RunUntil(() => Object.FindObjectOfType<AlertPrompt>()?.promptText.Text == "Packs imported successfully!"));
+                Assert.True(File.Exists(InstallLocationManager.PackPath("AnnFen") + "Fen.rwmeta"));
+                Assert.True(File.Exists(InstallLocationManager.PackPath("AnnBog") + "Bog.rwmeta"));
+            }
+        }
+
         /// <summary>
         /// Packs a former run left in the Launcher's data folder: Ann's own Forest pack (with its Tiles folder), an
         /// official Quavobex pack, and Bob's pack whose meta is broken.
