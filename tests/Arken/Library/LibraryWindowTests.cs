@@ -426,6 +426,23 @@ namespace Tests.Arken.Library
             Assert.Equal("Orc", ((ArkenTileMeta)FilesManager.LoadFile(meta)).Name);
         }
 
+        // library-14: an image imported from the Content Library in a maps folder becomes a map named after it
+        [Fact]
+        public void AnImageImportedInAMapsFolderIsSavedAsAMapOfItsName()
+        {
+            string source = Path.Combine(root, "in", "Cave.png");
+            Directory.CreateDirectory(Path.GetDirectoryName(source));
+            File.WriteAllBytes(source, new Texture2D(4, 2).EncodeToPNG());
+            Open("Maps");
+            Crosstales.FB.FileBrowser.QueueResult(source);
+            Click(browser.transform.Find("Import").GetComponent<TextButton>());
+            string maps = FilePathLocation.ReturnMapBasePath("", "");
+            Until(() => File.Exists(maps + "Cave.rwmeta") || File.Exists(maps + ".rwmeta"));
+
+            Assert.Equal("Cave", ((ArkenMapUpgrade)FilesManager.LoadFile(maps + "Cave.rwmap")).Name);
+            Assert.False(File.Exists(maps + ".rwmap"));
+        }
+
         // library-28: the list in the maps menu
         [Fact]
         public void TheAutosaveListOfTheMapsMenuShowsTheAutosavedMaps()
