@@ -231,8 +231,8 @@ public class ArkenFolderIconButton : MonoBehaviour, IPointerClickHandler, IDragH
 
     private void ProcessRightClick(RightClickProperty p)
     {
-        if (p.Command == "open this folder")
-            DoubleClick();
+        if (p.Command == "open this folder" && OnFolderChanged != null)
+            OnFolderChanged(fullPath, myCreator, myPack);
 
         RightClickButton2.OnButtonPressed -= ProcessRightClick;
     }

@@ -1247,13 +1247,20 @@ public class ContentLibraryFileBrowser : MonoBehaviour, IPointerClickHandler, IO
     public bool OrderAscending { get { return orderAscending; } }
     public List<string> Ordered(int mode)
     {
-        switch (mode)
+        List<string> files = mode == 1 ? FilesManager.FilesInCombinedCreatorDirectory(currentCreator, "", currentFolder)
+            : FilesManager.FilesinDirectory(FilePathLocation.ReturnPackPath(currentCreator, currentPack) + currentFolder, "*.rwmeta");
+        // Sorted as the other file panels sort: by orderBy (an unknown key sorts by name) in orderAscending's direction.
+        List<ContentItem> content = files.Select(x => DrasavoLibraryUpgrade.GetContentForFilepath(x, false)).Where(x => x != null && x.Content != null).ToList();
+        switch (orderBy)
         {
-            case 1:
-                // Files are sorted by path only; orderBy and orderAscending are not applied here.
-                return FilesManager.FilesInCombinedCreatorDirectory(currentCreator, "", currentFolder).OrderBy(x => x).ToList();
+            case "Artist":
+                return Ordering.OrderedByArtist("", orderAscending, content).Select(x => x.FullFilePath).ToList();
+            case "Duration":
+                return Ordering.OrderedByDuration("", orderAscending, content).Select(x => x.FullFilePath).ToList();
+            case "Category":
+                return Ordering.OrderedByCategory("", orderAscending, content).Select(x => x.FullFilePath).ToList();
             default:
-                return FilesManager.FilesinDirectory(FilePathLocation.ReturnPackPath(currentCreator, currentPack) + currentFolder, "*.rwmeta").OrderBy(x => x).ToList();
+                return Ordering.OrderedByName("", orderAscending, content).Select(x => x.FullFilePath).ToList();
         }
     }
 }

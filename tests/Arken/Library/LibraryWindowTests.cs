@@ -519,11 +519,12 @@ namespace Tests.Arken.Library
             Assert.True(File.Exists(pack + "Encyclopedia/Notes/Wolf.rwmeta"));
         }
 
-        // library-9: list view, size, sort and up a folder
+        // library-9: list view, size, sort by name descending, up a folder and a folder opened from its menu
         [Fact]
         public void TheLibraryShowsItsItemsAsAListSizesThemFlipsTheSortOrderAndGoesUp()
         {
             UserNote("Goblin");
+            UserNote("Wolf");
             FirstItemIn("Encyclopedia/Notes");
             GameObject window = browser.gameObject;
 
@@ -531,16 +532,22 @@ namespace Tests.Arken.Library
             Until(() => browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>()?.name.StartsWith("BaseMetaViewerList") == true);
             Click(window.transform.Find("SizeUp").gameObject);
             Click(window.transform.Find("SortName").gameObject);
-            EngineHost.RunFrame();
+            Func<string[]> shown = () => browser.contentHolder.GetComponentsInChildren<DrasavoBaseMetaViewer>().Select(v => ((ArkenBaseMeta)v.Content.Content).Name).ToArray();
+            Until(() => shown().SequenceEqual(new[] { "Wolf", "Goblin" }));
 
             Assert.All(browser.contentHolder.GetComponentsInChildren<DrasavoBaseMetaViewer>(), v => Assert.StartsWith("BaseMetaViewerList", v.name));
             Assert.Equal(1.1f, ConfigFileManager.GetVariable("ContentLibrarySizeList", 0f), 3);
             Assert.Equal(1.0f, ConfigFileManager.GetVariable("ContentLibrarySizeIcon", 1.0f), 3);
             Assert.Equal("Name", browser.SortType);
             Assert.False(browser.OrderAscending);
+            Assert.Equal(new[] { "Wolf", "Goblin" }, shown());
 
             Click(window.transform.Find("Up").gameObject);
             Assert.Equal("Encyclopedia", browser.CurrentFolderOnly);
+            ArkenFolderIconButton notes = null;
+            Until(() => (notes = browser.contentHolder.GetComponentsInChildren<ArkenFolderIconButton>().FirstOrDefault(f => f.GetComponent<DrasavoTextImageButton>().Text == "Notes")) != null);
+            RightClickPick(notes.gameObject, "Open folder");
+            Assert.Equal("Encyclopedia/Notes", browser.CurrentFolderOnly);
         }
 
         // library-7: the browser's new-folder button, and a folder duplicated from its menu
