@@ -1325,6 +1325,7 @@ public class FilesManager : MonoBehaviour
         if (DirectoryExists(newDirectory))
         {
             PromptManager.TempPrompt("This folder already exists!", 1.5f);
+            return;
         }
         else
         {

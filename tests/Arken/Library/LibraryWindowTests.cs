@@ -550,7 +550,7 @@ namespace Tests.Arken.Library
             Assert.Equal("Encyclopedia/Notes", browser.CurrentFolderOnly);
         }
 
-        // library-7: the browser's new-folder button, and a folder duplicated from its menu
+        // library-7: the browser's new-folder button, and a folder duplicated from its menu (onto a used name it is refused)
         [Fact]
         public void ANewFolderIsMadeFromTheLibraryAndADuplicateLandsBesideTheFolder()
         {
@@ -565,11 +565,16 @@ namespace Tests.Arken.Library
             Until(() => (monsters = browser.contentHolder.GetComponentsInChildren<ArkenFolderIconButton>().FirstOrDefault(f => f.GetComponent<DrasavoTextImageButton>().Text == "Monsters")) != null);
             RightClickPick(monsters.gameObject, "Duplicate");
             Answer("Beasts");
+            // Duplicated onto a name in use: the warning ends it.
+            Until(() => (monsters = browser.contentHolder.GetComponentsInChildren<ArkenFolderIconButton>().FirstOrDefault(f => f.GetComponent<DrasavoTextImageButton>().Text == "Monsters")) != null);
+            RightClickPick(monsters.gameObject, "Duplicate");
+            Answer("Places");
 
             string notes = FilePathLocation.ReturnNotesPath("", "");
             Assert.True(Directory.Exists(notes + "Places"));
             Assert.True(File.Exists(notes + "Beasts/Wolf.rwnote"));
             Assert.True(File.Exists(notes + "Monsters/Wolf.rwnote"));
+            Assert.Empty(Directory.GetFileSystemEntries(notes + "Places"));
         }
 
         // library-8: the star of an item
