@@ -518,6 +518,9 @@ public static class LibraryViews
             b.fileSelectionActionTextHolder = Node("FileSelection", g.transform);
             b.fileSelectionActionTextText = Text(b.fileSelectionActionTextHolder);
             b.fileSelectionButton = TextButton("SelectFiles", g.transform).gameObject;
+            // Hidden until a pick is set up (PrepareFileSelectionAction, OnEnable), hidden again when it ends.
+            b.fileSelectionActionTextHolder.SetActive(false);
+            b.fileSelectionButton.SetActive(false);
             b.fileSelectionButton.GetComponent<TextButton>().onClick.AddListener(b.SelectContent);
             b.importingHeader = Node("ImportingHeader", g.transform);
             b.importingDivider = Node("ImportingDivider", g.transform);

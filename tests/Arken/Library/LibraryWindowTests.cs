@@ -53,6 +53,47 @@ namespace Tests.Arken.Library
             Assert.Equal(meta, picked.Single().FullFilePath);
         }
 
+        // library-10: the Select button is hidden when the library is opened to browse, shown when a note's Set Background picks
+        [Fact]
+        public void TheSelectButtonShowsOnlyWhileANoteBackgroundIsPicked()
+        {
+            string png = Path.Combine(root, "Leaves.png");
+            File.WriteAllBytes(png, new Texture2D(4, 4).EncodeToPNG());
+            string picture = FilePathLocation.ReturnEncyclopediaMediaPath() + "Leaves.rwmeta";
+            FileImporter.instance.ImportContent(new List<FileImporter.FileImport> { new FileImporter.FileImport(png, root, FilePathLocation.ReturnEncyclopediaMediaPath()) });
+            Until(() => File.Exists(picture));
+            InputManager.ExternalHotkeyPress("WINDOW|Content Library");
+            EngineHost.RunFrames(2);
+            browser = WindowManager.WindowObjectForName("Content Library", "content library").GetComponent<ContentLibraryFileBrowser>();
+            Assert.False(browser.fileSelectionButton.activeInHierarchy);
+            Assert.False(browser.fileSelectionActionTextHolder.activeInHierarchy);
+            Click(Tests.Arken.Core.WindowFrameTests.Child(browser.gameObject, "Close"));
+
+            Click(EncyclopediaMenu.instance.transform.Find("NewNoteButton").gameObject);
+            EngineHost.RunFrames(2);
+            CreateNewNotePanel create = UnityEngine.Object.FindObjectOfType<CreateNewNotePanel>();
+            Click(create.presetHolder.GetComponentsInChildren<NotePresetButton>().First(b => b.myButton.Text == "Empty note").myButton);
+            create.nameField.text = "Forest";
+            Click(create.transform.Find("ConfirmButton").gameObject);
+            EngineHost.RunFrames(5);
+            ExecuteEvents.Execute(EncyclopediaMenu.instance.notePanel.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerDownHandler);
+            EngineHost.RunFrame();
+            RightClickMenu2 menu = UnityEngine.Object.FindObjectOfType<RightClickMenu2>();
+            ExecuteEvents.Execute(menu.buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Set Background").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+            EngineHost.RunFrame();
+            Click(UnityEngine.Object.FindObjectsOfType<RightClickMenu2>().First(m => m != menu).buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Static Image"));
+            EngineHost.RunFrames(3);
+            browser = WindowManager.WindowObjectForName("Content Library", "content library").GetComponent<ContentLibraryFileBrowser>();
+            Assert.True(browser.fileSelectionButton.activeInHierarchy);
+            DrasavoBaseMetaViewer leaves = null;
+            Until(() => (leaves = browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>()) != null);
+            Click(leaves);
+            Click(browser.fileSelectionButton);
+
+            Assert.Equal(picture, FilePathLocation.dataPath + ((ArkenNoteUpgrade)FilesManager.LoadFile(FilePathLocation.ReturnNotesPath("", "") + "Forest.rwnote")).BGImage);
+            Assert.False(browser.fileSelectionButton.activeSelf);
+        }
+
         /// <summary>Opens the folder in the window and gives the first item shown there.</summary>
         DrasavoBaseMetaViewer FirstItemIn(string folder)
         {
