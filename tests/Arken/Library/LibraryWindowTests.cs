@@ -53,6 +53,47 @@ namespace Tests.Arken.Library
             Assert.Equal(meta, picked.Single().FullFilePath);
         }
 
+        // library-10: the Select button is hidden when the library is opened to browse, shown when a note's Set Background picks
+        [Fact]
+        public void TheSelectButtonShowsOnlyWhileANoteBackgroundIsPicked()
+        {
+            string png = Path.Combine(root, "Leaves.png");
+            File.WriteAllBytes(png, new Texture2D(4, 4).EncodeToPNG());
+            string picture = FilePathLocation.ReturnEncyclopediaMediaPath() + "Leaves.rwmeta";
+            FileImporter.instance.ImportContent(new List<FileImporter.FileImport> { new FileImporter.FileImport(png, root, FilePathLocation.ReturnEncyclopediaMediaPath()) });
+            Until(() => File.Exists(picture));
+            InputManager.ExternalHotkeyPress("WINDOW|Content Library");
+            EngineHost.RunFrames(2);
+            browser = WindowManager.WindowObjectForName("Content Library", "content library").GetComponent<ContentLibraryFileBrowser>();
+            Assert.False(browser.fileSelectionButton.activeInHierarchy);
+            Assert.False(browser.fileSelectionActionTextHolder.activeInHierarchy);
+            Click(Tests.Arken.Core.WindowFrameTests.Child(browser.gameObject, "Close"));
+
+            Click(EncyclopediaMenu.instance.transform.Find("NewNoteButton").gameObject);
+            EngineHost.RunFrames(2);
+            CreateNewNotePanel create = UnityEngine.Object.FindObjectOfType<CreateNewNotePanel>();
+            Click(create.presetHolder.GetComponentsInChildren<NotePresetButton>().First(b => b.myButton.Text == "Empty note").myButton);
+            create.nameField.text = "Forest";
+            Click(create.transform.Find("ConfirmButton").gameObject);
+            EngineHost.RunFrames(5);
+            ExecuteEvents.Execute(EncyclopediaMenu.instance.notePanel.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerDownHandler);
+            EngineHost.RunFrame();
+            RightClickMenu2 menu = UnityEngine.Object.FindObjectOfType<RightClickMenu2>();
+            ExecuteEvents.Execute(menu.buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Set Background").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+            EngineHost.RunFrame();
+            Click(UnityEngine.Object.FindObjectsOfType<RightClickMenu2>().First(m => m != menu).buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Static Image"));
+            EngineHost.RunFrames(3);
+            browser = WindowManager.WindowObjectForName("Content Library", "content library").GetComponent<ContentLibraryFileBrowser>();
+            Assert.True(browser.fileSelectionButton.activeInHierarchy);
+            DrasavoBaseMetaViewer leaves = null;
+            Until(() => (leaves = browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>()) != null);
+            Click(leaves);
+            Click(browser.fileSelectionButton);
+
+            Assert.Equal(picture, FilePathLocation.dataPath + ((ArkenNoteUpgrade)FilesManager.LoadFile(FilePathLocation.ReturnNotesPath("", "") + "Forest.rwnote")).BGImage);
+            Assert.False(browser.fileSelectionButton.activeSelf);
+        }
+
         /// <summary>Opens the folder in the window and gives the first item shown there.</summary>
         DrasavoBaseMetaViewer FirstItemIn(string folder)
         {
@@ -426,6 +467,23 @@ namespace Tests.Arken.Library
             Assert.Equal("Orc", ((ArkenTileMeta)FilesManager.LoadFile(meta)).Name);
         }
 
+        // library-14: an image imported from the Content Library in a maps folder becomes a map named after it
+        [Fact]
+        public void AnImageImportedInAMapsFolderIsSavedAsAMapOfItsName()
+        {
+            string source = Path.Combine(root, "in", "Cave.png");
+            Directory.CreateDirectory(Path.GetDirectoryName(source));
+            File.WriteAllBytes(source, new Texture2D(4, 2).EncodeToPNG());
+            Open("Maps");
+            Crosstales.FB.FileBrowser.QueueResult(source);
+            Click(browser.transform.Find("Import").GetComponent<TextButton>());
+            string maps = FilePathLocation.ReturnMapBasePath("", "");
+            Until(() => File.Exists(maps + "Cave.rwmeta") || File.Exists(maps + ".rwmeta"));
+
+            Assert.Equal("Cave", ((ArkenMapUpgrade)FilesManager.LoadFile(maps + "Cave.rwmap")).Name);
+            Assert.False(File.Exists(maps + ".rwmap"));
+        }
+
         // library-28: the list in the maps menu
         [Fact]
         public void TheAutosaveListOfTheMapsMenuShowsTheAutosavedMaps()
@@ -502,11 +560,12 @@ namespace Tests.Arken.Library
             Assert.True(File.Exists(pack + "Encyclopedia/Notes/Wolf.rwmeta"));
         }
 
-        // library-9: list view, size, sort and up a folder
+        // library-9: list view, size, sort by name descending, up a folder and a folder opened from its menu
         [Fact]
         public void TheLibraryShowsItsItemsAsAListSizesThemFlipsTheSortOrderAndGoesUp()
         {
             UserNote("Goblin");
+            UserNote("Wolf");
             FirstItemIn("Encyclopedia/Notes");
             GameObject window = browser.gameObject;
 
@@ -514,19 +573,25 @@ namespace Tests.Arken.Library
             Until(() => browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>()?.name.StartsWith("BaseMetaViewerList") == true);
             Click(window.transform.Find("SizeUp").gameObject);
             Click(window.transform.Find("SortName").gameObject);
-            EngineHost.RunFrame();
+            Func<string[]> shown = () => browser.contentHolder.GetComponentsInChildren<DrasavoBaseMetaViewer>().Select(v => ((ArkenBaseMeta)v.Content.Content).Name).ToArray();
+            Until(() => shown().SequenceEqual(new[] { "Wolf", "Goblin" }));
 
             Assert.All(browser.contentHolder.GetComponentsInChildren<DrasavoBaseMetaViewer>(), v => Assert.StartsWith("BaseMetaViewerList", v.name));
             Assert.Equal(1.1f, ConfigFileManager.GetVariable("ContentLibrarySizeList", 0f), 3);
             Assert.Equal(1.0f, ConfigFileManager.GetVariable("ContentLibrarySizeIcon", 1.0f), 3);
             Assert.Equal("Name", browser.SortType);
             Assert.False(browser.OrderAscending);
+            Assert.Equal(new[] { "Wolf", "Goblin" }, shown());
 
             Click(window.transform.Find("Up").gameObject);
             Assert.Equal("Encyclopedia", browser.CurrentFolderOnly);
+            ArkenFolderIconButton notes = null;
+            Until(() => (notes = browser.contentHolder.GetComponentsInChildren<ArkenFolderIconButton>().FirstOrDefault(f => f.GetComponent<DrasavoTextImageButton>().Text == "Notes")) != null);
+            RightClickPick(notes.gameObject, "Open folder");
+            Assert.Equal("Encyclopedia/Notes", browser.CurrentFolderOnly);
         }
 
-        // library-7: the browser's new-folder button, and a folder duplicated from its menu
+        // library-7: the browser's new-folder button, and a folder duplicated from its menu (onto a used name it is refused)
         [Fact]
         public void ANewFolderIsMadeFromTheLibraryAndADuplicateLandsBesideTheFolder()
         {
@@ -541,11 +606,16 @@ namespace Tests.Arken.Library
             Until(() => (monsters = browser.contentHolder.GetComponentsInChildren<ArkenFolderIconButton>().FirstOrDefault(f => f.GetComponent<DrasavoTextImageButton>().Text == "Monsters")) != null);
             RightClickPick(monsters.gameObject, "Duplicate");
             Answer("Beasts");
+            // Duplicated onto a name in use: the warning ends it.
+            Until(() => (monsters = browser.contentHolder.GetComponentsInChildren<ArkenFolderIconButton>().FirstOrDefault(f => f.GetComponent<DrasavoTextImageButton>().Text == "Monsters")) != null);
+            RightClickPick(monsters.gameObject, "Duplicate");
+            Answer("Places");
 
             string notes = FilePathLocation.ReturnNotesPath("", "");
             Assert.True(Directory.Exists(notes + "Places"));
             Assert.True(File.Exists(notes + "Beasts/Wolf.rwnote"));
             Assert.True(File.Exists(notes + "Monsters/Wolf.rwnote"));
+            Assert.Empty(Directory.GetFileSystemEntries(notes + "Places"));
         }
 
         // library-8: the star of an item
