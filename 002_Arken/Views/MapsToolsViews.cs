@@ -316,6 +316,11 @@ public static class MapsToolsViews
         player.mirrorDMViewToggle.onValueChanged.AddListener(player.SetLockToDMView);
         player.simulatePlayerScreenToggle.onValueChanged.AddListener(player.SetSimulatePlayerScreen);
         player.playerBox = PlayerBox(canvas).gameObject;
+        foreach (DrasavoDropContentBox box in new[] { player.mapOverlayDropBox, player.globalOverlayDropBox })
+        {
+            box.dropBoxImg = box.gameObject.AddComponent<DrasavoUIImage>();
+            box.myText = CoreViews.Text(box.gameObject);
+        }
         Show(player);
 
         // Map tools: bookmarks, grid, time of day and rotation.

@@ -127,18 +127,9 @@ public class MapBookmarkIndicatorIcon : MonoBehaviour, IPointerClickHandler
         if(bookmark == myBookmark) { Destroy(gameObject); }
     }
 
-    private void OnEnable()
+    private void Awake()
     {
-        // Unity's overloaded bool is false once the object is destroyed, so a late enable or
-        // disable does not touch the update event.
-        if (!this) { return; }
         EverythingManager.OnUpdate += ManualUpdate;
-    }
-
-    private void OnDisable()
-    {
-        if (!this) { return; }
-        EverythingManager.OnUpdate -= ManualUpdate;
     }
 
     public void ManualUpdate()
@@ -153,8 +144,8 @@ public class MapBookmarkIndicatorIcon : MonoBehaviour, IPointerClickHandler
             }
         }
 
-        // Deactivating here fires OnDisable and unsubscribes from the update event, so a marker on
-        // another level stops updating until something enables it again.
+        // The marker stays subscribed from Awake to OnDestroy, so one hidden on another level shows
+        // again when its level comes back.
         this.gameObject.SetActive(show);
     }
 
@@ -260,6 +251,7 @@ public class MapBookmarkIndicatorIcon : MonoBehaviour, IPointerClickHandler
         // open.
         RCMenuClosed();
 
+        EverythingManager.OnUpdate -= ManualUpdate;
         MapOptions.OnBookmarksVisibleChanged -= BookmarksVisibleChanged;
         MapManagerUpgrade.CurrentMap.OnMapBookmarkRemoved -= BookmarkRemoved;
     }

@@ -10,7 +10,8 @@ namespace FoW
     /// cx * mapSize to (cx + 1) * mapSize, likewise y, in mapResolution cells a side. Cells outside
     /// every chunk hold the last value the whole fog was cleared to (full fog at first).
     /// ManualUpdate clears the cells inside each enabled FogOfWarUnit's shape and marks them as
-    /// currently seen; cells cleared earlier but not seen now show partialFogAmount of fog.
+    /// currently seen; cells cleared earlier but not seen now show partialFogAmount of fog. While
+    /// the project's FogOfWarOptions.brushType is Brush (painting fog) the units cover their cells instead.
     /// </summary>
     public class FogOfWar : MonoBehaviour
     {
@@ -78,12 +79,14 @@ namespace FoW
         }
 
         /// <summary>
-        /// Applies the enabled units: their cells are cleared and become the currently seen set.
+        /// Applies the enabled units: their cells are cleared and become the currently seen set,
+        /// or are covered while the brush type is Brush.
         /// </summary>
         public void ManualUpdate()
         {
             seenCells.Clear();
             float cell = CellSize;
+            bool cover = FogOfWarOptions.brushType == FogOfWarOptions.FogType.Brush;
             foreach (FogOfWarUnit unit in FogOfWarUnit.registered.ToArray())
             {
                 if (unit == null || !unit.isActiveAndEnabled || unit.radius <= 0)
@@ -98,8 +101,8 @@ namespace FoW
                     {
                         if (unit.Covers((gx + 0.5f) * cell - centre.x, (gy + 0.5f) * cell - centre.y))
                         {
-                            SetCell(gx, gy, 0);
-                            seenCells.Add(Key(gx, gy));
+                            SetCell(gx, gy, cover ? (byte)255 : (byte)0);
+                            if (!cover) seenCells.Add(Key(gx, gy));
                         }
                     }
                 }

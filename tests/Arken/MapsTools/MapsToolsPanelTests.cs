@@ -196,6 +196,36 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(MapOptions.ObjectPlacementType.None, MapOptions.objectPlacementType);
         }
 
+        /// <summary>maps-tools-5: with the paint brush held over revealed ground the fog comes back there on both views; one undo takes the stroke back.</summary>
+        [Fact]
+        public void FogBrushPaintsFogWhileHeld()
+        {
+            FogOfWarPanel panel = Scene.Open<FogOfWarPanel>("Menu - Live Play - Fog Of War");
+            if (!FogOfWarOptions.fogEnabled)
+                Scene.Click(panel.toggleFogOfWarBtn);
+            Scene.Click(Object.FindObjectOfType<SetFogOfWarOption>(), "ClearFog");
+            Scene.Click(panel.brushShapeCircleBtn);
+            Scene.Click(panel.brushTypeBrushBtn);
+            Vector3 under = new Vector3(3f, 3f, 0f);
+
+            try
+            {
+                Mouse(under);
+                Input.SetMouseButton(0, true);
+                EngineHost.RunFrames(5);
+                Input.SetMouseButton(0, false);
+                EngineHost.RunFrames(2);
+                Assert.True(Fog(CameraManagement.Cameras.Main).IsInPartialFog(under));
+                Assert.True(Fog(CameraManagement.Cameras.Player).IsInPartialFog(under));
+                Assert.False(Fog(CameraManagement.Cameras.Main).IsInPartialFog(under + new Vector3(50f, 0f, 0f)));
+
+                InputManager.ExternalHotkeyPress("Undo");
+                Assert.False(Fog(CameraManagement.Cameras.Main).IsInPartialFog(under));
+                Assert.False(Fog(CameraManagement.Cameras.Player).IsInPartialFog(under));
+            }
+            finally { Scene.Click(panel.brushTypeNoneBtn); }
+        }
+
         /// <summary>maps-tools-9: the fog panel's look settings are kept: the GM's fog visibility, the warning text, and the fog colour (GM view at that visibility).</summary>
         [Fact]
         public void FogLookIsKept()

@@ -311,7 +311,7 @@ namespace Tests.Arken.MapsTools
             return widget;
         }
 
-        /// <summary>maps-tools-20: the bookmarks widget's button shows one icon per bookmark, each only on its own level, and takes them away again.</summary>
+        /// <summary>maps-tools-20: the bookmarks widget's button shows one icon per bookmark, each only on its own level (also after the level widget goes up and back down), and takes them away again.</summary>
         [Fact]
         public void BookmarkIconsShowOnTheirLevelOnly()
         {
@@ -327,6 +327,14 @@ namespace Tests.Arken.MapsTools
                 var icons = Object.FindObjectsOfType<MapBookmarkIndicatorIcon>();
                 Assert.Equal(map.Bookmarks.Count - 1, icons.Length);
                 Assert.DoesNotContain(icons, i => i.bookmarkNameText.Text == "U");
+
+                Transform levels = WidgetManager.instance.levelsWidget.transform;
+                Scene.Click(levels.Find("MoveUp"));
+                EngineHost.RunFrame();
+                Assert.Single(Object.FindObjectsOfType<MapBookmarkIndicatorIcon>(), i => i.bookmarkNameText.Text == "U");
+                Scene.Click(levels.Find("MoveDown"));
+                EngineHost.RunFrame();
+                Assert.Equal(icons.Length, Object.FindObjectsOfType<MapBookmarkIndicatorIcon>().Length);
             }
             finally { if (MapOptions.bookmarksVisible) Scene.Click(widget.bookmarksVisibleBtn); }
             EngineHost.RunFrame();
@@ -788,6 +796,18 @@ namespace Tests.Arken.MapsTools
                 Assert.False(ConfigFileManager.GetVariable("PlayerMapFilterEnabled", true));
             }
             finally { MapOptions.SetPlayerMapFilterEnabled(false); }
+        }
+
+        /// <summary>maps-tools-45: the Player Screen page opens with no exception, its splash-image drop boxes showing their text.</summary>
+        [Fact]
+        public void PlayerScreenPageOpensWithoutException()
+        {
+            string errors = "";
+            Application.LogCallback logged = (c, st, t) => { if (t == LogType.Exception) errors += c + "\n" + st; };
+            Application.logMessageReceived += logged;
+            try { Scene.Open<PlayerMapPanel>("Menu - Live Play - Player Screen"); }
+            finally { Application.logMessageReceived -= logged; }
+            Assert.Equal("", errors);
         }
 
         /// <summary>maps-tools-23: with the lock overlay always on, a locked object shows a lock icon; clicking it unlocks the object (undoably) and the icon goes.</summary>
