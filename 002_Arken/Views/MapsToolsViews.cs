@@ -196,6 +196,21 @@ public static class MapsToolsViews
         // The blank map the Toolkit opens at start.
         Plain("StartWithMapOpen", typeof(StartWithMapOpen));
 
+        // The selection's rotation and pivot handles follow the pointer while dragged and turn or
+        // re-pivot the selection; the Alt highlighter shows the angle turned.
+        MapObjectTransforms transforms = UnityEngine.Object.FindObjectOfType<MapObjectTransforms>();
+        transforms.rotationGraphicObj.anchoredPosition = new Vector2(0f, 100f);
+        foreach (RectTransform handle in new[] { transforms.rotationObj, transforms.pivotObj })
+            handle.gameObject.AddComponent<MovableUI>();
+        Trigger(transforms.rotationObj.gameObject, EventTriggerType.PointerDown, transforms.DragRotationStart);
+        Trigger(transforms.rotationObj.gameObject, EventTriggerType.Drag, transforms.DragRotation);
+        Trigger(transforms.rotationObj.gameObject, EventTriggerType.PointerUp, transforms.DragRotationEnd);
+        Trigger(transforms.pivotObj.gameObject, EventTriggerType.PointerDown, transforms.DragPivotStart);
+        Trigger(transforms.pivotObj.gameObject, EventTriggerType.Drag, transforms.DragPivot);
+        Trigger(transforms.pivotObj.gameObject, EventTriggerType.PointerUp, transforms.DragPivotEnd);
+        GameObject alt = CoreViews.Node("AltHighlighter", canvas, typeof(AltHighlighter));
+        alt.GetComponent<AltHighlighter>().infoText = CoreViews.Text(alt);
+
         CartographerTierMenuActivation menu = UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>();
         WidgetManager widgets = WidgetStrip(canvas);
         SidePanels(menu, widgets, canvas);
@@ -424,6 +439,25 @@ public static class MapsToolsViews
         all.onValueChanged.AddListener(effects.ToggleAllEffects);
         CoreViews.TextButton("ClearEffects", effects.transform).onClick.AddListener(effects.ClearAllEffects);
         Show(effects);
+
+        // The panel listens to its position and scale fields, rotation slider and move locks itself.
+        TransformPanel transformPanel = Panel<TransformPanel>(menu.t2CustomizeTransforms.objs[0].transform);
+        transformPanel.rotationSlider.maxValue = 360f;
+        Trigger(transformPanel.rotationSlider.gameObject, EventTriggerType.PointerDown, transformPanel.SetUndoPoint);
+        Trigger(transformPanel.rotationSlider.gameObject, EventTriggerType.PointerUp, transformPanel.FinishedRotating);
+        foreach (DrasavoSlider offset in new[] { transformPanel.positionXOffsetSlider, transformPanel.positionYOffsetSlider })
+        {
+            offset.minValue = -10f;
+            offset.maxValue = 10f;
+            Trigger(offset.gameObject, EventTriggerType.PointerDown, transformPanel.SetUndoPoint);
+            Trigger(offset.gameObject, EventTriggerType.PointerUp, transformPanel.OffsetSliderStopped);
+        }
+        transformPanel.positionXOffsetSlider.onValueChanged.AddListener(transformPanel.SetXPosOffset);
+        transformPanel.positionYOffsetSlider.onValueChanged.AddListener(transformPanel.SetYPosOffset);
+        transformPanel.flipXBtn.onClick.AddListener(transformPanel.FlipX);
+        transformPanel.flipYBtn.onClick.AddListener(transformPanel.FlipY);
+        Control<DrasavoCheckbox>("LockScale", transformPanel.transform).onValueChanged.AddListener(transformPanel.SetLockScaleRatio);
+        Show(transformPanel);
 
         BlurPanel blur = Panel<BlurPanel>(menu.t2CustomizeBlur.objs[0].transform);
         Show(blur);

@@ -592,6 +592,38 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(315f, Mathf.Repeat(preset.Rotation, 360f), 2);
         }
 
+        /// <summary>maps-tools-46: dragging the selection's rotation handle a quarter turn clockwise about the pivot turns it; the Customize - Transforms page moves it to a typed position and flips it.</summary>
+        [Fact]
+        public void RotationHandleAndTransformsPageTurnMoveAndFlipTheSelection()
+        {
+            MapObjectUpgrade light = PlaceLight(out Vector2 placed);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            EngineHost.RunFrames(2);
+
+            MapObjectTransforms transforms = MapObjectTransforms.instance;
+            Vector3 pivot = transforms.pivotObj.position, arm = transforms.rotationObj.position - pivot;
+            Assert.True(arm.magnitude > 1f);
+            GameObject grip = transforms.rotationObj.gameObject;
+            Input.SetMousePosition(pivot + arm);
+            EngineHost.RunFrame();
+            ExecuteEvents.Execute(grip, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerDownHandler);
+            Input.SetMousePosition(pivot + new Vector3(arm.y, -arm.x, 0f));
+            EngineHost.RunFrame();
+            ExecuteEvents.Execute(grip, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.dragHandler);
+            ExecuteEvents.Execute(grip, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerUpHandler);
+            EngineHost.RunFrame();
+            Assert.Equal(270f, Mathf.Repeat(preset.Rotation, 360f), 1);
+
+            TransformPanel panel = Scene.Open<TransformPanel>("Menu - Customize - Transforms");
+            Scene.Type(panel.posXInput, "4");
+            Assert.Equal(4f * 2.56f, preset.Position.x, 2);
+            bool flipped = preset.FlipH;
+            Scene.Click(panel.flipXBtn);
+            Assert.Equal(!flipped, preset.FlipH);
+        }
+
         /// <summary>maps-tools-19: a bookmark row's right-click "Copy URI string" copies the link that opens this map at this bookmark: "&lt;map .rwmeta path&gt;|B|&lt;description&gt;".</summary>
         [Fact]
         public void BookmarkUriNamesTheMapAndTheBookmark()
