@@ -562,6 +562,15 @@ public static class MapsToolsViews
         trigger.triggers.Add(entry);
     }
 
+    /// <summary>A trigger entry calling action on target: in a prefab, the copy calls its own target.</summary>
+    static void Trigger<T>(GameObject g, EventTriggerType type, T target, Action<T> action) where T : Component
+    {
+        EventTrigger trigger = g.GetComponent<EventTrigger>() ?? g.AddComponent<EventTrigger>();
+        EventTrigger.Entry entry = new EventTrigger.Entry { eventID = type };
+        entry.callback.AddListener(e => action(target));
+        trigger.triggers.Add(entry);
+    }
+
     /// <summary>
     /// Each widget's own component on its slot, its buttons wired, each with a close button and
     /// a button opening its full panel where it has one.
@@ -761,8 +770,10 @@ public static class MapsToolsViews
         GameObject g = CoreViews.Node(name, null, typeof(DrasavoUIImage), typeof(T));
         T m = g.GetComponent<T>();
         Fill(g, m, "textPoint", "clearMeasurementBtn", "moveMeasurementBtn");
-        m.clearMeasurementBtn.AddComponent<Button>();
+        m.clearMeasurementBtn.AddComponent<Button>().onClick.AddListener(m.RemoveMeasurement);
         m.moveMeasurementBtn.AddComponent<Button>();
+        Trigger(m.moveMeasurementBtn, EventTriggerType.PointerDown, m, t => t.StartMove());
+        Trigger(m.moveMeasurementBtn, EventTriggerType.Drag, m, t => t.MoveTool());
         m.clearMeasurementBtn.SetActive(false);
         m.moveMeasurementBtn.SetActive(false);
         return g;

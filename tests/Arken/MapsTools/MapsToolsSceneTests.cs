@@ -289,6 +289,41 @@ namespace Tests.Arken.MapsTools
             finally { if (MeasurementPanel.persistent) Scene.Click(panel.persistentCheckbox); }
         }
 
+        /// <summary>maps-tools-13: a kept measurement's move button, pressed and dragged, moves it by the drag; its X removes it.</summary>
+        [Fact]
+        public void KeptMeasurementIsMovedAndRemovedByItsButtons()
+        {
+            MeasurementPanel panel = Panel();
+            if (!MeasurementPanel.persistent)
+                Scene.Click(panel.persistentCheckbox);
+            try
+            {
+                int before = MeasurementPanel.PersistentMeasurements.Count;
+                Scene.Click(panel, "Straight");
+                Press(0.4f, 0.4f, 0.6f, 0.6f);
+                Release();
+                var kept = CanvasManager.PopunderCanvas.GetComponentInChildren<MeasurementToolStraight>();
+                Vector3 at = kept.transform.position;
+
+                GameObject move = kept.moveMeasurementBtn;
+                Input.SetMousePosition(new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f));
+                EngineHost.RunFrame();
+                ExecuteEvents.Execute(move, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerDownHandler);
+                Input.SetMousePosition(new Vector3(Screen.width * 0.5f + 100f, Screen.height * 0.5f + 50f, 0f));
+                EngineHost.RunFrame();
+                ExecuteEvents.Execute(move, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.dragHandler);
+                EngineHost.RunFrames(2);
+                Assert.Equal(at.x + 100f, kept.transform.position.x, 0);
+                Assert.Equal(at.y + 50f, kept.transform.position.y, 0);
+
+                Scene.Click(kept.clearMeasurementBtn.transform);
+                EngineHost.RunFrame();
+                Assert.True(kept == null);
+                Assert.Equal(before, MeasurementPanel.PersistentMeasurements.Count);
+            }
+            finally { if (MeasurementPanel.persistent) Scene.Click(panel.persistentCheckbox); }
+        }
+
         /// <summary>maps-tools-16: the bookmark tab's start point button and a map click move the map's one start point there; the tab's list shows it.</summary>
         [Fact]
         public void StartPointIsSetAndListed()
