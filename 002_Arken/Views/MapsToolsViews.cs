@@ -101,18 +101,26 @@ public static class MapsToolsViews
             });
         }
 
-        Effect<BlinkEffectUI>("Blink", "blinkSpeedSlider");
-        Effect<DoubleClickEffectUI>("DoubleClick", "selectedFile");
-        Effect<FloatEffectUI>("Float", "floatDirectionSlider", "floatDistanceSlider", "floatSpeedSlider");
-        Effect<LightBlinkEffectUI>("LightBlink", "waitTimeSlider", "waitTimeVarianceSlider", "maxBlinkCountSlider");
-        Effect<LightFlickerEffectUI>("LightFlicker", "intensitySlider");
-        Effect<LineScrollEffectUI>("LineScroll", "scrollSpeedSlider", "reverseCheckbox");
-        Effect<PivotRotateEffectUI>("PivotRotation", "speedSlider", "clockwiseCheckbox");
-        Effect<PulseEffectUI>("Pulse", "scaleAmountSlider", "onTimeSlider", "offTimeSlider");
-        Effect<RotateEffectUI>("Rotation", "speedSlider", "clockwiseCheckbox");
-        Effect<ShakeEffectUI>("Shake", "intensitySlider");
-        Effect<SoundTriggerEffectUI>("SoundTrigger", "selectedFile", "triggerType", "playWhileHiddenTrigger", "variableSoundTrigger", "volumeSlider");
-        Effect<TileScrollEffectUI>("TileScroll", "scrollDirectionSlider", "scrollSpeedSlider");
+        // Slider ranges hold each effect's defaults (e.g. a rotate speed of 30, a blink speed of 2).
+        Effect<BlinkEffectUI>("Blink", r => r.blinkSpeedSlider.maxValue = 10f, "blinkSpeedSlider");
+        Effect<DoubleClickEffectUI>("DoubleClick", r => CoreViews.TextButton("Select", r.transform).onClick.AddListener(r.SelectContent), "selectedFile");
+        Effect<FloatEffectUI>("Float", r => { r.floatDirectionSlider.maxValue = 360f; r.floatDistanceSlider.maxValue = 5f; r.floatSpeedSlider.maxValue = 10f; }, "floatDirectionSlider", "floatDistanceSlider", "floatSpeedSlider");
+        Effect<LightBlinkEffectUI>("LightBlink", r => { r.waitTimeSlider.maxValue = 30f; r.maxBlinkCountSlider.maxValue = 20f; }, "waitTimeSlider", "waitTimeVarianceSlider", "maxBlinkCountSlider");
+        Effect<LightFlickerEffectUI>("LightFlicker", null, "intensitySlider");
+        Effect<LineScrollEffectUI>("LineScroll", r => r.reverseCheckbox.onValueChanged.AddListener(r.SetReverse), "scrollSpeedSlider", "reverseCheckbox");
+        Effect<PivotRotateEffectUI>("PivotRotation", r => r.speedSlider.maxValue = 360f, "speedSlider", "clockwiseCheckbox");
+        Effect<PulseEffectUI>("Pulse", r => { r.scaleAmountSlider.maxValue = 5f; r.onTimeSlider.maxValue = 10f; r.offTimeSlider.maxValue = 10f; }, "scaleAmountSlider", "onTimeSlider", "offTimeSlider");
+        Effect<RotateEffectUI>("Rotation", r => r.speedSlider.maxValue = 360f, "speedSlider", "clockwiseCheckbox");
+        Effect<ShakeEffectUI>("Shake", r => r.intensitySlider.maxValue = 5f, "intensitySlider");
+        Effect<SoundTriggerEffectUI>("SoundTrigger", r =>
+        {
+            Options(r.triggerType, Enum.GetNames(typeof(ObjectEffectSoundTrigger.Trigger)));
+            r.volumeSlider.onValueChanged.AddListener(r.SetVolume);
+            CoreViews.TextButton("Select", r.transform).onClick.AddListener(r.SelectSFX);
+            CoreViews.TextButton("Play", r.transform).onClick.AddListener(r.PlaySFX);
+            CoreViews.TextButton("Stop", r.transform).onClick.AddListener(r.StopSFX);
+        }, "selectedFile", "triggerType", "playWhileHiddenTrigger", "variableSoundTrigger", "volumeSlider");
+        Effect<TileScrollEffectUI>("TileScroll", r => { r.scrollDirectionSlider.maxValue = 360f; r.scrollSpeedSlider.maxValue = 10f; }, "scrollDirectionSlider", "scrollSpeedSlider");
 
         // An object's drop shadow: its sprite drawn black in the shadow material.
         Resources.Register("Materials/ObjectDropShadow", () => new Material((Shader)null) { name = "ObjectDropShadow" });
@@ -779,13 +787,16 @@ public static class MapsToolsViews
         return g;
     }
 
-    static void Effect<T>(string name, params string[] fields) where T : EffectUIBase
+    /// <summary>An effect row: its controls, its remove button, and what wire adds (ranges, handlers).</summary>
+    static void Effect<T>(string name, Action<T> wire, params string[] fields) where T : EffectUIBase
     {
         Resources.Register(Effects + name, () =>
         {
             GameObject g = CoreViews.Node("EffectUI-" + name, null, typeof(T));
             Fill(g, g.GetComponent<T>(), fields);
             Fill(g, g.GetComponent<T>(), "effectEnabledToggle");
+            CoreViews.TextButton("Remove", g.transform).onClick.AddListener(g.GetComponent<T>().RemoveEffect);
+            wire?.Invoke(g.GetComponent<T>());
             return g;
         });
     }

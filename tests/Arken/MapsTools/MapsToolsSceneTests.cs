@@ -808,6 +808,75 @@ namespace Tests.Arken.MapsTools
             Assert.Empty(preset.AllEffectsNew);
         }
 
+        /// <summary>The selected light's effect row added from the effects panel's menu.</summary>
+        static T AddEffect<T>(EffectsPanel panel, string entry) where T : EffectUIBase
+        {
+            Scene.Click(panel, "AddEffect");
+            Scene.Click(Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == entry));
+            EngineHost.RunFrame();
+            return panel.effectsHolder.GetComponentInChildren<T>();
+        }
+
+        /// <summary>maps-tools-25: a rotate row's slider holds the default speed of 30 and sets 60; its remove button, confirmed, removes the effect and the row.</summary>
+        [Fact]
+        public void EffectRowSetsItsSpeedAndIsRemovedByItsButton()
+        {
+            MapObjectUpgrade light = PlaceLight(out _);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            EffectsPanel panel = Scene.Open<EffectsPanel>("Menu - Customize - Effects");
+            RotateEffectUI row = AddEffect<RotateEffectUI>(panel, "Rotate - Regular");
+            ObjectEffectRotate rotate = (ObjectEffectRotate)preset.AllEffectsNew.Single(e => e is ObjectEffectRotate);
+            Assert.Equal(30f, row.speedSlider.value);
+
+            row.speedSlider.value = 60f;
+            Assert.Equal(60f, rotate.Speed);
+
+            Scene.Click(row, "Remove");
+            Scene.Answer(true);
+            Assert.DoesNotContain(rotate, preset.AllEffectsNew);
+            Assert.True(row == null);
+        }
+
+        /// <summary>audio-18: a sound trigger row's Select picks a sound effect in the content library; its Play previews it and its Stop stops it; its volume slider sets the effect's volume.</summary>
+        [Fact]
+        public void SoundTriggerRowPlaysItsPickedEffect()
+        {
+            ContentItem door = Tests.Arken.Audio.AudioTests.SaveSFX("Door", 2f, "Creak");
+            MapObjectUpgrade light = PlaceLight(out _);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            EffectsPanel panel = Scene.Open<EffectsPanel>("Menu - Customize - Effects");
+            SoundTriggerEffectUI row = AddEffect<SoundTriggerEffectUI>(panel, "Sound Trigger");
+            var trigger = (ObjectEffectSoundTrigger)preset.AllEffectsNew.Single(e => e is ObjectEffectSoundTrigger);
+            row.volumeSlider.value = 0.5f;
+            Assert.Equal(0.5f, trigger.Volume);
+
+            Scene.Click(row, "Select");
+            Scene.Click(Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "From Content Library"));
+            EngineHost.RunFrames(3);
+            ContentLibraryFileBrowser browser = Object.FindObjectOfType<ContentLibraryFileBrowser>();
+            browser.FolderChangedExternal("Audio/SFX", "", "");
+            DrasavoBaseMetaViewer viewer = null;
+            for (int i = 0; i < 200 && viewer == null; i++)
+            {
+                EngineHost.RunFrame();
+                viewer = browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>();
+            }
+            Scene.Click(viewer);
+            Scene.Click(browser.fileSelectionButton.transform);
+            Assert.EndsWith("Door.rwmeta", trigger.SFXPath);
+
+            Scene.Click(row, "Play");
+            EngineHost.RunFrames(3);
+            Assert.True(OnceOffSFXPlay.TrackIsPlaying(door));
+            Scene.Click(row, "Stop");
+            EngineHost.RunFrames(3);
+            Assert.False(OnceOffSFXPlay.TrackIsPlaying(door));
+        }
+
         /// <summary>maps-tools-44: the player screen panel's button shows the player view box, which takes the GM view to the player camera; dragging the box by its header moves the player camera, its link button makes the box follow the GM view, and its one-inch button sets the player zoom.</summary>
         [Fact]
         public void PlayerViewBoxMovesThePlayerCamera()
