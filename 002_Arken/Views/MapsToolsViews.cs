@@ -180,6 +180,10 @@ public static class MapsToolsViews
         // The player screen's camera takes the player view hotkeys; its UI camera follows it.
         PlayerCamera player = GameObject.FindGameObjectWithTag("PlayerMapCam").AddComponent<PlayerCamera>();
         player.uiCam = GameObject.FindGameObjectWithTag("PlayerMapUICam").GetComponent<Camera>();
+        // The export camera records MP4/WEBM exports (ExportUI.ExportVid).
+        GameObject exportCam = GameObject.FindGameObjectWithTag("ExportMapCam");
+        exportCam.AddComponent<FFmpegOut.CameraCapture>();
+        exportCam.AddComponent<FFmpegOut.FrameRateController>();
 
         Plain("RotateMap", typeof(RotateMap));
         Plain("AnimationManager", typeof(AnimationManager));

@@ -946,6 +946,33 @@ namespace Tests.Arken.MapsTools
             Assert.Equal("", errors);
         }
 
+        /// <summary>maps-tools-50: an MP4 export of a dragged area, to a picked file, records for the typed seconds on the export camera and completes with no exception.</summary>
+        [Fact]
+        public void Mp4ExportRecordsToThePickedFile()
+        {
+            ExportUI export = Scene.Widget("Export").GetComponentInChildren<ExportUI>();
+            Scene.Click(export.transform.Find("Categories/Video"));
+            export.fileFormatDropdown.value = export.fileFormatDropdown.options.FindIndex(o => o.text == "MP4");
+            Scene.Type(export.secondsField, "0.2");
+            Scene.Click(export.selectAreaButton);
+            Press(0.4f, 0.4f, 0.6f, 0.6f);
+            Release();
+
+            string errors = "";
+            Application.LogCallback logged = (c, st, t) => { if (t == LogType.Exception) errors += c + "\n" + st; };
+            Application.logMessageReceived += logged;
+            try
+            {
+                Crosstales.FB.FileBrowser.QueueResult(FilePathLocation.dataPath + "Cave.mp4");
+                Scene.Click(export.exportButton);
+                for (int i = 0; i < 300 && export.exportButton.Text != "Export complete!"; i++)
+                    EngineHost.RunFrame();
+            }
+            finally { Application.logMessageReceived -= logged; }
+            Assert.Equal("", errors);
+            Assert.Equal("Export complete!", export.exportButton.Text);
+        }
+
         /// <summary>maps-tools-23: with the lock overlay always on, a locked object shows a lock icon; clicking it unlocks the object (undoably) and the icon goes.</summary>
         [Fact]
         public void LockIconClickUnlocksTheObject()
