@@ -22,6 +22,7 @@ public class DPSPanel : MonoBehaviour
     {
         // The popup is created here; SetDPSDirectory receives the chosen paths.
         GameObject popup = Instantiate(Resources.Load<GameObject>("Prefabs/UI/FileBrowser"), CanvasManager.PopupCanvas);
+        FileBrowser.ShowLoadDialog(SetDPSDirectory, null);
     }
 
     public void UnlinkDPS()

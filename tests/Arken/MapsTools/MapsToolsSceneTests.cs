@@ -1002,17 +1002,23 @@ namespace Tests.Arken.MapsTools
             }
         }
 
-        /// <summary>maps-tools-51: the painter link panel shows the linked folder (kept in config with a trailing slash), its find button opens the file browser, and its unlink button forgets it.</summary>
+        /// <summary>maps-tools-51: the painter link panel shows the linked folder (kept in config with a trailing slash); its find button opens the file browser, whose picked dps.exe links its folder; its unlink button forgets it.</summary>
         [Fact]
-        public void PainterFolderIsShownAndUnlinked()
+        public void PainterIsLinkedByThePickedExeShownAndUnlinked()
         {
             AccountManager.SetDPSBaseFolder(folder + "\\DPS");
             Assert.Equal(folder + "/DPS/", ConfigFileManager.GetVariable("DPSBaseFolder", ""));
             DPSPanel panel = Scene.Open<DPSPanel>("Menu - Content - Packs");
             Assert.Equal(folder + "/DPS/", panel.dpsLocationField.text);
 
+            string dps = System.IO.Path.Combine(folder, "Painter");
+            System.IO.Directory.CreateDirectory(dps + "/data/collections");
+            System.IO.File.WriteAllText(dps + "/dps.exe", "");
+            Crosstales.FB.FileBrowser.QueueResult(dps + "/dps.exe");
             Scene.Click(panel, "FindDPS");
             Assert.NotNull(CanvasManager.PopupCanvas.Find("FileBrowser(Clone)"));
+            Assert.Equal(dps + "/", ConfigFileManager.GetVariable("DPSBaseFolder", ""));
+            Assert.Equal(dps, panel.dpsLocationField.text);
             Scene.Click(panel, "UnlinkDPS");
             Assert.Equal("", panel.dpsLocationField.text);
             Assert.Equal("", AccountManager.DPSBaseFolder);
