@@ -101,18 +101,26 @@ public static class MapsToolsViews
             });
         }
 
-        Effect<BlinkEffectUI>("Blink", "blinkSpeedSlider");
-        Effect<DoubleClickEffectUI>("DoubleClick", "selectedFile");
-        Effect<FloatEffectUI>("Float", "floatDirectionSlider", "floatDistanceSlider", "floatSpeedSlider");
-        Effect<LightBlinkEffectUI>("LightBlink", "waitTimeSlider", "waitTimeVarianceSlider", "maxBlinkCountSlider");
-        Effect<LightFlickerEffectUI>("LightFlicker", "intensitySlider");
-        Effect<LineScrollEffectUI>("LineScroll", "scrollSpeedSlider", "reverseCheckbox");
-        Effect<PivotRotateEffectUI>("PivotRotation", "speedSlider", "clockwiseCheckbox");
-        Effect<PulseEffectUI>("Pulse", "scaleAmountSlider", "onTimeSlider", "offTimeSlider");
-        Effect<RotateEffectUI>("Rotation", "speedSlider", "clockwiseCheckbox");
-        Effect<ShakeEffectUI>("Shake", "intensitySlider");
-        Effect<SoundTriggerEffectUI>("SoundTrigger", "selectedFile", "triggerType", "playWhileHiddenTrigger", "variableSoundTrigger", "volumeSlider");
-        Effect<TileScrollEffectUI>("TileScroll", "scrollDirectionSlider", "scrollSpeedSlider");
+        // Slider ranges hold each effect's defaults (e.g. a rotate speed of 30, a blink speed of 2).
+        Effect<BlinkEffectUI>("Blink", r => r.blinkSpeedSlider.maxValue = 10f, "blinkSpeedSlider");
+        Effect<DoubleClickEffectUI>("DoubleClick", r => CoreViews.TextButton("Select", r.transform).onClick.AddListener(r.SelectContent), "selectedFile");
+        Effect<FloatEffectUI>("Float", r => { r.floatDirectionSlider.maxValue = 360f; r.floatDistanceSlider.maxValue = 5f; r.floatSpeedSlider.maxValue = 10f; }, "floatDirectionSlider", "floatDistanceSlider", "floatSpeedSlider");
+        Effect<LightBlinkEffectUI>("LightBlink", r => { r.waitTimeSlider.maxValue = 30f; r.maxBlinkCountSlider.maxValue = 20f; }, "waitTimeSlider", "waitTimeVarianceSlider", "maxBlinkCountSlider");
+        Effect<LightFlickerEffectUI>("LightFlicker", null, "intensitySlider");
+        Effect<LineScrollEffectUI>("LineScroll", r => r.reverseCheckbox.onValueChanged.AddListener(r.SetReverse), "scrollSpeedSlider", "reverseCheckbox");
+        Effect<PivotRotateEffectUI>("PivotRotation", r => r.speedSlider.maxValue = 360f, "speedSlider", "clockwiseCheckbox");
+        Effect<PulseEffectUI>("Pulse", r => { r.scaleAmountSlider.maxValue = 5f; r.onTimeSlider.maxValue = 10f; r.offTimeSlider.maxValue = 10f; }, "scaleAmountSlider", "onTimeSlider", "offTimeSlider");
+        Effect<RotateEffectUI>("Rotation", r => r.speedSlider.maxValue = 360f, "speedSlider", "clockwiseCheckbox");
+        Effect<ShakeEffectUI>("Shake", r => r.intensitySlider.maxValue = 5f, "intensitySlider");
+        Effect<SoundTriggerEffectUI>("SoundTrigger", r =>
+        {
+            Options(r.triggerType, Enum.GetNames(typeof(ObjectEffectSoundTrigger.Trigger)));
+            r.volumeSlider.onValueChanged.AddListener(r.SetVolume);
+            CoreViews.TextButton("Select", r.transform).onClick.AddListener(r.SelectSFX);
+            CoreViews.TextButton("Play", r.transform).onClick.AddListener(r.PlaySFX);
+            CoreViews.TextButton("Stop", r.transform).onClick.AddListener(r.StopSFX);
+        }, "selectedFile", "triggerType", "playWhileHiddenTrigger", "variableSoundTrigger", "volumeSlider");
+        Effect<TileScrollEffectUI>("TileScroll", r => { r.scrollDirectionSlider.maxValue = 360f; r.scrollSpeedSlider.maxValue = 10f; }, "scrollDirectionSlider", "scrollSpeedSlider");
 
         // An object's drop shadow: its sprite drawn black in the shadow material.
         Resources.Register("Materials/ObjectDropShadow", () => new Material((Shader)null) { name = "ObjectDropShadow" });
@@ -172,6 +180,10 @@ public static class MapsToolsViews
         // The player screen's camera takes the player view hotkeys; its UI camera follows it.
         PlayerCamera player = GameObject.FindGameObjectWithTag("PlayerMapCam").AddComponent<PlayerCamera>();
         player.uiCam = GameObject.FindGameObjectWithTag("PlayerMapUICam").GetComponent<Camera>();
+        // The export camera records MP4/WEBM exports (ExportUI.ExportVid).
+        GameObject exportCam = GameObject.FindGameObjectWithTag("ExportMapCam");
+        exportCam.AddComponent<FFmpegOut.CameraCapture>();
+        exportCam.AddComponent<FFmpegOut.FrameRateController>();
 
         Plain("RotateMap", typeof(RotateMap));
         Plain("AnimationManager", typeof(AnimationManager));
@@ -195,6 +207,21 @@ public static class MapsToolsViews
         brush.squareSprite = Resources.Load<Sprite>("Sprites/FogBrushSquare");
         // The blank map the Toolkit opens at start.
         Plain("StartWithMapOpen", typeof(StartWithMapOpen));
+
+        // The selection's rotation and pivot handles follow the pointer while dragged and turn or
+        // re-pivot the selection; the Alt highlighter shows the angle turned.
+        MapObjectTransforms transforms = UnityEngine.Object.FindObjectOfType<MapObjectTransforms>();
+        transforms.rotationGraphicObj.anchoredPosition = new Vector2(0f, 100f);
+        foreach (RectTransform handle in new[] { transforms.rotationObj, transforms.pivotObj })
+            handle.gameObject.AddComponent<MovableUI>();
+        Trigger(transforms.rotationObj.gameObject, EventTriggerType.PointerDown, transforms.DragRotationStart);
+        Trigger(transforms.rotationObj.gameObject, EventTriggerType.Drag, transforms.DragRotation);
+        Trigger(transforms.rotationObj.gameObject, EventTriggerType.PointerUp, transforms.DragRotationEnd);
+        Trigger(transforms.pivotObj.gameObject, EventTriggerType.PointerDown, transforms.DragPivotStart);
+        Trigger(transforms.pivotObj.gameObject, EventTriggerType.Drag, transforms.DragPivot);
+        Trigger(transforms.pivotObj.gameObject, EventTriggerType.PointerUp, transforms.DragPivotEnd);
+        GameObject alt = CoreViews.Node("AltHighlighter", canvas, typeof(AltHighlighter));
+        alt.GetComponent<AltHighlighter>().infoText = CoreViews.Text(alt);
 
         CartographerTierMenuActivation menu = UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>();
         WidgetManager widgets = WidgetStrip(canvas);
@@ -316,6 +343,11 @@ public static class MapsToolsViews
         player.mirrorDMViewToggle.onValueChanged.AddListener(player.SetLockToDMView);
         player.simulatePlayerScreenToggle.onValueChanged.AddListener(player.SetSimulatePlayerScreen);
         player.playerBox = PlayerBox(canvas).gameObject;
+        foreach (DrasavoDropContentBox box in new[] { player.mapOverlayDropBox, player.globalOverlayDropBox })
+        {
+            box.dropBoxImg = box.gameObject.AddComponent<DrasavoUIImage>();
+            box.myText = CoreViews.Text(box.gameObject);
+        }
         Show(player);
 
         // Map tools: bookmarks, grid, time of day and rotation.
@@ -420,6 +452,25 @@ public static class MapsToolsViews
         CoreViews.TextButton("ClearEffects", effects.transform).onClick.AddListener(effects.ClearAllEffects);
         Show(effects);
 
+        // The panel listens to its position and scale fields, rotation slider and move locks itself.
+        TransformPanel transformPanel = Panel<TransformPanel>(menu.t2CustomizeTransforms.objs[0].transform);
+        transformPanel.rotationSlider.maxValue = 360f;
+        Trigger(transformPanel.rotationSlider.gameObject, EventTriggerType.PointerDown, transformPanel.SetUndoPoint);
+        Trigger(transformPanel.rotationSlider.gameObject, EventTriggerType.PointerUp, transformPanel.FinishedRotating);
+        foreach (DrasavoSlider offset in new[] { transformPanel.positionXOffsetSlider, transformPanel.positionYOffsetSlider })
+        {
+            offset.minValue = -10f;
+            offset.maxValue = 10f;
+            Trigger(offset.gameObject, EventTriggerType.PointerDown, transformPanel.SetUndoPoint);
+            Trigger(offset.gameObject, EventTriggerType.PointerUp, transformPanel.OffsetSliderStopped);
+        }
+        transformPanel.positionXOffsetSlider.onValueChanged.AddListener(transformPanel.SetXPosOffset);
+        transformPanel.positionYOffsetSlider.onValueChanged.AddListener(transformPanel.SetYPosOffset);
+        transformPanel.flipXBtn.onClick.AddListener(transformPanel.FlipX);
+        transformPanel.flipYBtn.onClick.AddListener(transformPanel.FlipY);
+        Control<DrasavoCheckbox>("LockScale", transformPanel.transform).onValueChanged.AddListener(transformPanel.SetLockScaleRatio);
+        Show(transformPanel);
+
         BlurPanel blur = Panel<BlurPanel>(menu.t2CustomizeBlur.objs[0].transform);
         Show(blur);
 
@@ -520,6 +571,15 @@ public static class MapsToolsViews
         EventTrigger trigger = g.GetComponent<EventTrigger>() ?? g.AddComponent<EventTrigger>();
         EventTrigger.Entry entry = new EventTrigger.Entry { eventID = type };
         entry.callback.AddListener(e => action());
+        trigger.triggers.Add(entry);
+    }
+
+    /// <summary>A trigger entry calling action on target: in a prefab, the copy calls its own target.</summary>
+    static void Trigger<T>(GameObject g, EventTriggerType type, T target, Action<T> action) where T : Component
+    {
+        EventTrigger trigger = g.GetComponent<EventTrigger>() ?? g.AddComponent<EventTrigger>();
+        EventTrigger.Entry entry = new EventTrigger.Entry { eventID = type };
+        entry.callback.AddListener(e => action(target));
         trigger.triggers.Add(entry);
     }
 
@@ -722,20 +782,25 @@ public static class MapsToolsViews
         GameObject g = CoreViews.Node(name, null, typeof(DrasavoUIImage), typeof(T));
         T m = g.GetComponent<T>();
         Fill(g, m, "textPoint", "clearMeasurementBtn", "moveMeasurementBtn");
-        m.clearMeasurementBtn.AddComponent<Button>();
+        m.clearMeasurementBtn.AddComponent<Button>().onClick.AddListener(m.RemoveMeasurement);
         m.moveMeasurementBtn.AddComponent<Button>();
+        Trigger(m.moveMeasurementBtn, EventTriggerType.PointerDown, m, t => t.StartMove());
+        Trigger(m.moveMeasurementBtn, EventTriggerType.Drag, m, t => t.MoveTool());
         m.clearMeasurementBtn.SetActive(false);
         m.moveMeasurementBtn.SetActive(false);
         return g;
     }
 
-    static void Effect<T>(string name, params string[] fields) where T : EffectUIBase
+    /// <summary>An effect row: its controls, its remove button, and what wire adds (ranges, handlers).</summary>
+    static void Effect<T>(string name, Action<T> wire, params string[] fields) where T : EffectUIBase
     {
         Resources.Register(Effects + name, () =>
         {
             GameObject g = CoreViews.Node("EffectUI-" + name, null, typeof(T));
             Fill(g, g.GetComponent<T>(), fields);
             Fill(g, g.GetComponent<T>(), "effectEnabledToggle");
+            CoreViews.TextButton("Remove", g.transform).onClick.AddListener(g.GetComponent<T>().RemoveEffect);
+            wire?.Invoke(g.GetComponent<T>());
             return g;
         });
     }

@@ -289,6 +289,41 @@ namespace Tests.Arken.MapsTools
             finally { if (MeasurementPanel.persistent) Scene.Click(panel.persistentCheckbox); }
         }
 
+        /// <summary>maps-tools-13: a kept measurement's move button, pressed and dragged, moves it by the drag; its X removes it.</summary>
+        [Fact]
+        public void KeptMeasurementIsMovedAndRemovedByItsButtons()
+        {
+            MeasurementPanel panel = Panel();
+            if (!MeasurementPanel.persistent)
+                Scene.Click(panel.persistentCheckbox);
+            try
+            {
+                int before = MeasurementPanel.PersistentMeasurements.Count;
+                Scene.Click(panel, "Straight");
+                Press(0.4f, 0.4f, 0.6f, 0.6f);
+                Release();
+                var kept = CanvasManager.PopunderCanvas.GetComponentInChildren<MeasurementToolStraight>();
+                Vector3 at = kept.transform.position;
+
+                GameObject move = kept.moveMeasurementBtn;
+                Input.SetMousePosition(new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f));
+                EngineHost.RunFrame();
+                ExecuteEvents.Execute(move, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerDownHandler);
+                Input.SetMousePosition(new Vector3(Screen.width * 0.5f + 100f, Screen.height * 0.5f + 50f, 0f));
+                EngineHost.RunFrame();
+                ExecuteEvents.Execute(move, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.dragHandler);
+                EngineHost.RunFrames(2);
+                Assert.Equal(at.x + 100f, kept.transform.position.x, 0);
+                Assert.Equal(at.y + 50f, kept.transform.position.y, 0);
+
+                Scene.Click(kept.clearMeasurementBtn.transform);
+                EngineHost.RunFrame();
+                Assert.True(kept == null);
+                Assert.Equal(before, MeasurementPanel.PersistentMeasurements.Count);
+            }
+            finally { if (MeasurementPanel.persistent) Scene.Click(panel.persistentCheckbox); }
+        }
+
         /// <summary>maps-tools-16: the bookmark tab's start point button and a map click move the map's one start point there; the tab's list shows it.</summary>
         [Fact]
         public void StartPointIsSetAndListed()
@@ -311,7 +346,7 @@ namespace Tests.Arken.MapsTools
             return widget;
         }
 
-        /// <summary>maps-tools-20: the bookmarks widget's button shows one icon per bookmark, each only on its own level, and takes them away again.</summary>
+        /// <summary>maps-tools-20: the bookmarks widget's button shows one icon per bookmark, each only on its own level (also after the level widget goes up and back down), and takes them away again.</summary>
         [Fact]
         public void BookmarkIconsShowOnTheirLevelOnly()
         {
@@ -327,6 +362,14 @@ namespace Tests.Arken.MapsTools
                 var icons = Object.FindObjectsOfType<MapBookmarkIndicatorIcon>();
                 Assert.Equal(map.Bookmarks.Count - 1, icons.Length);
                 Assert.DoesNotContain(icons, i => i.bookmarkNameText.Text == "U");
+
+                Transform levels = WidgetManager.instance.levelsWidget.transform;
+                Scene.Click(levels.Find("MoveUp"));
+                EngineHost.RunFrame();
+                Assert.Single(Object.FindObjectsOfType<MapBookmarkIndicatorIcon>(), i => i.bookmarkNameText.Text == "U");
+                Scene.Click(levels.Find("MoveDown"));
+                EngineHost.RunFrame();
+                Assert.Equal(icons.Length, Object.FindObjectsOfType<MapBookmarkIndicatorIcon>().Length);
             }
             finally { if (MapOptions.bookmarksVisible) Scene.Click(widget.bookmarksVisibleBtn); }
             EngineHost.RunFrame();
@@ -584,6 +627,38 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(315f, Mathf.Repeat(preset.Rotation, 360f), 2);
         }
 
+        /// <summary>maps-tools-46: dragging the selection's rotation handle a quarter turn clockwise about the pivot turns it; the Customize - Transforms page moves it to a typed position and flips it.</summary>
+        [Fact]
+        public void RotationHandleAndTransformsPageTurnMoveAndFlipTheSelection()
+        {
+            MapObjectUpgrade light = PlaceLight(out Vector2 placed);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            EngineHost.RunFrames(2);
+
+            MapObjectTransforms transforms = MapObjectTransforms.instance;
+            Vector3 pivot = transforms.pivotObj.position, arm = transforms.rotationObj.position - pivot;
+            Assert.True(arm.magnitude > 1f);
+            GameObject grip = transforms.rotationObj.gameObject;
+            Input.SetMousePosition(pivot + arm);
+            EngineHost.RunFrame();
+            ExecuteEvents.Execute(grip, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerDownHandler);
+            Input.SetMousePosition(pivot + new Vector3(arm.y, -arm.x, 0f));
+            EngineHost.RunFrame();
+            ExecuteEvents.Execute(grip, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.dragHandler);
+            ExecuteEvents.Execute(grip, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerUpHandler);
+            EngineHost.RunFrame();
+            Assert.Equal(270f, Mathf.Repeat(preset.Rotation, 360f), 1);
+
+            TransformPanel panel = Scene.Open<TransformPanel>("Menu - Customize - Transforms");
+            Scene.Type(panel.posXInput, "4");
+            Assert.Equal(4f * 2.56f, preset.Position.x, 2);
+            bool flipped = preset.FlipH;
+            Scene.Click(panel.flipXBtn);
+            Assert.Equal(!flipped, preset.FlipH);
+        }
+
         /// <summary>maps-tools-19: a bookmark row's right-click "Copy URI string" copies the link that opens this map at this bookmark: "&lt;map .rwmeta path&gt;|B|&lt;description&gt;".</summary>
         [Fact]
         public void BookmarkUriNamesTheMapAndTheBookmark()
@@ -733,6 +808,75 @@ namespace Tests.Arken.MapsTools
             Assert.Empty(preset.AllEffectsNew);
         }
 
+        /// <summary>The selected light's effect row added from the effects panel's menu.</summary>
+        static T AddEffect<T>(EffectsPanel panel, string entry) where T : EffectUIBase
+        {
+            Scene.Click(panel, "AddEffect");
+            Scene.Click(Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == entry));
+            EngineHost.RunFrame();
+            return panel.effectsHolder.GetComponentInChildren<T>();
+        }
+
+        /// <summary>maps-tools-25: a rotate row's slider holds the default speed of 30 and sets 60; its remove button, confirmed, removes the effect and the row.</summary>
+        [Fact]
+        public void EffectRowSetsItsSpeedAndIsRemovedByItsButton()
+        {
+            MapObjectUpgrade light = PlaceLight(out _);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            EffectsPanel panel = Scene.Open<EffectsPanel>("Menu - Customize - Effects");
+            RotateEffectUI row = AddEffect<RotateEffectUI>(panel, "Rotate - Regular");
+            ObjectEffectRotate rotate = (ObjectEffectRotate)preset.AllEffectsNew.Single(e => e is ObjectEffectRotate);
+            Assert.Equal(30f, row.speedSlider.value);
+
+            row.speedSlider.value = 60f;
+            Assert.Equal(60f, rotate.Speed);
+
+            Scene.Click(row, "Remove");
+            Scene.Answer(true);
+            Assert.DoesNotContain(rotate, preset.AllEffectsNew);
+            Assert.True(row == null);
+        }
+
+        /// <summary>audio-18: a sound trigger row's Select picks a sound effect in the content library; its Play previews it and its Stop stops it; its volume slider sets the effect's volume.</summary>
+        [Fact]
+        public void SoundTriggerRowPlaysItsPickedEffect()
+        {
+            ContentItem door = Tests.Arken.Audio.AudioTests.SaveSFX("Door", 2f, "Creak");
+            MapObjectUpgrade light = PlaceLight(out _);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            EffectsPanel panel = Scene.Open<EffectsPanel>("Menu - Customize - Effects");
+            SoundTriggerEffectUI row = AddEffect<SoundTriggerEffectUI>(panel, "Sound Trigger");
+            var trigger = (ObjectEffectSoundTrigger)preset.AllEffectsNew.Single(e => e is ObjectEffectSoundTrigger);
+            row.volumeSlider.value = 0.5f;
+            Assert.Equal(0.5f, trigger.Volume);
+
+            Scene.Click(row, "Select");
+            Scene.Click(Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "From Content Library"));
+            EngineHost.RunFrames(3);
+            ContentLibraryFileBrowser browser = Object.FindObjectOfType<ContentLibraryFileBrowser>();
+            browser.FolderChangedExternal("Audio/SFX", "", "");
+            DrasavoBaseMetaViewer viewer = null;
+            for (int i = 0; i < 200 && viewer == null; i++)
+            {
+                EngineHost.RunFrame();
+                viewer = browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>();
+            }
+            Scene.Click(viewer);
+            Scene.Click(browser.fileSelectionButton.transform);
+            Assert.EndsWith("Door.rwmeta", trigger.SFXPath);
+
+            Scene.Click(row, "Play");
+            EngineHost.RunFrames(3);
+            Assert.True(OnceOffSFXPlay.TrackIsPlaying(door));
+            Scene.Click(row, "Stop");
+            EngineHost.RunFrames(3);
+            Assert.False(OnceOffSFXPlay.TrackIsPlaying(door));
+        }
+
         /// <summary>maps-tools-44: the player screen panel's button shows the player view box, which takes the GM view to the player camera; dragging the box by its header moves the player camera, its link button makes the box follow the GM view, and its one-inch button sets the player zoom.</summary>
         [Fact]
         public void PlayerViewBoxMovesThePlayerCamera()
@@ -790,6 +934,45 @@ namespace Tests.Arken.MapsTools
             finally { MapOptions.SetPlayerMapFilterEnabled(false); }
         }
 
+        /// <summary>maps-tools-45: the Player Screen page opens with no exception, its splash-image drop boxes showing their text.</summary>
+        [Fact]
+        public void PlayerScreenPageOpensWithoutException()
+        {
+            string errors = "";
+            Application.LogCallback logged = (c, st, t) => { if (t == LogType.Exception) errors += c + "\n" + st; };
+            Application.logMessageReceived += logged;
+            try { Scene.Open<PlayerMapPanel>("Menu - Live Play - Player Screen"); }
+            finally { Application.logMessageReceived -= logged; }
+            Assert.Equal("", errors);
+        }
+
+        /// <summary>maps-tools-50: an MP4 export of a dragged area, to a picked file, records for the typed seconds on the export camera and completes with no exception.</summary>
+        [Fact]
+        public void Mp4ExportRecordsToThePickedFile()
+        {
+            ExportUI export = Scene.Widget("Export").GetComponentInChildren<ExportUI>();
+            Scene.Click(export.transform.Find("Categories/Video"));
+            export.fileFormatDropdown.value = export.fileFormatDropdown.options.FindIndex(o => o.text == "MP4");
+            Scene.Type(export.secondsField, "0.2");
+            Scene.Click(export.selectAreaButton);
+            Press(0.4f, 0.4f, 0.6f, 0.6f);
+            Release();
+
+            string errors = "";
+            Application.LogCallback logged = (c, st, t) => { if (t == LogType.Exception) errors += c + "\n" + st; };
+            Application.logMessageReceived += logged;
+            try
+            {
+                Crosstales.FB.FileBrowser.QueueResult(FilePathLocation.dataPath + "Cave.mp4");
+                Scene.Click(export.exportButton);
+                for (int i = 0; i < 300 && export.exportButton.Text != "Export complete!"; i++)
+                    EngineHost.RunFrame();
+            }
+            finally { Application.logMessageReceived -= logged; }
+            Assert.Equal("", errors);
+            Assert.Equal("Export complete!", export.exportButton.Text);
+        }
+
         /// <summary>maps-tools-23: with the lock overlay always on, a locked object shows a lock icon; clicking it unlocks the object (undoably) and the icon goes.</summary>
         [Fact]
         public void LockIconClickUnlocksTheObject()
@@ -819,17 +1002,23 @@ namespace Tests.Arken.MapsTools
             }
         }
 
-        /// <summary>maps-tools-51: the painter link panel shows the linked folder (kept in config with a trailing slash), its find button opens the file browser, and its unlink button forgets it.</summary>
+        /// <summary>maps-tools-51: the painter link panel shows the linked folder (kept in config with a trailing slash); its find button opens the file browser, whose picked dps.exe links its folder; its unlink button forgets it.</summary>
         [Fact]
-        public void PainterFolderIsShownAndUnlinked()
+        public void PainterIsLinkedByThePickedExeShownAndUnlinked()
         {
             AccountManager.SetDPSBaseFolder(folder + "\\DPS");
             Assert.Equal(folder + "/DPS/", ConfigFileManager.GetVariable("DPSBaseFolder", ""));
             DPSPanel panel = Scene.Open<DPSPanel>("Menu - Content - Packs");
             Assert.Equal(folder + "/DPS/", panel.dpsLocationField.text);
 
+            string dps = System.IO.Path.Combine(folder, "Painter");
+            System.IO.Directory.CreateDirectory(dps + "/data/collections");
+            System.IO.File.WriteAllText(dps + "/dps.exe", "");
+            Crosstales.FB.FileBrowser.QueueResult(dps + "/dps.exe");
             Scene.Click(panel, "FindDPS");
             Assert.NotNull(CanvasManager.PopupCanvas.Find("FileBrowser(Clone)"));
+            Assert.Equal(dps + "/", ConfigFileManager.GetVariable("DPSBaseFolder", ""));
+            Assert.Equal(dps, panel.dpsLocationField.text);
             Scene.Click(panel, "UnlinkDPS");
             Assert.Equal("", panel.dpsLocationField.text);
             Assert.Equal("", AccountManager.DPSBaseFolder);
