@@ -80,7 +80,7 @@ public static class CoreViews
             var g = Node("DontShowAgainAlertPrompt", null, typeof(DontShowAgainAlertPrompt));
             var p = g.GetComponent<DontShowAgainAlertPrompt>();
             p.promptText = Text(g);
-            p.dontShowAgainToggle = Node("DontShowAgain", g.transform, typeof(ArkenCheckbox)).GetComponent<ArkenCheckbox>();
+            p.dontShowAgainToggle = Node("DontShowAgain", g.transform, typeof(Image), typeof(ArkenCheckbox)).GetComponent<ArkenCheckbox>();
             TextButton("OK", g.transform).onClick.AddListener(p.ClosePrompt);
             return g;
         });
@@ -199,6 +199,18 @@ public static class CoreViews
             b.closeBtn = Node("Close", g.transform, typeof(Button));
             b.closeBtn.GetComponent<Button>().onClick.AddListener(b.CloseWindow);
             button.onClick.AddListener(b.WindowSelected);
+            return g;
+        });
+        // One image in its own window, with the button that shows it to players.
+        Resources.Register("Prefabs/UI/Windows/StandaloneImageWindow", () =>
+        {
+            var g = Window("StandaloneImageWindow", "image window");
+            g.SetActive(false);
+            var s = g.AddComponent<StandaloneImageWindow>();
+            s.window = g.GetComponent<ArkenWindowUI>();
+            s.img = Node("Image", g.transform, typeof(RawImage)).GetComponent<RawImage>();
+            s.showToPlayersBtn = TextButton("ShowToPlayers", g.transform);
+            s.showToPlayersBtn.onClick.AddListener(s.ShowContentToPlayers);
             return g;
         });
     }

@@ -125,9 +125,12 @@ public static class ToolkitScenes
         fonts.dyslexicFont = Resources.Load<TMP_FontAsset>("Fonts/Dyslexic");
         fonts.dnd5eText = Resources.Load<TMP_FontAsset>("Fonts/DnD5e");
         Manager<SpriteReference>();
-        Manager<TextureReference>();
+        // Blank art stands in for the content-type icons (a link placed on the map shows its type's).
+        var textures = Manager<TextureReference>();
+        foreach (var icon in typeof(TextureReference).GetFields())
+            if (icon.Name.EndsWith("Sprite")) icon.SetValue(textures, new Texture2D(1, 1));
         Manager<UIUtilities>();
-        Manager<Quit>();
+        var quit = Manager<Quit>();
         Manager<ThreadDispatcher>();
         Manager<GetCmds>();
         Manager<RunCoroutine>();
@@ -158,7 +161,7 @@ public static class ToolkitScenes
                 camera.AddComponent<FoW.FogOfWar>();
         }
         new GameObject("MapTileHolder").tag = "MapTileHolder";
-        var mapCanvas = CoreViews.Node("MapCanvas", null, typeof(Canvas));
+        var mapCanvas = CoreViews.Node("MapCanvas", null, typeof(Canvas), typeof(GraphicRaycaster));
         mapCanvas.tag = "MapCanvas";
         var transforms = CoreViews.Node("MapObjectTransforms", mapCanvas.transform, typeof(MapObjectTransforms)).GetComponent<MapObjectTransforms>();
         transforms.rotationObj = CoreViews.Node("Rotation", transforms.transform).GetComponent<RectTransform>();
@@ -170,7 +173,7 @@ public static class ToolkitScenes
         Manager<MapManagerUpgrade>();
         Manager<PlaceMapTile>();
         Manager<TileManager>();
-        Manager<Condemner>();
+        quit.condemner = Manager<Condemner>().transform;
         Manager<MapActionManager>();
         Manager<CartographerUpgrade>();
         Manager<IndexFunctionsManager>();

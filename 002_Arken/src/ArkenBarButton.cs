@@ -559,7 +559,7 @@ public class ArkenBarButton : MonoBehaviour, IDragHandler, IPointerClickHandler,
         {
             case "ui window":
                 // The window name is the part after "WINDOW|", e.g. "Ambience".
-                selected = WindowManager.WindowOpened(myLinkedContent.Split('|')[1], FilesManager.TypeNiceName(myLinkedContent.Split('|')[1]));
+                selected = WindowManager.WindowOpened(myLinkedContent.Split('|')[1], myLinkedContent.Split('|')[1].ToLower());
                 break;
             case "song":
                 ContentItem song = MusicPlayer.GetSongPlaying();

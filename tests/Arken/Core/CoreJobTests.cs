@@ -72,6 +72,18 @@ namespace Tests.Arken.Core
             Assert.Equal(0.5f, ConfigFileManager.GetVariable("ScreenSizeYPercent", 0f));
         }
 
+        /// <summary>core (exit): closing the Toolkit's window asks whether to exit; Yes saves the config and ends the run loop.</summary>
+        [Fact]
+        public void ExitAnsweredYesEndsTheRunLoop()
+        {
+            StartMainScene();
+            Application.Quit(); // the window's close button
+            Assert.False(EngineHost.QuitRequested);
+            Click(Child(Object.FindObjectOfType<YesNoPrompt>().gameObject, "Yes"));
+            for (int i = 0; i < 300 && !EngineHost.QuitRequested; i++) EngineHost.RunFrame();
+            Assert.True(EngineHost.QuitRequested);
+        }
+
         /// <summary>core-27: work queued from another thread runs on the main scene's frame loop.</summary>
         [Fact]
         public void ThreadDispatcherRunsQueuedWorkOnTheNextFrame()

@@ -7,7 +7,10 @@ namespace Tests.Arken.Core
     public class NoteTextFieldTests : ToolkitFolder
     {
         /// <summary>The text field of a new note's text field, in the Encyclopedia's note panel of the main scene.</summary>
-        static TextStringInputField Field()
+        static TextStringInputField Field() => NoteWithField("Text", "Lore").GetComponentInChildren<DrasavoNoteFieldUIText>().inputField;
+
+        /// <summary>A new empty note in the Encyclopedia's note panel, given one field of the kind from its add button's menu.</summary>
+        static StandaloneNoteWindow NoteWithField(string kind, string name)
         {
             WindowFrameTests.Click(WindowFrameTests.Child(EncyclopediaMenu.instance.gameObject, "NewNoteButton"));
             EngineHost.RunFrame();
@@ -19,18 +22,24 @@ namespace Tests.Arken.Core
             WindowFrameTests.Click(WindowFrameTests.Child(create.gameObject, "ConfirmButton"));
             EngineHost.RunFrames(5);
             StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
-            // The empty note's add button: a text field named in its prompt.
+            // The empty note's add button: a field named in its prompt.
             WindowFrameTests.Click(System.Linq.Enumerable.First(panel.contentHolder.GetComponentsInChildren<ArkenButton>(), b => b.name.StartsWith("AddNoteFieldButton")).gameObject);
             EngineHost.RunFrame();
-            WindowFrameTests.Click(System.Linq.Enumerable.First(Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == "Text").gameObject);
-            EngineHost.RunFrames(2);
+            Row(kind);
             TextEntryPrompt prompt = Object.FindObjectOfType<TextEntryPrompt>();
             prompt.textInput.ActivateInputField();
-            prompt.textInput.text = "Lore";
+            prompt.textInput.text = name;
             prompt.textInput.DeactivateInputField();
             WindowFrameTests.Click(prompt.confirmButton.gameObject);
             EngineHost.RunFrames(15);
-            return panel.GetComponentInChildren<DrasavoNoteFieldUIText>().inputField;
+            return panel;
+        }
+
+        /// <summary>Clicks the open right-click menu's row.</summary>
+        static void Row(string row)
+        {
+            WindowFrameTests.Click(System.Linq.Enumerable.First(Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == row).gameObject);
+            EngineHost.RunFrames(2);
         }
 
         /// <summary>Right-clicks the field and picks the row of its text menu.</summary>
@@ -105,6 +114,27 @@ namespace Tests.Arken.Core
             WindowFrameTests.Click(WindowFrameTests.Child(EncyclopediaMenu.instance.notePanel.noteFormatBar, "Link"));
             Assert.Equal("Hello Hello@", field.TString.ToStringNoFormatting());
             Assert.NotNull(Object.FindObjectOfType<PopupGlobalSearchPanel>());
+        }
+
+        /// <summary>core-25: a picture imported into a note's media field opens in its own window by the field's "open in new window" button.</summary>
+        [Fact]
+        public void MediaFieldOpensItsPictureInAWindow()
+        {
+            StartMainScene();
+            StandaloneNoteWindow panel = NoteWithField("Media", "Map");
+            string png = System.IO.Path.Combine(folder, "Wolf.png");
+            System.IO.File.WriteAllBytes(png, new Texture2D(6, 4).EncodeToPNG());
+            Crosstales.FB.FileBrowser.QueueResult(png);
+            WindowFrameTests.Click(WindowFrameTests.Child(panel.GetComponentInChildren<DrasavoNoteFieldUIMedia>().gameObject, "SelectImageButton"));
+            EngineHost.RunFrame();
+            Row("From File Import");
+            for (int i = 0; i < 300 && !panel.GetComponentInChildren<DrasavoNoteFieldUIMedia>().openInNewWindowBtn.activeInHierarchy; i++)
+                EngineHost.RunFrame();
+            WindowFrameTests.Click(panel.GetComponentInChildren<DrasavoNoteFieldUIMedia>().openInNewWindowBtn);
+            EngineHost.RunFrames(2);
+            var window = Object.FindObjectOfType<StandaloneImageWindow>();
+            Assert.True(WindowManager.WindowOpened(window.GetComponent<ArkenWindowUI>().Window.WindowName, "image window"));
+            Assert.Equal(6, window.img.texture.width);
         }
 
         /// <summary>core-21: a web link dropped on the field is written in as a link, and a click on it follows it.</summary>

@@ -42,6 +42,7 @@ namespace Tests.Arken.Core
         {
             if (launcher != null && !launcher.HasExited) { launcher.Kill(); launcher.WaitForExit(); }
             EngineHost.Reset();
+            Quit.quitting = false; // the next run starts as a fresh process, not quitting
             Application.SetDataPath(null);
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
         }

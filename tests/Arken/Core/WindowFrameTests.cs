@@ -106,6 +106,32 @@ namespace Tests.Arken.Core
             Assert.Same(barButton.GetComponent<DrasavoUIRawImage>().texture, fade.GetComponent<DrasavoUIRawImage>().texture);
         }
 
+        /// <summary>core-9: the Arkenbar button of a window opened from the bar is lit while it is open, unlit once it closes.</summary>
+        [Fact]
+        public void ArkenbarButtonIsLitWhileItsWindowIsOpen()
+        {
+            GameObject window = OpenFromBar();
+            Assert.True(barButton.GetComponent<ArkenButton>().toggledOn);
+            Click(Child(window, "Close"));
+            EngineHost.RunFrames(2);
+            Assert.False(barButton.GetComponent<ArkenButton>().toggledOn);
+        }
+
+        /// <summary>core-7: a window link dragged over the map and let go there throws nothing and leaves no dragged image.</summary>
+        [Fact]
+        public void LinkLetGoOverTheMapLeavesNoDraggedImage()
+        {
+            GameObject window = OpenFromBar();
+            EngineHost.RunFrames(5);
+            int thrown = 0;
+            Application.LogCallback onLog = (m, s, t) => { if (t == LogType.Exception) thrown++; };
+            Application.logMessageReceived += onLog;
+            try { DropAt(Child(window, "Link"), new Vector2(Screen.width * 0.6f, Screen.height * 0.2f)); }
+            finally { Application.logMessageReceived -= onLog; }
+            Assert.Equal(0, thrown);
+            Assert.Null(Object.FindObjectOfType<DraggedContent>());
+        }
+
         /// <summary>core-7: the header drags the window and the position is kept in config; the corner handle resizes it and the size is kept.</summary>
         [Fact]
         public void HeaderMovesAndCornerResizesTheWindow()
