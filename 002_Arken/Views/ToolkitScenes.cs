@@ -87,8 +87,16 @@ public static class ToolkitScenes
         events.AddComponent<EventSystem>();
         events.AddComponent<CustomStandaloneInputModule>();
 
-        // Woken before the canvas: its file menus ask it for their folders' state as they enable.
+        // Woken before the canvas: its file menus ask it for their folders' state and their files' icons as they enable,
+        // and an error while they do plays the UI sound.
         Manager<FilesManager>();
+        Manager<TextureReference>();
+        // Blank clips stand in for the UI sounds, one per SoundType in its order.
+        var sounds = Manager<UISoundManager>();
+        sounds.clips = new List<AudioClip>();
+        foreach (string sound in Enum.GetNames(typeof(UISoundManager.SoundType)))
+            sounds.clips.Add(AudioClip.Create(sound, 441, 1, 44100, false));
+        sounds.stretchSounds = new List<AudioClip> { sounds.clips[(int)UISoundManager.SoundType.Stretch] };
         var canvas = CoreViews.Node("MainMenuCanvas", null, typeof(Canvas), typeof(GraphicRaycaster));
         canvas.tag = "MainMenuCanvas";
         CoreViews.Node("MessagePromptHolder", canvas.transform, typeof(VerticalLayoutGroup)).tag = "MessagePromptHolder";
@@ -114,18 +122,11 @@ public static class ToolkitScenes
         Manager<LocalisationManager>();
         Manager<MapOptions>();
         Manager<CursorManager>();
-        // Blank clips stand in for the UI sounds, one per SoundType in its order.
-        var sounds = Manager<UISoundManager>();
-        sounds.clips = new List<AudioClip>();
-        foreach (string sound in Enum.GetNames(typeof(UISoundManager.SoundType)))
-            sounds.clips.Add(AudioClip.Create(sound, 441, 1, 44100, false));
-        sounds.stretchSounds = new List<AudioClip> { sounds.clips[(int)UISoundManager.SoundType.Stretch] };
         var fonts = Manager<FontReference>();
         fonts.standardFont = Resources.Load<TMP_FontAsset>("Fonts/Standard");
         fonts.dyslexicFont = Resources.Load<TMP_FontAsset>("Fonts/Dyslexic");
         fonts.dnd5eText = Resources.Load<TMP_FontAsset>("Fonts/DnD5e");
         Manager<SpriteReference>();
-        Manager<TextureReference>();
         Manager<UIUtilities>();
         Manager<Quit>();
         Manager<ThreadDispatcher>();

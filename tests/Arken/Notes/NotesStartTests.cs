@@ -106,6 +106,34 @@ namespace Tests.Arken.Notes
             Assert.Equal("Goblin", found.GetComponent<DrasavoTextImageButton>().Text);
         }
 
+        // notes-1: a second start on the data folder the first start left lists its saved note.
+        [Fact]
+        public void ASecondStartOnTheFirstStartsDataListsItsSavedNotes()
+        {
+            StartMainScene();
+            CreateNote("Ruins");
+
+            using (var again = new NotesStartTests())
+            {
+                // A new process: no script's instance is set yet.
+                foreach (System.Type type in typeof(EverythingManager).Assembly.GetTypes())
+                    if (typeof(Component).IsAssignableFrom(type) && !type.ContainsGenericParameters)
+                        foreach (var field in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                            if (!field.IsInitOnly && typeof(Component).IsAssignableFrom(field.FieldType))
+                                field.SetValue(null, null);
+                again.StartWith(() =>
+                {
+                    File.WriteAllText(Path.Combine(again.App, "config.cfg"), "datapath=" + Path.Combine(folder, "data") + "/\nFirstTimeAccessibilityNew=0\n");
+                    ConfigFileManager.Initialize();
+                });
+                EngineHost.RunFrames(5);
+
+                Click(Assert.Single(EncyclopediaMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>()).gameObject);
+                Assert.Equal(Path.Combine(folder, "data") + "/MyAssets/Encyclopedia/Notes/Ruins.rwnote", EncyclopediaMenu.instance.notePanel.MyNoteContent?.FullFilePath);
+                Assert.Null(Object.FindObjectOfType<ErrorPrompt>());
+            }
+        }
+
         // notes-5: the note's Delete in its file menu (handled by FileSelection: no menu offers the encyclopedia's own "delete note").
         [Fact]
         public void DeletingANoteFromItsMenuAsksThenRemovesItsFileAndButton()
