@@ -155,7 +155,7 @@ public class EncyclopediaMenu : FolderBasePanel
 			return;
 		}
 
-		if (selectedNote.FullFilePath == path)
+		if (selectedNote.FullFilePath == Utilities.ReplaceExtension(path, ".rwnote"))
 		{
 			// Clears the reference so the next selection does not save a note whose file is gone.
 			selectedNote = null;

@@ -286,7 +286,7 @@ public class StandaloneNoteWindow : UIBehaviour, IPointerDownHandler
         if (selectedNote == null) return;
         // Once the shown note's file is gone, drop the reference so later saves and refreshes have
         // nothing to work on.
-        if(selectedNote.FullFilePath == path)
+        if(selectedNote.FullFilePath == Utilities.ReplaceExtension(path, ".rwnote"))
         {
             selectedNote = null;
             RefreshWindow();

@@ -134,23 +134,27 @@ namespace Tests.Arken.Notes
             }
         }
 
-        // notes-5: the note's Delete in its file menu (handled by FileSelection: no menu offers the encyclopedia's own "delete note").
+        // notes-5: the note's Delete in its file menu (handled by FileSelection: no menu offers the encyclopedia's own "delete note");
+        // the deleted note was the one shown, and showing another does not save it back.
         [Fact]
         public void DeletingANoteFromItsMenuAsksThenRemovesItsFileAndButton()
         {
             StartMainScene();
-            string note = CreateNote("Orc");
+            CreateNote("Orc");
+            string note = CreateNote("Iron Keep");
+            GameObject Button(string name) => EncyclopediaMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>().FirstOrDefault(b => b.GetComponent<TextButton>().Text == name)?.gameObject;
 
-            GameObject button = EncyclopediaMenu.instance.folderArea.GetComponentInChildren<DrasavoFileButton>().gameObject;
-            Click(button);
-            ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
+            Click(Button("Iron Keep"));
+            ExecuteEvents.Execute(Button("Iron Keep"), new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
             EngineHost.RunFrame();
             Pick("Delete");
             Click(Object.FindObjectOfType<YesNoPrompt>().transform.Find("Yes").gameObject);
             EngineHost.RunFrames(3);
+            Assert.Null(EncyclopediaMenu.instance.notePanel.MyNoteContent);
+            Assert.Null(Button("Iron Keep"));
+            Click(Button("Orc"));
 
             Assert.False(File.Exists(note));
-            Assert.Empty(EncyclopediaMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>());
         }
 
         // notes-7
