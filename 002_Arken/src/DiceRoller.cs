@@ -180,8 +180,8 @@ public class DiceRoller : MonoBehaviour
     }
 
     /// <summary>
-    /// Rolls every die in diceVals at once and records the result immediately; diceVals is not
-    /// reset afterwards, unlike the 3D path.
+    /// Rolls every die in diceVals at once and records the result immediately; diceVals is
+    /// reset afterwards, as in the 3D path.
     /// </summary>
     public void Roll2D(int modifier)
     {
@@ -232,6 +232,7 @@ public class DiceRoller : MonoBehaviour
         {
             OnDiceRollComplete();
         }
+        ResetDiceVals();
         
     }
 
@@ -379,7 +380,7 @@ public class DiceRoller : MonoBehaviour
         else
         {
             // Any type not listed here, including dPercentile10, starts a d20 roll. The other
-            // counts keep whatever values diceVals already held.
+            // counts are none, as every finished roll resets them.
             switch (diceType)
         {
             case DeterministicDiceRoller.DiceType.d4:

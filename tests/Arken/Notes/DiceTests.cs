@@ -89,6 +89,23 @@ namespace Tests.Arken.Notes
             Assert.All(DiceRoller.instance.AllRolls, r => Assert.InRange(r.TotalResult, 1, r.AllResults[0].DiceType == "d8" ? 8 : 12));
         }
 
+        // notes-33: a widget die after a 2D panel roll rolls that one die; the panel's chosen dice stay.
+        [Fact]
+        public void AWidgetDieAfterAPanelRollRollsJustThatDie()
+        {
+            StartWithDiceWidget();
+            DicePanel panel = DiceTab();
+            Click(panel.roll3DToggle.gameObject);
+            for (int i = 0; i < 3; i++)
+                Click(Die(panel, "d8"));
+            Click(panel.transform.Find("RollButton").gameObject);
+
+            Click(WidgetManager.instance.diceWidget.transform.Find("D20").gameObject);
+
+            Assert.Equal("d20", Assert.Single(DiceRoller.instance.AllRolls.Last().AllResults).DiceType);
+            Assert.Equal(new[] { 3, 0 }, new[] { panel.diceVals["d8"], panel.diceVals["d20"] });
+        }
+
         // notes-34: a history row's details, a reroll of the same dice and modifier, then the history cleared.
         [Fact]
         public void AHistoryRowShowsItsDetailsRerollsAndIsCleared()
