@@ -37,10 +37,11 @@ public class TokenPanel : MonoBehaviour
 
     public void LoadTokens(string search)
     {
-        // A fresh queue drops results still waiting from an earlier search.
+        // A fresh queue drops results still waiting from an earlier search; StopAllCoroutines drops that search.
         foundFiles = new Queue<string>();
         UIUtilities.ClearButtons(tokenHolder);
 
+        StopAllCoroutines();
         StartCoroutine(FindContentWithDelay(search));
         return;
     }

@@ -475,6 +475,29 @@ namespace Tests.Arken.Notes
             Assert.False(DraggedContent.dragging);
         }
 
+        // notes-29: typed into the palette's search one key a frame, the token is listed once.
+        [Fact]
+        public void TheTokenSearchTypedKeyByKeyListsEachTokenOnce()
+        {
+            StartMainScene();
+            string png = Path.Combine(folder, "Archer.png");
+            File.WriteAllBytes(png, new Texture2D(4, 4).EncodeToPNG());
+            FileImporter.instance.ImportContent(new List<FileImporter.FileImport> { new FileImporter.FileImport(png, folder, FilePathLocation.ReturnEncyclopediaTokenPath()) });
+            for (int i = 0; i < 300 && !File.Exists(FilePathLocation.ReturnEncyclopediaTokenPath() + "Archer.rwmeta"); i++) EngineHost.RunFrame();
+            InputManager.ExternalHotkeyPress("Menu - Live Play - Tokens");
+            EngineHost.RunFrames(10);
+            TokenPanel palette = Object.FindObjectOfType<TokenPanel>();
+
+            foreach (string typed in new[] { "a", "ar", "arc" })
+            {
+                palette.searchText.text = typed;
+                EngineHost.RunFrame();
+            }
+            EngineHost.RunFrames(10);
+
+            Assert.Equal(new[] { "Archer" }, palette.tokenHolder.GetComponentsInChildren<DrasavoTokenViewer>().Select(v => v.GetComponent<DrasavoTextImageButton>().Text));
+        }
+
         // notes-17: an '@' put in a note's text (the toolbar's link button) opens a search of all content; the picked result becomes a link.
         [Fact]
         public void AnAtSignSearchInsertsALinkToThePickedNote()
