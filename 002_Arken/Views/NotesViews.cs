@@ -282,6 +282,9 @@ public static class NotesViews
             b.hitPointsCurrentField.onEndEdit.AddListener(b.SetHitPointsCurrent);
             b.hitPointsMaxField.onEndEdit.AddListener(b.SetHitPointsMaximum);
             b.fieldindicatedBtn.onClick.AddListener(b.ToggleHitPointsVisible);
+            // The optional rows the block shows or hides, each holding its field.
+            foreach (TextStringInputField f in new[] { b.resistancesField, b.vulnerabilitiesField, b.immunitiesField, b.gearField })
+                f.transform.SetParent(Child(b.gameObject, f.name + "Row").transform, false);
             return b.gameObject;
         });
         Resources.Register(Encyclopedia + "noteField5e2024ItemBlock", () =>
@@ -305,7 +308,13 @@ public static class NotesViews
         Resources.Register(Encyclopedia + "drasavoBaseMetaViewerList", () => Build<DrasavoBaseMetaViewer>("BaseMetaViewer",
             v => v.GetComponent<DrasavoTextImageButton>().targetGraphic = Child(v.gameObject, "Label").AddComponent<DrasavoText>(),
             typeof(DrasavoTextImageButton), typeof(MultiSelectable)));
-        Resources.Register(Encyclopedia + "noteFieldRemovableTextSection", () => Build<RemovableStatBlockTextSection>("RemovableTextSection"));
+        // Its text field's background is its target graphic (a stat block clears its colour while the section may still sleep).
+        Resources.Register(Encyclopedia + "noteFieldRemovableTextSection", () =>
+        {
+            var r = Build<RemovableStatBlockTextSection>("RemovableTextSection").GetComponent<RemovableStatBlockTextSection>();
+            r.textField.targetGraphic = r.textField.GetComponent<Image>();
+            return r.gameObject;
+        });
     }
 
     /// <summary>The scene's part: points each of GameObjectReference's encyclopedia fields at its prefab.</summary>

@@ -260,9 +260,9 @@ namespace Tests.Arken.Notes
             Assert.Equal("12", saved.IndicatedStat(0).CurrentValue);
         }
 
-        // notes-22
+        // notes-22: the block with its new sections and a field after it is shown again in the note's own window.
         [Fact]
-        public void A2024StatBlockFromTheMenuTakesTraitsBonusActionsAndGear()
+        public void A2024StatBlockFromTheMenuTakesTraitsBonusActionsAndGearAndIsShownAgainWithTheFieldAfterIt()
         {
             StartMainScene();
             string note = CreateNote("Hobgoblin");
@@ -282,6 +282,13 @@ namespace Tests.Arken.Notes
             Assert.Equal(new[] { before.Traits.Count + 1, before.BonusActions.Count + 1 }, new[] { block.Traits.Count, block.BonusActions.Count });
             Assert.NotEqual(before.GearFieldActive, block.GearFieldActive);
             Assert.Equal("40", block.HitPointsMax);
+
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Text");
+            Answer("Lore");
+            StandaloneNoteWindow window = DoubleClick("Hobgoblin");
+            Assert.Equal(block.Traits.Count, window.GetComponentInChildren<ArkenNoteFieldUI5e2024StatBlock>().traitHolder.GetComponentsInChildren<RemovableStatBlockTextSection>().Length);
+            Assert.Equal("Lore", window.GetComponentInChildren<DrasavoNoteFieldUIText>().fieldName.Text);
         }
 
         // notes-23
