@@ -260,9 +260,9 @@ namespace Tests.Arken.Notes
             Assert.Equal("12", saved.IndicatedStat(0).CurrentValue);
         }
 
-        // notes-22
+        // notes-22: the block with its new sections and a field after it is shown again in the note's own window.
         [Fact]
-        public void A2024StatBlockFromTheMenuTakesTraitsBonusActionsAndGear()
+        public void A2024StatBlockFromTheMenuTakesTraitsBonusActionsAndGearAndIsShownAgainWithTheFieldAfterIt()
         {
             StartMainScene();
             string note = CreateNote("Hobgoblin");
@@ -282,6 +282,13 @@ namespace Tests.Arken.Notes
             Assert.Equal(new[] { before.Traits.Count + 1, before.BonusActions.Count + 1 }, new[] { block.Traits.Count, block.BonusActions.Count });
             Assert.NotEqual(before.GearFieldActive, block.GearFieldActive);
             Assert.Equal("40", block.HitPointsMax);
+
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Text");
+            Answer("Lore");
+            StandaloneNoteWindow window = DoubleClick("Hobgoblin");
+            Assert.Equal(block.Traits.Count, window.GetComponentInChildren<ArkenNoteFieldUI5e2024StatBlock>().traitHolder.GetComponentsInChildren<RemovableStatBlockTextSection>().Length);
+            Assert.Equal("Lore", window.GetComponentInChildren<DrasavoNoteFieldUIText>().fieldName.Text);
         }
 
         // notes-23
@@ -473,6 +480,29 @@ namespace Tests.Arken.Notes
             Assert.Equal(new[] { typeof(ArkenNoteFieldIcon), typeof(ArkenNoteFieldSize), typeof(ArkenNoteFieldVision), typeof(ArkenNoteFieldControllable) }, saved.Fields.AllFields.Select(f => f.GetType()));
             Assert.True(File.Exists(Path.ChangeExtension(note, ".rwmeta")));
             Assert.False(DraggedContent.dragging);
+        }
+
+        // notes-29: typed into the palette's search one key a frame, the token is listed once.
+        [Fact]
+        public void TheTokenSearchTypedKeyByKeyListsEachTokenOnce()
+        {
+            StartMainScene();
+            string png = Path.Combine(folder, "Archer.png");
+            File.WriteAllBytes(png, new Texture2D(4, 4).EncodeToPNG());
+            FileImporter.instance.ImportContent(new List<FileImporter.FileImport> { new FileImporter.FileImport(png, folder, FilePathLocation.ReturnEncyclopediaTokenPath()) });
+            for (int i = 0; i < 300 && !File.Exists(FilePathLocation.ReturnEncyclopediaTokenPath() + "Archer.rwmeta"); i++) EngineHost.RunFrame();
+            InputManager.ExternalHotkeyPress("Menu - Live Play - Tokens");
+            EngineHost.RunFrames(10);
+            TokenPanel palette = Object.FindObjectOfType<TokenPanel>();
+
+            foreach (string typed in new[] { "a", "ar", "arc" })
+            {
+                palette.searchText.text = typed;
+                EngineHost.RunFrame();
+            }
+            EngineHost.RunFrames(10);
+
+            Assert.Equal(new[] { "Archer" }, palette.tokenHolder.GetComponentsInChildren<DrasavoTokenViewer>().Select(v => v.GetComponent<DrasavoTextImageButton>().Text));
         }
 
         // notes-17: an '@' put in a note's text (the toolbar's link button) opens a search of all content; the picked result becomes a link.

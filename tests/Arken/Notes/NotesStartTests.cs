@@ -106,23 +106,55 @@ namespace Tests.Arken.Notes
             Assert.Equal("Goblin", found.GetComponent<DrasavoTextImageButton>().Text);
         }
 
-        // notes-5: the note's Delete in its file menu (handled by FileSelection: no menu offers the encyclopedia's own "delete note").
+        // notes-1: a second start on the data folder the first start left lists its saved note.
+        [Fact]
+        public void ASecondStartOnTheFirstStartsDataListsItsSavedNotes()
+        {
+            StartMainScene();
+            CreateNote("Ruins");
+
+            using (var again = new NotesStartTests())
+            {
+                // A new process: no script's instance is set yet.
+                foreach (System.Type type in typeof(EverythingManager).Assembly.GetTypes())
+                    if (typeof(Component).IsAssignableFrom(type) && !type.ContainsGenericParameters)
+                        foreach (var field in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                            if (!field.IsInitOnly && typeof(Component).IsAssignableFrom(field.FieldType))
+                                field.SetValue(null, null);
+                again.StartWith(() =>
+                {
+                    File.WriteAllText(Path.Combine(again.App, "config.cfg"), "datapath=" + Path.Combine(folder, "data") + "/\nFirstTimeAccessibilityNew=0\n");
+                    ConfigFileManager.Initialize();
+                });
+                EngineHost.RunFrames(5);
+
+                Click(Assert.Single(EncyclopediaMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>()).gameObject);
+                Assert.Equal(Path.Combine(folder, "data") + "/MyAssets/Encyclopedia/Notes/Ruins.rwnote", EncyclopediaMenu.instance.notePanel.MyNoteContent?.FullFilePath);
+                Assert.Null(Object.FindObjectOfType<ErrorPrompt>());
+            }
+        }
+
+        // notes-5: the note's Delete in its file menu (handled by FileSelection: no menu offers the encyclopedia's own "delete note");
+        // the deleted note was the one shown, and showing another does not save it back.
         [Fact]
         public void DeletingANoteFromItsMenuAsksThenRemovesItsFileAndButton()
         {
             StartMainScene();
-            string note = CreateNote("Orc");
+            CreateNote("Orc");
+            string note = CreateNote("Iron Keep");
+            GameObject Button(string name) => EncyclopediaMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>().FirstOrDefault(b => b.GetComponent<TextButton>().Text == name)?.gameObject;
 
-            GameObject button = EncyclopediaMenu.instance.folderArea.GetComponentInChildren<DrasavoFileButton>().gameObject;
-            Click(button);
-            ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
+            Click(Button("Iron Keep"));
+            ExecuteEvents.Execute(Button("Iron Keep"), new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
             EngineHost.RunFrame();
             Pick("Delete");
             Click(Object.FindObjectOfType<YesNoPrompt>().transform.Find("Yes").gameObject);
             EngineHost.RunFrames(3);
+            Assert.Null(EncyclopediaMenu.instance.notePanel.MyNoteContent);
+            Assert.Null(Button("Iron Keep"));
+            Click(Button("Orc"));
 
             Assert.False(File.Exists(note));
-            Assert.Empty(EncyclopediaMenu.instance.folderArea.GetComponentsInChildren<DrasavoFileButton>());
         }
 
         // notes-7
