@@ -121,6 +121,8 @@ public static class MapsModelViews
             b.presetNameText = CoreViews.Node("Name", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
             return g;
         });
+        // The box drawn over a selected object: its image, tinted and sized over the object.
+        Resources.Register("Prefabs/Map/ContentSelectedIcon", () => CoreViews.Node("ContentSelectedIcon", null, typeof(Image), typeof(ObjSeelctionHighlight)));
         Resources.Register("Prefabs/UI/Cartographer/Layering/LayerStackItem", () =>
         {
             var g = CoreViews.Node("LayerStackItem", null, typeof(MultiSelectable), typeof(LayerStackItemUI));
@@ -129,6 +131,9 @@ public static class MapsModelViews
             l.contentImg = CoreViews.Node("Image", g.transform, typeof(DrasavoUIRawImage), typeof(TooltipTextObject)).GetComponent<DrasavoUIRawImage>();
             l.imageHover = l.contentImg.GetComponent<TooltipTextObject>();
             l.myBtn = CoreViews.Node("Button", g.transform, typeof(DrasavoTextImageButton)).GetComponent<DrasavoTextImageButton>();
+            l.myBtn.extraImages = new System.Collections.Generic.List<Graphic>();
+            l.myBtn.backgroundImages = new System.Collections.Generic.List<Graphic>();
+            l.myBtn.otherImages = new System.Collections.Generic.List<Graphic>();
             l.myBtn.targetGraphic = l.myBtn.textComponent = CoreViews.Node("Text", l.myBtn.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
             return g;
         });
@@ -209,6 +214,8 @@ public static class MapsModelViews
                 tab.GetComponent<DrasavoButton>().onClick.AddListener(() => menu.ExternalMenuOpen(command));
             }
         }
+        // The menu opens on the Maps page, so its save button is listening when the start's map loads.
+        menu.t1Maps.startActive = true;
         MapsPanel(menu.t1Maps.objs[0].transform, maps);
         NewMapPanel(menu.t2MapsNewMap.objs[0].transform);
         MapBuildingPanel(menu.t1MapBuilding.objs[0].transform);

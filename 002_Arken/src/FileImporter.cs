@@ -192,6 +192,7 @@ public class FileImporter : MonoBehaviour
     private IEnumerator ImportContentOverTime()
     {
         Debug.Log("Importing Content...");
+        yield return null; // first lets the caller store importCoroutine, which an import done at once clears
 
         while (true)
         {

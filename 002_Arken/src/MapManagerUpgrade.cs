@@ -604,7 +604,7 @@ public class MapManagerUpgrade : MonoBehaviour
 
         if (!newMap)
         {
-            currentMap = DrasavoLibraryUpgrade.GetContentForFilepath(Utilities.ReplaceExtension(mapMeta.FullFilePath, ".rwmap"));
+            currentMap = DrasavoLibraryUpgrade.GetContentForFilepath(Utilities.ReplaceExtension(mapMeta.FullFilePath, ".rwmap"), true);
             Debug.Log("Current map: " + currentMap);
             Debug.Log("Meta path: " + mapMeta.FullFilePath);
 
@@ -987,8 +987,9 @@ public class MapManagerUpgrade : MonoBehaviour
     }
 
     /// <summary>
-    /// Finishes a load. If it was cancelled during a load it only hides the bar and reports the
-    /// cancel. Otherwise it finalises placement, raises OnMapLoaded and clears the unsaved flag.
+    /// Finishes a load. If it was cancelled during a load it only hides the bar, reports the cancel
+    /// and starts the autosave loop again. Otherwise it finalises placement, raises OnMapLoaded and
+    /// clears the unsaved flag.
     /// </summary>
     IEnumerator FinaliseMap(bool cancelled)
     {
@@ -999,6 +1000,7 @@ public class MapManagerUpgrade : MonoBehaviour
                 loadBar.SetActive(false);
                 loading = false;
                 PromptManager.TempPrompt(currentMap.As<DrasavoMapUpgrade>().Name + ": Map load cancelled!", 1.5f);
+                AutosaveChanged();
                 yield break;
             }
         }
@@ -1087,8 +1089,8 @@ public class MapManagerUpgrade : MonoBehaviour
     }
 
     /// <summary>
-    /// Only a load in progress is stopped (its coroutines with it); otherwise the autosave loop
-    /// keeps running.
+    /// Only a load in progress is stopped (its coroutines with it, the autosave loop too, which
+    /// FinaliseMap starts again); otherwise the autosave loop keeps running.
     /// </summary>
     void CancelLoad()
     {

@@ -23,16 +23,17 @@ namespace Tests.Arken.MapsModel
             return SaveAs(name);
         }
 
-        /// <summary>maps-model-4: a saved map changed again is written to the Autosave folder once the autosave time has passed, its meta pointing back at the map; Escape pressed meanwhile (which cancels a load) leaves the autosave running.</summary>
+        /// <summary>maps-model-4: a saved map changed again is written to the Autosave folder once the autosave time has passed, its meta pointing back at the map; Escape pressed during its reopening (which cancels the load) leaves the autosave running.</summary>
         [Fact]
         public void ChangedMapIsAutosavedWithAPathBackToIt()
         {
             MapOptions.autosaveTimer = 1;
             DrasavoLogger.errorOccurred = false; // the loop stops for good after any logged exception (views of the start log some)
             SavedMap("Crypt");
-            Reopen("Crypt");
+            Unload(save: false);
+            OpenInMapBrowser("Crypt", 0);
+            PressKey(KeyCode.Escape); // the load is still under way
             MapManagerUpgrade.CurrentMap.SetUnsavedChanges();
-            PressKey(KeyCode.Escape);
 
             EngineHost.FrameDeltaTime = 61f;
             EngineHost.RunFrame();
@@ -109,7 +110,7 @@ namespace Tests.Arken.MapsModel
             Assert.True(window == null); // closed: destroyed
         }
 
-        /// <summary>maps-model-7: a map file picked with the Maps tab's import button is copied to the media's MapImport folder with a meta, and opens when the offer is taken.</summary>
+        /// <summary>maps-model-7: a map file picked with the Maps tab's import button is copied to the media's MapImport folder with a meta, and opens when the offer is taken; an import before it in the session (of a missing file, done at once) does not stop it.</summary>
         [Fact]
         public void ImportedMapFileIsCopiedAndOpened()
         {
@@ -117,6 +118,9 @@ namespace Tests.Arken.MapsModel
             Directory.CreateDirectory(Path.GetDirectoryName(source));
             File.Copy(Path.ChangeExtension(SavedMap("Crypt"), ".rwmap"), source);
             Unload(save: false);
+            Crosstales.FB.FileBrowser.QueueResult(Path.Combine(folder, "in", "Gone.rwmap"));
+            ClickIn(Menu.t1Maps, "ImportMap");
+            EngineHost.RunFrames(5);
 
             Crosstales.FB.FileBrowser.QueueResult(source);
             ClickIn(Menu.t1Maps, "ImportMap");

@@ -147,8 +147,8 @@ namespace Tests.Arken.MapsModel
             EngineHost.RunFrames(40); // a save first, then half a second
         }
 
-        /// <summary>Opens the saved map from the map browser (the Maps tab's button): the map's entry, then Open; runs until its objects are built.</summary>
-        public static void OpenInMapBrowser(string name)
+        /// <summary>Opens the saved map from the map browser (the Maps tab's button): the map's entry, then Open; runs the given frames (by default until its objects are built).</summary>
+        public static void OpenInMapBrowser(string name, int frames = 60)
         {
             ClickIn(Menu.t1Maps, "MapBrowser");
             EngineHost.RunFrames(3);
@@ -156,7 +156,7 @@ namespace Tests.Arken.MapsModel
             DrasavoFileButton file = System.Array.Find(window.GetComponentsInChildren<DrasavoFileButton>(), f => f.name.Contains(name) || f.GetComponentInChildren<DrasavoText>().Text.Contains(name));
             Click(file.gameObject);
             Click(window.GetComponentInChildren<MapBrowserPanel>().transform.Find("Open").gameObject);
-            EngineHost.RunFrames(60);
+            EngineHost.RunFrames(frames);
         }
     }
 }

@@ -336,18 +336,24 @@ namespace Tests.Arken.MapsModel
             Assert.True(a.LayerOrder < b.LayerOrder);
         }
 
-        /// <summary>maps-model-22: the Layer Stack tab lists the level's objects, one row each; a row added for an object placed while it is open.</summary>
+        /// <summary>maps-model-22: the Layer Stack tab lists the level's objects (here selected), one row each; a row added for an object placed while it is open.</summary>
         [Fact]
         public void LayerStackListsThePlacedObjects()
         {
             PlacedCrate();
+            ClickMapAt(400f, 200f);
+            ClickMapAt(500f, 200f);
+            PressKey(KeyCode.Escape);
+            InputManager.ExternalHotkeyPress("Select All");
             Transform stack = OpenTab(Menu.t2LayerStack);
             EngineHost.RunFrames(5);
-            Assert.Single(stack.GetComponentsInChildren<LayerStackItemUI>());
+            Assert.Equal(new[] { "Crate", "Crate", "Crate" }, System.Array.ConvertAll(stack.GetComponentsInChildren<LayerStackItemUI>(), r => r.myBtn.Text));
 
-            ClickMapAt(400f, 200f);
+            Pick("Crate");
+            OpenTab(Menu.t2LayerStack);
+            ClickMapAt(600f, 200f);
             EngineHost.RunFrames(5);
-            Assert.Equal(2, stack.GetComponentsInChildren<LayerStackItemUI>().Length);
+            Assert.Equal(4, stack.GetComponentsInChildren<LayerStackItemUI>().Length);
         }
 
         /// <summary>maps-model-22: the map level widget's down button shows level -1 with a ground-level object above it (not clickable); its up button brings the view back to the object's level.</summary>
@@ -369,6 +375,14 @@ namespace Tests.Arken.MapsModel
             Assert.True(crate.GetComponent<MapClickableObject>().enabled);
         }
 
+        /// <summary>maps-model-3: the Maps tab's save button is on once the start's blank map has loaded.</summary>
+        [Fact]
+        public void SaveButtonIsOnAfterTheStartsMap()
+        {
+            EngineHost.RunFrames(30); // until its load has ended
+            Assert.True(OpenTab(Menu.t1Maps).Find("SaveMap").GetComponent<UnityEngine.UI.Button>().interactable);
+        }
+
         /// <summary>maps-model-5: the Maps tab's unload of an edited map asks to confirm, then about saving; declined, the map's objects are cleared and no map is open, with nothing written.</summary>
         [Fact]
         public void UnloadingClearsTheMapWithoutSavingWhenDeclined()
@@ -386,7 +400,7 @@ namespace Tests.Arken.MapsModel
             Assert.Empty(System.Array.FindAll(Directory.GetFiles(FilePathLocation.ReturnMapBasePath(), "*.rwmap", SearchOption.AllDirectories), f => Path.GetFileName(f) != "New Map.rwmap"));
         }
 
-        /// <summary>maps-model-3/2/6: an unnamed map saved with the Maps tab's save button asks for a name and writes .rwmap and .rwmeta (with a thumbnail) to the map folder; unloaded and opened again from the map browser, its object is built where it was.</summary>
+        /// <summary>maps-model-3/2/6: an unnamed map saved with the Maps tab's save button asks for a name and writes .rwmap and .rwmeta (with a thumbnail) to the map folder; another object placed, unloaded declining the save and opened again from the map browser, it holds the saved object only, built where it was.</summary>
         [Fact]
         public void SavedMapOpensAgainWithItsObject()
         {
@@ -396,6 +410,9 @@ namespace Tests.Arken.MapsModel
             Assert.True(File.Exists(Path.ChangeExtension(meta, ".rwmap")));
             Assert.NotNull(((ArkenMapMeta)FilesManager.LoadFile(meta)).Thumbnail);
             Assert.Equal("Crypt", MapManagerUpgrade.CurrentMap.Name);
+            Pick("Crate");
+            ClickMapAt(400f, 200f);
+            Assert.Equal(2, MapManagerUpgrade.CurrentMap.AllTilesPlaced.Count);
 
             Unload(save: false);
             Assert.Empty(Object.FindObjectsOfType<MapObjectUpgrade>());
@@ -666,6 +683,26 @@ namespace Tests.Arken.MapsModel
             Click(box.gameObject);
             Assert.True(MapOptions.autoScroll);
             Assert.True(ConfigFileManager.GetVariable("AutoScrollEncounter", false));
+        }
+
+        /// <summary>maps-model-21: a click on one object of a group selects the group; the other object gets its selection box drawn over it, with no error.</summary>
+        [Fact]
+        public void GroupSelectedByAClickIsBoxed()
+        {
+            PlacedCrate();
+            ClickMapAt(400f, 200f);
+            PressKey(KeyCode.Escape);
+            InputManager.ExternalHotkeyPress("Select All");
+            InputManager.ExternalHotkeyPress("Group");
+            EngineHost.RunFrames(30);
+            ClickMapAt(600f, 500f);
+            EngineHost.RunFrames(30);
+            DrasavoLogger.errorOccurred = false;
+            ClickMapAt(300f, 200f);
+            EngineHost.RunFrames(3);
+            Assert.Equal(2, TileHolder.instance.SelectedTiles.Count);
+            Assert.False(DrasavoLogger.errorOccurred);
+            Assert.True(((RectTransform)Object.FindObjectOfType<ObjSeelctionHighlight>().transform).sizeDelta.x > 0f);
         }
 
         /// <summary>maps-model-16: "Group" joins the selected objects in one group; "Ungroup" takes them out again.</summary>
