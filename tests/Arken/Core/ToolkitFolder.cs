@@ -97,8 +97,9 @@ namespace Tests.Arken.Core
             SceneManager.LoadScene("PreScene");
             RunUntilScene("MainMenu2", 3000);
             EngineHost.RunFrame();
-            // The main scene opens a blank "New Map" at start; its load ends with no unsaved changes.
-            for (int i = 0; i < 600 && (MapManagerUpgrade.CurrentMap?.Name != "New Map" || MapManagerUpgrade.CurrentMap.UnsavedChanges); i++)
+            // The main scene opens a blank "New Map" at start; its load ends with no unsaved changes and no load under way.
+            FieldInfo loading = typeof(MapManagerUpgrade).GetField("loading", BindingFlags.NonPublic | BindingFlags.Static);
+            for (int i = 0; i < 600 && (MapManagerUpgrade.CurrentMap?.Name != "New Map" || MapManagerUpgrade.CurrentMap.UnsavedChanges || (bool)loading.GetValue(null)); i++)
                 EngineHost.RunFrame();
         }
     }

@@ -379,7 +379,6 @@ namespace Tests.Arken.MapsModel
         [Fact]
         public void SaveButtonIsOnAfterTheStartsMap()
         {
-            EngineHost.RunFrames(30); // until its load has ended
             Assert.True(OpenTab(Menu.t1Maps).Find("SaveMap").GetComponent<UnityEngine.UI.Button>().interactable);
         }
 
