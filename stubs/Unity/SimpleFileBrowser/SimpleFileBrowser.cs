@@ -7,14 +7,13 @@ namespace SimpleFileBrowser
         public delegate void OnCancel();
 
         /// <summary>No dialog is shown: the next queued paths go to onSuccess; with none queued, onCancel runs.</summary>
-        public static bool ShowLoadDialog(OnSuccess onSuccess, OnCancel onCancel)
+        public static void ShowLoadDialog(OnSuccess onSuccess, OnCancel onCancel)
         {
             Crosstales.FB.FileBrowser.Instance.OpenFilesAsync(paths =>
             {
                 if (paths != null && paths.Length > 0) onSuccess(paths);
                 else if (onCancel != null) onCancel();
             }, "Load", null, null, false, new string[0]);
-            return true;
         }
     }
 }

@@ -22,18 +22,24 @@ namespace Tests.Arken.Launcher
             LauncherRun.Serve(folder, "storage.example/contentserver/Launcher/patches/versions.txt", "1.0.0\n");
         }
 
+        /// <summary>The patcher at version, its exe holding exe, zipped and served under content.example/LauncherPatcher/path.</summary>
+        static void ServedPatcher(string folder, string version, string exe, string path)
+        {
+            string build = Path.Combine(folder, "build");
+            LauncherRun.WriteVersion(build, version);
+            File.WriteAllText(Path.Combine(build, "LauncherPatcher.exe"), exe);
+            string zip = Path.Combine(folder, "ServerData", "files", "content.example", "LauncherPatcher", path);
+            Directory.CreateDirectory(Path.GetDirectoryName(zip));
+            new FastZip().CreateZip(zip, build, false, null);
+        }
+
         [Fact] // launcher-12: the patcher's update found after sign-in is queued (listed in the update queue), patched through PatcherNew and completed
         public void AvailableUpdateIsPatchedAndCompleted()
         {
             using (var run = new LauncherRun(prepare: folder =>
             {
                 Installed(folder, "1.0.0\n1.1.0\n");
-                string patch = Path.Combine(folder, "patch");
-                LauncherRun.WriteVersion(patch, "1.1.0");
-                File.WriteAllText(Path.Combine(patch, "LauncherPatcher.exe"), "new");
-                string zip = Path.Combine(folder, "ServerData", "files", "content.example", "LauncherPatcher", "patches", "1.1.0.zip");
-                Directory.CreateDirectory(Path.GetDirectoryName(zip));
-                new FastZip().CreateZip(zip, patch, false, null);
+                ServedPatcher(folder, "1.1.0", "new", "patches/1.1.0.zip");
             }))
             {
                 string completed = null, listed = null;
@@ -60,12 +66,7 @@ namespace Tests.Arken.Launcher
             using (var run = new LauncherRun(prepare: folder =>
             {
                 Installed(folder, "1.0.0\n1.1.0\n");
-                string build = Path.Combine(folder, "build");
-                LauncherRun.WriteVersion(build, "1.1.0");
-                File.WriteAllText(Path.Combine(build, "LauncherPatcher.exe"), "rebuilt");
-                string zip = Path.Combine(folder, "ServerData", "files", "content.example", "LauncherPatcher", "builds", "LauncherPatcher.zip");
-                Directory.CreateDirectory(Path.GetDirectoryName(zip));
-                new FastZip().CreateZip(zip, build, false, null);
+                ServedPatcher(folder, "1.1.0", "rebuilt", "builds/LauncherPatcher.zip");
             }))
             {
                 string completed = null;
@@ -83,12 +84,7 @@ namespace Tests.Arken.Launcher
         {
             using (var run = new LauncherRun(prepare: folder =>
             {
-                string build = Path.Combine(folder, "build");
-                LauncherRun.WriteVersion(build, "1.0.0");
-                File.WriteAllText(Path.Combine(build, "LauncherPatcher.exe"), "");
-                string zip = Path.Combine(folder, "ServerData", "files", "content.example", "LauncherPatcher", "builds", "LauncherPatcher.zip");
-                Directory.CreateDirectory(Path.GetDirectoryName(zip));
-                new FastZip().CreateZip(zip, build, false, null);
+                ServedPatcher(folder, "1.0.0", "", "builds/LauncherPatcher.zip");
             }))
             {
                 run.RunUntil(() => NetworkTest.connected);

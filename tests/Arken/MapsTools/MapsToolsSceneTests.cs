@@ -265,16 +265,10 @@ namespace Tests.Arken.MapsTools
         public void KeptMeasurementsStayUntilCleared()
         {
             MeasurementPanel panel = Panel();
-            if (!MeasurementPanel.persistent)
-                Scene.Click(panel.persistentCheckbox);
-            Assert.True(MeasurementPanel.persistent);
             try
             {
                 int before = MeasurementPanel.PersistentMeasurements.Count;
-                Scene.Click(panel, "Straight");
-                Press(0.4f, 0.4f, 0.6f, 0.6f);
-                Release();
-                var kept = CanvasManager.PopunderCanvas.GetComponentInChildren<MeasurementToolStraight>();
+                var kept = KeptStraightMeasurement(panel);
                 Assert.NotNull(kept);
                 Assert.True(kept.clearMeasurementBtn.activeSelf);
                 Assert.True(MeasurementPanel.PersistentMeasurements.Count > before);
@@ -289,20 +283,27 @@ namespace Tests.Arken.MapsTools
             finally { if (MeasurementPanel.persistent) Scene.Click(panel.persistentCheckbox); }
         }
 
+        /// <summary>Ticks the panel's keep checkbox and draws a straight measurement, which stays after release.</summary>
+        MeasurementToolStraight KeptStraightMeasurement(MeasurementPanel panel)
+        {
+            if (!MeasurementPanel.persistent)
+                Scene.Click(panel.persistentCheckbox);
+            Assert.True(MeasurementPanel.persistent);
+            Scene.Click(panel, "Straight");
+            Press(0.4f, 0.4f, 0.6f, 0.6f);
+            Release();
+            return CanvasManager.PopunderCanvas.GetComponentInChildren<MeasurementToolStraight>();
+        }
+
         /// <summary>maps-tools-13: a kept measurement's move button, pressed and dragged, moves it by the drag; its X removes it.</summary>
         [Fact]
         public void KeptMeasurementIsMovedAndRemovedByItsButtons()
         {
             MeasurementPanel panel = Panel();
-            if (!MeasurementPanel.persistent)
-                Scene.Click(panel.persistentCheckbox);
             try
             {
                 int before = MeasurementPanel.PersistentMeasurements.Count;
-                Scene.Click(panel, "Straight");
-                Press(0.4f, 0.4f, 0.6f, 0.6f);
-                Release();
-                var kept = CanvasManager.PopunderCanvas.GetComponentInChildren<MeasurementToolStraight>();
+                var kept = KeptStraightMeasurement(panel);
                 Vector3 at = kept.transform.position;
 
                 GameObject move = kept.moveMeasurementBtn;
