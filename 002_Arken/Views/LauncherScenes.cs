@@ -201,6 +201,9 @@ public static class LauncherScenes
 
         GameObject playObject = Panel(loading.toolkitScreen, "PlayMastersToolkit");
         DrasavoTextImageButton playButtonWidget = playObject.AddComponent<DrasavoTextImageButton>();
+        playButtonWidget.extraImages = new List<Graphic>();
+        playButtonWidget.backgroundImages = new List<Graphic>();
+        playButtonWidget.otherImages = new List<Graphic>();
         PlayButton play = playObject.AddComponent<PlayButton>();
         play.launcher = launcher;
         play.installPath = managers.AddComponent<SetInstallLocation>();
@@ -332,6 +335,9 @@ public static class LauncherScenes
         {
             GameObject pageObject = Panel(pages[software[0]], "Play" + software[1]);
             DrasavoTextImageButton pageButtonWidget = pageObject.AddComponent<DrasavoTextImageButton>();
+            pageButtonWidget.extraImages = new List<Graphic>();
+            pageButtonWidget.backgroundImages = new List<Graphic>();
+            pageButtonWidget.otherImages = new List<Graphic>();
             PlayButton pagePlay = pageObject.AddComponent<PlayButton>();
             pagePlay.launcher = launcher;
             pagePlay.installPath = play.installPath;

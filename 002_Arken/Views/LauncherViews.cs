@@ -97,7 +97,7 @@ public static class LauncherViews
             GameObject g = Filled<ActiveDisplayUI>("ActiveDisplayUI");
             ActiveDisplayUI row = g.GetComponent<ActiveDisplayUI>();
             // The chooser's units.
-            row.unitsDropdown.AddOptions(new List<string> { "Centimetres", "Inches" });
+            foreach (string unit in new[] { "Centimetres", "Inches" }) row.unitsDropdown.options.Add(new TMP_Dropdown.OptionData(unit));
             TextButton("Apply", g.transform).onClick.AddListener(row.Applysettings);
             TextButton("StopStream", row.streamHolderGameobject.transform).onClick.AddListener(row.DisableStream);
             return g;

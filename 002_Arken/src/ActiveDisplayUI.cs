@@ -49,6 +49,7 @@ public class ActiveDisplayUI : MonoBehaviour
                 xValueInput.text = display.XSize.ToString();
                 yValueInput.text = display.YSize.ToString();
                 unitsDropdown.value = display.Units;
+                unitsDropdown.RefreshShownValue();
 
                 // Stream controls appear only while streaming is on. Applysettings uses their
                 // visibility to decide whether to apply stream values.

@@ -46,7 +46,7 @@ public class ArkenWindowUI : MonoBehaviour, IPointerDownHandler
         {
             // Settings keys are built from windowName, not fileName, so every file opened in the
             // same window type shares one saved position and size.
-            Vector3 position = new Vector3 (ConfigFileManager.GetVariable (this.windowName + "WindowPosX", -1000), ConfigFileManager.GetVariable (this.windowName + "WindowPosY", 950));
+            Vector3 position = new Vector3 (ConfigFileManager.GetVariable (this.windowName + "WindowPosX", -1000f), ConfigFileManager.GetVariable (this.windowName + "WindowPosY", 950f));
             transform.position = position;
             if(uiPositionIndicator != null)
             {

@@ -19,8 +19,15 @@ namespace Tests.Arken.Core
 
         protected ToolkitFolder()
         {
-            EngineHost.Reset();
             Directory.CreateDirectory(App);
+            NewProcess();
+        }
+
+        /// <summary>What a fresh process of the Toolkit starts with, the folder's files kept.</summary>
+        void NewProcess()
+        {
+            EngineHost.Reset();
+            Quit.quitting = false;
             Application.SetDataPath(Path.Combine(App, "MastersToolkit_Data"));
             // The start's statics outlive a scene, as in a player run; each test starts from none.
             typeof(FilePathLocation).GetField("localPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -94,6 +101,19 @@ namespace Tests.Arken.Core
         {
             LauncherFiles(settings);
             StartLauncherProcess();
+            RunToMainScene();
+        }
+
+        /// <summary>Launched again (the Launcher writes the user file, which the gate reads once): a new process on the files the former run left.</summary>
+        protected void StartAgain()
+        {
+            File.WriteAllText(Path.Combine(App, "user"), "tester\n\n");
+            NewProcess();
+            RunToMainScene();
+        }
+
+        void RunToMainScene()
+        {
             ToolkitScenes.Register();
             SceneManager.LoadScene("PreScene");
             RunUntilScene("MainMenu2", 3000);

@@ -235,6 +235,25 @@ namespace Tests.Arken.Core
             Assert.Equal(kept, OpenFromBar().transform.localPosition);
         }
 
+        /// <summary>core-6: a window moved to a place with a fraction, kept at exit, opens there at the next start on the same data.</summary>
+        [Fact]
+        public void WindowMovedToAFractionalPlaceOpensThereAfterARestart()
+        {
+            GameObject window = OpenFromBar();
+            Drag(Child(window, "Header"), Child(window, "Header").transform.position, new Vector2(60.67f, -40.5f));
+            Vector3 kept = window.transform.localPosition;
+            Application.Quit();
+            Click(Child(Object.FindObjectOfType<YesNoPrompt>().gameObject, "Yes"));
+            for (int i = 0; i < 300 && !EngineHost.QuitRequested; i++) EngineHost.RunFrame();
+
+            StartAgain();
+            Click(DrasavoBar.instance.holder.GetComponentInChildren<ArkenBarButton>().gameObject);
+            EngineHost.RunFrames(3);
+            Vector3 opened = WindowManager.WindowObjectForName(Name, Name.ToLower()).transform.localPosition;
+            Assert.Equal(kept.x, opened.x, 3);
+            Assert.Equal(kept.y, opened.y, 3);
+        }
+
         /// <summary>core-15/7: a window's header buttons take their own colours; hovering one lights it with the hand cursor.</summary>
         [Fact]
         public void HeaderButtonsTakeTheirColoursAndLightOnHover()

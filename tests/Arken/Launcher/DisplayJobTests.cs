@@ -65,8 +65,8 @@ namespace Tests.Arken.Launcher
             Assert.False(Screen.fullScreen);
         }
 
-        [Fact] // launcher-40: the player screen widget's chooser puts the player view on the second screen, sized so a square is an inch; its row's Apply keeps that size
-        public void SecondScreenBecomesThePlayerScreen()
+        /// <summary>The player screen widget's chooser makes the second screen the player screen, 40 x 22.5 in the units given (0 centimetres, 1 inches), a square 1.</summary>
+        static void ActivatePlayerScreen(int units)
         {
             Click(Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn);
             EngineHost.RunFrame();
@@ -76,10 +76,21 @@ namespace Tests.Arken.Launcher
             var second = chooser.secondScreenPanel;
             Field<TMP_InputField>(second, "widthField").text = "40";
             Field<TMP_InputField>(second, "heightField").text = "22.5";
-            Field<TMP_Dropdown>(second, "unitTypeDropdown").value = 1;
+            Field<TMP_Dropdown>(second, "unitTypeDropdown").value = units;
             Field<TMP_InputField>(second, "squareSizeField").text = "1";
             Click(chooser.activateScreenBtn.GetComponent<UnityEngine.UI.Button>());
             EngineHost.RunFrame();
+        }
+
+        static ActiveDisplayUI PlayerScreenRow()
+        {
+            return OpenDisplaySettings().activeScreensHolder.GetComponentsInChildren<ActiveDisplayUI>().Single(r => r.displayNoText.Text == "1");
+        }
+
+        [Fact] // launcher-40: the player screen widget's chooser puts the player view on the second screen, sized so a square is an inch; its row's Apply keeps that size
+        public void SecondScreenBecomesThePlayerScreen()
+        {
+            ActivatePlayerScreen(1);
 
             Assert.True(Display.displays[1].active);
             Assert.True(DisplayManager.PlayerScreenActivated);
@@ -94,11 +105,22 @@ namespace Tests.Arken.Launcher
             Assert.Null(Object.FindObjectOfType<AddNewScreenPanel>());
 
             // Its row in the display settings shows inches; Apply with its values unchanged keeps the camera size.
-            var row = OpenDisplaySettings().activeScreensHolder.GetComponentsInChildren<ActiveDisplayUI>().Single(r => r.displayNoText.Text == "1");
+            var row = PlayerScreenRow();
             Assert.Equal("Inches", row.unitsDropdown.options[row.unitsDropdown.value].text);
             Click(row.transform.Find("Apply").GetComponent<TextButton>());
             EngineHost.RunFrame();
             Assert.Equal(28.8f, player.orthographicSize, 3);
+        }
+
+        [Theory] // launcher-40: the player screen's row in the display settings shows the unit it holds
+        [InlineData(0, "Centimetres")]
+        [InlineData(1, "Inches")]
+        public void PlayerScreenRowShowsItsUnit(int units, string shown)
+        {
+            ActivatePlayerScreen(units);
+            var row = PlayerScreenRow();
+            EngineHost.RunFrame();
+            Assert.Equal(shown, row.unitsDropdown.captionText.text);
         }
 
         [Fact] // launcher-41: choosing local streaming starts the bundled web server and the signaling, shows this machine's address and sizes the stream

@@ -141,16 +141,20 @@ namespace Tests.Arken.Launcher
                 run.RunUntil(() => NetworkTest.connected);
                 run.SignIn();
                 Assert.True(run.RunUntil(() => PackAuthManager.productsKnownOnline));
+                var log = new System.Collections.Generic.List<string>();
+                var thrown = new System.Collections.Generic.List<string>();
+                Application.logMessageReceived += (message, stack, type) => (type == LogType.Exception ? thrown : log).Add(message);
                 run.OpenPage("t1Software", "t2SoftwareToolkitBeta");
                 Assert.False(run.Find("PlayMastersToolkitTest").GetComponent<UnityEngine.UI.Button>().interactable);
+                run.Click("PlayMastersToolkitTest");
                 run.OpenPage("t1Software", "t2SoftwareTouchClient");
                 Assert.True(run.Find("PlayMTTouchClient").GetComponent<UnityEngine.UI.Button>().interactable);
-                var log = new System.Collections.Generic.List<string>();
-                Application.logMessageReceived += (message, stack, type) => log.Add(message);
                 run.Click("PlayMTTouchClient");
                 EngineHost.RunFrames(30);
                 Assert.Contains("Item isn't valid: MTTouchClient", log);
                 Assert.DoesNotContain("MTTouchClient", UpdateManager.installQueue);
+                Assert.DoesNotContain("MastersToolkitTest", UpdateManager.installQueue);
+                Assert.Empty(thrown); // launcher-10/14: the pages' play buttons open and are clicked without an error
             }
         }
 
