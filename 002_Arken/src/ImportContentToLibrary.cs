@@ -210,7 +210,7 @@ public class ImportContentToLibrary : MonoBehaviour
                             // A plain image in a map folder goes to the cartographer MapImport
                             // folder, and the map is then created in the current folder.
                             i.SetImportType("map");
-                            i.SetDestination(new ContentItem(FilePathLocation.ReturnPackPath("", "") + browser.CurrentFolderOnly + "/" + Path.GetFileNameWithoutExtension(s)));
+                            i.SetDestination(new ContentItem(FilePathLocation.ReturnPackPath("", "") + browser.CurrentFolderOnly + "/" + Path.GetFileNameWithoutExtension(s) + ".rwmap"));
                         }
                         break;
                     case "encyclopedia media":

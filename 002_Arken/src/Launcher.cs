@@ -937,6 +937,7 @@ public class Launcher : MonoBehaviour
             if (Directory.GetFiles(temporaryDir).Length == 0)
             {
                 OnLoadbarUpdate(0, "Pack was not packaged correctly!");
+                UnityThreadHelper.Dispatcher.Dispatch(() => { if (packQueue.Count > 0) StartImportPackThread(); else m_importPackThread = null; });
                 return;
             }
             foreach (string file in Directory.GetFiles(temporaryDir, "*.rwmeta"))

@@ -46,28 +46,50 @@ namespace Tests.Arken.Library
         {
             using (var run = new LauncherRun(online: false))
             {
-                string[] picked = new[] { "Fen", "Bog" }.Select(name =>
-                {
-                    var meta = new ArkenPackMeta(name, "Ann");
-                    DrasavoImage image = new DrasavoImage();
-                    image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
-                    meta.SetImage(image);
-                    string pack = Path.Combine(run.Folder, name + ".zip");
-                    using (ZipOutputStream zip = new ZipOutputStream(File.Create(pack)))
-                    {
-                        zip.PutNextEntry(new ZipEntry(name + ".rwmeta"));
-                        new BinaryFormatter().Serialize(zip, meta);
-                    }
-                    return pack;
-                }).ToArray();
-
-                FileBrowser.QueueResult(picked);
+                FileBrowser.QueueResult(PackZip(run, "Fen"), PackZip(run, "Bog"));
                 Click(GameObject.Find("ImportCustomPack"));
 
                 Assert.True(run.RunUntil(() => Object.FindObjectOfType<AlertPrompt>()?.promptText.Text == "Packs imported successfully!"));
                 Assert.True(File.Exists(InstallLocationManager.PackPath("AnnFen") + "Fen.rwmeta"));
                 Assert.True(File.Exists(InstallLocationManager.PackPath("AnnBog") + "Bog.rwmeta"));
             }
+        }
+
+        // library-23: a badly packaged zip (no files at its top) does not stop the next pack; the queue takes the
+        // last picked first, so Bad is imported before Vale
+        [Fact]
+        public void APackPickedWithABadlyPackagedOneStillLandsUnderPacks()
+        {
+            using (var run = new LauncherRun(online: false))
+            {
+                string bad = Path.Combine(run.Folder, "Bad.zip");
+                using (ZipOutputStream zip = new ZipOutputStream(File.Create(bad)))
+                {
+                    zip.PutNextEntry(new ZipEntry("Inner/Bad.rwmeta"));
+                    zip.Write(new byte[] { 1 }, 0, 1);
+                }
+                FileBrowser.QueueResult(PackZip(run, "Vale"), bad);
+                Click(GameObject.Find("ImportCustomPack"));
+
+                Assert.True(run.RunUntil(() => Object.FindObjectOfType<AlertPrompt>()?.promptText.Text == "Packs imported successfully!"));
+                Assert.True(File.Exists(InstallLocationManager.PackPath("AnnVale") + "Vale.rwmeta"));
+            }
+        }
+
+        /// <summary>A zip of Ann's pack of the name, its meta (with an image) at the top, as the Launcher imports it.</summary>
+        static string PackZip(LauncherRun run, string name)
+        {
+            var meta = new ArkenPackMeta(name, "Ann");
+            DrasavoImage image = new DrasavoImage();
+            image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
+            meta.SetImage(image);
+            string pack = Path.Combine(run.Folder, name + ".zip");
+            using (ZipOutputStream zip = new ZipOutputStream(File.Create(pack)))
+            {
+                zip.PutNextEntry(new ZipEntry(name + ".rwmeta"));
+                new BinaryFormatter().Serialize(zip, meta);
+            }
+            return pack;
         }
 
         /// <summary>

@@ -484,6 +484,24 @@ namespace Tests.Arken.Library
             Assert.False(File.Exists(maps + ".rwmap"));
         }
 
+        // library-14: images with dots in their names imported into a maps folder become two maps named after them
+        [Fact]
+        public void ImagesWithDotsInTheirNamesImportedInAMapsFolderBecomeOneMapEach()
+        {
+            string[] sources = new[] { "Old.Town.png", "Old.Keep.png" }.Select(n => Path.Combine(root, "in", n)).ToArray();
+            Directory.CreateDirectory(Path.Combine(root, "in"));
+            foreach (string source in sources)
+                File.WriteAllBytes(source, new Texture2D(4, 2).EncodeToPNG());
+            Open("Maps");
+            Crosstales.FB.FileBrowser.QueueResult(sources);
+            Click(browser.transform.Find("Import").GetComponent<TextButton>());
+            string maps = FilePathLocation.ReturnMapBasePath("", "");
+            Until(() => File.Exists(maps + "Old.Town.rwmeta") && File.Exists(maps + "Old.Keep.rwmeta"));
+
+            Assert.Equal("Old.Town", ((ArkenMapUpgrade)FilesManager.LoadFile(maps + "Old.Town.rwmap")).Name);
+            Assert.Equal("Old.Keep", ((ArkenMapUpgrade)FilesManager.LoadFile(maps + "Old.Keep.rwmap")).Name);
+        }
+
         // library-28: the list in the maps menu
         [Fact]
         public void TheAutosaveListOfTheMapsMenuShowsTheAutosavedMaps()
