@@ -125,12 +125,13 @@ public static class MapsModelViews
         Resources.Register("Prefabs/Map/ContentSelectedIcon", () => CoreViews.Node("ContentSelectedIcon", null, typeof(Image), typeof(ObjSeelctionHighlight)));
         Resources.Register("Prefabs/UI/Cartographer/Layering/LayerStackItem", () =>
         {
-            var g = CoreViews.Node("LayerStackItem", null, typeof(MultiSelectable), typeof(LayerStackItemUI));
+            var g = CoreViews.Node("LayerStackItem", null, typeof(DrasavoTextImageButton), typeof(MultiSelectable), typeof(LayerStackItemUI));
             var l = g.GetComponent<LayerStackItemUI>();
             l.layerPositionText = CoreViews.Node("Layer", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
             l.contentImg = CoreViews.Node("Image", g.transform, typeof(DrasavoUIRawImage), typeof(TooltipTextObject)).GetComponent<DrasavoUIRawImage>();
             l.imageHover = l.contentImg.GetComponent<TooltipTextObject>();
-            l.myBtn = CoreViews.Node("Button", g.transform, typeof(DrasavoTextImageButton)).GetComponent<DrasavoTextImageButton>();
+            l.myBtn = g.GetComponent<DrasavoTextImageButton>();
+            l.myBtn.onClick.AddListener(l.Select);
             l.myBtn.extraImages = new System.Collections.Generic.List<Graphic>();
             l.myBtn.backgroundImages = new System.Collections.Generic.List<Graphic>();
             l.myBtn.otherImages = new System.Collections.Generic.List<Graphic>();
@@ -536,11 +537,12 @@ public static class MapsModelViews
         Checkbox("TerrainLayer", layering, l.SetTerrainLayer);
 
         stack.gameObject.SetActive(false);
-        var s = stack.gameObject.AddComponent<LayerStackPanel>();
+        var s = CoreViews.Node("Panel", stack, typeof(LayerStackPanel)).GetComponent<LayerStackPanel>();
         s.showSelectedToggle = Checkbox("ShowOnlySelected", stack, s.SetShowOnlySelected);
         Field("Search", stack).onValueChanged.AddListener(s.SetSearchTerm);
         s.terrainLayerHeader = LayerStackHeading("TerrainLayer", stack, s, true);
         s.objectLayerHeader = LayerStackHeading("ObjectLayer", stack, s, false);
+        s.transform.SetAsLastSibling(); // enabled after the headings, so they hear its refresh
     }
 
     /// <summary>A layer stack heading: its button folds its layer's list (items go beside it, under the list).</summary>

@@ -1160,6 +1160,7 @@ public class MapObjectUpgrade : MonoBehaviour
     public void TileClicked()
     {
         selected = true;
+        MyTile.TileInfo.selected = true;
         MyTile.TileInfo.SelectLight();
         MyTile.TileInfo.SelectEvent();
 

@@ -356,6 +356,55 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(4, stack.GetComponentsInChildren<LayerStackItemUI>().Length);
         }
 
+        /// <summary>maps-model-21: a click on a placed object draws its selection box; "Select All" draws one per object.</summary>
+        [Fact]
+        public void ClickedAndAllSelectedObjectsAreBoxed()
+        {
+            PlacedCrate();
+            ClickMapAt(400f, 200f);
+            PressKey(KeyCode.Escape);
+            EngineHost.RunFrames(30); // a click now is no double click with the last
+            ClickMapAt(300f, 200f);
+            EngineHost.RunFrames(3);
+            Assert.Single(Object.FindObjectsOfType<ObjSeelctionHighlight>());
+
+            InputManager.ExternalHotkeyPress("Select All");
+            EngineHost.RunFrames(3);
+            Assert.Equal(2, Object.FindObjectsOfType<ObjSeelctionHighlight>().Length);
+        }
+
+        /// <summary>maps-model-22: a click on a Layer Stack row selects its object on the map, with no error.</summary>
+        [Fact]
+        public void LayerStackRowClickSelectsItsObject()
+        {
+            MapObjectUpgrade first = PlacedCrate();
+            ClickMapAt(400f, 200f);
+            MapObjectUpgrade second = System.Array.Find(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o != first);
+            PressKey(KeyCode.Escape);
+            Transform stack = OpenTab(Menu.t2LayerStack);
+            EngineHost.RunFrames(5);
+            DrasavoLogger.errorOccurred = false;
+            Click(System.Array.Find(stack.GetComponentsInChildren<LayerStackItemUI>(), r => r.MyPreset == second.MyTile.TileInfo).gameObject);
+            EngineHost.RunFrames(2);
+            Assert.Same(second, Assert.Single(TileHolder.instance.SelectedTiles));
+            Assert.False(DrasavoLogger.errorOccurred);
+        }
+
+        /// <summary>maps-model-22: with the Layer Stack tab closed an object is placed; the tab opened again lists every object.</summary>
+        [Fact]
+        public void LayerStackOpenedAgainListsEveryObject()
+        {
+            PlacedCrate();
+            Transform stack = OpenTab(Menu.t2LayerStack);
+            EngineHost.RunFrames(5);
+            OpenTab(Menu.t2LayerLayering);
+            ClickMapAt(400f, 200f);
+            Assert.Equal(2, MapManagerUpgrade.CurrentMap.AllTilesPlaced.Count);
+            OpenTab(Menu.t2LayerStack);
+            EngineHost.RunFrames(5);
+            Assert.Equal(2, stack.GetComponentsInChildren<LayerStackItemUI>().Length);
+        }
+
         /// <summary>maps-model-22: the map level widget's down button shows level -1 with a ground-level object above it (not clickable); its up button brings the view back to the object's level.</summary>
         [Fact]
         public void LevelWidgetMovesTheViewDownAndUpALevel()
