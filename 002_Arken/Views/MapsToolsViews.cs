@@ -82,8 +82,13 @@ public static class MapsToolsViews
             return g;
         });
 
-        // The file browser asset's window the painter link opens (nothing takes its answer).
-        Resources.Register("Prefabs/UI/FileBrowser", () => CoreViews.Node("FileBrowser", null, typeof(Image)));
+        // The file browser asset's window the painter link opens: its stand-in answers without a window, so nothing is shown.
+        Resources.Register("Prefabs/UI/FileBrowser", () =>
+        {
+            GameObject g = CoreViews.Node("FileBrowser", null);
+            g.SetActive(false);
+            return g;
+        });
         Resources.Register("Prefabs/UI/Point", () => CoreViews.Node("Point", null, typeof(Image)));
         Resources.Register("Prefabs/UI/UIPointer", () => CoreViews.Node("UIPointer", null, typeof(Image)));
 
@@ -345,6 +350,7 @@ public static class MapsToolsViews
         player.playerBox = PlayerBox(canvas).gameObject;
         foreach (DrasavoDropContentBox box in new[] { player.mapOverlayDropBox, player.globalOverlayDropBox })
         {
+            box.allowedContent = new System.Collections.Generic.List<string>();
             box.dropBoxImg = box.gameObject.AddComponent<DrasavoUIImage>();
             box.myText = CoreViews.Text(box.gameObject);
         }
@@ -461,6 +467,7 @@ public static class MapsToolsViews
         {
             offset.minValue = -10f;
             offset.maxValue = 10f;
+            Trigger(offset.gameObject, EventTriggerType.PointerDown, transformPanel.ResetOffsetSliderPosition);
             Trigger(offset.gameObject, EventTriggerType.PointerDown, transformPanel.SetUndoPoint);
             Trigger(offset.gameObject, EventTriggerType.PointerUp, transformPanel.OffsetSliderStopped);
         }

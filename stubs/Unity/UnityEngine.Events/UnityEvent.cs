@@ -24,7 +24,7 @@ namespace UnityEngine.Events
         }
 
         internal void AddPersistent(Delegate d) { listeners.Add(d); persistent.Add(d); }
-        protected void Remove(Delegate d) { int i = listeners.LastIndexOf(d); if (i >= 0) listeners.RemoveAt(i); }
+        protected void Remove(Delegate d) { listeners.RemoveAll(l => l.Equals(d)); }
         public void RemoveAllListeners() { listeners.Clear(); }
         protected Delegate[] Snapshot() { return listeners.ToArray(); }
     }

@@ -660,6 +660,43 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(!flipped, preset.FlipH);
         }
 
+        /// <summary>maps-tools-46: on the Customize - Transforms page, an offset slider dragged after a typed position moves the selection from the typed place.</summary>
+        [Fact]
+        public void OffsetSliderMovesFromTheTypedPosition()
+        {
+            TransformPanel panel = TransformsPageOnALight(out DrasavoTilePresetBase preset);
+            Scene.Type(panel.posXInput, "4");
+            Scene.Type(panel.posYInput, "-2");
+            GameObject slider = panel.positionXOffsetSlider.gameObject;
+            ExecuteEvents.Execute(slider, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerDownHandler);
+            panel.positionXOffsetSlider.value = 1f;
+            ExecuteEvents.Execute(slider, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerUpHandler);
+            EngineHost.RunFrame();
+            Assert.Equal(5f * 2.56f, preset.Position.x, 2);
+            Assert.Equal(-2f * 2.56f, preset.Position.y, 2);
+        }
+
+        /// <summary>maps-tools-46: with the Customize - Transforms page open, the selection moved by a hotkey and flipped upside down, a typed X scale leaves its Y scale.</summary>
+        [Fact]
+        public void TypedScaleOnAFlippedObjectLeavesTheOtherAxis()
+        {
+            TransformPanel panel = TransformsPageOnALight(out DrasavoTilePresetBase preset);
+            InputManager.ExternalHotkeyPress("Move right one square");
+            EngineHost.RunFrames(3);
+            Scene.Click(panel.flipYBtn);
+            Scene.Type(panel.scaleXInput, "2");
+            Assert.Equal(new Vector2(2f, -1f), preset.ScaleAsVector2);
+        }
+
+        static TransformPanel TransformsPageOnALight(out DrasavoTilePresetBase preset)
+        {
+            MapObjectUpgrade light = PlaceLight(out _);
+            preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            return Scene.Open<TransformPanel>("Menu - Customize - Transforms");
+        }
+
         /// <summary>maps-tools-19: a bookmark row's right-click "Copy URI string" copies the link that opens this map at this bookmark: "&lt;map .rwmeta path&gt;|B|&lt;description&gt;".</summary>
         [Fact]
         public void BookmarkUriNamesTheMapAndTheBookmark()
@@ -947,6 +984,39 @@ namespace Tests.Arken.MapsTools
             Assert.Equal("", errors);
         }
 
+        /// <summary>maps-tools-45: an image dragged from the content library onto the Player Screen page's map splash box becomes the map's splash image.</summary>
+        [Fact]
+        public void ImageDroppedOnTheSplashBoxIsSet()
+        {
+            string media = FilePathLocation.ReturnCartographerMediaPath("", "");
+            var tile = new DrasavoTileUpgrade("Stone", "", "", DrasavoTileUpgrade.TileCategory.Image);
+            var image = new DrasavoImage();
+            image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
+            tile.SetObjectContent(image);
+            FilesManager.SaveFile(tile, media + "Stone.rwfile");
+            FilesManager.SaveFile(new ArkenTileMeta(tile), media + "Stone.rwmeta");
+            PlayerMapPanel panel = Scene.Open<PlayerMapPanel>("Menu - Live Play - Player Screen");
+            panel.mapOverlayDropBox.transform.position = new Vector3(3000, 3000, 0);
+            ContentLinkManager.ProcessLink("FOLDER|Media/Cartographer||");
+            ContentLibraryFileBrowser browser = Object.FindObjectOfType<ContentLibraryFileBrowser>();
+            DrasavoBaseMetaViewer viewer = null;
+            for (int i = 0; i < 200 && viewer == null; i++)
+            {
+                EngineHost.RunFrame();
+                viewer = browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>();
+            }
+
+            Scene.Click(viewer);
+            Input.SetMousePosition(panel.mapOverlayDropBox.transform.position);
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            ExecuteEvents.Execute(viewer.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.dragHandler);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrames(2);
+            Assert.EndsWith("Stone.rwmeta", MapManagerUpgrade.CurrentMap.PlayerSplashScreen);
+        }
+
         /// <summary>maps-tools-50: an MP4 export of a dragged area, to a picked file, records for the typed seconds on the export camera and completes with no exception.</summary>
         [Fact]
         public void Mp4ExportRecordsToThePickedFile()
@@ -1003,7 +1073,7 @@ namespace Tests.Arken.MapsTools
             }
         }
 
-        /// <summary>maps-tools-51: the painter link panel shows the linked folder (kept in config with a trailing slash); its find button opens the file browser, whose picked dps.exe links its folder; its unlink button forgets it.</summary>
+        /// <summary>maps-tools-51: the painter link panel shows the linked folder (kept in config with a trailing slash); its find button opens the file browser (which shows nothing on the popup canvas), whose picked dps.exe links its folder; its unlink button forgets it.</summary>
         [Fact]
         public void PainterIsLinkedByThePickedExeShownAndUnlinked()
         {
@@ -1017,7 +1087,7 @@ namespace Tests.Arken.MapsTools
             System.IO.File.WriteAllText(dps + "/dps.exe", "");
             Crosstales.FB.FileBrowser.QueueResult(dps + "/dps.exe");
             Scene.Click(panel, "FindDPS");
-            Assert.NotNull(CanvasManager.PopupCanvas.Find("FileBrowser(Clone)"));
+            Assert.False(CanvasManager.PopupCanvas.Find("FileBrowser(Clone)").gameObject.activeSelf);
             Assert.Equal(dps + "/", ConfigFileManager.GetVariable("DPSBaseFolder", ""));
             Assert.Equal(dps, panel.dpsLocationField.text);
             Scene.Click(panel, "UnlinkDPS");
