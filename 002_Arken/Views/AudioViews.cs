@@ -231,6 +231,16 @@ public static class AudioViews
         // The map's tile holder sits under the map object: MapAmbienceManager's rays skip the emitter's grandparent.
         GameObject.FindGameObjectWithTag("MapTileHolder").transform.SetParent(new GameObject("Map").transform);
         Resources.Register("Prefabs/Music/Sounds/AmbientSound", () => new GameObject("AmbientSound").AddComponent<AmbientSound>().gameObject);
+        // A map object's ambience radius circles (MapObjectUpgrade shows them while its radius is shown): inner and falloff.
+        Resources.Register("Prefabs/Map/AmbiencePresetMarkers", () =>
+        {
+            AmbiencePresetRadiusIndicator markers = new GameObject("AmbiencePresetMarkers").AddComponent<AmbiencePresetRadiusIndicator>();
+            markers.innerRadius = new GameObject("InnerRadius", typeof(SpriteRenderer));
+            markers.innerRadius.transform.SetParent(markers.transform, false);
+            markers.falloffRadius = new GameObject("FalloffRadius", typeof(SpriteRenderer));
+            markers.falloffRadius.transform.SetParent(markers.transform, false);
+            return markers.gameObject;
+        });
         Resources.Register("Prefabs/Music/Sounds/OneOffSFX", () =>
         {
             GameObject go = new GameObject("OneOffSFX");
@@ -592,10 +602,11 @@ public static class AudioViews
         panel.volume = Slider("Volume", 1);
         panel.activeTimeMin = Slider("ActiveFrom", 24);
         panel.activeTimeMax = Slider("ActiveTo", 24);
-        GameObject box = CoreViews.Node("DropAmbience", go.transform, typeof(ArkenDropContentBox));
+        // The box's image is on the box, so a drop hits the object holding ArkenDropContentBox.
+        GameObject box = CoreViews.Node("DropAmbience", go.transform, typeof(DrasavoUIImage), typeof(ArkenDropContentBox));
         panel.dropAmbienceBox = box.GetComponent<ArkenDropContentBox>();
         panel.dropAmbienceBox.myText = Child<DrasavoText>(box, "Text");
-        panel.dropAmbienceBox.dropBoxImg = Child<DrasavoUIImage>(box, "Box");
+        panel.dropAmbienceBox.dropBoxImg = box.GetComponent<DrasavoUIImage>();
         panel.dropAmbienceBox.allowedContent = new System.Collections.Generic.List<string> { "ambience preset", "sound effect" };
         CoreViews.TextButton("Select", go.transform).onClick.AddListener(panel.SelectAmbience);
         TextButton clearButton = CoreViews.TextButton("Clear", go.transform);

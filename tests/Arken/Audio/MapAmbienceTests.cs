@@ -27,34 +27,41 @@ namespace Tests.Arken.Audio
         }
 
         /// <summary>
-        /// audio-8 (positional): the Toolkit's Ambience marker placed from the ambience menu is heard by a listener token at
-        /// the volume its distance gives, and not at all once a sound-blocking wall stands between them.
+        /// On a new map, the map menu's Audio tab (opened by its button): its ambience menu's New button makes the preset
+        /// "Stream", and its row, clicked, offers "Add to map", which puts the marker under the screen's centre.
         /// </summary>
-        [Fact]
-        public void MapAmbienceIsHeardByAListenerTokenUnlessASoundBlockingWallStandsBetween()
+        static MapObjectUpgrade PlaceStreamMarker()
         {
             MapManagerUpgrade.UnloadMap();
             MapManagerUpgrade.instance.NewMapPublic();
             EngineHost.RunFrames(2);
-            // The map menu's Audio tab, opened by its button; its ambience menu's New button makes the preset.
             CartographerTierMenuActivation menu = UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>();
             Click(menu.t1Audio.gameObject);
             EngineHost.RunFrames(3);
             Transform ambienceMenu = menu.t1Audio.objs[0].transform.Find("AmbienceMenu");
             Click(ambienceMenu.Find("NewPreset").gameObject);
             Answer("Stream");
-            ContentItem stream = DrasavoLibraryUpgrade.GetContentForFilepath(FilePathLocation.ReturnAmbiencePresetBasePath() + "Stream.rwamb");
+            Click(Assert.Single(ambienceMenu.Find("Files").GetComponentsInChildren<DrasavoFileButton>()).gameObject);
+            Click(Array.Find(UnityEngine.Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == "Add to map").gameObject);
+            return Assert.Single(UnityEngine.Object.FindObjectsOfType<MapObjectUpgrade>());
+        }
 
+        /// <summary>
+        /// audio-8 (positional): the Toolkit's Ambience marker placed from the ambience menu is heard by a listener token at
+        /// the volume its distance gives, and not at all once a sound-blocking wall stands between them.
+        /// </summary>
+        [Fact]
+        public void MapAmbienceIsHeardByAListenerTokenUnlessASoundBlockingWallStandsBetween()
+        {
             // The volume passes run in the frame loop, whose exceptions are logged.
             string errors = "";
             Application.LogCallback logged = (c, st, t) => { if (t == LogType.Exception) errors += c + "\n" + st; };
             Application.logMessageReceived += logged;
-            // The preset's row, clicked, offers "Add to map": the marker goes under the screen's centre.
-            Click(Assert.Single(ambienceMenu.Find("Files").GetComponentsInChildren<DrasavoFileButton>()).gameObject);
-            Click(Array.Find(UnityEngine.Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == "Add to map").gameObject);
-            MapObjectUpgrade marker = Assert.Single(UnityEngine.Object.FindObjectsOfType<MapObjectUpgrade>());
+            MapObjectUpgrade marker = PlaceStreamMarker();
+            ContentItem stream = DrasavoLibraryUpgrade.GetContentForFilepath(FilePathLocation.ReturnAmbiencePresetBasePath() + "Stream.rwamb");
             Assert.True(marker.MyTile.TileInfo.Ambience.Active);
             Vector2 at = marker.transform.position;
+            CartographerTierMenuActivation menu = UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>();
 
             // The settings' map ambience volume at a half, and a note with a listening field placed as a token 19.2 units to
             // the right (as the map's "Create note" places one, without opening its window): radius 12.8, falloff 25.6 and
@@ -90,9 +97,32 @@ namespace Tests.Arken.Audio
         }
 
         /// <summary>
+        /// audio-8: with the Stream marker selected, the Customize menu's Ambience tab opens on it without an exception and
+        /// draws its inner and falloff circles, sized by its radii, where it stands.
+        /// </summary>
+        [Fact]
+        public void AmbienceTabOpensOnAnObjectWithAmbienceAndDrawsItsRadiusCircles()
+        {
+            string errors = "";
+            Application.LogCallback logged = (c, st, t) => { if (t == LogType.Exception) errors += c + "\n" + st; };
+            Application.logMessageReceived += logged;
+            MapObjectUpgrade marker = PlaceStreamMarker();
+            TileManager.SelectTile(marker);
+            Tests.Arken.MapsTools.Scene.Open<CustomiseAmbiencePanel>("Menu - Customize - Ambience");
+            Application.logMessageReceived -= logged;
+
+            Assert.True(errors == "", errors);
+            AmbiencePresetRadiusIndicator circles = Assert.Single(UnityEngine.Object.FindObjectsOfType<AmbiencePresetRadiusIndicator>());
+            TileAmbienceProperties ambience = marker.MyTile.TileInfo.Ambience;
+            Assert.Equal(ambience.Radius * 2 / 2.56f, circles.innerRadius.transform.localScale.x, 3);
+            Assert.Equal(ambience.FalloffRadius * 2 / 2.56f, circles.falloffRadius.transform.localScale.x, 3);
+            Assert.Equal((Vector2)marker.transform.position, (Vector2)circles.transform.position);
+        }
+
+        /// <summary>
         /// audio-8 (an object's own ambience): with a map object selected, the Customize menu's Ambience tab takes a sound
-        /// dropped into its box as the object's generated ambience preset; its volume slider sets the object's volume and
-        /// its Clear button unlinks it.
+        /// dragged from the library into its box as the object's generated ambience preset; its volume slider sets the
+        /// object's volume and its Clear button unlinks it.
         /// </summary>
         [Fact]
         public void SoundDroppedIntoTheAmbienceTabBecomesTheSelectedObjectsGeneratedAmbience()
@@ -114,7 +144,15 @@ namespace Tests.Arken.Audio
             Transform panel = menu.t2CustomizeAmbience.objs[0].transform.Find("CustomiseAmbience");
             ArkenDropContentBox box = panel.Find("DropAmbience").GetComponent<ArkenDropContentBox>();
 
-            box.DropContent(new System.Collections.Generic.List<ContentItem> { DrasavoLibraryUpgrade.GetContentForFilepath(sfx) });
+            // The sound dragged from the Content Library, opened on the SFX folder by a folder link, onto the box.
+            ContentLinkManager.ProcessLink("FOLDER|Audio/SFX||");
+            DrasavoBaseMetaViewer row = null;
+            for (int i = 0; i < 200 && row == null; i++)
+            {
+                EngineHost.RunFrame();
+                row = WindowManager.WindowObjectForName("Content Library", "content library").GetComponentInChildren<DrasavoBaseMetaViewer>();
+            }
+            Tests.Arken.Library.LibraryWindowTests.Drag(row.gameObject, box.gameObject);
             panel.Find("Volume").GetComponent<UnityEngine.UI.Slider>().value = 0.3f;
 
             string generated = FilePathLocation.ReturnAmbiencePresetBasePath() + "Generated/" + Utilities.AllowableFilenameString(MapManagerUpgrade.CurrentMap.Name) + "/" + crate.UID + "-Water";

@@ -171,7 +171,7 @@ namespace Tests.Arken.Library
         }
 
         /// <summary>Presses on the item, drags it over the target and lets go there.</summary>
-        static void Drag(GameObject item, GameObject target)
+        internal static void Drag(GameObject item, GameObject target)
         {
             Click(item);
             Input.SetMousePosition(target.transform.position);
