@@ -236,6 +236,9 @@ public static class NotesViews
             b.hitPointsCurrentField.onEndEdit.AddListener(b.SetHitPointsCurrent);
             b.hitPointsMaxField.onEndEdit.AddListener(b.SetHitPointsMaximum);
             b.fieldindicatedBtn.onClick.AddListener(b.ToggleHitPointsVisible);
+            // The optional rows the block shows or hides, each holding its field.
+            foreach (TextStringInputField f in new[] { b.savingThrowsField, b.damageResistancesField, b.damageVulnerabilitiesField, b.damageImmunitiesField, b.conditionImmunitiesField })
+                f.transform.SetParent(Child(b.gameObject, f.name + "Row").transform, false);
             return b.gameObject;
         });
         Resources.Register(Encyclopedia + "noteField5e2014ItemBlock", () => Build<ArkenNoteFieldUI5eItemBlock>("NoteField5eItemBlock"));
@@ -294,6 +297,9 @@ public static class NotesViews
             Wire(b.toggleAbilityField, b.SetShowAbilityField);
             Wire(b.toggleUtilizeField, b.SetShowUtilizeField);
             Wire(b.toggleCraftField, b.SetShowCraftField);
+            // The optional rows the block shows or hides, each holding its field.
+            foreach (TextStringInputField f in new[] { b.abilityField, b.utilizeField, b.craftField })
+                f.transform.SetParent(Child(b.gameObject, f.name + "Row").transform, false);
             return b.gameObject;
         });
         Resources.Register(Encyclopedia + "noteField5e2024SpellBlock", () => Build<ArkenNoteFieldUI5e2024SpellBlock>("NoteField5e2024SpellBlock"));
@@ -313,6 +319,7 @@ public static class NotesViews
         {
             var r = Build<RemovableStatBlockTextSection>("RemovableTextSection").GetComponent<RemovableStatBlockTextSection>();
             r.textField.targetGraphic = r.textField.GetComponent<Image>();
+            Wire(r.removeTextObj, r.RemoveTextSection);
             return r.gameObject;
         });
     }
@@ -450,6 +457,9 @@ public static class NotesViews
         tokens.searchText.onValueChanged.AddListener(tokens.LoadTokens);
         tokens.playerPlacementBtn.onClick.AddListener(() => tokens.SetIsPlayerToken(true));
         tokens.npcPlacementBtn.onClick.AddListener(() => tokens.SetIsPlayerToken(false));
+        // The scrollbar's handle, whose first child shows while hovered.
+        tokens.scrollbar.handleRect = Child(tokens.scrollbar.gameObject, "Handle").AddComponent<Image>().rectTransform;
+        Child(tokens.scrollbar.handleRect.gameObject, "Hover").AddComponent<Image>();
     }
 
     /// <summary>The Content tab's index panel: the rebuild button and the start-up option.</summary>

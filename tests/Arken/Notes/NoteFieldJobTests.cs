@@ -260,6 +260,56 @@ namespace Tests.Arken.Notes
             Assert.Equal("12", saved.IndicatedStat(0).CurrentValue);
         }
 
+        /// <summary>A block from the menu with rows switched off in its edit mode, and a text field added after it; gives the block shown again.</summary>
+        T BlockWithFieldAfter<T>(string note, string edition, string block, System.Func<T, GameObject> edit, System.Func<T, GameObject[]> switchedOff) where T : Component
+        {
+            StartMainScene();
+            CreateNote(note);
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Stat Blocks", edition, block);
+            T ui = panel.GetComponentInChildren<T>();
+            Click(edit(ui));
+            foreach (GameObject toggle in switchedOff(ui)) Click(toggle);
+            Click(edit(ui));
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Text");
+            Answer("Lore");
+            return panel.GetComponentInChildren<T>();
+        }
+
+        // notes-21: optional rows switched off are hidden; the block and a field after it are shown, also in the note's own window.
+        [Fact]
+        public void A5eStatBlockWithRowsSwitchedOffShowsItselfWithoutThemAndTheFieldAfterIt()
+        {
+            BlockWithFieldAfter<DrasavoNoteFieldUIStatBlock5e>("Kobold", "5e", "Character Stat Block", b => b.editButton, b => new[] { b.toggleSavingThrowsField, b.toggleConditionsField });
+            foreach (StandaloneNoteWindow w in new[] { EncyclopediaMenu.instance.notePanel, DoubleClick("Kobold") })
+            {
+                DrasavoNoteFieldUIStatBlock5e ui = w.GetComponentInChildren<DrasavoNoteFieldUIStatBlock5e>();
+                Assert.Equal(new[] { false, false, true }, new[] { ui.savingThrowsField, ui.conditionImmunitiesField, ui.damageImmunitiesField }.Select(f => f.gameObject.activeInHierarchy));
+                Assert.Equal("Lore", w.GetComponentInChildren<DrasavoNoteFieldUIText>().fieldName.Text);
+            }
+        }
+
+        // notes-21: a section's remove button (shown in edit mode) removes it from the block and the note.
+        [Fact]
+        public void ATextSectionsRemoveButtonRemovesItFromTheBlockAndTheNote()
+        {
+            StartMainScene();
+            string note = CreateNote("Orc");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Stat Blocks", "5e", "Character Stat Block");
+            DrasavoNoteFieldUIStatBlock5e ui = panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlock5e>();
+            int abilities = ((ArkenNoteFieldStatBlock5e)Saved(note).Fields.AllFields.Single()).Abilities.Count;
+            Click(ui.editButton);
+            Click(ui.addAbilityBtn);
+            Click(ui.abilityHolder.GetComponentsInChildren<RemovableStatBlockTextSection>().Last().removeTextObj);
+
+            Assert.Equal(abilities, ((ArkenNoteFieldStatBlock5e)Saved(note).Fields.AllFields.Single()).Abilities.Count);
+            Assert.Equal(abilities, ui.abilityHolder.GetComponentsInChildren<RemovableStatBlockTextSection>().Length);
+        }
+
         // notes-22: the block with its new sections and a field after it is shown again in the note's own window.
         [Fact]
         public void A2024StatBlockFromTheMenuTakesTraitsBonusActionsAndGearAndIsShownAgainWithTheFieldAfterIt()
@@ -313,6 +363,15 @@ namespace Tests.Arken.Notes
             Assert.Equal(new[] { typeof(ArkenNoteField5eSpellBlock), typeof(ArkenNoteField5eItemBlock), typeof(ArkenNoteField5e2024SpellBlock), typeof(ArkenNoteField5e2024ItemBlock) }, saved.Select(f => f.GetType()));
             Assert.False(((ArkenNoteField5e2024ItemBlock)saved.Last()).ShowAbilityField);
             Assert.Equal(((ArkenNoteField5eSpellBlock)saved.First()).NameField.ToString(), panel.GetComponentInChildren<DrasavoNoteFieldUI5eSpellBlock>().nameField.text);
+        }
+
+        // notes-23: the 5.5e item block with its utilize and craft rows switched off is shown without them, and a field after it.
+        [Fact]
+        public void A2024ItemBlockWithRowsSwitchedOffShowsItselfWithoutThemAndTheFieldAfterIt()
+        {
+            var ui = BlockWithFieldAfter<DrasavoNoteFieldUI5e2024ItemBlock>("Longsword", "5.5e", "Item Block", b => b.editButton, b => new[] { b.toggleUtilizeField, b.toggleCraftField });
+            Assert.Equal(new[] { true, false, false }, new[] { ui.abilityField, ui.utilizeField, ui.craftField }.Select(f => f.gameObject.activeInHierarchy));
+            Assert.Equal("Lore", EncyclopediaMenu.instance.notePanel.GetComponentInChildren<DrasavoNoteFieldUIText>().fieldName.Text);
         }
 
         // notes-24: a staff account (named in the user file the Launcher writes at its start) is offered the Dark Vigil block,
@@ -480,6 +539,24 @@ namespace Tests.Arken.Notes
             Assert.Equal(new[] { typeof(ArkenNoteFieldIcon), typeof(ArkenNoteFieldSize), typeof(ArkenNoteFieldVision), typeof(ArkenNoteFieldControllable) }, saved.Fields.AllFields.Select(f => f.GetType()));
             Assert.True(File.Exists(Path.ChangeExtension(note, ".rwmeta")));
             Assert.False(DraggedContent.dragging);
+        }
+
+        // notes-29: the palette's tab opens with no exception (its scrollbar has its handle).
+        [Fact]
+        public void TheTokenTabOpensWithNoException()
+        {
+            StartMainScene();
+            string errors = "";
+            Application.LogCallback logged = (c, st, t) => { if (t == LogType.Exception) errors += c + "\n" + st; };
+            Application.logMessageReceived += logged;
+            try
+            {
+                InputManager.ExternalHotkeyPress("Menu - Live Play - Tokens");
+                EngineHost.RunFrames(10);
+            }
+            finally { Application.logMessageReceived -= logged; }
+            Assert.Equal("", errors);
+            Assert.True(Object.FindObjectOfType<TokenPanel>().isActiveAndEnabled);
         }
 
         // notes-29: typed into the palette's search one key a frame, the token is listed once.
