@@ -1006,14 +1006,7 @@ namespace Tests.Arken.MapsTools
                 viewer = browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>();
             }
 
-            Scene.Click(viewer);
-            Input.SetMousePosition(panel.mapOverlayDropBox.transform.position);
-            Input.SetMouseButton(0, true);
-            EngineHost.RunFrame();
-            ExecuteEvents.Execute(viewer.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.dragHandler);
-            EngineHost.RunFrame();
-            Input.SetMouseButton(0, false);
-            EngineHost.RunFrames(2);
+            Tests.Arken.Library.LibraryWindowTests.Drag(viewer.gameObject, panel.mapOverlayDropBox.gameObject);
             Assert.EndsWith("Stone.rwmeta", MapManagerUpgrade.CurrentMap.PlayerSplashScreen);
         }
 
