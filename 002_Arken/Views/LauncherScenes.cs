@@ -165,6 +165,12 @@ public static class LauncherScenes
         bars.mainTextLeft = Child<DrasavoText>(managers, "MainText");
         bars.detailTextRight = Child<DrasavoText>(managers, "DetailText");
         QuitApplication quit = managers.AddComponent<QuitApplication>();
+        // Blank clips stand in for the UI sounds (its buttons' and prompts'), one per SoundType in its order.
+        UISoundManager sounds = managers.AddComponent<UISoundManager>();
+        sounds.clips = new List<AudioClip>();
+        foreach (string sound in System.Enum.GetNames(typeof(UISoundManager.SoundType)))
+            sounds.clips.Add(AudioClip.Create(sound, 441, 1, 44100, false));
+        sounds.stretchSounds = new List<AudioClip> { sounds.clips[(int)UISoundManager.SoundType.Stretch] };
         managers.AddComponent<SendAnalytics>();
         managers.AddComponent<LogLaunch>();
 

@@ -125,6 +125,12 @@ public static class LauncherViews
             Set(second, "streamSizeDropdown", Dropdown<DrasavoDropdown>(second.transform, "streamSizeDropdown", "4K", "1080p", "720p", "576p"));
             panel.playerScreenFunctionBtn.onClick.AddListener(() => panel.SetSelectedScreenMode(1));
             panel.gmScreenFunctionBtn.onClick.AddListener(() => panel.SetSelectedScreenMode(2));
+            // The two modes, shown once a screen is picked.
+            foreach (DrasavoButton mode in new[] { panel.playerScreenFunctionBtn, panel.gmScreenFunctionBtn })
+            {
+                panel.screenFunctionSelection.Add(mode.gameObject);
+                mode.gameObject.SetActive(false);
+            }
             panel.activateScreenBtn.AddComponent<Image>();
             panel.activateScreenBtn.AddComponent<Button>().onClick.AddListener(second.Activate);
             return g;
@@ -301,6 +307,8 @@ public static class LauncherViews
     static T Dropdown<T>(Transform parent, string name, params string[] options) where T : TMP_Dropdown
     {
         T dropdown = typeof(T) == typeof(ArkenDropdown) ? (T)(TMP_Dropdown)LibraryViews.Dropdown(name, parent) : Node(name, parent, typeof(Image), typeof(T)).GetComponent<T>();
+        // The chosen option shown in words (the Arken dropdown has its own label).
+        if (dropdown.captionText == null) dropdown.captionText = Node("Label", dropdown.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         foreach (string option in options)
             dropdown.options.Add(new TMP_Dropdown.OptionData(option));
         return dropdown;

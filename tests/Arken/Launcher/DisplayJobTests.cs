@@ -123,6 +123,43 @@ namespace Tests.Arken.Launcher
             Assert.Equal(shown, row.unitsDropdown.captionText.text);
         }
 
+        [Fact] // launcher-40: the chooser's mode buttons are hidden until a screen is picked; "Player screen" then opens its properties with no error
+        public void ChooserModesShowOnceAScreenIsPicked()
+        {
+            Click(Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn);
+            EngineHost.RunFrame();
+            var chooser = Object.FindObjectOfType<AddNewScreenPanel>();
+            Assert.False(chooser.playerScreenFunctionBtn.gameObject.activeInHierarchy);
+            Assert.False(chooser.gmScreenFunctionBtn.gameObject.activeInHierarchy);
+            var thrown = new System.Collections.Generic.List<string>();
+            Application.LogCallback onLog = (message, stack, type) => { if (type == LogType.Exception) thrown.Add(message); };
+            Application.logMessageReceived += onLog;
+            try
+            {
+                Click(chooser.playerScreenFunctionBtn); // hidden: no click reaches it
+                Click(chooser.screenHolder.GetComponentsInChildren<ScreenSelectionButton>().Single(b => b.screenNumber.Text == "2").btn);
+                Assert.True(chooser.gmScreenFunctionBtn.gameObject.activeInHierarchy);
+                Click(chooser.playerScreenFunctionBtn);
+            }
+            finally { Application.logMessageReceived -= onLog; }
+            Assert.Empty(thrown);
+            Assert.True(chooser.screenPropertiesPlayer.activeSelf);
+            Assert.True(chooser.activateScreenBtn.activeSelf);
+        }
+
+        [Fact] // launcher-40: the chooser's units dropdown shows the unit picked in words
+        public void ChooserUnitsShowThePickedUnit()
+        {
+            Click(Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn);
+            EngineHost.RunFrame();
+            var chooser = Object.FindObjectOfType<AddNewScreenPanel>();
+            Click(chooser.screenHolder.GetComponentsInChildren<ScreenSelectionButton>().Single(b => b.screenNumber.Text == "2").btn);
+            Click(chooser.playerScreenFunctionBtn);
+            var units = Field<TMP_Dropdown>(chooser.secondScreenPanel, "unitTypeDropdown");
+            units.value = 1;
+            Assert.Equal("Inches", units.captionText.text);
+        }
+
         [Fact] // launcher-41: choosing local streaming starts the bundled web server and the signaling, shows this machine's address and sizes the stream
         public void LocalStreamingStartsTheWebServer()
         {

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests.Arken.Launcher
@@ -438,12 +439,16 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-45
+        [Fact] // launcher-45; Quit hovered plays its UI sound with no error
         public void CloseWritesTheConfigAndQuits()
         {
             using (var run = new LauncherRun())
             {
                 ConfigFileManager.SetConfigVariable("AutoInstallToolkit", false);
+                var thrown = new System.Collections.Generic.List<string>();
+                Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) thrown.Add(message); };
+                ExecuteEvents.Execute(run.Find("Quit"), new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+                Assert.Empty(thrown);
                 run.Click("Quit");
                 EngineHost.RunFrame();
                 Assert.True(EngineHost.QuitRequested);
