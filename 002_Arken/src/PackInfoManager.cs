@@ -161,6 +161,7 @@ public class PackInfoManager : MonoBehaviour
                         var pack = new PackInfo(packMeta.Name, packMeta.Creator, packMeta.Creator + packMeta.Name, true, packMeta.Image.GetTexture());
                         packInfoReturnVals.Add(pack);
                         communityPacks.Add(pack);
+                        AddPackToAllPacks(pack);
                     }
                 }
             } catch (System.Exception e) {

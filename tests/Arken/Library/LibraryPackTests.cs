@@ -76,6 +76,21 @@ namespace Tests.Arken.Library
             }
         }
 
+        // library-23 after a restart: a pack imported beside two an earlier run left under Packs/ leaves all three listed
+        [Fact]
+        public void APackImportedAfterARestartLeavesThePacksOnDiskListed()
+        {
+            using (var run = new LauncherRun(online: false, prepare: folder => { LeavePack(folder, "Bog", "Ann"); LeavePack(folder, "Dune", "Ann"); }))
+            {
+                Assert.Equal(2, Tiles(run, "Community Packs").Count);
+                FileBrowser.QueueResult(PackZip(run, "Vale"));
+                Click(GameObject.Find("ImportCustomPack"));
+
+                Assert.True(run.RunUntil(() => Object.FindObjectOfType<AlertPrompt>()?.promptText.Text == "Packs imported successfully!"));
+                Assert.Equal(new[] { "Bog", "Dune", "Vale" }, Tiles(run, "Community Packs").Select(t => t.MyPack.Name));
+            }
+        }
+
         /// <summary>A zip of Ann's pack of the name, its meta (with an image) at the top, as the Launcher imports it.</summary>
         static string PackZip(LauncherRun run, string name)
         {
@@ -98,19 +113,25 @@ namespace Tests.Arken.Library
         /// </summary>
         static void LeavePacks(string folder)
         {
+            LeavePack(folder, "Forest", "Ann");
+            LeavePack(folder, "Castle", "Quavobex");
             string packs = Path.Combine(folder, "QuavobexData", "Packs");
-            foreach (var pack in new[] { new ArkenPackMeta("Forest", "Ann"), new ArkenPackMeta("Castle", "Quavobex") })
-            {
-                DrasavoImage image = new DrasavoImage();
-                image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
-                pack.SetImage(image);
-                pack.SetOfficial(pack.Creator == "Quavobex");
-                Directory.CreateDirectory(Path.Combine(packs, pack.Creator + pack.Name, "Tiles"));
-                using (FileStream f = File.Create(Path.Combine(packs, pack.Creator + pack.Name, pack.Name + ".rwmeta")))
-                    new BinaryFormatter().Serialize(f, pack);
-            }
             Directory.CreateDirectory(Path.Combine(packs, "BobBroken"));
             File.WriteAllText(Path.Combine(packs, "BobBroken", "Broken.rwmeta"), "not a pack");
+        }
+
+        /// <summary>A pack of that creator a former run left under Packs/ (with its Tiles folder); Quavobex's is official.</summary>
+        static void LeavePack(string folder, string name, string creator)
+        {
+            var pack = new ArkenPackMeta(name, creator);
+            DrasavoImage image = new DrasavoImage();
+            image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
+            pack.SetImage(image);
+            pack.SetOfficial(creator == "Quavobex");
+            string dir = Path.Combine(folder, "QuavobexData", "Packs", creator + name);
+            Directory.CreateDirectory(Path.Combine(dir, "Tiles"));
+            using (FileStream f = File.Create(Path.Combine(dir, name + ".rwmeta")))
+                new BinaryFormatter().Serialize(f, pack);
         }
 
         static void Click(GameObject target)
