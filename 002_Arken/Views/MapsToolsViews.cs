@@ -129,6 +129,9 @@ public static class MapsToolsViews
 
         // An object's drop shadow: its sprite drawn black in the shadow material.
         Resources.Register("Materials/ObjectDropShadow", () => new Material((Shader)null) { name = "ObjectDropShadow" });
+        // A single-image, text or link object's material, and the one that ignores the time of day.
+        Resources.Register("Materials/SingleTile", () => new Material((Shader)null) { name = "SingleTile" });
+        Resources.Register("Materials/SingleTileNoLight", () => new Material((Shader)null) { name = "SingleTileNoLight" });
         Resources.Register("Prefabs/Map/MapBaseDropShadow", () =>
         {
             GameObject g = Plain("MapBaseDropShadow", typeof(SpriteRenderer), typeof(MapDropShadowUpgrade));

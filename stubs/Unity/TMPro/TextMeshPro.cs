@@ -10,6 +10,8 @@ namespace TMPro
     [UnityEngine.RequireComponent(typeof(UnityEngine.MeshRenderer))]
     public class TextMeshPro : TMP_Text
     {
+        /// <summary>The material is its MeshRenderer's.</summary>
+        public override UnityEngine.Material material { get { return GetComponent<UnityEngine.MeshRenderer>().material; } set { GetComponent<UnityEngine.MeshRenderer>().material = value; } }
     }
 
     /// <summary>Plain: a named font; glyphs are not read.</summary>

@@ -510,13 +510,18 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(3, Object.FindObjectsOfType<MapObjectUpgrade>().Length);
         }
 
-        /// <summary>maps-model-14: the text typed in the Text tab, placed with a click, becomes a text object on the map holding that text.</summary>
+        /// <summary>maps-model-14: the text typed in the Text tab, placed with a click, becomes a text object on the map holding that text, with no exception logged.</summary>
         [Fact]
         public void TextIsPlacedWhereClicked()
         {
             NewBlankMap();
             OpenTab(Menu.t2MapBuildingText).Find("Text").GetComponent<DrasavoInputField>().text = "Here be dragons";
-            ClickMapAt(300f, 200f);
+            string errors = "";
+            Application.LogCallback logged = (c, st, t) => { if (t == LogType.Exception) errors += c + "\n" + st; };
+            Application.logMessageReceived += logged;
+            try { ClickMapAt(300f, 200f); EngineHost.RunFrames(10); }
+            finally { Application.logMessageReceived -= logged; }
+            Assert.Equal("", errors);
 
             var text = Assert.IsType<DrasavoTilePresetText>(Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo);
             Assert.Equal("Here be dragons", text.Text);
