@@ -350,7 +350,7 @@ public static class MapsToolsViews
         player.playerBox = PlayerBox(canvas).gameObject;
         foreach (DrasavoDropContentBox box in new[] { player.mapOverlayDropBox, player.globalOverlayDropBox })
         {
-            box.allowedContent = new System.Collections.Generic.List<string>();
+            box.allowedContent = new System.Collections.Generic.List<string> { "visual media" };
             box.dropBoxImg = box.gameObject.AddComponent<DrasavoUIImage>();
             box.myText = CoreViews.Text(box.gameObject);
         }

@@ -210,6 +210,8 @@ public class ArkenMapUpgrade
 
         _fogEnabled = oldMap._fogEnabled;
         _fogPersists = oldMap._fogPersists;
+        _fogMode = oldMap._fogMode;
+        _fogColour = oldMap._fogColour;
 
         _embeddedLinks = oldMap.EmbeddedLinks;
 
@@ -235,6 +237,8 @@ public class ArkenMapUpgrade
         _playerMapFollowUID = oldMap._playerMapFollowUID;
         _playerMapFollowObject = oldMap._playerMapFollowObject;
         _mapBackgroundTexture = oldMap._mapBackgroundTexture;
+        _playerSplashScreen = oldMap._playerSplashScreen;
+        _startPointSetManually = oldMap._startPointSetManually;
     }
 
     /// <summary>

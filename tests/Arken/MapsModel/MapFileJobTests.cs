@@ -70,6 +70,34 @@ namespace Tests.Arken.MapsModel
             Assert.Empty(MapManagerUpgrade.instance.missingContent.MissingPresets);
         }
 
+        /// <summary>maps-tools-45/4/16: a splash image dropped on the Player Screen page's map box, the dynamic fog mode and a start point set by hand on the start's New Map are the map's after Save with a name, after opening the saved file, and after a later save (the unload's, with the view moved) and reopening.</summary>
+        [Fact]
+        public void SplashFogModeAndStartPointOutlastTheFirstNamedSave()
+        {
+            PlayerMapPanel player = MapsTools.MapsToolsSceneTests.SplashBoxAndContent();
+            MapsTools.MapsToolsSceneTests.DropFromLibrary<ArkenTileMeta>("Media/Cartographer", player.mapOverlayDropBox);
+            MapsTools.Scene.Click(MapsTools.Scene.Open<FogOfWarPanel>("Menu - Live Play - Fog Of War").dynamicFogReveal);
+            MapsTools.Scene.Click(MapsTools.Scene.Open<BookmarkPanel>("Menu - Map Tools - Bookmarks").transform.parent, "SetStartPoint");
+            ClickMapAt(300f, 500f);
+            Vector2 start = MapManagerUpgrade.CurrentMap.StartPoint;
+            System.Action kept = () =>
+            {
+                Assert.Equal("Crypt", MapManagerUpgrade.CurrentMap.Name);
+                Assert.EndsWith("Stone.rwmeta", MapManagerUpgrade.CurrentMap.PlayerSplashScreen);
+                Assert.Equal(FogOfWarOptions.FogMode.Vision, FogOfWarOptions.fogMode);
+                Assert.Equal(start, MapManagerUpgrade.CurrentMap.StartPoint);
+            };
+
+            SaveAs("Crypt");
+            kept();
+            OpenInMapBrowser("New Map");
+            OpenInMapBrowser("Crypt");
+            kept();
+            InputManager.ExternalHotkeyPress("Map Scroll Up");
+            Reopen("Crypt");
+            kept();
+        }
+
         /// <summary>maps-model-28: the Map Info tab's tile list writes the map's distinct pack tiles, one row each, to &lt;export&gt;/&lt;map&gt;-AllTiles.csv.</summary>
         [Fact]
         public void TileListHasOneRowPerDistinctPackTile()

@@ -984,9 +984,11 @@ namespace Tests.Arken.MapsTools
             Assert.Equal("", errors);
         }
 
-        /// <summary>maps-tools-45: an image dragged from the content library onto the Player Screen page's map splash box becomes the map's splash image.</summary>
-        [Fact]
-        public void ImageDroppedOnTheSplashBoxIsSet()
+        /// <summary>
+        /// An image (Stone, in the media folder) and a sound (Water, in the SFX folder) in the
+        /// library; the Player Screen page open, its map splash box where the pointer goes.
+        /// </summary>
+        internal static PlayerMapPanel SplashBoxAndContent()
         {
             string media = FilePathLocation.ReturnCartographerMediaPath("", "");
             var tile = new DrasavoTileUpgrade("Stone", "", "", DrasavoTileUpgrade.TileCategory.Image);
@@ -995,18 +997,40 @@ namespace Tests.Arken.MapsTools
             tile.SetObjectContent(image);
             FilesManager.SaveFile(tile, media + "Stone.rwfile");
             FilesManager.SaveFile(new ArkenTileMeta(tile), media + "Stone.rwmeta");
+            DrasavoAudio water = new DrasavoAudio("Water", "", "", false);
+            water.AddTrack("Water 1", "Water 1.wav", new byte[44]);
+            string sfx = FilePathLocation.ReturnNewSFXPath("", "") + "Water";
+            FilesManager.SaveFile(water, sfx + ".rwfile");
+            FilesManager.SaveFile(new ArkenAudioMeta(water), sfx + ".rwmeta");
             PlayerMapPanel panel = Scene.Open<PlayerMapPanel>("Menu - Live Play - Player Screen");
             panel.mapOverlayDropBox.transform.position = new Vector3(3000, 3000, 0);
-            ContentLinkManager.ProcessLink("FOLDER|Media/Cartographer||");
+            return panel;
+        }
+
+        /// <summary>Drags the item of the given type from the content library, opened on the folder by a folder link, onto the box.</summary>
+        internal static void DropFromLibrary<T>(string folder, Component box)
+        {
+            ContentLinkManager.ProcessLink("FOLDER|" + folder + "||");
             ContentLibraryFileBrowser browser = Object.FindObjectOfType<ContentLibraryFileBrowser>();
             DrasavoBaseMetaViewer viewer = null;
             for (int i = 0; i < 200 && viewer == null; i++)
             {
                 EngineHost.RunFrame();
-                viewer = browser.contentHolder.GetComponentInChildren<DrasavoBaseMetaViewer>();
+                viewer = browser.contentHolder.GetComponentsInChildren<DrasavoBaseMetaViewer>().FirstOrDefault(v => v.Content.Content is T);
             }
+            Tests.Arken.Library.LibraryWindowTests.Drag(viewer.gameObject, box.gameObject);
+        }
 
-            Tests.Arken.Library.LibraryWindowTests.Drag(viewer.gameObject, panel.mapOverlayDropBox.gameObject);
+        /// <summary>maps-tools-45: on the Player Screen page's map splash box, a sound dragged from the content library is refused and an image becomes the map's splash image.</summary>
+        [Fact]
+        public void ImageDroppedOnTheSplashBoxIsSet()
+        {
+            PlayerMapPanel panel = SplashBoxAndContent();
+            DropFromLibrary<ArkenAudioMeta>("Audio/SFX", panel.mapOverlayDropBox);
+            Assert.Null(MapManagerUpgrade.CurrentMap.PlayerSplashScreen);
+
+            EngineHost.RunFrames(30); // half a second: the next press is no double click
+            DropFromLibrary<ArkenTileMeta>("Media/Cartographer", panel.mapOverlayDropBox);
             Assert.EndsWith("Stone.rwmeta", MapManagerUpgrade.CurrentMap.PlayerSplashScreen);
         }
 
