@@ -181,7 +181,7 @@ public static class AudioViews
         ReverbWindowUI w = g.AddComponent<ReverbWindowUI>();
         DrasavoSlider Slider(string name, float min, float max, UnityEngine.Events.UnityAction<float> set)
         {
-            DrasavoSlider slider = Child<DrasavoSlider>(g, name);
+            DrasavoSlider slider = CoreViews.Slider(name, g.transform);
             slider.minValue = min;
             slider.maxValue = max;
             slider.onValueChanged.AddListener(set);

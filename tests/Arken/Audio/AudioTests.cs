@@ -761,23 +761,34 @@ namespace Tests.Arken.Audio
             Choose("Add effect", "Reverb", "Default");
 
             AmbienceOptionButton reverb = Array.Find(At(audio, "ActiveAmbiences/Holder").GetComponentsInChildren<AmbienceOptionButton>(), o => o.optionText.Text == "Reverb");
+            // Opening the window, moving a slider and closing it log no exception (the frame loop logs them).
+            string errors = "";
+            Application.LogCallback logged = (c, st, t) => { if (t == LogType.Exception) errors += c + "\n" + st; };
+            Application.logMessageReceived += logged;
             Click(reverb.editButton);
             ReverbWindowUI window = WindowManager.WindowObjectForName("Reverb Settings", "reverb settings").GetComponent<ReverbWindowUI>();
             Click(window.transform.Find("NewPreset").gameObject);
             Answer("Hall");
             Click(window.fileHolder.GetComponentInChildren<ReverbCustomPresetButton>().gameObject);
-            Slide(window.dryLevelSlider, -500);
-            UnityEngine.Object.Destroy(window.gameObject);
-            EngineHost.RunFrame();
+            // The dry level's bar pressed at its left end and dragged to its middle: -10000 to -5000.
+            Rect bar = ((RectTransform)window.dryLevelSlider.transform).rect;
+            PointerEventData pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = window.dryLevelSlider.transform.TransformPoint(new Vector2(bar.xMin, 0)) };
+            ExecuteEvents.Execute(window.dryLevelSlider.gameObject, pointer, ExecuteEvents.pointerDownHandler);
+            pointer.position = window.dryLevelSlider.transform.TransformPoint(Vector2.zero);
+            ExecuteEvents.Execute(window.dryLevelSlider.gameObject, pointer, ExecuteEvents.dragHandler);
+            ExecuteEvents.Execute(window.dryLevelSlider.gameObject, pointer, PointerUp);
+            Click(window.transform.Find("Header/Close").gameObject);
+            Application.logMessageReceived -= logged;
+            Assert.True(errors == "", errors);
 
             DrasavoReverbPreset saved = Assert.Single((System.Collections.Generic.List<DrasavoReverbPreset>)FilesManager.LoadFile(FilePathLocation.ReturnPackPath() + "Audio/ReverbPresets.rwreverb"));
-            Assert.Equal(("Hall", -500f), (saved.Name, saved._dryLevel));
+            Assert.Equal(("Hall", -5000f), (saved.Name, saved._dryLevel));
             DrasavoReverbPreset kept = ((AmbiencePreset)FilesManager.LoadFile(path)).AllTracks[0].As<AmbienceTrack>().Reverb;
-            Assert.Equal(("Hall", -500f), (kept.Name, kept._dryLevel));
+            Assert.Equal(("Hall", -5000f), (kept.Name, kept._dryLevel));
             Click(At(audio, "ActiveAmbiences/ClearAll"));
             AddToPlayer(audio, "Cave");
             RunUntil(() => PlayingSources().Length > 0);
-            Assert.Equal(-500f, Assert.Single(PlayingSources()).GetComponent<AudioReverbFilter>().dryLevel);
+            Assert.Equal(-5000f, Assert.Single(PlayingSources()).GetComponent<AudioReverbFilter>().dryLevel);
         }
 
         /// <summary>
