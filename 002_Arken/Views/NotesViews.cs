@@ -460,6 +460,7 @@ public static class NotesViews
         // The scrollbar's handle, whose first child shows while hovered.
         tokens.scrollbar.handleRect = Child(tokens.scrollbar.gameObject, "Handle").AddComponent<Image>().rectTransform;
         Child(tokens.scrollbar.handleRect.gameObject, "Hover").AddComponent<Image>();
+        tokens.scrollbar.size = 1f; // the list fits in its view until it grows past it
     }
 
     /// <summary>The Content tab's index panel: the rebuild button and the start-up option.</summary>

@@ -559,7 +559,7 @@ namespace Tests.Arken.Notes
             Assert.True(Object.FindObjectOfType<TokenPanel>().isActiveAndEnabled);
         }
 
-        // notes-29: typed into the palette's search one key a frame, the token is listed once.
+        // notes-29: with the palette's bar dragged to its end, typed into its search one key a frame, the token is listed once.
         [Fact]
         public void TheTokenSearchTypedKeyByKeyListsEachTokenOnce()
         {
@@ -571,6 +571,7 @@ namespace Tests.Arken.Notes
             InputManager.ExternalHotkeyPress("Menu - Live Play - Tokens");
             EngineHost.RunFrames(10);
             TokenPanel palette = Object.FindObjectOfType<TokenPanel>();
+            ExecuteEvents.Execute(palette.scrollbar.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = (Vector2)palette.scrollbar.transform.position + new Vector2(50, 0) }, ExecuteEvents.dragHandler);
 
             foreach (string typed in new[] { "a", "ar", "arc" })
             {
