@@ -446,8 +446,10 @@ namespace Tests.Arken.Launcher
             {
                 ConfigFileManager.SetConfigVariable("AutoInstallToolkit", false);
                 var thrown = new System.Collections.Generic.List<string>();
-                Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) thrown.Add(message); };
+                Application.LogCallback onLog = (message, stack, type) => { if (type == LogType.Exception) thrown.Add(message); };
+                Application.logMessageReceived += onLog;
                 ExecuteEvents.Execute(run.Find("Quit"), new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+                Application.logMessageReceived -= onLog;
                 Assert.Empty(thrown);
                 run.Click("Quit");
                 EngineHost.RunFrame();

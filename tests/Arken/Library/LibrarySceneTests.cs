@@ -220,13 +220,7 @@ namespace Tests.Arken.Library
         public void AnImageShownToPlayersOpensOnThePlayerScreenAndClosesFromTheList()
         {
             DisplayManager.ActivateDisplay(1, "PlayerScreen");
-            string media = FilePathLocation.ReturnCartographerMediaPath("", "");
-            DrasavoTileUpgrade tile = new DrasavoTileUpgrade("Stone", "", "", DrasavoTileUpgrade.TileCategory.Image);
-            DrasavoImage image = new DrasavoImage();
-            image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
-            tile.SetObjectContent(image);
-            FilesManager.SaveFile(tile, media + "Stone.rwfile");
-            FilesManager.SaveFile(new ArkenTileMeta(tile), media + "Stone.rwmeta");
+            StoneInMedia();
 
             ContentLinkManager.ProcessLink("FOLDER|Media/Cartographer||");
             ContentLibraryFileBrowser browser = WindowManager.WindowObjectForName("Content Library", "content library").GetComponent<ContentLibraryFileBrowser>();
@@ -246,6 +240,18 @@ namespace Tests.Arken.Library
             EngineHost.RunFrame();
             Assert.True(shown == null);
             Assert.False(WindowManager.WindowOpened("Shown Content", "shown content"));
+        }
+
+        /// <summary>A 4x2 image, Stone, in the library's media folder.</summary>
+        internal static void StoneInMedia()
+        {
+            string media = FilePathLocation.ReturnCartographerMediaPath("", "");
+            DrasavoTileUpgrade tile = new DrasavoTileUpgrade("Stone", "", "", DrasavoTileUpgrade.TileCategory.Image);
+            DrasavoImage image = new DrasavoImage();
+            image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
+            tile.SetObjectContent(image);
+            FilesManager.SaveFile(tile, media + "Stone.rwfile");
+            FilesManager.SaveFile(new ArkenTileMeta(tile), media + "Stone.rwmeta");
         }
     }
 }

@@ -990,13 +990,7 @@ namespace Tests.Arken.MapsTools
         /// </summary>
         internal static PlayerMapPanel SplashBoxAndContent()
         {
-            string media = FilePathLocation.ReturnCartographerMediaPath("", "");
-            var tile = new DrasavoTileUpgrade("Stone", "", "", DrasavoTileUpgrade.TileCategory.Image);
-            var image = new DrasavoImage();
-            image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
-            tile.SetObjectContent(image);
-            FilesManager.SaveFile(tile, media + "Stone.rwfile");
-            FilesManager.SaveFile(new ArkenTileMeta(tile), media + "Stone.rwmeta");
+            Tests.Arken.Library.LibrarySceneTests.StoneInMedia();
             DrasavoAudio water = new DrasavoAudio("Water", "", "", false);
             water.AddTrack("Water 1", "Water 1.wav", new byte[44]);
             string sfx = FilePathLocation.ReturnNewSFXPath("", "") + "Water";
