@@ -995,6 +995,11 @@ public class Launcher : MonoBehaviour
                     OnPackImportComplete(meta);
                 }
             }
+            if (Directory.Exists(temporaryDir))
+            {
+                OnLoadbarUpdate(0, "Pack was not packaged correctly!");
+                UnityThreadHelper.Dispatcher.Dispatch(() => { if (packQueue.Count > 0) StartImportPackThread(); else m_importPackThread = null; });
+            }
         }
     }
 

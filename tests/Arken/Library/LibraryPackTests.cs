@@ -76,6 +76,30 @@ namespace Tests.Arken.Library
             }
         }
 
+        // library-23: a zip with files at its top but no pack meta ends its import, so a pack picked next is imported
+        [Fact]
+        public void APackPickedAfterAZipHoldingNoPackIsImportedAndListed()
+        {
+            using (var run = new LauncherRun(online: false))
+            {
+                string art = Path.Combine(run.Folder, "Art.zip");
+                using (ZipOutputStream zip = new ZipOutputStream(File.Create(art)))
+                    foreach (string name in new[] { "a.png", "b.png", "readme.txt" })
+                    {
+                        zip.PutNextEntry(new ZipEntry(name));
+                        zip.Write(new byte[] { 1 }, 0, 1);
+                    }
+                FileBrowser.QueueResult(art);
+                Click(GameObject.Find("ImportCustomPack"));
+                Assert.True(run.RunUntil(() => Object.FindObjectOfType<LoadBarPrompt>()?.statusText.Text.StartsWith("Pack was not packaged correctly!") == true));
+
+                FileBrowser.QueueResult(PackZip(run, "Vale"));
+                Click(GameObject.Find("ImportCustomPack"));
+                Assert.True(run.RunUntil(() => Object.FindObjectOfType<AlertPrompt>()?.promptText.Text == "Packs imported successfully!"));
+                Assert.Equal(new[] { "Vale" }, Tiles(run, "Community Packs").Select(t => t.MyPack.Name));
+            }
+        }
+
         // library-23 after a restart: a pack imported beside two an earlier run left under Packs/ leaves all three listed
         [Fact]
         public void APackImportedAfterARestartLeavesThePacksOnDiskListed()
