@@ -108,6 +108,15 @@ public static class LauncherViews
             g.GetComponent<ScreenSelectionButton>().btn.onClick.AddListener(g.GetComponent<ScreenSelectionButton>().Selected);
             return g;
         });
+        // The chooser's stream entry: a screen button whose label names the stream (DisplayManager's "Local Streaming").
+        Resources.Register("Prefabs/UI/Settings/StreamSelectionButton", () =>
+        {
+            GameObject g = Filled<ScreenSelectionButton>("StreamSelectionButton");
+            ScreenSelectionButton entry = g.GetComponent<ScreenSelectionButton>();
+            entry.btn.onClick.AddListener(entry.Selected);
+            entry.screenNumber.Text = "Local Streaming";
+            return g;
+        });
         // The chooser: the screens, the two modes, then the player screen or extension properties.
         Resources.Register("Prefabs/UI/Windows/Add New Screen", () =>
         {
@@ -148,7 +157,7 @@ public static class LauncherViews
     {
         GameObjectReference references = GameObjectReference.instance;
         references.availableScreenBtn = Resources.Load<GameObject>("Prefabs/UI/Settings/ScreenSelectionButton");
-        references.availableStreamBtn = references.availableScreenBtn;
+        references.availableStreamBtn = Resources.Load<GameObject>("Prefabs/UI/Settings/StreamSelectionButton");
         if (references.t3Divider == null)
             references.t3Divider = Resources.Load<GameObject>("Prefabs/UI/T3Divider");
         GameObject.Find("PromptManager").GetComponent<PromptManager>().hotkeyPromptObj = Resources.Load<GameObject>("Prefabs/UI/Prompts/HotkeyPrompt");

@@ -75,6 +75,13 @@ namespace TMPro
             if (sendCallback) onValueChanged.Invoke(m_Value);
         }
 
+        /// <summary>Shows the chosen option from the start, though value was never changed.</summary>
+        protected override void Start()
+        {
+            base.Start();
+            RefreshShownValue();
+        }
+
         /// <summary>The caption shows the chosen option's text (empty without options).</summary>
         public void RefreshShownValue()
         {

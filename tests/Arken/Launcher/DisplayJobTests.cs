@@ -160,6 +160,24 @@ namespace Tests.Arken.Launcher
             Assert.Equal("Inches", units.captionText.text);
         }
 
+        [Fact] // issue 57: the chooser opened shows the stored unit in its units caption before any pick
+        public void ChooserUnitsShowTheStoredUnitBeforeAPick()
+        {
+            Click(Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn);
+            EngineHost.RunFrame();
+            var chooser = Object.FindObjectOfType<AddNewScreenPanel>();
+            Assert.Equal("Centimetres", Field<TMP_Dropdown>(chooser.secondScreenPanel, "unitTypeDropdown").captionText.text);
+        }
+
+        [Fact] // issue 57: the chooser's stream entry is labelled with the stream's name
+        public void ChooserStreamEntryNamesTheStream()
+        {
+            Click(Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn);
+            EngineHost.RunFrame();
+            var chooser = Object.FindObjectOfType<AddNewScreenPanel>();
+            Assert.Equal("Local Streaming", chooser.screenHolder.GetComponentsInChildren<ScreenSelectionButton>().Last().screenNumber.Text);
+        }
+
         [Fact] // launcher-41: choosing local streaming starts the bundled web server and the signaling, shows this machine's address and sizes the stream
         public void LocalStreamingStartsTheWebServer()
         {
