@@ -20,15 +20,16 @@ public static class CoreViews
         Resources.Register("Prefabs/UI/PopupCanvas", () => Canvas("PopupCanvas"));
         Resources.Register("Prefabs/UI/PopunderCanvas", () => Canvas("PopunderCanvas"));
         // One display's canvas set: the display's UI canvas (raycaster), its popup and popunder
-        // layers, the cover that hides the UI, the camera and the display's name.
+        // layers, the cover that hides the UI (shown by Toggle UI), the camera and the display's name.
         Resources.Register("Prefabs/UI/ExtendedCanvas", () =>
         {
-            var g = Node("ExtendedCanvas", null, typeof(ExtendedCanvas));
+            var g = Node("ExtendedCanvas", null, typeof(ExtendedCanvas), typeof(HideCartographerUI));
             var e = g.GetComponent<ExtendedCanvas>();
             e.extendedCanvas = Node("Canvas", g.transform, typeof(Canvas), typeof(FixedCanvasScaler), typeof(GraphicRaycaster));
             e.popupCanvas = Node("PopupCanvas", g.transform, typeof(Canvas), typeof(FixedCanvasScaler));
             e.popunderCanvas = Node("PopunderCanvas", g.transform, typeof(Canvas), typeof(FixedCanvasScaler));
             e.hideUIImage = Node("HideUI", g.transform, typeof(Canvas), typeof(Image));
+            e.hideUIImage.SetActive(false);
             e.extendedCam = new GameObject("Camera").AddComponent<Camera>();
             e.extendedCam.transform.SetParent(g.transform, false);
             e.displayName = Node("DisplayName", e.extendedCanvas.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();

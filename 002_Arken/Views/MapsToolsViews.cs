@@ -235,6 +235,7 @@ public static class MapsToolsViews
         WidgetManager widgets = WidgetStrip(canvas);
         SidePanels(menu, widgets, canvas);
         Widgets(widgets);
+        MapToolsTabsAndToggles(menu, canvas);
     }
 
     /// <summary>
@@ -555,6 +556,54 @@ public static class MapsToolsViews
         CoreViews.TextButton("FindDPS", painter.transform).onClick.AddListener(painter.FindDPSDirectory);
         CoreViews.TextButton("UnlinkDPS", painter.transform).onClick.AddListener(painter.UnlinkDPS);
         Show(painter);
+    }
+
+    /// <summary>
+    /// The Map Background and Locked Content tabs' panels; the map's background layers (a renderer
+    /// each, following the map camera) with their blank textures; and on the main canvas the
+    /// Toggle UI switch, the player view box's button (its hotkeys show and hide the box) and the
+    /// fog warning label.
+    /// </summary>
+    static void MapToolsTabsAndToggles(CartographerTierMenuActivation menu, Transform canvas)
+    {
+        // The same texture names the New Map tab offers.
+        MapBackgroundSettingsPanel background = Panel<MapBackgroundSettingsPanel>(menu.t2MapToolsMapBackground.objs[0].transform);
+        Selector(background.mapBGColourSelector).onClick.AddListener(background.SelectBackgroundColour);
+        Options(background.mapBGTextureDropdown, "None", "Grass1").onValueChanged.AddListener(background.SetMapBackgroundTexture);
+        CoreViews.TextButton("SetAsDefault", background.transform).onClick.AddListener(background.SetMapBackgroundAsDefault);
+        Show(background);
+
+        Resources.Register("Materials/WorldSpaceMaterial", () => new Material((Shader)null) { name = "WorldSpaceMaterial" });
+        TextureReference textures = UnityEngine.Object.FindObjectOfType<TextureReference>();
+        foreach (FieldInfo f in typeof(TextureReference).GetFields())
+            if (f.Name.StartsWith("mapBG"))
+                f.SetValue(textures, new Texture2D(1, 1) { name = f.Name });
+        MapBackgroundTexture layers = Plain("MapBackgroundTexture", typeof(MapBackgroundTexture)).GetComponent<MapBackgroundTexture>();
+        foreach (string layer in new[] { "backLayer", "midLayer", "midLayer2", "frontLayer" })
+        {
+            GameObject g = Plain(layer, typeof(SpriteRenderer));
+            g.transform.SetParent(layers.transform, false);
+            typeof(MapBackgroundTexture).GetField(layer).SetValue(layers, g.transform);
+        }
+
+        LockedPanel locked = Panel<LockedPanel>(menu.t2MapToolsLockedContent.objs[0].transform);
+        locked.everythingToggle.onValueChanged.AddListener(locked.EverythingToggled);
+        CoreViews.TextButton("Lock", locked.transform).onClick.AddListener(locked.ProcessLock);
+        CoreViews.TextButton("Unlock", locked.transform).onClick.AddListener(locked.ProcessUnlock);
+        Show(locked);
+
+        canvas.gameObject.AddComponent<HideCartographerUI>();
+        GameObject view = CoreViews.Node("ToggleDMView", canvas);
+        view.SetActive(false);
+        view.AddComponent<Image>();
+        view.AddComponent<DrasavoImageButton>().targetGraphic = view.GetComponent<Image>();
+        view.AddComponent<TooltipTextObject>();
+        ToggleDMViewButton toggle = view.AddComponent<ToggleDMViewButton>();
+        toggle.playerViewUI = canvas.GetComponentInChildren<PlayerMapBoxUI>(true).gameObject;
+        view.GetComponent<DrasavoImageButton>().onClick.AddListener(toggle.ToggleView);
+        view.SetActive(true);
+        // Shown while fog is on and the fog page's warning text checkbox is ticked.
+        CoreViews.Node("FogOfWarWarningText", canvas, typeof(DrasavoText), typeof(FogOfWarWarningText)).GetComponent<DrasavoText>().Text = "Fog of war is on";
     }
 
     /// <summary>

@@ -66,7 +66,7 @@ namespace Tests.Arken.Launcher
         }
 
         /// <summary>The player screen widget's chooser makes the second screen the player screen, 40 x 22.5 in the units given (0 centimetres, 1 inches), a square 1.</summary>
-        static void ActivatePlayerScreen(int units)
+        internal static void ActivatePlayerScreen(int units)
         {
             Click(Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn);
             EngineHost.RunFrame();

@@ -121,7 +121,7 @@ namespace Tests.Arken.MapsTools
         }
 
         /// <summary>The light tool as its panel arms it (radius 4 typed, flickering, not blinking), clicked at 60%/40% of the screen.</summary>
-        static MapObjectUpgrade PlaceLight(out Vector2 clicked)
+        internal static MapObjectUpgrade PlaceLight(out Vector2 clicked)
         {
             LightPlacementPanel panel = Scene.Open<LightPlacementPanel>("Menu - Builder - Light");
             Scene.Type(panel.lightRadiusInput, "4");

@@ -117,11 +117,11 @@ namespace UnityEngine
         public Material sharedMaterial { get { return shared.Length > 0 ? shared[0] : null; } set { sharedMaterials = new[] { value }; } }
         public Material[] sharedMaterials { get { return (Material[])shared.Clone(); } set { shared = (Material[])(value ?? new Material[0]).Clone(); instanced = new bool[shared.Length]; } }
 
-        /// <summary>This renderer's own copy of its first material, made on first use and named "&lt;name&gt; (Instance)".</summary>
+        /// <summary>This renderer's own copy of its first material (one assigned here too), made on first use and named "&lt;name&gt; (Instance)".</summary>
         public Material material
         {
             get { return shared.Length > 0 ? Own(0) : null; }
-            set { sharedMaterial = value; if (value != null) instanced[0] = true; }
+            set { sharedMaterial = value; }
         }
         Material Own(int i)
         {
