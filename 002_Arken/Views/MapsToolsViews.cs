@@ -267,6 +267,42 @@ public static class MapsToolsViews
     /// <summary>The widget names WidgetManager keeps each widget's state under.</summary>
     static readonly string[] WidgetNames = { "Map functions", "Edit", "Zoom", "Import", "Export", "Time of day", "Map level", "Bookmarks", "Player screen", "Grid", "Fog of war", "Dice", "Projection", "Ping", "Overlays", "Measurement", "Touch", "Lights", "Barriers", "Widget settings" };
 
+    /// <summary>
+    /// The Customize tabs Colour, Blocking, Line and Tile: each panel listens to its own sliders,
+    /// checkboxes and fields; a slider press sets an undo point, the colour selectors and buttons
+    /// call the handlers their names give.
+    /// </summary>
+    static void CustomizeColourBlockingLineTile(CartographerTierMenuActivation menu)
+    {
+        ImageManipulationPanel colour = Panel<ImageManipulationPanel>(menu.t2CustomizeColour.objs[0].transform);
+        foreach (DrasavoSlider slider in new[] { colour.hueSlider, colour.satSlider, colour.briSlider, colour.opaSlider, colour.chromaToleranceSlider, colour.chromaReplacementAlphaSlider })
+            Trigger(slider.gameObject, EventTriggerType.PointerDown, colour.SetUndoPoint);
+        Selector(colour.tintSelection).onClick.AddListener(colour.SetTint);
+        Selector(colour.chromaColourSelection).onClick.AddListener(colour.SetChromakeyColour);
+        Selector(colour.chromaColourReplacementSelection).onClick.AddListener(colour.SetChromakeyReplacementColour);
+        CoreViews.TextButton("ResetValues", colour.transform).onClick.AddListener(colour.ResetValues);
+        Show(colour);
+
+        BlockingPanel blocking = Panel<BlockingPanel>(menu.t2CustomizeBlocking.objs[0].transform);
+        Options(blocking.colliderModeDropdown, "Standard", "Alpha friendly", "Tangible");
+        Show(blocking);
+
+        LinePanel line = Panel<LinePanel>(menu.t2CustomizeLine.objs[0].transform);
+        foreach (DrasavoSlider slider in new[] { line.lineWidth, line.startTaper, line.endTaper, line.lineScroll, line.lineFadeStartPoint })
+            Trigger(slider.gameObject, EventTriggerType.PointerDown, line.SetUndoPoint);
+        CoreViews.TextButton("FlipLinePoints", line.transform).onClick.AddListener(line.FlipLinePoints);
+        CoreViews.TextButton("FlipX", line.transform).onClick.AddListener(line.FlipX);
+        CoreViews.TextButton("FlipY", line.transform).onClick.AddListener(line.FlipY);
+        Show(line);
+
+        TilePanel tile = Panel<TilePanel>(menu.t2CustomizeTile.objs[0].transform);
+        tile.tileRotationSlider.maxValue = 360f;
+        foreach (DrasavoSlider slider in new[] { tile.tileScaleSlider, tile.tileRotationSlider, tile.tileOffsetXSlider, tile.tileOffsetYSlider, tile.tileNoiseScaleSlider, tile.tileNoiseAdditionSlider })
+            Trigger(slider.gameObject, EventTriggerType.PointerDown, tile.SetUndoPoint);
+        CoreViews.TextButton("RandomiseTileNoise", tile.transform).onClick.AddListener(tile.RandomiseTileNoise);
+        Show(tile);
+    }
+
     /// <summary>The map tools' panels under the side menu's tabs (each tab's panel is objs[0]).</summary>
     static void SidePanels(CartographerTierMenuActivation menu, WidgetManager widgets, Transform canvas)
     {
@@ -497,6 +533,7 @@ public static class MapsToolsViews
         drop.distanceField.maxValue = 10f;
         drop.directionField.maxValue = 7f;
         Show(drop);
+        CustomizeColourBlockingLineTile(menu);
 
         // Settings: widgets, status overlays, lighting and fog quality, map options.
         Transform widgetTab = menu.t2SettingsWidget.objs[0].transform;

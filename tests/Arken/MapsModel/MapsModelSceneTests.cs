@@ -81,7 +81,7 @@ namespace Tests.Arken.MapsModel
         }
 
         /// <summary>A blank map with the pack object "Crate" picked in the content browser and placed with a click at (300, 200).</summary>
-        static MapObjectUpgrade PlacedCrate()
+        internal static MapObjectUpgrade PlacedCrate()
         {
             NewBlankMap();
             PackTile("Crate");
@@ -549,7 +549,7 @@ namespace Tests.Arken.MapsModel
         }
 
         /// <summary>A left-button drag along y = 200 from x = 200 to toX, held first for half a second.</summary>
-        static void DragAlong(float toX)
+        internal static void DragAlong(float toX)
         {
             Input.SetMousePosition(new Vector3(200f, 200f, 0f));
             EngineHost.RunFrame();
@@ -616,7 +616,7 @@ namespace Tests.Arken.MapsModel
         }
 
         /// <summary>On a new blank map, lays the "Rope" pack line straight from (200, 200) to the given screen point.</summary>
-        static void LayRope(Vector3 to)
+        internal static void LayRope(Vector3 to)
         {
             NewBlankMap();
             PackTile("Rope", MapOptions.ObjectPlacementType.Line);
