@@ -233,6 +233,18 @@ public static class MapsModelViews
 
         // Clicks on the map select, drag and cycle through the objects under the cursor.
         new GameObject("MapRaycast").AddComponent<MapRaycast>();
+        BoxSelect();
+    }
+
+    /// <summary>
+    /// The box a left drag in Select mode draws over the map and selects the objects under
+    /// (MapBoxSelect): an image on the map's canvas, shown only while a drag lasts.
+    /// </summary>
+    static void BoxSelect()
+    {
+        var box = CoreViews.Node("MapBoxSelect", GameObject.FindGameObjectWithTag("MapCanvas").transform, typeof(DrasavoUIImage));
+        box.GetComponent<DrasavoUIImage>().enabled = false;
+        box.AddComponent<MapBoxSelect>();
     }
 
     /// <summary>The "Menu - …" command each second-tier tab opens (CartographerTierMenuActivation.ProcessHotkey).</summary>
@@ -393,6 +405,7 @@ public static class MapsModelViews
         o.lineOverhangCheckbox = PlacementCheckbox("LineOverhang", options.transform, SetPlacementSliderValue.PlacementSliders.LineOverhang);
         o.alphaFriendlyCollidersCheckbox = PlacementCheckbox("AlphaFriendlyColliders", options.transform, SetPlacementSliderValue.PlacementSliders.ColliderMode);
         o.randomisePlacementCheckbox = PlacementCheckbox("Randomise", options.transform, SetPlacementSliderValue.PlacementSliders.Randomise);
+        o.randomisationOptions = RandomisationOptions(options.transform);
         o.animationPlayOnce = PlacementCheckbox("AnimationPlayOnce", options.transform, SetPlacementSliderValue.PlacementSliders.AnimPlayOnce);
         o.animationDestroyAfterOnePlay = PlacementCheckbox("AnimationDestroyAfterPlay", options.transform, SetPlacementSliderValue.PlacementSliders.AnimDestroyAfterPlay);
         o.animationGhostTileFrame = PlacementSlider("AnimationGhostFrame", options.transform, SetPlacementSliderValue.PlacementSliders.AnimationGhostFrame);
@@ -420,6 +433,27 @@ public static class MapsModelViews
         links.contentLinkType.onValueChanged.AddListener(links.ContentTypeSelected);
         Button("CustomNotePreset", o.noteGenericCustom.transform, links.GenericCustomSelected);
         options.SetActive(true);
+    }
+
+    /// <summary>
+    /// The ranges a randomised placement takes its rotation (degrees either way), scale and colour
+    /// from (RandomisationPanel, which keeps each slider's value).
+    /// </summary>
+    static GameObject RandomisationOptions(Transform parent)
+    {
+        var g = CoreViews.Node("Randomisation", parent);
+        g.SetActive(false);
+        var r = g.AddComponent<RandomisationPanel>();
+        r.rotationSlider = CoreViews.Slider("Rotation", g.transform);
+        r.rotationSlider.maxValue = 180f;
+        r.scaleMinSlider = CoreViews.Slider("ScaleMin", g.transform);
+        r.scaleMaxSlider = CoreViews.Slider("ScaleMax", g.transform);
+        r.scaleMaxSlider.maxValue = 2f;
+        r.hueSlider = CoreViews.Slider("Hue", g.transform);
+        r.satSlider = CoreViews.Slider("Saturation", g.transform);
+        r.briSlider = CoreViews.Slider("Brightness", g.transform);
+        g.SetActive(true);
+        return g;
     }
 
     static SetPlacementSliderValue PlacementValue(GameObject control, SetPlacementSliderValue.PlacementSliders value)

@@ -234,6 +234,7 @@ public static class MapsToolsViews
         CartographerTierMenuActivation menu = UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>();
         WidgetManager widgets = WidgetStrip(canvas);
         SidePanels(menu, widgets, canvas);
+        CustomizeTextLinkGroup(menu);
         Widgets(widgets);
     }
 
@@ -555,6 +556,30 @@ public static class MapsToolsViews
         CoreViews.TextButton("FindDPS", painter.transform).onClick.AddListener(painter.FindDPSDirectory);
         CoreViews.TextButton("UnlinkDPS", painter.transform).onClick.AddListener(painter.UnlinkDPS);
         Show(painter);
+    }
+
+    /// <summary>
+    /// The Customize pages of a selected text (its words, size, outline and style; its colour
+    /// swatches open the colour prompt), a content link (its two toggles and its activate button)
+    /// and a group (its preset button).
+    /// </summary>
+    static void CustomizeTextLinkGroup(CartographerTierMenuActivation menu)
+    {
+        TextCustomisePanel text = Panel<TextCustomisePanel>(menu.t2CustomizeText.objs[0].transform);
+        Selector(text.textColourSelector).onClick.AddListener(text.SetColour);
+        Selector(text.outlineColour).onClick.AddListener(text.SetOutlineColour);
+        Trigger(text.outlineWidth.gameObject, EventTriggerType.PointerDown, text.SetUndoPoint);
+        Show(text);
+
+        ContentLinkPanel link = Panel<ContentLinkPanel>(menu.t2CustomizeContentLink.objs[0].transform);
+        link.useDefaultTintToggle.onValueChanged.AddListener(link.SetUseDefaultTint);
+        link.visibleOnLowerLevelToggle.onValueChanged.AddListener(link.SetVisibleOnLowerLevels);
+        CoreViews.TextButton("ActivateContentLink", link.transform).onClick.AddListener(link.ActivateContentLink);
+        Show(link);
+
+        GroupPanel group = Panel<GroupPanel>(menu.t2CustomizeGroup.objs[0].transform);
+        CoreViews.TextButton("CreateGroupPreset", group.transform).onClick.AddListener(group.CreateGroupPreset);
+        Show(group);
     }
 
     /// <summary>

@@ -22,7 +22,7 @@ namespace Tests.Arken.MapsModel
         /// these static events again (as TileManager.Initialize does); one start's set is kept, as
         /// in a program run.
         /// </summary>
-        static void KeepOneOfEachHandler(params System.Type[] types)
+        internal static void KeepOneOfEachHandler(params System.Type[] types)
         {
             foreach (System.Type t in types)
                 foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
