@@ -1,6 +1,7 @@
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static Tests.Arken.MapsModel.MapsModelScene;
 
@@ -68,6 +69,113 @@ namespace Tests.Arken.MapsModel
             shown = Object.FindObjectOfType<MapObjectUpgrade>().GetComponentInChildren<TextMeshPro>();
             Assert.Equal("Here be dragons", shown.text);
             Assert.Equal(FontStyles.Bold, shown.fontStyle);
+        }
+
+        /// <summary>maps-model-25/library: a note token made from the map's right-click menu and selected, Customize - Content Link's "use default tint" unticked sets it off on the token, and the saved map reopens with it off.</summary>
+        [Fact]
+        public void ContentLinkPageTurnsOffTheDefaultTint()
+        {
+            NewBlankMap();
+            PlaceMapTile.instance.HardCancel();
+            InputManager.doubleRightClicked = false;
+            Input.SetMousePosition(new Vector3(300f, 200f, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(1, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(1, false);
+            EngineHost.RunFrame();
+            RightClickMenu2 menu = Object.FindObjectOfType<RightClickMenu2>();
+            UnityEngine.EventSystems.ExecuteEvents.Execute(MapsModelSceneTests.Row(menu, "Create note here").gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerEnterHandler);
+            EngineHost.RunFrame();
+            Click(MapsModelSceneTests.Row(Object.FindObjectsOfType<RightClickMenu2>().Single(m => m != menu), "Empty note").gameObject);
+            EngineHost.RunFrames(2);
+            Object.FindObjectOfType<TextEntryPrompt>().textInput.text = "Trapdoor";
+            PressKey(KeyCode.Return);
+            PressKey(KeyCode.Escape);
+            EngineHost.RunFrames(30);
+            ClickMapAt(300f, 200f);
+            MapObjectUpgrade token = Assert.Single(TileHolder.instance.SelectedTiles);
+            var link = (DrasavoTilePresetContentLink)token.MyTile.TileInfo;
+            ContentLinkPanel panel = OpenTab(Menu.t2CustomizeContentLink).GetComponentInChildren<ContentLinkPanel>();
+            Assert.True(panel.useDefaultTintToggle.isOn);
+            Assert.Equal("<b>Name:</b> Trapdoor", panel.contentNameText.Text);
+
+            Click(panel.useDefaultTintToggle.gameObject);
+            EngineHost.RunFrames(2);
+            Assert.False(link.UseDefaultTint);
+
+            SaveAs("Cellar");
+            Unload(save: false);
+            OpenInMapBrowser("Cellar");
+            Assert.False(Assert.IsType<DrasavoTilePresetContentLink>(Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo).UseDefaultTint);
+        }
+
+        /// <summary>core-25/maps-model-16: two objects grouped and selected, Customize - Group shows their group and its Create Group Preset button, named at the prompt, writes the group preset to the media folder.</summary>
+        [Fact]
+        public void GroupPageWritesTheGroupPreset()
+        {
+            Crates(300f, 400f);
+            InputManager.ExternalHotkeyPress("Select All");
+            InputManager.ExternalHotkeyPress("Group");
+            GroupPanel panel = OpenTab(Menu.t2CustomizeGroup).GetComponentInChildren<GroupPanel>();
+            Assert.Equal(SelectedContentManager.AllSelectedContent[0].GroupID.ToString(), panel.groupIDText.Text);
+
+            Click(panel.transform.Find("CreateGroupPreset").gameObject);
+            EngineHost.RunFrames(2);
+            Object.FindObjectOfType<TextEntryPrompt>().textInput.text = "Camp";
+            PressKey(KeyCode.Return);
+            EngineHost.RunFrames(5);
+            var preset = (ArkenTileMeta)FilesManager.LoadFile(FilePathLocation.ReturnCartographerMediaPath("", "") + "Camp.rwmeta");
+            Assert.Equal(DrasavoTileUpgrade.TileCategory.Group, preset.TileCategory);
+        }
+
+        /// <summary>maps-model-10: with a rotation range set on the Assets tab's randomisation options and Randomise ticked, two placed objects are turned differently, each within the range either way.</summary>
+        [Fact]
+        public void RandomisedObjectsTurnWithinTheSetRange()
+        {
+            NewBlankMap();
+            PackTile("Crate");
+            Pick("Crate");
+            InputManager.ExternalHotkeyPress("Placement: Object Single");
+            Transform options = Menu.t2MapBuildingAssets.objs[0].transform.Find("PlacementOptions");
+            DrasavoSlider rotation = options.Find("Randomisation/Rotation").GetComponent<DrasavoSlider>();
+            Assert.True(rotation.gameObject.activeInHierarchy);
+            rotation.value = 30f;
+            Click(options.Find("Randomise").gameObject);
+            try
+            {
+                ClickMapAt(300f, 200f);
+                ClickMapAt(500f, 200f);
+            }
+            finally { Click(options.Find("Randomise").gameObject); }
+
+            float[] turns = MapManagerUpgrade.CurrentMap.AllTilesPlaced.Select(t => Mathf.DeltaAngle(0f, t.TileInfo.Rotation)).ToArray();
+            Assert.Equal(2, turns.Length);
+            Assert.NotEqual(turns[0], turns[1]);
+            Assert.All(turns, r => Assert.InRange(r, -30f, 30f));
+        }
+
+        /// <summary>maps-model-21: in Select mode a left drag over two of three objects draws the selection box and selects those two.</summary>
+        [Fact]
+        public void DragBoxSelectsTheObjectsItCovers()
+        {
+            MapObjectUpgrade[] crates = Crates(300f, 400f, 700f);
+            Input.SetMousePosition(new Vector3(200f, 100f, 0f));
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, true);
+            EngineHost.RunFrame();
+            for (float x = 200f; x <= 500f; x += 50f)
+            {
+                Input.SetMousePosition(new Vector3(x, 100f + (x - 200f) / 2f, 0f));
+                EngineHost.RunFrame();
+            }
+            Image box = Object.FindObjectOfType<MapBoxSelect>().GetComponent<DrasavoUIImage>();
+            Assert.True(box.enabled);
+            Input.SetMouseButton(0, false);
+            EngineHost.RunFrames(2);
+
+            Assert.False(box.enabled);
+            Assert.Equal(crates.OrderBy(c => c.transform.position.x).Take(2), TileHolder.instance.SelectedTiles.OrderBy(c => c.transform.position.x));
         }
     }
 }

@@ -237,7 +237,7 @@ namespace Tests.Arken.MapsModel
             Assert.Equal((Vector2)Camera.main.ScreenToWorldPoint(new Vector3(300f, 200f, 0f)), token.Position.ToVector2());
         }
 
-        static RightClickButton2 Row(RightClickMenu2 menu, string text)
+        internal static RightClickButton2 Row(RightClickMenu2 menu, string text)
         {
             return System.Array.Find(menu.buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == text);
         }
