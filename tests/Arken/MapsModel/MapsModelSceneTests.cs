@@ -22,7 +22,7 @@ namespace Tests.Arken.MapsModel
         /// these static events again (as TileManager.Initialize does); one start's set is kept, as
         /// in a program run.
         /// </summary>
-        static void KeepOneOfEachHandler(params System.Type[] types)
+        internal static void KeepOneOfEachHandler(params System.Type[] types)
         {
             foreach (System.Type t in types)
                 foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
@@ -237,7 +237,7 @@ namespace Tests.Arken.MapsModel
             Assert.Equal((Vector2)Camera.main.ScreenToWorldPoint(new Vector3(300f, 200f, 0f)), token.Position.ToVector2());
         }
 
-        static RightClickButton2 Row(RightClickMenu2 menu, string text)
+        internal static RightClickButton2 Row(RightClickMenu2 menu, string text)
         {
             return System.Array.Find(menu.buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == text);
         }
