@@ -213,6 +213,18 @@ public static class CoreViews
             s.showToPlayersBtn.onClick.AddListener(s.ShowContentToPlayers);
             return g;
         });
+        // A pinned side-menu entry on the pinned-menu bar: its icon opens the entry, a right click
+        // on it offers to remove it.
+        Resources.Register("Prefabs/UI/Cartographer/T2MenuShortcutButton", () =>
+        {
+            var g = Node("T2MenuShortcutButton", null, typeof(T2MenuShortcutButton));
+            var b = g.GetComponent<T2MenuShortcutButton>();
+            var icon = Node("Icon", g.transform, typeof(DrasavoUIRawImage), typeof(TooltipTextObject), typeof(PassClickToOther), typeof(DrasavoImageButton));
+            icon.GetComponent<DrasavoImageButton>().targetGraphic = icon.GetComponent<DrasavoUIRawImage>();
+            icon.GetComponent<DrasavoImageButton>().onClick.AddListener(b.ButtonPressed);
+            b.passthrough = icon.GetComponent<PassClickToOther>();
+            return g;
+        });
     }
 
     /// <summary>
@@ -303,6 +315,80 @@ public static class CoreViews
         ((RectTransform)addContent.transform).anchoredPosition = new Vector2(0, 25 - Screen.height / 2f);
         ((RectTransform)addContent.transform).sizeDelta = new Vector2(50, 50);
         addContent.GetComponent<Button>().onClick.AddListener(addContent.GetComponent<AddArkenbarContentBtn>().Selected);
+
+        QuickAccessMenu(menu);
+    }
+
+    /// <summary>
+    /// The quick-access menu on the popup canvas, shown beside the selection: its nine items in the
+    /// order of the Quick Access settings (hide, lock and group through GeneralButtons, the transform
+    /// item with the X-only and Y-only move locks, the shortcut item opening the pinned-menu bar while
+    /// hovered), then the link button and the expand button. The Settings - Quick Access page holds a
+    /// row per item (shown, up, down, colour); the page wakes with the scene, as the menu reads its
+    /// settings from the start, and then hides.
+    /// </summary>
+    static void QuickAccessMenu(CartographerTierMenuActivation menu)
+    {
+        var quick = Node("QuickMenu", CanvasManager.PopupCanvasForDisplay(0), typeof(QuickMenu), typeof(GeneralButtons)).GetComponent<QuickMenu>();
+        var general = quick.GetComponent<GeneralButtons>();
+        GameObject page = menu.t2SettingsQuickAccess.objs[0];
+        page.SetActive(true);
+        page.AddComponent<DisableOnStart>();
+        var settings = quick.settingsMenu = Node("QuickAccessSettings", page.transform).AddComponent<MapQuickAccessMenuSettingsPanel>();
+        quick.menuItems = new System.Collections.Generic.List<GameObject>();
+        foreach (var (item, field, setter) in new[] { ("Select", "select", "SetSelectVisible"), ("Delete", "delete", "SetDeleteVisible"), ("Hide", "hide", "SetHiddenVisible"),
+            ("Lock", "lock", "SetLockVisible"), ("Group", "group", "SetGroupVisible"), ("Transform", "tranform", "SetTransformVisible"), ("Layer", "layer", "SetLayerVisible"),
+            ("Manipulation", "manipulation", "SetManipulationVisible"), ("Shortcut", "quickAccess", "SetShortcutVisible") })
+        {
+            DrasavoImageButton button = ImageButton(item, quick.transform);
+            quick.menuItems.Add(button.gameObject);
+            var row = Node(item, settings.transform);
+            ArkenCheckbox shown = LibraryViews.Checkbox("Shown", row.transform);
+            shown.onValueChanged.AddListener((UnityAction<bool>)Delegate.CreateDelegate(typeof(UnityAction<bool>), settings, setter));
+            TextButton("Up", row.transform).onClick.AddListener(() => settings.MoveButtonUp(item));
+            TextButton("Down", row.transform).onClick.AddListener(() => settings.MoveButtonDown(item));
+            TextButton("Colour", row.transform).onClick.AddListener(() => settings.EditSettingColour(item));
+            typeof(MapQuickAccessMenuSettingsPanel).GetField(field + "Btn").SetValue(settings, row);
+            typeof(MapQuickAccessMenuSettingsPanel).GetField(field + "VisibleBtn").SetValue(settings, shown);
+            typeof(MapQuickAccessMenuSettingsPanel).GetField("quickAccess" + field + "Btn").SetValue(settings, button.gameObject);
+        }
+        var items = quick.transform;
+        general.hideButton = items.Find("Hide").GetComponent<DrasavoImageButton>();
+        general.hideButton.onClick.AddListener(general.ToggleHidden);
+        general.lockButton = items.Find("Lock").GetComponent<DrasavoImageButton>();
+        general.lockButton.onClick.AddListener(general.ToggleLocked);
+        general.groupButton = items.Find("Group").GetComponent<DrasavoImageButton>();
+        general.groupButton.onClick.AddListener(general.ToggleGrouped);
+        items.Find("Transform").GetComponent<DrasavoImageButton>().onClick.AddListener(() => menu.ExternalMenuOpen("Menu - Customize - Transforms"));
+        items.Find("Layer").GetComponent<DrasavoImageButton>().onClick.AddListener(() => menu.ExternalMenuOpen("Menu - Layering - Layering"));
+        foreach (var (state, hotkey) in new[] { (1, "Toggle X Movement Only"), (2, "Toggle Y Movement Only") })
+        {
+            DrasavoImageButton lockPosition = ImageButton(hotkey, items.Find("Transform"));
+            lockPosition.gameObject.AddComponent<QuickMenuLockPositionButton>().myState = state;
+            lockPosition.onClick.AddListener(() => InputManager.ExternalHotkeyPress(hotkey));
+        }
+        // The pinned-menu bar, filled with the pinned entries each time it opens.
+        quick.shortcutBtn = items.Find("Shortcut").gameObject;
+        var bar = Node("T2MenuShortcuts", quick.shortcutBtn.transform, typeof(Image), typeof(T2MenuShortcuts));
+        bar.SetActive(false);
+        bar.GetComponent<T2MenuShortcuts>().holder = Node("Holder", bar.transform).transform;
+        var hover = quick.shortcutBtn.AddComponent<HoverActivation>();
+        hover.g = bar;
+        hover.otherHovers = new System.Collections.Generic.List<HoverActivation>();
+        hover.dropdownsInHover = new System.Collections.Generic.List<DrasavoDropdown>();
+
+        quick.linkBtn = ImageButton("Link", items).gameObject;
+        quick.linkBtn.AddComponent<DragEventHolder>().dragEvent = Event(quick.linkBtn.AddComponent<QuickAccessMenuLinkBtn>().CreateDraggable);
+        DrasavoImageButton expand = ImageButton("MenuStart", items);
+        expand.onClick.AddListener(quick.ActivateMenu);
+        quick.menuStart = expand.gameObject;
+    }
+
+    static DrasavoImageButton ImageButton(string name, Transform parent)
+    {
+        var b = Node(name, parent, typeof(Image), typeof(DrasavoImageButton)).GetComponent<DrasavoImageButton>();
+        b.targetGraphic = b.GetComponent<Image>();
+        return b;
     }
 
     static ArkenUIImage CollapseArrow(Transform menu, UnityAction toggle)

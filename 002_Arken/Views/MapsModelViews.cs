@@ -213,6 +213,7 @@ public static class MapsModelViews
             {
                 string command = MenuCommands[tabField.Name];
                 tab.GetComponent<DrasavoButton>().onClick.AddListener(() => menu.ExternalMenuOpen(command));
+                tab.gameObject.AddComponent<CartographerPanelClickAndDrag>().menuName = command; // dragged onto the map or the pinned-menu bar, right-clicked to pin
             }
         }
         // The menu opens on the Maps page, so its save button is listening when the start's map loads.
