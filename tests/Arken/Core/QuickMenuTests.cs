@@ -39,15 +39,10 @@ namespace Tests.Arken.Core
             return Assert.Single(TileHolder.instance.SelectedTiles);
         }
 
-        static void Pointer(GameObject target, PointerEventData.InputButton button, ExecuteEvents.EventFunction<IPointerClickHandler> handler)
-        {
-            ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { button = button }, handler);
-        }
-
         /// <summary>Right-clicks the target and picks the entry of its menu.</summary>
         static void RightClickMenuEntry(GameObject target, string entry)
         {
-            Pointer(target, PointerEventData.InputButton.Right, ExecuteEvents.pointerClickHandler);
+            ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
             EngineHost.RunFrame();
             RightClickButton2 button = Object.FindObjectsOfType<RightClickMenu2>().Last().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == entry);
             Click(button.gameObject);
