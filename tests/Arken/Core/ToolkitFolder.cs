@@ -40,6 +40,7 @@ namespace Tests.Arken.Core
                         if (!field.IsLiteral && !field.IsInitOnly && typeof(Delegate).IsAssignableFrom(field.FieldType))
                             field.SetValue(null, null);
             LaunchTest.flagBadStart = false;
+            typeof(HideCartographerUI).GetField("subscribed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false); // the Toggle UI hotkey is hooked again
             PlaceMapTile.isPlacingTile = false; // a former test may end in the middle of a placement
             ThreadDispatcher._tasks?.Clear();
             ConfigFileManager.Initialize();

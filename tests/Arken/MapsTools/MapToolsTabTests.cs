@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static Tests.Arken.MapsModel.MapsModelScene;
@@ -14,8 +13,6 @@ namespace Tests.Arken.MapsTools
             try
             {
                 BeforeStart();
-                // A fresh process has not yet hooked the Toggle UI hotkey (its flag outlives a former test's scene).
-                typeof(HideCartographerUI).GetField("subscribed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
                 StartMainScene();
                 AfterStart();
                 EngineHost.RunFrames(2);
