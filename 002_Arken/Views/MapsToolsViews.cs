@@ -132,6 +132,8 @@ public static class MapsToolsViews
         // A single-image, text or link object's material, and the one that ignores the time of day.
         Resources.Register("Materials/SingleTile", () => new Material((Shader)null) { name = "SingleTile" });
         Resources.Register("Materials/SingleTileNoLight", () => new Material((Shader)null) { name = "SingleTileNoLight" });
+        // The map background's layers' material (MapBackgroundTexture gives each layer its own copy).
+        Resources.Register("Materials/WorldSpaceMaterial", () => new Material((Shader)null) { name = "WorldSpaceMaterial" });
         Resources.Register("Prefabs/Map/MapBaseDropShadow", () =>
         {
             GameObject g = Plain("MapBaseDropShadow", typeof(SpriteRenderer), typeof(MapDropShadowUpgrade));
@@ -598,9 +600,8 @@ public static class MapsToolsViews
 
     /// <summary>
     /// The Map Background and Locked Content tabs' panels; the map's background layers (a renderer
-    /// each, following the map camera) with their blank textures; and on the main canvas the
-    /// Toggle UI switch, the player view box's button (its hotkeys show and hide the box) and the
-    /// fog warning label.
+    /// each, following the map camera); and on the main canvas the Toggle UI switch, the player
+    /// view box's button (its hotkeys show and hide the box) and the fog warning label.
     /// </summary>
     static void MapToolsTabsAndToggles(CartographerTierMenuActivation menu, Transform canvas)
     {
@@ -611,11 +612,6 @@ public static class MapsToolsViews
         CoreViews.TextButton("SetAsDefault", background.transform).onClick.AddListener(background.SetMapBackgroundAsDefault);
         Show(background);
 
-        Resources.Register("Materials/WorldSpaceMaterial", () => new Material((Shader)null) { name = "WorldSpaceMaterial" });
-        TextureReference textures = UnityEngine.Object.FindObjectOfType<TextureReference>();
-        foreach (FieldInfo f in typeof(TextureReference).GetFields())
-            if (f.Name.StartsWith("mapBG"))
-                f.SetValue(textures, new Texture2D(1, 1) { name = f.Name });
         MapBackgroundTexture layers = Plain("MapBackgroundTexture", typeof(MapBackgroundTexture)).GetComponent<MapBackgroundTexture>();
         foreach (string layer in new[] { "backLayer", "midLayer", "midLayer2", "frontLayer" })
         {

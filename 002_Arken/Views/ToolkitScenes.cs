@@ -90,10 +90,11 @@ public static class ToolkitScenes
         // Woken before the canvas: its file menus ask it for their folders' state and their files' icons as they enable,
         // and an error while they do plays the UI sound.
         Manager<FilesManager>();
-        // Blank art stands in for the content-type icons (a link placed on the map shows its type's).
+        // Blank art stands in for the content-type icons (a link placed on the map shows its type's)
+        // and the map background's textures.
         var textures = Manager<TextureReference>();
         foreach (var icon in typeof(TextureReference).GetFields())
-            if (icon.Name.EndsWith("Sprite")) icon.SetValue(textures, new Texture2D(1, 1));
+            if (icon.Name.EndsWith("Sprite") || icon.Name.StartsWith("mapBG")) icon.SetValue(textures, new Texture2D(1, 1));
         // Blank clips stand in for the UI sounds, one per SoundType in its order.
         var sounds = Manager<UISoundManager>();
         sounds.clips = new List<AudioClip>();
