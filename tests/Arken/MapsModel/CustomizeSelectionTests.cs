@@ -146,10 +146,13 @@ namespace Tests.Arken.MapsModel
             {
                 ClickMapAt(300f, 200f);
                 ClickMapAt(500f, 200f);
+                ClickMapAt(700f, 200f);
             }
             finally { Click(options.Find("Randomise").gameObject); }
 
-            float[] turns = MapManagerUpgrade.CurrentMap.AllTilesPlaced.Select(t => Mathf.DeltaAngle(0f, t.TileInfo.Rotation)).ToArray();
+            // The first crate takes the turn rolled before the range was set, which the ghost showed.
+            float[] turns = MapManagerUpgrade.CurrentMap.AllTilesPlaced.OrderBy(t => t.TileInfo.Position.x).Skip(1)
+                .Select(t => Mathf.DeltaAngle(0f, t.TileInfo.Rotation)).ToArray();
             Assert.Equal(2, turns.Length);
             Assert.NotEqual(turns[0], turns[1]);
             Assert.All(turns, r => Assert.InRange(r, -30f, 30f));
