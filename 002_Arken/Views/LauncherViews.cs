@@ -98,6 +98,8 @@ public static class LauncherViews
             ActiveDisplayUI row = g.GetComponent<ActiveDisplayUI>();
             // The chooser's units.
             foreach (string unit in new[] { "Centimetres", "Inches" }) row.unitsDropdown.options.Add(new TMP_Dropdown.OptionData(unit));
+            // The stream sizes, in the order of the chooser's and PlayerScreenStreaming.SetStreamResolution.
+            foreach (string size in new[] { "4K", "1080p", "720p", "576p" }) row.streamResolutionDropdown.options.Add(new TMP_Dropdown.OptionData(size));
             TextButton("Apply", g.transform).onClick.AddListener(row.Applysettings);
             TextButton("StopStream", row.streamHolderGameobject.transform).onClick.AddListener(row.DisableStream);
             return g;
@@ -139,6 +141,15 @@ public static class LauncherViews
             {
                 panel.screenFunctionSelection.Add(mode.gameObject);
                 mode.gameObject.SetActive(false);
+            }
+            // Shown by SetSelectedScreenMode once a mode is picked; the stream's own fields for the stream entry alone.
+            foreach (GameObject shown in new[] { panel.activateScreenBtn, panel.screenPropertiesPlayer, panel.screenPropertiesGMExtenson })
+                shown.SetActive(false);
+            foreach (string field in new[] { "streamSizeDropdown", "streamFramerateField", "localIPAddress" })
+            {
+                GameObject stream = second.transform.Find(field).gameObject;
+                stream.SetActive(false);
+                panel.streamingProperties.Add(stream);
             }
             panel.activateScreenBtn.AddComponent<Image>();
             panel.activateScreenBtn.AddComponent<Button>().onClick.AddListener(second.Activate);
