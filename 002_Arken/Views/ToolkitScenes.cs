@@ -160,7 +160,10 @@ public static class ToolkitScenes
             camera.tag = cameraTag;
             camera.AddComponent<Camera>();
             if (cameraTag == "MainCamera" || cameraTag == "PlayerMapCam")
+            {
                 camera.AddComponent<FoW.FogOfWar>();
+                camera.AddComponent<SetCamBackgroundColor>();
+            }
         }
         new GameObject("MapTileHolder").tag = "MapTileHolder";
         var mapCanvas = CoreViews.Node("MapCanvas", null, typeof(Canvas), typeof(GraphicRaycaster));

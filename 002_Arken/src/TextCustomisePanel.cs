@@ -74,7 +74,7 @@ public class TextCustomisePanel : MonoBehaviour
         boldToggle.isOn = ContentEditingManager.TextBold;
         italicToggle.isOn = ContentEditingManager.TextItalic;
 
-        underlineToggle.isOn = ContentEditingManager.TextOutline;
+        underlineToggle.isOn = ContentEditingManager.TextUnderline;
 
         Subscribe();
     }
