@@ -323,7 +323,8 @@ public static class CoreViews
     /// <summary>
     /// The quick-access menu on the popup canvas, shown beside the selection: its nine items in the
     /// order of the Quick Access settings (hide, lock and group through GeneralButtons, the transform
-    /// item with the X-only and Y-only move locks, the shortcut item opening the pinned-menu bar while
+    /// item with the X-only and Y-only move locks, select all of the selected kind, delete, the
+    /// colour page for manipulation, the shortcut item opening the pinned-menu bar while
     /// hovered), then the link button and the expand button. The Settings - Quick Access page holds a
     /// row per item (shown, up, down, colour); the page wakes with the scene, as the menu reads its
     /// settings from the start, and then hides.
@@ -362,6 +363,9 @@ public static class CoreViews
         general.groupButton.onClick.AddListener(general.ToggleGrouped);
         items.Find("Transform").GetComponent<DrasavoImageButton>().onClick.AddListener(() => menu.ExternalMenuOpen("Menu - Customize - Transforms"));
         items.Find("Layer").GetComponent<DrasavoImageButton>().onClick.AddListener(() => menu.ExternalMenuOpen("Menu - Layering - Layering"));
+        items.Find("Select").GetComponent<DrasavoImageButton>().onClick.AddListener(() => RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("Select all of selected object", new ContentItem("", SelectedContentManager.CurrentlySelectedPreset), null)));
+        items.Find("Delete").GetComponent<DrasavoImageButton>().onClick.AddListener(() => TileManager.instance.DeleteTilesExternal());
+        items.Find("Manipulation").GetComponent<DrasavoImageButton>().onClick.AddListener(() => menu.ExternalMenuOpen("Menu - Customize - Colour"));
         foreach (var (state, hotkey) in new[] { (1, "Toggle X Movement Only"), (2, "Toggle Y Movement Only") })
         {
             DrasavoImageButton lockPosition = ImageButton(hotkey, items.Find("Transform"));

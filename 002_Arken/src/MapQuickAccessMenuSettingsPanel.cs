@@ -421,5 +421,11 @@ public class MapQuickAccessMenuSettingsPanel : MonoBehaviour
     public void EditSettingColour(string setting)
     {
         settingBeingEdited = setting;
+        PromptManager.ColourPrompt(gameObject, c =>
+        {
+            SettingForName(settingBeingEdited).SetColour(c);
+            ReorderButtons();
+            FilesManager.SaveFile(menuPositions, FilePathLocation.ReturnMiscPath() + "QuickAccess.rwfile");
+        }, SettingForName(setting).Colour, SettingForName(setting).Colour);
     }
 }
