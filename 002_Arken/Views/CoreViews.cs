@@ -414,6 +414,7 @@ public static class CoreViews
     public static GameObject Window(string name, string type)
     {
         var g = Node(name, null, typeof(Image), typeof(ArkenWindowUI));
+        g.layer = LayerMask.NameToLayer("UI"); // the frame stands over the map: a press on the window is not the map's (MapRaycast.CursorOnUI)
         var w = g.GetComponent<ArkenWindowUI>();
         w.windowName = name;
         w.windowType = type;

@@ -498,6 +498,7 @@ namespace Tests.Arken.MapsTools
         {
             ZoomWidget widget = Scene.Widget("Zoom").GetComponent<ZoomWidget>();
             string before = widget.currentZoomLevelText.Text;
+            Input.SetMousePosition(new Vector3(300f, 200f, 0f)); // over the map, off the side menu: the zoom follows the cursor there
             InputManager.ExternalHotkeyPress("Zoom In");
             EngineHost.RunFrames(30);
             float size = Cam(CameraManagement.Cameras.Main).orthographicSize;

@@ -1,0 +1,103 @@
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using static Tests.Arken.MapsModel.MapsModelScene;
+
+namespace Tests.Arken.MapsModel
+{
+    /// <summary>issue 64: a press of the mouse over a window or a side-menu page is the UI's, not the map's: the map keeps its selection.</summary>
+    public class PressOverUITests : Tests.Arken.Core.ToolkitFolder
+    {
+        public PressOverUITests()
+        {
+            try
+            {
+                BeforeStart();
+                StartMainScene();
+                AfterStart();
+            }
+            catch { Dispose(); throw; }
+        }
+
+        /// <summary>Ends placing and selects the object with a click on the map where it stands.</summary>
+        static void SelectWithAClick(MapObjectUpgrade obj)
+        {
+            PressKey(KeyCode.Escape);
+            EngineHost.RunFrames(30); // a click now is no double click with the last
+            Vector3 at = Camera.main.WorldToScreenPoint(obj.transform.position);
+            ClickMapAt(at.x, at.y);
+            Assert.Same(obj, Assert.Single(TileHolder.instance.SelectedTiles));
+        }
+
+        /// <summary>The mouse pressed over the target, moved by the offset and let go, with the events the event system sends the target.</summary>
+        static void PressAndDrag(GameObject target, Vector2 offset)
+        {
+            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = target.transform.position };
+            Input.SetMousePosition(data.position);
+            Input.SetMouseButton(0, true);
+            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
+            EngineHost.RunFrame();
+            data.position += offset;
+            Input.SetMousePosition(data.position);
+            ExecuteEvents.Execute(target, data, ExecuteEvents.dragHandler);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(0, false);
+            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrames(2);
+        }
+
+        /// <summary>With an ambience marker selected, a sound dragged from the Content Library onto Customize - Ambience's box becomes the marker's ambience.</summary>
+        [Fact]
+        public void ASoundDroppedOnTheAmbiencePageBecomesTheSelectedMarkersAmbience()
+        {
+            var marker = (MapObjectUpgrade)typeof(Tests.Arken.Audio.MapAmbienceTests).GetMethod("PlaceStreamMarker", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            DrasavoAudio water = new DrasavoAudio("Water", "", "", false);
+            water.AddTrack("Water 1", "Water 1.wav", new byte[44]);
+            string sfx = FilePathLocation.ReturnNewSFXPath("", "") + "Water.rwmeta";
+            FilesManager.SaveFile(water, System.IO.Path.ChangeExtension(sfx, ".rwfile"));
+            FilesManager.SaveFile(new ArkenAudioMeta(water), sfx);
+            SelectWithAClick(marker);
+            Transform box = OpenTab(Menu.t2CustomizeAmbience).Find("CustomiseAmbience/DropAmbience");
+
+            ContentLinkManager.ProcessLink("FOLDER|Audio/SFX||");
+            EngineHost.RunFrames(5);
+            DrasavoBaseMetaViewer row = WindowManager.WindowObjectForName("Content Library", "content library").GetComponentInChildren<DrasavoBaseMetaViewer>();
+            Tests.Arken.Library.LibraryWindowTests.Drag(row.gameObject, box.gameObject);
+
+            Assert.Same(marker, Assert.Single(TileHolder.instance.SelectedTiles));
+            Assert.EndsWith("-Water.rwamb", marker.MyTile.TileInfo.Ambience.Path);
+        }
+
+        /// <summary>A click on a folder in the Content Library keeps the object selected on the map.</summary>
+        [Fact]
+        public void AClickOnAContentLibraryFolderKeepsTheMapSelection()
+        {
+            MapObjectUpgrade crate = MapsModelSceneTests.PlacedCrate();
+            SelectWithAClick(crate);
+            ContentLinkManager.ProcessLink("FOLDER|Audio||");
+            EngineHost.RunFrames(5);
+
+            PressAndDrag(WindowManager.WindowObjectForName("Content Library", "content library").GetComponentInChildren<ArkenFolderIconButton>().gameObject, Vector2.zero);
+
+            Assert.Same(crate, Assert.Single(TileHolder.instance.SelectedTiles));
+        }
+
+        /// <summary>Customize - Colour's hue slider dragged with the mouse keeps the object selected and changes its hue.</summary>
+        [Fact]
+        public void ACustomizeColourSliderDraggedWithTheMouseKeepsTheSelectionAndChangesTheObject()
+        {
+            MapObjectUpgrade crate = MapsModelSceneTests.PlacedCrate();
+            SelectWithAClick(crate);
+            ImageManipulationPanel panel = OpenTab(Menu.t2CustomizeColour).GetComponentInChildren<ImageManipulationPanel>();
+            float hue = crate.MyTile.TileInfo.Hue;
+
+            PressAndDrag(panel.hueSlider.gameObject, new Vector2(30f, 0f));
+
+            Assert.Same(crate, Assert.Single(TileHolder.instance.SelectedTiles));
+            Assert.NotEqual(hue, crate.MyTile.TileInfo.Hue);
+            Assert.Equal(panel.hueSlider.value, crate.MyTile.TileInfo.Hue, 3);
+        }
+    }
+}
