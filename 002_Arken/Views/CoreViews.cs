@@ -387,6 +387,9 @@ public static class CoreViews
         DrasavoImageButton expand = ImageButton("MenuStart", items);
         expand.onClick.AddListener(quick.ActivateMenu);
         quick.menuStart = expand.gameObject;
+        // The menu stands over the map: a press on it is not the map's (MapRaycast.CursorOnUI).
+        foreach (Transform ui in quick.GetComponentsInChildren<Transform>(true))
+            ui.gameObject.layer = LayerMask.NameToLayer("UI");
     }
 
     static DrasavoImageButton ImageButton(string name, Transform parent)

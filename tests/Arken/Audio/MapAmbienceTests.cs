@@ -30,7 +30,7 @@ namespace Tests.Arken.Audio
         /// On a new map, the map menu's Audio tab (opened by its button): its ambience menu's New button makes the preset
         /// "Stream", and its row, clicked, offers "Add to map", which puts the marker under the screen's centre.
         /// </summary>
-        static MapObjectUpgrade PlaceStreamMarker()
+        internal static MapObjectUpgrade PlaceStreamMarker()
         {
             MapManagerUpgrade.UnloadMap();
             MapManagerUpgrade.instance.NewMapPublic();

@@ -35,8 +35,7 @@ namespace Tests.Arken.Core
         static void ClickItem(string name)
         {
             Assert.True(Item(name).activeInHierarchy);
-            Click(Item(name));
-            EngineHost.RunFrames(2);
+            Tests.Arken.MapsModel.PressOverUITests.PressAndDrag(Item(name), Vector2.zero);
         }
 
         [Fact]

@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -31,7 +30,7 @@ namespace Tests.Arken.MapsModel
         }
 
         /// <summary>The mouse pressed over the target, moved by the offset and let go, with the events the event system sends the target.</summary>
-        static void PressAndDrag(GameObject target, Vector2 offset)
+        internal static void PressAndDrag(GameObject target, Vector2 offset)
         {
             var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = target.transform.position };
             Input.SetMousePosition(data.position);
@@ -52,7 +51,7 @@ namespace Tests.Arken.MapsModel
         [Fact]
         public void ASoundDroppedOnTheAmbiencePageBecomesTheSelectedMarkersAmbience()
         {
-            var marker = (MapObjectUpgrade)typeof(Tests.Arken.Audio.MapAmbienceTests).GetMethod("PlaceStreamMarker", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            MapObjectUpgrade marker = Tests.Arken.Audio.MapAmbienceTests.PlaceStreamMarker();
             DrasavoAudio water = new DrasavoAudio("Water", "", "", false);
             water.AddTrack("Water 1", "Water 1.wav", new byte[44]);
             string sfx = FilePathLocation.ReturnNewSFXPath("", "") + "Water.rwmeta";
