@@ -40,9 +40,8 @@ namespace Tests.Arken.MapsModel
             return Object.FindObjectsOfType<MapObjectUpgrade>();
         }
 
-        /// <summary>maps-model-14/core-25: a placed text double-clicked opens Customize - Text; the words typed and Bold there show on the text, and the saved map reopens with them.</summary>
-        [Fact]
-        public void TextPageRewritesAndBoldsThePlacedText()
+        /// <summary>A text placed on a blank map and double-clicked: Customize - Text opens on it.</summary>
+        static TextCustomisePanel PlacedTextOpened()
         {
             NewBlankMap();
             OpenTab(Menu.t2MapBuildingText).Find("Text").GetComponent<DrasavoInputField>().text = "Here";
@@ -52,7 +51,14 @@ namespace Tests.Arken.MapsModel
             ClickMapAt(300f, 200f);
             ClickMapAt(300f, 200f);
             EngineHost.RunFrames(2);
-            TextCustomisePanel panel = Menu.t2CustomizeText.objs[0].GetComponentInChildren<TextCustomisePanel>();
+            return Menu.t2CustomizeText.objs[0].GetComponentInChildren<TextCustomisePanel>();
+        }
+
+        /// <summary>maps-model-14/core-25: a placed text double-clicked opens Customize - Text; the words typed and Bold there show on the text, and the saved map reopens with them.</summary>
+        [Fact]
+        public void TextPageRewritesAndBoldsThePlacedText()
+        {
+            TextCustomisePanel panel = PlacedTextOpened();
             Assert.True(panel.isActiveAndEnabled);
             Assert.Equal("Here", panel.textField.text);
 
@@ -179,6 +185,27 @@ namespace Tests.Arken.MapsModel
 
             Assert.False(box.enabled);
             Assert.Equal(crates.OrderBy(c => c.transform.position.x).Take(2), TileHolder.instance.SelectedTiles.OrderBy(c => c.transform.position.x));
+        }
+
+        /// <summary>A text underlined, deselected and clicked again shows Underline on; one click on it removes the underline.</summary>
+        [Fact]
+        public void UnderlinedTextShowsUnderlineOnAndOneClickRemovesIt()
+        {
+            TextCustomisePanel panel = PlacedTextOpened();
+            Click(panel.underlineToggle.gameObject);
+            TextMeshPro shown = Object.FindObjectOfType<MapObjectUpgrade>().GetComponentInChildren<TextMeshPro>();
+            Assert.Equal(FontStyles.Underline, shown.fontStyle & FontStyles.Underline);
+
+            PressKey(KeyCode.Escape);
+            Assert.Empty(TileHolder.instance.SelectedTiles);
+            EngineHost.RunFrames(30);
+            ClickMapAt(310f, 200f); // moved: a click on the spot of the last one passes over it
+            Assert.Single(TileHolder.instance.SelectedTiles);
+            OpenTab(Menu.t2CustomizeText);
+            Assert.True(panel.underlineToggle.isOn);
+            Click(panel.underlineToggle.gameObject);
+            EngineHost.RunFrames(2);
+            Assert.Equal((FontStyles)0, shown.fontStyle & FontStyles.Underline);
         }
     }
 }

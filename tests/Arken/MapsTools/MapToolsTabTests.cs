@@ -34,6 +34,13 @@ namespace Tests.Arken.MapsTools
             Assert.Same(TextureReference.instance.mapBGGrass, Tiled(layers.backLayer));
         }
 
+        /// <summary>The colour picked with the tab's colour selector (the wheel: the outside picker's part).</summary>
+        static void PickColour(Color colour)
+        {
+            Scene.Click(Scene.Open<MapBackgroundSettingsPanel>("Menu - Map Tools - Map Background").mapBGColourSelector);
+            PromptManager.GetColourPrompt.GetComponent<AColorPicker>().picker.SetSelectedColor(colour);
+        }
+
         /// <summary>Issue 55: a texture picked on the Map Background tab shows on the map's background layers, which follow the map camera; it is the saved map's when reopened.</summary>
         [Fact]
         public void BackgroundTexturePickedOnTheTabShowsAndIsKept()
@@ -64,8 +71,7 @@ namespace Tests.Arken.MapsTools
         {
             MapBackgroundSettingsPanel panel = Scene.Open<MapBackgroundSettingsPanel>("Menu - Map Tools - Map Background");
             GrassShown(); // the start's New Map
-            Scene.Click(panel.mapBGColourSelector);
-            PromptManager.GetColourPrompt.GetComponent<AColorPicker>().picker.SetSelectedColor(Color.red); // the wheel: the outside picker's part
+            PickColour(Color.red);
             Assert.Equal(Color.red, MapOptions.backgroundColor);
             Assert.Equal(0, panel.mapBGTextureDropdown.value);
             Assert.Equal("None", MapManagerUpgrade.CurrentMap.BackgroundTexture);
@@ -81,6 +87,22 @@ namespace Tests.Arken.MapsTools
             Assert.Equal("Cave", MapManagerUpgrade.CurrentMap.Name);
             Assert.Equal("None", MapManagerUpgrade.CurrentMap.BackgroundTexture);
             Assert.Equal(Color.red, MapManagerUpgrade.CurrentMap.BackgroundColor);
+        }
+
+        /// <summary>Issue 62: a colour picked on the Map Background tab is the main camera's background; a saved map with another colour reopened shows its own.</summary>
+        [Fact]
+        public void PickedColourIsTheCamerasAndAReopenedMapShowsItsOwn()
+        {
+            Camera main = CameraManagement.GetCamera(CameraManagement.Cameras.Main);
+            PickColour(Color.red);
+            Assert.Equal(Color.red, main.backgroundColor);
+            SaveAs("Crypt");
+            PickColour(Color.blue);
+            Assert.Equal(Color.blue, main.backgroundColor);
+
+            Unload(save: false);
+            OpenInMapBrowser("Crypt");
+            Assert.Equal(Color.red, main.backgroundColor);
         }
 
         /// <summary>maps-tools-24 (issue 55): on the Locked Content tab (lock icons always shown while open), "Objects" ticked and Lock locks a placed object (no longer clickable) and unticks the categories; ticked again, Unlock frees it.</summary>
