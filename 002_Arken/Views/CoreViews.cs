@@ -387,8 +387,13 @@ public static class CoreViews
         DrasavoImageButton expand = ImageButton("MenuStart", items);
         expand.onClick.AddListener(quick.ActivateMenu);
         quick.menuStart = expand.gameObject;
-        // The menu stands over the map: a press on it is not the map's (MapRaycast.CursorOnUI).
-        foreach (Transform ui in quick.GetComponentsInChildren<Transform>(true))
+        OnUILayer(quick.transform); // the menu stands over the map
+    }
+
+    /// <summary>Puts a tree that stands over the map on the layer "UI", as the engine's UI prefabs are, so a press on it is not the map's (MapRaycast.CursorOnUI).</summary>
+    internal static void OnUILayer(Transform root)
+    {
+        foreach (Transform ui in root.GetComponentsInChildren<Transform>(true))
             ui.gameObject.layer = LayerMask.NameToLayer("UI");
     }
 

@@ -191,10 +191,8 @@ public static class ToolkitScenes
         LauncherViews.AddToMainScene(canvas.transform);
         LibraryViews.AddToMainScene(canvas.transform);
         CoreViews.AddToMainScene(canvas.transform);
-        // The UI over the map (side menus with their pages, bars) is on the layer "UI", as the engine's prefabs
-        // are, so a press on it is not the map's (MapRaycast.CursorOnUI).
-        foreach (Transform ui in canvas.GetComponentsInChildren<Transform>(true))
-            ui.gameObject.layer = LayerMask.NameToLayer("UI");
+        // The UI over the map: the side menus with their pages, the bars.
+        CoreViews.OnUILayer(canvas.transform);
     }
 
     static T Manager<T>() where T : Component
