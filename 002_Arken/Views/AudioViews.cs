@@ -17,7 +17,7 @@ public static class AudioViews
             go.AddComponent<MusicTrackSound>().src = src;
             return go;
         });
-        Resources.Register("Prefabs/UI/Files/Music/MusicTrackInfoButton", () =>
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Files/Music/MusicTrackInfoButton", () =>
         {
             GameObject go = new GameObject("MusicTrackInfoButton", typeof(RectTransform));
             DrasavoTextImageButton button = go.AddComponent<DrasavoTextImageButton>();
@@ -37,7 +37,7 @@ public static class AudioViews
             go.AddComponent<MultiSelectable>();
             return go;
         });
-        Resources.Register("Prefabs/UI/Files/Music/MusicTrackVolume", () =>
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Files/Music/MusicTrackVolume", () =>
         {
             GameObject go = new GameObject("MusicTrackVolume", typeof(RectTransform));
             MusicTrackSliderButton row = go.AddComponent<MusicTrackSliderButton>();
@@ -50,13 +50,13 @@ public static class AudioViews
             row.muteBtn.onClick.AddListener(row.ToggleMute);
             return go;
         });
-        Resources.Register("Prefabs/UI/Files/SFXMetaTrackButton", () =>
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Files/SFXMetaTrackButton", () =>
         {
             DrasavoTextImageButton button = TextImageButton<DrasavoTextImageButton>("SFXMetaTrackButton");
             button.onClick.AddListener(button.gameObject.AddComponent<SFXMetaListTrackBtn>().Play);
             return button.gameObject;
         });
-        Resources.Register("Prefabs/UI/Files/SFX/UnassignedSFXButton", () =>
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Files/SFX/UnassignedSFXButton", () =>
         {
             DrasavoTextImageButton button = TextImageButton<DrasavoTextImageButton>("UnassignedSFXButton");
             button.gameObject.AddComponent<MultiSelectable>();
@@ -69,7 +69,7 @@ public static class AudioViews
             return button.gameObject;
         });
         // The rows of a song or sound effect listed from the library (FilesViewerPanel, FilteredFilePanel).
-        Resources.Register("Prefabs/UI/Files/SongMetaListButton", () =>
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Files/SongMetaListButton", () =>
         {
             DrasavoTextImageButton button = TextImageButton<DrasavoTextImageButton>("SongMetaListButton");
             button.gameObject.AddComponent<MultiSelectable>();
@@ -84,7 +84,7 @@ public static class AudioViews
             CoreViews.TextButton("Stop", button.transform).onClick.AddListener(row.StopSong);
             return button.gameObject;
         });
-        Resources.Register("Prefabs/UI/Files/SFXMetaListButton", () =>
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Files/SFXMetaListButton", () =>
         {
             DrasavoTextImageButton button = TextImageButton<DrasavoTextImageButton>("SFXMetaListButton");
             button.gameObject.AddComponent<MultiSelectable>();
@@ -247,7 +247,7 @@ public static class AudioViews
             go.AddComponent<OnceOffSFXPlay>().src = go.AddComponent<AudioSource>();
             return go;
         });
-        Resources.Register("Prefabs/UI/Files/Music/AmbienceTrackButton", () =>
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Files/Music/AmbienceTrackButton", () =>
         {
             GameObject go = new GameObject("AmbienceTrackButton", typeof(RectTransform));
             AmbienceTrackButton row = go.AddComponent<AmbienceTrackButton>();
@@ -270,13 +270,13 @@ public static class AudioViews
             return go;
         });
         // A track row's dropdown: the nest (its first child holds the rows), an option row and the add-option button.
-        Resources.Register("Prefabs/UI/Files/Music/MusicTrackNest", () =>
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Files/Music/MusicTrackNest", () =>
         {
             GameObject go = new GameObject("MusicTrackNest", typeof(RectTransform));
             Child<ArkenGridLayout>(go, "Content");
             return go;
         });
-        Resources.Register("Prefabs/UI/Files/Music/AmbienceOptionButton", () =>
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Files/Music/AmbienceOptionButton", () =>
         {
             GameObject go = new GameObject("AmbienceOptionButton", typeof(RectTransform));
             AmbienceOptionButton row = go.AddComponent<AmbienceOptionButton>();
@@ -301,14 +301,14 @@ public static class AudioViews
         refs.ambienceOptionButton = Resources.Load<GameObject>("Prefabs/UI/Files/Music/AmbienceOptionButton");
         refs.ambienceAddOptionButton = Resources.Load<GameObject>("Prefabs/UI/Files/Music/AmbienceAddOptionButton");
         // The file lists of the audio menus: the purchased-content folder, the nest a folder opens into, and a file row.
-        Resources.Register("Prefabs/UI/Files/PackFolderHierarchyBase", () =>
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Files/PackFolderHierarchyBase", () =>
         {
             ArkenPackFolderHierarchyBase folder = TextImageButton<ArkenPackFolderHierarchyBase>("PackFolderHierarchyBase");
             folder.folderOpenIndicator = Child<ArkenUIImage>(folder.gameObject, "OpenIndicator");
             return folder.gameObject;
         });
-        Resources.Register("Prefabs/UI/Files/FolderNest", () => new GameObject("FolderNest", typeof(RectTransform), typeof(VerticalLayoutGroup)));
-        Resources.Register("Prefabs/UI/Files/FileButton", () =>
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Files/FolderNest", () => new GameObject("FolderNest", typeof(RectTransform), typeof(VerticalLayoutGroup)));
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Files/FileButton", () =>
         {
             GameObject go = new GameObject("FileButton", typeof(RectTransform));
             TextButton text = go.AddComponent<TextButton>();
@@ -332,7 +332,7 @@ public static class AudioViews
         managers.AddComponent<ReturnEmptyAmbiences>();
 
         // The rows the mix lists (one per active preset, its track nest and the nest's add button).
-        Resources.Register("Prefabs/UI/Files/Music/AmbienceMixerButton", () =>
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Files/Music/AmbienceMixerButton", () =>
         {
             // The row is selectable: its background is a toggle button.
             GameObject go = new GameObject("AmbienceMixerButton", typeof(RectTransform), typeof(Image));
@@ -348,13 +348,13 @@ public static class AudioViews
             row.arrow = ImageButton("Arrow", go.transform, row.ToggleTracks).transform;
             return go;
         });
-        Resources.Register("Prefabs/UI/Files/Music/AmbienceMixNest", () =>
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Files/Music/AmbienceMixNest", () =>
         {
             GameObject go = new GameObject("AmbienceMixNest", typeof(RectTransform));
             Child<VerticalLayoutGroup>(go, "Content");
             return go;
         });
-        Resources.Register("Prefabs/UI/Files/AddContentButton", () =>
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Files/AddContentButton", () =>
         {
             GameObject go = new GameObject("AddContentButton", typeof(RectTransform));
             TextImageButton<DrasavoTextImageButton>("Button").transform.SetParent(go.transform, false);

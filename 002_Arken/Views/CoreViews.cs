@@ -38,10 +38,10 @@ public static class CoreViews
         // The fonts FontReference holds: the UI font, the dyslexia-friendly one and the 5e stat block font.
         foreach (string font in new[] { "Fonts/Standard", "Fonts/Dyslexic", "Fonts/DnD5e" })
             Resources.Register(font, () => new TMP_FontAsset());
-        Resources.Register("Prefabs/UI/ArkenText", () => Node("ArkenText", null, typeof(DrasavoText)));
-        Resources.Register("Prefabs/UI/DrasavoTextButton", () => TextButton("DrasavoTextButton", null).gameObject);
+        RegisterOnUILayer("Prefabs/UI/ArkenText", () => Node("ArkenText", null, typeof(DrasavoText)));
+        RegisterOnUILayer("Prefabs/UI/DrasavoTextButton", () => TextButton("DrasavoTextButton", null).gameObject);
 
-        Resources.Register("Prefabs/UI/RightClickMenu", () =>
+        RegisterOnUILayer("Prefabs/UI/RightClickMenu", () =>
         {
             var g = Node("RightClickMenu", null, typeof(Image), typeof(RightClickMenu2));
             var m = g.GetComponent<RightClickMenu2>();
@@ -49,7 +49,7 @@ public static class CoreViews
             m.buttonList = Node("Buttons", g.transform, typeof(VerticalLayoutGroup)).transform;
             return g;
         });
-        Resources.Register("Prefabs/UI/RightClickButton", () =>
+        RegisterOnUILayer("Prefabs/UI/RightClickButton", () =>
         {
             var b = TextButton("RightClickButton", null);
             var r = b.gameObject.AddComponent<RightClickButton2>();
@@ -57,9 +57,9 @@ public static class CoreViews
             r.subOptionsButton = Node("SubOptions", b.transform, typeof(Image));
             return b.gameObject;
         });
-        Resources.Register("Prefabs/UI/RightClickDivider", () => Node("RightClickDivider", null, typeof(Image)));
+        RegisterOnUILayer("Prefabs/UI/RightClickDivider", () => Node("RightClickDivider", null, typeof(Image)));
         // A left click follows the link; the fade copy of its icon plays over it, hidden until then.
-        Resources.Register("Prefabs/UI/DrasavoBarButton", () =>
+        RegisterOnUILayer("Prefabs/UI/DrasavoBarButton", () =>
         {
             var g = Node("DrasavoBarButton", null, typeof(ArkenUIRawImage), typeof(ArkenImageButton), typeof(TooltipTextObject), typeof(ArkenBarButton));
             var b = g.GetComponent<ArkenBarButton>();
@@ -69,14 +69,14 @@ public static class CoreViews
             return g;
         });
 
-        Resources.Register("Prefabs/UI/Prompts/AlertPrompt", () =>
+        RegisterOnUILayer("Prefabs/UI/Prompts/AlertPrompt", () =>
         {
             var g = Node("AlertPrompt", null, typeof(AlertPrompt));
             g.GetComponent<AlertPrompt>().promptText = Text(g);
             TextButton("OK", g.transform).onClick.AddListener(g.GetComponent<AlertPrompt>().ClosePrompt);
             return g;
         });
-        Resources.Register("Prefabs/UI/Prompts/DontShowAgainAlertPrompt", () =>
+        RegisterOnUILayer("Prefabs/UI/Prompts/DontShowAgainAlertPrompt", () =>
         {
             var g = Node("DontShowAgainAlertPrompt", null, typeof(DontShowAgainAlertPrompt));
             var p = g.GetComponent<DontShowAgainAlertPrompt>();
@@ -85,7 +85,7 @@ public static class CoreViews
             TextButton("OK", g.transform).onClick.AddListener(p.ClosePrompt);
             return g;
         });
-        Resources.Register("Prefabs/UI/Prompts/InputPrompt", () =>
+        RegisterOnUILayer("Prefabs/UI/Prompts/InputPrompt", () =>
         {
             var g = Node("InputPrompt", null, typeof(TextEntryPrompt));
             var p = g.GetComponent<TextEntryPrompt>();
@@ -97,7 +97,7 @@ public static class CoreViews
             TextButton("Cancel", g.transform).onClick.AddListener(p.ClosePrompt);
             return g;
         });
-        Resources.Register("Prefabs/UI/Prompts/ErrorPrompt", () =>
+        RegisterOnUILayer("Prefabs/UI/Prompts/ErrorPrompt", () =>
         {
             var g = Node("ErrorPrompt", null, typeof(ErrorPrompt));
             g.GetComponent<ErrorPrompt>().myText = Text(g);
@@ -108,7 +108,7 @@ public static class CoreViews
             TextButton("Quit", g.transform).onClick.AddListener(p.QuitToolkit);
             return g;
         });
-        Resources.Register("Prefabs/UI/Prompts/YesNoPrompt", () =>
+        RegisterOnUILayer("Prefabs/UI/Prompts/YesNoPrompt", () =>
         {
             var g = Node("YesNoPrompt", null, typeof(YesNoPrompt));
             var p = g.GetComponent<YesNoPrompt>();
@@ -117,7 +117,7 @@ public static class CoreViews
             TextButton("No", g.transform).onClick.AddListener(() => p.AnswerPrompt(false));
             return g;
         });
-        Resources.Register("Prefabs/UI/Prompts/TempPrompt", () =>
+        RegisterOnUILayer("Prefabs/UI/Prompts/TempPrompt", () =>
         {
             var g = Node("TempPrompt", null, typeof(CanvasGroup), typeof(TempPromptObject));
             var p = g.GetComponent<TempPromptObject>();
@@ -126,7 +126,7 @@ public static class CoreViews
             p.timeRemainingSlider = Slider("TimeRemaining", g.transform);
             return g;
         });
-        Resources.Register("Prefabs/UI/Prompts/SliderPrompt", () =>
+        RegisterOnUILayer("Prefabs/UI/Prompts/SliderPrompt", () =>
         {
             var g = Node("SliderPrompt", null, typeof(SliderPrompt));
             var p = g.GetComponent<SliderPrompt>();
@@ -140,7 +140,7 @@ public static class CoreViews
             p.slider.onValueChanged.AddListener(p.SetSliderValue);
             return g;
         });
-        Resources.Register("Prefabs/UI/Prompts/ColourPrompt", () =>
+        RegisterOnUILayer("Prefabs/UI/Prompts/ColourPrompt", () =>
         {
             var g = Node("ColourPrompt", null, typeof(UI_ColorPicker), typeof(AColorPicker));
             var p = g.GetComponent<AColorPicker>();
@@ -154,14 +154,14 @@ public static class CoreViews
             TextButton("Close", g.transform).onClick.AddListener(p.Close);
             return g;
         });
-        Resources.Register("Prefabs/UI/Prompts/ColourPromptPreset", () =>
+        RegisterOnUILayer("Prefabs/UI/Prompts/ColourPromptPreset", () =>
         {
             var g = Node("ColourPromptPreset", null, typeof(Image), typeof(Button), typeof(ColourPromptPreset));
             g.GetComponent<ColourPromptPreset>().i = g.GetComponent<Image>();
             g.GetComponent<Button>().onClick.AddListener(g.GetComponent<ColourPromptPreset>().SelectColour);
             return g;
         });
-        Resources.Register("Prefabs/UI/LoadbarPrompt", () =>
+        RegisterOnUILayer("Prefabs/UI/LoadbarPrompt", () =>
         {
             var g = Node("LoadbarPrompt", null, typeof(LoadBarPrompt));
             var p = g.GetComponent<LoadBarPrompt>();
@@ -187,7 +187,7 @@ public static class CoreViews
             d.typeText = Node("Type", g.transform, typeof(DrasavoText)).GetComponent<DrasavoText>();
             return g;
         });
-        Resources.Register("Prefabs/UI/Windows/TaskbarWindowButton", () =>
+        RegisterOnUILayer("Prefabs/UI/Windows/TaskbarWindowButton", () =>
         {
             var g = Node("TaskbarWindowButton", null, typeof(DrasavoText), typeof(ArkenTextImageButton), typeof(TaskbarWindowButton));
             var button = g.GetComponent<ArkenTextImageButton>();
@@ -216,7 +216,7 @@ public static class CoreViews
         });
         // A pinned side-menu entry on the pinned-menu bar: its icon opens the entry, a right click
         // on it offers to remove it.
-        Resources.Register("Prefabs/UI/Cartographer/T2MenuShortcutButton", () =>
+        RegisterOnUILayer("Prefabs/UI/Cartographer/T2MenuShortcutButton", () =>
         {
             var g = Node("T2MenuShortcutButton", null, typeof(T2MenuShortcutButton));
             var b = g.GetComponent<T2MenuShortcutButton>();
@@ -388,6 +388,17 @@ public static class CoreViews
         expand.onClick.AddListener(quick.ActivateMenu);
         quick.menuStart = expand.gameObject;
         OnUILayer(quick.transform); // the menu stands over the map
+    }
+
+    /// <summary>Registers a prefab that takes presses over the map (a prompt, a menu, a row a page or window fills) on the layer "UI", as OnUILayer does.</summary>
+    public static void RegisterOnUILayer(string path, Func<GameObject> build)
+    {
+        Resources.Register(path, () =>
+        {
+            GameObject g = build();
+            OnUILayer(g.transform);
+            return g;
+        });
     }
 
     /// <summary>Puts a tree that stands over the map on the layer "UI", as the engine's UI prefabs are, so a press on it is not the map's (MapRaycast.CursorOnUI).</summary>

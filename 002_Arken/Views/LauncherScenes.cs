@@ -17,7 +17,7 @@ public static class LauncherScenes
     public static void Register()
     {
         SceneManager.Register(Scene, Build);
-        Resources.Register("Prefabs/UI/UpdateQueueButton", UpdateQueueRow);
+        CoreViews.RegisterOnUILayer("Prefabs/UI/UpdateQueueButton", UpdateQueueRow);
         Resources.Register("Launcher/AlertPrompt", () =>
         {
             GameObject g = UIObject("AlertPrompt");

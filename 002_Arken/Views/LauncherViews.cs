@@ -19,7 +19,7 @@ public static class LauncherViews
 {
     public static void Register()
     {
-        Resources.Register("Prefabs/UI/Touch/TouchClientBtn", () =>
+        RegisterOnUILayer("Prefabs/UI/Touch/TouchClientBtn", () =>
         {
             GameObject g = Node("TouchClientBtn", null, typeof(DetectedTouchClientBtn));
             DetectedTouchClientBtn b = g.GetComponent<DetectedTouchClientBtn>();
@@ -28,7 +28,7 @@ public static class LauncherViews
             b.connectBtn.onClick.AddListener(b.Connect);
             return g;
         });
-        Resources.Register("Prefabs/UI/Settings/ScreenProfileButton", () =>
+        RegisterOnUILayer("Prefabs/UI/Settings/ScreenProfileButton", () =>
         {
             GameObject g = Node("ScreenProfileButton", null, typeof(DrasavoText), typeof(DrasavoTextImageButton), typeof(ScreenProfileButton));
             ScreenProfileButton b = g.GetComponent<ScreenProfileButton>();
@@ -42,7 +42,7 @@ public static class LauncherViews
             TextButton("Delete", g.transform).onClick.AddListener(b.DeleteProfile);
             return g;
         });
-        Resources.Register("Prefabs/UI/Prompts/HotkeyPrompt", () =>
+        RegisterOnUILayer("Prefabs/UI/Prompts/HotkeyPrompt", () =>
         {
             GameObject g = Filled<HotkeyPrompt>("HotkeyPrompt");
             HotkeyPrompt prompt = g.GetComponent<HotkeyPrompt>();
@@ -65,7 +65,7 @@ public static class LauncherViews
             return g;
         });
         // The hotkeys panel's rows: a profile (select, delete), a function (add a key) and one bound key (remove).
-        Resources.Register("Prefabs/UI/Settings/HotkeyProfileButton", () =>
+        RegisterOnUILayer("Prefabs/UI/Settings/HotkeyProfileButton", () =>
         {
             TextButton button = TextButton("HotkeyProfileButton", null);
             button.gameObject.AddComponent<MultiMenuHighlight>().textBtn = button;
@@ -76,23 +76,23 @@ public static class LauncherViews
             profile.deleteButton = delete.gameObject;
             return button.gameObject;
         });
-        Resources.Register("Prefabs/UI/Settings/HotkeySettingsButton", () =>
+        RegisterOnUILayer("Prefabs/UI/Settings/HotkeySettingsButton", () =>
         {
             GameObject g = Filled<HotkeySettingsButton>("HotkeySettingsButton");
             HotkeySettingsButton row = g.GetComponent<HotkeySettingsButton>();
             TextButton("AddHotkey", g.transform).onClick.AddListener(row.AddNewHotkey);
             return g;
         });
-        Resources.Register("Prefabs/UI/Settings/HotkeySettingsHotkeyButton", () =>
+        RegisterOnUILayer("Prefabs/UI/Settings/HotkeySettingsHotkeyButton", () =>
         {
             GameObject g = Filled<HotkeySettingsHKeyButton>("HotkeySettingsHotkeyButton");
             HotkeySettingsHKeyButton key = g.GetComponent<HotkeySettingsHKeyButton>();
             TextButton("Remove", g.transform).onClick.AddListener(key.RemoveHotkey);
             return g;
         });
-        Resources.Register("Prefabs/UI/T3Divider", () => Node("T3Divider", null, typeof(Image)));
+        RegisterOnUILayer("Prefabs/UI/T3Divider", () => Node("T3Divider", null, typeof(Image)));
         // One active screen's row: its settings applied, and the local stream stopped.
-        Resources.Register("Prefabs/UI/Settings/ActiveDisplayUI", () =>
+        RegisterOnUILayer("Prefabs/UI/Settings/ActiveDisplayUI", () =>
         {
             GameObject g = Filled<ActiveDisplayUI>("ActiveDisplayUI");
             ActiveDisplayUI row = g.GetComponent<ActiveDisplayUI>();
@@ -104,14 +104,14 @@ public static class LauncherViews
             TextButton("StopStream", row.streamHolderGameobject.transform).onClick.AddListener(row.DisableStream);
             return g;
         });
-        Resources.Register("Prefabs/UI/Settings/ScreenSelectionButton", () =>
+        RegisterOnUILayer("Prefabs/UI/Settings/ScreenSelectionButton", () =>
         {
             GameObject g = Filled<ScreenSelectionButton>("ScreenSelectionButton");
             g.GetComponent<ScreenSelectionButton>().btn.onClick.AddListener(g.GetComponent<ScreenSelectionButton>().Selected);
             return g;
         });
         // The chooser's stream entry: a screen button whose label names the stream (DisplayManager's "Local Streaming").
-        Resources.Register("Prefabs/UI/Settings/StreamSelectionButton", () =>
+        RegisterOnUILayer("Prefabs/UI/Settings/StreamSelectionButton", () =>
         {
             GameObject g = Filled<ScreenSelectionButton>("StreamSelectionButton");
             ScreenSelectionButton entry = g.GetComponent<ScreenSelectionButton>();

@@ -129,7 +129,7 @@ public static class LibraryViews
     {
         // The map export panel: the selected area and its properties, the type and file format,
         // the DPI, paper and VTT choices, the option toggles and the export button.
-        Resources.Register("Prefabs/UI/Widgets/Export", () =>
+        RegisterOnUILayer("Prefabs/UI/Widgets/Export", () =>
         {
             var g = Node("ExportUI", null);
             g.SetActive(false);
@@ -227,7 +227,7 @@ public static class LibraryViews
             return g;
         });
         foreach (string viewer in new[] { "BaseMetaViewerGrid", "BaseMetaViewerList" })
-            Resources.Register("Prefabs/UI/ContentLibrary/" + viewer, () =>
+            RegisterOnUILayer("Prefabs/UI/ContentLibrary/" + viewer, () =>
             {
                 var g = Node(viewer, null, typeof(DrasavoText), typeof(DrasavoTextImageButton), typeof(MultiSelectable), typeof(DrasavoBaseMetaViewer));
                 var b = g.GetComponent<DrasavoTextImageButton>();
@@ -245,7 +245,7 @@ public static class LibraryViews
                 TextButton("Star", g.transform).onClick.AddListener(v.ToggleStar);
                 return g;
             });
-        Resources.Register("Prefabs/UI/Files/FileIconButton", () =>
+        RegisterOnUILayer("Prefabs/UI/Files/FileIconButton", () =>
         {
             var g = TextImageButton("FileIconButton", typeof(DrasavoFileIconButton), typeof(MultiSelectable));
             var f = g.GetComponent<DrasavoFileIconButton>();
@@ -255,16 +255,16 @@ public static class LibraryViews
             f.contentTypeImg = Node("ContentTypeImage", f.contentTypeIcon.transform, typeof(Image), typeof(TooltipTextObject)).GetComponent<Image>();
             return g;
         });
-        Resources.Register("Prefabs/UI/Files/FileListButton", () =>
+        RegisterOnUILayer("Prefabs/UI/Files/FileListButton", () =>
         {
             var g = TextImageButton("FileListButton", typeof(DrasavoFileListButton), typeof(MultiSelectable), typeof(TooltipTextObject));
             g.GetComponent<DrasavoFileListButton>().contentImg = Node("ContentImage", g.transform, typeof(DrasavoUIRawImage)).GetComponent<DrasavoUIRawImage>();
             return g;
         });
-        Resources.Register("Prefabs/UI/Files/FolderIconButton", () => FolderButton("FolderIconButton"));
-        Resources.Register("Prefabs/UI/Files/FolderListButton", () => FolderButton("FolderListButton"));
-        Resources.Register("Prefabs/UI/Files/NewFolderIconButton", () => NewFolderButton("NewFolderIconButton"));
-        Resources.Register("Prefabs/UI/Files/NewFolderListButton", () => NewFolderButton("NewFolderListButton"));
+        RegisterOnUILayer("Prefabs/UI/Files/FolderIconButton", () => FolderButton("FolderIconButton"));
+        RegisterOnUILayer("Prefabs/UI/Files/FolderListButton", () => FolderButton("FolderListButton"));
+        RegisterOnUILayer("Prefabs/UI/Files/NewFolderIconButton", () => NewFolderButton("NewFolderIconButton"));
+        RegisterOnUILayer("Prefabs/UI/Files/NewFolderListButton", () => NewFolderButton("NewFolderListButton"));
 
         // The packs window: one row per creator with its "all packs" toggle, one item per pack
         // with its enabled toggle.
@@ -279,7 +279,7 @@ public static class LibraryViews
             TextButton("OpenPacksFolder", g.transform).onClick.AddListener(p.OpenPacksFolderInBrowser);
             return g;
         });
-        Resources.Register("Prefabs/UI/Packs/EnabledPackCreatorBtn", () =>
+        RegisterOnUILayer("Prefabs/UI/Packs/EnabledPackCreatorBtn", () =>
         {
             var g = Node("EnabledPackCreatorBtn", null, typeof(EnabledPackCreatorBtn));
             var c = g.GetComponent<EnabledPackCreatorBtn>();
@@ -292,7 +292,7 @@ public static class LibraryViews
             c.btn.onClick.AddListener(() => c.contentHolder.gameObject.SetActive(!c.contentHolder.gameObject.activeSelf));
             return g;
         });
-        Resources.Register("Prefabs/UI/Packs/EnabledPackItem", () =>
+        RegisterOnUILayer("Prefabs/UI/Packs/EnabledPackItem", () =>
         {
             var g = Node("EnabledPackItem", null, typeof(EnabledPackItem));
             var item = g.GetComponent<EnabledPackItem>();
@@ -305,7 +305,7 @@ public static class LibraryViews
         // The Launcher's pack store: a creator row (opens its nest of pack tiles below it, with the
         // creator's install-all and update-all buttons), the nest, and a pack tile with its art, name,
         // version, status, install, update, delete and store buttons and its progress bars.
-        Resources.Register("Prefabs/UI/Packs/ContentCreatorBtn", () =>
+        RegisterOnUILayer("Prefabs/UI/Packs/ContentCreatorBtn", () =>
         {
             var g = Node("ContentCreatorBtn", null, typeof(PackCreatorUI));
             var c = g.GetComponent<PackCreatorUI>();
@@ -320,8 +320,8 @@ public static class LibraryViews
             c.updateAllPacksBtn = updateAll.gameObject;
             return g;
         });
-        Resources.Register("Prefabs/UI/Packs/ContentPackNest", () => Node("ContentPackNest", null, typeof(GridLayoutGroup)));
-        Resources.Register("Prefabs/UI/Packs/ContentPackBtn", () =>
+        RegisterOnUILayer("Prefabs/UI/Packs/ContentPackNest", () => Node("ContentPackNest", null, typeof(GridLayoutGroup)));
+        RegisterOnUILayer("Prefabs/UI/Packs/ContentPackBtn", () =>
         {
             var g = Node("ContentPackBtn", null, typeof(Image), typeof(PackUI));
             var p = g.GetComponent<PackUI>();
@@ -374,7 +374,7 @@ public static class LibraryViews
             w.clearContentWhenMinimisedToggle.onValueChanged.AddListener(w.SetShowContentWhenMinimised);
             return g;
         });
-        Resources.Register("Prefabs/UI/ShownContent/ShownContentItem", () =>
+        RegisterOnUILayer("Prefabs/UI/ShownContent/ShownContentItem", () =>
         {
             var g = Node("ShownContentItem", null, typeof(ShownContentButton));
             var b = g.GetComponent<ShownContentButton>();
@@ -390,19 +390,19 @@ public static class LibraryViews
 
         // The menus' folder trees: the root of the packs, a creator's folder, a user folder, a
         // folder, a file and the nest a folder's children go in.
-        Resources.Register("Prefabs/UI/Files/PackFolderHierarchyBase", () => TreeButton<ArkenPackFolderHierarchyBase>("PackFolderHierarchyBase").gameObject);
-        Resources.Register("Prefabs/UI/Files/CreatorFolderButton", () => TreeButton<DrasavoCreatorFolderHierarchyButton>("CreatorFolderButton").gameObject);
-        Resources.Register("Prefabs/UI/Files/UserFolderButton", () => TreeButton<ArkenUserFolderHierarchyButton>("UserFolderButton").gameObject);
-        Resources.Register("Prefabs/UI/Files/FolderButton", () => TreeButton<DrasavoFolderHierarchyButton>("FolderButton").gameObject);
-        Resources.Register("Prefabs/UI/Files/FileButton", () =>
+        RegisterOnUILayer("Prefabs/UI/Files/PackFolderHierarchyBase", () => TreeButton<ArkenPackFolderHierarchyBase>("PackFolderHierarchyBase").gameObject);
+        RegisterOnUILayer("Prefabs/UI/Files/CreatorFolderButton", () => TreeButton<DrasavoCreatorFolderHierarchyButton>("CreatorFolderButton").gameObject);
+        RegisterOnUILayer("Prefabs/UI/Files/UserFolderButton", () => TreeButton<ArkenUserFolderHierarchyButton>("UserFolderButton").gameObject);
+        RegisterOnUILayer("Prefabs/UI/Files/FolderButton", () => TreeButton<DrasavoFolderHierarchyButton>("FolderButton").gameObject);
+        RegisterOnUILayer("Prefabs/UI/Files/FileButton", () =>
         {
             var g = TextImageButton("FileButton", typeof(DrasavoFileButton), typeof(LayoutElement), typeof(MultiMenuHighlight), typeof(MultiSelectable));
             g.GetComponent<DrasavoFileButton>().myImg = Node("Image", g.transform, typeof(DrasavoUIRawImage)).GetComponent<DrasavoUIRawImage>();
             return g;
         });
-        Resources.Register("Prefabs/UI/Files/FolderNest", () => Node("FolderNest", null, typeof(VerticalLayoutGroup), typeof(FolderNest)));
+        RegisterOnUILayer("Prefabs/UI/Files/FolderNest", () => Node("FolderNest", null, typeof(VerticalLayoutGroup), typeof(FolderNest)));
 
-        Resources.Register("Prefabs/UI/ContentLibrary/ContentLibraryFolderButton", () =>
+        RegisterOnUILayer("Prefabs/UI/ContentLibrary/ContentLibraryFolderButton", () =>
         {
             var g = Node("ContentLibraryFolderButton", null, typeof(ContentLibraryFolderShortcut), typeof(TooltipTextObject));
             var s = g.GetComponent<ContentLibraryFolderShortcut>();
@@ -411,7 +411,7 @@ public static class LibraryViews
             s.hoverText = g.GetComponent<TooltipTextObject>();
             return g;
         });
-        Resources.Register("Prefabs/UI/ContentLibrary/SearchFilterBtn", () =>
+        RegisterOnUILayer("Prefabs/UI/ContentLibrary/SearchFilterBtn", () =>
         {
             var g = Node("SearchFilterBtn", null, typeof(SearchFilterBtn));
             var b = g.GetComponent<SearchFilterBtn>();
@@ -419,7 +419,7 @@ public static class LibraryViews
             TextButton("Remove", g.transform).onClick.AddListener(b.RemoveFilter);
             return g;
         });
-        Resources.Register("Prefabs/UI/ContentLibrary/SuggestedSearchFilterBtn", () =>
+        RegisterOnUILayer("Prefabs/UI/ContentLibrary/SuggestedSearchFilterBtn", () =>
         {
             var g = Node("SuggestedSearchFilterBtn", null, typeof(SuggestedSearchFilterBtn));
             var b = g.GetComponent<SuggestedSearchFilterBtn>();
@@ -427,7 +427,7 @@ public static class LibraryViews
             b.myText.onClick.AddListener(b.SelectFilter);
             return g;
         });
-        Resources.Register("Prefabs/UI/ContentLibrary/ContentExportItem", () =>
+        RegisterOnUILayer("Prefabs/UI/ContentLibrary/ContentExportItem", () =>
         {
             var g = Node("ContentExportItem", null, typeof(ContentExportItem));
             var e = g.GetComponent<ContentExportItem>();
@@ -438,7 +438,7 @@ public static class LibraryViews
             return g;
         });
 
-        Resources.Register("Prefabs/UI/TagsPanel", () =>
+        RegisterOnUILayer("Prefabs/UI/TagsPanel", () =>
         {
             var g = Node("TagsPanel", null, typeof(ContentTagsPanel));
             var p = g.GetComponent<ContentTagsPanel>();
@@ -449,7 +449,7 @@ public static class LibraryViews
             TextButton("Close", g.transform).onClick.AddListener(p.Close);
             return g;
         });
-        Resources.Register("Prefabs/UI/TagsPanelTagButton", () =>
+        RegisterOnUILayer("Prefabs/UI/TagsPanelTagButton", () =>
         {
             var g = Node("TagsPanelTagButton", null, typeof(ContentTagButton));
             var b = g.GetComponent<ContentTagButton>();
@@ -457,7 +457,7 @@ public static class LibraryViews
             TextButton("Remove", g.transform).onClick.AddListener(b.RemoveTag);
             return g;
         });
-        Resources.Register("Prefabs/UI/Files/ContentLibrary/TagButton", () =>
+        RegisterOnUILayer("Prefabs/UI/Files/ContentLibrary/TagButton", () =>
         {
             var g = Node("TagButton", null, typeof(TagSelectionButton));
             var b = g.GetComponent<TagSelectionButton>();

@@ -67,7 +67,7 @@ public static class MapsModelViews
             g.GetComponent<ContentMoveHandle>().myImg = g.GetComponent<Image>();
             return g;
         });
-        Resources.Register("Prefabs/UI/Cartographer/CartographerContentButton", () =>
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Cartographer/CartographerContentButton", () =>
         {
             var g = CoreViews.Node("CartographerContentButton", null, typeof(Image), typeof(DrasavoButton), typeof(MultiSelectable), typeof(CartographerContentSelectionButton));
             var b = g.GetComponent<CartographerContentSelectionButton>();
@@ -123,7 +123,7 @@ public static class MapsModelViews
         });
         // The box drawn over a selected object: its image, tinted and sized over the object.
         Resources.Register("Prefabs/Map/ContentSelectedIcon", () => CoreViews.Node("ContentSelectedIcon", null, typeof(Image), typeof(ObjSeelctionHighlight)));
-        Resources.Register("Prefabs/UI/Cartographer/Layering/LayerStackItem", () =>
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Cartographer/Layering/LayerStackItem", () =>
         {
             var g = CoreViews.Node("LayerStackItem", null, typeof(DrasavoTextImageButton), typeof(MultiSelectable), typeof(LayerStackItemUI));
             var l = g.GetComponent<LayerStackItemUI>();

@@ -26,7 +26,7 @@ public static class MapsToolsViews
             return g;
         });
 
-        Resources.Register("Prefabs/UI/Prompts/BookmarkCreationPrompt", () =>
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Prompts/BookmarkCreationPrompt", () =>
         {
             GameObject g = CoreViews.Node("BookmarkCreationPrompt", null, typeof(BookmarkCreationPrompt));
             BookmarkCreationPrompt p = g.GetComponent<BookmarkCreationPrompt>();

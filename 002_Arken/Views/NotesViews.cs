@@ -19,7 +19,7 @@ public static class NotesViews
     public static void Register()
     {
         Resources.Register("Prefabs/UI/Windows/NoteWindow", NoteWindow);
-        Resources.Register("Prefabs/UI/Dice/DiceResultCollectionObject", () =>
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Dice/DiceResultCollectionObject", () =>
         {
             // The roll's row shows its details when clicked; its button rolls the same dice again.
             var r = Build<DiceResultCollectionObject>("DiceResultCollectionObject").GetComponent<DiceResultCollectionObject>();
@@ -27,16 +27,16 @@ public static class NotesViews
             Wire(Child(r.gameObject, "RerollButton"), r.RerollDice);
             return r.gameObject;
         });
-        Resources.Register("Prefabs/UI/Dice/DiceResultList", () => Build<DiceResultListObject>("DiceResultList"));
-        Resources.Register("Prefabs/UI/Prompts/DicePrompt", () => Build<DicePrompt>("DicePrompt"));
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Dice/DiceResultList", () => Build<DiceResultListObject>("DiceResultList"));
+        CoreViews.RegisterOnUILayer("Prefabs/UI/Prompts/DicePrompt", () => Build<DicePrompt>("DicePrompt"));
         // A filter chip is removed by its click.
-        Resources.Register("Prefabs/UI/ContentLibrary/SearchFilterBtn", () =>
+        CoreViews.RegisterOnUILayer("Prefabs/UI/ContentLibrary/SearchFilterBtn", () =>
         {
             GameObject go = Build<SearchFilterBtn>("SearchFilterBtn", null, typeof(Image), typeof(DrasavoButton));
             go.GetComponent<DrasavoButton>().onClick.AddListener(go.GetComponent<SearchFilterBtn>().RemoveFilter);
             return go;
         });
-        Resources.Register("Prefabs/UI/ContentLibrary/DrasavoTokenViewer", () => Build<DrasavoTokenViewer>("DrasavoTokenViewer",
+        CoreViews.RegisterOnUILayer("Prefabs/UI/ContentLibrary/DrasavoTokenViewer", () => Build<DrasavoTokenViewer>("DrasavoTokenViewer",
             v =>
             {
                 v.GetComponent<DrasavoTextImageButton>().targetGraphic = Child(v.gameObject, "Label").AddComponent<DrasavoText>();

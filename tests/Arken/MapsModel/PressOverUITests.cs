@@ -5,7 +5,7 @@ using static Tests.Arken.MapsModel.MapsModelScene;
 
 namespace Tests.Arken.MapsModel
 {
-    /// <summary>issue 64: a press of the mouse over a window or a side-menu page is the UI's, not the map's: the map keeps its selection.</summary>
+    /// <summary>issues 64, 67: a press of the mouse over a window, a side-menu page, a prompt or a right-click menu is the UI's, not the map's: the map keeps its selection.</summary>
     public class PressOverUITests : Tests.Arken.Core.ToolkitFolder
     {
         public PressOverUITests()
@@ -97,6 +97,58 @@ namespace Tests.Arken.MapsModel
             Assert.Same(crate, Assert.Single(TileHolder.instance.SelectedTiles));
             Assert.NotEqual(hue, crate.MyTile.TileInfo.Hue);
             Assert.Equal(panel.hueSlider.value, crate.MyTile.TileInfo.Hue, 3);
+        }
+    
+
+        /// <summary>issue 67: the tint prompt opened by its hotkey over a selected object: a press on a saved red swatch tints the object and keeps it selected, and Default gives it white again.</summary>
+        [Fact]
+        public void ATintSwatchPressedOverTheMapTintsTheSelectionAndDefaultGivesWhiteBack()
+        {
+            ConfigFileManager.SetConfigVariable("ColourPresets", "#FF0000FF"); // a swatch an earlier run saved
+            HotkeyManager.AssignHotkey("Manipulation: Tint", new HotkeyManager.Hotkey((int)KeyCode.F9, false, false, false, false, false), true);
+            MapObjectUpgrade crate = MapsModelSceneTests.PlacedCrate();
+            SelectWithAClick(crate);
+            PressKey(KeyCode.F9);
+            AColorPicker prompt = Object.FindObjectOfType<AColorPicker>();
+
+            PressAndDrag(prompt.presetHolder.GetComponentInChildren<ColourPromptPreset>().gameObject, Vector2.zero);
+            Assert.Same(crate, Assert.Single(TileHolder.instance.SelectedTiles));
+            Assert.Equal(Color.red, crate.MyTile.TileInfo.Tint);
+
+            PressAndDrag(prompt.transform.Find("Default").gameObject, Vector2.zero);
+            Assert.Equal(Color.white, crate.MyTile.TileInfo.Tint);
+        }
+
+        /// <summary>issue 67: on the map's right-click menu of one of three crates, a submenu entry pressed with the mouse keeps the crate selected, and "Select all of this item" pressed with the mouse selects all three.</summary>
+        [Fact]
+        public void TheMapsRightClickMenuPressedWithTheMouseActsOnTheSelection()
+        {
+            MapObjectUpgrade crate = MapsModelSceneTests.PlacedCrate();
+            ClickMapAt(400f, 200f);
+            ClickMapAt(500f, 200f);
+            SelectWithAClick(crate);
+
+            RightClickMenu2 menu = RightClickedMenu(crate);
+            ExecuteEvents.Execute(MapsModelSceneTests.Row(menu, "Layering").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
+            EngineHost.RunFrame();
+            PressAndDrag(MapsModelSceneTests.Row(System.Array.Find(Object.FindObjectsOfType<RightClickMenu2>(), m => m != menu), "Move to top").gameObject, Vector2.zero);
+            Assert.Same(crate, Assert.Single(TileHolder.instance.SelectedTiles));
+
+            PressAndDrag(MapsModelSceneTests.Row(RightClickedMenu(crate), "Select all of this item").gameObject, Vector2.zero);
+            Assert.Equal(3, TileHolder.instance.SelectedTiles.Count);
+        }
+
+        /// <summary>The menu a right click on the selected object opens.</summary>
+        static RightClickMenu2 RightClickedMenu(MapObjectUpgrade obj)
+        {
+            InputManager.doubleRightClicked = false;
+            Input.SetMousePosition(Camera.main.WorldToScreenPoint(obj.transform.position));
+            EngineHost.RunFrames(30); // no double right click with the last
+            Input.SetMouseButton(1, true);
+            EngineHost.RunFrame();
+            Input.SetMouseButton(1, false);
+            EngineHost.RunFrame();
+            return Object.FindObjectOfType<RightClickMenu2>();
         }
     }
 }
