@@ -142,7 +142,7 @@ public static class CoreViews
         });
         RegisterOnUILayer("Prefabs/UI/Prompts/ColourPrompt", () =>
         {
-            var g = Node("ColourPrompt", null, typeof(UI_ColorPicker), typeof(AColorPicker));
+            var g = Node("ColourPrompt", null, typeof(Image), typeof(UI_ColorPicker), typeof(AColorPicker)); // its panel takes presses over the map
             var p = g.GetComponent<AColorPicker>();
             p.picker = g.GetComponent<UI_ColorPicker>();
             p.presetHolder = Node("Presets", g.transform).transform;

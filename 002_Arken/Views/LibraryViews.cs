@@ -548,6 +548,7 @@ public static class LibraryViews
             shortcuts.dropBox.myText = Text(shortcuts.dropBox.gameObject);
             shortcuts.dropBox.allowedContent = new List<string> { FilesManager.TypeNiceName(typeof(ArkenFolderIconButton).ToString()).ToLower() };
             b.shortcutPanel = shortcuts;
+            OnUILayer(shortcuts.transform); // it stands outside the window's frame, over the map
             return g;
         });
     }

@@ -61,7 +61,7 @@ public class ContentTagsPanel : MonoBehaviour
         // tag and no button is created.
         foreach (ContentItem i in selectedMeta)
         {
-            if (i.As<DrasavoBaseMeta>().Tags.Contains(tag))
+            if (i.As<DrasavoBaseMeta>().Tags.Exists(t => string.Equals(t, tag, StringComparison.OrdinalIgnoreCase)))
             {
                 PromptManager.TempPrompt("This tag already exists!", 1.5f);
                 return;

@@ -58,7 +58,7 @@ namespace Tests.Arken.Core
         }
 
         /// <summary>Presses on the object, moves the mouse by the offset over a few frames dragging it, and lets go.</summary>
-        static void Drag(GameObject g, Vector2 from, Vector2 by)
+        internal static void Drag(GameObject g, Vector2 from, Vector2 by)
         {
             Input.SetMousePosition(from);
             EngineHost.RunFrame();

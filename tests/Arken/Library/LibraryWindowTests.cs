@@ -214,6 +214,8 @@ namespace Tests.Arken.Library
             ContentTagsPanel panel = UnityEngine.Object.FindObjectOfType<ContentTagsPanel>();
             panel.tagField.text = "cave";
             Click(panel.transform.Find("AddTag").gameObject);
+            panel.tagField.text = "cave"; // again: refused
+            Click(panel.transform.Find("AddTag").gameObject);
             Click(panel.transform.Find("Close").gameObject);
             EngineHost.RunFrame();
 

@@ -5,7 +5,7 @@ using static Tests.Arken.MapsModel.MapsModelScene;
 
 namespace Tests.Arken.MapsModel
 {
-    /// <summary>issues 64, 67: a press of the mouse over a window, a side-menu page, a prompt or a right-click menu is the UI's, not the map's: the map keeps its selection.</summary>
+    /// <summary>issues 64, 67, 70: a press of the mouse over a window, a side-menu page, a prompt, a right-click menu or the Content Library's shortcuts is the UI's, not the map's: the map keeps its selection.</summary>
     public class PressOverUITests : Tests.Arken.Core.ToolkitFolder
     {
         public PressOverUITests()
@@ -100,23 +100,47 @@ namespace Tests.Arken.MapsModel
         }
     
 
-        /// <summary>issue 67: the tint prompt opened by its hotkey over a selected object: a press on a saved red swatch tints the object and keeps it selected, and Default gives it white again.</summary>
+        /// <summary>issues 67, 70: the tint prompt opened by its hotkey over a selected object with no swatch saved yet: Default, Add Preset and the new swatch pressed with the mouse keep the object selected; Default gives it white and the swatch is saved.</summary>
         [Fact]
-        public void ATintSwatchPressedOverTheMapTintsTheSelectionAndDefaultGivesWhiteBack()
+        public void TheTintPromptPressedOverTheMapKeepsTheSelection()
         {
-            ConfigFileManager.SetConfigVariable("ColourPresets", "#FF0000FF"); // a swatch an earlier run saved
             HotkeyManager.AssignHotkey("Manipulation: Tint", new HotkeyManager.Hotkey((int)KeyCode.F9, false, false, false, false, false), true);
             MapObjectUpgrade crate = MapsModelSceneTests.PlacedCrate();
             SelectWithAClick(crate);
             PressKey(KeyCode.F9);
             AColorPicker prompt = Object.FindObjectOfType<AColorPicker>();
 
+            PressAndDrag(prompt.transform.Find("Default").gameObject, Vector2.zero);
+            Assert.Same(crate, Assert.Single(TileHolder.instance.SelectedTiles));
+            Assert.Equal(Color.white, crate.MyTile.TileInfo.Tint);
+            PressAndDrag(prompt.transform.Find("AddPreset").gameObject, Vector2.zero);
+            Assert.Same(crate, Assert.Single(TileHolder.instance.SelectedTiles));
+            Assert.Equal("#FFFFFFFF", ConfigFileManager.GetVariable("ColourPresets"));
             PressAndDrag(prompt.presetHolder.GetComponentInChildren<ColourPromptPreset>().gameObject, Vector2.zero);
             Assert.Same(crate, Assert.Single(TileHolder.instance.SelectedTiles));
-            Assert.Equal(Color.red, crate.MyTile.TileInfo.Tint);
+        }
 
-            PressAndDrag(prompt.transform.Find("Default").gameObject, Vector2.zero);
-            Assert.Equal(Color.white, crate.MyTile.TileInfo.Tint);
+        /// <summary>issue 70: a Content Library shortcut pressed with the mouse opens its folder and keeps the map selection.</summary>
+        [Fact]
+        public void AContentLibraryShortcutPressedWithTheMouseOpensItsFolderAndKeepsTheSelection()
+        {
+            MapObjectUpgrade crate = MapsModelSceneTests.PlacedCrate();
+            SelectWithAClick(crate);
+            System.IO.Directory.CreateDirectory(FilePathLocation.ReturnMapBasePath("", "") + "Dungeons");
+            ContentLinkManager.ProcessLink("FOLDER|Maps||");
+            EngineHost.RunFrames(20);
+            ContentLibraryFileBrowser browser = WindowManager.WindowObjectForName("Content Library", "content library").GetComponent<ContentLibraryFileBrowser>();
+            GameObject header = browser.GetComponentInParent<ArkenWindowUI>().transform.Find("Header").gameObject;
+            Tests.Arken.Core.WindowFrameTests.Drag(header, header.transform.position, new Vector2(400f - browser.shortcutPanel.transform.position.x, -400f)); // the bar on screen
+            Tests.Arken.Library.LibraryWindowTests.Drag(browser.contentHolder.GetComponentInChildren<ArkenFolderIconButton>().gameObject, browser.shortcutPanel.dropBox.gameObject);
+            SelectWithAClick(crate);
+            ContentLinkManager.ProcessLink("FOLDER|Audio||");
+            EngineHost.RunFrames(5);
+
+            PressAndDrag(browser.shortcutPanel.holder.GetComponentInChildren<ContentLibraryFolderShortcut>().myBtn.gameObject, Vector2.zero);
+
+            Assert.Equal("Maps/Dungeons", browser.CurrentFolderOnly);
+            Assert.Same(crate, Assert.Single(TileHolder.instance.SelectedTiles));
         }
 
         /// <summary>issue 67: on the map's right-click menu of one of three crates, a submenu entry pressed with the mouse keeps the crate selected, and "Select all of this item" pressed with the mouse selects all three.</summary>
