@@ -91,6 +91,13 @@ public class AlertPrompt : MonoBehaviour, IPointerClickHandler
         {
             if (intersectingLink != lastHighlightedLink)
             {
+                if (lastHighlightedLink != -1)
+                {
+                    // Drop the old brackets first; the new link is bracketed next frame once the text info is rebuilt.
+                    LinkUnhighlighted(lastHighlightedLink);
+                    lastHighlightedLink = -1;
+                    return;
+                }
                 LinkHighlighted(intersectingLink);
             }
 
@@ -185,9 +192,17 @@ public class AlertPrompt : MonoBehaviour, IPointerClickHandler
         for (int i = -1; i < linkInfo.linkTextLength + 1; i++)
         {
             int characterIndex = linkInfo.linkTextfirstCharacterIndex + i;
+            if (characterIndex < 0 || characterIndex >= promptText.textInfo.characterCount)
+            {
+                continue;
+            }
 
             // Get the index of the material / sub text object used by this character.
             TMP_CharacterInfo charInfo = promptText.textInfo.characterInfo[characterIndex];
+            if ((i == -1 && charInfo.character != '[') || (i == linkInfo.linkTextLength && charInfo.character != ']'))
+            {
+                continue;
+            }
 
             int meshIndex = charInfo.materialReferenceIndex;
             int vertexIndex = charInfo.vertexIndex;
