@@ -378,7 +378,7 @@ public class AmbienceMenu : FolderBasePanel
 					ambiencePreset.AddTrack(trackItem);
 				}
 			}
-			FilesManager.SaveFile(new ContentItem(value.Data.FullFilePath, ambiencePreset));
+			FilesManager.SaveFile(new ContentItem(Utilities.ReplaceExtension(value.Data.FullFilePath, ".rwamb"), ambiencePreset));
 			// The count shown includes every selected item, even those that added nothing.
 			PromptManager.TempPrompt($"{FileSelection.SelectedContent.Count} SFX added to ambience:\n{ambiencePreset.Name}", 1f);
 			break;
