@@ -67,8 +67,10 @@ public class AmbiencePanel : MonoBehaviour
 
         preset.OnTrackAdded += ExternalTrackAdded;
         preset.OnTrackRemoved += TrackRemoved;
-        // These are added on every Initialize but removed only in OnDestroy, so FileMoved can run
-        // more than once per move after several switches.
+        // Removed before being added so each Initialize keeps a single subscription; OnDestroy
+        // removes it.
+        FilesManager.OnFileMoved -= FileMoved;
+        FilesManager.OnFileRenamed -= FileMoved;
         FilesManager.OnFileMoved += FileMoved;
         FilesManager.OnFileRenamed += FileMoved;
 
