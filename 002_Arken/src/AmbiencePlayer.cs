@@ -121,6 +121,8 @@ public class AmbiencePlayer
         preset.SetDefaultVolume(_defaultAmbienceVolume);
         preset.SetVolume(_defaultAmbienceVolume);
 
+        preset.OnTrackAdded -= ExternalTrackAdded;
+        preset.OnTrackRemoved -= TrackRemoved;
         preset.OnTrackAdded += ExternalTrackAdded;
         preset.OnTrackRemoved += TrackRemoved;
 
@@ -468,15 +470,12 @@ public class AmbiencePlayer
         {
             foreach (AmbientSound s in _removedPresets[c])
             {
-                // A preset goes on the cleanup list once any of its sounds has been destroyed, so
-                // one preset can be listed more than once; Remove on a missing key does nothing.
-                if (s == null)
-                    itemsToRemove.Add(c);
-                else
+                // A preset goes on the cleanup list once all of its sounds have been destroyed.
+                if (s != null)
                     s.ManualUpdate2();
             }
 
-            if (_removedPresets[c].Count == 0)
+            if (_removedPresets[c].TrueForAll(x => x == null))
             {
                 itemsToRemove.Add(c);
             }
