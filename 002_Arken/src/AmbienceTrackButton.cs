@@ -164,7 +164,10 @@ public class AmbienceTrackButton : MonoBehaviour, IPointerClickHandler, IDragHan
 
     void OptionRemoved(string option)
     {
-        RefreshTracks();
+        if (nest != null)
+        {
+            RefreshTracks();
+        }
     }
 
     /// <summary>
@@ -601,14 +604,24 @@ public class AmbienceTrackButton : MonoBehaviour, IPointerClickHandler, IDragHan
     /// </summary>
     private void OnDestroy()
     {
-        ((AmbienceTrack)myTrack.Content).OnOptionAdded -= OptionAdded;
-        ((AmbienceTrack)myTrack.Content).OnPlaying -= EffectPlaying;
-        ((AmbienceTrack)myTrack.Content).OnCurrentVolumeSet -= VisualiseVolume;
-        ((AmbienceTrack)myTrack.Content).OnOptionRemoved -= OptionRemoved;
-        ((AmbienceTrack)myTrack.Content).OnIsSetToPlayChanged -= SetPlayButton;
-        basePreset.As<AmbiencePreset>().OnPlayChanged -= SetPlayButton;
+        AmbienceTrack track = myTrack?.Content as AmbienceTrack;
+        if (track != null)
+        {
+            track.OnOptionAdded -= OptionAdded;
+            track.OnPlaying -= EffectPlaying;
+            track.OnCurrentVolumeSet -= VisualiseVolume;
+            track.OnOptionRemoved -= OptionRemoved;
+            track.OnIsSetToPlayChanged -= SetPlayButton;
+        }
+        if (basePreset != null)
+        {
+            basePreset.As<AmbiencePreset>().OnPlayChanged -= SetPlayButton;
+        }
         RightClickButton2.OnButtonPressed -= ProcessRightClick;
-        myTrack.As<AmbienceTrack>().SetGenerateVolumeData(false);
+        if (track != null)
+        {
+            myTrack.As<AmbienceTrack>().SetGenerateVolumeData(false);
+        }
         DestroyImmediate(nest);
         nest = null;
     }
