@@ -141,14 +141,14 @@ public class AmbientLight : MonoBehaviour
     {
         timeCycling = val;
 
-        // Guarded so the handler is added only once; any call that does not subscribe
-        // unsubscribes, which is harmless when nothing was subscribed.
+        // Guarded so the handler is added only once; turning cycling off unsubscribes, which is
+        // harmless when nothing was subscribed.
         if (val && !timeCyclingSubscribed)
         {
             EverythingManager.OnUpdate += ManualUpdate;
             timeCyclingSubscribed = true;
         }
-        else
+        else if (!val)
         {
             EverythingManager.OnUpdate -= ManualUpdate;
             timeCyclingSubscribed = false;
