@@ -284,7 +284,14 @@ public class ArkenBaseMeta : LinkableContent
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        unchecked
+        {
+            int hash = 17;
+            hash = hash * 31 + (_name != null ? _name.GetHashCode() : 0);
+            hash = hash * 31 + (_pack != null ? _pack.GetHashCode() : 0);
+            hash = hash * 31 + (_creator != null ? _creator.GetHashCode() : 0);
+            return hash;
+        }
     }
 
     public override string ToString()
