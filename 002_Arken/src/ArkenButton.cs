@@ -77,9 +77,8 @@ public class ArkenButton : Button
         }
 
         DoStateTransition(val, true);
-        // The refresh right after re-applies the current selection state, so the forced look does
-        // not stay.
-        RefreshButton();
+        // The forced state is stored so CurrentState reports it.
+        myState = val;
     }
 
     /// <summary>
@@ -91,7 +90,7 @@ public class ArkenButton : Button
     }
 
     /// <summary>
-    /// Reports the state last stored by RefreshButton, using the same 0-3 numbering.
+    /// Reports the state last stored by RefreshButton or ForceSelectionState, using the same 0-3 numbering.
     /// </summary>
     public int CurrentState
     {
