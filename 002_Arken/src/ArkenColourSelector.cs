@@ -78,6 +78,7 @@ public class ArkenColourSelector : MonoBehaviour {
 
     void PromptClosed() {
         if (myPrompt != null) {
+            myPrompt.GetComponent<AColorPicker>().OnPromptInitialized -= PromptInitialized;
             myPrompt.GetComponent<AColorPicker>().OnPromptClosed -= PromptClosed;
             myPrompt = null;
         }
@@ -88,6 +89,7 @@ public class ArkenColourSelector : MonoBehaviour {
     /// </summary>
     void OnDestroy() {
         if (myPrompt != null) {
+            myPrompt.GetComponent<AColorPicker>().OnPromptInitialized -= PromptInitialized;
             myPrompt.GetComponent<AColorPicker>().OnPromptClosed -= PromptClosed;
         }
         Destroy(myPrompt);
