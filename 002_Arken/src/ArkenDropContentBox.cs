@@ -117,6 +117,7 @@ public class ArkenDropContentBox : MonoBehaviour {
             } else if (content.FilePath.StartsWith("ARKENBAR|")) {
                 return typeof(ArkenBarButton);
             }
+            return typeof(ContentItem);
         }
 
         if (content.Content.GetType() == typeof(ArkenAudioMeta)) {
