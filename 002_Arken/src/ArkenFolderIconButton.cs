@@ -117,11 +117,11 @@ public class ArkenFolderIconButton : MonoBehaviour, IPointerClickHandler, IDragH
         else if (myInfo[1] != fullPath)
             return false;
 
-        // With a null creator and "?" in the string the first comparison already fails, so an icon
-        // with a null creator or pack never matches its own drag string.
-        if (myInfo[2] != myCreator || (myInfo[2] == "?" && myCreator == null))
+        // A "?" field is accepted in place of a null creator or pack, so an icon with a null
+        // creator or pack matches its own drag string.
+        if (myInfo[2] != myCreator && !(myInfo[2] == "?" && myCreator == null))
             return false;
-        else if (myInfo[3] != myPack || (myInfo[3] == "?" && myPack == null))
+        else if (myInfo[3] != myPack && !(myInfo[3] == "?" && myPack == null))
             return false;
 
         return true;
