@@ -166,7 +166,7 @@ public class ArkenFlowLayoutGroup : LayoutGroup {
                 {
                 // A row wraps when the next child to be placed, together with spacing and a
                 // 10-unit margin, would not fit.
-                if (totalWidth + rectChildren[i+1].rect.width + sizeYHori[0] + 10f > width) {
+                if (i > 0 && totalWidth + rectChildren[i-1].rect.width + sizeYHori[0] + 10f > width) {
                     totalWidth = 0;
                     totalHeight += lastMaxHeight + sizeYHori[1];
                     lastMaxHeight = 0;
@@ -242,6 +242,7 @@ public class ArkenGridLayout : GridLayoutGroup
             Mathf.FloorToInt(startPadding.right * percentage),
             Mathf.FloorToInt(startPadding.top * percentage),
             Mathf.FloorToInt(startPadding.bottom * percentage));
+        SetDirty();
     }
 
     public void SetStartSizes(Vector2 size, Vector2 spacing) {

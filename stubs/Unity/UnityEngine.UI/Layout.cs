@@ -93,6 +93,9 @@ namespace UnityEngine.UI
             rect.localPosition = p;
         }
 
+        /// <summary>Marks the layout for a rebuild; the stand-in runs no layout pass of its own.</summary>
+        protected void SetDirty() { }
+
         protected void SetProperty<T>(ref T currentValue, T newValue)
         {
             if (currentValue == null ? newValue == null : currentValue.Equals(newValue)) return;
