@@ -368,6 +368,9 @@ public class ArkenMapBrushHolder : ArkenMapTileBase
         }
 
         Debug.Log("Tile upgrade: " + _tile);
+        // A holder with no strokes has no tile to size itself by.
+        if (_tile == null)
+            return;
         ArkenTileUpgrade tassest = LoadedTiles.GetTileForPreset(_tile);
         SetScale((100f / ((ArkenImage)tassest.Content).GetTexture(true).width));
     }
