@@ -214,6 +214,7 @@ public class ArkenMapUpgrade
         _fogColour = oldMap._fogColour;
 
         _embeddedLinks = oldMap.EmbeddedLinks;
+        _importedTiles = new Dictionary<ArkenTileUpgrade, List<ArkenTilePresetBase>>();
 
         _mapRotation = 0;
 
@@ -254,6 +255,7 @@ public class ArkenMapUpgrade
         _fogLevelDataFull = new Dictionary<int, List<FogOfWarChunk>>();
         _bookmarks = new List<MapBookmark>();
         _bookmarks.Add(new MapBookmark("StartPoint", Vector2.zero, 0));
+        _importedTiles = new Dictionary<ArkenTileUpgrade, List<ArkenTilePresetBase>>();
         _embeddedLinks = new List<EmbeddedLink>();
         _mapRotation = 0;
         _backgroundColour = SVector3.FromColor(MapOptions.backgroundColor);
@@ -1083,7 +1085,7 @@ public class ArkenMapUpgrade
         // A duplicate UID is replaced with fresh values from NextUID until one is not yet taken;
         // the first tile holding a value keeps it.
         Dictionary<long, string> takenUIDs = new Dictionary<long, string>();
-        foreach (ArkenMapTileUpgradeBase tile in AllContentDirectly)
+        foreach (ArkenMapTileUpgradeBase tile in AllContentDirectlyNoNull)
         {
             // Needs _nextUID to be at least the highest UID in use, or fresh values can collide
             // with UIDs later in the list; RecalculateNextUID sets that.
@@ -1344,18 +1346,18 @@ public class ArkenMapUpgrade
         }
 
         // Removes extra "StartPoint" bookmarks until one remains, preferring the last one found at
-        // the origin; with no such one it removes index 0, which need not be a start point, so
-        // this loop is sensitive to bookmark order.
+        // the origin; with no such one it removes the first start point bookmark in the list.
         while (foundStartPoints > 1)
         {
             if (badStartPointIndex >= 0)
             {
                 _bookmarks.RemoveAt(badStartPointIndex);
                 foundStartPoints--;
+                badStartPointIndex = -1;
             }
             else
             {
-                badStartPointIndex = 0;
+                badStartPointIndex = _bookmarks.FindIndex(b => b.Description == "StartPoint");
             }
         }
 
