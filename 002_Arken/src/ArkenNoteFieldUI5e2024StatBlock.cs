@@ -119,6 +119,7 @@ public class ArkenNoteFieldUI5e2024StatBlock : ArkenNoteFieldUIBase, INoteUIRemo
 			fieldindicatedBtn.toggledOn = window.MyNoteContent.As<ArkenNoteUpgrade>().StatIsIndicated(myField.TrackedHitPointsField);
 			fieldindicatedBtn.GetComponent<ArkenUIImage>().sprite = fieldindicatedBtn.toggledOn ? statVisibleSprite : statNotShownSprite;
 			fieldindicatedBtn.RefreshButton();
+			myField.TrackedHitPointsField.OnStatIndicatorStateChanged -= SetIndicatorButtonState;
 			myField.TrackedHitPointsField.OnStatIndicatorStateChanged += SetIndicatorButtonState;
 		}
 	}
