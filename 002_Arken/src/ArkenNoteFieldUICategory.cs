@@ -22,12 +22,13 @@ public class ArkenNoteFieldUICategory : ArkenNoteFieldUIBase, IPointerDownHandle
 
     GameObject nest;
     bool toggled = false;
+    bool subscribed = false;
 
     #region using and deleting
     /// <summary>
     /// Sets up the row for a category inside pCategory. Passing a null pCategory makes this the
-    /// root. It subscribes to static drag events that OnDestroy removes, so each instance should be
-    /// initialized only once.
+    /// root. It subscribes to static drag events that OnDestroy removes; these subscriptions are
+    /// made only on the first call.
     /// </summary>
     public void Initialize(ArkenNoteFieldCategory category, ArkenNoteFieldCategory pCategory, StandaloneNoteWindow window)
     {
@@ -70,17 +71,21 @@ public class ArkenNoteFieldUICategory : ArkenNoteFieldUIBase, IPointerDownHandle
             SetToggleState(true);
         }
 
-        foreach(PassClickToOther b in clickReaders)
+        if (!subscribed)
         {
-            b.MouseDownSubscribe(OnPointerDown);
-            b.MouseClickSubscribe(OnMouseLeftClick);
+            foreach(PassClickToOther b in clickReaders)
+            {
+                b.MouseDownSubscribe(OnPointerDown);
+                b.MouseClickSubscribe(OnMouseLeftClick);
+            }
+            dropBox.OnContentItemSet += FieldAddedFromDropBox;
+            DraggedContent.OnContentDragStarted += TestStartDrag;
+            DraggedContent.OnContentDragEnded += DragContentEnded;
+            subscribed = true;
         }
 
         // The drop box stays hidden until TestStartDrag sees a note field being dragged.
-        dropBox.OnContentItemSet += FieldAddedFromDropBox;
         dropBox.gameObject.SetActive(false);
-        DraggedContent.OnContentDragStarted += TestStartDrag;
-        DraggedContent.OnContentDragEnded += DragContentEnded;
 
         // Calls the base overload with the model field after parentCategory and noteWindow are
         // set.
