@@ -115,7 +115,7 @@ public class ArkenNoteMeta
             return false;
         }
 
-        // The note type name is not part of equality, although it is part of the hash.
+        // The note type name is not part of equality, nor of the hash.
         return a1._name == a2._name && a1.Category == a2._category && a1._hierarchyCategory == a2._hierarchyCategory;
     }
 
@@ -136,7 +136,7 @@ public class ArkenNoteMeta
 
     public override int GetHashCode()
     {
-        return (_name + _category.ToString() + _noteTypeName).GetHashCode();
+        return (_name + _category.ToString()).GetHashCode();
     }
 
     #endregion
