@@ -97,7 +97,7 @@ public class ArkenPack
         get
         {
             // Songs are null in a preview pack, which counts as zero here; the other counts below
-            // do not check for null.
+            // do the same.
             if (_songs != null) return _songs.Count;
             return 0;
         }
@@ -107,7 +107,7 @@ public class ArkenPack
     {
         get
         {
-            return _soundEffects.Count;
+            return _soundEffects != null ? _soundEffects.Count : 0;
         }
     }
 
@@ -115,7 +115,7 @@ public class ArkenPack
     {
         get
         {
-            return _ambientEffects.Count;
+            return _ambientEffects != null ? _ambientEffects.Count : 0;
         }
     }
 
@@ -123,7 +123,7 @@ public class ArkenPack
     {
         get
         {
-            return _mapTiles.Count;
+            return _mapTiles != null ? _mapTiles.Count : 0;
         }
     }
 
@@ -146,17 +146,17 @@ public class ArkenPack
     {
         // Returns a copy, so adding or removing items does not change the pack; the items
         // themselves are shared.
-        get { return new List<Song>(_songs.ToArray()); }
+        get { return _songs != null ? new List<Song>(_songs.ToArray()) : new List<Song>(); }
     }
 
     public List<AmbientEffect> AllAmbient
     {
-        get { return new List<AmbientEffect>(_ambientEffects.ToArray()); }
+        get { return _ambientEffects != null ? new List<AmbientEffect>(_ambientEffects.ToArray()) : new List<AmbientEffect>(); }
     }
 
     public List<SoundEffect> AllSFX
     {
-        get { return new List<SoundEffect>(_soundEffects.ToArray()); }
+        get { return _soundEffects != null ? new List<SoundEffect>(_soundEffects.ToArray()) : new List<SoundEffect>(); }
     }
 
     public List<SoundscapePreset> AllSoundscapePresets
@@ -229,7 +229,7 @@ public class ArkenPack
         if (ReferenceEquals(pack1, null) && ReferenceEquals(pack2, null)) return true;
         else if (ReferenceEquals(pack1, null) || ReferenceEquals(pack2, null)) return false;
 
-        // Packs are equal when name and creator match, but GetHashCode below does not use these
+        // Packs are equal when name and creator match, and GetHashCode below uses these same
         // fields.
         return pack1._packName == pack2._packName && pack1._creator == pack2._creator;
     }
@@ -247,6 +247,9 @@ public class ArkenPack
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        unchecked
+        {
+            return ((_packName != null ? _packName.GetHashCode() : 0) * 31) ^ (_creator != null ? _creator.GetHashCode() : 0);
+        }
     }
 }
