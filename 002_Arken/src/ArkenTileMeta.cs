@@ -82,9 +82,14 @@ public class ArkenTileMeta : ArkenBaseMeta
             // The scaled texture can be destroyed here because its PNG bytes are already stored in
             // the new image.
             GameObject.Destroy(tex2);
+            if (tex != tex2)
+            {
+                GameObject.Destroy(tex);
+            }
         }
         else
         {
+            GameObject.Destroy(tex);
             // A small thumbnail is kept by reference, so its scale is 1.
             _thumbnail = thumbnail;
             _thumbnailScale = 1;
