@@ -17,6 +17,7 @@ public class ArkenUserFolderHierarchyBase : ArkenTextImageButton
     private List<Type> allowableTypes;
 
     private GameObject folderNest;
+    private Coroutine openFolderRoutine;
 
     private bool canEdit = false;
 
@@ -86,8 +87,9 @@ public class ArkenUserFolderHierarchyBase : ArkenTextImageButton
     {
         // Stops an earlier open still in progress before a new one starts, so two runs cannot fill
         // nests at the same time.
-        StopAllCoroutines();
-        StartCoroutine(OpenFolderOverTime());
+        if (openFolderRoutine != null)
+            StopCoroutine(openFolderRoutine);
+        openFolderRoutine = StartCoroutine(OpenFolderOverTime());
     }
 
     IEnumerator OpenFolderOverTime()
