@@ -159,7 +159,7 @@ public class ArkenUserFolderHierarchyButton : ArkenTextImageButton, IDragHandler
     /// </summary>
     void CheckFolder(string file)
     {
-        if(fullFolderPath == Path.GetDirectoryName(file).Replace('\\', '/'))
+        if(fullFolderPath == Path.GetDirectoryName(file).Replace('\\', '/') + "/")
         {
             if(OnFolderSelected != null)
             {
@@ -622,6 +622,10 @@ public class ArkenUserFolderHierarchyButton : ArkenTextImageButton, IDragHandler
                     // handled, so no move is prompted and no fallback to root is offered.
                     if (Directory.Exists(rayResult.gameObject.GetComponent<ArkenUserFolderHierarchyButton>().fullFolderPath + "/" + FolderName))
                     {
+                        if (OnFoldersChanged != null)
+                        {
+                            OnFoldersChanged();
+                        }
                         foundLegitMove = true;
                         break;
                     }
@@ -647,6 +651,10 @@ public class ArkenUserFolderHierarchyButton : ArkenTextImageButton, IDragHandler
         {
             proposedNewFolderPath = rootFolder + FolderName;
             PromptManager.YesNoPrompt("Are you sure you would like to move this folder to\n" + proposedNewFolderPath, ConfirmMoveFolder);
+        }
+        else if(!foundLegitMove && OnFoldersChanged != null)
+        {
+            OnFoldersChanged();
         }
 
         Destroy(GetComponent<LayoutElement>());

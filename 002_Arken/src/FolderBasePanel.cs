@@ -35,6 +35,7 @@ public abstract class FolderBasePanel : MonoBehaviour, IPointerClickHandler
     protected virtual void OnEnable()
     {
         DrasavoFolderHierarchyButton.OnFoldersChanged += LoadContent;
+        ArkenUserFolderHierarchyButton.OnFoldersChanged += LoadContent;
         FilesManager.OnFilesChanged += LoadContent;
         FilesManager.OnFolderDeleted += FolderDeleted;
     }
@@ -42,6 +43,7 @@ public abstract class FolderBasePanel : MonoBehaviour, IPointerClickHandler
     protected virtual void OnDisable()
     {
         DrasavoFolderHierarchyButton.OnFoldersChanged -= LoadContent;
+        ArkenUserFolderHierarchyButton.OnFoldersChanged -= LoadContent;
         FilesManager.OnFilesChanged -= LoadContent;
         FilesManager.OnFolderDeleted -= FolderDeleted;
     }
