@@ -99,6 +99,7 @@ public class BannerManager : MonoBehaviour
 
     IEnumerator SetBannerVideo(string fileName, string path, string url)
     {
+        fileName = Path.GetFileName(fileName);
         if (!File.Exists(Application.dataPath + "/" + fileName))
         {
             UnityWebRequest banner = new UnityWebRequest(path);
