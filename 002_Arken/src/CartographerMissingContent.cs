@@ -12,6 +12,9 @@ public class CartographerMissingContent : MonoBehaviour
 {
     Dictionary<DrasavoTilePresetBase, List<MapObjectUpgrade>> missingContentObjects;
     Dictionary<DrasavoTilePresetBase, DrasavoTilePresetBase> presetReplacement;
+    // Object whose level the next group replacement is placed relative to; read when that
+    // coroutine starts.
+    MapObjectUpgrade groupSourceObject;
 
     void Start()
     {
@@ -138,6 +141,7 @@ public class CartographerMissingContent : MonoBehaviour
             {
                 // A group replacement spawns new tiles at each object's position; the original
                 // object is not removed here.
+                groupSourceObject = mapObj;
                 StartCoroutine(CreateGroupTiles(newPreset, mapObj.MyTile.TileInfo.Position.ToVector2(), GameObject.FindGameObjectWithTag("MapTileHolder").transform, presetToReplace));
             }
             yield return null;
@@ -171,6 +175,7 @@ public class CartographerMissingContent : MonoBehaviour
     }
     IEnumerator CreateGroupTiles(DrasavoTilePresetBase currentPreset, Vector2 mousePos, Transform mapTileHolder, DrasavoTilePresetBase presetToReplace)
     {
+        var baseLevel = groupSourceObject.MyTile.TileInfo.MapLevel;
         GameObject loadBar = Instantiate(Resources.Load("Prefabs/UI/LoadBar"), CanvasManager.PopunderCanvas) as GameObject;
         LoadBar bar = loadBar.GetComponent<LoadBar>();
 
@@ -188,8 +193,8 @@ public class CartographerMissingContent : MonoBehaviour
 
             DrasavoMapTileUpgradeBase copyBase = new DrasavoMapTileUpgradeBase(t);
             copyBase.TileInfo.SetPosition(mousePos + t.TileInfo.Position.ToVector2());
-            // Group member levels are offsets from the level currently shown.
-            copyBase.TileInfo.SetMapLevel(MapOptions.mapLevel + t.TileInfo.MapLevel);
+            // Group member levels are offsets from the replaced object's level.
+            copyBase.TileInfo.SetMapLevel(baseLevel + t.TileInfo.MapLevel);
 
             GameObject tileObj = Instantiate(GameObjectReference.instance.mapBaseObject, GameObject.FindGameObjectWithTag("MapTileHolder").transform);
             tileObj.GetComponent<MapObjectUpgrade>().Initialize(new DrasavoMapTileUpgradeBase(copyBase));
