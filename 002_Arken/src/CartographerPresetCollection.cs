@@ -177,8 +177,12 @@ public class CartographerPresetCollection
     //Change the creator or all tiles in this collection
     public void ChangeCreator(string newCreator)
     {
-        // This changes only the legacy _presets list, not the pointers, and it throws when
+        // This changes only the legacy _presets list, not the pointers, and does nothing when
         // _presets is null, as it is after the copy constructor.
+        if (_presets == null)
+        {
+            return;
+        }
         foreach (DrasavoTilePresetBase preset in _presets)
         {
             preset.SetCreator(newCreator);
