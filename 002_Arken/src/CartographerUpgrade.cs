@@ -416,6 +416,10 @@ public class CartographerUpgrade : MonoBehaviour
         foreach (string file in FilesinDirectory(FilePathLocation.ReturnTilePath(preset.TileCreator, preset.TilePack), "*.rwmeta"))
         {
             DrasavoTileMeta meta = LoadFile(file, false) as DrasavoTileMeta;
+            if (meta == null)
+            {
+                continue;
+            }
             // Check creator, pack, and name. If any one doesn't match, move on. Type is optional
             if (meta.Pack == preset.TilePack && meta.Creator == preset.TileCreator)
             {
@@ -506,6 +510,10 @@ public class CartographerUpgrade : MonoBehaviour
                     else
                     {
                         tile = loadedObject as DrasavoTileUpgrade;
+                    }
+                    if (tile == null)
+                    {
+                        return true;
                     }
                     tile.SetName(preset.PresetName);
                     
