@@ -13,6 +13,11 @@ public class ChangeCameraDisplay : MonoBehaviour
         DisplayManager.OnDisplayUpdated += UpdateTargetDisplay;
     }
 
+    void OnDestroy()
+    {
+        DisplayManager.OnDisplayUpdated -= UpdateTargetDisplay;
+    }
+
     void UpdateTargetDisplay()
     {
         GetComponent<Camera>().targetDisplay = targetCam.targetDisplay;
