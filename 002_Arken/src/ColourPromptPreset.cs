@@ -10,6 +10,7 @@ public class ColourPromptPreset : MonoBehaviour, IPointerDownHandler
     public Image i;
     Color myColor;
     AColorPicker picker;
+    static ColourPromptPreset subscribed;
 
     public void Initialize(Color c, AColorPicker p)
     {
@@ -43,6 +44,7 @@ public class ColourPromptPreset : MonoBehaviour, IPointerDownHandler
         // Unsubscribes after handling, because the event is static and otherwise every swatch that
         // opened a menu would react to later menu presses.
         RightClickButton2.OnButtonPressed -= ProcessRightClick;
+        if (subscribed == this) subscribed = null;
     }
 
     public void OnPointerDown(PointerEventData eventData)
@@ -52,7 +54,10 @@ public class ColourPromptPreset : MonoBehaviour, IPointerDownHandler
             var v = UIUtilities.RightClickMenu("Colour options");
             v.SetCustomButton("Select", new RightClickProperty("selectcolour"));
             v.SetCustomButton("Delete", new RightClickProperty("deletecolour"));
+            if (subscribed != null) RightClickButton2.OnButtonPressed -= subscribed.ProcessRightClick;
+            RightClickButton2.OnButtonPressed -= ProcessRightClick;
             RightClickButton2.OnButtonPressed += ProcessRightClick;
+            subscribed = this;
         }
     }
 
@@ -62,5 +67,6 @@ public class ColourPromptPreset : MonoBehaviour, IPointerDownHandler
     private void OnDestroy()
     {
         RightClickButton2.OnButtonPressed -= ProcessRightClick;
+        if (subscribed == this) subscribed = null;
     }
 }
