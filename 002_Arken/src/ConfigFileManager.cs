@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -141,8 +142,7 @@ public class ConfigFileManager
 
     public static void SetConfigVariable(string variable, float value)
     {
-        // Float text depends on the current culture, so a comma decimal separator would break the
-        // Color parse below.
+        // Float text depends on the current culture; the Color overload below does not use it.
         SetConfigVariable(variable, value.ToString());
     }
 
@@ -154,7 +154,7 @@ public class ConfigFileManager
 
     public static void SetConfigVariable(string variable, Color value)
     {
-        SetConfigVariable(variable, string.Format("{0},{1},{2},{3}", value.r, value.g, value.b, value.a));
+        SetConfigVariable(variable, string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", value.r, value.g, value.b, value.a));
     }
 
     public static string GetVariable(string variable)
@@ -238,7 +238,7 @@ public class ConfigFileManager
                 Color c;
                 try 
                 {
-                    c = new Color(float.Parse(token[0]), float.Parse(token[1]), float.Parse(token[2]), float.Parse(token[3]));
+                    c = new Color(float.Parse(token[0], CultureInfo.InvariantCulture), float.Parse(token[1], CultureInfo.InvariantCulture), float.Parse(token[2], CultureInfo.InvariantCulture), float.Parse(token[3], CultureInfo.InvariantCulture));
                     return c;
                 } 
                 catch 
