@@ -33,10 +33,10 @@ public class ContentLibraryFileBrowser : MonoBehaviour, IPointerClickHandler, IO
 
     private static ContentLibraryFileBrowser instance;
     /// <summary>
-    /// Static so the global event subscriptions in OnEnable are made only once, even when several
-    /// browser instances exist; OnDisable clears it.
+    /// Per instance so each browser makes its global event subscriptions in OnEnable only once;
+    /// OnDisable clears it.
     /// </summary>
-    private static bool subscribed = false;
+    private bool subscribed = false;
 
     private string currentCreator;
     private string currentFolder;
@@ -490,7 +490,7 @@ public class ContentLibraryFileBrowser : MonoBehaviour, IPointerClickHandler, IO
     {
         // This is a substring test, so a change to any folder whose path contains the current one
         // reloads the view; an empty current folder matches every path.
-        if (folder.Contains(currentFolder))
+        if (currentFolder != null && folder.Contains(currentFolder))
         {
             FolderChanged(currentFolder);
         }
@@ -904,16 +904,15 @@ public class ContentLibraryFileBrowser : MonoBehaviour, IPointerClickHandler, IO
         // then leading folders, until the text fits.
         if (remainder < 0)
         {
-            // This runs only when remainder is negative, and it dereferences currentCreator; a
-            // creator-less path whose folder is longer than the budget reaches it with a null
-            // creator.
-            remainder += (currentCreator.Length + 1);
+            // This runs only when remainder is negative; a creator-less path whose folder is
+            // longer than the budget adds nothing here.
+            remainder += currentCreator == null ? 0 : (currentCreator.Length + 1);
             Destroy(creatorButton);
         }
 
         if (remainder < 0)
         {
-            remainder += currentPack == "" ? 10 : currentPack.Length + 1;
+            remainder += currentPack == null ? 0 : currentPack == "" ? 10 : currentPack.Length + 1;
             allAreSkipped = true;
             Destroy(packButton);
         }
