@@ -116,7 +116,15 @@ public class ContentLinkManager
 		}
 		else if (link.Contains("://"))
 		{
-			Application.OpenURL(link);
+			if (Uri.TryCreate(link, UriKind.Absolute, out var uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
+			{
+				Application.OpenURL(link);
+			}
+			else
+			{
+				proposedURL = link;
+				PromptManager.YesNoPrompt("Would you like to open the link:\n" + link + "?", ConfirmURLOpen);
+			}
 		}
 		else if (link.StartsWith("UID:"))
 		{
@@ -137,6 +145,16 @@ public class ContentLinkManager
 				ProcessFile(link);
 			}
 		}
+    }
+
+    static string proposedURL = null;
+    static void ConfirmURLOpen(bool confirm)
+    {
+        if (confirm && proposedURL != null)
+        {
+            Application.OpenURL(proposedURL);
+        }
+        proposedURL = null;
     }
 
     static void ProcessOpenWindow(string window)
