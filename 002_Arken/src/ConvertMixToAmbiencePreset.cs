@@ -26,6 +26,10 @@ public class ConvertMixToAmbiencePreset : MonoBehaviour
         foreach (AmbienceMix.AmbienceMixPreset sPre in mix.AllAmbience)
         {
             var aPre = FilesManager.LoadFileRelativePath(sPre.RelativePath) as AmbiencePreset;
+            if (aPre == null)
+            {
+                return;
+            }
             foreach (ContentItem ci in aPre.AllTracks)
             {
                 ambi.AddTrack(ci);
