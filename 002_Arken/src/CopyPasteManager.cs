@@ -54,17 +54,17 @@ public class CopyPasteManager
 
         if (p.Command == "copyfiles" && FileSelection.SelectedContent.Count > 0)
         {
+            _cut = false;
             _fileType = CopyFileType.File;
             CopyFiles();
         }
 
         if (p.Command == "cutfiles")
         {
-            // The cut flag is set even when no files are selected, so a later file paste may still
-            // delete sources.
-            _cut = true;
+            // The cut flag is set only when files are selected.
             if (FileSelection.SelectedContent.Count > 0)
             {
+                _cut = true;
                 _fileType = CopyFileType.File;
                 CopyFiles();
             }
@@ -257,6 +257,10 @@ public class CopyPasteManager
         else if (_copyField is DrasavoNoteFieldStatBlock5e)
         {
             return new DrasavoNoteFieldStatBlock5e(_copyField as DrasavoNoteFieldStatBlock5e);
+        }
+        else if (_copyField is DrasavoNoteFieldStat)
+        {
+            return new DrasavoNoteFieldStat(_copyField as DrasavoNoteFieldStat);
         }
         else if (_copyField is DrasavoNoteFieldControllable)
         {
