@@ -64,8 +64,10 @@ public class CreateItem : MonoBehaviour
 
     private void ItemSelected(Item i)
     {
-        // The text fields are read from i before the null check below, so a null selection fails
-        // here.
+        // A null selection leaves the fields as they are.
+        if (i == null)
+            return;
+
         itemName.text = i.Name;
         itemDescription.text = i.Description;
         itemWeight.text = i.Weight;
