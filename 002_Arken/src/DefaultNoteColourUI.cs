@@ -40,9 +40,11 @@ public class DefaultNoteColourUI : MonoBehaviour
                 SetColour(NoteDefaultValues._hLineDefaultColor);
                 break;
             case "NoteStatBlockNameColour":
+            case "NoteStatBlockFieldNameColour":
                 SetColour(NoteDefaultValues._statBlockFieldDefaultNameColour);
                 break;
             case "NoteStatBlockFrameColour":
+            case "NoteStatBlockFieldFrameColour":
                 SetColour(NoteDefaultValues._statBlockFieldDefaultFrameColour);
                 break;
             case "NoteStatFieldNameColour":
