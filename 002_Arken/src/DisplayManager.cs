@@ -352,14 +352,14 @@ public class DisplayManager
         GameObject.FindGameObjectWithTag("PlayerCanvas").GetComponent<Canvas>().targetDisplay = screen;
         UISoundManager.PlaySound(UISoundManager.SoundType.ExtendedScreenActivated, Screen.width / 2);
 
-        // PlayerScreenNumber depends on the "PlayerScreen" name having just been set by
-        // ActivatePlayerDisplay above.
-        Debug.Log("Attempting to access display: " + PlayerScreenNumber);
+        // The display accessed here is the physical screen passed in, which was just activated as
+        // the player display above.
+        Debug.Log("Attempting to access display: " + screen);
         Debug.Log("Display count: " + Display.displays.Length);
-        Debug.Log("Display: " + Display.displays[PlayerScreenNumber]);
+        Debug.Log("Display: " + Display.displays[screen]);
         // The camera renders into a texture sized to the player display's native resolution, and
         // that texture is shown through a RawImage.
-        RenderTexture playerTex = new RenderTexture(new RenderTexture(Display.displays[PlayerScreenNumber].systemWidth, Display.displays[PlayerScreenNumber].systemHeight, 32));
+        RenderTexture playerTex = new RenderTexture(new RenderTexture(Display.displays[screen].systemWidth, Display.displays[screen].systemHeight, 32));
         Debug.Log("Player tex set");
         CameraManagement.GetCamera(CameraManagement.Cameras.Player).targetTexture = playerTex;
         Debug.Log("Camera set");
