@@ -12,6 +12,11 @@ public class DisplayMapName : MonoBehaviour, IDragHandler, IEventSystemHandler, 
         MapManagerUpgrade.OnMapSaved += SetMapName;
     }
 
+    private void OnDestroy() {
+        MapManagerUpgrade.OnMapPreLoad -= SetMapName;
+        MapManagerUpgrade.OnMapSaved -= SetMapName;
+    }
+
     private void SetMapName(ArkenMapUpgrade map) {
         GetComponent<TextButton>().Text = map.Name;
     }
