@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// <summary>
 /// Alert like AlertPrompt, plus a checkbox that saves a "dontshow|" flag under the prompt name.
 /// </summary>
-public class DontShowAgainAlertPrompt : MonoBehaviour
+public class DontShowAgainAlertPrompt : MonoBehaviour, IPointerClickHandler
 {
     public DrasavoText promptText;
     public DrasavoCheckbox dontShowAgainToggle;
@@ -187,6 +187,10 @@ public class DontShowAgainAlertPrompt : MonoBehaviour
         for (int i = -1; i < linkInfo.linkTextLength + 1; i++)
         {
             int characterIndex = linkInfo.linkTextfirstCharacterIndex + i;
+            if (characterIndex < 0)
+            {
+                continue;
+            }
 
             // Get the index of the material / sub text object used by this character.
             TMP_CharacterInfo charInfo = promptText.textInfo.characterInfo[characterIndex];
