@@ -64,7 +64,8 @@ public class DownloaderNew : MonoBehaviour
 
         string fileName = Path.GetFileName(url);
         destFolder = destFolder.Replace("file:///", "").Replace("file://", "");
-        string downloadingTo = Path.Combine(destFolder, fileName).Replace("//", "/");
+        string downloadingTo = Path.Combine(destFolder, fileName);
+        downloadingTo = (downloadingTo.StartsWith("//") ? "/" : "") + downloadingTo.Replace("//", "/");
 
         Debug.Log("Dest folder: " + destFolder);
         Debug.Log("Download to: " + downloadingTo);
@@ -165,6 +166,14 @@ public class DownloaderNew : MonoBehaviour
                 }
             }
 
+            if (handler == null)
+            {
+                ProgressBarManager.instance.SetMainText("Could not create file!");
+                Launcher.instance.SetAnvilAnimation(false);
+                request.Dispose();
+                yield break;
+            }
+
             yield return new WaitForSeconds(2f);
 
             request.downloadHandler = handler;
@@ -207,6 +216,17 @@ public class DownloaderNew : MonoBehaviour
                 }
                 if (request.isDone)
                 {
+                    if (request.result == UnityWebRequest.Result.ConnectionError || request.result == UnityWebRequest.Result.ProtocolError || request.result == UnityWebRequest.Result.DataProcessingError)
+                    {
+                        Debug.Log("Error: Could not reach server");
+                        Debug.Log("Network error: " + request.error);
+                        ProgressBarManager.instance.BarsComplete();
+                        ProgressBarManager.instance.SetMainText("Network Error!");
+                        ProgressBarManager.instance.SetDetailText(request.error);
+                        Launcher.instance.SetAnvilAnimation(false);
+                        request.Dispose();
+                        yield break;
+                    }
                     if (request.downloadProgress < 1 || downloadSizeChange > ((prevDownloadValue - currentDownloadValue) * 10))
                     {
                         Debug.Log("Download size change: " + downloadSizeChange + " -- " + prevDownloadValue + " -- " + currentDownloadValue);
