@@ -47,7 +47,7 @@ public class DraggedContent : MonoBehaviour
     public static event VoidEvent OnContentDragEnded;
 
     /// <summary>
-    /// True from a successful Initialize until DropEnd. DestroyDropContent does not reset it.
+    /// True from a successful Initialize until DropEnd or DestroyDropContent.
     /// </summary>
     public static bool dragging = false;
 
@@ -167,6 +167,7 @@ public class DraggedContent : MonoBehaviour
     {
         FinalDropEvent();
 
+        dragging = false;
         EventSystem.current.SetSelectedGameObject(null);
         CursorManager.SetCursor(CursorManager.CursorHovering.None);
 
@@ -201,10 +202,11 @@ public class DraggedContent : MonoBehaviour
             return false;
         }
         myContent = new List<ContentItem>();
-        // The type comes from content[0].Content. Unlike the single-item path, a first item that
-        // wraps another ContentItem is not unwrapped before this.
-        myContentType = content[0].Content.GetType();
-        ContentTypeAdjust(content[0]);
+        // The type comes from content[0].Content. As in the single-item path, a first item that
+        // wraps another ContentItem is unwrapped one level before this.
+        ContentItem first = content[0].Content is ContentItem ? content[0].Content as ContentItem : content[0];
+        myContentType = first.Content.GetType();
+        ContentTypeAdjust(first);
         foreach(ContentItem con in content)
         {
             // Copy so unwrapping a nested item only affects the type check, not the list entry.
@@ -2003,9 +2005,9 @@ public class DraggedContent : MonoBehaviour
                 PromptManager.AlertPrompt("You can't add files to a Pack folder");
                 return false;
             }
-            // When the viewer's file is already under this type's base path, the drop is reported
+            // When the viewer's file is not under this type's base path, the drop is reported
             // with code 0 and refused. Otherwise the items move to the viewer's folder.
-            if (basemeta.Content.FullFilePath.Contains(FilesManager.GetBasePathForType("", "", myContentType)))
+            if (!basemeta.Content.FullFilePath.Contains(FilesManager.GetBasePathForType("", "", myContentType)))
             {
                 foreach (ContentItem item in myContent)
                 {
@@ -2098,8 +2100,8 @@ public class DraggedContent : MonoBehaviour
                 new ContentItem(myContent[0].FullFilePath, new object[] { myContent[0].Content, dropPoint }, false), null));
             return;
         }
-        // The tile object is created before the type is known. The menu branch below returns after
-        // this, leaving the new object in the holder without initialising it.
+        // The tile object is created before the type is known. The group and menu branches below
+        // destroy it before returning.
         GameObject newMapTile = GameObject.Instantiate(GameObjectReference.instance.mapBaseObject, GameObject.FindGameObjectWithTag("MapTileHolder").transform);
         if(MapOptions.SnapToGrid)
         {
@@ -2165,6 +2167,7 @@ public class DraggedContent : MonoBehaviour
                     GroupObjectTilePlacement GOTPlacement = new GroupObjectTilePlacement();
                     GOTPlacement.StartPlacement(tileMeta.Variations[0], MapRaycast.ScreenToWorldPoint((Vector2)InputManager.mousePosition, CameraManagement.GetCamera(CameraManagement.Cameras.Main)),
                         GameObject.FindGameObjectWithTag("MapTileHolder").transform);
+                    Destroy(newMapTile);
                     return;
                 }
                 else
@@ -2208,6 +2211,7 @@ public class DraggedContent : MonoBehaviour
                     new ContentItem(myContent[0].FullFilePath, new object[] { myContent[0].Content, dropPoint }, false), null));
                 menu.SetCustomButton("Content link", new RightClickProperty("Place Encyclopedia Media as Content Link",
                     new ContentItem(myContent[0].FullFilePath, new object[] { myContent[0].Content, dropPoint }, false), null));
+                Destroy(newMapTile);
                 return;
             }
         }
