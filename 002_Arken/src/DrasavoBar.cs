@@ -35,6 +35,16 @@ public class DrasavoBar : MonoBehaviour
         PopulateButtons();
     }
 
+    private void OnDestroy()
+    {
+        FilesManager.OnFileDeleted -= FileDeleted;
+        FilesManager.OnFileRenamed -= FilePathChanged;
+        FilesManager.OnFileMoved -= FilePathChanged;
+
+        MapManagerUpgrade.OnMapPreLoad -= MapLoaded;
+        DrasavoLibraryUpgrade.OnEnabledPacksChanged -= PopulateButtons;
+    }
+
     private void MapLoaded(DrasavoMapUpgrade map)
     {
         PopulateButtons();
