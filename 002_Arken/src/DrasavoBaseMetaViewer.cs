@@ -159,7 +159,10 @@ public class DrasavoBaseMetaViewer : MonoBehaviour, IPointerClickHandler, IPoint
         // default one here first.
         if (c.As<DrasavoTileMeta>().Variations.Count == 0)
         {
-            c.As<DrasavoTileMeta>().AddVariant(new DrasavoTilePresetBase(c.As<DrasavoTileMeta>()));
+            if (c.As<DrasavoTileMeta>().TileCategory == DrasavoTileUpgrade.TileCategory.Video || c.As<DrasavoTileMeta>().Type == DrasavoTile.TileType.Video)
+                c.As<DrasavoTileMeta>().AddVariant(new DrasavoTilePresetVideo(c.As<DrasavoTileMeta>()));
+            else
+                c.As<DrasavoTileMeta>().AddVariant(new DrasavoTilePresetBase(c.As<DrasavoTileMeta>()));
         }
 
         if (c.As<DrasavoTileMeta>().Thumbnail != null) // has an image
@@ -444,6 +447,10 @@ public class DrasavoBaseMetaViewer : MonoBehaviour, IPointerClickHandler, IPoint
             FilesManager.OnFileDeleted -= TestFileDelete;
             FilesManager.OnFileRenamed -= TestFileRename;
             FilesManager.OnFileMoved -= TestFileMoved;
+            MusicPlayer.OnPreviewSongChanged -= SongChanged;
+            MusicPlayer.OnSongChangedEmpty -= SetPlayButton;
+            OnceOffSFXPlay.OnTrackEnded -= SetPlayButton;
+            subscribed = false;
 
             // Reuses the current x scale so the rebuilt tile keeps its size, and passes reindexing
             // as true so the new path gets indexed.
