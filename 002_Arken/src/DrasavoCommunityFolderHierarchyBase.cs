@@ -23,6 +23,8 @@ public class DrasavoCommunityFolderHierarchyBase : DrasavoTextImageButton
 
 	private GameObject folderNest;
 
+	private Coroutine openFolderRoutine;
+
 	private bool canEdit;
 
 	private Action<string> fileSingleClickAction;
@@ -98,12 +100,15 @@ public class DrasavoCommunityFolderHierarchyBase : DrasavoTextImageButton
 	}
 
 	/// <summary>
-	/// Running coroutines are stopped first so an earlier open cannot keep adding children.
+	/// A running open coroutine is stopped first so an earlier open cannot keep adding children.
 	/// </summary>
 	private void OpenFolder()
 	{
-		StopAllCoroutines();
-		StartCoroutine(OpenFolderOverTime());
+		if (openFolderRoutine != null)
+		{
+			StopCoroutine(openFolderRoutine);
+		}
+		openFolderRoutine = StartCoroutine(OpenFolderOverTime());
 	}
 
 	private IEnumerator OpenFolderOverTime()
@@ -141,7 +146,11 @@ public class DrasavoCommunityFolderHierarchyBase : DrasavoTextImageButton
 
 	private void CloseFolder()
 	{
-		StopAllCoroutines();
+		if (openFolderRoutine != null)
+		{
+			StopCoroutine(openFolderRoutine);
+			openFolderRoutine = null;
+		}
 		if (folderNest != null)
 		{
 			// DestroyImmediate removes the nest in the same frame so the layout refresh no longer
