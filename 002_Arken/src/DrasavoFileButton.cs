@@ -47,7 +47,10 @@ public class DrasavoFileButton : MonoBehaviour, IPointerUpHandler, IDragHandler,
         ((TextMeshProUGUI)myText.targetGraphic).alignment = TMPro.TextAlignmentOptions.Left;
         //Attempt to load the content.  If LoadContent returns true set the function that gets fired when the button is clicked
         if (LoadContent(path, types))
+        {
+            GetComponent<DrasavoButton>().onClick.RemoveListener(Selected);
             GetComponent<DrasavoButton>().onClick.AddListener(Selected);
+        }
         else
             return false;
 
@@ -58,7 +61,8 @@ public class DrasavoFileButton : MonoBehaviour, IPointerUpHandler, IDragHandler,
         allAllowedTypes = types;
 
         //Set the image texture
-        myImg.texture = TextureReference.instance.GetContentIcon(FilesManager.TypeNiceName(myContent.Content));
+        if (myContent != null)
+            myImg.texture = TextureReference.instance.GetContentIcon(FilesManager.TypeNiceName(myContent.Content));
 
         // Each call adds these handlers once, so TestRename removes them before it calls
         // Initialize again and OnDestroy removes them for good.
@@ -210,7 +214,8 @@ public class DrasavoFileButton : MonoBehaviour, IPointerUpHandler, IDragHandler,
     {
         // Waits a tenth of a second before trying the load again.
         yield return new WaitForSeconds(0.1f);
-        LoadContent(path, types);
+        if (LoadContent(path, types) && myContent != null)
+            myImg.texture = TextureReference.instance.GetContentIcon(FilesManager.TypeNiceName(myContent.Content));
     }
 
     public void Selected()
