@@ -142,9 +142,9 @@ public class DrasavoFolderHierarchyButton : DrasavoTextImageButton, IDragHandler
 
     private void CheckFolder(string file)
     {
-        // The file's directory is compared without a trailing slash, while the stored path keeps
-        // one.
-        if(fullFolderPath == Path.GetDirectoryName(file).Replace('\\', '/') && OnFolderSelected != null)
+        // The file's directory is given a trailing slash so it matches the form of the stored
+        // path.
+        if(fullFolderPath == Path.GetDirectoryName(file).Replace('\\', '/') + "/" && OnFolderSelected != null)
         {
             OnFolderSelected(fullFolderPath);
         }
