@@ -60,7 +60,7 @@ public class DrasavoGridLayoutControlled : GridLayoutGroup
             Mathf.FloorToInt(startPadding.right * percentage),
             Mathf.FloorToInt(startPadding.top * percentage),
             Mathf.FloorToInt(startPadding.bottom * percentage));
-
+        SetDirty();
     }
 
     public void SetStartSizes(Vector2 size, Vector2 spacing)
