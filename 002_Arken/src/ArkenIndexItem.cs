@@ -185,7 +185,7 @@ public class ArkenIndexItem
 
     public override bool Equals(object obj)
     {
-        if (obj.GetType() != this.GetType()) {return false;}
+        if (obj == null || obj.GetType() != this.GetType()) {return false;}
         return this == (DrasavoIndexItem)obj;
     }
 
