@@ -72,15 +72,16 @@ public class DrasavoLibrary : MonoBehaviour
         foreach (Song s in songs)
         {
             s.SetCreator(m.Creator);
+			string sName = SafeName(s.Name);
 			BinaryFormatter b = new BinaryFormatter();
-            FileStream f = new FileStream(path + s.Name + ".rwfile", FileMode.Create);
+            FileStream f = new FileStream(path + sName + ".rwfile", FileMode.Create);
             f.Position = 0;
             b.Serialize(f, s);
 			f.Close();
 			f.Dispose();
 
 			DrasavoSongMeta meta = new DrasavoSongMeta(s, m.Creator);
-			f = new FileStream(path + s.Name + ".rwmeta", FileMode.Create);
+			f = new FileStream(path + sName + ".rwmeta", FileMode.Create);
 			f.Position = 0;
 			b.Serialize(f, meta);
 			f.Close();
@@ -197,7 +198,7 @@ public class DrasavoLibrary : MonoBehaviour
             p.SetCreator(m.Creator);
             Debug.Log("Unpacking: " + p.Name);
 			BinaryFormatter b = new BinaryFormatter();
-            FileStream f = new FileStream(path + p.Name + ".rwfile", FileMode.Create);
+            FileStream f = new FileStream(path + SafeName(p.Name) + ".rwfile", FileMode.Create);
             f.Position = 0;
             b.Serialize(f, p);
 			f.Close();
@@ -222,7 +223,7 @@ public class DrasavoLibrary : MonoBehaviour
 			p.SetCreator(m.Creator);
             p.SetName(p.Name.Replace('/', '-'));
 			BinaryFormatter b = new BinaryFormatter();
-			FileStream f = new FileStream(path + p.Category+"-"+p.Name + ".rwfile", FileMode.Create);
+			FileStream f = new FileStream(path + SafeName(p.Category+"-"+p.Name) + ".rwfile", FileMode.Create);
 			f.Position = 0;
 			b.Serialize(f, p);
 			f.Close();
@@ -230,5 +231,10 @@ public class DrasavoLibrary : MonoBehaviour
 
 			Launcher.instance.OnLoadbarUpdate(1, "Cartographer Preser: " + p.Name);
 		}
+	}
+
+	private static string SafeName(string name)
+	{
+		return name.Replace('/', '-').Replace('\\', '-');
 	}
 }
