@@ -61,10 +61,10 @@ public class DrasavoLogger : MonoBehaviour
         }
 
         //if current exists copy to prev 1
-        if (FilesManager.FileExists(logFilePath + "DrasavoLog.txt"))
+        if (FilesManager.FileExists(logFilePath + "Arkenlog.txt"))
         {
-            File.WriteAllText(logFilePath + "DrasavoLog-Prev1.txt", File.ReadAllText(logFilePath + "DrasavoLog.txt"));
-            FilesManager.DeleteNonQuavobexFile(logFilePath + "DrasavoLog.txt");
+            File.WriteAllText(logFilePath + "DrasavoLog-Prev1.txt", File.ReadAllText(logFilePath + "Arkenlog.txt"));
+            FilesManager.DeleteNonQuavobexFile(logFilePath + "Arkenlog.txt");
         }
     }
 
