@@ -164,17 +164,17 @@ public class ArkenNoteField5e2024SpellBlock : DrasavoNoteField
 		bool changed = false;
 
 		changed =
-		changed || _nameText.ChangeLink(oldLink, newLink)
-		        || _typeText.ChangeLink(oldLink, newLink)
-		        || _spellLevelText.ChangeLink(oldLink, newLink)
-		        || _castingTimeText.ChangeLink(oldLink, newLink)
-		        || _rangeAreaText.ChangeLink(oldLink, newLink)
-		        || _componentsText.ChangeLink(oldLink, newLink)
-		        || _durationText.ChangeLink(oldLink, newLink)
-		        || _schoolText.ChangeLink(oldLink, newLink)
-		        || _attackSaveText.ChangeLink(oldLink, newLink)
-		        || _damageEffectText.ChangeLink(oldLink, newLink)
-		        || _descriptionText.ChangeLink(oldLink, newLink);
+		changed | _nameText.ChangeLink(oldLink, newLink)
+		        | _typeText.ChangeLink(oldLink, newLink)
+		        | _spellLevelText.ChangeLink(oldLink, newLink)
+		        | _castingTimeText.ChangeLink(oldLink, newLink)
+		        | _rangeAreaText.ChangeLink(oldLink, newLink)
+		        | _componentsText.ChangeLink(oldLink, newLink)
+		        | _durationText.ChangeLink(oldLink, newLink)
+		        | _schoolText.ChangeLink(oldLink, newLink)
+		        | _attackSaveText.ChangeLink(oldLink, newLink)
+		        | _damageEffectText.ChangeLink(oldLink, newLink)
+		        | _descriptionText.ChangeLink(oldLink, newLink);
 
 		// The refresh is raised only when some field reports a rewritten link; a call that matches
 		// nothing stays silent and does not log.
