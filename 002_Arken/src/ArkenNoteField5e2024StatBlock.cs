@@ -378,41 +378,59 @@ public class ArkenNoteField5e2024StatBlock : DrasavoNoteField
         this._speedText.CopyFromTextString(other._speedText);
 
         // Ability scores
-        this._strVal = other._strVal;
+        this._strVal = new DrasavoTextString();
+        this._strVal.CopyFromTextString(other._strVal);
 
-        this._strMod = other._strMod;
+        this._strMod = new DrasavoTextString();
+        this._strMod.CopyFromTextString(other._strMod);
 
-        this._strSave = other._strSave;
+        this._strSave = new DrasavoTextString();
+        this._strSave.CopyFromTextString(other._strSave);
 
-        this._dexVal = other._dexVal;
+        this._dexVal = new DrasavoTextString();
+        this._dexVal.CopyFromTextString(other._dexVal);
 
-        this._dexMod = other._dexMod;
+        this._dexMod = new DrasavoTextString();
+        this._dexMod.CopyFromTextString(other._dexMod);
 
-        this._dexSave = other._dexSave;
+        this._dexSave = new DrasavoTextString();
+        this._dexSave.CopyFromTextString(other._dexSave);
 
-        this._conVal = other._conVal;
+        this._conVal = new DrasavoTextString();
+        this._conVal.CopyFromTextString(other._conVal);
 
-        this._conMod = other._conMod;
+        this._conMod = new DrasavoTextString();
+        this._conMod.CopyFromTextString(other._conMod);
 
-        this._conSave = other._conSave;
+        this._conSave = new DrasavoTextString();
+        this._conSave.CopyFromTextString(other._conSave);
 
-        this._intVal = other._intVal;
+        this._intVal = new DrasavoTextString();
+        this._intVal.CopyFromTextString(other._intVal);
 
-        this._intMod = other._intMod;
+        this._intMod = new DrasavoTextString();
+        this._intMod.CopyFromTextString(other._intMod);
 
-        this._intSave = other._intSave;
+        this._intSave = new DrasavoTextString();
+        this._intSave.CopyFromTextString(other._intSave);
 
-        this._wisVal = other._wisVal;
+        this._wisVal = new DrasavoTextString();
+        this._wisVal.CopyFromTextString(other._wisVal);
 
-        this._wisMod = other._wisMod;
+        this._wisMod = new DrasavoTextString();
+        this._wisMod.CopyFromTextString(other._wisMod);
 
-        this._wisSave = other._wisSave;
+        this._wisSave = new DrasavoTextString();
+        this._wisSave.CopyFromTextString(other._wisSave);
 
-        this._chaVal = other._chaVal;
+        this._chaVal = new DrasavoTextString();
+        this._chaVal.CopyFromTextString(other._chaVal);
 
-        this._chaMod = other._chaMod;
+        this._chaMod = new DrasavoTextString();
+        this._chaMod.CopyFromTextString(other._chaMod);
 
-        this._chaSave = other._chaSave;
+        this._chaSave = new DrasavoTextString();
+        this._chaSave.CopyFromTextString(other._chaSave);
 
         // skills
         this._skillsText = new DrasavoTextString();
@@ -759,9 +777,11 @@ public class ArkenNoteField5e2024StatBlock : DrasavoNoteField
         bool requiresUpdate = false;
         requiresUpdate = this._nameText.ChangeLink(oldLink, newLink) || requiresUpdate;
         requiresUpdate = this._typeText.ChangeLink(oldLink, newLink) || requiresUpdate;
-        // Initiative, hit point dice, vulnerabilities and gear are not passed through here, so
-        // links in those fields keep the old target.
         requiresUpdate = this._armorClassText.ChangeLink(oldLink, newLink) || requiresUpdate;
+        requiresUpdate = (this._initativeText != null && this._initativeText.ChangeLink(oldLink, newLink)) || requiresUpdate;
+        requiresUpdate = this._hitPointsCalculationText.ChangeLink(oldLink, newLink) || requiresUpdate;
+        requiresUpdate = this._vulnerabilitiesText.ChangeLink(oldLink, newLink) || requiresUpdate;
+        requiresUpdate = this._gearText.ChangeLink(oldLink, newLink) || requiresUpdate;
         requiresUpdate = this._speedText.ChangeLink(oldLink, newLink) || requiresUpdate;
 
         // str
@@ -836,7 +856,7 @@ public class ArkenNoteField5e2024StatBlock : DrasavoNoteField
     }
 
     /// <summary>
-    /// Gathers links from the same fields ChangeLink covers, in field order. Duplicates are kept,
+    /// Gathers links from most of the fields ChangeLink covers, in field order. Duplicates are kept,
     /// so a link used in two fields appears twice, and an untouched block may return an empty list.
     /// </summary>
     public override List<string> AllLinks()
