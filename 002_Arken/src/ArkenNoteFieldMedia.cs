@@ -55,8 +55,8 @@ public class ArkenNoteFieldMedia : DrasavoNoteField
 	/// </summary>
 	public void CopyProperties(DrasavoNoteFieldMedia field)
 	{
-		_frameColor = new SVector3(field._frameColor.ToVector3());
-		_headingColor = new SVector3(field._headingColor.ToVector3());
+		_frameColor = field._frameColor == null ? null : new SVector3(field._frameColor.ToVector3());
+		_headingColor = field._headingColor == null ? null : new SVector3(field._headingColor.ToVector3());
 		_showBorder = field._showBorder;
 		_customScale = field._customScale;
 	}
@@ -82,7 +82,12 @@ public class ArkenNoteFieldMedia : DrasavoNoteField
 				return null;
 
 			// Only tile metadata carries a thumbnail; any other content type gives null.
-			DrasavoTileMeta c = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(_contentPathRelative).Content as DrasavoTileMeta;
+			ContentItem i = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(_contentPathRelative);
+
+			if (i == null)
+				return null;
+
+			DrasavoTileMeta c = i.Content as DrasavoTileMeta;
 			
 			if (c != null)
 				return c.Thumbnail;
