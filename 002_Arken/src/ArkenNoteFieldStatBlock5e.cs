@@ -226,14 +226,19 @@ public class ArkenNoteFieldStatBlock5e : DrasavoNoteField
         _speedText = new DrasavoTextString();
         _speedText.CopyFromTextString(other._speedText);
 
-        // These six are assigned by reference rather than copied with CopyFromTextString like the
-        // rest.
-        _strValNew = other._strValNew;
-        _dexValNew = other._dexValNew;
-        _conValNew = other._conValNew;
-        _intValNew = other._intValNew;
-        _wisValNew = other._wisValNew;
-        _chaValNew = other._chaValNew;
+        // These six are copied with CopyFromTextString like the rest.
+        _strValNew = new DrasavoTextString();
+        _strValNew.CopyFromTextString(other._strValNew);
+        _dexValNew = new DrasavoTextString();
+        _dexValNew.CopyFromTextString(other._dexValNew);
+        _conValNew = new DrasavoTextString();
+        _conValNew.CopyFromTextString(other._conValNew);
+        _intValNew = new DrasavoTextString();
+        _intValNew.CopyFromTextString(other._intValNew);
+        _wisValNew = new DrasavoTextString();
+        _wisValNew.CopyFromTextString(other._wisValNew);
+        _chaValNew = new DrasavoTextString();
+        _chaValNew.CopyFromTextString(other._chaValNew);
 
         _savingThrowsText = new DrasavoTextString();
         _savingThrowsText.CopyFromTextString(other._savingThrowsText);
@@ -903,47 +908,48 @@ public class ArkenNoteFieldStatBlock5e : DrasavoNoteField
     public override void ChangeLink(string oldLink, string newLink)
     {
         bool changed = false;
-        // `||` evaluates its right side only while `changed` is still false, so ChangeLink runs on
-        // each part only until one returns true.
-        changed = changed || _nameText.ChangeLink(oldLink, newLink);
-        changed = changed || _typeText.ChangeLink(oldLink, newLink);
+        // ChangeLink is called first on every part, so each part is processed, and `changed`
+        // records whether any of them returned true.
+        changed = _nameText.ChangeLink(oldLink, newLink) || changed;
+        changed = _typeText.ChangeLink(oldLink, newLink) || changed;
 
-        changed = changed || _armorClassText.ChangeLink(oldLink, newLink);
-        changed = changed || _hitPointsText.ChangeLink(oldLink, newLink);
-        changed = changed || _speedText.ChangeLink(oldLink, newLink);
+        changed = _armorClassText.ChangeLink(oldLink, newLink) || changed;
+        changed = _hitPointsText.ChangeLink(oldLink, newLink) || changed;
+        changed = _speedText.ChangeLink(oldLink, newLink) || changed;
 
-        changed = changed || _strValNew.ChangeLink(oldLink, newLink);
-        changed = changed || _dexValNew.ChangeLink(oldLink, newLink);
-        changed = changed || _conValNew.ChangeLink(oldLink, newLink);
-        changed = changed || _intValNew.ChangeLink(oldLink, newLink);
-        changed = changed || _wisValNew.ChangeLink(oldLink, newLink);
-        changed = changed || _chaValNew.ChangeLink(oldLink, newLink);
+        changed = _strValNew.ChangeLink(oldLink, newLink) || changed;
+        changed = _dexValNew.ChangeLink(oldLink, newLink) || changed;
+        changed = _conValNew.ChangeLink(oldLink, newLink) || changed;
+        changed = _intValNew.ChangeLink(oldLink, newLink) || changed;
+        changed = _wisValNew.ChangeLink(oldLink, newLink) || changed;
+        changed = _chaValNew.ChangeLink(oldLink, newLink) || changed;
 
-        changed = changed || _savingThrowsText.ChangeLink(oldLink, newLink);
-        changed = changed || _skillsText.ChangeLink(oldLink, newLink);
-        changed = changed || _damageResistancesText.ChangeLink(oldLink, newLink);
-        changed = changed || _damageImmunitiesText.ChangeLink(oldLink, newLink);
-        changed = changed || _conditionImmunitiesText.ChangeLink(oldLink, newLink);
-        changed = changed || _sensesText.ChangeLink(oldLink, newLink);
-        changed = changed || _languagesText.ChangeLink(oldLink, newLink);
-        changed = changed || _challengeText.ChangeLink(oldLink, newLink);
-        changed = changed || _proficiencyBonusText.ChangeLink(oldLink, newLink);
+        changed = _savingThrowsText.ChangeLink(oldLink, newLink) || changed;
+        changed = _skillsText.ChangeLink(oldLink, newLink) || changed;
+        changed = _damageResistancesText.ChangeLink(oldLink, newLink) || changed;
+        changed = _damageVulnerabilitiesText.ChangeLink(oldLink, newLink) || changed;
+        changed = _damageImmunitiesText.ChangeLink(oldLink, newLink) || changed;
+        changed = _conditionImmunitiesText.ChangeLink(oldLink, newLink) || changed;
+        changed = _sensesText.ChangeLink(oldLink, newLink) || changed;
+        changed = _languagesText.ChangeLink(oldLink, newLink) || changed;
+        changed = _challengeText.ChangeLink(oldLink, newLink) || changed;
+        changed = _proficiencyBonusText.ChangeLink(oldLink, newLink) || changed;
 
         foreach (DrasavoTextString ts in _abilities)
         {
-            changed = changed || ts.ChangeLink(oldLink, newLink);
+            changed = ts.ChangeLink(oldLink, newLink) || changed;
         }
         foreach (DrasavoTextString ts in _actions)
         {
-            changed = changed || ts.ChangeLink(oldLink, newLink);
+            changed = ts.ChangeLink(oldLink, newLink) || changed;
         }
         foreach (DrasavoTextString ts in _reactions)
         {
-            changed = changed || ts.ChangeLink(oldLink, newLink);
+            changed = ts.ChangeLink(oldLink, newLink) || changed;
         }
         foreach (DrasavoTextString ts in _legendaryActions)
         {
-            changed = changed || ts.ChangeLink(oldLink, newLink);
+            changed = ts.ChangeLink(oldLink, newLink) || changed;
         }
 
         if (changed)
