@@ -33,10 +33,12 @@ public class DrasavoNoteFieldUI5e2024ItemBlock : DrasavoNoteFieldUIBase
             p.MouseClickSubscribe(ProcessMouseClick);
         }
 
-        // Only name, type and description are locked here; the optional fields rely on being
-        // hidden or on edit mode.
+        // All text fields, including the optional ones, are locked here.
         nameField.interactable = !window.Locked;
         typeField.interactable = !window.Locked;
+        abilityField.interactable = !window.Locked;
+        utilizeField.interactable = !window.Locked;
+        craftField.interactable = !window.Locked;
         descriptionField.interactable = !window.Locked;
 
         mainDragPoint.SetActive(!window.Locked);
@@ -83,6 +85,11 @@ public class DrasavoNoteFieldUI5e2024ItemBlock : DrasavoNoteFieldUIBase
 
     public void ToggleEditMode()
     {
+        if (noteWindow.Locked)
+        {
+            return;
+        }
+
         isEditing = !isEditing;
 
         SetDefaultColours();
