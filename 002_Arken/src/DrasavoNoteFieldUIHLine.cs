@@ -66,9 +66,9 @@ public class DrasavoNoteFieldUIHLine : DrasavoNoteFieldUIBase
             case "pastenotefieldproperties":
                 noteWindow.TriggerUndoPoint();
                 myField.CopyProperties(value.Data.As<DrasavoNoteFieldHLine>());
-                // Re-running Initialize applies the copied colour and thickness to the widget. It
-                // also subscribes the click readers and drag point again.
-                Initialize(myField, parentCategory, NoteWindow);
+                // Apply the copied colour and thickness to the widget, using the same height rule as Initialize.
+                myImg.color = myField.LineColor;
+                GetComponent<RectTransform>().sizeDelta = new Vector2(GetComponent<RectTransform>().sizeDelta.x, myField.LineThickness + 49);
                 noteWindow.SaveNote();
                 break;
         }
