@@ -123,6 +123,14 @@ public class DrasavoNoteFieldUIIcon : DrasavoNoteFieldUIBase
             }
             else
             {
+                _video = false;
+                if (myImgVideo.Control != null)
+                {
+                    myImgVideo.Control.Stop();
+                    myImgVideo.CloseVideo();
+                }
+                myImgVideo.gameObject.SetActive(false);
+                myImg.gameObject.SetActive(true);
                 StartCoroutine(SetImage());
             }
         }
@@ -556,8 +564,12 @@ public class DrasavoNoteFieldUIIcon : DrasavoNoteFieldUIBase
             menu.SetCustomButton("Open in window", new RightClickProperty("openimage"));
             if (DisplayManager.PlayerScreenActivated)
             {
-                menu.AddDivider();
-                menu.SetCustomButton("Show to Players", new RightClickProperty("showcontenttoplayers", new ContentItem(noteWindow.MyNoteContent.As<DrasavoNoteUpgrade>().NoteIcon.IconPath, DrasavoLibraryUpgrade.GetContentForRelativeFilePath(Utilities.ReplaceExtension(noteWindow.MyNoteContent.As<DrasavoNoteUpgrade>().NoteIcon.IconPath, ".rwfile")).Content, false)));
+                ContentItem playerItem = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(Utilities.ReplaceExtension(noteWindow.MyNoteContent.As<DrasavoNoteUpgrade>().NoteIcon.IconPath, ".rwfile"));
+                if (playerItem != null)
+                {
+                    menu.AddDivider();
+                    menu.SetCustomButton("Show to Players", new RightClickProperty("showcontenttoplayers", new ContentItem(noteWindow.MyNoteContent.As<DrasavoNoteUpgrade>().NoteIcon.IconPath, playerItem.Content, false)));
+                }
             }
 
             // In the locked branch no handler is subscribed, so picking a button there has no
@@ -583,8 +595,12 @@ public class DrasavoNoteFieldUIIcon : DrasavoNoteFieldUIBase
             {
                 if (!noteWindow.MyNoteContent.As<DrasavoNoteUpgrade>().NoteIcon.IconPath.Contains('|'))
                 {
-                    menu.AddDivider();
-                    menu.SetCustomButton("Show to Players", new RightClickProperty("showcontenttoplayers", new ContentItem(noteWindow.MyNoteContent.As<DrasavoNoteUpgrade>().NoteIcon.IconPath, DrasavoLibraryUpgrade.GetContentForRelativeFilePath(Utilities.ReplaceExtension(noteWindow.MyNoteContent.As<DrasavoNoteUpgrade>().NoteIcon.IconPath, ".rwfile")).Content, false)));
+                    ContentItem playerItem = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(Utilities.ReplaceExtension(noteWindow.MyNoteContent.As<DrasavoNoteUpgrade>().NoteIcon.IconPath, ".rwfile"));
+                    if (playerItem != null)
+                    {
+                        menu.AddDivider();
+                        menu.SetCustomButton("Show to Players", new RightClickProperty("showcontenttoplayers", new ContentItem(noteWindow.MyNoteContent.As<DrasavoNoteUpgrade>().NoteIcon.IconPath, playerItem.Content, false)));
+                    }
                 }
 
                 // Shared field options are added only while the player screen is active.
