@@ -334,9 +334,9 @@ public class DrasavoNoteFieldUIMedia : DrasavoNoteFieldUIBase
 
     private void ProcessRightClick(RightClickProperty value)
     {
-        // Every context action is ignored while the note window is locked, including ones offered
-        // in the locked menu such as opening in a window.
-        if (noteWindow.Locked) return;
+        // Every context action except opening in a window is ignored while the note window is
+        // locked.
+        if (noteWindow.Locked && value.Command != "openimage") return;
 
         switch (value.Command)
         {
