@@ -36,6 +36,7 @@ public class DrasavoNoteFieldUIStatBlock : DrasavoNoteFieldUIBase
 
         // CreateStatFields rebuilds every stat object but does not reapply the zoom scale; only
         // SetSize does that.
+        myField.OnUIRefreshRequired -= CreateStatFields;
         myField.OnUIRefreshRequired += CreateStatFields;
 
         // This hands the backing field to the base class overload after the UI is built and
@@ -156,8 +157,8 @@ public class DrasavoNoteFieldUIStatBlock : DrasavoNoteFieldUIBase
                 noteWindow.TriggerUndoPoint();
                 myField.CopyProperties(value.Data.As<DrasavoNoteFieldStatCollection>());
                 // The whole UI is re-initialised so the copied name, colours and stats appear.
-                // This runs the full Initialize again, which subscribes the click readers and
-                // OnUIRefreshRequired once more.
+                // This runs the full Initialize again, which keeps a single subscription for the
+                // click readers and OnUIRefreshRequired.
                 Initialize(myField, parentCategory, NoteWindow);
                 noteWindow.SaveNote();
                 break;
