@@ -163,6 +163,7 @@ public class DrasavoNoteFieldUIStatBlock5e : DrasavoNoteFieldUIBase, INoteUIRemo
             fieldindicatedBtn.GetComponent<DrasavoUIImage>().sprite = fieldindicatedBtn.toggledOn ? statVisibleSprite : statNotShownSprite;
             fieldindicatedBtn.RefreshButton();
 
+            myField.TrackedHitPointsField.OnStatIndicatorStateChanged -= SetIndicatorButtonState;
             myField.TrackedHitPointsField.OnStatIndicatorStateChanged += SetIndicatorButtonState;
         }
 
@@ -530,6 +531,7 @@ public class DrasavoNoteFieldUIStatBlock5e : DrasavoNoteFieldUIBase, INoteUIRemo
             return;
 
         myField.SetHitPointsCurrent(newVal);
+        Save();
     }
 
     /// <summary>
@@ -542,6 +544,7 @@ public class DrasavoNoteFieldUIStatBlock5e : DrasavoNoteFieldUIBase, INoteUIRemo
             return;
 
         myField.SetHitPointsMax(newVal);
+        Save();
     }
 
     public void ToggleHitPointsVisible()
