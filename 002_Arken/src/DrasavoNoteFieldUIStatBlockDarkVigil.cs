@@ -208,6 +208,7 @@ public class DrasavoNoteFieldUIStatBlockDarkVigil : DrasavoNoteFieldUIBase, INot
 	/// </summary>
 	public void RemoveTextSection(string section, RemovableStatBlockTextSection textField)
     {
+		TriggerUndoPoint();
 		switch (section.ToLower())
 		{
 			case "ability":
