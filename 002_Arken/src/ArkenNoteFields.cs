@@ -245,12 +245,12 @@ public class ArkenNoteField5e2024ItemBlock : DrasavoNoteField
     {
         if (
             false //just to make them all the same now that they're lists
-            || _nameText.ChangeLink(oldLink, newLink)
-            || _typeText.ChangeLink(oldLink, newLink)
-            || _abilityText.ChangeLink(oldLink, newLink)
-            || _utilizeText.ChangeLink(oldLink, newLink)
-            || _craftText.ChangeLink(oldLink, newLink)
-            || _descriptionText.ChangeLink(oldLink, newLink)
+            | _nameText.ChangeLink(oldLink, newLink)
+            | _typeText.ChangeLink(oldLink, newLink)
+            | _abilityText.ChangeLink(oldLink, newLink)
+            | _utilizeText.ChangeLink(oldLink, newLink)
+            | _craftText.ChangeLink(oldLink, newLink)
+            | _descriptionText.ChangeLink(oldLink, newLink)
             )
         {
             Debug.Log("Link changed! Updating field");
