@@ -378,6 +378,11 @@ public class NoteManager
     {
         NoteType t = GetNoteType(noteType, category);
 
+        if (!_notes.ContainsKey(t))
+        {
+            return null;
+        }
+
         foreach (DrasavoNoteMeta meta in _notes[t])
         {
             if (name == meta.Name)
@@ -472,6 +477,10 @@ public class NoteManager
         meta.SetNewNoteType(newType.Name);
         note.SetNewNoteType(newType);
 
+        if (!_notes.ContainsKey(note.NoteType))
+        {
+            _notes.Add(note.NoteType, new List<DrasavoNoteMeta>());
+        }
 
         _notes[note.NoteType].Add(meta);
         _metasForNote.Add(note, meta);
@@ -618,9 +627,15 @@ public class NoteManager
 
     public static void RenameNoteType(NoteType t, string newName)
     {
+        List<DrasavoNoteMeta> renamedMetas = null;
+
+        // Taken out under the old name first: renaming a loaded note renames this shared type too.
         if (_notes.ContainsKey(t))
         {
-            foreach (DrasavoNoteMeta meta in _notes[t])
+            renamedMetas = _notes[t];
+            _notes.Remove(t);
+
+            foreach (DrasavoNoteMeta meta in renamedMetas)
             {
                 DrasavoNote ark = LoadNote(meta);
                 ark.RenameNoteType(newName);
@@ -632,6 +647,11 @@ public class NoteManager
         }
 
         t.SetNewName(newName);
+
+        if (renamedMetas != null)
+        {
+            _notes[t] = renamedMetas;
+        }
 
         SaveNoteTypes();
 
@@ -748,6 +768,11 @@ public class NoteManager
     {
         string newNoteName = note.Name;
         int copynum = 1;
+
+        while (GetNote(note.NoteType.Name, note.NoteType.Category, note.Name + copynum.ToString()) != null)
+        {
+            copynum++;
+        }
 
         newNoteName += copynum.ToString();
 
@@ -908,6 +933,11 @@ public class NoteType
             }
             else if (oldP < ne.Order)
             {
+                if (ne == e)
+                {
+                    continue;
+                }
+
                 if (ne.Order >= oldP && ne.Order <= e.Order)
                 {
                     ne.SetOrder(ne.Order - 1);
