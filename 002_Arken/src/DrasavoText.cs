@@ -263,6 +263,7 @@ public class DrasavoText : TextMeshProUGUI
     public void OverrideRaycastTarget(bool val)
     {
         overrideRaycastTarget = val;
+        raycastTarget = val || (!startedWithTooltip && GetComponent<TooltipTextObject>() != null);
     }
 
     protected override void OnRectTransformDimensionsChange()
