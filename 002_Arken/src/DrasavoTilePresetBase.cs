@@ -1340,14 +1340,16 @@ public class DrasavoTilePresetBase
             OnEffectsUpdated();
 
        // After the last rotation effect is removed, the position and rotation saved before the
-       // effect started are restored. A temporary position that was never set, (0, 0), moves the
-       // object to the origin.
+       // effect started are restored. A value that was never recorded leaves the current one in
+       // place.
        if(e.Name.Contains("Rotate") && !HasEffect("Pivot Rotate") && !HasEffect("Rotate"))
        {
-           _position = new SVector2(_tempPosition);
+           if(_tempPosition != Vector2.zero)
+               _position = new SVector2(_tempPosition);
            _tempPosition = Vector2.zero;
 
-           _rotation = _tempRotation;
+           if(_tempRotationSet)
+               _rotation = _tempRotation;
            _tempRotation = 0f;
            _tempRotationSet = false;
        }
@@ -1615,8 +1617,17 @@ public class DrasavoTilePresetBase
             _defaultPlacementType = MapOptions.ObjectPlacementType.Object;
         }
 
-        // Only x is checked; a NaN in y alone is kept. These fields are never null here because
-        // EnsureDefaultVariables set them before reading.
+        // Fields that were stored as null get their defaults back before they are used.
+        if(_position == null) _position = new SVector2(0f, 0f);
+        if(_pivot == null) _pivot = new SVector2(0f, 0f);
+        if(_effects == null) _effects = new List<IObjectEffect>();
+        if(_effectsNew == null) _effectsNew = new List<ObjectEffectBase>();
+        if(_lighting == null) _lighting = new TileLightingProperties();
+        if(_blocking == null) _blocking = new TileBlockingProperties();
+        if(_dropShadow == null) _dropShadow = new TileDropShadowProperties();
+
+        // Only x is checked; a NaN in y alone is kept. These fields are not null here because
+        // of the defaults restored above.
         if(float.IsNaN(_position.x)) _position = new SVector2(0f, 0f);
         if(float.IsNaN(_pivot.x)) _pivot = new SVector2(0f, 0f);
 
