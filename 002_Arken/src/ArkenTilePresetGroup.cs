@@ -131,9 +131,8 @@ public class ArkenTilePresetGroup : DrasavoTilePresetBase
         _groupedPresets = new List<DrasavoMapTileUpgradeBase>();
         foreach (DrasavoMapTileUpgradeBase tile in otherGroup._groupedPresets)
         {
-            // Shares the same tile objects as the other group rather than copying them as the copy
-            // constructor does.
-            _groupedPresets.Add(tile);
+            // Copies each tile as the copy constructor does, so the groups do not share tile objects.
+            _groupedPresets.Add(new DrasavoMapTileUpgradeBase(tile, false));
         }
     }
 
@@ -200,7 +199,7 @@ public class ArkenTilePresetGroup : DrasavoTilePresetBase
 
     public override bool Equals(object obj)
     {
-        if (obj.GetType() != GetType() && obj.GetType() != typeof(DrasavoTilePresetBase))
+        if (obj == null || (obj.GetType() != GetType() && obj.GetType() != typeof(DrasavoTilePresetBase)))
         {
             return false;
         }
