@@ -138,8 +138,8 @@ public class ArkenTilePresetTileable : DrasavoTilePresetBase
         {
             _points = new List<SVector2>();
         }        
-        // The brush holder constructor never sets _tilePositionOffset, so it stays null until
-        // FixPoints runs after deserialization.
+        // The brush holder constructor starts with a zero offset, as the other constructors do.
+        _tilePositionOffset = new SVector2(0, 0);
         _brushWidth = tile.BrushWidth;
         _pivot = UIUtilities.TrueMiddlePoint(_points);
         _softBrush = tile.SoftBrush;
@@ -462,6 +462,7 @@ public class ArkenTilePresetTileable : DrasavoTilePresetBase
                 }
                 _position.x += middle.x;
                 _position.y += middle.y;
+                _pivot = UIUtilities.TrueMiddlePoint(_points);
             }
         }
 
