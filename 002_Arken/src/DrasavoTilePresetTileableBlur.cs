@@ -109,10 +109,22 @@ public class DrasavoTilePresetTileableBlur : DrasavoTilePresetTileable
 
     public DrasavoTilePresetTileableBlur(DrasavoTileMeta meta) : base(meta) { SetExtraDefaultValues(); }
     /// <summary>
-    /// The tileable defaults are applied after the base copy, which wipes the copied points, noise
-    /// and tile settings. Only blur strength and the base fields survive.
+    /// The tileable defaults are applied after the base copy, then the points, noise, tile settings
+    /// and blur strength are taken again from the source.
     /// </summary>
-    public DrasavoTilePresetTileableBlur(DrasavoTilePresetTileableBlur copy) : base(copy) { SetExtraDefaultValues(); _blurStrength = copy._blurStrength; }
+    public DrasavoTilePresetTileableBlur(DrasavoTilePresetTileableBlur copy) : base(copy)
+    {
+        SetExtraDefaultValues();
+        _blurStrength = copy._blurStrength;
+        _tileRotation = copy._tileRotation;
+        _tileScale = copy._tileScale;
+        _tilePositionOffset = new SVector2(copy._tilePositionOffset.x, copy._tilePositionOffset.y);
+        _brushWidth = copy._brushWidth;
+        _noise = copy._noise;
+        _noiseScale = copy._noiseScale;
+        _noiseSeed = copy._noiseSeed;
+        _points = new List<SVector2>(copy._points);
+    }
     /// <summary>
     /// A non-blur source also resets the tileable fields that the base constructor just copied from
     /// it.
