@@ -221,10 +221,16 @@ public class DrasavoTileUpgrade
             tex2.Apply();
             DrasavoImage image = new DrasavoImage();
             image.SetTexRAW(tex2.EncodeToPNG(), -1, -1, tex2.format);
-            _thumbnail = thumbnail;
+            if (tex2 != post)
+            {
+                Object.Destroy(tex2);
+            }
+            Object.Destroy(post);
+            _thumbnail = image;
             _thumbnailScale = vec.z;
             return size;
         }
+        Object.Destroy(post);
         _thumbnail = thumbnail;
         _thumbnailScale = 1;
         return size;
