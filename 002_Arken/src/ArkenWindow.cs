@@ -27,7 +27,7 @@ public class ArkenWindow
 
     #region Constructors
     /// <summary>
-    /// Defaults to screen 1, origin and 1920 by 1080; _minSize stays null, so MinimumSize throws
+    /// Defaults to screen 1, origin and 1920 by 1080; _minSize stays null, so MinimumSize is zero
     /// for these windows.
     /// </summary>
     public ArkenWindow(string name, string wType)
@@ -92,7 +92,7 @@ public class ArkenWindow
     /// <summary>
     /// Picks the minimum size for the current UI size.
     /// </summary>
-    public Vector2 MinimumSize { get { return _minSize[UISettings.UISize].ToVector2(); } }
+    public Vector2 MinimumSize { get { return _minSize == null ? Vector2.zero : _minSize[UISettings.UISize].ToVector2(); } }
     #endregion
 
     public void CloseWindow()
