@@ -32,4 +32,9 @@ public class EnableFogOfWarButton : MonoBehaviour
     public void ToggleActivated(bool value) {
         myToggle.isOn = value;
     }
+
+    void OnDestroy()
+    {
+        FogOfWarOptions.OnFogEnabled -= ToggleActivated;
+    }
 }
