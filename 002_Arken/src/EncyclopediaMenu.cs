@@ -191,11 +191,11 @@ public class EncyclopediaMenu : FolderBasePanel
 
 	private void FileSelectedByMiddleClick(string path)
 	{
-		// Unlike FileSelected, the previous note is not saved first, but selectedNote is still
-		// replaced by the new note.
-		selectedNote = DrasavoLibraryUpgrade.GetContentForFilepath(Utilities.ReplaceExtension(path, ".rwnote"), false);
+		// Unlike FileSelected, the previous note is not saved first, and selectedNote is left
+		// pointing at the note in the panel.
+		var windowNote = DrasavoLibraryUpgrade.GetContentForFilepath(Utilities.ReplaceExtension(path, ".rwnote"), false);
 
-		if (selectedNote == null)
+		if (windowNote == null)
 		{
 			PromptManager.AlertPrompt("The .rwnote file for this note doesn't appear to exist!\nHow incredibly puzzling!!");
 			return;
@@ -204,7 +204,7 @@ public class EncyclopediaMenu : FolderBasePanel
 		// The window name includes the path, so each note gets its own standalone window.
 		var noteWindow = WindowManager.OpenWindow("NoteWindow|" + path, "note");
 		GameObject g = WindowManager.WindowObjectForName(noteWindow.WindowName, "note");
-		g.GetComponent<StandaloneNoteWindow>().Initialize(selectedNote);
+		g.GetComponent<StandaloneNoteWindow>().Initialize(windowNote);
 	}
 
 	private void DeleteFile(string path)
