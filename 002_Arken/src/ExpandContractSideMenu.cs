@@ -37,6 +37,10 @@ public class ExpandContractSideMenu : MonoBehaviour {
         InputManager.OnHotkeyPressed += ProcessCommand;
     }
 
+    private void OnDestroy() {
+        InputManager.OnHotkeyPressed -= ProcessCommand;
+    }
+
     private void ProcessCommand(string cmd) {
         switch (cmd) {
             case "Toggle T1 Menu":
