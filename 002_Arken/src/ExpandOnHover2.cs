@@ -14,6 +14,7 @@ public class ExpandOnHover2 : MonoBehaviour, IPointerEnterHandler, IPointerExitH
     private Vector3 fullBaseScale;
     private Vector3 baseScale = Vector3.one;
     private Button myButton;
+    private bool started;
 
     void Start()
     {
@@ -22,6 +23,7 @@ public class ExpandOnHover2 : MonoBehaviour, IPointerEnterHandler, IPointerExitH
         baseScale = new Vector3(((RectTransform)transform).sizeDelta.x, ((RectTransform)transform).sizeDelta.y);
 
         fullBaseScale = baseScale;
+        started = true;
 
         myButton = GetComponent<Button>();
 
@@ -77,6 +79,10 @@ public class ExpandOnHover2 : MonoBehaviour, IPointerEnterHandler, IPointerExitH
     /// </summary>
     private void OnDisable()
     {
+        if (!started)
+        {
+            return;
+        }
         ((RectTransform)transform).sizeDelta = baseScale;
     }
 
