@@ -55,6 +55,11 @@ public class ExportPDF
                     // to be rebuilt before retrying.
                     return null;
                 }
+                catch (System.IO.IOException)
+                {
+                    pdf = null;
+                    throw;
+                }
                 catch (System.Exception)
                 {
                     pdf = null;
