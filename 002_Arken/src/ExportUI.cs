@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using FFmpegOut;
 using LevelDB;
 using TMPro;
@@ -286,6 +287,10 @@ public class ExportUI : MonoBehaviour
 
     IEnumerator ExportVid(string path)
     {
+        // The seconds field is read before the capture starts, so an empty or non-numeric value
+        // ends the export with nothing left running.
+        if (!float.TryParse(secondsField.text, out float timeToExport))
+            yield break;
         videoExportRunning = true;
         yield return null;
         CameraCapture capture = CameraManagement.GetCamera(CameraManagement.Cameras.Export).GetComponent<CameraCapture>();
@@ -308,9 +313,6 @@ public class ExportUI : MonoBehaviour
         capture.StartCapture(path);
         Debug.Log("Starting capture");
 
-        // float.Parse throws on an empty or non-numeric field, and that would stop the coroutine
-        // before StopCapture runs.
-        float timeToExport = float.Parse(secondsField.text);
         exportPercentageSlider.gameObject.SetActive(true);
         // The loop adds real frame time, so the recording length follows wall-clock seconds rather
         // than a frame count.
@@ -1111,8 +1113,8 @@ public class ExportUI : MonoBehaviour
         sw.WriteLine("\"map_size\": {");
         // The map size comes from the on-screen square counts, which are rounded to two decimals
         // in SelectionAreaUpdated.
-        sw.WriteLine("\"x\": " + selectedSquaresWidth.text.ToString() + ",");
-        sw.WriteLine("\"y\": " + selectedSquaresHeight.text.ToString());
+        sw.WriteLine("\"x\": " + float.Parse(selectedSquaresWidth.text).ToString(CultureInfo.InvariantCulture) + ",");
+        sw.WriteLine("\"y\": " + float.Parse(selectedSquaresHeight.text).ToString(CultureInfo.InvariantCulture));
         sw.WriteLine("},");
         sw.WriteLine("\"pixels_per_grid\": " + ppiInput.text.ToString());
         sw.WriteLine("},");
@@ -1236,6 +1238,9 @@ public class ExportUI : MonoBehaviour
         }
         catch(System.Exception)
         {
+            MapOptions.SetDynamicLightsEnabled(lightState);
+            uvttExportRunning = false;
+            sw.Close();
             yield break;
         }
         yield return null;
@@ -1259,8 +1264,8 @@ public class ExportUI : MonoBehaviour
             pointLocation = new Vector2(pointLocation.x, lastSelectionArea.height - pointLocation.y);
             pointLocation /= 2.56f;
             sw.WriteLine("{");
-            sw.WriteLine("\"x\": " + pointLocation.x.ToString() + ",");
-            sw.WriteLine("\"y\": " + pointLocation.y.ToString());
+            sw.WriteLine("\"x\": " + pointLocation.x.ToString(CultureInfo.InvariantCulture) + ",");
+            sw.WriteLine("\"y\": " + pointLocation.y.ToString(CultureInfo.InvariantCulture));
             // The final point of the line gets no trailing comma, so the JSON array stays valid.
             if (i == c.points.Length - 1)
             {
@@ -1294,8 +1299,8 @@ public class ExportUI : MonoBehaviour
             pointLocation = new Vector2(pointLocation.x, lastSelectionArea.height - pointLocation.y);
             pointLocation /= 2.56f;
             sw.WriteLine("{");
-            sw.WriteLine("\"x\": " + pointLocation.x.ToString() + ",");
-            sw.WriteLine("\"y\": " + pointLocation.y.ToString());
+            sw.WriteLine("\"x\": " + pointLocation.x.ToString(CultureInfo.InvariantCulture) + ",");
+            sw.WriteLine("\"y\": " + pointLocation.y.ToString(CultureInfo.InvariantCulture));
             // Every real point is followed by a comma because the repeated first point always
             // comes after it.
             sw.WriteLine("},");
@@ -1308,8 +1313,8 @@ public class ExportUI : MonoBehaviour
                 pointLocation2 = new Vector2(pointLocation2.x, lastSelectionArea.height - pointLocation2.y);
                 pointLocation2 /= 2.56f;
                 sw.WriteLine("{");
-                sw.WriteLine("\"x\": " + pointLocation2.x.ToString() + ",");
-                sw.WriteLine("\"y\": " + pointLocation2.y.ToString());
+                sw.WriteLine("\"x\": " + pointLocation2.x.ToString(CultureInfo.InvariantCulture) + ",");
+                sw.WriteLine("\"y\": " + pointLocation2.y.ToString(CultureInfo.InvariantCulture));
                 sw.WriteLine("}");
             }
         }
@@ -1351,19 +1356,19 @@ public class ExportUI : MonoBehaviour
             // ends at (2,5) and (4,1) give x 2 and y 4.
             float posX = Mathf.Max(pointLocation2.x, pointLocation3.x) - Mathf.Min(pointLocation2.x, pointLocation3.x);
             float posY = Mathf.Max(pointLocation2.y, pointLocation3.y) - Mathf.Min(pointLocation2.y, pointLocation3.y);
-            sw.WriteLine("\"x\": " + posX.ToString() + ",");
-            sw.WriteLine("\"y\": " + posY.ToString());
+            sw.WriteLine("\"x\": " + posX.ToString(CultureInfo.InvariantCulture) + ",");
+            sw.WriteLine("\"y\": " + posY.ToString(CultureInfo.InvariantCulture));
             sw.WriteLine("},");
 
 
             sw.WriteLine("\"bounds\":[");
             sw.WriteLine("{");
-            sw.WriteLine("\"x\": " + pointLocation2.x.ToString() + ",");
-            sw.WriteLine("\"y\": " + pointLocation2.y.ToString());
+            sw.WriteLine("\"x\": " + pointLocation2.x.ToString(CultureInfo.InvariantCulture) + ",");
+            sw.WriteLine("\"y\": " + pointLocation2.y.ToString(CultureInfo.InvariantCulture));
             sw.WriteLine("},");
             sw.WriteLine("{");
-            sw.WriteLine("\"x\": " + pointLocation3.x.ToString() + ",");
-            sw.WriteLine("\"y\": " + pointLocation3.y.ToString());
+            sw.WriteLine("\"x\": " + pointLocation3.x.ToString(CultureInfo.InvariantCulture) + ",");
+            sw.WriteLine("\"y\": " + pointLocation3.y.ToString(CultureInfo.InvariantCulture));
             sw.WriteLine("}");
             sw.WriteLine("],");
             sw.WriteLine("\"rotation\":0,");
@@ -1412,19 +1417,19 @@ public class ExportUI : MonoBehaviour
             pointLocation3 /= 2.56f;
             float posX = Mathf.Max(pointLocation2.x, pointLocation3.x) - Mathf.Min(pointLocation2.x, pointLocation3.x);
             float posY = Mathf.Max(pointLocation2.y, pointLocation3.y) - Mathf.Min(pointLocation2.y, pointLocation3.y);
-            sw.WriteLine("\"x\": " + posX.ToString() + ",");
-            sw.WriteLine("\"y\": " + posY.ToString());
+            sw.WriteLine("\"x\": " + posX.ToString(CultureInfo.InvariantCulture) + ",");
+            sw.WriteLine("\"y\": " + posY.ToString(CultureInfo.InvariantCulture));
             sw.WriteLine("},");
 
 
             sw.WriteLine("\"bounds\":[");
             sw.WriteLine("{");
-            sw.WriteLine("\"x\": " + pointLocation2.x.ToString() + ",");
-            sw.WriteLine("\"y\": " + pointLocation2.y.ToString());
+            sw.WriteLine("\"x\": " + pointLocation2.x.ToString(CultureInfo.InvariantCulture) + ",");
+            sw.WriteLine("\"y\": " + pointLocation2.y.ToString(CultureInfo.InvariantCulture));
             sw.WriteLine("},");
             sw.WriteLine("{");
-            sw.WriteLine("\"x\": " + pointLocation3.x.ToString() + ",");
-            sw.WriteLine("\"y\": " + pointLocation3.y.ToString());
+            sw.WriteLine("\"x\": " + pointLocation3.x.ToString(CultureInfo.InvariantCulture) + ",");
+            sw.WriteLine("\"y\": " + pointLocation3.y.ToString(CultureInfo.InvariantCulture));
             sw.WriteLine("}");
             sw.WriteLine("],");
             sw.WriteLine("\"rotation\":0,");
@@ -1458,10 +1463,10 @@ public class ExportUI : MonoBehaviour
 
         sw.WriteLine("{");
         sw.WriteLine("\"position\": {");
-        sw.WriteLine("\"x\": " + pointLocation.x.ToString() + ",");
-        sw.WriteLine("\"y\": " + pointLocation.y.ToString());
+        sw.WriteLine("\"x\": " + pointLocation.x.ToString(CultureInfo.InvariantCulture) + ",");
+        sw.WriteLine("\"y\": " + pointLocation.y.ToString(CultureInfo.InvariantCulture));
         sw.WriteLine("},");
-        sw.WriteLine("\"range\": " + lightRadius.ToString() + ",");
+        sw.WriteLine("\"range\": " + lightRadius.ToString(CultureInfo.InvariantCulture) + ",");
         sw.WriteLine("\"intensity\": 0.5,");
         sw.WriteLine("\"color\": \"ff" + lightColor + "\",");
         sw.WriteLine("\"shadows\": true");
@@ -1557,7 +1562,10 @@ public class ExportUI : MonoBehaviour
     void FoundryVTTv10ExportMapImage(string mapName, string path)
     {
         FilesManager.CreateDirectory(FilePathLocation.dataPath + "FoundryVTT Exports/" + mapName + "/maps");
-        System.IO.File.Move(path, FilePathLocation.dataPath + "FoundryVTT Exports/" + mapName + "/maps/" + System.IO.Path.GetFileName(path).Replace(' ','-'));
+        string destination = FilePathLocation.dataPath + "FoundryVTT Exports/" + mapName + "/maps/" + System.IO.Path.GetFileName(path).Replace(' ','-');
+        if (System.IO.File.Exists(destination))
+            System.IO.File.Delete(destination);
+        System.IO.File.Move(path, destination);
     }
 
     //Foundry requires a plain text json document called a "DB". Each line is a different entity (lights, walls, scene, etc). The below code exports and sets all pertinent data and exports it into the 
@@ -1568,7 +1576,7 @@ public class ExportUI : MonoBehaviour
 
         // The img path must match the file name FoundryVTTv10ExportMapImage creates, with the same
         // dash replacement.
-        string jsonString = "{\"name\":\"" + mapName + "\",\"active\":false,\"navigation\":true,\"navOrder\":0,\"navName\":\"\",\"img\":\"modules/" + mapName + "/maps/" + System.IO.Path.GetFileName(path).Replace(' ', '-') + "\",\"foreground\":null,\"thumb\":\"data:image/jpg;base64,";
+        string jsonString = "{\"name\":\"" + mapName + "\",\"active\":false,\"navigation\":true,\"navOrder\":0,\"navName\":\"\",\"img\":\"modules/" + mapName + "/maps/" + System.IO.Path.GetFileName(path).Replace(' ', '-') + "\",\"foreground\":null,\"thumb\":\"data:image/jpg;base64,\",";
         sw = new System.IO.StreamWriter(FilePathLocation.dataPath + "FoundryVTT Exports/" + mapName + "/packs/scenes.db");
         Rect exportArea = exportAreaSelection.GetRect();
         Vector2 imageSize = new Vector2(Mathf.CeilToInt((exportArea.width / 2.56f) * exportAreaProperties.DPI), Mathf.CeilToInt((exportArea.height / 2.56f) * exportAreaProperties.DPI));
@@ -1860,6 +1868,7 @@ public class ExportUI : MonoBehaviour
         {
             FilesManager.DeleteDirectory(FilePathLocation.dataPath + "FoundryVTT Exports/" + mapName, true);
         }
+        FilesManager.CreateDirectory(FilePathLocation.dataPath + "FoundryVTT Exports/" + mapName + "/packs");
         Options op = new Options();
         op.CreateIfMissing = true;
         // Compression is off for the pack database.
