@@ -34,8 +34,8 @@ public class ExtendedCanvas : MonoBehaviour
 
         displayName.Text = name;
 
-        // Popunder children are removed only when the display name is exactly "PlayerScreen".
-        if(display.Name == "PlayerScreen")
+        // Popunder children are removed only for player screen displays.
+        if(display.DisplayType == DisplayManager.DisplayType.PlayerScreen)
         {
             for (int i = popunderCanvas.transform.childCount - 1; i >= 0; i--)
             {
