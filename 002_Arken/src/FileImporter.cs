@@ -475,7 +475,7 @@ public class FileImporter : MonoBehaviour
 
         byte[] fileData = FilesManager.LoadFileBytes(f.Path);
 
-        if (fileData == null) { importing = false; return; }
+        if (fileData == null) { f.ImportComplete(); importing = false; return; }
 
         s.AddTrack(trackName, Path.GetFileName(f.Path), fileData);
         
@@ -719,7 +719,7 @@ public class FileImporter : MonoBehaviour
             if (File.Exists(fullFilePath))
             {
                 int ctr = 1;
-                while (File.Exists(splitFilePathUnderscore[0] + "_" + ctr.ToString() + ".rwfile"))
+                while (File.Exists(folderPath + splitFilePathUnderscore[0] + "_" + ctr.ToString() + ".rwfile"))
                 {
                     ctr++;
                 }
@@ -753,7 +753,7 @@ public class FileImporter : MonoBehaviour
             byte[] fileData = new byte[1];
             fileData = FilesManager.LoadFileBytes(f.Path);
 
-            if (fileData == null) { return 0; }
+            if (fileData == null) { f.ImportComplete(); importing = false; return 0; }
 
             ArkenImage image = new ArkenImage();
             image.SetTexRAW(fileData, -1, -1, TextureFormat.ARGB32);
@@ -803,7 +803,7 @@ public class FileImporter : MonoBehaviour
             byte[] fileData = new byte[1];
             fileData = FilesManager.LoadFileBytes(f.Path);
 
-            if (fileData == null) { return 0; }
+            if (fileData == null) { f.ImportComplete(); importing = false; return 0; }
 
             ArkenImage image = new ArkenImage();
             if (f.Path.ToLower().EndsWith("webp"))
@@ -1020,6 +1020,8 @@ public class FileImporter : MonoBehaviour
         if (map == null)
         {
             ThreadDispatcher.AddTask(delegate { PromptManager.TempPrompt("There was a problem importing this map!", 1f); });
+            f.ImportComplete();
+            importing = false;
             return;
         }
 
@@ -1098,7 +1100,7 @@ public class FileImporter : MonoBehaviour
             // Load file
             byte[] fileData = new byte[1];
             fileData = FilesManager.LoadFileBytes(f.Path);
-            if (fileData == null) { return; }
+            if (fileData == null) { f.ImportComplete(); importing = false; return; }
 
             ArkenImage image = new ArkenImage();
             if (f.Path.ToLower().EndsWith("webp"))
@@ -1328,7 +1330,7 @@ public class FileImporter : MonoBehaviour
         Resources.UnloadUnusedAssets();
         System.GC.Collect();
 
-        ThreadDispatcher.AddTask(delegate { if (OnContentImported != null) { OnContentImported(originalPath, new ContentItem(f.ImportPath + map.Name + ".rwmeta", mapMeta, false)); } });
+        ThreadDispatcher.AddTask(delegate { if (OnContentImported != null) { OnContentImported(originalPath, new ContentItem(mapPath + Utilities.AllowableFilenameString(map.Name) + ".rwmeta", mapMeta, false)); } });
     }
 
     private void ProcessUVTTFileAsMapContent(object o)
@@ -1561,7 +1563,7 @@ public class FileImporter : MonoBehaviour
             p1.SetTint(MapOptions.mapIconDefaultColour["LightSource"]);
 
             Color c;
-            if (ColorUtility.TryParseHtmlString("#" + n["color"].ToString().Substring(2), out c))
+            if (ColorUtility.TryParseHtmlString("#" + n["color"].Value.Substring(2), out c))
             {
                 p1.SetLightColor(c);
             }
@@ -1710,6 +1712,17 @@ public class FileImporter : MonoBehaviour
                     }
 
                     packID = (string)packInfo["id"];
+
+                    if (!IsInsideFolder(f.ImportPath + "/" + packName + "/", f.ImportPath))
+                    {
+                        ThreadDispatcher.AddTask(delegate
+                        {
+                            PromptManager.AlertPrompt("Failed to import this pack.");
+                        });
+                        f.ImportComplete();
+                        importing = false;
+                        return;
+                    }
                 }
                 else
                 {
