@@ -29,9 +29,14 @@ public class FilePathLocation
         FilePathLocation.dataPath = filePath.Trim();
 
         FilePathLocation.dataPath = FilePathLocation.dataPath.Replace('\\', '/');
+        bool networkPath = FilePathLocation.dataPath.StartsWith("//");
         // A single pass only collapses pairs, so "///" becomes "//". The TrimEnd below covers this
         // case only when the slashes are at the end.
         FilePathLocation.dataPath = FilePathLocation.dataPath.Replace("//", "/");
+        if (networkPath)
+        {
+            FilePathLocation.dataPath = "/" + FilePathLocation.dataPath;
+        }
         // TrimEnd followed by one appended "/" leaves exactly one trailing slash. Every derived
         // path relies on that because it is built by plain concatenation.
         FilePathLocation.dataPath = FilePathLocation.dataPath.TrimEnd('/');
