@@ -30,8 +30,9 @@ public class FileUtilities
         //Delete the top
         if (removeFolder)
         {
-            // A non-recursive delete needs the folder empty, so a kept subfolder makes it throw.
-            Directory.Delete(path);
+            // A non-recursive delete needs the folder empty, so a folder still holding a kept subfolder stays.
+            if (Directory.GetFileSystemEntries(path).Length == 0)
+                Directory.Delete(path);
         }
     }
 }
