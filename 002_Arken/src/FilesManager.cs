@@ -814,6 +814,7 @@ public class FilesManager : MonoBehaviour
             } catch (UnauthorizedAccessException)
             {
                 ThreadDispatcher.AddTask(() => PromptManager.AlertPrompt("Your OS has forbidden this file from being moved:\n" + filePath + "\nTry adjusting your permissions, or ensuring\nthe Launcher is running as Adminsitrator"));
+                return null;
             } catch(Exception e)
             {
                 Debug.Log("File move error: " + e.Message + "\n" + e.StackTrace);
@@ -845,7 +846,7 @@ public class FilesManager : MonoBehaviour
                         Debug.Log("Old path 1: " + tileContent.TileInfo.TilePath + "\nOld path 2: " + filePath.Substring(FilePathLocation.dataPath.Length));
                         if (tileContent.TileInfo.TilePath == filePath.Substring(FilePathLocation.dataPath.Length))
                         {
-                            tileContent.TileInfo.SetTilePath(newFilePath);
+                            tileContent.TileInfo.SetTilePath(newFilePath.Substring(FilePathLocation.dataPath.Length));
                         }
                         Debug.Log("New path 1: " + tileContent.TileInfo.TilePath + "\nNew path 2: " + newFilePath);
                     }
@@ -925,6 +926,7 @@ public class FilesManager : MonoBehaviour
                         if(!string.IsNullOrEmpty(tileItems.TileInfo.Ambience.Path) && tileItems.TileInfo.Ambience.Path == oldPath.Substring(FilePathLocation.dataPath.Length))
                         {
                             tileItems.TileInfo.Ambience.SetPath(newPath);
+                            save = true;
                         }
                         foreach(ObjectEffectBase effect in tileItems.TileInfo.AllEffectsNew)
                         {
@@ -933,12 +935,14 @@ public class FilesManager : MonoBehaviour
                                 if (((ObjectEffectDoubleClick)effect).ContentPath == oldPath.Substring(FilePathLocation.dataPath.Length))
                                 {
                                     ((ObjectEffectDoubleClick)effect).SetContentPath(newPath);
+                                    save = true;
                                 }
                             } else if(effect is ObjectEffectSoundTrigger)
                             {
                                 if(((ObjectEffectSoundTrigger)effect).SFXPath == oldPath.Substring(FilePathLocation.dataPath.Length))
                                 {
                                     ((ObjectEffectSoundTrigger)effect).SetSFXPath(newPath);
+                                    save = true;
                                 }
                             }
                         }
@@ -1819,7 +1823,7 @@ public class FilesManager : MonoBehaviour
     {
         foreach (string subFolder in FoldersInCombinedCreatorDirectory(creator, "", folder))
         {
-            return NoOfFilesInCombinedCreatorFolders(subFolder, creator, extension, noOfFiles);//Directories
+            noOfFiles += NoOfFilesInCombinedCreatorFolders(subFolder, creator, extension, 0);//Directories
         }
         return noOfFiles + FilesInCombinedCreatorDirectory(creator, "", folder).Count; //Files
     }
