@@ -23,10 +23,9 @@ public class FilteredFilePanel : MonoBehaviour, IOrderable
     }
 
     /// <summary>
-    /// Pairs of filter kind and search term. Stays null until AddFilter or RemoveFilter runs, so
-    /// FilterExists and ValueForFilter throw if called first.
+    /// Pairs of filter kind and search term. Starts empty, so no filter is active until one is added.
     /// </summary>
-    private List<KeyValuePair<Filters, string>> filters;
+    private List<KeyValuePair<Filters, string>> filters = new List<KeyValuePair<Filters, string>>();
     /// <summary>
     /// Running position handed to song and SFX list buttons; reset to 0 on each reload, so the
     /// first button gets 1.
