@@ -119,6 +119,16 @@ public class FogOfWarBrush : MonoBehaviour
 
         brush.shapeType = shape;
 
+        if (FogOfWarOptions.brushType != FogOfWarOptions.FogType.None)
+        {
+            r.enabled = true;
+            if (!subscribed)
+            {
+                EverythingManager.OnUpdate += ManualUpdate;
+                subscribed = true;
+            }
+        }
+
         // Radius changes only on an actual sprite switch: 0.8 and 1.25 cancel out, so Square then
         // Circle returns the original radius.
         if (shape == FogOfWarShapeType.Circle)
