@@ -13,6 +13,12 @@ public class FogOfWarFunctionDropdown : MonoBehaviour
         FogOfWarOptions.OnFogEnabled += FogEnabled;
     }
 
+    private void OnDestroy()
+    {
+        FogOfWarOptions.OnFogTypeChanged -= FogTypeChanged;
+        FogOfWarOptions.OnFogEnabled -= FogEnabled;
+    }
+
     private void FogEnabled(bool enabled)
     {
         GetComponent<TMP_Dropdown>().interactable = enabled;
