@@ -14,6 +14,12 @@ public class FogOfWarWarningText : MonoBehaviour
         FogOfWarOptions.OnFogOfWarWarningTextEnabledUpdated += TextEnabledChanged;
     }
 
+    void OnDestroy()
+    {
+        FogOfWarOptions.OnFogEnabled -= FogEnabled;
+        FogOfWarOptions.OnFogOfWarWarningTextEnabledUpdated -= TextEnabledChanged;
+    }
+
     void FogEnabled(bool val)
     {
         gameObject.SetActive(val && FogOfWarOptions.fogWarningTextEnabled);
