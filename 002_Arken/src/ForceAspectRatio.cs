@@ -15,6 +15,11 @@ public class ForceAspectRatio : MonoBehaviour
         DisplayUpdated();
     }
 
+    void OnDestroy()
+    {
+        DisplayManager.OnDisplayUpdated -= DisplayUpdated;
+    }
+
     public void DisplayUpdated()
     {
         
