@@ -11,6 +11,7 @@ public class GenerateThumbnail : MonoBehaviour
     public static Texture2D scaled(Texture2D src, int width, int height, FilterMode mode = FilterMode.Trilinear)
     {
         Rect texR = new Rect(0, 0, width, height);
+        RenderTexture prev = RenderTexture.active;
         _gpu_scale(src, width, height, mode);
 
         //Get rendered data back to a new texture
@@ -19,6 +20,7 @@ public class GenerateThumbnail : MonoBehaviour
         // ReadPixels copies from the active render target, so this has to come right after
         // _gpu_scale sets that target.
         result.ReadPixels(texR, 0, 0, true);
+        _restore_target(prev);
         return result;
     }
 
@@ -28,12 +30,26 @@ public class GenerateThumbnail : MonoBehaviour
     public static void scale(Texture2D tex, int width, int height, FilterMode mode = FilterMode.Trilinear)
     {
         Rect texR = new Rect(0, 0, width, height);
+        RenderTexture prev = RenderTexture.active;
         _gpu_scale(tex, width, height, mode);
 
         //Update new texture
         tex.Reinitialize(width, height);
         tex.ReadPixels(texR, 0, 0, true);
+        _restore_target(prev);
         tex.Apply(true);        //Remove this if you hate us applying textures for you :)
+    }
+
+    // Restores the previous render target and frees the one created by _gpu_scale, if any.
+    private static void _restore_target(RenderTexture prev)
+    {
+        RenderTexture rt = RenderTexture.active;
+        RenderTexture.active = prev;
+        if (rt != null && rt != prev)
+        {
+            rt.Release();
+            Destroy(rt);
+        }
     }
 
     // Internal unility that renders the source texture into the RTexture and stores result in destination texture.
@@ -48,7 +64,7 @@ public class GenerateThumbnail : MonoBehaviour
         //With a bit of tweaking you can use this method to replace Texture2D's Resize method for potentially better performance
         int w = Mathf.Max(width, 1);
         int h = Mathf.Max(height, 1);
-        RenderTexture rtt;
+        RenderTexture rtt = null;
 
         bool created = false;
         try
@@ -95,6 +111,11 @@ public class GenerateThumbnail : MonoBehaviour
             // After any failure at 32-bit depth the method returns here, whether or not a smaller
             // fallback succeeded. Nothing is drawn in that case, so the caller reads back whatever
             // target is active.
+            if (rtt != null)
+            {
+                rtt.Release();
+                Destroy(rtt);
+            }
             return;
         }
 
