@@ -65,6 +65,8 @@ public class GridObject : MonoBehaviour
     void Subscribe(DrasavoMapUpgrade map)
     {
         canSet = true;
+        OnLayeringUpdated -= SetLayer;
+        OnLayeringUpdated += SetLayer;
         SetLayer(MapOptions.gridBehindObjects);
     }
 
