@@ -101,8 +101,16 @@ public class GridScalingPanel : MonoBehaviour
         placingBtn.toggledOn = false;
         placingBtn.RefreshButton();
         // Placement mode is left a frame later, so the click that ended it is not still handled as
-        // a placement.
-        StartCoroutine(StopPlacementAfterOneFrame());
+        // a placement. An inactive panel cannot run the coroutine, so it leaves placement at once.
+        if (gameObject.activeInHierarchy)
+        {
+            StartCoroutine(StopPlacementAfterOneFrame());
+        }
+        else if (MapOptions.objectPlacementType == MapOptions.ObjectPlacementType.GridScale)
+        {
+            PlaceMapTile.isPlacingTile = false;
+            MapOptions.SetObjectPlacementType();
+        }
     }
 
     private IEnumerator StopPlacementAfterOneFrame()
@@ -188,16 +196,24 @@ public class GridScalingPanel : MonoBehaviour
 
         List<float> listX = GetXDistances;
         List<float> listY = GetYDistances;
+        listX = listX?.Where(d => d < listX.Min() * 1.2f).ToList();
+        listY = listY?.Where(d => d < listY.Min() * 1.2f).ToList();
 
         float averageX = (listX == null) ? 0f : MathUtilities.AverageMean(listX);
         float averageY = (listY == null) ? 0f : MathUtilities.AverageMean(listY);
 
         // If one axis gives no spacing, the other's is used for both, so a single row of points
-        // still scales evenly. If both are zero, the scale below divides by zero.
+        // still scales evenly. If both are zero, no scale can be worked out.
         if(averageX == 0 || averageY == 0)
         {
             averageX = Mathf.Max(averageX, averageY);
             averageY = Mathf.Max(averageX, averageY);
+        }
+
+        if (averageX == 0 || averageY == 0)
+        {
+            PromptManager.TempPrompt("Could not calculate grid size from these points");
+            return;
         }
 
         // Example: points 1.28 units apart give 2.56 / 1.28 = 2, doubling the scale so the cell
@@ -238,7 +254,7 @@ public class GridScalingPanel : MonoBehaviour
                     {
                         float xDist = Mathf.Abs(points[i].x - points[j].x);
                         // Because the smallest gap keeps shrinking, larger gaps found earlier stay
-                        // in the list and can raise the average.
+                        // in this list; CalculateGridSize drops them before averaging.
                         if (xDist < shortest * 1.2f && xDist > 0.05f)
                         {
                             findOther = true;
