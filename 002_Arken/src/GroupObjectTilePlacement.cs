@@ -8,8 +8,6 @@ using UnityEngine;
 /// </summary>
 public class GroupObjectTilePlacement : IPlacementTool
 {
-    private List<MapObjectUpgrade> allObjs;
-
     private GameObject loadBar;
     private Vector2 placementPos;
 
@@ -22,9 +20,10 @@ public class GroupObjectTilePlacement : IPlacementTool
 
     private IEnumerator CreateTiles(ArkenTilePresetBase currentPreset, Vector2 mousePos, Transform mapTileHolder, bool shiftHeld)
     {
-        loadBar = Object.Instantiate(Resources.Load("Prefabs/UI/LoadBar"), CanvasManager.PopunderCanvas) as GameObject;
-        LoadBar bar = loadBar.GetComponent<LoadBar>();
-        allObjs = new List<MapObjectUpgrade>();
+        GameObject groupLoadBar = Object.Instantiate(Resources.Load("Prefabs/UI/LoadBar"), CanvasManager.PopunderCanvas) as GameObject;
+        loadBar = groupLoadBar;
+        LoadBar bar = groupLoadBar.GetComponent<LoadBar>();
+        List<MapObjectUpgrade> allObjs = new List<MapObjectUpgrade>();
 
         // Holding shift places the members as independent objects instead of forming a new group.
         bool placeGrouped = !shiftHeld;
@@ -125,7 +124,7 @@ public class GroupObjectTilePlacement : IPlacementTool
             yield return null;
         }
 
-        Object.Destroy(loadBar);
+        Object.Destroy(groupLoadBar);
 
         if (containsLockedAsset)
         {
