@@ -25,6 +25,11 @@ public class HideCartographerUI : MonoBehaviour
         OnToggleUI += UIToggled;
     }
 
+    private void OnDestroy()
+    {
+        OnToggleUI -= UIToggled;
+    }
+
     private void ProcessHotkey(string hotkey)
     {
         if (hotkey == "Toggle UI")
