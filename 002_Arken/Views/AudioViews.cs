@@ -489,7 +489,7 @@ public static class AudioViews
     }
 
     /// <summary>The live mix: a row per active preset, the play/stop/clear-all buttons, the play-all toggle and, in the Audio
-    /// tab's mix only, its light (the light never leaves its static events, so the closable Ambience window has none).</summary>
+    /// tab's mix only, its light.</summary>
     static void Mix(Transform parent, bool light)
     {
         GameObject mix = CoreViews.Node("ActiveAmbiences", parent);

@@ -11,6 +11,13 @@ public class HighlightWhenAmbiencePlaying : MonoBehaviour
         TestAmbiences();
     }
 
+    void OnDestroy()
+    {
+        AmbiencePlayer.OnAmbienceAdded -= TestAmbiences;
+        AmbiencePlayer.OnAmbienceRemoved -= TestAmbiences;
+        AmbiencePlayer.OnHardStopAllAmbience -= TestAmbiences;
+    }
+
     /// <summary>
     /// Matches the event signature. The item is ignored and the state is recomputed from the active
     /// list.
