@@ -818,12 +818,13 @@ public class HotkeyManager
             string app = splits[1];
 
 
-            // Finds every function bound to the app input with this ID. Each hotkey of those
-            // functions, including keyboard ones, then has its app ID replaced with the new one.
+            // Finds every function bound to the app input with this ID. The hotkeys of those
+            // functions that carry this ID then have it replaced with the new one.
             foreach (string function in FunctionForHotkey(new Hotkey(id, false, false)))
             {
                 foreach (Hotkey h in HotkeysForFunction(function))
-                    h.OverrideAppID(app);
+                    if (h.AppID == id)
+                        h.OverrideAppID(app);
 
                 if (OnHotkeyChanged != null)
                     OnHotkeyChanged(function);
