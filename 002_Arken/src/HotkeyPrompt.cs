@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using extOSC;
+using extOSC.Core;
 
 /// <summary>
 /// Captures one key combination for a function, either from the keyboard or as an app ID over OSC.
@@ -19,6 +20,7 @@ public class HotkeyPrompt : MonoBehaviour {
     public event StringEvent OnPromptAnswered;
     string hotkeyFunction;
     HotkeyManager.Hotkey currentHotkey;
+    IOSCBind hotkeyAppBind;
     public void Initialize(string function) {
         transform.localPosition = Vector2.zero;
         hotkeyFunction = function;
@@ -27,7 +29,7 @@ public class HotkeyPrompt : MonoBehaviour {
         // OnDestroy resumes it.
         HotkeyManager.PauseInput(true);
         InputManager.OnEnter += ConfirmHotkey;
-        OSCReceiver.instance.Bind("/HKEYAPP", ReadHotkeyAppInput);
+        hotkeyAppBind = OSCReceiver.instance.Bind("/HKEYAPP", ReadHotkeyAppInput);
     }
     /// <summary>
     /// Slider functions look like "SLIDER|name|value" and are shown as "name: value*100", e.g.
@@ -168,6 +170,9 @@ public class HotkeyPrompt : MonoBehaviour {
 
     void OnDestroy() {
         InputManager.OnEnter -= ConfirmHotkey;
+        if (hotkeyAppBind != null && OSCReceiver.instance != null) {
+            OSCReceiver.instance.Unbind(hotkeyAppBind);
+        }
         HotkeyManager.PauseInput(false);
     }
 }

@@ -5,7 +5,19 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using extOSC.Core;
 using UnityEngine;
+
+namespace extOSC.Core
+{
+    /// <summary>
+    /// A callback bound to an address; Bind returns it and Unbind takes it back.
+    /// </summary>
+    public interface IOSCBind
+    {
+        string Address { get; }
+    }
+}
 
 namespace extOSC
 {
@@ -23,7 +35,7 @@ namespace extOSC
 
         public int LocalPort;
 
-        readonly List<KeyValuePair<string, Action<OSCMessage>>> binds = new List<KeyValuePair<string, Action<OSCMessage>>>();
+        readonly List<Binding> binds = new List<Binding>();
         readonly ConcurrentQueue<OSCMessage> received = new ConcurrentQueue<OSCMessage>();
         UdpClient client;
         Thread thread;
@@ -41,11 +53,11 @@ namespace extOSC
             OSCMessage message;
             while (received.TryDequeue(out message))
             {
-                foreach (KeyValuePair<string, Action<OSCMessage>> bind in binds.ToArray())
+                foreach (Binding bind in binds.ToArray())
                 {
-                    if (bind.Key == message.Address)
+                    if (bind.Address == message.Address)
                     {
-                        bind.Value(message);
+                        bind.Callback(message);
                     }
                 }
             }
@@ -56,9 +68,16 @@ namespace extOSC
             Close();
         }
 
-        public void Bind(string address, Action<OSCMessage> callback)
+        public IOSCBind Bind(string address, Action<OSCMessage> callback)
         {
-            binds.Add(new KeyValuePair<string, Action<OSCMessage>>(address, callback));
+            Binding bind = new Binding { Address = address, Callback = callback };
+            binds.Add(bind);
+            return bind;
+        }
+
+        public void Unbind(IOSCBind bind)
+        {
+            binds.Remove((Binding)bind);
         }
 
         /// <summary>
@@ -82,6 +101,12 @@ namespace extOSC
                 client = null;
             }
             thread = null;
+        }
+
+        class Binding : IOSCBind
+        {
+            public string Address { get; set; }
+            public Action<OSCMessage> Callback;
         }
 
         void Receive(UdpClient udp)
