@@ -84,6 +84,7 @@ public class IUnderstandPrompt : MonoBehaviour, IPointerClickHandler
             OnPromptAnswered(value);
 
         OnPromptAnswered = null;
+        InputManager.OnEnter -= YesAnswer;
         gameObject.SetActive(false);
     }
 
@@ -177,7 +178,7 @@ public class IUnderstandPrompt : MonoBehaviour, IPointerClickHandler
         List<Color32[]> oldVertexColors = new List<Color32[]>();
 
         // One extra character so that string end is included in the loop
-        for (int i=-1; i < linkInfo.linkTextLength + 1; i++)
+        for (int i=0; i < linkInfo.linkTextLength + 1; i++)
         {
             int characterIndex = linkInfo.linkTextfirstCharacterIndex + i;
             TMP_CharacterInfo c = promptText.textInfo.characterInfo[characterIndex];
