@@ -208,6 +208,7 @@ public class ImportPanelNew : MonoBehaviour
         if (confirm)
         {
             selectedFiles = new List<string>();
+            selectedFolder = "";
             EvaluateSelectedFiles();
         }
     }
@@ -258,7 +259,8 @@ public class ImportPanelNew : MonoBehaviour
         // Keeps the base folder's own name in the significant path by cutting at its parent's
         // length plus the separator; e.g. base "C:/Art/Maps" keeps "C:/Art/", so files land under
         // "Maps/".
-        string significantPath = baseFolder.Substring(0, Directory.GetParent(baseFolder).FullName.Length + 1);
+        DirectoryInfo baseParent = string.IsNullOrEmpty(baseFolder) ? null : Directory.GetParent(baseFolder);
+        string significantPath = baseParent == null ? (baseFolder ?? "") : baseFolder.Substring(0, baseParent.FullName.Length + 1);
 
         foreach (string path in selectedFiles)
         {
