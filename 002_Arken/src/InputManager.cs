@@ -317,6 +317,8 @@ public class InputManager : MonoBehaviour
                 // Changes of 0.05 pixels or less are ignored as jitter.
                 if (Mathf.Abs(d - touchDistanceApart) > 0.05f)
                 {
+                    float prevDistance = touchDistanceApart;
+                    touchDistanceApart = d;
                    
                     if (touch_1.phase != TouchPhase.Moved)
                     {
@@ -324,13 +326,13 @@ public class InputManager : MonoBehaviour
                     }
                     else
                     {
-                        if (d > touchDistanceApart)
+                        if (d > prevDistance)
                         {
                             touchZoomOut = true;
                             return;
                         }
                             
-                        else if (d < touchDistanceApart)
+                        else if (d < prevDistance)
                         {
                             touchZoomin = true;
                             return;
