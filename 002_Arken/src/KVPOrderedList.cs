@@ -114,7 +114,7 @@ public class KVPOrderedList<T>
    {
       foreach (var entryObj in _entries)
       {
-         if (entryObj.Value.Equals(entry))
+         if (Equals(entryObj.Value, entry))
          {
             return entryObj;
          }
@@ -126,7 +126,7 @@ public class KVPOrderedList<T>
    {
       foreach (var entryObj in _entries)
       {
-         if (entryObj.Value.Equals(entry))
+         if (Equals(entryObj.Value, entry))
          {
             return entryObj.Order;
          }
