@@ -53,7 +53,7 @@ public class LayerStackHeadingUI : MonoBehaviour
 
     /// <summary>
     /// Rebuilds the matching item in place and moves it after the last sibling whose preset has a
-    /// lower LayerOrder; presets not in the list are ignored.
+    /// lower LayerOrder (higher when the stack is reversed); presets not in the list are ignored.
     /// </summary>
     public void UpdateContent(DrasavoTilePresetBase preset)
     {
@@ -81,20 +81,20 @@ public class LayerStackHeadingUI : MonoBehaviour
             return;
         }
 
-        // Tracks the highest sibling index among lower-ordered items, e.g. lower items at indices
-        // 3 and 5 put the updated item at 5.
+        // Tracks the highest sibling index among items that come before it in the stack order,
+        // e.g. such items at indices 3 and 5 put the updated item after 5.
         int zeroIndex = 0;
         //Check if the content is lower or higher
         for (int i = 0; i < layerStackItems.Count; i++)
         {
             LayerStackItemUI item = layerStackItems[i].GetComponent<LayerStackItemUI>();
-            if(item.MyPreset.LayerOrder < updatedItem.MyPreset.LayerOrder)
+            if(MapOptions.reverseLayerStack ? item.MyPreset.LayerOrder > updatedItem.MyPreset.LayerOrder : item.MyPreset.LayerOrder < updatedItem.MyPreset.LayerOrder)
             {
                 if(item.transform.GetSiblingIndex() > zeroIndex)
                 {
                     zeroIndex = item.transform.GetSiblingIndex();
                 }
-                updatedItem.transform.SetSiblingIndex(zeroIndex);
+                updatedItem.transform.SetSiblingIndex(updatedItem.transform.GetSiblingIndex() > zeroIndex ? zeroIndex + 1 : zeroIndex);
             }
         }
     }
