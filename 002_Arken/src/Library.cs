@@ -360,8 +360,10 @@ public class DrasavoLibraryUpgrade : MonoBehaviour {
             foreach (string s in lines)
             {
                 // Each line is expected to hold an old and a new name separated by a tab. A line
-                // without a tab, such as a trailing empty line, makes det[1] throw.
+                // without a tab, such as a trailing empty line, is skipped.
                 string[] det = s.Trim().Split('\t');
+                if (det.Length < 2)
+                    continue;
                 OfficialRenamedAssets.AddToChangedNames(det[0], det[1], apm.Name, false);
             }
             reader.Close();
@@ -374,6 +376,8 @@ public class DrasavoLibraryUpgrade : MonoBehaviour {
             foreach (string s in lines)
             {
                 string[] det = s.Trim().Split('\t');
+                if (det.Length < 2)
+                    continue;
                 OfficialRenamedAssets.AddToChangedNames(det[0], det[1], apm.Name, true);
             }
             reader.Close();
@@ -675,8 +679,11 @@ public class DrasavoLibraryUpgrade : MonoBehaviour {
 
         // .rwfile and .rwmap asset files are left out of the per-directory listing, so only their
         // metas appear there.
-        if (!_loadedFilesbyDirectory[dir].Contains(filename) && !filename.ToLower().EndsWith("rwfile") && !filename.ToLower().EndsWith("rwmap"))
-            _loadedFilesbyDirectory[dir].Add(filename);
+        lock (_loadedFilesbyDirectory[dir])
+        {
+            if (!_loadedFilesbyDirectory[dir].Contains(filename) && !filename.ToLower().EndsWith("rwfile") && !filename.ToLower().EndsWith("rwmap"))
+                _loadedFilesbyDirectory[dir].Add(filename);
+        }
 
 
         if (ci.Content.GetType().IsSubclassOf(typeof(DrasavoBaseMeta)))
@@ -725,18 +732,24 @@ public class DrasavoLibraryUpgrade : MonoBehaviour {
 
         if (_loadedFilesbyDirectory.ContainsKey(relDir))
         {
-            _loadedFilesbyDirectory[relDir].Remove(path);
+            lock (_loadedFilesbyDirectory[relDir])
+                _loadedFilesbyDirectory[relDir].Remove(path);
         }
 
         if (o == null)
             return;
-        // These keys use the raw lower-case type name. ContentChanged and Update use
-        // RealContentType keys, so an item filed there may not be found by this removal.
+        // Both the raw lower-case type name used by FileAdded and the RealContentType key used by
+        // ContentChanged and Update are checked.
+        string nt = RealContentType(ContentNiceType(o, path));
         if(_allContent.ContainsKey(o.GetType().ToString().ToLower()))
             _allContent[o.GetType().ToString().ToLower()].Remove(new ContentItem(path, o));
+        if (_allContent.ContainsKey(nt))
+            _allContent[nt].Remove(new ContentItem(path, o));
 
         if (_starredContent.ContainsKey(o.GetType().ToString().ToLower()))
             _starredContent[o.GetType().ToString().ToLower()].Remove(new ContentItem(path, o));
+        if (_starredContent.ContainsKey(nt))
+            _starredContent[nt].Remove(new ContentItem(path, o));
     }
 
     public static void FileAdded(string path, object o)
@@ -754,8 +767,11 @@ public class DrasavoLibraryUpgrade : MonoBehaviour {
 
         if (!_loadedFilesbyDirectory.ContainsKey(relDir))
             _loadedFilesbyDirectory.TryAdd(relDir, new List<string>());
-        if (!_loadedFilesbyDirectory[relDir].Contains(path))
-            _loadedFilesbyDirectory[relDir].Add(path);
+        lock (_loadedFilesbyDirectory[relDir])
+        {
+            if (!_loadedFilesbyDirectory[relDir].Contains(path))
+                _loadedFilesbyDirectory[relDir].Add(path);
+        }
 
         string nt = o.GetType().ToString().ToLower();
         if (!_allContent.ContainsKey(nt))
@@ -783,8 +799,11 @@ public class DrasavoLibraryUpgrade : MonoBehaviour {
     {
         string dir = Path.GetDirectoryName(filename).Replace("\\", "/") + "/";
         if (!_loadedFilesbyDirectory.ContainsKey(dir)) _loadedFilesbyDirectory.TryAdd(dir, new List<string>());
-        if (!_loadedFilesbyDirectory[dir].Contains(filename))
-            _loadedFilesbyDirectory[dir].Add(filename);
+        lock (_loadedFilesbyDirectory[dir])
+        {
+            if (!_loadedFilesbyDirectory[dir].Contains(filename))
+                _loadedFilesbyDirectory[dir].Add(filename);
+        }
     }
 
 	/// <summary>
@@ -796,14 +815,17 @@ public class DrasavoLibraryUpgrade : MonoBehaviour {
 
 	public static void ContentDeleted(string filename, object content)
     {
+        filename = filename.Replace('\\', '/');
         object dump;
         _loadedFiles.TryRemove(filename, out dump);
+        _openedFiles.Remove(filename);
 
 
         string relDir = Path.GetDirectoryName(filename).Replace('\\', '/')+"/";
         if (_loadedFilesbyDirectory.ContainsKey(relDir))
         {
-            _loadedFilesbyDirectory[relDir].Remove(filename);
+            lock (_loadedFilesbyDirectory[relDir])
+                _loadedFilesbyDirectory[relDir].Remove(filename);
         }
 
         if (content == null)
@@ -812,6 +834,8 @@ public class DrasavoLibraryUpgrade : MonoBehaviour {
         ContentItem ci = new ContentItem(filename, content);
         if (!_allContent.ContainsKey(nt)) _allContent.TryAdd(nt, new List<ContentItem>());
         _allContent[nt].Remove(ci);
+        if (_starredContent.ContainsKey(nt))
+            _starredContent[nt].Remove(ci);
         
     }
 
@@ -912,7 +936,7 @@ public class DrasavoLibraryUpgrade : MonoBehaviour {
             types.Add("Map Tile");
             types.Add("Song");
             types.Add("SFX");
-            types.Add("Enyclopedia Media");
+            types.Add("Encyclopedia Media");
             types.Add("Token");
             types.Add("Map");
             types.Add("Note");
@@ -964,9 +988,9 @@ public class DrasavoLibraryUpgrade : MonoBehaviour {
         if (File.Exists(filePath))
         {
             bool loaded = false;
-            // Retries the load for as long as it throws IOException, for example while another
-            // process holds the file. The loop only ends on a successful load, a rejected load, or
-            // an access error.
+            // An IOException, for example while another process holds the file, ends the load
+            // like an access error. The loop ends on a successful load, a rejected load, or a
+            // load error.
             while(!loaded)
             {
 
@@ -996,6 +1020,8 @@ public class DrasavoLibraryUpgrade : MonoBehaviour {
                     }
                 } catch(IOException)
                 {
+                    Debug.Log("File could not be read: " + filePath);
+                    loaded = true;
                 }
                 catch(UnauthorizedAccessException)
                 {
@@ -1166,12 +1192,15 @@ public class DrasavoLibraryUpgrade : MonoBehaviour {
                         // Loader threads only queue the item here; Update files it into
                         // _allContent on the main thread later. The later _loadedFiles check
                         // therefore stops the same file being queued twice.
-                        _loadedContent.Add(new ContentItem(metaPathForward, result));
+                        lock (_loadedContent)
+                            _loadedContent.Add(new ContentItem(metaPathForward, result));
 
                         _loadedFiles.TryAdd(metaPathForward, result);
                         if (!_loadedFilesbyDirectory.ContainsKey(Path.GetDirectoryName(metaPathForward).Replace('\\', '/') + "/"))
                             _loadedFilesbyDirectory.TryAdd(Path.GetDirectoryName(metaPathForward).Replace('\\', '/') + "/", new List<string>());
-                        _loadedFilesbyDirectory[Path.GetDirectoryName(metaPathForward).Replace('\\', '/') + "/"].Add(metaPathForward);
+                        List<string> dirList = _loadedFilesbyDirectory[Path.GetDirectoryName(metaPathForward).Replace('\\', '/') + "/"];
+                        lock (dirList)
+                            dirList.Add(metaPathForward);
                     }
                 }
                 catch
@@ -1263,7 +1292,10 @@ public class DrasavoLibraryUpgrade : MonoBehaviour {
             // Iterates over a copy because the loop removes items from _loadedContent while
             // walking it; background threads also append to the original list, so the copy keeps
             // the enumerator from seeing changes.
-            foreach (ContentItem c in new List<ContentItem>(_loadedContent))
+            List<ContentItem> queued;
+            lock (_loadedContent)
+                queued = new List<ContentItem>(_loadedContent);
+            foreach (ContentItem c in queued)
             {
                 if (c == null || c.Content == null)
                     continue;
@@ -1275,7 +1307,8 @@ public class DrasavoLibraryUpgrade : MonoBehaviour {
                     _allContent[RealContentType(ContentNiceType(c.Content, c.FullFilePath))].Add(c);
                 // The item is removed only after it has been filed under its type, so an exception
                 // earlier in the loop leaves it queued for the next frame.
-                _loadedContent.Remove(c);
+                lock (_loadedContent)
+                    _loadedContent.Remove(c);
                 if (c.Content.GetType().IsSubclassOf(typeof(DrasavoBaseMeta)))
                 {
                     if (((DrasavoBaseMeta)c.Content).Starred)
