@@ -225,6 +225,7 @@ public class LoadIndex : MonoBehaviour
         }
 
         DrasavoIndex.SaveIndex(indexItems);
+        newIndexes = true;
 
         toIndexFileList.Remove(pack);
         RebuildToIndexFile();
