@@ -242,7 +242,7 @@ public class MapActionFogOfWar : MapAction
         {
             foreach(FoW.FogOfWarChunk tempChunk in CameraManagement.GetCamera(CameraManagement.Cameras.Main).GetComponent<FoW.FogOfWarChunkManager>().GetChunkData(true))
             {
-                fogDataNext.Add(tempChunk);
+                fogDataNext.Add(new FoW.FogOfWarChunk(tempChunk));
             }
         }
         else
