@@ -24,7 +24,7 @@ public class MapBookmarkButton : MonoBehaviour, IDragHandler, IPointerDownHandle
     void OnEnable ()
     {
         if (myBookmark == null) return;
-        if (myBookmark.Description != "StartPoint") deleteButton.SetActive(false);
+        if (myBookmark.Description == "StartPoint") deleteButton.SetActive(false);
     }
 
     void OnDestroy ()
