@@ -32,6 +32,14 @@ public class MapBoxSelect : MonoBehaviour
         ColourChanged(MapOptions.selectionBoxColor);
     }
 
+    void OnDestroy()
+    {
+        InputManager.OnLeftClickDrag -= DragBox;
+        InputManager.OnLeftClickDown -= SetBoxStartPosition;
+        InputManager.OnLeftClickRelease -= EndBoxDrag;
+        MapOptions.OnSelectionBoxColorChanged -= ColourChanged;
+    }
+
     void ColourChanged(Color c)
     {
         GetComponent<DrasavoUIImage>().color = c;
