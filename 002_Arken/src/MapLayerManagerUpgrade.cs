@@ -117,7 +117,7 @@ public class MapLayerManagerUpgrade
         }
 
         MapLevelUpgrade level = GetLevel(mapLevel);
-        int baseLayer = _levelStartLayers[mapLevel];
+        int baseLayer = TerrainLayerStart(mapLevel);
         Debug.Log("Layer 1: " + baseLayer);
         if (onTerrain)
         {
