@@ -212,9 +212,10 @@ public class MapLevel
 	public void LegacyMapConversion()
 	{
 		// Old maps stored orders starting from zero. Terrain is moved into the range starting at
-		// -32767, then objects are placed from the new object start upward. The -40000 seed lets
-		// the first Max take any real value.
-		_objStartIndex = -40000;
+		// -32767, then objects are placed from the new object start upward. The object start is
+		// seeded two above the terrain range start, and the -40000 seed lets the first Max of the
+		// highest index take any real value.
+		_objStartIndex = -32768 + 1 + 2;
 		_highestIndex = -40000;
 		foreach (MapLayer layer in _layers)
 		{
@@ -259,6 +260,7 @@ public class MapLevel
 			if (mapLayerForObject._isTerrain)
 			{
 				_objStartIndex--;
+				_highestTerrainIndex--;
 			}
 			_highestIndex--;
 			return true;
