@@ -14,6 +14,11 @@ public class MapLevelPanel : MonoBehaviour
         MapOptions.OnMapLevelChanged += MapLevelSelected;
         InputManager.OnHotkeyPressed += ProcessCommand;
     }
+    void OnDestroy()
+    {
+        MapOptions.OnMapLevelChanged -= MapLevelSelected;
+        InputManager.OnHotkeyPressed -= ProcessCommand;
+    }
     void ProcessCommand(string command)
     {
         switch (command)
