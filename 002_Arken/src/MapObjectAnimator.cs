@@ -127,12 +127,12 @@ public class MapObjectAnimator : MonoBehaviour
             if (markedForDeath || myPreset.Animation == null || myRenderer == null)
                 return;
 
-            // A prevFrame of -1 marks a finished one-shot play. Resetting it to 0 keeps the next
-            // play's first advance from looking like a wrap.
+            // A prevFrame of -1 marks a finished one-shot play. Resetting it to the direction's
+            // starting index keeps the next play's first advance from looking like a wrap.
             if (prevFrame != -1)
                 prevFrame = currentImageFrame;
             else
-                prevFrame = 0;
+                prevFrame = myPreset.Animation._framesPerSecond < 0 ? noOfFrames - 1 : 0;
 
             timeSinceLastFrame -= frameInterval * noOfFramesToAdvance;
 
