@@ -13,6 +13,7 @@ public class MapObjectEffects : MonoBehaviour
     private Rigidbody2D rigid;
     private Renderer myRenderer;
     private Vector2 positionAdjustment;
+    private bool offsetApplied;
     private bool updateSubscribe;
     private bool subscribed;
     private bool effectEndedProcessed;
@@ -146,7 +147,7 @@ public class MapObjectEffects : MonoBehaviour
             }
         }
 
-        if (myPreset.AllEffectsNew.Count == 0)
+        if (myPreset.AllEffectsNew.Count == 0 && !offsetApplied)
         {
             return;
         }
@@ -251,8 +252,9 @@ public class MapObjectEffects : MonoBehaviour
 
         // Shake and Float only add to positionAdjustment, and it is applied once here so several
         // offsets combine into one position from the unmoved preset Position.
-        if (positionAdjustment != Vector2.zero && rigid != null)
+        if ((positionAdjustment != Vector2.zero || offsetApplied) && rigid != null)
         {
+            offsetApplied = positionAdjustment != Vector2.zero;
             rigid.position = myPreset.Position.ToVector2() + positionAdjustment;
 
             myPreset.SetTempPosition(myPreset.Position.ToVector2() + positionAdjustment);
