@@ -193,6 +193,13 @@ public class MapObjectTransforms : MonoBehaviour
             // keeps firing does not open a fresh undo entry on every press.
             moveInputHotkey = -1;
         }
+        if (rotationInputHotkey > 0)
+        {
+            rotationObj.position = InputManager.mousePosition;
+            DragRotation();
+            rotationInputHotkey--;
+            if (rotationInputHotkey == 0) DragRotationEnd();
+        }
     }
 
     void ProcessHotkey(string key)
@@ -357,7 +364,7 @@ public class MapObjectTransforms : MonoBehaviour
 
     void RotatePivotAmount(float value)
     {
-        mapObj.RotateAround(MapRaycast.ScreenToWorldPoint(pivotObj.position, mapCam), new Vector3(0, 0, 1), -value);
+        mapObj.RotateAround(MapRaycast.ScreenToWorldPoint(pivotObj.position, mapCam), new Vector3(0, 0, 1), value);
 
         foreach (MapObjectUpgrade m in holder.SelectedTiles)
         {
