@@ -1784,6 +1784,12 @@ public class MapObjectUpgrade : MonoBehaviour
                     // the parent as a fallback.
                     mapObj = hit.collider.transform.parent.gameObject.GetComponent<MapObjectUpgrade>();
                 }
+
+                // This object's own collider does not block its own sound.
+                if (mapObj == this)
+                {
+                    continue;
+                }
                 
                 // Only objects on the same level that have Sound blocking set can stop the sound.
                 bool mapLevelBlocks = mapObj.MyTile.TileInfo.MapLevel == MyTile.TileInfo.MapLevel;
@@ -2309,7 +2315,7 @@ public class MapObjectUpgrade : MonoBehaviour
             if (myRenderer != null)
             {
                 myTile.TileInfo.OnRendererUpdateRequired += Renderer.UpdateImageProperties;
-                myRenderer.OnRendererRemoved();
+                myRenderer.SetImage(myTile.TileInfo, GetComponent<Renderer>());
             }
 
             // Re-enabling after a removal counts as the removal being undone, so listeners of
