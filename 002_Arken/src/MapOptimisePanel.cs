@@ -87,6 +87,8 @@ public class MapOptimisePanel : MonoBehaviour
             yield return null;
             TakePicture(exportCam, Mathf.RoundToInt(v.x), Mathf.RoundToInt(v.y), false);
         }
+
+        exportCam.enabled = false;
     }
 
     /// <summary>
@@ -178,5 +180,11 @@ public class MapOptimisePanel : MonoBehaviour
         byte[] bytes = Image.EncodeToJPG(75);
 
         File.WriteAllBytes(FilePathLocation.tempPath + MapManagerUpgrade.CurrentMap.Name + "-" + x.ToString() + "-" + y.ToString() + ".jpg", bytes);
+
+        exportCamera.targetTexture = null;
+        RenderTexture.active = null;
+        rt.Release();
+        Destroy(rt);
+        Destroy(Image);
     }
 }
