@@ -829,7 +829,7 @@ public class MapOptions : MonoBehaviour
 
     public static void SetUseDefaultLineWidth(bool value)
     {
-        ConfigFileManager.SetConfigVariable("UseDefaultLineWidth", true);
+        ConfigFileManager.SetConfigVariable("UseDefaultLineWidth", value);
         MapPlacementOptions.useDefaultLineWidth = value;
     }
 
@@ -1319,7 +1319,7 @@ public class MapOptions : MonoBehaviour
         // writes the value straight back to config and fires its event during Awake. Listeners
         // that subscribe later, such as in their own Start, miss these first notifications and
         // must read the fields directly.
-        SetPlayerScreenOverlayActive(ConfigFileManager.GetVariable("PlayerSplashScreenActive", false));
+        SetPlayerScreenOverlayActive(ConfigFileManager.GetVariable("PlayerOverlayActive", false));
         SetPlayerMapOverlayImage(ConfigFileManager.GetVariable("PlayerMapSplashImagePath", ""));
         SetPlayerMapOverlayOpacity(ConfigFileManager.GetVariable("PlayerMapSplashOpacity", 1f));
         SetPlayerMapOverlayVisibleForGM(ConfigFileManager.GetVariable("PlayerMapSplashVisibleForGM", true));
@@ -1336,8 +1336,8 @@ public class MapOptions : MonoBehaviour
         fadeOutOnDelete = ConfigFileManager.GetVariable("ContentFadeOutOnDelete", true);
         fadeOnUnhide = ConfigFileManager.GetVariable("ContentFadeOnUnhide", true);
 
-        lightsFadeWhenChanged = ConfigFileManager.GetVariable("LightFadeOnChange", true);
-        selectionBoxColor = ConfigFileManager.GetVariable("SelectionBoxColour", new Color32(0, 224, 255, 255));
+        lightsFadeWhenChanged = ConfigFileManager.GetVariable("LightsFadeOnChange", true);
+        selectionBoxColor = ConfigFileManager.GetVariable("SelectionBoxColor", new Color32(0, 224, 255, 255));
 
         // The dictionaries are rebuilt on every load with Add, so the key set is fixed here.
         // Calling LoadSettings twice on the same instance is fine, because each call makes a fresh
@@ -1378,7 +1378,7 @@ public class MapOptions : MonoBehaviour
         mapIconDefaultColour.Add("AmbiencePreset", ConfigFileManager.GetVariable("AmbiencePresetIconColour", Color.green));
         mapIconDefaultColour.Add("Bookmark", ConfigFileManager.GetVariable("BookmarkIconColour", new Color32(255, 165, 0, 255)));
         mapIconDefaultColour.Add("File", ConfigFileManager.GetVariable("FileIconColour", Color.grey));
-        mapIconDefaultColour.Add("Folder", ConfigFileManager.GetVariable("GenericLinkIconColour", new Color32(255, 210, 0, 255)));
+        mapIconDefaultColour.Add("Folder", ConfigFileManager.GetVariable("FolderIconColour", new Color32(255, 210, 0, 255)));
         mapIconDefaultColour.Add("GenericLink", ConfigFileManager.GetVariable("GenericLinkIconColour", Color.grey));
         mapIconDefaultColour.Add("HotkeyProfile", ConfigFileManager.GetVariable("HotkeyProfileIconColour", Color.grey));
         mapIconDefaultColour.Add("LightSource", ConfigFileManager.GetVariable("LightSourceIconColour", Color.yellow));
@@ -1392,7 +1392,7 @@ public class MapOptions : MonoBehaviour
         mapIconDefaultColour.Add("Song", ConfigFileManager.GetVariable("SongIconColour", Color.green));
         mapIconDefaultColour.Add("TimeOfDay", ConfigFileManager.GetVariable("TimeOfDayIconColour", new Color32(255, 215, 0, 255)));
         mapIconDefaultColour.Add("UIWindow", ConfigFileManager.GetVariable("UIWindowIconColour", Color.grey));
-        mapIconDefaultColour.Add("WebLink", ConfigFileManager.GetVariable("WebLinkColour", new Color32(255, 165, 0, 255)));
+        mapIconDefaultColour.Add("WebLink", ConfigFileManager.GetVariable("WebLinkIconColour", new Color32(255, 165, 0, 255)));
 
         //This makes sure the conversion goes off once, to avoid issues where these are added in the future
         if (ConfigFileManager.VariableExists("BarrierOverlayColor"))
