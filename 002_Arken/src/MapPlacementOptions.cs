@@ -171,8 +171,8 @@ public class MapPlacementOptions
             // blockToggleable and blockOneWay are not set here, so they keep the reset values of
             // false.
             case "wall":
-                blockLight = false;
-                blockVision = false;
+                blockLight = true;
+                blockVision = true;
                 blockSound = true;
                 blockMovement = true;
 
