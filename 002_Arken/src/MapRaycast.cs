@@ -19,6 +19,8 @@ public class MapRaycast: MonoBehaviour
     /// </summary>
     private static MapClickableObject prevClickedObject;
     private bool dragging;
+    private bool subscribed;
+    private static int subscriberCount;
 
     void Start()
     {
@@ -28,15 +30,41 @@ public class MapRaycast: MonoBehaviour
             mainCam = GameObject.FindGameObjectWithTag("MainCamera").GetComponent<Camera>();
         }
 
-        // Never unsubscribed, so the static handlers fire once per instance that has run Start.
-        InputManager.OnLeftClick         += LeftSingleRaycast;
-        InputManager.OnLeftDoubleClick   += LeftDoubleRaycast;
-        InputManager.OnLeftTripleClick   += LeftTripleRaycast;
-        InputManager.OnRightClick        += RightSingleClick;
-        InputManager.OnMouseMoved        += ResetLastSelectedObject;
+        // The static handlers are attached once while any instance that has run Start is alive.
+        subscribed = true;
+        if(subscriberCount++ == 0)
+        {
+            InputManager.OnLeftClick         += LeftSingleRaycast;
+            InputManager.OnLeftDoubleClick   += LeftDoubleRaycast;
+            InputManager.OnLeftTripleClick   += LeftTripleRaycast;
+            InputManager.OnRightClick        += RightSingleClick;
+            InputManager.OnMouseMoved        += ResetLastSelectedObject;
+        }
         InputManager.OnLeftClickDown     += StartDrag;
         InputManager.OnLeftClickHold     += ContinueDrag;
         InputManager.OnLeftClickRelease  += EndDrag;
+    }
+
+    void OnDestroy()
+    {
+        if(!subscribed)
+        {
+            return;
+        }
+
+        subscribed = false;
+        InputManager.OnLeftClickDown     -= StartDrag;
+        InputManager.OnLeftClickHold     -= ContinueDrag;
+        InputManager.OnLeftClickRelease  -= EndDrag;
+
+        if(--subscriberCount == 0)
+        {
+            InputManager.OnLeftClick         -= LeftSingleRaycast;
+            InputManager.OnLeftDoubleClick   -= LeftDoubleRaycast;
+            InputManager.OnLeftTripleClick   -= LeftTripleRaycast;
+            InputManager.OnRightClick        -= RightSingleClick;
+            InputManager.OnMouseMoved        -= ResetLastSelectedObject;
+        }
     }
 
     /// <summary>
