@@ -10,6 +10,11 @@ public class MapRenderTexture : MonoBehaviour {
 	
 	}
 	
+	void OnDestroy()
+	{
+		DisplayManager.OnDisplayUpdated -= SetNewRenderTextureSize;
+	}
+	
 	void SetNewRenderTextureSize()
 	{
 		if(GetComponent<Camera>().targetTexture != null)
