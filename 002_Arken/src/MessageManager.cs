@@ -53,6 +53,8 @@ public class MessageManager : MonoBehaviour
         // or trailing separators are fine.
         foreach (string m in text.Split(sep, System.StringSplitOptions.RemoveEmptyEntries))
         {
+            if (m.Trim().Split('\n').Length < 3)
+                continue;
             ArkenMessage AM = new ArkenMessage(m.Trim());
             if (AM.Evaluate())
                 validMessages.Add(AM);
