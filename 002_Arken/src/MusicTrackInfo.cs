@@ -61,8 +61,13 @@ public class MusicTrackInfo
         object obj = FilesManager.LoadFile(FilePathLocation.dataPath + Utilities.ReplaceExtension(_songPath, ".rwfile"), false);
         DrasavoAudio audio = obj as DrasavoAudio;
         Debug.Log("Attempting to load audio: " + _songPath);
-        Debug.Log("Loaded audio type: " + obj.GetType());
+        Debug.Log("Loaded audio type: " + obj?.GetType());
         
+        if (audio == null)
+        {
+            return;
+        }
+
         List<string> trackNames = audio.GetTrackNames();
 
         foreach (string s in trackNames)
