@@ -21,6 +21,7 @@ public class MusicTrackSound : MonoBehaviour
     float seekValue;
     bool instantLoad;
     bool instantStop;
+    Coroutine fadeRoutine;
     
 
     public bool Initialize(ContentItem content, bool status, AudioTrack track, bool previewTrack)
@@ -137,12 +138,12 @@ public class MusicTrackSound : MonoBehaviour
     {
         // Any running fade is cancelled first so an earlier fade-out cannot mute the track after
         // it starts.
-        StopAllCoroutines();
+        StopFade();
         Track.SetPlaying(true);
         if (!instantLoad && MusicPlayer.CrossfadeTime > 0)
         {
             // Preview tracks, or a crossfade time of zero, skip the fade and start at full volume.
-            StartCoroutine(FadeIn(true));
+            fadeRoutine = StartCoroutine(FadeIn(true));
         }
         else
         {
@@ -237,7 +238,7 @@ public class MusicTrackSound : MonoBehaviour
     {
         try
         {
-            StopAllCoroutines();
+            StopFade();
             if (instantStop)
             {
                 Debug.Log("Calling instant stop");
@@ -247,7 +248,7 @@ public class MusicTrackSound : MonoBehaviour
             }
             else
             {
-                StartCoroutine(FadeOut(true));
+                fadeRoutine = StartCoroutine(FadeOut(true));
             }
         }
         catch (System.Exception e)
@@ -260,8 +261,8 @@ public class MusicTrackSound : MonoBehaviour
     {
         try
         {
-            StopAllCoroutines();
-            StartCoroutine(FadeOut(false));
+            StopFade();
+            fadeRoutine = StartCoroutine(FadeOut(false));
         }
         catch (System.Exception e)
         {
@@ -273,9 +274,9 @@ public class MusicTrackSound : MonoBehaviour
     {
         try
         {
-            StopAllCoroutines();
+            StopFade();
             
-            StartCoroutine(FadeIn(false));
+            fadeRoutine = StartCoroutine(FadeIn(false));
         }
         catch (System.Exception e)
         {
@@ -287,6 +288,15 @@ public class MusicTrackSound : MonoBehaviour
     public void FlagInstantStop()
     {
         instantStop = true;
+    }
+
+    private void StopFade()
+    {
+        if (fadeRoutine != null)
+        {
+            StopCoroutine(fadeRoutine);
+            fadeRoutine = null;
+        }
     }
         
     #endregion
