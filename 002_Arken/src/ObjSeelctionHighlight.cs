@@ -152,14 +152,18 @@ public class ObjSeelctionHighlight : MonoBehaviour
         Rect lineRect =  UIUtilities.Extents(((DrasavoTilePresetRepeatable)mapObj.MyTile.TileInfo).Points, 0);
         // Half the line width is added on every side so the box covers the thickness of the line.
         float width = ((DrasavoTilePresetRepeatable)mapObj.MyTile.TileInfo).Width / 2;
-        Vector2 extremePointNegative = new Vector2(-lineRect.width * mapObj.MyTile.TileInfo.Scale.x / 2 - width, lineRect.height * mapObj.MyTile.TileInfo.Scale.y / 2 + width);
-        Vector2 extremePointPositive = new Vector2(lineRect.width * mapObj.MyTile.TileInfo.Scale.x / 2 + width, -lineRect.height * mapObj.MyTile.TileInfo.Scale.y / 2 - width);
+        Vector2 extremePointNegative = MathUtilities.RotateVector(
+            new Vector2(-lineRect.width * mapObj.MyTile.TileInfo.Scale.x / 2 - width, lineRect.height * mapObj.MyTile.TileInfo.Scale.y / 2 + width),
+            CameraManagement.GetCamera(CameraManagement.Cameras.Main).transform.eulerAngles.z);
+        Vector2 extremePointPositive = MathUtilities.RotateVector(
+            new Vector2(lineRect.width * mapObj.MyTile.TileInfo.Scale.x / 2 + width, -lineRect.height * mapObj.MyTile.TileInfo.Scale.y / 2 - width),
+            CameraManagement.GetCamera(CameraManagement.Cameras.Main).transform.eulerAngles.z);
 
         Camera cam = CameraManagement.GetCamera(CameraManagement.Cameras.Main);
 
         transform.position = MapRaycast.MapToScreen(middlePoint + mapObj.MyTile.TileInfo.Position.ToVector2(), cam);
         RectTransform t = transform as RectTransform;
-        t.eulerAngles = new Vector3(0, 0, mapObj.MyTile.TileInfo.Rotation);
+        t.eulerAngles = new Vector3(0, 0, mapObj.MyTile.TileInfo.Rotation - cam.transform.eulerAngles.z);
         t.sizeDelta = MapRaycast.MapToScreen(extremePointNegative, cam) - MapRaycast.MapToScreen(extremePointPositive, cam);
         t.sizeDelta = new Vector2(Mathf.Abs(t.sizeDelta.x), Mathf.Abs(t.sizeDelta.y)) / CanvasManager.PopunderCanvasForDisplay(0).localScale.x;
     }
@@ -201,14 +205,18 @@ public class ObjSeelctionHighlight : MonoBehaviour
                 spriteRect = new Rect(spriteRect.position - new Vector2(tile.BrushWidth / 2, tile.BrushWidth / 2), spriteRect.size + new Vector2(tile.BrushWidth, tile.BrushWidth));
             }
 
-            Vector2 extremePointNegative = new Vector2(-spriteRect.width * mapObj.MyTile.TileInfo.Scale.x / 2, spriteRect.height * mapObj.MyTile.TileInfo.Scale.y / 2);
-            Vector2 extremePointPositive = new Vector2(spriteRect.width * mapObj.MyTile.TileInfo.Scale.x / 2, -spriteRect.height * mapObj.MyTile.TileInfo.Scale.y / 2);
+            Vector2 extremePointNegative = MathUtilities.RotateVector(
+                new Vector2(-spriteRect.width * mapObj.MyTile.TileInfo.Scale.x / 2, spriteRect.height * mapObj.MyTile.TileInfo.Scale.y / 2),
+                CameraManagement.GetCamera(CameraManagement.Cameras.Main).transform.eulerAngles.z);
+            Vector2 extremePointPositive = MathUtilities.RotateVector(
+                new Vector2(spriteRect.width * mapObj.MyTile.TileInfo.Scale.x / 2, -spriteRect.height * mapObj.MyTile.TileInfo.Scale.y / 2),
+                CameraManagement.GetCamera(CameraManagement.Cameras.Main).transform.eulerAngles.z);
 
             Camera cam = CameraManagement.GetCamera(CameraManagement.Cameras.Main);
 
             transform.position = MapRaycast.MapToScreen(mapObj.MyTile.TileInfo.Position.ToVector2(), cam);
             RectTransform t = transform as RectTransform;
-            t.eulerAngles = new Vector3(0, 0, mapObj.MyTile.TileInfo.Rotation);
+            t.eulerAngles = new Vector3(0, 0, mapObj.MyTile.TileInfo.Rotation - cam.transform.eulerAngles.z);
             t.sizeDelta = MapRaycast.MapToScreen(extremePointNegative, cam) - MapRaycast.MapToScreen(extremePointPositive, cam);
             t.sizeDelta = new Vector2(Mathf.Abs(t.sizeDelta.x), Mathf.Abs(t.sizeDelta.y)) / CanvasManager.PopunderCanvasForDisplay(0).localScale.x;
         }
