@@ -33,7 +33,7 @@ public class ObjectEffectRotate : ObjectEffectBase
 	}
 
 	/// <summary>
-	/// A negative legacy speed becomes counter-clockwise with its absolute value. Otherwise
+	/// A negative legacy speed becomes clockwise with its absolute value. Otherwise
 	/// _clockwise keeps the type default of false.
 	/// </summary>
 	public ObjectEffectRotate(TileEffectRotate r)
@@ -42,7 +42,7 @@ public class ObjectEffectRotate : ObjectEffectBase
 		_speed = r.GetProperty1();
 		if (_speed < 0f)
 		{
-			_clockwise = false;
+			_clockwise = true;
 			_speed = 0f - _speed;
 		}
 	}
