@@ -40,7 +40,7 @@ public class ObjectEffectRotatePivot : ObjectEffectBase
 		_speed = r.GetProperty1();
 		if (_speed < 0f)
 		{
-			_clockwise = false;
+			_clockwise = true;
 			_speed = 0f - _speed;
 		}
 	}
