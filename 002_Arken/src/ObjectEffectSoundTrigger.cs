@@ -52,6 +52,7 @@ public class ObjectEffectSoundTrigger : ObjectEffectBase
 		_triggerableWhenHidden = true;
 		_variableSound = false;
 		_volume = 1f;
+		_volumeFix = true;
 	}
 
 	public ObjectEffectSoundTrigger(ObjectEffectSoundTrigger other)
