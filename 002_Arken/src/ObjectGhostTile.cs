@@ -121,7 +121,9 @@ public class ObjectGhostTile : IGhostTile
             // Removes earlier handlers first so repeated SetTile calls do not subscribe twice;
             // early returns leave all handlers unsubscribed.
             MapPlacementOptions.OnRandomisationChanged -= UpdateValues;
+            MapPlacementOptions.OnAnimationGhostFrameChanged -= UpdateTile;
             InputManager.OnShiftUp -= UpdateValues;
+            InputManager.OnHotkeyPressed -= ProcessHotkey;
             preset = tilePreset;
             DrasavoImage img = null;
             DrasavoTileUpgrade.TileCategory category;
@@ -198,8 +200,8 @@ public class ObjectGhostTile : IGhostTile
 
             UpdateValues();
 
-            // Subscribed only after a full successful setup; ProcessHotkey is never removed at the
-            // top, so repeat calls can add it more than once.
+            // Subscribed only after a full successful setup; all handlers are removed at the
+            // top, so repeat calls add each one only once.
             MapPlacementOptions.OnRandomisationChanged += UpdateValues;
             MapPlacementOptions.OnAnimationGhostFrameChanged += UpdateTile;
             InputManager.OnShiftUp += UpdateValues;
