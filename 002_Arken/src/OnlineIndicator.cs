@@ -19,6 +19,11 @@ public class OnlineIndicator : MonoBehaviour{
         NetworkTest.OnNetworkConnectivity += NetworkChecked;
     }
 
+    void OnDestroy()
+    {
+        NetworkTest.OnNetworkConnectivity -= NetworkChecked;
+    }
+
 
     void NetworkChecked(bool online){
         if(online){
