@@ -18,6 +18,11 @@ public class OnlyActiveIfContentSelected : MonoBehaviour
 		TestInteractivity();
 	}
 
+	private void OnDestroy()
+	{
+		SelectedContentManager.OnSelectedItemUpdated -= TestInteractivity;
+	}
+
 	private void TestInteractivity()
 	{
 		// The button is usable only when content is selected and build mode is off.
