@@ -15,6 +15,10 @@ public class OpenContentSelectionPanel : MonoBehaviour {
         CartographerContentSelectionMenu.OnDockStatusChanged += DockStateChanged;
     }
 
+    void OnDestroy() {
+        CartographerContentSelectionMenu.OnDockStatusChanged -= DockStateChanged;
+    }
+
     public void Open() {
         if (!ConfigFileManager.GetVariable("CartographerContentSelectorDocked", false)) {
             CartographerContentSelectionMenu.docked = false;
