@@ -53,12 +53,10 @@ public class OpenWindow : MonoBehaviour, IPointerDownHandler
                     text.SetToggled(true);
                 }
             }
-            // Subscribes only once per button, so repeated opens don't add more handlers.
-            if (!openWindowSubscribed)
-            {
-                myWindow.OnWindowClosed += WindowClosed;
-                openWindowSubscribed = true;
-            }
+            // Subscribes only once per window instance, so repeated opens don't add more handlers.
+            myWindow.OnWindowClosed -= WindowClosed;
+            myWindow.OnWindowClosed += WindowClosed;
+            openWindowSubscribed = true;
             if (alreadyOpen)
             {
                 // Only reached when toggling is off: the open window is brought forward and a
