@@ -398,6 +398,7 @@ public class OverlayManager : MonoBehaviour
     /// </summary>
     public static void LockAllTiles(bool lockContent)
     {
+        if (MapManagerUpgrade.CurrentMap == null) return;
         foreach (DrasavoMapTileUpgradeBase me in MapManagerUpgrade.CurrentMap.AllContentDirectly)
         {
             if (me._placementType != MapOptions.ObjectPlacementType.Tile) continue;
@@ -409,8 +410,7 @@ public class OverlayManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Unlike several of the siblings here, this returns early when there is no map and skips
-    /// pieces without a clickable component.
+    /// Unlike several of the siblings here, this skips pieces without a clickable component.
     /// </summary>
     public static void LockAllObjects(bool lockContent)
     {
@@ -430,6 +430,7 @@ public class OverlayManager : MonoBehaviour
 
     public static void LockAllRepeatables(bool lockContent)
     {
+        if (MapManagerUpgrade.CurrentMap == null) return;
         foreach (DrasavoMapTileUpgradeBase me in MapManagerUpgrade.CurrentMap.AllContentDirectly)
         {
             if (me._placementType != MapOptions.ObjectPlacementType.Line) continue;
@@ -442,6 +443,7 @@ public class OverlayManager : MonoBehaviour
 
     public static void LockAllAnimations(bool lockContent)
     {
+        if (MapManagerUpgrade.CurrentMap == null) return;
         foreach (DrasavoMapTileUpgradeBase me in MapManagerUpgrade.CurrentMap.AllContentDirectly)
         {
             if (me.TileInfo.Category != DrasavoTileUpgrade.TileCategory.Animated) continue;
@@ -490,6 +492,7 @@ public class OverlayManager : MonoBehaviour
 
     public static void LockAllTerrainLayer(bool lockContent)
     {
+        if (MapManagerUpgrade.CurrentMap == null) return;
         foreach (DrasavoMapTileUpgradeBase me in MapManagerUpgrade.CurrentMap.AllContentDirectly)
         {
             if (!me.TileInfo.OnTerrainLayer) continue;
@@ -502,6 +505,7 @@ public class OverlayManager : MonoBehaviour
 
     public static void LockAllObjectLayer(bool lockContent)
     {
+        if (MapManagerUpgrade.CurrentMap == null) return;
         foreach (DrasavoMapTileUpgradeBase me in MapManagerUpgrade.CurrentMap.AllContentDirectly)
         {
             if (me.TileInfo.OnTerrainLayer) continue;
@@ -514,6 +518,7 @@ public class OverlayManager : MonoBehaviour
 
     public static void LockAllBarriers(bool lockContent)
     {
+        if (MapManagerUpgrade.CurrentMap == null) return;
         foreach (DrasavoMapTileUpgradeBase me in MapManagerUpgrade.CurrentMap.AllContentDirectly)
         {
             // Only the built-in preset named Barrier counts. A user asset with the same name is
@@ -532,6 +537,7 @@ public class OverlayManager : MonoBehaviour
     /// </summary>
     public static void LockEverything(bool lockContent)
     {
+        if (MapManagerUpgrade.CurrentMap == null) return;
         foreach (DrasavoMapTileUpgradeBase me in MapManagerUpgrade.CurrentMap.AllContentDirectly)
         {
             if (me.MyObject == null) continue;
