@@ -40,6 +40,10 @@ public class OverlayWidget : MonoBehaviour {
 		UpdateButtonState();
 	}
 
+	private void OnDestroy() {
+		MapOptions.OnOverlaySettingsChanged -= OverlaySettingChanged;
+	}
+
 	public void OpenOverlaysMenu() {
 		InputManager.ExternalHotkeyPress("Menu - Settings - Indicators");
 	}
