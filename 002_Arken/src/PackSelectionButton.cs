@@ -13,9 +13,9 @@ public class PackSelectionButton : MonoBehaviour {
         // Replaces the given meta with the library's entry for the same name and creator, so the
         // button shows that entry's data.
         meta = DrasavoLibraryUpgrade.GetPackMeta(meta.Name, meta.Creator);
-        GetComponent<DrasavoTextImageButton>().Text = meta.Name;
-        packCreator.Text = "By " + meta.Creator;
-        // The null check below comes after meta.Name and meta.Creator have already been read.
+        GetComponent<DrasavoTextImageButton>().Text = meta?.Name;
+        packCreator.Text = "By " + meta?.Creator;
+        // meta may be null here when the library has no entry; the check below handles that case.
         myPackMeta = meta;
         if (meta == null)
         {
