@@ -12,13 +12,18 @@ public class PanelVisibleIfCorrectSelection : MonoBehaviour
     public List<GameObject> additionalObjects;
 
     /// <summary>
-    /// It subscribes in Start and never unsubscribes, so the check keeps running while the object
+    /// It subscribes in Start and unsubscribes only in OnDestroy, so the check keeps running while the object
     /// is hidden and can show it again.
     /// </summary>
     void Start()
     {
         SelectedContentManager.OnContentSelectionListUpdated += CheckContentType;
         CheckContentType();
+    }
+
+    void OnDestroy()
+    {
+        SelectedContentManager.OnContentSelectionListUpdated -= CheckContentType;
     }
 
     void CheckContentType()
