@@ -62,6 +62,9 @@ public class PatchNotesManager : MonoBehaviour {
 
     void ParsePatch(string software, string note) {
         var firstIndexOfNewLine = note.IndexOf('\n');
+        if (firstIndexOfNewLine < 0) {
+            firstIndexOfNewLine = note.Length;
+        }
 
         string version = note.Substring(0, firstIndexOfNewLine).Trim();
         string text = note.Substring(firstIndexOfNewLine, note.Length - firstIndexOfNewLine).Trim();
