@@ -7,7 +7,7 @@ public class PendingPromptClass : MonoBehaviour
 
     /// <summary>
     /// Only one waiting prompt is tracked at a time; starting a new one destroys the previous one's
-    /// component.
+    /// GameObject.
     /// </summary>
     public static PendingPromptClass instance;
 
@@ -19,8 +19,8 @@ public class PendingPromptClass : MonoBehaviour
     {
         if (instance != null)
         {
-            // Destroy(instance) removes only the component, not its GameObject.
-            Destroy(instance);
+            // Removes the previous prompt's whole GameObject, not just its component.
+            Destroy(instance.gameObject);
         }
 
         instance = this;
