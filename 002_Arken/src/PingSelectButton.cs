@@ -13,6 +13,12 @@ public class PingSelectButton : MonoBehaviour
         MapOptions.OnObjectPlacementTypeChangedUI += PlacementChanged;
     }
 
+    private void OnDestroy()
+    {
+        MapOptions.OnPlacementTypeChangedUI -= PlacementChanged;
+        MapOptions.OnObjectPlacementTypeChangedUI -= PlacementChanged;
+    }
+
     /// <summary>
     /// The button is highlighted only while Ping is the object placement type. Its sprite changes
     /// only in that state.
