@@ -18,6 +18,11 @@ public class PingWidget : MonoBehaviour {
 		pingSelected = false;
 	}
 
+	private void OnDestroy() {
+		MapOptions.OnPlacementTypeChangedUI -= PlacementChanged;
+		MapOptions.OnObjectPlacementTypeChangedUI -= PlacementChanged;
+	}
+
 	/// <summary>
 	/// Clears any lit ping button, then lights one only if the object placement type is Ping. Tile
 	/// shows question, Circle shows alert, and Single or any other type shows standard.
