@@ -736,9 +736,12 @@ public class PlaceMapTile : MonoBehaviour
         }
 
         // Only Single, Tile and Brush create a ghost. Any other placement type leaves ghostTile
-        // null from the teardown in TileChanged, and this call would then fail.
-        ghostTile.Initialize(mapTileHolder);
-        ghostTile.SetTile(tilePreset);
+        // null from the teardown in TileChanged, and nothing is set up.
+        if (ghostTile != null)
+        {
+            ghostTile.Initialize(mapTileHolder);
+            ghostTile.SetTile(tilePreset);
+        }
     }
 
     private bool CanBePlacedAsObject(DrasavoTilePresetBase preset)
@@ -823,8 +826,11 @@ public class PlaceMapTile : MonoBehaviour
 
         // Only Line, Polygon, Circle and Brush create a ghost, so any other placement type leaves
         // ghostTile null here.
-        ghostTile.Initialize(mapTileHolder);
-        ghostTile.SetTile(tilePreset);
+        if (ghostTile != null)
+        {
+            ghostTile.Initialize(mapTileHolder);
+            ghostTile.SetTile(tilePreset);
+        }
     }
 
     private void VideoPlacementType(DrasavoTilePresetBase tilePreset)
