@@ -51,7 +51,10 @@ public class TiledObjectPlacement : IPlacementTool
     IEnumerator CreateTiles(DrasavoTilePresetBase currentPreset, Vector2 mousePos, Transform mapTileHolder, bool shiftHeld, int animPlacement)
     {
         // Reset per fill so the undo action holds only this drag's objects.
-        allObjs = new List<MapObjectUpgrade>();
+        List<MapObjectUpgrade> fillObjs = new List<MapObjectUpgrade>();
+        allObjs = fillObjs;
+        GameObject fillArea = placingTile;
+        GameObject fillIndicator = xByX;
         // Spacing is taken from the selected preset's sprite radius, using the first animation
         // frame for animated presets, even though the placed objects are drawn at random from the
         // selection.
@@ -91,6 +94,7 @@ public class TiledObjectPlacement : IPlacementTool
 
                 // Random.Range with int bounds excludes the upper bound, so every selected preset
                 // can be chosen; an empty selection makes this index out of range.
+                allObjs = fillObjs;
                 CreateObject(allSelectedTiles[Random.Range(0, allSelectedTiles.Count)], objPos, mapTileHolder, shiftHeld, animPlacement);
             }
         }
@@ -98,12 +102,18 @@ public class TiledObjectPlacement : IPlacementTool
         UISoundManager.PlaySound(UISoundManager.SoundType.Placement, InputManager.mousePosition.x, pitch, 1f, false);
 
         // Recorded only after every object exists, so one undo removes the whole fill.
-        MapActionManager.AddAction(new MapActionCreate(allObjs.ToArray()));
+        MapActionManager.AddAction(new MapActionCreate(fillObjs.ToArray()));
 
-        Object.Destroy(placingTile);
-        placingTile = null;
-        Object.Destroy(xByX);
-        xByX = null;
+        Object.Destroy(fillArea);
+        if (placingTile == fillArea)
+        {
+            placingTile = null;
+        }
+        Object.Destroy(fillIndicator);
+        if (xByX == fillIndicator)
+        {
+            xByX = null;
+        }
     }
     public void Forget()
     {
