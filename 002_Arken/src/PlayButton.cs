@@ -37,7 +37,8 @@ public class PlayButton : MonoBehaviour
     {
         bool wasRunning = toolkitRunning;
 
-        toolkitRunning = (Process.GetProcessesByName("MastersToolkit").Length > 0);
+        // The beta build is started as MastersToolkit.exe (Launcher.OverrideSettings).
+        toolkitRunning = (Process.GetProcessesByName(mySoftware == "MastersToolkitTest" ? "MastersToolkit" : mySoftware).Length > 0);
 
         if (wasRunning && toolkitRunning == false)
         {
