@@ -131,8 +131,8 @@ public class PlayerCamera : MonoBehaviour
     {
         if (_cachedRenderTexture == null)
         {
-            // Created once at the first frame's size; a later size change gives a mismatched
-            // texture.
+            // Created at the first frame's size; recreated below when a live frame's size
+            // changes.
             _cachedRenderTexture = new RenderTexture(src.width, src.height, src.depth);
         }
 
@@ -142,6 +142,12 @@ public class PlayerCamera : MonoBehaviour
         {
             Graphics.Blit(_cachedRenderTexture, dest);
             return;
+        }
+
+        if (_cachedRenderTexture.width != src.width || _cachedRenderTexture.height != src.height)
+        {
+            Destroy(_cachedRenderTexture);
+            _cachedRenderTexture = new RenderTexture(src.width, src.height, src.depth);
         }
 
         // Each live frame is copied first so there is something to hold when freezing starts.
