@@ -103,7 +103,7 @@ public class PlayerMapPanel : MonoBehaviour
         // SetPlayerViewWidth applies the inverse, so the two must change together.
         playerViewWidthInput.text = (CameraManagement.GetCamera(CameraManagement.Cameras.Player).orthographicSize * CameraManagement.GetCamera(CameraManagement.Cameras.Player).aspect / 1.28f).ToString("F2");
 
-        if (MapManagerUpgrade.CurrentMap.PlayerMapFollowObject != null)
+        if (MapManagerUpgrade.CurrentMap != null && MapManagerUpgrade.CurrentMap.PlayerMapFollowObject != null)
         {
             DrasavoMapTileUpgradeBase linkedObj = MapManagerUpgrade.CurrentMap.PlayerMapFollowObject;
             playerMapLinkedObject.texture = LoadedTiles.GetTileForPreset(linkedObj.TileInfo).Thumbnail.GetTexture();
@@ -115,14 +115,14 @@ public class PlayerMapPanel : MonoBehaviour
             playerMapLinkedObject.color = new Color(0, 0, 0, 0);
         }
 
-        SetFollowLinkedObjectCheckboxes(MapManagerUpgrade.CurrentMap.PlayerCameraFollowObjectEnabled);
+        SetFollowLinkedObjectCheckboxes(MapManagerUpgrade.CurrentMap != null && MapManagerUpgrade.CurrentMap.PlayerCameraFollowObjectEnabled);
 
         //Player overlay
         playerMapOverlayVisibleForGM.isOn = MapOptions.playerMapOverlayVisibleForGM;
         playerMapOverlayVisibleWhenMapLoading.isOn = MapOptions.playerMapOverlayVisibleWhenMapLoading;
 
         globalOverlayPath = MapOptions.playerMapOverlayImg;
-        mapOverlayPath = MapManagerUpgrade.CurrentMap.PlayerSplashScreen;
+        mapOverlayPath = MapManagerUpgrade.CurrentMap != null ? MapManagerUpgrade.CurrentMap.PlayerSplashScreen : null;
 
         // When the stored path is set but the file no longer exists, the drop box keeps whatever
         // it showed before; it is cleared only for an empty path.
@@ -180,6 +180,10 @@ public class PlayerMapPanel : MonoBehaviour
     /// </summary>
     private void MapPreLoaded(DrasavoMapUpgrade map)
     {
+        map.OnPlayerMapCameraFollowObjectChanged -= UpdatePlayerLinkedObjectTexture;
+        map.OnPlayerMapCameraFollowObjectEnabledChanged -= SetFollowLinkedObjectCheckboxes;
+        map.OnPlayerMapCameraFollowObjectChanged += UpdatePlayerLinkedObjectTexture;
+        map.OnPlayerMapCameraFollowObjectEnabledChanged += SetFollowLinkedObjectCheckboxes;
         mapOverlayPath = map.PlayerSplashScreen;
         if (!string.IsNullOrEmpty(mapOverlayPath))
         {
