@@ -137,7 +137,7 @@ public class PlayerScreen : MonoBehaviour
     {
         if (MapOptions.playerMapOverlayVisibleWhenMapLoading)
         {
-            splashImage.gameObject.SetActive(MapOptions.playerMapOverlayActive);
+            SetSplashImageActive(MapOptions.playerMapOverlayActive);
         }
     }
 
