@@ -91,11 +91,12 @@ public class PlayerScreenWidget : MonoBehaviour
     }
 
     /// <summary>
-    /// Re-runs the OnEnable sync, which also subscribes to the events again, so each call adds one
-    /// more set of handlers.
+    /// Re-runs the OnEnable sync, first removing the current handlers so that only one set stays
+    /// subscribed.
     /// </summary>
     public void RefreshButtonState()
     {
+        OnDisable();
         OnEnable();
     }
 
