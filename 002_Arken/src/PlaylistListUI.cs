@@ -7,7 +7,7 @@ using SmartLocalization;
 /// Playlist row: plays or stops the playlist, follows renames and deletes, and offers the
 /// right-click file menu.
 /// </summary>
-public class PlaylistListUI : MonoBehaviour, IPointerClickHandler
+public class PlaylistListUI : MonoBehaviour, IPointerClickHandler, IDragHandler
 {
     ContentItem playlist;
 
