@@ -73,7 +73,10 @@ public class PlaylistMenu : FolderBasePanel
         // Follows the selected playlist to its new path so that later saves go to the renamed
         // file.
         if (selectedPlaylist.FullFilePath == oldPath)
+        {
+            selectedPlaylist = null;
             FileSelected(newPath);
+        }
     }
 
     void FileDeleted(string path)
@@ -456,10 +459,15 @@ public class PlaylistMenu : FolderBasePanel
 
     void ConfirmCustomPlaylistConversion(string newName)
     {
+        if (string.IsNullOrEmpty(newName))
+            return;
+
         DrasavoPlaylist newOwner = new DrasavoPlaylist(officialPlaylist);
         newOwner.Rename(newName);
 
-        FilesManager.SaveFile(newOwner, FilePathLocation.ReturnPlaylistBasePath() + Utilities.AllowableFilenameString(newOwner.Name) + ".rwpl");
+        string newPath = FilePathLocation.ReturnPlaylistBasePath() + Utilities.AllowableFilenameString(newOwner.Name) + ".rwpl";
+        FilesManager.SaveFile(newOwner, newPath);
+        FilesManager.SaveFile(new DrasavoPlaylistMeta(newOwner), Utilities.ReplaceExtension(newPath, ".rwmeta"));
 
         LoadContent();
     }
