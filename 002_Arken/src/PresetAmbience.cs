@@ -171,7 +171,14 @@ public class PresetAmbience
 
    public override int GetHashCode()
    {
-      return base.GetHashCode();
+      unchecked {
+         int hash = 17;
+         hash = hash * 31 + (_ambience == null ? 0 : _ambience.GetHashCode());
+         hash = hash * 31 + (_pack == null ? 0 : _pack.GetHashCode());
+         hash = hash * 31 + (_volume == 0f ? 0f : _volume).GetHashCode();
+         hash = hash * 31 + _timing;
+         return hash;
+      }
    }
    #endregion
 }
