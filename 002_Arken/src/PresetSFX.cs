@@ -92,7 +92,7 @@ public class PresetSFX
 
    public override int GetHashCode()
    {
-      return base.GetHashCode();
+      return ((_name != null ? _name.GetHashCode() : 0) * 397) ^ (_pack != null ? _pack.GetHashCode() : 0);
    }
 
    [OnDeserialized]
