@@ -58,7 +58,7 @@ public class QualitySettingsPanel : MonoBehaviour
         renderModeDropdown.onValueChanged.RemoveListener(SetRenderMode);
 
         framerateInput.onEndEdit.RemoveListener(SetMaxFramerate);
-        undoRedoSizeInput.onValueChanged.RemoveListener(SetUndoRedoQueueSize);
+        undoRedoSizeInput.onEndEdit.RemoveListener(SetUndoRedoQueueSize);
 
         thumbnailPlacementThreshold.onValueChanged.RemoveListener(SetThumbnailPlacementThreshold);
         // Stops the readout loop while the panel is hidden.
@@ -77,7 +77,7 @@ public class QualitySettingsPanel : MonoBehaviour
         renderModeDropdown.onValueChanged.AddListener(SetRenderMode);
 
         framerateInput.onEndEdit.AddListener(SetMaxFramerate);
-        undoRedoSizeInput.onValueChanged.AddListener(SetUndoRedoQueueSize);
+        undoRedoSizeInput.onEndEdit.AddListener(SetUndoRedoQueueSize);
 
         thumbnailPlacementThreshold.onValueChanged.AddListener(SetThumbnailPlacementThreshold);
 
