@@ -104,14 +104,14 @@ public class DrasavoLibrary : MonoBehaviour
         {
             s.SetCreator(m.Creator);
 			BinaryFormatter b = new BinaryFormatter();
-            FileStream f = new FileStream(path + s.Name + ".rwfile", FileMode.Create);
+            FileStream f = new FileStream(path + SafeName(s.Name) + ".rwfile", FileMode.Create);
             f.Position = 0;
             b.Serialize(f, s);
 			f.Close();
 			f.Dispose();
 
 			DrasavoAmbientMeta meta = new DrasavoAmbientMeta(s, m.Creator);
-			f = new FileStream(path + s.Name + ".rwmeta", FileMode.Create);
+			f = new FileStream(path + SafeName(s.Name) + ".rwmeta", FileMode.Create);
 			f.Position = 0;
 			b.Serialize(f, meta);
 			f.Close();
