@@ -132,6 +132,7 @@ public class BannerManager : MonoBehaviour
     
     IEnumerator SetBannerImage(string fileName, string path, string url)
     {
+        fileName = Path.GetFileName(fileName);
         if (!File.Exists( Application.dataPath + "/" + fileName))
         {
             UnityWebRequest banner = new UnityWebRequest(path);
