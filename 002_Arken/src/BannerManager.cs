@@ -23,6 +23,11 @@ public class BannerManager : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        NetworkTest.OnNetworkConnectivity -= CheckBannerState;
+    }
+
     void CheckBannerState(bool networkConnected)
     {
         if (networkConnected)
