@@ -324,6 +324,23 @@ namespace Tests.Arken.Launcher
             }
         }
 
+        [Fact] // launcher-21: a release listed by its version line alone (no notes yet) is listed with the others
+        public void PatchNoteWithOnlyItsVersionIsListed()
+        {
+            using (var run = new LauncherRun(prepare: folder => LauncherRun.Serve(folder, "downloads.example/PatchNotes/MastersToolkit.txt",
+                "1.2.0\n--------\n1.1.0\nFaster map loading.\n")))
+            {
+                PatchNotesManager notes = run.Get<PatchNotesManager>();
+                run.RunUntil(() => notes.VersionsForSoftware("MastersToolkit").Count == 2);
+                run.OpenPage("t1PatchNotes", "t2PatchToolkit");
+                PatchNotesUI page = run.Get<PatchNotesUI>();
+                Assert.True(run.RunUntil(() => page.patchNoteText.Text == "Version 1.2.0\n"));
+                Assert.Equal(new[] { "1.2.0", "1.1.0" }, page.versionsList.GetComponentsInChildren<TextButton>().Select(b => b.Text));
+                LauncherRun.Click(page.versionsList.GetComponentsInChildren<PatchVersionButton>()[1].gameObject);
+                Assert.Equal("Version 1.1.0\nFaster map loading.", page.patchNoteText.Text);
+            }
+        }
+
         [Fact] // launcher-23: after the online product check, the messages whose conditions hold (nothing owned, user ann)
         public void MessagesForTheLicenceStateAreShown()
         {
