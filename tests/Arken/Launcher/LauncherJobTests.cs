@@ -359,6 +359,21 @@ namespace Tests.Arken.Launcher
             }
         }
 
+        [Fact] // launcher-23: a messages file ending with its separator line still shows its messages
+        public void MessagesFileEndingWithASeparatorIsShown()
+        {
+            using (var run = new LauncherRun(prepare: folder => LauncherRun.Serve(folder, "downloads.example/Messages.txt",
+                "Welcome\nSHOWALL:true\nHello!\n--------\n")))
+            {
+                MessageManager messages = run.Get<MessageManager>();
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn();
+                Assert.True(run.RunUntil(() => messages.openMessagesObj.activeSelf));
+                run.Click("OpenMessages");
+                Assert.Contains("Hello!", Object.FindObjectsOfType<AlertPrompt>().Select(a => a.promptText.Text));
+            }
+        }
+
         [Fact] // launcher-25
         public void FeedbackIsPosted()
         {
