@@ -452,6 +452,7 @@ public class ArkenNoteFieldUI5e2024StatBlock : ArkenNoteFieldUIBase, INoteUIRemo
 	/// </summary>
 	public void RemoveTextSection(string section, RemovableStatBlockTextSection textField)
 	{
+		TriggerUndoPoint();
 		// Matching ignores case, so "Trait" and "trait" behave the same. An unknown key changes
 		// nothing but still saves.
 		switch (section.ToLower())
@@ -485,12 +486,13 @@ public class ArkenNoteFieldUI5e2024StatBlock : ArkenNoteFieldUIBase, INoteUIRemo
 	{
 		int score = 0;
 		// Text that is not a whole number, such as "12a" or an empty box, is ignored and the
-		// stored value stays. This setter does not save or record an undo point.
+		// stored value stays. This setter does not record an undo point.
 		if (!int.TryParse(s, out score))
 		{
 			return;
 		}
 		myField.SetHitPointsCurrent(score);
+		Save();
 	}
 	public void SetHitPointsMaximum(string s)
 	{
@@ -500,6 +502,7 @@ public class ArkenNoteFieldUI5e2024StatBlock : ArkenNoteFieldUIBase, INoteUIRemo
 			return;
 		}
 		myField.SetHitPointsMax(score);
+		Save();
 	}
 
 	public void ToggleHitPointsVisible()
