@@ -496,6 +496,7 @@ public class DrasavoNoteFieldUIStatBlock5e : DrasavoNoteFieldUIBase, INoteUIRemo
     /// </summary>
     public void RemoveTextSection(string section, RemovableStatBlockTextSection textField)
     {
+        TriggerUndoPoint();
         switch (section.ToLower())
         {
             case "ability":
