@@ -95,6 +95,7 @@ namespace Arken.ContentContainers
             statName.color = stat.NameTextColour;
 
             //events
+            stat.OnStatIndicatorStateChanged -= SetIndicatorButtonState;
             stat.OnStatIndicatorStateChanged += SetIndicatorButtonState;
 
             //subscribe
