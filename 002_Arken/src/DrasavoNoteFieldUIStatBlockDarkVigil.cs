@@ -150,6 +150,9 @@ public class DrasavoNoteFieldUIStatBlockDarkVigil : DrasavoNoteFieldUIBase, INot
 
 	public void ToggleEditMode()
     {
+		if (noteWindow.Locked)
+			return;
+
 		// Edit mode is view state only and is not saved; flipping it rebuilds the whole panel.
 		isEditing = !isEditing;
 		SetDefaultColours();
