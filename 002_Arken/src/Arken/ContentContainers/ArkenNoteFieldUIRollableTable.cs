@@ -91,6 +91,11 @@ namespace Arken.ContentContainers
 
         public void ToggleEditMode()
         {
+            if (noteWindow.Locked)
+            {
+                return;
+            }
+
             isEditing = !isEditing;
             SetEditModeOptions();
         }
