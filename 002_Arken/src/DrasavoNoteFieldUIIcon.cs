@@ -252,7 +252,7 @@ public class DrasavoNoteFieldUIIcon : DrasavoNoteFieldUIBase
     /// </summary>
     private void ProcessRightClick(RightClickProperty value)
     {
-        if (noteWindow.Locked) { return; }
+        if (noteWindow.Locked && value.Command != "openimage") { return; }
 
         switch (value.Command)
         {
@@ -572,8 +572,10 @@ public class DrasavoNoteFieldUIIcon : DrasavoNoteFieldUIBase
                 }
             }
 
-            // In the locked branch no handler is subscribed, so picking a button there has no
-            // effect here.
+            // Of the locked menu's buttons, only opening in a window is handled here.
+            menu.OnMenuClosed += RCMenuClosed;
+            RightClickButton2.OnButtonPressed += ProcessRightClick;
+            noteWindow.SubscribeToRightClick();
             return;
         }
         else
