@@ -310,6 +310,35 @@ namespace Tests.Arken.Notes
             Assert.Equal(abilities, ui.abilityHolder.GetComponentsInChildren<RemovableStatBlockTextSection>().Length);
         }
 
+        // notes-9, notes-21: a 5e block copied and pasted is a block of its own: text put in the copy's Strength stays out of the original.
+        [Fact]
+        public void TextPutInAPasted5eBlocksStrengthStaysOutOfTheOriginal()
+        {
+            StartMainScene();
+            string note = CreateNote("Twins");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Stat Blocks", "5e", "Character Stat Block");
+            Click(panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlock5e>().clickReaders[0].gameObject);
+            Pick("Copy Field");
+            RightClick(panel.gameObject);
+            Pick("Paste Field");
+            TextStringInputField str = panel.GetComponentsInChildren<DrasavoNoteFieldUIStatBlock5e>().Last().statStrField;
+            string before = str.TString.ToStringNoFormatting();
+
+            // The copy's Strength copied and pasted after itself.
+            str.SetHighlightPosition(0, before.Length);
+            str.CopySelectedText();
+            str.SetHighlightPosition(before.Length, before.Length);
+            ExecuteEvents.Execute(str.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.selectHandler);
+            str.PasteSelectedText();
+            panel.SaveNote();
+
+            var blocks = Saved(note).Fields.AllFields.Cast<ArkenNoteFieldStatBlock5e>().ToList();
+            Assert.NotEqual(before, blocks.Last().StrField.ToStringNoFormatting());
+            Assert.Equal(before, blocks.First().StrField.ToStringNoFormatting());
+        }
+
         // notes-22: the block with its new sections and a field after it is shown again in the note's own window.
         [Fact]
         public void A2024StatBlockFromTheMenuTakesTraitsBonusActionsAndGearAndIsShownAgainWithTheFieldAfterIt()
@@ -339,6 +368,24 @@ namespace Tests.Arken.Notes
             StandaloneNoteWindow window = DoubleClick("Hobgoblin");
             Assert.Equal(block.Traits.Count, window.GetComponentInChildren<ArkenNoteFieldUI5e2024StatBlock>().traitHolder.GetComponentsInChildren<RemovableStatBlockTextSection>().Length);
             Assert.Equal("Lore", window.GetComponentInChildren<DrasavoNoteFieldUIText>().fieldName.Text);
+        }
+
+        // notes-21, notes-22: hit points typed into a 5e and a 5.5e block are saved with nothing else done after.
+        [Fact]
+        public void HitPointsTypedIntoA5eAndA2024StatBlockAreSaved()
+        {
+            StartMainScene();
+            string note = CreateNote("Ettin");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Stat Blocks", "5e", "Character Stat Block");
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Stat Blocks", "5.5e", "Character Stat Block");
+
+            Type(panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlock5e>().hitPointsMaxField, "40");
+            Assert.Equal("40", ((ArkenNoteFieldStatBlock5e)Saved(note).Fields.AllFields.First()).HitPointsMax);
+            Type(panel.GetComponentInChildren<ArkenNoteFieldUI5e2024StatBlock>().hitPointsMaxField, "55");
+            Assert.Equal("55", ((ArkenNoteField5e2024StatBlock)Saved(note).Fields.AllFields.Last()).HitPointsMax);
         }
 
         // notes-23
@@ -408,6 +455,31 @@ namespace Tests.Arken.Notes
             }
         }
 
+        // notes-24, notes-10: an ability removed from the Dark Vigil block comes back with the toolbar's Undo.
+        [Fact]
+        public void AnAbilityRemovedFromTheDarkVigilBlockComesBackWithUndo()
+        {
+            try
+            {
+                StartWith(() => File.WriteAllText(Path.Combine(App, "user"), "staffone\n\n"));
+                string note = CreateNote("Warden");
+                StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+                RightClick(panel.gameObject);
+                Pick("Add Field", "Dark Vigil Stat Block");
+                DrasavoNoteFieldUIStatBlockDarkVigil ui = panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlockDarkVigil>();
+                Click(ui.transform.Find("EditButton").gameObject);
+                Click(ui.addAbilityBtn);
+                Click(ui.abilityHolder.GetComponentInChildren<RemovableStatBlockTextSection>().removeTextObj);
+                Click(FormatButton(panel, "Undo"));
+
+                Assert.Single(((ArkenNoteFieldStatBlockDarkVigil)Saved(note).Fields.AllFields.Single()).Abilities);
+            }
+            finally
+            {
+                AccountManager.SetUser("tester");
+            }
+        }
+
         /// <summary>A picture picked through the file browser (as the field's "From File Import" asks) and the frames until its import is done.</summary>
         void ImportPicture(System.Action selectImage, System.Func<bool> done)
         {
@@ -449,6 +521,27 @@ namespace Tests.Arken.Notes
             // The release (the stand-in's ExecuteEvents has no pointer-up entry): the handler the event system calls.
             ui.mediaDragHandle.OnPointerUp(new PointerEventData(EventSystem.current));
             Assert.NotEqual(scale, ((ArkenNoteFieldMedia)Saved(note).Fields.AllFields.Single()).CustomScale);
+        }
+
+        // notes-18, notes-11: in a locked note a picture's menu keeps "Open in window", which opens it.
+        [Fact]
+        public void InALockedNoteAPicturesOpenInWindowOpensIt()
+        {
+            StartMainScene();
+            string note = CreateNote("Vault");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Media");
+            Answer("Map");
+            ImportPicture(() => Click(panel.GetComponentInChildren<DrasavoNoteFieldUIMedia>().transform.Find("SelectImageButton").gameObject), () => !string.IsNullOrEmpty(((ArkenNoteFieldMedia)Saved(note).Fields.AllFields.Single()).RelativeContentPath));
+            Click(panel.noteLockBtn.gameObject);
+            EngineHost.RunFrames(2);
+
+            ExecuteEvents.Execute(panel.GetComponentInChildren<DrasavoNoteFieldUIMedia>().clickReaders[0].gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrame();
+            Pick("Open in window");
+
+            Assert.NotNull(Object.FindObjectOfType<StandaloneImageWindow>());
         }
 
         // notes-19
@@ -503,6 +596,26 @@ namespace Tests.Arken.Notes
                 NoteDefaultValues._textDefaultSize = size;
                 NoteDefaultValues._categoryDefaultColor = folderColour;
             }
+        }
+
+        // notes-30: the settings' stat block page shows the stat block defaults, and the config keeps them after the run.
+        [Fact]
+        public void TheSettingsStatBlockPageShowsTheDefaultsAndTheConfigKeepsThem()
+        {
+            StartMainScene();
+            Color name = NoteDefaultValues._statBlockFieldDefaultNameColour;
+            InputManager.ExternalHotkeyPress("Menu - Settings - Notes");
+            EngineHost.RunFrame();
+            EncyclopediaSettingsPanel settings = Object.FindObjectOfType<EncyclopediaSettingsPanel>();
+            settings.settingsDropdown.value = 5;
+            EngineHost.RunFrame(); // the shown rows start
+            DefaultNoteColourUI row = settings.statBlockSettings.GetComponentsInChildren<DefaultNoteColourUI>().Single(c => c.myVar == "NoteStatBlockFieldNameColour");
+            Assert.Equal(name, row.transform.Find("Colour").GetComponent<Image>().color);
+
+            // The next run's main scene: this one's settings rows are gone.
+            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu2");
+            EngineHost.RunFrames(5);
+            Assert.Equal(name, ConfigFileManager.GetVariable("NoteStatBlockFieldNameColour", Color.clear));
         }
 
         // notes-29
