@@ -176,7 +176,7 @@ public class PlayerMapBoxUI : MonoBehaviour
         {
             cornerPivot = false;
             myTransform.pivot = new Vector2(.5f, 0.5f);
-            myTransform.position = myTransform.position + new Vector3(myTransform.sizeDelta.x, -myTransform.sizeDelta.y, 0) / 2;
+            myTransform.position = myTransform.position + new Vector3(myTransform.sizeDelta.x, -myTransform.sizeDelta.y, 0) / 2 * CanvasManager.PopupCanvas.localScale.x;
         }
     }
     void SetSize(Vector2 size)
@@ -205,8 +205,8 @@ public class PlayerMapBoxUI : MonoBehaviour
             if (!cornerPivot)
             {
                 myTransform.pivot = new Vector2(0, 1);
-                // The pivot shift here is scaled by the popup canvas scale, as is the switch back
-                // to the centre pivot under Shift.
+                // The pivot shift here is scaled by the popup canvas scale, as is each switch back
+                // to the centre pivot.
                 myTransform.position = myTransform.position - new Vector3(myTransform.sizeDelta.x, -myTransform.sizeDelta.y, 0)/2 * CanvasManager.PopupCanvas.localScale.x;
                 cornerPivot = true;
             }
