@@ -19,6 +19,12 @@ public class FogOfWarBrushButton : MonoBehaviour
         FogOfWarOptions.OnFogTypeChanged += SetColour;
     }
 
+    void OnDestroy()
+    {
+        FogOfWarOptions.OnFogEnabled -= SetInteractive;
+        FogOfWarOptions.OnFogTypeChanged -= SetColour;
+    }
+
     private void SetInteractive(bool enable)
     {
         myButton.interactable = enable;
