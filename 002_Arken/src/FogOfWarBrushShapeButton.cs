@@ -21,6 +21,12 @@ public class FogOfWarBrushShapeButton : MonoBehaviour
         FogOfWarOptions.OnFogBrushShapeChanged += SetColour;
     }
 
+    void OnDestroy()
+    {
+        FogOfWarOptions.OnFogEnabled -= SetInteractive;
+        FogOfWarOptions.OnFogBrushShapeChanged -= SetColour;
+    }
+
     private void SetInteractive(bool enable)
     {
         myButton.interactable = enable;
