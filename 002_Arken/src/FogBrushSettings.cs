@@ -20,6 +20,11 @@ public class FogBrushSettings : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        FogOfWarOptions.OnFogTypeChanged -= FogBrushModeChanged;
+    }
+
     public void SetCircleBrush()
     {
         FogOfWarOptions.SetBrushShape(FoW.FogOfWarShapeType.Circle);
