@@ -15,6 +15,11 @@ public class SetFogQuality : MonoBehaviour
         FogOfWarOptions.OnFogEnabled += SetInteractive;
     }
 
+    void OnDestroy()
+    {
+        FogOfWarOptions.OnFogEnabled -= SetInteractive;
+    }
+
     void SetInteractive(bool enable)
     {
         // Follows only later fog enable events; the state at start is not applied.
