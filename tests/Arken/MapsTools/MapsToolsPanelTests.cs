@@ -226,6 +226,33 @@ namespace Tests.Arken.MapsTools
             finally { Scene.Click(panel.brushTypeNoneBtn); }
         }
 
+        /// <summary>maps-tools-5: with the erase brush chosen, the box shape and then the circle picked again bring the brush back: held over the map it clears the fog there on both views.</summary>
+        [Fact]
+        public void FogBrushErasesAfterTheBoxShapeAndTheCircleAgain()
+        {
+            FogOfWarPanel panel = Scene.Open<FogOfWarPanel>("Menu - Live Play - Fog Of War");
+            if (!FogOfWarOptions.fogEnabled)
+                Scene.Click(panel.toggleFogOfWarBtn);
+            Scene.Click(Object.FindObjectOfType<SetFogOfWarOption>(), "ResetFog");
+            Scene.Click(panel.brushShapeCircleBtn);
+            Scene.Click(panel.brushTypeEraseBtn);
+            Scene.Click(panel.brushShapeBoxDragBtn);
+            Scene.Click(panel.brushShapeCircleBtn);
+            Vector3 under = new Vector3(3f, 3f, 0f);
+
+            try
+            {
+                Mouse(under);
+                Input.SetMouseButton(0, true);
+                EngineHost.RunFrames(5);
+                Input.SetMouseButton(0, false);
+                EngineHost.RunFrames(2);
+                Assert.False(Fog(CameraManagement.Cameras.Main).IsInPartialFog(under));
+                Assert.False(Fog(CameraManagement.Cameras.Player).IsInPartialFog(under));
+            }
+            finally { Scene.Click(panel.brushTypeNoneBtn); }
+        }
+
         /// <summary>maps-tools-9: the fog panel's look settings are kept: the GM's fog visibility, the warning text, and the fog colour (GM view at that visibility).</summary>
         [Fact]
         public void FogLookIsKept()
