@@ -55,7 +55,7 @@ namespace Tests.Arken.MapsTools
             }
         }
 
-        /// <summary>maps-tools-27: a map saved with the old effect list opens with each old effect turned into its new kind, its values carried over: float up (and sideways for the horizontal one), rotate (about the pivot when its second value is 1, speed unsigned), shake, tile scroll (direction and speed from its x/y speeds).</summary>
+        /// <summary>maps-tools-27: a map saved with the old effect list opens with each old effect turned into its new kind, its values carried over: float up (and sideways for the horizontal one), rotate (about the pivot when its second value is 1, speed unsigned, a negative speed turning clockwise), shake, tile scroll (direction and speed from its x/y speeds).</summary>
         [Fact]
         public void OldEffectsAreConvertedWhenTheMapIsOpened()
         {
@@ -83,6 +83,8 @@ namespace Tests.Arken.MapsTools
             Assert.Equal((90f, 0.5f, 3f), (sideways.Direction, sideways.Distance, sideways.Speed));
             Assert.Equal(20f, ((ObjectEffectRotate)effects[2]).Speed);
             Assert.Equal(20f, ((ObjectEffectRotatePivot)effects[3]).Speed);
+            Assert.True(((ObjectEffectRotate)effects[2]).Clockwise);
+            Assert.False(((ObjectEffectRotatePivot)effects[3]).Clockwise);
             Assert.Equal(0.3f, ((ObjectEffectShake)effects[4]).Intensity);
             var scroll = (ObjectEffectTileScroll)effects[5];
             Assert.Equal((180f, 2f), (scroll.Direction, scroll.Speed));
