@@ -610,7 +610,7 @@ namespace Tests.Arken.MapsTools
             Assert.NotNull(((DrasavoTileUpgrade)FilesManager.LoadFile(target() + "rwfile")).Thumbnail);
         }
 
-        /// <summary>maps-tools-46: the transform hotkeys move the selection a square and turn it 45 degrees (clockwise = negative).</summary>
+        /// <summary>maps-tools-46: the transform hotkeys move the selection a square and turn it 45 degrees (clockwise = negative), about its centre and about its pivot.</summary>
         [Fact]
         public void TransformHotkeysMoveAndTurnTheSelection()
         {
@@ -626,6 +626,9 @@ namespace Tests.Arken.MapsTools
             InputManager.ExternalHotkeyPress("Rotate 45 CW");
             EngineHost.RunFrames(3);
             Assert.Equal(315f, Mathf.Repeat(preset.Rotation, 360f), 2);
+            InputManager.ExternalHotkeyPress("Rotate Pivot 45 CW");
+            EngineHost.RunFrames(3);
+            Assert.Equal(270f, Mathf.Repeat(preset.Rotation, 360f), 2);
         }
 
         /// <summary>maps-tools-46: dragging the selection's rotation handle a quarter turn clockwise about the pivot turns it; the Customize - Transforms page moves it to a typed position and flips it.</summary>
