@@ -738,6 +738,33 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(scale.y * 2.56f / Mathf.Abs(b.y - a.y), preset.Scale.y, 3);
         }
 
+        /// <summary>maps-tools-38: grid corners clicked out of order (the one two squares away before the one between) still give one square's spacing, the wider gap left out; two points on almost one spot give no size and leave the image's scale.</summary>
+        [Fact]
+        public void GridScalingTakesOneSquareFromCornersClickedOutOfOrder()
+        {
+            MapObjectUpgrade light = PlaceLight(out _);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            GridScalingPanel panel = Scene.Open<GridScalingPanel>("Menu - Customize - Grid Scaling");
+            Vector2 scale = preset.Scale.ToVector2();
+
+            Scene.Click(panel.placingBtn);
+            Vector2 a = Click(0.5f, 0.5f), far = Click(0.6f, 0.7f), b = Click(0.55f, 0.6f);
+            Scene.Click(panel.confirmBtn.transform);
+            Assert.Equal(scale.x * 2.56f / Mathf.Abs(b.x - a.x), preset.Scale.x, 2);
+            Assert.Equal(scale.y * 2.56f / Mathf.Abs(b.y - a.y), preset.Scale.y, 2);
+
+            scale = preset.Scale.ToVector2();
+            EngineHost.RunFrames(2);
+            Scene.Click(panel.placingBtn);
+            Click(0.3f, 0.3f);
+            EngineHost.RunFrames(30); // a click now is no double click with the last
+            Click(0.3f + 1f / Screen.width, 0.3f + 1f / Screen.height);
+            Scene.Click(panel.confirmBtn.transform);
+            Assert.Equal(scale, preset.Scale.ToVector2());
+        }
+
         /// <summary>maps-tools-39: for an export the small square grid is laid over the whole area (256-unit tiles from the rounded-out corners), the coarser grids off.</summary>
         [Fact]
         public void ExportGridCoversTheWholeArea()
