@@ -876,6 +876,24 @@ namespace Tests.Arken.MapsTools
             Assert.Empty(preset.AllEffectsNew);
         }
 
+        /// <summary>maps-tools-26: a shake added from the effects panel shakes the selected object off its place; once the panel switches its effects off it is back in its place.</summary>
+        [Fact]
+        public void ShakenObjectIsBackInPlaceWhenItsEffectIsOff()
+        {
+            MapObjectUpgrade light = PlaceLight(out _);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            EffectsPanel panel = Scene.Open<EffectsPanel>("Menu - Customize - Effects");
+            AddEffect<ShakeEffectUI>(panel, "Shake");
+            EngineHost.RunFrames(3);
+            Assert.NotEqual(preset.Position.ToVector2(), (Vector2)light.transform.position);
+
+            Scene.Click(panel, "AllEffects");
+            EngineHost.RunFrames(2);
+            Assert.Equal(preset.Position.ToVector2(), (Vector2)light.transform.position);
+        }
+
         /// <summary>The selected light's effect row added from the effects panel's menu.</summary>
         static T AddEffect<T>(EffectsPanel panel, string entry) where T : EffectUIBase
         {
