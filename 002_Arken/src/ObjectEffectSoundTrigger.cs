@@ -63,6 +63,7 @@ public class ObjectEffectSoundTrigger : ObjectEffectBase
 		_triggerableWhenHidden = other._triggerableWhenHidden;
 		_variableSound = other._variableSound;
 		_volume = other._volume;
+		_volumeFix = other._volumeFix;
 	}
 
 	public void SetTrigger(Trigger val)
