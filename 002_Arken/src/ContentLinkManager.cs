@@ -72,7 +72,7 @@ public class ContentLinkManager
         else if (function.Contains("://"))
         {
             Debug.Log("Processing URL hotkey: " + function);
-            Application.OpenURL(function);
+            ProcessURL(function);
         }
         else if (function.StartsWith("UID:"))
         {
@@ -116,15 +116,7 @@ public class ContentLinkManager
 		}
 		else if (link.Contains("://"))
 		{
-			if (Uri.TryCreate(link, UriKind.Absolute, out var uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
-			{
-				Application.OpenURL(link);
-			}
-			else
-			{
-				proposedURL = link;
-				PromptManager.YesNoPrompt("Would you like to open the link:\n" + link + "?", ConfirmURLOpen);
-			}
+			ProcessURL(link);
 		}
 		else if (link.StartsWith("UID:"))
 		{
@@ -145,6 +137,22 @@ public class ContentLinkManager
 				ProcessFile(link);
 			}
 		}
+    }
+
+    /// <summary>
+    /// Web links open at once; any other scheme asks first.
+    /// </summary>
+    static void ProcessURL(string link)
+    {
+        if (Uri.TryCreate(link, UriKind.Absolute, out var uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
+        {
+            Application.OpenURL(link);
+        }
+        else
+        {
+            proposedURL = link;
+            PromptManager.YesNoPrompt("Would you like to open the link:\n" + link + "?", ConfirmURLOpen);
+        }
     }
 
     static string proposedURL = null;
