@@ -7,8 +7,7 @@ public class ActiveAmbiencesPanel : MonoBehaviour
 
     /// <summary>
     /// Existing ambiences are built after the subscription, so any added during startup still get
-    /// buttons. The handlers are never unsubscribed, so the static events keep this panel
-    /// referenced after it is destroyed.
+    /// buttons. OnDestroy unsubscribes the handlers.
     /// </summary>
     private void Start()
     {
@@ -20,6 +19,12 @@ public class ActiveAmbiencesPanel : MonoBehaviour
         {
             CreateAmbiencePresetButton(item);
         }
+    }
+
+    private void OnDestroy()
+    {
+        AmbiencePlayer.OnAmbienceAdded -= AmbienceAdded;
+        RightClickButton2.OnButtonPressed -= ProcessRightClick;
     }
 
     private void ProcessRightClick(RightClickProperty rc)
