@@ -647,6 +647,23 @@ namespace Tests.Arken.Audio
             Assert.Equal(0.5f, ((AmbiencePreset)FilesManager.LoadFile(path)).AllTracks[0].As<AmbienceTrack>().GetValueForOption("Panning", 0f));
         }
 
+        // audio-5 (issue 73): a track row's "Add to Ambience" saves the track into the other preset's .rwamb and leaves its meta a meta.
+        [Fact]
+        public void TrackRowAddedToAnotherPresetIsSavedInThatPresetAndNotOverItsMeta()
+        {
+            LoadMainScene();
+            SavePreset("Storm", SaveSFX("Rain", 1f, "Rain 1"));
+            string woods = SavePreset("Woods", SaveSFX("Wind", 1f, "Gust"));
+            Transform audio = AudioTab();
+            AmbienceTrackButton row = OpenTracks(audio, "Storm")[0];
+
+            RightClick(row.gameObject);
+            Choose("Add to Ambience", "Woods");
+
+            Assert.Equal(new[] { "Wind", "Rain" }, ((AmbiencePreset)FilesManager.LoadFile(woods)).AllTracks.ConvertAll(t => t.As<AmbienceTrack>().Name));
+            Assert.IsType<ArkenAmbiencePresetMeta>(FilesManager.LoadFile(Path.ChangeExtension(woods, ".rwmeta")));
+        }
+
         // issue 4: Ogg Vorbis and MP3 (half a second of tone each, made by oggenc and lame at 32 kHz) decode through the audio stand-in
         [Fact]
         public void OggAndMp3EffectsPlayDecodedFromTheirFiles()
