@@ -318,6 +318,30 @@ namespace Tests.Arken.Audio
             Assert.Equal(new[] { "Rain", "Wind", "Howl" }, converted.AllTracks.ConvertAll(t => t.As<AmbienceTrack>().Name));
         }
 
+        // audio-27 (issue 73): a mix whose preset is gone is left as it is, and the mixes after it are still converted.
+        [Fact]
+        public void MixWithAMissingPresetStaysAndTheNextMixIsStillConverted()
+        {
+            AmbiencePreset rain = new AmbiencePreset("Rain");
+            rain.AddTrack(SaveSFX("Rain", 0.1f, "Rain 1"));
+            string rainPath = FilePathLocation.ReturnAmbiencePresetBasePath() + "Rain.rwamb";
+            FilesManager.SaveFile(rain, rainPath);
+            AmbienceMix old = new AmbienceMix("Old");
+            old.AddAmbiencePreset(new ContentItem(FilePathLocation.ReturnAmbiencePresetBasePath() + "Gone.rwamb", new AmbiencePreset("Gone")));
+            AmbienceMix storm = new AmbienceMix("Storm");
+            storm.AddAmbiencePreset(new ContentItem(rainPath, rain));
+            // The mixes straight under MyAssets are converted before those of its folders.
+            string oldPath = FilePathLocation.dataPath + "MyAssets/Old.rwmix", stormPath = FilePathLocation.dataPath + "MyAssets/Mixes/Storm.rwmix";
+            FilesManager.SaveFile(old, oldPath);
+            FilesManager.SaveFile(storm, stormPath);
+
+            LoadMainScene();
+
+            Assert.True(File.Exists(oldPath));
+            Assert.False(File.Exists(stormPath));
+            Assert.Equal(new[] { "Rain" }, ((AmbiencePreset)FilesManager.LoadFile(Path.ChangeExtension(stormPath, ".rwamb"))).AllTracks.ConvertAll(t => t.As<AmbienceTrack>().Name));
+        }
+
         // audio-9
         [Fact]
         public void AmbienceFadeSettingIsSavedCappedAtFiveSecondsAndIgnoresText()
