@@ -652,6 +652,32 @@ namespace Tests.Arken.Audio
             Assert.Equal(new[] { "Wind" }, ((AmbiencePreset)FilesManager.LoadFile(path)).AllTracks.ConvertAll(t => t.As<AmbienceTrack>().Name));
         }
 
+        // audio-1, audio-5 (issue 73): a preset taken from the mix and added again while it fades out gets one sound for a track then imported.
+        [Fact]
+        public void PresetAddedAgainWhileFadingOutGetsOneSoundPerImportedTrack()
+        {
+            LoadMainScene();
+            string path = SavePreset("Storm", SaveSFX("Rain", 10f, "Rain 1"));
+            Transform audio = AudioTab();
+            AddToPlayer(audio, "Storm");
+            RunUntil(() => PlayingSources().Length == 1, 3000);
+            RightClick(Assert.Single(At(audio, "ActiveAmbiences/Holder").GetComponentsInChildren<AmbienceMixerButton>()).gameObject);
+            Choose("Remove from mix");
+            Assert.Single(PlayingSources());
+            AddToPlayer(audio, "Storm");
+            AmbienceMixerButton mix = Assert.Single(At(audio, "ActiveAmbiences/Holder").GetComponentsInChildren<AmbienceMixerButton>());
+            Click(mix.arrow.gameObject);
+            EngineHost.RunFrames(3);
+
+            Crosstales.FB.FileBrowser.QueueResult(WavFile("Wind.wav", 1f));
+            Click(At(audio, "ActiveAmbiences/Holder").GetComponentsInChildren<DrasavoTextImageButton>().Last(b => b.Text == "Add new SFX").gameObject);
+            Choose("From File Import");
+            RunUntil(() => ((AmbiencePreset)FilesManager.LoadFile(path)).AllTracks.Count == 2, 1500);
+            EngineHost.RunFrames(3);
+
+            Assert.Equal(new[] { "Rain", "Wind" }, UnityEngine.Object.FindObjectsOfType<AmbientSound>().Select(s => s.MyTrack.As<AmbienceTrack>().Name).OrderBy(n => n).ToArray());
+        }
+
         // audio-6
         [Fact]
         public void OptionAddedToASelectedTrackShowsInItsDropdownAndIsSaved()
