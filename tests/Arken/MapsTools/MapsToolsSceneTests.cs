@@ -963,6 +963,34 @@ namespace Tests.Arken.MapsTools
             Assert.False(OnceOffSFXPlay.TrackIsPlaying(door));
         }
 
+        /// <summary>audio-18 (issue 73): a sound trigger turned down to 0.1 keeps that volume when its saved map reopens, also after a later change to the object was undone.</summary>
+        [Fact]
+        public void SoundTriggerTurnedDownKeepsItsVolumeWhenTheMapReopens()
+        {
+            MapObjectUpgrade light = PlaceLight(out _);
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            EffectsPanel panel = Scene.Open<EffectsPanel>("Menu - Customize - Effects");
+            AddEffect<SoundTriggerEffectUI>(panel, "Sound Trigger").volumeSlider.value = 0.1f;
+            // The undo puts back copies of the object's effects as they were before the rotation.
+            AddEffect<RotateEffectUI>(panel, "Rotate - Regular");
+            InputManager.ExternalHotkeyPress("Undo");
+
+            string path = FilePathLocation.ReturnMapBasePath("", "") + "Quiet";
+            ArkenMapUpgrade map = MapManagerUpgrade.CurrentMap;
+            map.SetName("Quiet");
+            FilesManager.SaveFile(map, path + ".rwmap");
+            FilesManager.SaveFile(new ArkenMapMeta(map), path + ".rwmeta");
+            MapManagerUpgrade.LoadMap(DrasavoLibraryUpgrade.GetContentForFilepath(path + ".rwmeta"));
+            EngineHost.RunFrame();
+            Scene.Answer(false);
+            EngineHost.RunFrames(30);
+
+            Assert.Equal("Quiet", MapManagerUpgrade.CurrentMap.Name);
+            ObjectEffectSoundTrigger trigger = Object.FindObjectsOfType<MapObjectUpgrade>().Where(o => o.MyTile != null).SelectMany(o => o.MyTile.TileInfo.AllEffectsNew).OfType<ObjectEffectSoundTrigger>().Single();
+            Assert.Equal(0.1f, trigger.Volume);
+        }
+
         /// <summary>maps-tools-44: the player screen panel's button shows the player view box, which takes the GM view to the player camera; dragging the box by its header moves the player camera, its link button makes the box follow the GM view, and its one-inch button sets the player zoom.</summary>
         [Fact]
         public void PlayerViewBoxMovesThePlayerCamera()
