@@ -543,6 +543,8 @@ namespace Tests.Arken.MapsModel
             var barrier = Assert.IsAssignableFrom<ArkenTilePresetRepeatable>(Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo);
             Assert.Equal(2, barrier.Points.Count);
             Assert.True(barrier.Blocking.BlockingEnabled);
+            Assert.True(barrier.Blocking.Light); // a wall, unlike a window, stops light and sight
+            Assert.True(barrier.Blocking.Vision);
             MapObjectUpgrade wall = Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
             InputManager.ExternalHotkeyPress("Undo");
             Assert.False(wall.gameObject.activeSelf);
