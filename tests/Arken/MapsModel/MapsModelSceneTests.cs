@@ -146,6 +146,26 @@ namespace Tests.Arken.MapsModel
             Assert.All(MapManagerUpgrade.CurrentMap.AllTilesPlaced, t => Assert.Equal("Crate", t.TileInfo.PresetName));
         }
 
+        /// <summary>maps-model-10: a second fill dragged while the first is still placing its objects; each fill is one undo, so two undos hide every object, and no fill area is left on the map.</summary>
+        [Fact]
+        public void FillStartedWhileAnotherIsPlacingIsUndoneWithIt()
+        {
+            NewBlankMap();
+            PackTile("Crate");
+            Pick("Crate");
+            Click(Menu.t2MapBuildingAssets.objs[0].transform.Find("PlacementModes/ObjectModes/ObjectFill").gameObject);
+            EngineHost.RunFrame();
+            DragAlong(1200f); // a row of objects, placed one a frame
+            ClickMapAt(300f, 500f); // while that row is still being placed
+            EngineHost.RunFrames(120);
+
+            InputManager.ExternalHotkeyPress("Undo");
+            InputManager.ExternalHotkeyPress("Undo");
+            Assert.True(MapManagerUpgrade.CurrentMap.AllContentDirectlyNoNull.Count > 2);
+            Assert.All(MapManagerUpgrade.CurrentMap.AllContentDirectlyNoNull, t => Assert.False(t.MyObject.activeSelf));
+            Assert.DoesNotContain(Object.FindObjectsOfType<SpriteRenderer>(), r => r.name.StartsWith("SelectionArea"));
+        }
+
         /// <summary>core-22: a major placement mode's button on the Assets tab sets its mode and shows its own row of modes in place of the other rows; a mode in that row is then set within it.</summary>
         [Fact]
         public void MajorPlacementModeButtonShowsItsRowOfModes()
