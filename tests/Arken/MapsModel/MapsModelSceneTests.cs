@@ -376,6 +376,32 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(4, stack.GetComponentsInChildren<LayerStackItemUI>().Length);
         }
 
+        /// <summary>maps-model-22/27: with the Layering settings' reversed layer stack, an object placed while the Layer Stack tab is open gets its row above the row of the object under it.</summary>
+        [Fact]
+        public void ReversedLayerStackListsANewObjectAboveTheOneUnderIt()
+        {
+            var reverse = OpenTab(Menu.t2SettingsLayering).Find("ReverseLayerStackOrder").gameObject;
+            Click(reverse);
+            try
+            {
+                Assert.True(MapOptions.reverseLayerStack);
+                MapObjectUpgrade first = PlacedCrate();
+                Transform stack = OpenTab(Menu.t2LayerStack);
+                EngineHost.RunFrames(5);
+                Pick("Crate");
+                OpenTab(Menu.t2LayerStack);
+                ClickMapAt(400f, 200f);
+                EngineHost.RunFrames(5);
+                LayerStackItemUI[] rows = stack.GetComponentsInChildren<LayerStackItemUI>();
+                Assert.Equal(2, rows.Length);
+                Assert.Same(first.MyTile.TileInfo, rows[1].MyPreset);
+            }
+            finally
+            {
+                Click(reverse); // the option is kept for the process, as in a program run
+            }
+        }
+
         /// <summary>maps-model-21: a click on a placed object draws its selection box; "Select All" draws one per object.</summary>
         [Fact]
         public void ClickedAndAllSelectedObjectsAreBoxed()
