@@ -206,9 +206,11 @@ public class ArkenMap
         }
 
 		// Each legacy brush holder is added as one tile, and its strokes are converted into
-		// brushes held inside it rather than added to the tile list.
+		// brushes held inside it rather than added to the tile list. A holder with no strokes has
+		// no tile to upgrade by and nothing to draw, so it is left out.
 		foreach (MapBrushHolder b in legacy._brushes)
         {
+			if (b._brushes.Count == 0) continue;
 			ArkenMapBrushHolder brushTile = new ArkenMapBrushHolder(b);
 			_tiles.Add(brushTile);
 			foreach (MapBrush brush in b._brushes)
