@@ -176,5 +176,20 @@ namespace Tests.Arken.MapsModel
             Assert.Equal("Crypt", ((ArkenMapMeta)FilesManager.LoadFile(meta)).Name);
             Assert.False(File.Exists(broken));
         }
+
+        /// <summary>maps-model-8: a map of the oldest format holding a brush holder with no strokes gets its .rwmeta at the index load.</summary>
+        [Fact]
+        public void OldestFormatMapWithAnEmptyBrushHolderGetsItsMeta()
+        {
+            var legacy = new Map { _Name = "Cellar", _tiles = new System.Collections.Generic.List<MapTile>(), _brushes = new System.Collections.Generic.List<MapBrushHolder> { new MapBrushHolder { _brushes = new System.Collections.Generic.List<MapBrush>() } } };
+            FilesManager.SaveFile(legacy, FilePathLocation.ReturnMapBasePath() + "Cellar.rwmap", false, true);
+
+            MapManagerUpgrade.UpdateRequiredMaps();
+            EngineHost.FrameDeltaTime = 0.5f;
+            EngineHost.RunFrames(10);
+            string meta = FilePathLocation.ReturnMapBasePath() + "Cellar.rwmeta";
+            Assert.True(File.Exists(meta));
+            Assert.Equal("Cellar", ((ArkenMapMeta)FilesManager.LoadFile(meta)).Name);
+        }
     }
 }
