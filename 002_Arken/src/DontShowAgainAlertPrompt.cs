@@ -96,6 +96,13 @@ public class DontShowAgainAlertPrompt : MonoBehaviour, IPointerClickHandler
         {
             if (intersectingLink != lastHighlightedLink)
             {
+                if (lastHighlightedLink != -1)
+                {
+                    // Drop the old brackets first; the new link is bracketed next frame once the text info is rebuilt.
+                    LinkUnhighlighted(lastHighlightedLink);
+                    lastHighlightedLink = -1;
+                    return;
+                }
                 LinkHighlighted(intersectingLink);
             }
 
@@ -194,6 +201,10 @@ public class DontShowAgainAlertPrompt : MonoBehaviour, IPointerClickHandler
 
             // Get the index of the material / sub text object used by this character.
             TMP_CharacterInfo charInfo = promptText.textInfo.characterInfo[characterIndex];
+            if ((i == -1 && charInfo.character != '[') || (i == linkInfo.linkTextLength && charInfo.character != ']'))
+            {
+                continue;
+            }
 
             int meshIndex = charInfo.materialReferenceIndex;
             int vertexIndex = charInfo.vertexIndex;
