@@ -63,6 +63,12 @@ public class TempPromptObject : MonoBehaviour,IPointerClickHandler {
                 // The bracket text edit and the hover sound happen only when the hover moves to a
                 // new link.
                 if (linkIndex != lastHighlightedLink) {
+                    if (lastHighlightedLink != -1) {
+                        // Drop the old brackets first; the new link is bracketed next frame once the text info is rebuilt.
+                        LinkUnhighlighted(lastHighlightedLink);
+                        lastHighlightedLink = -1;
+                        return;
+                    }
                     LinkHighlighted(linkIndex);
                 }
                 SetLinkToColor(linkIndex, UISettings.UIHighlightColor);
@@ -117,8 +123,14 @@ public class TempPromptObject : MonoBehaviour,IPointerClickHandler {
         // characters.
         for (int i = -1; i < linkInfo.linkTextLength+1; i++) { 
             int characterIndex = linkInfo.linkTextfirstCharacterIndex + i;
+            if (characterIndex < 0 || characterIndex >= promptText.textInfo.characterCount) {
+                continue;
+            }
 
             TMP_CharacterInfo charInfo = promptText.textInfo.characterInfo[characterIndex];
+            if ((i == -1 && charInfo.character != '[') || (i == linkInfo.linkTextLength && charInfo.character != ']')) {
+                continue;
+            }
             int meshIndex = charInfo.materialReferenceIndex;
             int vertexIndex = charInfo.vertexIndex;
 
