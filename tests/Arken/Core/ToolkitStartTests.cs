@@ -49,6 +49,18 @@ namespace Tests.Arken.Core
             Assert.Contains("SaveLoopTest=1", File.ReadAllText(Path.Combine(App, "config.cfg")));
         }
 
+        /// <summary>core-4: a second run keeps the first run's log as DrasavoLog-Prev1.txt and writes its own.</summary>
+        [Fact]
+        public void ASecondRunKeepsTheFirstRunsLog()
+        {
+            StartMainScene();
+            string first = File.ReadAllText(Path.Combine(folder, "Arkenlog.txt"));
+            StartAgain();
+
+            Assert.StartsWith(first, File.ReadAllText(Path.Combine(folder, "DrasavoLog-Prev1.txt")));
+            Assert.Contains("EverythingManager Initialized!", File.ReadAllText(Path.Combine(folder, "Arkenlog.txt")));
+        }
+
         [Fact]
         public void AFailingInitialiserRaisesTheRepairMessage()
         {
