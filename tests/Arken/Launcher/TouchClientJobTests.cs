@@ -62,6 +62,8 @@ namespace Tests.Arken.Launcher
             HotkeyManager.ChangeProfile(FilesManager.LoadFile(FilePathLocation.miscPath + HotkeyManager.SelectedProfile + ".rwhk") as HotkeyManager.HotkeyProfile);
             Assert.Equal(new[] { "Undo" }, HotkeyManager.FunctionForHotkey(new HotkeyManager.Hotkey("deck-9", false, false)).ToArray());
             Assert.Empty(HotkeyManager.FunctionForHotkey(new HotkeyManager.Hotkey("deck-7", false, false)));
+            // Undo's keyboard binding beside the app button keeps its keys (Ctrl + Z), not the app's ID.
+            Assert.Contains("Undo", HotkeyManager.FunctionForHotkey(new HotkeyManager.Hotkey((int)KeyCode.Z, true, false, false, false, false)));
         }
 
         [Fact] // launcher-35: a touch client's announcement lists it in the touch panel with the widget's notice; the Toolkit announces itself
