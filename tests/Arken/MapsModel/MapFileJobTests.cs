@@ -52,6 +52,26 @@ namespace Tests.Arken.MapsModel
             OpenInMapBrowser(name);
         }
 
+        /// <summary>maps-model-6: a map written by an older build with three start points, the one at the origin last, and a bookmark after them opens from the map browser with one start point and the bookmark kept.</summary>
+        [Fact]
+        public void OldMapsExtraStartPointsGoAndItsBookmarkStays()
+        {
+            string path = Path.ChangeExtension(SavedMap("Crypt"), ".rwmap");
+            Unload(save: false);
+            var old = (ArkenMapUpgrade)FilesManager.LoadFile(path);
+            old.RemoveBookmark(old.StartPointBookmark);
+            old.AddBookmark(new MapBookmark("S.P", "StartPoint", new Vector2(5f, 5f), 0));
+            old.AddBookmark(new MapBookmark("Start", "StartPoint", new Vector2(3f, 3f), 0));
+            old.AddBookmark(new MapBookmark("S.P", "StartPoint", Vector2.zero, 0));
+            old.AddBookmark(new MapBookmark("G", "Gate", new Vector2(8f, 1f), 0));
+            Assert.True(FilesManager.SaveFile(old, path));
+
+            OpenInMapBrowser("Crypt");
+            Assert.Equal("Crypt", MapManagerUpgrade.CurrentMap.Name);
+            Assert.Single(MapManagerUpgrade.CurrentMap.Bookmarks, b => b.Description == "StartPoint");
+            Assert.Single(MapManagerUpgrade.CurrentMap.Bookmarks, b => b.Description == "Gate");
+        }
+
         /// <summary>maps-model-26: a map whose object's pack is not installed opens with the Missing Assets tab listing it; its "clear all", confirmed, removes it from the map.</summary>
         [Fact]
         public void MissingContentIsListedAndClearedFromTheMap()
