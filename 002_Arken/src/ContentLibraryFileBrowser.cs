@@ -669,12 +669,12 @@ public class ContentLibraryFileBrowser : MonoBehaviour, IPointerClickHandler, IO
 
     public void CopySelectedFiles()
     {
-        CopyPasteManager.CopyFiles();
+        RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("copyfiles"));
     }
 
     public void CutSelectedFiles()
     {
-        CopyPasteManager.CutFiles();
+        RightClickButton2.TriggerButtonClickedExternal(new RightClickProperty("cutfiles"));
     }
 
     public void PasteSelectedFiles()
