@@ -906,7 +906,7 @@ public class ExportUI : MonoBehaviour
             // (300, 0).
             pointLocation = new Vector2(pointLocation.x* imageSize.x, pointLocation.y * imageSize.y);
             pointLocation -= imageSize / 2;
-            points += string.Format("{0},{1},", pointLocation.x.ToString("F1"), pointLocation.y.ToString("F1"));
+            points += string.Format("{0},{1},", pointLocation.x.ToString("F1", CultureInfo.InvariantCulture), pointLocation.y.ToString("F1", CultureInfo.InvariantCulture));
         }
         // The trailing comma is cut off. This needs at least one point, which the polygon writer
         // checks and the line writer does not.
@@ -974,7 +974,7 @@ public class ExportUI : MonoBehaviour
             pointLocation = cam.WorldToViewportPoint(pointLocation);
             pointLocation = new Vector2(pointLocation.x * imageSize.x, pointLocation.y* imageSize.y);
             pointLocation -= imageSize / 2;
-            points += string.Format("{0},{1},", pointLocation.x.ToString("F1"), pointLocation.y.ToString("F1"));
+            points += string.Format("{0},{1},", pointLocation.x.ToString("F1", CultureInfo.InvariantCulture), pointLocation.y.ToString("F1", CultureInfo.InvariantCulture));
         }
         points = points.Substring(0, points.Length - 1); //Remove last comma
         sw.Write(string.Format("<points>{0}</points>\n", points));
@@ -1009,10 +1009,10 @@ public class ExportUI : MonoBehaviour
         pointLocation = cam.WorldToViewportPoint(pointLocation);
         pointLocation = new Vector2(pointLocation.x * imageSize.x, pointLocation.y* imageSize.y);
         pointLocation -= imageSize / 2;
-        sw.Write(string.Format("<position>{0},{1}</position>\n", pointLocation.x.ToString("F1"), pointLocation.y.ToString("F1")));
+        sw.Write(string.Format("<position>{0},{1}</position>\n", pointLocation.x.ToString("F1", CultureInfo.InvariantCulture), pointLocation.y.ToString("F1", CultureInfo.InvariantCulture)));
         // The first range value is half of the full light radius in squares. Example: a radius of
         // 6 gives 3.0 and 6.0.
-        sw.Write(string.Format("<range>{0},0.75,{1},0.5</range>", (preset.LightRadiusSquares / 2).ToString("F1"), preset.LightRadiusSquares.ToString("F1")));
+        sw.Write(string.Format("<range>{0},0.75,{1},0.5</range>", (preset.LightRadiusSquares / 2).ToString("F1", CultureInfo.InvariantCulture), preset.LightRadiusSquares.ToString("F1", CultureInfo.InvariantCulture)));
         Color lightColor = preset.LightColor;
         //Not sure what fantasy grounds does if you give it very dark colors with some alpha to it, so lighten up very dark colors ourselves
         Vector3 hsl = MathUtilities.RgbToHls((int)(lightColor.r * 255), (int)(lightColor.g * 255), (int)(lightColor.b * 255));
@@ -1641,7 +1641,7 @@ public class ExportUI : MonoBehaviour
         sw.Write("\"shiftX\":0,");
         sw.Write("\"shiftY\":0,");
         sw.Write("\"gridColor\":\"#" + ColorUtility.ToHtmlStringRGB(MapOptions.gridColour) + "\",");
-        sw.Write("\"gridAlpha\":" + MapOptions.gridTransparency.ToString() + ",");
+        sw.Write("\"gridAlpha\":" + MapOptions.gridTransparency.ToString(CultureInfo.InvariantCulture) + ",");
         sw.Write("\"gridDistance\":5,");
         sw.Write("\"gridUnits\":\"ft\",");
     }
@@ -1689,9 +1689,9 @@ public class ExportUI : MonoBehaviour
         sw.Write("\"angle\":0,");
         // Bright is half of dim. Both use 5 ft per square. Example: 6 squares gives bright 15 and
         // dim 30.
-        sw.Write("\"bright\":" + (tile.TileInfo.LightRadiusSquares*5/2).ToString() + ",");
+        sw.Write("\"bright\":" + (tile.TileInfo.LightRadiusSquares*5/2).ToString(CultureInfo.InvariantCulture) + ",");
         sw.Write("\"coloration\":0,");
-        sw.Write("\"dim\":" + (tile.TileInfo.LightRadiusSquares * 5).ToString() + ",");
+        sw.Write("\"dim\":" + (tile.TileInfo.LightRadiusSquares * 5).ToString(CultureInfo.InvariantCulture) + ",");
         sw.Write("\"gradual\":true,");
         sw.Write("\"luminosity\":0.5,");
         sw.Write("\"saturation\":0,");
@@ -2059,7 +2059,7 @@ public class ExportUI : MonoBehaviour
         retval += "\"shiftX\":0,";
         retval += "\"shiftY\":0,";
         retval += "\"gridColor\":\"#" + ColorUtility.ToHtmlStringRGB(MapOptions.gridColour) + "\",";
-        retval += "\"gridAlpha\":" + MapOptions.gridTransparency.ToString() + ",";
+        retval += "\"gridAlpha\":" + MapOptions.gridTransparency.ToString(CultureInfo.InvariantCulture) + ",";
         retval += "\"gridDistance\":5,";
         retval += "\"gridUnits\":\"ft\",";
         return retval;
@@ -2104,9 +2104,9 @@ public class ExportUI : MonoBehaviour
         jsonString += "\"config\":{";
         jsonString += "\"alpha\":0.15,";
         jsonString += "\"angle\":0,";
-        jsonString += "\"bright\":" + (tile.TileInfo.LightRadiusSquares * 5 / 2).ToString() + ",";
+        jsonString += "\"bright\":" + (tile.TileInfo.LightRadiusSquares * 5 / 2).ToString(CultureInfo.InvariantCulture) + ",";
         jsonString += "\"coloration\":0,";
-        jsonString += "\"dim\":" + (tile.TileInfo.LightRadiusSquares * 5).ToString() + ",";
+        jsonString += "\"dim\":" + (tile.TileInfo.LightRadiusSquares * 5).ToString(CultureInfo.InvariantCulture) + ",";
         jsonString += "\"gradual\":true,";
         jsonString += "\"luminosity\":0.5,";
         jsonString += "\"saturation\":0,";
