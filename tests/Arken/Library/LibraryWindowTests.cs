@@ -203,6 +203,28 @@ namespace Tests.Arken.Library
             Assert.False(File.Exists(notes + "Goblin.rwnote"));
         }
 
+        // library-18: a copy made after a cut pastes a copy; the copied file stays where it was
+        [Fact]
+        public void FilesCopiedAfterACutArePastedAsCopiesAndKeepTheirOriginals()
+        {
+            string notes = FilePathLocation.ReturnNotesPath("", "");
+            UserNote("Goblin");
+            UserNote("Orc", "Beasts/");
+            Directory.CreateDirectory(notes + "Monsters");
+
+            SelectFirstItemIn("Encyclopedia/Notes");
+            Click(browser.cutBtn.gameObject);
+            SelectFirstItemIn("Encyclopedia/Notes/Beasts");
+            Click(browser.copyBtn.gameObject);
+            Open("Encyclopedia/Notes/Monsters");
+            Click(browser.pasteBtn.gameObject);
+
+            Assert.True(File.Exists(notes + "Monsters/Orc.rwmeta"));
+            Assert.True(File.Exists(notes + "Beasts/Orc.rwmeta"));
+            Assert.True(File.Exists(notes + "Beasts/Orc.rwnote"));
+            Assert.True(File.Exists(notes + "Goblin.rwmeta"));
+        }
+
         // library-8
         [Fact]
         public void TagsAddedInTheTagPanelAreSavedInTheMetaAndIndexed()
