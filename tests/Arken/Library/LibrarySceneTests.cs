@@ -152,6 +152,50 @@ namespace Tests.Arken.Library
             Assert.NotEmpty((string)json["image"]);
         }
 
+        // library-21: on a system whose locale writes decimal commas, with a wall on the map
+        [Fact]
+        public void AUVTTExportInACommaDecimalLocaleIsValidJSON()
+        {
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Tests.Arken.MapsModel.MapsModelScene.AfterStart();
+                Tests.Arken.MapsModel.MapsModelScene.ClickIn(Tests.Arken.MapsModel.MapsModelScene.Menu.t2MapBuildingBarrier, "Wall");
+                Tests.Arken.MapsModel.MapsModelScene.ClickMapAt(850f, 450f);
+                Tests.Arken.MapsModel.MapsModelScene.ClickMapAt(1003f, 517f);
+                Tests.Arken.MapsModel.MapsModelScene.PressKey(KeyCode.Escape);
+                Category("UVTT");
+                DragArea(new Vector2(800, 400), new Vector2(1100, 600));
+                string uvtt = Path.Combine(folder, "Map.uvtt");
+
+                FileBrowser.QueueResult(uvtt);
+                Click(export.exportButton.gameObject);
+                RunUntil(() => File.Exists(uvtt) && File.ReadAllText(uvtt).TrimEnd().EndsWith("}"));
+
+                var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(uvtt));
+                Assert.Equal(float.Parse(export.selectedSquaresWidth.Text), (float)json["resolution"]["map_size"]["x"]);
+                Assert.NotEmpty(json["line_of_sight"]);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        // library-21: the scene record of a Foundry v10 module is one JSON object
+        [Fact]
+        public void AFoundryV10ScenesDBHoldsValidJSON()
+        {
+            string module = ExportFoundryModule("PNG", "v10");
+            RunUntil(() => File.Exists(module + "packs/scenes.db"));
+            EngineHost.RunFrames(10);
+
+            var scene = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(module + "packs/scenes.db"));
+            Assert.Equal("Cave-Level", (string)scene["name"]);
+            Assert.Equal("modules/Cave-Level/maps/Cave-Level.png", (string)scene["img"]);
+        }
+
         // library-21
         [Fact]
         public void AFantasyGroundsExportPutsTheGridXMLNextToTheImage()
