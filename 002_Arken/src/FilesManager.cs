@@ -747,7 +747,7 @@ public class FilesManager : MonoBehaviour
         Debug.Log($"Attempting to move file: {filePath} to {newDirectory} --- {callFilesChanged}");
         
         string newFilePath = (newDirectory + Path.GetFileName(filePath)).Replace('\\', '/');
-        newFilePath = newFilePath.Replace("//", "/");
+        newFilePath = (newFilePath.StartsWith("//") ? "/" : "") + newFilePath.Replace("//", "/");
         if(filePath == newFilePath)
         {
             //Don't attempt to move a file without changing the path - this just massively complicates everything
