@@ -259,6 +259,29 @@ namespace Tests.Arken.Library
             Assert.False(DraggedContent.dragging);
         }
 
+        // library-7: a folder dragged onto another folder of the library moves into it with its files
+        [Fact]
+        public void AFolderDraggedOntoAnotherFolderOfTheLibraryMovesIntoIt()
+        {
+            string notes = FilePathLocation.ReturnNotesPath("", "");
+            FilesManager.SaveFile(new ArkenNoteUpgradeMeta("Wolf"), notes + "Monsters/Wolf.rwmeta");
+            File.WriteAllText(notes + "Monsters/Wolf.rwnote", "note");
+            Directory.CreateDirectory(notes + "Places");
+            ContentLinkManager.ProcessLink("FOLDER|Encyclopedia/Notes||");
+            ContentLibraryFileBrowser browser = WindowManager.WindowObjectForName("Content Library", "content library").GetComponent<ContentLibraryFileBrowser>();
+            ArkenFolderIconButton Folder(string name) => browser.contentHolder.GetComponentsInChildren<ArkenFolderIconButton>().FirstOrDefault(f => f.GetComponent<DrasavoTextImageButton>().Text == name);
+            RunUntil(() => Folder("Monsters") != null && Folder("Places") != null);
+            // Laid apart from each other on the main screen (the stand-in lays nothing out).
+            Folder("Monsters").transform.position = new Vector3(200, 300, 0);
+            Folder("Places").transform.position = new Vector3(700, 300, 0);
+
+            LibraryWindowTests.Drag(Folder("Monsters").gameObject, Folder("Places").gameObject);
+
+            Assert.Equal("note", File.ReadAllText(notes + "Places/Monsters/Wolf.rwnote"));
+            Assert.True(File.Exists(notes + "Places/Monsters/Wolf.rwmeta"));
+            Assert.False(Directory.Exists(notes + "Monsters"));
+        }
+
         // library-27
         [Fact]
         public void AnImageShownToPlayersOpensOnThePlayerScreenAndClosesFromTheList()
