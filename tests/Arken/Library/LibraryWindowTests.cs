@@ -526,6 +526,25 @@ namespace Tests.Arken.Library
             Assert.Equal("Old.Keep", ((ArkenMapUpgrade)FilesManager.LoadFile(maps + "Old.Keep.rwmap")).Name);
         }
 
+        // library-14: a map file that does not load is passed over, and the file picked after it is still imported
+        [Fact]
+        public void AMapFileThatDoesNotLoadLeavesTheFilesAfterItToBeImported()
+        {
+            string input = Path.Combine(root, "in");
+            Directory.CreateDirectory(input);
+            File.WriteAllText(Path.Combine(input, "Old.rwmap"), "map");
+            File.WriteAllBytes(Path.Combine(input, "Cave.png"), new Texture2D(4, 2).EncodeToPNG());
+            Open("Maps");
+            Crosstales.FB.FileBrowser.QueueResult(Path.Combine(input, "Old.rwmap"), Path.Combine(input, "Cave.png"));
+            Click(browser.transform.Find("Import").GetComponent<TextButton>());
+            string maps = FilePathLocation.ReturnMapBasePath("", "");
+            Until(() => File.Exists(maps + "Cave.rwmeta"));
+
+            Assert.True(File.Exists(maps + "Cave.rwmap"));
+            Assert.Equal("Cave", ((ArkenMapUpgrade)FilesManager.LoadFile(maps + "Cave.rwmap")).Name);
+            Assert.False(File.Exists(maps + "Old.rwmap"));
+        }
+
         // library-28: the list in the maps menu
         [Fact]
         public void TheAutosaveListOfTheMapsMenuShowsTheAutosavedMaps()
