@@ -41,6 +41,26 @@ namespace Tests.Arken.Library
             Assert.Equal(new[] { "Ann/Forest" }, System.Linq.Enumerable.Select(DrasavoLibraryUpgrade.AllPacks(), p => p.Creator + "/" + p.Name));
         }
 
+        // library-1: a pack's rename list that ends in a newline, as text files do
+        [Fact]
+        public void APackWhoseRenameListEndsInANewlineIsLoaded()
+        {
+            bool loaded = false;
+            DrasavoLibraryUpgrade.OnAllPacksLoaded += () => loaded = true;
+
+            Start(data =>
+            {
+                Directory.CreateDirectory(data + "Packs/AnnForest");
+                using (FileStream f = File.Create(data + "Packs/AnnForest/Forest.rwmeta"))
+                    new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(f, new ArkenPackMeta("Forest", "Ann"));
+                File.WriteAllText(data + "Packs/AnnForest/renameMedia.txt", "Old Oak\tOak\n");
+            });
+
+            Assert.True(loaded);
+            Assert.Equal("MainMenu2", SceneManager.GetActiveScene().name);
+            Assert.Equal(new[] { "Ann/Forest" }, System.Linq.Enumerable.Select(DrasavoLibraryUpgrade.AllPacks(), p => p.Creator + "/" + p.Name));
+        }
+
         // library-2: the upgrade prompt of the main scene, answered yes
         [Fact]
         public void TheLegacyMapsFolderMovesIntoMyAssetsAndFinishedStepsAreSkipped()
