@@ -176,6 +176,27 @@ namespace Tests.Arken.MapsTools
             Assert.False(preset.LightProperties._flicker);
         }
 
+        /// <summary>maps-tools-26: a rotation removed again from the effects panel leaves the object where it was placed.</summary>
+        [Fact]
+        public void ARemovedRotationLeavesTheObjectWhereItWasPlaced()
+        {
+            MapObjectUpgrade light = PlaceLight(out Vector2 clicked);
+            DrasavoTilePresetBase preset = light.MyTile.TileInfo;
+            PlaceMapTile.instance.HardCancel();
+            TileManager.SelectTile(light);
+            EffectsPanel panel = Scene.Open<EffectsPanel>("Menu - Customize - Effects");
+            Scene.Click(panel, "AddEffect");
+            Scene.Click(Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().First(b => b.GetComponent<TextButton>().Text == "Rotate - Regular"));
+            Assert.IsType<ObjectEffectRotate>(preset.AllEffectsNew.Last());
+            EngineHost.RunFrames(3);
+
+            Scene.Click(panel.GetComponentInChildren<RotateEffectUI>(), "Remove");
+            Scene.Answer(true);
+
+            Assert.DoesNotContain(preset.AllEffectsNew, e => e is ObjectEffectRotate);
+            Assert.Equal(clicked, preset.Position.ToVector2());
+        }
+
         /// <summary>maps-tools-24: the bulk lock hotkeys lock the map's objects (no longer clickable), leave other kinds alone, and unlock everything.</summary>
         [Fact]
         public void BulkLockHotkeysLockAndUnlockContent()
