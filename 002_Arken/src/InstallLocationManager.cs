@@ -199,9 +199,9 @@ public class InstallLocationManager : MonoBehaviour
             {
 				_quavobexDataPath = Directory.GetParent(LauncherPath.TrimEnd('/').TrimEnd('\\')).FullName + "/QuavobexData/";
 				// Backslashes become forward slashes, then doubled slashes collapse, e.g.
-				// "C:\Games\\QuavobexData/" becomes "C:/Games/QuavobexData/".
+				// "C:\Games\\QuavobexData/" becomes "C:/Games/QuavobexData/"; a network share's leading "//" stays.
 				_quavobexDataPath = _quavobexDataPath.Replace('\\', '/');
-				_quavobexDataPath = _quavobexDataPath.Replace("//", "/");
+				_quavobexDataPath = (_quavobexDataPath.StartsWith("//") ? "/" : "") + _quavobexDataPath.Replace("//", "/");
 				PlayerPrefs.SetString("QuavobexDataPath", _quavobexDataPath);
 			}
 			return _quavobexDataPath;
@@ -213,7 +213,7 @@ public class InstallLocationManager : MonoBehaviour
 			if (v[v.Length - 1] != '/' && v[v.Length - 1] != '\\')
 				v = v + "/";
 			_quavobexDataPath = v.Replace('\\', '/');
-			_quavobexDataPath = _quavobexDataPath.Replace("//", "/");
+			_quavobexDataPath = (_quavobexDataPath.StartsWith("//") ? "/" : "") + _quavobexDataPath.Replace("//", "/");
 			
 			PlayerPrefs.SetString("QuavobexDataPath", _quavobexDataPath);
 			
