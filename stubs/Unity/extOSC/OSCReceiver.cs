@@ -15,7 +15,6 @@ namespace extOSC.Core
     /// </summary>
     public interface IOSCBind
     {
-        string Address { get; }
     }
 }
 
@@ -105,7 +104,7 @@ namespace extOSC
 
         class Binding : IOSCBind
         {
-            public string Address { get; set; }
+            public string Address;
             public Action<OSCMessage> Callback;
         }
 
