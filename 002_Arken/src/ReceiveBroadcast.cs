@@ -25,6 +25,15 @@ public class ReceiveBroadcast : MonoBehaviour
         StartCoroutine(ReceiveBroadcastMsg());
     }
 
+    void OnDestroy()
+    {
+        if (_udpClient != null)
+        {
+            _udpClient.Close();
+            _udpClient = null;
+        }
+    }
+
     void JoinMulticast()
     {
         NetworkInterface[] networkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
