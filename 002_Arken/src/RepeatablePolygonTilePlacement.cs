@@ -133,9 +133,8 @@ public class RepeatablePolygonTilePlacement : IPlacementTool
 
 
         // Identical consecutive points are skipped, so a repeated click at the same snapped spot
-        // adds no zero-length segment. lastPos is not reset between walls, so a first click
-        // exactly on the last wall's final point is skipped too.
-        if (lastPos != mousePos)
+        // adds no zero-length segment. The first point of a new wall is always added.
+        if (positions.Count == 0 || lastPos != mousePos)
         {
             positions.Add(mousePos);
             lastPos = mousePos;
