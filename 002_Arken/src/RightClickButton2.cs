@@ -88,9 +88,9 @@ public class RightClickButton2 : MonoBehaviour, IPointerEnterHandler, IPointerEx
 
     public void OnPointerEnter(PointerEventData eventData)
     {
-        // mySubOptions is only filled at end of frame, so hovering before then would hit a null
-        // reference.
-        if (mySubOptions.Count == 0)
+        // mySubOptions is only filled at end of frame, so hovering before then finds it null and
+        // opens nothing.
+        if (mySubOptions == null || mySubOptions.Count == 0)
         {
             return;
         }
