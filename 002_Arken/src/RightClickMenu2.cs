@@ -69,6 +69,11 @@ public class RightClickMenu2 : MonoBehaviour, IPointerEnterHandler, IPointerExit
     {
         // Subscribing a frame late means the click that opened the menu does not also close it.
         yield return null;
+        InputManager.OnLeftClickDown -= TestMouseClick;
+        InputManager.OnRightClickDown -= TestMouseClick;
+        InputManager.OnCancel -= CloseMenu;
+        OnCloseMenu -= CloseMenu;
+        OnOpenMenu -= TestNewMenuOpen;
         InputManager.OnLeftClickDown += TestMouseClick;
         InputManager.OnRightClickDown += TestMouseClick;
         InputManager.OnCancel += CloseMenu;
