@@ -34,6 +34,7 @@ public class SFXPaletteMenu : FolderBasePanel
 
     private string proposedPath;
     private SFXPalette proposedPalette;
+    private bool filesLoading;
 
     private void Awake()
     {
@@ -52,9 +53,9 @@ public class SFXPaletteMenu : FolderBasePanel
         RightClickButton2.OnButtonPressed += RightClickMenuPressed;
         FilesManager.OnFileRenamed += FileRenamed;
         selectedFolder = FilePathLocation.ReturnSFXPaletteBasePath();
-        // Content is built only on the first enable; later enables reuse the existing buttons
-        // until a rename or an explicit reload.
-        if (folderArea.childCount == 0)
+        // Content is built on the first enable or when a file load was interrupted; later enables
+        // reuse the existing buttons until a rename or an explicit reload.
+        if (folderArea.childCount == 0 || filesLoading)
         {
             LoadContent();
         }
@@ -129,6 +130,7 @@ public class SFXPaletteMenu : FolderBasePanel
         }
 
         string loadPath = FilesManager.GetBasePathForType("", "", typeof(DrasavoSFXPaletteMeta));
+        filesLoading = true;
         StartCoroutine(LoadAllFiles(loadPath, new List<string>() { ".rwmeta" }, new List<System.Type>() { typeof(DrasavoSFXPaletteMeta) }));
     }
 
@@ -385,6 +387,7 @@ public class SFXPaletteMenu : FolderBasePanel
                 yield return null;
             }            
         }
+        filesLoading = false;
     }
 
     /// <summary>
