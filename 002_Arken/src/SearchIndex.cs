@@ -98,7 +98,7 @@ public class SearchIndex
             //User
             if ("user".StartsWith(term))
             {
-                SearchIndex.FilterPair f = new SearchIndex.FilterPair("pack", "");
+                SearchIndex.FilterPair f = new SearchIndex.FilterPair("pack", "user");
                 if (output.Contains(f) == false && existingFilters.Contains(f) == false)
                 {
                     output.Add(f);
@@ -186,7 +186,7 @@ public class SearchIndex
 
         if ("user".StartsWith(searchText))
         {
-            SearchIndex.FilterPair f = new SearchIndex.FilterPair("pack", "");
+            SearchIndex.FilterPair f = new SearchIndex.FilterPair("pack", "user");
             if (output.Contains(f) == false && existingFilters.Contains(f) == false)
             {
                 output.Add(f);
