@@ -15,6 +15,8 @@ public class SelectedContentImage : MonoBehaviour
     public GameObject nextContentButton;
     public GameObject previousContentButton;
 
+    private Color defaultImageColor;
+
     /// <summary>
     /// Gives this panel its own copy of the material, so the hue and tint set below change only
     /// this image and not every user of the shared material.
@@ -22,6 +24,7 @@ public class SelectedContentImage : MonoBehaviour
     void Awake()
     {
         selectedContentImage.material = Instantiate(selectedContentImage.material);
+        defaultImageColor = selectedContentImage.color;
     }
 
     /// <summary>
@@ -91,6 +94,7 @@ public class SelectedContentImage : MonoBehaviour
             else
             {
                 selectedContentImage.texture = UIUtilities.GetThumbnailFromPreset(SelectedContentManager.CurrentlySelectedPreset);
+                selectedContentImage.color = defaultImageColor;
             }
            
             // apply hue
