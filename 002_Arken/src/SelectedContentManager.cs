@@ -93,7 +93,7 @@ public class SelectedContentManager
         foreach (var preset in presets)
         {
             // A preset already picked is not added a second time.
-            if (selectedPresets.Contains(preset)) return;
+            if (selectedPresets.Contains(preset)) continue;
 
             selectedPresets.Add(preset);
 
@@ -176,12 +176,12 @@ public class SelectedContentManager
                 OnSelectedItemRemoved(preset);
         }
 
-        selectedPresets = new List<DrasavoTilePresetBase>();
-        previousSelectedPreset = null;
-
         // Line handles are removed while LineSelected can still see the old picks, before the list
         // is emptied.
         if (LineSelected) ContentMoveHandle.RemoveCurrentHandles();
+
+        selectedPresets = new List<DrasavoTilePresetBase>();
+        previousSelectedPreset = null;
 
         SetContentSelected(null);
         ContentUpdated();
@@ -630,7 +630,7 @@ public class SelectedContentManager
         }
         else if (PlaceMapTile.instance.IsStandaloneLightPlacement())
         {
-            if (CartographerTierMenuActivation.instance.t2MapBuildingEyedropper.MyTabActive)
+            if (!CartographerTierMenuActivation.instance.t2MapBuildingLight.MyTabActive)
                 CartographerTierMenuActivation.instance.OpenMenu(CartographerTierMenuActivation.T2Menus.MapBuildingLight);
         }
         else if (PlaceMapTile.instance.IsTextPlacement())
