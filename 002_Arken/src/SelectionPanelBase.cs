@@ -40,11 +40,11 @@ public class SelectionPanelBase : MonoBehaviour
 		if (InputManager.ShiftHeld)
 		{
 			int minValue = Mathf.Min(lastSelectedItem, content.Transform().GetSiblingIndex());
-			int maxValue = Mathf.Max(lastSelectedItem, content.Transform().GetSiblingIndex());
+			int maxValue = Mathf.Max(Mathf.Min(lastSelectedItem, holder.childCount - 1), content.Transform().GetSiblingIndex());
 
 			for (int y = minValue; y <= maxValue; y++)
 			{
-				if (!selectedContent.Contains(holder.GetChild(y).GetComponent<SelectionContentBase>()))
+				if (holder.GetChild(y).GetComponent<SelectionContentBase>() != null && !selectedContent.Contains(holder.GetChild(y).GetComponent<SelectionContentBase>()))
 				{
 					selectedContent.Add(holder.GetChild(y).GetComponent<SelectionContentBase>());
 					holder.GetChild(y).GetComponent<SelectionContentBase>().SelectFromMultiSelect();
@@ -71,12 +71,13 @@ public class SelectionPanelBase : MonoBehaviour
 		if (InputManager.ShiftHeld)
 		{
 			int minValue = Mathf.Min(lastSelectedItem, content.Transform().GetSiblingIndex());
-			int maxValue = Mathf.Max(lastSelectedItem, content.Transform().GetSiblingIndex());
+			int maxValue = Mathf.Max(Mathf.Min(lastSelectedItem, holder.childCount - 1), content.Transform().GetSiblingIndex());
 
 			for (int y = minValue; y <= maxValue; y++)
 			{
 				selectedContent.Remove(holder.GetChild(y).GetComponent<SelectionContentBase>());
-				holder.GetChild(y).GetComponent<SelectionContentBase>().SelectFromMultiSelect();
+				if (holder.GetChild(y).GetComponent<SelectionContentBase>() != null)
+					holder.GetChild(y).GetComponent<SelectionContentBase>().SelectFromMultiSelect();
 			}
 		}
 		lastSelectedItem = content.Transform().GetSiblingIndex();
