@@ -83,6 +83,16 @@ public class SetExportProperties : MonoBehaviour
         }
 
         // The texture has a 24-bit depth buffer and uses the inspector-set format.
+        if (tex != null)
+        {
+            if (exportCamera.targetTexture == tex)
+            {
+                exportCamera.targetTexture = null;
+            }
+            tex.Release();
+            Destroy(tex);
+        }
+
         RenderTexture r = new RenderTexture(width, height, 24, format);
         r.Create();
         tex = r;
@@ -438,7 +448,10 @@ public class SetExportProperties : MonoBehaviour
 
             validExport = true;
 
-            SetExportArea(images[i]);
+            if (!SetExportArea(images[i]))
+            {
+                return null;
+            }
 
             byte[] jpg = CreateJPG();
             // tex dimensions are read here, before the texture is destroyed below.
