@@ -8,8 +8,13 @@ public class SetUIVolume : MonoBehaviour, IPointerClickHandler
 	void Start()
 	{
 		// Every instance re-reads the stored volume when TriggerVolumeUpdate runs, even while
-		// disabled. Handlers are never removed.
+		// disabled. Handlers are removed when the instance is destroyed.
 		VolumeUpdated += OnEnable;
+	}
+
+	private void OnDestroy()
+	{
+		VolumeUpdated -= OnEnable;
 	}
 
 	public static void TriggerVolumeUpdate()
