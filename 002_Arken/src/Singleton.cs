@@ -22,7 +22,7 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
     {
         get
         {
-            // Once any T instance runs OnDestroy, Instance returns null for that T from then on.
+            // Once the application starts quitting, Instance returns null for that T from then on.
             if (applicationIsQuitting)
             {
                 return null;
@@ -62,8 +62,12 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 
     private static bool applicationIsQuitting = false;
 
-    public void OnDestroy()
+    private void OnApplicationQuit()
     {
         applicationIsQuitting = true;
+    }
+
+    public void OnDestroy()
+    {
     }
 }
