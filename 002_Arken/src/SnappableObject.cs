@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Adds itself to the shared list on Start and never removes itself, so destroyed objects stay in
-/// SnappableUI.allSnappables.
+/// Adds itself to the shared list on Start and never removes itself; a SnappableUI drag drops
+/// destroyed objects from SnappableUI.allSnappables.
 /// </summary>
 public class SnappableObject : MonoBehaviour, ISnappable
 {

@@ -9,8 +9,8 @@ using UnityEngine;
 public class SnappableUI : PersistentMovableUI, ISnappable
 {
     /// <summary>
-    /// Shared by every instance and created lazily by the first Start; entries are never removed
-    /// here.
+    /// Shared by every instance and created lazily by the first Start; destroyed entries are
+    /// removed when a drag runs.
     /// </summary>
     public static List<ISnappable> allSnappables;
 
@@ -62,6 +62,7 @@ public class SnappableUI : PersistentMovableUI, ISnappable
         // neighbours.
         sr.min -= new Vector2(25f, 25f);
         sr.max += new Vector2(25f, 25f);
+        allSnappables.RemoveAll(s => s is Object && (Object)s == null);
         foreach (ISnappable item in allSnappables)
         {
             if (item != this && item.IsActive()) {
