@@ -161,7 +161,7 @@ public class StandaloneNoteWindow : UIBehaviour, IPointerDownHandler
                 return false;
             }
         }
-        else //Remove the field from any category it's in so we can add it to the new category (no duplicate frames)
+        //Remove the field from any category it's in so we can add it to the new category (no duplicate frames)
         {
             // A field moved down its own category leaves its place above the drop point, and the
             // removal moves the orders after it up by one.
@@ -1061,12 +1061,13 @@ public class StandaloneNoteWindow : UIBehaviour, IPointerDownHandler
     {
         //Clear all occluding categories/note fields
         List<DrasavoNoteFieldCategory> path = selectedNote.As<DrasavoNoteUpgrade>().AllCategoriesInNotePath(f);
-        // Toggle every category on the path to the field so the field gets laid out. A category
-        // that is already open would be closed by this.
+        // Open every category on the path to the field so the field gets laid out. A category
+        // that is already open stays open.
         foreach (var cat in path)
         {
-            cat.GameObject.GetComponent<DrasavoNoteFieldUICategory>().ToggleCategory();
+            cat.SetOpen(true);
         }
+        RefreshWindow();
 
         // Yield once so the category toggles can rebuild the UI before the field's GameObject is
         // looked up.
@@ -1252,6 +1253,7 @@ public class StandaloneNoteWindow : UIBehaviour, IPointerDownHandler
     {
         if (!NullNoteCheck())
             return;
+        if (name == null) return;
         TriggerUndoPoint();
         selectedNote.As<DrasavoNoteUpgrade>().FieldAdded(catToAddTo.AddRollableTableField(name, orderToAdd));
         FilesManager.SaveFile(selectedNote);
@@ -1262,6 +1264,7 @@ public class StandaloneNoteWindow : UIBehaviour, IPointerDownHandler
     {
         if (!NullNoteCheck())
             return;
+        if (name == null) return;
         TriggerUndoPoint();
         selectedNote.As<DrasavoNoteUpgrade>().FieldAdded(catToAddTo.AddStatBlockField(name, orderToAdd));
         FilesManager.SaveFile(selectedNote);
