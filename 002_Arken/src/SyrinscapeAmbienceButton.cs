@@ -52,6 +52,6 @@ public class SyrinscapeAmbienceButton : SyrinscapeElementButton
 
 	void OnDestroy()
 	{
-		myElement.OnIconSet -= SetTexture;
+		myElement.OnIconSet -= base.SetTexture;
 	}
 }
