@@ -11,12 +11,13 @@ public class SyrinscapeElement : SyrinscapeObject
 
 	/// <summary>
 	/// eType must match an ElementType name exactly or Enum.Parse throws; the volume argument is
-	/// not stored.
+	/// parsed and stored.
 	/// </summary>
 	public SyrinscapeElement(string name, string url, string imgPath, string eType, string pkValue, string volume) : base(name, url, pkValue)
 	{
 		_iconPath = imgPath;
 		_elementType = (ElementType)System.Enum.Parse(typeof(ElementType), eType);
+		float.TryParse(volume, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _volume);
 	}
 
 	#region Getters/setters
