@@ -119,8 +119,8 @@ public class SyrinscapeSender : MonoBehaviour
     {
         SyrinscapeSender.sendValue++;
         WWWForm form = new WWWForm();
-        // The volume is formatted with the current culture, so a comma decimal separator is sent
-        // on locales that use one.
+        // The volume is formatted with the current culture, which EverythingManager sets to en-US
+        // at start, so a dot decimal separator is sent.
         form.AddField("volume", value.ToString());
         using (UnityWebRequest request = UnityWebRequest.Post(string.Concat(new string[]
         {
@@ -243,7 +243,7 @@ public class SyrinscapeSender : MonoBehaviour
             yield return request.SendWebRequest();
             if (!string.IsNullOrEmpty(request.error))
             {
-                if (!this.errorHasOccured)
+                if (!this.errorHasOccured || request.error.Contains("401"))
                 {
                     // A 401 marks the token invalid without showing a prompt. Network and SSL
                     // failures show a connection prompt. Any other error is only logged.
