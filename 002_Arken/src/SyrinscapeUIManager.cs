@@ -20,6 +20,11 @@ public class SyrinscapeUIManager : MonoBehaviour
         SyrinscapeManager.OnSoundsetSelected += new SyrinscapeSoundsetEvent(this.SoundsetSelected);
     }
 
+    private void OnDestroy()
+    {
+        SyrinscapeManager.OnSoundsetSelected -= new SyrinscapeSoundsetEvent(this.SoundsetSelected);
+    }
+
     /// <summary>
     /// Destroy is deferred until the end of the frame, so the children keep their indices while i
     /// walks forward over the consecutive soundset and mood buttons.
