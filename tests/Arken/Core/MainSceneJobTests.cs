@@ -99,7 +99,7 @@ namespace Tests.Arken.Core
             Assert.True(label.fontSize < before);
         }
 
-        /// <summary>core-28: F12 writes the screen to Screenshot_&lt;date&gt;.png in the current folder.</summary>
+        /// <summary>core-28: F12 writes the screen to Screenshot_&lt;date_time&gt;.png in the current folder.</summary>
         [Fact]
         public void F12TakesAScreenshot()
         {
@@ -113,7 +113,7 @@ namespace Tests.Arken.Core
                 EngineHost.RunFrame();
             }
             finally { Directory.SetCurrentDirectory(before); }
-            Assert.True(File.Exists(Path.Combine(folder, "Screenshot_" + System.DateTime.Now.ToLongDateString() + ".png")));
+            Assert.Single(Directory.GetFiles(folder, "Screenshot_" + System.DateTime.Now.ToString("yyyy-MM-dd") + "_*.png"));
         }
     }
 }
