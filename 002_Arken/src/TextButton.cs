@@ -53,8 +53,8 @@ public class TextButton : DrasavoButton
         UISettings.OnUISizeChanged += SetTextSize;
         UISettings.OnRefreshUIColour += ColourChanged;
 
-        // Passing zero is only harmless while no font size override is set; with an override the
-        // size becomes newfontSize * 0.
+        // Passing zero applies the current UI percentage; with an override the size becomes
+        // newfontSize scaled by UISettings.UIPercentage.
         SetTextSize(0f);
     }
 
@@ -172,7 +172,7 @@ public class TextButton : DrasavoButton
         //(like change nad repeat directly beside the attempts field) might become too big
         if (overrideDefaultFontSize)
         {
-            ((TextMeshProUGUI)targetGraphic).fontSize = newfontSize * percentage;
+            ((TextMeshProUGUI)targetGraphic).fontSize = newfontSize * (percentage == 0f ? UISettings.UIPercentage : percentage);
         }
         else
         {
