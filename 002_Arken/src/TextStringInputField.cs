@@ -224,11 +224,12 @@ public class TextStringInputField : TMP_InputField, IPointerDownHandler
     /// <param name="t"></param>
     public void SetText(string t)
     {
+        myText.ClearAllText();
         // Each character is added through NewCharacterEntered as if pasted, so it takes the
         // current next-character style and never starts an '@' search.
         for(int i = 0; i < t.Length; i++)
         {
-            NewCharacterEntered(t[i], i, false);
+            NewCharacterEntered(t[i], i, true);
         }
         text = t;
         m_TextComponent.tString = myText;
@@ -267,7 +268,7 @@ public class TextStringInputField : TMP_InputField, IPointerDownHandler
             }
             searchPanel = Instantiate(GameObjectReference.instance.popupGlobalSearchPanel, CanvasManager.PopupCanvas);
             // The popup is placed under the character at the caret, offset 50 units down.
-            searchPanel.transform.position = transform.TransformPoint(m_TextComponent.textInfo.characterInfo[caretPosition].bottomRight) + new Vector3(transform.position.x, -50, 0);
+            searchPanel.transform.position = transform.TransformPoint(m_TextComponent.textInfo.characterInfo[caretPosition].bottomRight) + new Vector3(0, -50, 0);
 
             // Searches back from the caret for the '@' that started this search. The query is
             // everything after it up to and including the caret character. For "x @dra" with the
@@ -297,7 +298,7 @@ public class TextStringInputField : TMP_InputField, IPointerDownHandler
 
             searching = true;
             searchPanel = Instantiate(GameObjectReference.instance.popupGlobalSearchPanel, CanvasManager.PopupCanvas);
-            searchPanel.transform.position = transform.TransformPoint(m_TextComponent.textInfo.characterInfo[caretPosition].bottomRight) + new Vector3(transform.position.x, -50, 0);
+            searchPanel.transform.position = transform.TransformPoint(m_TextComponent.textInfo.characterInfo[caretPosition].bottomRight) + new Vector3(0, -50, 0);
         }
     }
     DrasavoTextCharacter nextCharacterProperties = null;
@@ -820,7 +821,7 @@ public class TextStringInputField : TMP_InputField, IPointerDownHandler
                 }
             }
         }
-        int after = HighlightEndPosition + 1;
+        int after = HighlightEndPosition;
         int endInt = after;
         if (after <= myText.CharacterCount - 1)
         {
@@ -983,6 +984,7 @@ public class TextStringInputField : TMP_InputField, IPointerDownHandler
         OnResizeRequired -= CallResize;
 
         UISettings.OnUISizeChanged -= UISizeChanged;
+        InputManager.OnHotkeyPressed -= ProcessHotkey;
 
         // Releases the formatting controls so they do not keep pointing at a destroyed field.
         NoteFormattingButton.SetInput(null);
