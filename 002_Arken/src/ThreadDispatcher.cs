@@ -9,30 +9,45 @@ using UnityEngine;
 public class ThreadDispatcher : MonoBehaviour
 {
     public static Queue<Action> _tasks;
+    private static readonly object _tasksLock = new object();
 
     void Awake()
     {
-        if (_tasks == null)
+        lock (_tasksLock)
         {
-            _tasks = new Queue<Action>();
-        }   
+            if (_tasks == null)
+            {
+                _tasks = new Queue<Action>();
+            }
+        }
     }
 
     public static void AddTask(Action a)
     {
-        if (_tasks == null)
+        lock (_tasksLock)
         {
-            _tasks = new Queue<Action>();
+            if (_tasks == null)
+            {
+                _tasks = new Queue<Action>();
+            }
+            _tasks.Enqueue(a);
         }
-        _tasks.Enqueue(a);
     }
 
     void Update()
     {
         // Tasks enqueued by a running task are also run in this same frame.
-        while (_tasks.Count > 0)
+        while (true)
         {
-            Action task = _tasks.Dequeue();
+            Action task;
+            lock (_tasksLock)
+            {
+                if (_tasks.Count == 0)
+                {
+                    break;
+                }
+                task = _tasks.Dequeue();
+            }
             if (task != null)
             {
                 task();
@@ -43,7 +58,10 @@ public class ThreadDispatcher : MonoBehaviour
     public static void ClearQueue()
     {
         // Pending actions are dropped, not run.
-        _tasks = new Queue<Action>();
+        lock (_tasksLock)
+        {
+            _tasks = new Queue<Action>();
+        }
         Debug.Log("Threads Cleared");
     }
 }
