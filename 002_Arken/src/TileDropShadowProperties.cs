@@ -230,7 +230,7 @@ public class TileDropShadowProperties
     public void RefreshDropShadowVector()
     {
         _dropShadowDirectionVector = MathUtilities.RotateVector(Vector2.up * ShadowDistance, -ShadowDirection);
-        if (_dropShadowsFollowSun || (_followsSunUsesMapDefault && MapManagerUpgrade.CurrentMap.DropShadowProperties.DropShadowFollowsSun))
+        if (FollowsSun)
             UpdateFollowSunVector();
     }
 
@@ -257,7 +257,7 @@ public class TileDropShadowProperties
     {
         get
         {
-            if (_dropShadowsFollowSun || (_followsSunUsesMapDefault && MapManagerUpgrade.CurrentMap.DropShadowProperties.DropShadowFollowsSun))
+            if (FollowsSun)
                 return _followSunVector;
 
             return _dropShadowDirectionVector;
