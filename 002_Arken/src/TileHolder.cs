@@ -121,7 +121,7 @@ public class TileHolder : MonoBehaviour
         {
             MapObjectUpgrade t = selectionBoxesToCreate.Dequeue();
             // A tile deselected while still queued gets no box.
-            if (t.MyTile.TileInfo.selected)
+            if (t.MyTile.TileInfo.selected && !selectedTilesUI.ContainsKey(t))
             {
                 CreateSelectionBox(t);
             }
