@@ -465,13 +465,12 @@ public class TileManager : MonoBehaviour
         if (tileHolder.HasObjects)
         {
             Camera mainCam = CameraManagement.MouseOnCamera;
-            // Without a camera under the mouse, the coroutine ends here, and contentSelecting
-            // stays true until the next stop or cancel resets it.
-            if (mainCam == null)
+            // Without a camera under the mouse, the transforms are not initialized, but the
+            // selection is still finished below.
+            if (mainCam != null)
             {
-                yield break;
+                MapObjectTransforms.instance.Initialize(tileHolder.transform, tileHolder, mainCam);
             }
-            MapObjectTransforms.instance.Initialize(tileHolder.transform, tileHolder, mainCam);
         }
 
         SelectedContentManager.UnsetBuildMode();
@@ -750,10 +749,10 @@ public class TileManager : MonoBehaviour
 
         foreach (DrasavoTilePresetBase preset in newGroup)
         {
-            if (preset.GroupID != -1)
+            if (preset.GroupID != -1 && groupedTiles.ContainsKey(preset.GroupID))
             {
-                // This throws if the old group ID is no longer a key, for example after
-                // DisbandGroup removed it.
+                // The old group ID may no longer be a key, for example after DisbandGroup
+                // removed it.
                 groupedTiles[preset.GroupID].Remove(preset);
             }
             preset.SetGroupID(newGroupNo);
