@@ -132,7 +132,7 @@ public class TileRendererBarrier : ITileRenderer
 	{
 		if (!((Object)myRenderer == (Object)null))
 		{
-			myRenderer.enabled = true;
+			myRenderer.enabled = update;
 		}
 	}
 
