@@ -215,13 +215,14 @@ public class TileRendererContentLink : ITileRenderer {
             if (forRelativeFilePath != (ContentItem)null) {
                 DrasavoNoteUpgradeMeta noteUpgradeMeta = forRelativeFilePath.As<DrasavoNoteUpgradeMeta>();
                 if (FilesManager.FileExists(FilePathLocation.dataPath + Utilities.ReplaceExtension(noteUpgradeMeta.NoteIcon.IconPath, ".rwfile"))) {
-                    object content = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(Utilities.ReplaceExtension(noteUpgradeMeta.NoteIcon.IconPath, "rwfile")).Content;
+                    ContentItem forRelativeFilePath1 = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(Utilities.ReplaceExtension(noteUpgradeMeta.NoteIcon.IconPath, "rwfile"));
+                    object content = forRelativeFilePath1 != (ContentItem)null ? forRelativeFilePath1.Content : null;
                     DrasavoTileUpgrade drasavoTileUpgrade;
                     if (content is DrasavoTile)
                         drasavoTileUpgrade = new DrasavoTileUpgrade(content as DrasavoTile);
                     else
                         drasavoTileUpgrade = content as DrasavoTileUpgrade;
-                    if (drasavoTileUpgrade.Content is DrasavoImage) {
+                    if (drasavoTileUpgrade != null && drasavoTileUpgrade.Content is DrasavoImage) {
                         needsPolygon = true;
                     }
                 }
