@@ -358,13 +358,13 @@ public class TileRendererContentLinkVideo : ITileRenderer
         }
             // Layer filters apply last and can override the visibility set above. A renderer that
             // is already enabled and not on the terrain layer hides under onlyShowTerrain. Every
-            // other case is decided by onlyShowObjectLayer, which can also re-enable a renderer
-            // disabled above.
+            // other enabled renderer is decided by onlyShowObjectLayer; a renderer disabled above
+            // stays disabled.
             if (!myPreset.OnTerrainLayer && myRenderer.enabled)
             {
                 myRenderer.enabled = !MapOptions.onlyShowTerrain;
             }
-            else
+            else if (myRenderer.enabled)
             {
                 myRenderer.enabled = !MapOptions.onlyShowObjectLayer;
             }
