@@ -193,23 +193,24 @@ public class TileRendererImage : ITileRenderer
                 myPreset.Blocking.ColliderMode == 2 ||
                 !myPreset.Blocking.BlockingEnabled)
             {
-                myRenderer.gameObject.AddComponent<BoxCollider2D>();
+                BoxCollider2D newBox = myRenderer.gameObject.AddComponent<BoxCollider2D>();
 
                 if(myRenderer is SpriteRenderer)
                 {
                     // Texture pixels divided by 100, e.g. 512x256 gives a 5.12 by 2.56 box.
-                    myRenderer.gameObject.GetComponent<BoxCollider2D>().size = new Vector2(((SpriteRenderer)myRenderer).sprite.texture.width, ((SpriteRenderer)myRenderer).sprite.texture.height) / 100f;
+                    newBox.size = new Vector2(((SpriteRenderer)myRenderer).sprite.texture.width, ((SpriteRenderer)myRenderer).sprite.texture.height) / 100f;
                 }
                 else
                 {
-                    myRenderer.gameObject.GetComponent<BoxCollider2D>().size = new Vector2(myRenderer.material.mainTexture.width, myRenderer.material.mainTexture.height) / 100f;
+                    newBox.size = new Vector2(myRenderer.material.mainTexture.width, myRenderer.material.mainTexture.height) / 100f;
                 }
             }
             else
             {
                 // Because the old colliders are only queued for destruction, this new collider is
                 // the one the later GetComponent lookups are meant to find.
-                myRenderer.gameObject.AddComponent<PolygonCollider2D>().isTrigger = true;
+                PolygonCollider2D newPolygon = myRenderer.gameObject.AddComponent<PolygonCollider2D>();
+                newPolygon.isTrigger = true;
                 if (myPreset.Blocking.ColliderMode == 1)
                 {
                     // Mode 1 traces by alpha one frame later, after the destroyed components are
@@ -236,7 +237,7 @@ public class TileRendererImage : ITileRenderer
 
                 DrasavoTileUpgrade tile = LoadedTiles.GetTileForPreset(myPreset);
 
-                PolygonCollider2D tempCollider = myRenderer.gameObject.GetComponent<PolygonCollider2D>();
+                PolygonCollider2D tempCollider = newPolygon;
                 if(tempCollider == null)
                 {
                     tempCollider = myRenderer.gameObject.AddComponent<PolygonCollider2D>();
