@@ -38,7 +38,10 @@ public class TileRendererText : ITileRenderer
         if (myText.fontSize != myPreset.FontSize)
         {
             myText.fontSize = myPreset.FontSize;
-            UpdateCollider();
+            if (!this.myPreset.SuperLocked || AccountManager.AdminUser)
+                UpdateCollider();
+            else
+                RefreshText();
         }
     }
 
