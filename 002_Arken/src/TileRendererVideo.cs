@@ -130,15 +130,17 @@ public class TileRendererVideo : ITileRenderer
             // Time spent preparing, summed from frame deltas. For example, at 60 fps about 150
             // frames pass before the 2.5 second limit is reached.
             float videoLoadingTime = 0;
+        bool timedOut = false;
         while (!player.isPrepared)
         {
             yield return null;
 
             videoLoadingTime += Time.deltaTime;
 
-            if (videoLoadingTime >= 2.5f)
+            if (videoLoadingTime >= 2.5f && !webmLoadFailed)
             {
                 webmLoadFailed = true;
+                timedOut = true;
             }
 
             if (webmLoadFailed)
@@ -147,7 +149,8 @@ public class TileRendererVideo : ITileRenderer
 
         if (webmLoadFailed)
         {
-            WEBMPlayerError(player, "");
+            if (timedOut)
+                WEBMPlayerError(player, "");
             yield break;
         }
 
@@ -170,7 +173,7 @@ public class TileRendererVideo : ITileRenderer
 
         Debug.Log("PLayer values: " + player.width + " -- " + player.height);
 
-        player.isLooping = ((ArkenTilePresetVideo)preset).Loop;
+        player.isLooping = myPreset.Loop;
 
         obj.transform.localScale = preset.ScaleAsVector3;
 
@@ -184,8 +187,9 @@ public class TileRendererVideo : ITileRenderer
             obj.AddComponent<BoxCollider2D>();
         }
 
-        // SetImage has already added this handler, so this is a second subscription to the same
-        // event.
+        // SetImage has already added this handler, so it is removed first to keep a single
+        // subscription to the same event.
+        myPreset.OnVideoValuesChanged -= SetWEBMProperties;
         myPreset.OnVideoValuesChanged += SetWEBMProperties;
 
         SetWEBMProperties();
@@ -257,7 +261,7 @@ public class TileRendererVideo : ITileRenderer
                 yield break;
         }
 
-        player.Control.SetLooping(((ArkenTilePresetVideo)preset).Loop);
+        player.Control.SetLooping(myPreset.Loop);
 
         if (preset.Scale == new SVector2(1, 1))
         {
@@ -595,11 +599,12 @@ public class TileRendererVideo : ITileRenderer
         {
             myRenderer.enabled = true;
 
-            if (myRenderer.GetComponent<UnityEngine.Video.VideoPlayer>() != null && myPreset.VideoPlaying)
+            if (myRenderer.GetComponent<UnityEngine.Video.VideoPlayer>() != null)
             {
-                myRenderer.GetComponent<UnityEngine.Video.VideoPlayer>().Play();
+                if (myPreset.VideoPlaying)
+                    myRenderer.GetComponent<UnityEngine.Video.VideoPlayer>().Play();
             }
-            else
+            else if (myPreset.VideoPlaying)
             {
                 myRenderer.GetComponent<MediaPlayer>().Control.Play();
             }
