@@ -151,9 +151,9 @@ public class TileRendererWEBM : ITileRenderer
             myRenderer.material.SetColor("_ChromaKey", myPreset.ChromaKeyColour);
             myRenderer.material.SetFloat("_ChromaKeyTolerance", myPreset.ChromaKeyTolerance);
 
-            if (!myRenderer.GetComponent<VideoPlayer>().isPlaying)
+            if (!myRenderer.GetComponent<VideoPlayer>().isPlaying && myPreset.VideoPlaying)
             {
-                myRenderer.GetComponent<VideoPlayer>().Pause();
+                myRenderer.GetComponent<VideoPlayer>().Play();
             }
         }
         else
