@@ -33,7 +33,7 @@ public class TileShapeText : ITileShape
 
     public void ClearShape(GameObject obj)
     {
-        GameObject.Destroy(obj.GetComponent<SpriteRenderer>());
+        GameObject.Destroy(obj.GetComponent<TextMeshPro>());
     }
 
     public void SetLightBlocking(GameObject obj, DrasavoTilePresetBase preset)
