@@ -17,6 +17,11 @@ public class ToolkitSettings : MonoBehaviour
         RightClickButton2.OnButtonPressed += RightClickMenuPressed;
     }
 
+    private void OnDestroy()
+    {
+        RightClickButton2.OnButtonPressed -= RightClickMenuPressed;
+    }
+
     public void CreateMenu()
     {
         // Does nothing while any right-click menu is open, so menus do not stack.
