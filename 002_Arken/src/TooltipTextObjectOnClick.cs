@@ -96,6 +96,7 @@ public class TooltipTextObjectOnClick : MonoBehaviour, IPointerClickHandler, IEv
 		// Unsubscribes so the time stops counting.
 		EverythingManager.OnUpdate -= ManualUpdate;
 		updateSubscribed = false;
+		currentHoverTime = 0f;
 	}
 
 	public void OnPointerExit(PointerEventData eventData)
