@@ -11,6 +11,11 @@ public class TouchScreenWidget : MonoBehaviour
         TouchClientConnectionManager.OnTouchClientListUpdated += UpdateNotificationState;
     }
 
+    private void OnDisable()
+    {
+        TouchClientConnectionManager.OnTouchClientListUpdated -= UpdateNotificationState;
+    }
+
     /// <summary>
     /// Shows the notice when devices have been found but none is connected; it is never hidden
     /// here.
