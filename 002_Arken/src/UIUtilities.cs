@@ -58,9 +58,9 @@ public class UIUtilities : MonoBehaviour
             ignoredButtons = new List<string>(ignore);
         }
 
-        // DestroyImmediate removes children at once, which shifts the indices, so every second
-        // child is skipped.
-        for (int i = 0; i < list.childCount; i++)
+        // DestroyImmediate removes children at once, which shifts the indices, so the loop runs
+        // from the last child backwards.
+        for (int i = list.childCount - 1; i >= 0; i--)
         {
             if (!ignoredButtons.Contains(list.GetChild(i).name))
             {
@@ -487,7 +487,7 @@ public class UIUtilities : MonoBehaviour
                 }
                 if (preset.Category == DrasavoTileUpgrade.TileCategory.Group)
                 {
-                    var meta = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(preset.TilePath).As<DrasavoTileMeta>();
+                    var meta = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(preset.TilePath)?.As<DrasavoTileMeta>();
                     if (meta != null && meta.Thumbnail != null)
                     {
                         return meta.Thumbnail.GetLoadedTexture();
