@@ -31,6 +31,7 @@ public class UnassignedSFXButton : MonoBehaviour, IPointerClickHandler, IDragHan
 		lastPlayedSFX = -1;
 
 		AmbienceTrack ambTrack = content.As<AmbienceTrack>();
+		(mySFX.Content as AmbienceTrack).OnOptionAdded += OptionAdded;
 
 		// Effects credited to this creator are re-pointed to their pack so a file moved there can
 		// still be found.
@@ -81,6 +82,7 @@ public class UnassignedSFXButton : MonoBehaviour, IPointerClickHandler, IDragHan
 			{
 				// Redraws until the pick differs from the previous one, so the same variant never
 				// plays twice in a row. With 3 tracks and last = 1, only 0 or 2 can be kept.
+				randIndex = lastPlayedSFX;
 				while(randIndex == lastPlayedSFX)
 				{
 					randIndex = UnityEngine.Random.Range(0, audioFile.NoOfTracks);
