@@ -18,4 +18,8 @@ public class UndoRedoQueueText : MonoBehaviour
     void UpdateText() {
         myText.Text = MapActionManager.UndoQueueSize.ToString() + " / " + MapActionManager.RedoQueueSize.ToString();
     }
+
+    void OnDestroy() {
+        MapActionManager.OnUndoRedoQueueUpdated -= UpdateText;
+    }
 }
