@@ -39,6 +39,12 @@ public class UpdateButton : MonoBehaviour
         gameObject.SetActive(updateAvailable);
     }
 
+    void OnDestroy()
+    {
+        UpdateManager.OnSoftwareUpdateAvailable -= SoftwareUpdate;
+        UpdateManager.OnSoftwareUpdateComplete -= SoftwareUpdateComplete;
+    }
+
     void Update()
     {
         if (myImg != null)
