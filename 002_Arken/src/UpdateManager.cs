@@ -370,6 +370,10 @@ public class UpdateManager : MonoBehaviour
             if (testQueue.Count > 0){
                 CheckProduct(testQueue[0]);
             }
+            if(!launcher.LauncherBusy){
+                Launcher.instance.SetAnvilAnimation(false);
+                ProcessNextInQueue();
+            }
         }
     }
 
