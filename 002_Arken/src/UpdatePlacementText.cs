@@ -13,10 +13,16 @@ public class UpdatePlacementText : MonoBehaviour
     {
         myText = GetComponent<DrasavoText>();
 
-        // Subscribed in Awake with no matching unsubscribe, so the label also updates while
+        // Subscribed in Awake and unsubscribed in OnDestroy, so the label also updates while
         // disabled.
         MapOptions.OnObjectPlacementTypeChanged += SetText;
         MapOptions.OnPlacementTypeChanged       += SetText;
+    }
+
+    private void OnDestroy()
+    {
+        MapOptions.OnObjectPlacementTypeChanged -= SetText;
+        MapOptions.OnPlacementTypeChanged       -= SetText;
     }
 
     private void OnEnable()
