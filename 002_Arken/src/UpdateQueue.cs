@@ -22,6 +22,13 @@ public class UpdateQueue : MonoBehaviour
         UpdateManager.OnSoftwareUpdateCancelled += UpdateFinished;
     }
 
+    private void OnDestroy()
+    {
+        UpdateManager.OnSoftwareUpdateQueued -= UpdateQueued;
+        UpdateManager.OnSoftwareUpdateComplete -= UpdateFinished;
+        UpdateManager.OnSoftwareUpdateCancelled -= UpdateFinished;
+    }
+
     void UpdateQueued(string software, string patch)
     {
         // A duplicate queue event is ignored so each software has a single row.
