@@ -8,7 +8,8 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// Turns queued video tiles into thumbnails one at a time. thumbnailLoaded is the gate: it is false
-/// while a frame is being processed and becomes true again only when SetVideoThumbnail finishes.
+/// while a frame is being processed and becomes true again when SetVideoThumbnail finishes or the
+/// video fails to open.
 /// </summary>
 public class VideoThumbnailGenerator : MonoBehaviour
 {
@@ -88,6 +89,19 @@ public class VideoThumbnailGenerator : MonoBehaviour
 
             if (Quit.quitting || mp == null)
             {
+                yield break;
+            }
+
+            if (mp.Control.GetLastError() != RenderHeads.Media.AVProVideo.ErrorCode.None)
+            {
+                errorOccurred = true;
+                mp.Stop();
+                mp.CloseVideo();
+                currentTile.As<DrasavoTileUpgrade>().VideoContent.DeleteVideo();
+                currentTile.As<DrasavoTileUpgrade>().VideoContent.DeleteVideoRAW();
+                currentTile = null;
+                thumbnailLoaded = true;
+                ErrorTest();
                 yield break;
             }
         }

@@ -23,7 +23,8 @@ namespace RenderHeads.Media.AVProVideo
     /// Keeps the playback state honestly (open, playing, looping, volume, rate, position). No frames
     /// are decoded: the video size and length are what an MP4/MOV file's headers declare (0 for any
     /// other file); playback runs through that length at the rate and, not looping, ends with a
-    /// FinishedPlaying event. A file that does not exist raises an Error event with LoadFailed.
+    /// FinishedPlaying event. A file that does not exist raises an Error event with LoadFailed, which
+    /// Control.GetLastError gives until the next open.
     /// </summary>
     public class MediaPlayer : MonoBehaviour
     {
@@ -64,8 +65,10 @@ namespace RenderHeads.Media.AVProVideo
         public bool OpenVideoFromFile(FileLocation location, string filePath, bool autoPlay)
         {
             CloseVideo();
+            control.lastError = ErrorCode.None;
             if (string.IsNullOrEmpty(filePath) || !System.IO.File.Exists(filePath))
             {
+                control.lastError = ErrorCode.LoadFailed;
                 Events.Invoke(this, MediaPlayerEvent.EventType.Error, ErrorCode.LoadFailed);
                 return false;
             }
@@ -125,6 +128,7 @@ namespace RenderHeads.Media.AVProVideo
         internal float volume = 1f;
         internal float rate = 1f;
         internal float positionMs;
+        internal ErrorCode lastError;
 
         internal MediaControl(MediaPlayer owner)
         {
@@ -133,6 +137,7 @@ namespace RenderHeads.Media.AVProVideo
 
         public bool IsPlaying() { return playing; }
         public bool IsBuffering() { return false; }
+        public ErrorCode GetLastError() { return lastError; }
         public void Play() { playing = owner.IsOpen; }
         public void Pause() { playing = false; }
         public void Stop() { playing = false; }
