@@ -140,8 +140,8 @@ public class SelectedWorldPanel : MonoBehaviour
             worldImage.color = Color.white;
 
             float imageScale = 1;
-            // The height check runs second and overrides the width scale, so a wide and tall image
-            // can end up wider than 1100.
+            // The height check runs second and keeps the smaller of the two scales, so a wide and
+            // tall image stays within both limits.
             if (worldImage.texture.width > 1100)
             {
                 imageScale = 1100f / w.WorldImage.GetTexture(true).width;
@@ -149,7 +149,7 @@ public class SelectedWorldPanel : MonoBehaviour
 
             if (worldImage.texture.height > 650)
             {
-                imageScale = 650f / w.WorldImage.GetTexture(true).height;
+                imageScale = Mathf.Min(imageScale, 650f / w.WorldImage.GetTexture(true).height);
             }
 
             worldImage.rectTransform.sizeDelta = new Vector2(worldImage.mainTexture.width * imageScale, worldImage.mainTexture.height * imageScale);
