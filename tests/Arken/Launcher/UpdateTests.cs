@@ -60,6 +60,28 @@ namespace Tests.Arken.Launcher
             }
         }
 
+        [Fact] // launcher-12/13: with the Launcher's update known, a fresh check updates the patcher and offers the Launcher's; declined, the anvil and the queue panel go
+        public void DecliningTheLauncherUpdateEndsTheUpdate()
+        {
+            using (var run = new LauncherRun(prepare: folder =>
+            {
+                Installed(folder, "1.0.0\n");
+                ServedPatcher(folder, "1.1.0", "new", "patches/1.1.0.zip");
+                LauncherRun.Serve(folder, "storage.example/contentserver/Launcher/patches/versions.txt", "1.0.0\n1.1.0\n");
+            }))
+            {
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn();
+                Assert.True(run.RunUntil(() => UpdateManager.UpdateAvailable("QuavobexLauncher")));
+                LauncherRun.Serve(run.Folder, "storage.example/contentserver/LauncherPatcher/patches/versions.txt", "1.0.0\n1.1.0\n");
+                run.OpenPage("t1Settings", "t2SettingsInstallation");
+                run.Click("RefreshPatchCheck");
+                Assert.True(run.RunUntil(() => Object.FindObjectOfType<YesNoPrompt>() != null));
+                LauncherRun.Answer(false);
+                Assert.False(run.Find("AnvilAnimation").activeSelf);
+            }
+        }
+
         [Fact] // launcher-12, failure: a patch that can't be fetched deletes the product and installs its full build
         public void FailedPatchReinstalls()
         {
