@@ -29,6 +29,11 @@ public class ShowCurrentVersion : MonoBehaviour
         UpdateManager.OnSoftwareUpdateComplete += UpdateValue;
     }
 
+    private void OnDestroy()
+    {
+        UpdateManager.OnSoftwareUpdateComplete -= UpdateValue;
+    }
+
     private void Start()
     {
         UpdateValue(software);
