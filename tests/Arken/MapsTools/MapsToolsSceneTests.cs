@@ -805,7 +805,7 @@ namespace Tests.Arken.MapsTools
                     Assert.Contains(new Vector3(x, y, 0f), tiles);
         }
 
-        /// <summary>maps-tools-34: the customize shadow panel gives the selected object its shadow object, and its overrides set the shadow's size, strength and offset.</summary>
+        /// <summary>maps-tools-34: the customize shadow panel gives the selected object its shadow object, and its overrides set the shadow's size, strength and offset; back on the map default, the map's follow-sun setting rules.</summary>
         [Fact]
         public void DropShadowPanelShadowsTheSelection()
         {
@@ -829,6 +829,16 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(Vector3.one * 1.5f, shadow.transform.localScale);
             Assert.Equal(0.3f, shadow.GetComponent<SpriteRenderer>().material.color.a, 3);
             Assert.Equal(placed + preset.DropShadowProperties.DropShadowDirectionVector, (Vector2)shadow.transform.position);
+
+            // With the map's shadows off the sun, an object back on the map default leaves its own follow-sun choice.
+            TimeOfDayPanel time = Scene.Open<TimeOfDayPanel>("Menu - Map Tools - Time of Day");
+            if (time.shadowFollowsSunCheckbox.isOn) Scene.Click(time.shadowFollowsSunCheckbox);
+            Scene.Open<DropShadowPanel>("Menu - Customize - Shadows");
+            Scene.Click(panel.followsSunOverrideCheckbox);
+            Scene.Click(panel.followsSunField);
+            Scene.Click(panel.followsSunOverrideCheckbox);
+            TileDropShadowProperties own = preset.DropShadowProperties;
+            Assert.Equal(placed + MathUtilities.RotateVector(Vector2.up * own.ShadowDistance, -own.ShadowDirection), (Vector2)shadow.transform.position);
         }
 
         /// <summary>maps-tools-36: the blur brush, opened at the slider's strength, paints a blur area where dragged; the customize blur panel changes the selected area's strength.</summary>
