@@ -129,6 +129,27 @@ namespace Tests.Arken.Notes
             Assert.Equal(new[] { "Deep" }, ((ArkenNoteFieldCategory)((ArkenNoteFieldCategory)saved.GetFields.Ordered.Last().Value).GetFields.Ordered.First().Value).GetFields.Ordered.Select(f => f.Value.Name));
         }
 
+        // notes-8: a folder dragged onto a row outside itself goes below that row with its fields.
+        [Fact]
+        public void ADraggedFolderMovesBelowTheRowItIsDroppedOn()
+        {
+            StartMainScene();
+            string note = CreateNote("Tomb");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            panel.BaseCategory.AddCategoryField("Box").AddTextField("Key");
+            panel.BaseCategory.AddTextField("A");
+            Refreshed().SaveNote();
+            StandaloneNoteWindow window = DoubleClick("Tomb");
+
+            DragField(window.GetComponentsInChildren<ArkenNoteFieldUICategory>().First(c => c.MyCategory.Name == "Box"), window.GetComponentsInChildren<DrasavoNoteFieldUIText>().First(u => u.fieldName.Text == "A").gameObject, new Vector3(550, 1000, 0));
+            Click(window.transform.Find("Header/Close").gameObject);
+            EngineHost.RunFrames(2);
+
+            ArkenNoteFieldCategory saved = Saved(note).Fields;
+            Assert.Equal(new[] { "A", "Box" }, saved.GetFields.Ordered.Select(f => f.Value.Name));
+            Assert.Equal("Key", Assert.Single(((ArkenNoteFieldCategory)saved.GetFields.Ordered.Last().Value).GetFields.Ordered).Value.Name);
+        }
+
         // notes-15
         [Fact]
         public void AFolderIsRenamedRecolouredAndClosedFromItsRow()
