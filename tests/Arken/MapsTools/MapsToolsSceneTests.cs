@@ -558,6 +558,10 @@ namespace Tests.Arken.MapsTools
             Assert.IsType<TileRendererContentLinkVideo>(falls.Renderer);
             Assert.True(falls.GetComponent<RenderHeads.Media.AVProVideo.MediaPlayer>().Control.IsPlaying());
             Assert.NotNull(falls.GetComponent<BoxCollider2D>());
+
+            // Seen from the level below, with upper levels not see-through, the link is hidden.
+            Scene.Click(WidgetManager.instance.levelsWidget.transform, "MoveDown");
+            Assert.False(falls.Renderer.MyRenderer().enabled);
         }
 
         /// <summary>maps-tools-47: a placed video tile plays its file in the tile's video player, sized from the video's frame at 50 pixels an inch and clickable; it loops, and once the video panel turns looping off with "destroy after playing" on, it is removed when the video ends.</summary>
