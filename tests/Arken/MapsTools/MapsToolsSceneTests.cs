@@ -587,6 +587,17 @@ namespace Tests.Arken.MapsTools
             Assert.False(falls.gameObject.activeSelf);
         }
 
+        /// <summary>maps-tools-47: a video paused in the video panel stays paused when the view goes up a level and shows it below.</summary>
+        [Fact]
+        public void PausedVideoStaysPausedSeenFromTheLevelAbove()
+        {
+            var player = PlaceVideo().GetComponent<RenderHeads.Media.AVProVideo.MediaPlayer>();
+            Scene.Click(Scene.Open<VideoPanel>("Menu - Customize - Video").videoPlaying);
+            Assert.False(player.Control.IsPlaying());
+            Scene.Click(WidgetManager.instance.levelsWidget.transform, "MoveUp");
+            Assert.False(player.Control.IsPlaying());
+        }
+
         /// <summary>maps-tools-47: a .webm tile plays through Unity's video player, sized from the frame in its header at 50 pixels an inch.</summary>
         [Fact]
         public void WebmTilePlaysAtItsSize()
