@@ -695,6 +695,23 @@ namespace Tests.Arken.MapsModel
             Assert.True(Vector2.Distance(drag, points[points.Count - 1].ToVector2() - points[0].ToVector2()) < 0.001f);
         }
 
+        /// <summary>maps-model-12: "Placement: Line Polygon" takes a point per click, the first too when it falls on the map's origin; ending it (Escape) lays the line.</summary>
+        [Fact]
+        public void PolygonLineStartedOnTheOriginKeepsItsFirstPoint()
+        {
+            NewBlankMap();
+            PackTile("Rope", MapOptions.ObjectPlacementType.Line);
+            Pick("Rope");
+            InputManager.ExternalHotkeyPress("Placement: Line Polygon");
+            Vector3 origin = Camera.main.WorldToScreenPoint(Vector3.zero);
+            ClickMapAt(origin.x, origin.y);
+            ClickMapAt(origin.x + 200f, origin.y);
+            PressKey(KeyCode.Escape);
+
+            var line = Assert.IsAssignableFrom<ArkenTilePresetRepeatable>(Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo);
+            Assert.Equal(2, line.Points.Count);
+        }
+
         /// <summary>maps-model-23: a selected line's right-click "Split Line Here" cuts it at the cursor into two polygon lines meeting there, as one undoable edit.</summary>
         [Fact]
         public void SelectedLineIsSplitWhereRightClicked()
