@@ -841,5 +841,28 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(-1, tiles[0].TileInfo.GroupID);
             Assert.Equal(-1, tiles[1].TileInfo.GroupID);
         }
+
+        /// <summary>maps-model-16: an object Ctrl-clicked out of a selected group in the Layer Stack is left in it while the rest is ungrouped; selected with the others again, all are grouped anew.</summary>
+        [Fact]
+        public void ObjectLeftOutOfAnUngroupingIsGroupedAgain()
+        {
+            MapObjectUpgrade first = PlacedCrate();
+            ClickMapAt(400f, 200f);
+            PressKey(KeyCode.Escape);
+            InputManager.ExternalHotkeyPress("Select All");
+            InputManager.ExternalHotkeyPress("Group");
+            Transform stack = OpenTab(Menu.t2LayerStack);
+            EngineHost.RunFrames(5);
+            Input.SetKey(KeyCode.LeftControl, true);
+            EngineHost.RunFrame();
+            Click(System.Array.Find(stack.GetComponentsInChildren<LayerStackItemUI>(), r => r.MyPreset == first.MyTile.TileInfo).gameObject);
+            Input.SetKey(KeyCode.LeftControl, false);
+            EngineHost.RunFrame();
+            InputManager.ExternalHotkeyPress("Ungroup");
+            InputManager.ExternalHotkeyPress("Select All");
+            InputManager.ExternalHotkeyPress("Group");
+
+            Assert.Equal(2, TileManager.GetAllObjectsInGroup(first.MyTile.TileInfo.GroupID).Count);
+        }
     }
 }
