@@ -152,5 +152,20 @@ namespace Tests.Arken.Core
             ExecuteEvents.Execute(field.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
             Assert.Equal("https://example.org/map", Application.LastOpenedURL);
         }
+
+        /// <summary>core-21: the toolbar's link removal on a selection that ends inside a link unlinks the whole link.</summary>
+        [Fact]
+        public void RemoveLinksUnlinksTheWholeLinkFromAPartSelection()
+        {
+            StartMainScene();
+            var field = Field();
+            field.SetLinkAtMousePos(new ContentItem("https://example.org/map"));
+            EngineHost.RunFrame();
+            EventSystem.current.SetSelectedGameObject(field.gameObject);
+            int shown = field.text.IndexOf(">https") + 1;
+            field.SetHighlightPosition(shown + 3, shown + 8);
+            WindowFrameTests.Click(WindowFrameTests.Child(EncyclopediaMenu.instance.notePanel.noteFormatBar, "RemoveLinks"));
+            Assert.DoesNotContain(field.TString.Characters, c => c.HasLink);
+        }
     }
 }
