@@ -23,6 +23,8 @@ public class AmbienceMenu : FolderBasePanel
 
 	private bool allPlaying;
 
+	private bool filesLoading;
+
 	private AmbiencePreset proposedFile;
 
 	private void Awake()
@@ -41,9 +43,9 @@ public class AmbienceMenu : FolderBasePanel
 		RightClickButton2.OnButtonPressed += RightClickMenuPressed;
 		FilesManager.OnFileRenamed += FileRenamed;
 		selectedFolder = FilePathLocation.ReturnAmbiencePresetBasePath();
-		// The list is only rebuilt when empty, so re-enabling the panel keeps the buttons it
-		// already has.
-		if (folderArea.childCount == 0)
+		// The list is only rebuilt when empty or when a file load was interrupted, so re-enabling
+		// the panel keeps the buttons it already has.
+		if (folderArea.childCount == 0 || filesLoading)
 		{
 			LoadContent();
 		}
@@ -102,6 +104,7 @@ public class AmbienceMenu : FolderBasePanel
 		string basePathForType = FilesManager.GetBasePathForType("", "", typeof(DrasavoAmbiencePresetMeta));
 		// File buttons are created one per frame by the coroutine, unlike the folder buttons,
 		// which are built at once.
+		filesLoading = true;
 		StartCoroutine(LoadAllFiles(basePathForType, new List<string> { ".rwmeta" }, new List<Type> { typeof(DrasavoAmbiencePresetMeta) }));
 	}
 
@@ -254,6 +257,7 @@ public class AmbienceMenu : FolderBasePanel
 			LayoutRebuilder.ForceRebuildLayoutImmediate(folderArea as RectTransform);
 			yield return null;
 		}
+		filesLoading = false;
 	}
 
 	private void SetRightClickOptions(GameObject button, string playlistPath)
