@@ -23,6 +23,7 @@ public class PlaylistMenu : FolderBasePanel
     public GameObject playbarObj;
 
     public RectTransform playlistBottomAnchor;
+    bool filesLoading;
 
     void Awake()
     {
@@ -42,9 +43,9 @@ public class PlaylistMenu : FolderBasePanel
         FilesManager.OnFileMoved += FileRenamed;
         FilesManager.OnFileDeleted += FileDeleted;
 
-        // The folder list is built only once; later enables reuse the existing buttons instead of
-        // rebuilding them.
-        if (folderArea.childCount == 0)
+        // The folder list is built once, or again when a file load was interrupted; later enables
+        // reuse the existing buttons instead of rebuilding them.
+        if (folderArea.childCount == 0 || filesLoading)
             LoadContent();
 
         // Reopens the playlist that was last handed to the music player, so the panel shows what
@@ -161,6 +162,7 @@ public class PlaylistMenu : FolderBasePanel
         }
 
         // Load the playlist files
+        filesLoading = true;
         StartCoroutine(LoadAllFiles(FilePathLocation.ReturnPlaylistBasePath(), new List<string> { ".rwmeta" }, new List<System.Type> { typeof(DrasavoPlaylistMeta) }));
     }
 
@@ -518,6 +520,7 @@ public class PlaylistMenu : FolderBasePanel
             UI.LayoutRebuilder.ForceRebuildLayoutImmediate(folderArea as RectTransform);
             yield return null;
         }
+        filesLoading = false;
     }
 
     void SetRightClickOptions(GameObject button, string playlistPath)
