@@ -21,6 +21,7 @@ public class EncyclopediaMenu : FolderBasePanel
 	public StandaloneNoteWindow notePanel;
 	private string fileToDelete;
 	private DrasavoNoteFieldCategory intendedPreset;
+	private bool filesLoading;
 
 	private void Awake()
 	{
@@ -47,9 +48,9 @@ public class EncyclopediaMenu : FolderBasePanel
 		// Every enable resets the selected folder to the notes root, so a new note made after
 		// reopening lands at the root.
 		selectedFolder = FilePathLocation.ReturnNotesPath("", "");
-		// Buttons are only built on the first enable or after the area has been emptied; later
-		// enables reuse the existing list.
-		if (folderArea.childCount == 0)
+		// Buttons are only built on the first enable, after the area has been emptied or after an
+		// interrupted file load; later enables reuse the existing list.
+		if (folderArea.childCount == 0 || filesLoading)
 		{
 			LoadContent();
 		}
@@ -120,6 +121,7 @@ public class EncyclopediaMenu : FolderBasePanel
 
 		// Loose files in the root are added after the folder buttons, one per frame, so they
 		// always sit below them.
+		filesLoading = true;
 		StartCoroutine(LoadAllFiles(FilePathLocation.ReturnNotesPath("", ""), new List<string>() { ".rwmeta" }, new List<Type>() { typeof(DrasavoNoteUpgradeMeta) }));
 	}
 
@@ -369,6 +371,7 @@ public class EncyclopediaMenu : FolderBasePanel
 				yield return null;
 			}
 		}
+		filesLoading = false;
 	}
 
 	private void SetRightClickOptions(GameObject button, string filePath)
