@@ -19,6 +19,7 @@ public class MapBrowserWindow : FolderBasePanel
 
     string proposedPath;
     DrasavoMapUpgrade proposedFile;
+    bool filesLoading;
 
     void Awake()
     {
@@ -30,9 +31,9 @@ public class MapBrowserWindow : FolderBasePanel
         base.OnEnable();
         RightClickButton2.OnButtonPressed += RightClickMenuPressed;
         // Each time the window opens, the selected folder goes back to the base path; content is
-        // only rebuilt if the tree is empty.
+        // only rebuilt if the tree is empty or its file load was interrupted.
         selectedFolder = FilePathLocation.ReturnMapBasePath();
-        if (folderArea.childCount == 0)
+        if (folderArea.childCount == 0 || filesLoading)
             LoadContent();
     }
 
@@ -98,6 +99,7 @@ public class MapBrowserWindow : FolderBasePanel
 
         // Folders are made first, then loose files are added by a coroutine, so files always come
         // after folders.
+        filesLoading = true;
         StartCoroutine(LoadAllFiles(path, new List<string>() { ".rwmeta" }, new List<System.Type>() { typeof(DrasavoMapMeta) }));
     }
 
@@ -130,6 +132,7 @@ public class MapBrowserWindow : FolderBasePanel
                 yield return null;
             }
         }
+        filesLoading = false;
     }
 
     void FileSelected(string file)
