@@ -603,6 +603,27 @@ namespace Tests.Arken.Audio
             Assert.Equal("Tavern Brawl", window.panel.playlistNameText.Text);
         }
 
+        // audio-17: the Audio tab closed while its palette rows still load one a frame, then opened again
+        [Fact]
+        public void PaletteListClosedWhileLoadingListsEveryPaletteWhenReopened()
+        {
+            for (int i = 0; i < 8; i++)
+            {
+                SFXPalette palette = new SFXPalette("Palette " + i);
+                string path = FilePathLocation.ReturnSFXPaletteBasePath() + palette.Name + ".rwsfx";
+                FilesManager.SaveFile(palette, path);
+                FilesManager.SaveFile(new ArkenSFXPaletteMeta(palette), Path.ChangeExtension(path, ".rwmeta"));
+            }
+            LoadMainScene();
+            CartographerTierMenuActivation menu = UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>();
+            Click(menu.t1Audio.gameObject);
+            Click(menu.t1Maps.gameObject);
+            Transform audio = AudioTab();
+            RunUntil(() => At(audio, "SFXPaletteMenu/Files").GetComponentsInChildren<DrasavoFileButton>().Length == 8, 30);
+
+            Assert.Equal(8, At(audio, "SFXPaletteMenu/Files").GetComponentsInChildren<DrasavoFileButton>().Length);
+        }
+
         // audio-2 (issue 34): a shown track row's meter moves, and the hotkeys still answer meanwhile
         [Fact]
         public void HotkeyWorksWhileATrackRowWithItsMeterIsShown()
