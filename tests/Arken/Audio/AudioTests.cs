@@ -928,6 +928,9 @@ namespace Tests.Arken.Audio
                 Assert.Contains("CHECKING TOKEN", panel.syrinscapeTokenStatus.text);
                 RunUntil(() => panel.syrinscapeTokenStatus.text == "Token Invalid", 1500);
                 Assert.Equal("Token Invalid", panel.syrinscapeTokenStatus.text);
+                Type(token, "other-token");
+                RunUntil(() => panel.syrinscapeTokenStatus.text == "Token Invalid", 1500);
+                Assert.Equal("Token Invalid", panel.syrinscapeTokenStatus.text);
 
                 Type(token, "good-token");
                 RunUntil(() => AccountManager.ValidSyrinscapeToken, 1500);
