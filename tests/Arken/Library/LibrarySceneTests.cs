@@ -134,9 +134,8 @@ namespace Tests.Arken.Library
             Assert.True(image.width > image.height);
         }
 
-        // library-21
-        [Fact]
-        public void AUVTTExportHoldsTheMapSizeTheGridAndTheImage()
+        /// <summary>Exports the dragged area as UVTT through the export button and reads the file written.</summary>
+        Newtonsoft.Json.Linq.JObject ExportUVTT()
         {
             Category("UVTT");
             DragArea(new Vector2(800, 400), new Vector2(1100, 600));
@@ -145,8 +144,14 @@ namespace Tests.Arken.Library
             FileBrowser.QueueResult(uvtt);
             Click(export.exportButton.gameObject);
             RunUntil(() => File.Exists(uvtt) && File.ReadAllText(uvtt).TrimEnd().EndsWith("}"));
+            return Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(uvtt));
+        }
 
-            var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(uvtt));
+        // library-21
+        [Fact]
+        public void AUVTTExportHoldsTheMapSizeTheGridAndTheImage()
+        {
+            var json = ExportUVTT();
             Assert.Equal(export.ppiInput.text, (string)json["resolution"]["pixels_per_grid"]);
             Assert.True((float)json["resolution"]["map_size"]["x"] > 0);
             Assert.NotEmpty((string)json["image"]);
@@ -165,15 +170,7 @@ namespace Tests.Arken.Library
                 Tests.Arken.MapsModel.MapsModelScene.ClickMapAt(850f, 450f);
                 Tests.Arken.MapsModel.MapsModelScene.ClickMapAt(1003f, 517f);
                 Tests.Arken.MapsModel.MapsModelScene.PressKey(KeyCode.Escape);
-                Category("UVTT");
-                DragArea(new Vector2(800, 400), new Vector2(1100, 600));
-                string uvtt = Path.Combine(folder, "Map.uvtt");
-
-                FileBrowser.QueueResult(uvtt);
-                Click(export.exportButton.gameObject);
-                RunUntil(() => File.Exists(uvtt) && File.ReadAllText(uvtt).TrimEnd().EndsWith("}"));
-
-                var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(uvtt));
+                var json = ExportUVTT();
                 Assert.Equal(float.Parse(export.selectedSquaresWidth.Text), (float)json["resolution"]["map_size"]["x"]);
                 Assert.NotEmpty(json["line_of_sight"]);
             }

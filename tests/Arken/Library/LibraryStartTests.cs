@@ -21,21 +21,26 @@ namespace Tests.Arken.Library
             EngineHost.RunFrame();
         }
 
-        // library-1
-        [Fact]
-        public void StartingTheToolkitMakesTheDataFoldersAndLoadsThePacks()
+        /// <summary>Starts the Toolkit with Ann's pack "Forest" in the data folder (and what more puts there); true when the packs are loaded.</summary>
+        bool StartWithForestPack(System.Action<string> more)
         {
             bool loaded = false;
             DrasavoLibraryUpgrade.OnAllPacksLoaded += () => loaded = true;
-
             Start(data =>
             {
                 Directory.CreateDirectory(data + "Packs/AnnForest");
                 using (FileStream f = File.Create(data + "Packs/AnnForest/Forest.rwmeta"))
                     new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(f, new ArkenPackMeta("Forest", "Ann"));
+                more(data);
             });
+            return loaded;
+        }
 
-            Assert.True(loaded);
+        // library-1
+        [Fact]
+        public void StartingTheToolkitMakesTheDataFoldersAndLoadsThePacks()
+        {
+            Assert.True(StartWithForestPack(data => { }));
             foreach (string dir in new[] { "Packs", "Export", "PackCreatorPacks", "Temp/Delete", "MyAssets/Encyclopedia/Notes", "MyAssets/Misc" })
                 Assert.True(Directory.Exists(FilePathLocation.dataPath + dir), dir);
             Assert.Equal(new[] { "Ann/Forest" }, System.Linq.Enumerable.Select(DrasavoLibraryUpgrade.AllPacks(), p => p.Creator + "/" + p.Name));
@@ -45,18 +50,7 @@ namespace Tests.Arken.Library
         [Fact]
         public void APackWhoseRenameListEndsInANewlineIsLoaded()
         {
-            bool loaded = false;
-            DrasavoLibraryUpgrade.OnAllPacksLoaded += () => loaded = true;
-
-            Start(data =>
-            {
-                Directory.CreateDirectory(data + "Packs/AnnForest");
-                using (FileStream f = File.Create(data + "Packs/AnnForest/Forest.rwmeta"))
-                    new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(f, new ArkenPackMeta("Forest", "Ann"));
-                File.WriteAllText(data + "Packs/AnnForest/renameMedia.txt", "Old Oak\tOak\n");
-            });
-
-            Assert.True(loaded);
+            Assert.True(StartWithForestPack(data => File.WriteAllText(data + "Packs/AnnForest/renameMedia.txt", "Old Oak\tOak\n")));
             Assert.Equal("MainMenu2", SceneManager.GetActiveScene().name);
             Assert.Equal(new[] { "Ann/Forest" }, System.Linq.Enumerable.Select(DrasavoLibraryUpgrade.AllPacks(), p => p.Creator + "/" + p.Name));
         }

@@ -59,20 +59,26 @@ namespace Tests.Arken.MapsTools
             float turned = Cam(CameraManagement.Cameras.Main).transform.eulerAngles.z;
             Assert.True(turned > 180f && turned < 359f);
 
-            string path = FilePathLocation.ReturnMapBasePath("", "") + "Turned";
-            ArkenMapUpgrade map = MapManagerUpgrade.CurrentMap;
-            map.SetName("Turned");
-            FilesManager.SaveFile(map, path + ".rwmap");
-            FilesManager.SaveFile(new ArkenMapMeta(map), path + ".rwmeta");
-            MapManagerUpgrade.LoadMap(DrasavoLibraryUpgrade.GetContentForFilepath(path + ".rwmeta"));
-            EngineHost.RunFrame();
-            // The turned map counts as changed: not saving it goes on to the saved copy.
-            Scene.Answer(false);
-            EngineHost.RunFrames(30);
+            SaveAndReopen("Turned");
             Assert.Equal("Turned", MapManagerUpgrade.CurrentMap.Name);
 
             Assert.Equal(turned, Cam(CameraManagement.Cameras.Main).transform.eulerAngles.z, 2);
             Assert.Equal(turned, Cam(CameraManagement.Cameras.Player).transform.eulerAngles.z, 2);
+        }
+
+        /// <summary>Saves the open map under a name and opens the saved map again.</summary>
+        static void SaveAndReopen(string name)
+        {
+            string path = FilePathLocation.ReturnMapBasePath("", "") + name;
+            ArkenMapUpgrade map = MapManagerUpgrade.CurrentMap;
+            map.SetName(name);
+            FilesManager.SaveFile(map, path + ".rwmap");
+            FilesManager.SaveFile(new ArkenMapMeta(map), path + ".rwmeta");
+            MapManagerUpgrade.LoadMap(DrasavoLibraryUpgrade.GetContentForFilepath(path + ".rwmeta"));
+            EngineHost.RunFrame();
+            // The changed map is not saved: opening goes on to the saved copy.
+            Scene.Answer(false);
+            EngineHost.RunFrames(30);
         }
 
         /// <summary>maps-tools-15/17/18: the bookmark tab's add button and a map click ask for a name and file the bookmark with its icon where clicked; its row in the tab's list goes to it on both cameras; the row's delete button removes it from the map.</summary>
@@ -1022,15 +1028,7 @@ namespace Tests.Arken.MapsTools
             AddEffect<RotateEffectUI>(panel, "Rotate - Regular");
             InputManager.ExternalHotkeyPress("Undo");
 
-            string path = FilePathLocation.ReturnMapBasePath("", "") + "Quiet";
-            ArkenMapUpgrade map = MapManagerUpgrade.CurrentMap;
-            map.SetName("Quiet");
-            FilesManager.SaveFile(map, path + ".rwmap");
-            FilesManager.SaveFile(new ArkenMapMeta(map), path + ".rwmeta");
-            MapManagerUpgrade.LoadMap(DrasavoLibraryUpgrade.GetContentForFilepath(path + ".rwmeta"));
-            EngineHost.RunFrame();
-            Scene.Answer(false);
-            EngineHost.RunFrames(30);
+            SaveAndReopen("Quiet");
 
             Assert.Equal("Quiet", MapManagerUpgrade.CurrentMap.Name);
             ObjectEffectSoundTrigger trigger = Object.FindObjectsOfType<MapObjectUpgrade>().Where(o => o.MyTile != null).SelectMany(o => o.MyTile.TileInfo.AllEffectsNew).OfType<ObjectEffectSoundTrigger>().Single();

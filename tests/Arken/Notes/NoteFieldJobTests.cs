@@ -449,13 +449,8 @@ namespace Tests.Arken.Notes
         {
             try
             {
-                StartWith(() => File.WriteAllText(Path.Combine(App, "user"), "staffone\n\n"));
-                string note = CreateNote("Vigil");
+                DrasavoNoteFieldUIStatBlockDarkVigil ui = DarkVigilBlockInEdit("Vigil", out string note);
                 StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
-                RightClick(panel.gameObject);
-                Pick("Add Field", "Dark Vigil Stat Block");
-                DrasavoNoteFieldUIStatBlockDarkVigil ui = panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlockDarkVigil>();
-                Click(ui.transform.Find("EditButton").gameObject);
                 Click(ui.addAbilityBtn);
                 Click(ui.addActionBtn);
 
@@ -482,16 +477,10 @@ namespace Tests.Arken.Notes
         {
             try
             {
-                StartWith(() => File.WriteAllText(Path.Combine(App, "user"), "staffone\n\n"));
-                string note = CreateNote("Warden");
-                StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
-                RightClick(panel.gameObject);
-                Pick("Add Field", "Dark Vigil Stat Block");
-                DrasavoNoteFieldUIStatBlockDarkVigil ui = panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlockDarkVigil>();
-                Click(ui.transform.Find("EditButton").gameObject);
+                DrasavoNoteFieldUIStatBlockDarkVigil ui = DarkVigilBlockInEdit("Warden", out string note);
                 Click(ui.addAbilityBtn);
                 Click(ui.abilityHolder.GetComponentInChildren<RemovableStatBlockTextSection>().removeTextObj);
-                Click(FormatButton(panel, "Undo"));
+                Click(FormatButton(EncyclopediaMenu.instance.notePanel, "Undo"));
 
                 Assert.Single(((ArkenNoteFieldStatBlockDarkVigil)Saved(note).Fields.AllFields.Single()).Abilities);
             }
@@ -499,6 +488,18 @@ namespace Tests.Arken.Notes
             {
                 AccountManager.SetUser("tester");
             }
+        }
+
+        /// <summary>Starts as a staff account (named in the user file the Launcher writes), makes a note with a Dark Vigil block and opens the block for editing.</summary>
+        DrasavoNoteFieldUIStatBlockDarkVigil DarkVigilBlockInEdit(string name, out string note)
+        {
+            StartWith(() => File.WriteAllText(Path.Combine(App, "user"), "staffone\n\n"));
+            note = CreateNote(name);
+            RightClick(EncyclopediaMenu.instance.notePanel.gameObject);
+            Pick("Add Field", "Dark Vigil Stat Block");
+            DrasavoNoteFieldUIStatBlockDarkVigil ui = EncyclopediaMenu.instance.notePanel.GetComponentInChildren<DrasavoNoteFieldUIStatBlockDarkVigil>();
+            Click(ui.transform.Find("EditButton").gameObject);
+            return ui;
         }
 
         /// <summary>A picture picked through the file browser (as the field's "From File Import" asks) and the frames until its import is done.</summary>
