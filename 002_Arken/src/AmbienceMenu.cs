@@ -74,32 +74,32 @@ public class AmbienceMenu : FolderBasePanel
 		StopAllCoroutines();
 		UIUtilities.ClearButtons(folderArea);
 		string fullFilePath = FilePathLocation.ReturnAmbiencePresetBasePath();
-		GameObject gameObject = Object.Instantiate(GameObjectReference.instance.packFolderHierarchyBase, folderArea.transform);
-		gameObject.AddComponent<MultiMenuHighlight>().SetButtonGroup("AudioAmbienceMenu");
-		gameObject.GetComponent<MultiMenuHighlight>().staysToggledOnMultiClick = true;
-		gameObject.GetComponent<DrasavoPackFolderHierarchyBase>().Initialize("", new List<string> { ".rwmeta" }, new List<Type> { typeof(DrasavoAmbiencePresetMeta) }, "AmbienceFiles", FileSelected);
+		GameObject rootFolder = Object.Instantiate(GameObjectReference.instance.packFolderHierarchyBase, folderArea.transform);
+		rootFolder.AddComponent<MultiMenuHighlight>().SetButtonGroup("AudioAmbienceMenu");
+		rootFolder.GetComponent<MultiMenuHighlight>().staysToggledOnMultiClick = true;
+		rootFolder.GetComponent<DrasavoPackFolderHierarchyBase>().Initialize("", new List<string> { ".rwmeta" }, new List<Type> { typeof(DrasavoAmbiencePresetMeta) }, "AmbienceFiles", FileSelected);
 		// The community folder button only appears when that creator is known and has at least one
 		// .rwmeta ambience file.
 		if (DrasavoLibraryUpgrade.AllCreators.Contains("Community Pack") && FilesManager.NoOfFilesInCombinedCreatorFolders("AmbiencePresets", "Community Pack", ".rwmeta") > 0)
 		{
-			GameObject gameObject2 = Object.Instantiate(GameObjectReference.instance.creatorFolderButton, folderArea.transform);
-			gameObject2.AddComponent<MultiMenuHighlight>().SetButtonGroup("AudioAmbienceMenu");
-			gameObject2.GetComponent<MultiMenuHighlight>().staysToggledOnMultiClick = true;
-			gameObject2.GetComponent<DrasavoCreatorFolderHierarchyButton>().OnFolderSelected += FolderSelected;
-			gameObject2.transform.Find("FolderIcon").GetComponent<DrasavoUIImage>().sprite = SpriteReference.instance.communityFolderIconSprite;
-			((TextMeshProUGUI)gameObject2.GetComponent<DrasavoCreatorFolderHierarchyButton>().targetGraphic).fontStyle = FontStyles.Italic;
-			gameObject2.GetComponent<DrasavoCreatorFolderHierarchyButton>().SetSingleClickAction(FileSelected);
-			gameObject2.GetComponent<DrasavoCreatorFolderHierarchyButton>().Initialize("Community Pack", "", "Community Packs", new List<string> { ".rwmeta" }, new List<Type> { typeof(DrasavoAmbiencePresetMeta) }, "AmbienceFiles");
+			GameObject creatorFolder = Object.Instantiate(GameObjectReference.instance.creatorFolderButton, folderArea.transform);
+			creatorFolder.AddComponent<MultiMenuHighlight>().SetButtonGroup("AudioAmbienceMenu");
+			creatorFolder.GetComponent<MultiMenuHighlight>().staysToggledOnMultiClick = true;
+			creatorFolder.GetComponent<DrasavoCreatorFolderHierarchyButton>().OnFolderSelected += FolderSelected;
+			creatorFolder.transform.Find("FolderIcon").GetComponent<DrasavoUIImage>().sprite = SpriteReference.instance.communityFolderIconSprite;
+			((TextMeshProUGUI)creatorFolder.GetComponent<DrasavoCreatorFolderHierarchyButton>().targetGraphic).fontStyle = FontStyles.Italic;
+			creatorFolder.GetComponent<DrasavoCreatorFolderHierarchyButton>().SetSingleClickAction(FileSelected);
+			creatorFolder.GetComponent<DrasavoCreatorFolderHierarchyButton>().Initialize("Community Pack", "", "Community Packs", new List<string> { ".rwmeta" }, new List<Type> { typeof(DrasavoAmbiencePresetMeta) }, "AmbienceFiles");
 		}
 		string[] directories = Directory.GetDirectories(fullFilePath);
 		foreach (string folder in directories)
 		{
-			GameObject gameObject3 = Object.Instantiate(GameObjectReference.instance.folderButton, folderArea.transform);
-			gameObject3.AddComponent<MultiMenuHighlight>().SetButtonGroup("AudioAmbienceMenu");
-			gameObject3.GetComponent<MultiMenuHighlight>().staysToggledOnMultiClick = true;
-			gameObject3.GetComponent<DrasavoFolderHierarchyButton>().SetSingleClickAction(FileSelected);
-			gameObject3.GetComponent<DrasavoFolderHierarchyButton>().OnFolderSelected += FolderSelected;
-			gameObject3.GetComponent<DrasavoFolderHierarchyButton>().Initialize(folder.Replace('\\', '/'), new List<string> { ".rwmeta" }, new List<Type> { typeof(DrasavoAmbiencePresetMeta) }, fullFilePath, "", "AmbienceFiles", showFolderNames: true, addButton: true);
+			GameObject folderButton = Object.Instantiate(GameObjectReference.instance.folderButton, folderArea.transform);
+			folderButton.AddComponent<MultiMenuHighlight>().SetButtonGroup("AudioAmbienceMenu");
+			folderButton.GetComponent<MultiMenuHighlight>().staysToggledOnMultiClick = true;
+			folderButton.GetComponent<DrasavoFolderHierarchyButton>().SetSingleClickAction(FileSelected);
+			folderButton.GetComponent<DrasavoFolderHierarchyButton>().OnFolderSelected += FolderSelected;
+			folderButton.GetComponent<DrasavoFolderHierarchyButton>().Initialize(folder.Replace('\\', '/'), new List<string> { ".rwmeta" }, new List<Type> { typeof(DrasavoAmbiencePresetMeta) }, fullFilePath, "", "AmbienceFiles", showFolderNames: true, addButton: true);
 		}
 		string basePathForType = FilesManager.GetBasePathForType("", "", typeof(DrasavoAmbiencePresetMeta));
 		// File buttons are created one per frame by the coroutine, unlike the folder buttons,
