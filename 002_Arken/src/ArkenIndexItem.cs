@@ -78,17 +78,17 @@ public class ArkenIndexItem
             _tags.Add(s);
         }
 
-        if ((object)meta is DrasavoPlaylistMeta) {_type = ContentType.Playlist;}
-        else if((object)meta is DrasavoAmbiencePresetMeta) {_type = ContentType.AmbiencePreset;}
-        else if ((object)meta is DrasavoSFXPaletteMeta) {_type = ContentType.SFXPalette;}
-        else if((object)meta is DrasavoAudioMeta)
+        if (meta is DrasavoPlaylistMeta) {_type = ContentType.Playlist;}
+        else if(meta is DrasavoAmbiencePresetMeta) {_type = ContentType.AmbiencePreset;}
+        else if (meta is DrasavoSFXPaletteMeta) {_type = ContentType.SFXPalette;}
+        else if(meta is DrasavoAudioMeta)
         {
             // Audio under the pack's song path is a Song; all other audio is SFX.
             if ((FilePathLocation.dataPath + _directory).StartsWith(FilePathLocation.ReturnNewSongPath(meta.Creator, meta.Pack).Replace('\\', '/'))) {_type = ContentType.Song;}
             else { _type = ContentType.SFX;}
         }
-        else if((object)meta is DrasavoMapMeta) {_type = ContentType.Map;}
-        else if((object)meta is DrasavoTileMeta)
+        else if(meta is DrasavoMapMeta) {_type = ContentType.Map;}
+        else if(meta is DrasavoTileMeta)
         {
             // A tile outside all three paths keeps type Unknown but still gets a subtype.
             if ((FilePathLocation.dataPath + _directory).StartsWith(FilePathLocation.ReturnCartographerMediaPath(meta.Creator, meta.Pack).Replace('\\', '/'))) {_type = ContentType.MapTile;}
@@ -114,7 +114,7 @@ public class ArkenIndexItem
             }
             
         }
-        else if ((object)meta is DrasavoNoteUpgradeMeta)
+        else if (meta is DrasavoNoteUpgradeMeta)
         {
             _type = ContentType.Note;
         } 
