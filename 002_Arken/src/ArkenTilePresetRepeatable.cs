@@ -196,7 +196,7 @@ public class ArkenTilePresetRepeatable : DrasavoTilePresetBase
                     Vector3 pointPos = new Vector3(radius * Mathf.Cos(tempAngle * Mathf.Deg2Rad), radius * Mathf.Sin(tempAngle * Mathf.Deg2Rad), 0);
                     // Floors each offset to 0.001, so 1.23456 becomes 1.234. This happens before
                     // adding the centre, so the centre itself is not rounded.
-                    pointPos = new Vector3((Mathf.Floor((float)pointPos.x * 1000) / 1000), (Mathf.Floor((float)pointPos.y * 1000) / 1000), 0);
+                    pointPos = new Vector3((Mathf.Floor(pointPos.x * 1000) / 1000), (Mathf.Floor(pointPos.y * 1000) / 1000), 0);
                     this._points.Add(new SVector2(pointPos + (Vector3)center));
                 }
             }

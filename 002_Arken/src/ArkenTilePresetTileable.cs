@@ -433,7 +433,7 @@ public class ArkenTilePresetTileable : DrasavoTilePresetBase
             return false;
         if (obj.GetType() == typeof(DrasavoTilePresetBase))
             return (DrasavoTilePresetBase)this == (DrasavoTilePresetBase)obj;
-        return (DrasavoTilePresetTileable)this == (DrasavoTilePresetTileable)obj;
+        return this == (DrasavoTilePresetTileable)obj;
     }
     #endregion
 

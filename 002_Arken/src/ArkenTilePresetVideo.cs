@@ -138,7 +138,7 @@ public class ArkenTilePresetVideo : DrasavoTilePresetBase
     /// The cast selects the base-tile constructor. Speed stays 0 until deserialization replaces it
     /// with 1.
     /// </summary>
-    public ArkenTilePresetVideo(DrasavoMapVideoTile legacy) : base((DrasavoMapTileBase)legacy)
+    public ArkenTilePresetVideo(DrasavoMapVideoTile legacy) : base(legacy)
     {
         _soundEnabled = false;
         _volume = 1;
@@ -259,7 +259,7 @@ public class ArkenTilePresetVideo : DrasavoTilePresetBase
             return false;
         if (obj.GetType() == typeof(DrasavoTilePresetBase))
             return (DrasavoTilePresetBase)this == (DrasavoTilePresetBase)obj;
-        return (DrasavoTilePresetVideo)this == (DrasavoTilePresetVideo)obj;
+        return this == (DrasavoTilePresetVideo)obj;
     }
     #endregion
 
