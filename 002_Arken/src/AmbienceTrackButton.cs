@@ -544,8 +544,8 @@ public class AmbienceTrackButton : MonoBehaviour, IPointerClickHandler, IDragHan
             var ambComponent = f.GetComponent<AmbienceTrackButton>();
             if (ambComponent != null)
             {
-                var list = ambComponent.MyContent.Content as AmbienceTrack;
-                foreach (var effect in list.AllOptions)
+                var track = ambComponent.MyContent.Content as AmbienceTrack;
+                foreach (var effect in track.AllOptions)
                 {
                     if (!effects.Contains(effect))
                     {
