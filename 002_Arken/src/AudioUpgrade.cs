@@ -173,7 +173,7 @@ public class AudioUpgrade : MonoBehaviour
                 {
                     // Dashes in the name become folders, so "Forest-Night" is saved under
                     // Legacy/Forest/Night, and the last part "Night" becomes the new name.
-                    string presetPath2 = "Legacy/" + Utilities.AllowableFilenameString(ssPreset.Name).Replace('-', '/');
+                    string legacyPath = "Legacy/" + Utilities.AllowableFilenameString(ssPreset.Name).Replace('-', '/');
                     string[] nameSections = ssPreset.Name.Split('-');
                     string presetName = nameSections[nameSections.Length - 1];
 
@@ -201,7 +201,7 @@ public class AudioUpgrade : MonoBehaviour
 
                         // A playlist is written only when the preset had songs, even if none of
                         // them were found.
-                        FilesManager.SaveFile(playlist, FilePathLocation.ReturnPlaylistBasePath("", "") + presetPath2 + ".rwpl");
+                        FilesManager.SaveFile(playlist, FilePathLocation.ReturnPlaylistBasePath("", "") + legacyPath + ".rwpl");
                     }
 
                     if (ssPreset.Ambience.Count > 0)
@@ -229,7 +229,7 @@ public class AudioUpgrade : MonoBehaviour
                         }
 
                         FilesManager.SaveFile(ambiencePreset,
-                            FilePathLocation.ReturnAmbiencePresetBasePath("", "") + presetPath2 + ".rwamb");
+                            FilePathLocation.ReturnAmbiencePresetBasePath("", "") + legacyPath + ".rwamb");
                     }
 
                     if (ssPreset.SFX.Count > 0)
@@ -248,7 +248,7 @@ public class AudioUpgrade : MonoBehaviour
                         }
 
                         FilesManager.SaveFile(sfxPalette,
-                            FilePathLocation.ReturnSFXPaletteBasePath("", "") + presetPath2 + ".rwsfx");
+                            FilePathLocation.ReturnSFXPaletteBasePath("", "") + legacyPath + ".rwsfx");
                     }
                 }
             }
@@ -350,7 +350,7 @@ public class AudioUpgrade : MonoBehaviour
             SoundscapePreset ssPreset = FilesManager.LoadFile(presetPath) as SoundscapePreset;
             if (String.IsNullOrEmpty(ssPreset.Pack) || String.IsNullOrEmpty(ssPreset.Creator))
             {
-                string presetPath2 = "Legacy/" + Utilities.AllowableFilenameString(ssPreset.Name).Replace('-', '/');
+                string legacyPath = "Legacy/" + Utilities.AllowableFilenameString(ssPreset.Name).Replace('-', '/');
                 string[] nameSections = ssPreset.Name.Split('-');
                 string presetName = nameSections[nameSections.Length - 1];
 
@@ -378,7 +378,7 @@ public class AudioUpgrade : MonoBehaviour
                         }
                     }
 
-                    FilesManager.SaveFile(playlist, FilePathLocation.ReturnPlaylistBasePath("", "") + presetPath2 + ".rwpl");
+                    FilesManager.SaveFile(playlist, FilePathLocation.ReturnPlaylistBasePath("", "") + legacyPath + ".rwpl");
                 }
 
                 if (ssPreset.Ambience.Count > 0)
@@ -400,7 +400,7 @@ public class AudioUpgrade : MonoBehaviour
                         }
                     }
 
-                    FilesManager.SaveFile(ambiencePreset, FilePathLocation.ReturnAmbiencePresetBasePath("", "") + presetPath2 + ".rwamb");
+                    FilesManager.SaveFile(ambiencePreset, FilePathLocation.ReturnAmbiencePresetBasePath("", "") + legacyPath + ".rwamb");
                 }
 
                 if (ssPreset.SFX.Count > 0)
@@ -417,7 +417,7 @@ public class AudioUpgrade : MonoBehaviour
                         }
                     }
 
-                    FilesManager.SaveFile(sfxPalette, FilePathLocation.ReturnSFXPaletteBasePath("", "") + presetPath2 + ".rwsfx");
+                    FilesManager.SaveFile(sfxPalette, FilePathLocation.ReturnSFXPaletteBasePath("", "") + legacyPath + ".rwsfx");
                 }
             }
         }
