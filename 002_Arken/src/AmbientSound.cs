@@ -381,7 +381,7 @@ public class AmbientSound : MonoBehaviour
     /// </summary>
     private IEnumerator PlayAmbientWithDelay()
     {
-        float timeToWait = (float)this.Timing;
+        float timeToWait = this.Timing;
         float timingVariance = this.TimingVariance;
         if(timeToWait != 0 && NoOfTimesToPlay != 0)
         {
@@ -421,7 +421,7 @@ public class AmbientSound : MonoBehaviour
             }
 
             AudioClip clip = null;
-            float timeToWait = (float)this.Timing;
+            float timeToWait = this.Timing;
 
             for (int i = 0; i < NoOfTimesToPlay; i++)
             {
