@@ -596,18 +596,18 @@ public class ArkenNoteFieldStatBlock5e : DrasavoNoteField
                 DrasavoTextString action = new DrasavoTextString($"{name}{desc}");
                 action.SetFont(NoteDefaultValues._textDefaults["5eBlack"].Font);
                 // The colour span runs one character past the combined text.
-                action.SetColourAtPosition(NoteDefaultValues._textDefaults["5eBlack"].Color, 0, name.ToString().Length + desc.ToString().Length + 1);
-                action.SetTagAtPosition(DrasavoTextCharacter.FontSettings.BOLD, 0, name.ToString().Length);
-                action.SetTagAtPosition(DrasavoTextCharacter.FontSettings.ITALICS, 0, name.ToString().Length);
+                action.SetColourAtPosition(NoteDefaultValues._textDefaults["5eBlack"].Color, 0, name.Length + desc.Length + 1);
+                action.SetTagAtPosition(DrasavoTextCharacter.FontSettings.BOLD, 0, name.Length);
+                action.SetTagAtPosition(DrasavoTextCharacter.FontSettings.ITALICS, 0, name.Length);
 
                 // The first span italicises from the start of the description up to its first ':'.
                 // For example, in "Melee Weapon Attack: +4 to hit" that is "Melee Weapon Attack".
                 // The offset of name.Length moves the description index into the combined string.
-                if (desc.ToString().IndexOf("Attack:") != -1)
+                if (desc.IndexOf("Attack:") != -1)
                 {
                     action.SetTagAtPosition(DrasavoTextCharacter.FontSettings.ITALICS, name.Length, name.Length + desc.IndexOf(':'));
                 }
-                if (desc.ToString().IndexOf("Hit:") != -1)
+                if (desc.IndexOf("Hit:") != -1)
                 {
                     // The second span italicises the 4 characters of the first "Hit:". When "Hit:"
                     // is at description index 40 after a 6-character name, the span is 46..50.
@@ -627,9 +627,9 @@ public class ArkenNoteFieldStatBlock5e : DrasavoNoteField
                 string desc = json["reactions"][i]["desc"].ToString().Replace("\"", "").Trim();
                 DrasavoTextString reaction = new DrasavoTextString($"{name}{desc}");
                 reaction.SetFont(NoteDefaultValues._textDefaults["5eBlack"].Font);
-                reaction.SetColourAtPosition(NoteDefaultValues._textDefaults["5eBlack"].Color, 0, name.ToString().Length + desc.ToString().Length + 1);
-                reaction.SetTagAtPosition(DrasavoTextCharacter.FontSettings.BOLD, 0, name.ToString().Length);
-                reaction.SetTagAtPosition(DrasavoTextCharacter.FontSettings.ITALICS, 0, name.ToString().Length);
+                reaction.SetColourAtPosition(NoteDefaultValues._textDefaults["5eBlack"].Color, 0, name.Length + desc.Length + 1);
+                reaction.SetTagAtPosition(DrasavoTextCharacter.FontSettings.BOLD, 0, name.Length);
+                reaction.SetTagAtPosition(DrasavoTextCharacter.FontSettings.ITALICS, 0, name.Length);
                 _reactions.Add(reaction);
             }
         }
@@ -643,10 +643,10 @@ public class ArkenNoteFieldStatBlock5e : DrasavoNoteField
                 string desc = json["legendary_actions"][i]["desc"].ToString().Replace("\"", "").Trim();
                 DrasavoTextString legendaryAction = new DrasavoTextString($"{name}{desc}");
                 legendaryAction.SetFont(NoteDefaultValues._textDefaults["5eBlack"].Font);
-                legendaryAction.SetColourAtPosition(NoteDefaultValues._textDefaults["5eBlack"].Color, 0, name.ToString().Length + desc.ToString().Length + 1);
+                legendaryAction.SetColourAtPosition(NoteDefaultValues._textDefaults["5eBlack"].Color, 0, name.Length + desc.Length + 1);
                 // Legendary action names are bold only. Abilities, actions and reactions are also
                 // italicised.
-                legendaryAction.SetTagAtPosition(DrasavoTextCharacter.FontSettings.BOLD, 0, name.ToString().Length);
+                legendaryAction.SetTagAtPosition(DrasavoTextCharacter.FontSettings.BOLD, 0, name.Length);
                 _legendaryActions.Add(legendaryAction);
             }
         }
