@@ -391,8 +391,8 @@ public class AmbienceMenu : FolderBasePanel
 		{
 			// The preset is taken directly from the menu data. Each selected track button removes
 			// its own track, and the preset is then saved once.
-			AmbiencePreset ambiencePreset2 = value.Data.Content as AmbiencePreset;
-			if (ambiencePreset2 == null)
+			AmbiencePreset ambiencePreset = value.Data.Content as AmbiencePreset;
+			if (ambiencePreset == null)
 			{
 				return;
 			}
@@ -401,7 +401,7 @@ public class AmbienceMenu : FolderBasePanel
 				AmbienceTrackButton trackButton = selectable.GetComponent<AmbienceTrackButton>();
 				if (trackButton != null)
 				{
-					trackButton.TrackRemoved(ambiencePreset2, trackButton.MyContent);
+					trackButton.TrackRemoved(ambiencePreset, trackButton.MyContent);
 				}
 			}
 			FilesManager.SaveFile(value.Data);
