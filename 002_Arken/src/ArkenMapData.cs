@@ -345,10 +345,10 @@ public class ArkenMapBrushHolder : ArkenMapTileBase
 		_tile = tile;
 		_position = new SVector2(Vector2.zero);
 
-        ArkenTileUpgrade tassest = LoadedTiles.GetTileForPreset(_tile);
+        ArkenTileUpgrade tileAsset = LoadedTiles.GetTileForPreset(_tile);
         // Scale is set so the texture's width maps to 100 units; for example a 200-pixel-wide
         // texture gives a scale of 0.5.
-        SetScale((100f / ((ArkenImage)tassest.Content).GetTexture(true).width));
+        SetScale((100f / ((ArkenImage)tileAsset.Content).GetTexture(true).width));
     }
 
     //legacy
@@ -371,8 +371,8 @@ public class ArkenMapBrushHolder : ArkenMapTileBase
         // A holder with no strokes has no tile to size itself by.
         if (_tile == null)
             return;
-        ArkenTileUpgrade tassest = LoadedTiles.GetTileForPreset(_tile);
-        SetScale((100f / ((ArkenImage)tassest.Content).GetTexture(true).width));
+        ArkenTileUpgrade tileAsset = LoadedTiles.GetTileForPreset(_tile);
+        SetScale((100f / ((ArkenImage)tileAsset.Content).GetTexture(true).width));
     }
 
     public void AddBrush(ArkenMapBrush brush)
@@ -952,22 +952,22 @@ public class ArkenMapTile : ArkenMapTileBase
             _tile = new PresetTile("", Path.GetFileNameWithoutExtension(_tile.Name), "", ArkenTile.TileType.UNDEFINED);
         }
 
-        ArkenTileUpgrade tassest = null;
+        ArkenTileUpgrade tileAsset = null;
 
-        tassest = LoadedTiles.GetTileForPreset(_tile);
-        if (tassest == null) {
+        tileAsset = LoadedTiles.GetTileForPreset(_tile);
+        if (tileAsset == null) {
             if (embedded) {
                 ArkenTilePresetBase asd = new ArkenTilePresetBase(this);
-                tassest = new ArkenTileUpgrade(Path.GetFileNameWithoutExtension(_tile.Name), "", "", ArkenTileUpgrade.TileCategory.Image);
-                tassest.SetContent(_image);
+                tileAsset = new ArkenTileUpgrade(Path.GetFileNameWithoutExtension(_tile.Name), "", "", ArkenTileUpgrade.TileCategory.Image);
+                tileAsset.SetContent(_image);
                 ArkenImage thumbnail = new ArkenImage(_image);
-                tassest.SetThumbnail(thumbnail);
-                tassest = LoadedTiles.GetTileForPreset(_tile);
+                tileAsset.SetThumbnail(thumbnail);
+                tileAsset = LoadedTiles.GetTileForPreset(_tile);
             } else {
                 return false;
             }
         }
-        if (tassest == null) {
+        if (tileAsset == null) {
             return false;
         }
 
