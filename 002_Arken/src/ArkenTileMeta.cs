@@ -72,17 +72,17 @@ public class ArkenTileMeta : ArkenBaseMeta
         {
             Vector3 scale = GenerateThumbnail.ThumbnailSize(tex.width,
                 tex.height, 128);
-            Texture2D tex2 = GenerateThumbnail.scaled(tex,
+            Texture2D scaledTex = GenerateThumbnail.scaled(tex,
                        (int)scale.x, (int)scale.y, FilterMode.Trilinear);
-            tex2.Apply();
+            scaledTex.Apply();
             ArkenImage img = new ArkenImage();
-            img.SetTexRAW(tex2.EncodeToPNG(), -1, -1, tex2.format);
+            img.SetTexRAW(scaledTex.EncodeToPNG(), -1, -1, scaledTex.format);
             _thumbnail = img;
             _thumbnailScale = scale.z;
             // The scaled texture can be destroyed here because its PNG bytes are already stored in
             // the new image.
-            GameObject.Destroy(tex2);
-            if (tex != tex2)
+            GameObject.Destroy(scaledTex);
+            if (tex != scaledTex)
             {
                 GameObject.Destroy(tex);
             }
