@@ -217,7 +217,7 @@ public class ArkenWindowUI : MonoBehaviour, IPointerDownHandler
     {
         if (this.gameObject.activeInHierarchy && this.gameObject.activeSelf)
         {
-            window.SetSize(new SVector2(defaultSize[(int)UISettings.UISize].x, defaultSize[(int)UISettings.UISize].y));
+            window.SetSize(new SVector2(defaultSize[UISettings.UISize].x, defaultSize[UISettings.UISize].y));
             StartCoroutine(SetSize());
         }
     }
