@@ -131,9 +131,9 @@ public class ContentExport
         // each other.
         _scannedContent = new List<string>();
 
-        foreach (string item2 in content)
+        foreach (string metaPath in content)
         {
-            ScanContentLink(item2);
+            ScanContentLink(metaPath);
         }
 
         _scannedContent = new List<string>();
@@ -159,30 +159,30 @@ public class ContentExport
             FilesManager.DeleteDirectory(FilePathLocation.dataPath + "Export/" + _exportName, true);
         }
         FilesManager.CreateDirectory(FilePathLocation.dataPath + "Export/" + _exportName);
-        Dictionary<string, List<string>> dictionary = new Dictionary<string, List<string>>();
+        Dictionary<string, List<string>> filesByFolder = new Dictionary<string, List<string>>();
         foreach (string item in _filesToExport)
         {
-            string item2 = FilesManager.MoveFileToExport(_exportName, item);
-            string str = Path.GetDirectoryName(item).Replace("\\", "/");
+            string exportedFile = FilesManager.MoveFileToExport(_exportName, item);
+            string folder = Path.GetDirectoryName(item).Replace("\\", "/");
             // Archive folders mirror the source layout, relative to MyAssets.
-            str = str.Replace("MyAssets/", "");
-            if (!dictionary.ContainsKey(str))
+            folder = folder.Replace("MyAssets/", "");
+            if (!filesByFolder.ContainsKey(folder))
             {
-                Debug.Log("Adding directory: " + str);
-                dictionary.Add(str, new List<string>());
+                Debug.Log("Adding directory: " + folder);
+                filesByFolder.Add(folder, new List<string>());
             }
-            dictionary[str].Add(item2);
+            filesByFolder[folder].Add(exportedFile);
             // A meta file travels with its data file, so the pack holds both halves.
-            string pairedFilePath = GetPairedFilePath(item2);
+            string pairedFilePath = GetPairedFilePath(exportedFile);
             if (!string.IsNullOrEmpty(pairedFilePath))
             {
-                dictionary[str].Add(pairedFilePath);
+                filesByFolder[folder].Add(pairedFilePath);
             }
         }
 
         if (exportToArkenpack)
         {
-            ZipUtil.Zip(FilePathLocation.dataPath + "Export/" + _exportName + ".arkenpack", dictionary);
+            ZipUtil.Zip(FilePathLocation.dataPath + "Export/" + _exportName + ".arkenpack", filesByFolder);
 
             FilesManager.DeleteDirectory(FilePathLocation.dataPath + "Export/" + _exportName, false);
 
@@ -322,13 +322,13 @@ public class ContentExport
         SFXPalette content = (DrasavoLibraryUpgrade.GetContentForRelativeFilePath(Utilities.ReplaceExtension(item.FilePath, ".rwsfx")).As<SFXPalette>());
 
         Debug.Log("SFX palette: " + content.Name);
-        foreach (var item2 in content.AllTracksAsContentItem)
+        foreach (var track in content.AllTracksAsContentItem)
         {
-            Debug.Log("Adding track: " + item2);
+            Debug.Log("Adding track: " + track);
 
-            if (item2.FilePath.StartsWith("MyAssets"))
+            if (track.FilePath.StartsWith("MyAssets"))
             {
-                AddFilesToMove(item2.FilePath);
+                AddFilesToMove(track.FilePath);
             }
         }
     }
