@@ -544,39 +544,39 @@ public class ContentLinkManager
 		var sTarget = function.Split('|');
 		string target = sTarget[1];
 
-		if (float.TryParse(sTarget[2], out var val200))
+		if (float.TryParse(sTarget[2], out var value))
 		{
 			switch (target)
 			{
 				case "SongVolume":
-					(Resources.Load("AudioMixers/ObvoviaSoundMixer") as AudioMixer).SetFloat(target, val200);
-					ConfigFileManager.SetConfigVariable("SoundscapeSongVolume", val200);
-					MusicMasterSlider.TriggerInternalEvent(target, val200);
+					(Resources.Load("AudioMixers/ObvoviaSoundMixer") as AudioMixer).SetFloat(target, value);
+					ConfigFileManager.SetConfigVariable("SoundscapeSongVolume", value);
+					MusicMasterSlider.TriggerInternalEvent(target, value);
 					break;
 				case "AmbientVolume":
-					(Resources.Load("AudioMixers/ObvoviaSoundMixer") as AudioMixer).SetFloat(target, val200);
-					ConfigFileManager.SetConfigVariable("SoundscapeAmbientVolume", val200);
-					MusicMasterSlider.TriggerInternalEvent(target, val200);
+					(Resources.Load("AudioMixers/ObvoviaSoundMixer") as AudioMixer).SetFloat(target, value);
+					ConfigFileManager.SetConfigVariable("SoundscapeAmbientVolume", value);
+					MusicMasterSlider.TriggerInternalEvent(target, value);
 					break;
 				case "SFXVolume":
-					(Resources.Load("AudioMixers/ObvoviaSoundMixer") as AudioMixer).SetFloat(target, val200);
-					ConfigFileManager.SetConfigVariable("SoundscapeSFXVolume", val200);
-					MusicMasterSlider.TriggerInternalEvent(target, val200);
+					(Resources.Load("AudioMixers/ObvoviaSoundMixer") as AudioMixer).SetFloat(target, value);
+					ConfigFileManager.SetConfigVariable("SoundscapeSFXVolume", value);
+					MusicMasterSlider.TriggerInternalEvent(target, value);
 					break;
 				case "MasterVolume":
-					(Resources.Load("AudioMixers/ObvoviaSoundMixer") as AudioMixer).SetFloat(target, val200);
-					ConfigFileManager.SetConfigVariable("MasterVolume", val200);
-					MusicMasterSlider.TriggerInternalEvent(target, val200);
+					(Resources.Load("AudioMixers/ObvoviaSoundMixer") as AudioMixer).SetFloat(target, value);
+					ConfigFileManager.SetConfigVariable("MasterVolume", value);
+					MusicMasterSlider.TriggerInternalEvent(target, value);
 					break;
 				case "UIVolume":
-					UISoundManager.SetVolume(val200);
+					UISoundManager.SetVolume(value);
 					SetUIVolume.TriggerVolumeUpdate();
 					break;
 				case "Grid Transparency":
-					MapOptions.SetGridTransparency(val200);
+					MapOptions.SetGridTransparency(value);
 					break;
 				case "Time of day":
-					AmbientLight.SetTimeOfDay(val200 / 24f, true);
+					AmbientLight.SetTimeOfDay(value / 24f, true);
 					break;
 				default:
 					break;
