@@ -118,8 +118,7 @@ public class DrasavoCommunityFolderHierarchyBase : DrasavoTextImageButton
 		folderNest.transform.SetSiblingIndex(base.transform.GetSiblingIndex() + 1);
 		List<string> list = new List<string>();
 		list.Add("Community Pack");
-		List<string> list2 = list;
-		foreach (string folder in list2)
+		foreach (string folder in list)
 		{
 			// Only allowableTypes[0] is checked, so the list must not be empty; a "Cartographer"
 			// root also counts content under Encyclopedia/Tokens.
