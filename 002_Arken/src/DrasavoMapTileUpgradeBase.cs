@@ -413,13 +413,13 @@ public class DrasavoMapTileUpgradeBase{
 				if(this._placementType == MapOptions.ObjectPlacementType.ContentLink){
                     //If a note, get note image width
                     if (((DrasavoTilePresetContentLink)TileInfo).ContentType == "Note") {
-                        ContentItem tissue = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(Utilities.ReplaceExtension(((DrasavoTilePresetContentLink)TileInfo).ContentPath, ".rwnote"));
-                        if (tissue != null) {
+                        ContentItem noteItem = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(Utilities.ReplaceExtension(((DrasavoTilePresetContentLink)TileInfo).ContentPath, ".rwnote"));
+                        if (noteItem != null) {
                             // Note icons whose path starts with the marker prefix get no measured
                             // size and fall through to -1.
-                            if (!tissue.As<DrasavoNoteUpgrade>().NoteIcon.IconPath.StartsWith("MARKER|")) {
-                                spriteWidth = Mathf.Max(tissue.As<DrasavoNoteUpgrade>().NoteIconTex.width, tissue.As<DrasavoNoteUpgrade>().NoteIconTex.height);
-                                spriteRatio = (float)tissue.As<DrasavoNoteUpgrade>().NoteIconTex.width / (float)tissue.As<DrasavoNoteUpgrade>().NoteIconTex.height;
+                            if (!noteItem.As<DrasavoNoteUpgrade>().NoteIcon.IconPath.StartsWith("MARKER|")) {
+                                spriteWidth = Mathf.Max(noteItem.As<DrasavoNoteUpgrade>().NoteIconTex.width, noteItem.As<DrasavoNoteUpgrade>().NoteIconTex.height);
+                                spriteRatio = (float)noteItem.As<DrasavoNoteUpgrade>().NoteIconTex.width / (float)noteItem.As<DrasavoNoteUpgrade>().NoteIconTex.height;
 
                                 return;
                             }
@@ -518,13 +518,13 @@ public class DrasavoMapTileUpgradeBase{
             }
 
             if (TileInfo is DrasavoTilePresetRepeatable){
-                List<Vector2> points2 = new List<Vector2>();
+                List<Vector2> points = new List<Vector2>();
 
                 for (int i = 0; i < ((DrasavoTilePresetRepeatable)TileInfo).Points.Count; i++)
                 {
-                    points2.Add(((DrasavoTilePresetRepeatable)TileInfo).Points[i].ToVector2());
+                    points.Add(((DrasavoTilePresetRepeatable)TileInfo).Points[i].ToVector2());
                 }
-                _trueSize = UIUtilities.MaxRadius(points2) * TileInfo.Scale.x;
+                _trueSize = UIUtilities.MaxRadius(points) * TileInfo.Scale.x;
                 return _trueSize;
 			}else if(TileInfo is DrasavoTilePresetTileable){
 				if(_brushType == MapOptions.PlacementType.Brush) {
