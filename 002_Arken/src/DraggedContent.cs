@@ -210,22 +210,22 @@ public class DraggedContent : MonoBehaviour
         foreach(ContentItem con in content)
         {
             // Copy so unwrapping a nested item only affects the type check, not the list entry.
-            ContentItem con2 = con;
-            if(con2.Content is ContentItem)
+            ContentItem unwrapped = con;
+            if(unwrapped.Content is ContentItem)
             {
-                con2 = con2.Content as ContentItem;
+                unwrapped = unwrapped.Content as ContentItem;
             }
 
-            Type otherType = con2.Content.GetType();
+            Type otherType = unwrapped.Content.GetType();
             // Same song/SFX narrowing as ContentTypeAdjust, repeated per item. Two audio files
             // from different folders then count as different types.
             if (otherType == typeof(ArkenAudioMeta))
             {
-                if (con2.FullFilePath.Contains(FilePathLocation.ReturnNewSongPath(con2.As<ArkenAudioMeta>().Creator, con2.As<ArkenAudioMeta>().Pack)))
+                if (unwrapped.FullFilePath.Contains(FilePathLocation.ReturnNewSongPath(unwrapped.As<ArkenAudioMeta>().Creator, unwrapped.As<ArkenAudioMeta>().Pack)))
                 {
                     otherType = typeof(ArkenSongMeta);
                 }
-                else if(con2.FullFilePath.Contains(FilePathLocation.ReturnNewSFXPath(con2.As<ArkenAudioMeta>().Creator, con2.As<ArkenAudioMeta>().Pack)))
+                else if(unwrapped.FullFilePath.Contains(FilePathLocation.ReturnNewSFXPath(unwrapped.As<ArkenAudioMeta>().Creator, unwrapped.As<ArkenAudioMeta>().Pack)))
                 {
                     otherType = typeof(ArkenSFXMeta);
                 }
