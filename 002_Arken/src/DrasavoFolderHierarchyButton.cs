@@ -749,17 +749,17 @@ public class DrasavoFolderHierarchyButton : DrasavoTextImageButton, IDragHandler
 
 		if (eventData.button == PointerEventData.InputButton.Right)
         {
-            RightClickMenu2 menu2 = UIUtilities.RightClickMenu("Folder options");
-            menu2.SetCustomButton("Create folder", new RightClickProperty("Create folder", new ContentItem("", fullFolderPath), null));
-            menu2.AddDivider();
-            menu2.SetCustomButton("Rename", new RightClickProperty("rename folder", new ContentItem("", fullFolderPath), null));
-            menu2.SetCustomButton("Duplicate", new RightClickProperty("duplicate folder", new ContentItem("", fullFolderPath), null));
-            menu2.SetCustomButton("Delete", new RightClickProperty("DeleteHierarchyFolder", new ContentItem(fullFolderPath, null), null));
+            RightClickMenu2 menu = UIUtilities.RightClickMenu("Folder options");
+            menu.SetCustomButton("Create folder", new RightClickProperty("Create folder", new ContentItem("", fullFolderPath), null));
+            menu.AddDivider();
+            menu.SetCustomButton("Rename", new RightClickProperty("rename folder", new ContentItem("", fullFolderPath), null));
+            menu.SetCustomButton("Duplicate", new RightClickProperty("duplicate folder", new ContentItem("", fullFolderPath), null));
+            menu.SetCustomButton("Delete", new RightClickProperty("DeleteHierarchyFolder", new ContentItem(fullFolderPath, null), null));
             // Paste is offered only when files, not folders, are on the clipboard.
             if (CopyPasteManager.FileType == CopyPasteManager.CopyFileType.File)
             {
-                menu2.AddDivider();
-                menu2.SetCustomButton("Paste", new RightClickProperty("pastefiles", new ContentItem("", fullFolderPath), null));
+                menu.AddDivider();
+                menu.SetCustomButton("Paste", new RightClickProperty("pastefiles", new ContentItem("", fullFolderPath), null));
             }
         }
     }
