@@ -27,13 +27,13 @@ public class DrasavoLayoutElement : LayoutElement
     {
         // Same blend as the input field: influence 0 keeps the original size, 1 applies the full
         // interface size.
-        preferredWidth = originalX * Mathf.Lerp((float)1, percentage, percentageInfluence);
-        preferredHeight = originalY * Mathf.Lerp((float)1, percentage, percentageInfluence);
+        preferredWidth = originalX * Mathf.Lerp(1f, percentage, percentageInfluence);
+        preferredHeight = originalY * Mathf.Lerp(1f, percentage, percentageInfluence);
         Debug.Log("Preferred values: " + preferredWidth + " - " + preferredHeight);
         // The layout is rebuilt only when the size actually changed.
         if (prevUIPercentage != percentage)
         {
-            UIUtilities.RefreshLayout((RectTransform)GetComponent<RectTransform>());
+            UIUtilities.RefreshLayout(GetComponent<RectTransform>());
             prevUIPercentage = percentage;
         }
     }
