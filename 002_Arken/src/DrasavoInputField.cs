@@ -142,7 +142,7 @@ public class DrasavoInputField : TMP_InputField, IScrollHandler
 
         // percentageInfluence blends between no scaling (0) and full scaling (1); at 0.5 and a 1.4
         // interface size the factor is 1.2.
-        float p = Mathf.Lerp((float)1, percentage, percentageInfluence);
+        float p = Mathf.Lerp(1f, percentage, percentageInfluence);
         ((RectTransform)transform).sizeDelta = new Vector2(isFullHorWidth ? originalX : originalX * (p), isFullVertHeight ? originalY : originalY * (p));
         // Without an override the font size is the shared small text size; an override is
         // multiplied by the interface size, so 20 at 1.5 gives 30.
