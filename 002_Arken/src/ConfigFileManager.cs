@@ -235,11 +235,9 @@ public class ConfigFileManager
             if(token.Length != 4)
                 return defaultValue;
             else {
-                Color c;
                 try 
                 {
-                    c = new Color(float.Parse(token[0], CultureInfo.InvariantCulture), float.Parse(token[1], CultureInfo.InvariantCulture), float.Parse(token[2], CultureInfo.InvariantCulture), float.Parse(token[3], CultureInfo.InvariantCulture));
-                    return c;
+                    return new Color(float.Parse(token[0], CultureInfo.InvariantCulture), float.Parse(token[1], CultureInfo.InvariantCulture), float.Parse(token[2], CultureInfo.InvariantCulture), float.Parse(token[3], CultureInfo.InvariantCulture));
                 } 
                 catch 
                 {
