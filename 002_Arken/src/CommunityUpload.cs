@@ -57,12 +57,12 @@ public class CommunityUpload : MonoBehaviour
                 while (true)
                 {
                     // A read of zero bytes marks the end of the file and ends the loop.
-                    int num = fileStream.Read(buffer, 0, buffer.Length);
-                    if (num == 0)
+                    int bytesRead = fileStream.Read(buffer, 0, buffer.Length);
+                    if (bytesRead == 0)
                     {
                         break;
                     }
-                    ftpStream.Write(buffer, 0, num);
+                    ftpStream.Write(buffer, 0, bytesRead);
                     yield return null;
                 }
             }
