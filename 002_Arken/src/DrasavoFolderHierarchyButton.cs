@@ -314,22 +314,22 @@ public class DrasavoFolderHierarchyButton : DrasavoTextImageButton, IDragHandler
             {
                 continue;
             }
-            GameObject bob = Instantiate(GameObjectReference.instance.folderButton, folderNest.transform);
-            MultiMenuHighlight bobHighlight = bob.AddComponent<MultiMenuHighlight>();
+            GameObject folderButton = Instantiate(GameObjectReference.instance.folderButton, folderNest.transform);
+            MultiMenuHighlight folderHighlight = folderButton.AddComponent<MultiMenuHighlight>();
             // Children share this button's highlight group, so one selection highlight covers the
             // whole tree.
-            bobHighlight.SetButtonGroup(GetComponent<MultiMenuHighlight>().ButtonGroup);
-            bobHighlight.staysToggledOnMultiClick = true;
-            bob.GetComponent<DrasavoFolderHierarchyButton>().SetSingleClickAction(fileSingleClickAction);
-            bob.GetComponent<DrasavoFolderHierarchyButton>().SetDoubleClickAction(fileDoubleClickAction);
-            bob.GetComponent<DrasavoFolderHierarchyButton>().SetMiddleClickAction(fileMiddleClickAction);
+            folderHighlight.SetButtonGroup(GetComponent<MultiMenuHighlight>().ButtonGroup);
+            folderHighlight.staysToggledOnMultiClick = true;
+            folderButton.GetComponent<DrasavoFolderHierarchyButton>().SetSingleClickAction(fileSingleClickAction);
+            folderButton.GetComponent<DrasavoFolderHierarchyButton>().SetDoubleClickAction(fileDoubleClickAction);
+            folderButton.GetComponent<DrasavoFolderHierarchyButton>().SetMiddleClickAction(fileMiddleClickAction);
             // Children take canEditChildren for both their own and their children's editability.
             // So below the first level, the flag given for this folder's children applies at every
             // depth.
-            bob.GetComponent<DrasavoFolderHierarchyButton>().Initialize(folder.Replace('\\', '/'), allowableExtensions, allowableTypes, rootFolder, "", multiSelectGroup, canEditChildren, canEditChildren);
+            folderButton.GetComponent<DrasavoFolderHierarchyButton>().Initialize(folder.Replace('\\', '/'), allowableExtensions, allowableTypes, rootFolder, "", multiSelectGroup, canEditChildren, canEditChildren);
             // Selections in nested folders bubble up through each parent to whoever listens on the
             // top button.
-            bob.GetComponent<DrasavoFolderHierarchyButton>().OnFolderSelected += PassThroughFolderSelected;
+            folderButton.GetComponent<DrasavoFolderHierarchyButton>().OnFolderSelected += PassThroughFolderSelected;
             yield return null;
         }
 
@@ -352,22 +352,22 @@ public class DrasavoFolderHierarchyButton : DrasavoTextImageButton, IDragHandler
                 {
                     continue;
                 }
-                GameObject bob = Instantiate(GameObjectReference.instance.fileButton, folderNest.transform);
+                GameObject fileButton = Instantiate(GameObjectReference.instance.fileButton, folderNest.transform);
                 // The file button is created before Initialize. If Initialize returns false, the
                 // object stays in the nest without being wired up.
-                if (bob.GetComponent<DrasavoFileButton>().Initialize(file, allowableTypes, canEditChildren))
+                if (fileButton.GetComponent<DrasavoFileButton>().Initialize(file, allowableTypes, canEditChildren))
                 {
                     if (canEdit)
                     {
                         // Clicking a file in an editable folder also reports this folder as
                         // selected.
-                        bob.GetComponent<DrasavoFileButton>().OnFileSingleClick += CheckFolder;
+                        fileButton.GetComponent<DrasavoFileButton>().OnFileSingleClick += CheckFolder;
                     }
-                    bob.GetComponent<DrasavoFileButton>().SetSingleClickFunction(fileSingleClickAction);
-                    bob.GetComponent<DrasavoFileButton>().SetDoubleClickFunction(fileDoubleClickAction);
-                    bob.GetComponent<MultiMenuHighlight>().SetButtonGroup(GetComponent<MultiMenuHighlight>().ButtonGroup);
-                    bob.GetComponent<MultiSelectable>().Initialize(multiSelectGroup);
-                    SetRightClickProperties(bob, file);
+                    fileButton.GetComponent<DrasavoFileButton>().SetSingleClickFunction(fileSingleClickAction);
+                    fileButton.GetComponent<DrasavoFileButton>().SetDoubleClickFunction(fileDoubleClickAction);
+                    fileButton.GetComponent<MultiMenuHighlight>().SetButtonGroup(GetComponent<MultiMenuHighlight>().ButtonGroup);
+                    fileButton.GetComponent<MultiSelectable>().Initialize(multiSelectGroup);
+                    SetRightClickProperties(fileButton, file);
                     yield return null;
                 }
             }
