@@ -214,13 +214,13 @@ public class DrasavoCreatorFolderHierarchyButton : DrasavoTextImageButton, IBegi
 			// Folders named "logs" are never listed.
 			if (!(Path.GetFileName(folder) == "logs"))
 			{
-				GameObject f = UnityEngine.Object.Instantiate(GameObjectReference.instance.creatorFolderButton, folderNest.transform);
-				f.AddComponent<MultiMenuHighlight>().SetButtonGroup(GetComponent<MultiMenuHighlight>().ButtonGroup);
-				f.GetComponent<MultiMenuHighlight>().staysToggledOnMultiClick = true;
-				f.GetComponent<DrasavoCreatorFolderHierarchyButton>().SetSingleClickAction(fileSingleClickAction);
-				f.GetComponent<DrasavoCreatorFolderHierarchyButton>().SetDoubleClickAction(fileDoubleClickAction);
-				f.GetComponent<DrasavoCreatorFolderHierarchyButton>().Initialize(creator, folder.Replace('\\', '/'), Path.GetFileName(folder), allowableExtensions, allowableTypes, multiSelectGroup);
-				f.GetComponent<DrasavoCreatorFolderHierarchyButton>().OnFolderSelected += PassThroughFolderSelected;
+				GameObject folderButton = UnityEngine.Object.Instantiate(GameObjectReference.instance.creatorFolderButton, folderNest.transform);
+				folderButton.AddComponent<MultiMenuHighlight>().SetButtonGroup(GetComponent<MultiMenuHighlight>().ButtonGroup);
+				folderButton.GetComponent<MultiMenuHighlight>().staysToggledOnMultiClick = true;
+				folderButton.GetComponent<DrasavoCreatorFolderHierarchyButton>().SetSingleClickAction(fileSingleClickAction);
+				folderButton.GetComponent<DrasavoCreatorFolderHierarchyButton>().SetDoubleClickAction(fileDoubleClickAction);
+				folderButton.GetComponent<DrasavoCreatorFolderHierarchyButton>().Initialize(creator, folder.Replace('\\', '/'), Path.GetFileName(folder), allowableExtensions, allowableTypes, multiSelectGroup);
+				folderButton.GetComponent<DrasavoCreatorFolderHierarchyButton>().OnFolderSelected += PassThroughFolderSelected;
 				// One subfolder per frame; files load only after all subfolders so they appear
 				// below them.
 				yield return null;
@@ -228,13 +228,13 @@ public class DrasavoCreatorFolderHierarchyButton : DrasavoTextImageButton, IBegi
 		}
 		if (relativeDir == "Cartographer" && (FilesManager.FilesInCombinedCreatorDirectoryExist(creator, typeString, "Encyclopedia/Tokens") || FilesManager.FoldersInCombinedCreatorDirectoryExist(creator, typeString, "Encyclopedia/Tokens")))
 		{
-			GameObject g = UnityEngine.Object.Instantiate(GameObjectReference.instance.creatorFolderButton, folderNest.transform);
-			g.AddComponent<MultiMenuHighlight>().SetButtonGroup(GetComponent<MultiMenuHighlight>().ButtonGroup);
-			g.GetComponent<MultiMenuHighlight>().staysToggledOnMultiClick = true;
-			g.GetComponent<DrasavoCreatorFolderHierarchyButton>().SetSingleClickAction(fileSingleClickAction);
-			g.GetComponent<DrasavoCreatorFolderHierarchyButton>().SetDoubleClickAction(fileDoubleClickAction);
-			g.GetComponent<DrasavoCreatorFolderHierarchyButton>().Initialize(creator, "Encyclopedia/Tokens", "Tokens", allowableExtensions, allowableTypes, multiSelectGroup);
-			g.GetComponent<DrasavoCreatorFolderHierarchyButton>().OnFolderSelected += PassThroughFolderSelected;
+			GameObject folderButton = UnityEngine.Object.Instantiate(GameObjectReference.instance.creatorFolderButton, folderNest.transform);
+			folderButton.AddComponent<MultiMenuHighlight>().SetButtonGroup(GetComponent<MultiMenuHighlight>().ButtonGroup);
+			folderButton.GetComponent<MultiMenuHighlight>().staysToggledOnMultiClick = true;
+			folderButton.GetComponent<DrasavoCreatorFolderHierarchyButton>().SetSingleClickAction(fileSingleClickAction);
+			folderButton.GetComponent<DrasavoCreatorFolderHierarchyButton>().SetDoubleClickAction(fileDoubleClickAction);
+			folderButton.GetComponent<DrasavoCreatorFolderHierarchyButton>().Initialize(creator, "Encyclopedia/Tokens", "Tokens", allowableExtensions, allowableTypes, multiSelectGroup);
+			folderButton.GetComponent<DrasavoCreatorFolderHierarchyButton>().OnFolderSelected += PassThroughFolderSelected;
 		}
 		UIUtilities.RefreshLayout(base.transform.parent as RectTransform);
 		StartCoroutine(LoadAllFiles());
@@ -252,16 +252,16 @@ public class DrasavoCreatorFolderHierarchyButton : DrasavoTextImageButton, IBegi
 				ContentItem contentForFilepath = DrasavoLibraryUpgrade.GetContentForFilepath(file, false);
 				if (!(contentForFilepath == null) && contentForFilepath.Content != null && DrasavoLibraryUpgrade.ContentIsAllowed(contentForFilepath.Content) && DrasavoLibraryUpgrade.ContentInCorrectLocation(file, contentForFilepath.Content) && DrasavoLibraryUpgrade.ContentHasAssociatedFile(file, contentForFilepath.Content))
 				{
-					GameObject obj = UnityEngine.Object.Instantiate(GameObjectReference.instance.fileButton, folderNest.transform);
+					GameObject fileButton = UnityEngine.Object.Instantiate(GameObjectReference.instance.fileButton, folderNest.transform);
 					// The button stays in the nest even when Initialize returns false, but it gets
 					// no actions or menu.
-					if (obj.GetComponent<DrasavoFileButton>().Initialize(file, allowableTypes, canMove: false))
+					if (fileButton.GetComponent<DrasavoFileButton>().Initialize(file, allowableTypes, canMove: false))
 					{
-						obj.GetComponent<DrasavoFileButton>().SetSingleClickFunction(fileSingleClickAction);
-						obj.GetComponent<DrasavoFileButton>().SetDoubleClickFunction(fileDoubleClickAction);
-						obj.GetComponent<MultiMenuHighlight>().SetButtonGroup(GetComponent<MultiMenuHighlight>().ButtonGroup);
-						obj.GetComponent<MultiSelectable>().Initialize(multiSelectGroup);
-						SetRightClickProperties(obj, file);
+						fileButton.GetComponent<DrasavoFileButton>().SetSingleClickFunction(fileSingleClickAction);
+						fileButton.GetComponent<DrasavoFileButton>().SetDoubleClickFunction(fileDoubleClickAction);
+						fileButton.GetComponent<MultiMenuHighlight>().SetButtonGroup(GetComponent<MultiMenuHighlight>().ButtonGroup);
+						fileButton.GetComponent<MultiSelectable>().Initialize(multiSelectGroup);
+						SetRightClickProperties(fileButton, file);
 						yield return null;
 					}
 				}
