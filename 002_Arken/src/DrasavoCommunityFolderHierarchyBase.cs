@@ -134,13 +134,13 @@ public class DrasavoCommunityFolderHierarchyBase : DrasavoTextImageButton
 
 	private void CreateFolder(string creator)
 	{
-		GameObject obj = UnityEngine.Object.Instantiate(GameObjectReference.instance.creatorFolderButton, folderNest.transform);
-		obj.AddComponent<MultiMenuHighlight>().SetButtonGroup(GetComponent<MultiMenuHighlight>().ButtonGroup);
-		obj.GetComponent<MultiMenuHighlight>().staysToggledOnMultiClick = true;
-		obj.GetComponent<DrasavoCreatorFolderHierarchyButton>().OnFolderSelected += PassFolderSelected;
-		obj.GetComponent<DrasavoCreatorFolderHierarchyButton>().SetSingleClickAction(fileSingleClickAction);
-		obj.GetComponent<DrasavoCreatorFolderHierarchyButton>().SetDoubleClickAction(fileDoubleClickAction);
-		obj.GetComponent<DrasavoCreatorFolderHierarchyButton>().Initialize(creator, baseFolder, creator, allowableExtensions, allowableTypes, multiSelectGroup);
+		GameObject folderButton = UnityEngine.Object.Instantiate(GameObjectReference.instance.creatorFolderButton, folderNest.transform);
+		folderButton.AddComponent<MultiMenuHighlight>().SetButtonGroup(GetComponent<MultiMenuHighlight>().ButtonGroup);
+		folderButton.GetComponent<MultiMenuHighlight>().staysToggledOnMultiClick = true;
+		folderButton.GetComponent<DrasavoCreatorFolderHierarchyButton>().OnFolderSelected += PassFolderSelected;
+		folderButton.GetComponent<DrasavoCreatorFolderHierarchyButton>().SetSingleClickAction(fileSingleClickAction);
+		folderButton.GetComponent<DrasavoCreatorFolderHierarchyButton>().SetDoubleClickAction(fileDoubleClickAction);
+		folderButton.GetComponent<DrasavoCreatorFolderHierarchyButton>().Initialize(creator, baseFolder, creator, allowableExtensions, allowableTypes, multiSelectGroup);
 	}
 
 	private void CloseFolder()
