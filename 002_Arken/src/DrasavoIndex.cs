@@ -24,13 +24,13 @@ public class DrasavoIndex {
         object o = FilesManager.LoadFile(path);
         if (o is DrasavoBaseMeta)
         {
-            DrasavoBaseMeta a = o as DrasavoBaseMeta;
+            DrasavoBaseMeta meta = o as DrasavoBaseMeta;
             // Skips disallowed content, misplaced files, and anything under the pack's Saved
             // folder.
-            if (DrasavoLibraryUpgrade.ContentIsAllowed(a) && DrasavoLibraryUpgrade.ContentInCorrectLocation(path, a)
-                && !path.StartsWith(FilePathLocation.ReturnPackPath(a.Creator, a.Pack) + "Saved/"))
+            if (DrasavoLibraryUpgrade.ContentIsAllowed(meta) && DrasavoLibraryUpgrade.ContentInCorrectLocation(path, meta)
+                && !path.StartsWith(FilePathLocation.ReturnPackPath(meta.Creator, meta.Pack) + "Saved/"))
             {
-                AddFileToIndex(a, path);    
+                AddFileToIndex(meta, path);    
             }
         }
         
