@@ -51,9 +51,9 @@ public class ColourPromptPreset : MonoBehaviour, IPointerDownHandler
     {
         if (eventData.button == PointerEventData.InputButton.Right)
         {
-            var v = UIUtilities.RightClickMenu("Colour options");
-            v.SetCustomButton("Select", new RightClickProperty("selectcolour"));
-            v.SetCustomButton("Delete", new RightClickProperty("deletecolour"));
+            var menu = UIUtilities.RightClickMenu("Colour options");
+            menu.SetCustomButton("Select", new RightClickProperty("selectcolour"));
+            menu.SetCustomButton("Delete", new RightClickProperty("deletecolour"));
             if (subscribed != null) RightClickButton2.OnButtonPressed -= subscribed.ProcessRightClick;
             RightClickButton2.OnButtonPressed -= ProcessRightClick;
             RightClickButton2.OnButtonPressed += ProcessRightClick;
