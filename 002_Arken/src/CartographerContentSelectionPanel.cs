@@ -112,7 +112,7 @@ public class CartographerContentSelectionPanel : MonoBehaviour {
             return;
         if (item.As<ArkenBaseMeta>().HideFromView)
             return;
-        CartographerContentSelectionButton tile = (Instantiate(Resources.Load("Prefabs/UI/Cartographer/CartographerContentButton") as GameObject, holder) as GameObject).GetComponent<CartographerContentSelectionButton>();
+        CartographerContentSelectionButton tile = Instantiate(Resources.Load("Prefabs/UI/Cartographer/CartographerContentButton") as GameObject, holder).GetComponent<CartographerContentSelectionButton>();
         tile.Initialize(item, highlightedText);
     }
 
