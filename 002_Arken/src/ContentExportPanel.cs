@@ -57,8 +57,8 @@ public class ContentExportPanel : MonoBehaviour
 
     private void AddFile(string file)
     {
-        GameObject gameObject = Instantiate(Resources.Load("Prefabs/UI/ContentLibrary/ContentExportItem"), contentHolder) as GameObject;
-        gameObject.GetComponent<ContentExportItem>().Initialize(file);
+        GameObject exportItem = Instantiate(Resources.Load("Prefabs/UI/ContentLibrary/ContentExportItem"), contentHolder) as GameObject;
+        exportItem.GetComponent<ContentExportItem>().Initialize(file);
     }
 
     public void RemoveAllFiles()
