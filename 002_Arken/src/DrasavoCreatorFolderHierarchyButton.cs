@@ -65,16 +65,16 @@ public class DrasavoCreatorFolderHierarchyButton : DrasavoTextImageButton, IBegi
 		// Every instance subscribes to this static event, so it is removed in OnDestroy to avoid
 		// calls on destroyed rows.
 		DrasavoCreatorFolderHierarchyButton.OnFolderSelectedInternal += FolderSelectedInternal;
-		string text = ((allowedTypes.Count <= 0) ? "CL-" : allowedTypes[0].ToString());
+		string typeString = ((allowedTypes.Count <= 0) ? "CL-" : allowedTypes[0].ToString());
 		// With no subfolders and no extension filter there is nothing to expand, so the indicator
 		// is hidden.
-		if (!FilesManager.FoldersInCombinedCreatorDirectoryExist(packCreator, text, relativeDir) && extensions.Count == 0)
+		if (!FilesManager.FoldersInCombinedCreatorDirectoryExist(packCreator, typeString, relativeDir) && extensions.Count == 0)
 		{
 			folderOpenIndicator.gameObject.SetActive(false);
 		}
 		// A Cartographer folder still gets an indicator when Encyclopedia/Tokens has content,
 		// because that folder is added as a child.
-		if (relativeDir == "Cartographer" && (FilesManager.FoldersInCombinedCreatorDirectoryExist(packCreator, text, "Encyclopedia/Tokens") || FilesManager.FilesInCombinedCreatorDirectoryExist(packCreator, text, "Encyclopedia/Tokens")) && extensions.Count == 0)
+		if (relativeDir == "Cartographer" && (FilesManager.FoldersInCombinedCreatorDirectoryExist(packCreator, typeString, "Encyclopedia/Tokens") || FilesManager.FilesInCombinedCreatorDirectoryExist(packCreator, typeString, "Encyclopedia/Tokens")) && extensions.Count == 0)
 		{
 			folderOpenIndicator.gameObject.SetActive(true);
 		}
@@ -146,7 +146,7 @@ public class DrasavoCreatorFolderHierarchyButton : DrasavoTextImageButton, IBegi
 	/// </summary>
 	public void ToggleFolder()
 	{
-		string text = ((allowableTypes.Count <= 0) ? "CL-" : allowableTypes[0].ToString());
+		string typeString = ((allowableTypes.Count <= 0) ? "CL-" : allowableTypes[0].ToString());
 		if (!selected)
 		{
 			selected = true;
@@ -154,11 +154,11 @@ public class DrasavoCreatorFolderHierarchyButton : DrasavoTextImageButton, IBegi
 			{
 				// This raises FolderSelectedInternal on every row, and each row whose key differs
 				// clears its own selection.
-				DrasavoCreatorFolderHierarchyButton.OnFolderSelectedInternal(text + creator + "/" + relativeDir);
+				DrasavoCreatorFolderHierarchyButton.OnFolderSelectedInternal(typeString + creator + "/" + relativeDir);
 			}
-			if (!FilesManager.FolderOpen(text + creator + "/" + relativeDir))
+			if (!FilesManager.FolderOpen(typeString + creator + "/" + relativeDir))
 			{
-				folderOpenIndicator.transform.eulerAngles = (FilesManager.ToggleFolder(text + creator + "/" + relativeDir) ? new Vector3(0f, 0f, -90f) : new Vector3(0f, 0f, 0f));
+				folderOpenIndicator.transform.eulerAngles = (FilesManager.ToggleFolder(typeString + creator + "/" + relativeDir) ? new Vector3(0f, 0f, -90f) : new Vector3(0f, 0f, 0f));
 				OpenFolder();
 			}
 			if (this.OnFolderSelected != null)
@@ -168,8 +168,8 @@ public class DrasavoCreatorFolderHierarchyButton : DrasavoTextImageButton, IBegi
 			}
 			return;
 		}
-		folderOpenIndicator.transform.eulerAngles = (FilesManager.ToggleFolder(text + creator + "/" + relativeDir) ? new Vector3(0f, 0f, -90f) : new Vector3(0f, 0f, 0f));
-		if (FilesManager.FolderOpen(text + creator + "/" + relativeDir))
+		folderOpenIndicator.transform.eulerAngles = (FilesManager.ToggleFolder(typeString + creator + "/" + relativeDir) ? new Vector3(0f, 0f, -90f) : new Vector3(0f, 0f, 0f));
+		if (FilesManager.FolderOpen(typeString + creator + "/" + relativeDir))
 		{
 			OpenFolder();
 		}
@@ -276,8 +276,8 @@ public class DrasavoCreatorFolderHierarchyButton : DrasavoTextImageButton, IBegi
 
 	private void FolderSelectedInternal(string folder)
 	{
-		string text = ((allowableTypes.Count <= 0) ? "CL-" : allowableTypes[0].ToString());
-		if (!(folder == text + creator + "/" + relativeDir))
+		string typeString = ((allowableTypes.Count <= 0) ? "CL-" : allowableTypes[0].ToString());
+		if (!(folder == typeString + creator + "/" + relativeDir))
 		{
 			if (selected)
 			{
