@@ -861,14 +861,14 @@ public class DraggedContent : MonoBehaviour
 
             // Hovering a category header, or a direct child of it, hides the indicator and stops
             // the search for a drop point.
-            var ArkenNoteFieldCategory = result.gameObject.GetComponent<ArkenNoteFieldUICategory>();
-            if(ArkenNoteFieldCategory == null)
+            var category = result.gameObject.GetComponent<ArkenNoteFieldUICategory>();
+            if(category == null)
             {
-                ArkenNoteFieldCategory = result.gameObject.transform.parent.GetComponent<ArkenNoteFieldUICategory>();
+                category = result.gameObject.transform.parent.GetComponent<ArkenNoteFieldUICategory>();
             }
-            if(ArkenNoteFieldCategory != null)
+            if(category != null)
             {
-                ArkenNoteFieldCategory.NoteWindow.ContentDropIndicator.gameObject.SetActive(false);
+                category.NoteWindow.ContentDropIndicator.gameObject.SetActive(false);
                 break;
             }
         }
@@ -879,18 +879,18 @@ public class DraggedContent : MonoBehaviour
             {
                 continue;
             }
-            var component = result.gameObject.GetComponent<StandaloneNoteWindow>();
-            if (component == null && result.gameObject.name == "NotePanel")
+            var noteWindow = result.gameObject.GetComponent<StandaloneNoteWindow>();
+            if (noteWindow == null && result.gameObject.name == "NotePanel")
             {
                 // Walks up from a "NotePanel" hit until a StandaloneNoteWindow is found or the
                 // root is reached. The loop has an empty body; all the work is in the header.
-                for (Transform t = result.gameObject.transform; t.parent != null && component == null; t = t.parent, component = t.GetComponent<StandaloneNoteWindow>()) ;
+                for (Transform t = result.gameObject.transform; t.parent != null && noteWindow == null; t = t.parent, noteWindow = t.GetComponent<StandaloneNoteWindow>()) ;
             }
-            if (component != null)
+            if (noteWindow != null)
             {
                 // A window with no note loaded cannot take fields. The loop stops there and the
                 // cursor stays NotDroppable.
-                if (component.MyNoteContent == null)
+                if (noteWindow.MyNoteContent == null)
                 {
                     break;
                 }
@@ -898,7 +898,7 @@ public class DraggedContent : MonoBehaviour
                 valid = true;
                 if(lastTrans != null)
                 {
-                    RectTransform div = component.ContentDropIndicator;
+                    RectTransform div = noteWindow.ContentDropIndicator;
                     div.gameObject.SetActive(true);
                     div.transform.parent = lastTrans.parent;
                     // Before: the indicator takes the field's index, pushing the field down,
@@ -1703,15 +1703,15 @@ public class DraggedContent : MonoBehaviour
     {
         foreach (RaycastResult result in results)
         {
-            StandaloneNoteWindow component = result.gameObject.GetComponent<StandaloneNoteWindow>();
-            if (component == null && result.gameObject.name == "ModuleBG")
+            StandaloneNoteWindow noteWindow = result.gameObject.GetComponent<StandaloneNoteWindow>();
+            if (noteWindow == null && result.gameObject.name == "ModuleBG")
             {
-                component = result.gameObject.transform.parent.GetComponent<StandaloneNoteWindow>();
+                noteWindow = result.gameObject.transform.parent.GetComponent<StandaloneNoteWindow>();
             }
-            if (component != null)
+            if (noteWindow != null)
             {
-                component.ContentDropIndicator.transform.parent = component.transform;
-                component.ContentDropIndicator.gameObject.SetActive(false);
+                noteWindow.ContentDropIndicator.transform.parent = noteWindow.transform;
+                noteWindow.ContentDropIndicator.gameObject.SetActive(false);
                 break;
             }
         }
@@ -1721,16 +1721,16 @@ public class DraggedContent : MonoBehaviour
             {
                 continue;
             }
-            var component = result.gameObject.GetComponent<StandaloneNoteWindow>();
-            if (component == null && result.gameObject.name == "ModuleBG")
+            var noteWindow = result.gameObject.GetComponent<StandaloneNoteWindow>();
+            if (noteWindow == null && result.gameObject.name == "ModuleBG")
             {
-                component = result.gameObject.transform.parent.GetComponent<StandaloneNoteWindow>();
+                noteWindow = result.gameObject.transform.parent.GetComponent<StandaloneNoteWindow>();
             }
-            if (component != null)
+            if (noteWindow != null)
             {
                 // The window applies the location saved during hover. The result is reported as 1
                 // when accepted and 0 otherwise.
-                bool valid = component.ConfirmNoteFieldDropLocation(myContent[0]);
+                bool valid = noteWindow.ConfirmNoteFieldDropLocation(myContent[0]);
                 OnContentDropped?.Invoke(myContent[0], valid ? 1 : 0);
                 break;
             }
