@@ -352,8 +352,7 @@ public class DrasavoAudio{
 	public void DeleteTrack(string track)
 	{
 		// A missing name gives null, and DeleteTrack then throws on it.
-		AudioTrack track_ = GetTrackForName (track);
-		DeleteTrack (track_);
+		DeleteTrack (GetTrackForName (track));
 	}
 
 	[OnDeserialized]
