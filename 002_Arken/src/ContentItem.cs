@@ -125,8 +125,7 @@ public class ContentItem
 					return pack.Official;
 				}
 			}
-			string origFilePath = FilesManager.GetContentPack(_content);
-			return !string.IsNullOrEmpty(origFilePath);
+			return !string.IsNullOrEmpty(FilesManager.GetContentPack(_content));
 		}
 		private set 
 		{
