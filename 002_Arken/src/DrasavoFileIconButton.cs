@@ -131,16 +131,16 @@ public class DrasavoFileIconButton : MonoBehaviour, IDragHandler, IPointerClickH
     /// </summary>
     void RefreshUI()
     {
-        var map = content;
+        var item = content;
         Debug.Log("RefreshUI 2");
-        if (map.Content is DrasavoTileMeta tile)
+        if (item.Content is DrasavoTileMeta tile)
         {
-            if (tile.Thumbnail == null) { Debug.Log("No icon!: " + map); return; }
+            if (tile.Thumbnail == null) { Debug.Log("No icon!: " + item); return; }
 
             myContentImg.texture = tile.Thumbnail.GetTexture();
             myContentImg.color = tile.HideFromView ? new Color(1, 1, 1, 0.1f) : Color.white;
         }
-        else if (map.Content is DrasavoMapMeta drasavoMap)
+        else if (item.Content is DrasavoMapMeta drasavoMap)
         {
             if (drasavoMap.Thumbnail != null)
             {
@@ -153,7 +153,7 @@ public class DrasavoFileIconButton : MonoBehaviour, IDragHandler, IPointerClickH
 
             myContentImg.color = drasavoMap.HideFromView ? new Color(1, 1, 1, 0.1f) : Color.white;
         }
-        else if (map.Content is DrasavoNoteUpgradeMeta note)
+        else if (item.Content is DrasavoNoteUpgradeMeta note)
         {
             myContentImg.texture = note.NoteIconTex;
             myContentImg.color = note.HideFromView ? new Color(1, 1, 1, 0.1f) : Color.white;
