@@ -161,26 +161,26 @@ public class DrasavoTokenViewer : MonoBehaviour, IDragHandler, IPointerExitHandl
             return;
         }
         // Aspect ratio is capped at 4 so very wide images don't shrink to a sliver.
-        float num = (float)myContentImg.texture.width / (float)myContentImg.texture.height;
-        if (num > 4)
+        float aspectRatio = (float)myContentImg.texture.width / (float)myContentImg.texture.height;
+        if (aspectRatio > 4)
         {
-            num = 4;
+            aspectRatio = 4;
         }
-        if (num >= 1f)
+        if (aspectRatio >= 1f)
         {
             // Wide image: the vertical inset fills the unused height and there is a 6-pixel
-            // border. In a 100-wide parent with ratio 2, num2 = 100 - 50 + 12 = 62, so 31 top and
+            // border. In a 100-wide parent with ratio 2, verticalInset = 100 - 50 + 12 = 62, so 31 top and
             // bottom.
-            float num2 = myContentImg.rectTransform.parent.GetComponent<RectTransform>().rect.width - myContentImg.rectTransform.parent.GetComponent<RectTransform>().rect.width / num + 12f;
-            myContentImg.GetComponent<RectTransform>().offsetMin = new Vector2(6f, num2 / 2f);
-            myContentImg.GetComponent<RectTransform>().offsetMax = new Vector2(-6f, -num2 / 2f);
+            float verticalInset = myContentImg.rectTransform.parent.GetComponent<RectTransform>().rect.width - myContentImg.rectTransform.parent.GetComponent<RectTransform>().rect.width / aspectRatio + 12f;
+            myContentImg.GetComponent<RectTransform>().offsetMin = new Vector2(6f, verticalInset / 2f);
+            myContentImg.GetComponent<RectTransform>().offsetMax = new Vector2(-6f, -verticalInset / 2f);
             return;
         }
         // Tall image: the horizontal inset is worked out the same way from the parent height.
         // Height 100 and ratio 0.5 gives 100 - 50 + 12 = 62.
-        float num3 = myContentImg.rectTransform.parent.GetComponent<RectTransform>().rect.height - myContentImg.rectTransform.parent.GetComponent<RectTransform>().rect.height * num + 12f;
-        myContentImg.GetComponent<RectTransform>().offsetMin = new Vector2(num3 / 2f, 6f);
-        myContentImg.GetComponent<RectTransform>().offsetMax = new Vector2(-num3 / 2f, -6f);
+        float horizontalInset = myContentImg.rectTransform.parent.GetComponent<RectTransform>().rect.height - myContentImg.rectTransform.parent.GetComponent<RectTransform>().rect.height * aspectRatio + 12f;
+        myContentImg.GetComponent<RectTransform>().offsetMin = new Vector2(horizontalInset / 2f, 6f);
+        myContentImg.GetComponent<RectTransform>().offsetMax = new Vector2(-horizontalInset / 2f, -6f);
     }
 
     private void SetContentTypeImg(DrasavoTilePresetBase preset)
@@ -256,32 +256,32 @@ public class DrasavoTokenViewer : MonoBehaviour, IDragHandler, IPointerExitHandl
 
     private ContentItem CreateNote()
     {
-        string text = content.As<DrasavoTileMeta>().Name;
-        string text2 = text + ".rwnote";
-        int num = 1;
+        string tokenName = content.As<DrasavoTileMeta>().Name;
+        string fileName = tokenName + ".rwnote";
+        int copyNumber = 1;
         // Finds a free file name in the current map's notes folder by adding _2, _3, and so on.
-        while (FilesManager.FileExists(FilePathLocation.ReturnNotesPath("", "") + "Map Notes/" + Utilities.AllowableFolderPathString(MapManagerUpgrade.CurrentMap.Name) + "/" + text2))
+        while (FilesManager.FileExists(FilePathLocation.ReturnNotesPath("", "") + "Map Notes/" + Utilities.AllowableFolderPathString(MapManagerUpgrade.CurrentMap.Name) + "/" + fileName))
         {
-            num++;
-            text2 = text + "_" + num + ".rwnote";
+            copyNumber++;
+            fileName = tokenName + "_" + copyNumber + ".rwnote";
         }
         // The note's name always gets a numeric suffix, even when the file name does not.
-        DrasavoNoteUpgrade drasavoNoteUpgrade = new DrasavoNoteUpgrade(text + "_" + num);
-        drasavoNoteUpgrade.Fields.AddIconField();
-        drasavoNoteUpgrade.Fields.AddSizeField();
-        drasavoNoteUpgrade.SetIcon(content.FilePath);
-        drasavoNoteUpgrade.Fields.SizeField.SetSquareSize(1f);
+        DrasavoNoteUpgrade note = new DrasavoNoteUpgrade(tokenName + "_" + copyNumber);
+        note.Fields.AddIconField();
+        note.Fields.AddSizeField();
+        note.SetIcon(content.FilePath);
+        note.Fields.SizeField.SetSquareSize(1f);
         if (TokenPanel.arePlayerTokens)
         {
-            drasavoNoteUpgrade.Fields.AddVisionField();
-            drasavoNoteUpgrade.Fields.AddControllableField();
+            note.Fields.AddVisionField();
+            note.Fields.AddControllableField();
         }
-        string text3 = Utilities.AllowableFolderPathString(MapManagerUpgrade.CurrentMap.Name);
-        FilesManager.SaveFile(drasavoNoteUpgrade, FilePathLocation.ReturnNotesPath("", "") + "Map Notes/" + text3 + "/" + text2);
+        string mapFolder = Utilities.AllowableFolderPathString(MapManagerUpgrade.CurrentMap.Name);
+        FilesManager.SaveFile(note, FilePathLocation.ReturnNotesPath("", "") + "Map Notes/" + mapFolder + "/" + fileName);
         // Each note is saved with an .rwmeta companion, and the meta path is what the library
         // lookup below resolves.
-        FilesManager.SaveFile(new DrasavoNoteUpgradeMeta(drasavoNoteUpgrade), FilePathLocation.ReturnNotesPath("", "") + "Map Notes/" + text3 + "/" + Utilities.ReplaceExtension(text2, ".rwmeta"));
-        return DrasavoLibraryUpgrade.GetContentForFilepath(FilePathLocation.ReturnNotesPath("", "") + "Map Notes/" + text3 + "/" + Utilities.ReplaceExtension(text2, ".rwmeta"), false);
+        FilesManager.SaveFile(new DrasavoNoteUpgradeMeta(note), FilePathLocation.ReturnNotesPath("", "") + "Map Notes/" + mapFolder + "/" + Utilities.ReplaceExtension(fileName, ".rwmeta"));
+        return DrasavoLibraryUpgrade.GetContentForFilepath(FilePathLocation.ReturnNotesPath("", "") + "Map Notes/" + mapFolder + "/" + Utilities.ReplaceExtension(fileName, ".rwmeta"), false);
     }
 
     public void OnPointerExit(PointerEventData eventData)
