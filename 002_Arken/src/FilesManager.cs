@@ -1108,7 +1108,7 @@ public class FilesManager : MonoBehaviour
         Debug.Log($"Attempting to rename file: {filePath} --- " + file.GetType());
 
         // Cannot rename to Nb.ogg from NB.ogg
-        bool welp = false;
+        bool deletedForCaseChange = false;
         if (!filePath.Replace('\\', '/').StartsWith(FilePathLocation.dataPath))
         {
             filePath = FilePathLocation.dataPath + filePath;
@@ -1116,7 +1116,7 @@ public class FilesManager : MonoBehaviour
         if (filePath.ToLower() == (Path.GetDirectoryName(filePath).Replace('\\', '/') + "/" + Utilities.AllowableFilenameString(newName) + ArkenLibraryUpgrade.ExtensionForType(file.GetType())).ToLower())
         {
             File.Delete(filePath);
-            welp = true;
+            deletedForCaseChange = true;
         }
         
 
@@ -1126,7 +1126,7 @@ public class FilesManager : MonoBehaviour
             PromptManager.TempPrompt("A file already exists with this name!");
             return null;
         }
-        if(ArkenLibraryUpgrade.FileOpened(filePath) && !welp)
+        if(ArkenLibraryUpgrade.FileOpened(filePath) && !deletedForCaseChange)
         {
             SaveFile(ArkenLibraryUpgrade.GetContentForFilepath(filePath));
         }
