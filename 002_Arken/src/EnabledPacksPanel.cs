@@ -22,13 +22,13 @@ public class EnabledPacksPanel : MonoBehaviour
     }
     public void ToggleAllPacks(bool val)
     {
-        EnabledPackCreatorBtn[] componentsInChildren = holder.GetComponentsInChildren<EnabledPackCreatorBtn>();
-        foreach (EnabledPackCreatorBtn obj in componentsInChildren)
+        EnabledPackCreatorBtn[] creatorButtons = holder.GetComponentsInChildren<EnabledPackCreatorBtn>();
+        foreach (EnabledPackCreatorBtn creatorButton in creatorButtons)
         {
             // The toggle is set off and then to val, so the change handler fires even when the
             // toggle already held val.
-            obj.enableAllPacksToggle.isOn = false;
-            obj.enableAllPacksToggle.isOn = val;
+            creatorButton.enableAllPacksToggle.isOn = false;
+            creatorButton.enableAllPacksToggle.isOn = val;
         }
     }
     private void OnDisable()
