@@ -217,13 +217,13 @@ public class DrasavoTileUpgrade
         if (post.width > 128 || post.height > 128)
         {
             Vector3 vec = GenerateThumbnail.ThumbnailSize(post.width, post.height, 128);
-            Texture2D tex2 = GenerateThumbnail.scaled(post, (int)vec.x, (int)vec.y, FilterMode.Bilinear);
-            tex2.Apply();
+            Texture2D scaledTexture = GenerateThumbnail.scaled(post, (int)vec.x, (int)vec.y, FilterMode.Bilinear);
+            scaledTexture.Apply();
             DrasavoImage image = new DrasavoImage();
-            image.SetTexRAW(tex2.EncodeToPNG(), -1, -1, tex2.format);
-            if (tex2 != post)
+            image.SetTexRAW(scaledTexture.EncodeToPNG(), -1, -1, scaledTexture.format);
+            if (scaledTexture != post)
             {
-                Object.Destroy(tex2);
+                Object.Destroy(scaledTexture);
             }
             Object.Destroy(post);
             _thumbnail = image;
