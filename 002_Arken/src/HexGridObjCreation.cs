@@ -5,16 +5,16 @@ public class HexGridObjCreation : MonoBehaviour
 {
     public float modifier = 1.4f;
 
-    private GameObject g;
+    private GameObject cellMarker;
 
-    private GameObject g2;
+    private GameObject cursorMarker;
 
     public Vector2 mousePos;
 
     private void Start()
     {
-        this.g = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Marker")) as GameObject;
-        this.g2 = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Marker 1")) as GameObject;
+        this.cellMarker = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Marker")) as GameObject;
+        this.cursorMarker = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Marker 1")) as GameObject;
     }
 
     private void Update()
@@ -24,9 +24,9 @@ public class HexGridObjCreation : MonoBehaviour
         Vector2 hexGridCoord = UIUtilities.GetHexGridCoord(GameObject.FindGameObjectWithTag("MainCamera").GetComponent<Camera>().ScreenToWorldPoint(InputManager.mousePosition), 1.478132f);
         // The coordinate is truncated to int, and the first marker is moved to the centre of that
         // cell.
-        this.g.transform.position = UIUtilities.HexGridCoordToCenter((int)hexGridCoord.x, (int)hexGridCoord.y);
+        this.cellMarker.transform.position = UIUtilities.HexGridCoordToCenter((int)hexGridCoord.x, (int)hexGridCoord.y);
         // The second marker follows the raw cursor position. Casting to Vector2 drops z, so the
         // marker sits at z 0.
-        this.g2.transform.position = (Vector2)GameObject.FindGameObjectWithTag("MainCamera").GetComponent<Camera>().ScreenToWorldPoint(InputManager.mousePosition);
+        this.cursorMarker.transform.position = (Vector2)GameObject.FindGameObjectWithTag("MainCamera").GetComponent<Camera>().ScreenToWorldPoint(InputManager.mousePosition);
     }
 }
