@@ -238,13 +238,13 @@ public struct DrasavoTilePresetPointer
 	// The tile type under the name the upgrade code reads; kept as a property so the stored field stays c.
 	public DrasavoTile.TileType _type { get { return c; } set { c = value; } }
 
-	public DrasavoTilePresetPointer(string name, string creator, string pack, DrasavoTile.TileType cat, DrasavoTileUpgrade.TileCategory cat2)
+	public DrasavoTilePresetPointer(string name, string creator, string pack, DrasavoTile.TileType tileType, DrasavoTileUpgrade.TileCategory tileCategory)
 	{
 		_name = name;
 		_pack = pack;
 		_creator = creator;
-		c = cat;
-		category = cat2;
+		c = tileType;
+		category = tileCategory;
 		// The tile name starts out equal to the preset name.
 		tileName = name;
 	}
