@@ -87,9 +87,9 @@ public class EverythingManager : MonoBehaviour
         }
     }
 
-    private void SceneLoaded(Scene arg0, Scene arg1)
+    private void SceneLoaded(Scene previousScene, Scene newScene)
     {
-        if (arg1.name == "MainMenu2")
+        if (newScene.name == "MainMenu2")
         {
             InputManager.Initialize();
             // Unsubscribes once so input setup and the save loop start a single time, not on every
