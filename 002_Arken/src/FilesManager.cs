@@ -887,8 +887,8 @@ public class FilesManager : MonoBehaviour
         if (o is LinkableContent)
         {
             List<string> toRemove = new List<string>();
-            LinkableContent var = o as LinkableContent;
-            foreach(string filePath in var.LinkedFrom)
+            LinkableContent linkableContent = o as LinkableContent;
+            foreach(string filePath in linkableContent.LinkedFrom)
             {
                 ContentItem content = ArkenLibraryUpgrade.GetContentForRelativeFilePath(filePath);
                 Debug.Log("Linked content: " + content);
@@ -955,7 +955,7 @@ public class FilesManager : MonoBehaviour
             }
             foreach (string item in toRemove)
             {
-                var.RemoveLink(item);
+                linkableContent.RemoveLink(item);
             }
             
             if(newPath != null)
