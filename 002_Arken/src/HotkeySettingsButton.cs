@@ -33,8 +33,7 @@ public class HotkeySettingsButton : MonoBehaviour, IPointerClickHandler, IDragHa
         if (function.StartsWith("SLIDER"))
         {
             string[] split = function.Split('|');
-            string displayString = split[1] + ": " + (float.Parse(split[2]) * 100).ToString();
-            return displayString;
+            return split[1] + ": " + (float.Parse(split[2]) * 100).ToString();
         }
 
         return function;
