@@ -992,12 +992,12 @@ public class FilesManager : MonoBehaviour
     }
     public static void MoveFiles(List<ContentItem> content, string newDirectory)
     {
-        List<string> find = new List<string>();
+        List<string> filePaths = new List<string>();
         foreach(ContentItem item in content)
         {
-            find.Add(item.FullFilePath);
+            filePaths.Add(item.FullFilePath);
         }
-        MoveFiles(find, newDirectory);
+        MoveFiles(filePaths, newDirectory);
     }
     static List<string> proposedMoveFiles;
     static string proposedMoveNewDirectory;
