@@ -35,36 +35,36 @@ public class DrasavoTilePresetText : DrasavoTilePresetBase
         this._category = DrasavoTileUpgrade.TileCategory.Text;
         if (tile is DrasavoTilePresetText)
         {
-            DrasavoTilePresetText temp = tile as DrasavoTilePresetText;
-            this._text = temp._text;
-            this._font = temp._font;
-            this._outline = temp._outline;
-            this._outlineColour = temp._outlineColour;
-            this._outlineWidth = temp._outlineWidth;
-            this._bold = temp._bold;
-            this._italic = temp._italic;
-            this._underline = temp._underline;
-            this._fontSize = temp._fontSize;
+            DrasavoTilePresetText textPreset = tile as DrasavoTilePresetText;
+            this._text = textPreset._text;
+            this._font = textPreset._font;
+            this._outline = textPreset._outline;
+            this._outlineColour = textPreset._outlineColour;
+            this._outlineWidth = textPreset._outlineWidth;
+            this._bold = textPreset._bold;
+            this._italic = textPreset._italic;
+            this._underline = textPreset._underline;
+            this._fontSize = textPreset._fontSize;
         }
     }
 
     public override void CopyValuesFromOtherPreset(DrasavoTilePresetBase other, bool copyBaseTile, bool copySortOrder)
     {
-        DrasavoTilePresetText temp = other as DrasavoTilePresetText;
+        DrasavoTilePresetText textPreset = other as DrasavoTilePresetText;
         // The category is set before the base copy. The base copy may replace it.
         this._category = DrasavoTileUpgrade.TileCategory.Text;
         base.CopyValuesFromOtherPreset(other, copyBaseTile, copySortOrder);
-        if (temp == null) return;
+        if (textPreset == null) return;
 
-        this._text = temp._text;
-        this._font = temp._font;
-        this._outline = temp._outline;
-        this._outlineColour = temp._outlineColour;
-        this._outlineWidth = temp._outlineWidth;
-        this._bold = temp._bold;
-        this._italic = temp._italic;
-        this._underline = temp._underline;
-        this._fontSize = temp._fontSize;
+        this._text = textPreset._text;
+        this._font = textPreset._font;
+        this._outline = textPreset._outline;
+        this._outlineColour = textPreset._outlineColour;
+        this._outlineWidth = textPreset._outlineWidth;
+        this._bold = textPreset._bold;
+        this._italic = textPreset._italic;
+        this._underline = textPreset._underline;
+        this._fontSize = textPreset._fontSize;
     }
 
     public string Text { get => _text; }
