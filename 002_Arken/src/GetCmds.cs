@@ -9,7 +9,7 @@ using System.IO;
 public class GetCmds : MonoBehaviour
 {
     // Create a new FileSystemWatcher and set its properties.
-     FileSystemWatcher w;
+     FileSystemWatcher watcher;
 
     void Start()
     {
@@ -19,21 +19,21 @@ public class GetCmds : MonoBehaviour
         }
 
         Debug.Log("Attempting to watch path: " + Directory.GetParent(Application.dataPath)?.ToString() + "/ToolkitURI/");
-        w = new FileSystemWatcher(Directory.GetParent(Application.dataPath)?.ToString() + "/ToolkitURI/");
+        watcher = new FileSystemWatcher(Directory.GetParent(Application.dataPath)?.ToString() + "/ToolkitURI/");
 
         // Begin watching.
-        w.EnableRaisingEvents = true;
+        watcher.EnableRaisingEvents = true;
 
         // The handler is attached after EnableRaisingEvents, so a file created in between would
         // not be handled.
-        w.Created += W_Created;
+        watcher.Created += Watcher_Created;
         
-        Debug.Log("Watcher started: " + w.Path);
+        Debug.Log("Watcher started: " + watcher.Path);
 
     }
 
     //When a file is created, read its contents as an external hotkey and delete it
-    private void W_Created(object sender, FileSystemEventArgs e)
+    private void Watcher_Created(object sender, FileSystemEventArgs e)
     {
         // FileSystemWatcher raises its events on a worker thread, so the work is handed to the
         // main thread.
@@ -52,7 +52,7 @@ public class GetCmds : MonoBehaviour
 
     private void OnDestroy()
     {
-        w.Created -= W_Created;
-        w.Dispose();
+        watcher.Created -= Watcher_Created;
+        watcher.Dispose();
     }
 }
