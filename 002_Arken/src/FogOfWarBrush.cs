@@ -10,13 +10,13 @@ public class FogOfWarBrush : MonoBehaviour
     public FogOfWarUnit brush;
     public Sprite circleSprite, squareSprite;
 
-    private SpriteRenderer r;
+    private SpriteRenderer spriteRenderer;
     private bool brushInitialized;
     private bool subscribed;
 
     void Start()
     {
-        r = GetComponent<SpriteRenderer>();
+        spriteRenderer = GetComponent<SpriteRenderer>();
 
         FogOfWarOptions.OnFogTypeChanged += SetBrushType;
         FogOfWarOptions.OnFogBrushSizeChanged += SetBrushSize;
@@ -33,7 +33,7 @@ public class FogOfWarBrush : MonoBehaviour
         // options set before this Start.
         SetBrushType(FogOfWarOptions.brushType);
 
-        r.color = ConfigFileManager.GetVariable("FogBrushColour", Color.black);
+        spriteRenderer.color = ConfigFileManager.GetVariable("FogBrushColour", Color.black);
 
         brushInitialized = false;
         subscribed = false;
@@ -45,7 +45,7 @@ public class FogOfWarBrush : MonoBehaviour
     /// </summary>
     private void ManualUpdate()
     {
-        if (r.enabled)
+        if (spriteRenderer.enabled)
         {
             transform.position = MapRaycast.ScreenToWorldPoint(InputManager.mousePosition, CameraManagement.GetCamera(CameraManagement.Cameras.Main));
             if (MapOptions.SnapToGrid)
@@ -90,7 +90,7 @@ public class FogOfWarBrush : MonoBehaviour
     {
         if(brush == FogOfWarOptions.FogType.None)
         {
-            r.enabled = false;
+            spriteRenderer.enabled = false;
             if (subscribed)
             {
                 EverythingManager.OnUpdate -= ManualUpdate;
@@ -98,7 +98,7 @@ public class FogOfWarBrush : MonoBehaviour
             }
         } else if(FogOfWarOptions.brushShape != FogOfWarShapeType.Polygon && FogOfWarOptions.brushShape != FogOfWarShapeType.BoxDrag)
         {
-            r.enabled = true;
+            spriteRenderer.enabled = true;
             if (!subscribed)
             {
                 EverythingManager.OnUpdate += ManualUpdate;
@@ -113,7 +113,7 @@ public class FogOfWarBrush : MonoBehaviour
         // These shapes are drawn elsewhere, so the unit's shapeType and radius stay as they were.
         if(shape == FogOfWarShapeType.Polygon || shape == FogOfWarShapeType.BoxDrag)
         {
-            r.enabled = false;
+            spriteRenderer.enabled = false;
             return;
         }
 
@@ -121,7 +121,7 @@ public class FogOfWarBrush : MonoBehaviour
 
         if (FogOfWarOptions.brushType != FogOfWarOptions.FogType.None)
         {
-            r.enabled = true;
+            spriteRenderer.enabled = true;
             if (!subscribed)
             {
                 EverythingManager.OnUpdate += ManualUpdate;
@@ -133,24 +133,24 @@ public class FogOfWarBrush : MonoBehaviour
         // Circle returns the original radius.
         if (shape == FogOfWarShapeType.Circle)
         {
-            if(r.sprite != circleSprite)
+            if(spriteRenderer.sprite != circleSprite)
             {
                 brush.radius = brush.radius * 1.25f;
             }
-            r.sprite = circleSprite;
+            spriteRenderer.sprite = circleSprite;
             return;
         }
 
-        if (r.sprite != squareSprite)
+        if (spriteRenderer.sprite != squareSprite)
         {
             brush.radius = brush.radius * 0.8f;
         }
-        r.sprite = squareSprite;
+        spriteRenderer.sprite = squareSprite;
     }
 
     private void SetBrushColour()
     {
-        r.color = FogOfWarOptions.fogBrushColour;
+        spriteRenderer.color = FogOfWarOptions.fogBrushColour;
     }
 
     private void InitializePaint()
@@ -164,7 +164,7 @@ public class FogOfWarBrush : MonoBehaviour
         // visible preview.
         if(FogOfWarOptions.brushShape == FogOfWarShapeType.Circle || FogOfWarOptions.brushShape == FogOfWarShapeType.Square)
         {
-            if(FogOfWarOptions.fogEnabled && r.enabled)
+            if(FogOfWarOptions.fogEnabled && spriteRenderer.enabled)
             {
                 brushInitialized = true;
 
@@ -182,7 +182,7 @@ public class FogOfWarBrush : MonoBehaviour
     /// </summary>
     private void StartPaint()
     {
-        if(r.enabled && brushInitialized)
+        if(spriteRenderer.enabled && brushInitialized)
         {
             brush.enabled = true;
         } else
