@@ -93,16 +93,16 @@ public class MapAmbienceManager : MonoBehaviour
 	/// </summary>
 	private static void MapPositionUpdated()
 	{
-		Dictionary<ContentItem, float> dictionary = new Dictionary<ContentItem, float>();
+		Dictionary<ContentItem, float> presetVolumes = new Dictionary<ContentItem, float>();
 		foreach (ContentItem key in _ambiences.Keys)
 		{
-			dictionary.Add(key, 0f);
+			presetVolumes.Add(key, 0f);
 		}
-		List<Vector3> list = new List<Vector3>();
+		List<Vector3> listenerPoints = new List<Vector3>();
 		// Each listener's z holds its map floor, not a world depth.
 		foreach (MapObjectUpgrade listener in _listeners)
 		{
-			list.Add(new Vector3(listener.transform.position.x, listener.transform.position.y, listener.MyTile.TileInfo.MapLevel));
+			listenerPoints.Add(new Vector3(listener.transform.position.x, listener.transform.position.y, listener.MyTile.TileInfo.MapLevel));
 		}
 		// With no listeners, the active camera's position is added as a fallback point, but the
 		// loop below still iterates only over _listeners.
@@ -110,88 +110,87 @@ public class MapAmbienceManager : MonoBehaviour
 		{
 			if (DisplayManager.PlayerScreenActivated)
 			{
-				list.Add(new Vector3(CameraManagement.GetCamera(CameraManagement.Cameras.Player).transform.position.x, CameraManagement.GetCamera(CameraManagement.Cameras.Player).transform.position.y, MapOptions.mapLevel));
+				listenerPoints.Add(new Vector3(CameraManagement.GetCamera(CameraManagement.Cameras.Player).transform.position.x, CameraManagement.GetCamera(CameraManagement.Cameras.Player).transform.position.y, MapOptions.mapLevel));
 			}
 			else
 			{
-				list.Add(new Vector3(CameraManagement.GetCamera(CameraManagement.Cameras.Main).transform.position.x, CameraManagement.GetCamera(CameraManagement.Cameras.Main).transform.position.y, MapOptions.mapLevel));
+				listenerPoints.Add(new Vector3(CameraManagement.GetCamera(CameraManagement.Cameras.Main).transform.position.x, CameraManagement.GetCamera(CameraManagement.Cameras.Main).transform.position.y, MapOptions.mapLevel));
 			}
 		}
-		foreach (MapObjectUpgrade listener2 in _listeners)
+		foreach (MapObjectUpgrade listener in _listeners)
 		{
-			if (!listener2.gameObject.activeSelf)
+			if (!listener.gameObject.activeSelf)
 			{
 				continue;
 			}
-			Dictionary<ContentItem, List<MapObjectUpgrade>> dictionary2 = new Dictionary<ContentItem, List<MapObjectUpgrade>>();
-			foreach (ContentItem key2 in _ambiences.Keys)
+			Dictionary<ContentItem, List<MapObjectUpgrade>> emittersInRange = new Dictionary<ContentItem, List<MapObjectUpgrade>>();
+			foreach (ContentItem preset in _ambiences.Keys)
 			{
-				foreach (MapObjectUpgrade item in _ambiences[key2])
+				foreach (MapObjectUpgrade emitter in _ambiences[preset])
 				{
 					// Emitters are skipped when inactive, on another floor without
 					// PlayOnAllLevels, hidden without PlayWhileHidden, outside their active time
 					// window, or beyond FalloffRadius.
-					if (!item.gameObject.activeSelf || (listener2.MyTile.TileInfo.MapLevel != item.MyTile.TileInfo.MapLevel && !item.MyTile.TileInfo.Ambience.PlayOnAllLevels) || (item.MyTile.TileInfo.Hidden && !item.MyTile.TileInfo.Ambience.PlayWhileHidden) || (AmbientLight.timeOfDay < item.MyTile.TileInfo.Ambience.ActiveTimeMin) || (AmbientLight.timeOfDay > item.MyTile.TileInfo.Ambience.ActiveTimeMax) || (Vector2.Distance(listener2.transform.position, item.transform.position) > item.MyTile.TileInfo.Ambience.FalloffRadius))
+					if (!emitter.gameObject.activeSelf || (listener.MyTile.TileInfo.MapLevel != emitter.MyTile.TileInfo.MapLevel && !emitter.MyTile.TileInfo.Ambience.PlayOnAllLevels) || (emitter.MyTile.TileInfo.Hidden && !emitter.MyTile.TileInfo.Ambience.PlayWhileHidden) || (AmbientLight.timeOfDay < emitter.MyTile.TileInfo.Ambience.ActiveTimeMin) || (AmbientLight.timeOfDay > emitter.MyTile.TileInfo.Ambience.ActiveTimeMax) || (Vector2.Distance(listener.transform.position, emitter.transform.position) > emitter.MyTile.TileInfo.Ambience.FalloffRadius))
 					{
 						continue;
 					}
-					if (!dictionary2.ContainsKey(key2))
+					if (!emittersInRange.ContainsKey(preset))
 					{
-						dictionary2.Add(key2, new List<MapObjectUpgrade>());
+						emittersInRange.Add(preset, new List<MapObjectUpgrade>());
 					}
-					dictionary2[key2].Add(item);
+					emittersInRange[preset].Add(emitter);
 				}
 			}
-			foreach (ContentItem key3 in dictionary2.Keys)
+			foreach (ContentItem preset in emittersInRange.Keys)
 			{
 				// Emitters are visited nearest first; every unblocked one queues a volume, so the
 				// last unblocked emitter visited sets the queued value.
-				foreach (MapObjectUpgrade item2 in dictionary2[key3].OrderBy((MapObjectUpgrade x) => Vector2.Distance(x.transform.position, listener2.transform.position)))
+				foreach (MapObjectUpgrade emitter in emittersInRange[preset].OrderBy((MapObjectUpgrade x) => Vector2.Distance(x.transform.position, listener.transform.position)))
 				{
-					bool flag = false;
-					Vector2 origin = new Vector2(listener2.transform.position.x, listener2.transform.position.y);
-					float num = Vector2.Distance(origin, item2.transform.position);
+					bool blocked = false;
+					Vector2 origin = new Vector2(listener.transform.position.x, listener.transform.position.y);
+					float distance = Vector2.Distance(origin, emitter.transform.position);
 					// Only colliders on physics layer 8 are tested, and only up to the emitter's
 					// distance.
-					RaycastHit2D[] hit = Physics2D.RaycastAll(origin, (Vector2)item2.transform.position - origin, num, (1 << 8));
+					RaycastHit2D[] hit = Physics2D.RaycastAll(origin, (Vector2)emitter.transform.position - origin, distance, (1 << 8));
 					for (int i = 0; i < hit.Length; i++)
 					{
 						// Hits on the emitter's own grandparent object do not count as blockers.
-						if (!(hit[i].collider.gameObject == item2.transform.parent.parent.gameObject))
+						if (!(hit[i].collider.gameObject == emitter.transform.parent.parent.gameObject))
 						{
 							MapObjectUpgrade mapObjectUpgrade = hit[i].collider.gameObject.GetComponent<MapObjectUpgrade>();
-							if ((Object)mapObjectUpgrade == (Object)null)
+							if (mapObjectUpgrade == null)
 							{
 								// If the hit collider has no MapObjectUpgrade, the component is
 								// taken from its parent; a missing component on both throws.
 								mapObjectUpgrade = hit[i].collider.transform.parent.gameObject.GetComponent<MapObjectUpgrade>();
 							}
-							if (mapObjectUpgrade.MyTile.TileInfo.Blocking.Sound && mapObjectUpgrade.MyTile.TileInfo.MapLevel == item2.MyTile.TileInfo.MapLevel)
+							if (mapObjectUpgrade.MyTile.TileInfo.Blocking.Sound && mapObjectUpgrade.MyTile.TileInfo.MapLevel == emitter.MyTile.TileInfo.MapLevel)
 							{
-								bool flag2 = true;
-								RaycastHit2D raycastHit2D = hit[i];
+								bool blocks = true;
 								// One-way walls block only from one side. The sign of the angle
 								// between the ray and the wall direction at the hit point decides
 								// which side the ray came from.
-								if (raycastHit2D.collider is EdgeCollider2D && mapObjectUpgrade.MyTile.TileInfo is DrasavoTilePresetRepeatable && mapObjectUpgrade.MyTile.TileInfo.Blocking.OneWay)
+								if (hit[i].collider is EdgeCollider2D && mapObjectUpgrade.MyTile.TileInfo is DrasavoTilePresetRepeatable && mapObjectUpgrade.MyTile.TileInfo.Blocking.OneWay)
 								{
-									float num2 = Vector2.SignedAngle((Vector2)item2.transform.position - origin, ((DrasavoTilePresetRepeatable)mapObjectUpgrade.MyTile.TileInfo).DirectionAtPosition(mapObjectUpgrade.transform.InverseTransformPoint(hit[i].point)));
-									if ((mapObjectUpgrade.MyTile.TileInfo.Blocking.OneWayDirection && num2 < 0f) || (!mapObjectUpgrade.MyTile.TileInfo.Blocking.OneWayDirection && num2 > 0f))
+									float angle = Vector2.SignedAngle((Vector2)emitter.transform.position - origin, ((DrasavoTilePresetRepeatable)mapObjectUpgrade.MyTile.TileInfo).DirectionAtPosition(mapObjectUpgrade.transform.InverseTransformPoint(hit[i].point)));
+									if ((mapObjectUpgrade.MyTile.TileInfo.Blocking.OneWayDirection && angle < 0f) || (!mapObjectUpgrade.MyTile.TileInfo.Blocking.OneWayDirection && angle > 0f))
 									{
-										flag2 = false;
+										blocks = false;
 									}
 								}
-								if (flag2)
+								if (blocks)
 								{
-									flag = true;
+									blocked = true;
 									break;
 								}
 							}
 						}
 					}
-					if (!flag && AmbiencePlayer.ContainsAmbiencePresetFile(item2.MyTile.TileInfo.Ambience.Path))
+					if (!blocked && AmbiencePlayer.ContainsAmbiencePresetFile(emitter.MyTile.TileInfo.Ambience.Path))
 					{
-						AmbiencePlayer.SetQueuedVolume(key3, GetVolumeForDistance(num, item2) * MapOptions.mapAmbienceVolume);
+						AmbiencePlayer.SetQueuedVolume(preset, GetVolumeForDistance(distance, emitter) * MapOptions.mapAmbienceVolume);
 					}
 				}
 			}
@@ -210,8 +209,8 @@ public class MapAmbienceManager : MonoBehaviour
 		}
 		if (distance < u.MyTile.TileInfo.Ambience.FalloffRadius)
 		{
-			float num = u.MyTile.TileInfo.Ambience.FalloffRadius - u.MyTile.TileInfo.Ambience.Radius;
-			return (1f - (distance - u.MyTile.TileInfo.Ambience.Radius) / num) * u.MyTile.TileInfo.Ambience.Volume;
+			float falloffRange = u.MyTile.TileInfo.Ambience.FalloffRadius - u.MyTile.TileInfo.Ambience.Radius;
+			return (1f - (distance - u.MyTile.TileInfo.Ambience.Radius) / falloffRange) * u.MyTile.TileInfo.Ambience.Volume;
 		}
 		return 0f;
 	}
