@@ -48,52 +48,50 @@ public class MapFileSettingsPanel : MonoBehaviour
         get
         {
             string text = "";
-            System.Collections.Generic.Dictionary<string, int> dictionary = new System.Collections.Generic.Dictionary<string, int>();
+            System.Collections.Generic.Dictionary<string, int> tileCounts = new System.Collections.Generic.Dictionary<string, int>();
             if (MapManagerUpgrade.CurrentMap == null)
             {
                 return "";
             }
-            foreach (ArkenMapTileUpgradeBase item in MapManagerUpgrade.CurrentMap.AllContentDirectly)
+            foreach (ArkenMapTileUpgradeBase tile in MapManagerUpgrade.CurrentMap.AllContentDirectly)
             {
-                if (item.TileInfo == null || LoadedTiles.IsBuiltInAsset(item.TileInfo))
+                if (tile.TileInfo == null || LoadedTiles.IsBuiltInAsset(tile.TileInfo))
                 {
                     continue;
                 }
-                string text2 = item.TileInfo.TileCreator;
-                string text3 = item.TileInfo.TilePack;
+                string creator = tile.TileInfo.TileCreator;
+                string pack = tile.TileInfo.TilePack;
                 // Content-link tiles take their creator and pack from the library item they point
                 // to, not from the tile itself.
-                if (item.TileInfo is ArkenTilePresetContentLink)
+                if (tile.TileInfo is ArkenTilePresetContentLink)
                 {
-                    ContentItem contentForRelativeFilePath = ArkenLibraryUpgrade.GetContentForRelativeFilePath(((ArkenTilePresetContentLink)item.TileInfo).ContentPath);
-                    text2 = FilesManager.GetContentCreator(contentForRelativeFilePath);
-                    text3 = FilesManager.GetContentPack(contentForRelativeFilePath);
+                    ContentItem contentForRelativeFilePath = ArkenLibraryUpgrade.GetContentForRelativeFilePath(((ArkenTilePresetContentLink)tile.TileInfo).ContentPath);
+                    creator = FilesManager.GetContentCreator(contentForRelativeFilePath);
+                    pack = FilesManager.GetContentPack(contentForRelativeFilePath);
                 }
-                string text4 = text2 + " - " + text3;
+                string group = creator + " - " + pack;
                 // When both creator and pack are empty, the tile is counted under "Content
                 // Library".
-                if (string.IsNullOrEmpty(text2) && string.IsNullOrEmpty(text3))
+                if (string.IsNullOrEmpty(creator) && string.IsNullOrEmpty(pack))
                 {
-                    text4 = "Content Library";
+                    group = "Content Library";
                 }
-                if (!dictionary.ContainsKey(text4))
+                if (!tileCounts.ContainsKey(group))
                 {
-                    dictionary.Add(text4, 0);
+                    tileCounts.Add(group, 0);
                 }
-                dictionary[text4]++;
+                tileCounts[group]++;
             }
-            System.Linq.IOrderedEnumerable<string> enumerable = dictionary.Keys.OrderBy((string x) => x);
-            foreach (string item2 in enumerable)
+            foreach (string group in tileCounts.Keys.OrderBy((string x) => x))
             {
-                text = text + dictionary[item2].ToString() + "\t" + item2 + "\n";
+                text = text + tileCounts[group].ToString() + "\t" + group + "\n";
             }
             if (string.IsNullOrEmpty(text))
             {
                 return "";
             }
             // Removes the trailing newline. The empty case has already returned above.
-            text = text.Substring(0, text.Length - 1);
-            return text;
+            return text.Substring(0, text.Length - 1);
         }
     }
     public void GenerateTileList()
@@ -104,32 +102,32 @@ public class MapFileSettingsPanel : MonoBehaviour
         System.Collections.Generic.List<ArkenTilePresetBase> allPresets = new System.Collections.Generic.List<ArkenTilePresetBase>();
         // Tiles are sorted by creator, pack and name before the loop, so rows come out in that
         // order.
-        foreach (ArkenMapTileUpgradeBase item in from x in MapManagerUpgrade.CurrentMap.AllContentDirectlyNoNull
+        foreach (ArkenMapTileUpgradeBase tile in from x in MapManagerUpgrade.CurrentMap.AllContentDirectlyNoNull
                                                  orderby x.TileInfo.TileCreator, x.TileInfo.TilePack, x.TileInfo.TileName
                                                  select x)
         {
-            if (!(item.TileInfo.TilePack == "MastersToolkit") && !(item.TileInfo is ArkenTilePresetContentLink))
+            if (!(tile.TileInfo.TilePack == "MastersToolkit") && !(tile.TileInfo is ArkenTilePresetContentLink))
             {
-                ArkenTilePresetBase item2 = ArkenTilePresetBase.PresetForFileLoading(item.TileInfo);
+                ArkenTilePresetBase preset = ArkenTilePresetBase.PresetForFileLoading(tile.TileInfo);
                 // Duplicates are skipped, so a tile used many times gives a single row.
-                if (!allPresets.Contains(item2))
+                if (!allPresets.Contains(preset))
                 {
-                    allPresets.Add(item2);
+                    allPresets.Add(preset);
                 }
             }
         }
-        foreach (ArkenTilePresetBase item3 in allPresets)
+        foreach (ArkenTilePresetBase preset in allPresets)
         {
-            presetContents += $"{item3.TileName}|{item3.TileCreator}|{item3.TilePack}|{item3.TilePath}\n";
+            presetContents += $"{preset.TileName}|{preset.TileCreator}|{preset.TilePack}|{preset.TilePath}\n";
         }
-        string text = FilePathLocation.exportPath + MapManagerUpgrade.CurrentMap.Name + "-AllTiles.csv";
+        string filePath = FilePathLocation.exportPath + MapManagerUpgrade.CurrentMap.Name + "-AllTiles.csv";
         // An existing export of the same name is replaced.
-        if (FilesManager.FileExists(text))
+        if (FilesManager.FileExists(filePath))
         {
-            File.Delete(text);
+            File.Delete(filePath);
         }
-        File.WriteAllText(text, presetContents);
-        OpenInFileBrowser.Open(text);
+        File.WriteAllText(filePath, presetContents);
+        OpenInFileBrowser.Open(filePath);
     }
     public void ShowMapInBrowser()
     {
