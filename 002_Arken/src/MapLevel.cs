@@ -109,11 +109,11 @@ public class MapLevel
 	/// </summary>
 	public void OverrideStartIndex(int value)
 	{
-		int num = value - _startIndex;
+		int delta = value - _startIndex;
 		_startIndex = value;
-		_highestIndex += num;
-		_objStartIndex += num;
-		_highestTerrainIndex += num;
+		_highestIndex += delta;
+		_objStartIndex += delta;
+		_highestTerrainIndex += delta;
 	}
 
 	public void AddInvisbleWall(GameObject obj)
@@ -127,12 +127,12 @@ public class MapLevel
 	/// </summary>
 	public int AddToLevel(GameObject obj, bool terrain, int sortOrder = -40000)
 	{
-		int num = sortOrder;
-		bool flag = false;
+		int order = sortOrder;
+		bool explicitOrder = false;
 		if (sortOrder != -40000)
 		{
-			flag = true;
-			num = sortOrder;
+			explicitOrder = true;
+			order = sortOrder;
 			if (sortOrder > _highestIndex)
 			{
 				_highestIndex = sortOrder;
@@ -149,13 +149,13 @@ public class MapLevel
 		}
 		else
 		{
-			num = GetNextLayer(terrain);
+			order = GetNextLayer(terrain);
 		}
-		if (!flag)
+		if (!explicitOrder)
 		{
 			foreach (MapLayer layer in _layers)
 			{
-				if (layer._mapSortOrder >= num)
+				if (layer._mapSortOrder >= order)
 				{
 					layer.SetSortOrder(layer._mapSortOrder + 1);
 				}
@@ -167,9 +167,8 @@ public class MapLevel
 			}
 			_highestIndex++;
 		}
-		MapLayer item = new MapLayer(num, obj, terrain, flag);
-		_layers.Add(item);
-		return num;
+		_layers.Add(new MapLayer(order, obj, terrain, explicitOrder));
+		return order;
 	}
 
 	/// <summary>
@@ -178,16 +177,14 @@ public class MapLevel
 	/// </summary>
 	public void SlotIntoLevel(GameObject obj, bool terrain, int sortOrder)
 	{
-		int num = sortOrder;
 		foreach (MapLayer layer in _layers)
 		{
-			if (layer._mapSortOrder >= num)
+			if (layer._mapSortOrder >= sortOrder)
 			{
 				layer.SetSortOrder(layer._mapSortOrder + 1);
 			}
 		}
-		MapLayer item = new MapLayer(num, obj, terrain, false);
-		_layers.Add(item);
+		_layers.Add(new MapLayer(sortOrder, obj, terrain, false));
 		_highestIndex++;
 		if (terrain)
 		{
@@ -226,12 +223,12 @@ public class MapLevel
 				_highestIndex = Mathf.Max(_highestIndex, _objStartIndex);
 			}
 		}
-		foreach (MapLayer layer2 in _layers)
+		foreach (MapLayer layer in _layers)
 		{
-			if (!layer2._isTerrain)
+			if (!layer._isTerrain)
 			{
-				layer2.SetSortOrder(layer2._mapSortOrder + _objStartIndex);
-				_highestIndex = Mathf.Max(_highestIndex, layer2._mapSortOrder);
+				layer.SetSortOrder(layer._mapSortOrder + _objStartIndex);
+				_highestIndex = Mathf.Max(_highestIndex, layer._mapSortOrder);
 			}
 		}
 	}
@@ -285,47 +282,47 @@ public class MapLevel
 	/// </summary>
 	public void CompactLayers()
 	{
-		int num = 0;
-		for (int num2 = _layers.Count - 1; num2 >= 0; num2--)
+		int removedCount = 0;
+		for (int i = _layers.Count - 1; i >= 0; i--)
 		{
-			if (_layers[num2]._mapObject == null)
+			if (_layers[i]._mapObject == null)
 			{
-				_layers.RemoveAt(num2);
-				num++;
+				_layers.RemoveAt(i);
+				removedCount++;
 			}
 		}
 		SortedList<int, MapLayer> sortedList = new SortedList<int, MapLayer>();
 		foreach (MapLayer layer in _layers)
 		{
-			int num3 = layer._mapSortOrder;
-			while (sortedList.ContainsKey(num3))
+			int order = layer._mapSortOrder;
+			while (sortedList.ContainsKey(order))
 			{
-				num3++;
+				order++;
 			}
-			sortedList.Add(num3, layer);
+			sortedList.Add(order, layer);
 		}
-		int num4 = _startIndex;
-		foreach (MapLayer value in sortedList.Values)
+		int nextOrder = _startIndex;
+		foreach (MapLayer layer in sortedList.Values)
 		{
-			if (value._isTerrain)
+			if (layer._isTerrain)
 			{
-				value.SetSortOrder(num4);
+				layer.SetSortOrder(nextOrder);
 			}
 			// The counter advances for object layers in the terrain pass too, so the object range
 			// starts after every layer, not after the terrain alone.
-			num4++;
+			nextOrder++;
 		}
-		num4 += 2;
-		_objStartIndex = num4;
-		foreach (MapLayer value2 in sortedList.Values)
+		nextOrder += 2;
+		_objStartIndex = nextOrder;
+		foreach (MapLayer layer in sortedList.Values)
 		{
-			if (!value2._isTerrain)
+			if (!layer._isTerrain)
 			{
-				value2.SetSortOrder(num4);
+				layer.SetSortOrder(nextOrder);
 			}
-			num4++;
+			nextOrder++;
 		}
-		_highestIndex = num4;
+		_highestIndex = nextOrder;
 	}
 
 	public void ActivateLevel()
@@ -549,32 +546,32 @@ public class MapLevel
 	/// </summary>
 	private int GetNextLayer(bool terrain)
 	{
-		int num = _startIndex;
+		int highest = _startIndex;
 		foreach (MapLayer layer in _layers)
 		{
-			if (layer._mapSortOrder >= num && (!terrain || layer._isTerrain))
+			if (layer._mapSortOrder >= highest && (!terrain || layer._isTerrain))
 			{
-				num = Mathf.Max(layer._mapSortOrder, num);
+				highest = Mathf.Max(layer._mapSortOrder, highest);
 			}
 		}
-		if (!terrain && num < _objStartIndex)
+		if (!terrain && highest < _objStartIndex)
 		{
 			return _objStartIndex;
 		}
-		return num + 1;
+		return highest + 1;
 	}
 
 	private int GetPrevLayer(bool terrain)
 	{
-		int num = 40000;
+		int lowest = 40000;
 		foreach (MapLayer layer in _layers)
 		{
-			if (layer._mapSortOrder <= num && (!terrain || layer._isTerrain))
+			if (layer._mapSortOrder <= lowest && (!terrain || layer._isTerrain))
 			{
-				num = layer._mapSortOrder;
+				lowest = layer._mapSortOrder;
 			}
 		}
-		return num - 1;
+		return lowest - 1;
 	}
 
 	private int GetLayerForObject(GameObject obj)
