@@ -67,13 +67,13 @@ public class MapLevelUpgrade
 		get
 		{
 			List<DrasavoTilePresetBase> list = new List<DrasavoTilePresetBase>();
-			foreach (KVPOrderedList<DrasavoTilePresetBase>.KVPEntry<DrasavoTilePresetBase> item in _terrainLayer.Ordered)
+			foreach (KVPOrderedList<DrasavoTilePresetBase>.KVPEntry<DrasavoTilePresetBase> entry in _terrainLayer.Ordered)
 			{
-				list.Add(item.Value);
+				list.Add(entry.Value);
 			}
-			foreach (KVPOrderedList<DrasavoTilePresetBase>.KVPEntry<DrasavoTilePresetBase> item2 in _objectLayer.Ordered)
+			foreach (KVPOrderedList<DrasavoTilePresetBase>.KVPEntry<DrasavoTilePresetBase> entry in _objectLayer.Ordered)
 			{
-				list.Add(item2.Value);
+				list.Add(entry.Value);
 			}
 			return list;
 		}
@@ -244,13 +244,13 @@ public class MapLevelUpgrade
 	public void ShowAllEntries()
 	{
 		string text = "";
-		foreach (KVPOrderedList<DrasavoTilePresetBase>.KVPEntry<DrasavoTilePresetBase> item in _terrainLayer.Ordered)
+		foreach (KVPOrderedList<DrasavoTilePresetBase>.KVPEntry<DrasavoTilePresetBase> entry in _terrainLayer.Ordered)
 		{
-			text = text + item.Order + " - " + item.Value + "\n";
+			text = text + entry.Order + " - " + entry.Value + "\n";
 		}
-		foreach (KVPOrderedList<DrasavoTilePresetBase>.KVPEntry<DrasavoTilePresetBase> item2 in _objectLayer.Ordered)
+		foreach (KVPOrderedList<DrasavoTilePresetBase>.KVPEntry<DrasavoTilePresetBase> entry in _objectLayer.Ordered)
 		{
-			text = text + item2.Order + " - " + item2.Value + "\n";
+			text = text + entry.Order + " - " + entry.Value + "\n";
 		}
 		Debug.Log(text);
 	}
