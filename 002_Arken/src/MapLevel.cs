@@ -342,7 +342,7 @@ public class MapLevel
 					Debug.Log("Inner: " + ex.InnerException);
 					Debug.Log("Level: " + layer);
 					Debug.Log("Direct object: " + layer._mapObject);
-					if ((UnityEngine.Object)layer._mapObject != (UnityEngine.Object)null)
+					if (layer._mapObject != null)
 					{
 						Debug.Log("Level object: " + layer._mapObject.name);
 						Debug.Log("Map tile component: " + layer._mapObject.GetComponent<MapObjectUpgrade>());
