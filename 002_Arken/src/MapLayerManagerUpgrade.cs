@@ -101,7 +101,7 @@ public class MapLayerManagerUpgrade
 
     public static int GetOrderForContent(DrasavoTilePresetBase u)
     {
-        int level = (int)u.MapLevel;
+        int level = u.MapLevel;
 		bool onTerrain = u.OnTerrainLayer;
 		// Throws if the level was never created, unlike GetLevel which creates it.
 		return _levels[level].GetLayerForContent(u, onTerrain);
