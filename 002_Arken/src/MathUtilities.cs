@@ -347,10 +347,10 @@ public class MathUtilities {
 			center = _center;
 
 			// Get the radius
-			float xSquared = center.x - a.x;
-			float ySquared = center.y - a.y;
+			float dx = center.x - a.x;
+			float dy = center.y - a.y;
 
-			radius = (float)Mathf.Sqrt(xSquared * xSquared + ySquared * ySquared);
+			radius = Mathf.Sqrt(dx * dx + dy * dy);
 		}
 		else {
 			center = Vector2.zero;
