@@ -343,7 +343,7 @@ public class LoadedTiles
             }
 
 
-            if(tile != (ArkenTileUpgrade)null)
+            if(tile != null)
             {
                 if(!_tiles.ContainsKey(presetCopy))
                 {
