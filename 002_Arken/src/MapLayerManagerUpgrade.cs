@@ -280,10 +280,10 @@ public class MapLayerManagerUpgrade
             GetLevel(level);
             RefreshLevelStartLayers();
         }
-        int objectLayer = _levelStartLayers[level];
+        int levelStartLayer = _levelStartLayers[level];
         MapLevelUpgrade mapLevel = GetLevel(level);
         // Two above the top object layer, inside the trailing gap.
-        return objectLayer + mapLevel.TerrainLayerCount + 4 + mapLevel.ObjectLayerCount + 2;
+        return levelStartLayer + mapLevel.TerrainLayerCount + 4 + mapLevel.ObjectLayerCount + 2;
     }
 
     public static int DropShadowLayer(int level)
@@ -293,11 +293,11 @@ public class MapLayerManagerUpgrade
             GetLevel(level);
             RefreshLevelStartLayers();
         }
-        int objectLayer = _levelStartLayers[level];
+        int levelStartLayer = _levelStartLayers[level];
         MapLevelUpgrade mapLevel = GetLevel(level);
         // Offsets 1 and 2 inside the gap between terrain and object layers hold the drop shadow
         // and grid.
-        return objectLayer + mapLevel.TerrainLayerCount + 1;
+        return levelStartLayer + mapLevel.TerrainLayerCount + 1;
     }
 
     public static int GridTerrainLayer(int level)
@@ -307,9 +307,9 @@ public class MapLayerManagerUpgrade
             GetLevel(level);
             RefreshLevelStartLayers();
         }
-        int objectLayer = _levelStartLayers[level];
+        int levelStartLayer = _levelStartLayers[level];
         MapLevelUpgrade mapLevel = GetLevel(level);
-        return objectLayer + mapLevel.TerrainLayerCount + 2;
+        return levelStartLayer + mapLevel.TerrainLayerCount + 2;
     }
 
     public static void ContentAdded(int layer)
