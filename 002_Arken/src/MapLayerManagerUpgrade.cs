@@ -283,7 +283,7 @@ public class MapLayerManagerUpgrade
         int levelStartLayer = _levelStartLayers[level];
         MapLevelUpgrade mapLevel = GetLevel(level);
         // Two above the top object layer, inside the trailing gap.
-        return levelStartLayer + mapLevel.TerrainLayerCount + 4 + mapLevel.ObjectLayerCount + 2;
+        return levelStartLayer + mapLevel.TerrainLayerCount + DISTANCE_BETWEEN_LEVELS + mapLevel.ObjectLayerCount + 2;
     }
 
     public static int DropShadowLayer(int level)
