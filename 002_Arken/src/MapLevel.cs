@@ -212,13 +212,13 @@ public class MapLevel
 		// -32767, then objects are placed from the new object start upward. The object start is
 		// seeded two above the terrain range start, and the -40000 seed lets the first Max of the
 		// highest index take any real value.
-		_objStartIndex = -32768 + 1 + 2;
+		_objStartIndex = Int16.MinValue + 1 + 2;
 		_highestIndex = -40000;
 		foreach (MapLayer layer in _layers)
 		{
 			if (layer._isTerrain)
 			{
-				layer.SetSortOrder(layer._mapSortOrder + -32768 + 1);
+				layer.SetSortOrder(layer._mapSortOrder + Int16.MinValue + 1);
 				_objStartIndex = Mathf.Max(_objStartIndex, layer._mapSortOrder + 2);
 				_highestIndex = Mathf.Max(_highestIndex, _objStartIndex);
 			}
