@@ -352,12 +352,12 @@ public class MapLevel
 				}
 			}
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			Debug.Log("Activate level error - Layer1! Details: " + ex2.GetType());
+			Debug.Log("Activate level error - Layer1! Details: " + ex.GetType());
 			Debug.Log("Layers: " + _layers);
-			Debug.Log("Stack trace: " + ex2.StackTrace);
-			throw new NullReferenceException(ex2.Message, ex2.InnerException);
+			Debug.Log("Stack trace: " + ex.StackTrace);
+			throw new NullReferenceException(ex.Message, ex.InnerException);
 		}
 	}
 
@@ -385,11 +385,11 @@ public class MapLevel
 				}
 			}
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
 			Debug.Log("Deactivate level error! Details: ");
 			Debug.Log("Layers: " + _layers);
-			throw new NullReferenceException(ex2.Message, ex2.InnerException);
+			throw new NullReferenceException(ex.Message, ex.InnerException);
 		}
 	}
 
