@@ -1301,17 +1301,17 @@ public class MapManagerUpgrade : MonoBehaviour
         proposedPos = (Vector2)items[1];
         AmbiencePreset newBit = new AmbiencePreset(FilesManager.GetContentName(audio.Content));
         newBit.AddTrack(audio);
-        DrasavoAmbiencePresetMeta meta2 = new DrasavoAmbiencePresetMeta(newBit);
+        DrasavoAmbiencePresetMeta meta = new DrasavoAmbiencePresetMeta(newBit);
 
         string path = FilePathLocation.ReturnAmbiencePresetBasePath() + "Map Imports/" + Utilities.AllowableFolderPathString(CurrentMapMeta.Name) + "/" + newBit.Name + ".rwamb";
 
         FilesManager.SaveFile(newBit, path);
-        FilesManager.SaveFile(meta2, Utilities.ReplaceExtension(path, ".rwmeta"));
+        FilesManager.SaveFile(meta, Utilities.ReplaceExtension(path, ".rwmeta"));
 
         GameObject newObject = Instantiate(GameObjectReference.instance.mapBaseObject, GameObject.FindGameObjectWithTag("MapTileHolder").transform);
         newObject.transform.position = proposedPos;
 
-        DrasavoMapTileUpgradeBase newTile = new DrasavoMapTileUpgradeBase(new DrasavoTilePresetContentLink(new ContentItem(Utilities.ReplaceExtension(path, ".rwmeta"), meta2)), MapOptions.ObjectPlacementType.ContentLink, MapOptions.PlacementType.Single);
+        DrasavoMapTileUpgradeBase newTile = new DrasavoMapTileUpgradeBase(new DrasavoTilePresetContentLink(new ContentItem(Utilities.ReplaceExtension(path, ".rwmeta"), meta)), MapOptions.ObjectPlacementType.ContentLink, MapOptions.PlacementType.Single);
 
         newObject.transform.position = proposedPos;
         newTile._brushType = MapOptions.PlacementType.Single;
@@ -1320,7 +1320,7 @@ public class MapManagerUpgrade : MonoBehaviour
         newTile.TileInfo.SetPosition(newObject.transform.position);
         newTile.TileInfo.SetMapLevel(MapOptions.mapLevel);
 
-        newTile.TileInfo.Ambience.SetPath(new ContentItem(Utilities.ReplaceExtension(path, ".rwmeta"), meta2));
+        newTile.TileInfo.Ambience.SetPath(new ContentItem(Utilities.ReplaceExtension(path, ".rwmeta"), meta));
         newTile.TileInfo.Ambience.SetActive(true);
 
         newObject.GetComponent<MapObjectUpgrade>().Initialize(newTile);
@@ -1781,7 +1781,7 @@ public class MapManagerUpgrade : MonoBehaviour
     public static void PingMapDirectly(string pingType, Vector2 position)
     {
         GameObject ping = null;
-        GameObject ping2 = null;
+        GameObject playerScreenPing = null;
 
         switch (pingType)
         {
@@ -1796,7 +1796,7 @@ public class MapManagerUpgrade : MonoBehaviour
                 // on the game master's screen is created.
                 if (DisplayManager.PlayerScreenNumber != -2)
                 {
-                    ping2 = Instantiate(Resources.Load("Prefabs/Scenario/MapPing/StandardPing"), position, Quaternion.identity, CanvasManager.ExtendedCanvasForDisplay(DisplayManager.PlayerScreenNumber).popupCanvas.transform) as GameObject;
+                    playerScreenPing = Instantiate(Resources.Load("Prefabs/Scenario/MapPing/StandardPing"), position, Quaternion.identity, CanvasManager.ExtendedCanvasForDisplay(DisplayManager.PlayerScreenNumber).popupCanvas.transform) as GameObject;
                 }
                 break;
 
@@ -1808,7 +1808,7 @@ public class MapManagerUpgrade : MonoBehaviour
 
                 if (DisplayManager.PlayerScreenNumber != -2)
                 {
-                    ping2 = Instantiate(Resources.Load("Prefabs/Scenario/MapPing/AlertPing"), position, Quaternion.identity, CanvasManager.ExtendedCanvasForDisplay(DisplayManager.PlayerScreenNumber).popupCanvas.transform) as GameObject;
+                    playerScreenPing = Instantiate(Resources.Load("Prefabs/Scenario/MapPing/AlertPing"), position, Quaternion.identity, CanvasManager.ExtendedCanvasForDisplay(DisplayManager.PlayerScreenNumber).popupCanvas.transform) as GameObject;
                 }
                 break;
 
@@ -1820,7 +1820,7 @@ public class MapManagerUpgrade : MonoBehaviour
 
                 if (DisplayManager.PlayerScreenNumber != -2)
                 {
-                    ping2 = Instantiate(Resources.Load("Prefabs/Scenario/MapPing/QuestionPing"), position, Quaternion.identity, CanvasManager.ExtendedCanvasForDisplay(DisplayManager.PlayerScreenNumber).popupCanvas.transform) as GameObject;
+                    playerScreenPing = Instantiate(Resources.Load("Prefabs/Scenario/MapPing/QuestionPing"), position, Quaternion.identity, CanvasManager.ExtendedCanvasForDisplay(DisplayManager.PlayerScreenNumber).popupCanvas.transform) as GameObject;
                 }
                 break;
         }
@@ -1830,9 +1830,9 @@ public class MapManagerUpgrade : MonoBehaviour
             ping.GetComponent<MapPingObject>().Initialize(position);
         }
 
-        if (ping2 != null)
+        if (playerScreenPing != null)
         {
-            ping2.GetComponent<MapPingObject>().Initialize(position, true);
+            playerScreenPing.GetComponent<MapPingObject>().Initialize(position, true);
         }
     }
 
