@@ -1520,9 +1520,9 @@ public class DrasavoLibraryUpgrade : MonoBehaviour {
         // first.
         foreach(string s in FilesManager.FoldersInDirectory(dir))
         {
-            ContentItem ci2 = FindMissingMetaRecursive(s, contentName);
-            if (ci2 != null)
-                return ci2;
+            ContentItem ci = FindMissingMetaRecursive(s, contentName);
+            if (ci != null)
+                return ci;
         }
         foreach (string s in FilesManager.FilesinDirectory(dir, "*.rwmeta"))
         {
