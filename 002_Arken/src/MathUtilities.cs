@@ -90,9 +90,7 @@ public class MathUtilities {
 	public static float DecibelToLinear(float dB)
 	{
 		// 0 dB gives 1. -144 dB gives about 6.3e-8, not exactly 0.
-		float linear = Mathf.Pow(10.0f, dB / 20.0f);
-
-		return linear;
+		return Mathf.Pow(10.0f, dB / 20.0f);
 	}
 
 
