@@ -157,13 +157,13 @@ public class MovableUI : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, 
             Vector3[] corners = new Vector3[4];
             rect.GetWorldCorners(corners);
             // Create rect in screen space
-            Rect rect2 = new Rect(corners[0], corners[2] - corners[0]);
+            Rect screenRect = new Rect(corners[0], corners[2] - corners[0]);
 
             float transformX = 0;
             float transformY = 0;
-            if (((rect2.xMin < (100 * UISettings.UIPercentage)) && MapManagerUpgrade.CurrentMap != null) || rect2.xMin < 0)
+            if (((screenRect.xMin < (100 * UISettings.UIPercentage)) && MapManagerUpgrade.CurrentMap != null) || screenRect.xMin < 0)
             {
-                transformX = -rect2.xMin;
+                transformX = -screenRect.xMin;
                 if (MapManagerUpgrade.CurrentMap != null && screen == 0)
                 {
                     transformX += (100 * UISettings.UIPercentage);
@@ -171,9 +171,9 @@ public class MovableUI : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, 
             }
             // The right check overrides the left one. A window wider than the allowed area ends up
             // aligned to the right.
-            if (((rect2.xMax > Display.displays[screen].renderingWidth - (100 * UISettings.UIPercentage)) && screen == 0) || rect2.xMax > Display.displays[screen].renderingWidth)
+            if (((screenRect.xMax > Display.displays[screen].renderingWidth - (100 * UISettings.UIPercentage)) && screen == 0) || screenRect.xMax > Display.displays[screen].renderingWidth)
             {
-                transformX = Display.displays[screen].renderingWidth - rect2.xMax;
+                transformX = Display.displays[screen].renderingWidth - screenRect.xMax;
                 if (screen == 0)
                 {
                     transformX -= (100 * UISettings.UIPercentage);
@@ -181,18 +181,18 @@ public class MovableUI : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, 
             }
             // Example: UIPercentage 1 on display 0 with yMin at 40 gives transformY of 60, which
             // lifts the bottom edge to 100.
-            if ((rect2.yMin < (100 * UISettings.UIPercentage) && screen == 0) || rect2.yMin < 0)
+            if ((screenRect.yMin < (100 * UISettings.UIPercentage) && screen == 0) || screenRect.yMin < 0)
             {
-                transformY = -rect2.yMin;
+                transformY = -screenRect.yMin;
                 if (screen == 0)
                 {
-                    transformY = -rect2.yMin + (100 * UISettings.UIPercentage);
+                    transformY = -screenRect.yMin + (100 * UISettings.UIPercentage);
                 }
             }
             // The top has no margin and overrides the bottom check when the window is too tall.
-            if (rect2.yMax > (Display.displays[screen].renderingHeight))
+            if (screenRect.yMax > (Display.displays[screen].renderingHeight))
             {
-                transformY = Display.displays[screen].renderingHeight - rect2.yMax;
+                transformY = Display.displays[screen].renderingHeight - screenRect.yMax;
             }
 
             return new Vector2(transformX, transformY);
