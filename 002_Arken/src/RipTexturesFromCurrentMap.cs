@@ -24,9 +24,9 @@ public class RipTexturesFromCurrentMap : MonoBehaviour
         // One tile is written per frame, so a large map does not stall a single frame.
         foreach (DrasavoMapTileUpgradeBase b in MapManagerUpgrade.CurrentMap.AllTilesPlaced)
         {
-            DrasavoTileUpgrade newTile2 = LoadedTiles.GetTileForPreset(b.TileInfo);
+            DrasavoTileUpgrade tile = LoadedTiles.GetTileForPreset(b.TileInfo);
             // Tiles that share a preset name overwrite the same file.
-            File.WriteAllBytes("E:/Temp2/RippedTex/" + b.TileInfo.PresetName + ".png", newTile2.FirstFrame.GetTiledTexture(-1).EncodeToPNG());
+            File.WriteAllBytes("E:/Temp2/RippedTex/" + b.TileInfo.PresetName + ".png", tile.FirstFrame.GetTiledTexture(-1).EncodeToPNG());
             Debug.Log("Texture ripped: " + b.TileInfo.PresetName + ".png");
             yield return null;
         }
