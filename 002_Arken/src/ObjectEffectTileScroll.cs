@@ -22,14 +22,14 @@ public class ObjectEffectTileScroll : ObjectEffectBase
 	public ObjectEffectTileScroll(TileEffectTileScroll r)
 		: base("Tile Scroll")
 	{
-		float property = r.GetProperty1();
-		float property2 = r.GetProperty2();
-		Vector2 normalized = new Vector2(property, property2);
+		float x = r.GetProperty1();
+		float y = r.GetProperty2();
+		Vector2 scroll = new Vector2(x, y);
 		// The direction is 180 plus the unsigned angle from up, so x = 1.28, y = 1.28 gives 225.
 		// The sign of x is lost because Angle is unsigned.
-		_direction = (180f + Vector2.Angle(Vector2.up, normalized)) % 360f;
+		_direction = (180f + Vector2.Angle(Vector2.up, scroll)) % 360f;
 		// The speed is the vector length, so the defaults give about 1.81.
-		_speed = Vector2.Distance(Vector2.zero, normalized);
+		_speed = Vector2.Distance(Vector2.zero, scroll);
 	}
 
 	public ObjectEffectTileScroll(ObjectEffectTileScroll other)
