@@ -306,51 +306,51 @@ public class NewMapPanel : MonoBehaviour
 		// The barrier is a locked line polygon that blocks light, movement, sound and vision. It
 		// is built first and dropped (set to null) when there is no preset, the preset is "None",
 		// or the name is not in preDefinedSizes.
-		DrasavoMapTileUpgradeBase drasavoMapTileUpgradeBase = new DrasavoMapTileUpgradeBase(new DrasavoTilePresetRepeatable(true, 0.1f));
-		drasavoMapTileUpgradeBase._brushType = MapOptions.PlacementType.Polygon;
-		drasavoMapTileUpgradeBase._placementType = MapOptions.ObjectPlacementType.Line;
-		drasavoMapTileUpgradeBase.TileInfo.SetLocked(true);
-		drasavoMapTileUpgradeBase.TileInfo.Blocking._light = true;
-		drasavoMapTileUpgradeBase.TileInfo.Blocking._movement = true;
-		drasavoMapTileUpgradeBase.TileInfo.Blocking._sound = true;
-		drasavoMapTileUpgradeBase.TileInfo.Blocking._vision = true;
+		DrasavoMapTileUpgradeBase barrier = new DrasavoMapTileUpgradeBase(new DrasavoTilePresetRepeatable(true, 0.1f));
+		barrier._brushType = MapOptions.PlacementType.Polygon;
+		barrier._placementType = MapOptions.ObjectPlacementType.Line;
+		barrier.TileInfo.SetLocked(true);
+		barrier.TileInfo.Blocking._light = true;
+		barrier.TileInfo.Blocking._movement = true;
+		barrier.TileInfo.Blocking._sound = true;
+		barrier.TileInfo.Blocking._vision = true;
 		if (string.IsNullOrEmpty(currentPreDefinedOption))
 		{
-			drasavoMapTileUpgradeBase = null;
+			barrier = null;
 		}
 		else if (currentPreDefinedOption == "None")
 		{
-			drasavoMapTileUpgradeBase = null;
+			barrier = null;
 		}
 		else
 		{
-			Vector2[] array = new Vector2[4];
+			Vector2[] corners = new Vector2[4];
 			if (!preDefinedSizes.ContainsKey(currentPreDefinedOption))
 			{
-				drasavoMapTileUpgradeBase = null;
+				barrier = null;
 			}
 			else
 			{
-				Vector2 vector = preDefinedSizes[currentPreDefinedOption];
+				Vector2 size = preDefinedSizes[currentPreDefinedOption];
 				// Corners are the preset size halved and floored, then scaled by 2.56. For
 				// example, "55\" TV" (48, 27) gives x = ±24 and y = 13 / -14 (Floor(-13.5) is
 				// -14), so the corners are (±61.44, 33.28) and (±61.44, -35.84).
-				array[0] = new Vector2(Mathf.Floor((0f - vector.x) / 2f), Mathf.Floor(vector.y / 2f)) * 2.56f;
-				array[1] = new Vector2(Mathf.Floor(vector.x / 2f), Mathf.Floor(vector.y / 2f)) * 2.56f;
-				array[2] = new Vector2(Mathf.Floor((0f - vector.x) / 2f), Mathf.Floor((0f - vector.y) / 2f)) * 2.56f;
-				array[3] = new Vector2(Mathf.Floor(vector.x / 2f), Mathf.Floor((0f - vector.y) / 2f)) * 2.56f;
-				((DrasavoTilePresetRepeatable)drasavoMapTileUpgradeBase.TileInfo).AddPoint(new SVector2(array[0]), 0);
-				((DrasavoTilePresetRepeatable)drasavoMapTileUpgradeBase.TileInfo).AddPoint(new SVector2(array[1]), 1);
-				((DrasavoTilePresetRepeatable)drasavoMapTileUpgradeBase.TileInfo).AddPoint(new SVector2(array[3]), 2);
-				((DrasavoTilePresetRepeatable)drasavoMapTileUpgradeBase.TileInfo).AddPoint(new SVector2(array[2]), 3);
-				((DrasavoTilePresetRepeatable)drasavoMapTileUpgradeBase.TileInfo).AddPoint(new SVector2(array[0]), 4);
+				corners[0] = new Vector2(Mathf.Floor((0f - size.x) / 2f), Mathf.Floor(size.y / 2f)) * 2.56f;
+				corners[1] = new Vector2(Mathf.Floor(size.x / 2f), Mathf.Floor(size.y / 2f)) * 2.56f;
+				corners[2] = new Vector2(Mathf.Floor((0f - size.x) / 2f), Mathf.Floor((0f - size.y) / 2f)) * 2.56f;
+				corners[3] = new Vector2(Mathf.Floor(size.x / 2f), Mathf.Floor((0f - size.y) / 2f)) * 2.56f;
+				((DrasavoTilePresetRepeatable)barrier.TileInfo).AddPoint(new SVector2(corners[0]), 0);
+				((DrasavoTilePresetRepeatable)barrier.TileInfo).AddPoint(new SVector2(corners[1]), 1);
+				((DrasavoTilePresetRepeatable)barrier.TileInfo).AddPoint(new SVector2(corners[3]), 2);
+				((DrasavoTilePresetRepeatable)barrier.TileInfo).AddPoint(new SVector2(corners[2]), 3);
+				((DrasavoTilePresetRepeatable)barrier.TileInfo).AddPoint(new SVector2(corners[0]), 4);
 			}
 		}
 		// Only a resolved preset adds a tile, so a map with no barrier has no boundary tile at
 		// all.
-		if (drasavoMapTileUpgradeBase != null)
+		if (barrier != null)
 		{
-			map.AddTile(drasavoMapTileUpgradeBase);
+			map.AddTile(barrier);
 		}
 	}
 
