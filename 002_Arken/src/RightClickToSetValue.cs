@@ -14,11 +14,11 @@ public class RightClickToSetValue : MonoBehaviour, IPointerClickHandler
 	{
 		if (eventData.button == PointerEventData.InputButton.Right)
 		{
-			if (base.GetComponent<Slider>() != (Object)null)
+			if (base.GetComponent<Slider>() != null)
 			{
 				SliderControls();
 			}
-			else if (base.GetComponent<RadialSlider>() != (Object)null)
+			else if (base.GetComponent<RadialSlider>() != null)
 			{
 				RadialSliderControls();
 			}
