@@ -60,10 +60,10 @@ public class RightClickToSetValue : MonoBehaviour, IPointerClickHandler
 
 	private void SliderControls()
 	{
-		Slider component = GetComponent<Slider>();
+		Slider slider = GetComponent<Slider>();
 		// The prompt shows the slider's own range, so the typed number is in slider units with no
 		// scaling.
-		PromptManager.InputPrompt("Enter value: (" + component.minValue + " - " + component.maxValue + ")", SetSliderValue, component.value.ToString(), TMP_InputField.ContentType.Standard);
+		PromptManager.InputPrompt("Enter value: (" + slider.minValue + " - " + slider.maxValue + ")", SetSliderValue, slider.value.ToString(), TMP_InputField.ContentType.Standard);
 	}
 
 	private void SetSliderValue(string value)
@@ -84,10 +84,10 @@ public class RightClickToSetValue : MonoBehaviour, IPointerClickHandler
 			PromptManager.AlertPrompt("Invalid number");
 			return;
 		}
-		Slider component = GetComponent<Slider>();
+		Slider slider = GetComponent<Slider>();
 		// Out-of-range input is clamped rather than rejected, e.g. 250 on a 0-100 slider becomes
 		// 100.
-		component.value = Mathf.Clamp(result, component.minValue, component.maxValue);
+		slider.value = Mathf.Clamp(result, slider.minValue, slider.maxValue);
 	}
 
 	/// <summary>
@@ -111,40 +111,40 @@ public class RightClickToSetValue : MonoBehaviour, IPointerClickHandler
 		{
 			return;
 		}
-		UI_ColorPicker component = GetComponent<UI_ColorPicker>();
-		int result;
-		int result2;
-		int result3;
+		UI_ColorPicker colorPicker = GetComponent<UI_ColorPicker>();
+		int red;
+		int green;
+		int blue;
 		// Exactly three comma-separated parts are required; "100,255" or "1,2,3,4" show "Invalid
 		// format".
-		string[] array = value.Split(',');
-		if (array.Length != 3)
+		string[] parts = value.Split(',');
+		if (parts.Length != 3)
 		{
 			PromptManager.AlertPrompt("Invalid format");
 			return;
 		}
-		if (!int.TryParse(array[0], out result))
+		if (!int.TryParse(parts[0], out red))
 		{
 			PromptManager.AlertPrompt("Invalid format");
 			return;
 		}
-		if (!int.TryParse(array[1], out result2))
+		if (!int.TryParse(parts[1], out green))
 		{
 			PromptManager.AlertPrompt("Invalid format");
 			return;
 		}
-		if (!int.TryParse(array[2], out result3))
+		if (!int.TryParse(parts[2], out blue))
 		{
 			PromptManager.AlertPrompt("Invalid format");
 			return;
 		}
 		// Each channel is clamped to 0-255 before the byte cast, so 300 becomes 255 instead of
 		// wrapping to 44.
-		result = Mathf.Clamp(result, 0, 255);
-		result2 = Mathf.Clamp(result2, 0, 255);
-		result3 = Mathf.Clamp(result3, 0, 255);
+		red = Mathf.Clamp(red, 0, 255);
+		green = Mathf.Clamp(green, 0, 255);
+		blue = Mathf.Clamp(blue, 0, 255);
 		// The alpha here is the byte 1 out of 255, not full opacity.
-		component.SetSelectedColor(new Color32((byte)result, (byte)result2, (byte)result3, 1));
+		colorPicker.SetSelectedColor(new Color32((byte)red, (byte)green, (byte)blue, 1));
 	}
 
 	private void OnDestroy()
