@@ -584,7 +584,7 @@ public class MusicPlayer {
 		tracksToLoad = 0; loadedTracks = 0;
 		foreach (string trackName in audio.GetTrackNames()) {
 			TrackVar track = audio.GetTrackForName(trackName);
-			GameObject track_sound = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Music/Sounds/MusicTrackSound")) as GameObject;
+			GameObject track_sound = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Music/Sounds/MusicTrackSound"));
 			_currentTrackObjects.Add(track_sound.GetComponent<MusicTrackSound>());
 			// Only the first track object gets the song-time updater, so time advances once per
 			// song, not per track.
@@ -683,7 +683,7 @@ public class MusicPlayer {
 		tracksToLoad = 0; loadedTracks = 0;
 		foreach (string trackName in audio.GetTrackNames()) {
 			TrackVar track = audio.GetTrackForName(trackName);
-			GameObject track_sound = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Music/Sounds/MusicTrackSound")) as GameObject;
+			GameObject track_sound = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Music/Sounds/MusicTrackSound"));
 			_previewTrackObjects.Add(track_sound.GetComponent<MusicTrackSound>());
 			if (tracksToLoad == 0) track_sound.AddComponent<UpdateSongTime2>().Initialize();
 			tracksToLoad += 1;
