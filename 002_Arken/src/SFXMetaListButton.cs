@@ -97,7 +97,7 @@ public class SFXMetaListButton : MonoBehaviour, IPointerClickHandler, IDragHandl
         // specific track.
         FileSelection.DeselectAll();
 
-		GameObject s = Instantiate(GameObjectReference.instance.oneOffSFXObject) as GameObject;
+		GameObject s = Instantiate(GameObjectReference.instance.oneOffSFXObject);
         s.GetComponent<OnceOffSFXPlay>().Initialize(content, -1, true);
 
         if (OnSFXPlayed != null)
@@ -129,7 +129,7 @@ public class SFXMetaListButton : MonoBehaviour, IPointerClickHandler, IDragHandl
             OnceOffSFXPlay.StopPreviewSFX();
         }
 
-		GameObject s = Instantiate(GameObjectReference.instance.oneOffSFXObject) as GameObject;
+		GameObject s = Instantiate(GameObjectReference.instance.oneOffSFXObject);
         s.GetComponent<OnceOffSFXPlay>().Initialize(content, val, true);
 
 
