@@ -248,7 +248,7 @@ namespace Quavobex.DPIConverter.PNGConverter
 			{
 				c = (crc_table[(int)(c ^ buf[n]) & 0xff] ^ (c >> 8));
 			}
-			return (uint)(c ^ 0xffffffff);
+			return c ^ 0xffffffff;
 		}
 	}
 }
