@@ -37,10 +37,9 @@ public class SendBroadcast : MonoBehaviour
         {
             UdpClient client = new UdpClient();
             client.EnableBroadcast = true;
-            IPEndPoint ip = broadcastEndPoint;
 
             byte[] bytes = System.Text.Encoding.ASCII.GetBytes("Toolkit");
-            client.Send(bytes, bytes.Length, ip);
+            client.Send(bytes, bytes.Length, broadcastEndPoint);
         }
         catch
         {
@@ -83,8 +82,7 @@ public class SendBroadcast : MonoBehaviour
 
                                 client.EnableBroadcast = true;
                                 byte[] bytes = System.Text.Encoding.ASCII.GetBytes("Toolkit");
-                                IPEndPoint ip = broadcastEndPoint;
-                                client.Send(bytes, bytes.Length, ip);
+                                client.Send(bytes, bytes.Length, broadcastEndPoint);
 
                                 Debug.Log("Sending data: " + address.Address);
                             }
@@ -102,10 +100,9 @@ public class SendBroadcast : MonoBehaviour
         {
             UdpClient client = new UdpClient();
             client.EnableBroadcast = true;
-            IPEndPoint ip = broadcastEndPoint;
 
             byte[] bytes = System.Text.Encoding.ASCII.GetBytes("ToolkitClose");
-            client.Send(bytes, bytes.Length, ip);
+            client.Send(bytes, bytes.Length, broadcastEndPoint);
         }
         catch
         {
@@ -117,9 +114,8 @@ public class SendBroadcast : MonoBehaviour
     {
         UdpClient client = new UdpClient();
             client.EnableBroadcast = true;
-            IPEndPoint ip = broadcastEndPoint;
 
             byte[] bytes = System.Text.Encoding.ASCII.GetBytes("TouchClientClose");
-            client.Send(bytes, bytes.Length, ip);
+            client.Send(bytes, bytes.Length, broadcastEndPoint);
     }
 }
