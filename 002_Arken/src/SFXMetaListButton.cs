@@ -154,7 +154,7 @@ public class SFXMetaListButton : MonoBehaviour, IPointerClickHandler, IDragHandl
 
             // Track count comes from the matching .rwfile next to this meta file, not from the
             // meta content itself.
-            DrasavoAudio audio = (DrasavoLibraryUpgrade.GetContentForFilepath(Utilities.ReplaceExtension(content.FullFilePath, ".rwfile")) as ContentItem).As<DrasavoAudio>();
+            DrasavoAudio audio = DrasavoLibraryUpgrade.GetContentForFilepath(Utilities.ReplaceExtension(content.FullFilePath, ".rwfile")).As<DrasavoAudio>();
             for (int i = 0; i < audio.NoOfTracks; i++)
             {
                 GameObject track = Instantiate(Resources.Load("Prefabs/UI/Files/SFXMetaTrackButton"), nest.transform.GetChild(0)) as GameObject;
