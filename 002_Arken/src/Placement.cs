@@ -545,23 +545,23 @@ public class WallTilePlacement : IPlacementTool
         // normalises to zero, so no offset.
         Vector2 offset = (startPos - endPos).normalized * MapPlacementOptions.lineWidth / 2;
 
-        DrasavoTilePresetRepeatable temp = ((DrasavoTilePresetRepeatable)wallTile.GetComponent<MapObjectUpgrade>().MyTile.TileInfo);
-        temp.SetWidth(MapPlacementOptions.lineWidth);
+        DrasavoTilePresetRepeatable wallPreset = ((DrasavoTilePresetRepeatable)wallTile.GetComponent<MapObjectUpgrade>().MyTile.TileInfo);
+        wallPreset.SetWidth(MapPlacementOptions.lineWidth);
 
         if (InputManager.ShiftHeld || MapPlacementOptions.lineOverhang)
         {
             // The midpoint is a third point so the pivot is computed from the stored points.
-            temp.SetPoints(new Vector3[] { startPos + offset, (startPos + endPos) / 2, endPos - offset });
+            wallPreset.SetPoints(new Vector3[] { startPos + offset, (startPos + endPos) / 2, endPos - offset });
         }
         else
         {
-            temp.SetPoints(new Vector3[] { startPos, (startPos + endPos) / 2, endPos });
+            wallPreset.SetPoints(new Vector3[] { startPos, (startPos + endPos) / 2, endPos });
         }
         // The pivot is set before correcting its offset; CorrectPivotOffset reads it.
-        temp.SetPivot(UIUtilities.TrueMiddlePoint(temp.Points), true);
-        temp.CorrectPivotOffset();
-        temp.SetWorldSpaceTexture(MapPlacementOptions.lineWorldspaceTex);
-        temp.SetDropShadow(currentPreset.HasDropShadow);
+        wallPreset.SetPivot(UIUtilities.TrueMiddlePoint(wallPreset.Points), true);
+        wallPreset.CorrectPivotOffset();
+        wallPreset.SetWorldSpaceTexture(MapPlacementOptions.lineWorldspaceTex);
+        wallPreset.SetDropShadow(currentPreset.HasDropShadow);
 
         // Refresh after all settings so the placed line is rebuilt with drop shadow and texture
         // mode.
