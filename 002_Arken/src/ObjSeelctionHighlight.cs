@@ -10,7 +10,7 @@ using System;
 /// </summary>
 public class ObjSeelctionHighlight : MonoBehaviour
 {
-    MapObjectUpgrade u;
+    MapObjectUpgrade mapObj;
 
     int contentType;
     /*
@@ -29,14 +29,14 @@ public class ObjSeelctionHighlight : MonoBehaviour
             return;
         }
 
-        u = obj;
+        mapObj = obj;
 
         // we learned it is not wise to pass the tile, since that can actually change dynamically, probably we should search the scene with the tile index, but for now we'll settle with searching the topmost sprite or mesh renderer
-        if (u.GetComponent<SpriteRenderer>() != null)
+        if (mapObj.GetComponent<SpriteRenderer>() != null)
             contentType = 1;
-        else if (u.GetComponent<MeshRenderer>() != null)
+        else if (mapObj.GetComponent<MeshRenderer>() != null)
             contentType = 2;
-        else if(u.GetComponent<LineRenderer>() != null)
+        else if(mapObj.GetComponent<LineRenderer>() != null)
             contentType = 3;
         else
             contentType = 0;
@@ -57,11 +57,11 @@ public class ObjSeelctionHighlight : MonoBehaviour
     void SetSelectionBox()
     {
         if (contentType == 1)
-            SingleSpriteRenderer(u);
+            SingleSpriteRenderer(mapObj);
         else if (contentType == 2)
-            SingleMeshRenderer(u);
+            SingleMeshRenderer(mapObj);
         else if (contentType == 3)
-            SingleLineRenderer(u);
+            SingleLineRenderer(mapObj);
         else
             return;
     }
@@ -277,10 +277,10 @@ public class ObjSeelctionHighlight : MonoBehaviour
 
     private void OnDestroy()
     {
-        // The map event is removed even when u is null, because Initialize may have destroyed the
+        // The map event is removed even when mapObj is null, because Initialize may have destroyed the
         // highlight before subscribing.
         MapMovement.OnMapMoved -= MapMoved;
-        if (u != null)
-            u.MyTile.TileInfo.OnTransformUpdated -= MapMoved;
+        if (mapObj != null)
+            mapObj.MyTile.TileInfo.OnTransformUpdated -= MapMoved;
     }
 }
