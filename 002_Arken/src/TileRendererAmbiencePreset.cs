@@ -31,9 +31,9 @@ public class TileRendererAmbiencePreset : ITileRenderer
 		// rather than given as RGB.
 		renderer.material.SetColor("_HueColor", new Color(preset.Hue, preset.Saturation, preset.Brightness, preset.Opacity));
 		// Adds a collider only if there is none, so repeated SetImage calls don't stack colliders.
-		if ((Object)((Component)renderer).gameObject.GetComponent<Collider2D>() == (Object)null)
+		if (renderer.gameObject.GetComponent<Collider2D>() == null)
 		{
-			((Component)renderer).gameObject.AddComponent<BoxCollider2D>();
+			renderer.gameObject.AddComponent<BoxCollider2D>();
 		}
 	}
 
@@ -123,7 +123,7 @@ public class TileRendererAmbiencePreset : ITileRenderer
 	public void HiddenUpdate(bool update)
 	{
 		// Writes enabled only when the value actually changes.
-		if (!((Object)myRenderer == (Object)null) && myRenderer.enabled != update)
+		if (!(myRenderer == null) && myRenderer.enabled != update)
 		{
 			myRenderer.enabled = update;
 		}

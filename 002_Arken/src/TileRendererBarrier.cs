@@ -109,7 +109,7 @@ public class TileRendererBarrier : ITileRenderer
 
 	public void ManualUpdate()
 	{
-		if ((Object)myRenderer != (Object)null)
+		if (myRenderer != null)
 		{
 			_ = myPreset != null;
 		}
@@ -130,7 +130,7 @@ public class TileRendererBarrier : ITileRenderer
 
 	public void HiddenUpdate(bool update)
 	{
-		if (!((Object)myRenderer == (Object)null))
+		if (!(myRenderer == null))
 		{
 			myRenderer.enabled = update;
 		}

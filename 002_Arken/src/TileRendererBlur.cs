@@ -36,9 +36,9 @@ public class TileRendererBlur : ITileRenderer
 		UpdateImageProperties();
 		// Adds a collider only if none exists. For a super-locked preset, only admin users get
 		// one.
-		if (!((Object)((Component)renderer).gameObject.GetComponent<Collider2D>() != (Object)null) && (!preset.SuperLocked || AccountManager.AdminUser))
+		if (!(renderer.gameObject.GetComponent<Collider2D>() != null) && (!preset.SuperLocked || AccountManager.AdminUser))
 		{
-			((Component)renderer).gameObject.AddComponent<BoxCollider2D>();
+			renderer.gameObject.AddComponent<BoxCollider2D>();
 		}
 	}
 
@@ -98,7 +98,7 @@ public class TileRendererBlur : ITileRenderer
 
 	public void HiddenUpdate(bool update)
 	{
-		if (!((Object)myRenderer == (Object)null) && myRenderer.enabled != update)
+		if (!(myRenderer == null) && myRenderer.enabled != update)
 		{
 			myRenderer.enabled = update;
 		}

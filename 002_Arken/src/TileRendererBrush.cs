@@ -90,8 +90,8 @@ public class TileRendererBrush : ITileRenderer {
         material.SetFloat("_Rotation", ((DrasavoTilePresetTileable)preset).TileRotation);
         // Super-locked presets get no collider unless the user is an admin, so only then can they
         // be clicked.
-        if (!(bool)(UnityEngine.Object)((Component)renderer).gameObject.GetComponent<Collider2D>() && (!preset.SuperLocked || AccountManager.AdminUser))
-            ((Component)renderer).gameObject.AddComponent<BoxCollider2D>();
+        if (!renderer.gameObject.GetComponent<Collider2D>() && (!preset.SuperLocked || AccountManager.AdminUser))
+            renderer.gameObject.AddComponent<BoxCollider2D>();
         // The subscribed flag stops a second handler being added when SetImage runs again for the
         // same renderer.
         if (this.subscribed)
@@ -145,7 +145,7 @@ public class TileRendererBrush : ITileRenderer {
     public void ClearRenderer() {
         // Only the tiled texture is destroyed; the material itself is left alone.
         if (this.myRenderer.material.HasProperty("_TiledTex"))
-            UnityEngine.Object.Destroy((UnityEngine.Object)this.myRenderer.material.GetTexture("_TiledTex"));
+            UnityEngine.Object.Destroy(this.myRenderer.material.GetTexture("_TiledTex"));
         this.myPreset.OnUpdateTilePositionOffset -= new VoidEvent(this.UpdatePositionOffset);
     }
 
@@ -153,7 +153,7 @@ public class TileRendererBrush : ITileRenderer {
     /// Skips the write when the renderer is gone or already in the requested state.
     /// </summary>
     public void HiddenUpdate(bool update) {
-        if ((UnityEngine.Object)this.myRenderer == (UnityEngine.Object)null || this.myRenderer.enabled == update)
+        if (this.myRenderer == null || this.myRenderer.enabled == update)
             return;
         this.myRenderer.enabled = update;
     }

@@ -15,7 +15,7 @@ public class TileRendererContentLink : ITileRenderer {
         // The flag tracks which material is set, so the swap happens only when IgnoreTimeOfDay
         // changes.
         if (this.myPreset.IgnoreTimeOfDay && !this.ignoreTOD) {
-            Debug.Log((object)"Setting ignore TOD material!");
+            Debug.Log("Setting ignore TOD material!");
             this.myRenderer.material = Resources.Load("Materials/SingleTileNoLight") as Material;
             this.ignoreTOD = true;
         } else if (this.ignoreTOD && !this.myPreset.IgnoreTimeOfDay) {
@@ -85,14 +85,14 @@ public class TileRendererContentLink : ITileRenderer {
                     // then to the Scenario window icon.
                     Texture2D contentIcon = TextureReference.instance.GetContentIcon(this.myPreset.ContentType);
                     if (contentIcon == null)
-                        (renderer as SpriteRenderer).sprite = UIUtilities.CreateFullRectSpriteFromTexture((object)Resources.Load("Textures/WindowIcons/Scenario") as Texture2D);
+                        (renderer as SpriteRenderer).sprite = UIUtilities.CreateFullRectSpriteFromTexture(Resources.Load("Textures/WindowIcons/Scenario") as Texture2D);
                     else
                         (renderer as SpriteRenderer).sprite = UIUtilities.CreateFullRectSpriteFromTexture(contentIcon);
                 }
             } else if (this.myPreset.ContentType.ToLower() == "map bookmark") {
                 (renderer as SpriteRenderer).sprite = UIUtilities.CreateFullRectSpriteFromTexture(TextureReference.instance.bookmarkSprite);
             } else if (this.myPreset.ContentType.ToLower() == "t2 shortcut") {
-                (renderer as SpriteRenderer).sprite = UIUtilities.CreateFullRectSpriteFromTexture((object)Resources.Load("Textures/CartographerPanelIcons/" + this.myPreset.ContentPath) as Texture2D);
+                (renderer as SpriteRenderer).sprite = UIUtilities.CreateFullRectSpriteFromTexture(Resources.Load("Textures/CartographerPanelIcons/" + this.myPreset.ContentPath) as Texture2D);
             } else {
                 Texture2D contentIcon = TextureReference.instance.GetContentIcon(this.myPreset.ContentType);
                 if (contentIcon == null)
@@ -103,13 +103,13 @@ public class TileRendererContentLink : ITileRenderer {
         }
         this.UpdateImageProperties();
         // A collider is added only once; later calls keep whatever collider is already there.
-        if (!((UnityEngine.Object)((Component)renderer).gameObject.GetComponent<Collider2D>() == (UnityEngine.Object)null))
+        if (!(renderer.gameObject.GetComponent<Collider2D>() == null))
             return;
 
         if (needsPolygon)
-            ((Component)renderer).gameObject.AddComponent<PolygonCollider2D>();
+            renderer.gameObject.AddComponent<PolygonCollider2D>();
         else
-            ((Component)renderer).gameObject.AddComponent<BoxCollider2D>();
+            renderer.gameObject.AddComponent<BoxCollider2D>();
     }
 
     public void AboveLevel() {
@@ -120,9 +120,9 @@ public class TileRendererContentLink : ITileRenderer {
             if (this.myPreset.IgnoreTimeOfDay) {
                 // Checking the instance name avoids replacing the material, and losing its
                 // properties, when the right one is already set.
-                if (((UnityEngine.Object)this.myRenderer.material).name != "SingleTileNoLight (Instance)")
+                if (this.myRenderer.material.name != "SingleTileNoLight (Instance)")
                     this.myRenderer.material = Resources.Load("Materials/SingleTileNoLight") as Material;
-            } else if (((UnityEngine.Object)this.myRenderer.material).name != "SingleTile (Instance)")
+            } else if (this.myRenderer.material.name != "SingleTile (Instance)")
                 this.myRenderer.material = Resources.Load("Materials/SingleTile") as Material;
             this.UpdateImageProperties();
             this.myRenderer.material.SetColor("_HueColor", new Color(this.myPreset.Hue, this.myPreset.Saturation, this.myPreset.Brightness, 0.33f));
@@ -152,9 +152,9 @@ public class TileRendererContentLink : ITileRenderer {
     public void AtLevel() {
         this.myRenderer.enabled = true;
         if (this.myPreset.IgnoreTimeOfDay) {
-            if (((UnityEngine.Object)this.myRenderer.material).name != "SingleTileNoLight (Instance)")
+            if (this.myRenderer.material.name != "SingleTileNoLight (Instance)")
                 this.myRenderer.material = Resources.Load("Materials/SingleTileNoLight") as Material;
-        } else if (((UnityEngine.Object)this.myRenderer.material).name != "SingleTile (Instance)")
+        } else if (this.myRenderer.material.name != "SingleTile (Instance)")
             this.myRenderer.material = Resources.Load("Materials/SingleTile") as Material;
         this.UpdateImageProperties();
         if (!this.myPreset.OnTerrainLayer)
@@ -171,9 +171,9 @@ public class TileRendererContentLink : ITileRenderer {
         else {
             this.myRenderer.enabled = true;
             if (this.myPreset.IgnoreTimeOfDay) {
-                if (((UnityEngine.Object)this.myRenderer.material).name != "SingleTileNoLight (Instance)")
+                if (this.myRenderer.material.name != "SingleTileNoLight (Instance)")
                     this.myRenderer.material = Resources.Load("Materials/SingleTileNoLight") as Material;
-            } else if (((UnityEngine.Object)this.myRenderer.material).name != "SingleTile (Instance)")
+            } else if (this.myRenderer.material.name != "SingleTile (Instance)")
                 this.myRenderer.material = Resources.Load("Materials/SingleTile") as Material;
             this.UpdateImageProperties();
             // Overrides the hue colour set by UpdateImageProperties, so lower levels ignore the
@@ -193,13 +193,13 @@ public class TileRendererContentLink : ITileRenderer {
         // Destroys the sprite created in SetImage; for other renderers the material's main texture
         // is destroyed.
         if (this.myRenderer is SpriteRenderer)
-            UnityEngine.Object.Destroy((UnityEngine.Object)(this.myRenderer as SpriteRenderer).sprite);
+            UnityEngine.Object.Destroy((this.myRenderer as SpriteRenderer).sprite);
         else
-            UnityEngine.Object.Destroy((UnityEngine.Object)this.myRenderer.material.mainTexture);
+            UnityEngine.Object.Destroy(this.myRenderer.material.mainTexture);
     }
 
     public void HiddenUpdate(bool update) {
-        if ((UnityEngine.Object)this.myRenderer == (UnityEngine.Object)null || this.myRenderer.enabled == update)
+        if (this.myRenderer == null || this.myRenderer.enabled == update)
             return;
         this.myRenderer.enabled = update;
     }
@@ -228,11 +228,11 @@ public class TileRendererContentLink : ITileRenderer {
                 }
             }
             // The old collider is destroyed before the new one is added.
-            UnityEngine.Object.Destroy((UnityEngine.Object)((Component)this.myRenderer).gameObject.GetComponent<Collider2D>());
+            UnityEngine.Object.Destroy(this.myRenderer.gameObject.GetComponent<Collider2D>());
             if (needsPolygon)
-                ((Component)this.myRenderer).gameObject.AddComponent<PolygonCollider2D>();
+                this.myRenderer.gameObject.AddComponent<PolygonCollider2D>();
             else
-                ((Component)this.myRenderer).gameObject.AddComponent<BoxCollider2D>();
+                this.myRenderer.gameObject.AddComponent<BoxCollider2D>();
         }
     }
 }
