@@ -4,8 +4,8 @@ using UnityEngine.UI;
 public class SidePanelButtonFade : MonoBehaviour
 {
 	private bool fade;
-	private DrasavoUIRawImage i;
-	private DrasavoUIImage i2;
+	private DrasavoUIRawImage rawImage;
+	private DrasavoUIImage image;
 
 	public Vector2 fadeStartPos = new Vector2(150, 0);
 	public bool fadeInward = true;
@@ -18,20 +18,20 @@ public class SidePanelButtonFade : MonoBehaviour
 		magnitude = fadeStartPos.magnitude;
 
 		if (GetComponent<DrasavoUIRawImage>() != null)
-			i = GetComponent<DrasavoUIRawImage>();
+			rawImage = GetComponent<DrasavoUIRawImage>();
 
 		if (GetComponent<DrasavoUIImage>() != null)
-			i2 = GetComponent<DrasavoUIImage>();
+			image = GetComponent<DrasavoUIImage>();
 	}
 	private void OnEnable()
 	{
 		// Copies the parent's image each time it is enabled, so the overlay looks like the button
 		// it covers.
-		if (transform.parent.GetComponent<DrasavoUIRawImage>() != null && i != null)
-			i.texture = transform.parent.GetComponent<DrasavoUIRawImage>().texture;
+		if (transform.parent.GetComponent<DrasavoUIRawImage>() != null && rawImage != null)
+			rawImage.texture = transform.parent.GetComponent<DrasavoUIRawImage>().texture;
 
-		if (transform.parent.GetComponent<DrasavoUIImage>() != null && i2 != null)
-			i2.sprite = transform.parent.GetComponent<DrasavoUIImage>().sprite;
+		if (transform.parent.GetComponent<DrasavoUIImage>() != null && image != null)
+			image.sprite = transform.parent.GetComponent<DrasavoUIImage>().sprite;
 	}
 
 	void Update()
@@ -51,17 +51,17 @@ public class SidePanelButtonFade : MonoBehaviour
 		// cutoff rather than exactly.
 		transform.localPosition = Vector3.Lerp(transform.localPosition, Vector3.zero, 0.15f);
 
-		if (i != null)
+		if (rawImage != null)
 		{
-			i.color = UISettings.UISelectedColor;
+			rawImage.color = UISettings.UISelectedColor;
 			// Alpha equals the remaining distance over the magnitude, e.g. 75 of 150 gives 0.5.
-			i.color = new Color(i.color.r, i.color.g, i.color.b, Vector3.Distance(Vector3.zero, transform.localPosition) / magnitude);
+			rawImage.color = new Color(rawImage.color.r, rawImage.color.g, rawImage.color.b, Vector3.Distance(Vector3.zero, transform.localPosition) / magnitude);
 		}
 
-		if (i2 != null)
+		if (image != null)
 		{
-			i2.color = UISettings.UISelectedColor;
-			i2.color = new Color(i2.color.r, i2.color.g, i2.color.b, Vector3.Distance(Vector3.zero, transform.localPosition) / magnitude);
+			image.color = UISettings.UISelectedColor;
+			image.color = new Color(image.color.r, image.color.g, image.color.b, Vector3.Distance(Vector3.zero, transform.localPosition) / magnitude);
 		}
 
 		if (Vector3.Distance(Vector3.zero, transform.localPosition) < 0.1f)
@@ -74,17 +74,17 @@ public class SidePanelButtonFade : MonoBehaviour
 	{
 		transform.localPosition = Vector3.Lerp(transform.localPosition, fadeStartPos, 0.15f);
 
-		if (i != null)
+		if (rawImage != null)
 		{
-			i.color = UISettings.UISelectedColor;
+			rawImage.color = UISettings.UISelectedColor;
 			// Going outward, alpha falls as the image nears the start offset.
-			i.color = new Color(i.color.r, i.color.g, i.color.b, Vector3.Distance(fadeStartPos, transform.localPosition) / magnitude);
+			rawImage.color = new Color(rawImage.color.r, rawImage.color.g, rawImage.color.b, Vector3.Distance(fadeStartPos, transform.localPosition) / magnitude);
 		}
 
-		if (i2 != null)
+		if (image != null)
 		{
-			i2.color = UISettings.UISelectedColor;
-			i2.color = new Color(i2.color.r, i2.color.g, i2.color.b, Vector3.Distance(fadeStartPos, transform.localPosition) / magnitude);
+			image.color = UISettings.UISelectedColor;
+			image.color = new Color(image.color.r, image.color.g, image.color.b, Vector3.Distance(fadeStartPos, transform.localPosition) / magnitude);
 		}
 
 		if (Vector3.Distance(fadeStartPos, transform.localPosition) < 0.1f)
@@ -103,11 +103,11 @@ public class SidePanelButtonFade : MonoBehaviour
 		// Inward fades start at the offset and outward fades start at the centre.
 		transform.localPosition = fadeInward ? fadeStartPos : Vector2.zero;
 
-		if (i != null)
-			i.color = UISettings.UISelectedColor;
+		if (rawImage != null)
+			rawImage.color = UISettings.UISelectedColor;
 
-		if (i2 != null)
-			i2.color = UISettings.UISelectedColor;
+		if (image != null)
+			image.color = UISettings.UISelectedColor;
 
 		fade = true;
 		gameObject.SetActive(true);
