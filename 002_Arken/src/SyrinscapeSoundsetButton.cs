@@ -48,20 +48,20 @@ public class SyrinscapeSoundsetButton : MonoBehaviour
 
     private void CreateMoodButton(SyrinscapeMood mood)
     {
-        GameObject gameObject = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Music/Syrinscape/MoodButton"), base.transform.parent) as GameObject;
+        GameObject moodButton = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Music/Syrinscape/MoodButton"), base.transform.parent) as GameObject;
         // Each new button goes directly after this soundset button. Moods are created in order, so
         // they end up listed in reverse order beneath it.
-        gameObject.transform.SetSiblingIndex(base.transform.GetSiblingIndex() + 1);
-        gameObject.GetComponent<SyrinscapeMoodButton>().Initialize(mood, this.mySoundset);
-        this.subPresets.Add(gameObject);
+        moodButton.transform.SetSiblingIndex(base.transform.GetSiblingIndex() + 1);
+        moodButton.GetComponent<SyrinscapeMoodButton>().Initialize(mood, this.mySoundset);
+        this.subPresets.Add(moodButton);
     }
 
     private void MoodSelected(SyrinscapeMood m)
     {
         // This is grey 193/255, about 0.757 on each channel, with full alpha.
-        float num = 193f;
-        num /= 255f;
-        this.myText.color = new Color(num, num, num, 1f);
+        float grey = 193f;
+        grey /= 255f;
+        this.myText.color = new Color(grey, grey, grey, 1f);
     }
 
     /// <summary>
@@ -70,9 +70,9 @@ public class SyrinscapeSoundsetButton : MonoBehaviour
     /// </summary>
     private void SoundsetSelected(SyrinscapeSoundset m)
     {
-        float num = 193f;
-        num /= 255f;
-        this.myText.color = new Color(num, num, num, 1f);
+        float grey = 193f;
+        grey /= 255f;
+        this.myText.color = new Color(grey, grey, grey, 1f);
         if (m == this.mySoundset)
         {
             this.myText.color = ArkenColor.TabOnColor;
@@ -86,9 +86,9 @@ public class SyrinscapeSoundsetButton : MonoBehaviour
     {
         if (p != null)
         {
-            float num = 193f;
-            num /= 255f;
-            this.myText.color = new Color(num, num, num, 1f);
+            float grey = 193f;
+            grey /= 255f;
+            this.myText.color = new Color(grey, grey, grey, 1f);
         }
     }
 

@@ -133,26 +133,26 @@ public class SyrinscapeUIManager : MonoBehaviour
     /// </summary>
     public void SyrinscapeOpened()
     {
-        int num = base.transform.GetSiblingIndex() + 1;
-        if (this.packContentPanel.GetChild(num).GetComponent<SyrinscapeSoundsetButton>() || this.packContentPanel.GetChild(num).GetComponent<SyrinscapeMoodButton>())
+        int siblingIndex = base.transform.GetSiblingIndex() + 1;
+        if (this.packContentPanel.GetChild(siblingIndex).GetComponent<SyrinscapeSoundsetButton>() || this.packContentPanel.GetChild(siblingIndex).GetComponent<SyrinscapeMoodButton>())
         {
             this.ClearUI();
-            while (this.packContentPanel.GetChild(num).GetComponent<SyrinscapeSoundsetButton>() || this.packContentPanel.GetChild(num).GetComponent<SyrinscapeMoodButton>())
+            while (this.packContentPanel.GetChild(siblingIndex).GetComponent<SyrinscapeSoundsetButton>() || this.packContentPanel.GetChild(siblingIndex).GetComponent<SyrinscapeMoodButton>())
             {
-                UnityEngine.Object.Destroy(this.packContentPanel.GetChild(num).gameObject);
-                num++;
+                UnityEngine.Object.Destroy(this.packContentPanel.GetChild(siblingIndex).gameObject);
+                siblingIndex++;
             }
             return;
         }
         PromptManager.AlertPrompt("Remember to have your Syrinscape Online Player running!");
         foreach (SyrinscapeSoundset syrinscapeSoundset in SyrinscapeManager.AllSoundsets)
         {
-            GameObject gameObject = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Music/Syrinscape/SoundsetButton"), this.packContentPanel) as GameObject;
-            gameObject.GetComponent<SyrinscapeSoundsetButton>().Initialize(syrinscapeSoundset);
+            GameObject soundsetButton = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Music/Syrinscape/SoundsetButton"), this.packContentPanel) as GameObject;
+            soundsetButton.GetComponent<SyrinscapeSoundsetButton>().Initialize(syrinscapeSoundset);
             // Each new button takes the next index, so soundsets keep the order they have in
             // AllSoundsets.
-            gameObject.transform.SetSiblingIndex(num);
-            num++;
+            soundsetButton.transform.SetSiblingIndex(siblingIndex);
+            siblingIndex++;
         }
     }
 }
