@@ -41,7 +41,7 @@ public class SwapTabsWithGroup : MonoBehaviour
 
 	public void SwapToMyTab()
 	{
-		bool b = true;
+		bool allSameState = true;
 
 		// Active states are saved before the broadcast, because the broadcast may deactivate
 		// shared objects.
@@ -59,7 +59,7 @@ public class SwapTabsWithGroup : MonoBehaviour
 			{
 				if (g.activeSelf != value)
 				{
-					b = false;
+					allSameState = false;
 					break;
 				}
 			}
@@ -76,14 +76,14 @@ public class SwapTabsWithGroup : MonoBehaviour
 			return;
 
 		foreach(GameObject g in objs)
-			g.SetActive(b && toggleSelection ? !statusDictionary[g] : true);
+			g.SetActive(allSameState && toggleSelection ? !statusDictionary[g] : true);
 
 		GetComponent<DrasavoButton>().SetToggled(MyTabActive);
 		if (transform.childCount > 0)
 		{
-			TextButton b2 = transform.GetChild(0).GetComponent<TextButton>();
-			if (b2 != null)
-				b2.SetToggled(MyTabActive);
+			TextButton textButton = transform.GetChild(0).GetComponent<TextButton>();
+			if (textButton != null)
+				textButton.SetToggled(MyTabActive);
 		}
 	}
 
