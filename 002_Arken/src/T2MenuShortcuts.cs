@@ -24,12 +24,12 @@ public class T2MenuShortcuts : MonoBehaviour
         }
     }
 
-    void CreateButton(string c, int order)
+    void CreateButton(string contentLink, int order)
     {
-        if(c == null) return;
+        if(contentLink == null) return;
 
         var button = Instantiate(Resources.Load("Prefabs/UI/Cartographer/T2MenuShortcutButton"), holder) as GameObject;
-        button.GetComponent<T2MenuShortcutButton>().Initialize(c, order, this);
+        button.GetComponent<T2MenuShortcutButton>().Initialize(contentLink, order, this);
         // Sibling index follows the saved order, so the layout matches the stored list.
         button.transform.SetSiblingIndex(order);
     }

@@ -48,15 +48,15 @@ public class T3ShortcutManager : MonoBehaviour
         }
     }
 
-    public static void AddButton(string c)
+    public static void AddButton(string contentLink)
     {
-        if (string.IsNullOrEmpty(c))
+        if (string.IsNullOrEmpty(contentLink))
         {
             return;
         }
 
         // Each add or remove is written to disk straight away and then listeners are told.
-        content.AddEntry(c);
+        content.AddEntry(contentLink);
 
         FilesManager.SaveFile(content, FilePathLocation.miscPath + "T2Shortcuts.rwbar");
 
@@ -66,14 +66,14 @@ public class T3ShortcutManager : MonoBehaviour
         }
     }
 
-    public static void RemoveButton(string c)
+    public static void RemoveButton(string contentLink)
     {
-        if (string.IsNullOrEmpty(c))
+        if (string.IsNullOrEmpty(contentLink))
         {
             return;
         }
 
-        content.RemoveEntry(c);
+        content.RemoveEntry(contentLink);
 
         FilesManager.SaveFile(content, FilePathLocation.miscPath + "T2Shortcuts.rwbar");
 
@@ -84,27 +84,27 @@ public class T3ShortcutManager : MonoBehaviour
 
     }
 
-    public static bool ButtonExists(string c)
+    public static bool ButtonExists(string contentLink)
     {
-        if (string.IsNullOrEmpty(c))
+        if (string.IsNullOrEmpty(contentLink))
         {
             return false;
         }
 
-        return content.Contains(c);
+        return content.Contains(contentLink);
     }
 
     /// <summary>
     /// Adds the shortcut if it is missing, otherwise removes it. Null or empty input falls through
     /// to AddButton, which ignores it.
     /// </summary>
-    public static void ToggleButton(string c)
+    public static void ToggleButton(string contentLink)
     {
-        if (ButtonExists(c))
+        if (ButtonExists(contentLink))
         {
-            RemoveButton(c);
+            RemoveButton(contentLink);
             return;
         }
-        AddButton(c);
+        AddButton(contentLink);
     }
 }
