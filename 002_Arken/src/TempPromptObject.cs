@@ -96,24 +96,24 @@ public class TempPromptObject : MonoBehaviour,IPointerClickHandler {
     }
     void LinkHighlighted(int linkIndex) {
         TMP_LinkInfo e = promptText.textInfo.linkInfo[linkIndex];
-        string p = promptText.Text;
+        string text = promptText.Text;
         // Wraps the hovered link text in brackets. The end index adds 16 to skip the link tag
         // characters; this offset assumes that exact tag format.
-        p = p.Insert(e.linkTextfirstCharacterIndex + e.linkIdLength + e.linkTextLength + 16, "]");
+        text = text.Insert(e.linkTextfirstCharacterIndex + e.linkIdLength + e.linkTextLength + 16, "]");
         // The closing bracket is inserted first so that this opening insert does not shift its
         // index.
-        p = p.Insert(e.linkTextfirstCharacterIndex, "[");
+        text = text.Insert(e.linkTextfirstCharacterIndex, "[");
         UISoundManager.PlaySound(UISoundManager.SoundType.Hover, InputManager.mousePosition.x);
-        promptText.Text = p;
+        promptText.Text = text;
     }
     void LinkUnhighlighted(int linkIndex) {
         TMP_LinkInfo e = promptText.textInfo.linkInfo[linkIndex];
-        string p = promptText.Text;
+        string text = promptText.Text;
         // Reverses LinkHighlighted: the later index is removed first, then the "[" one place
         // before the link text.
-        p = p.Remove(e.linkTextfirstCharacterIndex + e.linkIdLength + e.linkTextLength + 16, 1);
-        p = p.Remove(e.linkTextfirstCharacterIndex - 1, 1);
-        promptText.Text = p;
+        text = text.Remove(e.linkTextfirstCharacterIndex + e.linkIdLength + e.linkTextLength + 16, 1);
+        text = text.Remove(e.linkTextfirstCharacterIndex - 1, 1);
+        promptText.Text = text;
     }
 
     List<Color32[]> SetLinkToColor(int linkIndex, Color32 color) {

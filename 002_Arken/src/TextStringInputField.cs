@@ -313,9 +313,9 @@ public class TextStringInputField : TMP_InputField, IPointerDownHandler
         if (!this.gameObject) { return; }
 
         // Walks back from the caret, deleting every character up to and including the nearest '@'.
-        // atSignN counts how many were deleted, and p ends on the '@' index, where the link is
+        // atSignN counts how many were deleted, and atSignIndex ends on the '@' index, where the link is
         // inserted.
-        int p = caretPosition - 1;
+        int atSignIndex = caretPosition - 1;
         int atSignN = 0;
         //Step back through until we find the previous @ sign, deleting all the characters in the time
         for (int i = caretPosition - 1; i >= 0; i--)
@@ -324,7 +324,7 @@ public class TextStringInputField : TMP_InputField, IPointerDownHandler
             if (text[i] == '@')
             {
                 myText.DeleteCharacterFromPosition(i);
-                p = i;
+                atSignIndex = i;
                 break;
             }
             else
@@ -339,7 +339,7 @@ public class TextStringInputField : TMP_InputField, IPointerDownHandler
         string linkText = FilesManager.GetContentName(actualLink.Content);
         //Add content link characters
         //Add an DrasavoTextCharacter to each
-        DrasavoTextCharacter prior = myText.GetCharacterForPosition(p - 1);
+        DrasavoTextCharacter prior = myText.GetCharacterForPosition(atSignIndex - 1);
         int maxLinkPos = 0;
         for (int i = 0; i < linkText.Length; i++)
         {
@@ -357,8 +357,8 @@ public class TextStringInputField : TMP_InputField, IPointerDownHandler
             }
             c.SetLink(actualLink.FilePath);
 
-            myText.AddCharacterToPosition(c, p + i);
-            maxLinkPos = p + i;
+            myText.AddCharacterToPosition(c, atSignIndex + i);
+            maxLinkPos = atSignIndex + i;
         }
         //Add character back
         DrasavoTextCharacter spaceCharacter;
