@@ -13,35 +13,35 @@ public class TileDropShadowRepeatable : ITileDropShadow
 		}
 		// Points are local, so moving the transform in PositionUpdate moves the whole line.
 		r.useWorldSpace = false;
-		DrasavoTilePresetRepeatable preset2 = preset as DrasavoTilePresetRepeatable;
-		if (preset2.Points.Count >= 2)
+		DrasavoTilePresetRepeatable repeatablePreset = preset as DrasavoTilePresetRepeatable;
+		if (repeatablePreset.Points.Count >= 2)
 		{
 			// Two extra points go at each end, giving Count + 4. For 3 points this is 7: two
 			// lead-in points, then the 3 points, then two lead-out points.
-			r.positionCount = preset2.Points.Count + 4;
+			r.positionCount = repeatablePreset.Points.Count + 4;
 			// The lead-in points are set back from Points[0], against the first segment, by 0.25
 			// and 0.05 of Width. For Width 2, that is 0.5 and 0.1 units before the start.
-			Vector2 vector = preset2.Points[0].ToVector2() + (preset2.Points[1].ToVector2() - preset2.Points[0].ToVector2()).normalized * preset2.Width * -0.25f;
-			Vector2 vector2 = preset2.Points[0].ToVector2() + (preset2.Points[1].ToVector2() - preset2.Points[0].ToVector2()).normalized * preset2.Width * -0.05f;
-			r.SetPosition(0, vector);
-			r.SetPosition(1, vector2);
-			for (int i = 0; i < preset2.Points.Count; i++)
+			Vector2 outerLeadIn = repeatablePreset.Points[0].ToVector2() + (repeatablePreset.Points[1].ToVector2() - repeatablePreset.Points[0].ToVector2()).normalized * repeatablePreset.Width * -0.25f;
+			Vector2 innerLeadIn = repeatablePreset.Points[0].ToVector2() + (repeatablePreset.Points[1].ToVector2() - repeatablePreset.Points[0].ToVector2()).normalized * repeatablePreset.Width * -0.05f;
+			r.SetPosition(0, outerLeadIn);
+			r.SetPosition(1, innerLeadIn);
+			for (int i = 0; i < repeatablePreset.Points.Count; i++)
 			{
-				r.SetPosition(i + 2, preset2.Points[i].ToVector2());
+				r.SetPosition(i + 2, repeatablePreset.Points[i].ToVector2());
 			}
 			// These mirror the lead-in at the far end, placed 0.05 and then 0.25 of Width past the
 			// last point.
-			r.SetPosition(r.positionCount - 2, preset2.Points[preset2.Points.Count - 1].ToVector2() + (preset2.Points[preset2.Points.Count - 2].ToVector2() - preset2.Points[preset2.Points.Count - 1].ToVector2()).normalized * preset2.Width * -0.05f);
-			r.SetPosition(r.positionCount - 1, preset2.Points[preset2.Points.Count - 1].ToVector2() + (preset2.Points[preset2.Points.Count - 2].ToVector2() - preset2.Points[preset2.Points.Count - 1].ToVector2()).normalized * preset2.Width * -0.25f);
+			r.SetPosition(r.positionCount - 2, repeatablePreset.Points[repeatablePreset.Points.Count - 1].ToVector2() + (repeatablePreset.Points[repeatablePreset.Points.Count - 2].ToVector2() - repeatablePreset.Points[repeatablePreset.Points.Count - 1].ToVector2()).normalized * repeatablePreset.Width * -0.05f);
+			r.SetPosition(r.positionCount - 1, repeatablePreset.Points[repeatablePreset.Points.Count - 1].ToVector2() + (repeatablePreset.Points[repeatablePreset.Points.Count - 2].ToVector2() - repeatablePreset.Points[repeatablePreset.Points.Count - 1].ToVector2()).normalized * repeatablePreset.Width * -0.25f);
 		}
 		else
 		{
 			// With fewer than two points there is no direction to extend along, so the points are
 			// copied as they are, including when there are none.
-			r.positionCount = preset2.Points.Count;
-			for (int i = 0; i < preset2.Points.Count; i++)
+			r.positionCount = repeatablePreset.Points.Count;
+			for (int i = 0; i < repeatablePreset.Points.Count; i++)
 			{
-				r.SetPosition(i, preset2.Points[i].ToVector2());
+				r.SetPosition(i, repeatablePreset.Points[i].ToVector2());
 			}
 		}
 		r.material = (Resources.Load("Materials/WallDropShadowMat") as Material);

@@ -33,8 +33,8 @@ public class UIFadeIn : MonoBehaviour
 			}
 			if (GetComponent<TextMeshProUGUI>() != null)
 			{
-				Color color2 = GetComponent<TextMeshProUGUI>().color;
-				GetComponent<TextMeshProUGUI>().color = new Color(color2.r, color2.g, color2.b, color2.a + 1f / fadeTime * Time.deltaTime);
+				Color textColor = GetComponent<TextMeshProUGUI>().color;
+				GetComponent<TextMeshProUGUI>().color = new Color(textColor.r, textColor.g, textColor.b, textColor.a + 1f / fadeTime * Time.deltaTime);
 			}
 		}
 		timer += Time.deltaTime;
