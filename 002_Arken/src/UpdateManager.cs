@@ -543,15 +543,15 @@ public class UpdateManager : MonoBehaviour
 
 	public static int NoOfAvailableUpdates()
     {
-		int c = 0;
+		int count = 0;
         foreach (string key in availableUpdates.Keys)
         {
             if (!string.IsNullOrEmpty(availableUpdates[key]) && !softwareQueue.Contains(key) && key != "MastersToolkit" && key != "MastersToolkitTest" && key != "QuavobexLauncher" && key != "MTTouchClient" && key != "LauncherPatcher")
 			{
-				c += 1;
+				count += 1;
 			}
         }
-		return c;
+		return count;
     }
 
 	IEnumerator ProcessNextUpdate(){
