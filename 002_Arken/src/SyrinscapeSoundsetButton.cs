@@ -68,12 +68,12 @@ public class SyrinscapeSoundsetButton : MonoBehaviour
     /// Every soundset button turns grey, and only the one matching the selection is tinted with the
     /// tab colour.
     /// </summary>
-    private void SoundsetSelected(SyrinscapeSoundset m)
+    private void SoundsetSelected(SyrinscapeSoundset soundset)
     {
         float grey = 193f;
         grey /= 255f;
         this.myText.color = new Color(grey, grey, grey, 1f);
-        if (m == this.mySoundset)
+        if (soundset == this.mySoundset)
         {
             this.myText.color = ArkenColor.TabOnColor;
         }
