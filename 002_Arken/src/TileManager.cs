@@ -597,8 +597,7 @@ public class TileManager : MonoBehaviour
                     ContentItem item = DrasavoLibraryUpgrade.GetContentForFilepath(s);
                     if (item.Content is DrasavoNoteFieldCategory)
                     {
-                        DrasavoNoteUpgrade temp = new(item.As<DrasavoNoteFieldCategory>().Name, item.As<DrasavoNoteFieldCategory>());
-                        item.OverrideContent(temp);
+                        item.OverrideContent(new DrasavoNoteUpgrade(item.As<DrasavoNoteFieldCategory>().Name, item.As<DrasavoNoteFieldCategory>()));
                     }
 
                     menu.SetCustomButton("Create note here|" + item.As<DrasavoNoteUpgrade>().Name,
@@ -614,8 +613,7 @@ public class TileManager : MonoBehaviour
                         ContentItem item = DrasavoLibraryUpgrade.GetContentForFilepath(s);
                         if (item.Content is DrasavoNoteFieldCategory)
                         {
-                            DrasavoNoteUpgrade temp = new(item.As<DrasavoNoteFieldCategory>().Name, item.As<DrasavoNoteFieldCategory>());
-                            item.OverrideContent(temp);
+                            item.OverrideContent(new DrasavoNoteUpgrade(item.As<DrasavoNoteFieldCategory>().Name, item.As<DrasavoNoteFieldCategory>()));
                         }
 
                         menu.SetCustomButton("Create note here|" + pack.Name + " - " + pack.Creator + "|" + item.As<DrasavoNoteUpgrade>().Name,
