@@ -22,12 +22,12 @@ public class TileShapeBarrier : ITileShape
         lr.positionCount = pre.Points.Count;
         lr.useWorldSpace = false;
 
-        List<Vector2> tmp = new List<Vector2>();
+        List<Vector2> points = new List<Vector2>();
 
         for (int i = 0; i < pre.Points.Count; i++)
         {
             lr.SetPosition(i, pre.Points[i].ToVector2());
-            tmp.Add(pre.Points[i].ToVector2());
+            points.Add(pre.Points[i].ToVector2());
         }
 
         lr.material = Resources.Load("Materials/InvisibleWall") as Material;
@@ -38,7 +38,7 @@ public class TileShapeBarrier : ITileShape
         EdgeCollider2D col = obj.AddComponent<EdgeCollider2D>();
         // Half the 0.05 line width, so the collider is as thick as the drawn line.
         col.edgeRadius = 0.025f;
-        col.points = tmp.ToArray();
+        col.points = points.ToArray();
 
         obj.layer = LayerMask.NameToLayer("DMOnly");
     }
@@ -51,19 +51,19 @@ public class TileShapeBarrier : ITileShape
         lr.positionCount = pre.Points.Count;
         lr.useWorldSpace = false;
 
-        List<Vector2> tmp = new List<Vector2>();
+        List<Vector2> points = new List<Vector2>();
 
         for (int i = 0; i < pre.Points.Count; i++)
         {
             lr.SetPosition(i, pre.Points[i].ToVector2());
-            tmp.Add(pre.Points[i].ToVector2());
+            points.Add(pre.Points[i].ToVector2());
         }
 
         lr.material = Resources.Load("Materials/InvisibleWall") as Material;
 
         EdgeCollider2D col = obj.GetComponent<EdgeCollider2D>();
         col.edgeRadius = 0.025f;
-        col.points = tmp.ToArray();
+        col.points = points.ToArray();
 
         // Keeps the shadow copy matching the collider points that were just rebuilt.
         SetLightBlocking(obj, preset);
