@@ -46,14 +46,14 @@ public class TileRendererContentLink : ITileRenderer {
             // Content type is compared case-insensitively.
             if (this.myPreset.ContentType.ToLower() == "note") {
                 ContentItem forRelativeFilePath = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(this.myPreset.ContentPath);
-                if (forRelativeFilePath != (ContentItem)null) {
+                if (forRelativeFilePath != null) {
                     DrasavoNoteUpgradeMeta noteUpgradeMeta = forRelativeFilePath.As<DrasavoNoteUpgradeMeta>();
                     Texture2D texture2D = null;
                     // A note icon path is used only when a matching .rwfile exists; otherwise the
                     // note's own icon texture is used.
                     if (FilesManager.FileExists(FilePathLocation.dataPath + Utilities.ReplaceExtension(noteUpgradeMeta.NoteIcon.IconPath, ".rwfile"))) {
                         ContentItem forRelativeFilePath1 = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(Utilities.ReplaceExtension(noteUpgradeMeta.NoteIcon.IconPath, "rwfile"));
-                        if (forRelativeFilePath1 != (ContentItem)null) {
+                        if (forRelativeFilePath1 != null) {
                             object content = forRelativeFilePath1.Content;
                             DrasavoTileUpgrade drasavoTileUpgrade;
                             // Older DrasavoTile content is wrapped in DrasavoTileUpgrade so both
@@ -212,11 +212,11 @@ public class TileRendererContentLink : ITileRenderer {
         bool needsPolygon = false;
         if (this.myPreset.ContentType.ToLower() == "note") {
             ContentItem forRelativeFilePath = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(this.myPreset.ContentPath);
-            if (forRelativeFilePath != (ContentItem)null) {
+            if (forRelativeFilePath != null) {
                 DrasavoNoteUpgradeMeta noteUpgradeMeta = forRelativeFilePath.As<DrasavoNoteUpgradeMeta>();
                 if (FilesManager.FileExists(FilePathLocation.dataPath + Utilities.ReplaceExtension(noteUpgradeMeta.NoteIcon.IconPath, ".rwfile"))) {
                     ContentItem forRelativeFilePath1 = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(Utilities.ReplaceExtension(noteUpgradeMeta.NoteIcon.IconPath, "rwfile"));
-                    object content = forRelativeFilePath1 != (ContentItem)null ? forRelativeFilePath1.Content : null;
+                    object content = forRelativeFilePath1 != null ? forRelativeFilePath1.Content : null;
                     DrasavoTileUpgrade drasavoTileUpgrade;
                     if (content is DrasavoTile)
                         drasavoTileUpgrade = new DrasavoTileUpgrade(content as DrasavoTile);
