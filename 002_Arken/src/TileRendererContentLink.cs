@@ -45,16 +45,16 @@ public class TileRendererContentLink : ITileRenderer {
         if (renderer is SpriteRenderer) {
             // Content type is compared case-insensitively.
             if (this.myPreset.ContentType.ToLower() == "note") {
-                ContentItem forRelativeFilePath = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(this.myPreset.ContentPath);
-                if (forRelativeFilePath != null) {
-                    DrasavoNoteUpgradeMeta noteUpgradeMeta = forRelativeFilePath.As<DrasavoNoteUpgradeMeta>();
+                ContentItem noteItem = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(this.myPreset.ContentPath);
+                if (noteItem != null) {
+                    DrasavoNoteUpgradeMeta noteUpgradeMeta = noteItem.As<DrasavoNoteUpgradeMeta>();
                     Texture2D texture2D = null;
                     // A note icon path is used only when a matching .rwfile exists; otherwise the
                     // note's own icon texture is used.
                     if (FilesManager.FileExists(FilePathLocation.dataPath + Utilities.ReplaceExtension(noteUpgradeMeta.NoteIcon.IconPath, ".rwfile"))) {
-                        ContentItem forRelativeFilePath1 = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(Utilities.ReplaceExtension(noteUpgradeMeta.NoteIcon.IconPath, "rwfile"));
-                        if (forRelativeFilePath1 != null) {
-                            object content = forRelativeFilePath1.Content;
+                        ContentItem iconItem = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(Utilities.ReplaceExtension(noteUpgradeMeta.NoteIcon.IconPath, "rwfile"));
+                        if (iconItem != null) {
+                            object content = iconItem.Content;
                             DrasavoTileUpgrade drasavoTileUpgrade;
                             // Older DrasavoTile content is wrapped in DrasavoTileUpgrade so both
                             // kinds are read the same way.
@@ -211,12 +211,12 @@ public class TileRendererContentLink : ITileRenderer {
     public void UpdateCollider() {
         bool needsPolygon = false;
         if (this.myPreset.ContentType.ToLower() == "note") {
-            ContentItem forRelativeFilePath = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(this.myPreset.ContentPath);
-            if (forRelativeFilePath != null) {
-                DrasavoNoteUpgradeMeta noteUpgradeMeta = forRelativeFilePath.As<DrasavoNoteUpgradeMeta>();
+            ContentItem noteItem = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(this.myPreset.ContentPath);
+            if (noteItem != null) {
+                DrasavoNoteUpgradeMeta noteUpgradeMeta = noteItem.As<DrasavoNoteUpgradeMeta>();
                 if (FilesManager.FileExists(FilePathLocation.dataPath + Utilities.ReplaceExtension(noteUpgradeMeta.NoteIcon.IconPath, ".rwfile"))) {
-                    ContentItem forRelativeFilePath1 = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(Utilities.ReplaceExtension(noteUpgradeMeta.NoteIcon.IconPath, "rwfile"));
-                    object content = forRelativeFilePath1 != null ? forRelativeFilePath1.Content : null;
+                    ContentItem iconItem = DrasavoLibraryUpgrade.GetContentForRelativeFilePath(Utilities.ReplaceExtension(noteUpgradeMeta.NoteIcon.IconPath, "rwfile"));
+                    object content = iconItem != null ? iconItem.Content : null;
                     DrasavoTileUpgrade drasavoTileUpgrade;
                     if (content is DrasavoTile)
                         drasavoTileUpgrade = new DrasavoTileUpgrade(content as DrasavoTile);
