@@ -1465,7 +1465,7 @@ public class UIUtilities : MonoBehaviour
         try
         {
             var scale = mapObj.transform.localScale;
-            var scale2 = new Vector3(Mathf.Abs(scale.x), Mathf.Abs(scale.y), Mathf.Abs(scale.z));
+            var absScale = new Vector3(Mathf.Abs(scale.x), Mathf.Abs(scale.y), Mathf.Abs(scale.z));
 
             if (mapObj.GetComponent<SpriteRenderer>())
             {
@@ -1478,10 +1478,10 @@ public class UIUtilities : MonoBehaviour
 
                 if (mapObj.MyTile.TileInfo is DrasavoTilePresetTileable)
                 {
-                    Vector3 topLeft = (Vector3)MathUtilities.RotateVector((Vector2)scale2, mapObj.MyTile.TileInfo.Rotation);
-                    Vector3 topRight = (Vector3)MathUtilities.RotateVector(new Vector2(scale2.x, -scale2.y), mapObj.MyTile.TileInfo.Rotation);
-                    Vector3 bottomLeft = (Vector3)MathUtilities.RotateVector(new Vector2(-scale2.x, scale2.y), mapObj.MyTile.TileInfo.Rotation);
-                    Vector3 bottomRight = (Vector3)MathUtilities.RotateVector(new Vector2(-scale2.x, -scale2.y), mapObj.MyTile.TileInfo.Rotation);
+                    Vector3 topLeft = (Vector3)MathUtilities.RotateVector((Vector2)absScale, mapObj.MyTile.TileInfo.Rotation);
+                    Vector3 topRight = (Vector3)MathUtilities.RotateVector(new Vector2(absScale.x, -absScale.y), mapObj.MyTile.TileInfo.Rotation);
+                    Vector3 bottomLeft = (Vector3)MathUtilities.RotateVector(new Vector2(-absScale.x, absScale.y), mapObj.MyTile.TileInfo.Rotation);
+                    Vector3 bottomRight = (Vector3)MathUtilities.RotateVector(new Vector2(-absScale.x, -absScale.y), mapObj.MyTile.TileInfo.Rotation);
 
                     float width = Mathf.Max(new float[]{ topLeft.x, topRight.x, bottomLeft.x, bottomRight.x}) - Mathf.Min(new float[] { topLeft.x, topRight.x, bottomLeft.x, bottomRight.x });
                     float height = Mathf.Max(new float[]{ topLeft.y, topRight.y, bottomLeft.y, bottomRight.y}) - Mathf.Min(new float[] { topLeft.y, topRight.y, bottomLeft.y, bottomRight.y });
@@ -1508,10 +1508,10 @@ public class UIUtilities : MonoBehaviour
                     // The rotated width and height are multiplied by QualityMultiplier and then
                     // divided by 100 pixels per unit. At quality 0, a 64-pixel-wide sprite at
                     // scale 1 gives 64 * 8 / 100 = 5.12 units.
-                    float widthO = (Mathf.Max(new float[] { topLeftOrig.x, topRightOrig.x, bottomLeftOrig.x, bottomRightOrig.x }) - Mathf.Min(new float[] { topLeftOrig.x, topRightOrig.x, bottomLeftOrig.x, bottomRightOrig.x })) * QualityMultiplier;
-                    float height0 = (Mathf.Max(new float[] { topLeftOrig.y, topRightOrig.y, bottomLeftOrig.y, bottomRightOrig.y }) - Mathf.Min(new float[] { topLeftOrig.y, topRightOrig.y, bottomLeftOrig.y, bottomRightOrig.y })) * QualityMultiplier;
+                    float rotatedWidth = (Mathf.Max(new float[] { topLeftOrig.x, topRightOrig.x, bottomLeftOrig.x, bottomRightOrig.x }) - Mathf.Min(new float[] { topLeftOrig.x, topRightOrig.x, bottomLeftOrig.x, bottomRightOrig.x })) * QualityMultiplier;
+                    float rotatedHeight = (Mathf.Max(new float[] { topLeftOrig.y, topRightOrig.y, bottomLeftOrig.y, bottomRightOrig.y }) - Mathf.Min(new float[] { topLeftOrig.y, topRightOrig.y, bottomLeftOrig.y, bottomRightOrig.y })) * QualityMultiplier;
 
-                    return new Rect(mapObj.MyTile.TileInfo.Position.ToVector2() - new Vector2(widthO / 2, height0 / 2) / 100, new Vector2(widthO, height0) / 100);
+                    return new Rect(mapObj.MyTile.TileInfo.Position.ToVector2() - new Vector2(rotatedWidth / 2, rotatedHeight / 2) / 100, new Vector2(rotatedWidth, rotatedHeight) / 100);
                 }
 
             }
@@ -1531,7 +1531,7 @@ public class UIUtilities : MonoBehaviour
                 {
                     // A video's size is its absolute transform scale, centred on the transform
                     // position.
-                    return new Rect(mapObj.transform.position - new Vector3(scale2.x / 2, scale2.y / 2, 0), scale2);
+                    return new Rect(mapObj.transform.position - new Vector3(absScale.x / 2, absScale.y / 2, 0), absScale);
                 }
                 if (mapObj.MyTile.TileInfo is DrasavoTilePresetText)
                 {
@@ -1548,7 +1548,7 @@ public class UIUtilities : MonoBehaviour
                     {
                         // A content link flagged as a video file puts the transform position at
                         // the rect's corner, not its centre.
-                        return new Rect(mapObj.transform.position, scale2);
+                        return new Rect(mapObj.transform.position, absScale);
                     }
                 }
 
