@@ -59,9 +59,9 @@ public class SyrinscapeUIManager : MonoBehaviour
         {
             this.CreateCorrectElementButton(syrinscapeElement);
         }
-        foreach (SyrinscapeElement syrinscapeElement2 in soundset.GlobalElements)
+        foreach (SyrinscapeElement syrinscapeElement in soundset.GlobalElements)
         {
-            this.CreateCorrectElementButton(syrinscapeElement2);
+            this.CreateCorrectElementButton(syrinscapeElement);
         }
         // Requests the current global volume after the buttons are rebuilt.
         this.sender.GetGlobalVol();
