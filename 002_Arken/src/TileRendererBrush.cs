@@ -54,7 +54,7 @@ public class TileRendererBrush : ITileRenderer {
         // The offset is scaled by texture width, so a texture must already be set on the material.
         Texture texture = this.myRenderer.material.GetTexture("_TiledTex");
         // A missing offset is written back to the preset as zero, so later reads see a value.
-        if (this.myPreset.TileOffsetPosition == (SVector2)null)
+        if (this.myPreset.TileOffsetPosition == null)
             this.myPreset.SetTileOffsetPosition(new SVector2(0.0f, 0.0f));
         // Offset is treated as a percentage of texture width; x = 10 on a 200-pixel texture at
         // multiplier 1 gives 20.
@@ -74,7 +74,7 @@ public class TileRendererBrush : ITileRenderer {
         this.myRenderer.material = (!this.myPreset.SoftBrush ? Resources.Load("Materials/WorldSpaceBrush") : Resources.Load("Materials/WorldSpaceBrushSoft")) as Material;
         // Animated presets tile only their first animation frame.
         Texture2D texture2D = preset.Category == DrasavoTileUpgrade.TileCategory.Animated ? tileForPreset.AnimationContent[0].GetTiledTexture() : tileForPreset.ObjectContent.GetTiledTexture();
-        renderer.material.SetTexture("_TiledTex", (Texture)texture2D);
+        renderer.material.SetTexture("_TiledTex", texture2D);
         Material material = renderer.material;
         // The texture must be set before this, because a time-of-day material swap copies it
         // across.
@@ -83,7 +83,7 @@ public class TileRendererBrush : ITileRenderer {
         // A scale of exactly 1 is read as unset and replaced so one tile spans 100 pixels; a
         // 400-pixel texture gives 0.25.
         if (this.myPreset.TileScale == 1f)
-            this.myPreset.SetTileScale(100f / ((Texture)texture2D).width);
+            this.myPreset.SetTileScale(100f / texture2D.width);
         // Rewritten after the preset scale may have changed, since UpdateImageProperties ran with
         // the earlier value.
         material.SetVector("_BaseScale", new Vector4(1f, 1f, ((DrasavoTilePresetTileable)preset).TileScale, 1f));
