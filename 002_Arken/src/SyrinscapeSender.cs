@@ -523,8 +523,7 @@ public class SyrinscapeSender : MonoBehaviour
                 }
                 else
                 {
-                    Texture2D source = ((DownloadHandlerTexture)request.downloadHandler).texture;
-                    element.SetIcon(source);
+                    element.SetIcon(((DownloadHandlerTexture)request.downloadHandler).texture);
                 }
             }
         }
