@@ -104,7 +104,7 @@ public class TileRendererImage : ITileRenderer
             {
                 // Collider mode 2 uses the tiled sprite and always gets a box collider sized to
                 // its texture.
-                if (preset.Blocking.ColliderMode == 2)
+                if (preset.Blocking.ColliderMode == MapOptions.ColliderMode.Tangible)
                 {
                     (renderer as SpriteRenderer).sprite = tile.FirstFrame.GetTiledSprite();
                 }
@@ -190,7 +190,7 @@ public class TileRendererImage : ITileRenderer
             //Built in assets can never have path generation due to initial performance drain from continuous update creations of path colliders.
             if (myPreset.Category == DrasavoTileUpgrade.TileCategory.Animated || 
                 LoadedTiles.IsBuiltInAsset(myPreset) || 
-                myPreset.Blocking.ColliderMode == 2 ||
+                myPreset.Blocking.ColliderMode == MapOptions.ColliderMode.Tangible ||
                 !myPreset.Blocking.BlockingEnabled)
             {
                 BoxCollider2D newBox = myRenderer.gameObject.AddComponent<BoxCollider2D>();
