@@ -8,7 +8,7 @@ namespace UnityEngine.EventSystems
         static readonly List<EventSystem> systems = new List<EventSystem>();
         static EventSystem overrideCurrent;
 
-        /// <summary>The screen point IsPointerOverGameObject tests: the lead wires it to Input.mousePosition.</summary>
+        /// <summary>The screen point IsPointerOverGameObject tests: Input.mousePosition.</summary>
         internal static Vector2 pointerPosition { get { return Input.mousePosition; } }
 
         GameObject m_CurrentSelected;

@@ -8,7 +8,7 @@ namespace UnityEngine.UI
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
         public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
 
-        /// <summary>The screen size ScaleWithScreenSize scales against: the lead wires it to Screen.width/height. Zero means unknown (scale kept).</summary>
+        /// <summary>The screen size ScaleWithScreenSize scales against: Screen.width/height. Zero means unknown (scale kept).</summary>
         internal static Vector2 screenSize { get { return new Vector2(Screen.width, Screen.height); } }
 
         protected ScaleMode m_UiScaleMode = ScaleMode.ConstantPixelSize;
