@@ -60,9 +60,9 @@ namespace ToolkitURI
 
         private static bool KeyExists(RegistryKey key, string keyName)
         {
-            foreach (string key2 in key.GetSubKeyNames())
+            foreach (string subKeyName in key.GetSubKeyNames())
             {
-                if (key2 == keyName) {
+                if (subKeyName == keyName) {
                     return true;
                 }
             }
