@@ -24,7 +24,7 @@ namespace Tests.Arken.Audio
             for (int i = 0; i < maxFrames && !done(); i++) { EngineHost.RunFrame(); System.Threading.Thread.Sleep(2); }
         }
 
-        /// <summary>audio-1: the turn-on link plays one sound per track of the preset; the turn-off link stops them.</summary>
+        /// <summary>The turn-on link plays one sound per track of the preset; the turn-off link stops them.</summary>
         [Fact]
         public void AmbienceLinksSwitchAPresetOnAndOff()
         {
@@ -45,7 +45,7 @@ namespace Tests.Arken.Audio
             Assert.Empty(PlayingSources());
         }
 
-        /// <summary>audio-16: a sound effect's link plays one of its variants once; the player object then goes.</summary>
+        /// <summary>A sound effect's link plays one of its variants once; the player object then goes.</summary>
         [Fact]
         public void SoundEffectLinkPlaysOneVariantOnceThenRemovesItself()
         {

@@ -110,7 +110,7 @@ namespace Tests.Arken.Audio
             EngineHost.RunFrames(2);
         }
 
-        /// <summary>audio-2: Ctrl+Alt+2 opens the Ambience window with a row per playing preset; its clear-all empties the mix.</summary>
+        /// <summary>Ctrl+Alt+2 opens the Ambience window with a row per playing preset; its clear-all empties the mix.</summary>
         [Fact]
         public void HotkeyOpensTheAmbienceWindowWhoseMixClears()
         {
@@ -145,7 +145,7 @@ namespace Tests.Arken.Audio
             Assert.Single(AmbiencePlayer.ActiveAmbiences);
         }
 
-        /// <summary>audio-1 (issue 34): once the Ambience window has been opened and closed, the links still switch the preset, with its prompt.</summary>
+        /// <summary>Once the Ambience window has been opened and closed, the links still switch the preset, with its prompt.</summary>
         [Fact]
         public void AmbienceLinksAfterTheAmbienceWindowClosedSwitchThePresetWithItsPrompt()
         {

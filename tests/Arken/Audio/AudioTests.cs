@@ -148,7 +148,6 @@ namespace Tests.Arken.Audio
             Assert.Equal("2", row.GetComponent<PlaylistSongButton>().orderText.text);
         }
 
-        // audio-12
         [Fact]
         public void PlayingAPlaylistStartsEveryStemTogetherAndTimeAdvances()
         {
@@ -189,7 +188,6 @@ namespace Tests.Arken.Audio
         }
     
 
-        // audio-19
         [Fact]
         public void ChannelSliderSetsTheMixerInDecibelsSavesTheLevelAndMutes()
         {
@@ -222,7 +220,6 @@ namespace Tests.Arken.Audio
             Assert.Equal(0f, db);
         }
 
-        // audio-13
         [Fact]
         public void TransportMovesToTheNextSongAndStopEndsPlayback()
         {
@@ -244,7 +241,7 @@ namespace Tests.Arken.Audio
             Assert.False(MusicPlayer.SongIsPlaying);
         }
 
-        // audio-12, audio-13 (issue 34: a playlist played before any effect, as in a fresh process, shows its song and seeks)
+        // A playlist played before any effect, as in a fresh process, shows its song and seeks
         [Fact]
         public void SeekBarDraggedAndReleasedMovesThePlayingSong()
         {
@@ -291,7 +288,6 @@ namespace Tests.Arken.Audio
         }
     
 
-        // audio-27
         [Fact]
         public void OldAmbienceMixBecomesOnePresetOfAllItsTracks()
         {
@@ -318,7 +314,7 @@ namespace Tests.Arken.Audio
             Assert.Equal(new[] { "Rain", "Wind", "Howl" }, converted.AllTracks.ConvertAll(t => t.As<AmbienceTrack>().Name));
         }
 
-        // audio-27 (issue 73): a mix whose preset is gone is left as it is, and the mixes after it are still converted.
+        // A mix whose preset is gone is left as it is, and the mixes after it are still converted.
         [Fact]
         public void MixWithAMissingPresetStaysAndTheNextMixIsStillConverted()
         {
@@ -342,7 +338,6 @@ namespace Tests.Arken.Audio
             Assert.Equal(new[] { "Rain" }, ((AmbiencePreset)FilesManager.LoadFile(Path.ChangeExtension(stormPath, ".rwamb"))).AllTracks.ConvertAll(t => t.As<AmbienceTrack>().Name));
         }
 
-        // audio-9
         [Fact]
         public void AmbienceFadeSettingIsSavedCappedAtFiveSecondsAndIgnoresText()
         {
@@ -369,7 +364,6 @@ namespace Tests.Arken.Audio
             Assert.Equal(0.7f, AmbiencePlayer._defaultAmbienceVolume);
         }
 
-        // audio-20
         [Fact]
         public void UISoundPansByScreenPositionAtTheUIVolumeAndRespectsSwitchedOffSounds()
         {
@@ -400,7 +394,6 @@ namespace Tests.Arken.Audio
             Assert.False(ConfigFileManager.GetVariable("SpacializeUIAudio", true));
         }
 
-        // audio-22, audio-23
         [Fact]
         public void ClearAllStopsAmbienceMusicAndSoundEffects()
         {
@@ -428,7 +421,6 @@ namespace Tests.Arken.Audio
             Assert.False(OnceOffSFXPlay.TrackIsPlaying(door));
         }
 
-        // audio-1, audio-2
         [Fact]
         public void PresetAddedToThePlayerGetsAMixRowWhoseControlsRunItsSources()
         {
@@ -468,7 +460,6 @@ namespace Tests.Arken.Audio
             Assert.Empty(At(audio, "ActiveAmbiences/Holder").GetComponentsInChildren<AmbienceMixerButton>());
         }
 
-        // audio-14
         [Fact]
         public void SongRowOfAPlaylistAddedToTheQueueShowsInTheQueuePanel()
         {
@@ -489,7 +480,6 @@ namespace Tests.Arken.Audio
             Assert.Equal("Beta", At(audio, "MusicQueuePanel/Holder").GetComponentsInChildren<DrasavoTextImageButton>().Last().Text);
         }
 
-        // audio-21
         [Fact]
         public void PingAndDiceVolumesAreSavedAndShownWhenTheSettingsReopen()
         {
@@ -506,7 +496,6 @@ namespace Tests.Arken.Audio
             Assert.Equal(0.4f, At(settings, "PingVolume").GetComponent<Slider>().value);
         }
 
-        // audio-23
         [Fact]
         public void MusicIndicatorTurnsGreenWhileASongPlays()
         {
@@ -523,7 +512,6 @@ namespace Tests.Arken.Audio
             Assert.Equal((Color)UISettings.DrasavoGreen, light.color);
         }
 
-        // audio-18
         [Fact]
         public void MapObjectSoundTriggerPlaysItsEffectAtItsVolumeUnlessHidden()
         {
@@ -542,7 +530,6 @@ namespace Tests.Arken.Audio
             Assert.Equal(0.7f, Assert.Single(PlayingSources()).volume, 2);
         }
 
-        // audio-3
         [Fact]
         public void NewAmbiencePresetIsWrittenWithItsMetaListedAndSwitchedOn()
         {
@@ -560,7 +547,6 @@ namespace Tests.Arken.Audio
             Assert.Single(At(audio, "ActiveAmbiences/Holder").GetComponentsInChildren<AmbienceMixerButton>());
         }
 
-        // audio-17
         [Fact]
         public void NewSFXPaletteOpensInItsPanelAndKeepsAnImportedEffectThatPlays()
         {
@@ -586,7 +572,6 @@ namespace Tests.Arken.Audio
             Assert.Equal(0.25f, Assert.Single(PlayingSources()).clip.length, 2);
         }
 
-        // audio-17
         [Fact]
         public void PaletteRowOpensThePaletteInItsOwnWindow()
         {
@@ -603,7 +588,7 @@ namespace Tests.Arken.Audio
             Assert.Equal("Tavern Brawl", window.panel.playlistNameText.Text);
         }
 
-        // audio-17: the Audio tab closed while its palette rows still load one a frame, then opened again
+        // The Audio tab closed while its palette rows still load one a frame, then opened again
         [Fact]
         public void PaletteListClosedWhileLoadingListsEveryPaletteWhenReopened()
         {
@@ -624,7 +609,7 @@ namespace Tests.Arken.Audio
             Assert.Equal(8, At(audio, "SFXPaletteMenu/Files").GetComponentsInChildren<DrasavoFileButton>().Length);
         }
 
-        // audio-2 (issue 34): a shown track row's meter moves, and the hotkeys still answer meanwhile
+        // A shown track row's meter moves, and the hotkeys still answer meanwhile
         [Fact]
         public void HotkeyWorksWhileATrackRowWithItsMeterIsShown()
         {
@@ -643,7 +628,6 @@ namespace Tests.Arken.Audio
             Assert.True(WindowManager.WindowOpened("Ambience", "ambience"));
         }
 
-        // audio-5
         [Fact]
         public void MixRowsTrackNestImportsAnEffectAndARemovedTrackGoes()
         {
@@ -673,7 +657,7 @@ namespace Tests.Arken.Audio
             Assert.Equal(new[] { "Wind" }, ((AmbiencePreset)FilesManager.LoadFile(path)).AllTracks.ConvertAll(t => t.As<AmbienceTrack>().Name));
         }
 
-        // audio-1, audio-5 (issue 73): a preset taken from the mix and added again while it fades out gets one sound for a track then imported.
+        // A preset taken from the mix and added again while it fades out gets one sound for a track then imported.
         [Fact]
         public void PresetAddedAgainWhileFadingOutGetsOneSoundPerImportedTrack()
         {
@@ -699,7 +683,6 @@ namespace Tests.Arken.Audio
             Assert.Equal(new[] { "Rain", "Wind" }, UnityEngine.Object.FindObjectsOfType<AmbientSound>().Select(s => s.MyTrack.As<AmbienceTrack>().Name).OrderBy(n => n).ToArray());
         }
 
-        // audio-6
         [Fact]
         public void OptionAddedToASelectedTrackShowsInItsDropdownAndIsSaved()
         {
@@ -718,7 +701,7 @@ namespace Tests.Arken.Audio
             Assert.Equal(0.5f, ((AmbiencePreset)FilesManager.LoadFile(path)).AllTracks[0].As<AmbienceTrack>().GetValueForOption("Panning", 0f));
         }
 
-        // audio-5 (issue 73): a track row's "Add to Ambience" saves the track into the other preset's .rwamb and leaves its meta a meta.
+        // A track row's "Add to Ambience" saves the track into the other preset's .rwamb and leaves its meta a meta.
         [Fact]
         public void TrackRowAddedToAnotherPresetIsSavedInThatPresetAndNotOverItsMeta()
         {
@@ -735,7 +718,7 @@ namespace Tests.Arken.Audio
             Assert.IsType<ArkenAmbiencePresetMeta>(FilesManager.LoadFile(Path.ChangeExtension(woods, ".rwmeta")));
         }
 
-        // issue 4: Ogg Vorbis and MP3 (half a second of tone each, made by oggenc and lame at 32 kHz) decode through the audio stand-in
+        // Ogg Vorbis and MP3 (half a second of tone each, made by oggenc and lame at 32 kHz) decode through the audio stand-in
         [Fact]
         public void OggAndMp3EffectsPlayDecodedFromTheirFiles()
         {
@@ -757,7 +740,6 @@ namespace Tests.Arken.Audio
             }
         }
 
-        // audio-28
         [Fact]
         public void MainSceneWarmsTheIndexWithPlaylistsPresetsAndPalettes()
         {
@@ -772,7 +754,6 @@ namespace Tests.Arken.Audio
             Assert.Equal(new[] { "Storm.rwamb" }, names("ambiencepreset"));
         }
 
-        // audio-29
         [Fact]
         public void SpaceLogsTheEmptyOfficialAmbiencePresets()
         {
@@ -799,7 +780,6 @@ namespace Tests.Arken.Audio
             Assert.DoesNotContain(log, l => l.Contains("Rainy"));
         }
 
-        // audio-10
         [Fact]
         public void MainScenePlaylistMenuCreatesAPlaylistAndOpensIt()
         {
@@ -815,7 +795,6 @@ namespace Tests.Arken.Audio
             Assert.Equal("Tavern", PlaylistPanel.instance.playlistNameText.Text);
         }
 
-        // audio-11
         [Fact]
         public void StemSliderOfAPlaylistSongSetsItsVolumeSavedWhenReleasedAndItsMuteSilencesIt()
         {
@@ -837,7 +816,6 @@ namespace Tests.Arken.Audio
             Assert.Equal(0.3f, song.MyContent.As<MusicTrackInfo>().GetTrackVolume("Drums"));
         }
 
-        // audio-7
         [Fact]
         public void ReverbWindowSavesANamedPresetTheTrackKeepsAndItsSourcesPlayWith()
         {
@@ -912,7 +890,6 @@ namespace Tests.Arken.Audio
             AccountManager.SetSyrinscapeTokenValid(false);
         }
 
-        // audio-24
         [Fact]
         public void SyrinscapeTokenIsCheckedWithTheServiceAndItsStatusShown()
         {
@@ -942,7 +919,6 @@ namespace Tests.Arken.Audio
             finally { StopSoundService(server); }
         }
 
-        // audio-25
         [Fact]
         public void SyrinscapeSoundsetsComeFromTheServiceAndAnElementPlaysAndSetsItsVolumeThere()
         {
@@ -977,7 +953,6 @@ namespace Tests.Arken.Audio
             finally { StopSoundService(server); }
         }
 
-        // audio-4
         [Fact]
         public void AmbiencePresetRowCopiesItsTurnOnLinkAndRenamesThePreset()
         {
@@ -1000,7 +975,6 @@ namespace Tests.Arken.Audio
             Assert.Equal(new[] { "Downpour.rwamb", "Downpour.rwmeta" }, Array.ConvertAll(Directory.GetFiles(folder), Path.GetFileName).OrderBy(f => f).ToArray());
         }
 
-        // audio-26
         [Fact]
         public void LegacySongsAndEffectsAreUpgradedIntoTheAudioFolderWithTheirMetas()
         {

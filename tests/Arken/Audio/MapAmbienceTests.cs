@@ -47,7 +47,7 @@ namespace Tests.Arken.Audio
         }
 
         /// <summary>
-        /// audio-8 (positional): the Toolkit's Ambience marker placed from the ambience menu is heard by a listener token at
+        /// Positional: the Toolkit's Ambience marker placed from the ambience menu is heard by a listener token at
         /// the volume its distance gives, and not at all once a sound-blocking wall stands between them.
         /// </summary>
         [Fact]
@@ -97,7 +97,7 @@ namespace Tests.Arken.Audio
         }
 
         /// <summary>
-        /// audio-8: with the Stream marker selected, the Customize menu's Ambience tab opens on it without an exception and
+        /// With the Stream marker selected, the Customize menu's Ambience tab opens on it without an exception and
         /// draws its inner and falloff circles, sized by its radii, where it stands.
         /// </summary>
         [Fact]
@@ -120,7 +120,7 @@ namespace Tests.Arken.Audio
         }
 
         /// <summary>
-        /// audio-8 (an object's own ambience): with a map object selected, the Customize menu's Ambience tab takes a sound
+        /// An object's own ambience: with a map object selected, the Customize menu's Ambience tab takes a sound
         /// dragged from the library into its box as the object's generated ambience preset; its volume slider sets the
         /// object's volume and its Clear button unlinks it.
         /// </summary>
