@@ -9,7 +9,7 @@ namespace Tests.Arken.Core
     /// <summary>Core jobs in the running main scene, started behind the gate.</summary>
     public class CoreJobTests : ToolkitFolder
     {
-        /// <summary>core-12: a colour swatch of the scene (the New Map tab's grid colour) opens the colour prompt; the colour picked on its wheel reaches the swatch, "AddPreset" keeps it as a preset swatch in config, "Default" goes back to the default colour, a click on the preset swatch picks it again, "Close" closes it.</summary>
+        /// <summary>A colour swatch of the scene (the New Map tab's grid colour) opens the colour prompt; the colour picked on its wheel reaches the swatch, "AddPreset" keeps it as a preset swatch in config, "Default" goes back to the default colour, a click on the preset swatch picks it again, "Close" closes it.</summary>
         [Fact]
         public void ColourPromptButtonsPickKeepAndClose()
         {
@@ -35,7 +35,7 @@ namespace Tests.Arken.Core
             Assert.Null(PromptManager.GetColourPrompt);
         }
 
-        /// <summary>core-22: the Content Library's collapsible search section keeps its open/closed state in config and opens that way next time.</summary>
+        /// <summary>The Content Library's collapsible search section keeps its open/closed state in config and opens that way next time.</summary>
         [Fact]
         public void CollapsibleSectionRemembersItsState()
         {
@@ -58,7 +58,7 @@ namespace Tests.Arken.Core
             Assert.Equal(!open, Child(window, "SearchSection").GetComponent<T3CollapsibleBtn>().collapsibleSection.activeSelf);
         }
 
-        /// <summary>core-23: the Toolkit takes the stored share of the screen (the main screen's saved size keeps it, being no smaller than 1366x768), and stores its own on quit.</summary>
+        /// <summary>The Toolkit takes the stored share of the screen (the main screen's saved size keeps it, being no smaller than 1366x768), and stores its own on quit.</summary>
         [Fact]
         public void WindowSizeIsRestoredAndStoredAsAShareOfTheScreen()
         {
@@ -84,7 +84,7 @@ namespace Tests.Arken.Core
             Assert.True(EngineHost.QuitRequested);
         }
 
-        /// <summary>core-27: work queued from another thread runs on the main scene's frame loop.</summary>
+        /// <summary>Work queued from another thread runs on the main scene's frame loop.</summary>
         [Fact]
         public void ThreadDispatcherRunsQueuedWorkOnTheNextFrame()
         {

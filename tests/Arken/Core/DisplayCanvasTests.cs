@@ -5,7 +5,7 @@ namespace Tests.Arken.Core
 {
     public class DisplayCanvasTests : ToolkitFolder
     {
-        /// <summary>core-5: a display switched on gets its own canvas set, registered under its number and named; popups follow the screen under the mouse.</summary>
+        /// <summary>A display switched on gets its own canvas set, registered under its number and named; popups follow the screen under the mouse.</summary>
         [Fact]
         public void EachDisplayGetsItsCanvasesAndPopupsFollowTheMouse()
         {

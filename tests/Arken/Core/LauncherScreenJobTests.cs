@@ -8,7 +8,7 @@ namespace Tests.Arken.Core
     [Collection("Engine")]
     public class LauncherScreenJobTests
     {
-        /// <summary>core-26: the eye button beside the Launcher's password shows it in plain text and lights up; a second click hides it.</summary>
+        /// <summary>The eye button beside the Launcher's password shows it in plain text and lights up; a second click hides it.</summary>
         [Fact]
         public void EyeButtonShowsAndHidesThePassword()
         {

@@ -14,7 +14,7 @@ namespace Tests.Arken.Core
             catch { Dispose(); throw; }
         }
 
-        /// <summary>core-10: presses become click events; a second press within the double-click time is a double click.</summary>
+        /// <summary>Presses become click events; a second press within the double-click time is a double click.</summary>
         [Fact]
         public void SecondPressWithinTheThresholdIsADoubleClick()
         {
@@ -47,7 +47,7 @@ namespace Tests.Arken.Core
             EngineHost.RunFrame();
         }
 
-        /// <summary>core-11: a command file dropped in &lt;install&gt;/ToolkitURI/ is pressed as a hotkey, then deleted.</summary>
+        /// <summary>A command file dropped in &lt;install&gt;/ToolkitURI/ is pressed as a hotkey, then deleted.</summary>
         [Fact]
         public void CommandFileIsPressedAsAHotkeyAndDeleted()
         {
@@ -72,7 +72,7 @@ namespace Tests.Arken.Core
             }
         }
 
-        /// <summary>core-16/15: Ctrl+Keypad minus ("UI scale down") steps the UI size down: the scale, its TextMesh Pro copy, the config and the scene's themed texts follow.</summary>
+        /// <summary>Ctrl+Keypad minus ("UI scale down") steps the UI size down: the scale, its TextMesh Pro copy, the config and the scene's themed texts follow.</summary>
         [Fact]
         public void UIScaleDownHotkeyScalesTheUI()
         {
@@ -99,7 +99,7 @@ namespace Tests.Arken.Core
             Assert.True(label.fontSize < before);
         }
 
-        /// <summary>core-28: F12 writes the screen to Screenshot_&lt;date_time&gt;.png in the current folder.</summary>
+        /// <summary>F12 writes the screen to Screenshot_&lt;date_time&gt;.png in the current folder.</summary>
         [Fact]
         public void F12TakesAScreenshot()
         {

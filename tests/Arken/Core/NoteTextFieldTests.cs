@@ -60,7 +60,7 @@ namespace Tests.Arken.Core
             EngineHost.RunFrame();
         }
 
-        /// <summary>core-20: a content type switched on by its settings toggle is linked where its name stands alone in the text, first match only.</summary>
+        /// <summary>A content type switched on by its settings toggle is linked where its name stands alone in the text, first match only.</summary>
         [Fact]
         public void AutoLinkLinksEnabledContentByName()
         {
@@ -87,7 +87,7 @@ namespace Tests.Arken.Core
             Assert.DoesNotContain(chars.GetRange(23, chars.Count - 23), c => c.HasLink);
         }
 
-        /// <summary>core-21: text set, pasted and typed through the input field keeps the note's formatting model in step; Ctrl+B bolds the selection; '@' opens the search.</summary>
+        /// <summary>Text set, pasted and typed through the input field keeps the note's formatting model in step; Ctrl+B bolds the selection; '@' opens the search.</summary>
         [Fact]
         public void RichTextFieldKeepsItsModelInStep()
         {
@@ -116,7 +116,7 @@ namespace Tests.Arken.Core
             Assert.NotNull(Object.FindObjectOfType<PopupGlobalSearchPanel>());
         }
 
-        /// <summary>core-25: a picture imported into a note's media field opens in its own window by the field's "open in new window" button.</summary>
+        /// <summary>A picture imported into a note's media field opens in its own window by the field's "open in new window" button.</summary>
         [Fact]
         public void MediaFieldOpensItsPictureInAWindow()
         {
@@ -137,7 +137,7 @@ namespace Tests.Arken.Core
             Assert.Equal(6, window.img.texture.width);
         }
 
-        /// <summary>core-21: a web link dropped on the field is written in as a link, and a click on it follows it.</summary>
+        /// <summary>A web link dropped on the field is written in as a link, and a click on it follows it.</summary>
         [Fact]
         public void DroppedLinkIsFollowedOnClick()
         {
@@ -153,7 +153,7 @@ namespace Tests.Arken.Core
             Assert.Equal("https://example.org/map", Application.LastOpenedURL);
         }
 
-        /// <summary>core-21: the toolbar's link removal on a selection that ends inside a link unlinks the whole link.</summary>
+        /// <summary>The toolbar's link removal on a selection that ends inside a link unlinks the whole link.</summary>
         [Fact]
         public void RemoveLinksUnlinksTheWholeLinkFromAPartSelection()
         {

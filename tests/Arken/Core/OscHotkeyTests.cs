@@ -8,7 +8,7 @@ namespace Tests.Arken.Core
 {
     public class OscHotkeyTests : ToolkitFolder
     {
-        /// <summary>core-11: an OSC "/HKEYAPP" message over loopback presses the hotkey bound to that app ID.</summary>
+        /// <summary>An OSC "/HKEYAPP" message over loopback presses the hotkey bound to that app ID.</summary>
         [Fact]
         public void OscAppButtonPressesItsHotkey()
         {

@@ -18,7 +18,7 @@ namespace Tests.Arken.Core
             catch { Dispose(); throw; }
         }
 
-        /// <summary>core-13/12: a right click on a settings slider asks for its value; the typed value is confirmed into the slider and stored; Cancel leaves it.</summary>
+        /// <summary>A right click on a settings slider asks for its value; the typed value is confirmed into the slider and stored; Cancel leaves it.</summary>
         [Fact]
         public void RightClickedSliderTakesTheTypedValue()
         {
@@ -43,7 +43,7 @@ namespace Tests.Arken.Core
             Assert.Equal(0.5f, slider.value);
         }
 
-        /// <summary>core-12: the slider prompt shows the value scaled in its field; a value typed there moves the slider and reaches the caller; Enter closes it.</summary>
+        /// <summary>The slider prompt shows the value scaled in its field; a value typed there moves the slider and reaches the caller; Enter closes it.</summary>
         [Fact]
         public void SliderPromptTakesATypedValueAndEnterCloses()
         {
@@ -63,7 +63,7 @@ namespace Tests.Arken.Core
             Assert.True(prompt == null);
         }
 
-        /// <summary>core-12: an alert with "don't show again" ticked and closed with OK is not shown again.</summary>
+        /// <summary>An alert with "don't show again" ticked and closed with OK is not shown again.</summary>
         [Fact]
         public void DontShowAgainTickedAndClosedIsNotShownAgain()
         {
@@ -78,7 +78,7 @@ namespace Tests.Arken.Core
             Assert.Null(Object.FindObjectOfType<DontShowAgainAlertPrompt>());
         }
 
-        /// <summary>core-4/12: the first error raises the error prompt; "Tell me more" shows the message and where it was; OK closes it.</summary>
+        /// <summary>The first error raises the error prompt; "Tell me more" shows the message and where it was; OK closes it.</summary>
         [Fact]
         public void ErrorPromptTellsMoreAndCloses()
         {

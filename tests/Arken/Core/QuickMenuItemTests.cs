@@ -5,7 +5,7 @@ using static Tests.Arken.MapsModel.MapsModelScene;
 
 namespace Tests.Arken.Core
 {
-    /// <summary>The quick-access menu's Select, Delete and Manipulation items and the Colour button of Settings - Quick Access, in the running main scene (issue 63).</summary>
+    /// <summary>The quick-access menu's Select, Delete and Manipulation items and the Colour button of Settings - Quick Access, in the running main scene.</summary>
     public class QuickMenuItemTests : ToolkitFolder
     {
         public QuickMenuItemTests()

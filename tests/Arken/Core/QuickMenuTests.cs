@@ -6,7 +6,7 @@ using static Tests.Arken.MapsModel.MapsModelScene;
 
 namespace Tests.Arken.Core
 {
-    /// <summary>The quick-access menu beside a selection, its Settings - Quick Access page and the pinned-menu bar, in the running main scene (issue 56).</summary>
+    /// <summary>The quick-access menu beside a selection, its Settings - Quick Access page and the pinned-menu bar, in the running main scene.</summary>
     public class QuickMenuTests : ToolkitFolder
     {
         public QuickMenuTests()

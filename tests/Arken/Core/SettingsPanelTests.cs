@@ -56,7 +56,7 @@ namespace Tests.Arken.Core
         }
 
         /// <summary>
-        /// core-17/15: the accessibility panel shows the stored settings; its fields keep valid
+        /// The accessibility panel shows the stored settings; its fields keep valid
         /// values only; its dyslexic font switch changes the font of the UI's texts; UI size,
         /// middle mouse mode and the selection fade are applied and stored.
         /// </summary>
@@ -98,7 +98,7 @@ namespace Tests.Arken.Core
             UISettings.selectionFadeEffect = true;
         }
 
-        /// <summary>core-22: the side menus' collapse buttons show once they are made collapsible; a button and the hotkeys collapse and expand them, kept in config.</summary>
+        /// <summary>The side menus' collapse buttons show once they are made collapsible; a button and the hotkeys collapse and expand them, kept in config.</summary>
         [Fact]
         public void SideMenusCollapseByButtonAndHotkey()
         {
@@ -125,7 +125,7 @@ namespace Tests.Arken.Core
             Assert.Equal(400f * UISettings.UIPercentage, sides.sideMenuT2.sizeDelta.x, 2);
         }
 
-        /// <summary>core-17/12: on the first run a yes/no offer opens once; Y answers yes and opens the accessibility settings; it is not asked again.</summary>
+        /// <summary>On the first run a yes/no offer opens once; Y answers yes and opens the accessibility settings; it is not asked again.</summary>
         [Fact]
         public void FirstRunOfferOpensTheAccessibilitySettings()
         {
@@ -138,7 +138,7 @@ namespace Tests.Arken.Core
             Assert.True(Menu.t2SettingsAccessibility.objs[0].activeInHierarchy);
         }
 
-        /// <summary>core-12: the first-run offer's No button answers no: nothing opens, and the offer is not made again.</summary>
+        /// <summary>The first-run offer's No button answers no: nothing opens, and the offer is not made again.</summary>
         [Fact]
         public void FirstRunOfferNoButtonDeclines()
         {
@@ -151,7 +151,7 @@ namespace Tests.Arken.Core
             Assert.False(Menu.t2SettingsAccessibility.objs[0].activeInHierarchy);
         }
 
-        /// <summary>core-19: texts follow the language in config; the language chosen in the settings is saved and announced.</summary>
+        /// <summary>Texts follow the language in config; the language chosen in the settings is saved and announced.</summary>
         [Fact]
         public void LanguageChosenInTheSettingsIsSaved()
         {
@@ -173,7 +173,7 @@ namespace Tests.Arken.Core
             Assert.Equal("Settings", LocalisationManager.Translation("Settings"));
         }
 
-        /// <summary>core-18: the performance panel shows the stored limits; a frame limit under 10 typed in is raised to 10, applied and saved.</summary>
+        /// <summary>The performance panel shows the stored limits; a frame limit under 10 typed in is raised to 10, applied and saved.</summary>
         [Fact]
         public void FramerateLimitIsAtLeastTenAppliedAndSaved()
         {
@@ -186,7 +186,7 @@ namespace Tests.Arken.Core
             Assert.Equal(10, ConfigFileManager.GetVariable("MaxFramerate", 0));
         }
 
-        /// <summary>core-20: the notes settings' auto-link switches and minimum length are stored; the length keeps at least 1 and ignores what is no number.</summary>
+        /// <summary>The notes settings' auto-link switches and minimum length are stored; the length keeps at least 1 and ignores what is no number.</summary>
         [Fact]
         public void AutoLinkSettingsAreStored()
         {

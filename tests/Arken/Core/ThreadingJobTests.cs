@@ -11,7 +11,7 @@ namespace Tests.Arken.Core
     public class ThreadingJobTests
     {
         /// <summary>
-        /// Issue 4 (UnityThreading) through the Launcher's pack import: the chosen .arkenpack is unpacked
+        /// UnityThreading through the Launcher's pack import: the chosen .arkenpack is unpacked
         /// on a worker thread into MyAssets, and its completion, dispatched to the frame loop, closes the
         /// load bar and tells the user.
         /// </summary>

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Arken.Core
 {
-    /// <summary>The Toolkit's start through its own scenes (issue 6).</summary>
+    /// <summary>The Toolkit's start through its own scenes.</summary>
     public class ToolkitStartTests : ToolkitFolder
     {
         static LaunchTest Gate() { return Object.FindObjectOfType<LaunchTest>(); }
@@ -49,7 +49,7 @@ namespace Tests.Arken.Core
             Assert.Contains("SaveLoopTest=1", File.ReadAllText(Path.Combine(App, "config.cfg")));
         }
 
-        /// <summary>core-4: a second run keeps the first run's log as DrasavoLog-Prev1.txt and writes its own.</summary>
+        /// <summary>A second run keeps the first run's log as DrasavoLog-Prev1.txt and writes its own.</summary>
         [Fact]
         public void ASecondRunKeepsTheFirstRunsLog()
         {

@@ -93,7 +93,7 @@ namespace Tests.Arken.Core
             return WindowManager.WindowObjectForName(Name, Name.ToLower());
         }
 
-        /// <summary>core-9/6: a left click on the Arkenbar's window link opens the window and plays the button's fade.</summary>
+        /// <summary>A left click on the Arkenbar's window link opens the window and plays the button's fade.</summary>
         [Fact]
         public void ArkenbarLinkOpensItsWindowWithTheFade()
         {
@@ -106,7 +106,7 @@ namespace Tests.Arken.Core
             Assert.Same(barButton.GetComponent<DrasavoUIRawImage>().texture, fade.GetComponent<DrasavoUIRawImage>().texture);
         }
 
-        /// <summary>core-9: the Arkenbar button of a window opened from the bar is lit while it is open, unlit once it closes.</summary>
+        /// <summary>The Arkenbar button of a window opened from the bar is lit while it is open, unlit once it closes.</summary>
         [Fact]
         public void ArkenbarButtonIsLitWhileItsWindowIsOpen()
         {
@@ -117,7 +117,7 @@ namespace Tests.Arken.Core
             Assert.False(barButton.GetComponent<ArkenButton>().toggledOn);
         }
 
-        /// <summary>core-7: a window link dragged over the map and let go there throws nothing and leaves no dragged image.</summary>
+        /// <summary>A window link dragged over the map and let go there throws nothing and leaves no dragged image.</summary>
         [Fact]
         public void LinkLetGoOverTheMapLeavesNoDraggedImage()
         {
@@ -132,7 +132,7 @@ namespace Tests.Arken.Core
             Assert.Null(Object.FindObjectOfType<DraggedContent>());
         }
 
-        /// <summary>core-7: the header drags the window and the position is kept in config; the corner handle resizes it and the size is kept.</summary>
+        /// <summary>The header drags the window and the position is kept in config; the corner handle resizes it and the size is kept.</summary>
         [Fact]
         public void HeaderMovesAndCornerResizesTheWindow()
         {
@@ -157,7 +157,7 @@ namespace Tests.Arken.Core
             Assert.Equal(Vector2.zero, ui.resizer.anchoredPosition);
         }
 
-        /// <summary>core-7/8: a double click on the header and the fullscreen button toggle fullscreen; minimise hides it, its taskbar button brings it back, then minimises the front window; the taskbar's close button closes it.</summary>
+        /// <summary>A double click on the header and the fullscreen button toggle fullscreen; minimise hides it, its taskbar button brings it back, then minimises the front window; the taskbar's close button closes it.</summary>
         [Fact]
         public void FullscreenMinimiseAndTaskbar()
         {
@@ -195,7 +195,7 @@ namespace Tests.Arken.Core
             Assert.True(taskbarButton == null);
         }
 
-        /// <summary>core-7: dragging the link button drags a "WINDOW|" link (Escape drops it); the taskbar's minimise-all button hides every window; the close button closes it and it reopens where it was.</summary>
+        /// <summary>Dragging the link button drags a "WINDOW|" link (Escape drops it); the taskbar's minimise-all button hides every window; the close button closes it and it reopens where it was.</summary>
         [Fact]
         public void LinkMinimiseAllAndCloseButtons()
         {
@@ -235,7 +235,7 @@ namespace Tests.Arken.Core
             Assert.Equal(kept, OpenFromBar().transform.localPosition);
         }
 
-        /// <summary>core-6: a window moved to a place with a fraction, kept at exit, opens there at the next start on the same data.</summary>
+        /// <summary>A window moved to a place with a fraction, kept at exit, opens there at the next start on the same data.</summary>
         [Fact]
         public void WindowMovedToAFractionalPlaceOpensThereAfterARestart()
         {
@@ -254,7 +254,7 @@ namespace Tests.Arken.Core
             Assert.Equal(kept.y, opened.y, 3);
         }
 
-        /// <summary>core-15/7: a window's header buttons take their own colours; hovering one lights it with the hand cursor.</summary>
+        /// <summary>A window's header buttons take their own colours; hovering one lights it with the hand cursor.</summary>
         [Fact]
         public void HeaderButtonsTakeTheirColoursAndLightOnHover()
         {
@@ -269,7 +269,7 @@ namespace Tests.Arken.Core
             Assert.NotEqual((Color)UISettings.DrasavoWindowCloseBtn, close.targetGraphic.color);
         }
 
-        /// <summary>core-9: the bar's add button offers a divider, a heading (typed into its prompt) and a website link, which must hold "://"; each goes to the bar's end and into DrasavoBar.rwbar.</summary>
+        /// <summary>The bar's add button offers a divider, a heading (typed into its prompt) and a website link, which must hold "://"; each goes to the bar's end and into DrasavoBar.rwbar.</summary>
         [Fact]
         public void AddButtonPutsDividerHeadingAndWebLinkOnTheBar()
         {
@@ -284,7 +284,7 @@ namespace Tests.Arken.Core
             Assert.Equal("Monsters", buttons[2].GetComponent<TooltipTextObject>().highlightText);
         }
 
-        /// <summary>library-17/core-9: a link let go over a bar button goes in at that button's place, before it.</summary>
+        /// <summary>A link let go over a bar button goes in at that button's place, before it.</summary>
         [Fact]
         public void LinkDroppedOnABarButtonGoesInAtItsPlace()
         {
@@ -311,7 +311,7 @@ namespace Tests.Arken.Core
             EngineHost.RunFrames(2);
         }
 
-        /// <summary>core-9/13: a right click on the Arkenbar button opens its menu (rows and a divider); "Remove from Arkenbar" removes the button and saves the bar.</summary>
+        /// <summary>A right click on the Arkenbar button opens its menu (rows and a divider); "Remove from Arkenbar" removes the button and saves the bar.</summary>
         [Fact]
         public void ArkenbarMenuRemovesTheButton()
         {
@@ -329,7 +329,7 @@ namespace Tests.Arken.Core
             Assert.DoesNotContain("Enabled Packs", System.IO.File.ReadAllText(FilePathLocation.miscPath + "DrasavoBar.rwbar"));
         }
 
-        /// <summary>core-14: hovering the Arkenbar button shows its tooltip on the popup canvas; leaving removes it.</summary>
+        /// <summary>Hovering the Arkenbar button shows its tooltip on the popup canvas; leaving removes it.</summary>
         [Fact]
         public void TooltipShowsOnHoverAndGoesOnExit()
         {
