@@ -6,7 +6,7 @@ namespace Tests.Arken.Launcher
     [Collection("Engine")]
     public class AnalyticsTests
     {
-        [Fact] // launcher-26: opting out is kept in PlayerPrefs and shown when the panel reopens; opting in again clears it
+        [Fact] // Opting out is kept in PlayerPrefs and shown when the panel reopens; opting in again clears it
         public void OptOutIsKeptAndShown()
         {
             using (var run = new LauncherRun(online: false))

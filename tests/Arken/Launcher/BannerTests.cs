@@ -11,7 +11,7 @@ namespace Tests.Arken.Launcher
     [Collection("Engine")]
     public class BannerTests
     {
-        [Fact] // launcher-24: the banner the server names is fetched once, kept beside the data folder and shown with its link; its right-click menu opens without an exception and hides it for good
+        [Fact] // The banner the server names is fetched once, kept beside the data folder and shown with its link; its right-click menu opens without an exception and hides it for good
         public void BannerFromTheServerIsShown()
         {
             using (var run = new LauncherRun(prepare: folder =>
@@ -43,7 +43,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-44: for a staff account, the banner named in Banner.txt beside the Launcher is shown in the banner's place when the window regains focus; for others nothing
+        [Fact] // For a staff account, the banner named in Banner.txt beside the Launcher is shown in the banner's place when the window regains focus; for others nothing
         public void StaffSeeTheLocalTestBannerOnFocus()
         {
             using (var run = new LauncherRun(account: "staffone|secret1|staff@example.org"))

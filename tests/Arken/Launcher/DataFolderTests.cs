@@ -9,7 +9,7 @@ namespace Tests.Arken.Launcher
     [Collection("Engine")]
     public class DataFolderTests
     {
-        [Fact] // launcher-17: a new data folder picked and the library moved into it
+        [Fact] // A new data folder picked and the library moved into it
         public void MovedLibraryIsInTheNewFolder()
         {
             using (var run = new LauncherRun(online: false))
@@ -32,7 +32,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-18: the installation settings' toggles set the config keys; Belveto deleted and the data folder cleared, each once confirmed
+        [Fact] // The installation settings' toggles set the config keys; Belveto deleted and the data folder cleared, each once confirmed
         public void InstallationSettingsSetConfigAndDelete()
         {
             using (var run = new LauncherRun(online: false))

@@ -37,7 +37,7 @@ namespace Tests.Arken.Launcher
             ExecuteEvents.Execute(c.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
         }
 
-        [Fact] // launcher-39: a resolution and windowed mode picked in the display settings are applied and kept; the UI size follows its dropdown
+        [Fact] // A resolution and windowed mode picked in the display settings are applied and kept; the UI size follows its dropdown
         public void PickedResolutionIsAppliedAndSaved()
         {
             var panel = OpenDisplaySettings();
@@ -87,7 +87,7 @@ namespace Tests.Arken.Launcher
             return OpenDisplaySettings().activeScreensHolder.GetComponentsInChildren<ActiveDisplayUI>().Single(r => r.displayNoText.Text == "1");
         }
 
-        [Fact] // launcher-40: the player screen widget's chooser puts the player view on the second screen, sized so a square is an inch; its row's Apply keeps that size
+        [Fact] // The player screen widget's chooser puts the player view on the second screen, sized so a square is an inch; its row's Apply keeps that size
         public void SecondScreenBecomesThePlayerScreen()
         {
             ActivatePlayerScreen(1);
@@ -101,7 +101,7 @@ namespace Tests.Arken.Launcher
             Assert.Equal(1, player.targetDisplay);
             Assert.Equal(1, GameObject.FindWithTag("PlayerCanvas").GetComponent<Canvas>().targetDisplay);
             Assert.Equal("40", ConfigFileManager.GetVariable("SecondScreenX", ""));
-            Assert.False(Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn.interactable); // launcher-49: OnPlayerScreenActivated
+            Assert.False(Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn.interactable); // OnPlayerScreenActivated
             Assert.Null(Object.FindObjectOfType<AddNewScreenPanel>());
 
             // Its row in the display settings shows inches; Apply with its values unchanged keeps the camera size.
@@ -112,7 +112,7 @@ namespace Tests.Arken.Launcher
             Assert.Equal(28.8f, player.orthographicSize, 3);
         }
 
-        [Theory] // launcher-40: the player screen's row in the display settings shows the unit it holds
+        [Theory] // The player screen's row in the display settings shows the unit it holds
         [InlineData(0, "Centimetres")]
         [InlineData(1, "Inches")]
         public void PlayerScreenRowShowsItsUnit(int units, string shown)
@@ -123,7 +123,7 @@ namespace Tests.Arken.Launcher
             Assert.Equal(shown, row.unitsDropdown.captionText.text);
         }
 
-        [Fact] // launcher-40: the chooser's mode buttons are hidden until a screen is picked; "Player screen" then opens its properties with no error
+        [Fact] // The chooser's mode buttons are hidden until a screen is picked; "Player screen" then opens its properties with no error
         public void ChooserModesShowOnceAScreenIsPicked()
         {
             Click(Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn);
@@ -147,7 +147,7 @@ namespace Tests.Arken.Launcher
             Assert.True(chooser.activateScreenBtn.activeSelf);
         }
 
-        [Fact] // launcher-40: the chooser's units dropdown shows the unit picked in words
+        [Fact] // The chooser's units dropdown shows the unit picked in words
         public void ChooserUnitsShowThePickedUnit()
         {
             Click(Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn);
@@ -160,7 +160,7 @@ namespace Tests.Arken.Launcher
             Assert.Equal("Inches", units.captionText.text);
         }
 
-        [Fact] // issue 57: the chooser opened shows the stored unit in its units caption before any pick
+        [Fact] // The chooser opened shows the stored unit in its units caption before any pick
         public void ChooserUnitsShowTheStoredUnitBeforeAPick()
         {
             Click(Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn);
@@ -169,7 +169,7 @@ namespace Tests.Arken.Launcher
             Assert.Equal("Centimetres", Field<TMP_Dropdown>(chooser.secondScreenPanel, "unitTypeDropdown").captionText.text);
         }
 
-        [Fact] // issue 57: the chooser's stream entry is labelled with the stream's name
+        [Fact] // The chooser's stream entry is labelled with the stream's name
         public void ChooserStreamEntryNamesTheStream()
         {
             Click(Object.FindObjectOfType<PlayerScreenWidget>().activateDisplayBtn);
@@ -178,7 +178,7 @@ namespace Tests.Arken.Launcher
             Assert.Equal("Local Streaming", chooser.screenHolder.GetComponentsInChildren<ScreenSelectionButton>().Last().screenNumber.Text);
         }
 
-        [Fact] // launcher-41: choosing local streaming starts the bundled web server and the signaling, shows this machine's address and sizes the stream
+        [Fact] // Choosing local streaming starts the bundled web server and the signaling, shows this machine's address and sizes the stream
         public void LocalStreamingStartsTheWebServer()
         {
             string server = Application.streamingAssetsPath + "/StreamingWebserver/Windows/DrasavoWebServer.exe";
@@ -217,7 +217,7 @@ namespace Tests.Arken.Launcher
             Assert.False(DisplayManager.PlayerScreenActivated);
         }
 
-        [Fact] // launcher-42: a saved screen profile is listed, selecting it (confirmed) brings its screens back, and its delete button removes it
+        [Fact] // A saved screen profile is listed, selecting it (confirmed) brings its screens back, and its delete button removes it
         public void SavedScreenProfileIsRestored()
         {
             var panel = OpenDisplaySettings();
@@ -253,7 +253,7 @@ namespace Tests.Arken.Launcher
             Assert.Null(panel.screenProfilesHolder.GetComponentInChildren<ScreenProfileButton>());
         }
 
-        [Fact] // launcher-43: the player screen's hotkeys set its filter on the shader and its overlay; the widget's buttons; an image's link shows it to the players
+        [Fact] // The player screen's hotkeys set its filter on the shader and its overlay; the widget's buttons; an image's link shows it to the players
         public void PlayerScreenHotkeysSetFilterAndOverlay()
         {
             var screen = GameObject.FindWithTag("PlayerCanvas").GetComponent<PlayerScreen>();
@@ -294,7 +294,7 @@ namespace Tests.Arken.Launcher
             Assert.Equal(new Vector2(2020, 1636), window.t.sizeDelta);
         }
 
-        [Fact] // launcher-44: the map settings' staff switches stay for a staff account, also while it simulates a player, and go for others
+        [Fact] // The map settings' staff switches stay for a staff account, also while it simulates a player, and go for others
         public void StaffOnlyElementsFollowTheAccount()
         {
             try
@@ -324,7 +324,7 @@ namespace Tests.Arken.Launcher
 {
     public class StartupScreenProfileTests : Tests.Arken.Core.ToolkitFolder
     {
-        [Fact] // launcher-20: the Toolkit shows its installed version, decrypted from the version file beside it
+        [Fact] // The Toolkit shows its installed version, decrypted from the version file beside it
         public void ToolkitShowsItsVersion()
         {
             LauncherRun.WriteVersion(App, "5.6.7");
@@ -332,7 +332,7 @@ namespace Tests.Arken.Launcher
             Assert.Equal("v.5.6.7", Object.FindObjectOfType<UpdateVersionText>().GetComponent<TextMeshProUGUI>().text);
         }
 
-        [Fact] // launcher-42: at start a saved profile is offered; the chosen one is activated and the offer turned off
+        [Fact] // At start a saved profile is offered; the chosen one is activated and the offer turned off
         public void StartOffersTheSavedProfiles()
         {
             DisplayManager.Initialize();

@@ -37,7 +37,7 @@ namespace Tests.Arken.Launcher
             Environment.SetEnvironmentVariable("ARKEN_WEB_BASE", WebBase.None);
         }
 
-        [Fact] // launcher-27: the first exception prompts, keeps a time-stamped copy of the log and uploads it; a second one does not
+        [Fact] // The first exception prompts, keeps a time-stamped copy of the log and uploads it; a second one does not
         public void FirstExceptionIsPromptedAndItsLogUploaded()
         {
             try

@@ -25,7 +25,7 @@ namespace Tests.Arken.Launcher
             return panel;
         }
 
-        [Fact] // launcher-32: Default.rwhk from the start; a named profile added from the panel is saved and selected
+        [Fact] // Default.rwhk from the start; a named profile added from the panel is saved and selected
         public void AddedProfileIsSavedAndSelected()
         {
             Assert.True(File.Exists(FilePathLocation.miscPath + "Default.rwhk"));
@@ -43,7 +43,7 @@ namespace Tests.Arken.Launcher
             Assert.Equal(file, ConfigFileManager.GetVariable("HotkeyProfile", ""));
         }
 
-        [Fact] // launcher-32/33: the hotkeys panel lists the profiles and a category's functions; a key bound from a row through the prompt shows in it
+        [Fact] // The hotkeys panel lists the profiles and a category's functions; a key bound from a row through the prompt shows in it
         public void PanelRowBindsAKeyThroughThePrompt()
         {
             var panel = OpenPanel();
@@ -64,7 +64,7 @@ namespace Tests.Arken.Launcher
             Assert.Single(row.hotkeysHolder.GetComponentsInChildren<HotkeySettingsHKeyButton>().Where(k => k.myText.Text.Contains("F6")));
         }
 
-        [Fact] // launcher-33: a key bound with overwrite from the panel's row fires its function only, is saved, and its remove button unbinds it; editing Default makes Profile1
+        [Fact] // A key bound with overwrite from the panel's row fires its function only, is saved, and its remove button unbinds it; editing Default makes Profile1
         public void BoundKeyFiresIsSavedAndUnbinds()
         {
             var panel = OpenPanel();

@@ -10,7 +10,7 @@ namespace Tests.Arken.Launcher
     [Collection("Engine")]
     public class ImportPackTests
     {
-        [Fact] // launcher-46: a pack file picked with the Launcher's import button is unzipped through <data>/Temp, its metas tagged as the pack's, and moved to Packs/<creator><name>
+        [Fact] // A pack file picked with the Launcher's import button is unzipped through <data>/Temp, its metas tagged as the pack's, and moved to Packs/<creator><name>
         public void ImportedPackIsTaggedAndMovedToItsPackFolder()
         {
             using (var run = new LauncherRun(online: false))

@@ -15,7 +15,7 @@ namespace Tests.Arken.Launcher
     [Collection("Engine")]
     public class LauncherJobTests
     {
-        [Fact] // launcher-1
+        [Fact]
         public void SignInHidesTheLoginPanelAndShowsTheName()
         {
             using (var run = new LauncherRun())
@@ -30,7 +30,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-1, refused: the Launcher's own message, nobody signed in
+        [Fact] // Refused: the Launcher's own message, nobody signed in
         public void WrongPasswordIsRefused()
         {
             using (var run = new LauncherRun())
@@ -44,7 +44,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-2: the account is kept by the server, signs in and gets the start screen; a second one with that name is refused
+        [Fact] // The account is kept by the server, signs in and gets the start screen; a second one with that name is refused
         public void CreateAccountSignsIn()
         {
             using (var run = new LauncherRun(account: null))
@@ -73,7 +73,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-3: signed out, the sign-in form is shown again and signs in again
+        [Fact] // Signed out, the sign-in form is shown again and signs in again
         public void SignOutShowsTheLoginCanvas()
         {
             using (var run = new LauncherRun())
@@ -96,7 +96,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-4: the store's packs from the server; offline, the built-in map only
+        [Fact] // The store's packs from the server; offline, the built-in map only
         public void StoreCatalogueComesFromTheServer()
         {
             using (var run = new LauncherRun())
@@ -113,7 +113,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-5: nothing owned, no trial; the play button does nothing
+        [Fact] // Nothing owned, no trial; the play button does nothing
         public void ProductCheckOwnsNothing()
         {
             using (var run = new LauncherRun())
@@ -133,7 +133,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-10/14, the Toolkit Beta's and the Touch Client's pages: for a user who owns nothing the beta's play button stays off;
+        [Fact] // The Toolkit Beta's and the Touch Client's pages: for a user who owns nothing the beta's play button stays off;
                 // the touch client's is on (no licence test) but its click stops at OnPress's licence check: nothing is installed
         public void BetaAndTouchClientPagesStayBehindTheLicence()
         {
@@ -155,11 +155,11 @@ namespace Tests.Arken.Launcher
                 Assert.Contains("Item isn't valid: MTTouchClient", log);
                 Assert.DoesNotContain("MTTouchClient", UpdateManager.installQueue);
                 Assert.DoesNotContain("MastersToolkitTest", UpdateManager.installQueue);
-                Assert.Empty(thrown); // launcher-10/14: the pages' play buttons open and are clicked without an error
+                Assert.Empty(thrown); // The pages' play buttons open and are clicked without an error
             }
         }
 
-        [Fact] // launcher-6
+        [Fact]
         public void StartTrialIsRefused()
         {
             using (var run = new LauncherRun())
@@ -180,7 +180,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-7
+        [Fact]
         public void RedeemCodeIsRefused()
         {
             using (var run = new LauncherRun())
@@ -201,7 +201,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-8
+        [Fact]
         public void SoftwareKeyIsRefused()
         {
             using (var run = new LauncherRun())
@@ -221,7 +221,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-9: nothing owned and no trial → the trial screen; the toolkit screen hides itself
+        [Fact] // Nothing owned and no trial → the trial screen; the toolkit screen hides itself
         public void StartScreenOffersTheTrial()
         {
             using (var run = new LauncherRun())
@@ -238,7 +238,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-14 behind the checks; launcher-15: a pack stamp is cleared at start and not set for a pack not owned; launcher-16: what the Launcher leaves for the Toolkit's start gate
+        [Fact] // Behind the checks; a pack stamp is cleared at start and not set for a pack not owned; what the Launcher leaves for the Toolkit's start gate
         public void LaunchWritesUserFileAndConfigAndStartsTheToolkit()
         {
             string meta = null;
@@ -283,7 +283,7 @@ namespace Tests.Arken.Launcher
             using (var f = File.OpenRead(path)) return (ArkenPackMeta)new BinaryFormatter().Deserialize(f);
         }
 
-        [Fact] // launcher-28: the indicator follows the network; clicked, it tests again; offline, it shows so
+        [Fact] // The indicator follows the network; clicked, it tests again; offline, it shows so
         public void OnlineIndicatorFollowsTheNetworkAndOfflineMode()
         {
             using (var run = new LauncherRun())
@@ -305,7 +305,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-21 and launcher-22: the side menu's Toolkit patch notes list its versions, newest shown, another picked; the news ticker
+        [Fact] // The side menu's Toolkit patch notes list its versions, newest shown, another picked; the news ticker
         public void PatchNotesAndNewsComeFromTheServer()
         {
             using (var run = new LauncherRun())
@@ -324,7 +324,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-21: a release listed by its version line alone (no notes yet) is listed with the others
+        [Fact] // A release listed by its version line alone (no notes yet) is listed with the others
         public void PatchNoteWithOnlyItsVersionIsListed()
         {
             using (var run = new LauncherRun(prepare: folder => LauncherRun.Serve(folder, "downloads.example/PatchNotes/MastersToolkit.txt",
@@ -341,7 +341,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-23: after the online product check, the messages whose conditions hold (nothing owned, user ann)
+        [Fact] // After the online product check, the messages whose conditions hold (nothing owned, user ann)
         public void MessagesForTheLicenceStateAreShown()
         {
             using (var run = new LauncherRun(prepare: folder => LauncherRun.Serve(folder, "downloads.example/Messages.txt",
@@ -359,7 +359,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-23: a messages file ending with its separator line still shows its messages
+        [Fact] // A messages file ending with its separator line still shows its messages
         public void MessagesFileEndingWithASeparatorIsShown()
         {
             using (var run = new LauncherRun(prepare: folder => LauncherRun.Serve(folder, "downloads.example/Messages.txt",
@@ -374,7 +374,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-25
+        [Fact]
         public void FeedbackIsPosted()
         {
             using (var run = new LauncherRun())
@@ -394,7 +394,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-10, auto after sign-in: the launcher's patcher is downloaded, unzipped beside the Launcher, its zip deleted
+        [Fact] // Auto after sign-in: the launcher's patcher is downloaded, unzipped beside the Launcher, its zip deleted
         public void SignInInstallsThePatcher()
         {
             string zip = null;
@@ -420,7 +420,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-11, auto after sign-in: the patcher is current, the Launcher has an update; the installation settings' check counts it
+        [Fact] // Auto after sign-in: the patcher is current, the Launcher has an update; the installation settings' check counts it
         public void SignInChecksForUpdates()
         {
             using (var run = new LauncherRun(prepare: folder =>
@@ -450,7 +450,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-20: the decrypted version files of the Launcher and the Toolkit; none installed, no label
+        [Fact] // The decrypted version files of the Launcher and the Toolkit; none installed, no label
         public void VersionsOfTheInstalledSoftwareAreShown()
         {
             using (var run = new LauncherRun(prepare: folder =>
@@ -471,7 +471,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-45; Quit hovered plays its UI sound with no error
+        [Fact] // Quit hovered plays its UI sound with no error
         public void CloseWritesTheConfigAndQuits()
         {
             using (var run = new LauncherRun())

@@ -45,7 +45,7 @@ namespace Tests.Arken.Launcher
             return condition();
         }
 
-        [Fact] // launcher-29: Register starts ToolkitURI, whose marker the panel finds; launcher-30: a link opened reaches the hotkey
+        [Fact] // Register starts ToolkitURI, whose marker the panel finds; a link opened reaches the hotkey
         public void RegisteredLinkReachesTheToolkitsHotkey()
         {
             URISettingsPanel panel = Panel();
@@ -70,7 +70,7 @@ namespace Tests.Arken.Launcher
             finally { InputManager.OnHotkeyPressed -= onPressed; }
         }
 
-        [Fact] // launcher-31: a hotkey profile's "Copy URI string" copies its link; Generate all writes every function's link to AllURIs.txt
+        [Fact] // A hotkey profile's "Copy URI string" copies its link; Generate all writes every function's link to AllURIs.txt
         public void GetURICopiesALinkAndGenerateAllWritesTheFunctions()
         {
             // The hotkey settings' Default profile, right-clicked: "Copy URI string".
@@ -107,7 +107,7 @@ namespace Tests.Arken.Launcher
             return File.ReadAllLines(FilePathLocation.miscPath + "/AllURIs.txt");
         }
 
-        [Fact] // launcher-31: Generate all, for the content library, lists an ambience preset and an SFX palette made in the Audio tab
+        [Fact] // Generate all, for the content library, lists an ambience preset and an SFX palette made in the Audio tab
         public void GenerateAllListsAmbiencePresetsAndSFXPalettes()
         {
             CartographerTierMenuActivation menu = UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>();

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Arken.Launcher
 {
-    /// <summary>Issue 61: the stream's row in the display settings and the stream's fields in the Add New Screen chooser.</summary>
+    /// <summary>The stream's row in the display settings and the stream's fields in the Add New Screen chooser.</summary>
     public class StreamDisplayTests : Tests.Arken.Core.ToolkitFolder
     {
         public StreamDisplayTests()
@@ -27,7 +27,7 @@ namespace Tests.Arken.Launcher
             return chooser;
         }
 
-        [Fact] // launcher-41: a stream started at 720p shows "720p" on its row in the display settings, and the row's Apply keeps 1280x720
+        [Fact] // A stream started at 720p shows "720p" on its row in the display settings, and the row's Apply keeps 1280x720
         public void StreamRowShowsAndKeepsItsResolution()
         {
             string server = Application.streamingAssetsPath + "/StreamingWebserver/Windows/DrasavoWebServer.exe";
@@ -48,7 +48,7 @@ namespace Tests.Arken.Launcher
             Assert.Equal(new Vector2Int(1280, 720), PlayerScreenStreaming.instance.videoStream.textureSize);
         }
 
-        [Fact] // launcher-40/41: Activate is hidden until a mode is picked; the stream's fields show for the stream entry alone
+        [Fact] // Activate is hidden until a mode is picked; the stream's fields show for the stream entry alone
         public void ChooserShowsStreamFieldsForTheStreamAlone()
         {
             var chooser = Pick("2");

@@ -39,7 +39,7 @@ namespace Tests.Arken.Launcher
             base.Dispose();
         }
 
-        [Fact] // launcher-34: the hotkey app announces itself; a hotkey prompt takes an app button; the app renames an ID and the hotkey follows, saved
+        [Fact] // The hotkey app announces itself; a hotkey prompt takes an app button; the app renames an ID and the hotkey follows, saved
         public void HotkeyAppBindsAndRenamesItsButton()
         {
             // The hotkey settings' row for Undo, found by the search field, opens the prompt.
@@ -66,7 +66,7 @@ namespace Tests.Arken.Launcher
             Assert.Contains("Undo", HotkeyManager.FunctionForHotkey(new HotkeyManager.Hotkey((int)KeyCode.Z, true, false, false, false, false)));
         }
 
-        [Fact] // launcher-35: a touch client's announcement lists it in the touch panel with the widget's notice; the Toolkit announces itself
+        [Fact] // A touch client's announcement lists it in the touch panel with the widget's notice; the Toolkit announces itself
         public void AnnouncedTouchClientIsListed()
         {
             using (var listener = new UdpClient(new IPEndPoint(IPAddress.Loopback, broadcastPort)))
@@ -103,7 +103,7 @@ namespace Tests.Arken.Launcher
             return panel;
         }
 
-        [Fact] // launcher-36: the listed client's button connects through the /TouchClient handshake; the panel renames it and disconnects, telling the client
+        [Fact] // The listed client's button connects through the /TouchClient handshake; the panel renames it and disconnects, telling the client
         public void ListedClientConnectsAndDisconnects()
         {
             var panel = ConnectListedClient();
@@ -128,7 +128,7 @@ namespace Tests.Arken.Launcher
             Assert.True(panel.detectedTouchClientsHolder.activeSelf);
         }
 
-        [Fact] // launcher-37: a touch on the client shows a fog-revealing point where the player camera sees it (flipped as set); it goes when touches stop
+        [Fact] // A touch on the client shows a fog-revealing point where the player camera sees it (flipped as set); it goes when touches stop
         public void TouchShowsARevealingPointUntilReleased()
         {
             var panel = ConnectListedClient();
@@ -147,7 +147,7 @@ namespace Tests.Arken.Launcher
             Assert.False(point.activeSelf);
         }
 
-        [Fact] // launcher-37: a touch on a touch-controlled token drags it after the touch; a barrier between the touch and the token stops it
+        [Fact] // A touch on a touch-controlled token drags it after the touch; a barrier between the touch and the token stops it
         public void TouchDragsATokenUntilABarrierIsInTheWay()
         {
             ConnectListedClient();
@@ -208,7 +208,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-38: with local streaming on, the panel streams the player screen to the client at the client's resolution
+        [Fact] // With local streaming on, the panel streams the player screen to the client at the client's resolution
         public void PlayerScreenStreamsToTheClient()
         {
             var panel = ConnectListedClient();
@@ -235,7 +235,7 @@ namespace Tests.Arken.Launcher
             Assert.False(TouchClientConnectionManager.TouchClientStreaming);
         }
 
-        [Fact] // launcher-36: a typed address that never answers gives "Connection failed!" after 3 s
+        [Fact] // A typed address that never answers gives "Connection failed!" after 3 s
         public void UnansweredConnectionFails()
         {
             var panel = OpenTouchPanel();

@@ -7,7 +7,7 @@ namespace Tests.Arken.Launcher
     [Collection("Engine")]
     public class UninstallTests
     {
-        [Fact] // launcher-19: Uninstall asks first; confirmed, the install folder's files and its stored path are gone
+        [Fact] // Uninstall asks first; confirmed, the install folder's files and its stored path are gone
         public void ConfirmedUninstallDeletesTheInstallAndItsPath()
         {
             using (var run = new LauncherRun(online: false))

@@ -33,7 +33,7 @@ namespace Tests.Arken.Launcher
             new FastZip().CreateZip(zip, build, false, null);
         }
 
-        [Fact] // launcher-12: the patcher's update found after sign-in is queued (listed in the update queue), patched through PatcherNew and completed
+        [Fact] // The patcher's update found after sign-in is queued (listed in the update queue), patched through PatcherNew and completed
         public void AvailableUpdateIsPatchedAndCompleted()
         {
             using (var run = new LauncherRun(prepare: folder =>
@@ -60,7 +60,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-12/13: with the Launcher's update known, a fresh check updates the patcher and offers the Launcher's; declined, the anvil and the queue panel go
+        [Fact] // With the Launcher's update known, a fresh check updates the patcher and offers the Launcher's; declined, the anvil and the queue panel go
         public void DecliningTheLauncherUpdateEndsTheUpdate()
         {
             using (var run = new LauncherRun(prepare: folder =>
@@ -82,7 +82,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-12, failure: a patch that can't be fetched deletes the product and installs its full build
+        [Fact] // Failure: a patch that can't be fetched deletes the product and installs its full build
         public void FailedPatchReinstalls()
         {
             using (var run = new LauncherRun(prepare: folder =>
@@ -101,7 +101,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-12, cancel: the patcher installed at sign-in is queued for its update while the Toolkit's install holds the Launcher; its row's Cancel drops the row and the queue entry
+        [Fact] // Cancel: the patcher installed at sign-in is queued for its update while the Toolkit's install holds the Launcher; its row's Cancel drops the row and the queue entry
         public void CancelDropsTheQueuedPatcher()
         {
             using (var run = new LauncherRun(prepare: folder =>
@@ -120,7 +120,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // launcher-13: a newer Launcher found after sign-in; its update button, confirmed, starts the patcher and quits
+        [Fact] // A newer Launcher found after sign-in; its update button, confirmed, starts the patcher and quits
         public void LauncherUpdateStartsThePatcherAndQuits()
         {
             using (var run = new LauncherRun(prepare: folder =>
