@@ -14,7 +14,6 @@ namespace Tests.Arken.Library
             DrasavoLibraryUpgrade.Initialize();
         }
 
-        // library-30
         [Fact]
         public void SettingsAreWrittenToTheConfigFileAndReadBack()
         {
@@ -30,7 +29,6 @@ namespace Tests.Arken.Library
             Assert.Equal("x", ConfigFileManager.GetVariable("Missing", "x"));
         }
 
-        // library-29
         [Fact]
         public void ThumbnailsKeepTheAspectWithTheLongerSideAtTheLimit()
         {

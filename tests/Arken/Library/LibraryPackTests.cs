@@ -16,7 +16,6 @@ namespace Tests.Arken.Library
     /// <summary>Packs handled from the Launcher.</summary>
     public class LibraryPackTests
     {
-        // library-23
         [Fact]
         public void AnImportedArkenpackPutsItsContentUnderMyAssets()
         {
@@ -40,7 +39,7 @@ namespace Tests.Arken.Library
             }
         }
 
-        // library-23: two packs picked at once are imported one after the other
+        // Two packs picked at once are imported one after the other
         [Fact]
         public void TwoPacksPickedAtOnceBothLandUnderPacks()
         {
@@ -55,7 +54,7 @@ namespace Tests.Arken.Library
             }
         }
 
-        // library-23: a badly packaged zip (no files at its top) does not stop the next pack; the queue takes the
+        // A badly packaged zip (no files at its top) does not stop the next pack; the queue takes the
         // last picked first, so Bad is imported before Vale
         [Fact]
         public void APackPickedWithABadlyPackagedOneStillLandsUnderPacks()
@@ -76,7 +75,7 @@ namespace Tests.Arken.Library
             }
         }
 
-        // library-23: a zip with files at its top but no pack meta ends its import, so a pack picked next is imported
+        // A zip with files at its top but no pack meta ends its import, so a pack picked next is imported
         [Fact]
         public void APackPickedAfterAZipHoldingNoPackIsImportedAndListed()
         {
@@ -100,7 +99,7 @@ namespace Tests.Arken.Library
             }
         }
 
-        // library-23 after a restart: a pack imported beside two an earlier run left under Packs/ leaves all three listed
+        // After a restart: a pack imported beside two an earlier run left under Packs/ leaves all three listed
         [Fact]
         public void APackImportedAfterARestartLeavesThePacksOnDiskListed()
         {
@@ -180,7 +179,7 @@ namespace Tests.Arken.Library
             return store.holder.GetComponentsInChildren<PackUI>().Where(t => creator == "Community Packs" ? t.MyPack.Custom : t.MyPack.Creator == creator).ToList();
         }
 
-        // library-24: the store lists the own packs as community packs (the official one not), names the broken one;
+        // The store lists the own packs as community packs (the official one not), names the broken one;
         // a pack's tile deletes it once confirmed
         [Fact]
         public void OwnPacksAreListedAsCommunityPacksAndDeletedFromTheirTileOnceConfirmed()
@@ -205,7 +204,7 @@ namespace Tests.Arken.Library
             }
         }
 
-        // library-24: an official pack not owned shows its downloaded art and its store page, and refuses to install
+        // An official pack not owned shows its downloaded art and its store page, and refuses to install
         [Fact]
         public void AnUnlicensedPacksTileShowsItsDownloadedArtButRefusesToInstall()
         {

@@ -60,7 +60,6 @@ namespace Tests.Arken.Library
                 EngineHost.RunFrame();
         }
 
-        // library-20
         [Fact]
         public void APDFExportWritesOnePageWithItsImagePerPaperSheet()
         {
@@ -102,7 +101,6 @@ namespace Tests.Arken.Library
             return module;
         }
 
-        // library-21
         [Fact]
         public void AFoundryV11ModuleHoldsTheManifestTheMapImageAndTheSceneRecord()
         {
@@ -116,7 +114,6 @@ namespace Tests.Arken.Library
             Assert.Contains("\"img\":\"modules/Cave-Level/maps/Cave-Level.jpg\"", records);
         }
 
-        // library-20
         [Fact]
         public void AnImageExportWritesAPNGOfTheSelectedArea()
         {
@@ -147,7 +144,6 @@ namespace Tests.Arken.Library
             return Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(uvtt));
         }
 
-        // library-21
         [Fact]
         public void AUVTTExportHoldsTheMapSizeTheGridAndTheImage()
         {
@@ -157,7 +153,7 @@ namespace Tests.Arken.Library
             Assert.NotEmpty((string)json["image"]);
         }
 
-        // library-21: on a system whose locale writes decimal commas, with a wall on the map
+        // On a system whose locale writes decimal commas, with a wall on the map
         [Fact]
         public void AUVTTExportInACommaDecimalLocaleIsValidJSON()
         {
@@ -180,7 +176,7 @@ namespace Tests.Arken.Library
             }
         }
 
-        // library-21: the scene record of a Foundry v10 module is one JSON object
+        // The scene record of a Foundry v10 module is one JSON object
         [Fact]
         public void AFoundryV10ScenesDBHoldsValidJSON()
         {
@@ -193,7 +189,6 @@ namespace Tests.Arken.Library
             Assert.Equal("modules/Cave-Level/maps/Cave-Level.png", (string)scene["img"]);
         }
 
-        // library-21
         [Fact]
         public void AFantasyGroundsExportPutsTheGridXMLNextToTheImage()
         {
@@ -211,7 +206,6 @@ namespace Tests.Arken.Library
             Assert.Contains("<gridsize>" + export.ppiInput.text + "," + export.ppiInput.text + "</gridsize>", File.ReadAllText(xml));
         }
 
-        // library-21
         [Fact]
         public void AFoundryV10ModuleHoldsTheSceneInItsScenesDB()
         {
@@ -224,7 +218,6 @@ namespace Tests.Arken.Library
             Assert.Contains("modules/Cave-Level/maps/Cave-Level.png", File.ReadAllText(module + "packs/scenes.db"));
         }
 
-        // library-17
         [Fact]
         public void ANoteDraggedOntoAFolderOfTheLibraryMovesIntoIt()
         {
@@ -256,7 +249,7 @@ namespace Tests.Arken.Library
             Assert.False(DraggedContent.dragging);
         }
 
-        // library-7: a folder dragged onto another folder of the library moves into it with its files
+        // A folder dragged onto another folder of the library moves into it with its files
         [Fact]
         public void AFolderDraggedOntoAnotherFolderOfTheLibraryMovesIntoIt()
         {
@@ -279,7 +272,6 @@ namespace Tests.Arken.Library
             Assert.False(Directory.Exists(notes + "Monsters"));
         }
 
-        // library-27
         [Fact]
         public void AnImageShownToPlayersOpensOnThePlayerScreenAndClosesFromTheList()
         {

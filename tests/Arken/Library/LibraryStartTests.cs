@@ -36,7 +36,6 @@ namespace Tests.Arken.Library
             return loaded;
         }
 
-        // library-1
         [Fact]
         public void StartingTheToolkitMakesTheDataFoldersAndLoadsThePacks()
         {
@@ -46,7 +45,7 @@ namespace Tests.Arken.Library
             Assert.Equal(new[] { "Ann/Forest" }, System.Linq.Enumerable.Select(DrasavoLibraryUpgrade.AllPacks(), p => p.Creator + "/" + p.Name));
         }
 
-        // library-1: a pack's rename list that ends in a newline, as text files do
+        // A pack's rename list that ends in a newline, as text files do
         [Fact]
         public void APackWhoseRenameListEndsInANewlineIsLoaded()
         {
@@ -55,7 +54,7 @@ namespace Tests.Arken.Library
             Assert.Equal(new[] { "Ann/Forest" }, System.Linq.Enumerable.Select(DrasavoLibraryUpgrade.AllPacks(), p => p.Creator + "/" + p.Name));
         }
 
-        // library-2: the upgrade prompt of the main scene, answered yes
+        // The upgrade prompt of the main scene, answered yes
         [Fact]
         public void TheLegacyMapsFolderMovesIntoMyAssetsAndFinishedStepsAreSkipped()
         {

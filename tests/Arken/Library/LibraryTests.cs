@@ -35,7 +35,7 @@ namespace Tests.Arken.Library
             return dir;
         }
 
-        // library-1: the packs the start leaves out
+        // The packs the start leaves out
         [Fact]
         public void PacksThatAreUnauthorisedDisabledCorruptOrAmbiguousStayOutOfTheEnabledList()
         {
@@ -56,7 +56,6 @@ namespace Tests.Arken.Library
             Assert.False(DrasavoLibraryUpgrade.PackEnabled(new ArkenPackMeta("Forest", "Ann")));
         }
 
-        // library-4
         [Fact]
         public void SavingWritesTheFileRaisesTheUpdateAndLoadsBack()
         {

@@ -33,7 +33,6 @@ namespace Tests.Arken.Library
             base.Dispose();
         }
 
-        // library-31
         [Fact]
         public void TheUploadButtonSendsTheOpenMapToTheFtpServer()
         {

@@ -38,7 +38,6 @@ namespace Tests.Arken.Library
             }
         }
 
-        // library-10
         [Fact]
         public void ContentPickedInTheLibraryIsHandedToTheCaller()
         {
@@ -53,7 +52,7 @@ namespace Tests.Arken.Library
             Assert.Equal(meta, picked.Single().FullFilePath);
         }
 
-        // library-10: the Select button is hidden when the library is opened to browse, shown when a note's Set Background picks
+        // The Select button is hidden when the library is opened to browse, shown when a note's Set Background picks
         [Fact]
         public void TheSelectButtonShowsOnlyWhileANoteBackgroundIsPicked()
         {
@@ -183,7 +182,6 @@ namespace Tests.Arken.Library
             EngineHost.RunFrames(2);
         }
 
-        // library-18
         [Fact]
         public void CutFilesArePastedIntoAnotherFolderWithTheirPairAndLeaveTheOldFolder()
         {
@@ -203,7 +201,7 @@ namespace Tests.Arken.Library
             Assert.False(File.Exists(notes + "Goblin.rwnote"));
         }
 
-        // library-18: a copy made after a cut pastes a copy; the copied file stays where it was
+        // A copy made after a cut pastes a copy; the copied file stays where it was
         [Fact]
         public void FilesCopiedAfterACutArePastedAsCopiesAndKeepTheirOriginals()
         {
@@ -225,7 +223,6 @@ namespace Tests.Arken.Library
             Assert.True(File.Exists(notes + "Goblin.rwmeta"));
         }
 
-        // library-8
         [Fact]
         public void TagsAddedInTheTagPanelAreSavedInTheMetaAndIndexed()
         {
@@ -247,7 +244,7 @@ namespace Tests.Arken.Library
             Assert.True(panel == null);
         }
 
-        // library-11: a folder dragged onto the shortcut box, its shortcut clicked, then removed from its menu
+        // A folder dragged onto the shortcut box, its shortcut clicked, then removed from its menu
         [Fact]
         public void AFolderShortcutIsSavedOpensItsFolderAndIsRemoved()
         {
@@ -276,7 +273,7 @@ namespace Tests.Arken.Library
             Assert.Empty(panel.holder.GetComponentsInChildren<ContentLibraryFolderShortcut>());
         }
 
-        // library-12: the map browser's folder tree
+        // The map browser's folder tree
         [Fact]
         public void AFolderTreeOpensOnItsFilesOfTheAllowedTypeAndHandsOnTheClickedOne()
         {
@@ -301,7 +298,7 @@ namespace Tests.Arken.Library
             Assert.Equal("Crypt", window.selectionPanel.mapNameText.Text);
         }
 
-        // library-16: a folder of images dropped from the desktop
+        // A folder of images dropped from the desktop
         [Fact]
         public void AFolderDroppedFromTheDesktopOnTheImportFoldersHasItsImagesImportedThere()
         {
@@ -336,7 +333,6 @@ namespace Tests.Arken.Library
             Assert.Equal("Stone", ((ArkenTileMeta)FilesManager.LoadFile(folders.CurrentFolder + "Stone.rwmeta")).Name);
         }
 
-        // library-25
         [Fact]
         public void AFolderLinkOpensTheContentLibraryOnThatFolder()
         {
@@ -376,7 +372,6 @@ namespace Tests.Arken.Library
             }
         }
 
-        // library-15
         [Fact]
         public void ADungeondraftPackIsImportedAsTilesOnlyWhenItAllowsThirdPartyReading()
         {
@@ -407,7 +402,7 @@ namespace Tests.Arken.Library
             Assert.Empty(Directory.GetDirectories(media, "Closed", SearchOption.AllDirectories));
         }
 
-        // library-22, from the packs window
+        // From the packs window
         [Fact]
         public void UntickingACreatorInThePacksWindowDisablesAllItsPacks()
         {
@@ -441,7 +436,7 @@ namespace Tests.Arken.Library
             Assert.Equal(new[] { false, false }, ann.contentHolder.GetComponentsInChildren<EnabledPackItem>().Select(i => i.packEnabledToggle.isOn));
         }
 
-        // library-13, from the import window
+        // From the import window
         [Fact]
         public void AnImagePickedInTheImportWindowAsATokenIsImportedIntoTheTokenFolder()
         {
@@ -470,7 +465,7 @@ namespace Tests.Arken.Library
             Assert.Equal("Select files for import", panel.importCountText.Text);
         }
 
-        // library-13, from the Content Library's import button: refused in a notes folder, taken in a map assets folder
+        // From the Content Library's import button: refused in a notes folder, taken in a map assets folder
         [Fact]
         public void AnImageImportedFromTheContentLibraryLandsInTheOpenFolderWhereItAcceptsImports()
         {
@@ -491,7 +486,7 @@ namespace Tests.Arken.Library
             Assert.Equal("Orc", ((ArkenTileMeta)FilesManager.LoadFile(meta)).Name);
         }
 
-        // library-14: an image imported from the Content Library in a maps folder becomes a map named after it
+        // An image imported from the Content Library in a maps folder becomes a map named after it
         [Fact]
         public void AnImageImportedInAMapsFolderIsSavedAsAMapOfItsName()
         {
@@ -508,7 +503,7 @@ namespace Tests.Arken.Library
             Assert.False(File.Exists(maps + ".rwmap"));
         }
 
-        // library-14: images with dots in their names imported into a maps folder become two maps named after them
+        // Images with dots in their names imported into a maps folder become two maps named after them
         [Fact]
         public void ImagesWithDotsInTheirNamesImportedInAMapsFolderBecomeOneMapEach()
         {
@@ -526,7 +521,7 @@ namespace Tests.Arken.Library
             Assert.Equal("Old.Keep", ((ArkenMapUpgrade)FilesManager.LoadFile(maps + "Old.Keep.rwmap")).Name);
         }
 
-        // library-14: a map file that does not load is passed over, and the file picked after it is still imported
+        // A map file that does not load is passed over, and the file picked after it is still imported
         [Fact]
         public void AMapFileThatDoesNotLoadLeavesTheFilesAfterItToBeImported()
         {
@@ -545,7 +540,7 @@ namespace Tests.Arken.Library
             Assert.False(File.Exists(maps + "Old.rwmap"));
         }
 
-        // library-28: the list in the maps menu
+        // The list in the maps menu
         [Fact]
         public void TheAutosaveListOfTheMapsMenuShowsTheAutosavedMaps()
         {
@@ -569,7 +564,6 @@ namespace Tests.Arken.Library
             return panel;
         }
 
-        // library-19
         [Fact]
         public void ANoteDroppedOnTheContentExportPanelIsExportedAsAnArkenpackOfItsFiles()
         {
@@ -589,7 +583,7 @@ namespace Tests.Arken.Library
             Assert.False(Directory.Exists(FilePathLocation.dataPath + "Export/Goblins"));
         }
 
-        // library-19, as a folder: pack content dropped with it is refused
+        // As a folder: pack content dropped with it is refused
         [Fact]
         public void ExportingAsAFolderCopiesTheOwnFilesAndRefusesPackContent()
         {
@@ -621,7 +615,7 @@ namespace Tests.Arken.Library
             Assert.True(File.Exists(pack + "Encyclopedia/Notes/Wolf.rwmeta"));
         }
 
-        // library-9: list view, size, sort by name descending, up a folder and a folder opened from its menu
+        // List view, size, sort by name descending, up a folder and a folder opened from its menu
         [Fact]
         public void TheLibraryShowsItsItemsAsAListSizesThemFlipsTheSortOrderAndGoesUp()
         {
@@ -652,7 +646,7 @@ namespace Tests.Arken.Library
             Assert.Equal("Encyclopedia/Notes", browser.CurrentFolderOnly);
         }
 
-        // library-7: the browser's new-folder button, and a folder duplicated from its menu (onto a used name it is refused)
+        // The browser's new-folder button, and a folder duplicated from its menu (onto a used name it is refused)
         [Fact]
         public void ANewFolderIsMadeFromTheLibraryAndADuplicateLandsBesideTheFolder()
         {
@@ -679,7 +673,7 @@ namespace Tests.Arken.Library
             Assert.Empty(Directory.GetFileSystemEntries(notes + "Places"));
         }
 
-        // library-8: the star of an item
+        // The star of an item
         [Fact]
         public void TheStarOfALibraryItemIsSavedInItsMeta()
         {
@@ -690,7 +684,7 @@ namespace Tests.Arken.Library
             Assert.True(((ArkenNoteUpgradeMeta)FilesManager.LoadFile(meta)).Starred);
         }
 
-        // library-13: name_N images merged into one animated file's frames
+        // name_N images merged into one animated file's frames
         [Fact]
         public void ImagesNamedWithAnUnderscoreNumberAreMergedIntoOneFileWhenChosen()
         {
@@ -723,7 +717,6 @@ namespace Tests.Arken.Library
             EngineHost.RunFrame();
         }
 
-        // library-9
         [Fact]
         public void TheContentLibraryWindowOpensOnTheHomeFolders()
         {
@@ -735,7 +728,6 @@ namespace Tests.Arken.Library
                 browser.contentHolder.GetComponentsInChildren<ArkenFolderIconButton>().Select(f => f.GetComponent<DrasavoTextImageButton>().Text));
         }
 
-        // library-3
         [Fact]
         public void ContentOfATypeIsScannedOnAThreadAndFiledOnTheNextFrame()
         {
@@ -765,7 +757,6 @@ namespace Tests.Arken.Library
             Assert.Equal("Goblin", ((ArkenNoteUpgradeMeta)found.Content).Name);
         }
 
-        // library-26
         [Fact]
         public void TagsOfLoadedContentAreCollectedByTypeAndDropWithTheirLastItem()
         {
@@ -786,7 +777,7 @@ namespace Tests.Arken.Library
             Assert.Equal(new[] { "Cave" }, TagManager.TagsForContentType(type).Select(t => t.TagName));
         }
 
-        // library-5: deleted from the item's menu, restored from Deleted Content
+        // Deleted from the item's menu, restored from Deleted Content
         [Fact]
         public void DeletedContentMovesToTempDeleteWithItsPairAndIsRestoredToWhereItWas()
         {
@@ -809,7 +800,7 @@ namespace Tests.Arken.Library
             Assert.False(File.Exists(deleted));
         }
 
-        // library-5: pack content stays for a user who is no admin
+        // Pack content stays for a user who is no admin
         [Fact]
         public void PackContentIsNotDeletedForAUserWhoIsNoAdmin()
         {
@@ -831,7 +822,7 @@ namespace Tests.Arken.Library
             Assert.True(File.Exists(wolf));
         }
 
-        // library-6: renamed and duplicated from the item's menu
+        // Renamed and duplicated from the item's menu
         [Fact]
         public void RenamingMovesTheFileAndItsPairAndDuplicatingKeepsBoth()
         {
@@ -854,7 +845,7 @@ namespace Tests.Arken.Library
             Assert.Equal("Troll", ((ArkenNoteUpgradeMeta)FilesManager.LoadFile(dir + "Troll.rwmeta")).Name);
         }
 
-        // library-7: a folder renamed from its menu
+        // A folder renamed from its menu
         [Fact]
         public void RenamingAFolderMovesItsContent()
         {
@@ -871,7 +862,7 @@ namespace Tests.Arken.Library
             Assert.False(File.Exists(notes + "Monsters/Wolf.rwnote"));
         }
 
-        // library-14: a UVTT map picked in the import window
+        // A UVTT map picked in the import window
         [Fact]
         public void AnImportedUVTTFileBecomesAMapWithItsBackgroundAndWalls()
         {
