@@ -54,7 +54,7 @@ namespace Tests.Arken.MapsModel
             return Menu.t2CustomizeText.objs[0].GetComponentInChildren<TextCustomisePanel>();
         }
 
-        /// <summary>maps-model-14/core-25: a placed text double-clicked opens Customize - Text; the words typed and Bold there show on the text, and the saved map reopens with them.</summary>
+        /// <summary>A placed text double-clicked opens Customize - Text; the words typed and Bold there show on the text, and the saved map reopens with them.</summary>
         [Fact]
         public void TextPageRewritesAndBoldsThePlacedText()
         {
@@ -77,7 +77,7 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(FontStyles.Bold, shown.fontStyle);
         }
 
-        /// <summary>maps-model-25/library: a note token made from the map's right-click menu and selected, Customize - Content Link's "use default tint" unticked sets it off on the token, and the saved map reopens with it off.</summary>
+        /// <summary>A note token made from the map's right-click menu and selected, Customize - Content Link's "use default tint" unticked sets it off on the token, and the saved map reopens with it off.</summary>
         [Fact]
         public void ContentLinkPageTurnsOffTheDefaultTint()
         {
@@ -116,7 +116,7 @@ namespace Tests.Arken.MapsModel
             Assert.False(Assert.IsType<DrasavoTilePresetContentLink>(Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo).UseDefaultTint);
         }
 
-        /// <summary>core-25/maps-model-16: two objects grouped and selected, Customize - Group shows their group and its Create Group Preset button, named at the prompt, writes the group preset to the media folder.</summary>
+        /// <summary>Two objects grouped and selected, Customize - Group shows their group and its Create Group Preset button, named at the prompt, writes the group preset to the media folder.</summary>
         [Fact]
         public void GroupPageWritesTheGroupPreset()
         {
@@ -135,7 +135,7 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(DrasavoTileUpgrade.TileCategory.Group, preset.TileCategory);
         }
 
-        /// <summary>maps-model-10: with a rotation range set on the Assets tab's randomisation options and Randomise ticked, two placed objects are turned differently, each within the range either way.</summary>
+        /// <summary>With a rotation range set on the Assets tab's randomisation options and Randomise ticked, two placed objects are turned differently, each within the range either way.</summary>
         [Fact]
         public void RandomisedObjectsTurnWithinTheSetRange()
         {
@@ -164,7 +164,7 @@ namespace Tests.Arken.MapsModel
             Assert.All(turns, r => Assert.InRange(r, -30f, 30f));
         }
 
-        /// <summary>maps-model-21: in Select mode a left drag over two of three objects draws the selection box and selects those two.</summary>
+        /// <summary>In Select mode a left drag over two of three objects draws the selection box and selects those two.</summary>
         [Fact]
         public void DragBoxSelectsTheObjectsItCovers()
         {

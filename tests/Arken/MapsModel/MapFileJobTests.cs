@@ -23,7 +23,7 @@ namespace Tests.Arken.MapsModel
             return SaveAs(name);
         }
 
-        /// <summary>maps-model-4: a saved map changed again is written to the Autosave folder once the autosave time has passed, its meta pointing back at the map; Escape pressed during its reopening (which cancels the load) leaves the autosave running.</summary>
+        /// <summary>A saved map changed again is written to the Autosave folder once the autosave time has passed, its meta pointing back at the map; Escape pressed during its reopening (which cancels the load) leaves the autosave running.</summary>
         [Fact]
         public void ChangedMapIsAutosavedWithAPathBackToIt()
         {
@@ -52,7 +52,7 @@ namespace Tests.Arken.MapsModel
             OpenInMapBrowser(name);
         }
 
-        /// <summary>maps-model-6: a map written by an older build with three start points, the one at the origin last, and a bookmark after them opens from the map browser with one start point and the bookmark kept.</summary>
+        /// <summary>A map written by an older build with three start points, the one at the origin last, and a bookmark after them opens from the map browser with one start point and the bookmark kept.</summary>
         [Fact]
         public void OldMapsExtraStartPointsGoAndItsBookmarkStays()
         {
@@ -72,7 +72,7 @@ namespace Tests.Arken.MapsModel
             Assert.Single(MapManagerUpgrade.CurrentMap.Bookmarks, b => b.Description == "Gate");
         }
 
-        /// <summary>maps-model-26: a map whose object's pack is not installed opens with the Missing Assets tab listing it; its "clear all", confirmed, removes it from the map.</summary>
+        /// <summary>A map whose object's pack is not installed opens with the Missing Assets tab listing it; its "clear all", confirmed, removes it from the map.</summary>
         [Fact]
         public void MissingContentIsListedAndClearedFromTheMap()
         {
@@ -90,7 +90,7 @@ namespace Tests.Arken.MapsModel
             Assert.Empty(MapManagerUpgrade.instance.missingContent.MissingPresets);
         }
 
-        /// <summary>maps-tools-45/4/16: a splash image dropped on the Player Screen page's map box, the dynamic fog mode and a start point set by hand on the start's New Map are the map's after Save with a name, after opening the saved file, and after a later save (the unload's, with the view moved) and reopening.</summary>
+        /// <summary>A splash image dropped on the Player Screen page's map box, the dynamic fog mode and a start point set by hand on the start's New Map are the map's after Save with a name, after opening the saved file, and after a later save (the unload's, with the view moved) and reopening.</summary>
         [Fact]
         public void SplashFogModeAndStartPointOutlastTheFirstNamedSave()
         {
@@ -118,7 +118,7 @@ namespace Tests.Arken.MapsModel
             kept();
         }
 
-        /// <summary>maps-model-28: the Map Info tab's tile list writes the map's distinct pack tiles, one row each, to &lt;export&gt;/&lt;map&gt;-AllTiles.csv.</summary>
+        /// <summary>The Map Info tab's tile list writes the map's distinct pack tiles, one row each, to &lt;export&gt;/&lt;map&gt;-AllTiles.csv.</summary>
         [Fact]
         public void TileListHasOneRowPerDistinctPackTile()
         {
@@ -131,7 +131,7 @@ namespace Tests.Arken.MapsModel
             Assert.StartsWith("Crate|Someone|Dungeon Pack|", Assert.Single(rows, r => r != rows[0]));
         }
 
-        /// <summary>maps-model-6: the Maps tab's map browser lists the saved map; a click shows its details, an edited description is kept in its meta, and Open opens it and closes the browser.</summary>
+        /// <summary>The Maps tab's map browser lists the saved map; a click shows its details, an edited description is kept in its meta, and Open opens it and closes the browser.</summary>
         [Fact]
         public void MapBrowserShowsOpensAndDescribesASavedMap()
         {
@@ -158,7 +158,7 @@ namespace Tests.Arken.MapsModel
             Assert.True(window == null); // closed: destroyed
         }
 
-        /// <summary>maps-model-7: a map file picked with the Maps tab's import button is copied to the media's MapImport folder with a meta, and opens when the offer is taken; an import before it in the session (of a missing file, done at once) does not stop it.</summary>
+        /// <summary>A map file picked with the Maps tab's import button is copied to the media's MapImport folder with a meta, and opens when the offer is taken; an import before it in the session (of a missing file, done at once) does not stop it.</summary>
         [Fact]
         public void ImportedMapFileIsCopiedAndOpened()
         {
@@ -181,7 +181,7 @@ namespace Tests.Arken.MapsModel
             Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced);
         }
 
-        /// <summary>maps-model-8: at the index load, a map saved before metas existed gets its .rwmeta written; an unreadable map file is removed.</summary>
+        /// <summary>At the index load, a map saved before metas existed gets its .rwmeta written; an unreadable map file is removed.</summary>
         [Fact]
         public void OldMapGetsItsMetaAndACorruptMapIsRemoved()
         {
@@ -197,7 +197,7 @@ namespace Tests.Arken.MapsModel
             Assert.False(File.Exists(broken));
         }
 
-        /// <summary>maps-model-8: a map of the oldest format holding a brush holder with no strokes gets its .rwmeta at the index load.</summary>
+        /// <summary>A map of the oldest format holding a brush holder with no strokes gets its .rwmeta at the index load.</summary>
         [Fact]
         public void OldestFormatMapWithAnEmptyBrushHolderGetsItsMeta()
         {

@@ -30,7 +30,7 @@ namespace Tests.Arken.MapsModel
                         f.SetValue(null, System.Delegate.Combine(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Distinct(d.GetInvocationList()))));
         }
 
-        /// <summary>maps-model-1: the Maps tab's blank map opens unnamed with nothing written; once edited, another blank map first asks about the unsaved changes, and opens cleared when they are dropped; the next edited map is asked about again.</summary>
+        /// <summary>The Maps tab's blank map opens unnamed with nothing written; once edited, another blank map first asks about the unsaved changes, and opens cleared when they are dropped; the next edited map is asked about again.</summary>
         [Fact]
         public void BlankMapOpensUnnamedAndUnsavedChangesAreAskedAbout()
         {
@@ -57,7 +57,7 @@ namespace Tests.Arken.MapsModel
             Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
         }
 
-        /// <summary>maps-model-1: the New Map tab (opened from the Maps tab) writes the named map with the grid chosen, opens it and turns to the Assets tab; a second map of that name asks before overwriting.</summary>
+        /// <summary>The New Map tab (opened from the Maps tab) writes the named map with the grid chosen, opens it and turns to the Assets tab; a second map of that name asks before overwriting.</summary>
         [Fact]
         public void NewMapPanelWritesAndOpensTheNamedMap()
         {
@@ -91,7 +91,7 @@ namespace Tests.Arken.MapsModel
             return Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
         }
 
-        /// <summary>maps-model-9: the Assets tab's browser button opens the content browser; the pack's creator folder lists its objects as buttons; clicking one picks it for building, and a click on the map places it.</summary>
+        /// <summary>The Assets tab's browser button opens the content browser; the pack's creator folder lists its objects as buttons; clicking one picks it for building, and a click on the map places it.</summary>
         [Fact]
         public void ContentPickedInTheBrowserIsBuiltWith()
         {
@@ -106,7 +106,7 @@ namespace Tests.Arken.MapsModel
             Assert.Equal("Crate", Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo.PresetName);
         }
 
-        /// <summary>maps-model-10: a picked pack object placed with a click is built on the map and added to it; the undo hotkey hides it and redo shows it again.</summary>
+        /// <summary>A picked pack object placed with a click is built on the map and added to it; the undo hotkey hides it and redo shows it again.</summary>
         [Fact]
         public void PickedObjectIsPlacedWhereClickedAndUndoHidesIt()
         {
@@ -123,7 +123,7 @@ namespace Tests.Arken.MapsModel
             Assert.True(obj.gameObject.activeSelf);
         }
 
-        /// <summary>maps-model-10/27: the Assets tab's object brush mode shows its brush width (kept as the brush size), shows its brush dot and scatters the picked object along a drag, without an error each frame.</summary>
+        /// <summary>The Assets tab's object brush mode shows its brush width (kept as the brush size), shows its brush dot and scatters the picked object along a drag, without an error each frame.</summary>
         [Fact]
         public void ObjectBrushScattersAlongADrag()
         {
@@ -146,7 +146,7 @@ namespace Tests.Arken.MapsModel
             Assert.All(MapManagerUpgrade.CurrentMap.AllTilesPlaced, t => Assert.Equal("Crate", t.TileInfo.PresetName));
         }
 
-        /// <summary>maps-model-10: a second fill dragged while the first is still placing its objects; each fill is one undo, so two undos hide every object, and no fill area is left on the map.</summary>
+        /// <summary>A second fill dragged while the first is still placing its objects; each fill is one undo, so two undos hide every object, and no fill area is left on the map.</summary>
         [Fact]
         public void FillStartedWhileAnotherIsPlacingIsUndoneWithIt()
         {
@@ -166,7 +166,7 @@ namespace Tests.Arken.MapsModel
             Assert.DoesNotContain(Object.FindObjectsOfType<SpriteRenderer>(), r => r.name.StartsWith("SelectionArea"));
         }
 
-        /// <summary>core-22: a major placement mode's button on the Assets tab sets its mode and shows its own row of modes in place of the other rows; a mode in that row is then set within it.</summary>
+        /// <summary>A major placement mode's button on the Assets tab sets its mode and shows its own row of modes in place of the other rows; a mode in that row is then set within it.</summary>
         [Fact]
         public void MajorPlacementModeButtonShowsItsRowOfModes()
         {
@@ -187,7 +187,7 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(MapOptions.ObjectPlacementType.Tile, MapOptions.objectPlacementType);
         }
 
-        /// <summary>maps-model-20: the Eyedropper tab's eyedropper clicked on a placed object picks its content, ready to build in the object's own placement mode; the next click places a copy.</summary>
+        /// <summary>The Eyedropper tab's eyedropper clicked on a placed object picks its content, ready to build in the object's own placement mode; the next click places a copy.</summary>
         [Fact]
         public void EyedroppedObjectIsBuiltAgain()
         {
@@ -203,7 +203,7 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(new[] { "Crate", "Crate" }, MapManagerUpgrade.CurrentMap.AllTilesPlaced.ConvertAll(t => t.TileInfo.PresetName));
         }
 
-        /// <summary>maps-model-17: content placed as a token, with the Assets tab's generic item preset (its item kind chosen first), writes a note of that preset beside the map's notes and places a token linked to it.</summary>
+        /// <summary>Content placed as a token, with the Assets tab's generic item preset (its item kind chosen first), writes a note of that preset beside the map's notes and places a token linked to it.</summary>
         [Fact]
         public void TokenPlacedWithANewLinkedNote()
         {
@@ -223,7 +223,7 @@ namespace Tests.Arken.MapsModel
             Assert.EndsWith("Map Notes/New Map/Goblin.rwmeta", token.ContentPath);
         }
 
-        /// <summary>maps-model-25: the map's right-click menu "Create note here|Empty note", named at the prompt, writes the note beside the map's notes and places a token linked to it where the map was clicked.</summary>
+        /// <summary>The map's right-click menu "Create note here|Empty note", named at the prompt, writes the note beside the map's notes and places a token linked to it where the map was clicked.</summary>
         [Fact]
         public void NoteCreatedWhereTheMapWasRightClicked()
         {
@@ -262,7 +262,7 @@ namespace Tests.Arken.MapsModel
             return System.Array.Find(menu.buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == text);
         }
 
-        /// <summary>maps-model-28: the Optimise tab's button renders the map's level, square by 40.96 square, each to a JPG in the temp folder named by map and square.</summary>
+        /// <summary>The Optimise tab's button renders the map's level, square by 40.96 square, each to a JPG in the temp folder named by map and square.</summary>
         [Fact]
         public void OptimisedMapIsWrittenAsJpgSquares()
         {
@@ -275,7 +275,7 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, new System.ArraySegment<byte>(File.ReadAllBytes(square), 0, 2));
         }
 
-        /// <summary>maps-model-19: the Map Building tab's eraser button picks the eraser and opens its options; with objects ticked there, a drag over an object hides it, as one undoable delete.</summary>
+        /// <summary>The Map Building tab's eraser button picks the eraser and opens its options; with objects ticked there, a drag over an object hides it, as one undoable delete.</summary>
         [Fact]
         public void EraserDragHidesTheObjectUnderItAsOneUndoableDelete()
         {
@@ -296,7 +296,7 @@ namespace Tests.Arken.MapsModel
             Assert.True(crate.gameObject.activeSelf);
         }
 
-        /// <summary>maps-model-21: with placing ended, a click on a placed object selects it (the scene's map raycast), and a click on empty map deselects it.</summary>
+        /// <summary>With placing ended, a click on a placed object selects it (the scene's map raycast), and a click on empty map deselects it.</summary>
         [Fact]
         public void ClickedObjectIsSelected()
         {
@@ -311,7 +311,7 @@ namespace Tests.Arken.MapsModel
             Assert.Empty(TileHolder.instance.SelectedTiles);
         }
 
-        /// <summary>maps-model-21: with placing ended, "Select All" selects the placed object, "Duplicate" adds a copy to the map, and the Delete key hides the selection as one undoable delete.</summary>
+        /// <summary>With placing ended, "Select All" selects the placed object, "Duplicate" adds a copy to the map, and the Delete key hides the selection as one undoable delete.</summary>
         [Fact]
         public void SelectAllDuplicateAndDeleteTheSelection()
         {
@@ -335,7 +335,7 @@ namespace Tests.Arken.MapsModel
             Assert.True(crate.gameObject.activeSelf && copy.gameObject.activeSelf);
         }
 
-        /// <summary>maps-model-22: the clicked object moved with the Layering tab's "to top" above one placed after it; undo puts it back.</summary>
+        /// <summary>The clicked object moved with the Layering tab's "to top" above one placed after it; undo puts it back.</summary>
         [Fact]
         public void SelectedObjectMovedToTheTopLayerAndBack()
         {
@@ -356,7 +356,7 @@ namespace Tests.Arken.MapsModel
             Assert.True(a.LayerOrder < b.LayerOrder);
         }
 
-        /// <summary>maps-model-22: the Layer Stack tab lists the level's objects (here selected), one row each; a row added for an object placed while it is open.</summary>
+        /// <summary>The Layer Stack tab lists the level's objects (here selected), one row each; a row added for an object placed while it is open.</summary>
         [Fact]
         public void LayerStackListsThePlacedObjects()
         {
@@ -376,7 +376,7 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(4, stack.GetComponentsInChildren<LayerStackItemUI>().Length);
         }
 
-        /// <summary>maps-model-22/27: with the Layering settings' reversed layer stack, an object placed while the Layer Stack tab is open gets its row above the row of the object under it.</summary>
+        /// <summary>With the Layering settings' reversed layer stack, an object placed while the Layer Stack tab is open gets its row above the row of the object under it.</summary>
         [Fact]
         public void ReversedLayerStackListsANewObjectAboveTheOneUnderIt()
         {
@@ -402,7 +402,7 @@ namespace Tests.Arken.MapsModel
             }
         }
 
-        /// <summary>maps-model-21: a click on a placed object draws its selection box; "Select All" draws one per object.</summary>
+        /// <summary>A click on a placed object draws its selection box; "Select All" draws one per object.</summary>
         [Fact]
         public void ClickedAndAllSelectedObjectsAreBoxed()
         {
@@ -419,7 +419,7 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(2, Object.FindObjectsOfType<ObjSeelctionHighlight>().Length);
         }
 
-        /// <summary>maps-model-22: a click on a Layer Stack row selects its object on the map, with no error.</summary>
+        /// <summary>A click on a Layer Stack row selects its object on the map, with no error.</summary>
         [Fact]
         public void LayerStackRowClickSelectsItsObject()
         {
@@ -436,7 +436,7 @@ namespace Tests.Arken.MapsModel
             Assert.False(DrasavoLogger.errorOccurred);
         }
 
-        /// <summary>maps-model-22: with the Layer Stack tab closed an object is placed; the tab opened again lists every object.</summary>
+        /// <summary>With the Layer Stack tab closed an object is placed; the tab opened again lists every object.</summary>
         [Fact]
         public void LayerStackOpenedAgainListsEveryObject()
         {
@@ -451,7 +451,7 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(2, stack.GetComponentsInChildren<LayerStackItemUI>().Length);
         }
 
-        /// <summary>maps-model-22: the map level widget's down button shows level -1 with a ground-level object above it (not clickable); its up button brings the view back to the object's level.</summary>
+        /// <summary>The map level widget's down button shows level -1 with a ground-level object above it (not clickable); its up button brings the view back to the object's level.</summary>
         [Fact]
         public void LevelWidgetMovesTheViewDownAndUpALevel()
         {
@@ -470,14 +470,14 @@ namespace Tests.Arken.MapsModel
             Assert.True(crate.GetComponent<MapClickableObject>().enabled);
         }
 
-        /// <summary>maps-model-3: the Maps tab's save button is on once the start's blank map has loaded.</summary>
+        /// <summary>The Maps tab's save button is on once the start's blank map has loaded.</summary>
         [Fact]
         public void SaveButtonIsOnAfterTheStartsMap()
         {
             Assert.True(OpenTab(Menu.t1Maps).Find("SaveMap").GetComponent<UnityEngine.UI.Button>().interactable);
         }
 
-        /// <summary>maps-model-5: the Maps tab's unload of an edited map asks to confirm, then about saving; declined, the map's objects are cleared and no map is open, with nothing written.</summary>
+        /// <summary>The Maps tab's unload of an edited map asks to confirm, then about saving; declined, the map's objects are cleared and no map is open, with nothing written.</summary>
         [Fact]
         public void UnloadingClearsTheMapWithoutSavingWhenDeclined()
         {
@@ -494,7 +494,7 @@ namespace Tests.Arken.MapsModel
             Assert.Empty(System.Array.FindAll(Directory.GetFiles(FilePathLocation.ReturnMapBasePath(), "*.rwmap", SearchOption.AllDirectories), f => Path.GetFileName(f) != "New Map.rwmap"));
         }
 
-        /// <summary>maps-model-3/2/6: an unnamed map saved with the Maps tab's save button asks for a name and writes .rwmap and .rwmeta (with a thumbnail) to the map folder; another object placed, unloaded declining the save and opened again from the map browser, it holds the saved object only, built where it was.</summary>
+        /// <summary>An unnamed map saved with the Maps tab's save button asks for a name and writes .rwmap and .rwmeta (with a thumbnail) to the map folder; another object placed, unloaded declining the save and opened again from the map browser, it holds the saved object only, built where it was.</summary>
         [Fact]
         public void SavedMapOpensAgainWithItsObject()
         {
@@ -556,7 +556,7 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(3, Object.FindObjectsOfType<MapObjectUpgrade>().Length);
         }
 
-        /// <summary>maps-model-14: the text typed in the Text tab, placed with a click, becomes a text object on the map holding that text, with no exception logged.</summary>
+        /// <summary>The text typed in the Text tab, placed with a click, becomes a text object on the map holding that text, with no exception logged.</summary>
         [Fact]
         public void TextIsPlacedWhereClicked()
         {
@@ -574,7 +574,7 @@ namespace Tests.Arken.MapsModel
             Assert.Single(Object.FindObjectsOfType<MapObjectUpgrade>());
         }
 
-        /// <summary>maps-model-13: the Barrier tab's wall draws a blocking line through the clicked points, its preview following the cursor; ending it (Escape) puts it on the map as one undoable create.</summary>
+        /// <summary>The Barrier tab's wall draws a blocking line through the clicked points, its preview following the cursor; ending it (Escape) puts it on the map as one undoable create.</summary>
         [Fact]
         public void BarrierDrawnThroughClickedPointsBlocks()
         {
@@ -612,7 +612,7 @@ namespace Tests.Arken.MapsModel
             EngineHost.RunFrames(2);
         }
 
-        /// <summary>maps-model-11: "Placement: Tile Tiled" paints the picked pack tile over the cells a drag crosses, as one terrain object.</summary>
+        /// <summary>"Placement: Tile Tiled" paints the picked pack tile over the cells a drag crosses, as one terrain object.</summary>
         [Fact]
         public void TerrainStrokeIsOneTiledObject()
         {
@@ -628,7 +628,7 @@ namespace Tests.Arken.MapsModel
             Assert.True(terrain.MyObject.GetComponent<SpriteRenderer>().size.x > 2.56f); // wider than one 2.56 cell
         }
 
-        /// <summary>maps-model-11: "Placement: Tile Polygon" takes a corner per click; ending it (Escape) puts one terrain object with those corners on the map.</summary>
+        /// <summary>"Placement: Tile Polygon" takes a corner per click; ending it (Escape) puts one terrain object with those corners on the map.</summary>
         [Fact]
         public void TerrainPolygonTakesTheClickedCorners()
         {
@@ -648,7 +648,7 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(3, ((ArkenTilePresetTileable)terrain.TileInfo).Points.Count);
         }
 
-        /// <summary>maps-model-15: a flat colour picked with the Colour tab's swatch paints the terrain with the Toolkit's built-in colour tile, tinted that colour.</summary>
+        /// <summary>A flat colour picked with the Colour tab's swatch paints the terrain with the Toolkit's built-in colour tile, tinted that colour.</summary>
         [Fact]
         public void FlatColourPaintsTintedTerrain()
         {
@@ -680,7 +680,7 @@ namespace Tests.Arken.MapsModel
             EngineHost.RunFrame();
         }
 
-        /// <summary>maps-model-12: "Placement: Line Straight" lays the picked pack tile along a drag, spanning it.</summary>
+        /// <summary>"Placement: Line Straight" lays the picked pack tile along a drag, spanning it.</summary>
         [Fact]
         public void LineLaidAlongADrag()
         {
@@ -695,7 +695,7 @@ namespace Tests.Arken.MapsModel
             Assert.True(Vector2.Distance(drag, points[points.Count - 1].ToVector2() - points[0].ToVector2()) < 0.001f);
         }
 
-        /// <summary>maps-model-12: "Placement: Line Polygon" takes a point per click, the first too when it falls on the map's origin; ending it (Escape) lays the line.</summary>
+        /// <summary>"Placement: Line Polygon" takes a point per click, the first too when it falls on the map's origin; ending it (Escape) lays the line.</summary>
         [Fact]
         public void PolygonLineStartedOnTheOriginKeepsItsFirstPoint()
         {
@@ -712,7 +712,7 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(2, line.Points.Count);
         }
 
-        /// <summary>maps-model-23: a selected line's right-click "Split Line Here" cuts it at the cursor into two polygon lines meeting there, as one undoable edit.</summary>
+        /// <summary>A selected line's right-click "Split Line Here" cuts it at the cursor into two polygon lines meeting there, as one undoable edit.</summary>
         [Fact]
         public void SelectedLineIsSplitWhereRightClicked()
         {
@@ -743,7 +743,7 @@ namespace Tests.Arken.MapsModel
             Assert.False(cut.gameObject.activeSelf);
         }
 
-        /// <summary>maps-model-18: "Placement: Replace" with another pack object picked turns the clicked object into it; undo turns it back.</summary>
+        /// <summary>"Placement: Replace" with another pack object picked turns the clicked object into it; undo turns it back.</summary>
         [Fact]
         public void ClickedObjectIsReplacedByThePickedOne()
         {
@@ -758,7 +758,7 @@ namespace Tests.Arken.MapsModel
             Assert.Equal("Crate", Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo.PresetName);
         }
 
-        /// <summary>maps-model-16: a group's right-click "Create Group Preset", named at the prompt, writes the group preset to the media folder; picked in the content browser ("Your Content"), a click places the group's objects again.</summary>
+        /// <summary>A group's right-click "Create Group Preset", named at the prompt, writes the group preset to the media folder; picked in the content browser ("Your Content"), a click places the group's objects again.</summary>
         [Fact]
         public void GroupPresetIsWrittenAndPlacedAgain()
         {
@@ -788,7 +788,7 @@ namespace Tests.Arken.MapsModel
             Assert.All(MapManagerUpgrade.CurrentMap.AllTilesPlaced, t => Assert.Equal("Crate", t.TileInfo.PresetName));
         }
 
-        /// <summary>maps-model-27: a checkbox of the Map settings tab shows the kept option; clicked, it sets the map option and keeps it in the config file.</summary>
+        /// <summary>A checkbox of the Map settings tab shows the kept option; clicked, it sets the map option and keeps it in the config file.</summary>
         [Fact]
         public void SettingsCheckboxSetsAndKeepsTheMapOption()
         {
@@ -803,7 +803,7 @@ namespace Tests.Arken.MapsModel
             Assert.True(ConfigFileManager.GetVariable("AutoScrollEncounter", false));
         }
 
-        /// <summary>maps-model-21: a click on one object of a group selects the group; the other object gets its selection box drawn over it, with no error.</summary>
+        /// <summary>A click on one object of a group selects the group; the other object gets its selection box drawn over it, with no error.</summary>
         [Fact]
         public void GroupSelectedByAClickIsBoxed()
         {
@@ -823,7 +823,7 @@ namespace Tests.Arken.MapsModel
             Assert.True(((RectTransform)Object.FindObjectOfType<ObjSeelctionHighlight>().transform).sizeDelta.x > 0f);
         }
 
-        /// <summary>maps-model-16: "Group" joins the selected objects in one group; "Ungroup" takes them out again.</summary>
+        /// <summary>"Group" joins the selected objects in one group; "Ungroup" takes them out again.</summary>
         [Fact]
         public void SelectedObjectsAreGroupedAndUngrouped()
         {
@@ -842,7 +842,7 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(-1, tiles[1].TileInfo.GroupID);
         }
 
-        /// <summary>maps-model-16: an object Ctrl-clicked out of a selected group in the Layer Stack is left in it while the rest is ungrouped; selected with the others again, all are grouped anew.</summary>
+        /// <summary>An object Ctrl-clicked out of a selected group in the Layer Stack is left in it while the rest is ungrouped; selected with the others again, all are grouped anew.</summary>
         [Fact]
         public void ObjectLeftOutOfAnUngroupingIsGroupedAgain()
         {

@@ -39,7 +39,7 @@ namespace Tests.Arken.MapsModel
             return new DrasavoMapTileUpgradeBase(preset, MapOptions.ObjectPlacementType.Object, MapOptions.PlacementType.Single);
         }
 
-        /// <summary>maps-model-3/2: a map with placed tiles written to the map folder as .rwmap and .rwmeta reads back with the same tiles.</summary>
+        /// <summary>A map with placed tiles written to the map folder as .rwmap and .rwmeta reads back with the same tiles.</summary>
         [Fact]
         public void SavedMapOpensWithTheSameTiles()
         {

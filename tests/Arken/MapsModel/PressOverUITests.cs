@@ -5,7 +5,7 @@ using static Tests.Arken.MapsModel.MapsModelScene;
 
 namespace Tests.Arken.MapsModel
 {
-    /// <summary>issues 64, 67, 70: a press of the mouse over a window, a side-menu page, a prompt, a right-click menu or the Content Library's shortcuts is the UI's, not the map's: the map keeps its selection.</summary>
+    /// <summary>A press of the mouse over a window, a side-menu page, a prompt, a right-click menu or the Content Library's shortcuts is the UI's, not the map's: the map keeps its selection.</summary>
     public class PressOverUITests : Tests.Arken.Core.ToolkitFolder
     {
         public PressOverUITests()
@@ -100,7 +100,7 @@ namespace Tests.Arken.MapsModel
         }
     
 
-        /// <summary>issues 67, 70: the tint prompt opened by its hotkey over a selected object with no swatch saved yet: Default, Add Preset and the new swatch pressed with the mouse keep the object selected; Default gives it white and the swatch is saved.</summary>
+        /// <summary>The tint prompt opened by its hotkey over a selected object with no swatch saved yet: Default, Add Preset and the new swatch pressed with the mouse keep the object selected; Default gives it white and the swatch is saved.</summary>
         [Fact]
         public void TheTintPromptPressedOverTheMapKeepsTheSelection()
         {
@@ -120,7 +120,7 @@ namespace Tests.Arken.MapsModel
             Assert.Same(crate, Assert.Single(TileHolder.instance.SelectedTiles));
         }
 
-        /// <summary>issue 70: a Content Library shortcut pressed with the mouse opens its folder and keeps the map selection.</summary>
+        /// <summary>A Content Library shortcut pressed with the mouse opens its folder and keeps the map selection.</summary>
         [Fact]
         public void AContentLibraryShortcutPressedWithTheMouseOpensItsFolderAndKeepsTheSelection()
         {
@@ -143,7 +143,7 @@ namespace Tests.Arken.MapsModel
             Assert.Same(crate, Assert.Single(TileHolder.instance.SelectedTiles));
         }
 
-        /// <summary>issue 67: on the map's right-click menu of one of three crates, a submenu entry pressed with the mouse keeps the crate selected, and "Select all of this item" pressed with the mouse selects all three.</summary>
+        /// <summary>On the map's right-click menu of one of three crates, a submenu entry pressed with the mouse keeps the crate selected, and "Select all of this item" pressed with the mouse selects all three.</summary>
         [Fact]
         public void TheMapsRightClickMenuPressedWithTheMouseActsOnTheSelection()
         {
