@@ -39,7 +39,7 @@ namespace Tests.Arken.MapsTools
             return Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo;
         }
 
-        /// <summary>issue 54: the Colour tab's hue slider, pressed (an undo point) and moved, changes the selected object's hue as drawn; undo takes it back, redo again, and the saved map keeps it.</summary>
+        /// <summary>The Colour tab's hue slider, pressed (an undo point) and moved, changes the selected object's hue as drawn; undo takes it back, redo again, and the saved map keeps it.</summary>
         [Fact]
         public void ColourTabHueSliderChangesTheObjectsHue()
         {
@@ -58,7 +58,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(0.2f, SavedAndReopened().Hue, 3);
         }
 
-        /// <summary>issue 54: on the Blocking tab, blocking switched on with "blocks movement" makes the selected object block movement, kept in the saved map.</summary>
+        /// <summary>On the Blocking tab, blocking switched on with "blocks movement" makes the selected object block movement, kept in the saved map.</summary>
         [Fact]
         public void BlockingTabMakesTheObjectBlockMovement()
         {
@@ -71,7 +71,7 @@ namespace Tests.Arken.MapsTools
             Assert.True(SavedAndReopened().Blocking.Movement);
         }
 
-        /// <summary>issue 54: the Line tab's width slider (in squares) widens the selected line, kept in the saved map.</summary>
+        /// <summary>The Line tab's width slider (in squares) widens the selected line, kept in the saved map.</summary>
         [Fact]
         public void LineTabWidthSliderWidensTheLine()
         {
@@ -83,7 +83,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(1.28f, ((ArkenTilePresetRepeatable)SavedAndReopened()).Width, 3);
         }
 
-        /// <summary>issue 54: the Tile tab's scale slider sets the texture scale of the terrain selected with a click on its middle, as drawn, kept in the saved map.</summary>
+        /// <summary>The Tile tab's scale slider sets the texture scale of the terrain selected with a click on its middle, as drawn, kept in the saved map.</summary>
         [Fact]
         public void TileTabScaleSliderScalesTheTexture()
         {

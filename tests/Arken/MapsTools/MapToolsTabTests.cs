@@ -41,7 +41,7 @@ namespace Tests.Arken.MapsTools
             PromptManager.GetColourPrompt.GetComponent<AColorPicker>().picker.SetSelectedColor(colour);
         }
 
-        /// <summary>Issue 55: a texture picked on the Map Background tab shows on the map's background layers, which follow the map camera; it is the saved map's when reopened.</summary>
+        /// <summary>A texture picked on the Map Background tab shows on the map's background layers, which follow the map camera; it is the saved map's when reopened.</summary>
         [Fact]
         public void BackgroundTexturePickedOnTheTabShowsAndIsKept()
         {
@@ -65,7 +65,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(new Vector3(camera.x, camera.y, 0f), Layers.backLayer.position);
         }
 
-        /// <summary>Issue 55: a colour picked on the Map Background tab resets the texture to none; "set as default" makes the next New Map take that colour and texture.</summary>
+        /// <summary>A colour picked on the Map Background tab resets the texture to none; "set as default" makes the next New Map take that colour and texture.</summary>
         [Fact]
         public void BackgroundColourResetsTheTextureAndDefaultsGoToTheNextNewMap()
         {
@@ -89,7 +89,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(Color.red, MapManagerUpgrade.CurrentMap.BackgroundColor);
         }
 
-        /// <summary>Issue 62: a colour picked on the Map Background tab is the main camera's background; a saved map with another colour reopened shows its own.</summary>
+        /// <summary>A colour picked on the Map Background tab is the main camera's background; a saved map with another colour reopened shows its own.</summary>
         [Fact]
         public void PickedColourIsTheCamerasAndAReopenedMapShowsItsOwn()
         {
@@ -105,7 +105,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(Color.red, main.backgroundColor);
         }
 
-        /// <summary>maps-tools-24 (issue 55): on the Locked Content tab (lock icons always shown while open), "Objects" ticked and Lock locks a placed object (no longer clickable) and unticks the categories; ticked again, Unlock frees it.</summary>
+        /// <summary>On the Locked Content tab (lock icons always shown while open), "Objects" ticked and Lock locks a placed object (no longer clickable) and unticks the categories; ticked again, Unlock frees it.</summary>
         [Fact]
         public void LockedContentTabLocksAndUnlocksObjects()
         {
@@ -127,7 +127,7 @@ namespace Tests.Arken.MapsTools
             Assert.True(light.GetComponent<MapClickableObject>().enabled);
         }
 
-        /// <summary>Issue 55: the "Toggle UI" hotkey hides the main canvas and shows it again.</summary>
+        /// <summary>The "Toggle UI" hotkey hides the main canvas and shows it again.</summary>
         [Fact]
         public void ToggleUIHidesTheCanvasAndShowsItAgain()
         {
@@ -139,7 +139,7 @@ namespace Tests.Arken.MapsTools
             Assert.True(canvas.enabled);
         }
 
-        /// <summary>maps-tools-44: with no player screen the player view window hotkeys open the add-screen window; with one, they hide, show and toggle the player view box.</summary>
+        /// <summary>With no player screen the player view window hotkeys open the add-screen window; with one, they hide, show and toggle the player view box.</summary>
         [Fact]
         public void PlayerViewWindowHotkeysShowAndHideTheBox()
         {
@@ -158,7 +158,7 @@ namespace Tests.Arken.MapsTools
             Assert.False(box.activeSelf);
         }
 
-        /// <summary>maps-tools-9: the fog warning text is shown while the fog page's checkbox is on and fog is active.</summary>
+        /// <summary>The fog warning text is shown while the fog page's checkbox is on and fog is active.</summary>
         [Fact]
         public void FogWarningTextShowsWhileTickedAndFogIsOn()
         {

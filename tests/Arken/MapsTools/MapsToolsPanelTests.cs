@@ -18,7 +18,7 @@ namespace Tests.Arken.MapsTools
             catch { Dispose(); throw; }
         }
 
-        /// <summary>maps-tools-52: at start a blank "New Map" is written from the new-map defaults in config (time of day in hours) and opened, its settings in force.</summary>
+        /// <summary>At start a blank "New Map" is written from the new-map defaults in config (time of day in hours) and opened, its settings in force.</summary>
         [Fact]
         public void BlankMapIsWrittenAndOpenedAtStart()
         {
@@ -33,7 +33,7 @@ namespace Tests.Arken.MapsTools
 
         static readonly Vector3 Somewhere = new Vector3(30f, -12f, 0f);
 
-        /// <summary>maps-tools-1: a widget shown with its settings row is kept shown in config; its close button (shown by the widget settings widget) asks, then hides it; its row's colour tints it.</summary>
+        /// <summary>A widget shown with its settings row is kept shown in config; its close button (shown by the widget settings widget) asks, then hides it; its row's colour tints it.</summary>
         [Fact]
         public void WidgetsAreShownClosedAndTinted()
         {
@@ -55,7 +55,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(Color.red, ConfigFileManager.GetVariable("WidgetColour-Zoom", Color.white));
         }
 
-        /// <summary>maps-tools-2: the widget settings store the strip's height as a share (laid out from 150 to 1800 px) and whether names show.</summary>
+        /// <summary>The widget settings store the strip's height as a share (laid out from 150 to 1800 px) and whether names show.</summary>
         [Fact]
         public void WidgetStripHeightAndNamesAreKept()
         {
@@ -72,7 +72,7 @@ namespace Tests.Arken.MapsTools
             Assert.False(ConfigFileManager.GetVariable("ShowWidgetNames", true));
         }
 
-        /// <summary>maps-tools-8: the fog panel's buttons and the hotkeys fill and clear the fog on both the GM and the player camera.</summary>
+        /// <summary>The fog panel's buttons and the hotkeys fill and clear the fog on both the GM and the player camera.</summary>
         [Fact]
         public void FogButtonsFillAndClearBothViews()
         {
@@ -93,7 +93,7 @@ namespace Tests.Arken.MapsTools
             Assert.True(Fog(CameraManagement.Cameras.Main).IsInPartialFog(Somewhere));
         }
 
-        /// <summary>maps-tools-10: each map level keeps its own fog: a level seen first is fully fogged, and going back brings the level's revealed fog back; the saved chunk lists are per level.</summary>
+        /// <summary>Each map level keeps its own fog: a level seen first is fully fogged, and going back brings the level's revealed fog back; the saved chunk lists are per level.</summary>
         [Fact]
         public void FogIsKeptPerLevel()
         {
@@ -116,7 +116,7 @@ namespace Tests.Arken.MapsTools
             finally { MapOptions.SetMapLevel(0); }
         }
 
-        /// <summary>maps-tools-3: the fog switch, the fog widget and the fog panel's button turn fog on and off for both cameras, and the switch follows.</summary>
+        /// <summary>The fog switch, the fog widget and the fog panel's button turn fog on and off for both cameras, and the switch follows.</summary>
         [Fact]
         public void FogSwitchesShowFogOnBothCameras()
         {
@@ -142,7 +142,7 @@ namespace Tests.Arken.MapsTools
             Assert.True(toggle.isOn);
         }
 
-        /// <summary>maps-tools-4: only the dynamic (Vision) mode dims explored fog, fully when already-seen areas are hidden.</summary>
+        /// <summary>Only the dynamic (Vision) mode dims explored fog, fully when already-seen areas are hidden.</summary>
         [Fact]
         public void FogModeSetsTheExploredFogAmount()
         {
@@ -161,7 +161,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(0f, Fog(CameraManagement.Cameras.Player).partialFogAmount);
         }
 
-        /// <summary>maps-tools-5: the brush size is kept in config; with the erase brush held over the map the fog there clears on both views, one undo per stroke; the panel's none button puts the brush away.</summary>
+        /// <summary>The brush size is kept in config; with the erase brush held over the map the fog there clears on both views, one undo per stroke; the panel's none button puts the brush away.</summary>
         [Fact]
         public void FogBrushErasesWhileHeld()
         {
@@ -196,7 +196,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(MapOptions.ObjectPlacementType.None, MapOptions.objectPlacementType);
         }
 
-        /// <summary>maps-tools-5: with the paint brush held over revealed ground the fog comes back there on both views; one undo takes the stroke back.</summary>
+        /// <summary>With the paint brush held over revealed ground the fog comes back there on both views; one undo takes the stroke back.</summary>
         [Fact]
         public void FogBrushPaintsFogWhileHeld()
         {
@@ -226,7 +226,7 @@ namespace Tests.Arken.MapsTools
             finally { Scene.Click(panel.brushTypeNoneBtn); }
         }
 
-        /// <summary>maps-tools-5: with the erase brush chosen, the box shape and then the circle picked again bring the brush back: held over the map it clears the fog there on both views.</summary>
+        /// <summary>With the erase brush chosen, the box shape and then the circle picked again bring the brush back: held over the map it clears the fog there on both views.</summary>
         [Fact]
         public void FogBrushErasesAfterTheBoxShapeAndTheCircleAgain()
         {
@@ -253,7 +253,7 @@ namespace Tests.Arken.MapsTools
             finally { Scene.Click(panel.brushTypeNoneBtn); }
         }
 
-        /// <summary>maps-tools-9: the fog panel's look settings are kept: the GM's fog visibility, the warning text, and the fog colour (GM view at that visibility).</summary>
+        /// <summary>The fog panel's look settings are kept: the GM's fog visibility, the warning text, and the fog colour (GM view at that visibility).</summary>
         [Fact]
         public void FogLookIsKept()
         {
@@ -299,7 +299,7 @@ namespace Tests.Arken.MapsTools
             EngineHost.RunFrame();
         }
 
-        /// <summary>maps-tools-6: with the box shape a dragged box reveals the fog inside it on both views; undo brings the fog back.</summary>
+        /// <summary>With the box shape a dragged box reveals the fog inside it on both views; undo brings the fog back.</summary>
         [Fact]
         public void BoxDragRevealsFogAndUndoRestoresIt()
         {
@@ -320,7 +320,7 @@ namespace Tests.Arken.MapsTools
             Assert.True(Fog(CameraManagement.Cameras.Player).IsInPartialFog(inside));
         }
 
-        /// <summary>maps-tools-7: with the polygon shape each click adds a corner; the polygon is revealed on both views only when a right click ends it.</summary>
+        /// <summary>With the polygon shape each click adds a corner; the polygon is revealed on both views only when a right click ends it.</summary>
         [Fact]
         public void PolygonRevealsFogWhenFinished()
         {
@@ -343,7 +343,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(undo + 1, MapActionManager.UndoQueueSize);
         }
 
-        /// <summary>maps-tools-11/14: the measurement widget's straight tool shows grid offset, squares and distance in the panel's square size and unit while dragged, and goes on release unless kept; the panel's choices are kept in config.</summary>
+        /// <summary>The measurement widget's straight tool shows grid offset, squares and distance in the panel's square size and unit while dragged, and goes on release unless kept; the panel's choices are kept in config.</summary>
         [Fact]
         public void StraightMeasurementShowsTheDistance()
         {
@@ -376,7 +376,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(MeasurementPanel.visibleToPlayers, ConfigFileManager.GetVariable("MeasurementVisibleToPlayers", !MeasurementPanel.visibleToPlayers));
         }
 
-        /// <summary>maps-tools-37: the grid panel's buttons, markings list and sliders set the map grid; snap points are kept in config.</summary>
+        /// <summary>The grid panel's buttons, markings list and sliders set the map grid; snap points are kept in config.</summary>
         [Fact]
         public void GridPanelSetsTheMapGrid()
         {
@@ -404,7 +404,7 @@ namespace Tests.Arken.MapsTools
             Scene.Click(widget.squareGridBtn);
         }
 
-        /// <summary>maps-tools-40: numeric map options typed in the settings are stored; bad or non-positive autosave minutes put "5" back in the field only.</summary>
+        /// <summary>Numeric map options typed in the settings are stored; bad or non-positive autosave minutes put "5" back in the field only.</summary>
         [Fact]
         public void NumericMapOptionsAreStored()
         {
@@ -426,7 +426,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(3f, ConfigFileManager.GetVariable("PingSize", 0f));
         }
 
-        /// <summary>maps-tools-21: the ping widget's alert button and a click on the map put the alert ping on the GM's canvas, sized by the ping size, with its sound at the ping volume; it goes when its animation ends.</summary>
+        /// <summary>The ping widget's alert button and a click on the map put the alert ping on the GM's canvas, sized by the ping size, with its sound at the ping volume; it goes when its animation ends.</summary>
         [Fact]
         public void PingAppearsWithItsSoundAndGoes()
         {
@@ -454,7 +454,7 @@ namespace Tests.Arken.MapsTools
             Assert.True(ping == null);
         }
 
-        /// <summary>maps-tools-22: an indicator row's list stores its overlay's display mode; the overlay widget's lock button switches the lock icons between always and with Alt.</summary>
+        /// <summary>An indicator row's list stores its overlay's display mode; the overlay widget's lock button switches the lock icons between always and with Alt.</summary>
         [Fact]
         public void OverlayModesAreStored()
         {
@@ -472,7 +472,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(2, MapOptions.overlayState["Locked"]);
         }
 
-        /// <summary>maps-tools-31: the lighting quality chosen in the settings is kept in config, and a change redraws the whole map once.</summary>
+        /// <summary>The lighting quality chosen in the settings is kept in config, and a change redraws the whole map once.</summary>
         [Fact]
         public void LightingQualityIsKeptInConfig()
         {
@@ -492,7 +492,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(1, refreshes);
         }
 
-        /// <summary>maps-tools-32: the time widget's buttons set the ambient light at once with Shift, else fade forward; the nearest button lights.</summary>
+        /// <summary>The time widget's buttons set the ambient light at once with Shift, else fade forward; the nearest button lights.</summary>
         [Fact]
         public void TimeOfDayButtonsSetTheAmbientLight()
         {
@@ -519,7 +519,7 @@ namespace Tests.Arken.MapsTools
             Assert.False(widget.nightBtn.toggledOn);
         }
 
-        /// <summary>maps-tools-42: zooming the map updates the zoom widget's readout, 2000 over the main camera's size, with two decimals under 10%.</summary>
+        /// <summary>Zooming the map updates the zoom widget's readout, 2000 over the main camera's size, with two decimals under 10%.</summary>
         [Fact]
         public void ZoomReadoutFollowsTheZoom()
         {

@@ -21,7 +21,7 @@ namespace Tests.Arken.MapsTools
 
         static Camera Cam(CameraManagement.Cameras c) => CameraManagement.GetCamera(c);
 
-        /// <summary>maps-tools-41: the main scene holds the tools' managers; the rotation panel's slider turns both cameras the other way and stores the angle in the map; its reset turns back north.</summary>
+        /// <summary>The main scene holds the tools' managers; the rotation panel's slider turns both cameras the other way and stores the angle in the map; its reset turns back north.</summary>
         [Fact]
         public void RotationPanelTurnsBothCamerasAndStoresTheAngle()
         {
@@ -50,7 +50,7 @@ namespace Tests.Arken.MapsTools
             finally { RotateMap.OnMapRotated -= count; }
         }
 
-        /// <summary>maps-tools-41: a map turned with the rotate hotkey and saved opens turned the same way, not mirrored.</summary>
+        /// <summary>A map turned with the rotate hotkey and saved opens turned the same way, not mirrored.</summary>
         [Fact]
         public void MapTurnedByHotkeyReopensTurnedTheSameWay()
         {
@@ -81,7 +81,7 @@ namespace Tests.Arken.MapsTools
             EngineHost.RunFrames(30);
         }
 
-        /// <summary>maps-tools-15/17/18: the bookmark tab's add button and a map click ask for a name and file the bookmark with its icon where clicked; its row in the tab's list goes to it on both cameras; the row's delete button removes it from the map.</summary>
+        /// <summary>The bookmark tab's add button and a map click ask for a name and file the bookmark with its icon where clicked; its row in the tab's list goes to it on both cameras; the row's delete button removes it from the map.</summary>
         [Fact]
         public void BookmarkIsPlacedVisitedAndDeleted()
         {
@@ -141,7 +141,7 @@ namespace Tests.Arken.MapsTools
             return System.Array.Find(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o.MyTile?.TileInfo.PresetName == "Light Source");
         }
 
-        /// <summary>maps-tools-30: with the light tool (its preset selected, which asks the side menu for the light panel) a click puts a "Light Source" lit as the placement options say (radius x2.56x1.125, flicker); undo hides it.</summary>
+        /// <summary>With the light tool (its preset selected, which asks the side menu for the light panel) a click puts a "Light Source" lit as the placement options say (radius x2.56x1.125, flicker); undo hides it.</summary>
         [Fact]
         public void LightSourceIsPlacedAndUndone()
         {
@@ -157,7 +157,7 @@ namespace Tests.Arken.MapsTools
             Assert.False(light.gameObject.activeSelf);
         }
 
-        /// <summary>maps-tools-26: a placed object's effects run each frame: flicker sets the light flickering until the effect is switched off; a rotation turns it by its speed per physics step (clockwise = negative).</summary>
+        /// <summary>A placed object's effects run each frame: flicker sets the light flickering until the effect is switched off; a rotation turns it by its speed per physics step (clockwise = negative).</summary>
         [Fact]
         public void ObjectEffectsRunEachFrame()
         {
@@ -182,7 +182,7 @@ namespace Tests.Arken.MapsTools
             Assert.False(preset.LightProperties._flicker);
         }
 
-        /// <summary>maps-tools-26: a rotation removed again from the effects panel leaves the object where it was placed.</summary>
+        /// <summary>A rotation removed again from the effects panel leaves the object where it was placed.</summary>
         [Fact]
         public void ARemovedRotationLeavesTheObjectWhereItWasPlaced()
         {
@@ -203,7 +203,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(clicked, preset.Position.ToVector2());
         }
 
-        /// <summary>maps-tools-24: the bulk lock hotkeys lock the map's objects (no longer clickable), leave other kinds alone, and unlock everything.</summary>
+        /// <summary>The bulk lock hotkeys lock the map's objects (no longer clickable), leave other kinds alone, and unlock everything.</summary>
         [Fact]
         public void BulkLockHotkeysLockAndUnlockContent()
         {
@@ -221,7 +221,7 @@ namespace Tests.Arken.MapsTools
             Assert.True(light.GetComponent<MapClickableObject>().enabled);
         }
 
-        /// <summary>maps-tools-29: the customize light panel changes the selected object's light (radius typed in squares, x1.125); switching the light off is undoable.</summary>
+        /// <summary>The customize light panel changes the selected object's light (radius typed in squares, x1.125); switching the light off is undoable.</summary>
         [Fact]
         public void LightingPanelChangesTheSelectedLight()
         {
@@ -263,7 +263,7 @@ namespace Tests.Arken.MapsTools
 
         static MeasurementPanel Panel() => Scene.Open<MeasurementPanel>("Menu - Live Play - Measurement");
 
-        /// <summary>maps-tools-12: the widget's 90 degree choice draws a quarter sector from the pressed point, its edges as long as its radius.</summary>
+        /// <summary>The widget's 90 degree choice draws a quarter sector from the pressed point, its edges as long as its radius.</summary>
         [Fact]
         public void ArcMeasurementDrawsTheChosenSector()
         {
@@ -287,7 +287,7 @@ namespace Tests.Arken.MapsTools
             Assert.True(arc == null);
         }
 
-        /// <summary>maps-tools-13: kept measurements stay after release, with their twin, until the panel's clear button; the choice is kept in config.</summary>
+        /// <summary>Kept measurements stay after release, with their twin, until the panel's clear button; the choice is kept in config.</summary>
         [Fact]
         public void KeptMeasurementsStayUntilCleared()
         {
@@ -322,7 +322,7 @@ namespace Tests.Arken.MapsTools
             return CanvasManager.PopunderCanvas.GetComponentInChildren<MeasurementToolStraight>();
         }
 
-        /// <summary>maps-tools-13: a kept measurement's move button, pressed and dragged, moves it by the drag; its X removes it.</summary>
+        /// <summary>A kept measurement's move button, pressed and dragged, moves it by the drag; its X removes it.</summary>
         [Fact]
         public void KeptMeasurementIsMovedAndRemovedByItsButtons()
         {
@@ -352,7 +352,7 @@ namespace Tests.Arken.MapsTools
             finally { if (MeasurementPanel.persistent) Scene.Click(panel.persistentCheckbox); }
         }
 
-        /// <summary>maps-tools-16: the bookmark tab's start point button and a map click move the map's one start point there; the tab's list shows it.</summary>
+        /// <summary>The bookmark tab's start point button and a map click move the map's one start point there; the tab's list shows it.</summary>
         [Fact]
         public void StartPointIsSetAndListed()
         {
@@ -374,7 +374,7 @@ namespace Tests.Arken.MapsTools
             return widget;
         }
 
-        /// <summary>maps-tools-20: the bookmarks widget's button shows one icon per bookmark, each only on its own level (also after the level widget goes up and back down), and takes them away again.</summary>
+        /// <summary>The bookmarks widget's button shows one icon per bookmark, each only on its own level (also after the level widget goes up and back down), and takes them away again.</summary>
         [Fact]
         public void BookmarkIconsShowOnTheirLevelOnly()
         {
@@ -414,7 +414,7 @@ namespace Tests.Arken.MapsTools
             EngineHost.RunFrames(2);
         }
 
-        /// <summary>maps-tools-18: a bookmark icon's right-click menu sets the bookmark's description (answering the prompt) and its rim colour, each marking the map unsaved; "Remove bookmark" takes it off the map with its icon.</summary>
+        /// <summary>A bookmark icon's right-click menu sets the bookmark's description (answering the prompt) and its rim colour, each marking the map unsaved; "Remove bookmark" takes it off the map with its icon.</summary>
         [Fact]
         public void BookmarkIconMenuEditsAndRemovesTheBookmark()
         {
@@ -477,7 +477,7 @@ namespace Tests.Arken.MapsTools
             return placed;
         }
 
-        /// <summary>maps-tools-28: a placed animated tile holds the frame the animation panel goes to, then steps its frames at the rate the panel sets (a negative rate plays backwards, wrapping to the last frame); with looping off it stops on its last frame, and "destroy after playing" then removes it.</summary>
+        /// <summary>A placed animated tile holds the frame the animation panel goes to, then steps its frames at the rate the panel sets (a negative rate plays backwards, wrapping to the last frame); with looping off it stops on its last frame, and "destroy after playing" then removes it.</summary>
         [Fact]
         public void AnimatedTileStepsAtThePanelsRate()
         {
@@ -544,7 +544,7 @@ namespace Tests.Arken.MapsTools
             return PlacePackTile("Falls", DrasavoTileUpgrade.TileCategory.Video, video);
         }
 
-        /// <summary>maps-tools-47: a placed video converted to a note through its right-click menu becomes a content link that shows the note's icon video, playing, in the object's player.</summary>
+        /// <summary>A placed video converted to a note through its right-click menu becomes a content link that shows the note's icon video, playing, in the object's player.</summary>
         [Fact]
         public void VideoConvertedToANoteShowsItsVideoAsTheLink()
         {
@@ -570,7 +570,7 @@ namespace Tests.Arken.MapsTools
             Assert.False(falls.Renderer.MyRenderer().enabled);
         }
 
-        /// <summary>maps-tools-47: a placed video tile plays its file in the tile's video player, sized from the video's frame at 50 pixels an inch and clickable; it loops, and once the video panel turns looping off with "destroy after playing" on, it is removed when the video ends.</summary>
+        /// <summary>A placed video tile plays its file in the tile's video player, sized from the video's frame at 50 pixels an inch and clickable; it loops, and once the video panel turns looping off with "destroy after playing" on, it is removed when the video ends.</summary>
         [Fact]
         public void VideoTilePlaysAtItsSizeAndGoesAfterOnePlay()
         {
@@ -593,7 +593,7 @@ namespace Tests.Arken.MapsTools
             Assert.False(falls.gameObject.activeSelf);
         }
 
-        /// <summary>maps-tools-47: a video paused in the video panel stays paused when the view goes up a level and shows it below.</summary>
+        /// <summary>A video paused in the video panel stays paused when the view goes up a level and shows it below.</summary>
         [Fact]
         public void PausedVideoStaysPausedSeenFromTheLevelAbove()
         {
@@ -604,7 +604,7 @@ namespace Tests.Arken.MapsTools
             Assert.False(player.Control.IsPlaying());
         }
 
-        /// <summary>maps-tools-47: a .webm tile plays through Unity's video player, sized from the frame in its header at 50 pixels an inch.</summary>
+        /// <summary>A .webm tile plays through Unity's video player, sized from the frame in its header at 50 pixels an inch.</summary>
         [Fact]
         public void WebmTilePlaysAtItsSize()
         {
@@ -627,7 +627,7 @@ namespace Tests.Arken.MapsTools
             Assert.NotNull(falls.GetComponent<BoxCollider2D>());
         }
 
-        /// <summary>maps-tools-49: an imported video becomes a video tile whose thumbnail, a frame of the video's size (scaled to 128 wide), is saved in the tile and in its meta.</summary>
+        /// <summary>An imported video becomes a video tile whose thumbnail, a frame of the video's size (scaled to 128 wide), is saved in the tile and in its meta.</summary>
         [Fact]
         public void ImportedVideoGetsAThumbnailOfItsFrame()
         {
@@ -652,7 +652,7 @@ namespace Tests.Arken.MapsTools
             Assert.NotNull(((DrasavoTileUpgrade)FilesManager.LoadFile(target() + "rwfile")).Thumbnail);
         }
 
-        /// <summary>maps-tools-46: the transform hotkeys move the selection a square and turn it 45 degrees (clockwise = negative), about its centre and about its pivot.</summary>
+        /// <summary>The transform hotkeys move the selection a square and turn it 45 degrees (clockwise = negative), about its centre and about its pivot.</summary>
         [Fact]
         public void TransformHotkeysMoveAndTurnTheSelection()
         {
@@ -673,7 +673,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(270f, Mathf.Repeat(preset.Rotation, 360f), 2);
         }
 
-        /// <summary>maps-tools-46: dragging the selection's rotation handle a quarter turn clockwise about the pivot turns it; the Customize - Transforms page moves it to a typed position and flips it.</summary>
+        /// <summary>Dragging the selection's rotation handle a quarter turn clockwise about the pivot turns it; the Customize - Transforms page moves it to a typed position and flips it.</summary>
         [Fact]
         public void RotationHandleAndTransformsPageTurnMoveAndFlipTheSelection()
         {
@@ -705,7 +705,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(!flipped, preset.FlipH);
         }
 
-        /// <summary>maps-tools-46: on the Customize - Transforms page, an offset slider dragged after a typed position moves the selection from the typed place.</summary>
+        /// <summary>On the Customize - Transforms page, an offset slider dragged after a typed position moves the selection from the typed place.</summary>
         [Fact]
         public void OffsetSliderMovesFromTheTypedPosition()
         {
@@ -721,7 +721,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(-2f * 2.56f, preset.Position.y, 2);
         }
 
-        /// <summary>maps-tools-46: with the Customize - Transforms page open, the selection moved by a hotkey and flipped upside down, a typed X scale leaves its Y scale.</summary>
+        /// <summary>With the Customize - Transforms page open, the selection moved by a hotkey and flipped upside down, a typed X scale leaves its Y scale.</summary>
         [Fact]
         public void TypedScaleOnAFlippedObjectLeavesTheOtherAxis()
         {
@@ -742,7 +742,7 @@ namespace Tests.Arken.MapsTools
             return Scene.Open<TransformPanel>("Menu - Customize - Transforms");
         }
 
-        /// <summary>maps-tools-19: a bookmark row's right-click "Copy URI string" copies the link that opens this map at this bookmark: "&lt;map .rwmeta path&gt;|B|&lt;description&gt;".</summary>
+        /// <summary>A bookmark row's right-click "Copy URI string" copies the link that opens this map at this bookmark: "&lt;map .rwmeta path&gt;|B|&lt;description&gt;".</summary>
         [Fact]
         public void BookmarkUriNamesTheMapAndTheBookmark()
         {
@@ -760,7 +760,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal("QuavobexMT:Maps/Cave.rwmeta|B|Entrance", GUIUtility.systemCopyBuffer);
         }
 
-        /// <summary>maps-tools-38: with the grid scaling panel's placing button, two clicked grid corners on the selected image and its confirm button, the image is scaled so their spacing becomes one 2.56 square on each axis.</summary>
+        /// <summary>With the grid scaling panel's placing button, two clicked grid corners on the selected image and its confirm button, the image is scaled so their spacing becomes one 2.56 square on each axis.</summary>
         [Fact]
         public void GridScalingFitsTheImageToTheGrid()
         {
@@ -780,7 +780,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(scale.y * 2.56f / Mathf.Abs(b.y - a.y), preset.Scale.y, 3);
         }
 
-        /// <summary>maps-tools-38: grid corners clicked out of order (the one two squares away before the one between) still give one square's spacing, the wider gap left out; two points on almost one spot give no size and leave the image's scale.</summary>
+        /// <summary>Grid corners clicked out of order (the one two squares away before the one between) still give one square's spacing, the wider gap left out; two points on almost one spot give no size and leave the image's scale.</summary>
         [Fact]
         public void GridScalingTakesOneSquareFromCornersClickedOutOfOrder()
         {
@@ -807,7 +807,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(scale, preset.Scale.ToVector2());
         }
 
-        /// <summary>maps-tools-39: for an export the small square grid is laid over the whole area (256-unit tiles from the rounded-out corners), the coarser grids off.</summary>
+        /// <summary>For an export the small square grid is laid over the whole area (256-unit tiles from the rounded-out corners), the coarser grids off.</summary>
         [Fact]
         public void ExportGridCoversTheWholeArea()
         {
@@ -826,7 +826,7 @@ namespace Tests.Arken.MapsTools
                     Assert.Contains(new Vector3(x, y, 0f), tiles);
         }
 
-        /// <summary>maps-tools-34: the customize shadow panel gives the selected object its shadow object, and its overrides set the shadow's size, strength and offset; back on the map default, the map's follow-sun setting rules.</summary>
+        /// <summary>The customize shadow panel gives the selected object its shadow object, and its overrides set the shadow's size, strength and offset; back on the map default, the map's follow-sun setting rules.</summary>
         [Fact]
         public void DropShadowPanelShadowsTheSelection()
         {
@@ -862,7 +862,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(placed + MathUtilities.RotateVector(Vector2.up * own.ShadowDistance, -own.ShadowDirection), (Vector2)shadow.transform.position);
         }
 
-        /// <summary>maps-tools-36: the blur brush, opened at the slider's strength, paints a blur area where dragged; the customize blur panel changes the selected area's strength.</summary>
+        /// <summary>The blur brush, opened at the slider's strength, paints a blur area where dragged; the customize blur panel changes the selected area's strength.</summary>
         [Fact]
         public void BlurIsPaintedAndItsStrengthChanged()
         {
@@ -886,7 +886,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(0.2f, preset.BlurStrength, 3);
         }
 
-        /// <summary>maps-tools-35: the shadow panel arms a soft black shadow brush, its width in squares and a third of the chosen strength as opacity, and a drag paints shadow.</summary>
+        /// <summary>The shadow panel arms a soft black shadow brush, its width in squares and a third of the chosen strength as opacity, and a drag paints shadow.</summary>
         [Fact]
         public void ShadowBrushPaintsShadow()
         {
@@ -904,7 +904,7 @@ namespace Tests.Arken.MapsTools
             Assert.Contains(Object.FindObjectsOfType<MapObjectUpgrade>(), o => o.MyTile?.TileInfo.PresetName == "BrushShadow");
         }
 
-        /// <summary>maps-tools-25: the effects panel lists the selection's effects, adds one from its add button's menu, switches them all off and clears them.</summary>
+        /// <summary>The effects panel lists the selection's effects, adds one from its add button's menu, switches them all off and clears them.</summary>
         [Fact]
         public void EffectsPanelAddsTogglesAndClearsEffects()
         {
@@ -928,7 +928,7 @@ namespace Tests.Arken.MapsTools
             Assert.Empty(preset.AllEffectsNew);
         }
 
-        /// <summary>maps-tools-26: a shake added from the effects panel shakes the selected object off its place; once the panel switches its effects off it is back in its place.</summary>
+        /// <summary>A shake added from the effects panel shakes the selected object off its place; once the panel switches its effects off it is back in its place.</summary>
         [Fact]
         public void ShakenObjectIsBackInPlaceWhenItsEffectIsOff()
         {
@@ -955,7 +955,7 @@ namespace Tests.Arken.MapsTools
             return panel.effectsHolder.GetComponentInChildren<T>();
         }
 
-        /// <summary>maps-tools-25: a rotate row's slider holds the default speed of 30 and sets 60; its remove button, confirmed, removes the effect and the row.</summary>
+        /// <summary>A rotate row's slider holds the default speed of 30 and sets 60; its remove button, confirmed, removes the effect and the row.</summary>
         [Fact]
         public void EffectRowSetsItsSpeedAndIsRemovedByItsButton()
         {
@@ -977,7 +977,7 @@ namespace Tests.Arken.MapsTools
             Assert.True(row == null);
         }
 
-        /// <summary>audio-18: a sound trigger row's Select picks a sound effect in the content library; its Play previews it and its Stop stops it; its volume slider sets the effect's volume.</summary>
+        /// <summary>A sound trigger row's Select picks a sound effect in the content library; its Play previews it and its Stop stops it; its volume slider sets the effect's volume.</summary>
         [Fact]
         public void SoundTriggerRowPlaysItsPickedEffect()
         {
@@ -1015,7 +1015,7 @@ namespace Tests.Arken.MapsTools
             Assert.False(OnceOffSFXPlay.TrackIsPlaying(door));
         }
 
-        /// <summary>audio-18 (issue 73): a sound trigger turned down to 0.1 keeps that volume when its saved map reopens, also after a later change to the object was undone.</summary>
+        /// <summary>A sound trigger turned down to 0.1 keeps that volume when its saved map reopens, also after a later change to the object was undone.</summary>
         [Fact]
         public void SoundTriggerTurnedDownKeepsItsVolumeWhenTheMapReopens()
         {
@@ -1035,7 +1035,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(0.1f, trigger.Volume);
         }
 
-        /// <summary>maps-tools-44: the player screen panel's button shows the player view box, which takes the GM view to the player camera; dragging the box by its header moves the player camera, its link button makes the box follow the GM view, and its one-inch button sets the player zoom.</summary>
+        /// <summary>The player screen panel's button shows the player view box, which takes the GM view to the player camera; dragging the box by its header moves the player camera, its link button makes the box follow the GM view, and its one-inch button sets the player zoom.</summary>
         [Fact]
         public void PlayerViewBoxMovesThePlayerCamera()
         {
@@ -1065,7 +1065,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(DisplayManager.playerMapSetSize, player.orthographicSize);
         }
 
-        /// <summary>maps-tools-45: the player screen panel sets the player view's width in squares, the map's camera follow, and a filter only while filters are on.</summary>
+        /// <summary>The player screen panel sets the player view's width in squares, the map's camera follow, and a filter only while filters are on.</summary>
         [Fact]
         public void ProjectionPanelSetsThePlayerView()
         {
@@ -1092,7 +1092,7 @@ namespace Tests.Arken.MapsTools
             finally { MapOptions.SetPlayerMapFilterEnabled(false); }
         }
 
-        /// <summary>maps-tools-45: the Player Screen page opens with no exception, its splash-image drop boxes showing their text.</summary>
+        /// <summary>The Player Screen page opens with no exception, its splash-image drop boxes showing their text.</summary>
         [Fact]
         public void PlayerScreenPageOpensWithoutException()
         {
@@ -1135,7 +1135,7 @@ namespace Tests.Arken.MapsTools
             Tests.Arken.Library.LibraryWindowTests.Drag(viewer.gameObject, box.gameObject);
         }
 
-        /// <summary>maps-tools-45: on the Player Screen page's map splash box, a sound dragged from the content library is refused and an image becomes the map's splash image.</summary>
+        /// <summary>On the Player Screen page's map splash box, a sound dragged from the content library is refused and an image becomes the map's splash image.</summary>
         [Fact]
         public void ImageDroppedOnTheSplashBoxIsSet()
         {
@@ -1148,7 +1148,7 @@ namespace Tests.Arken.MapsTools
             Assert.EndsWith("Stone.rwmeta", MapManagerUpgrade.CurrentMap.PlayerSplashScreen);
         }
 
-        /// <summary>maps-tools-50: an MP4 export of a dragged area, to a picked file, records for the typed seconds on the export camera and completes with no exception.</summary>
+        /// <summary>An MP4 export of a dragged area, to a picked file, records for the typed seconds on the export camera and completes with no exception.</summary>
         [Fact]
         public void Mp4ExportRecordsToThePickedFile()
         {
@@ -1175,7 +1175,7 @@ namespace Tests.Arken.MapsTools
             Assert.Equal("Export complete!", export.exportButton.Text);
         }
 
-        /// <summary>maps-tools-23: with the lock overlay always on, a locked object shows a lock icon; clicking it unlocks the object (undoably) and the icon goes.</summary>
+        /// <summary>With the lock overlay always on, a locked object shows a lock icon; clicking it unlocks the object (undoably) and the icon goes.</summary>
         [Fact]
         public void LockIconClickUnlocksTheObject()
         {
@@ -1204,7 +1204,7 @@ namespace Tests.Arken.MapsTools
             }
         }
 
-        /// <summary>maps-tools-51: the painter link panel shows the linked folder (kept in config with a trailing slash); its find button opens the file browser (which shows nothing on the popup canvas), whose picked dps.exe links its folder; its unlink button forgets it.</summary>
+        /// <summary>The painter link panel shows the linked folder (kept in config with a trailing slash); its find button opens the file browser (which shows nothing on the popup canvas), whose picked dps.exe links its folder; its unlink button forgets it.</summary>
         [Fact]
         public void PainterIsLinkedByThePickedExeShownAndUnlinked()
         {
@@ -1227,7 +1227,7 @@ namespace Tests.Arken.MapsTools
             Assert.False(ConfigFileManager.VariableExists("DPSBaseFolder"));
         }
 
-        /// <summary>maps-tools-48: the customize video panel's controls change the selected video's looping and volume; an image in the selection is skipped.</summary>
+        /// <summary>The customize video panel's controls change the selected video's looping and volume; an image in the selection is skipped.</summary>
         [Fact]
         public void VideoPanelChangesTheSelectedVideo()
         {
@@ -1249,7 +1249,7 @@ namespace Tests.Arken.MapsTools
             finally { SelectedContentManager.SetContentSelected(null); }
         }
 
-        /// <summary>maps-tools-33: the time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
+        /// <summary>The time-of-day panel's shadow settings go into the current map (distance in squares, direction a whole step) and tell the drawn shadows to move.</summary>
         [Fact]
         public void MapDropShadowSettingsAreStoredInTheMap()
         {
@@ -1275,7 +1275,7 @@ namespace Tests.Arken.MapsTools
             Assert.True(moved >= 2);
         }
 
-        /// <summary>maps-tools-43: the player view hotkeys move the player camera a square, zoom it a square (never under 5) and copy the GM view; the player UI camera follows.</summary>
+        /// <summary>The player view hotkeys move the player camera a square, zoom it a square (never under 5) and copy the GM view; the player UI camera follows.</summary>
         [Fact]
         public void PlayerViewHotkeysMoveAndZoomThePlayerCamera()
         {

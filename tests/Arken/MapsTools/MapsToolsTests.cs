@@ -55,7 +55,7 @@ namespace Tests.Arken.MapsTools
             }
         }
 
-        /// <summary>maps-tools-27: a map saved with the old effect list opens with each old effect turned into its new kind, its values carried over: float up (and sideways for the horizontal one), rotate (about the pivot when its second value is 1, speed unsigned, a negative speed turning clockwise), shake, tile scroll (direction and speed from its x/y speeds).</summary>
+        /// <summary>A map saved with the old effect list opens with each old effect turned into its new kind, its values carried over: float up (and sideways for the horizontal one), rotate (about the pivot when its second value is 1, speed unsigned, a negative speed turning clockwise), shake, tile scroll (direction and speed from its x/y speeds).</summary>
         [Fact]
         public void OldEffectsAreConvertedWhenTheMapIsOpened()
         {
