@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Arken.Notes
 {
-    /// <summary>Dice from the started Toolkit: the dice widget and the Live Play dice tab it opens (notes-33, notes-34, notes-35).</summary>
+    /// <summary>Dice from the started Toolkit: the dice widget and the Live Play dice tab it opens.</summary>
     public partial class NotesStartTests
     {
         /// <summary>Starts with the dice widget shown (the widget settings' choice kept in the config).</summary>
@@ -26,7 +26,7 @@ namespace Tests.Arken.Notes
 
         static GameObject Die(DicePanel panel, string die) => panel.transform.Find(die).gameObject;
 
-        // notes-33: dice counted by clicks on the tab, a 2D roll with a typed modifier, the prompt and the history row.
+        // Dice counted by clicks on the tab, a 2D roll with a typed modifier, the prompt and the history row.
         [Fact]
         public void DiceCountedByClicksRollIn2DWithTheTypedModifier()
         {
@@ -50,7 +50,7 @@ namespace Tests.Arken.Notes
             Assert.Equal(roll.TotalResult.ToString(), panel.diceResults.GetComponentInChildren<DiceResultCollectionObject>().diceValueText.text);
         }
 
-        // notes-33, notes-35: the widget's d100 rolls a 3D tens and units die summing to 1..100; they leave after the duration set on the tab.
+        // The widget's d100 rolls a 3D tens and units die summing to 1..100; they leave after the duration set on the tab.
         [Fact]
         public void TheWidgetsD100RollsTensAndUnitsThatLeaveAfterTheSetDuration()
         {
@@ -70,7 +70,7 @@ namespace Tests.Arken.Notes
             Assert.False(DiceRoller.instance.AreDiceOnScreen);
         }
 
-        // notes-33, notes-34: a 3D die rolled by its hotkey stays until the tab's clear button (shown while dice are out) takes it away;
+        // A 3D die rolled by its hotkey stays until the tab's clear button (shown while dice are out) takes it away;
         // a 2D hotkey rolls one die of its type.
         [Fact]
         public void HotkeysRollOneDieAndTheClearButtonTakesThe3DDiceAway()
@@ -89,7 +89,7 @@ namespace Tests.Arken.Notes
             Assert.All(DiceRoller.instance.AllRolls, r => Assert.InRange(r.TotalResult, 1, r.AllResults[0].DiceType == "d8" ? 8 : 12));
         }
 
-        // notes-33: a widget die after a 2D panel roll rolls that one die; the panel's chosen dice stay.
+        // A widget die after a 2D panel roll rolls that one die; the panel's chosen dice stay.
         [Fact]
         public void AWidgetDieAfterAPanelRollRollsJustThatDie()
         {
@@ -106,7 +106,7 @@ namespace Tests.Arken.Notes
             Assert.Equal(new[] { 3, 0 }, new[] { panel.diceVals["d8"], panel.diceVals["d20"] });
         }
 
-        // notes-34: a history row's details, a reroll of the same dice and modifier, then the history cleared.
+        // A history row's details, a reroll of the same dice and modifier, then the history cleared.
         [Fact]
         public void AHistoryRowShowsItsDetailsRerollsAndIsCleared()
         {
@@ -135,7 +135,7 @@ namespace Tests.Arken.Notes
             Assert.Null(panel.diceResults.GetComponentInChildren<DiceResultCollectionObject>());
         }
 
-        // notes-35: the tab's options go to the config and the roller.
+        // The tab's options go to the config and the roller.
         [Fact]
         public void TheDiceOptionsAreKeptInTheConfig()
         {
@@ -157,7 +157,7 @@ namespace Tests.Arken.Notes
             Assert.Equal(2.5f, ConfigFileManager.GetVariable("DiceDuration", 0f));
         }
 
-        // Rules of notes-33: a right click takes one die off but never below none; a count typed after a shift-click is taken, a negative one is none.
+        // A right click takes one die off but never below none; a count typed after a shift-click is taken, a negative one is none.
         [Fact]
         public void DiceCountsNeverGoBelowNone()
         {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Arken.Notes
 {
-    /// <summary>Field jobs of the note shown in the started Toolkit's encyclopedia (notes-8, notes-14 … notes-24, notes-29, notes-30).</summary>
+    /// <summary>Field jobs of the note shown in the started Toolkit's encyclopedia.</summary>
     public partial class NotesStartTests
     {
         static void RightClick(GameObject target)
@@ -95,7 +95,7 @@ namespace Tests.Arken.Notes
             EngineHost.RunFrames(15);
         }
 
-        // notes-8: in the note's own window (the windows' canvas takes drops), a folder dragged onto a row of its own
+        // In the note's own window (the windows' canvas takes drops), a folder dragged onto a row of its own
         // sub-folder stays, a field dragged onto a folder's drop box moves into it, a field dragged onto another row goes below it.
         [Fact]
         public void DraggedFieldsAreReorderedAndMovedIntoAFolderButNoFolderIntoItsOwnSubFolder()
@@ -129,7 +129,7 @@ namespace Tests.Arken.Notes
             Assert.Equal(new[] { "Deep" }, ((ArkenNoteFieldCategory)((ArkenNoteFieldCategory)saved.GetFields.Ordered.Last().Value).GetFields.Ordered.First().Value).GetFields.Ordered.Select(f => f.Value.Name));
         }
 
-        // notes-8: a folder dragged onto a row outside itself goes below that row with its fields.
+        // A folder dragged onto a row outside itself goes below that row with its fields.
         [Fact]
         public void ADraggedFolderMovesBelowTheRowItIsDroppedOn()
         {
@@ -150,7 +150,6 @@ namespace Tests.Arken.Notes
             Assert.Equal("Key", Assert.Single(((ArkenNoteFieldCategory)saved.GetFields.Ordered.Last().Value).GetFields.Ordered).Value.Name);
         }
 
-        // notes-15
         [Fact]
         public void AFolderIsRenamedRecolouredAndClosedFromItsRow()
         {
@@ -190,7 +189,6 @@ namespace Tests.Arken.Notes
             return EncyclopediaMenu.instance.notePanel.GetComponentInChildren<DrasavoNoteFieldUIText>().inputField;
         }
 
-        // notes-16
         [Fact]
         public void SelectedTextIsMadeBoldAndTheTextFieldRenamedFromItsMenu()
         {
@@ -211,7 +209,7 @@ namespace Tests.Arken.Notes
             Assert.False(saved.Text.AllSelectedCharactersHaveTag(DrasavoTextCharacter.FontSettings.Bold, 6, 11));
         }
 
-        // notes-16: the toolbar's H1 button gives the selected text the heading size; the note keeps it.
+        // The toolbar's H1 button gives the selected text the heading size; the note keeps it.
         [Fact]
         public void TheToolbarsH1ButtonGivesTheSelectedTextTheHeadingSize()
         {
@@ -230,7 +228,6 @@ namespace Tests.Arken.Notes
             Assert.NotEqual(90, saved.Characters[6].Size);
         }
 
-        // notes-20
         [Fact]
         public void AStatAddedToAGenericStatBlockKeepsItsValueWithinItsMaximumAndIsIndicated()
         {
@@ -256,7 +253,6 @@ namespace Tests.Arken.Notes
             Assert.Equal("HP", saved.IndicatedStat(0).Name);
         }
 
-        // notes-21
         [Fact]
         public void A5eStatBlockFromTheMenuTakesActionsAndTrackedHitPoints()
         {
@@ -299,7 +295,7 @@ namespace Tests.Arken.Notes
             return panel.GetComponentInChildren<T>();
         }
 
-        // notes-21: optional rows switched off are hidden; the block and a field after it are shown, also in the note's own window.
+        // Optional rows switched off are hidden; the block and a field after it are shown, also in the note's own window.
         [Fact]
         public void A5eStatBlockWithRowsSwitchedOffShowsItselfWithoutThemAndTheFieldAfterIt()
         {
@@ -312,7 +308,7 @@ namespace Tests.Arken.Notes
             }
         }
 
-        // notes-21: a section's remove button (shown in edit mode) removes it from the block and the note.
+        // A section's remove button (shown in edit mode) removes it from the block and the note.
         [Fact]
         public void ATextSectionsRemoveButtonRemovesItFromTheBlockAndTheNote()
         {
@@ -331,7 +327,7 @@ namespace Tests.Arken.Notes
             Assert.Equal(abilities, ui.abilityHolder.GetComponentsInChildren<RemovableStatBlockTextSection>().Length);
         }
 
-        // notes-9, notes-21: a 5e block copied and pasted is a block of its own: text put in the copy's Strength stays out of the original.
+        // A 5e block copied and pasted is a block of its own: text put in the copy's Strength stays out of the original.
         [Fact]
         public void TextPutInAPasted5eBlocksStrengthStaysOutOfTheOriginal()
         {
@@ -360,7 +356,7 @@ namespace Tests.Arken.Notes
             Assert.Equal(before, blocks.First().StrField.ToStringNoFormatting());
         }
 
-        // notes-22: the block with its new sections and a field after it is shown again in the note's own window.
+        // The block with its new sections and a field after it is shown again in the note's own window.
         [Fact]
         public void A2024StatBlockFromTheMenuTakesTraitsBonusActionsAndGearAndIsShownAgainWithTheFieldAfterIt()
         {
@@ -391,7 +387,7 @@ namespace Tests.Arken.Notes
             Assert.Equal("Lore", window.GetComponentInChildren<DrasavoNoteFieldUIText>().fieldName.Text);
         }
 
-        // notes-21, notes-22: hit points typed into a 5e and a 5.5e block are saved with nothing else done after.
+        // Hit points typed into a 5e and a 5.5e block are saved with nothing else done after.
         [Fact]
         public void HitPointsTypedIntoA5eAndA2024StatBlockAreSaved()
         {
@@ -409,7 +405,6 @@ namespace Tests.Arken.Notes
             Assert.Equal("55", ((ArkenNoteField5e2024StatBlock)Saved(note).Fields.AllFields.Last()).HitPointsMax);
         }
 
-        // notes-23
         [Fact]
         public void SpellAndItemBlocksFromTheMenuShowTheirTextAndKeepTheirOptions()
         {
@@ -433,7 +428,7 @@ namespace Tests.Arken.Notes
             Assert.Equal(((ArkenNoteField5eSpellBlock)saved.First()).NameField.ToString(), panel.GetComponentInChildren<DrasavoNoteFieldUI5eSpellBlock>().nameField.text);
         }
 
-        // notes-23: the 5.5e item block with its utilize and craft rows switched off is shown without them, and a field after it.
+        // The 5.5e item block with its utilize and craft rows switched off is shown without them, and a field after it.
         [Fact]
         public void A2024ItemBlockWithRowsSwitchedOffShowsItselfWithoutThemAndTheFieldAfterIt()
         {
@@ -442,7 +437,7 @@ namespace Tests.Arken.Notes
             Assert.Equal("Lore", EncyclopediaMenu.instance.notePanel.GetComponentInChildren<DrasavoNoteFieldUIText>().fieldName.Text);
         }
 
-        // notes-24: a staff account (named in the user file the Launcher writes at its start) is offered the Dark Vigil block,
+        // A staff account (named in the user file the Launcher writes at its start) is offered the Dark Vigil block,
         // which takes abilities and actions; simulating a player (the map settings' staff switch) takes the entry away.
         [Fact]
         public void TheDarkVigilBlockIsOfferedToAdminsOnlyAndTakesAbilitiesAndActions()
@@ -471,7 +466,7 @@ namespace Tests.Arken.Notes
             }
         }
 
-        // notes-24, notes-10: an ability removed from the Dark Vigil block comes back with the toolbar's Undo.
+        // An ability removed from the Dark Vigil block comes back with the toolbar's Undo.
         [Fact]
         public void AnAbilityRemovedFromTheDarkVigilBlockComesBackWithUndo()
         {
@@ -514,7 +509,6 @@ namespace Tests.Arken.Notes
             for (int i = 0; i < 300 && !done(); i++) EngineHost.RunFrame();
         }
 
-        // notes-18
         [Fact]
         public void AnImportedPictureFillsTheMediaFieldAndBecomesTheNotesIcon()
         {
@@ -545,7 +539,7 @@ namespace Tests.Arken.Notes
             Assert.NotEqual(scale, ((ArkenNoteFieldMedia)Saved(note).Fields.AllFields.Single()).CustomScale);
         }
 
-        // notes-18, notes-11: in a locked note a picture's menu keeps "Open in window", which opens it.
+        // In a locked note a picture's menu keeps "Open in window", which opens it.
         [Fact]
         public void InALockedNoteAPicturesOpenInWindowOpensIt()
         {
@@ -566,7 +560,6 @@ namespace Tests.Arken.Notes
             Assert.NotNull(Object.FindObjectOfType<StandaloneImageWindow>());
         }
 
-        // notes-19
         [Fact]
         public void AnImportedPictureBecomesTheTokenIconWithItsIdentifierNumber()
         {
@@ -587,7 +580,7 @@ namespace Tests.Arken.Notes
             Assert.Equal(("7", true), (icon.TokenIdentifier, icon.ShowTokenIdentifier));
         }
 
-        // notes-30: the settings panel's rows (as its prefab holds them) set the defaults new note fields take, kept in the config.
+        // The settings panel's rows (as its prefab holds them) set the defaults new note fields take, kept in the config.
         [Fact]
         public void NoteDefaultsChosenInTheSettingsAreKeptAndUsedForNewFolders()
         {
@@ -620,7 +613,7 @@ namespace Tests.Arken.Notes
             }
         }
 
-        // notes-30: the settings' stat block page shows the stat block defaults, and the config keeps them after the run.
+        // The settings' stat block page shows the stat block defaults, and the config keeps them after the run.
         [Fact]
         public void TheSettingsStatBlockPageShowsTheDefaultsAndTheConfigKeepsThem()
         {
@@ -640,7 +633,6 @@ namespace Tests.Arken.Notes
             Assert.Equal(name, ConfigFileManager.GetVariable("NoteStatBlockFieldNameColour", Color.clear));
         }
 
-        // notes-29
         [Fact]
         public void DraggingAPlayerTokenFromThePaletteWritesItsMapNote()
         {
@@ -676,7 +668,7 @@ namespace Tests.Arken.Notes
             Assert.False(DraggedContent.dragging);
         }
 
-        // notes-29: the palette's tab opens with no exception (its scrollbar has its handle).
+        // The palette's tab opens with no exception (its scrollbar has its handle).
         [Fact]
         public void TheTokenTabOpensWithNoException()
         {
@@ -694,7 +686,7 @@ namespace Tests.Arken.Notes
             Assert.True(Object.FindObjectOfType<TokenPanel>().isActiveAndEnabled);
         }
 
-        // notes-29: with the palette's bar dragged to its end, typed into its search one key a frame, the token is listed once.
+        // With the palette's bar dragged to its end, typed into its search one key a frame, the token is listed once.
         [Fact]
         public void TheTokenSearchTypedKeyByKeyListsEachTokenOnce()
         {
@@ -718,7 +710,7 @@ namespace Tests.Arken.Notes
             Assert.Equal(new[] { "Archer" }, palette.tokenHolder.GetComponentsInChildren<DrasavoTokenViewer>().Select(v => v.GetComponent<DrasavoTextImageButton>().Text));
         }
 
-        // notes-17: an '@' put in a note's text (the toolbar's link button) opens a search of all content; the picked result becomes a link.
+        // An '@' put in a note's text (the toolbar's link button) opens a search of all content; the picked result becomes a link.
         [Fact]
         public void AnAtSignSearchInsertsALinkToThePickedNote()
         {
@@ -748,7 +740,7 @@ namespace Tests.Arken.Notes
             Assert.Null(Object.FindObjectOfType<PopupGlobalSearchPanel>());
         }
 
-        // notes-17: a note with an alias dragged from the encyclopedia's list onto a text field of the shown note offers its name and alias; the picked alias becomes the link.
+        // A note with an alias dragged from the encyclopedia's list onto a text field of the shown note offers its name and alias; the picked alias becomes the link.
         [Fact]
         public void ANoteDroppedOnATextFieldIsLinkedUnderTheAliasPickedForIt()
         {
@@ -786,7 +778,7 @@ namespace Tests.Arken.Notes
             Assert.Null(Object.FindObjectOfType<NoteAliasSelectionPanel>());
         }
 
-        // notes-14: a picture picked in the Content Library the menu opens becomes the note's background; then a colour; then cleared.
+        // A picture picked in the Content Library the menu opens becomes the note's background; then a colour; then cleared.
         [Fact]
         public void APicturePickedInTheLibraryBecomesTheNotesBackgroundThenAColourThenCleared()
         {

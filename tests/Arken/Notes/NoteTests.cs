@@ -24,7 +24,7 @@ namespace Tests.Arken.Notes
     /// <summary>Note jobs through the started Toolkit's encyclopedia and its note windows' buttons.</summary>
     public partial class NotesStartTests
     {
-        // Rules of notes-3: no note without a name; a note of the same name is replaced only when the overwrite is confirmed,
+        // No note without a name; a note of the same name is replaced only when the overwrite is confirmed,
         // and the replaced note the side panel shows is not saved back over the new one; the template used becomes the default.
         [Fact]
         public void ANewNoteNeedsANameAndReplacesAShownNoteOnlyWhenConfirmed()
@@ -54,7 +54,7 @@ namespace Tests.Arken.Notes
             Assert.Equal("5e Character", ConfigFileManager.GetVariable("DefaultNoteTemplate", ""));
         }
 
-        // notes-4: the shown note's layout is saved as a named template from the encyclopedia's button and offered for the
+        // The shown note's layout is saved as a named template from the encyclopedia's button and offered for the
         // next note; its cross deletes it.
         [Fact]
         public void ANotesLayoutSavedAsATemplateMakesTheNextNoteAndIsDeletedByItsCross()
@@ -76,7 +76,7 @@ namespace Tests.Arken.Notes
             Assert.False(File.Exists(template));
         }
 
-        // notes-6, notes-12: the hover text goes to the note and its meta; the name's button renames the files and the panel follows.
+        // The hover text goes to the note and its meta; the name's button renames the files and the panel follows.
         [Fact]
         public void TheNoteIsRenamedByItsNameAndGivenHoverTextByItsButton()
         {
@@ -98,7 +98,7 @@ namespace Tests.Arken.Notes
             Assert.Equal("A ruined mill", ((ArkenNoteUpgradeMeta)FilesManager.LoadFile(Path.ChangeExtension(renamed, ".rwmeta"))).TooltipSummary);
         }
 
-        // notes-13: aliases typed in the alias panel are saved in the note and its meta; a repeated one is refused; a removed one goes.
+        // Aliases typed in the alias panel are saved in the note and its meta; a repeated one is refused; a removed one goes.
         [Fact]
         public void AliasesAddedAndRemovedInTheAliasPanelAreSavedInNoteAndMeta()
         {
@@ -136,7 +136,7 @@ namespace Tests.Arken.Notes
             return table;
         }
 
-        // notes-26: rows added by the table's button are saved; its roll button shows a value and the row holding it.
+        // Rows added by the table's button are saved; its roll button shows a value and the row holding it.
         [Fact]
         public void RowsAddedToARollableTableAreSavedAndARollShowsItsRow()
         {
@@ -153,7 +153,7 @@ namespace Tests.Arken.Notes
             Assert.Matches("^Value: [1-3]\nEnter outcome here$", table.rollValueText.Text);
         }
 
-        // Rules of notes-26: a widened row pushes the next rows on; a roll highlights the one row holding its value; a removed row goes.
+        // A widened row pushes the next rows on; a roll highlights the one row holding its value; a removed row goes.
         [Fact]
         public void ARollableTablesRangesStayInSequenceAndOneRowIsHighlighted()
         {
@@ -178,7 +178,7 @@ namespace Tests.Arken.Notes
             Assert.Equal(2, ((ArkenNoteFieldRollableTable)Saved(note).Fields.AllFields.Single()).Rows.Count);
         }
 
-        // notes-31: the index file keeps each indexed meta; loaded again it gives the same items.
+        // The index file keeps each indexed meta; loaded again it gives the same items.
         [Fact]
         public void TheIndexIsSavedAndLoadedAgain()
         {
@@ -194,7 +194,7 @@ namespace Tests.Arken.Notes
             Assert.Equal(indexed, Assert.Single(DrasavoIndex.Index, i => i.FileName != "New Map.rwmeta").FullPathRelative);
         }
 
-        // notes-38: an older version's notes (a quest note beside its world) are converted, with their world, when the upgrade
+        // An older version's notes (a quest note beside its world) are converted, with their world, when the upgrade
         // the first start offers is accepted.
         [Fact]
         public void LegacyNotesAreConvertedByTheUpgradeTheFirstStartOffers()
@@ -222,7 +222,7 @@ namespace Tests.Arken.Notes
             Assert.True(File.Exists(FilePathLocation.ReturnWorldsPath("", "") + "Old World.rworld"));
         }
 
-        // notes-36: the world selected last (kept in the config) is selected again at the Toolkit's start.
+        // The world selected last (kept in the config) is selected again at the Toolkit's start.
         [Fact]
         public void TheWorldSelectedLastIsSelectedAgainAtStart()
         {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Arken.Notes
 {
-    /// <summary>The notes managers in the Toolkit's started main scene (notes-1, notes-2, notes-3, notes-5, notes-7, notes-9, notes-27, notes-28, notes-31, notes-32, notes-35).</summary>
+    /// <summary>The notes managers in the Toolkit's started main scene.</summary>
     public partial class NotesStartTests : Tests.Arken.Core.ToolkitFolder, System.IDisposable
     {
         // The main scene's taskbar (DrasavoBar) stays subscribed to the library's static pack event after the run.
@@ -62,7 +62,7 @@ namespace Tests.Arken.Notes
 
         static GameObject FormatButton(StandaloneNoteWindow w, string name) => w.noteFormatBar.transform.Find(name).gameObject;
 
-        // notes-3, notes-10, notes-11, notes-12, notes-2: a note from a template, a line added from its menu, its hover text set,
+        // A note from a template, a line added from its menu, its hover text set,
         // the line undone and redone and the note locked by the window's buttons; opened in its own window it shows the same.
         [Fact]
         public void ANoteFromATemplateEditedByTheWindowsButtonsReopensWithTheSameFields()
@@ -106,7 +106,7 @@ namespace Tests.Arken.Notes
             Assert.Equal("Goblin", found.GetComponent<DrasavoTextImageButton>().Text);
         }
 
-        // notes-1: a second start on the data folder the first start left lists its saved note.
+        // A second start on the data folder the first start left lists its saved note.
         [Fact]
         public void ASecondStartOnTheFirstStartsDataListsItsSavedNotes()
         {
@@ -134,7 +134,7 @@ namespace Tests.Arken.Notes
             }
         }
 
-        // notes-5: the note's Delete in its file menu (handled by FileSelection: no menu offers the encyclopedia's own "delete note");
+        // The note's Delete in its file menu (handled by FileSelection: no menu offers the encyclopedia's own "delete note");
         // the deleted note was the one shown, and showing another does not save it back.
         [Fact]
         public void DeletingANoteFromItsMenuAsksThenRemovesItsFileAndButton()
@@ -157,7 +157,6 @@ namespace Tests.Arken.Notes
             Assert.False(File.Exists(note));
         }
 
-        // notes-7
         [Fact]
         public void AFieldPickedFromTheAddMenuIsAddedToTheShownNoteAndSaved()
         {
@@ -173,7 +172,7 @@ namespace Tests.Arken.Notes
             Assert.Equal("Lore", panel.GetComponentInChildren<DrasavoNoteFieldUIText>().fieldName.Text);
         }
 
-        // notes-28: a field's link sent by the hotkey app (OSC "/CLINK") opens the note in its own window and opens the closed folder holding the field.
+        // A field's link sent by the hotkey app (OSC "/CLINK") opens the note in its own window and opens the closed folder holding the field.
         [Fact]
         public void AFieldsLinkOpensItsNoteAndTheClosedFolderThatHoldsIt()
         {
@@ -222,7 +221,6 @@ namespace Tests.Arken.Notes
             }
         }
 
-        // notes-27
         [Fact]
         public void TheControllableFieldsTouchSettingIsSavedInTheNote()
         {
@@ -243,7 +241,6 @@ namespace Tests.Arken.Notes
             Assert.True(saved.ControlGrouped);
         }
 
-        // notes-9
         [Fact]
         public void ACopiedFieldIsPastedFromTheNotesMenu()
         {
@@ -262,7 +259,7 @@ namespace Tests.Arken.Notes
             Assert.Equal(new[] { "Lore", "Lore" }, ((ArkenNoteUpgrade)FilesManager.LoadFile(note)).Fields.AllFields.Select(f => f.Name));
         }
 
-        // notes-2: a double-clicked note opens in a window of its own; clicked again, that window is raised, not doubled.
+        // A double-clicked note opens in a window of its own; clicked again, that window is raised, not doubled.
         [Fact]
         public void ADoubleClickedNoteOpensInItsOwnWindowOnce()
         {
@@ -275,7 +272,7 @@ namespace Tests.Arken.Notes
             Assert.Equal(note, window.MyNoteContent.FullFilePath);
         }
 
-        // notes-31: a full rebuild indexes the meta files and drops stale entries; a folder rebuilt without its subfolders keeps theirs.
+        // A full rebuild indexes the meta files and drops stale entries; a folder rebuilt without its subfolders keeps theirs.
         [Fact]
         public void TheIndexIsRebuiltFromTheMetaFilesWholeOrForOneFolder()
         {
@@ -305,7 +302,7 @@ namespace Tests.Arken.Notes
             Assert.Equal(new[] { "Old.rwmeta", "Lighthouse.rwmeta" }, DrasavoIndex.Index.Select(i => i.FileName));
         }
 
-        // notes-35: a die type's colour picked in its options is kept in the config and shown when the options open again.
+        // A die type's colour picked in its options is kept in the config and shown when the options open again.
         [Fact]
         public void ADiceColourPickedForADieTypeIsKeptAndShownAgain()
         {
@@ -322,7 +319,7 @@ namespace Tests.Arken.Notes
             Assert.Equal(Color.green, options.diceColourSelector.GetComponent<UnityEngine.UI.Image>().color);
         }
 
-        // notes-27: the size and vision rows save what is typed and ticked; dark and night vision exclude each other.
+        // The size and vision rows save what is typed and ticked; dark and night vision exclude each other.
         [Fact]
         public void TheSizeAndVisionRowsAreSavedInTheNote()
         {
@@ -350,7 +347,7 @@ namespace Tests.Arken.Notes
             Assert.False(vision.nightVisionCheckbox.isOn);
         }
 
-        // notes-32: a term typed with a filter prefix and Enter becomes a filter chip the search keeps; removing the chip closes the search.
+        // A term typed with a filter prefix and Enter becomes a filter chip the search keeps; removing the chip closes the search.
         [Fact]
         public void ATypedFilterBecomesAChipThatKeepsTheSearchUntilRemoved()
         {
@@ -375,7 +372,7 @@ namespace Tests.Arken.Notes
             Assert.False(search.searchContentBox.activeSelf);
         }
 
-        // Rules of notes-9 and notes-7: a copied text field's look is pasted onto another text field; a size field already in the note is offered disabled.
+        // A copied text field's look is pasted onto another text field; a size field already in the note is offered disabled.
         [Fact]
         public void ACopiedFieldsLookIsPastedAndASecondSizeFieldIsNotOffered()
         {
@@ -397,7 +394,7 @@ namespace Tests.Arken.Notes
             Assert.Equal(Color.red, ((ArkenNoteFieldText)Saved(note).Fields.AllFields.Single(f => f.Name == "Rumours")).HeadingColor);
         }
 
-        // notes-7: a field is moved up and another removed from their field menus; the note is saved in the new order.
+        // A field is moved up and another removed from their field menus; the note is saved in the new order.
         [Fact]
         public void FieldsAreMovedUpAndRemovedFromTheirMenus()
         {
@@ -417,7 +414,7 @@ namespace Tests.Arken.Notes
             Assert.Equal(new[] { "B", "A" }, Saved(note).Fields.GetFields.Ordered.Select(f => f.Value.Name));
         }
 
-        // notes-31: with indexing at start chosen in the index settings, the index loaded at start takes the library's notes again.
+        // With indexing at start chosen in the index settings, the index loaded at start takes the library's notes again.
         [Fact]
         public void WithIndexingAtStartChosenTheIndexLoadedAtStartTakesTheNotesAgain()
         {
