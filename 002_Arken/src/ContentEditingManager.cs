@@ -2694,7 +2694,7 @@ public class ContentEditingManager
             foreach (DrasavoTilePresetBase preset in SelectedContentManager.AllSelectedContent)
             {
                 // Collider mode 2 counts as not blocking, even when blocking is switched on.
-                if (preset.Blocking.BlockingEnabled == false || preset.Blocking.ColliderMode == 2) return false;
+                if (preset.Blocking.BlockingEnabled == false || preset.Blocking.ColliderMode == MapOptions.ColliderMode.Tangible) return false;
             }
 
             return true;
