@@ -1,4 +1,4 @@
-using crosstales.FB;
+using Crosstales.FB;
 using UnityEngine;
 using UnityEngine.Video;
 using UnityEngine.UI;
