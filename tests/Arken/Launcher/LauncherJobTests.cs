@@ -238,7 +238,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        [Fact] // Behind the checks; a pack stamp is cleared at start and not set for a pack not owned; what the Launcher leaves for the Toolkit's start gate
+        [Fact] // The Toolkit started behind the checks; a pack stamp is cleared at start and not set for a pack not owned; what the Launcher leaves for the Toolkit's start gate
         public void LaunchWritesUserFileAndConfigAndStartsTheToolkit()
         {
             string meta = null;
