@@ -436,7 +436,6 @@ public class SyrinscapeSender : MonoBehaviour
             "&x=",
             SyrinscapeSender.sendValue.ToString()
         }));
-        WWWForm wwwform = new WWWForm();
         using (UnityWebRequest request = UnityWebRequest.Get(string.Concat(new string[]
         {
             ssObj.URL,
@@ -476,7 +475,6 @@ public class SyrinscapeSender : MonoBehaviour
     private IEnumerator StopSyrinscapeRequest(SyrinscapeObject ssObj)
     {
         SyrinscapeSender.sendValue++;
-        WWWForm wwwform = new WWWForm();
         using (UnityWebRequest request = UnityWebRequest.Get(string.Concat(new string[]
         {
             ssObj.URL,
