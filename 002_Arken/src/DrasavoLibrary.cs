@@ -11,6 +11,7 @@ public class DrasavoLibrary : MonoBehaviour
     public static DrasavoPackMeta UnpackPack(string packFile)
     {
         BinaryFormatter b = new BinaryFormatter();
+        b.Binder = new ContentFileBinder();
         FileStream f = new FileStream(packFile, FileMode.Open);
         f.Position = 0;
 
