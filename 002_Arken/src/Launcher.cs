@@ -944,6 +944,7 @@ public class Launcher : MonoBehaviour
             {
                 Debug.Log("Processing file: " + file);
                 BinaryFormatter bfr = new BinaryFormatter();
+                bfr.Binder = new ContentFileBinder();
                 FileStream sr = new FileStream(file, FileMode.Open);
                 object metaData = bfr.Deserialize(sr);
                 sr.Close();
@@ -1037,6 +1038,7 @@ public class Launcher : MonoBehaviour
                     Debug.Log("Attempting to open file: " + file);
                     FileStream fs = new FileStream(file, FileMode.Open);
                     BinaryFormatter bf = new BinaryFormatter();
+                    bf.Binder = new ContentFileBinder();
                     fs.Position = 0;
                     metaData = bf.Deserialize(fs);
                     fs.Close();
@@ -1097,6 +1099,7 @@ public class Launcher : MonoBehaviour
             {
                 FileStream fs = new FileStream(Path.ChangeExtension(path, ".rwfile"), FileMode.Open);
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = new ContentFileBinder();
                 fs.Position = 0;
                 object testObj = bf.Deserialize(fs);
                 fs.Close();
@@ -1429,6 +1432,7 @@ public class Launcher : MonoBehaviour
     {
         FileStream fs = new FileStream(Path.ChangeExtension(path, ".rwfile"), FileMode.Open);
         BinaryFormatter bf = new BinaryFormatter();
+        bf.Binder = new ContentFileBinder();
         fs.Position = 0;
         object testObj = bf.Deserialize(fs);
         fs.Close();

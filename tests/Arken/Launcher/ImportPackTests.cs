@@ -27,8 +27,12 @@ namespace Tests.Arken.Launcher
                     new BinaryFormatter().Serialize(zip, packMeta);
                     zip.PutNextEntry(new ZipEntry("Songs/March.rwmeta"));
                     new BinaryFormatter().Serialize(zip, new ArkenSongMeta(new Song("Old Pack", "March", "Bob")));
+                    // A file holding a type no pack file holds: the import leaves it unread.
+                    zip.PutNextEntry(new ZipEntry("Songs/Drum.rwmeta"));
+                    new BinaryFormatter().Serialize(zip, new Stranger());
                 }
 
+                Stranger.built = 0;
                 Crosstales.FB.FileBrowser.QueueResult(pack);
                 ExecuteEvents.Execute(run.Get<ImportCustomPackButton>().gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
                 Assert.True(run.RunUntil(() => Object.FindObjectOfType<AlertPrompt>() != null));
@@ -42,7 +46,18 @@ namespace Tests.Arken.Launcher
                 var song = (ArkenSongMeta)Read(folder + "Songs/March.rwmeta");
                 Assert.Equal("Ann/Castle", song.Creator + "/" + song.Pack);
                 Assert.False(Directory.Exists(InstallLocationManager.QuavobexDataPath + "/Temp/Castle"));
+                Assert.Equal(0, Stranger.built);
             }
+        }
+
+        /// <summary>A plain type that no pack file holds; counts the reads that build one.</summary>
+        [System.Serializable]
+        public class Stranger
+        {
+            public static int built;
+
+            [System.Runtime.Serialization.OnDeserialized]
+            void Built(System.Runtime.Serialization.StreamingContext context) { built++; }
         }
 
         static object Read(string file)
