@@ -151,6 +151,7 @@ public class PackInfoManager : MonoBehaviour
             try {
                 foreach (string f in Directory.GetFiles(dir, "*.rwmeta")) {
                     BinaryFormatter bf = new BinaryFormatter();
+                    bf.Binder = new ContentFileBinder();
 
                     FileStream file = new FileStream(f, FileMode.Open);
                     file.Position = 0;

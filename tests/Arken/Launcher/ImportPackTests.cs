@@ -50,7 +50,7 @@ namespace Tests.Arken.Launcher
             }
         }
 
-        /// <summary>A plain type that no pack file holds; counts the reads that build one.</summary>
+        /// <summary>A plain type that no pack or library file holds; counts the reads that build one.</summary>
         [System.Serializable]
         public class Stranger
         {

@@ -141,6 +141,11 @@ namespace Tests.Arken.Library
             string packs = Path.Combine(folder, "QuavobexData", "Packs");
             Directory.CreateDirectory(Path.Combine(packs, "BobBroken"));
             File.WriteAllText(Path.Combine(packs, "BobBroken", "Broken.rwmeta"), "not a pack");
+            // A meta holding a type no pack file holds: named as broken, never read into that type
+            Directory.CreateDirectory(Path.Combine(packs, "CarlOdd"));
+            using (FileStream f = File.Create(Path.Combine(packs, "CarlOdd", "Odd.rwmeta")))
+                new BinaryFormatter().Serialize(f, new ImportPackTests.Stranger());
+            ImportPackTests.Stranger.built = 0;
         }
 
         /// <summary>A pack of that creator a former run left under Packs/ (with its Tiles folder); Quavobex's is official.</summary>
@@ -190,6 +195,8 @@ namespace Tests.Arken.Library
 
                 Assert.Equal(new[] { "Ann/Forest" }, tiles.Select(t => t.MyPack.Creator + "/" + t.MyPack.Name));
                 Assert.Contains("BobBroken", Object.FindObjectOfType<AlertPrompt>().promptText.Text);
+                Assert.Contains("CarlOdd", Object.FindObjectOfType<AlertPrompt>().promptText.Text);
+                Assert.Equal(0, ImportPackTests.Stranger.built);
                 PackUI forest = tiles[0];
                 Assert.Equal("Ann", forest.packVersion.Text);
                 GameObject delete = forest.transform.Find("Delete").gameObject;
