@@ -77,6 +77,7 @@ public class ImportCustomPackButton : MonoBehaviour
         foreach (string meta in Directory.GetFiles(InstallLocationManager.QuavobexDataPath + "Packs/" + packCreator + packName + "/", "*.rwmeta"))
         {
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binaryFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            binaryFormatter.Binder = new ContentFileBinder();
             FileStream fileStream = new FileStream(meta, FileMode.OpenOrCreate);
 
             fileStream.Position = 0;
