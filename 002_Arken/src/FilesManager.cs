@@ -441,6 +441,7 @@ public class FilesManager : MonoBehaviour
         try
         {
             BinaryFormatter bf = new BinaryFormatter();
+            bf.Binder = new ContentFileBinder();
             FileStream fs = new FileStream(filePath, FileMode.Open);
             try
             {
@@ -489,6 +490,7 @@ public class FilesManager : MonoBehaviour
         try
         {
             BinaryFormatter bf = new BinaryFormatter();
+            bf.Binder = new ContentFileBinder();
             FileStream fs = new FileStream(filePath, FileMode.Open);
             try
             {

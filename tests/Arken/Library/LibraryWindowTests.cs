@@ -813,6 +813,9 @@ namespace Tests.Arken.Library
             string wolf = pack + "Encyclopedia/Notes/Wolf.rwmeta";
             Write(PackNote("Wolf"), wolf);
             File.WriteAllText(pack + "Encyclopedia/Notes/Wolf.rwnote", "note");
+            // A meta beside it holding a type no library file holds: never read into that type
+            Write(new Tests.Arken.Launcher.ImportPackTests.Stranger(), pack + "Encyclopedia/Notes/Yeti.rwmeta");
+            Tests.Arken.Launcher.ImportPackTests.Stranger.built = 0;
             DrasavoLibraryUpgrade.Initialize();
 
             SelectFirstItemIn("Encyclopedia/Notes|Ann|Forest");
@@ -820,6 +823,7 @@ namespace Tests.Arken.Library
             Press(KeyCode.Y);
 
             Assert.True(File.Exists(wolf));
+            Assert.Equal(0, Tests.Arken.Launcher.ImportPackTests.Stranger.built);
         }
 
         // Renamed and duplicated from the item's menu
