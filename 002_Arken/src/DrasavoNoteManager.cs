@@ -592,6 +592,7 @@ public class NoteManager
         {
             FileStream filestream = new FileStream(file, FileMode.Open);
             BinaryFormatter formatter = new BinaryFormatter();
+            formatter.Binder = new ContentFileBinder();
             filestream.Position = 0;
 
             DrasavoNoteMeta meta = (DrasavoNoteMeta)formatter.Deserialize(filestream);
