@@ -510,11 +510,14 @@ public class OnceOffSFXPlay : MonoBehaviour
 
     /// <summary>
     /// Removing mySFX drops the whole list for that item, including other objects still playing it.
+    /// An ambience object's clip is cached on the shared file, which its AmbientSound frees, so
+    /// only a clip loaded from this object's own copy of the file is destroyed here.
     /// </summary>
     private void OnDestroy()
     {
         InputManager.OnHotkeyPressed -= ProcessHotkey;
-        Destroy(src.clip);
+        if (ambPreset == null)
+            Destroy(src.clip);
         playingTracks.Remove(src);
         playingObjects.Remove(mySFX);
     }

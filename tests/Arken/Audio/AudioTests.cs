@@ -683,6 +683,32 @@ namespace Tests.Arken.Audio
             Assert.Equal(new[] { "Rain", "Wind" }, UnityEngine.Object.FindObjectsOfType<AmbientSound>().Select(s => s.MyTrack.As<AmbienceTrack>().Name).OrderBy(n => n).ToArray());
         }
 
+        // A track that plays twice a second keeps both plays sounding: the first ending leaves the clip the second plays.
+        [Fact]
+        public void OverlappingPlaysOfAnAmbienceTrackEachKeepTheirClip()
+        {
+            LoadMainScene();
+            AmbiencePreset preset = new AmbiencePreset("Cave");
+            preset.AddTrack(SaveSFX("Drip", 1f, "Drip 1"));
+            AmbienceTrack drip = preset.AllTracks[0].As<AmbienceTrack>();
+            drip.SetTiming(1);
+            drip.SetNoOfTimes(2);
+            string path = FilePathLocation.ReturnAmbiencePresetBasePath() + "Cave.rwamb";
+            FilesManager.SaveFile(preset, path);
+            FilesManager.SaveFile(new ArkenAmbiencePresetMeta(preset), Path.ChangeExtension(path, ".rwmeta"));
+            Transform audio = AudioTab();
+
+            AddToPlayer(audio, "Cave");
+            RunUntil(() => PlayingSources().Length == 2, 3000);
+            Assert.Equal(2, PlayingSources().Length);
+            RunUntil(() => PlayingSources().Length < 2, 300);
+
+            AudioSource second = Assert.Single(PlayingSources());
+            Assert.True(second.clip != null);
+            RunUntil(() => !second.isPlaying, 120);
+            Assert.False(second.isPlaying);
+        }
+
         [Fact]
         public void OptionAddedToASelectedTrackShowsInItsDropdownAndIsSaved()
         {
