@@ -312,8 +312,12 @@ public class AmbientSound : MonoBehaviour
 
         Debug.Log("Coroutines stopped");
         this.maxVolume = this.Volume;
-        // Also cancels a pending PlayAmbientWithDelay so it cannot start a second timer.
-        this.StopAllCoroutines();
+        // Only the running timer stops, so a clip still loading finishes; a pending
+        // PlayAmbientWithDelay finds the new timer and starts no second one.
+        if (this.AmbientTimerCR != null)
+        {
+            this.StopCoroutine(this.AmbientTimerCR);
+        }
         this.AmbientTimerCR = null;
         this.AmbientTimerCR = StartCoroutine(AmbientTimer());
     }
@@ -334,7 +338,8 @@ public class AmbientSound : MonoBehaviour
     }
 
     /// <summary>
-    /// Destroys every source at once and rewinds loadingTrack to 0.
+    /// Destroys every source at once and rewinds loadingTrack to 0. The fades and the timer stop; a
+    /// clip still loading finishes.
     /// </summary>
     public void InstantStopAmbience()
     {
@@ -345,7 +350,18 @@ public class AmbientSound : MonoBehaviour
                 return;
             }
             this.stopped = true;
-            this.StopAllCoroutines();
+            if (this.FadeInCR != null)
+            {
+                this.StopCoroutine(this.FadeInCR);
+            }
+            if (this.FadeOutCR != null)
+            {
+                this.StopCoroutine(this.FadeOutCR);
+            }
+            if (this.AmbientTimerCR != null)
+            {
+                this.StopCoroutine(this.AmbientTimerCR);
+            }
             this.AmbientTimerCR = null;
             foreach (AudioSource src in this.sources)
             {
