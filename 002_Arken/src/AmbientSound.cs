@@ -450,6 +450,7 @@ public class AmbientSound : MonoBehaviour
                     // Points LoadEffect at the chosen track instead of the loader's position.
                     this.loadingTrack = nextTrack;
                     yield return LoadEffect();
+                    clip = this.sfxFile.GetClipAudio(nextTrack);
                     if (clip == null)
                     {
                         i--;
