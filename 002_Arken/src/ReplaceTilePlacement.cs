@@ -67,14 +67,12 @@ public class ReplaceTilePlacement : IPlacementTool
             }
         }
 
-        // One action covering the whole batch is recorded first, then one per object in the loop
-        // below, so the batch gets both a combined entry and individual entries.
+        // One action covering the whole batch is recorded before the loop, so the batch is undone
+        // in one step.
         MapActionManager.AddAction(new MapActionReplace(replacementTargets.ToArray()));
 
         foreach (MapObjectUpgrade toReplace in replacementTargets)
         {
-            MapActionManager.AddAction(new MapActionReplace(new MapObjectUpgrade[] { toReplace }));
-
             // The tile info is changed before PrepareReplace and FullRefresh so the refresh
             // rebuilds the object from the new preset.
             toReplace.MyTile.TileInfo.SetNewTile(currentPreset);

@@ -756,6 +756,9 @@ namespace Tests.Arken.MapsModel
             Assert.Equal("Barrel", Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo.PresetName);
             InputManager.ExternalHotkeyPress("Undo");
             Assert.Equal("Crate", Assert.Single(MapManagerUpgrade.CurrentMap.AllTilesPlaced).TileInfo.PresetName);
+            // The replace was one step: the next undo takes back the crate's placing.
+            InputManager.ExternalHotkeyPress("Undo");
+            Assert.False(crate.gameObject.activeSelf);
         }
 
         /// <summary>A group's right-click "Create Group Preset", named at the prompt, writes the group preset to the media folder; picked in the content browser ("Your Content"), a click places the group's objects again.</summary>
