@@ -33,7 +33,12 @@ public static class MapsModelViews
         Resources.Register("Prefabs/Map/EraserGhost", () => Node("EraserGhost", typeof(SpriteRenderer)));
         Resources.Register("Prefabs/Map/PolyTerrainMarker", () => Node("PolyTerrainMarker", typeof(SpriteRenderer)));
         Resources.Register("Prefabs/Map/HexTile", () => Node("HexTile", typeof(MeshFilter), typeof(MeshRenderer)));
-        Resources.Register("Prefabs/Map/IsoTile", () => Node("IsoTile", typeof(MeshFilter), typeof(MeshRenderer)));
+        Resources.Register("Prefabs/Map/IsoTile", () =>
+        {
+            var g = Node("IsoTile", typeof(MeshFilter), typeof(MeshRenderer));
+            g.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { name = "IsoTile" }; // the iso tiling material the painter and ghost set up
+            return g;
+        });
         Resources.Register("Prefabs/Map/MapBrushCap", () => Node("MapBrushCap", typeof(MeshFilter), typeof(MeshRenderer)));
         Resources.Register("Prefabs/Map/MapGhostBrush", () => Node("MapGhostBrush", typeof(MeshFilter), typeof(MeshRenderer)));
         Resources.Register("Prefabs/Map/MapGenericGhostBrush", () =>

@@ -16,7 +16,8 @@ public class TiledIsoTilePlacement : IPlacementTool
     public void Update(Vector2 mousePos) { }
 
     /// <summary>
-    /// Unlike the hex tool, the preset's position, scale and rotation are not reset here.
+    /// Unlike the hex tool, the preset's position, scale and rotation are not reset here; the merged
+    /// tileable sets its own in EndPlacement.
     /// </summary>
     public void StartPlacement(DrasavoTilePresetBase currentPreset, Vector2 mousePos, Transform mapTileHolder)
     {
@@ -104,6 +105,7 @@ public class TiledIsoTilePlacement : IPlacementTool
         tileableItemToPlace.SetPoints(points);
         tileableItemToPlace.SetOpacity(MapPlacementOptions.tileOpacity);
         tileableItemToPlace.SetScale(1f);
+        tileableItemToPlace.SetRotation(0);
 
         GameObject placedTile = GameObject.Instantiate(GameObjectReference.instance.mapBaseObject, mapTileHolder);
         DrasavoMapTileUpgradeBase itemToPlace = new DrasavoMapTileUpgradeBase(tileableItemToPlace, MapOptions.ObjectPlacementType.Tile, MapOptions.PlacementType.Tile);

@@ -628,6 +628,38 @@ namespace Tests.Arken.MapsModel
             Assert.True(terrain.MyObject.GetComponent<SpriteRenderer>().size.x > 2.56f); // wider than one 2.56 cell
         }
 
+        /// <summary>On the iso grid, "Placement: Tile Tiled" paints an unturned terrain object, even with content eyedropped from a turned object.</summary>
+        [Fact]
+        public void IsoTerrainStrokeIsUnturned()
+        {
+            PlacedCrate();
+            PressKey(KeyCode.Escape);
+            Click(OpenTab(Menu.t2MapToolsGrid).GetComponentInChildren<MapGridSettingsPanel>(true).isoGridBtn.gameObject);
+            Assert.Equal(MapOptions.GridType.Iso, MapOptions.gridType);
+            MoveMouseAway();
+            ClickMapAt(300f, 200f);
+            InputManager.ExternalHotkeyPress("Rotate 45 CW");
+            EngineHost.RunFrames(3);
+            OpenTab(Menu.t2MapBuildingEyedropper);
+            MoveMouseAway();
+            ClickMapAt(300f, 200f);
+            Assert.Equal(315f, Mathf.Repeat(SelectedContentManager.CurrentlySelectedPreset.Rotation, 360f), 2);
+
+            InputManager.ExternalHotkeyPress("Placement: Tile Tiled");
+            DragAlong(500f);
+
+            DrasavoMapTileUpgradeBase terrain = MapManagerUpgrade.CurrentMap.AllTilesPlaced[1];
+            Assert.Equal(MapOptions.GridType.Iso, terrain._gridType);
+            Assert.Equal(0f, terrain.TileInfo.Rotation);
+        }
+
+        /// <summary>A move of the cursor off the map's objects, so the next click on an object is not taken as a repeat.</summary>
+        static void MoveMouseAway()
+        {
+            Input.SetMousePosition(new Vector3(700f, 500f, 0f));
+            EngineHost.RunFrame();
+        }
+
         /// <summary>"Placement: Tile Polygon" takes a corner per click; ending it (Escape) puts one terrain object with those corners on the map.</summary>
         [Fact]
         public void TerrainPolygonTakesTheClickedCorners()
