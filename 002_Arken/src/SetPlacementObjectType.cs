@@ -7,12 +7,12 @@ public class SetPlacementObjectType : MonoBehaviour
     public MapOptions.PlacementType defaultPlacementType;
 
     /// <summary>
-    /// Each time it is shown, clears the object placement type and applies this panel's default
+    /// Each time it is shown, applies this panel's object placement type and its default
     /// placement.
     /// </summary>
     private void OnEnable()
     {
-        MapOptions.SetObjectPlacementType(MapOptions.ObjectPlacementType.None, true);
+        MapOptions.SetObjectPlacementType(myType, true);
         MapOptions.SetPlacementType(defaultPlacementType, false);
     }
 }
