@@ -80,6 +80,24 @@ namespace Tests.Arken.MapsModel
             Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
         }
 
+        /// <summary>A grid opacity saved as the default in the New Map tab (written to config by the save loop) is the grid opacity of the "New Map" the next start opens.</summary>
+        [Fact]
+        public void GridOpacitySavedAsDefaultIsTheNextStartsMapOpacity()
+        {
+            OpenTab(Menu.t1Maps);
+            Transform panel = OpenTab(Menu.t2MapsNewMap);
+            panel.Find("GridOpacity").GetComponent<DrasavoSlider>().value = 0.8f;
+            Click(panel.Find("SaveAsDefault").gameObject);
+            EngineHost.FrameDeltaTime = 1f;
+            EngineHost.RunFrames(302);
+
+            BeforeStart();
+            StartAgain();
+            AfterStart();
+            Assert.Equal("New Map", MapManagerUpgrade.CurrentMap.Name);
+            Assert.Equal(0.8f, MapOptions.gridTransparency);
+        }
+
         /// <summary>A blank map with the pack object "Crate" picked in the content browser and placed with a click at (300, 200).</summary>
         internal static MapObjectUpgrade PlacedCrate()
         {
