@@ -260,6 +260,12 @@ public class NewMapPanel : MonoBehaviour
 		DrasavoMapMeta data = new DrasavoMapMeta(drasavoMapUpgrade, isAutosave: false);
 		FilesManager.SaveFile(drasavoMapUpgrade, mapPath + Utilities.AllowableFilenameString(mapNameField.text) + ".rwmap");
 		FilesManager.SaveFile(data, mapPath + Utilities.AllowableFilenameString(mapNameField.text) + ".rwmeta");
+		// Where the open map's files were just overwritten, it is unloaded, so LoadMap opens the new
+		// map in its place instead of taking it for the map already open.
+		if (MapManagerUpgrade.CurrentMapMetaContent != null && MapManagerUpgrade.CurrentMapMetaContent.FullFilePath == mapPath + Utilities.AllowableFilenameString(mapNameField.text) + ".rwmeta")
+		{
+			MapManagerUpgrade.UnloadMap();
+		}
 		// The map is loaded from the .rwmeta path, so both files must be saved before this line.
 		MapManagerUpgrade.LoadMap(DrasavoLibraryUpgrade.GetContentForFilepath(mapPath + Utilities.AllowableFilenameString(mapNameField.text) + ".rwmeta", false));
 		CartographerContentSelectionMenu.RefreshDockState();

@@ -57,7 +57,7 @@ namespace Tests.Arken.MapsModel
             Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
         }
 
-        /// <summary>The New Map tab (opened from the Maps tab) writes the named map with the grid chosen, opens it and turns to the Assets tab; a second map of that name asks before overwriting.</summary>
+        /// <summary>The New Map tab (opened from the Maps tab) writes the named map with the grid chosen, opens it and turns to the Assets tab; a second map of that name asks before overwriting, and once allowed opens in place of the first.</summary>
         [Fact]
         public void NewMapPanelWritesAndOpensTheNamedMap()
         {
@@ -74,10 +74,18 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(MapOptions.GridType.Hex, MapOptions.gridType); // the opened map's grid
             Assert.True(Menu.t2MapBuildingAssets.MyTabActive);
 
+            ArkenMapUpgrade first = MapManagerUpgrade.CurrentMap;
             panel = OpenTab(Menu.t2MapsNewMap);
             panel.Find("MapName").GetComponent<DrasavoInputField>().text = "Crypt";
+            Click(panel.Find("SquareGrid").gameObject);
             Click(panel.Find("CreateMap").gameObject);
             Assert.Single(Object.FindObjectsOfType<YesNoPrompt>());
+
+            // "Yes": the open map's files are overwritten, and the new map is opened in its place.
+            PressKey(KeyCode.Y);
+            EngineHost.RunFrames(30);
+            Assert.NotSame(first, MapManagerUpgrade.CurrentMap);
+            Assert.Equal(MapOptions.GridType.Square, MapOptions.gridType);
         }
 
         /// <summary>A grid opacity saved as the default in the New Map tab (written to config by the save loop) is the grid opacity of the "New Map" the next start opens.</summary>
