@@ -51,6 +51,8 @@ public class StartWithMapOpen : MonoBehaviour
 		DrasavoMapUpgrade newMap = new DrasavoMapUpgrade("New Map");
 		// The configured hour is divided by 24 to give a day fraction; the default 12 gives 0.5.
 		newMap.SetTimeOfDay(ConfigFileManager.GetVariable("NewMapDefaultTimeOfDay", 12f) / 24);
+		// A saved shape of -1 is the New Map tab's "no grid".
+		newMap.SetGridEnabled(ConfigFileManager.GetVariable("NewMapDefaultGridShape", 0) != -1);
 		newMap.SetGridType(SelectedGridType(ConfigFileManager.GetVariable("NewMapDefaultGridShape", 0)));
 		newMap.SetGridDisplay(SelectedGridDisplay(ConfigFileManager.GetVariable("NewMapDefaultGridMarking", 0)));
 		newMap.SetGridColour(ConfigFileManager.GetVariable("NewMapDefaultGridColour", Color.black));

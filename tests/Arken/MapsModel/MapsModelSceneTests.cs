@@ -88,13 +88,14 @@ namespace Tests.Arken.MapsModel
             Assert.Equal(MapOptions.GridType.Square, MapOptions.gridType);
         }
 
-        /// <summary>A grid opacity saved as the default in the New Map tab (written to config by the save loop) is the grid opacity of the "New Map" the next start opens.</summary>
+        /// <summary>A grid opacity and "no grid" saved as the defaults in the New Map tab (written to config by the save loop) are the grid of the "New Map" the next start opens.</summary>
         [Fact]
-        public void GridOpacitySavedAsDefaultIsTheNextStartsMapOpacity()
+        public void GridSavedAsDefaultIsTheNextStartsMapGrid()
         {
             OpenTab(Menu.t1Maps);
             Transform panel = OpenTab(Menu.t2MapsNewMap);
             panel.Find("GridOpacity").GetComponent<DrasavoSlider>().value = 0.8f;
+            Click(panel.Find("NoGrid").gameObject);
             Click(panel.Find("SaveAsDefault").gameObject);
             EngineHost.FrameDeltaTime = 1f;
             EngineHost.RunFrames(302);
@@ -104,6 +105,7 @@ namespace Tests.Arken.MapsModel
             AfterStart();
             Assert.Equal("New Map", MapManagerUpgrade.CurrentMap.Name);
             Assert.Equal(0.8f, MapOptions.gridTransparency);
+            Assert.False(MapOptions.gridEnabled);
         }
 
         /// <summary>A blank map with the pack object "Crate" picked in the content browser and placed with a click at (300, 200).</summary>
