@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// Panel for a PF2e stat block. It is backed by the same model type as the 5e block, and its
 /// optional sections can be hidden.
 /// </summary>
-public class DrasavoNoteFieldUIStatBlockPF2e : DrasavoNoteFieldUIBase
+public class DrasavoNoteFieldUIStatBlockPF2e : DrasavoNoteFieldUIBase, INoteUIRemovableTextField
 {
 	private DrasavoNoteFieldStatBlock5e myField;
 
@@ -141,8 +141,8 @@ public class DrasavoNoteFieldUIStatBlockPF2e : DrasavoNoteFieldUIBase
 		conditionImmunitiesField.transform.parent.gameObject.SetActive(myField.ConditionImmunitiesFieldActive || isEditing);
 
 
-		// All four entry lists are cleared but never refilled from the model here, so they stay
-		// empty after each rebuild.
+		// All four entry lists are cleared and refilled from the model, so a rebuild never leaves
+		// duplicate rows behind.
 		UIUtilities.ClearButtons(abilityHolder);
 		abilities = new List<RemovableStatBlockTextSection>();
 		UIUtilities.ClearButtons(actionHolder);
@@ -152,9 +152,40 @@ public class DrasavoNoteFieldUIStatBlockPF2e : DrasavoNoteFieldUIBase
 		UIUtilities.ClearButtons(legendaryActionHolder);
 		legendaryActions = new List<RemovableStatBlockTextSection>();
 
+		foreach (DrasavoTextString txt in myField.Abilities)
+		{
+			GameObject abilityObj = Instantiate(GameObjectReference.instance.noteFieldRemovableTextSection, abilityHolder);
+			SetDefaultValues(abilityObj.GetComponent<RemovableStatBlockTextSection>().textField, txt, NoteDefaultValues._textDefaults["5eBlack"]);
+			abilityObj.GetComponent<RemovableStatBlockTextSection>().Initialize("ability", this);
+			abilities.Add(abilityObj.GetComponent<RemovableStatBlockTextSection>());
+		}
+
 		// The action section is shown only when there are actions or while editing; the reaction
 		// and legendary sections are not toggled here.
 		actionSection.SetActive(myField.Actions.Count > 0 || isEditing);
+		foreach (DrasavoTextString txt in myField.Actions)
+		{
+			GameObject abilityObj = Instantiate(GameObjectReference.instance.noteFieldRemovableTextSection, actionHolder);
+			SetDefaultValues(abilityObj.GetComponent<RemovableStatBlockTextSection>().textField, txt, NoteDefaultValues._textDefaults["5eBlack"]);
+			abilityObj.GetComponent<RemovableStatBlockTextSection>().Initialize("action", this);
+			actions.Add(abilityObj.GetComponent<RemovableStatBlockTextSection>());
+		}
+
+		foreach (DrasavoTextString txt in myField.Reactions)
+		{
+			GameObject abilityObj = Instantiate(GameObjectReference.instance.noteFieldRemovableTextSection, reactionHolder);
+			SetDefaultValues(abilityObj.GetComponent<RemovableStatBlockTextSection>().textField, txt, NoteDefaultValues._textDefaults["5eBlack"]);
+			abilityObj.GetComponent<RemovableStatBlockTextSection>().Initialize("reaction", this);
+			reactions.Add(abilityObj.GetComponent<RemovableStatBlockTextSection>());
+		}
+
+		foreach (DrasavoTextString txt in myField.LegendaryAbilities)
+		{
+			GameObject abilityObj = Instantiate(GameObjectReference.instance.noteFieldRemovableTextSection, legendaryActionHolder);
+			SetDefaultValues(abilityObj.GetComponent<RemovableStatBlockTextSection>().textField, txt, NoteDefaultValues._textDefaults["5eBlack"]);
+			abilityObj.GetComponent<RemovableStatBlockTextSection>().Initialize("legendary action", this);
+			legendaryActions.Add(abilityObj.GetComponent<RemovableStatBlockTextSection>());
+		}
 
 		SetEditModeOptions();
 	}
