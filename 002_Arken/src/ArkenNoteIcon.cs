@@ -39,7 +39,7 @@ public class ArkenNoteIcon
     }
 
     /// <summary>
-    /// The tint is left unset, so Tint throws until SetTint is called.
+    /// The tint is left unset, so Tint reads white until SetTint is called.
     /// </summary>
     private void SetDefaultValues()
     {
@@ -170,6 +170,6 @@ public class ArkenNoteIcon
     public void SetSaturation(float val) { _sat = val;}
     public float Opacity => _opa;
     public void SetOpacity(float val) { _opa = val;}
-    public Color Tint => _tint.ToColor;
+    public Color Tint => _tint == null ? Color.white : _tint.ToColor;
     public void SetTint(Color tint) { _tint = SVector3.FromColor(tint);}
 }
