@@ -22,6 +22,8 @@ public class PatchNotesManager : MonoBehaviour {
 
     public Dictionary<string, string> software = new Dictionary<string, string>();
 
+    public event VoidEvent OnPatchNotesLoaded;
+
     void Start() {
         patchNotes = new Dictionary<string, List<PatchNote>>();
         
@@ -123,6 +125,7 @@ public class PatchNotesManager : MonoBehaviour {
             }
                 
             Debug.Log($"Got patch notes");
+            OnPatchNotesLoaded?.Invoke();
         }
     }
 }

@@ -12,14 +12,26 @@ public class PatchNotesUI : MonoBehaviour
 
     /// <summary>
     /// Shows the launcher's own notes by default. An earlier SetSoftware choice is kept when the
-    /// view is enabled again.
+    /// view is enabled again. The list is built again when the manager's notes arrive.
     /// </summary>
     private void OnEnable()
     {
+        noteManager.OnPatchNotesLoaded += PatchNotesLoaded;
+
         if (string.IsNullOrEmpty(software))
         {
             SetSoftware("Launcher");
         }
+    }
+
+    private void OnDisable()
+    {
+        noteManager.OnPatchNotesLoaded -= PatchNotesLoaded;
+    }
+
+    private void PatchNotesLoaded()
+    {
+        SetSoftware(software);
     }
 
     public void SetSoftware(string s)

@@ -341,6 +341,18 @@ namespace Tests.Arken.Launcher
             }
         }
 
+        [Fact] // The Toolkit patch notes opened before the notes have arrived list them once they do
+        public void PatchNotesOpenedBeforeTheyArriveAreListed()
+        {
+            using (var run = new LauncherRun())
+            {
+                run.OpenPage("t1PatchNotes", "t2PatchToolkit");
+                PatchNotesUI page = run.Get<PatchNotesUI>();
+                Assert.True(run.RunUntil(() => page.patchNoteText.Text == "Version 1.1.0\nFaster map loading."));
+                Assert.Equal(new[] { "1.1.0", "1.0.0" }, page.versionsList.GetComponentsInChildren<TextButton>().Select(b => b.Text));
+            }
+        }
+
         [Fact] // After the online product check, the messages whose conditions hold (nothing owned, user ann)
         public void MessagesForTheLicenceStateAreShown()
         {
