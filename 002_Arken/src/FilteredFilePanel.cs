@@ -216,8 +216,25 @@ public class FilteredFilePanel : MonoBehaviour, IOrderable
         }
         else
         {
-            // This path is not sorted; items come in whatever order the library returns them.
-            foreach (ContentItem content in DrasavoLibraryUpgrade.GetContentForType(DrasavoLibraryUpgrade.RealContentType(contentType), null, null))
+            // Sorted as Ordered sorts the override content: by orderBy (an unknown key sorts by
+            // name) in orderAscending's direction.
+            List<ContentItem> libraryContent = DrasavoLibraryUpgrade.GetContentForType(DrasavoLibraryUpgrade.RealContentType(contentType), null, null);
+            switch (orderBy)
+            {
+                case "Artist":
+                    libraryContent = Ordering.OrderedByArtist(contentType, orderAscending, libraryContent);
+                    break;
+                case "Duration":
+                    libraryContent = Ordering.OrderedByDuration(contentType, orderAscending, libraryContent);
+                    break;
+                case "Category":
+                    libraryContent = Ordering.OrderedByCategory(contentType, orderAscending, libraryContent);
+                    break;
+                default:
+                    libraryContent = Ordering.OrderedByName(contentType, orderAscending, libraryContent);
+                    break;
+            }
+            foreach (ContentItem content in libraryContent)
             {
                 Debug.Log("Tested content: " + content.FullFilePath);
                 if (ApplyFilters(content))
