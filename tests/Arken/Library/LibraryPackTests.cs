@@ -141,9 +141,14 @@ namespace Tests.Arken.Library
             string packs = Path.Combine(folder, "QuavobexData", "Packs");
             Directory.CreateDirectory(Path.Combine(packs, "BobBroken"));
             File.WriteAllText(Path.Combine(packs, "BobBroken", "Broken.rwmeta"), "not a pack");
-            // A meta holding a type no pack file holds: named as broken, never read into that type
+            // A meta holding a type no pack file holds, beside the pack's own: named as broken, never read into that type.
+            // (The start's un-authentication reads a folder only when it holds one meta, so only the list reads this one.)
+            var odd = new ArkenPackMeta("Odd", "Carl");
+            odd.SetOfficial(true);
             Directory.CreateDirectory(Path.Combine(packs, "CarlOdd"));
             using (FileStream f = File.Create(Path.Combine(packs, "CarlOdd", "Odd.rwmeta")))
+                new BinaryFormatter().Serialize(f, odd);
+            using (FileStream f = File.Create(Path.Combine(packs, "CarlOdd", "Extra.rwmeta")))
                 new BinaryFormatter().Serialize(f, new ImportPackTests.Stranger());
             ImportPackTests.Stranger.built = 0;
         }
