@@ -709,6 +709,24 @@ namespace Tests.Arken.Audio
             Assert.False(second.isPlaying);
         }
 
+        // Played back to back, an ambience pauses for the long variant its timer picked while that was still loading, not for the short one.
+        [Fact]
+        public void BackToBackAmbiencePausesForTheVariantPickedWhileItLoaded()
+        {
+            LoadMainScene();
+            DrasavoAudio rain = new DrasavoAudio("Rain", "", "", false);
+            rain.AddTrack("Drizzle", "Drizzle.wav", Wav(0.5f));
+            rain.AddTrack("Downpour", "Downpour.wav", Wav(4f));
+            SavePreset("Storm", SaveSFX(rain));
+            AddToPlayer(AudioTab(), "Storm");
+            RunUntil(() => PlayingSources().Length > 0, 3000);
+
+            System.Collections.Generic.HashSet<AudioSource> heard = new System.Collections.Generic.HashSet<AudioSource>(PlayingSources());
+            for (int i = 0; i < 120; i++) { EngineHost.RunFrame(); heard.UnionWith(PlayingSources()); }
+
+            Assert.Single(heard);
+        }
+
         [Fact]
         public void OptionAddedToASelectedTrackShowsInItsDropdownAndIsSaved()
         {
