@@ -56,7 +56,6 @@ public class StartWithMapOpen : MonoBehaviour
 		newMap.SetGridType(SelectedGridType(ConfigFileManager.GetVariable("NewMapDefaultGridShape", 0)));
 		newMap.SetGridDisplay(SelectedGridDisplay(ConfigFileManager.GetVariable("NewMapDefaultGridMarking", 0)));
 		newMap.SetGridColour(ConfigFileManager.GetVariable("NewMapDefaultGridColour", Color.black));
-        newMap.SetGridTransparency(0.5f);
         newMap.SetGridTransparency(ConfigFileManager.GetVariable("NewMapDefaultGridOpacity", 0.5f));
 		newMap.SetBackgroundColour(ConfigFileManager.GetVariable("NewMapDefaultMapBGColour", (Color)new Color32(40,40,40,255)));
 		newMap.SetBackgroundTexture(ConfigFileManager.GetVariable("NewMapDefaultMapTexture", "Grass1"));
