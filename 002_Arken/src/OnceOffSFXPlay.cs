@@ -346,7 +346,7 @@ public class OnceOffSFXPlay : MonoBehaviour
         get
         {
             DictionaryCheck();
-            return playingObjects.Count > 0;
+            return playingTracks.Count > 0;
         }
     }
 
@@ -378,6 +378,7 @@ public class OnceOffSFXPlay : MonoBehaviour
     {
         get
         {
+            DictionaryCheck();
             foreach(AudioSource src in playingTracks.Keys)
             {
                 if (playingTracks[src] == currentPreview)
@@ -509,7 +510,7 @@ public class OnceOffSFXPlay : MonoBehaviour
     }
 
     /// <summary>
-    /// Removing mySFX drops the whole list for that item, including other objects still playing it.
+    /// Only this object leaves its item's list; the item is dropped once no object plays it.
     /// An ambience object's clip is cached on the shared file, which its AmbientSound frees, so
     /// only a clip loaded from this object's own copy of the file is destroyed here.
     /// </summary>
@@ -519,6 +520,8 @@ public class OnceOffSFXPlay : MonoBehaviour
         if (ambPreset == null)
             Destroy(src.clip);
         playingTracks.Remove(src);
-        playingObjects.Remove(mySFX);
+        playingObjects[mySFX].Remove(gameObject);
+        if (playingObjects[mySFX].Count == 0)
+            playingObjects.Remove(mySFX);
     }
 }

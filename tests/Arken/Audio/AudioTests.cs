@@ -588,6 +588,53 @@ namespace Tests.Arken.Audio
             Assert.Equal("Tavern Brawl", window.panel.playlistNameText.Text);
         }
 
+        // A palette effect played twice overlaps: its short play ending leaves Stop able to stop its long one
+        [Fact]
+        public void PaletteEffectPlayedTwiceStopsItsLongPlayAfterTheShortOneEnded()
+        {
+            LoadMainScene();
+            DrasavoAudio punch = new DrasavoAudio("Punch", "", "", false);
+            punch.AddTrack("Jab", "Jab.wav", Wav(0.25f));
+            punch.AddTrack("Hook", "Hook.wav", Wav(5f));
+            SFXPalette palette = new SFXPalette("Brawl");
+            palette.AddTrack(SaveSFX(punch));
+            SavePalette(palette);
+            UnassignedSFXButton row = OpenPalette(AudioTab(), palette);
+            Click(row.transform.Find("Play").gameObject);
+            Click(row.transform.Find("Play").gameObject);
+            RunUntil(() => PlayingSources().Length == 2);
+            Assert.Equal(2, PlayingSources().Length);
+            RunUntil(() => PlayingSources().Length < 2, 120);
+            EngineHost.RunFrames(3);
+            Assert.Single(PlayingSources());
+
+            Click(row.transform.Find("Stop").gameObject);
+
+            Assert.Empty(PlayingSources());
+        }
+
+        // A palette effect played alone lights the currently-playing button, which goes out when the effect ends
+        [Fact]
+        public void PaletteEffectLightsTheCurrentlyPlayingButtonUntilItEnds()
+        {
+            LoadMainScene();
+            SFXPalette palette = new SFXPalette("Brawl");
+            palette.AddTrack(SaveSFX("Punch", 0.25f, "Jab"));
+            SavePalette(palette);
+            Transform audio = AudioTab();
+            ArkenButton lit = At(audio, "CurrentlyPlaying").GetComponent<ArkenButton>();
+            UnassignedSFXButton row = OpenPalette(audio, palette);
+            Click(row.transform.Find("Play").gameObject);
+            RunUntil(() => PlayingSources().Length == 1);
+            Assert.True(lit.toggledOn);
+
+            RunUntil(() => PlayingSources().Length == 0, 120);
+            EngineHost.RunFrames(3);
+
+            Assert.Empty(PlayingSources());
+            Assert.False(lit.toggledOn);
+        }
+
         // The Audio tab closed while its palette rows still load one a frame, then opened again
         [Fact]
         public void PaletteListClosedWhileLoadingListsEveryPaletteWhenReopened()
@@ -1154,6 +1201,23 @@ namespace Tests.Arken.Audio
             Click(mix.arrow.gameObject);
             EngineHost.RunFrames(3);
             return At(audio, "ActiveAmbiences/Holder").GetComponentsInChildren<AmbienceTrackButton>();
+        }
+
+        /// <summary>A palette with its meta in the palettes folder, as the palette menu lists them.</summary>
+        static void SavePalette(SFXPalette palette)
+        {
+            string path = FilePathLocation.ReturnSFXPaletteBasePath() + palette.Name + ".rwsfx";
+            FilesManager.SaveFile(palette, path);
+            FilesManager.SaveFile(new ArkenSFXPaletteMeta(palette), Path.ChangeExtension(path, ".rwmeta"));
+        }
+
+        /// <summary>The palette's row of the palette menu clicked; returns its first effect's row once listed.</summary>
+        static UnassignedSFXButton OpenPalette(Transform audio, SFXPalette palette)
+        {
+            RunUntil(() => Array.Exists(At(audio, "SFXPaletteMenu/Files").GetComponentsInChildren<TextButton>(), b => b.Text == palette.Name), 30);
+            Click(Array.Find(At(audio, "SFXPaletteMenu/Files").GetComponentsInChildren<TextButton>(), b => b.Text == palette.Name).gameObject);
+            RunUntil(() => At(audio, "SFXPalettePanel/Unassigned").GetComponentInChildren<UnassignedSFXButton>() != null, 30);
+            return At(audio, "SFXPalettePanel/Unassigned").GetComponentInChildren<UnassignedSFXButton>();
         }
 
         /// <summary>A playlist of the songs, with its meta, in the playlists folder the playlist menu lists.</summary>
