@@ -172,7 +172,8 @@ public class UnassignedSFXButton : MonoBehaviour, IPointerClickHandler, IDragHan
 		//Add each option, sorted alphabetically
 		foreach (string option in (MyContent.Content as AmbienceTrack).AllOptions.OrderBy(x=> x))
 		{			
-			Instantiate(GameObjectReference.instance.ambienceOptionButton, nest.transform.GetChild(0));
+			GameObject _effect = Instantiate(GameObjectReference.instance.ambienceOptionButton, nest.transform.GetChild(0));
+			_effect.GetComponent<AmbienceOptionButton>().Initialize(MyContent.Content as AmbienceTrack, option, myPalette);
 		}
 
 		GameObject _option = Instantiate(GameObjectReference.instance.ambienceAddOptionButton, nest.transform.GetChild(0));

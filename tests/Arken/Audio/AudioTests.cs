@@ -635,6 +635,27 @@ namespace Tests.Arken.Audio
             Assert.False(lit.toggledOn);
         }
 
+        // A palette effect that came with options (a preset's track added to the palette) lists them when its arrow opens it
+        [Fact]
+        public void PaletteEffectWithOptionsListsEachOptionWithItsValue()
+        {
+            LoadMainScene();
+            SFXPalette palette = new SFXPalette("Brawl");
+            palette.AddTrack(SaveSFX("Punch", 0.25f, "Jab"));
+            palette.AllTracksAsContentItem[0].As<AmbienceTrack>().AddOption(new System.Collections.Generic.KeyValuePair<string, float>("Volume", 0.25f));
+            SavePalette(palette);
+            UnassignedSFXButton row = OpenPalette(AudioTab(), palette);
+
+            Click(row.arrowButton.Find("Toggle").gameObject);
+            EngineHost.RunFrames(3);
+
+            AmbienceOptionButton volume = Assert.Single(row.transform.parent.GetComponentsInChildren<AmbienceOptionButton>());
+            Assert.Equal("Volume %", volume.optionText.Text);
+            Assert.Equal(0.25f, volume.valueSlider.value);
+            Slide(volume.valueSlider, 0.5f);
+            Assert.Equal(0.5f, ((SFXPalette)FilesManager.LoadFile(FilePathLocation.ReturnSFXPaletteBasePath() + "Brawl.rwsfx")).AllTracksAsContentItem[0].As<AmbienceTrack>().GetValueForOption("Volume", 0f));
+        }
+
         // The Audio tab closed while its palette rows still load one a frame, then opened again
         [Fact]
         public void PaletteListClosedWhileLoadingListsEveryPaletteWhenReopened()
