@@ -28,6 +28,7 @@ public class AmbientSound : MonoBehaviour
     private Coroutine FadeInCR;
     private Coroutine FadeOutCR;
     private Coroutine AmbientTimerCR;
+    private Coroutine PlayAmbientWithDelayCR;
 
     private int loadDelay;
     private float prevVolume;
@@ -187,9 +188,20 @@ public class AmbientSound : MonoBehaviour
                 InstantStopAmbience();
             }
             prevTiming = Timing;
-            // This also ends the fades and any pending delayed start, so the timer handle is
-            // cleared and started fresh.
-            this.StopAllCoroutines();
+            // The fade-in, any pending delayed start and the timer end, so the timer handle is
+            // cleared and started fresh; a clip still loading finishes.
+            if (this.FadeInCR != null)
+            {
+                this.StopCoroutine(this.FadeInCR);
+            }
+            if (this.PlayAmbientWithDelayCR != null)
+            {
+                this.StopCoroutine(this.PlayAmbientWithDelayCR);
+            }
+            if (this.AmbientTimerCR != null)
+            {
+                this.StopCoroutine(this.AmbientTimerCR);
+            }
             this.AmbientTimerCR = null;
             this.PlayAmbience();
         }
@@ -280,7 +292,7 @@ public class AmbientSound : MonoBehaviour
             Debug.Log("Playing");
             this.FadeInCR = StartCoroutine(FadeIn());
 
-            StartCoroutine(PlayAmbientWithDelay());
+            this.PlayAmbientWithDelayCR = StartCoroutine(PlayAmbientWithDelay());
         }
         catch { }
     }

@@ -795,6 +795,31 @@ namespace Tests.Arken.Audio
             Assert.Single(heard);
         }
 
+        // A track's timing set in its timing window while its variants still load one a frame: every variant still loads.
+        [Fact]
+        public void TimingSetWhileVariantsLoadStillLoadsEveryVariant()
+        {
+            LoadMainScene();
+            ContentItem rain = SaveSFX("Rain", 0.05f, Enumerable.Range(1, 40).Select(i => "Rain " + i).ToArray());
+            AmbiencePreset preset = new AmbiencePreset("Storm");
+            preset.AddTrack(rain);
+            preset.AllTracks[0].As<AmbienceTrack>().SetTiming(30);
+            string path = FilePathLocation.ReturnAmbiencePresetBasePath() + "Storm.rwamb";
+            FilesManager.SaveFile(preset, path);
+            FilesManager.SaveFile(new ArkenAmbiencePresetMeta(preset), Path.ChangeExtension(path, ".rwmeta"));
+            Transform audio = AudioTab();
+            Click(OpenTracks(audio, "Storm")[0].arrow.gameObject);
+            AmbientSound sound = Assert.Single(UnityEngine.Object.FindObjectsOfType<AmbientSound>());
+            DrasavoAudio file = DrasavoLibraryUpgrade.GetContentForFilepath(Path.ChangeExtension(sound.MyTrack.FullFilePath, ".rwfile")).As<DrasavoAudio>();
+            Assert.Contains(Enumerable.Range(0, 40), i => file.GetTrackForNumber(i).Clip == null);
+
+            Click(Array.Find(At(audio, "ActiveAmbiences/Holder").GetComponentsInChildren<AmbienceOptionButton>(), o => o.optionText.Text == "Timing").editButton);
+            Type(UnityEngine.Object.FindObjectOfType<AmbienceTimingWindow>().timingInput, "60");
+            RunUntil(() => Enumerable.Range(0, 40).All(i => file.GetTrackForNumber(i).Clip != null), 300);
+
+            Assert.All(Enumerable.Range(0, 40), i => Assert.True(file.GetTrackForNumber(i).Clip != null, "variant " + i));
+        }
+
         [Fact]
         public void OptionAddedToASelectedTrackShowsInItsDropdownAndIsSaved()
         {
