@@ -34,6 +34,7 @@ public class CustomiseAmbiencePanel : MonoBehaviour
     {
         SelectedContentManager.OnContentSelectionListUpdated -= SetCorrectValues;
          dropAmbienceBox.OnContentItemSet -= SetAmbience;
+        Unsubscribe();
         // Hides the radius gizmos when the panel is disabled so they do not stay on screen.
         HideAmbienceRadius();
     }
@@ -134,6 +135,7 @@ public class CustomiseAmbiencePanel : MonoBehaviour
     {
         foreach(DrasavoTilePresetBase tile in SelectedContentManager.AllSelectedContent)
         {
+            tile.Ambience.HideAmbienceRadius();
             tile.Ambience.ShowAmbienceRadius();
         }
     }

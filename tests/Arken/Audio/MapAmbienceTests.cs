@@ -120,6 +120,53 @@ namespace Tests.Arken.Audio
         }
 
         /// <summary>
+        /// With the Stream marker selected and the Customize menu's Ambience tab open, the map's Select All (which takes
+        /// in a second Stream marker) leaves one pair of radius circles per selected marker, not a second pair on the
+        /// marker already selected.
+        /// </summary>
+        [Fact]
+        public void SelectAllWithTheAmbienceTabOpenDrawsOnePairOfCirclesPerMarker()
+        {
+            MapObjectUpgrade first = PlaceStreamMarker();
+            CartographerTierMenuActivation menu = UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>();
+            Transform ambienceMenu = menu.t1Audio.objs[0].transform.Find("AmbienceMenu");
+            Click(Assert.Single(ambienceMenu.Find("Files").GetComponentsInChildren<DrasavoFileButton>()).gameObject);
+            Click(Array.Find(UnityEngine.Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>(), b => b.GetComponent<TextButton>().Text == "Add to map").gameObject);
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<MapObjectUpgrade>().Length);
+            TileManager.SelectTile(first);
+            Tests.Arken.MapsTools.Scene.Open<CustomiseAmbiencePanel>("Menu - Customize - Ambience");
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<AmbiencePresetRadiusIndicator>());
+
+            InputManager.ExternalHotkeyPress("Select All");
+            EngineHost.RunFrames(5);
+            Assert.Equal(2, SelectedContentManager.NoOfSelectedContent);
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<AmbiencePresetRadiusIndicator>().Length);
+        }
+
+        /// <summary>
+        /// The Ambience tab's warning follows the map ambience volume while the tab is open; once the tab is left for the
+        /// Settings' Audio tab, a map ambience volume of 0 set there no longer reaches the closed tab, which shows the
+        /// warning when opened again.
+        /// </summary>
+        [Fact]
+        public void ClosedAmbienceTabNoLongerFollowsTheMapAmbienceVolumeUntilOpenedAgain()
+        {
+            CustomiseAmbiencePanel panel = Tests.Arken.MapsTools.Scene.Open<CustomiseAmbiencePanel>("Menu - Customize - Ambience");
+            Assert.False(panel.mapAmbienceVolumeWarning.activeSelf);
+
+            CartographerTierMenuActivation menu = UnityEngine.Object.FindObjectOfType<CartographerTierMenuActivation>();
+            menu.ExternalMenuOpen("Menu - Settings - Audio");
+            EngineHost.RunFrames(2);
+            Assert.False(panel.gameObject.activeInHierarchy);
+            menu.t2SettingsAudio.objs[0].transform.Find("MapAmbienceVolume").GetComponent<UnityEngine.UI.Slider>().value = 0f;
+            Assert.False(panel.mapAmbienceVolumeWarning.activeSelf);
+
+            Tests.Arken.MapsTools.Scene.Open<CustomiseAmbiencePanel>("Menu - Customize - Ambience");
+            Assert.True(panel.gameObject.activeInHierarchy);
+            Assert.True(panel.mapAmbienceVolumeWarning.activeSelf);
+        }
+
+        /// <summary>
         /// An object's own ambience: with a map object selected, the Customize menu's Ambience tab takes a sound
         /// dragged from the library into its box as the object's generated ambience preset; its volume slider sets the
         /// object's volume and its Clear button unlinks it.
