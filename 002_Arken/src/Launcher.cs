@@ -946,7 +946,15 @@ public class Launcher : MonoBehaviour
                 BinaryFormatter bfr = new BinaryFormatter();
                 bfr.Binder = new ContentFileBinder();
                 FileStream sr = new FileStream(file, FileMode.Open);
-                object metaData = bfr.Deserialize(sr);
+                object metaData = null;
+                try
+                {
+                    metaData = bfr.Deserialize(sr);
+                }
+                catch (Exception e)
+                {
+                    Debug.Log("Error with file: " + file + " -- " + e.Message);
+                }
                 sr.Close();
 
                 if (metaData is ArkenPackMeta)
@@ -992,6 +1000,7 @@ public class Launcher : MonoBehaviour
 
                     packName = null;
                     packCreator = null;
+                    backupName = null;
 
                     OnPackImportComplete(meta);
                 }
@@ -1032,11 +1041,12 @@ public class Launcher : MonoBehaviour
             if (!string.IsNullOrEmpty(Path.GetExtension(file)))
             {
                 object metaData = null;
+                FileStream fs = null;
 
                 try
                 {
                     Debug.Log("Attempting to open file: " + file);
-                    FileStream fs = new FileStream(file, FileMode.Open);
+                    fs = new FileStream(file, FileMode.Open);
                     BinaryFormatter bf = new BinaryFormatter();
                     bf.Binder = new ContentFileBinder();
                     fs.Position = 0;
@@ -1045,6 +1055,10 @@ public class Launcher : MonoBehaviour
                 }
                 catch (Exception e)
                 {
+                    if (fs != null)
+                    {
+                        fs.Close();
+                    }
                     Debug.Log("Error with file: " + file);
                     Debug.Log("Error: " + e.Message + " -- " + e.GetType());
                     Debug.Log("Stack trace: " + e.StackTrace);
@@ -1354,8 +1368,6 @@ public class Launcher : MonoBehaviour
                 tileRep.SetCreator(packCreator);
                 tileRep.SetPack(packName);
             }
-            tileRep.SetCreator(packCreator);
-            tileRep.SetPack(packName);
         }
         else if (file is ArkenTilePresetVideo)
         {
@@ -1365,8 +1377,6 @@ public class Launcher : MonoBehaviour
                 tileRep.SetCreator(packCreator);
                 tileRep.SetPack(packName);
             }
-            tileRep.SetCreator(packCreator);
-            tileRep.SetPack(packName);
         }
         else if (file is ArkenTilePresetGroup)
         {
@@ -1376,8 +1386,6 @@ public class Launcher : MonoBehaviour
                 tileRep.SetCreator(packCreator);
                 tileRep.SetPack(packName);
             }
-            tileRep.SetCreator(packCreator);
-            tileRep.SetPack(packName);
             Debug.Log("Arkentilepresetgroup data set: " + ((ArkenTilePresetGroup)tileRep).PresetName + " -- "
                 + ((ArkenTilePresetGroup)tileRep).TileCreator + " -- " + ((ArkenTilePresetGroup)tileRep).TilePack + " -- "
                 + ((ArkenTilePresetGroup)tileRep).TilePath);
@@ -1391,8 +1399,6 @@ public class Launcher : MonoBehaviour
                 tileRep.SetCreator(packCreator);
                 tileRep.SetPack(packName);
             }
-            tileRep.SetCreator(packCreator);
-            tileRep.SetPack(packName);
         }
         else if (file is ArkenTilePresetContentLink)
         {
@@ -1402,8 +1408,6 @@ public class Launcher : MonoBehaviour
                 tileRep.SetCreator(packCreator);
                 tileRep.SetPack(packName);
             }
-            tileRep.SetCreator(packCreator);
-            tileRep.SetPack(packName);
         }
         else if (file is ArkenTilePresetBase)
         {
@@ -1413,8 +1417,6 @@ public class Launcher : MonoBehaviour
                 tileRep.SetCreator(packCreator);
                 tileRep.SetPack(packName);
             }
-            tileRep.SetCreator(packCreator);
-            tileRep.SetPack(packName);
         }
 
         ArkenTilePresetBase arkenPresetBase = file as ArkenTilePresetBase;

@@ -50,6 +50,38 @@ namespace Tests.Arken.Launcher
             }
         }
 
+        [Fact] // A preset in the pack that places a Belveto tile still names Belveto as its tile's pack and creator; the pack's own preset is tagged as the pack's
+        public void APresetOfABelvetoTileKeepsBelvetoAsItsTilesPack()
+        {
+            using (var run = new LauncherRun(online: false))
+            {
+                var packMeta = new ArkenPackMeta("Castle", "Ann");
+                DrasavoImage image = new DrasavoImage();
+                image.SetTexRAW(new Texture2D(4, 2).EncodeToPNG(), -1, -1);
+                packMeta.SetImage(image);
+                string pack = Path.Combine(run.Folder, "Castle.rwpack");
+                using (var zip = new ZipOutputStream(File.Create(pack)))
+                {
+                    zip.PutNextEntry(new ZipEntry("Castle.rwmeta"));
+                    new BinaryFormatter().Serialize(zip, packMeta);
+                    zip.PutNextEntry(new ZipEntry("Presets/Cobbles.rwfile"));
+                    new BinaryFormatter().Serialize(zip, new ArkenTilePresetTileable(new DrasavoTilePresetBase("Cobbles", "Belveto", "Quavobex", DrasavoTile.TileType.Object)));
+                    zip.PutNextEntry(new ZipEntry("Presets/Moat.rwfile"));
+                    new BinaryFormatter().Serialize(zip, new ArkenTilePresetTileable(new DrasavoTilePresetBase("Moat", "Old Pack", "Bob", DrasavoTile.TileType.Object)));
+                }
+
+                Crosstales.FB.FileBrowser.QueueResult(pack);
+                ExecuteEvents.Execute(run.Get<ImportCustomPackButton>().gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+                Assert.True(run.RunUntil(() => Object.FindObjectOfType<AlertPrompt>()?.promptText.Text == "Packs imported successfully!"));
+
+                string folder = InstallLocationManager.PackPath("AnnCastle");
+                var cobbles = (ArkenTilePresetTileable)Read(folder + "Presets/Cobbles.rwfile");
+                Assert.Equal("Quavobex/Belveto", cobbles.TileCreator + "/" + cobbles.TilePack);
+                var moat = (ArkenTilePresetTileable)Read(folder + "Presets/Moat.rwfile");
+                Assert.Equal("Ann/Castle", moat.TileCreator + "/" + moat.TilePack);
+            }
+        }
+
         /// <summary>A plain type that no pack or library file holds; counts the reads that build one.</summary>
         [System.Serializable]
         public class Stranger

@@ -75,6 +75,26 @@ namespace Tests.Arken.Library
             }
         }
 
+        // A zip whose top meta is damaged ends its import like one holding no pack, so the pack picked with it is imported
+        [Fact]
+        public void APackPickedWithOneWhoseMetaIsDamagedStillLandsUnderPacks()
+        {
+            using (var run = new LauncherRun(online: false))
+            {
+                string bad = Path.Combine(run.Folder, "Torn.zip");
+                using (ZipOutputStream zip = new ZipOutputStream(File.Create(bad)))
+                {
+                    zip.PutNextEntry(new ZipEntry("Torn.rwmeta"));
+                    zip.Write(new byte[] { 1 }, 0, 1);
+                }
+                FileBrowser.QueueResult(PackZip(run, "Vale"), bad);
+                Click(GameObject.Find("ImportCustomPack"));
+
+                Assert.True(run.RunUntil(() => Object.FindObjectOfType<AlertPrompt>()?.promptText.Text == "Packs imported successfully!"));
+                Assert.True(File.Exists(InstallLocationManager.PackPath("AnnVale") + "Vale.rwmeta"));
+            }
+        }
+
         // A zip with files at its top but no pack meta ends its import, so a pack picked next is imported
         [Fact]
         public void APackPickedAfterAZipHoldingNoPackIsImportedAndListed()
