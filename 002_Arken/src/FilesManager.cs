@@ -2479,7 +2479,7 @@ public class FilesManager : MonoBehaviour
         }
         if (content is ArkenTilePresetBase)
         {
-            return (content as ArkenTilePresetBase).TilePack;
+            return (content as ArkenTilePresetBase).TileCreator;
         }
         if (content is ArkenNoteUpgrade)
         {
