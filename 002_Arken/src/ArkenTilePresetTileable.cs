@@ -441,7 +441,7 @@ public class ArkenTilePresetTileable : DrasavoTilePresetBase
     /// <summary>
     /// This runs after a saved map is loaded. If the outline's middle is more than 0.1 from the
     /// position on either axis, the points are re-centred and the position is moved by the same
-    /// amount.
+    /// amount; the pivot moves with the points, so it stays at the same place on the map.
     /// </summary>
     [System.Runtime.Serialization.OnDeserialized]
     public void FixPoints(System.Runtime.Serialization.StreamingContext context)
@@ -462,7 +462,7 @@ public class ArkenTilePresetTileable : DrasavoTilePresetBase
                 }
                 _position.x += middle.x;
                 _position.y += middle.y;
-                _pivot = UIUtilities.TrueMiddlePoint(_points);
+                _pivot = new SVector2(_pivot.x - middle.x, _pivot.y - middle.y);
             }
         }
 

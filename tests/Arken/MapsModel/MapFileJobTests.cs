@@ -118,6 +118,33 @@ namespace Tests.Arken.MapsModel
             kept();
         }
 
+        /// <summary>A brush stroke of a pack tile, its points about the given middle, at the given position; placed on the open map.</summary>
+        static ArkenTilePresetTileable Stroke(Vector2 middle, Vector2 position)
+        {
+            var stroke = new ArkenTilePresetTileable(new DrasavoTilePresetBase("Sand", "Dungeon Pack", "Someone", DrasavoTile.TileType.Tilable), false);
+            stroke.SetPosition(position);
+            stroke.SetPoints(new System.Collections.Generic.List<SVector2> { new SVector2(middle.x - 1f, middle.y - 1f), new SVector2(middle.x + 1f, middle.y + 1f) });
+            MapManagerUpgrade.CurrentMap.AddTile(new DrasavoMapTileUpgradeBase(stroke, MapOptions.ObjectPlacementType.Tile, MapOptions.PlacementType.Brush));
+            return stroke;
+        }
+
+        /// <summary>Brush strokes opened from a saved map keep their pivots where they were on the map: one an older build kept in map coordinates (at position zero, its pivot its middle) is re-centred with its pivot at its new centre, and one whose pivot was moved off its centre keeps it.</summary>
+        [Fact]
+        public void BrushStrokesPivotsStayPutWhenTheMapIsOpened()
+        {
+            NewBlankMap();
+            Stroke(new Vector2(5f, 0f), Vector2.zero);
+            Stroke(Vector2.zero, new Vector2(5f, 5f)).SetPivot(new Vector2(2f, 0f), false);
+            SaveAs("Crypt");
+            Reopen("Crypt");
+
+            var strokes = MapManagerUpgrade.CurrentMap.AllTilesPlaced.ConvertAll(t => t.TileInfo);
+            DrasavoTilePresetBase old = Assert.Single(strokes, t => t.Position.ToVector2() == new Vector2(5f, 0f));
+            Assert.Equal(Vector2.zero, old.Pivot.ToVector2());
+            DrasavoTilePresetBase moved = Assert.Single(strokes, t => t.Position.ToVector2() == new Vector2(5f, 5f));
+            Assert.Equal(new Vector2(2f, 0f), moved.Pivot.ToVector2());
+        }
+
         /// <summary>The Map Info tab's tile list writes the map's distinct pack tiles, one row each, to &lt;export&gt;/&lt;map&gt;-AllTiles.csv.</summary>
         [Fact]
         public void TileListHasOneRowPerDistinctPackTile()
