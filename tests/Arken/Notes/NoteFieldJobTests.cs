@@ -253,6 +253,31 @@ namespace Tests.Arken.Notes
             Assert.Equal("HP", saved.IndicatedStat(0).Name);
         }
 
+        [Fact] // Typed a key at a time, "7.5" keeps its decimal point in the field and is stored as 7.5
+        public void AFractionalValueTypedIntoAMinMaxStatIsKept()
+        {
+            StartMainScene();
+            CreateNote("Wraith");
+            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
+            RightClick(panel.gameObject);
+            Pick("Add Field", "Stat Blocks", "Generic", "Stat Block");
+            Answer("Stats");
+            DrasavoNoteFieldUIStatBlock block = panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlock>();
+            Click(block.statHolder.GetComponentInChildren<ArkenButton>().gameObject);
+            Pick("Add Min/Max Stat Field");
+            Answer("HP");
+            global::Arken.ContentContainers.ArkenNoteFieldUIStat stat = block.GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUIStat>();
+            stat.otherValField.text = "20";
+            stat.currentValField.ActivateInputField();
+            stat.currentValField.text = "";
+            foreach (char c in "7.5")
+                stat.currentValField.text += c;
+            stat.currentValField.DeactivateInputField();
+
+            Assert.Equal("7.5", stat.currentValField.text);
+            Assert.Equal("7.5", stat.MyField.CurrentValue);
+        }
+
         [Fact]
         public void A5eStatBlockFromTheMenuTakesActionsAndTrackedHitPoints()
         {

@@ -195,12 +195,11 @@ namespace Arken.ContentContainers
                     PromptManager.TempPrompt("Value must be equal or lower than the maximum value", 1.5f);
                 }
 
-                // Setting text fires onValueChanged again with the clamped value. That second call
-                // is in range, so it is stored.
-                currentValField.text = clampVal.ToString();
-
+                // Only out-of-range input is replaced. Setting text fires onValueChanged again with
+                // the clamped value. That second call is in range, so it is stored.
                 if (clampVal != val)
                 {
+                    currentValField.text = clampVal.ToString();
                     return;
                 }
 
