@@ -834,7 +834,7 @@ public class HotkeyManager
         }
     }
 
-    static void DefaultProfileTest()
+    public static void DefaultProfileTest()
     {
         if (_selectedProfile.Name == "Default")
         {

@@ -21,6 +21,8 @@ public class HotkeySettingsHKeyButton : MonoBehaviour
 
     public void RemoveHotkey()
     {
+        // Editing Default first switches to a numbered copy, as AssignHotkey does.
+        HotkeyManager.DefaultProfileTest();
         // The removal event fires only when the profile actually held this binding. The parent row
         // is refreshed either way.
         if(HotkeyManager.Profile.RemoveHotkey(myFunction, myHotkey))

@@ -102,5 +102,24 @@ namespace Tests.Arken.Launcher
             ChangeProfile(FilesManager.LoadFile(FilePathLocation.miscPath + "Profile1.rwhk") as HotkeyProfile);
             Assert.Empty(HotkeysForFunction("Toggle T1 Menu"));
         }
+
+        [Fact] // A key removed from its row while Default is selected is still removed at the next start (Default is rebuilt each start)
+        public void KeyRemovedUnderDefaultStaysRemovedAtTheNextStart()
+        {
+            var panel = OpenPanel();
+            panel.GetComponentsInChildren<TMPro.TMP_InputField>().Single(f => f.name == "Search").text = "Copy";
+            EngineHost.RunFrames(3);
+            var row = panel.hotkeyHolder.GetComponentsInChildren<HotkeySettingsButton>().Single(r => r.functionText.Text == "Copy");
+            LauncherRun.Click(row.hotkeysHolder.GetComponentsInChildren<HotkeySettingsHKeyButton>().Single().transform.Find("Remove").gameObject);
+            EngineHost.RunFrames(10);
+            Assert.Empty(HotkeysForFunction("Copy"));
+
+            Application.Quit();
+            LauncherRun.Answer();
+            for (int i = 0; i < 300 && !EngineHost.QuitRequested; i++) EngineHost.RunFrame();
+
+            StartAgain();
+            Assert.Empty(HotkeysForFunction("Copy"));
+        }
     }
 }
