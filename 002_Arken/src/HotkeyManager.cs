@@ -1323,6 +1323,7 @@ public class HotkeyManager
                 {
                     _extraCategories[category].Remove(function);
                     _hotkeysNew.Remove(function);
+                    SaveSelectedProfile();
                     return true;
                 }
             }

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 using static HotkeyManager;
 
@@ -120,6 +121,39 @@ namespace Tests.Arken.Launcher
 
             StartAgain();
             Assert.Empty(HotkeysForFunction("Copy"));
+        }
+
+        [Fact] // A profile's own hotkey bound from its right-click menu and unbound from its row is gone at the next start (its function goes with its last key)
+        public void LastKeyRemovedFromAProfilesHotkeyStaysRemovedAtTheNextStart()
+        {
+            var panel = OpenPanel();
+            EngineHost.RunFrames(5);
+            ExecuteEvents.Execute(panel.profileHolder.GetComponentInChildren<HotkeyProfileButton>().gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right }, ExecuteEvents.pointerClickHandler);
+            EngineHost.RunFrame();
+            LauncherRun.Click(Object.FindObjectOfType<RightClickMenu2>().buttonList.GetComponentsInChildren<RightClickButton2>().Single(b => b.GetComponent<TextButton>().Text == "Assign Hotkey").gameObject);
+            EngineHost.RunFrames(2);
+            Input.SetKey(KeyCode.F7, true);
+            EngineHost.RunFrame();
+            Input.SetKey(KeyCode.F7, false);
+            LauncherRun.Click(Object.FindObjectOfType<HotkeyPrompt>().confirmButton.gameObject);
+            EngineHost.RunFrames(40);
+            string function = AllHotkeys.Single(h => h.EndsWith("Default.rwhk"));
+            Assert.Single(HotkeysForFunction(function));
+
+            panel.GetComponentsInChildren<TMPro.TMP_InputField>().Single(f => f.name == "Search").text = "Default.rwhk";
+            EngineHost.RunFrames(3);
+            var row = panel.hotkeyHolder.GetComponentsInChildren<HotkeySettingsButton>().Single(r => r.functionText.Text == function);
+            LauncherRun.Click(row.hotkeysHolder.GetComponentsInChildren<HotkeySettingsHKeyButton>().Single().transform.Find("Remove").gameObject);
+            EngineHost.RunFrames(10);
+            Assert.DoesNotContain(function, AllHotkeys);
+
+            Application.Quit();
+            LauncherRun.Answer();
+            for (int i = 0; i < 300 && !EngineHost.QuitRequested; i++) EngineHost.RunFrame();
+
+            StartAgain();
+            Assert.Equal("Profile1", SelectedProfile);
+            Assert.DoesNotContain(function, AllHotkeys);
         }
     }
 }
