@@ -430,7 +430,8 @@ public class Launcher : MonoBehaviour
         {
         });
         Debugger.Log(e.Message);
-        m_launcherCheckingThread.Abort();
+        OnPatchCheckComplete(SettingsManager.PATCH_SOFTWARE, false, "");
+        m_launcherCheckingThread?.Abort();
     }
 
     private void OnFatalError(string main, string detail, Exception e)

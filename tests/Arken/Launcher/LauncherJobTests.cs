@@ -462,6 +462,33 @@ namespace Tests.Arken.Launcher
             }
         }
 
+        [Fact] // The Launcher's versions file can't be fetched at sign-in: that check ends with no update, and a later check finds the update once it can
+        public void FailedCheckDoesNotStopLaterChecks()
+        {
+            using (var run = new LauncherRun(prepare: folder =>
+            {
+                string launcher = Path.Combine(folder, "Launcher");
+                File.WriteAllText(Path.Combine(launcher, "config.cfg"), "AutoInstallToolkit=0\nAutoInstallBelveto=0\n");
+                LauncherRun.WriteVersion(launcher, "1.0.0");
+                LauncherRun.WriteVersion(Path.Combine(launcher, "LauncherPatcher"), "1.0.0");
+                File.WriteAllText(Path.Combine(launcher, "LauncherPatcher", "LauncherPatcher.exe"), "");
+                LauncherRun.Serve(folder, "storage.example/contentserver/LauncherPatcher/patches/versions.txt", "1.0.0\n");
+            }))
+            {
+                run.RunUntil(() => NetworkTest.connected);
+                run.SignIn();
+                Assert.True(run.RunUntil(() => UpdateManager.availableUpdates.ContainsKey("QuavobexLauncher")), "the failed check never ended");
+                Assert.False(UpdateManager.UpdateAvailable("QuavobexLauncher"));
+
+                LauncherRun.Serve(run.Folder, "storage.example/contentserver/Launcher/patches/versions.txt", "1.0.0\n1.1.0\n");
+                run.OpenPage("t1Settings", "t2SettingsInstallation");
+                run.Click("RefreshPatchCheck");
+                Assert.True(run.RunUntil(() => Object.FindObjectsOfType<AlertPrompt>().Any(a => a.promptText.Text == "1 updates found")));
+                Assert.Equal("1.1.0", UpdateManager.availableUpdates["QuavobexLauncher"]);
+                Assert.Empty(Object.FindObjectsOfType<LoadBarPrompt>());
+            }
+        }
+
         [Fact] // The decrypted version files of the Launcher and the Toolkit; none installed, no label
         public void VersionsOfTheInstalledSoftwareAreShown()
         {
