@@ -1349,10 +1349,10 @@ public class MapOptions : MonoBehaviour
         overlayState.Add("ContentLink", ConfigFileManager.GetVariable("ContentLinkOverlayState", 1));
         overlayState.Add("Hidden", ConfigFileManager.GetVariable("HiddenOverlayState", 2));
         overlayState.Add("Selection", ConfigFileManager.GetVariable("SelectionOverlayState", 0));
-        overlayState.Add("Animation", ConfigFileManager.GetVariable("PlayAnimOverlayState", 1));
+        overlayState.Add("Animation", ConfigFileManager.GetVariable("AnimationOverlayState", 1));
         overlayState.Add("Ambience", ConfigFileManager.GetVariable("AmbienceOverlayState", 0));
-        overlayState.Add("WallPoints", ConfigFileManager.GetVariable("WallpointsOverlayState", 0));
-        overlayState.Add("PolygonTilePoints", ConfigFileManager.GetVariable("PolygonTileOverlayState", 2));
+        overlayState.Add("WallPoints", ConfigFileManager.GetVariable("WallPointsOverlayState", 0));
+        overlayState.Add("PolygonTilePoints", ConfigFileManager.GetVariable("PolygonTilePointsOverlayState", 2));
         overlayState.Add("Blocking", ConfigFileManager.GetVariable("BlockingOverlayState", 2));
         overlayState.Add("BlockingDirection", ConfigFileManager.GetVariable("BlockingDirectionOverlayState", 0));
         
@@ -1363,13 +1363,13 @@ public class MapOptions : MonoBehaviour
         overlayColor.Add("ContentLink", ConfigFileManager.GetVariable("ContentLinkOverlayColor", Color.green));
         overlayColor.Add("Hidden", ConfigFileManager.GetVariable("HiddenOverlayColor", Color.cyan));
         overlayColor.Add("Selection", ConfigFileManager.GetVariable("SelectionOverlayColor", Color.gray));
-        overlayColor.Add("Animation", ConfigFileManager.GetVariable("PlayAnimationOverlayColor", Color.magenta));
+        overlayColor.Add("Animation", ConfigFileManager.GetVariable("AnimationOverlayColor", Color.magenta));
         // Color32 alpha 73 of 255 gives a float alpha of about 0.29, so the ambience overlays draw
         // mostly transparent.
         overlayColor.Add("Ambience", ConfigFileManager.GetVariable("AmbienceOverlayColor", new Color32(0, 255, 0, 73)));
         overlayColor.Add("AmbienceAlt", ConfigFileManager.GetVariable("AmbienceAltOverlayColor", new Color32(0, 173, 255, 73)));
-        overlayColor.Add("WallPoints", ConfigFileManager.GetVariable("WallpointsOverlayColor", Color.gray));
-        overlayColor.Add("PolygonTilePoints", ConfigFileManager.GetVariable("PolygonTileOverlayColor", Color.gray));
+        overlayColor.Add("WallPoints", ConfigFileManager.GetVariable("WallPointsOverlayColor", Color.gray));
+        overlayColor.Add("PolygonTilePoints", ConfigFileManager.GetVariable("PolygonTilePointsOverlayColor", Color.gray));
         overlayColor.Add("Blocking", ConfigFileManager.GetVariable("BlockingOverlayColor", Color.red));
         overlayColor.Add("BlockingAlt", ConfigFileManager.GetVariable("BlockingAltOverlayColor", Color.green));
         overlayColor.Add("BlockingDirection", ConfigFileManager.GetVariable("BlockingDirectionOverlayColor", Color.red));

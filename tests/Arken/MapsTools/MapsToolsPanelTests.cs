@@ -472,6 +472,29 @@ namespace Tests.Arken.MapsTools
             Assert.Equal(2, MapOptions.overlayState["Locked"]);
         }
 
+        /// <summary>Display modes and a colour chosen in the indicator rows (the config written by the save loop) are the overlays' after a restart on the same data.</summary>
+        [Fact]
+        public void OverlayModesAndColourOutlastARestart()
+        {
+            Scene.Open<MapOverlayOption>("Menu - Settings - Indicators");
+            MapOverlayOption[] rows = Object.FindObjectsOfType<MapOverlayOption>();
+            rows.Single(o => o.myOverlay == "Animation").selectedOption.value = 0;
+            rows.Single(o => o.myOverlay == "WallPoints").selectedOption.value = 2;
+            rows.Single(o => o.myOverlay == "PolygonTilePoints").selectedOption.value = 0;
+            Scene.Click(rows.Single(o => o.myOverlay == "Animation").iconColour);
+            PromptManager.GetColourPrompt.GetComponent<AColorPicker>().picker.SetSelectedColor(Color.blue); // the wheel: the outside picker's part
+            Assert.Equal(Color.blue, MapOptions.overlayColor["Animation"]);
+            EngineHost.FrameDeltaTime = 1f;
+            try { EngineHost.RunFrames(302); } finally { EngineHost.FrameDeltaTime = 1f / 60f; }
+
+            StartAgain();
+            EngineHost.RunFrames(2);
+            Assert.Equal(0, MapOptions.overlayState["Animation"]);
+            Assert.Equal(2, MapOptions.overlayState["WallPoints"]);
+            Assert.Equal(0, MapOptions.overlayState["PolygonTilePoints"]);
+            Assert.Equal(Color.blue, MapOptions.overlayColor["Animation"]);
+        }
+
         /// <summary>The lighting quality chosen in the settings is kept in config, and a change redraws the whole map once.</summary>
         [Fact]
         public void LightingQualityIsKeptInConfig()
