@@ -485,8 +485,9 @@ public class MapManagerUpgrade : MonoBehaviour
     }
 
     /// <summary>
-    /// Empty names and a closed map are ignored. The name is changed in memory and saved first, and
-    /// the meta file is renamed on disk after that.
+    /// Empty names and a closed map are ignored. The name is changed in memory, the meta file (and
+    /// with it the .rwmap) is renamed on disk, the open map is pointed at the new paths, and then
+    /// it is saved there.
     /// </summary>
     public static void RenameMap(string newMapName)
     {
@@ -495,8 +496,13 @@ public class MapManagerUpgrade : MonoBehaviour
 
         currentMap.As<DrasavoMapUpgrade>().SetName(newMapName);
         currentMapMeta.As<DrasavoMapMeta>().SetName(newMapName);
+        string newPath = FilesManager.RenameFile(currentMapMeta.FullFilePath, newMapName);
+        if (newPath != null)
+        {
+            currentMapMeta.SetFullFilePath(newPath);
+            currentMap.SetFullFilePath(Utilities.ReplaceExtension(newPath, ".rwmap"));
+        }
         SaveMap();
-        FilesManager.RenameFile(currentMapMeta.FullFilePath, newMapName);
     }
 
     /// <summary>
@@ -532,9 +538,10 @@ public class MapManagerUpgrade : MonoBehaviour
             return;
         }
 
-        // Autosaves themselves, unnamed maps, the new-map marker, and a load where the user just
-        // turned down the autosave all skip the autosave check.
-        if (!autosaveDenied && !mapMeta.FilePath.Contains("/Autosave/") && mapMeta.Content is DrasavoMapMeta && mapMeta.As<DrasavoMapMeta>().Name != "New Map")
+        // Autosaves themselves, unnamed maps, the new-map marker, a load where the user just
+        // turned down the autosave, and one the unsaved-changes prompt was answered for all skip
+        // the autosave check.
+        if (!autosaveDenied && proposedMapLoad == null && !mapMeta.FilePath.Contains("/Autosave/") && mapMeta.Content is DrasavoMapMeta && mapMeta.As<DrasavoMapMeta>().Name != "New Map")
         {
             if (TestAutosave(mapMeta)) { return; }
         }
@@ -714,9 +721,12 @@ public class MapManagerUpgrade : MonoBehaviour
 
     static void LoadAutosaveMap(bool val)
     {
+        // Cleared so that LoadMap still asks about the open map's unsaved changes.
+        ContentItem autosave = proposedMapLoad;
+        proposedMapLoad = null;
         if (val)
         {
-            LoadMap(proposedMapLoad);
+            LoadMap(autosave);
         }
         else
         {

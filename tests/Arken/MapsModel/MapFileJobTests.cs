@@ -45,6 +45,44 @@ namespace Tests.Arken.MapsModel
             Assert.EndsWith("Maps/Crypt.rwmeta", MapManagerUpgrade.CurrentMapMetaContent.FilePath);
         }
 
+        /// <summary>A map opened from the map browser while the open map has unsaved changes, its newer autosave taken or turned down, still asks about those changes: saved, the open map keeps its new object; not saved, the map (or its autosave) opens after one prompt each.</summary>
+        [Theory]
+        [InlineData(true, true)]
+        [InlineData(true, false)]
+        [InlineData(false, true)]
+        [InlineData(false, false)]
+        public void NewerAutosaveStillAsksAboutTheOpenMapsChanges(bool takeAutosave, bool saveChanges)
+        {
+            MapOptions.autosaveTimer = 1;
+            DrasavoLogger.errorOccurred = false; // the loop stops for good after any logged exception (views of the start log some)
+            SavedMap("Crypt");
+            MapManagerUpgrade.CurrentMap.SetUnsavedChanges();
+            EngineHost.FrameDeltaTime = 61f;
+            EngineHost.RunFrame();
+            EngineHost.FrameDeltaTime = 1f / 60f;
+            EngineHost.RunFrames(10);
+            Assert.True(File.Exists(FilePathLocation.ReturnMapBasePath() + "Autosave/Crypt.rwmeta"));
+            MapManagerUpgrade.CurrentMap.SetUnsavedChanges(); // changed again since (the autosave counts as saved)
+            Unload(save: false);
+
+            string hall = Path.ChangeExtension(SavedMap("Hall"), ".rwmap");
+            PackTile("Crate");
+            Pick("Crate");
+            InputManager.ExternalHotkeyPress("Placement: Object Single");
+            ClickMapAt(300f, 200f);
+            Assert.Equal(2, MapManagerUpgrade.CurrentMap.AllTilesPlaced.Count);
+
+            OpenInMapBrowser("Crypt", 3);
+            Assert.StartsWith("A more recent autosave", Object.FindObjectOfType<YesNoPrompt>()?.promptText.Text);
+            PressKey(takeAutosave ? KeyCode.Y : KeyCode.N);
+            Assert.StartsWith("Your map has unsaved changes", Object.FindObjectOfType<YesNoPrompt>()?.promptText.Text);
+            PressKey(saveChanges ? KeyCode.Y : KeyCode.N);
+            EngineHost.RunFrames(60);
+            Assert.Null(Object.FindObjectOfType<YesNoPrompt>());
+            Assert.Equal("Crypt", MapManagerUpgrade.CurrentMap.Name);
+            Assert.Equal(saveChanges ? 2 : 1, ((ArkenMapUpgrade)FilesManager.LoadFile(hall)).AllTilesPlaced.Count);
+        }
+
         /// <summary>Unloads the open map with the Maps tab's unload (not saving) and opens the saved one again from the map browser.</summary>
         static void Reopen(string name)
         {
