@@ -228,21 +228,26 @@ namespace Tests.Arken.Notes
             Assert.NotEqual(90, saved.Characters[6].Size);
         }
 
-        [Fact]
-        public void AStatAddedToAGenericStatBlockKeepsItsValueWithinItsMaximumAndIsIndicated()
+        /// <summary>The program started, a new note made, and a Min/Max stat "HP" added from its own menus to a new Generic stat block "Stats".</summary>
+        global::Arken.ContentContainers.ArkenNoteFieldUIStat AddMinMaxStat(string noteName, out string note)
         {
             StartMainScene();
-            string note = CreateNote("Ogre");
+            note = CreateNote(noteName);
             StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
             RightClick(panel.gameObject);
             Pick("Add Field", "Stat Blocks", "Generic", "Stat Block");
             Answer("Stats");
             DrasavoNoteFieldUIStatBlock block = panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlock>();
-
             Click(block.statHolder.GetComponentInChildren<ArkenButton>().gameObject);
             Pick("Add Min/Max Stat Field");
             Answer("HP");
-            global::Arken.ContentContainers.ArkenNoteFieldUIStat stat = block.GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUIStat>();
+            return block.GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUIStat>();
+        }
+
+        [Fact]
+        public void AStatAddedToAGenericStatBlockKeepsItsValueWithinItsMaximumAndIsIndicated()
+        {
+            global::Arken.ContentContainers.ArkenNoteFieldUIStat stat = AddMinMaxStat("Ogre", out string note);
             stat.otherValField.text = "20";
             stat.currentValField.text = "25";
             Click(stat.fieldindicatedBtn.gameObject);
@@ -256,17 +261,7 @@ namespace Tests.Arken.Notes
         [Fact] // Typed a key at a time, "7.5" keeps its decimal point in the field and is stored as 7.5
         public void AFractionalValueTypedIntoAMinMaxStatIsKept()
         {
-            StartMainScene();
-            CreateNote("Wraith");
-            StandaloneNoteWindow panel = EncyclopediaMenu.instance.notePanel;
-            RightClick(panel.gameObject);
-            Pick("Add Field", "Stat Blocks", "Generic", "Stat Block");
-            Answer("Stats");
-            DrasavoNoteFieldUIStatBlock block = panel.GetComponentInChildren<DrasavoNoteFieldUIStatBlock>();
-            Click(block.statHolder.GetComponentInChildren<ArkenButton>().gameObject);
-            Pick("Add Min/Max Stat Field");
-            Answer("HP");
-            global::Arken.ContentContainers.ArkenNoteFieldUIStat stat = block.GetComponentInChildren<global::Arken.ContentContainers.ArkenNoteFieldUIStat>();
+            global::Arken.ContentContainers.ArkenNoteFieldUIStat stat = AddMinMaxStat("Wraith", out _);
             stat.otherValField.text = "20";
             stat.currentValField.ActivateInputField();
             stat.currentValField.text = "";
